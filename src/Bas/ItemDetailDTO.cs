@@ -1,0 +1,13 @@
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Bas
+{
+    /// <summary>
+    /// Declares nothing itself; every member is inherited from BaseBusinessDetailDTO.
+    /// </summary>
+    public class ItemDetailDTO : BaseBusinessDetailDTO
+    {
+
+
+    }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+
+namespace EVMETOR.ESHOP5.Application.Bas
+{
+    // <summary>
+    /// 采销选择商品表格
+    /// </summary>
+    public class PFSelectItemGridColumnCtrl : IGridColumnCtrl
+    {
+        /// <summary>
+        /// 根据操作员权限处理字段列
+        /// </summary>
+        public void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            // This variant exposes only the purchase price column. No right adds a retail price
+            // column here, although one is built below.
+            var grantSvs = new OperGrantService();
+            var priceRights = grantSvs.GetPriceRights(operId);
+
+            var colPrice = new t_sys_grid_column_setting()
+            {
+                flag = "SelectItemGrid",
+                field = "price",
+                title = "进货价",
+                width = 80,
+                align = "right",
+                halign = "center",
+                formatter = "price",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 3,
+                operId = ""
+            };
+
+            var colSalePrice = new t_sys_grid_column_setting()
+            {
+                flag = "SelectItemGrid",
+                field = "sale_price",
+                title = "零售价",
+                width = 80,
+                align = "right",
+                halign = "center",
+                formatter = "price",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 5,
+                operId = ""
+            };
+
+            // 全部权限
+            if (priceRights.Contains(PriceGrantType.all))
+            {
+                // The early return keeps the purchase column from being added twice when an
+                // operator holds both "all" and purchase rights.
+                cols.Add(colPrice);
+                return;
+            }
+
+            if (priceRights.Contains(PriceGrantType.purchase))
+            {
+                cols.Add(colPrice);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,3 @@
+namespace EVMETOR.ESHOP5.Application.Bas
+{
+}

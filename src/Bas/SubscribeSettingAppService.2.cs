@@ -1,0 +1,514 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common.RespCode;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.PublicConnentity;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace EVMETOR.ESHOP5.Application.Bas
+{
+    /// <summary>
+    /// Reads and writes store appointment settings. Multi-step writes run inside a database
+    /// transaction so that a failure leaves no partial setting behind.
+    /// </summary>
+    public class SubscribeSettingAppService : BaseAppService
+    {
+        /// <summary>
+        /// LoadData
+        /// 动态排序，分页查询
+        /// </summary>
+        /// <param name="query">模糊查询条件</param>
+        /// <param name="pageIndex">页码</param>
+        /// <param name="pageSize">每页数据量</param>
+        /// <param name="orderBy">排序字段，为null时使用默认排序</param>
+        /// <param name="asc">是否顺序，为null表示使用默认顺序IsAscOrderBy</param>
+        /// <param name="total">总数（如果你不需要总数信息直接传入null就行了）</param>
+        /// <returns>一个具有正确数据的列表，没有数据(非null)</returns>
+        public virtual List<BranchSetDTO> LoadData(string query, int? pageIndex, int? pageSize, Expression<Func<BranchSetDTO, object>> orderBy, bool? asc, out int total)
+        {
+            var dtoEntities = CreateEntityDTO(Repository.Set<t_bd_branch_info>().AsQueryable(), query);
+            // total counts every row that passes the filter, before paging is applied.
+            total = dtoEntities.Count();
+            var defalutOrderBy = CreateDefaultOrderByExpression();
+            bool isAsc = IsAscOrderBy();
+            if (orderBy != null)
+                defalutOrderBy = orderBy;
+            if (asc.HasValue)
+                isAsc = asc.Value;
+
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                // pageIndex starts at 1. With pageIndex 3 and pageSize 20, Skip(40) returns rows
+                // 41 to 60.
+                return
+                    (isAsc ? dtoEntities.OrderBy(defalutOrderBy) : dtoEntities.OrderByDescending(defalutOrderBy))
+                    .Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+            }
+            else
+            {
+                // Without both paging values, the whole sorted list is returned.
+                return
+                    (isAsc ? dtoEntities.OrderBy(defalutOrderBy) : dtoEntities.OrderByDescending(defalutOrderBy)).ToList();
+            }
+        }
+        /// <summary>
+        /// Subclasses can override this to change the default direction. The base class always
+        /// sorts ascending.
+        /// </summary>
+        protected virtual bool IsAscOrderBy()
+        {
+            return true;
+        }
+        /// <summary>
+        /// Rows are sorted by branch_no unless the caller passes an orderBy.
+        /// </summary>
+        protected Expression<Func<BranchSetDTO, object>> CreateDefaultOrderByExpression()
+        {
+            Expression<Func<BranchSetDTO, object>> orderby = e =>
+                e.branch_no;
+            return orderby;
+        }
+        protected IQueryable<BranchSetDTO> CreateEntityDTO(IQueryable<t_bd_branch_info> entities, string query)
+        {
+            // Only branches whose trade_type is one of these codes are listed.
+            var arr = new List<String> { "0", "1", "3", "8" };
+            List<Expression<Func<t_bd_branch_info, bool>>> exs = new List<Expression<Func<t_bd_branch_info, bool>>>();
+            exs.Add(e => arr.Contains(e.trade_type));
+            if (!string.IsNullOrEmpty(query))
+            {
+                exs.Add(e => e.branch_no.Contains(query) || e.branch_name.Contains(query));
+            }
+            // All filters are applied one after another, so a branch must pass every one of them.
+            exs.ForEach(e => entities = entities.Where(e));
+            // This is a left join to the settings. has_set is "1" when a setting row exists and
+            // "0" otherwise, with one result row per matching setting.
+            var result = entities.GroupJoin(Repository.t_bd_appointment_set, i => i.branch_no, set => set.branch_no,
+                (i, left) => new { i, left })
+                .SelectMany(t => t.left.DefaultIfEmpty(), (t, s) => new BranchSetDTO
+                {
+                    branch_no = t.i.branch_no,
+                    branch_name = t.i.branch_name,
+                    has_set = s == null ? "0" : "1"
+                });
+            return result;
+        }
+        /// <summary>
+        /// 创建设置实体
+        /// </summary>
+        /// <param name="set">设置数据传输对象</param>
+        /// <returns>设置实体</returns>
+        private t_bd_appointment_set CreateSetEntity(SubscribeSettingDTO set)
+        {
+            return new t_bd_appointment_set
+            {
+                flow_id = set.flow_id,
+                app_qty = set.app_qty,
+                app_interval = set.app_interval,
+                better_arrive = set.app_arrive,
+                auto_confirm = set.auto_confirm,
+                branch_no = set.branch_no
+            };
+        }
+        /// <summary>
+        /// 创建时间段实体
+        /// </summary>
+        /// <param name="flow_id">时间段设置主键ID</param>
+        /// <param name="times">时间段数据传输对象</param>
+        /// <returns>时间段实体</returns>
+        private List<t_bd_appointment_time> CreateTimeEntity(decimal flow_id, List<Time> times)
+        {
+            var models = new List<t_bd_appointment_time>();
+            // Time and week entities come from the same list in the same order, which keeps
+            // index-based pairing valid.
+            times.ForEach(e =>
+                models.Add(new t_bd_appointment_time
+                {
+                    flow_id = flow_id,
+                    time_no = e.time_no,
+                    begin_time = e.begin_time,
+                    end_time = e.end_time
+                }));
+            return models;
+        }
+        /// <summary>
+        /// 创建星期
+        /// </summary>
+        /// <param name="times">星期集合</param>
+        /// <returns>星期实体</returns>
+        public List<t_bd_appointment_week> CreateWeekEntity(List<Time> times)
+        {
+            var models = new List<t_bd_appointment_week>();
+            times.ForEach(e =>
+                models.Add(new t_bd_appointment_week
+                {
+                    time_no = e.time_no,
+                    week_no = e.week_no,
+                    week_val = e.week_val
+                }));
+            return models;
+        }
+        /// <summary>
+        /// 创建服务实体
+        /// </summary>
+        /// <param name="flow_id">时间段设置主键ID</param>
+        /// <param name="services">服务集合</param>
+        /// <returns>服务实体</returns>
+        private List<t_bd_appointment_service> CreateServiceEntity(decimal flow_id, List<Service> services)
+        {
+            var models = new List<t_bd_appointment_service>();
+            // flow_id given here is replaced with the stored setting's key before the rows are
+            // saved.
+            services.ForEach(e =>
+                models.Add(new t_bd_appointment_service
+                {
+                    flow_no = e.flow_no,
+                    flow_id = flow_id,
+                    service_id = e.service_id
+                }));
+            return models;
+        }
+        /// <summary>
+        /// 门店预约设置
+        /// </summary>
+        /// <param name="curBranchNo">门店</param>
+        /// <param name="err">错误信息</param>
+        /// <param name="set">设置数据传输对象</param>
+        /// <param name="times">时间段集合</param>
+        /// <param name="addServcies">新增部分服务集合</param>
+        /// <param name="delServices">被删除的服务集合</param>
+        /// <returns>错误请返回无有效数据</returns>
+        public bool Insert(string curBranchNo, ref string err, SubscribeSettingDTO set,
+            List<Time> times, List<Service> services, List<Service> addServcies, List<Service> delServices)
+        {
+            try
+            {
+                var setEntity = CreateSetEntity(set);
+                // The second OrderBy decides the final order, so slots end up sorted by end_time.
+                // Because LINQ to Objects sorts stably, slots with the same end_time keep their
+                // begin_time order.
+                times = times.OrderBy(e => e.begin_time).OrderBy(e => e.end_time).ToList();//时间段排序
+                var timeEntity = CreateTimeEntity(set.flow_id, times);
+                var weekEntity = CreateWeekEntity(times);
+                var serviceEntity = CreateServiceEntity(set.flow_id, services);
+                var addServceEntity = CreateServiceEntity(set.flow_id, addServcies);
+                var delServiceEntity = CreateServiceEntity(set.flow_id, delServices);
+                using (var scope = Repository.Database.BeginTransaction())
+                {
+                    try
+                    {
+                        // A positive flow_id means the setting already exists and is edited in
+                        // place. Zero or a negative value creates a new setting.
+                        if (setEntity.flow_id > 0)//修改情况
+                        {
+                            Repository.Update<t_bd_appointment_set>(setEntity);
+                            #region 清除原始时间段，星期，服务信息
+
+                            // On edit, every old slot of this setting is removed together with the
+                            // first week row sharing its time_no. The rows are then inserted again
+                            // from the submitted list, so the stored slots always match what was
+                            // sent.
+                            var arr = Repository.t_bd_appointment_time.Where(e => e.flow_id == setEntity.flow_id).ToList();
+                            foreach (var t in arr)
+                            {
+                                var w = Repository.t_bd_appointment_week.FirstOrDefault(e => e.time_no == t.time_no);
+                                if (w != null)
+                                    Repository.Remove<t_bd_appointment_week>(w);
+                                Repository.Remove<t_bd_appointment_time>(t);
+                            }
+                            Repository.SaveChanges();
+                            #endregion
+                            #region 重新进行数据插入
+                            // Each time slot is saved on its own so the database-generated time_no
+                            // exists before the matching week row is linked to it. timeEntity and
+                            // weekEntity were built from the same sorted list, so index i pairs a
+                            // slot with its weekday.
+                            for (var i = 0; i < timeEntity.Count; i++)
+                            {
+                                Repository.Add<t_bd_appointment_time>(timeEntity[i]);
+                                Repository.SaveChanges();
+                                weekEntity[i].time_no = timeEntity[i].time_no;
+                                Repository.Add<t_bd_appointment_week>(weekEntity[i]);
+                                Repository.SaveChanges();
+                            }
+                            #endregion
+                            #region 服务插入
+                            // Services are replaced wholesale from services: all existing rows for
+                            // this flow_id are deleted, then the full list is added again.
+                            var arr2 = Repository.t_bd_appointment_service.Where(e => e.flow_id == setEntity.flow_id).ToList();
+                            arr2.ForEach(e => Repository.Remove<t_bd_appointment_service>(e));
+                            Repository.SaveChanges();
+                            serviceEntity.ForEach(e =>
+                            {
+                                e.flow_id = setEntity.flow_id;
+                            });
+                            Repository.Add<t_bd_appointment_service>(serviceEntity);
+                            Repository.SaveChanges();
+                            #endregion
+                        }
+                        else
+                        {
+                            #region 插入
+                            Repository.Add<t_bd_appointment_set>(setEntity);
+                            Repository.SaveChanges();
+                            // flow_id is read only after SaveChanges, when the new row carries its
+                            // generated key. Times and services below need this key to attach to
+                            // the new setting.
+                            var flowId = setEntity.flow_id;
+                            for (var i = 0; i < timeEntity.Count; i++)
+                            {
+                                timeEntity[i].flow_id = flowId;
+                                Repository.Add<t_bd_appointment_time>(timeEntity[i]);
+                                Repository.SaveChanges();
+                                weekEntity[i].time_no = timeEntity[i].time_no;
+                                Repository.Add<t_bd_appointment_week>(weekEntity[i]);
+                                Repository.SaveChanges();
+                            }
+                            serviceEntity.ForEach(e =>
+                            {
+                                e.flow_id = flowId;
+                            });
+                            Repository.Add<t_bd_appointment_service>(serviceEntity);
+                            Repository.SaveChanges();
+                            #endregion
+                        }
+                        scope.Commit();
+                        return true;
+                    }
+                    catch (Exception ex)
+                    {
+                        // The rollback undoes every SaveChanges made inside the transaction.
+                        // Rethrowing hands the error to the outer catch, which turns it into err
+                        // and a false result.
+                        scope.Rollback();
+                        throw ex;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Callers see failure only through the false return value and the message in err.
+                // No exception leaves this method.
+                err = ex.Message;
+                return false;
+            }
+        }
+        /// <summary>
+        /// FindSetByBranchNo
+        /// </summary>
+        /// <param name="branchNo">门店</param>
+        /// <param name="err">错误信息</param>
+        public SubscribeSettingDTO FindSetByBranchNo(string branchNo, ref string err)
+        {
+            // Only the first setting row for the branch is used. A branch with no setting returns
+            // null and fills err.
+            var set = Repository.t_bd_appointment_set.FirstOrDefault(e => e.branch_no == branchNo);
+            if (set == null)
+            {
+                err = string.Format("无法获取到该门店[{0}]的设置信息", branchNo);
+                return null;
+            }
+            var flowId = set.flow_id;
+            // In the query, the last OrderBy sets the SQL ordering, so slots come back ordered by
+            // end_time.
+            var times = Repository.t_bd_appointment_time.Where(e => e.flow_id == flowId).OrderBy(e => e.begin_time).OrderBy(e => e.end_time).ToList();
+            var timeNos = times.Select(e => e.time_no);
+            // timeNos is turned into an IN list, which loads only the weekdays belonging to this
+            // setting's slots.
+            var weeks = Repository.t_bd_appointment_week.Where(e => timeNos.Contains(e.time_no)).ToList();
+            var left = Repository.t_bd_appointment_service.Where(e => e.flow_id == flowId);
+            var right = Repository.t_bd_service_info;
+            // This is a left join to the service catalogue. A service_id with no catalogue row
+            // still appears, with an empty service_name.
+            var serviceArr = left.GroupJoin(right, s => s.service_id, service => service.service_id,
+
+                    (s, ss) => new { s, ss }).SelectMany(t => t.ss.DefaultIfEmpty(), (t, ss) => new Service
+                    {
+                        flow_no = t.s.flow_no,
+                        flow_id = flowId,
+                        service_id = t.s.service_id,
+                        service_name = ss == null ? "" : ss.service_name
+                    }).ToList();
+            var result = Convert2DTO(set, times, weeks, serviceArr);
+            return result;
+        }
+        /// <summary>
+        /// 转换成DTO
+        /// </summary>
+        /// <param name="services">已经存在的服务</param>
+        private SubscribeSettingDTO Convert2DTO(t_bd_appointment_set set,
+            List<t_bd_appointment_time> times, List<t_bd_appointment_week> weeks, List<Service> services)
+        {
+            var dto = new SubscribeSettingDTO();
+            dto.flow_id = set.flow_id;
+            dto.app_qty = set.app_qty;
+            dto.app_interval = set.app_interval;
+            dto.app_arrive = set.better_arrive;
+            dto.auto_confirm = set.auto_confirm;
+            dto.branch_no = set.branch_no;
+            times.ForEach(e =>
+            {
+                // Every slot must have a week row with the same time_no. Otherwise First throws
+                // and the whole load fails.
+                var week = weeks.First(ex => ex.time_no == e.time_no);//当前时间段对应的星期
+                dto.times.Add(new Time
+                {
+                    time_no = e.time_no,
+                    begin_time = e.begin_time,
+                    end_time = e.end_time,
+                    week_no = week.week_no,
+                    week_val = week.week_val
+                });
+            });
+            dto.services.AddRange(services);
+            return dto;
+        }
+        /// <summary>
+        /// 批量复制前置检测
+        /// </summary>
+        public bool BeforeBatchCopy(string refBranchNo, List<BranchSetDTO> branches, ref string err)
+        {
+            var branchnos = branches.Select(e => e.branch_no).ToList();
+            var sets = Repository.t_bd_appointment_set.Where(e => branchnos.Contains(e.branch_no));
+            // The batch is refused as a whole if any target branch already has a setting. The
+            // message lists every such branch_no, comma-separated.
+            if (sets.Any())
+            {
+                err = string.Format("该批量设置的门店中已有门店[{0}]存在设置信息，不能进行批量设置",
+                    string.Join(",", sets.Select(e => e.branch_no).ToList()));
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// 批量复制
+        /// </summary>
+        public bool BatchCopy(string refBranchNo, List<BranchSetDTO> branches, ref string err)
+        {
+            // When the pre-check fails, nothing is written and err holds the reason.
+            var before = this.BeforeBatchCopy(refBranchNo, branches, ref err);
+            if (!before)
+                return before;
+            using (var scope = Repository.Database.BeginTransaction())
+            {
+                try
+                {
+                    #region 删除被复制 (如果有)门店的信息
+                    // The reference branch is left out, so its own setting is never deleted before
+                    // it is copied.
+                    var needset = branches.Where(e => e.branch_no != refBranchNo).Select(e => e.branch_no).ToList();
+                    var sets = Repository.t_bd_appointment_set.Where(e => needset.Contains(e.branch_no));
+                    var dtos = sets.Select(set => new SubscribeSettingDTO
+                    {
+                        flow_id = set.flow_id,
+                        times = (from time in Repository.t_bd_appointment_time.Where(e => e.flow_id == set.flow_id)
+                                 from week in Repository.t_bd_appointment_week
+                                 where time.time_no == week.time_no
+                                 select new Time { time_no = time.time_no, week_no = week.week_no }).ToList(),
+                        services = Repository.t_bd_appointment_service.Where(e => e.flow_id == set.flow_id)
+                                   .Select(e => new Service { flow_id = e.flow_no }).ToList()
+                    }).ToList();
+                    if (dtos.Any())
+                    {
+                        var setEntity = new List<t_bd_appointment_set>();
+                        var timeEntity = new List<t_bd_appointment_time>();
+                        var weekEntity = new List<t_bd_appointment_week>();
+                        var serviceEntity = new List<t_bd_appointment_service>();
+                        dtos.ForEach(e =>
+                        {
+                            // The removal entities carry only their key values: flow_id, time_no,
+                            // week_no and flow_no.
+                            setEntity.Add(new t_bd_appointment_set { flow_id = e.flow_id });
+                            e.times.ForEach(x =>
+                            {
+                                timeEntity.Add(new t_bd_appointment_time { time_no = x.time_no });
+                                weekEntity.Add(new t_bd_appointment_week { week_no = x.week_no });
+                            });
+                            e.services.ForEach(y =>
+                            {
+                                // Here Service.flow_id was filled from the service row's flow_no,
+                                // which is the key this removal stub needs.
+                                serviceEntity.Add(new t_bd_appointment_service { flow_no = y.flow_id });
+                            });
+                        });
+                        Repository.Remove<t_bd_appointment_set>(setEntity);
+                        Repository.Remove<t_bd_appointment_time>(timeEntity);
+                        Repository.Remove<t_bd_appointment_week>(weekEntity);
+                        Repository.Remove<t_bd_appointment_service>(serviceEntity);
+                        Repository.SaveChanges();
+                    }
+                    #endregion
+                    #region 插入
+                    // If the reference branch has no setting, nothing is inserted, yet the
+                    // transaction still commits and true is returned.
+                    var newSet = Repository.t_bd_appointment_set.FirstOrDefault(e => e.branch_no == refBranchNo);
+                    if (newSet != null)
+                    {
+                        var newTimes = Repository.t_bd_appointment_time.Where(e => e.flow_id == newSet.flow_id).ToList();
+                        var timenos = newTimes.Select(e => e.time_no).ToList();
+                        var newWeeks = Repository.t_bd_appointment_week.Where(e => timenos.Contains(e.time_no)).ToList();
+                        var newservices = Repository.t_bd_appointment_service.Where(e => e.flow_id == newSet.flow_id).ToList();
+                        var timejoin = new List<Time>();
+                        newTimes.ForEach(x =>
+                        {
+                            // Each reference slot must have a week row, or First throws and the
+                            // copy rolls back.
+                            var week = newWeeks.First(e => e.time_no == x.time_no);
+                            timejoin.Add(new Time
+                            {
+                                time_no = x.time_no,
+                                week_no = week.week_no,
+                                week_val = week.week_val,
+                                begin_time = x.begin_time,
+                                end_time = x.end_time
+                            });
+                        });
+                        branches.ForEach(e =>
+                        {
+                            // The reference rows are reused for every target branch. branch_no and
+                            // then flow_id are overwritten before each add.
+                            newSet.branch_no = e.branch_no;
+                            Repository.Add<t_bd_appointment_set>(newSet);
+                            Repository.SaveChanges();
+                            // The key is read after the save so the copied times and services
+                            // attach to the row just written for this branch.
+                            var flowId = newSet.flow_id;
+                            for (var i = 0; i < newTimes.Count; i++)
+                            {
+                                newTimes[i].flow_id = flowId;
+                                Repository.Add<t_bd_appointment_time>(newTimes[i]);
+                                Repository.SaveChanges();
+                                // Weekdays are paired with slots by list position, so newWeeks[i]
+                                // is taken to belong to newTimes[i].
+                                newWeeks[i].time_no = newTimes[i].time_no;
+                                Repository.Add<t_bd_appointment_week>(newWeeks[i]);
+                                Repository.SaveChanges();
+                            }
+                            newservices.ForEach(ep =>
+                            {
+                                ep.flow_id = flowId;
+                            });
+                            Repository.Add<t_bd_appointment_service>(newservices);
+                            Repository.SaveChanges();
+                        });
+                    }
+                    #endregion
+                    scope.Commit();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    // Unlike Insert, the error is not rethrown. The message goes to err and the
+                    // method returns false after the rollback.
+                    scope.Rollback();
+                    err = ex.Message;
+                    return false;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Data.Entity;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Collections.Generic;
+using System.Transactions;
+
+using AutoMapper;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.GARRITIX.Models;
+using EVMETOR.ESHOP5.DTO.Request.PriceControl;
+using EVMETOR.ESHOP5.DTO.Response.PriceControl;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Application.Core;
+
+using EVMETOR.ESHOP5.Common.IdGenerater;
+using EVMETOR.ESHOP5.Domain.InfrastructureCore.Models;
+using EVMETOR.ESHOP5.Entity.CustomEntity;
+using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
+using EVMETOR.ESHOP5.Domain.SaleCommon;
+using EVMETOR.ESHOP5.DTO.Response.Promotion;
+using EVMETOR.ESHOP5.DTO.Response.CommonQuery;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+	public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+	{
+		protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
+		{
+			// Only trade version "A" filters out bundle members; every other value falls through
+			// to the base filters.
+			string versionA = sysSetSrv.GetSystemValByVarId("TradeVersions", null, true);
+			if (versionA == "A")
+			{
+				List<Expression<Func<InnerItemInfo, bool>>> whereExprs = new List<Expression<Func<InnerItemInfo, bool>>>();
+				// Component item numbers of bundles whose master item has combine_sta "4". ToList
+				// runs this query now, so the list is fixed before the import query is built.
+				var itemList = (from i in this.Repository.t_bd_item_info
+					join c in this.Repository.t_bd_item_combsplit on i.item_no equals c.comb_item_no
+					where i.combine_sta == "4"
+					select c.item_no).ToList();
+				// This branch returns only this filter and ignores dicQueryParams. An empty list
+				// excludes nothing.
+				whereExprs.Add(t => !itemList.Contains(t.item_no));
+				return whereExprs;
+			}
+			else
+			{
+				return CreateBaseWhereExpr(dicQueryParams);
+			}
+		}
+		/// <summary>
+		/// Returns an empty list, so the import applies no extra conditions.
+		/// </summary>
+		private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
+		{
+			List<Expression<Func<InnerItemInfo, bool>>> whereExprs = new List<Expression<Func<InnerItemInfo, bool>>>();
+			return whereExprs;
+		}
+		
+
+		public bool NeedGoodOpenBranch
+		{
+			get { return _dySetSrv.NeedGoodOpenBranch(); }
+		}
+
+		public decimal? BranchCreditAmt(string branch_no)
+		{
+			return _dySetSrv.BranchCreditAmt(branch_no);
+		}
+
+		public bool DYqty
+		{
+			get { return _dySetSrv.DYqty(); }
+		}
+
+		public bool CurStockDisplay
+		{
+			get { return _dySetSrv.CurStockDisplay(); }
+		}
+
+		public bool TargetStockDisplay
+		{
+			get { return _dySetSrv.TargetStockDisplay(); }
+		}
+
+		public bool ChangeSheetPrice
+		{
+			get { return _dySetSrv.ChangeSheetPrice(); }
+		}
+
+		public int QueryDayRange
+		{
+			get { return _dySetSrv.QueryDayRange(); }
+		}
+
+
+	}
+}

@@ -1,0 +1,100 @@
+using EVMETOR.ESHOP5.Entity;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// 配送盈亏汇总
+    /// </summary>
+    public class RptDeliveryProfitClassColumnCtrl : IGridColumnCtrl
+    {
+        /// <summary>
+        /// 查询表格权限
+        /// </summary>
+        /// <param name="operId"></param>
+        /// <param name="cols"></param>
+        public void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            // Transfer-out cost, transfer-out amount and transfer-in amount columns. Their
+            // orderIndex values of 5, 6 and 10 set their positions in the grid.
+            var moCost = new t_sys_grid_column_setting
+            {
+                flag = "RptDeliveryProfitBrand",
+                field = "mo_costamt",
+                title = "调出成本",
+                width = 90,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 5,
+                operId = ""
+            };
+            var moAmt = new t_sys_grid_column_setting
+            {
+                flag = "RptDeliveryProfitBrand",
+                field = "mo_amt",
+                title = "调出金额",
+                width = 90,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 6,
+                operId = ""
+            };
+            var miAmt = new t_sys_grid_column_setting
+            {
+                flag = "RptDeliveryProfitBrand",
+                field = "mi_amt",
+                title = "调入金额",
+                width = 90,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 10,
+                operId = ""
+            };
+            // Price rights are read per operator each time the grid columns are prepared.
+            var svr = new OperGrantService();
+            var grants = svr.GetPriceRights(operId);
+            // The three columns are always added together or not at all. NotControl or
+            // NoCostNoDealPrice shows them, and any other price right hides all three. Every call
+            // appends new objects, so a second call on the same list adds them again.
+            if (grants.Contains(PriceGrantType.NotControl))
+            {
+                cols.Add(moCost);
+                cols.Add(moAmt);
+                cols.Add(miAmt);
+            }
+            else if (grants.Contains(PriceGrantType.NoCostNoDealPrice))
+            {
+                cols.Add(moCost);
+                cols.Add(moAmt);
+                cols.Add(miAmt);
+            }
+        }
+
+    }
+
+}

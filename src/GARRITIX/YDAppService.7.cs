@@ -1,0 +1,163 @@
+using System;
+using System.Web;
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain;
+using System.Linq.Expressions;
+using System.Linq;
+using System.Transactions;
+using EVMETOR.ESHOP5.Application.Common.Core;
+using EVMETOR.ESHOP5.Common.Utils;
+using EVMETOR.ESHOP5.Infrastructure;
+using System.Data.SqlClient;
+using System.Data;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Services.Core;
+using EVMETOR.ESHOP5.Domain.Core;
+using Common.Log;
+using EVMETOR.ESHOP5.Application.SellGoods;
+using EVMETOR.ESHOP5.Application.Common.Pos99;
+using CKStore.Domain.Services;
+using EVMETOR.ESHOP5.Application.Service.BLL;
+using EVMETOR.ESHOP5.Common.Dtos;
+using CommonConfig = EVMETOR.ESHOP5.Common.Config;
+using Config = EVMETOR.ESHOP5.Appliceation.Common.Config;
+using Ab = EVMETOR.ESHOP5.Application.CKS_API.Abb;
+using System.Drawing.Imaging;
+using CKStore.Util;
+using CKStore.Util.Properties;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    {
+
+        #region 重写基类方法
+
+        /// <summary>
+        /// 重载基本部门方法，只能查子部门
+        /// </summary>
+        /// <param name="query"></param>
+        /// <param name="queryParams"></param>
+        /// <returns></returns>
+        public override List<BranchAreaDTO> Convert2BranchAreaDTO(IQueryable<t_bd_branch_area> query, Dictionary<string, object> queryParams)
+        {
+            // Parameter values are read as Newtonsoft JSON tokens through dynamic, and a missing
+            // key counts as an empty string.
+            string areaCLs = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
+            string pid = queryParams.ContainsKey("pid") ? ((dynamic)queryParams["pid"]).ToObject<string>() : "";
+
+            if (!string.IsNullOrEmpty(areaCLs))
+            {
+                // The top-level-only filter applies only for type "1" with no pid, because a pid
+                // already narrows the result to one parent's children below.
+                if ("1".Equals(areaCLs) && string.IsNullOrEmpty(pid))
+                {
+                    // A department counts as top-level when its parent is either null or empty.
+                    query = query.Where(p => p.branch_cls_parent == null || p.branch_cls_parent == "");
+                }
+            }
+
+            //对当前用户选择的部门进行限制查询
+            if (!string.IsNullOrEmpty(pid))
+            {
+                // Only the direct children of the chosen department are returned, not deeper
+                // descendants.
+                query = query.Where(p => p.branch_cls_parent == pid);
+            }
+
+            //查询树状列表
+            var branchArea = query
+                .Distinct()
+                .Select(c => new BranchAreaDTO
+                {
+                    id = c.branch_clsno.Trim(),
+                    name = "[" + c.branch_clsno.Trim() + "]" + c.branch_clsname,
+                    pid = c.branch_cls_parent.Trim()
+                });
+
+            //查询树状列表
+            return branchArea.ToList();
+        }
+
+
+
+
+        /// <summary>
+        /// 查找相关部门
+        /// </summary>
+        /// <param name="isArea"></param>
+        /// <param name="areaNo"></param>
+        /// <param name="queryParams"></param>
+        /// <returns></returns>
+        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
+        {
+            List<Expression<Func<t_bd_branch_area, bool>>> baseArea = new List<Expression<Func<t_bd_branch_area, bool>>>();
+            string areaCLs = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
+            // Only type "0" inherits the base department filters. Any other type, or none, returns
+            // an empty list, so no extra restriction is added.
+            if ("0".Equals(areaCLs))
+            {
+                baseArea.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
+            }
+
+            return baseArea;
+        }
+
+
+
+
+
+        #endregion
+        /// <summary>
+        /// Always returns exactly one totals row labelled "合计". Null amounts count as zero, so
+        /// quantities 2, null and 3 give a total of 5.
+        /// </summary>
+        public override List<YDDetailDTO> GetFooterDTO(List<YDDetailDTO> details)
+        {
+            List<YDDetailDTO> footer = new List<YDDetailDTO>();
+            if (details != null && details.Count > 0)
+            {
+                decimal large_qty = 0;
+                decimal real_qty = 0;
+                decimal send_qty = 0;
+                decimal sub_amt = 0;
+                decimal sale_total = 0;
+                decimal tax_amt = 0;
+                foreach (var detail in details)
+                {
+                    large_qty += detail.large_qty ?? 0;
+                    real_qty += detail.real_qty ?? 0;
+                    send_qty += detail.send_qty ?? 0;
+                    sub_amt += detail.sub_amt ?? 0;
+                    sale_total += detail.sale_total ?? 0;
+                    tax_amt += detail.tax_amt ?? 0;
+                }
+                footer.Add(new YDDetailDTO
+                {
+                    item_no = "合计",
+                    large_qty = large_qty,
+                    real_qty = real_qty,
+                    send_qty = send_qty,
+                    sub_amt = sub_amt,
+                    sale_total = sale_total,
+                    tax_amt = tax_amt,
+                });
+            }
+
+            // With null or empty details, the row still appears, carrying only its label.
+            if (footer.Count == 0)
+            {
+                footer.Add(new YDDetailDTO { item_no = "合计" });
+            }
+            return footer;
+        }
+        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
+        {
+            // Item lookup on entry uses the base's general where-expression builder rather than
+            // any item-specific filter.
+            return base.CreateBaseWhereExpr(dicQueryParams);
+        }
+    }
+}

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Core.Common;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Infrastructure;
+using Newtonsoft.Json;
+using System.Data.Entity;
+using Newtonsoft.Json.Linq;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Core.Services;
+using EVMETOR.ESHOP5.Application.Cm;
+using EVMETOR.ESHOP5.Common;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Domain.Member.Contract;
+using EVMETOR.ESHOP5.Domain.Member;
+using EVMETOR.ESHOP5.Application.Pos;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.SmsSendSrv.Contract;
+using System.Data;
+using EVMETOR.ESHOP5.Application.Core.Attribute;
+using EVMETOR.ESHOP5.Domain.SYS.Contract;
+using Newtonsoft.Json.Converters;
+using EVMETOR.ESHOP5.Common.Interface;
+using EVMETOR.ESHOP5.AutoMapper;
+using EVMETOR.ESHOP5.Infrastructure.Base;
+using EVMETOR.ESHOP5.Infrastructure.App;
+using EVMETOR.ESHOP5.Common.App;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using EVMETOR.ESHOP5.Application.Col;
+using EVMETOR.ESHOP5.Application.Core.Common;
+using EVMETOR.ESHOP5.Application.Smn;
+namespace EVMETOR.ESHOP5.Application.Lantelin {
+    public partial class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail> {
+        /// <summary>
+        /// Returns 0 with msg set when nothing matches or the item type is not allowed. Returns the
+        /// match count when several rows match, and 1 with itemDTO filled for a single match.
+        /// </summary>
+        public override int GetItems(
+            string stockNo,
+            Dictionary<string, object> queryParams,
+            string curOperId,
+            string curBranchNo,
+            out   LliaoBackItemDTO itemDTO,
+            ref   string msg) {
+            string itemNo = queryParams.ContainsKey("itemNo") ? Convert.ToString(queryParams["itemNo"]) : "";
+            string searchItemNo = itemNo;
+            string filterItemNoType = queryParams.ContainsKey("filterItemNoType") ? Convert.ToString(queryParams["filterItemNoType"]) : "";
+            string requirePlace = queryParams.ContainsKey("requirePlace") ? Convert.ToString(queryParams["requirePlace"]) : "";
+            string discount = queryParams.ContainsKey("discount") ? Convert.ToString(queryParams["discount"]) : "";
+            // Assigned before any return, so every path except the single match leaves itemDTO
+            // null.
+            itemDTO = null;
+            bool isItemExactMatch = queryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(queryParams["isItemExactMatch"]) : false;
+            int popPageSize = queryParams.ContainsKey("popPageSizeSet") ? SIConverter.TryInt(queryParams["popPageSizeSet"]) : 200;
+            string freshPrefix = this.sysSetSrv.GetSystemValByVarId("pos_plu_freshno", "22", true);
+            string freshItem = "";
+            bool bFreshItem = false;
+            bool bFreshWgt = false;
+            Decimal decFreshAmt = new Decimal(0);
+            Decimal decFreshQty = new Decimal(0);
+            // The empty check matters because every string starts with "", so an empty setting
+            // would send every input through fresh parsing. The prefix test uses the untrimmed
+            // input, while parsing gets the trimmed one.
+            if (!string.IsNullOrEmpty(freshPrefix) && searchItemNo.StartsWith(freshPrefix)) {
+                this.FreshItemParse(freshPrefix, searchItemNo.Trim(), ref freshItem, ref bFreshItem, ref bFreshWgt, ref decFreshAmt, ref decFreshQty);
+                // Only a recognised fresh barcode replaces the search code with the embedded item
+                // code. itemNo keeps the scanned text for the messages.
+                if (bFreshItem)
+                    searchItemNo = freshItem;
+            }
+            // A 13-character code without Chinese is treated as a full barcode and searched as
+            // typed. Otherwise, unless exact match is requested, a code of 10 or more characters
+            // without Chinese gets a trailing "%" for a prefix match, e.g. "6901234567" becomes
+            // "6901234567%". Any other input is wrapped, e.g. "apple" becomes "%apple%", and empty
+            // input becomes "%%".
+            if (!string.IsNullOrEmpty(searchItemNo) && !SIConverter.IsHasChinese(searchItemNo) && searchItemNo.Trim().Length == 13)
+            {
+
+            }
+            else
+            {
+                if (!isItemExactMatch) {
+                    if (!string.IsNullOrEmpty(searchItemNo) && searchItemNo.Trim().Length >= 10 && !SIConverter.IsHasChinese(searchItemNo))
+                        searchItemNo += "%"; else { searchItemNo = "%" + searchItemNo + "%"; }
+                }              
+            }
+
+            // The store and search code go in as SQL parameters, not into the command text.
+            List<SqlParameter> sqlParameterList = new List<SqlParameter>()
+              {
+                new SqlParameter("@branchno", (object) stockNo),
+                new SqlParameter("@itemno", (object) searchItemNo)
+              };
+            string metaSqlCommand = this.GetItemsByBaseWhereSQL(stockNo, queryParams, curOperId, curBranchNo);
+            List<LliaoBackItemDTO> list = ((DbContext)Repository).Database.SqlQuery<LliaoBackItemDTO>(metaSqlCommand, sqlParameterList.ToArray()).ToList<LliaoBackItemDTO>();
+            switch (list.Count) {
+                case 0:
+                    msg = "该商品【" + itemNo + "】不存在或者无效！";
+                    return 0;
+                case 1:
+                    if (!string.IsNullOrEmpty(filterItemNoType)) {
+                        string combineSta = list[0].combine_sta;
+                        // With a single row, this keeps it only when its combine_sta is exactly
+                        // "0". "1", any other value or null rejects the item with its type
+                        // description.
+                        list = list.Where((Func<LliaoBackItemDTO, bool>)(s => !(combineSta == "1") && s.combine_sta == "0")).ToList<LliaoBackItemDTO>();
+                        if (list.Count == 0) {
+                            string itemNoTypeDesc = this.GetItemNoTypeDesc(combineSta);
+                            msg = string.Format("该商品【{0}】属于【{1}】,不允许{1}发生业务！", itemNo, itemNoTypeDesc);
+                            return 0;
+                        }
+                    } break;
+                default:
+                    // Several matches return only the count, and no prices are filled.
+                    if (list.Count > 1)
+                        return list.Count;
+                    break;
+            }
+            LliaoBackItemDTO firstItem = list.First<LliaoBackItemDTO>();
+            itemDTO = this.GetItemsEx(stockNo, queryParams, curOperId, curBranchNo, firstItem, discount, bFreshItem, bFreshWgt, decFreshAmt, decFreshQty);
+            return 1;
+        }
+
+        /// <summary>
+        /// Prices and category names go onto the raw row first because Convert2ItemDTO_New copies
+        /// them into a new object and drops every field it does not list. The fresh and refresh
+        /// steps then work on that copy, which is what gets returned.
+        /// </summary>
+        private LliaoBackItemDTO GetItemsEx(
+                        string stockNo,
+                        Dictionary<string, object> queryParams,
+                        string curOperId,
+                        string curBranchNo,
+                        LliaoBackItemDTO item,
+                        string discount,
+                        bool bFreshItem,
+                        bool bFreshWgt,
+                        decimal decFreshAmt,
+                        decimal decFreshQty)
+        {
+            //补全价格信息
+            CompletePriceInfo_new(item, stockNo, queryParams, curOperId, curBranchNo);
+
+            //获取商品的品类名称
+            CompleteProCodeName_new(item);
+            //只返回必要的数据
+            item = Convert2ItemDTO_New(item);
+            FreshItem(item, bFreshItem, decFreshAmt, bFreshWgt);
+            RefreshItemDTO(item);
+            return item;
+        }
+
+        /// <summary>
+        /// 装换数据
+        /// </summary>
+        private List<LliaoBackItemDTO> Convert2ItemDTO_New(List<LliaoBackItemDTO> items) {
+            // spec, tax and cost_price come from purchase_spec, purchase_tax and avg_cost. This
+            // list version copies build_date but not product_area, and the single-item version
+            // does the reverse.
+            var list = from item in items
+                       select new LliaoBackItemDTO() {
+                           item_no = item.item_no,
+                           item_name = item.item_name,
+                           item_rem = item.item_rem,
+                           item_supcust = item.item_supcust,
+                           item_subno = item.item_subno,
+                           item_size = item.item_size,
+                           item_price = item.item_price,
+                           spec = item.purchase_spec,
+                           tax = item.purchase_tax,
+                           unit_no = item.unit_no,
+                           pro_code1 = item.pro_code1,
+                           pro_code2 = item.pro_code2,
+                           pro_code3 = item.pro_code3,
+                           pro_code4 = item.pro_code4,
+                           pro_code5 = item.pro_code5,
+                           pro_code6 = item.pro_code6,
+                           stock_type = item.stock_type,
+                           valid_days = item.valid_days,
+                           price = item.price,
+                           valid_price = item.valid_price,
+                           cost_price = item.avg_cost,
+                           sale_price = item.sale_price,
+                           combine_sta = item.combine_sta,
+                           stock_qty = item.stock_qty,
+                           box_conn_qty = item.box_conn_qty,
+                           build_date = item.build_date
+                       };
+            return list.ToList();
+        }
+        private LliaoBackItemDTO Convert2ItemDTO_New(LliaoBackItemDTO item) {
+            LliaoBackItemDTO result = new LliaoBackItemDTO() {
+                item_no = item.item_no,
+                item_name = item.item_name,
+                item_rem = item.item_rem,
+                item_supcust = item.item_supcust,
+                item_subno = item.item_subno,
+                item_size = item.item_size,
+                item_price = item.item_price,
+                spec = item.purchase_spec,
+                tax = item.purchase_tax,
+                unit_no = item.unit_no,
+                pro_code1 = item.pro_code1,
+                pro_code2 = item.pro_code2,
+                pro_code3 = item.pro_code3,
+                pro_code4 = item.pro_code4,
+                pro_code5 = item.pro_code5,
+                pro_code6 = item.pro_code6,
+                stock_type = item.stock_type,
+                price = item.price,
+                valid_price = item.valid_price,
+                cost_price = item.avg_cost,
+                combine_sta = item.combine_sta,
+                sale_price = item.sale_price,
+                product_area = item.product_area,
+                valid_days = item.valid_days,
+                stock_qty = item.stock_qty,
+                box_conn_qty = item.box_conn_qty
+            };
+
+
+
+            return result;
+        }
+        private void CompletePriceInfo_new(LliaoBackItemDTO item, 
+                                        string stockNo,
+                                        Dictionary<string, object> queryParams, string curOperId, string curBranchNo) {
+            string loginBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
+            var itemNos = new List<string>() {
+                item.item_no
+            };
+            // 取卖价
+            var priceLst = getItemPriceBase(itemNos, stockNo, "3");
+            // 取售价
+            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
+
+            // Type "3" fills both the purchase price and valid_price. Without a type-"3" price
+            // nothing is set, even if a sale price exists. A missing sale price leaves sale_price
+            // as it was.
+            if (priceLst.Any()) {
+                //采购价
+                item.price = priceLst.First().price;
+                //成本价
+                item.valid_price = priceLst.First().price;
+                //售价
+                var salePrice = salePriceLst.FirstOrDefault();
+                if (salePrice != null)
+                    item.sale_price = salePrice.price;
+            }
+        }
+    }
+}

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Common.Logger;
+using EVMETOR.ESHOP5.Domain.Core.Enums;
+using Evmetor.Payments.Core;
+
+namespace EVMETOR.ESHOP5.Application.Lantelin
+{
+    /// <summary>
+    /// 调拨出
+    /// </summary>
+    public class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    {
+
+        /// <summary>
+        /// 导入单据(导入收货单或采购入库单) 
+        /// </summary>
+        /// <param name="voucherNo">单据编号</param>
+        /// <param name="sheetType">单据类型</param>
+        /// <param name="pageIndex">页码,设置为null则加载所有</param>
+        /// <param name="pageSize">页数,设置pageIndex为null,此参数被忽略</param>
+        /// <returns>明细集合</returns>
+        public List<LliaoOutDetailDTO> ImportVoucherOrderDetails(string voucherNo, string sheetType, int? pageIndex, int? pageSize, out int total)
+        {
+            // Both identifiers must be non-empty. An unknown sheet type still returns an empty
+            // list rather than throwing.
+            if (String.IsNullOrEmpty(voucherNo))
+            {
+                throw new ArgumentNullException("voucherNo");
+            }
+
+            if (String.IsNullOrEmpty(sheetType))
+            {
+                throw new ArgumentNullException("sheetType");
+            }
+
+            // A null pageIndex loads every row and skips the pageSize check. Otherwise pageIndex
+            // must be >= 0 and pageSize > 0.
+            if (pageIndex != null && pageIndex < 0)
+            {
+                throw new ArgumentOutOfRangeException("pageIndex", String.Format(Message.ArgOutOfRange, ">=0"));
+            }
+
+            if (pageSize != null && pageSize <= 0)
+            {
+                throw new ArgumentOutOfRangeException("pageSize", String.Format(Message.ArgOutOfRange, ">0"));
+            }
+
+            // The result list is never null. It is empty when the conversion yields null or no
+            // rows.
+            List<LliaoOutDetailDTO> results = new List<LliaoOutDetailDTO>();
+          
+            switch (sheetType)
+            {
+                // 采购验收
+                case BussinessSheetType.AP:
+                    // Receipt lines come from t_ms_sheet_detail, filtered by the exact sheet
+                    // number and ordered by row_id.
+                    List<Expression<Func<t_ms_sheet_detail, bool>>> conditions = new List<Expression<Func<t_ms_sheet_detail, bool>>>();
+                    conditions.Add(d => d.sheet_no == voucherNo);
+                    IQueryable<t_ms_sheet_detail> voucherDatas = Repository.Query<t_ms_sheet_detail, decimal?>
+                        (conditions, d => d.row_id, true, pageIndex, pageSize, out total);
+                    List<LliaoOutDetailDTO> details = ConvertVoucher2DetailDTO(voucherDatas);
+                    if (details != null && details.Count > 0)
+                    {
+                        results.AddRange(details);
+                    }
+                    return results;
+                //采购合同
+                case BussinessSheetType.PI:
+                    // Contract lines come from t_pm_sheet_detail, so they need their own condition
+                    // list and query type.
+                    List<Expression<Func<t_pm_sheet_detail, bool>>> pmconditions = new List<Expression<Func<t_pm_sheet_detail, bool>>>();
+                    pmconditions.Add(d => d.sheet_no == voucherNo);
+                    IQueryable<t_pm_sheet_detail> pmvoucherDatas = Repository.Query<t_pm_sheet_detail, decimal?>
+                        (pmconditions, d => d.row_id, true, pageIndex, pageSize, out total);
+                    var pmdetails = ConvertVoucher2DetailDTO(pmvoucherDatas);
+                    if (pmdetails != null && pmdetails.Count > 0)
+                    {
+                        results.AddRange(pmdetails);
+                    }
+                    return results; default:
+                    total = 0;
+                    return results;
+            }
+        }
+
+        /// <summary>
+        /// 查询单据单号
+        /// </summary>
+        /// <param name="query">查询条件</param>
+        /// <param name="pageIndex">页码,设置为null则加载所有</param>
+        /// <param name="pageSize">页数,设置pageIndex为null,此参数被忽略</param>
+        /// <returns></returns>
+        public override List<object> QuerySheetNoList(string sheetType,  string tradeType, string query, int? pageIndex, int? pageSize, out int total)
+        {
+            // query must not be null, because Trim is called on it directly. A blank query adds no
+            // number filter.
+            List<object> results = new List<object>();
+            switch (sheetType)
+            {
+                case BussinessSheetType.AP:
+                    List<Expression<Func<t_ms_sheet_master, bool>>> conditions = new List<Expression<Func<t_ms_sheet_master, bool>>>();
+                    // Only masters whose trans_no equals the requested sheet type are listed.
+                    conditions.Add(m => m.trans_no == sheetType);
+                    if (!String.IsNullOrEmpty(query.Trim()))
+                    {
+                        conditions.Add(m => m.sheet_no.Contains(query.Trim()));
+                    }
+                    conditions.Add(m => m.approve_flag == "1" && (m.order_status == "0" || m.order_status == "1" || m.order_status == "3" || m.order_status == null));  //过滤已审,已完成,已提交的数据
+                    IQueryable<t_ms_sheet_master> regions =
+                        this.Repository.Query<t_ms_sheet_master, String>(conditions, m => m.sheet_no, false, pageIndex, pageSize, out total);
+
+                    results = Convert2SheetNoDTO(regions);
+
+                    break;
+                //采购合同
+                case BussinessSheetType.PI:
+                    List<Expression<Func<t_pm_sheet_master, bool>>> pmconditions = new List<Expression<Func<t_pm_sheet_master, bool>>>();
+                    pmconditions.Add(m => m.trans_no == sheetType);
+                    if (!String.IsNullOrEmpty(query.Trim()))
+                    {
+                        pmconditions.Add(m => m.sheet_no.Contains(query.Trim()));
+                    }
+                    pmconditions.Add(m => m.approve_flag == "1" && (m.order_status == "0" || m.order_status == "1" || m.order_status == null));  //过滤已审,已完成,已提交的数据
+                    IQueryable<t_pm_sheet_master> pmregions =
+                        this.Repository.Query<t_pm_sheet_master, String>(pmconditions, m => m.sheet_no, false, pageIndex, pageSize, out total);
+
+                    results = Convert2SheetNoDTO(pmregions);
+
+                    break;
+                default:
+                    // Unknown sheet types give an empty list and a total of 0.
+                    total = 0;
+                    break;
+            }
+
+            return results;
+        }
+
+        /// <summary>
+        /// 生成小票打印内容
+        /// </summary>
+        /// <param name="printDto">打印对象</param>
+        /// <param name="master">主单信息</param>
+        /// <param name="details">明细</param>
+        public override void CreatePosPrintContent(PosPrintDTO printDto, LliaoOutMasterDTO master, List<LliaoOutDetailDTO> details)
+        {
+            StringBuilder strContent = new StringBuilder();
+            strContent.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize+";\" cellpadding=\"0\" cellspacing=\"0\">");
+
+            strContent.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
+            // nowrap with overflow hidden clips the dash rule to the slip width instead of letting
+            // it wrap onto a second line.
+            strContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
+            // sheet_no, item_no and item_name are trimmed before encoding, so none of them may be
+            // null.
+            strContent.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
+            // A null work_date prints as an empty approval time.
+            strContent.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
+            strContent.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
+            strContent.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
+            strContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
+            strContent.Append("<tr><td  colspan=\"2\">");
+            strContent.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
+               strContent.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
+            // The total adds each quantity after rounding, so it always equals the sum of the
+            // printed lines. Math.Round uses banker's rounding, so two lines of 0.125 each print
+            // as 0.12 and total 0.24, not 0.25. A null real_qty counts as 0.
+            decimal total = 0;
+            foreach (LliaoOutDetailDTO info in details)
+            {
+                // The item number gets its own full-width row ending in "/", and the name goes on
+                // the row below with the quantity. This matches the 货号/品名 header.
+                strContent.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(info.item_no.Trim()) + "/</td></tr>");
+                strContent.Append("<tr><td>" + WebUtility.HtmlEncode(info.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(info.real_qty), 2).ToString().Trim() + "</td></tr>");
+                total += Math.Round(Convert.ToDecimal(info.real_qty), 2);
+            }
+
+            strContent.Append("</table>");
+            strContent.Append("</td></tr>");
+            strContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
+            strContent.Append("<tr><td>合计:</td><td align=\"right\">" + total.ToString() + "&nbsp;</td></tr>");
+            strContent.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
+            strContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
+            strContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
+            strContent.Append("</table>");
+
+            // The finished HTML replaces any content already on printDto.
+            printDto.content = strContent.ToString();
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Infrastructure;
+using EVMETOR.ESHOP5.Domain.Core.ValueObject;
+using EVMETOR.ESHOP5.Application.Col.Coordination.Dto;
+using EVMETOR.ESHOP5.Domain.Common.Entity;
+using System.Data;
+using System.Data.SqlClient;
+using System.Data.Common;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.Common.DataUtility;
+
+namespace EVMETOR.ESHOP5.Application.Lantelin
+{
+    /// <summary>
+    /// 多品种调价 应用层实现
+    /// </summary>
+    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    {
+        /// <summary>
+        /// Matches by item_no first, then item_subno, then through the barcode list; returns null
+        /// when nothing matches.
+        /// </summary>
+        protected virtual MIDetailDTO GetFirstItem(string itemNo, List<MIDetailDTO> items, List<t_bd_item_barcode> lstBarcode = null)
+        {
+            //货号相等
+            MIDetailDTO firstItem = items.FirstOrDefault(m => m.item_no == itemNo);
+            if (firstItem != null) return firstItem;
+            //等于商品编码
+            firstItem = items.FirstOrDefault(m => m.item_subno == itemNo);
+            if (firstItem != null) return firstItem;
+
+            if (lstBarcode != null && lstBarcode.Count > 0)
+            {
+                // Any one of the code or barcode columns equal to itemNo counts as a match.
+                var barcodes = lstBarcode.FindAll(m => m.item_subno == itemNo || m.smallbarcode == itemNo || m.sml_bar == itemNo || m.midbarcode == itemNo || m.mid_bar == itemNo || m.barcode == itemNo || m.bar_code == itemNo);
+                if (barcodes != null && barcodes.Count > 0)
+                {
+                    // Only the first matching barcode row is used; if its item_no is not among
+                    // items, the result is null even when a later barcode row would match.
+                    firstItem = items.FirstOrDefault(m => m.item_no == barcodes[0].item_no);
+                    if (firstItem != null) return firstItem;
+                }
+            }
+            return null;
+        }
+
+        #region 导入模板/导入明细
+
+        public override bool ImportChoose { get { return true; } }
+
+        #endregion
+
+        #region 数据库查询
+
+        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
+        {
+            List<Expression<Func<InnerItemInfo, bool>>> whereExprs = new List<Expression<Func<InnerItemInfo, bool>>>();
+            return whereExprs;
+        }
+
+        /// <summary>
+        /// 商品查询_基本信息通过条码匹配商品明细
+        /// </summary>
+        /// <param name="type">单据类型</param>
+        /// <param name="tradeType">业务类型</param>
+        /// <param name="branchNo">店号</param>
+        /// <param name="query">货号/条码/款式名称</param>
+        /// <param name="pageIndex">页码</param>
+        /// <param name="pageSize">每页大小</param>
+        /// <param name="total">总记录数</param>
+        /// <returns></returns>
+        public List<MIDetailDTO> QuerySheetNoList(string type, string tradeType, string branchNo, string query, int? pageIndex, int? pageSize, out int total)
+        {
+            List<MIDetailDTO> lstDetailDtos = new List<MIDetailDTO>();
+            List<Expression<Func<t_bd_item_info, bool>>> whereExprs = new List<Expression<Func<t_bd_item_info, bool>>>();
+            // A blank or whitespace-only query adds no text filter.
+            if (!string.IsNullOrEmpty(query.Trim()))
+                whereExprs.Add(m => (m.item_no.Contains(query.Trim()) || m.item_subno.Contains(query.Trim()) || m.item_name.Contains(query.Trim())));
+            // "+" keeps combine_sta "3" and "-" keeps "2"; any other type adds no filter.
+            if ("+".Equals(type)) whereExprs.Add(m => m.combine_sta == "3");
+            else if ("-".Equals(type)) whereExprs.Add(m => m.combine_sta == "2");
+            // Paging and the item_no ordering apply to the item catalogue before the stock join,
+            // so pageSize counts items, not joined lines.
+            var iQ = this.Repository.Query(whereExprs, m => m.item_no, false, pageIndex, pageSize, out total);
+            // Left join to branch stock for branchNo only: an item with no stock row still yields
+            // one line, and an item with several stock rows for that branch yields one line per
+            // row.
+            var resq = iQ.GroupJoin(Repository.t_im_barcode_stock,
+                                    i => new { item_no = i.item_no, branch_no = branchNo },
+                                    barcode => new { item_no = barcode.item_no, branch_no = barcode.branch_no },
+                                    (i, leftB) => new { i = i, leftB = leftB })
+                          .SelectMany(m => m.leftB.DefaultIfEmpty(), (i, c) => new MIDetailDTO
+                          {
+                              item_no = i.i.item_no,
+                              item_name = i.i.item_name,
+                              item_subno = i.i.item_subno,
+                              item_size = i.i.item_size,
+                              stock_type = i.i.stock_type
+                          });
+            var iQList = resq.ToList<MIDetailDTO>();
+            // Base prices are fetched for the current page's item numbers only.
+            var priceLst = _priceSrv.GetItemPriceBase(iQ.Select(p => p.item_no).ToList(), branchNo, "0");
+            iQList.ForEach(m =>
+            {
+                var priceInfo = priceLst.FirstOrDefault(p => p.item_no == m.item_no && p.branch_no == branchNo);
+                if (priceInfo != null)
+                {
+                }
+            });
+            lstDetailDtos.AddRange(iQList);
+            total = 0;
+            return lstDetailDtos;
+        }
+
+        #endregion
+    }
+
+
+}

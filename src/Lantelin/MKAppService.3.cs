@@ -1,0 +1,301 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Data.Entity;
+using System.Data.Entity.SqlServer;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Infrastructure.Core;
+using EVMETOR.ESHOP5.Domain;
+using EVMETOR.ESHOP5.Infrastructure;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Lantelin
+{
+    public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO,  MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    {
+
+        bool CombineStaToComponent(t_ms_sheet_master master, List<t_ms_sheet_detail> details, ref string msg)
+        {
+            var itemNos = details.Select(e => e.item_no).ToList();
+            // Only goods flagged combine_sta "1" count as bundled; if none of the sheet's items
+            // are bundled, the procedure is not run and msg stays untouched.
+            var noList = Repository.t_bd_item_info.Where(i => i.combine_sta == "1" && itemNos.Contains(i.item_no)).Select(i => i.item_no);
+            List<string> combList = noList.ToList();
+            if (combList != null && combList.Count > 0)
+            {
+                string itemNoStr = string.Join(",", combList.ToArray());
+                msg = string.Format("商品【{0}】是捆绑商品，将被转换成成分商品出库!", itemNoStr);
+                SqlParameter[] parameters = {
+						new SqlParameter("@sheet_no", SqlDbType.VarChar, 20),
+						new SqlParameter("@tempsheet_no", SqlDbType.VarChar, 20)
+			    };
+                parameters[0].Value = master.sheet_no.Trim();
+                parameters[1].Value = string.Empty;
+                // The procedure rewrites the sheet in the database, so the master's time_stamp is
+                // reloaded afterwards to match the row the procedure left behind.
+                int ret = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", parameters);
+                var nMaster = this.Repository.t_ms_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                if (nMaster != null)
+                {
+                    master.time_stamp = nMaster.time_stamp;
+                }
+                // True is returned whether or not bundled goods were found; msg carries a notice,
+                // not an error.
+                return true;
+            }
+            return true;
+        }
+
+        protected override bool AfterNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
+        {
+            // Bundles are split into components first, so that automatic processing sees the
+            // component lines.
+            if (!CombineStaToComponent(master, details, ref err))
+                return false;
+
+            // Automatic processing runs only when the system setting is "1"; it defaults to "0".
+            if (sysSetSrv.GetSystemValByVarId("Open_Auto_Process", "0") == "1")
+            {
+                if (!AutoProcessToComponent(master, details, ref err))
+                    return false;
+            }
+            return base.AfterNewSave(master, details, operId, branchNo, ref err);
+        }
+
+        protected override bool AfterUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
+        {
+            return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
+        }
+
+        protected override bool SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
+        {
+            try
+            {
+
+                if (details != null && details.Count > 0)
+                {
+                    // When the stored procedure exists, all lines go in one call as a table-valued
+                    // parameter; otherwise they go through Entity Framework.
+                    bool op = GetExistProc("pr_insert_ms_sheet_detail");
+                    if (op == false)
+                    {
+                        Repository.Add<t_ms_sheet_detail>(details);
+                        this.Repository.Save();
+                    }
+                    else
+                    {
+                        // Only ten columns are filled; the rest stay DBNull and reach the
+                        // procedure as NULL.
+                        DataTable dt = GetNewDetailTable();
+                        foreach (EVMETOR.ESHOP5.Entity.t_ms_sheet_detail obj in details)
+                        {
+                            DataRow row = dt.NewRow();
+                            row["sheet_no"] = obj.sheet_no;
+                            row["item_no"] = obj.item_no;
+                            row["order_qty"] = obj.order_qty;
+                            row["real_qty"] = obj.real_qty;
+                            row["large_qty"] = obj.large_qty;
+                            row["orgi_price"] = obj.orgi_price;
+                            row["valid_price"] = obj.valid_price;
+                            row["sub_amt"] = obj.sub_amt;
+                            row["sale_price"] = obj.sale_price;
+                            row["tax"] = obj.tax;
+                            dt.Rows.Add(row);
+                        }
+                        // The TypeName must name the database table type that the procedure's
+                        // @detail parameter expects.
+                        SqlParameter[] parms = {
+						new SqlParameter("@detail", SqlDbType.Structured){Value=dt,TypeName="im_sheet_detail"}
+			            };
+                        this.Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", parms);
+
+                    }
+                }
+                // Details are written before the master, and both paths save immediately. A
+                // failure in either step is reported through err rather than thrown.
+                this.Repository.Add<t_ms_sheet_master>(master);
+                this.Repository.Save();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                err = ex.Message;
+                return false;
+            }
+        }
+
+        private DataTable GetNewDetailTable()
+        {
+            // A table-valued parameter is matched to its table type by column position, not by
+            // name. This order must stay the same as the type's column order.
+            DataTable dt = new DataTable();
+            dt.Columns.Add("sheet_no");
+            dt.Columns.Add("item_no");
+            dt.Columns.Add("order_qty");
+            dt.Columns.Add("real_qty");
+            dt.Columns.Add("large_qty");
+            dt.Columns.Add("orgi_price");
+            dt.Columns.Add("valid_price");
+            dt.Columns.Add("sub_amt");
+            dt.Columns.Add("sale_price");
+            dt.Columns.Add("tax");
+            dt.Columns.Add("valid_date");
+            dt.Columns.Add("other1");
+            dt.Columns.Add("other2");
+            dt.Columns.Add("other3");
+            dt.Columns.Add("num1");
+            dt.Columns.Add("num2");
+            dt.Columns.Add("num3");
+            dt.Columns.Add("memo");
+            dt.Columns.Add("produce_date");
+            dt.Columns.Add("row_id");
+            dt.Columns.Add("item_barcode");
+            return dt;
+        }
+
+        protected override t_ms_sheet_master CreateApproveMaster(MKMasterDTO dto, string operId, string branchNo)
+        {
+            // A null DTO yields a null master instead of throwing.
+            if (dto == null)
+                return null;
+            t_ms_sheet_master master = new t_ms_sheet_master();
+            master.sheet_no = dto.sheet_no;
+            master.branch_no = dto.branch_no;
+            master.order_man = dto.order_man;
+            master.memo = dto.memo;
+            master.bom_branch_no = dto.bom_branch_no;
+            master.trans_flag = "";
+            master.trans_no = "MK";
+            master.db_no = "-";
+            master.oper_date = dto.oper_date;
+            master.oper_id = dto.oper_id;
+            master.time_stamp = dto.time_stamp;
+            master.branch_flag = "";
+            master.confirm_man = operId;
+            master.work_date = DateTime.Now;
+            master.approve_flag = ApproveFlag.Approved;
+            return master;
+        }
+
+        protected override void DealApproveReturnMasterDTO(MKMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.work_date = master.work_date;
+            mstDTO.confirm_man = operId;
+            mstDTO.confirm_manName = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.isApproved = true;
+        }
+
+        protected override List<System.Linq.Expressions.Expression<Func<t_ms_sheet_master, object>>> GetMasterApproveProperties()
+        {
+            // These are the fields that approval itself sets in CreateApproveMaster: the flag, the
+            // approver and the approval time.
+            var methods = new List<Expression<Func<t_ms_sheet_master, object>>>();
+            methods.Add(e => e.approve_flag);
+            methods.Add(e => e.confirm_man);
+            methods.Add(e => e.work_date);
+
+            return methods;
+        }
+
+        protected override bool BeforeApprove(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
+        {
+            try
+            {
+                //先剔除数量是0的单据
+                var needRemDetails = details.Where(x => x.real_qty == 0).ToList();
+                // Lines with real_qty 0 are removed and saved as deleted before approval goes on.
+                // If every line is zero, approval stops instead of approving an empty sheet.
+                if (needRemDetails != null && needRemDetails.Count > 0)
+                {
+                    foreach (var remItem in needRemDetails)
+                    {
+                        details.Remove(remItem);
+                    }
+                    if (!(details.Count > 0))
+                    {
+                        err = "明细商品数量为0,请录入!";
+                        return false;
+                    }
+                    // The removal is validated and saved first, so the amount read below reflects
+                    // the remaining lines.
+                    if (!SheetValidator.ValidateBeforeUpdateSave(master, details, null, null, needRemDetails, ref err, null))
+                    {
+                        return false;
+                    }
+                    if (!SaveUpdate(master, details, null, needRemDetails, null, operId, branchNo, ref err))
+                    {
+                        return false;
+                    }
+                }
+
+                //检查审核金额
+                decimal? amt = 0;
+                string sheet_no = master.sheet_no.Trim();
+                // The amount is read from the stored master rather than summed from the in-memory
+                // lines. If no row is found, it counts as 0.
+                string sqlText = @"select sheet_amt from t_ms_sheet_master where sheet_no = @sheet_no";
+                var ret = this.Repository.Database.SqlQuery<decimal?>
+                (sqlText, new SqlParameter("@sheet_no", sheet_no)).ToList();
+                amt = ret.Count > 0 ? SIConverter.TryDec(ret[0]) : 0;
+                // The zero-amount check applies only when the setting is "1"; it defaults to "0".
+                bool chkAmt = sysSetSrv.GetSystemValByVarId("oo_orderAmt_notzero", "0") == "1";
+                if (chkAmt)
+                {
+                    if (amt == 0)
+                    {
+                        err = "单据金额为0，请先保存后再审核!";
+                        return false;
+                    }
+                }
+                return base.BeforeApprove(master, details, operId, branchNo, ref err);
+            }
+            catch (Exception ex)
+            {
+                err = ex.Message;
+                return false;
+            }
+
+        }
+
+        protected override bool AfterApprove(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
+        {
+            return base.AfterApprove(master, details, operId, branchNo, ref err);
+        }
+
+        public override List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchByIdWhereExpression(bool isArea,
+            string areaNo, Dictionary<string, object> queryParams)
+        {
+            var predicates = base.CreateBranchByIdWhereExpression(isArea, areaNo, queryParams);
+            // A missing loginBranchNo becomes an empty string and falls into the prefix filter
+            // below.
+            var loginBranchNo = queryParams.ContainsKey("loginBranchNo") ? (string)queryParams["loginBranchNo"] : "";
+            if (isArea && !string.IsNullOrEmpty(areaNo.Trim()))
+            {
+                // An area query lists only branches in that class whose branch_header is "0000".
+                predicates.Add(e => e.branch_clsno == areaNo.Trim() && e.branch_header == "0000");
+            }
+            else
+            {
+                // Head office "0000" sees the branches whose branch_header is "0000". Any other
+                // login sees branches whose number starts with its own four characters; for
+                // example, login "0102" matches "0102001".
+                if (loginBranchNo.Trim() != "0000")
+                {
+                    predicates.Add(e => e.branch_no.Substring(0, 4) == loginBranchNo.Trim());
+                }
+                else
+                {
+                    predicates.Add(e => e.branch_header == "0000");
+                }
+            }
+            return predicates;
+        }
+
+    }
+}

@@ -1,0 +1,366 @@
+using System;
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Entity;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Domain.Rtm.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Rtm.Contract;
+using EVMETOR.ESHOP5.Domain.Common;
+using EVMETOR.ESHOP5.Domain.Rep;
+using EVMETOR.ESHOP5.Domain.Rep.Implement;
+using EVMETOR.ESHOP5.Common.Dto;
+using System.Linq;
+using EVMETOR.ESHOP5.Domain.Rtm;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Domain.Bas;
+using EVMETOR.ESHOP5.Domain.Bas.Contract;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Service for cash hand-in sheets with the trans type "JK". The base sheet service drives the
+    /// save, update and approve flow, and it calls the overrides below.
+    /// </summary>
+    public class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
+    {
+       
+        private ISheetNoService _sheetNoSrv;
+        private ISaleSettingService _saleSet; 
+        public JKAppService()
+            : base(new JKValidator())
+        {
+            this._sheetNoSrv = new SheetNoService();
+            this._saleSet= new SaleSettingService();
+               
+        }
+
+
+        /// <summary>
+        /// Returns an empty DTO. No field is copied from the entity here.
+        /// </summary>
+        protected override JKMasterDTO GetMasterDTO(t_rm_payin_master master)
+        {
+            var ret = new JKMasterDTO();
+           
+            return ret;
+        }
+
+        /// <summary>
+        /// These are the master columns that approval writes. They match the fields that
+        /// CreateApproveMaster sets.
+        /// </summary>
+        protected override List<Expression<Func<t_rm_payin_master, object>>> GetMasterApproveProperties()
+        {
+            return new List<Expression<Func<t_rm_payin_master, object>>>()
+                {
+                    e=> e.approve_flag,
+                     e=> e.confirm_man,
+                     e=> e.work_date,
+                };
+        }
+        /// <summary>
+        /// Always returns exactly one footer row, labelled in cashier_id. Its par_value is the
+        /// plain sum of face values, not weighted by rate. With null or empty details the row has
+        /// no total.
+        /// </summary>
+        public override List<JKDetailDTO> GetFooterDTO(List<JKDetailDTO> details)
+        {
+            var footerDTO = new List<JKDetailDTO>();
+            if (details != null && details.Count > 0)
+            {
+                decimal total = 0;
+                foreach (var d in details)
+                {
+                    // A null face value counts as zero.
+                    total += d.par_value??0;
+                }
+                var dto = new JKDetailDTO();
+
+                dto.cashier_id = "合计";
+                dto.par_value = total;
+                footerDTO.Add(dto);
+            }
+            if (footerDTO.Count == 0)
+            {
+                var dto = new JKDetailDTO();
+                dto.cashier_id = "合计";
+                footerDTO.Add(dto);
+            }
+            return footerDTO;
+        }
+        /// <summary>
+        /// Sheet amount is the sum of par_value times rate. For example, 100 at rate 1 plus 50 at
+        /// rate 6.5 gives 425. A null on either side makes that row zero.
+        /// </summary>
+        protected override void BeforeNewSave(t_rm_payin_master master, List<t_rm_payin_detail> details, string operId, string branchNo)
+        {
+            // The base step runs first, so the total below is set after it and cannot be
+            // overwritten by it.
+            base.BeforeNewSave(master, details, operId, branchNo);
+            //汇总明细的金额
+            decimal? total = 0;
+            foreach (var d in details)
+            {
+                total = total + (d.par_value??0) * (d.rate??0);
+            }
+
+            master.sheet_amt = total;
+        }
+
+
+        /// <summary>
+        /// Returns null when dto is null. The sheet number is taken from the number service with
+        /// the "JK" prefix for the login branch. Amount fields start at zero, so BeforeNewSave sets
+        /// sheet_amt later.
+        /// </summary>
+        protected override t_rm_payin_master CreateNewMaster(JKMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null) return null;
+            var entity = new t_rm_payin_master()
+            {
+
+                memo = dto.memo,
+                approve_flag = ApproveFlag.NotApproved,
+                oper_date = dto.oper_date,
+                oper_id = dto.oper_id,
+                com_flag = "0",//0是非EAS已经审核
+                time_stamp = dto.time_stamp,
+                sheet_no = this._sheetNoSrv.GetSheetNo("JK", branchNo),
+                trans_no = "JK",
+                branch_flag = branchNo,
+                num1 = 0,
+                num2 = 0,
+                sheet_amt = 0,
+                create_date = DateTime.Now,
+                create_operid = dto.oper_id,
+                create_branch = branchNo,
+
+                branch_no = dto.branch_no,
+                selldate = dto.selldate,
+
+                payin_date = dto.payin_date,
+                cheque = 0,
+                ccard = 0,
+                fcard = 0,
+                gcert = 0,
+                oncd = 0,
+                opay = 0,
+
+
+            };
+
+            return entity;
+        }
+
+        protected override void DealNewReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+        }
+
+        protected override void DealUpdateReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+        }
+
+        /// <summary>
+        /// Only the fields listed here are set for an update, and the sheet goes back to not
+        /// approved. Sheet_amt is filled in BeforeUpdateSave.
+        /// </summary>
+        protected override t_rm_payin_master CreateUpdateMaster(JKMasterDTO dto, string operId, string branchNo)
+        {
+            var entity = new t_rm_payin_master()
+            {
+                sheet_no = dto.sheet_no,
+                branch_no = dto.branch_no,
+                branch_flag = branchNo,
+                memo = dto.memo,
+                oper_date = dto.oper_date,
+                oper_id = dto.oper_id,
+                selldate=dto.selldate,
+           
+                payin_date = dto.payin_date,
+                time_stamp = dto.time_stamp,
+                approve_flag = ApproveFlag.NotApproved
+            };
+            return entity;
+        }
+
+        /// <summary>
+        /// Every detail row is stored with amount 1, whatever the DTO carries. The DTO's cashier_id
+        /// is mapped to the entity's casher_id.
+        /// </summary>
+        protected override t_rm_payin_detail CreateDetail(string sheetNo, JKDetailDTO dto)
+        {
+            var entity = new t_rm_payin_detail()
+            {
+                flow_id = dto.flow_id,
+                row_id = dto.row_id,
+                sheet_no = sheetNo,
+                par_value = dto.par_value,
+
+                rate = dto.rate,
+                amount =1,
+                casher_id = dto.cashier_id,
+                memo = dto.memo,
+                pay_way = dto.pay_way
+            };
+            return entity;
+        }
+
+        /// <summary>
+        /// These are the detail columns written when an existing row is updated. Amount and
+        /// sheet_no are not among them.
+        /// </summary>
+        protected override List<Expression<Func<t_rm_payin_detail, object>>> GetDetailUpdateProperties()
+        {
+            return new List<Expression<Func<t_rm_payin_detail, object>>>()
+            {
+                e=>e.casher_id,
+                e=>e.rate,
+                e=>e.pay_way,
+                e=>e.par_value,
+                  e=>e.memo,
+               
+            };
+        }
+        /// <summary>
+        /// This repeats the new-sheet total over the full detail list, not over the added or
+        /// updated rows alone.
+        /// </summary>
+        protected override void BeforeUpdateSave(t_rm_payin_master master, List<t_rm_payin_detail> details, List<t_rm_payin_detail> addedDetails, List<t_rm_payin_detail> deletedDetails, List<t_rm_payin_detail> updatedDetails, string operId, string branchNo)
+        {
+            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
+            //汇总明细的金额
+            decimal? total = 0;
+            foreach (var d in details)
+            {
+                total = total + (d.par_value??0) * (d.rate??0);
+            }
+
+            master.sheet_amt = total;
+        }
+
+        /// <summary>
+        /// Returns null when dto is null. The approver is the caller and the work date is the
+        /// server time at approval.
+        /// </summary>
+        protected override t_rm_payin_master CreateApproveMaster(JKMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null) return null;
+            var entity = new t_rm_payin_master()
+            {
+                sheet_no = dto.sheet_no,
+                branch_flag = dto.branch_flag,
+                branch_no = dto.branch_no,
+                time_stamp = dto.time_stamp,
+                confirm_man = operId,
+                work_date = System.DateTime.Now,
+                selldate = dto.selldate,
+                approve_flag = ApproveFlag.Approved
+
+            };
+            return entity;
+        }
+
+        /// <summary>
+        /// Marks the returned DTO as approved, so the caller can see the state change without
+        /// reloading.
+        /// </summary>
+        protected override void DealApproveReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
+        {
+
+            mstDTO.work_date = master.work_date;
+            mstDTO.confirm_man = operId;
+            mstDTO.confirm_manName = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.isApproved = true;
+        }
+
+        /// <summary>
+        /// True only when the branch trade type, after trimming, is "8". A branch that is not
+        /// found, or a null trade_type, throws.
+        /// </summary>
+        public bool getBranchesById(string loginBranchNo)
+        {
+            BranchService branchSrv = new BranchService();
+            t_bd_branch_info branch = branchSrv.GetBranchInfo(loginBranchNo);
+            return branch.trade_type.Trim() == "8";
+        }
+
+        /// <summary>
+        /// Always returns null and an empty message.
+        /// </summary>
+        public List<JKDetailDTO> GetDPDTOBySelectedSupcustNo(string supcustNo, string branch_no, out string msg)
+        {
+            msg = string.Empty;
+            return null;
+        }
+
+        /// <summary>
+        /// The alert and amount limits below are read from sale settings on every access and are
+        /// not cached.
+        /// </summary>
+        public int JKUpAlert
+        {
+            get { return _saleSet.JKUpAlert(); }
+        }
+
+        public int JKDownAlert
+        {
+            get { return _saleSet.JKDownAlert(); }
+        }
+
+        public int JKDownAmt
+        {
+            get { return _saleSet.JKDownAmt(); }
+        }
+
+        public int JKUpAmt
+        {
+            get { return _saleSet.JKUpAmt(); }
+        }
+
+        public int JKAmtFs
+        {
+            get { return _saleSet.JKAmtFs(); }
+        }
+
+        /// <summary>
+        /// 查询梯度信息[RM0012107，RM0012108]
+        /// </summary>
+        /// <param name="supcustkey"></param>
+        /// <returns></returns>
+        public List<TdmSetDTO> GetTdmSetBySetNo(string supcustkey, string branchNo)
+        {
+            // Only masters with is_calc "1" are kept, and only the first of them is used. A null
+            // list from the service would throw before the check below.
+            TdmSetService tdm = new TdmSetService();
+            var master = tdm.GetTdmMasterBySupNo(supcustkey, branchNo);
+            master = master.FindAll(x => x.is_calc == "1");//找到is_calc为1的数据
+            List<TdmSetDTO> dtos = new List<TdmSetDTO>();
+            if (master != null && master.Count > 0)
+            {
+                t_rm_tdm_master mas = master.FirstOrDefault();
+                var details = tdm.GetTdmDetailsBySetNo(mas.set_no);
+                // The returned list is always empty. The details that are read are not added to
+                // it.
+                return dtos;
+            }
+
+            return dtos;
+        }
+    }
+}

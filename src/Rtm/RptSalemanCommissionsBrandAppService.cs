@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Text;
+using EVMETOR.ESHOP5.Application.Core;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Commission report with one row per branch, salesperson and brand. Filters from GetSqlString
+    /// and parameters from GetParams must stay in step.
+    /// </summary>
+    public class RptSalemanCommissionsBrandAppService : BaseReportAppService<RptSalemanCommissionsBrandDTO>
+    {
+        /// <summary>
+        /// Returns ('B') are negated, so a sale of 100 at brand_rate 0.05 gives dpfm_amt 5 and a
+        /// 'B' row of 40 gives -2, netting 3. A null rate counts as 0. Branch is matched on the
+        /// first four characters of a.branch_no. The inner joins drop rows with no branch or brand
+        /// record, and a salesperson with no record gets the default name.
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            //指定条件范围
+            string sqlTempFormat = @"
+SELECT br.branch_no,br.branch_name,
+       sale_man = a.sale_man,
+       sale_name = isnull(sm.sale_name,'默认营业员'),
+       b.item_brand,bra.item_brandname,
+       sum((case a.sell_way  when 'B' then ((-1)*a.sale_money) else a.sale_money end)* isnull(a.brand_rate,0)) as dpfm_amt,
+       sum(case a.sell_way  when 'B' then ((-1)*a.sale_money) else a.sale_money end) as sale_money,
+       sum(case a.sell_way when 'B' then ((-1)*a.sale_qnty) else a.sale_qnty end) as sale_qty            
+FROM t_rm_saleflow a
+INNER JOIN t_bd_item_info b ON b.item_no=a.item_no
+INNER JOIN t_bd_branch_info br ON br.branch_no= SUBSTRING(a.branch_no,1,4)
+INNER JOIN t_bd_item_brand bra ON bra.item_brand=b.item_brand 
+LEFT JOIN t_rm_saleman sm ON sm.sale_id= a.sale_man      
+{0}         
+GROUP BY br.branch_no,a.sale_man,sm.sale_name,b.item_brand,br.branch_name,bra.item_brandname ";
+            // Every fragment starts with " AND" so it can follow the "WHERE 1=1" added below. Only
+            // A and B rows are counted; any other sell_way would be summed as positive.
+            StringBuilder sqlWhere = new StringBuilder();
+            sqlWhere.Append(" AND ( a.sell_way = 'A' or a.sell_way = 'B')");
+
+            // Each filter is added under the same trimmed, non-empty test as its parameter in
+            // GetParams. If the two drift apart, the query names an undeclared parameter.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND a.oper_date >= @beginDate ");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND a.oper_date <= @endDate ");
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // Prefix match: GetParams appends "%", so "01" matches every branch code starting
+                // with 01.
+                sqlWhere.Append(" AND a.branch_no LIKE @branch_no");
+            }
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND a.sale_man LIKE @sale_man");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND b.item_clsno LIKE @item_clsno");
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND b.item_brand LIKE @item_brand");
+            }
+            //控制查询范围
+            string strGrantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            if (currentOperId != "1001") //非超级管理员权限控制
+            {
+                // A 0000 login that is not an area login sees all branches.
+                if (currentBranchNo != "0000" || (currentBranchNo == "0000" && isAreaLogin)) //门店或区域登录时限制为授权仓库
+                {
+                    // strGrantBranch is spliced into IN(...) as is, so it must already be valid
+                    // SQL list text.
+                    if (!string.IsNullOrEmpty(strGrantBranch))
+                        sqlWhere.Append(" AND left(a.branch_no,4) IN(" + strGrantBranch + ")");
+                    else //当前用户无授权仓库，不能看到任何数据
+                        sqlWhere.Append(" AND 1=2");
+                }
+            }
+            //数据权限控制
+            DataRightType rightType;
+            string dataIdList;
+            // CheckDataGrant always runs, but its outputs are read only when useDataAuth is true.
+            bool useDataAuth = UsePriceDataAuthorization();//是否需要进行中台数据权限过滤.            
+            bool isGranted = CheckDataGrant(currentOperId, out rightType, out dataIdList);
+            if (useDataAuth)
+            {
+                if (isGranted) //该用户已分配数据权限
+                {
+                    // dataIdList is also spliced into IN(...) verbatim. Right types other than
+                    // Brand and Category add no filter.
+                    if (rightType == DataRightType.Brand)
+                    {
+                        //品牌分配时,根据配置走不同逻辑
+                        var brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        // With setting "1", brands must match exactly. Otherwise a listed code
+                        // matches any brand whose first one or two characters equal it, e.g. "12"
+                        // covers "1234".
+                        if (brand_one_level_6bit == "1")
+                        {
+                            // 选择的品牌数据全取（6位）
+                            sqlWhere.AppendFormat(" AND (b.item_brand IN({0})) ", dataIdList);
+                        }
+                        else
+                        {
+                            //注：用2,1位过滤只是为了防止用户先选择了大类和中类，之后再选取了个小类（如果用户管理->数据权限以是选小类，则此逻辑可以去掉）。
+                            sqlWhere.AppendFormat(" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", dataIdList);
+                        }
+                    }
+                    else if (rightType == DataRightType.Category)
+                    {
+                        // Same one- or two-character prefix rule, applied to the category code.
+                        sqlWhere.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", dataIdList);
+
+                    }
+                }
+                else //没有数据权限
+                {
+                    // With the filter on but no grant assigned, 1=2 yields an empty report rather
+                    // than everything.
+                    sqlWhere.Append(" AND 1=2");
+                }
+            }
+        
+            // sqlWhere always holds the sell_way clause, so the WHERE is always emitted.
+            string whereConditions = (sqlWhere.Length > 0) ? string.Format(" WHERE 1=1 {0}", sqlWhere.ToString()) : "";
+            string sqlTemp = string.Format(sqlTempFormat, whereConditions);
+            return sqlTemp;
+        }
+        /// <summary>
+        /// Must name a column of the SELECT output.
+        /// </summary>
+        protected override string GetDefaultSort()
+        {
+            return "sale_man";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> paraCollter = new List<SqlParameter>();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                // If the value converts to null, the lower bound falls back to an early fixed date
+                // that admits every row.
+                DateTime date = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate != null) date = (DateTime)beginDate;
+                paraCollter.Add(new SqlParameter("@beginDate", date));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                var endDate = conditions["endDate"].ToObject<DateTime?>();
+                // Likewise, a null end date falls back to a far-future bound.
+                DateTime date = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate != null)
+                {
+                    // If time is null, even today's end date takes the 23:59:59 form. Any time
+                    // part in endDate is kept and shifted too, so only a midnight value lands on
+                    // 23:59:59.
+                    if (DateTime.Compare((DateTime)endDate, DateTime.Now.Date) >= 0 && time != null) date = (DateTime)time;//如果选择日期为当天，则截止时间使用当前具体时间
+                    else date = ((DateTime)endDate).AddHours(23).AddMinutes(59).AddSeconds(59);//如果不是当天,截止时间精确为 "23:59:59"
+                }
+                paraCollter.Add(new SqlParameter("@endDate", date));
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // The trimmed value plus "%" gives the prefix match used by LIKE.
+                paraCollter.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                paraCollter.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                paraCollter.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                paraCollter.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+            return paraCollter;
+        }
+        protected override string GetSumSqlString()
+        {
+            // Totals over the report output; names must match the SELECT aliases.
+            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt";
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Policy;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Policy.Implement;
+using EVMETOR.ESHOP5.Domain.Vip.Contract;
+using EVMETOR.ESHOP5.Domain.Vip.Implement;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Repository;
+using EVMETOR.ESHOP5.UnitOfWorks;
+using System;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    /// <summary>
+    /// Flat row shape for listing plans; the bool approved sits beside the raw approve_flag so a
+    /// caller can use either form.
+    /// </summary>
+    public class CommunicationPlanListDTO : BaseEntityDTO
+    {
+        public string plan_no { get; set; }
+        public string plan_name { get; set; }
+        public string talk_content { get; set; }
+        public string approve_flag { get; set; }
+        public bool approved { get; set; }
+        public string stop_flag { get; set; }
+        public string finished_flag { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_man { get; set; }
+        public DateTime? confirm_date { get; set; }
+        public string confirm_man { get; set; }
+        public DateTime? stop_date { get; set; }
+        public string stop_man { get; set; }
+        public DateTime? finish_date { get; set; }
+    }
+
+    /// <summary>
+    /// Editable plan header; plan_no is its key, returned through primary_key.
+    /// </summary>
+    public class CommunicationPlanDTO : CommunicationMasterDTO
+    {
+        public string plan_no { get; set; }
+        public string plan_name { get; set; }
+        public string talk_content { get; set; }
+        /// <summary>
+        /// Plan dates go through the full date-time converter, unlike talk_date on registration
+        /// lines, which is written as year-month-day only.
+        /// </summary>
+        [Newtonsoft.Json.JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? begin_date { get; set; }
+        [Newtonsoft.Json.JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? end_date { get; set; }
+        [Newtonsoft.Json.JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? finish_date { get; set; }
+        public string model_no { get; set; }
+        public string mk_no { get; set; }
+        [Newtonsoft.Json.JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? stop_date { get; set; }
+        public string stop_man { get; set; }
+
+        /// <summary>
+        /// Display name for stop_man, filled for the client and not part of the plan key.
+        /// </summary>
+        public string stop_manName { get; set; }
+        public override string primary_key
+        {
+            get
+            {
+                return plan_no;
+            }
+        }
+    }
+
+    /// <summary>
+    /// One member on a plan; the fields from card_no down describe the member and come from the
+    /// member tables rather than the plan line.
+    /// </summary>
+    public class CommunicationPlanDetailDTO : CommunicationDetailDTO
+    {
+        public string plan_no { get; set; }
+        public string card_id { get; set; }
+        public string talk_status { get; set; }
+
+        public string card_no { get; set; }
+        public string vip_name { get; set; }
+        public string vip_sex { get; set; }
+        public string vip_typename { get; set; }
+        public string mobile { get; set; }
+        public DateTime? oper_date { get; set; }
+    }
+}

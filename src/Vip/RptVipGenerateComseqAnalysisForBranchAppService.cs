@@ -1,0 +1,164 @@
+using EVMETOR.ESHOP5.Application.Core;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using Newtonsoft.Json.Linq;
+using System;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    /// <summary>
+    /// This is the by-store report. It builds the same parameters as the age report but also reads
+    /// the member and non-member split columns.
+    /// </summary>
+    public class RptVipGenerateComseqAnalysisForBranchAppService : BaseReportAppService<RptVipGenerateComseqAnalysisDTO>
+    {
+        protected override List<SqlParameter> GetSPParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            List<SqlParameter> result = new List<SqlParameter>();
+
+            // Absent or blank keys add no parameter, and a date that does not parse falls back to
+            // 1900-01-01.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            { 
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
+                if (beginDate.HasValue)
+                    from = beginDate.Value;
+                result.Add(new SqlParameter("@from", from));
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
+                if (endDate.HasValue)
+                {
+                    // An end date of today or later is cut at the supplied time when one is given.
+                    // Otherwise the range runs to 23:59:59 of the end date.
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        to = time.Value;
+                    }
+                    else
+                    {
+                        to = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                result.Add(new SqlParameter("@to", to));
+            }
+
+            // beginDate2 and endDate2 bound the earlier comparison period. The same rules apply as
+            // for the current period.
+            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate2"].ToObject<DateTime?>();
+                DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
+                if (beginDate.HasValue)
+                    from = beginDate.Value;
+                result.Add(new SqlParameter("@from_last", from));
+            }
+
+            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate2"].ToObject<DateTime?>();
+                DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
+                if (endDate.HasValue)
+                {
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        to = time.Value;
+                    }
+                    else
+                    {
+                        to = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                result.Add(new SqlParameter("@to_last", to));
+            }
+
+            if (conditions.ContainsKey("vipFlag"))
+            { 
+                result.Add(new SqlParameter("@vip_flag", conditions["vipFlag"].ToObject<string>()));
+            }
+
+            if (conditions.ContainsKey("clsNo"))
+            { 
+                // Produces a prefix match. A blank clsNo becomes "%" and matches all categories.
+                result.Add(new SqlParameter("@cls_no", conditions["clsNo"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("tempTable"))
+            {
+                result.Add(new SqlParameter("@temp_table", conditions["tempTable"].ToObject<string>()));
+            }
+
+            return result;
+        }
+
+        protected override string GetSPSqlString()
+        {
+            // Each name in this exec needs a matching SqlParameter, but GetSPParams omits any
+            // condition that is absent or blank.
+            return @"exec pr_vip_common_operate_branch @from=@from,@to=@to,@from_last=@from_last,@to_last=@to_last,@cls_no=@cls_no,@vip_flag=@vip_flag,@temp_table=@temp_table;";
+        }
+
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // The column list must match what pr_vip_common_operate_branch writes into the shared
+            // global temp table.
+            return @"select
+                        cond_id,item_clsno,item_clsname,
+			            vip_num,vip_num_last,vip_num_rate, cust_num,cust_num_last,cust_num_rate,
+			            cust_amount,cust_amount_last,cust_amount_rate, cust_qty,cust_qty_last,cust_qty_rate,
+			            cust_price,cust_price_last,cust_price_rate, 
+			            vip_ct_num,vip_ct_num_last,vip_ct_num_rate, nvip_ct_num,nvip_ct_num_last,nvip_ct_num_rate,
+			            vip_amount,vip_amount_last,vip_amount_rate, notvip_amount,notvip_amount_last,notvip_amount_rate,
+			            vip_cust_qty,vip_cust_qty_last,vip_cust_qty_rate, notvip_cust_qty,notvip_cust_qty_last,notvip_cust_qty_rate,
+			            vip_cust_price,vip_cust_price_last,vip_cust_price_rate, notvip_cust_price,notvip_cust_price_last,notvip_cust_price_rate
+                    from ##RptVipGenerateComseqAnalysis";
+        }
+
+        protected override string GetSumSqlString()
+        {
+            // Every rate is last over current, taken from the summed totals, and is 0 when the
+            // current total is zero or null. For example, 50 last against 200 current gives 0.25.
+            return @"sum(cust_amount) as cust_amount,
+                    sum(cust_amount_last) as cust_amount_last,
+                    case when isnull(sum(cust_amount),0)=0 then 0 else isnull(sum(cust_amount_last),0)/isnull(sum(cust_amount),0) end as cust_amount_rate,
+                    sum(cust_qty) as cust_qty,
+                    sum(cust_qty_last) as cust_qty_last,
+                    case when isnull(sum(cust_qty),0)=0 then 0 else isnull(sum(cust_qty_last),0)/isnull(sum(cust_qty),0) end as cust_qty_rate,
+                    sum(cust_num) as cust_num,
+                    sum(cust_num_last) as cust_num_last,
+                    case when isnull(sum(cust_num),0)=0 then 0 else isnull(sum(cust_num_last),0)/isnull(sum(cust_num),0) end as cust_num_rate,
+                    sum(vip_num) as vip_num,
+                    sum(vip_num_last) as vip_num_last,
+                    case when isnull(sum(vip_num),0)=0 then 0 else isnull(sum(vip_num_last),0)/isnull(sum(vip_num),0) end as vip_num_rate,
+                    sum(vip_ct_num) as vip_ct_num,
+                    sum(vip_ct_num_last) as vip_ct_num_last,
+                    case when isnull(sum(vip_ct_num),0)=0 then 0 else isnull(sum(vip_ct_num_last),0)/isnull(sum(vip_ct_num),0) end as vip_ct_num_rate,
+                    sum(nvip_ct_num) as nvip_ct_num,
+                    sum(nvip_ct_num_last) as nvip_ct_num_last,
+                    case when isnull(sum(nvip_ct_num),0)=0 then 0 else isnull(sum(nvip_ct_num_last),0)/isnull(sum(nvip_ct_num),0) end as nvip_ct_num_rate,
+                    sum(vip_amount) as vip_amount,
+                    sum(vip_amount_last) as vip_amount_last,
+                    case when isnull(sum(vip_amount),0)=0 then 0 else isnull(sum(vip_amount_last),0)/isnull(sum(vip_amount),0) end as vip_amount_rate,
+                    sum(notvip_amount) as notvip_amount,
+                    sum(notvip_amount_last) as notvip_amount_last,
+                    case when isnull(sum(notvip_amount),0)=0 then 0 else isnull(sum(notvip_amount_last),0)/isnull(sum(notvip_amount),0) end as notvip_amount_rate,
+                    sum(vip_cust_qty) as vip_cust_qty,
+                    sum(vip_cust_qty_last) as vip_cust_qty_last,
+                    case when isnull(sum(vip_cust_qty),0)=0 then 0 else isnull(sum(vip_cust_qty_last),0)/isnull(sum(vip_cust_qty),0) end as vip_cust_qty_rate,
+                    sum(notvip_cust_qty) as notvip_cust_qty,
+                    sum(notvip_cust_qty_last) as notvip_cust_qty_last,
+                    case when isnull(sum(notvip_cust_qty),0)=0 then 0 else isnull(sum(notvip_cust_qty_last),0)/isnull(sum(notvip_cust_qty),0) end as notvip_cust_qty_rate";
+        }
+
+        /// <summary>
+        /// Rows are ordered by cond_id when no other sort is given.
+        /// </summary>
+        protected override string GetDefaultSort()
+        {
+            return "cond_id asc";
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    public class RptVipNewCardSummaryDTO : BaseReportDTO
+    {
+    }
+}

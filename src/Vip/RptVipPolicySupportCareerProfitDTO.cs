@@ -1,0 +1,32 @@
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    public class RptVipPolicySupportCareerProfitDTO : BaseReportDTO
+    {
+        /// <summary>
+        /// 会员职业
+        /// </summary>
+        public string career { get; set; }
+
+        /// <summary>
+        /// 会员数
+        /// </summary>
+        public int num { get; set; }
+
+        /// <summary>
+        /// 消费次数
+        /// </summary>
+        public int count { get; set; }
+
+        /// <summary>
+        /// 销售金额
+        /// </summary>
+        public decimal? sale_money { get; set; }
+
+        /// <summary>
+        /// 进价毛利
+        /// </summary>
+        public decimal? prof_amt { get; set; }
+    }
+}

@@ -1,0 +1,195 @@
+namespace EVMETOR.ESHOP5.Application.WeiXin
+{
+    using Core;
+
+    /// <summary>
+    /// 微商销售部类汇总DTO
+    /// </summary>
+    public class RptSaleAnalysisItemWeixinDTO : BaseReportDTO
+    {
+        /// <summary>
+        /// 部类编码
+        /// </summary>
+        public string branch_clsno { get; set; }
+
+        /// <summary>
+        /// 部类名称
+        /// </summary>
+        public string branch_clsname { get; set; }
+
+        /// <summary>
+        /// 专柜编码
+        /// </summary>
+        public string branch_no { get; set; }
+
+        /// <summary>
+        /// 专柜名称
+        /// </summary>
+        public string branch_name { get; set; }
+
+        /// <summary>
+        /// 商品编码
+        /// </summary>
+        public string item_no { get; set; }
+
+        /// <summary>
+        /// 商品名称
+        /// </summary>
+        public string item_name { get; set; }
+        
+        /// <summary>
+        /// 专柜价
+        /// </summary>
+        public decimal? sale_branch_price { get; set; }
+
+        /// <summary>
+        /// 销售数量
+        /// </summary>
+        public decimal? sale_qty { get; set; }
+
+        /// <summary>
+        /// 销售金额
+        /// </summary>
+        public decimal? sale_amt { get; set; }
+
+        /// <summary>
+        /// 退货数量
+        /// </summary>
+        public decimal? ret_qty { get; set; }
+
+        /// <summary>
+        /// 退货金额
+        /// </summary>
+        public decimal? ret_amt { get; set; }
+
+        /// <summary> 赠送数量
+        /// </summary>
+        public decimal? giv_qty { get; set; }
+
+        /// <summary> 赠送金额
+        /// </summary>
+        public decimal? giv_amt { get; set; }
+
+        /// <summary> 预付款金额
+        /// </summary>
+        public decimal? pre_amt { get; set; }
+
+        /// <summary>
+        /// 数量小计
+        /// </summary>
+        public decimal? sum_qty { get; set; }
+
+        /// <summary>
+        /// 金额小计
+        /// </summary>
+        public decimal? sum_amt { get; set; }
+
+        #region 查询条件
+
+        /// <summary>
+        /// 子商品编码
+        /// </summary>
+        public string item_subno { get; set; }
+
+        /// <summary>
+        /// 子商品名称
+        /// </summary>
+        public string item_subname { get; set; }
+
+        /// <summary>
+        /// 单位编码
+        /// </summary>
+        public string unit_no { get; set; }
+
+        /// <summary>
+        /// 商品分类
+        /// </summary>
+        public string item_clsno { get; set; }
+
+        /// <summary>
+        /// 商品分类名称
+        /// </summary>
+        public string item_clsname { get; set; }
+
+        /// <summary>
+        /// 规格大小
+        /// </summary>
+        public string item_size { get; set; }
+
+        /// <summary>
+        /// 品牌
+        /// </summary>
+        public string item_brand { get; set; }
+
+        /// <summary>
+        /// 品牌名称
+        /// </summary>
+        public string item_brandname { get; set; }
+
+        /// <summary>
+        /// 商品属性1
+        /// </summary>
+        public string pro_code1 { get; set; }
+
+        /// <summary>
+        /// 商品属性2
+        /// </summary>
+        public string pro_code2 { get; set; }
+
+        /// <summary>
+        /// 商品属性3
+        /// </summary>
+        public string pro_code3 { get; set; }
+
+        /// <summary>
+        /// 商品属性4
+        /// </summary>
+        public string pro_code4 { get; set; }
+
+        /// <summary>
+        /// 商品属性5
+        /// </summary>
+        public string pro_code5 { get; set; }
+
+        /// <summary>
+        /// 商品属性6
+        /// </summary>
+        public string pro_code6 { get; set; }
+
+        /// <summary>
+        /// 组合标志
+        /// </summary>
+        public string combine_sta { get; set; }
+
+        /// <summary>
+        /// 不含税金额
+        /// </summary>
+        public decimal? not_tax_amt { get; set; }
+
+        /// <summary> 税额
+        /// </summary>
+        public decimal? tax_amt { get; set; }
+
+        /// <summary> 销售税率
+        /// </summary>
+        public decimal? sale_tax { get; set; }
+
+        /// <summary> 主供应商
+        /// </summary>
+        public string main_supcust { get; set; }
+
+        /// <summary> 供应商
+        /// </summary>
+        public string sup_name { get; set; }
+
+        /// <summary> 进价
+        /// </summary>
+        public decimal? price { get; set; }
+
+        /// <summary> 销售标志
+        /// </summary>
+        public string sale_flag { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using ISHOP.Framework.Core;
+using EVMETOR.ESHOP5.Domain.Admin;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain.Bas;
+using EVMETOR.ESHOP5.Application.WorkFlow;
+using ISHOP.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Common.CommonClass;
+using EVMETOR.ESHOP5.ReportSetting;
+
+using EVMETOR.ESHOP5.GridColumnSetting;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    /// <summary>
+    /// Grid column definitions for the report of suppliers with no linked items.
+    /// </summary>
+    public class RptItemNoSupcustGridColumnCtrl : BaseGridColumnCtrl
+    {
+        /// <summary>
+        /// Runs the base operator-rights handling on cols first, then builds one setting per report
+        /// column.
+        /// </summary>
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            BranchService svcBranch = new BranchService();
+            var svcOper = new OperService();
+            var entityOper = svcOper.GetOperator(operId);
+            // Operator 1001 maps to branch "0000"; every other operator uses its own branch_no.
+            var strNo = operId == "1001" ? "0000" : entityOper.branch_no;
+
+            // field must equal the RptItemNoSupcustDTO property and query alias it shows.
+            // orderIndex runs from 0 to 8 with one value per column, so a new column needs the
+            // next index.
+            t_sys_grid_column_setting supcust_no = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "supcust_no",
+                title = "编码",
+                width = 80,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 0,
+                operId = ""
+            };
+            t_sys_grid_column_setting sup_name = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "sup_name",
+                title = "主供应商",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 1,
+                operId = ""
+            };
+            t_sys_grid_column_setting sub_no = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "sub_no",
+                title = "助记码",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 2,
+                operId = ""
+            };
+            // po_cycle is int? in the DTO, so the value can be null.
+            t_sys_grid_column_setting po_cycle = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "po_cycle",
+                title = "送货周期(天)",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 3,
+                operId = ""
+            };
+            // Shows the label decoded by the query's CASE. The raw code comes back as sale_way1
+            // and has no column here.
+            t_sys_grid_column_setting sale_way = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "sale_way",
+                title = "经营方式",
+                width = 90,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 4,
+                operId = ""
+            };
+            // Comes from a subquery on t_sys_operator and is null when oper_id matches no
+            // operator.
+            t_sys_grid_column_setting oper_name = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "oper_name",
+                title = "业务员",
+                width = 80,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 5,
+                operId = ""
+            };
+            // Label text produced by the query. The raw code, check_out_flag1, has no column here.
+            t_sys_grid_column_setting check_out_flag = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "check_out_flag",
+                title = "结算方式",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",  
+                isPrint = "1",
+                styler = "",
+                orderIndex = 6,
+                operId = ""
+            };
+            // check_out_day and check_out_date are decimal? in the DTO, so either can be null.
+            t_sys_grid_column_setting check_out_day = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "check_out_day",
+                title = "结账周期",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 7,
+                operId = ""
+            };
+            t_sys_grid_column_setting check_out_date = new t_sys_grid_column_setting
+            {
+                flag = "RptItemNoSupcust",
+                field = "check_out_date",
+                title = "月结账周期",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 8,
+                operId = ""
+            };
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Web;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace EVMETOR.ESHOP5.Web
+{
+    /// <summary>
+    /// POST /api/&lt;Module&gt;/&lt;Service&gt;/&lt;Method&gt; with a JSON object of named arguments:
+    /// creates EVMETOR.ESHOP5.Application.&lt;Module&gt;.&lt;Service&gt;, calls that public method and answers
+    /// {"result": ..., "out": {ref and out values by name}}; errors answer {"error": ...} with a non-200 status.
+    /// </summary>
+    public class ApiHandler : IHttpHandler
+    {
+        private static readonly Assembly Application = typeof(EVMETOR.ESHOP5.Application.ReferenceColumnDTO).Assembly;
+
+        public bool IsReusable { get { return true; } }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            string body;
+            using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                body = reader.ReadToEnd();
+            string[] parts = context.Request.Path.Trim('/').Split('/');
+            int status;
+            string answer;
+            if (parts.Length != 4 || !string.Equals(parts[0], "api", StringComparison.OrdinalIgnoreCase))
+            {
+                status = 404;
+                answer = Error("expected /api/<Module>/<Service>/<Method>");
+            }
+            else if (context.Request.HttpMethod != "POST")
+            {
+                status = 405;
+                answer = Error("use POST");
+            }
+            else
+            {
+                answer = Invoke(parts[1], parts[2], parts[3], body, out status);
+            }
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.Write(answer);
+        }
+
+        /// <summary>Calls Application.&lt;module&gt;.&lt;service&gt;.&lt;method&gt; with the named arguments of <paramref name="json"/>.</summary>
+        public static string Invoke(string module, string service, string method, string json, out int status)
+        {
+            Type type = FindService(module, service);
+            if (type == null)
+            {
+                status = 404;
+                return Error(string.Format("unknown service {0}/{1}", module, service));
+            }
+            JObject args;
+            try
+            {
+                args = string.IsNullOrWhiteSpace(json) ? new JObject() : JObject.Parse(json);
+            }
+            catch (JsonException ex)
+            {
+                status = 400;
+                return Error("the body is not a JSON object: " + ex.Message);
+            }
+            MethodInfo target = FindMethod(type, method, args);
+            if (target == null)
+            {
+                status = 404;
+                return Error(string.Format("{0} has no public method {1} taking ({2})", type.FullName, method,
+                    string.Join(", ", args.Properties().Select(p => p.Name))));
+            }
+            ParameterInfo[] pars = target.GetParameters();
+            var values = new object[pars.Length];
+            try
+            {
+                for (int i = 0; i < pars.Length; i++)
+                {
+                    Type pt = pars[i].ParameterType.IsByRef ? pars[i].ParameterType.GetElementType() : pars[i].ParameterType;
+                    JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
+                        .Select(p => p.Value).FirstOrDefault();
+                    if (token != null && !pars[i].IsOut)
+                        values[i] = token.ToObject(pt);
+                    else if (pars[i].HasDefaultValue)
+                        values[i] = pars[i].DefaultValue;
+                    else
+                        values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
+                }
+            }
+            catch (Exception ex)
+            {
+                status = 400;
+                return Error("bad argument: " + ex.Message);
+            }
+            try
+            {
+                object instance = Activator.CreateInstance(type);
+                object result = target.Invoke(instance, values);
+                var outs = new JObject();
+                for (int i = 0; i < pars.Length; i++)
+                    if (pars[i].ParameterType.IsByRef)
+                        outs[pars[i].Name] = values[i] == null ? JValue.CreateNull() : JToken.FromObject(values[i]);
+                var answer = new JObject();
+                answer["result"] = target.ReturnType == typeof(void) || result == null ? JValue.CreateNull() : JToken.FromObject(result);
+                answer["out"] = outs;
+                status = 200;
+                return answer.ToString(Formatting.None);
+            }
+            catch (Exception ex)
+            {
+                while (ex is TargetInvocationException && ex.InnerException != null) ex = ex.InnerException;
+                status = 500;
+                return Error(ex.GetType().Name + ": " + ex.Message);
+            }
+        }
+
+        private static Type FindService(string module, string service)
+        {
+            string name = "EVMETOR.ESHOP5.Application." + module + "." + service;
+            return Application.GetType(name, false, false) ?? Application.GetType(name, false, true);
+        }
+
+        /// <summary>The public instance method of that name whose parameters take every given argument and lack none without a default.</summary>
+        private static MethodInfo FindMethod(Type type, string name, JObject args)
+        {
+            var given = new HashSet<string>(args.Properties().Select(p => p.Name), StringComparer.OrdinalIgnoreCase);
+            return type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .Where(m => m.Name == name && !m.IsGenericMethodDefinition)
+                .Where(m => given.All(g => m.GetParameters().Any(p => string.Equals(p.Name, g, StringComparison.OrdinalIgnoreCase))))
+                .Where(m => m.GetParameters().All(p => p.IsOut || p.HasDefaultValue || given.Contains(p.Name)))
+                .OrderByDescending(m => m.GetParameters().Count(p => given.Contains(p.Name)))
+                .ThenBy(m => m.GetParameters().Length)
+                .FirstOrDefault();
+        }
+
+        private static string Error(string message)
+        {
+            return new JObject { ["error"] = message }.ToString(Formatting.None);
+        }
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="EVMETOR.ESHOP5.Web.Global" Language="C#" %>

@@ -13,17 +13,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// Items here are never created or deleted; the service lists items and rewrites their order
     /// numbers.
     /// </summary>
-    public class ItemSortAppService : BaseInfoAppService<ItemSortListDTO, ItemSortDTO, t_bd_item_info>
+    public partial class ItemSortAppService
     {
-        protected override t_bd_item_info CreateEntity(ItemSortDTO dto, string operId)
-        {
-            return null;
-        }
 
-        protected override t_bd_item_info CreateEntityForDelete(ItemSortListDTO dto)
-        {
-            return null;
-        }
 
         protected override IQueryable<ItemSortListDTO> CreateBaseEntityDTO(IQueryable<t_bd_item_info> entities)
         {

@@ -22,17 +22,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 电视屏商品设置服务类
     /// </summary>
-    public class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
+    public partial class ItemTVShowSetAppService
     {
-        protected override t_bd_tv_show_item CreateEntity(ItemShowDTO dto, string operId)
-        {
-            return null;
-        }
 
-        protected override t_bd_tv_show_item CreateEntityForDelete(ItemShowListDTO dto)
-        {
-            return null;
-        }
 
         protected override IQueryable<ItemShowListDTO> CreateBaseEntityDTO(IQueryable<t_bd_tv_show_item> entities)
         {
@@ -123,12 +115,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
         }
 
-        private List<Expression<Func<t_bd_tv_show_item, object>>> GetDetailUpdateProperties()
-        {
-            return new List<Expression<Func<t_bd_tv_show_item, object>>> {
-                e => e.item_no  
-            };
-        }
 
         /// <summary>
         /// 取电视屏商品分组列表
@@ -529,17 +515,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
 
         #region 电视屏
-        public List<ItemShowListDTO> QueryItems(decimal groupId, string branchNo)
-        {
-
-            // SqlQuery maps result columns to ItemShowListDTO properties by name, so the
-            // procedure's column names must match those properties.
-            var result = (Repository.Database
-                .SqlQuery<ItemShowListDTO>("exec pr_tv_item @branch_no,@group_id"
-                , new SqlParameter("@branch_no", branchNo), new SqlParameter("@group_id", groupId))
-               ).ToList();
-            return result;
-        }
 
         /// <summary>
         /// 取门店列表
@@ -561,80 +536,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         #endregion
 
 
-        /// <summary>
-        /// 系统设置
-        /// 2013/6/22
-        /// </summary>
-        /// <param name="sys_var_id">系统参数ID</param>
-        /// <param name="sys_var_value">val</param>
-        /// <returns></returns>
-        public bool SetSystemValue(string sys_var_id, string sys_var_value)
-        {
-            try
-            {
-                EvmetorRepository repo = new EvmetorRepository();
-                string sql = null;
-                object temp = null;
 
-                sql = "SELECT count(1) FROM t_sys_system WHERE sys_var_id = @sys_var_id";
-                temp = repo.Database.SqlQuery<int>(sql.ToString(), new object[] { new SqlParameter("@sys_var_id", sys_var_id ?? "") }).ToList().First();
-                // Zero matching rows means the setting does not exist yet, so it is inserted with
-                // an empty name. Otherwise only its value is updated.
-                if (Convert.ToInt16(temp) <= 0)
-                {
-                    sql = @"Insert into t_sys_system (sys_var_id, sys_var_value,sys_var_name) values (@sys_var_id, @sys_var_value,'')";
-                }
-                else
-                {
-                    sql = @"Update t_sys_system set sys_var_value = @sys_var_value WHERE sys_var_id = @sys_var_id";
-                    // Both cache keys are dropped so that later reads fetch the new value instead
-                    // of a cached one. The insert path skips this step.
-                    HttpRuntime.Cache.Remove("Model_" + sys_var_id);
-                    HttpRuntime.Cache.Remove(sys_var_id);
-                }
-
-                // A null id or value is stored as an empty string.
-                Repository.Database.ExecuteSqlCommand(sql, new SqlParameter("@sys_var_id", sys_var_id ?? ""), new SqlParameter("@sys_var_value", sys_var_value ?? ""));
-            }
-            catch (Exception e)
-            {
-                throw e;
-            }
-            return true;
-        }
-
-        public string GetSystemValue(string systemId)
-        {
-            string value = "";
-            StringBuilder sql = new StringBuilder();
-            // An empty id returns "" without touching the database.
-            if (systemId != "")
-            {
-                sql.Append(@" SELECT sys_var_value ");
-                sql.Append(" FROM t_sys_system    ");
-                sql.Append(" WHERE sys_var_id = @sys_var_id ");
-
-                var list = Repository.Database.SqlQuery<string>(sql.ToString(), new SqlParameter("@sys_var_id", systemId ?? "")).ToList();
-                if (list != null && list.Count > 0)
-                {
-                    var t = list.First();
-                    // A row whose stored value is null is read as "vip_price".
-                    if (t != null)
-                        value = t.ToString();
-                    else
-                    {
-                        value = "vip_price";
-                    }
-                }
-                else
-                {
-                    string insertSql = null;
-                    insertSql = @"Insert into t_sys_system (sys_var_id, sys_var_value,sys_var_name) values ('vip_price_show', 'vip_price','')";
-                    Repository.Database.ExecuteSqlCommand(insertSql);
-                    value = "vip_price";
-                }
-            }
-            return value;
-        }
     }
 }

@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 展示电视机栏位的应用服务
     /// </summary>
-    public class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
+    public partial class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
     {
         protected override t_bd_tv_show_item CreateEntity(ItemShowDTO dto, string operId)
         {
@@ -30,51 +30,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         {
             return null;
         }
-        public bool Save(List<ItemShowListDTO> data, ref string err, FocusHelper focus = null)
-        {
-            // An empty or null list throws rather than clearing a group, so a group cannot be
-            // emptied through this method.
-            if (data == null || data.Count == 0) throw new ArgumentNullException("data");
-            List<t_bd_tv_show_item> t_bd_tv_show_items = new List<t_bd_tv_show_item>();
-            t_bd_tv_show_item t_bd_tv_show_item;
-            try
-            {
-                // Delete and insert run in one transaction so a failed insert leaves the group's
-                // previous list intact.
-                using (var transaction = this.Repository.Database.BeginTransaction())
-                {
-
-                    try
-                    {
-                        // The group to replace comes only from the first element; every row is
-                        // assumed to share its group_id. Rows from other groups are inserted but
-                        // their old rows are not deleted.
-                        Repository.Database.ExecuteSqlCommand("delete from t_bd_tv_show_item where group_id=@group_id",new SqlParameter("@group_id", data[0].group_id));
-                        foreach (ItemShowListDTO dto in data)
-                        {
-                            t_bd_tv_show_item = new t_bd_tv_show_item { item_no=dto.item_no,group_id = dto.group_id};
-                            t_bd_tv_show_items.Add(t_bd_tv_show_item);
-                        }
-                        this.Repository.Add(t_bd_tv_show_items);
-                        this.Repository.Save();
-                        transaction.Commit();
-                    }
-                    catch (Exception e)
-                    {
-                        // Rolls back the raw delete as well as the pending adds, then rethrows so
-                        // the outer catch reports the message.
-                        transaction.Rollback();
-                        throw e;
-                    }
-                }
-                return true;
-            }
-            catch (Exception err1)
-            {
-                err = err1.Message;
-                return false;
-            }
-        }
         private List<Expression<Func<t_bd_tv_show_item, object>>> GetDetailUpdateProperties()
         {
             return new List<Expression<Func<t_bd_tv_show_item, object>>>
@@ -83,20 +38,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             };
         }
 
-        private ItemClassDTO ConvertGroup(t_bd_tv_show_group c)
-        {
-            ItemClassDTO node = new ItemClassDTO()
-            {
-                id = c.group_id.ToString(),
-                name = "[" + c.group_id.ToString() + "]" + c.group_name,
-                pid = ""
-            };
-            return node;
-        }
-        private IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
-        {
-            return items;
-        }
 
         public List<ItemShowListDTO> QueryItems(decimal groupId, string branchNo)
         {

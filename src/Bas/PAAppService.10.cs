@@ -17,7 +17,7 @@ using Gma.QrCodeNet.Encoding.Net35;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PAAppService:BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
     {
         /// <summary>
         /// An empty sheet_no means a new sheet; any other value updates an existing one. On failure
@@ -257,7 +257,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return master;
         }
 
-        protected virtual void BeforeStop(t_pc_price_auto_master master, List<t_pc_price_auto_detail> details, string operId, string branchNo) { }
 
         /// <summary>
         /// Only these two columns go to UpdateProperties, so the partially filled stop master does
@@ -271,13 +270,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return properties;
         }
 
-        protected virtual void AfterStop(t_pc_price_auto_master master, List<t_pc_price_auto_detail> details, string operId, string branchNo) { }
 
-        protected virtual void DealStopReturnMasterDTO(PAMasterDTO mstDTO, t_pc_price_auto_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Copies master.time_stamp back into the DTO the caller receives.
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         /// <summary>
         /// Passes branch_name first and branch_no second.

@@ -16,7 +16,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
     {
         /// <summary>
         /// 处理单据导出功能（货号）

@@ -13,8 +13,8 @@ using System.Data.Entity.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO,
-        t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
+
     {
 
         /// <summary>
@@ -26,27 +26,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return Repository.t_sys_operator
                 .Where(x => x.area_no == area)
                 .Select(x => x.oper_id).Distinct().ToArray();
-        }
-        protected override t_pc_price_auto_master CreateUpdateMaster(PAMasterDTO dto, string operId, string branchNo)
-        {
-            string sheetNo = dto.sheet_no;
-            // end_date is pushed to 23:59:59 of its day so the sheet covers the whole last day. An
-            // end date at midnight becomes 23:59:59 of that same day.
-            t_pc_price_auto_master master = new t_pc_price_auto_master
-            {
-                trans_no = "PA",
-                branch_no = branchNo,
-                sheet_no = sheetNo,
-                branch_clsno = dto.branch_area,
-                oper_date = DateTime.Now,
-                oper_id = operId,
-                start_date = dto.start_date,
-                end_date = Convert.ToDateTime(dto.end_date).AddHours(23).AddMinutes(59).AddSeconds(59),
-                time_stamp = dto.time_stamp,
-                memo = dto.memo
-            };
-
-            return master;
         }
 
         /// <summary>
@@ -179,10 +158,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
         }
 
-        protected override PAMasterDTO GetMasterDTO(t_pc_price_auto_master master)
-        {
-            return new PAMasterDTO();
-        }
         /// <summary>
         /// 设置打印次数
         /// </summary>

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 商品定价单应用类
     /// </summary>
-    public partial class PAAppService : Core.BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
     {
         /// <summary>
         /// 加载商品参考信息
@@ -107,46 +107,5 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return Repository.SaveChanges() > 0;
         }
 
-        public List<PADetailDTO> GetImportNo(string filePath, string fileExtension, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, out int total)
-        {
-            List<PADetailDTO> lstResult = new List<PADetailDTO>();
-            total = 0;
-            // A missing file returns an empty list with total 0 instead of throwing.
-            if (!File.Exists(filePath))
-                return lstResult;
-            DataTable imported = null;
-            //先转成DataTable
-            if (fileExtension == ".xls" || fileExtension == ".xlsx")
-            {
-                imported = ExcelHelper.GetDataTable(filePath, false, null, false);
-            }
-            else if (fileExtension == ".txt")
-            {
-                imported = TxtHelper.GetDatatable(filePath, false);
-            }
-            // Extensions other than the three listed are matched case-sensitively and leave
-            // imported null, so they throw here.
-            if (imported == null || imported.Rows.Count == 0)
-            {
-                throw new ArgumentException("导入文件没有任何有效数据！");
-            }
-            int colCount = imported.Columns.Count;
-
-            if (colCount < 1)
-            {
-                throw new ArgumentException("导入文件至少包含一列，以'\t'或','或' '为分隔符，首列为款号[必须输入]，次列为数量！");
-            }
-
-            // Total counts the file's rows, so it can differ from the number of lines returned.
-            total = imported.Rows.Count;
-
-            // Only the first column is read as the item code; any further column is not used here.
-            List<String> itemnos = imported.AsEnumerable().Select(e => SIConverter.TryStr(e[0])).ToList();
-
-            List<PADetailDTO> listDtls = LoadDetails(itemnos.ToArray(), "0000");
-            var validDtls = listDtls.ToList();
-            lstResult.AddRange(validDtls);
-            return lstResult;
-        }
     }
 }

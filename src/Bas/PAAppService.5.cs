@@ -11,8 +11,8 @@ using EVMETOR.ESHOP5.Application.Common;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, 
-        PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail> 
+    public partial class PAAppService
+ 
     {
 
         private IQueryable<InnerItemInfo> GetLikeQueryableItems(string stockNo, string curOperId, string itemNo, bool exactMatch = false)
@@ -59,71 +59,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return queryableItems;
         }
 
-        /// <summary>
-        /// Returns the number of items allowed for price change. A message is set only when the
-        /// list is empty or its single item is refused. For several items, refused ones are dropped
-        /// silently and msg is left as it was, even if none remain.
-        /// </summary>
-        private int ValidateItems(List<DistinctInnerItemInfo> items, string itemNo, out List<DistinctInnerItemInfo> validItems, 
-            string areaNo, string branchNo, bool isAreaLogin, ref string msg)
-        {
-            validItems = new List<DistinctInnerItemInfo>();
-            items = items ?? new List<DistinctInnerItemInfo>();
-            if (items.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            else if (items.Count == 1)
-            {
-                // validItems is the same list object as items, so removals below also change the
-                // caller's list.
-                validItems = items;
-                var item = validItems.First();
-                // 分店不允许变价
-                if (branchNo != "0000" && item.branch_price == "0")
-                {
-                    msg = string.Format("商品【{0}】不允许分店变价！", itemNo);
-                    return 0;
-                }
-                // 责任中心不允许变价
-                if (isAreaLogin && item.branch_price == "0")
-                {
-                    // Only the responsibility area of branch "0000" may change items whose
-                    // branch_price is "0".
-                    var hqArea = new CommonAppService().QueryBranchAreasByBranchId("0000");
-                    if (areaNo != hqArea.id) // 不是总部的责任中心
-                    {
-                        msg = string.Format("商品【{0}】不允许分店变价！", itemNo);
-                        return 0;
-                    }
-                }
-                return 1;
-            }
-            else // items.Count > 1
-            {
-                validItems = items;
-                // The branch rule and the area rule exclude each other here, matching the
-                // single-item case.
-                if (branchNo != "0000")
-                {
-                    //1. 排除branchPrice==0的货品
-                    var invalidItems = validItems.FindAll(c => c.branch_price == "0");
-                    validItems.RemoveAll(c => invalidItems.Contains(c));
-                }
-                else if (isAreaLogin)
-                {
-                    //2. 如果是责任中心登录，也需要排除branchPrice==0的货品
-                    var hqArea=new CommonAppService().QueryBranchAreasByBranchId("0000");
-                    if (areaNo!=hqArea.id) // 不是总部的责任中心
-                    {
-                        var invalidItems = validItems.FindAll(c => c.branch_price == "0");
-                        validItems.RemoveAll(c => invalidItems.Contains(c));
-                    }
-                }
-            }
-            return validItems.Count;
-        }
 
         private List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
         {

@@ -16,7 +16,7 @@ using EVMETOR.ESHOP5.Domain.Bas.Service;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, ck, ci>
+    public partial class PAAppService
     {
         /// <summary>
         /// 根据品类编号获取商品
@@ -82,36 +82,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 queryBySupplyNo = queryBySupplyNo.Where(i => i.main_supcust == id);
             }
             return queryBySupplyNo;
-        }
-        /// <summary>
-        /// 按条件获取所有商品
-        /// </summary>
-        /// <param name="stockNo">门店编号</param>
-        /// <param name="dicQueryParams">查询参数</param>
-        /// <param name="curOperId">当前操作员编号</param>
-        /// <returns>商品集合</returns>
-        protected IQueryable<InnerItemInfo> GetItemsByBaseWhere(
-            string stockNo,
-            Dictionary<string, object> dicQueryParams,
-            string curOperId,
-            string curBranchNo)
-        {
-            // A missing "itemNo" key becomes an empty string, which turns the keyword search off.
-            string itemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? dicQueryParams["itemNo"] : "");
-            var items = this.GetLikeQueryableItemsWithItemNameQuery(stockNo, curOperId, itemNo);
-            // This is an overridable hook; the base version returns the query unchanged. It runs
-            // after the keyword filter and before the exclusion filters.
-            items = this.GetValidQueryableItems(items);
-            var itemSelectWheres = this.CreateSelectItemWhereExpr(dicQueryParams);
-            if (itemSelectWheres != null && 0 < itemSelectWheres.Count)
-            {
-                foreach (var wheres in itemSelectWheres)
-                {
-                    // Each expression adds another Where, so all conditions must hold at once.
-                    items = items.Where(wheres);
-                }
-            }
-            return items;
         }
         /// <summary>
         /// 根据门店编号、用户所属品牌和商品关键字模糊查询商品
@@ -199,10 +169,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
         }
 
-        public List<PXPriceDTO> GetPriceList(List<string> itemNos, string branchNo)
-        {
-            return new List<PXPriceDTO>();
-        }
 
     }
 }

@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string status,
             string query, int? pageIndex, int? pageSize, out int total,string loginTradeType="",string isRptQuery="0", string queryType = "")

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 自动调价
     /// </summary>
-    public partial class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
     {
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 陈列价格抽检单服务
     /// </summary>
-    public partial class PAAppService : BaseSheetAppService<PAMasterDTO, PADetailDTO, PAOrderDTO, t_pc_price_auto_master, t_pc_price_auto_detail>
+    public partial class PAAppService
     {
         /// <summary>
         /// 分页查询电脑专柜地区
@@ -115,13 +115,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return null;
         }
 
-        /// <summary>
-        /// 是否总部配货
-        /// </summary>
-        public bool BranchInOutByCenter
-        {
-            get { return _poSetSrv.BranchInOutByCenter(); }
-        }
 
         /// <summary>
         /// 获取供方信息

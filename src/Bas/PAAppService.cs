@@ -349,26 +349,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return master;
         }
 
-        protected override t_pc_price_auto_detail CreateDetail(string sheetNo, PADetailDTO dto)
-        {
-            var detail = new t_pc_price_auto_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                item_no = dto.item_no,
-                price_type = dto.price_type == "零售价" ? "0" : dto.price_type == "进价" ? "1" : dto.price_type == "配送价" ? "2" : "0",
-                oper_type=dto.oper_type=="商品"?"I":dto.oper_type=="品牌"?"B":dto.oper_type=="类别"?"C":"I",
-                oper_code=dto.oper_code,
-                dec_num  = SIConverter.TryInt(dto.dec_num),
-                baseprice_type=dto.baseprice_type=="进价"?"1":"1",
-                compute_sign = dto.compute_sign==null?"+":string.IsNullOrEmpty(dto.compute_sign.Trim())?"+":dto.compute_sign,
-                compute_val = dto.compute_val ,
-                lastnum_type = dto.lastnum_type == "四舍五入" ? "0" : dto.lastnum_type == "0689就近规则" ? "1" : dto.lastnum_type == "固定为8" ? "2" : dto.lastnum_type == "固定为9" ? "3" : "0",
-                memo=dto.memo
-            };
-            return detail;
-        }
 
         protected override PAMasterDTO GetMasterDTO(t_pc_price_auto_master master)
         {
@@ -786,66 +766,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return validItems.Count;
         }
 
-        private List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
-        {
-            var distinctItems =
-                items.Select(
-                    i =>
-                        new DistinctInnerItemInfo
-                        {
-                            item_no = i.item_no,
-                            valid_days = i.valid_days,
-                            item_name = i.item_name,
-                            item_subno = i.item_subno,
-                            item_size = i.item_size,
-                            item_price = i.item_price,
-                            item_rem = i.item_rem,
-                            item_supcust = i.item_supcust,
-                            item_clsno = i.item_clsno,
-                            item_brand = i.item_brand,
-                            unit_no = i.unit_no,
-                            pro_code1 = i.pro_code1,
-                            pro_code2 = i.pro_code2,
-                            pro_code3 = i.pro_code3,
-                            pro_code4 = i.pro_code4,
-                            pro_code5 = i.pro_code5,
-                            pro_code6 = i.pro_code6,
-                            main_supcust = i.main_supcust,
-                            purchase_spec = i.purchase_spec,
-                            shipment_spec = i.shipment_spec,
-                            purchase_tax = i.purchase_tax,
-                            sale_tax = i.sale_tax,
-                            combine_sta = i.combine_sta,
-                            item_stock = i.item_stock,
-                            status = i.status,
-                            stock_type = i.stock_type,
-                            branch_no = i.branch_no,
-                            sale_flag = i.sale_flag,
-                            price = i.price,
-                            base_price = i.base_price,
-                            sale_price = i.sale_price ?? 0,
-                            vip_price = i.vip_price,
-                            scheme_price = i.scheme_price,
-                            vip_price2 = i.vip_price2,
-                            vip_price3 = i.vip_price3,
-                            vip_price4 = i.vip_price4,
-                            vip_price5 = i.vip_price5,
-                            base_price1 = i.base_price1,
-                            base_price2 = i.base_price2,
-                            base_price3 = i.base_price3,
-                            base_price4 = i.base_price4,
-                            base_price5 = i.base_price5,
-                            base_price6 = i.base_price6,
-                            base_price7 = i.base_price7,
-                            base_price8 = i.base_price8,
-                            product_area = i.product_area,
-                            branch_price =i.branch_price,
-                            stock_qty=i.stock_qty,
-                            avg_cost=i.avg_cost
-                        });
-            // Duplicates are removed by InnerItemInfoComparer, not by reference.
-            return distinctItems.Distinct(new InnerItemInfoComparer()).ToList();
-        }
 
         protected IQueryable<InnerItemInfo> GetItemsByBaseWhere(string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
         {
@@ -862,48 +782,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
             return items;
         }
-        protected virtual IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
-        {
-            return items;
-        }
 
-        /// <summary>
-        /// 获取物价信息
-        /// </summary>
-        /// <param name="items"></param>
-        /// <param name="stockNo"></param>
-        /// <param name="currentOperId"></param>
-        /// <param name="currentBranchNo"></param>
-        public void CompletePriceInfo(List<PADetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-            // An empty stockNo gives an empty branch number instead of throwing.
-            var branchNo = !String.IsNullOrEmpty(stockNo) ? stockNo.Substring(0, 4) : "";
-            var priceList = GetPriceList(itemNos, branchNo);
 
-            if (0 == priceList.Count)
-                return;
-            var refItems = new List<ReferenceInfoDTO>();
-            foreach (var itemNo in itemNos)
-            {
-                refItems.Add(GetItemByNo(itemNo));
-            }
-        }
-
-        public void CompletePriceInfo(List<PADetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, List<string> customColumns)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-            var branchNo = !String.IsNullOrEmpty(stockNo) ? stockNo.Substring(0, 4) : "";
-            var priceList = GetPriceList(itemNos, branchNo);
-
-            if (0 == priceList.Count)
-                return;
-            if (null == customColumns)
-            {
-                customColumns = new List<string>();
-            }
-
-        }
         public List<PXPriceDTO> GetPriceList(List<string> itemNos, string branchNo)
         {
             return new List<PXPriceDTO>();
@@ -917,69 +797,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
         }
 
         #region 分店
-        public virtual t_bd_branch_info GetBranchInfo(string branchNo)
-        {
-            var branchInfo = _branchSrv.GetBranchInfo(branchNo);
-            return branchInfo;
-        }
         #endregion
 
-        /// <summary>
-        /// 新增完成处理
-        /// -----保存分店列表
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="err"></param>
-        /// <returns></returns>
-        private bool DealAfterNewSave(PAMasterDTO mstDTO,t_pc_price_auto_master master,List<t_pc_price_auto_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                if (string.IsNullOrEmpty(mstDTO.branch_list))
-                {
-                    err = "分店列表不能为空！";
-                    return false;
-                }
-                // Each '|'-separated entry becomes one branch row for the sheet, and empty entries
-                // are kept. For example, "0001|0002" gives two rows.
-                var arr = mstDTO.branch_list.Split('|');
-                var lst = new List<t_pc_price_auto_branch>();
-                foreach (var x in arr)
-                {
-                    var tbranch = new t_pc_price_auto_branch();
-                    tbranch.sheet_no = master.sheet_no;
-                    tbranch.branch_no = x;
-                    lst.Add(tbranch);
-                }
-                this.Repository.Add(lst);
-                this.Repository.Save();
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
         #region 终止
-        protected virtual t_pc_price_auto_master CreateStopMaster(PAMasterDTO dto, string operId, string branchNo)
-        {
-            if (null == dto)
-                return null;
-            var master = new t_pc_price_auto_master
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                approve_flag = "2",
-                order_status = OrderStatus.Stop,
-            };
-            return master;
-        }
 
         
 

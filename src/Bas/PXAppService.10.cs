@@ -8,7 +8,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
         /// <summary>
         /// query, clsNo and loginBranchNo are trimmed unchecked, as is areaNo when isArea is set,

@@ -8,7 +8,7 @@ using System.Data.Entity;
 using System.Linq;
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
 	    public System.Collections.Generic.List<EVMETOR.ESHOP5.Application.Core.BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0", string isRptQuery = "0", string queryType = "")
 	    {

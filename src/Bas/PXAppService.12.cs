@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// PX应用服务类
     /// </summary>
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
         /// <summary>
         /// 查询管理区域
@@ -276,19 +276,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
         }
 
-        public bool BranchInOutByCenter
-        {
-            get
-            {
-                return _poSetSrv.BranchInOutByCenter();
-            }
-        }
 
-        public virtual t_bd_branch_info GetBranchInfo(string branchNo)
-        {
-            t_bd_branch_info bi = _branchSrv.GetBranchInfo(branchNo);
-            return bi;
-        }
 
         /// <summary>
         /// 改价单号查询

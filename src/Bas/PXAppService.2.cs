@@ -10,33 +10,8 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
-        /// <summary>
-        /// Match order matters, and the first hit wins: exact item_name, then item_subno starting
-        /// with itemNo, then itemNo starting with item_subno, then item_supcust starting with
-        /// itemNo. Returns null when nothing matches.
-        /// </summary>
-        protected PXDetailDTO GetFirstItem1(string itemNo, List<PXDetailDTO> items)
-        {
-            var item = items.FirstOrDefault(x => x.item_name == itemNo);
-            if (item != null)
-                return item;
-
-            item = items.FirstOrDefault(x => x.item_subno.StartsWith(itemNo));
-            if (item != null)
-                return item;
-
-            item = items.FirstOrDefault(x => itemNo.StartsWith(x.item_subno));
-            if (item != null)
-                return item;
-
-            item = items.FirstOrDefault(x => x.item_supcust.StartsWith(itemNo));
-            if (item != null)
-                return item;
-
-            return null;
-        }
 
         /// <summary>
         /// 用于保存源单明细，以免中间被修改
@@ -106,72 +81,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return newItem;
         }
 
-        protected void RefreshImportDetailDTO(PXDetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            // Maps are applied in list order, so a later map with the same dest overwrites an
-            // earlier one. A dest not named below is ignored. A source missing from the row makes
-            // the DataRow indexer throw.
-            foreach (var columnMap in columnMaps)
-            {
-                switch (columnMap.dest)
-                {
-                    case "base_price": d.base_price = importData[columnMap.source].TryDec(); break;
-                    case "vip_price": d.vip_price = importData[columnMap.source].TryDec(); break;
-                    case "sale_price": d.sale_price = importData[columnMap.source].TryDec(); break;
-                    case "scheme_price": d.scheme_price = importData[columnMap.source].TryDec(); break;
-                    case "price": d.price = importData[columnMap.source].TryDec(); break;
-                    case "sale_min_price": d.sale_min_price = importData[columnMap.source].TryDec(); break;
-                    case "counter_price": d.counter_price = importData[columnMap.source].TryDec(); break;
-                    case "vip_price2": d.vip_price2 = importData[columnMap.source].TryDec(); break;
-                    case "vip_price3": d.vip_price3 = importData[columnMap.source].TryDec(); break;
-                    case "vip_price4": d.vip_price4 = importData[columnMap.source].TryDec(); break;
-                    case "vip_price5": d.vip_price5 = importData[columnMap.source].TryDec(); break;
-                    case "base_price1": d.base_price1 = importData[columnMap.source].TryDec(); break;
-                    case "base_price2": d.base_price2 = importData[columnMap.source].TryDec(); break;
-                    case "base_price3": d.base_price3 = importData[columnMap.source].TryDec(); break;
-                    case "base_price4": d.base_price4 = importData[columnMap.source].TryDec(); break;
-                    case "base_price5": d.base_price5 = importData[columnMap.source].TryDec(); break;
-                    case "base_price6": d.base_price6 = importData[columnMap.source].TryDec(); break;
-                    case "base_price7": d.base_price7 = importData[columnMap.source].TryDec(); break;
-                    case "base_price8": d.base_price8 = importData[columnMap.source].TryDec(); break;
-                    case "lyrate": d.lyrate = importData[columnMap.source].TryDec(); break;
-                }
-            }
-        }
 
-        public List<string> GetImportColumns(string filePath, string fileExtension, bool hasColumnHeader)
-        {
-            var columnNames = new List<string>();
-
-            // A missing file yields an empty list rather than an error.
-            if (!File.Exists(filePath))
-                return columnNames;
-
-            DataTable tableData = null;
-
-            // The extension match is exact and case-sensitive. Any other extension leaves
-            // tableData null and ends in the exception below, as does a file with no rows.
-            if (fileExtension == ".xls" || fileExtension == ".xlsx")
-            {
-                tableData = ExcelHelper.GetDataTable(filePath, hasColumnHeader);
-            }
-            else if (fileExtension == ".txt")
-            {
-                tableData = TxtHelper.GetDatatable(filePath, hasColumnHeader);
-            }
-
-            if (tableData == null || tableData.Rows.Count == 0)
-            {
-                throw new ArgumentException("导入文件没有任何有效数据！");
-            }
-
-            foreach (DataColumn col in tableData.Columns)
-            {
-                columnNames.Add(col.ColumnName);
-            }
-
-            return columnNames;
-        }
 
         public bool DealExportItemNoData(string sheetNo, ref string filePath, ref string error)
         {

@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
         #region 业务操作 调价单查询门店列表
         /// <summary>
@@ -79,29 +79,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         }
         #endregion
 
-        /// <summary>
-        /// Every header built here has trans_no "PX" and valid_flag "0", and oper_date is server
-        /// time. branch_flag holds the caller's branch, while branch_no holds the area from the
-        /// form.
-        /// </summary>
-        protected override t_pc_price_flow_master CreateUpdateMaster(PXMasterDTO dto, string operId, string branchNo)
-        {
-            var sheetNo = dto.sheet_no;
-            var entity = new t_pc_price_flow_master();
-            entity.trans_no = "PX";
-            entity.valid_flag = "0";
-            entity.branch_flag = branchNo;
-            entity.sheet_no = sheetNo;
-            entity.branch_no = dto.branch_area;
-            entity.oper_date = DateTime.Now;
-            entity.branch_list = dto.branch_list;
-            entity.price_list = dto.price_list;
-            entity.oper_id = operId;
-            entity.valid_date = dto.start_date;
-            entity.time_stamp = dto.time_stamp;
-            entity.memo = dto.memo;
-            return entity;
-        }
 
         /// <summary>
         /// Only these header columns are written on update. Any column left out keeps its stored

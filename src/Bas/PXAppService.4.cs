@@ -8,7 +8,7 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
         protected override t_pc_price_flow_detail CreateDetail(string sheetNo, PXDetailDTO dto)
         {
@@ -200,10 +200,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
         }
 
-        protected override PXMasterDTO GetMasterDTO(t_pc_price_flow_master master)
-        {
-            return new PXMasterDTO();
-        }
            
         /// <summary>
         /// 设置打印次数

@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO , t_pc_price_flow_master , t_pc_price_flow_detail>
+    public partial class PXAppService
     {
         /// <summary>
         /// An unknown item still returns an empty DTO, and the price blanking below applies to it

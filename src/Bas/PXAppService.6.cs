@@ -9,8 +9,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO,
-        t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
+
     {
         /// <summary>
         /// Maps a column key from the client to a key selector on detail rows. An empty or

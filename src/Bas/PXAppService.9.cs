@@ -26,7 +26,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService
     {
         #region "商品查询通用"
 
@@ -189,72 +189,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         #region 价格信息查询
 
         #region 商品表体列表价格信息查询，GetPriceList查询
-        /// <summary>
-        /// 表体商品价格查询(根据传递条件查询返回商品列表)
-        /// </summary>
-        /// <param name="items">商品集合</param>
-        /// <param name="stockNo">门店</param>
-        /// <param name="queryParams">查询参数</param>
-        /// <param name="curOperId">当前登陆用户</param>
-        /// <param name="curBranchNo">当前机构号</param>
-        public void CompletePriceInfo(List<PXDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            //获取商品货号集合
-            List<string> itemNos = items.Select(p => p.item_no).ToList();
-            // The branch number is the first four characters of the store number, so a non-empty
-            // stockNo must be at least four characters long. A null or empty stockNo is passed on
-            // as an empty branch number.
-            string branchNo = string.IsNullOrEmpty(stockNo) ? "" : stockNo.Substring(0, 4);
-            var priceList = GetPriceList(itemNos, branchNo);
-            // With no prices found, the detail lines are returned untouched and keep any prices
-            // they already had.
-            if (0 == priceList.Count) return;
-
-            List<ReferenceInfoDTO> lst = new List<ReferenceInfoDTO>();
-            foreach (var itemno in itemNos)
-            {
-                lst.Add(GetItemByNo(itemno));
-            }
-
-            if (!"B".Equals(tradeVersion.Trim()))
-            {
-                items.ForEach(p =>
-                {
-                    //根据当前商品显示必要的价格信息
-                    PXPriceDTO tmpprice = priceList.Where(prilst => prilst.ITEMNO == p.item_no).ToList().FirstOrDefault();
-                    if (null != tmpprice)
-                    {
-                        p.first_price = tmpprice.FIRST_PRICE;
-                        // first_price and price1 both take the first price level. price2 to price5
-                        // take the remaining four levels in the order shown.
-                        p.price1 = tmpprice.FIRST_PRICE;
-                        p.price2 = tmpprice.RSECOND_PRICE;
-                        p.price3 = tmpprice.DSECOND_PRICE;
-                        p.price4 = tmpprice.RTHIRD_PRICE;
-                        p.price5 = tmpprice.DTHIRD_PRICE;
-
-                    }
-                });
-            }
-            else
-            {
-                items.ForEach(p =>
-                {
-                    //根据当前商品显示必要的价格信息
-                    PXPriceDTO tmpprice = priceList.Where(prilst => prilst.ITEMNO == p.item_no).ToList().FirstOrDefault();
-                    if (null != tmpprice)
-                    {
-                        p.first_price = tmpprice.FIRST_PRICE;
-                        p.price1 = tmpprice.FIRST_PRICE;
-                        p.price2 = tmpprice.RSECOND_PRICE;
-                        p.price3 = tmpprice.DSECOND_PRICE;
-                        p.price4 = tmpprice.RTHIRD_PRICE;
-                        p.price5 = tmpprice.DTHIRD_PRICE;
-
-                    }
-                });
-            }
-        }
 
         /// <summary>
         /// 获取主表的调价清单
@@ -275,31 +209,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         #endregion
 
         #region 商品表体列表价格信息查询，GetPriceList查询
-        /// <summary>
-        /// 表体商品价格查询(含自定义列)
-        /// </summary>
-        /// <param name="items">商品集合</param>
-        /// <param name="stockNo">门店</param>
-        /// <param name="queryParams">查询参数</param>
-        /// <param name="curOperId">当前登陆用户</param>
-        /// <param name="curBranchNo">当前机构号</param>
-        /// <param name="customColumns">自定义列</param>
-        public void CompletePriceInfo(List<PXDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, List<string> customColumns)
-        {
-            //批量获取商品售价
-            List<string> itemNos = items.Select(p => p.item_no).ToList();
-            string branchNo = string.IsNullOrEmpty(stockNo) ? "" : stockNo.Substring(0, 4);
-            var priceList = GetPriceList(itemNos, branchNo);
-            if (0 == priceList.Count) return;
-            if (customColumns == null)
-            {
-                // A null column list is treated as an empty list.
-                customColumns = new List<string>();
-            }
-            items.ForEach(p =>
-            {
-            });
-        }
         #endregion
 
         /// <summary>

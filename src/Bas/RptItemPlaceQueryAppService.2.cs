@@ -11,9 +11,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RptItemPlaceQueryAppService : BaseReportAppService<RptItemPlaceQueryDTO>
+    public partial class RptItemPlaceQueryAppService
     {
-        private IOperGrantService operGntSrv = new OperGrantService();
 
         #region 
         /// <summary>

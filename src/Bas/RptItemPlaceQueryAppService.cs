@@ -23,40 +23,12 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 库存查询
     /// </summary>
-    public class RptItemPlaceQueryAppService : BaseReportAppService<RptItemPlaceQueryDTO>
+    public partial class RptItemPlaceQueryAppService : BaseReportAppService<RptItemPlaceQueryDTO>
     {
         private IOperGrantService operGntSrv = new OperGrantService();
 
-        protected override string GetSumSqlString()
-        {
-            return "";
-        }
 
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> lstParams = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@branch_no", "%" + conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@item_name", "%" + conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-            return lstParams;
-        }
 
     }
 

@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class ScheduleDefineAppService : BaseAppService
+    public partial class ScheduleDefineAppService
     {
         /// <summary>
         /// 删除班次前置验证
@@ -118,15 +118,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 err = ex.Message;
                 return false;
             }
-        }
-        /// <summary>
-        /// 新增之前的前置验证
-        /// </summary>
-        /// <param name="serviceinfo"></param>
-        /// <returns></returns>
-        private bool BeforeNewSave(t_bd_base_classes serviceinfo,List<t_bd_class_time> times,ref string err)
-        {
-            return true;
         }
         /// <summary>
         /// 修改之前的前置验证

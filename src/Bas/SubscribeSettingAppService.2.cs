@@ -16,46 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// Reads and writes store appointment settings. Multi-step writes run inside a database
     /// transaction so that a failure leaves no partial setting behind.
     /// </summary>
-    public class SubscribeSettingAppService : BaseAppService
+    public partial class SubscribeSettingAppService
     {
-        /// <summary>
-        /// LoadData
-        /// 动态排序，分页查询
-        /// </summary>
-        /// <param name="query">模糊查询条件</param>
-        /// <param name="pageIndex">页码</param>
-        /// <param name="pageSize">每页数据量</param>
-        /// <param name="orderBy">排序字段，为null时使用默认排序</param>
-        /// <param name="asc">是否顺序，为null表示使用默认顺序IsAscOrderBy</param>
-        /// <param name="total">总数（如果你不需要总数信息直接传入null就行了）</param>
-        /// <returns>一个具有正确数据的列表，没有数据(非null)</returns>
-        public virtual List<BranchSetDTO> LoadData(string query, int? pageIndex, int? pageSize, Expression<Func<BranchSetDTO, object>> orderBy, bool? asc, out int total)
-        {
-            var dtoEntities = CreateEntityDTO(Repository.Set<t_bd_branch_info>().AsQueryable(), query);
-            // total counts every row that passes the filter, before paging is applied.
-            total = dtoEntities.Count();
-            var defalutOrderBy = CreateDefaultOrderByExpression();
-            bool isAsc = IsAscOrderBy();
-            if (orderBy != null)
-                defalutOrderBy = orderBy;
-            if (asc.HasValue)
-                isAsc = asc.Value;
-
-            if (pageIndex.HasValue && pageSize.HasValue)
-            {
-                // pageIndex starts at 1. With pageIndex 3 and pageSize 20, Skip(40) returns rows
-                // 41 to 60.
-                return
-                    (isAsc ? dtoEntities.OrderBy(defalutOrderBy) : dtoEntities.OrderByDescending(defalutOrderBy))
-                    .Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
-            }
-            else
-            {
-                // Without both paging values, the whole sorted list is returned.
-                return
-                    (isAsc ? dtoEntities.OrderBy(defalutOrderBy) : dtoEntities.OrderByDescending(defalutOrderBy)).ToList();
-            }
-        }
         /// <summary>
         /// Subclasses can override this to change the default direction. The base class always
         /// sorts ascending.
@@ -96,81 +58,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     has_set = s == null ? "0" : "1"
                 });
             return result;
-        }
-        /// <summary>
-        /// 创建设置实体
-        /// </summary>
-        /// <param name="set">设置数据传输对象</param>
-        /// <returns>设置实体</returns>
-        private t_bd_appointment_set CreateSetEntity(SubscribeSettingDTO set)
-        {
-            return new t_bd_appointment_set
-            {
-                flow_id = set.flow_id,
-                app_qty = set.app_qty,
-                app_interval = set.app_interval,
-                better_arrive = set.app_arrive,
-                auto_confirm = set.auto_confirm,
-                branch_no = set.branch_no
-            };
-        }
-        /// <summary>
-        /// 创建时间段实体
-        /// </summary>
-        /// <param name="flow_id">时间段设置主键ID</param>
-        /// <param name="times">时间段数据传输对象</param>
-        /// <returns>时间段实体</returns>
-        private List<t_bd_appointment_time> CreateTimeEntity(decimal flow_id, List<Time> times)
-        {
-            var models = new List<t_bd_appointment_time>();
-            // Time and week entities come from the same list in the same order, which keeps
-            // index-based pairing valid.
-            times.ForEach(e =>
-                models.Add(new t_bd_appointment_time
-                {
-                    flow_id = flow_id,
-                    time_no = e.time_no,
-                    begin_time = e.begin_time,
-                    end_time = e.end_time
-                }));
-            return models;
-        }
-        /// <summary>
-        /// 创建星期
-        /// </summary>
-        /// <param name="times">星期集合</param>
-        /// <returns>星期实体</returns>
-        public List<t_bd_appointment_week> CreateWeekEntity(List<Time> times)
-        {
-            var models = new List<t_bd_appointment_week>();
-            times.ForEach(e =>
-                models.Add(new t_bd_appointment_week
-                {
-                    time_no = e.time_no,
-                    week_no = e.week_no,
-                    week_val = e.week_val
-                }));
-            return models;
-        }
-        /// <summary>
-        /// 创建服务实体
-        /// </summary>
-        /// <param name="flow_id">时间段设置主键ID</param>
-        /// <param name="services">服务集合</param>
-        /// <returns>服务实体</returns>
-        private List<t_bd_appointment_service> CreateServiceEntity(decimal flow_id, List<Service> services)
-        {
-            var models = new List<t_bd_appointment_service>();
-            // flow_id given here is replaced with the stored setting's key before the rows are
-            // saved.
-            services.ForEach(e =>
-                models.Add(new t_bd_appointment_service
-                {
-                    flow_no = e.flow_no,
-                    flow_id = flow_id,
-                    service_id = e.service_id
-                }));
-            return models;
         }
         /// <summary>
         /// 门店预约设置
@@ -335,37 +222,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     }).ToList();
             var result = Convert2DTO(set, times, weeks, serviceArr);
             return result;
-        }
-        /// <summary>
-        /// 转换成DTO
-        /// </summary>
-        /// <param name="services">已经存在的服务</param>
-        private SubscribeSettingDTO Convert2DTO(t_bd_appointment_set set,
-            List<t_bd_appointment_time> times, List<t_bd_appointment_week> weeks, List<Service> services)
-        {
-            var dto = new SubscribeSettingDTO();
-            dto.flow_id = set.flow_id;
-            dto.app_qty = set.app_qty;
-            dto.app_interval = set.app_interval;
-            dto.app_arrive = set.better_arrive;
-            dto.auto_confirm = set.auto_confirm;
-            dto.branch_no = set.branch_no;
-            times.ForEach(e =>
-            {
-                // Every slot must have a week row with the same time_no. Otherwise First throws
-                // and the whole load fails.
-                var week = weeks.First(ex => ex.time_no == e.time_no);//当前时间段对应的星期
-                dto.times.Add(new Time
-                {
-                    time_no = e.time_no,
-                    begin_time = e.begin_time,
-                    end_time = e.end_time,
-                    week_no = week.week_no,
-                    week_val = week.week_val
-                });
-            });
-            dto.services.AddRange(services);
-            return dto;
         }
         /// <summary>
         /// 批量复制前置检测

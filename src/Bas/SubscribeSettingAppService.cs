@@ -52,18 +52,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                  .ToList();
         }
 
-        /// <summary>
-        /// Default sort direction; a subclass can override it to sort descending.
-        /// </summary>
-        protected virtual bool IsAscOrderBy()
-        {
-            return true;
-        }
-        protected Expression<Func<BranchSetDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<BranchSetDTO, object>> orderBy = e => e.branch_no;
-            return orderBy;
-        }
 
         #endregion
 

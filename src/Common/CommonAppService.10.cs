@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共业务模块-数据库访问
     /// </summary>
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 业务模块中查询机构库存的方法
         /// <summary>

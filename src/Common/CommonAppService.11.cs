@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Entity;
 
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// query, clsNo and loginBranchNo must not be null because each is trimmed unconditionally.

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共服务应用
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 根据编码查询供方客户区域信息。

@@ -15,7 +15,7 @@ using Utility = EVMETOR.ESHOP5.Application.Core.MessageDealHelper.Utility;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 根据账套ID查询账套下辖门店

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共服务应用实现
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 供应商
         /// <summary>

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公用应用服务
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 客户相关
 

@@ -24,7 +24,7 @@ using EVMETOR.ESHOP5.AutoMapper.POS.PosData.Query;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService:BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// Returns null for blank text; otherwise the matching brands ordered by brand code.

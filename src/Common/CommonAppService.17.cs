@@ -21,7 +21,7 @@ using EVMETOR.ESHOP5.Domain.Business.B2B.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 查询商品品牌

@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Domain.CommodityCenter;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
 
         //分级查询物品类别

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共类服务
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 查询门店信息

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Entities;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 namespace EVMETOR.ESHOP5.Application.Common
 {
-   public partial class CommonAppService: BaseAppService
+   public partial class CommonAppService
     {
         /// <summary>
         /// 根据父级获取货品分类

@@ -21,7 +21,7 @@ using EVMETOR.ESHOP5.Entity.Model;
 #endregion
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 商品级别
         public List<ItemClassDTO> QueryClassByClsNoOneLevel(string clsno, string currentOperId)

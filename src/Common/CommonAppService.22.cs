@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 获取盘点单号信息
         /// <summary>

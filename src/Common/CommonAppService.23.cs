@@ -6,7 +6,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         public List<CheckNoDTO> QueryCheckNosNew(List<string> branchNos, string query, int? pageIndex, int? pageSize, out int total)
         {

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共应用服务
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 查询供应商区域

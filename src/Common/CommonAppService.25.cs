@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 服务层代码暂时共用
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 查询供货区域接口(修正器)

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 提供一些公用的应用服务
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 根据字符串获取字母首拼

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// Lookup queries for service projects, visit subjects and operators, each offered as a by-id
     /// match and as a paged search.
     /// </summary>
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         public List<BaseCodeDTO> QueryServiceProjectById(string id, string loginBranchNo)
         {

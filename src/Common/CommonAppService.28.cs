@@ -6,7 +6,7 @@ using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : EVMETOR.ESHOP5.Application.Core.BaseAppService
+    public partial class CommonAppService
     {
 
         /// <summary>

@@ -10,7 +10,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 单据 选择采购或销售人员

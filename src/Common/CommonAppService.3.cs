@@ -8,7 +8,7 @@ using EVMETOR.Common;
 namespace EVMETOR.ESHOP5.Application.Common
 {
     //程序描述：公用服务层接口实现
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 根据编号查询机构历史信息

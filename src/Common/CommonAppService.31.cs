@@ -15,7 +15,7 @@ using System.Net.Http;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 业务员
         /// <summary>

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : Core.BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 查询营业员

@@ -27,7 +27,7 @@ using EVMETOR.ESHOP5.Application.Common.Component;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// Same as the overload below with no status filter.

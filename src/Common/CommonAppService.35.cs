@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Domain.Core.DTO.YYDDL;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 付款方式
         public List<PayWayDTO> QueryPayWaySimple(string pay_flag, List<PayWayDTO> additional, List<string> ignoreIds)

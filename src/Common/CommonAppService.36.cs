@@ -14,9 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Common {
     /// <summary>
     /// 公用参数应用服务
     /// </summary>
-    public partial class CommonAppService : Core.BaseAppService {
+    public partial class CommonAppService  {
 
-        private ISysSettingService _sysSet;
 
         /// <summary>
         /// 查询客退货方式

@@ -21,7 +21,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region -- 商品辅助单查询 --
         /// <summary>

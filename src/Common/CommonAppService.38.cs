@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 取得商品信息-根据类别

@@ -16,7 +16,7 @@ using EVMETOR.ISHOP4.BLL;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 商品查询
 

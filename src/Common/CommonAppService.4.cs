@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 根据门店树ID查询门店

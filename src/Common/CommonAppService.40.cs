@@ -11,7 +11,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
 
         #region ****** 计量单位  ******

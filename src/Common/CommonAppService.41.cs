@@ -16,7 +16,7 @@ using System.Data.Odbc;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 获取基本查询条件

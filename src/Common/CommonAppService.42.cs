@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region "腹径陑ㄛ噙揭燴 + 芃陔月俴ㄩ1-3眶下 + 婓誤珨跺敘郔痄瓚善眎"
         /// <summary>

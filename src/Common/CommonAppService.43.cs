@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// Keeps items whose barcode, code, sub-code, supplier, remark or name contains the term; a

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共服务
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
 
    /// <summary>

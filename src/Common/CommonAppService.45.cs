@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// Returns cards valid right now, narrowed by search text, card type and status, then by

@@ -9,9 +9,8 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
-        ISysSettingService _sysSet;
 
         public List<BranchAreaDTO> QueryBranchAreaParents(bool isArea, string areaNo, Dictionary<string, object> queryParams, string pid, string currentOperId)
         {

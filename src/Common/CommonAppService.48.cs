@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>  
     /// 公共服务  
     /// </summary>  
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>  
         /// 通过id查询会员类型  

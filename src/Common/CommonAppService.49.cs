@@ -11,7 +11,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         public List<CouponTypeDTO> QueryCouponTypeById(string id, string currentAreaNo = null)
         {
@@ -117,16 +117,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             };
             return bd;
         }
-        private SupplyDTO Convert(t_bd_supcust_info s)
-        {
-            var sd = new SupplyDTO
-            {
-                id = s.supcust_no,
-                name = s.sup_name,
-                oper_id=s.oper_id
-            };
-            return sd;
-        }
         private OperDTO Convert(t_sys_operator o)
         {
             var sd = new OperDTO
@@ -189,20 +179,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             return idto;
         }
 
-        /// <summary>
-        /// Unlike Convert, the label is a branch name looked up in the database, so every call runs
-        /// a query.
-        /// </summary>
-        private ItemScaleDTO Converts(string scale_code)
-        {
-            var idto = new ItemScaleDTO
-            {
-                id = scale_code,
-                name = "[" + scale_code.Trim() + "]" + GetScaleBranchType(scale_code.Trim()),
-                pid = scale_code
-            };
-            return idto;
-        }
 
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公用查询Service
     /// </summary>
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 机构是否可以线下支付

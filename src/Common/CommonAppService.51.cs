@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 	/// <summary>
 	/// The common app service.
 	/// </summary>
-	public partial class CommonAppService : BaseAppService
+	public partial class CommonAppService
 	{
 		#region 导游类别
 		/// <summary>

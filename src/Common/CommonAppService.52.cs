@@ -6,7 +6,7 @@ using EVMETOR.ESHOP5.Application.Rtm;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// Searches all agencies by code or name; query is trimmed, so it must be non-null. Paging

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公用
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 解说员项目自动完成控件使用
 

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共处理服务
     /// </summary>
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 省份查询

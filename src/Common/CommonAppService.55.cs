@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 描述：通用应用服务类
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 采购订单-按ID精确查询供应商信息

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Common{
     /// <summary>
     /// 公共模块
     /// </summary>
-    public class CommonAppService : BaseAppService{
+    public partial class CommonAppService {
 
         /// <summary>
         /// 查询配送员

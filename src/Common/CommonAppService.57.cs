@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Application.Vip;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
 
         #region 储值类型

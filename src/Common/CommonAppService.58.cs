@@ -7,7 +7,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         //获得消息模板
         public List<MessCommUsedDTO> QueryMessTemplates()

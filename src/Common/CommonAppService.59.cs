@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 业务实现
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 查询库存信息

@@ -1,12 +1,12 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// query and clsNo must not be null because Trim is called on them; areaNo must not be null

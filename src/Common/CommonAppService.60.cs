@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-	public partial class CommonAppService: BaseAppService
+	public partial class CommonAppService
 	{
 		#region 手机端图片管理
 		/// <summary>

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
 
         public virtual List<MItemDTO> MQueryItemsNew(Dictionary<string, dynamic> dicQueryParams, string currentOperId, string currentBranchNo)

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共APP类
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         public List<BranchDTO> MQueryBranchesForSheet(bool isArea, string areaNo,Dictionary<string,object> queryParams)
         {

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         public List<PlaceInfoDTO> QueryPalceInfoById(string id, string branchNo)
         {

@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Application.Vip;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         #region 查询销售个人目标
         public List<VipSaleManSalePlanDTO> QuerySalemanTarget(string query,List<string> branchNo, string saleId, int? pageIndex, int? pageSize, out int total)

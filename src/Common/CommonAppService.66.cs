@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         public List<ItemClsDTO> QueryItemCls(string currentOperId)
         {

@@ -31,7 +31,7 @@ using EVMETOR.ESHOP5.Application.Col.Dto;
 using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
                 /// <summary>
         /// 查询自动短信配置

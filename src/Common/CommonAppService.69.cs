@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共 应用层服务实现
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         /// <summary>
         /// 根据职称编号查询职称信息列表
@@ -435,10 +435,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         }
 
         #region 类型转换
-        ItemBrandDTO Convert(t_bd_item_brand b)
-        {
-            return new ItemBrandDTO() { id = b.brand_code, name = b.brand_name };
-        }
 
         #endregion
 
@@ -512,23 +508,10 @@ namespace EVMETOR.ESHOP5.Application.Common
             return Convert(outputCls);
         }
         #region 类型转换
-        ItemClassDTO Convert(t_bd_item_cls b)
-        {
-            return new ItemClassDTO() { id = b.cls_no, name = b.cls_name };
-        }
         #endregion
         #endregion
 
         #region 查询尺码编码
-        /// <summary>
-        /// 尺码编码
-        /// </summary>
-        /// <param name="b">尺码编码查询条件</param>
-        /// <returns>尺码编码集合</returns>
-        ItemScaleDTO Convert(string b)
-        {
-            return new ItemScaleDTO() { id = b, name = b };
-        }
         public ItemScaleDTO Converts(string b)
         {
             return new ItemScaleDTO() { id = b, name = b };
@@ -621,10 +604,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         }
 
         #region 类型转换
-        VipTypeDTO Convert(t_rm_vip_type b)
-        {
-            return new VipTypeDTO() { id = b.vip_typ_code, name = b.vip_typ_name, discount = b.discount, replenish = b.replenish, typeCode = b.vip_typ_code };
-        }
         #endregion
         #endregion
         #region 供应商分页数据
@@ -746,32 +725,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         #endregion
 
         #region 促销类型
-        /// <summary>
-        /// 促销范围代码转换
-        /// </summary>
-        /// <param name="idx"></param>
-        /// <returns></returns>
-        private string PromotionRangeConvert(string idx)
-        {
-            // Maps an app_range code to its display label. Any code not listed gives an empty
-            // string.
-            try
-            {
-                switch (idx)
-                {
-                    case "A": return "品牌";
-                    case "B": return "柜组";
-                    case "C": return "单品";
-                    case "D": return "含零头";
-                    case "6": return "总货款";
-                    default: return "";
-                }
-            }
-            catch (Exception ex)
-            {
-                return "";
-            }
-        }
 
         public List<PromotionTypeDTO> QueryPromotionType(string queryType, int? pageIndex, int? pageSize, out int total)
         {

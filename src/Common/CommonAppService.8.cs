@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共服务
     /// </summary>
-    public partial class CommonAppService : BaseAppService
+    public partial class CommonAppService
     {
         //供应商结算查询门店时的本库中的连锁与非连锁的sql过滤
         public List<BranchDTO> QueryBranchesForSupplierSettlement(string loginBranchNo, string branchHeaderNo, bool whetherIncludedWareroom, string clsNo, string query, int? pageIndex, int? pageSize, out int total, Dictionary<string, JToken> conditions = null)

@@ -21,7 +21,6 @@ using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Common.Enum;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
-using StringEx = EVMETOR.ESHOP5.Common.StringEx;
 using System.IO;
 using System.Data.SqlClient;
 

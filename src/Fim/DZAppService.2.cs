@@ -20,22 +20,10 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// 代销结算应用服务类
     /// </summary>
-    public class DZAppService : BaseSheetAppService<DZMasterDTO, DZDetailDTO, DZOrderDTO, t_fm_recpay_ly_master, t_fm_recpay_dz_detail>
+    public partial class DZAppService
     {
-        /// <summary>
-        /// Used both as the flag passed to the sheet-number service and as trans_no on new masters.
-        /// </summary>
-        const string SHEET_FLAG = "DZ";
 
-        private BranchAppService _branchSrv;
-        private ISheetNoService _sheetNoSrv;
 
-        public DZAppService()
-            : base(new DZValidator())
-        {
-            _branchSrv = new BranchAppService();
-            _sheetNoSrv = new SheetNoService();
-        }
 
         #region 审核后处理
 
@@ -181,76 +169,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         #region 重载方法
 
-        protected override DZMasterDTO GetMasterDTO(t_fm_recpay_ly_master master)
-        {
-            List<string> sheetNos = new List<string>();
-            sheetNos.Add(master.sheet_no);
-            List<DZMasterDTO> list = GetMasters(sheetNos);
-            // If the sheet is not found, an empty DTO is returned instead of null.
-            if (list.Count > 0)
-            {
-                return list[0];
-            }
-            return new DZMasterDTO();
-        }
 
-        protected override List<Expression<Func<t_fm_recpay_ly_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<Expression<Func<t_fm_recpay_ly_master, object>>>
-            {
-                e => e.approve_flag,
-                e => e.confirm_man,
-                e => e.work_date
-            };
-        }
 
-        /// <summary>
-        /// 获取汇总数据
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<DZDetailDTO> GetFooterDTO(List<DZDetailDTO> details)
-        {
-            // The footer always holds exactly one row labelled "合计". On null or empty input, its
-            // totals stay null rather than 0.
-            List<DZDetailDTO> footerList = new List<DZDetailDTO>();
-            footerList.Add(new DZDetailDTO { item_no = "合计" });
-
-            if (details == null || details.Count == 0) return footerList;
-            decimal? saleQty = 0;
-            decimal? dxQty = 0;
-            decimal? alQty = 0;
-            decimal? shouldQty = 0;
-            decimal? curQty = 0;
-            decimal? outQty = 0;
-            decimal? outAmt = 0;
-            decimal? settleAmt = 0;
-            decimal? purchaseAmt = 0;
-            foreach (DZDetailDTO dto in details)
-            {
-                // Null values are skipped, so a line with no sale_qty adds nothing instead of
-                // turning the total null.
-                if (dto.sale_qty != null) saleQty = saleQty + dto.sale_qty;
-                if (dto.dx_qty != null) dxQty = dxQty + dto.dx_qty;
-                if (dto.al_qty != null) alQty = alQty + dto.al_qty;
-                if (dto.should_qty != null) shouldQty = shouldQty + dto.should_qty;
-                if (dto.cur_qty != null) curQty = curQty + dto.cur_qty;
-                if (dto.out_qty != null) outQty = outQty + dto.out_qty;
-                if (dto.out_amt != null) outAmt = outAmt + dto.out_amt;
-                if (dto.settle_amt != null) settleAmt = settleAmt + dto.settle_amt;
-                if (dto.purchase_amt != null) purchaseAmt = purchaseAmt + dto.purchase_amt;
-            }
-            footerList[0].sale_qty = saleQty;
-            footerList[0].dx_qty = dxQty;
-            footerList[0].al_qty = alQty;
-            footerList[0].should_qty = shouldQty;
-            footerList[0].cur_qty = curQty;
-            footerList[0].out_qty = outQty;
-            footerList[0].out_amt = outAmt;
-            footerList[0].settle_amt = settleAmt;
-            footerList[0].purchase_amt = purchaseAmt;
-            return footerList;
-        }
 
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
@@ -265,135 +185,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return Repository.SaveChanges() > 0;
         }
 
-        protected override void BeforeNewSave(t_fm_recpay_ly_master master, List<t_fm_recpay_dz_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
-        protected override t_fm_recpay_ly_master CreateNewMaster(DZMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null master.
-            if (dto == null) return null;
-            t_fm_recpay_ly_master mst = new t_fm_recpay_ly_master();
-            mst.memo = dto.memo;
-            mst.sup_no = dto.sup_no;
-            mst.approve_flag = ApproveFlag.NotApproved;
-            mst.oper_date = dto.oper_date;
-            mst.oper_id = dto.oper_id;
-            mst.com_flag = "0";
-            mst.time_stamp = dto.time_stamp;
-            // The sheet number comes from the sheet-number service for the "DZ" flag and the
-            // current branch, not from the DTO.
-            mst.sheet_no = _sheetNoSrv.GetSheetNo(SHEET_FLAG, branchNo);
-            mst.trans_no = SHEET_FLAG;
-            mst.branch_flag = branchNo;
-            mst.other2 = branchNo;
-            mst.num1 = dto.num1;
-            mst.num2 = dto.num2;
-            mst.notax_amt = dto.notax_amt;
-            mst.tax_amt = dto.tax_amt;
-            mst.withtax_amt = dto.withtax_amt;
-            mst.get_amt = dto.get_amt;
-            // The sub-amount splits start at 0 and a missing sub_amt is stored as 0, so new sheets
-            // carry no nulls in these columns.
-            mst.get_amt_sub1 = 0;
-            mst.get_amt_sub2 = 0;
-            mst.get_amt_sub3 = 0;
-            mst.sub_amt = dto.sub_amt ?? 0;
-            mst.sheet_amt = dto.sheet_amt;
-            mst.branch_no = dto.branch_no;
-            mst.start_date = dto.start_date;
-            mst.end_date = dto.end_date;
-            mst.sum_amount = dto.sum_amount;
-            mst.create_date = DateTime.Now;
-            mst.create_operid = dto.oper_id;
-            return mst;
-        }
 
-        protected override void DealNewReturnMasterDTO(DZMasterDTO mstDTO, t_fm_recpay_ly_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.sup_no = master.sup_no;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(DZMasterDTO mstDTO, t_fm_recpay_ly_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override t_fm_recpay_ly_master CreateUpdateMaster(DZMasterDTO dto, string operId, string branchNo)
-        {
-            t_fm_recpay_ly_master mst = new t_fm_recpay_ly_master();
-            mst.approve_flag = ApproveFlag.NotApproved;
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.branch_flag = branchNo;
-            mst.sup_no = dto.sup_no;
-            mst.get_amt = dto.get_amt;
-            mst.sheet_amt = dto.sheet_amt;
-            mst.notax_amt = dto.notax_amt;
-            mst.tax_amt = dto.tax_amt;
-            mst.withtax_amt = dto.withtax_amt;
-            mst.sub_amt = dto.sub_amt;
-            mst.sum_amount = dto.sum_amount;
-            mst.num1 = dto.num1;
-            mst.num2 = dto.num2;
-            mst.memo = dto.memo;
-            mst.oper_date = dto.oper_date;
-            mst.oper_id = dto.oper_id;
-            mst.time_stamp = dto.time_stamp;
-            return mst;
-        }
 
-        protected override t_fm_recpay_dz_detail CreateDetail(string sheetNo, DZDetailDTO dto)
-        {
-            t_fm_recpay_dz_detail detail = new t_fm_recpay_dz_detail();
-            detail.row_id = dto.row_id;
-            detail.flow_id = dto.flow_id;
-            detail.sheet_no = sheetNo;
-            detail.branch_no = dto.branch_no;
-            detail.item_no = dto.item_no;
-            // The DTO's outbound flow number and inbound batch number become flow_no and batch_no.
-            // These are the keys the approval steps use to find outbound and inbound rows.
-            detail.flow_no = dto.out_flow_no;
-            detail.trans_no = dto.out_trans_no;
-            detail.voucher_no = dto.out_voucher_no;
-            detail.oper_date = dto.out_oper_date;
-            detail.out_qty = dto.out_qty;
-            detail.out_price = dto.out_price;
-            detail.out_amt = dto.out_amt;
-            detail.batch_no = dto.in_batch_no;
-            detail.in_oper_date = dto.in_oper_date;
-            detail.in_trans_no = dto.in_trans_no;
-            // settle_price is stored as in_price and purchase_tax as tax.
-            detail.in_price = dto.settle_price;
-            detail.tax = dto.purchase_tax;
-            detail.acc_date = dto.in_acc_date;
-            detail.dx_qty = dto.dx_qty;
-            detail.al_qty = dto.al_qty;
-            detail.cur_qty = dto.cur_qty;
-            return detail;
-        }
 
-        protected override List<Expression<Func<t_fm_recpay_dz_detail, object>>> GetDetailUpdateProperties()
-        {
-            // When a sheet is edited, cur_qty is the only detail column written. Other detail
-            // values stay as they were first saved.
-            return new List<Expression<Func<t_fm_recpay_dz_detail, object>>>
-            {
-                e => e.cur_qty,
-            };
-        }
 
         protected override List<Expression<Func<t_fm_recpay_ly_master, object>>> GetMasterUpdateProperties()
         {
@@ -418,36 +215,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
             };
         }
 
-        protected override void BeforeUpdateSave(t_fm_recpay_ly_master master, List<t_fm_recpay_dz_detail> details, List<t_fm_recpay_dz_detail> addedDetails, List<t_fm_recpay_dz_detail> deletedDetails, List<t_fm_recpay_dz_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
-        protected override t_fm_recpay_ly_master CreateApproveMaster(DZMasterDTO dto, string operId, string branchNo)
-        {
-            // Sets the approver, approval time and Approved flag, which are the fields listed in
-            // GetMasterApproveProperties.
-            if (dto == null) return null;
-            var master = new t_fm_recpay_ly_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_flag = dto.branch_flag;
-            master.sup_no = dto.sup_no;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;//审核人
-            master.branch_no = dto.branch_no;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            return master;
-        }
 
-        protected override void DealApproveReturnMasterDTO(DZMasterDTO mstDTO, t_fm_recpay_ly_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Runs the base step first, then the ledger lines, outbound rows and inbound batches. It

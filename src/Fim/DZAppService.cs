@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// update and approve flows, and this class supplies the mapping between DTOs and the
     /// t_fm_recpay_ly_master and t_fm_recpay_dz_detail entities.
     /// </summary>
-    public class DZAppService : BaseSheetAppService<DZMasterDTO, DZDetailDTO, DZOrderDTO, t_fm_recpay_ly_master, t_fm_recpay_dz_detail>
+    public partial class DZAppService : BaseSheetAppService<DZMasterDTO, DZDetailDTO, DZOrderDTO, t_fm_recpay_ly_master, t_fm_recpay_dz_detail>
     {
         /// <summary>
         /// Sheet type code. It is the prefix passed to the sheet number service and is also stored

@@ -23,46 +23,41 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
 
         /// <summary>
-        /// 是否正在补单
+        /// 判断是否可以操作
         /// </summary>
         /// <returns></returns>
-        public bool CheckIsPeekSheeting()
-        {
-            // UNION ALL always returns two rows. UNION would merge two equal counts into one row
-            // and fail the two-row check below. Row order does not matter, since either count can
-            // trip the check.
+        public bool CheckIsPeekSheeting() {
             string sql = @"
 SELECT COUNT(1) AS C FROM t_pm_sheet_master WITH(NOLOCK) WHERE oper_date > DATEADD(MINUTE,-10,GETDATE())
 UNION ALL
 SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEADD(MINUTE,-10,GETDATE())
 ";
-            // The connection is built from the EF connection string, so this query runs outside
-            // any EF transaction.
-            SqlConnection Sqlconn = new SqlConnection(base.Repository.Database.Connection.ConnectionString);
-            if (Sqlconn.State != ConnectionState.Open)
-                Sqlconn.Open();
-            try
-            {
-                SqlCommand Sqlcomm = new SqlCommand(sql, Sqlconn);
-
+            // This opens a separate ADO.NET connection from the context's connection string, so
+            // the query runs outside any EF transaction.
+            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(this.Repository.Database.Connection.ConnectionString);
+            if (conn.State != ConnectionState.Open) {
+                conn.Open();
+            }
+            try {
+                SqlCommand selectCommand = new SqlCommand(sql, conn);
                 DataTable dt = new DataTable();
-                SqlDataAdapter da = new SqlDataAdapter(Sqlcomm);
-                da.Fill(dt);
-                // Any shape other than two rows counts as "not busy". More than 40 sheets in
-                // either table within 10 minutes counts as busy, and exactly 40 does not.
-                if (dt != null && dt.Rows.Count == 2)
-                {
-                    // TryInt with default 0 turns DBNull or an unreadable value into 0.
-                    if (SIConverter.TryInt(dt.Rows[0][0], 0) > 40
-                        || SIConverter.TryInt(dt.Rows[1][0], 0) > 40)
+                System.Data.SqlClient.SqlDataAdapter sda = new SqlDataAdapter(selectCommand);
+                sda.Fill(dt);
+                if (dt != null && dt.Rows.Count == 2) {
+                    // Each table is counted separately. Activity counts as too heavy when either
+                    // table has more than 40 documents in the last 10 minutes. Any other row count
+                    // returns false.
+                    if (SIConverter.TryInt(dt.Rows[0][0], 0) > 40 || SIConverter.TryInt(dt.Rows[1][0], 0) > 40) {
                         return true;
+                    }
+
                 }
                 return false;
-            }
-            catch (Exception ex)
-            {
+            } catch (Exception ex) {
                 Logger.Error(ex);
                 throw ex;
+            } finally {
+                conn.Close();
             }
         }
 

@@ -8,11 +8,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Data;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class RPAppService : BaseSheetAppService<RPMasterDTO, RPDetailDTO, RPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class RPAppService
     {
 
         /// <summary>

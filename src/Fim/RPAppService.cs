@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using EVMETOR.ISHOP4.BLL;
 using System.Linq.Expressions;
 

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// 返利方案
     /// </summary>
-    public class RebatePlanAppService : BaseSheetAppService<RebatePlanMasterDTO, RebatePlanDetailDTO, RebatePlanOrderDTO, t_rm_rebate_master, t_rm_rebate_detail>
+    public partial class RebatePlanAppService
     {
         public List<BranchDTO> QueryBranchById(string id, string loginTradeType, string tradeType, string filterTradeType, string clsNo, string branchNo, bool isArea, string areaNo, string currentOperId, string chainStoreType = "0")
         {

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// 返利计划应用服务
     /// </summary>
-    public class RebatePlanAppService : BaseSheetAppService<RebatePlanMasterDTO, RebatePlanDetailDTO, RebatePlanOrderDTO, t_rm_rebate_master, t_rm_rebate_detail>
+    public partial class RebatePlanAppService
     {
         /// <summary>
         /// 查询机构信息

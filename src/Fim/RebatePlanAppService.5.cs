@@ -8,7 +8,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class RebatePlanAppService : BaseSheetAppService<RebatePlanMasterDTO, RebatePlanDetailDTO, RebatePlanOrderDTO, t_rm_rebate_master, t_rm_rebate_detail>
+    public partial class RebatePlanAppService
     {
         public List<EVMETOR.ESHOP5.Application.Core.BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0", string isRptQuery = "0", string queryType = "")
         {

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class RebatePlanAppService : BaseSheetAppService<RebatePlanMasterDTO, RebatePlanDetailDTO, RebatePlanOrderDTO, t_rm_rebate_master, t_rm_rebate_detail>
+    public partial class RebatePlanAppService
     {
         #region 门店选择
 

@@ -24,7 +24,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class RebatePlanAppService : BaseSheetAppService<RebatePlanMasterDTO, RebatePlanDetailDTO, RebatePlanOrderDTO, t_rm_rebate_master, t_rm_rebate_detail>
+    public partial class RebatePlanAppService
     {
         /// <summary>
         /// Returns how many matching items remain usable and sets msg only when none were found.

@@ -21,7 +21,7 @@ using EVMETOR.ESHOP5.AutoMapper;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class RebatePlanAppService : BaseSheetAppService<RebatePlanMasterDTO,RebatePlanDetailDTO,RebatePlanOrderDTO, t_rm_rebate_master, t_rm_rebate_detail>
+    public partial class RebatePlanAppService
     {
         protected static readonly string _exportDirName = "ExportFiles";
         /// <summary>

@@ -12,7 +12,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class TEAppService : BaseSheetAppService<TEMasterDTO, TEDetailDTO, TEOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class TEAppService
     {
         /// <summary>
         /// Always returns exactly one row labelled "合计". For null or empty input its amounts stay

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class TEAppService : BaseSheetAppService<TEMasterDTO, TEDetailDTO, TEOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class TEAppService
     {        
         #region 公用代码
         public List<BranchDTO> QueryBranchById(string id, string loginTradeType, string tradeType,string filterTradeType, string clsNo, string branchNo,bool isArea, string areaNo,string currentOperId, string chainStoreType = "0")

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class TEAppService : BaseSheetAppService<TEMasterDTO, TEDetailDTO, TEOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class TEAppService
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0")
         {

@@ -13,7 +13,7 @@ using System.Security.AccessControl;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public partial class TEAppService : BaseSheetAppService<TEMasterDTO, TEDetailDTO, TEOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class TEAppService
     {
         /// <summary>
         /// 将单据明细转换为导出数据表

@@ -18,7 +18,7 @@ using Evmetor.Export;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
         /// <summary>
         /// Returns null rather than an empty list when the login may not receive from the requested

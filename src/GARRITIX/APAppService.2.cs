@@ -16,11 +16,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-  public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+  public partial class APAppService
   {
-    private IAPSetting _apSetSrv;
-    private ISheetNoService _sheetNoSrv;
-    private IDYSetting _dySetSrv;
 
     public APAppService()
       : base((BaseBusinessValidator<t_im_sheet_master, t_im_sheet_detail>) new APValidator())

@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 调整单AppService类的实现
     /// </summary>
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
         #region 调出单据时处理
 

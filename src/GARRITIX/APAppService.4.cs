@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
         #region 终止相关
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterStopProperties()
@@ -24,13 +24,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return properties;
         }
 
-        protected override void DealStopReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
         #endregion
 
 
@@ -152,16 +145,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return null;
         }
 
-        private void DealAgreeReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName)
-        {
-            mstDTO.other_appr_flag = master.other_appr_flag;
-            mstDTO.other_appr_date = master.other_appr_date;
-            mstDTO.other_appr_man = master.other_appr_man;
-            mstDTO.area_appr_flag = master.area_appr_flag;
-            mstDTO.area_appr_date = master.area_appr_date;
-            mstDTO.area_appr_man = master.area_appr_man;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         /// <summary>
         /// 检查单据是否终止
@@ -181,32 +164,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true;
         }
 
-        private bool AfterAgree(t_im_sheet_master master, string operId, APMasterDTO mstDTO, ref string error)
-        {
-            return true;
-        }
 
         #endregion
 
-        protected List<Expression<Func<t_im_sheet_master, object>>> CreateAgreeOrDisAgreeAreaApproveProperties()
-        {
-            return new List<Expression<Func<t_im_sheet_master, object>>>()
-            {
-                e => e.area_appr_flag,
-                e => e.area_appr_man,
-                e => e.area_appr_date
-            };
-        }
 
-        protected List<Expression<Func<t_im_sheet_master, object>>> CreateAgreeOrDisAgreeHQApproveProperties()
-        {
-            return new List<Expression<Func<t_im_sheet_master, object>>>()
-            {
-                e => e.other_appr_flag,
-                e => e.other_appr_man,
-                e => e.other_appr_date
-            };
-        }
         #endregion
 
 
@@ -221,20 +182,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return this.Repository.t_im_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList();
         }
 
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string sheetNoFileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            sheetNoFileName = "店间直调申请" + sheetNoFileName;
-            return sheetNoFileName;
 
-        }
-
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            string sheetNoFileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            sheetNoFileName = "店间直调申请" + sheetNoFileName;
-            return sheetNoFileName;
-        }
 
     
 

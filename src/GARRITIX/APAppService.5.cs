@@ -14,7 +14,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
         #region 数据处理
 
@@ -283,11 +283,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return ret;
         }
 
-        /// <summary>
-        /// This is always true here, so the ImportChoose branches above always run for this
-        /// service.
-        /// </summary>
-        public override bool ImportChoose { get { return true; } }
 
         #endregion
     }

@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// DCM模块的应用层实现类
     /// </summary>
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
         /// <summary>
         /// 创建用于查询门店信息的查询条件

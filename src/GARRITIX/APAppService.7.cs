@@ -22,34 +22,10 @@ using EVMETOR.ESHOP5.Domain.BS.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
-        public override void CompletePriceInfo(List<APDetailDTO> items, string stockNo, Dictionary<string, object> queryParams,
-            string curOperId, string curBranchNo)
-        {
-            // Duplicate item numbers are kept as they are.
-            List<string> itemNoLst = items.Select(p => p.item_no).ToList();
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var dCustomerNo = stockNo;
-            // Both price lists are stored on the instance before the per-line pass, so every line
-            // is priced against the same lookup. A missing dBranchNo or branchNo key is passed as
-            // an empty string rather than failing.
-            priceLst = GetSchemePrice(itemNoLst, dBranchNo, branchNo, curBranchNo);
-            salePriceLst = getItemPriceBase(itemNoLst, stockNo, "2");
-            items.ForEach(p => _CompletePriceInfo(p));
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var lstExpressions = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return lstExpressions;
-        }
 
         public bool TransApprArea
         {

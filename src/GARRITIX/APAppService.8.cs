@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Application.CM;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
         #region override
 
@@ -110,47 +110,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var result = items.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
 
-            return result;
-        }
-
-        /// <summary>
-        /// The checks run in this order, so an item failing several rules gets only the first
-        /// matching message.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            //停购
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            //淘汰
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
         #endregion
     }
 }

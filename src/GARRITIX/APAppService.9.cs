@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService
     {
 
         /// <summary>
@@ -56,48 +56,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return DetailDTOs;
         }
 
-        /// <summary>
-        /// Single-item form of the mapping. This one also copies stock_type and product_area.
-        /// </summary>
-        protected override APDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new APDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                pro_code7 = item.pro_code7,
-                pro_code8 = item.pro_code8,
-                pro_code9 = item.pro_code9,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                box_conn_qty = item.box_conn_qty,
-
-            };
-        }
         /// <summary>
         /// Recomputes every derived field from real_qty, so it must run after any quantity or price
         /// change.

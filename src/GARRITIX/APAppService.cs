@@ -18,10 +18,11 @@ using Expressions = System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// 店间调拨（发出）业务服务
     /// </summary>
-    public class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService : BaseBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         /// <summary>
         /// APSettingService，收货单参数Contract对象
@@ -35,268 +36,17 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// </summary>
         private IDYSetting _dySetSrv;
 
-        /// <summary>
-        /// APService, 采购单(调出)Service无参构造方法
-        /// </summary>
-        public APAppService()
-            : base(new APValidator())
-        {
-            _dySetSrv = new DYSetting();
-            _apSetSrv = new APSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        /// <summary>
-        /// APValidator, 采购单(调出)Validator实例
-        /// </summary>
-        protected virtual IAPValidator Validator
-        {
-            get
-            {
-                return (IAPValidator)SheetValidator;
-            }
-        }
 
-        /// <summary>
-        /// Before New related Master and Detail objects saved, This method is called
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (var d in details)
-            {
-                // The line amount is always recomputed from price times quantity, and any sub_amt
-                // sent by the client is discarded. A missing price or quantity counts as 0, so for
-                // example price 3.50 with no quantity gives 0.
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            // Amounts are set before the base save runs, so any totals the base computes from
-            // sub_amt see the recomputed values.
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
-        /// <summary>
-        /// Before update operation, this method is called, you can do something related with addedDetails, deletedDetails
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <param name="addedDetails"></param>
-        /// <param name="deletedDetails"></param>
-        /// <param name="updatedDetails"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        protected override void BeforeUpdateSave(t_im_sheet_master master,
-            List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails,
-            List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails,
-            string operId, string branchNo)
-        {
-            // A null list from the caller is replaced with an empty one, so the loops below and
-            // the base call never receive null for added or updated lines.
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_im_sheet_detail>();
-            }
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_im_sheet_detail>();
-            }
 
-            // Every list is recomputed, not only the changed lines, because a line may appear in
-            // more than one list and each copy must carry the same amount.
-            foreach (var d in details)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
 
-            foreach (var d in addedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
 
-            foreach (var d in updatedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
 
-            // Recomputation happens before the base update so the persisted lines hold price times
-            // quantity. For example, price 2.00 times quantity 12 gives 24.00.
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
-        /// <summary>
-        /// Create t_im_sheet_master new object by MasterDTO
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateNewMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
 
-            var master = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = this._dySetSrv.NeedGoodOpenBranch() ? dto.d_branch_no.Substring(0, 6) : dto.d_branch_no.Substring(0, 4),
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                other_appr_flag = dto.other_appr_flag ?? "0", //为空修改成0
-                other_appr_date = dto.other_appr_date,
-                area_appr_flag = dto.area_appr_flag,
-                area_appr_date = dto.area_appr_date,
-                sheet_no = this._sheetNoSrv.GetSheetNo("AP", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",
-                trans_no = "AP",
-            };
-            return master;
-        }
 
-        /// <summary>
-        /// The update master carries only the key fields and editable fields. approve_flag is
-        /// forced back to not approved, so editing a sheet always returns it to the unapproved
-        /// state.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                trans_no = "AP",
 
-                approve_flag = ApproveFlag.NotApproved
-            };
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// Create t_im_sheet_detail new detail by MasterDTO and DetailDTO
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, APDetailDTO dto)
-        {
-            var detail = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_price = dto.price, //modify 销售价格改成进货价格
-                sale_price = dto.sale_price
-            };
-            return detail;
-        }
-
-        /// <summary>
-        /// The approve master records the operator and the current time as the confirmer and work
-        /// date.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                trans_no = "AP",
-
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-            // When neither area approval nor head-office approval is configured, approving the
-            // sheet also fills in both second-level approvals with the same operator and time.
-            // Otherwise both flags are reset to "0" so the sheet waits for those later steps.
-            if (!TransApprArea && !TransApprHQ)
-            {
-                master.other_appr_flag = "1";
-                master.other_appr_date = DateTime.Now;
-                master.other_appr_man = operId;
-                master.area_appr_flag = "1";
-                master.area_appr_date = DateTime.Now;
-                master.area_appr_man = operId;
-            }
-            else
-            {
-                master.other_appr_flag = "0";
-                master.area_appr_flag = "0";
-            }
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            // The approval date from head office is only copied back when the sheet was approved
-            // in one step. In the two-stage case the DTO keeps whatever date it already had.
-            if (master.other_appr_flag == "1")
-                mstDTO.other_appr_date = master.other_appr_date;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
-        /// <summary>
-        /// Stopping only sets order_status to Stop. The approval fields are not touched.
-        /// </summary>
-        protected override t_im_sheet_master CreateStopMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                order_status = OrderStatus.Stop
-            };
-            return master;
-        }
 
         protected override void DealStopReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -306,37 +56,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        /// <summary>
-        /// 创建审核主记录对象
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected t_im_sheet_master CreateAgreeOrDisagreeApproveMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-            master.other_appr_flag = dto.other_appr_flag;
-            master.other_appr_date = dto.other_appr_date;
-            master.other_appr_man = dto.other_appr_man.Trim();
-            master.area_appr_date = dto.area_appr_date;
-            master.area_appr_flag = dto.area_appr_flag;
-            master.area_appr_man = dto.area_appr_man.Trim();
-            return master;
-        }
 
         private void DealAgreeReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName)
         {
@@ -381,10 +100,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             };
         }
 
-        protected override APMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new APMasterDTO();
-        }
 
         /// <summary>
         /// 生成导出的明细Excel文件名称
@@ -676,13 +391,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return where;
         }
 
-        /// <summary>
-        /// These three settings are read from the settings service on every access and are not
-        /// cached.
-        /// </summary>
-        public bool TransApprArea { get { return _apSetSrv.TransApprArea(); } }
-        public bool TransApprHQ { get { return _apSetSrv.TransApprHQ(); } }
-        public bool OnlyShowAreaBranch { get { return _apSetSrv.OnlyShowAreaBranch(); } }
 
         /// <summary>
         /// 获取有效的货号

@@ -16,13 +16,10 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class AutoDeliverySettingAppService : BaseAppService
+    public partial class AutoDeliverySettingAppService : BaseAppService
     {
-        ISysSettingService _sysSetSrv;
 
-        IBranchService _branchSrv;
 
-        IOperGrantService _operGrant;
 
         public AutoDeliverySettingAppService()
         {
@@ -175,71 +172,7 @@ where len(cls.item_clsno) in (1,2) ");
             return string.Format(" delete from t_im_autoplan_set where branch_no = '{0}' ", (branch_no ?? string.Empty).Replace("'", "''"));
         }
 
-        public List<t_im_autoplan_set> ConvertDTOtoEntity(string branch_no, List<ImAutoplanSetDTO> rows)
-        {
-            var lst = new List<t_im_autoplan_set>();
-            rows.ForEach(r =>
-            {
-                var e = new t_im_autoplan_set();
-                e.branch_no = branch_no;
-                e.item_clsno = r.item_clsno;
-                e.monday = r.monday;
-                e.tuesday = r.tuesday;
-                e.wednesday = r.wednesday;
-                e.thursday = r.thursday;
-                e.friday = r.friday;
-                e.saturday = r.saturday;
-                e.sunday = r.sunday;
-                lst.Add(e);
-            });
-            return lst;
-        }
 
-        protected virtual string GrantByBranch(string tableAlias, string columnAlias, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            var flag = _operGrant.SuperGrant_flag(currentOperId);
-            var columnName = string.Format("{0}.{1}", tableAlias, columnAlias);
-            var strGrant = new StringBuilder();
-            var dataSql = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
-
-            if (!(currentOperId == "1001" || flag))
-            {
-                if (currentBranchNo != "0000")
-                {
-                    if (!string.IsNullOrEmpty(dataSql))
-                    { 
-                        if (IsBranchHeader(currentBranchNo))
-                        {
-                            strGrant.AppendFormat(" AND left({0},4) IN( select branch_no from t_bd_branch_info where branch_header = " + dataSql + " or (trade_type = '1' and branch_no =" + dataSql + ") )", columnName);
-                        }
-                        else
-                        { 
-                            strGrant.AppendFormat(" AND left({0},4)=" + dataSql, columnName);
-                        }
-                    } 
-                    else strGrant.Append(" AND 1=2");
-                }
-                else if (currentBranchNo == "0000" && isAreaLogin)
-                {
-                    if (!string.IsNullOrEmpty(dataSql))
-                    {
-                        strGrant.AppendFormat(" AND left({0},4) IN(" + dataSql + ")", columnName);
-                        strGrant.AppendFormat(" AND left({0},4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )", columnName);
-                    }
-                    else strGrant.Append(" AND 1=2");
-                }
-                else if (currentBranchNo == "0000")
-                {
-                    if (!string.IsNullOrEmpty(dataSql))
-                    { 
-                        strGrant.AppendFormat(" AND left({0},4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' and trade_type!='1' )", columnName);
-                    }
-                    else strGrant.Append(" AND 1=2");
-                }
-            }
-
-            return strGrant.ToString();
-        }
 
         protected virtual string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo, bool notChild = true)
         {

@@ -25,139 +25,16 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 智能叫货
     /// </summary>
-    public partial class AutoDeliverySettingAppService : BaseAppService
+    public partial class AutoDeliverySettingAppService
     {
         private ISysSettingService _sysSetSrv;
         private IBranchService _branchSrv;
         private IOperGrantService _operGrant;
 
-        public AutoDeliverySettingAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-            _branchSrv = new BranchService();
-        }
 
-        public List<GARRITIX.AutoDeliveryBranchDTO> QueryTreeBranchs(Dictionary<string, JToken> conditions)
-        {
-            // 查询 currentBranchNo 的下属门店树
-            string currentBranchTradeType = conditions.ContainsKey("currentBranchTradeType") ? conditions["currentBranchTradeType"].ToObject<string>() : "";
-            string currentAreaNo = conditions.ContainsKey("currentAreaNo") ? conditions["currentAreaNo"].ToObject<string>() : "";
-            bool isAreaLogin = conditions.ContainsKey("isAreaLogin") ? conditions["isAreaLogin"].ToObject<bool>() : false;
-            string currentOperId = conditions.ContainsKey("currentOperId") ? conditions["currentOperId"].ToObject<string>() : "";
-            string currentBranchNo = conditions.ContainsKey("currentBranchNo") ? conditions["currentBranchNo"].ToObject<string>() : "";
 
-            StringBuilder sbSql = new StringBuilder();
-            sbSql.Append(@"
-select
-id=b.branch_no, name = b.branch_name, man = b.branch_man, tel=b.branch_tel, apply_branch_no=b.branch_no, apply_branch_name=s.branch_name,
-branch_header = b.branch_header, trade_type = b.trade_type
-from t_bd_branch_info as b inner join t_bd_branch_info as s on b.apply_branch_no = s.branch_no
-where 1=1 and b.IsClose != '1' and b.trade_type in( '1','2','3','8') ");
-            string infoMan = GrantByBranch("b", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            sbSql.Append(infoMan);
 
-            // only for 调剂下单
-            if (currentBranchTradeType == "1")
-            {
-                sbSql.Append(" and b.trade_type != '1' ");
-            }
 
-            using (var tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted))
-            {
-                try
-                {
-                    List<SqlParameter> parameters = new List<SqlParameter>();
-                    var items = Repository.Database.SqlQuery<GARRITIX.AutoDeliveryBranchDTO>(sbSql.ToString(), parameters.ToArray()).ToList();
-                    tran.Commit();
-                    return items;
-                }
-                catch (Exception ex)
-                {
-                    tran.Rollback();
-                    throw ex;
-                }
-            }
-        }
-
-        public List<ImAutoplanSetDTO> QueryAutoPlans(Dictionary<string, JToken> conditions, string branch_no, string item_clsno)
-        {
-            string currentBranchTradeType = conditions.ContainsKey("currentBranchTradeType") ? conditions["currentBranchTradeType"].ToObject<string>() : "";
-            string currentAreaNo = conditions.ContainsKey("currentAreaNo") ? conditions["currentAreaNo"].ToObject<string>() : "";
-            bool isAreaLogin = conditions.ContainsKey("isAreaLogin") ? conditions["isAreaLogin"].ToObject<bool>() : false;
-            string currentOperId = conditions.ContainsKey("currentOperId") ? conditions["currentOperId"].ToObject<string>() : "";
-            string currentBranchNo = conditions.ContainsKey("currentBranchNo") ? conditions["currentBranchNo"].ToObject<string>() : "";
-
-            StringBuilder sbSql = new StringBuilder();
-            sbSql.Append(@"select cls.item_clsno,cls.item_clsname,
-isnull(s.monday,0) as monday,
-isnull(s.tuesday,0) as tuesday,
-isnull(s.wednesday,0) as wednesday,
-isnull(s.thursday,0) as thursday,
-isnull(s.friday,0) as friday,
-isnull(s.saturday,0) as saturday,
-isnull(s.sunday,0) as sunday
-from t_bd_item_cls as cls
-left join t_im_autoplan_set as s on cls.item_clsno = s.item_clsno and s.branch_no = @branch_no
-where len(cls.item_clsno) in (1,2) ");
-            if (!string.IsNullOrWhiteSpace(item_clsno))
-            {
-                sbSql.Append(" and cls.item_clsno like @item_clsno ");
-            }
-
-            t_bd_branch_info branch = _branchSrv.GetBranchInfo(branch_no);
-            // 不能设置总部
-            if (branch != null && branch.trade_type == "0")
-            {
-                sbSql.Append(" and 1=2 ");
-            }
-            // 调剂配送中心不能有定时叫货计划
-            else if (currentBranchTradeType == "1" && branch != null && branch.trade_type == "1") 
-            {
-                sbSql.Append(" and 1=2 ");
-            }
-
-            var classGrant = GrantByClass("cls", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            sbSql.Append(classGrant);
-
-            using (var tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted))
-            {
-                try
-                {
-                    List<SqlParameter> parameters = new List<SqlParameter>();
-                    parameters.Add(new SqlParameter("@branch_no", branch_no ?? ""));
-                    if (!string.IsNullOrWhiteSpace(item_clsno))
-                    {
-                        parameters.Add(new SqlParameter("@item_clsno", item_clsno + "%"));
-                    }
-                    var items = Repository.Database.SqlQuery<ImAutoplanSetDTO>(sbSql.ToString(), parameters.ToArray()).ToList();
-                    tran.Commit();
-                    return items;
-                }
-                catch (Exception ex)
-                {
-                    tran.Rollback();
-                    throw ex;
-                }
-            }
-        }
-
-        public bool ValidateBeforeSaveAutoPlans(string branch_no, List<ImAutoplanSetDTO> rows, ref string err)
-        {
-            foreach (var r in rows)
-            {
-                if (string.IsNullOrWhiteSpace(r.item_clsno)) {
-                    err = string.Format("商品类型编码不能为空！");
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        public string GetDeletmAutoplanSetListSql(string branch_no)
-        {
-            return string.Format(" delete from t_im_autoplan_set where branch_no = '{0}' ", (branch_no ?? "").Replace("'", "''"));
-        }
 
         public List<t_im_autoplan_set> ConvertDTOtoEntity(string branch_no, List<ImAutoplanSetDTO> rows)
         {
@@ -231,74 +108,8 @@ where len(cls.item_clsno) in (1,2) ");
             return infoMan.ToString();
         }
         
-		protected virtual string GrantByClass(string tableAlias, string columnAlias, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            bool issuper = _operGrant.SuperGrant_flag(currentOperId);
 
-            string key = string.Format("{0}.{1}", tableAlias, columnAlias);
-            StringBuilder infoMan = new StringBuilder();
-            if (currentOperId != "1001" && !issuper)//操作员为1001及超级权限账号时，限制条件取消
-            {
-                DataRightType type;
-                string grant_stm;
-                bool usePriceGrant = UsePriceDataAuthorization();
-                bool hasData = CheckDataGrant(currentOperId, out type, out grant_stm);
-                if (usePriceGrant)
-                {
-                    if (hasData)
-                    {
-                        if (type == DataRightType.Detail)
-                        {
-                            infoMan.AppendFormat(" AND (left({0},2) IN({1}) OR left({0},1) IN({1})) ", key, grant_stm);
-                        }
-                    }
-                    else { infoMan.Append(" AND 1=2"); }
-                }
-            }
-            return infoMan.ToString();
-        }
 
-		protected virtual bool UsePriceDataAuthorization()
-        {
-            return _sysSetSrv.UsePriceDataAuthorization();
-        }
-
-		protected virtual bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            type = DataRightType.Handle;
-            grantData = string.Empty;
-            List<DataRight> grants = _operGrant.GetDataRights(operId);
-            if (grants.Any())
-            {
-                if (!grants.Any(e => e.dataRightType == DataRightType.Handle))
-                {
-                    foreach (var item in grants)
-                    {
-                        if (item.dataRightType == DataRightType.All)
-                        {
-                            if (item.typeList.Count > 0)
-                            {
-                                type = DataRightType.All;
-                                var typeList = item.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                                grantData = string.Join(",", typeList);
-                            }
-                        }
-
-                        if (item.dataRightType == DataRightType.Detail)
-                        {
-                            if (item.typeList.Count > 0)
-                            {
-                                type = DataRightType.Detail;
-                                var typeList = item.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                                grantData = string.Join(",", typeList);
-                            }
-                        }
-                    }
-                }
-                return true;
-            }
-            else return false;
-        }
     }
 
     /// <summary>

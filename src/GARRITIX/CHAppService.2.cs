@@ -15,9 +15,8 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class CHAppService : BaseBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class CHAppService
     {
-        private ISheetNoService _sheetNoSrv;
 
         public CHAppService()
             : base(new CHValidator())

@@ -12,8 +12,8 @@ using EVMETOR.ESHOP5.Entity.Views;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class CHAppService : BaseBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO,
-       t_im_sheet_master, t_im_sheet_detail>
+    public partial class CHAppService
+
     {
         #region -- 方法重写 --
 

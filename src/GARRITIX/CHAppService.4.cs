@@ -8,13 +8,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 养护出库单AppService实现
     /// </summary>
-    public class CHAppService : BaseBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO,
-        EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
+    public partial class CHAppService
+
     {
-        /// <summary>
-        /// 单号服务
-        /// </summary>
-        private ISheetNoService _sheetNoSrv;////用来获取单号的服务
         /// <summary>
         /// 转换为明细DTO列表
         /// </summary>

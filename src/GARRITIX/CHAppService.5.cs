@@ -10,8 +10,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class CHAppService : BaseBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO,
-                                                        t_im_sheet_master, t_im_sheet_detail>
+    public partial class CHAppService
+
     {
         /// <summary>
         /// Only these header columns are written on update. Approval fields such as approve_flag
@@ -219,27 +219,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true;
         }
 
-        /// <summary>
-        /// The approval entity carries only key fields plus the client's time_stamp, so a sheet
-        /// changed since it was loaded fails the concurrency check. work_date becomes the approval
-        /// moment.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(CHMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            t_im_sheet_master entity = new t_im_sheet_master();
-            entity.sheet_no = dto.sheet_no;
-            entity.branch_no = dto.branch_no;
-            entity.d_branch_no = dto.d_branch_no;
-            entity.voucher_no = dto.voucher_no;
-            entity.order_man = dto.order_man;
-            entity.time_stamp = dto.time_stamp;
-            entity.confirm_man = operId;
-            entity.work_date = DateTime.Now;
-            entity.approve_flag = ApproveFlag.Approved;
-            return entity;
-        }
 
         protected override bool BeforeApprove(t_im_sheet_master master, List<t_im_sheet_detail> details,
                                                string operId, string branchNo, ref string err)

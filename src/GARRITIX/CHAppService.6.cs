@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
-    public partial class CHAppService : BaseBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class CHAppService
     {
         /// <summary>
         /// approve_flag, confirm_man and work_date are the master fields named for the approval

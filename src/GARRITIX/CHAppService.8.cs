@@ -129,32 +129,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         }
 
-        private CHItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, CHItemDTO itemDTO, string discount1, bool pfisFreshCoupon, bool pfisFreshWeigh, decimal pfweightCoupon, DistinctInnerItemInfo item)
-        {
-            // Prices are completed before the discount is applied, so the discount from
-            // queryParams takes the place of whatever num1 CompletePriceInfo set.
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            if (!string.IsNullOrEmpty(discount1))
-                item.num1 = Convert.ToDecimal(discount1);
-            itemDTO = Convert2ItemDTO(item);
-            // FreshItem recomputes sub_amt from price and quantity after conversion.
-            FreshItem(itemDTO, pfisFreshCoupon, pfweightCoupon, pfisFreshWeigh);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
-        protected override void FreshDeatil(CHDetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // The fresh-item arguments are not used here; nulls count as 0, so a price of 2.5 and
-            // a quantity of 4 give 10.
-            d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-        }
 
-        protected override void FreshItem(CHItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-        }
 
         public override ReferenceInfoDTO LoadReferenceInfo(string itemNo, string branchNo, string loginBranchNo,
             string operId, Dictionary<string, object> queryParams)

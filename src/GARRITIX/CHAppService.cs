@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// save, and the contrast methods compare a sheet's quantities with the sheet named in its
     /// voucher_no.
     /// </summary>
-    public class CHAppService :
+    public partial class CHAppService :
         BaseBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private readonly ISheetNoService _sheetNoSrv;
@@ -56,67 +56,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         #region ops
 
-        /// <summary>
-        /// The cast needs the validator passed to the base constructor to implement ICHValidator;
-        /// the constructor always passes a CHValidator.
-        /// </summary>
-        protected virtual ICHValidator Validator => (ICHValidator) SheetValidator;
 
-        public CHAppService() : base(new CHValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        /// <summary>
-        /// On a new save, every line's sub_amt is set from valid_price times real_qty before the
-        /// base save runs, so stored subtotals always match the stored price and quantity.
-        /// </summary>
-        protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details,
-            string operId, string branchNo)
-        {
-            //明细小计
-            foreach (var item in details)
-                item.sub_amt = item.valid_price.GetValueOrDefault()*item.real_qty.GetValueOrDefault();
 
-            // The base save runs last, so it sees the recomputed subtotals.
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
-        protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details,
-            List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails,
-            List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null added or updated lists become empty lists, so the loops below don't throw and
-            // the base update receives empty lists instead of null.
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_im_sheet_detail>();
-            }
-
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_im_sheet_detail>();
-            }
-
-            //明细小计
-            foreach (var item in details)
-                item.sub_amt = item.valid_price.GetValueOrDefault()*item.real_qty.GetValueOrDefault();
-            // Added and updated lines are recomputed as well as details, so a line appearing in
-            // more than one list gets the same subtotal from each.
-            foreach (var item in addedDetails)
-                item.sub_amt = item.valid_price.GetValueOrDefault()*item.real_qty.GetValueOrDefault();
-            foreach (var item in updatedDetails)
-                item.sub_amt = item.valid_price.GetValueOrDefault()*item.real_qty.GetValueOrDefault();
-
-            // As on a new save, the base update runs only after all subtotals are set.
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(
-            Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         /// <summary>
         /// Two detail DTOs are equal here when their flow_id values match; no other field is
@@ -138,77 +81,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             #endregion
         }
 
-        /// <summary>
-        /// Fills in the scheme price and the sale price for one item. Missing dBranchNo or branchNo
-        /// keys become empty strings.
-        /// </summary>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo,
-            Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-
-            // Only the first scheme price is used when several come back. If none comes back,
-            // item.price keeps its current value.
-            var schemePrices = GetSchemePrice(new List<string> {item.item_no}, branchNo, dBranchNo, curBranchNo);
-            // Sale prices are looked up by stockNo with type "2". When nothing is found,
-            // item.sale_price keeps its current value.
-            var prices = getItemPriceBase(new List<string> {item.item_no}, stockNo, "2");
-            if (schemePrices.Any())
-                item.price = schemePrices.First().price;
-            if (prices.Any())
-                item.sale_price = prices.First().price;
-        }
 
 
-        /// <summary>
-        /// Returns an empty list, so the item-enter, select, scan and import lookups all run
-        /// without any extra CH-specific filter.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(
-            Dictionary<string, object> dicQueryParams)
-        {
-            var result = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return result;
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(
-            Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(
-            Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(
-            Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        /// <summary>
-        /// Always true for CH sheets.
-        /// </summary>
-        public override bool ImportChoose => true;
 
-        public override List<CHMasterDTO> GetMasterDTOBySheetNo(string sheetNo)
-        {
-            // A null or empty sheet number throws. An unknown sheet number instead returns an
-            // empty list.
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException(nameof(sheetNo));
-
-            var masters = new List<CHMasterDTO>();
-            var masterDTO = GetMaster(sheetNo);
-            if (null != masterDTO)
-                masters.Add(masterDTO);
-
-            return masters;
-        }
 
         protected override CHItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -246,198 +125,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return itemDTO;
         }
 
-        protected override CHDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // A new detail starts with zero quantities and amounts and an empty memo; only the
-            // item data and the prices are copied in.
-            return new CHDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                valid_days = item.valid_days,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                place_no = item.place_no,
-                place_name = item.place_name,
-                box_conn_qty = item.box_conn_qty,
-            };
-        }
-
-        protected override CHMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            // Returns an empty DTO; none of the master's fields are copied into it.
-            var masterDKPDTO = new CHMasterDTO();
-            return masterDKPDTO;
-        }
-
-        /// <summary>
-        /// Always returns exactly one footer row labelled 合计. A null or empty list gives that row
-        /// with no totals set.
-        /// </summary>
-        public override List<CHDetailDTO> GetFooterDTO(List<CHDetailDTO> details)
-        {
-            var result = new List<CHDetailDTO>();
-            if ((details != null) && (details.Count > 0))
-            {
-                var total_count = 0m;
-                var total_qty = 0m;
-                var total_discountAmt = 0m;
-                var total_sale_total = 0m;
-                var total_tax_amt = 0m;
-
-                foreach (var item in details)
-                {
-                    // A null value in any field adds 0. For example, real_qty 3, null and 2 on
-                    // three lines gives a footer real_qty of 5.
-                    total_count += item.large_qty??0;
-                    total_qty += item.real_qty??0;
-                    // The subtotal column is summed into sub_amt, the same field it came from.
-                    total_discountAmt += item.sub_amt??0;
-                    total_sale_total += item.sale_total??0;
-                    total_tax_amt += item.tax_amt??0;
-                }
-
-                var footerDTO = new CHDetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = total_count,
-                    real_qty = total_qty,
-                    sub_amt = total_discountAmt,
-                    sale_total = total_sale_total,
-                    tax_amt = total_tax_amt
-                };
-                result.Add(footerDTO);
-            }
-
-            if (result.Count == 0)
-            {
-                var footerDTO = new CHDetailDTO {item_no = "合计"};
-                result.Add(footerDTO);
-            }
-
-            return result;
-        }
 
 
 
-        protected override t_im_sheet_master CreateNewMaster(CHMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO returns null without reserving a sheet number.
-            if (null == dto)
-                return null;
 
-            // New sheets always start unapproved with status Not, db_no "A" and trans_no "CH".
-            var master = new t_im_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("CH",branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved, //未审核
-                order_status = OrderStatus.Not, //未完成
-                db_no = "A",
-                trans_no = "CH"
-            };
-            return master;
-        }
 
-        protected override void DealNewReturnMasterDTO(CHMasterDTO mstDTO, t_im_sheet_master master, string operId,
-            string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(CHMasterDTO mstDTO, t_im_sheet_master master, string operId,
-            string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
-        /// <summary>
-        /// On an update the sheet drops back to unapproved with status Not. oper_id becomes the
-        /// current operator instead of the operator on the DTO.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(CHMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved, //未审核
-                order_status = OrderStatus.Not, //未完成
-                oper_id = operId,
-                db_no = "A",
-                trans_no = "CH"
-            };
-            return master;
-        }
-        /// <summary>
-        /// The DTO's price is stored as valid_price, which the save hooks then use for the sub_amt
-        /// recomputation.
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, CHDetailDTO dto)
-        {
-            var detail = new t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-            return detail;
-        }
+
 
         /// <summary>
         /// The approving operator and the current server time are recorded. A null DTO returns
@@ -462,36 +157,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return master;
         }
 
-        protected override bool BeforeApprove(t_im_sheet_master master, List<t_im_sheet_detail> details,
-            string operId, string branchNo, ref string err)
-        {
-            var param = new[]
-            {
-                new SqlParameter("@sheet_id", SqlDbType.VarChar, 2),
-                new SqlParameter("@sheet_no", SqlDbType.VarChar, 20)
-            };
-            // sheet_no must have at least two characters, or Substring throws before approval can
-            // go ahead.
-            param[0].Value = master.sheet_no.Substring(0, 2);
-            param[1].Value = master.sheet_no;
 
-            if (master.sheet_no.Substring(0, 2) == "CH")
-            {
-                return true;
-            }
-
-            return true;
-        }
-
-        protected override void DealApproveReturnMasterDTO(CHMasterDTO mstDTO, t_im_sheet_master master, string operId,
-            string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
 
         #endregion

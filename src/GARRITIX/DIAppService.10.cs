@@ -19,8 +19,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
     /// <summary>
     /// 货品调拨入库(仓库内部)流水单
     /// </summary>
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
+
     {
         protected override List<DIDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items) {
             // New lines start with zero quantity and amounts; spec, tax and cost_price come from

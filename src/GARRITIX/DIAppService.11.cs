@@ -14,8 +14,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 其他入库管理
     /// </summary>
-    public partial class DIAppService : Core.BaseBusinessAppService<
-        DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
+
     {
         /// <summary>
         /// 重新生成导入单据详细DTO（直接赋值给DI单录入或修改的"滞后"ItemDTO

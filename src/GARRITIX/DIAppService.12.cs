@@ -27,7 +27,7 @@ using EVMETOR.ESHOP5.Application.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Application.Common.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
     {
         /// <summary>
         /// Returns 0 when nothing is found or the match is filtered out, with msg set. Returns 1

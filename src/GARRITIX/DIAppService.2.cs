@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Domain.Bulletin.Implement;
 using EVMETOR.ESHOP5.Domain.Bulletin.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DIAppService :BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
     {
         private IDISetting _diSetSrv;
         private ISheetNoService _sheetNoSrv;

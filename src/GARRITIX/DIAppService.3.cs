@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Application.GARRITIX.Assemblers;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
     {
         protected override List<Expression<Func<t_im_sheet_detail, object>>> GetDetailUpdateProperties()
         {

@@ -11,7 +11,7 @@ using System.Transactions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
     {
         /// <summary>
         /// Compares the received lines with the dispatch order named in voucher_no and saves a

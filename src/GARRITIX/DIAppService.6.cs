@@ -30,8 +30,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 配送计划及配送单
     /// </summary>
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO,
-         t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
+
     {
         public override List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea
             , string areaNo, Dictionary<string, object> queryParams)

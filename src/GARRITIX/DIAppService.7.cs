@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 配货单业务接口
     /// </summary>
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
     {
         /// <summary>
         /// 是否需要正品库的货位支持门店

@@ -1,12 +1,13 @@
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
+    using Common = EVMETOR.ESHOP5.Common.ItemFlags;
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Entity;
     using System;
     using System.Collections.Generic;
     using System.Linq;
 
-    public partial class DIAppService : BaseBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService
     {
         /// <summary>
         /// Returns how many candidates remain usable for itemNo and fills validItems with them. On

@@ -16,8 +16,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 直调出库单相关功能
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
+
     {
         /// <summary>
         /// 获取主表审核参数

@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// 功能：出库单应用层服务类
     /// 日期：20150624
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         #region 更新审核关联数据（重写）
         /// <summary>

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.AutoMapper;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     ///门店配货申请单
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         /// <summary>
         /// 对表头、明细进行where表达式构建

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         #region 过滤门店信息
         /// <summary>

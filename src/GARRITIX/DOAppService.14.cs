@@ -11,80 +11,24 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO,
-        DODetailDTO,
-        DOOrderDTO,
-        DOItemDTO,
-        t_im_sheet_master,
-        t_im_sheet_detail>
+    using Common = EVMETOR.ESHOP5.Common;
+    public partial class DOAppService
+
+
+
+
+
     {
         /// <summary>
         /// 流通中心出入库配置
         /// </summary>
         public bool GarritixInOut { get { return System.Configuration.ConfigurationManager.AppSettings["GarritixInOut"].Equals("true"); } }
         #region 生成商品的价格信息
-        /// <summary>
-        /// Prices the outgoing lines. The stock branch comes from "dBranchNo" and the store branch
-        /// from "branchNo", both cut to their four-character prefix.
-        /// </summary>
-        public override void CompletePriceInfo(List<DODetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            //获取出库商品编码列表
-            List<string> itemNoLst = items.Select(p => p.item_no).ToList();
-            //-------------------------------------------------------------------
-            //查询相关的单据信息及组织信息
-            //获取库存机构
-            string stockBranchNo = string.Empty;
-            string dBranchMode = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "");
-            stockBranchNo = dBranchMode;
-            //获取门店信息
-            string mdBranchMode = Convert.ToString(queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "");
-            // Both branch codes must be at least four characters after trimming, or Substring
-            // throws. A missing key gives an empty string and fails here too.
-            stockBranchNo = stockBranchNo.Trim().Substring(0, 4);
-            mdBranchMode = mdBranchMode.Trim().Substring(0, 4);
-            //前台销售单号
-            string salesNo = stockNo;
-            //默认促销价格查询机构：当前登录人
-            string curPriceBranch = curBranchNo;
-            //特殊机制，如果dcmInOut配置项为ture且当前默认销售机构为总店，查询特殊的销售价格信息
-            bool isTrueSale = false;
-            // This applies only when GarritixInOut is on and the logged-in branch prefix is "0000".
-            // Otherwise promotion prices are looked up for the login branch.
-            if (GarritixInOut && curPriceBranch.Trim().Substring(0, 4) == "0000")
-            {
-                // If the store is a different branch from the head office login, that store's
-                // prefix becomes the promotion price branch.
-                if (mdBranchMode.Trim().Substring(0, 4) != curPriceBranch.Trim().Substring(0, 4))
-                {
-                    curPriceBranch = mdBranchMode.Trim().Substring(0, 4);
-                }
-                else
-                {
-                    // If the store is the head office itself, this flag swaps the store and stock
-                    // branches in the scheme price lookup below.
-                    isTrueSale = true;
-                }
-            }
-            //-------------------------------------------------------------------
-            // 促销价格从促销方案中查找，价格设置为hosp_price秤重扣率为weight_discount_rate
-            var priceLst = GetSchemePrice(itemNoLst, isTrueSale ? mdBranchMode : stockBranchNo, isTrueSale ? stockBranchNo : mdBranchMode, curPriceBranch);
-
-            // 如果没有门店销售价设置门店销售价=总店销售价
-            var salePriceLst = getItemPriceBase(itemNoLst, mdBranchMode, "2");
-
-            items.ForEach(itemDto => GetCurrenItemPrice(itemDto));
-        }
         #endregion
 
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var itemWhereBuilder = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return itemWhereBuilder;
         }
 
         /// <summary>

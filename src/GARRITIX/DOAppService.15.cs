@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.AutoMapper;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         #region 引单 2020\10\23
         /// <summary>
@@ -129,88 +129,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         #endregion
 
         #region 引单 排序(2020\9\27)
-        /// <summary>
-        /// 引单关联商城销售订单 排序(2020\9\27)
-        /// </summary>
-        /// <returns>排序后的列表</returns>
-        public List<DOVoucherNoDTO> SortSheetNoListDY(List<DOVoucherNoDTO> dtos, string sort = null, bool asc = false)
-        {
-            // A null or empty sort, or a column name not listed below, returns the list in its
-            // incoming order. When a sort is applied, dtos must not be null, or the LINQ call
-            // throws ArgumentNullException.
-            if (!string.IsNullOrEmpty(sort))
-            {
-                // Names are matched exactly and case-sensitively. asc defaults to false, so a
-                // column given without a direction sorts descending. OrderBy is stable, so rows
-                // with equal keys keep their input order.
-                switch (sort)
-                {
-                    case "sheet_no":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.sheet_no).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.sheet_no).ToList();
-                        break;
-                    case "order_status":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.order_status).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.order_status).ToList();
-                        break;
-                    case "branch_name":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.branch_name).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.branch_name).ToList();
-                        break;
-                    case "d_branch_name":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.d_branch_name).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.d_branch_name).ToList();
-                        break;
-                    case "Used_VoucherText":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.Used_VoucherText).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.Used_VoucherText).ToList();
-                        break;
-                    case "memo":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.memo).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.memo).ToList();
-                        break;
-                    case "Used_Voucher":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.Used_Voucher).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.Used_Voucher).ToList();
-                        break;
-                    case "oper_date":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.Used_Voucher).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.Used_Voucher).ToList();
-                        break;
-                    case "work_date":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.work_date).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.work_date).ToList();
-                        break;
-                    case "supply_name":
-                        if (asc)
-                            dtos = dtos.OrderBy(e => e.supply_name).ToList();
-                        else
-                            dtos = dtos.OrderByDescending(e => e.supply_name).ToList();
-                        break;
-                }
-            }
-            // A sorted result is a new list, while an unsorted call returns the same instance that
-            // was passed in.
-            return dtos;
-        }
         #endregion
     }
 }

@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 配送出库单
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<ESHOP5.Application.DTO.DO.DOMasterDTO, ESHOP5.Application.DTO.DO.DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         /// <summary>
         /// 配送单合并显示

@@ -29,8 +29,8 @@ using EVMETOR.ESHOP5.Application.Core.Print;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO,
-    DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
+
     {
         public List<object> QuerySheetNoListOnWareHouseForMD(string sheetType, string loginBranchNo, string tradeType, string query
     , int? pageIndex, int? pageSize, out int total, bool isArea = false, string areaNo = null, string sort = null, bool asc = false)

@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using System.Linq.Expressions;
     using System.Web;
 
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         /// <summary>
         /// Lists voucher numbers from two sources merged with Union, so a row present in both

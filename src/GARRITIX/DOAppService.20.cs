@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 提供直调相关的DTO操作。
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         /// <summary>
         /// 获取调配指定机构的未执行的代要货单据号列表（一单一单地对应显示，代替原来调配指定的方法）
@@ -479,16 +479,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
         }
 
-        /// <summary>
-        /// 配置参数：直调允许代要货调入调出
-        /// </summary>
-        public bool GarritixInOut
-        {
-            get
-            {
-                return this._doSetSrv.GarritixInOut();
-            }
-        }
 
 
         /// <summary>

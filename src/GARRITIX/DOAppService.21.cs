@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         #region 数据验证
 

@@ -7,12 +7,11 @@ using EVMETOR.ESHOP5.AutoMapper;
 using Microsoft.CSharp.RuntimeBinder;
 using Newtonsoft;
 using Newtonsoft.Json.Linq;
-using Errors = EVMETOR.ESHOP5.Common.Errors;
 using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>     
+    public partial class DOAppService
     {
         /// <summary>
         /// Builds the sort key used in database queries over detail lines. Names with no case here

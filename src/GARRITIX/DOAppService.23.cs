@@ -3,7 +3,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
+    public partial class DOAppService
     {
         /// <summary>
         /// Copies the item fields as they are, then looks up supplier, category and brand names,

@@ -11,7 +11,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         //遍历显示预配库商品数据
         public List<PreStockHelp> GetPreStockItems(string sheet_no, string branchNo, List<string> itemnos)

@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 送货单服务类
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         public override int GetItems(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, out DOItemDTO itemDTO, ref string msg)
         {

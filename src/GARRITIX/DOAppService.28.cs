@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         /// <summary>
         /// Each condition is kept as an expression tree, so Entity Framework can translate it to

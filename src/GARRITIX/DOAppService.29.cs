@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
 	/// <summary>
 	/// 配送单业务逻辑类。
 	/// </summary>
-	public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail> {
+	public partial class DOAppService  {
         /// <summary>
         /// 获取来往欠款Model
         /// </summary>

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// DO单应用服务类
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
         #region 获取价格
 
@@ -155,15 +155,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>
-        /// 生成导入数据的筛选条件
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         /// <summary>
         /// 生成筛选条件(基本的筛选条件，DO订单存在特殊筛选，遂单独拎出来)

@@ -38,8 +38,8 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
+
     {
         /// <summary>
         /// 从txt、excel中得到要导入的数据

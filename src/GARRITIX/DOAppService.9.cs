@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Infrastructure.SheetNOGenerator;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService
     {
 
         /// <summary>

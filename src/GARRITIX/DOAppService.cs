@@ -69,10 +69,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             get { return _doSetSrv.OnlyShowAreaBranch(); }
         }
         
-        public bool PISheetOnce
-        {
-            get { return _doSetSrv.PISheetOnce(); }
-        }
         #endregion
 
         #region Protected 方法

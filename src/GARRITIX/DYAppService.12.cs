@@ -27,7 +27,7 @@ using EVMETOR.ESHOP5.SCM.Common.CommonTypes;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// Returns true and fills msg when any item is discontinued (sale_flag "2"),

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 订货管理
     /// </summary>
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// Returns the number of valid items, or 0 with msg set when nothing may be ordered.

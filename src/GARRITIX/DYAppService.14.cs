@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Application.DCP;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// Returns how many items are usable, with validItems holding them. 0 means none are usable

@@ -15,8 +15,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 
     /// </summary>
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master,
-        t_pm_sheet_detail>
+    public partial class DYAppService
+
     {
         /// <summary>
         /// 从输入信息中过滤出合法的集合
@@ -36,35 +36,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return outItmes;
         }
 
-        /// <summary>
-        /// 控制商品的订购权限
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="msg"></param>
-        /// <returns></returns>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // Checks run in this order and the first failure sets msg, so an item failing several
-            // rules reports only the first.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            // The item passes if either it manages stock or it is a combine item.
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            // sale_flag "2" blocks the item for every kind of business, not only this order.
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
 
         /// <summary>
         /// 
@@ -127,71 +98,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         }
 
-        /// <summary>
-        /// 
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override string CreateBluetoothPrintContent(DYMasterDTO master, List<DYDetailDTO> details)
-        {
-            // The title goes in as its own text chunk ahead of the header block.
-            List<byte> oPrintBuffer = new List<byte>();
-            BluetoothPrintHelper helper = new BluetoothPrintHelper();
-            oPrintBuffer.AddRange(helper.GetText("要货单\n"));
-
-            var sb = new StringBuilder();
-            sb.Append(helper.DashLine);
-
-
-            sb.Append("No:" + master.sheet_no + "\n");
-            sb.Append("要货分店:" + master.branch_name.Trim() + "\n");
-            sb.Append("发货分店:" + master.d_branch_name.Trim() + "\n");
-            sb.Append("审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "\n");
-            sb.Append("审核人:" + master.confirm_manName+ "\n");
-            sb.Append("制单人:" + master.oper_name + "\n");
-            // 小票连上公司名
-            var pos_print_cor_name = _sysSetSrv.GetSystemValByVarId("pos_print_cor_name", "0", true);
-            // The company line prints only when the system value is "1". The lookup default is
-            // "0", which leaves it off.
-            if (pos_print_cor_name == "1")
-            {
-                var customer = Repository.t_sys_customer.ToList();
-                // The first customer row supplies the name. An empty table prints an empty name.
-                var corname = customer.Count > 0 ? customer[0].name : "";
-                sb.Append("公司名称:" + corname + "\n");
-            }
-            sb.Append(helper.DashLine);
-            oPrintBuffer.AddRange(helper.GetText(sb.ToString()));
-
-            decimal total = 0;
-            // The header and each quantity go through GetTwoColumn, so the quantity lines up under
-            // "数量". The item text gets a full line above it.
-            oPrintBuffer.AddRange(helper.GetTwoColumn("货号/品名", "数量" + "\n"));
-            foreach (var d in details)
-            {
-                oPrintBuffer.AddRange(helper.GetText(d.item_no + "/" + d.item_name + "\n"));
-                string str = Convert.ToDecimal(d.real_qty).ToString("0.00") + "\n";
-
-                oPrintBuffer.AddRange(helper.GetTwoColumn("", str));
-                // The total adds each quantity rounded to two places, so it matches the sum of the
-                // printed figures. A null quantity counts as 0.
-                total += Math.Round(Convert.ToDecimal(d.real_qty), 2);
-            }
-            oPrintBuffer.AddRange(helper.GetText(helper.DashLine));
-            oPrintBuffer.AddRange(helper.GetTwoColumn("合计:", total.ToString() + "\n"));
-
-            oPrintBuffer.AddRange(helper.GetText("备注:" + master.memo + "\n"));
-            oPrintBuffer.AddRange(helper.GetText("取货人签名:" + "\n\n\n\n"));
-            oPrintBuffer.AddRange(helper.GetText("收货人签名:" + "\n\n\n\n"));
-          
-            // The buffer built from helper bytes is handed back as a UTF-8 decoded string, not as
-            // raw bytes.
-            var printData = Encoding.UTF8.GetString(oPrintBuffer.ToArray());
-            return printData;
-
-
-        }
 
 
         /// <summary>

@@ -13,7 +13,7 @@ using Exception = System.Exception;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         public List<OntheWayStockModel> QueryOntheWayStock(string branchNo, List<string> itemNos)
         {

@@ -9,8 +9,8 @@ using System;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, 
-        t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
+
     {
         
 

@@ -10,8 +10,8 @@ using EVMETOR.ESHOP5.PublicComponent;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class DYAppService
-        : BaseBusinessAppService
-            <DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+
+
     {
         public List<BranchDTO> QueryBrancheWarehouseInSend(Dictionary<string, dynamic> queryParams, int? pageIndex, int? pageSize, out int total)
         {

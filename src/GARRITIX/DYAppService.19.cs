@@ -27,7 +27,7 @@ using sisscloudgy;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class DYAppService
-        : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+
     {
         public List<BranchDTO> QueryBranches(bool isArea, string areaNo, Dictionary<string, object> queryParams, int? pageIndex, int? pageSize, out int total)
         {

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// 获取更新时，明细需要更新的字段,如果返回null或者empty，则表示更新所有字段；
@@ -334,12 +334,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             mstDTO.modify_id = operId;
             mstDTO.modify_name = operName;
             mstDTO.time_stamp = master.time_stamp;
-        }
-        protected override DYMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            DYMasterDTO dto = new DYMasterDTO();
-
-            return dto;
         }
     }
 }

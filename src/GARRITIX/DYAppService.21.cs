@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
   /// <summary>
   /// 订仓单应用层Service
   /// </summary>
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// Builds the item picker query for an order sheet. The query is capped at the popup page

@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         // 2018-10-08  要订成订单，一次性查完供应商名称
         private List<DYItemDTO> Convert2ItemDTO_New(List<DYItemDTO> items)
@@ -66,13 +66,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return item != null && item.sale_flag == "3";
         }
 
-        public bool OnlyShowAreaBranch
-        {
-            get
-            {
-                return _dySetSrv.OnlyShowAreaBranch();
-            }
-        }
 
         protected override void AfterDelete(string sheetNo, string operId, string branchNo)
         {

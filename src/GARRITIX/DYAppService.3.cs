@@ -15,28 +15,8 @@ using EVMETOR.ESHOP5.BLL.V4;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
-        public override List<DYDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo)) throw new ArgumentNullException("sheetNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0) throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0) throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var list = new List<DYDetailDTO>();
-
-            var dyliste = GetDetailBySql(sheetNo);
-
-            if (dyliste != null && dyliste.Any())
-            {
-                list.AddRange(dyliste);
-            }
-            list = OrderByDetailDTOList(list)(sort)(asc);
-
-            // total counts every line of the sheet, and the full list is returned.
-            total = list.Count;
-            return list;
-        }
         public List<DYDetailDTO> GetDetailBySql(string sheet_no)
         {
             // The sheet master must exist, because its branch numbers are read below without a

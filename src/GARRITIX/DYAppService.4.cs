@@ -23,7 +23,7 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Bas.Service;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// 计算，查询商品的当前库存、其他门店库存、前21日（昨日起算倒推）的销量、DY单昨日数量、DY单7日前数量信息

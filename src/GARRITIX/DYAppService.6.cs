@@ -23,9 +23,9 @@ using EVMETOR.ESHOP5.Domain.PaymentV2.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO,
-                                                            t_pm_sheet_master,
-                                                            t_pm_sheet_detail>
+    public partial class DYAppService
+
+
     {
         public override List<System.Linq.Expressions.Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
         {

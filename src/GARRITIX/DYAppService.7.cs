@@ -7,7 +7,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         public override List<BranchAreaDTO> Convert2BranchAreaDTO(IQueryable<t_bd_branch_area> query, Dictionary<string, object> queryParams)
         {
@@ -38,17 +38,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return tempResult.ToList();
         }
 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
-        {
-            var whereExpr = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            string type = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
-            // Only type "0" gets the base area filters; any other type, or no type, returns an
-            // empty list and leaves regions unfiltered.
-            if ("0".Equals(type)) {
-                whereExpr.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return whereExpr;
-        }
 
         public override List<DYDetailDTO> GetFooterDTO(List<DYDetailDTO> details)
         {
@@ -91,9 +80,5 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return footerList;
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
     }
 }

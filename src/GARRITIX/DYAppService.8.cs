@@ -6,7 +6,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using System.Collections.Generic;
     using System.Linq;
 
-    public class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         public override int GetScanDetail(string stockNo, string itemNo, decimal? count, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo, out DYDetailDTO detailDTO, ref string msg)
         {

@@ -11,7 +11,7 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService
     {
         /// <summary>
         /// Returns 1 and sets itemDTO when exactly one item is chosen; returns 0 with msg when
@@ -123,29 +123,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
         }
 
-        private DYItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, DYItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                // A non-empty discount must parse as a decimal, or Convert.ToDecimal throws.
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            itemDTO = Convert2ItemDTO(item);
-            //如是称重新鲜商品，重置真正数量----称重出来
-            if (bFreshItem && bFreshWgt)
-            {
-                // The weighed quantity replaces real_qty only when the barcode is both fresh and
-                // weighed.
-                itemDTO.real_qty = decFreshQty;
-            }
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
 
 
@@ -178,9 +155,5 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
     }
 }

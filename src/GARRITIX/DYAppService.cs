@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 调货单应用服务
     /// </summary>
-    public class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO
+    public partial class DYAppService : BaseBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO
         , t_pm_sheet_master, t_pm_sheet_detail>
     {
         private IDYSetting _dySetSrv;
@@ -227,79 +227,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             };
         }
 
-        /// <summary>
-        /// 根据单据数据传输对象创建部分数据的单据头
-        /// 注：创建的单据头主要用于修改状态中的字段
-        /// （1）审核状态
-        /// （2）审核人标识
-        /// </summary>
-        protected override t_pm_sheet_master CreateApproveMaster(DYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            return new t_pm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no, //要货分店
-                d_branch_no = dto.d_branch_no, //发货分店
-                supcust_no = dto.sup_no,
-                valid_date = dto.valid_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                trans_no = "DY"
-            };
-        }
 
-        /// <summary>
-        /// 处理审核时返回的MasterDTO
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
-        /// <summary>
-        /// 根据单据数据传输对象创建部分数据的单据头
-        /// 注：创建的单据头主要用于修改状态中的字段
-        /// （1）业务状态
-        /// </summary>
-        protected override t_pm_sheet_master CreateStopMaster(DYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            return new t_pm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no, //要货分店
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                order_status = OrderStatus.Stop
-            };
-        }
 
-        /// <summary>
-        /// 处理业务终止时返回的MasterDTO
-        /// </summary>
-        protected override void DealStopReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         /// <summary>
         /// 获取具体单据类型的MasterDTO，将Master属性值复值到MasterDTO
@@ -494,47 +424,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return re;
         }
 
-        /// <summary>
-        /// 重写加载明细合计
-        /// </summary>
-        public override List<DYDetailDTO> GetFooterDTO(List<DYDetailDTO> details)
-        {
-            var footDetails = new List<DYDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                // Null quantities and amounts count as 0 in the totals.
-                decimal decLargeQty = 0, decRealQty = 0, decSendQty = 0, decSubAmt = 0, decSaleTotal = 0, decTaxAmt = 0;
-                foreach (var item in details)
-                {
-                    decLargeQty += item.large_qty ?? 0;
-                    decRealQty += item.real_qty ?? 0;
-                    decSendQty += item.send_qty ?? 0;
-                    decSubAmt += item.sub_amt ?? 0;
-                    decSaleTotal += item.sale_total ?? 0;
-                    decTaxAmt += item.tax_amt ?? 0;
-                }
-                DYDetailDTO model = new DYDetailDTO();
-                model.item_no = "合计";
-                model.large_qty = decLargeQty;
-                model.real_qty = decRealQty;
-                model.send_qty = decSendQty;
-                model.sub_amt = decSubAmt;
-                model.sale_total = decSaleTotal;
-                model.tax_amt = decTaxAmt;
-                footDetails.Add(model);
-            }
-
-            // A single "合计" row is always returned. With no details its numeric fields stay at
-            // their defaults.
-            if (footDetails.Count == 0)
-            {
-                DYDetailDTO model = new DYDetailDTO();
-                model.item_no = "合计";
-                footDetails.Add(model);
-            }
-
-            return footDetails;
-        }
 
         /// <summary>
         /// 回车输入商品代码查询商品信息创建Where表达式
@@ -588,31 +477,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return itemDTO;
         }
 
-        /// <summary>
-        /// 完善价格信息(进价，销价，门店价，涉及到促销价)
-        /// </summary>
-        /// <param name="stockNo">门店编号</param>
-        /// <param name="queryParams">所有查询参数键值对</param>
-        /// <param name="curOperId">当前操作员编号</param>
-        /// <param name="curBranchNo">当前门店编号</param>
-        /// <param name="item">总部商品数据对象</param>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var d = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";//发货店
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";//送货店
-            //取得单位价格，此价格可能是默认方案或者指定方案的报价，注意这个报价有可能为0
-            List<PriceDTO> priceLst = this.GetSchemePrice(new List<string>() { item.item_no }, branchNo, d, curBranchNo);
-            List<PriceDTO> salePriceLst = this.getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-            }
-
-            if (salePriceLst.Any())
-            {
-                item.sale_price = salePriceLst.First().price;
-            }
-        }
 
         /// <summary>
         /// 扫码查询商品信息创建Where表达式
@@ -725,12 +589,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             get { return this._dySetSrv.QueryDayRange(); }
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            //保留状态为正常和不可用的 以及是管理库存的且未淘汰的商品 或者捆绑商品 
-            List<InnerItemInfo> retList = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return retList;
-        }
 
         /// <summary>
         /// 检查商品编码是否有效
@@ -763,55 +621,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true;
         }
 
-        /// <summary>
-        /// 创建POS小票打印内容
-        /// </summary>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, DYMasterDTO master, List<DYDetailDTO> details)
-        {
-            StringBuilder bufferContent = new StringBuilder();
-            bufferContent.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            #region 标题信息
-            bufferContent.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">要货单</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-----------------------------------------</td></tr>");
-            // Text fields are HTML-encoded because they are concatenated into the receipt markup.
-            // sheet_no, branch_name, d_branch_name, item_no and item_name are trimmed, so they
-            // must not be null.
-            bufferContent.Append("<tr><td  colspan=\"2\">No：" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\">要货分店：" + WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\">发货分店：" + WebUtility.HtmlEncode(master.d_branch_name.Trim()) + "</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\">审核时间：" + WebUtility.HtmlEncode(master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            bufferContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-----------------------------------------</td></tr>");
-            #endregion
-            #region 明细信息
-            bufferContent.Append("<tr><td  colspan=\"2\">");
-            bufferContent.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            bufferContent.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal num = 0m;
-            for (int i = 0; i < details.Count; i++)
-            {
-                DYDetailDTO item = details[i];
-                bufferContent.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(item.item_no.Trim()) + "/</td></tr>");
-                // Each quantity is rounded to 2 decimals before it is added to the total, so the
-                // printed total equals the sum of the printed lines. For example, 1.005 and 2.004
-                // print as 1.00 and 2.00 and the total as 3.00. A null real_qty counts as 0.
-                bufferContent.Append("<tr><td>" + WebUtility.HtmlEncode(item.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim() + "</td></tr>");
-                num += Math.Round(Convert.ToDecimal(item.real_qty), 2);
-            }
-            bufferContent.Append("</table>");
-            bufferContent.Append("</td></tr>");
-            #endregion
-            bufferContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-----------------------------------------</td></tr>");
-            #region 合计行
-            bufferContent.Append("<tr><td>合计:</td><td align=\"right\">" + num.ToString() + "&nbsp;</td></tr>");
-            #endregion
-            bufferContent.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            bufferContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            bufferContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            bufferContent.Append("</table>");
-            printDto.content = bufferContent.ToString();
-        }
 
         /// <summary>
         /// 创建蓝牙小票打印内容
@@ -869,106 +678,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         #endregion
 
         #region 私有方法
-        /// <summary>
-        /// 处理调货单明细排序
-        /// </summary>
-        protected override Func<DYDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // The base ordering is the default, and the cases below override it only for the
-            // listed DY-specific columns.
-            var orderBy = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "item_clsname":
-                    orderBy = e => e.item_clsname;
-                    break;
-                case "item_clsno":
-                    orderBy = e => e.item_clsno;
-                    break;
-                case "main_supcust":
-                    orderBy = e => e.main_supcust;
-                    break;
-                case "main_supcustname"://供应商
-                    orderBy = e => e.main_supcustname;
-                    break;
-                case "sale_price":
-                    orderBy = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    orderBy = e => e.sale_total;
-                    break;
-                case "my_stock":
-                    orderBy = e => e.my_stock;
-                    break;
-                case "other_stock":
-                    orderBy = e => e.other_stock;
-                    break;
-                case "place_no":
-                    orderBy = e => e.place_no;
-                    break;
-                case "place_name":
-                    orderBy = e => e.place_name;
-                    break;
-            }
 
-            return orderBy;
-        }
 
-        /// <summary>
-        /// 更新网络订单对应要货单编号的sql
-        /// </summary>
-        /// <param name="wx_sheet_no">网络订单编号</param>
-        /// <param name="dy_sheet_no">要货单编号</param>
-        /// <returns>更新网络订单对应要货单编号的sql</returns>
-        protected virtual string UpdateWXOrderSql(string wx_sheet_no, string dy_sheet_no)
-        {
-            StringBuilder bufferSql = new StringBuilder();
-            // Both values have single quotes doubled because they are formatted straight into the
-            // SQL text. A null becomes an empty string.
-            bufferSql.AppendFormat(@"
-				UPDATE t_order_bill_weixin SET memo=memo+'{0}' WHERE  sheet_no=  '{1}' ", (dy_sheet_no ?? "").Replace("'", "''"), (wx_sheet_no ?? "").Replace("'", "''"));
-            return bufferSql.ToString();
-        }
-
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            string t_wheresql = "";
-            // With dy_bundle_noinclu set to "1", only stock-managed items are offered. Otherwise
-            // bundled items (combine_sta '1') are allowed as well.
-            if (this._sysSetSrv.GetSystemValByVarId("dy_bundle_noinclu", "0") == "1")
-            {
-                t_wheresql = " and ii.status != '0' and ii.sale_flag != '2' and ii.item_stock = '1' ";
-            }
-            else
-            {
-                t_wheresql = " and ii.status != '0' and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1') ";
-            }
-
-            // Single quotes are doubled because dBranchNo is concatenated into the SQL text. If
-            // the key is missing, Find returns a default pair, so Value is null and
-            // Convert.ToString gives "".
-            var dBranchNo = Convert.ToString(dicQueryParams.ToList().Find(u => u.Key == "dBranchNo").Value).Replace("'", "''");
-            string sqlStopBuying = "and ii.item_no not in (select item_no from t_pc_branch_price where sale_flag = '2' and branch_no = '" + dBranchNo + "')";
-
-            bool is_dy_from_hq_stop_hquy = _dySetSrv.AllowBranchDeliveryHeaderSBuying();
-            // When delivery from a stop-purchased item is not allowed, sale_flag '3' items at the
-            // sending branch are excluded too, not only '2'.
-            if (!is_dy_from_hq_stop_hquy)
-            {
-                sqlStopBuying = "and ii.item_no not in (select item_no from t_pc_branch_price where (sale_flag = '2' or sale_flag = '3') and branch_no = '" + dBranchNo + "')";
-            }
-
-            bool is_dy_from_br_stop_hquy = _dySetSrv.AllowBranchHeaderSBuying();
-            if (!is_dy_from_br_stop_hquy)
-            {
-                // @branchno is not filled in here. The SQL that runs this fragment must supply
-                // that parameter, as GetItems does with stockNo.
-                sqlStopBuying += " and ii.item_no not in (select item_no from t_pc_branch_price where (sale_flag = '2' or sale_flag = '3') and branch_no = @branchno)";
-            }
-            t_wheresql += sqlStopBuying;
-
-            return t_wheresql;
-        }
 
         /// <summary>
         /// 根据输入的itemNo 以及门店编号查询商品

@@ -10,7 +10,7 @@ using EVMETOR.Common.Data;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
         /// <summary>
         /// Reports flagged items only through msg, which ends up empty when nothing is flagged.

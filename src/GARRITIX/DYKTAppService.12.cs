@@ -11,8 +11,8 @@ using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO,
-                                                        t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
+
     {
         /// <summary>
         /// Returns how many items pass, and returns 0 with msg set when none do. A single match is

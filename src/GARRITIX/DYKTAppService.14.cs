@@ -11,102 +11,12 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO,
-        t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
+
     {
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Only items not flagged "2" and with item_stock "1" pass this filter, so a bundle
-            // (combine_sta "1") that does not track stock is dropped here.
-            List<InnerItemInfo> validItems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
-        }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // The rules run in this order and only the first failure's message is returned, so an
-            // item failing several rules reports the status rule first.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
 
-            // Unlike GetValidItems, this check accepts a bundle (combine_sta "1") even when
-            // item_stock is not "1".
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
 
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
-
-        public override void CreatePosPrintContent(PosPrintDTO printDto, DYKTMasterDTO master, List<DYKTDetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append(@"<table border=""0""  class=""posprint""   style=""width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-            sb.Append(@"<tr style=""height:" + printDto.titleHeight + @";""><td align=""center""  colspan=""2"">" + printDto.title + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">----------------------------------------</td></tr>");
-            // Text fields taken from the sheet are HTML-encoded before they go into the receipt
-            // markup.
-            sb.Append(@"<tr><td  colspan=""2"">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">要货分店:" + WebUtility.HtmlEncode(master.branch_name.Trim()) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">供应商:" + WebUtility.HtmlEncode(master.sup_name) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">发货分店:" + WebUtility.HtmlEncode(master.d_branch_name.Trim()) + @"</td></tr>");
-            // An unset work_date prints as an empty field.
-            sb.Append(@"<tr><td  colspan=""2"">审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.ToString()) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">制单人：" + WebUtility.HtmlEncode(master.oper_name) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">-----------------------------------------</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">");
-            sb.Append(@"<table border=""0""  style=""width:97%;font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-            sb.Append(@"<tr><td style=""width:70%"">货号/品名</td><td  style=""width:30%"" align=""right"">数量</td></tr>");
-
-            decimal totalQty = 0;
-            foreach (var d in details)
-            {
-                sb.Append(@"<tr><td colspan=""2"">" + WebUtility.HtmlEncode(d.item_no.Trim()) + @"/</td></tr>");
-                sb.Append(@"<tr><td>" + WebUtility.HtmlEncode(d.item_name.Trim()) + @"</td><td align=""right"">" + Math.Round(Convert.ToDecimal(d.real_qty), 2).ToString().Trim() + @"</td></tr>");
-                // The total adds the rounded values, so it matches the sum of the printed lines.
-                // Math.Round rounds a midpoint to even, so 1.005 prints as 1.00.
-                totalQty += Math.Round(Convert.ToDecimal(d.real_qty), 2);
-            }
-
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------</td></tr>");
-            sb.Append(@"<tr><td>合计:</td><td align=""right"">" + totalQty.ToString() + @"&nbsp;</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">备注：" + WebUtility.HtmlEncode(master.memo) + @"</td></tr>");
-            sb.Append(@"<tr style=""height:50px""><td  colspan=""2"">取货人签名：</td></tr>");
-            sb.Append(@"<tr style=""height:50px""><td  colspan=""2"">收货人签名：</td></tr>");
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
-
-        protected override Func<DYKTDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // The base selector is kept for every key except the two category keys handled below.
-            Func<DYKTDetailDTO, object> keySelector = base.CreateDetailDTOOrderBy(order);
-
-            switch (order)
-            {
-                case "item_clsno":
-                    keySelector = e => e.item_clsno;
-                    break;
-                case "item_clsname":
-                    keySelector = e => e.item_clsname;
-                    break;
-            }
-            return keySelector;
-        }
 
         /// <summary>
         /// spec and tax come from the purchase fields, and cost_price comes from the average cost.

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 0041-大协议
     /// </summary>
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
 
         /// <summary>

@@ -24,7 +24,7 @@ using System.Data.OleDb;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
         /// <summary>
         /// 查询门店

@@ -8,7 +8,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
         /// <summary>
         /// 获取明细修改属性
@@ -269,21 +269,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override t_pm_sheet_master CreateStopMaster(DYKTMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            // Stopping only changes the order status; this is the only column listed for the stop
-            // write.
-            master.order_status = OrderStatus.Stop;
-
-            return master;
-        }
 
         protected override List<Expression<Func<t_pm_sheet_master, dynamic>>> GetMasterStopProperties()
         {
@@ -293,17 +278,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             };
         }
 
-        protected override void DealStopReturnMasterDTO(DYKTMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
-        protected override DYKTMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new DYKTMasterDTO();
-        }
     }
 }

@@ -32,7 +32,7 @@ using EVMETOR.ESHOP5.Application.GARRITIX.ViewModels.BMP;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
         public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, dynamic> queryParams)
         {

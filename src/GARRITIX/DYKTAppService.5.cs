@@ -9,15 +9,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
-        public bool OnlyShowAreaBranch
-        {
-            get
-            {
-                return false;
-            }
-        }
 
         public override System.Collections.Generic.List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea, string areaNo, System.Collections.Generic.Dictionary<string, object> queryParams)
         {

@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
         #region  重写基类虚方法
         public override List<BranchAreaDTO> Convert2BranchAreaDTO(IQueryable<t_bd_branch_area> query, Dictionary<string, object> queryParams)
@@ -46,70 +46,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return result.ToList();
         }
 
-        /// <summary>
-        ///     生成分类表达式查询条件(是否增加排除机构条件）
-        /// </summary>
-        /// <param name="isArea"></param>
-        /// <param name="areaNo"></param>
-        /// <param name="queryParams"></param>
-        /// <returns></returns>
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(
-            bool isArea, string areaNo, Dictionary<string, object> queryParams)
-        {
-            var result = new List<Expression<Func<t_bd_branch_area, bool>>>();
 
-            string type = !queryParams.ContainsKey("type") ? "" : ((dynamic)queryParams["type"]).ToObject<string>();
-            // Base area conditions apply only when type is "0". Any other type, including a
-            // missing one, returns an empty list, so areas are not restricted.
-            if ("0".Equals(type))
-            {
-                result.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return result;
-        }
-
-        public override List<DYKTDetailDTO> GetFooterDTO(List<DYKTDetailDTO> details)
-        {
-            var footerRows = new List<DYKTDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_total = 0;
-                decimal tax_amt = 0;
-                foreach(var detail in details)
-                {
-                    // Null values count as zero, e.g. 2, null and 3 sum to 5.
-                    large_qty += detail.large_qty.GetValueOrDefault(0);
-                    real_qty += detail.real_qty.GetValueOrDefault(0);
-                    send_qty += detail.send_qty.GetValueOrDefault(0);
-                    sub_amt += detail.sub_amt.GetValueOrDefault(0);
-                    sale_total += detail.sale_total.GetValueOrDefault(0);
-                    tax_amt += detail.tax_amt.GetValueOrDefault(0);
-                }
-                footerRows.Add(new DYKTDetailDTO {
-                    item_no="合计",
-                    large_qty=large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    sub_amt = sub_amt,
-                    sale_total = sale_total,
-                    tax_amt = tax_amt
-                });
-            }
-            // With null or empty details there is still exactly one totals row, carrying only the
-            // label, so the footer always has one row.
-            if(footerRows.Count==0)
-            {
-                footerRows.Add(new DYKTDetailDTO
-                {
-                    item_no = "合计"
-                });
-            }
-            return footerRows;
-        }
         #endregion
 
         #region 重写基类受保护的虚方法

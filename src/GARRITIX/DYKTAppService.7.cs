@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// 多业态退货服务
     /// </summary>
     /// <remarks>多业态退货的业务逻辑扩展类，提供退货的多种业务。</remarks>
-    public class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
         /// <summary>
         /// 回单扫描：数据库查询

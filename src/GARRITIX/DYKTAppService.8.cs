@@ -22,7 +22,7 @@ using System.Drawing.Imaging;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYKTAppService
     {
 
         #region 调用时不校验用户控铺权限代码

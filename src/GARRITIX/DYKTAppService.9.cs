@@ -23,7 +23,7 @@ using EVMETOR.ESHOP5.DTO.Response.CommonQuery;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-	public partial class DYKTAppService : BaseBusinessAppService<DYKTMasterDTO, DYKTDetailDTO, DYKTOrderDTO, DYKTItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+	public partial class DYKTAppService
 	{
 		protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
 		{
@@ -59,40 +59,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 		}
 		
 
-		public bool NeedGoodOpenBranch
-		{
-			get { return _dySetSrv.NeedGoodOpenBranch(); }
-		}
 
-		public decimal? BranchCreditAmt(string branch_no)
-		{
-			return _dySetSrv.BranchCreditAmt(branch_no);
-		}
 
-		public bool DYqty
-		{
-			get { return _dySetSrv.DYqty(); }
-		}
 
-		public bool CurStockDisplay
-		{
-			get { return _dySetSrv.CurStockDisplay(); }
-		}
 
-		public bool TargetStockDisplay
-		{
-			get { return _dySetSrv.TargetStockDisplay(); }
-		}
 
-		public bool ChangeSheetPrice
-		{
-			get { return _dySetSrv.ChangeSheetPrice(); }
-		}
 
-		public int QueryDayRange
-		{
-			get { return _dySetSrv.QueryDayRange(); }
-		}
 
 
 	}

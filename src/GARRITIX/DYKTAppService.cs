@@ -177,35 +177,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return detail;
         }
 
-        protected override t_pm_sheet_master CreateApproveMaster(DYKTMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
 
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.supcust_no = dto.sup_no;
-            master.valid_date = dto.valid_date;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            master.trans_no = "DY";
-
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(DYKTMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         protected override t_pm_sheet_master CreateStopMaster(DYKTMasterDTO dto, string operId, string branchNo)
         {
@@ -346,38 +318,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return retList;
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        private DYKTItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams,
-            string curOperId, string curBranchNo, DYKTItemDTO itemDTO, string discount, bool bFreshItem,
-            bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo item)
-        {
-
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                // A non-empty discount must parse as a decimal, or Convert.ToDecimal throws.
-                item.num1 = Convert.ToDecimal(discount);
-            }
-
-            itemDTO = Convert2ItemDTO(item);
-
-            // For weighed fresh items, the quantity passed in replaces the converted quantity
-            // before FreshItem runs.
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty;
-            }
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
@@ -431,12 +372,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             });
         }
 
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> WhereExprLst = new List<Expression<Func<InnerItemInfo, bool>>>();
-
-            return WhereExprLst;
-        }
 
         #region 自定义实现
 

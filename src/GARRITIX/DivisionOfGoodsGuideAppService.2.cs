@@ -23,7 +23,7 @@ using EVMETOR.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DivisionOfGoodsGuideAppService:BaseAppService
+    public partial class DivisionOfGoodsGuideAppService
     {
         #region 新建
 

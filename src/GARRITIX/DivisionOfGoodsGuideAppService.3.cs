@@ -32,7 +32,7 @@ using EVMETOR.ESHOP5.Application.Col.PromotionCalculate;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class DivisionOfGoodsGuideAppService : BaseAppService
+    public partial class DivisionOfGoodsGuideAppService
     {
 
         /// <summary>

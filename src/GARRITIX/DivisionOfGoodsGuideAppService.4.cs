@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 分货指引查询
     /// </summary>
-    public partial class DivisionOfGoodsGuideAppService : BaseAppService
+    public partial class DivisionOfGoodsGuideAppService
     {
         protected IQueryable<InnerItemInfo> GetItemsByBrandNo(string id, string stockNo,Dictionary<string, object> dicQueryParams,string curOperId,string curBranchNo)
         {

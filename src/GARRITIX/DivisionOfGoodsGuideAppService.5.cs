@@ -26,7 +26,7 @@ using System.Data.Entity.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-   public partial class DivisionOfGoodsGuideAppService :BaseAppService
+   public partial class DivisionOfGoodsGuideAppService
     {
         /// <summary>
         /// Builds the projection on the query, so only these columns are read and ToList runs it

@@ -17,8 +17,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 配货出库单 服务类
     /// </summary>
-    public partial class DOAppService : BaseBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO,
-        EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
+    public partial class DOAppService
+
     {
         /// <summary>
         /// Deletes the delivery batch lines that match this sheet number, the sheet's branch and

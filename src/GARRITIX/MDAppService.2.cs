@@ -14,11 +14,9 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
+
     {
-        private IMDSetting _mdSetSrv;
-        private ISheetNoService _sheetNoSrv;
         public MDAppService()
             : base(new MDValidator())
         {
@@ -31,73 +29,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// </summary>
         public bool GarritixFastIn { get { return (_mdSetSrv.GetFastInFlag(false) == "1"); } }
 
-        protected virtual IMDValidator Validator { get { return (IMDValidator)this.SheetValidator; } }
 
 
-        protected override t_im_sheet_master CreateNewMaster(MDMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO gives a null master, and creating nothing else.
-            if (dto == null) return null;
 
-            var sheetMaster = new t_im_sheet_master();
-            sheetMaster.branch_no = dto.branch_no;
-            sheetMaster.order_man = dto.order_man;
-            sheetMaster.memo = dto.memo;
-            sheetMaster.supcust_no = dto.sup_no;
-            sheetMaster.d_branch_no = dto.d_branch_no;
-            sheetMaster.oper_date = dto.oper_date;
-            sheetMaster.oper_id = dto.oper_id;
-            sheetMaster.time_stamp = dto.time_stamp;
-            sheetMaster.voucher_no = dto.voucher_no;
-            // A voucher number starting with "MD" marks the sheet with md_flag "1". On approval,
-            // the same test also sets the order status to OK.
-            if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
-                sheetMaster.md_flag = "1";
-            sheetMaster.sheet_no = _sheetNoSrv.GetSheetNo("MD", branchNo);
-            sheetMaster.branch_flag = branchNo;
-            sheetMaster.approve_flag = ApproveFlag.NotApproved;
-            sheetMaster.order_status = OrderStatus.Not;
-            // Outgoing sheets are stored as "-" / "MD". The quick receiving sheet made from this
-            // one uses "+" / "DI".
-            sheetMaster.db_no = "-";
-            sheetMaster.trans_no = "MD";
-            return sheetMaster;
-        }
 
-        protected override t_im_sheet_master CreateUpdateMaster(MDMasterDTO dto, string operId, string branchNo)
-        {
-            // Every update resets the sheet to not approved and no order status, whatever it held
-            // before.
-            var mst = new t_im_sheet_master();
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.d_branch_no = dto.d_branch_no;
-            mst.voucher_no = dto.voucher_no;
-            mst.memo = dto.memo;
-            mst.supcust_no = dto.sup_no;
-            mst.order_man = dto.order_man;
-            mst.time_stamp = dto.time_stamp;
-            mst.approve_flag = ApproveFlag.NotApproved;
-            mst.order_status = OrderStatus.Not;
 
-            return mst;
-        }
-
-        protected override void DealNewReturnMasterDTO(MDMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(MDMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_im_sheet_detail CreateDetail(string sheetNo, MDDetailDTO dto)
         {
@@ -175,38 +111,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             return true;
         }
-        protected override t_im_sheet_master CreateApproveMaster(MDMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
 
-            var mst = new t_im_sheet_master();
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.d_branch_no = dto.d_branch_no;
-            mst.voucher_no = dto.voucher_no;
-            if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
-            {
-                mst.md_flag = "1";
-                mst.order_status = OrderStatus.OK;
-            }
-            mst.supcust_no = dto.sup_no;
-            mst.order_man = dto.order_man;
-            mst.time_stamp = dto.time_stamp;
-            mst.confirm_man = operId;
-            mst.work_date = DateTime.Now;
-            mst.approve_flag = ApproveFlag.Approved;
-
-            return mst;
-        }
-
-        protected override void DealApproveReturnMasterDTO(MDMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Only these three columns are marked for the approval write. The md_flag and order_status

@@ -14,17 +14,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
     {
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("fromBranchNo") ? Convert.ToString(queryParams["fromBranchNo"]) : "";
-            // Missing keys pass an empty branch number; stock_qty holds the receiving branch and
-            // other_stock the sending branch.
-            obj.stock_qty = this.getBranchStockQty(obj.item_no, branchNo);
-            obj.other_stock = this.getBranchStockQty(obj.item_no, fromBranchNo);
-        }
 
         public override List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchByIdWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
         {

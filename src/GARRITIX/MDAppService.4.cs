@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Infrastructure;
 
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
     {
         public override void CompletePriceInfo(List<MDDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {

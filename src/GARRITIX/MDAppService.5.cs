@@ -6,7 +6,7 @@ using MyEntity = EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, MyEntity.t_im_sheet_master, MyEntity.t_im_sheet_detail>
+    public partial class MDAppService
     {
         /// <summary>
         /// 导入单据（采购入库单：PI，调拨单：DY，移仓单：MD，损溢单：MD）的详细记录

@@ -13,7 +13,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
     {
         public List<object> QuerySheetNoList(string sheetType, string tradeType, string curBranchNo, string query, int? pageIndex, int? pageSize, out int total)
         {

@@ -31,7 +31,7 @@ using EVMETOR.ESHOP5.AutoMapper;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
     {
         /// <summary>
         /// 根据单据类型/机构获取订单列表（PI）

@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
     {
         protected override List<MDDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
         {
@@ -47,44 +47,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }).ToList();
             return details;
 
-        }
-        /// <summary>
-        /// Quantities and amounts start at zero, and the Refresh methods fill them later.
-        /// </summary>
-        protected override MDDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new MDDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                place_no = item.place_no,
-                place_name = item.place_name
-            };
         }
 
 
@@ -163,7 +125,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             d.avg_rate = (sale_total - d.sub_amt.GetValueOrDefault(0)) / (sale_total == 0 ? 1 : sale_total);
         }
     }
-    public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class MDAppService
     {
         /// <summary>
         /// A null pageIndex or pageSize is let through to GetInnerDetails. total is the value it

@@ -21,10 +21,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     public partial class MDAppService : BaseBusinessAppService<MDMasterDTO, MDDetailDTO, MDOrderDTO, MDItemDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        public MDAppService():base(new MDValidator()) {
-            _mdSetSrv = new MDSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
         protected virtual IMDValidator Validator { get { return (IMDValidator)this.SheetValidator; } }
         #region 审核/修改/新建时需要的操作
         /// <summary>
@@ -121,33 +117,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             mstDTO.time_stamp = master.time_stamp;
         }
         /// <summary>
-        /// 更新一个调拨单的明细项
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, MDDetailDTO dto)
-        {
-            t_im_sheet_detail item = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-            return item;
-        }
-        /// <summary>
         /// 调拨单审核
         /// </summary>
         /// <param name="dto"></param>
@@ -193,34 +162,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             mstDTO.confirm_manName = operName;
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.isApproved = true;
-        }
-        private t_im_sheet_master CreateQuickDIMaster(t_im_sheet_master master, string operId)
-        {
-            t_im_sheet_master di = new t_im_sheet_master();
-            // voucher_no stores the transfer sheet number, which links the generated inbound sheet
-            // back to its source transfer.
-            di.voucher_no = master.sheet_no;  //关联单号
-            di.trans_no = "DI";
-            // Inbound sheets are marked "+" and transfer sheets "-", matching the stock direction
-            // of each.
-            di.db_no = "+";
-            // The inbound sheet number is drawn from the receiving branch's "DI" sequence, not the
-            // sender's.
-            di.sheet_no = _sheetNoSrv.GetSheetNo("DI", master.d_branch_no);
-            di.approve_flag = ApproveFlag.NotApproved;
-            di.oper_id = operId;
-            di.oper_date = master.oper_date;
-            di.order_man = operId;
-            // The quick inbound sheet belongs to the four-character head-office prefix of the
-            // sending branch, and Substring throws on a shorter branch_no. The receiving side gets
-            // "01" appended. For example, branch_no "0001xx" gives branch_flag "0001", and
-            // d_branch_no "0002" becomes "000201".
-            di.branch_flag = master.branch_no.Substring(0, 4);
-            di.sheet_amt = master.sheet_amt;
-            di.branch_no = di.branch_flag;
-            di.d_branch_no = master.d_branch_no + "01";
-            di.memo = "总部快速生成单据";
-            return di;
         }
         protected void RefreshDIDetailPrice(t_im_sheet_master master, List<t_im_sheet_detail> details)
         {
@@ -443,45 +384,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             return CreateBaseWhereExpr(dicQueryParams);
         }
-        public override void CompletePriceInfo(List<MDDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            //批发价列表
-            var itemNos = items.Select(p => p.item_no).ToList();
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            // Both branch numbers are cut to their first four characters before the price lookups.
-            // The Substring throws if either value is shorter than four characters after trimming,
-            // including the empty string used when the key is absent. For example, "000101"
-            // becomes "0001".
-            dBranchNo = dBranchNo.Trim().Substring(0, 4);
-            branchNo = branchNo.Trim().Substring(0, 4);
-            var storeNo = stockNo;
-            var priceLst = GetSchemePrice(itemNos, dBranchNo, branchNo, curBranchNo);
-            //零售价
-            var salePriceLst = getItemPriceBase(itemNos, branchNo, "2");
-            items.ForEach(p =>
-            {
-                var itemNo = p.item_no;
-                // First() throws when an item has no scheme-price row, and the next line throws
-                // the same way for a missing retail price. Every item number must resolve in both
-                // lists or the whole batch fails.
-                p.price = priceLst.Where(s => s.item_no == p.item_no).First().price;
-                p.sale_price = salePriceLst.Where(s => s.item_no == p.item_no).First().price;
-            });
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-        /// <summary>
-        /// This adds no extra item filters, so entering, scanning, selecting and importing items
-        /// all see the unfiltered base set.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> listExpr = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return listExpr;
-        }
         public override void CreatePosPrintContent(EVMETOR.ESHOP5.Application.Core.PosPrintDTO printDto, MDMasterDTO master, List<MDDetailDTO> details)
         {
             StringBuilder sb = new StringBuilder();
@@ -528,15 +430,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         #region 系统参数相关
         private IMDSetting _mdSetSrv;
         private ISheetNoService _sheetNoSrv;
-        /// <summary>
-        /// Each setting is read from the setting service on every access, so changes take effect
-        /// without recreating this service.
-        /// </summary>
-        public bool TransApprArea { get { return _mdSetSrv.TransApprArea(); } } 	//调拨单是否允许区域审核
-        public bool TransApprHQ { get { return _mdSetSrv.TransApprHQ(); } }     //调拨单是否允许总部审核
-        public bool GarritixInOut { get { return _mdSetSrv.GarritixInOut(); } }        	//调拨单是否允许出入库
-        public bool GarritixFastIn { get { return _mdSetSrv.GarritixFastIn(); } }     	//是否允许快速收货
-        public bool NoPriceWarning { get { return _mdSetSrv.NoPriceWarning(); } } //商品无售价时是否禁止调拨        
         #endregion
         protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
         {

@@ -14,8 +14,8 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO,
-                                                        t_im_sheet_master, t_im_sheet_detail>
+    public partial class TYAppService
+
     {
         #region 属性和构造函数
         //验证落单服务
@@ -30,7 +30,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             get { return (ITYValidator)SheetValidator; }
         }
 
-        private ISheetNoService _sheetNoSrv;  //单据编号服务
 
         public TYAppService()
             : base(new TYValidator())
@@ -43,69 +42,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         #endregion
 
         #region 保存和获取单据相关信息函数
-        /// <summary>
-        /// 根据dto创建新的单据主表
-        /// </summary>
-        /// <param name="dto">单据主表dto</param>
-        /// <param name="operId">操作人</param>
-        /// <param name="branchNo">当前机构</param>
-        /// <returns>保存好的单据主表</returns>
-        protected override t_im_sheet_master CreateNewMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            // A null dto yields a null master rather than an exception.
-            if (dto == null)
-                return null;
 
-            // The sheet number is drawn from the numbering service with the "TY" prefix and the
-            // current branch argument, not `dto.branch_no`. `branch_flag` records the same current
-            // branch. Every new document starts as not approved with order status Not.
-            t_im_sheet_master master = new t_im_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("TY", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "+",
-                trans_no = "TY",
-            };
-            return master;
-        }
-
-        /// <summary>
-        /// 根据主单据dto创建更新主表实体
-        /// </summary>
-        /// <param name="dto">单据主表dto</param>
-        /// <param name="operId">操作人</param>
-        /// <param name="branchNo">当前机构</param>
-        /// <returns>创建好的单据主表</returns>
-        protected override t_im_sheet_master CreateUpdateMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            // The sheet number and time_stamp come from the dto, so the entity refers to the
-            // document the client loaded. The approval fields are reset to not approved and Not.
-            t_im_sheet_master master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-            return master;
-        }
         #endregion
 
         #region 新增/修改返回重新处理Dto
@@ -269,35 +206,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
         }
 
-        /// <summary>
-        /// 根据dto创建审核时的单据主表
-        /// </summary>
-        /// <param name="dto">单据主表dto</param>
-        /// <param name="operId">操作人</param>
-        /// <param name="branchNo">当前机构</param>
-        /// <returns>创建好的单据主表</returns>
-        protected override t_im_sheet_master CreateApproveMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            // The posting date is the server clock at the moment of approval, and the approver is
-            // the acting operator, not a value from the client.
-            t_im_sheet_master master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-            return master;
-        }
 
         /// <summary>
         /// 审核完成后，根据保存的单据主表和dto，处理返回给前台的单据主表dto

@@ -13,62 +13,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 采购清单处理
     /// </summary>
-    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TYAppService
     {
-        /// <summary>
-        /// 验证商品有效性
-        /// </summary>
-        /// <param name="items">待验证商品信息</param>
-        /// <param name="itemNo">商品编码</param>
-        /// <param name="validItems">合法的商品信息</param>
-        /// <param name="msg"></param>
-        /// <returns>0-全部商品都无效，大于0-存在合法的商品</returns>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            //防止调用方没有进行空判断
-            validItems = new List<InnerItemInfo>();
-            // A null list is handled like an empty one, so validItems is never null for the
-            // caller.
-            List<InnerItemInfo> temp_items = items ?? new List<InnerItemInfo>();
-
-            //没有找到该商品
-            if (temp_items.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            //只找到一个商品并且该商品状态无效
-            if (temp_items.Count == 1)
-            {
-                //只有一个，无需循环
-                InnerItemInfo item = temp_items.First();
-                // With exactly one match the specific reason is reported. With several matches,
-                // invalid ones are dropped silently and a message is set only when none remain.
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }
-                //是否已淘汰
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-            //全部或部分商品有效
-            validItems = temp_items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-
-            //商品无效
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            // The number of kept items is the result, and msg is not written on this path.
-            return validItems.Count;
-        }
 
         /// <summary>
         /// 获取有效状态的商品集合

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TYAppService
     {
         /// <summary>
         /// Unlike the single-item overload, stock_type and product_area are not set here.
@@ -51,39 +51,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return ds.ToList();
         }
 
-        protected override TYDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new TYDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec=item.purchase_spec,
-                tax=item.purchase_tax,
-                unit_no=item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type=item.stock_type,
-                product_area=item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-            };
-        }
 
         protected override void RefreshScanDetailDTO(TYDetailDTO d)
         {

@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.PublicComponent.Print;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
+    public partial class TYAppService
     {
         public List<BranchDTO> GetFromBranches(string clsNo, string loginBranchNo, string loginTradeType, string branchHeader, string tradeType, string filterTradeType, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, bool isArea = false, string curAreaNo = null)
         {

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Common;
  
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TYAppService
     {
         public List<BranchDTO> GetFromBranchById(string id, string branchHeader, string tradeType, string filterTradeType, string clsNo, string currentOperId, bool IsAreaLogin = false, string CurrentAreaNo = null)
         {
@@ -93,18 +93,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return branchs;
         }
 
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch, string loginTradeType, bool isArea, string areaNo, string currentOperId)
-        {
-            EVMETOR.ESHOP5.Application.Common.CommonAppService service = new Common.CommonAppService();
-            int sum = 0;
-            var list = service.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", "8", string.Empty, null, null, out sum, currentOperId: currentOperId, isMain: "0", isOpenCls: "0", provinceComCode: "");
-            if (list.Count > 0)
-                return list.FirstOrDefault();
-
-            // Returns an empty DTO rather than null when no branch is found.
-            return new BranchDTO();
-
-        }
 
 
         public List<BranchDTO> FilterTradeTypeBranchNos(List<BranchDTO> dtos)

@@ -14,22 +14,11 @@ using System.Net;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDOSetting _doSetSrv;
         private ISheetNoService _sheetNoSrv;
 
-        public TYAppService()
-            : base(new TYValidator())
-        {
-            _doSetSrv = new DOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        protected virtual ITYValidator Validator
-        {
-            get { return (ITYValidator)SheetValidator; }
-        }
 
         protected override t_im_sheet_master CreateNewMaster(TYMasterDTO dto, string operId, string branchNo)
         {
@@ -87,52 +76,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return updateMaster;
         }
 
-        protected override void DealNewReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 商品信息的DTO类库至数据框架层库的类
-        /// </summary>
-        /// <returns></returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, TYDetailDTO dto)
-        {
-            return new t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
 
 
-                sheet_no = sheetNo,
-                order_qty = 0,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price,
-                
-            };
-        }
 
         protected override t_im_sheet_master CreateApproveMaster(TYMasterDTO dto, string operId, string branchNo)
         {
@@ -158,23 +103,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return newMaster;
         }
 
-        protected override void DealApproveReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId,
-    string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            return new t_im_sheet_master()
-            {
-                voucher_no = master.sheet_no
-            };
-        }
 
         protected override t_im_sheet_master CreateStopMaster(TYMasterDTO dto, string operId, string branchNo)
         {
@@ -506,78 +435,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This filter demands item_stock "1", so bundles that do not keep stock are dropped
-            // here even though ValidateItems accepts them.
-            var datas = items.
-                Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")). //门店进货需要过滤不管理库存的商品
-                ToList();
-            return datas;
-        }
 
-        /// <summary>
-        /// Checks run in order and stop at the first failure, so an item failing several rules
-        /// reports only the first: status, then stock/bundle, then stopped (sale_flag "3"), then
-        /// retired (sale_flag "2").
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if(item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
 
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
-
-        protected override TYItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            TYItemDTO dto = new TYItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                stock_qty = item.stock_qty
-            };
-            return dto;
-        }
 
         protected override TYDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
         {

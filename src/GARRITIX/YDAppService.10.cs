@@ -22,12 +22,8 @@ using EVMETOR.ESHOP5.Domain.REP.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             if (sysSetSrv.GetSystemValByVarId("TradeVersions") == "A")
@@ -155,53 +151,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
         }
 
-        /// <summary>
-        /// 查询条件构建
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            // An empty list adds no extra filter.
-            List<Expression<Func<InnerItemInfo, bool>>> lstFiter = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return lstFiter;
-        }
      
-        /// <summary>
-        /// Each read asks _ydSetSrv again, and nothing is cached.
-        /// </summary>
-        public bool DYqty
-        {
-            get
-            {
-              return  _ydSetSrv.DYqty();
-            }
-        }
-        public bool CurStockDisplay
-        {
-            get
-            {
-                return _ydSetSrv.CurStockDisplay();
-            }
-        }
-        public bool TargetStockDisplay
-        {
-            get
-            {
-                return _ydSetSrv.TargetStockDisplay();
-            }
-        }
-        public bool ChangeSheetPrice
-        {
-            get
-            {
-                return _ydSetSrv.ChangeSheetPrice();
-            }
-        }
-        public int QueryDayRange
-        {
-            get
-            {
-                return _ydSetSrv.QueryDayRange();
-            }
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 预订单服务
     /// </summary>
-    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
         #region 校验ESHOP-1843卖场添加预订明细时，禁卖商品不允许操作
 

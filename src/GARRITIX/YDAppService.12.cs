@@ -15,7 +15,7 @@ using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
         /// <summary>
         /// 商品销售状态组合校验

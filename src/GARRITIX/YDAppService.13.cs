@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Domain.Core.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
         /// <summary>
         /// 检查要货单中商品

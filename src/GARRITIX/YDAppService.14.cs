@@ -10,7 +10,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
 
         protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, string stockNo, out List<InnerItemInfo> validItems, ref string msg)

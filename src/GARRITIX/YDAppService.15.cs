@@ -14,91 +14,12 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-	public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+	public partial class YDAppService
 	{
-		//对传进来的商品集合进行校验
-		protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items){
-			// Only items with item_stock "1" that are not sale_flag "2" are kept; status is not
-			// looked at here.
-			var ret = items.
-				Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).
-				ToList();
-			
-			return ret;
-		}
-
-		/// <summary>
-		/// The checks run in order and stop at the first failure, so msg names only the first
-		/// reason: status, then stock or bundle, then retired.
-		/// </summary>
-		protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg){
-			if (item.status != "1"){
-				msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-				return false;
-			}
-			
-			if (item.item_stock != "1" && item.combine_sta != "1")
-			{
-				msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-				return false;
-			}
-			
-			if (item.sale_flag == "2"){
-				msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-				return false;
-			}
-			
-			return true;
-		}
 
 
 
-		public override void CreatePosPrintContent(PosPrintDTO printDto, YDMasterDTO master, List<YDDetailDTO> details){
-			var sb = new StringBuilder();
-			sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" +
-			          printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-			sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" +
-			          printDto.title + "</td></tr>");
-			sb.Append(
-			          "<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">----------------------------------------</td></tr>");
-			// sheet_no, branch_name, d_branch_name, item_no and item_name are trimmed without a
-			// null check, so they must be set. A missing sup_name prints as empty.
-			sb.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">要货分店:" + WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">供应商:" + WebUtility.HtmlEncode(master.sup_name ?? "") + "</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">发货分店:" + WebUtility.HtmlEncode(master.d_branch_name.Trim()) + "</td></tr>");
-			// Printed with the default DateTime format of the current culture; empty when there is
-			// no value.
-			sb.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date.HasValue ? master.work_date.ToString() : "") + "</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-			sb.Append(
-			          "<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-----------------------------------------</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">");
-			sb.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize +
-			          ";\" cellpadding=\"0\" cellspacing=\"0\">");
-			sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-			var totalQty = 0m;
-			foreach (var d in details)
-			{
-				sb.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(d.item_no.Trim()) + "/</td></tr>");
-				sb.Append("<tr><td>" + WebUtility.HtmlEncode(d.item_name.Trim()) + "</td><td align=\"right\">" +
-				          Math.Round(Convert.ToDecimal(d.real_qty), 2).ToString().Trim() + "</td></tr>");
-				// The total adds the rounded values so it matches the printed lines: 1.004 + 1.004
-				// prints as 1.00 twice and totals 2.00, not 2.01.
-				totalQty += Math.Round(Convert.ToDecimal(d.real_qty), 2);
-			}
-			sb.Append("</table>");
-			sb.Append("</td></tr>");
-			sb.Append(
-			          "<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------</td></tr>");
-			sb.Append("<tr><td>合计:</td><td align=\"right\">" + totalQty + "&nbsp;</td></tr>");
-			sb.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-			sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-			sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-			sb.Append("</table>");
-			printDto.content = sb.ToString();
-		}
+
 		
 		protected override YDItemDTO Convert2ItemDTO(DistinctInnerItemInfo item){
 			var dto = new YDItemDTO{

@@ -19,7 +19,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
         public List<StockModel> QueryDY(string dBranchNo,List<string> itemNos)
         {

@@ -14,8 +14,8 @@ using EVMETOR.ESHOP5.Application.Core.Common;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-   public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO,
-                                                              t_pm_sheet_master, t_pm_sheet_detail>
+   public partial class YDAppService
+
     {
        private bool CombineStaToComponent(t_pm_sheet_master master, List<t_pm_sheet_detail> details, ref string err)
        {
@@ -71,37 +71,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
        #region 审核
 
-       /// <summary>
-       /// Builds a detached master holding the key, copied order fields and the approval values.
-       /// </summary>
-       protected override t_pm_sheet_master CreateApproveMaster(YDMasterDTO dto, string operId, string branchNo)
-       {
-           if (dto == null) return null;
-           var entity = new t_pm_sheet_master();
-           entity.sheet_no = dto.sheet_no;
-           entity.branch_no = dto.branch_no;
-           entity.d_branch_no = dto.d_branch_no;
-           entity.supcust_no = dto.sup_no;
-           entity.valid_date = dto.valid_date;
-           entity.order_man = dto.order_man;
-           entity.time_stamp = dto.time_stamp;
-           entity.confirm_man = operId;
-           entity.work_date = DateTime.Now;
-           entity.approve_flag = ApproveFlag.Approved;
-           return entity;
-       }
 
-       /// <summary>
-       /// Refreshes the returned DTO from the master that was just approved.
-       /// </summary>
-       protected override void DealApproveReturnMasterDTO(YDMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-       {
-           mstDTO.work_date = master.work_date;
-           mstDTO.confirm_man = operId;
-           mstDTO.confirm_manName = operName;
-           mstDTO.time_stamp = master.time_stamp;
-           mstDTO.isApproved = true;
-       }
 
        /// <summary>
        /// Only these columns are written on approval, so setting another field in
@@ -145,18 +115,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
        #region 终止
 
-       protected override t_pm_sheet_master CreateStopMaster(YDMasterDTO dto, string operId, string branchNo)
-       {
-           if (dto == null) return null;
-           var entity = new t_pm_sheet_master();
-           entity.sheet_no = dto.sheet_no;
-           entity.branch_no = dto.branch_no;
-           entity.supcust_no = dto.sup_no;
-           entity.order_man = dto.order_man;
-           entity.time_stamp = dto.time_stamp;
-           entity.order_status = OrderStatus.Stop;
-           return entity;
-       }
 
        /// <summary>
        /// Stopping writes order_status alone; the other fields set in CreateStopMaster are not
@@ -169,21 +127,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
            return properties;
        }
 
-       protected override void DealStopReturnMasterDTO(YDMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-       {
-           mstDTO.isStop = true;
-           mstDTO.modify_id = operId;
-           mstDTO.modify_name = operName;
-           mstDTO.time_stamp = master.time_stamp;
-       }
 
        #endregion
 
 
-       protected override YDMasterDTO GetMasterDTO(t_pm_sheet_master master)
-       {
-           return new YDMasterDTO();
-       }
 
        /// <summary>
        /// Matches sheet_no exactly, without the trimming the procedure calls use.
@@ -197,12 +144,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
        /// The base name gets a fixed prefix.
        /// </summary>
        public override string GenerateItemDetailsExportFileName(string sheetNo)
-       {
-           string stand = base.GenerateItemDetailsExportFileName(sheetNo);
-           stand = "永续配送单" + stand;
-           return stand;
-       }
-       public override string GenerateItemNoExportFileName(string sheetNo)
        {
            string stand = base.GenerateItemDetailsExportFileName(sheetNo);
            stand = "永续配送单" + stand;

@@ -11,7 +11,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
         public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {

@@ -21,7 +21,6 @@ using EVMETOR.ESHOP5.Application.Common.Pos99;
 using CKStore.Domain.Services;
 using EVMETOR.ESHOP5.Application.Service.BLL;
 using EVMETOR.ESHOP5.Common.Dtos;
-using CommonConfig = EVMETOR.ESHOP5.Common.Config;
 using Config = EVMETOR.ESHOP5.Appliceation.Common.Config;
 using Ab = EVMETOR.ESHOP5.Application.CKS_API.Abb;
 using System.Drawing.Imaging;
@@ -30,7 +29,7 @@ using CKStore.Util.Properties;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
 
         #region 重写基类方法
@@ -110,54 +109,5 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
 
         #endregion
-        /// <summary>
-        /// Always returns exactly one totals row labelled "合计". Null amounts count as zero, so
-        /// quantities 2, null and 3 give a total of 5.
-        /// </summary>
-        public override List<YDDetailDTO> GetFooterDTO(List<YDDetailDTO> details)
-        {
-            List<YDDetailDTO> footer = new List<YDDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_total = 0;
-                decimal tax_amt = 0;
-                foreach (var detail in details)
-                {
-                    large_qty += detail.large_qty ?? 0;
-                    real_qty += detail.real_qty ?? 0;
-                    send_qty += detail.send_qty ?? 0;
-                    sub_amt += detail.sub_amt ?? 0;
-                    sale_total += detail.sale_total ?? 0;
-                    tax_amt += detail.tax_amt ?? 0;
-                }
-                footer.Add(new YDDetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    sub_amt = sub_amt,
-                    sale_total = sale_total,
-                    tax_amt = tax_amt,
-                });
-            }
-
-            // With null or empty details, the row still appears, carrying only its label.
-            if (footer.Count == 0)
-            {
-                footer.Add(new YDDetailDTO { item_no = "合计" });
-            }
-            return footer;
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            // Item lookup on entry uses the base's general where-expression builder rather than
-            // any item-specific filter.
-            return base.CreateBaseWhereExpr(dicQueryParams);
-        }
     }
 }

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 要货单application service实现
     /// </summary>
-    public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService
     {
         /// <summary>
         /// Returns 1 with detailDTO filled, or 0 with msg explaining why and detailDTO left null.

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, EVMETOR.ESHOP5.Entity.t_pm_sheet_master, EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class YDAppService
     {
         public int GetItemsByParent(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,out YDItemDTO itemDTO, ref string msg)
         {

@@ -21,11 +21,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 永续配送单服务类
     /// </summary>
-    public class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YDAppService : BaseBusinessAppService<YDMasterDTO, YDDetailDTO, YDOrderDTO, YDItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
-        IYDSetting _ydSetSrv;
-        ISheetNoService _sheetNoSrv;
-        IOperGrantService _grantSrv;
 
         public YDAppService()
             : base(new YDValidator())
@@ -35,17 +32,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             _grantSrv = new OperGrantService();
         }
 
-        /// <summary>
-        /// This cast throws InvalidCastException if SheetValidator is not an IYDValidator. The
-        /// constructor supplies a YDValidator for it.
-        /// </summary>
-        protected virtual IYDValidator Validator
-        {
-            get
-            {
-                return (IYDValidator)SheetValidator;
-            }
-        }
 
         protected override void BeforeNewSave(ESHOP5.Entity.t_pm_sheet_master master, System.Collections.Generic.List<ESHOP5.Entity.t_pm_sheet_detail> details, string operId, string branchNo)
         {
@@ -246,12 +232,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
 
         #region 导出
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "永续配送单" + fileName;
-            return fileName;
-        }
 
         public override string GenerateItemNoExportFileName(string sheetNo)
         {
@@ -290,18 +270,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
         }
 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
-        {
-            var list = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            // The base area filters are added only when the "type" parameter is the string "0".
-            // For any other value, or when the key is absent, the list stays empty and no area
-            // filter applies.
-            if ("0".Equals(queryParams.ContainsKey("type") ? Convert.ToString(queryParams["type"]) : ""))
-            {
-                list.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return list;
-        }
 
         public override List<YDDetailDTO> GetFooterDTO(List<YDDetailDTO> details)
         {
@@ -353,75 +321,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             var list = CreateBaseWhereExpr(dicQueryParams);
             return list;
         }
-        private YDItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, YDItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
 
-            //原商品信息
-            if (!string.IsNullOrEmpty(discount))
-            {
-                // Convert.ToDecimal throws FormatException if discount is not numeric. It is
-                // applied to num1 before the DTO is built so that the conversion carries it over.
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            itemDTO = Convert2ItemDTO(item);
-
-            // For weighed fresh items, the quantity comes from decFreshQty, and it has to be set
-            // before FreshItem and RefreshItemDTO read it.
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty; //实发量
-            }
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-
-            return itemDTO;
-        }
-
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            // The keys are "dBranchNo" and "branchNo" here, unlike the reference-info path, which
-            // reads "branchNo" and "fromBranchNo".
-            var branchId = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            // The sale price is looked up by stock number, not by login branch.
-            string loginBranchNo = stockNo;
-            var dtoLst = GetSchemePrice(new List<string> { item.item_no }, fromBranchNo, branchId, curBranchNo);
-            var dtoLst2 = getItemPriceBase(new List<String> { item.item_no }, loginBranchNo, "2");
-            if (dtoLst.Any())
-            {
-                item.price = dtoLst.First().price;
-            }
-            if (dtoLst2.Any())
-            {
-                item.sale_price = dtoLst2.First().price;
-            }
-        }
         protected override List<Expression<Func<ESHOP5.Application.Core.InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             var list = CreateBaseWhereExpr(dicQueryParams);
             return list;
         }
         #endregion
-        public override void CompletePriceInfo(List<YDDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            // Distinct keeps repeated item numbers from being requested twice. Duplicate lines
-            // still each receive the price.
-            var itemNos = items.Select(p => p.item_no).Distinct().ToList();
-            var branchId = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var schemePriceLst = GetSchemePrice(itemNos, fromBranchNo, branchId, curBranchNo);
-            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-            items.ForEach(p =>
-            {
-                // First throws InvalidOperationException if an item has no scheme or sale price
-                // entry, so every item number must come back from both lookups.
-                p.price = schemePriceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
         private List<Expression<Func<ESHOP5.Application.Core.InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             var list = new List<Expression<Func<ESHOP5.Application.Core.InnerItemInfo, bool>>>();

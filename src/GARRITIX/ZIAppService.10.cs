@@ -53,7 +53,7 @@ using EVMETOR.ESHOP5.Domain.GARRITIX.Entity;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
     {
         /// <summary>
         /// Lists the goods that can be picked for a stock document under one category, brand or

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
     {
         #region 获取额外SQL条件 GetExtraWhereSQL
         /// <summary>

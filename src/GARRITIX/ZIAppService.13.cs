@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 验收单
     /// </summary>
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
     {
         /// <summary>
         /// 商品资料导入--SQL语句

@@ -11,8 +11,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// Application Layer - 调拨入库单
     /// </summary>
-    public partial class ZIAppService : Pur.PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO,
-        ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
+
     {
         /// <summary>
         /// 获取Excel导入信息后
@@ -186,12 +186,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             /// 实收数量
             /// </summary>
 
-            public decimal? real_qty { get; set; }
             /// <summary>
             /// 有效成本价
             /// </summary>
 
-            public decimal? valid_price { get; set; }
         }
     }
 }

@@ -20,7 +20,7 @@ using EVMETOR.ESHOP5.Domain.OutsideService.CustomBusinessService;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
     {
 
         /// <summary>
@@ -112,39 +112,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true; 
         }
 
-        /// <summary>
-        /// The master carries the key, the stamps and the approval fields.
-        /// GetMasterApproveProperties limits what approval writes.
-        /// </summary>
-        protected override t_zm_sheet_master CreateApproveMaster(ZIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            var master = new t_zm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.branch_flag = dto.branch_flag;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.out_branch_no = dto.out_branch_no;
-            master.sheet_amt = dto.sheet_amt;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            master.trans_no = "ZI";
-            return master;
-        }
 
-        protected override void DealApproveReturnMasterDTO(ZIMasterDTO mstDTO, t_zm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Approval writes only these three columns of the master.
@@ -223,10 +191,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override ZIMasterDTO GetMasterDTO(t_zm_sheet_master master)
-        {
-            return new ZIMasterDTO();
-        }
 
         public override List<t_zm_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {
@@ -248,17 +212,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return result;
         }
 
-        /// <summary>
-        /// 重写上级方法
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <returns></returns>
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            var result = base.GenerateItemNoExportFileName(sheetNo);
-            result = "直配收货"+result;
-            return result;
-        }
 
         #endregion
 

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, EVMETOR.ESHOP5.Entity.t_zm_sheet_master, EVMETOR.ESHOP5.Entity.t_zm_sheet_detail>
+    public partial class ZIAppService
     {
         #region 判断操作员是否有品牌权限
         protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)

@@ -27,8 +27,8 @@ using EVMETOR.ESHOP5.Domain.Pur;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO,
-        EF::t_zm_sheet_master, EF::t_zm_sheet_detail>
+    public partial class ZIAppService
+
     {
         /// <summary>
         /// Returns 1 when the item may go on the order and 0 when it may not; msg is set only on a

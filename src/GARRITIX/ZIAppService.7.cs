@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 采购业务应用服务
     /// </summary>
-    public partial class ZIAppService : EVMETOR.ESHOP5.Application.Pur.PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
     {
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, Object> queryParams)
         {

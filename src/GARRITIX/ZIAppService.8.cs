@@ -32,8 +32,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// adds sort columns specific to these documents and fills item records with pack ratio, brand
     /// name and category name.
     /// </summary>
-    public class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO,
-        ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
+
     {
 
         /// <summary>

@@ -14,7 +14,7 @@ using ESHOP5 = EVMETOR.ESHOP5.Application.Pur;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO,ZIDetailDTO, ZIOrderDTO, ZIItemDTO,t_zm_sheet_master,t_zm_sheet_detail>
+    public partial class ZIAppService
     {
         protected override ZIDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
         {
@@ -269,11 +269,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
 
         #endregion
-        public string GetSheetDay()
-        {
-            var result = sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
-            return result;
-        }
         public override bool Convert2ItemDetailExportDataTable(string sheetNo, DataTable dt, ref string error)
         {
             // Columns are only added after the base export succeeds. Otherwise false is returned

@@ -294,17 +294,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         #region 导出
 
-        /// <summary>
-        /// 获取明细导出EXCEL文件前缀
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <returns></returns>
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "直配收货" + fileName;
-            return fileName;
-        }
 
         /// <summary>
         /// 获取商品导出excel文件前缀
@@ -482,49 +471,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>
-        /// 检查操作人数据权限
-        /// </summary>
-        /// <param name="operId"></param>
-        /// <param name="type"></param>
-        /// <param name="grantData"></param>
-        /// <returns></returns>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            type = DataRightType.All;
-            grantData = string.Empty;
-
-            var rights = _grantSrv.GetDataRights(operId);
-            if (!rights.Any()) return false;
-
-            if (!rights.Any(e => e.dataRightType == DataRightType.All))
-            {
-                foreach (var dr in rights)
-                {
-                    //初始化批量类型字符串
-                    if (dr.dataRightType == DataRightType.Batch)
-                    {
-                        if (dr.typeList.Count > 0)
-                        {
-                            type = DataRightType.Batch;
-                            var typeNosQuota = dr.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                            grantData = string.Join(",", typeNosQuota);
-                        }
-                    }
-                    //初始化部门类型字符串
-                    if (dr.dataRightType == DataRightType.Branch)
-                    {
-                        if (dr.typeList.Count > 0)
-                        {
-                            type = DataRightType.Branch;
-                            var typeNosQuota = dr.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                            grantData = string.Join(",", typeNosQuota);
-                        }
-                    }
-                }
-            }
-            return true;
-        }
 
         private void getItemsEx(ref ZIItemDTO itemDTO, ref string msg, bool isProCodeOpen, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo firstItem)
         {
@@ -555,23 +501,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         #region 获取系统参数和业务规则
 
-        public string branchzbName
-        {
-            get
-            {
-                return _branchSrv.GetBranchInfo("000001").branch_name;
-            }
-        }
-        /// <summary>
-        /// 付款有效天数
-        /// </summary>
-        public int PayValidDay
-        {
-            get
-            {
-                return _poSetSrv.PayValidDay();
-            }
-        }
 
         /// <summary>
         /// 使用主供应商验证
@@ -793,16 +722,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
         }
 
-        /// <summary>
-        /// 获取经过删选的商品列表
-        /// </summary>
-        /// <param name="items">待筛选的商品列表</param>
-        /// <returns></returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var validItems = items.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
-        }
 
         /// <summary>
         /// 验证商品是否有效
@@ -839,141 +758,17 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true;
         }
 
-        /// <summary>
-        /// 获取采购订单商品价格
-        /// </summary>
-        /// <param name="branchNo">机构编号</param>
-        /// <param name="queryParams">查询条件参数列表,已知参数：supplyNo-供应商</param>
-        /// <param name="itemNos">查询商品列表</param>
-        /// <returns>商品价格</returns>
-        public List<PriceDTO> GetValidPurchasePrice(string branchNo, Dictionary<string, object> queryParams,
-                                            List<string> itemNos)
-        {
-            var supplyNo = (string)queryParams["supplyNo"];
-            var priceLst = GetValidPrice(branchNo, supplyNo, itemNos);
-            return priceLst;
-        }
 
-        /// <summary>
-        /// 获取商品按方案价格
-        /// </summary>
-        /// <param name="toBranchNo">指定配送的目标网点机构编号</param>
-        /// <param name="fromBranchNo">指定配送的源头网点机构编号</param>
-        /// <param name="curBranchNo"></param>
-        /// <param name="itemNos">查询商品编号列表</param>
-        /// <returns>方案价格,失败返回null</returns>
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, string curBranchNo,
-                                                    List<string> itemNos)
-        {
-            var branchNo = curBranchNo;
-            var priceLst = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, branchNo);
-            return priceLst;
-        }
         #endregion
 
         #region 参照表
 
-        /// <summary>
-        /// 更新参考信息--库存数量
-        /// </summary>
-        /// <param name="obj">参考信息</param>
-        /// <param name="loginBranchNo">登录门店ID</param>
-        /// <param name="queryParams">查询参数</param>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
 
-        /// <summary>
-        /// 计算门店的积压金额
-        /// </summary>
-        /// <param name="obj">参考信息模型</param>
-        /// <param name="BranchNo">分店编号</param>
-        /// <param name="itemNo">商品编号</param>
-        /// <param name="queryParams">查询参数</param>
-        public override void UpdateUncollectedForReferenceInfo(ReferenceInfoDTO obj, string BranchNo, string itemNo, Dictionary<string, object> queryParams)
-        {
-            obj.uncollected = 0;
-        }
 
         #endregion
 
         #region 打印
 
-        /// <summary>
-        /// 打印机端返回打印参数
-        /// </summary>
-        /// <param name="printDto">打印端传入的参数</param>
-        /// <param name="master">订单参数</param>
-        /// <param name="details">订单明细</param>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, ZIMasterDTO master, List<ZIDetailDTO> details)
-        {
-            bool isStatistic = _sysSrv.GetSystemValByVarId("purchase_kcsl", "0", true) == "1";
-            var isVisible = new EVMETOR.ESHOP5.Application.Common.CommonAppService().branchIsSupVisible(master.branch_no.Substring(0, 4));
-            if (!isVisible)
-            {
-                master.sup_name = "****";
-            }
-            StringBuilder printContent = new StringBuilder();
-            printContent.Append("<table border=\"0\"   class=\"posprint\"  style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            //头部标题
-            printContent.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">直配收货单</td></tr>");
-            //中间部分
-            printContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">No:" + master.sheet_no.Trim() + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">订单号:" + (master.voucher_no == null ? "" : master.voucher_no) + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">供应商:" + master.sup_name.Trim() + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">收货仓库:" + master.branch_name.Trim() + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">制单人：" + master.oper_name + "</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            printContent.Append("<tr><td  colspan=\"2\">");
-            printContent.Append("<table border=\"0\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            if (!isStatistic)
-            {
-                printContent.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            }
-            else
-            {
-                printContent.Append("<tr><td style=\"width:50%\">货号/品名</td><td  style=\"width:20%\" align=\"right\">数量</td><td  style=\"width:30%\" align=\"right\">库存数量</td></tr>");
-            }
-            decimal zs = 0, jejsl = 0;
-            foreach (var item in details)
-            {
-                if (!isStatistic)
-                {
-                    var itemHmtl = string.Format(@"<tr><td colspan=""2"">{0}/{1}</td></tr>", item.item_no.Trim(), item.item_name.Trim());
-                    printContent.Append(itemHmtl);
-                    var qtyHmtl = string.Format(@"<tr><td colspan=""2"" align=""right"">{0}</td></tr>", Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim());
-                    printContent.Append(qtyHmtl);
-                }
-                else
-                {
-                    var itemHmtl = string.Format(@"<tr><td colspan=""3"">{0}</td></tr>", item.item_no.Trim(), item.item_name.Trim());
-                    printContent.Append(itemHmtl);
-                    var qtyHmtl = string.Format(@"<tr><td></td><td colspan=""1"" align=""right"">{0}</td><td colspan=""1"" align=""right"">{1}</td></tr>", Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim(), Math.Round(Convert.ToDecimal(item.stock_qty), 2).ToString().Trim());
-                    printContent.Append(qtyHmtl);
-                }
-
-                zs = zs + Math.Round(Convert.ToDecimal(item.real_qty), 2);//总数量加
-                jejsl = jejsl + Math.Round(Convert.ToDecimal(item.sub_amt), 2);//金额合计
-
-            }
-            printContent.Append("</table>");
-            printContent.Append("</td></tr>");
-
-            printContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            printContent.Append("<tr><td>合计:</td><td align=\"right\">" + zs.ToString() + "</td></tr>");
-            printContent.Append("<tr><td>金额合计:</td><td align=\"right\">" + jejsl.ToString() + "</td></tr>");
-
-            printContent.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
-            printContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            printContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            printContent.Append("</table>");
-            printDto.content = printContent.ToString();
-        }
 
         #endregion
 
@@ -1275,110 +1070,15 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             };
         }
 
-        /// <summary>
-        /// 导入明细后的处理
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <param name="ret"></param>
-        protected override void GetImportAfter(Dictionary<string, object> dicQueryParams, List<ZIDetailDTO> ret)
-        {
-            base.GetImportAfter(dicQueryParams, ret);
-            if (ret != null && ret.Count > 0)
-            {
-                ret.ForEach(DealImportDetail);
-            }
-        }
 
-        /// <summary>
-        /// 明细排序字段
-        /// </summary>
-        /// <param name="order">排序字段名</param>
-        /// <returns>排序表达式</returns>
-        protected override Func<ZIDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            Func<ZIDetailDTO, object> orderBy = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    orderBy = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    orderBy = e => e.sale_total;
-                    break;
-                case "send_qty":
-                    orderBy = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    orderBy = e => e.send_amt;
-                    break;
-                case "stock_type":
-                    orderBy = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    orderBy = e => e.item_barcode;
-                    break;
-                case "produce_date":
-                    orderBy = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    orderBy = e => e.valid_date;
-                    break;
-                case "package_ratio":
-                    orderBy = e => e.package_ratio;
-                    break;
-                case "item_clsname":
-                    orderBy = e => e.item_clsname;
-                    break;
-            }
-            return orderBy;
-        }
         #endregion "扩展方法"
 
         #region 兼容旧版进销存
 
-        /// <summary>
-        /// 获取单据明细数据
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <param name="branchNo">点前门店</param>
-        /// <param name="pageIndex">页索引</param>
-        /// <param name="pageSize">每页的记录数</param>
-        /// <param name="sort">排序字段</param>
-        /// <param name="asc">排序方式</param>
-        /// <param name="total">总记录数</param>
-        /// <returns>明细列表</returns>
-        public List<ZIDetailDTO> GetDetails(string sheetNo, string branchNo,
-                                            int? pageIndex, int? pageSize,
-                                            string sort, bool asc, out int total)
-        {
-            #region 构造参数
-            if (string.IsNullOrEmpty(sheetNo)) throw new ArgumentNullException("sheetNo");
-            if ((pageIndex) < 0) throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if ((pageSize) <= 0) throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            #endregion
-
-            var detials = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-
-            #region 组合明细DTO
-            List<ZIDetailDTO> details = new List<ZIDetailDTO>();
-            var detailsDto = GetDetailDTO(detials, branchNo);
-            if (detailsDto != null && detailsDto.Any())
-            {
-                details.AddRange(detailsDto);
-            }
-
-            details = OrderByDetailDTOList(details)(sort)(asc);
-
-            #endregion
-
-
-            return details;
-        }
 
         #endregion
 
-        public class RefInfoDto
+        public partial class RefInfoDto
         {
             public decimal? real_qty { get; set; }
 

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// Gift receipt sheet service. It rewrites bundled items into their component items after each
     /// save, and lets head office agree or disagree with pending sheets.
     /// </summary>
-    public class ZRAppService : BaseBusinessAppService<ZRMasterDTO, ZRDetailDTO, ZROrderDTO, ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZRAppService
     {
         /// <summary>
         /// Only these detail columns are written when a sheet is saved as an update.
@@ -109,42 +109,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         }
 
-        /// <summary>
-        /// Builds the master used for approval. approve_flag, confirm_man and work_date are set
-        /// here for the approval update.
-        /// </summary>
-        protected override t_zm_sheet_master CreateApproveMaster(ZRMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            t_zm_sheet_master mst = new t_zm_sheet_master();
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.voucher_no = dto.voucher_no;
-            mst.supcust_no = dto.sup_no;  
-            mst.order_man = dto.order_man;
-            mst.time_stamp = dto.time_stamp;
-            mst.sp_flag = dto.sp_flag;
-            mst.confirm_man = operId;
-            mst.work_date = DateTime.Now;
-            // trans_no is fixed to "ZR" for every sheet approved here.
-            mst.approve_flag = ApproveFlag.Approved;
-            mst.trans_no = "ZR"; //账面赠品
-            return mst;
-        }
 
-        /// <summary>
-        /// The returned DTO takes work_date and time_stamp from the approved master and is marked
-        /// approved.
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(ZRMasterDTO mstDTO, t_zm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Only these three master columns are written on approval.
@@ -158,20 +123,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return properties;
         }
 
-        /// <summary>
-        /// The stub holds only the key fields, time_stamp and the requested sp_flag.
-        /// </summary>
-        protected t_zm_sheet_master CreateAgreeOrDisagreeApproveMaster(ZRMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            t_zm_sheet_master mst = new t_zm_sheet_master();
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.time_stamp = dto.time_stamp;
-            mst.sp_flag = dto.sp_flag;
-            return mst;
-        }
 
         protected List<Expression<Func<t_zm_sheet_master, object>>> CreateAgreeOrDisAgreeHQApproveProperties()
         {
@@ -180,25 +131,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return properties;
         }
 
-        private bool ValidateBeforeAgree(ZRMasterDTO mstDTO, ref string error)
-        {
-            return true;
-        }
 
-        private bool AfterAgree(t_zm_sheet_master master, string operId, ZRMasterDTO mstDTO, ref string error)
-        {
 
-            return true;
-        }
-
-        /// <summary>
-        /// The client gets back the sp_flag and time_stamp held by the master after the save.
-        /// </summary>
-        private void DealAgreeReturnMasterDTO(ZRMasterDTO mstDTO, t_zm_sheet_master master, string operId, string operName)
-        {
-            mstDTO.sp_flag = master.sp_flag;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
 
         /// <summary>

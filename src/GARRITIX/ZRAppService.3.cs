@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// <summary>
     /// 直配退货
     /// </summary>
-    public partial class ZRAppService : BaseBusinessAppService<ZRMasterDTO, ZRDetailDTO, ZROrderDTO, ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZRAppService
     {
 
         /// <summary>
@@ -121,10 +121,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override ZRMasterDTO GetMasterDTO(t_zm_sheet_master master)
-        {
-            return new ZRMasterDTO();
-        }
 
 
 
@@ -253,78 +249,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true;
         }
 
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string sheetName = base.GenerateItemDetailsExportFileName(sheetNo);
-            // Prefixes the base file name with the sheet type.
-            sheetName = "直配退货" + sheetName;
-
-            return sheetName;
-        }
-
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            string sheetName = base.GenerateItemDetailsExportFileName(sheetNo);
-            sheetName = "直配退货" + sheetName;
-
-            return sheetName;
-        }
 
 
 
-        /// <summary>
-        /// Always returns exactly one totals row labelled 合计. Null values count as 0, and empty or
-        /// null input gives a row with only the label.
-        /// </summary>
-        public override List<ZRDetailDTO> GetFooterDTO(List<ZRDetailDTO> details)
-        {
-            List<ZRDetailDTO> result = new List<ZRDetailDTO>();
 
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_total = 0;
-                decimal tax_amt = 0;
-                decimal send_amt = 0;
-                foreach (ZRDetailDTO d in details)
-                {
-                    // Every total is summed from the same detail rows, so they all describe the
-                    // same lines.
-                    large_qty = large_qty + d.large_qty.GetValueOrDefault(0);
-                    real_qty = real_qty + d.real_qty.GetValueOrDefault(0);
-                    send_qty = send_qty + d.send_qty.GetValueOrDefault(0);
-                    sub_amt = sub_amt + d.sub_amt.GetValueOrDefault(0);
-                    sale_total = sale_total + d.sale_total.GetValueOrDefault(0);
-                    tax_amt = tax_amt + d.tax_amt.GetValueOrDefault(0);
-                    send_amt = send_amt + d.send_amt.GetValueOrDefault(0);
-                }
-                ZRDetailDTO t = new ZRDetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    sub_amt = sub_amt,
-                    sale_total = sale_total,
-                    tax_amt = tax_amt,
-                    send_amt = send_amt,
-                };
-                result.Add(t);
-            }
-            if (result.Count == 0)
-            {
-                ZRDetailDTO t = new ZRDetailDTO
-                {
-                    item_no = "合计"
-                };
-                result.Add(t);
-            }
-            return result;
-
-        }
 
 
         /// <summary>

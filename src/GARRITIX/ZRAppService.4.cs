@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZRAppService : BaseBusinessAppService<ZRMasterDTO, ZRDetailDTO, ZROrderDTO, ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZRAppService
     {
         /// <summary>
         /// Returns an empty list when no filter applies.

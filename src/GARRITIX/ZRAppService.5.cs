@@ -8,14 +8,14 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-	public partial class ZRAppService : BaseBusinessAppService<
-		ZRMasterDTO,
-		ZRDetailDTO,
-		ZROrderDTO,
-		ZRItemDTO,
-		EVMETOR.ESHOP5.Entity.t_zm_sheet_master,
-		EVMETOR.ESHOP5.Entity.t_zm_sheet_detail
-		>
+	public partial class ZRAppService
+
+
+
+
+
+
+
 	{
 		protected bool CheckDataGrant(string operId, out ESHOP5.Domain.Admin.Contract.DataRightType type, out string grantData)
 		{

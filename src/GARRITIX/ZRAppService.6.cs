@@ -25,7 +25,7 @@ using EVMETOR.ESHOP5.Application.COL.GARRITIX.IService;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZRAppService:BaseBusinessAppService<ZRMasterDTO,ZRDetailDTO,ZROrderDTO,ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZRAppService
     {
         /// <summary>
         /// Returns 1 when the item may go on the document, or 0 with msg set to the reason.

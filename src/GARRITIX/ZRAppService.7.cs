@@ -8,7 +8,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZRAppService : BaseBusinessAppService<ZRMasterDTO, ZRDetailDTO, ZROrderDTO, ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZRAppService
     {
         /// <summary>
         /// Entity sort keys are wrapped in an anonymous type because LINQ to Entities cannot

@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// disagrees on sheets, fills in item prices and validates items, and builds footers and the
     /// receipt-printer slip. Sheet rules come from the ZRValidator passed to the base class.
     /// </summary>
-    public class ZRAppService : BaseBusinessAppService<ZRMasterDTO, ZRDetailDTO, ZROrderDTO, ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZRAppService : BaseBusinessAppService<ZRMasterDTO, ZRDetailDTO, ZROrderDTO, ZRItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
     {
         private IPOSetting _poSetSrv;//采购设置服务
         private ISheetNoService _sheetNoSrv;//单据编号服务
@@ -394,19 +394,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
 
         /// <summary>
-        /// 创建对供应商审核时需要更新的属性集合
-        /// </summary>
-        /// <returns></returns>
-        protected List<Expression<Func<t_zm_sheet_master, object>>> CreateAgreeOrDisAgreeHQApproveProperties()
-        {
-            // This is the single property written on head-office agree or disagree. It matches the
-            // list that AgreeOrDisagreeSheet builds inline.
-            return new List<Expression<Func<t_zm_sheet_master, object>>>
-            {
-                e => e.sp_flag,
-            };
-        }
-        /// <summary>
         /// 总部同意或者不同意前的检查
         /// </summary>
         /// <param name="mstDTO">采购单数据对象</param>
@@ -449,89 +436,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
         #endregion
 
-        /// <summary>
-        /// 对供应商审核（不同意或者同意）
-        /// </summary>
-        /// <param name="loginBranchNo">登录本地单店名</param>
-        /// <param name="operId">操作员ID</param>
-        /// <param name="operName">操作员名字</param>
-        /// <param name="mstDTO">采购单DTO</param>
-        /// <param name="isAreaOper">是否区域操作员</param>
-        /// <param name="error">输出参数，返回操作过程中发生的错误信息</param>
-        /// <returns>返回DTO对象或者null（DTO对象中的时间戳为更新到数据库之后的时间戳，其它信息未被修改）</returns>
-        public ZRMasterDTO AgreeOrDisagreeSheet(string loginBranchNo, string operId, string operName, ZRMasterDTO mstDTO, bool isAreaOper, ref string error)
-        {
-            // The DTO and the operator are required. A missing one raises an argument exception,
-            // not an error message.
-            if (mstDTO == null)
-                throw new ArgumentNullException("mstDTO");
-
-            if (string.IsNullOrEmpty(operId))
-                throw new ArgumentNullException("operId");
-
-            if (string.IsNullOrEmpty(loginBranchNo))
-                throw new ArgumentNullException("loginBranchNo");
-
-            // Only the login branch "0000" may agree or disagree. Any other branch gets null with
-            // error left unchanged, so callers cannot tell this case from success by the error
-            // text alone.
-            if ("0000".Equals(loginBranchNo))
-            {
-                t_zm_sheet_master master = CreateAgreeOrDisagreeApproveMaster(mstDTO, operId, loginBranchNo);
-
-                // The state check reads sp_flag from the client DTO, not from the database. The
-                // same DTO value is what gets written back.
-                if (mstDTO.sp_flag == "0")
-                {
-                    error = "单据在待审批状态下才可以进行同意和不同意操作！";
-                    return null;
-                }
-
-                if (!ValidateBeforeAgree(mstDTO, ref error))
-                    return null;
-
-                var updatedProperties = new List<Expression<Func<t_zm_sheet_master, object>>>();
-                updatedProperties.Add(e => e.sp_flag);
-
-
-                // The list always holds one entry at this point, so the transaction always runs.
-                if (updatedProperties.Count > 0)
-                {
-                    // The update, save and commit share one explicit transaction, so a failed save
-                    // is rolled back before null is returned.
-                    using (var dbTransaction = Repository.Database.BeginTransaction())
-                    {
-                        try
-                        {
-                            Repository.UpdateProperties(master, updatedProperties);
-                            Repository.Save();
-                            dbTransaction.Commit();
-                        }
-                        catch (System.Data.Entity.Core.OptimisticConcurrencyException)
-                        {
-                            dbTransaction.Rollback();
-                            error = "此单据已被其它用户修改，请重新打开！";
-                            return null;
-                        }
-                        catch (Exception ex)
-                        {
-                            dbTransaction.Rollback();
-                            error = ex.Message;
-                            return null;
-                        }
-                    }
-                }
-
-                if (!AfterAgree(master, operId, mstDTO, ref error))
-                    return null;
-
-                // Only sp_flag and time_stamp are refreshed on the returned DTO. The rest of the
-                // DTO is returned as the caller sent it.
-                DealAgreeReturnMasterDTO(mstDTO, master, operId, operName);
-                return mstDTO;
-            }
-            return null;
-        }
         #endregion
         protected override ZRMasterDTO GetMasterDTO(t_zm_sheet_master master)
         {
@@ -540,46 +444,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             };
         }
 
-        /// <summary>
-        /// 根据主表号获取明细
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <returns></returns>
-        public override List<t_zm_sheet_detail> GetDetailBySheetNo(string sheetNo)
-        {
-            // The sheet number is passed as a SqlQuery parameter, not spliced into the text. A
-            // null number is sent as an empty string, which matches no rows unless a sheet has an
-            // empty number.
-            var strSql = "select * from t_zm_sheet_detail where sheet_no={0} ";
-            var dbSet = Repository.Database.SqlQuery<t_zm_sheet_detail>(strSql.ToString(), sheetNo ?? string.Empty).ToList();
-
-
-            // The join runs in memory against the item table. Lines whose item_no has no item
-            // record are dropped from the result.
-            var list = (from i in dbSet
-                        join e in Repository.t_bd_item_info on i.item_no equals e.item_no
-                        select new t_zm_sheet_detail
-                        {
-                            flow_id = i.flow_id,
-                            sheet_no = i.sheet_no,
-                            item_no = i.item_no,
-                            row_id = i.row_id,
-                            large_qty = i.large_qty,
-                            real_qty = i.real_qty,
-                            send_qty = i.send_qty,
-                            orgi_price = i.orgi_price,
-                            valid_price = i.valid_price,
-                            sub_amt = i.sub_amt,
-                            tax = i.tax,
-                            sale_price = i.sale_price,
-                            memo = i.memo,
-                            produce_date = i.produce_date,
-                            item_barcode = i.item_barcode,
-                            valid_date = i.valid_date
-
-                        }).ToList();
-            return list;
-        }
 
 
         /// <summary>
@@ -668,49 +532,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return footer;
         }
 
-        /// <summary>
-        /// 获得明细排序选项
-        /// </summary>
-        /// <param name="order"></param>
-        /// <returns></returns>
-        protected override Func<ZRDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // Sort keys not listed below keep the ordering from the base class. An unknown key
-            // gets whatever the base returns.
-            var func = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    func = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    func = e => e.sale_total;
-                    break;
-                case "send_qty":
-                    func = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    func = e => e.send_amt;
-                    break;
-                case "stock_type":
-                    func = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    func = e => e.item_barcode;
-                    break;
-                case "produce_date":
-                    func = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    func = e => e.valid_date;
-                    break;
-
-                case "package_ratio":
-                    func = e => e.package_ratio;
-                    break;
-            }
-            return func;
-        }
 
         /// <summary>
         /// 获取明细列表
@@ -769,15 +590,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             string day = this.sysSetSrv.GetSystemValByVarId("in_sheet_day");
             return day;
-        }
-        /// <summary>
-        /// 创建基础的where表达式（主要用于商品基础查询，进价、货位和库存查询）
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
         }
         /// <summary>
         /// 补充商品的售价\进价\平均成本信息
@@ -907,54 +719,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>
-        /// 校验数据权限（限前台业务使用）
-        /// </summary>
-        /// <param name="operId"></param>
-        /// <param name="type"></param>
-        /// <param name="grantData"></param>
-        /// <returns>等于false时需要限制权限</returns>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            type = DataRightType.All;
-            grantData = string.Empty;
-            // The result is true whenever the operator has any data rights, whether or not they
-            // are limited. False means no rights at all, and the outputs stay All and empty.
-            List<DataRight> rightList = this._grantSrv.GetDataRights(operId);
-            if (rightList.Any())
-            {
-                // Brand limits apply only when no right grants All. If several brand rights match,
-                // the last one in the list sets type and grantData.
-                if (!rightList.Any(e => e.dataRightType == DataRightType.All))
-                {
-                    foreach (var right in rightList)
-                    {
-                        if (right.dataRightType == DataRightType.BrandWithItem)
-                        {
-                            if (right.typeList.Count > 0)
-                            {
-                                type = DataRightType.BrandWithItem;
-                                // grantData becomes a comma-separated list of single-quoted codes.
-                                // For example, brands A and B give 'A','B'.
-                                List<string> brands = right.typeList.Select(e => $"'{e}'").ToList();
-                                grantData = string.Join(",", brands);
-                            }
-                        }
-                        if (right.dataRightType == DataRightType.BrandWithoutItem)
-                        {
-                            if (right.typeList.Count > 0)
-                            {
-                                type = DataRightType.BrandWithoutItem;
-                                List<string> brands = right.typeList.Select(e => $"'{e}'").ToList();
-                                grantData = string.Join(",", brands);
-                            }
-                        }
-                    }
-                }
-                return true;
-            }
-            return false;
-        }
 
 
         /// <summary>

@@ -26,33 +26,8 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    public partial class ZIAppService : PurchaseBusinessAppService<ZIMasterDTO, ZIDetailDTO, ZIOrderDTO, ZIItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZIAppService
     {
-        private void getItemsEx(ref ZIItemDTO itemDTO, ref string msg, bool isProCodeOpen, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo firstItem)
-        {
-            if (isProCodeOpen)
-            {
-                // A failure to load the custom attributes does not stop the item from being built.
-                // The error is appended to msg with a ";" separator, so msg gains a leading ";"
-                // when it was empty.
-                try
-                {
-                    CompleteProCodeName(firstItem);
-                }
-                catch (Exception ex)
-                {
-                    msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", ex.Message);
-                }
-            }
-
-            // Any itemDTO passed in is discarded and replaced by a fresh conversion of firstItem.
-            itemDTO = Convert2ItemDTO(firstItem);
-            // 秤重商品
-            if (bFreshItem && bFreshWgt)
-                itemDTO.real_qty = decFreshQty;
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-        }
         public string branchzbName
         {
             get
@@ -74,117 +49,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 return _poSetSrv.PayValidDay();
             }
         }
-        public bool UseMainSupply
-        {
-            get
-            {
-                return _poSetSrv.UseMainSupply();
-            }
-        }
-        public bool PromptInPriceLargerCost
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerCost();
-            }
-        }
-        public bool PromptInPriceLargerInfoIn
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerInfoIn();
-            }
-        }
-        public bool MustOrder
-        {
-            get
-            {
-                return _poSetSrv.MustOrder();
-            }
-        }
-        public bool PromptPayAfterApprove
-        {
-            get
-            {
-                return _poSetSrv.PromptPayAfterApprove();
-            }
-        }
 
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                return _poSetSrv.AutoCalcPrice();
-            }
-        }
-        public bool PiZero
-        {
-            get
-            {
-                return _poSetSrv.PiZero();
-            }
-        }
 
-        public bool PiUpdateInPrice
-        {
-            get
-            {
-                return _poSetSrv.PiUpdateInPrice();
-            }
-        }
-        public bool PiUpdateSupply
-        {
-            get
-            {
-                return _poSetSrv.PiUpdateSupply();
-            }
-        }
-        public bool InOnlyOne
-        {
-            get
-            {
-                return _poSetSrv.InOnlyOne();
-            } 
-        }
-        public bool PiQtyLimitByOrder
-        {
-            get
-            {
-                return _poSetSrv.PiQtyLimitByOrder();
-            } 
-        }
 
-        public bool BranchInOutByCenter
-        {
-            get
-            {
-                return _poSetSrv.BranchInOutByCenter();
-            }
-        }
 
-        public string PosPrintLeftPad
-        {
-            get
-            {
-                return _poSetSrv.PosPrintLeftPad();
-            }
-        }
 
-        public bool OverNotIn
-        {
-            get
-            {
-                return _poSetSrv.OverNotIn();
-            }
-            
-        }
-        public bool IgnoreItemBatch
-        {
-            get
-            {
-                return _poSetSrv.IgnoreItemBatch();
-            }
-        }
         /// <summary>
         /// 商品查询
         /// 1、排除已淘汰（sale_flag<>2）
@@ -297,57 +166,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return true;
         }
 
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            List<InnerItemInfo> txnItems = items ?? new List<InnerItemInfo>();
-            if (txnItems.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或者无效！", itemNo);
-                return 0;
-            }
-
-            // The specific reasons are reported only when one item matches. For several matches,
-            // only the filter below applies, and the generic message is used if nothing remains.
-            if (txnItems.Count == 1)
-            {
-                InnerItemInfo temp = txnItems.First();
-                if (temp.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-
-                if (temp.item_stock != "1" && temp.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (temp.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (temp.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // Returns the number of usable items, or 0 with msg set. validItems is never null,
-            // even on failure.
-            validItems = txnItems.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            return validItems.Count;
-        }
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
             // 库存商品或者捆绑商品
@@ -356,36 +174,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return validItems;           
         }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // The first failing rule wins and sets msg. The order matches ValidateItems, so both
-            // give the same message for the same item.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
 
         /// <summary>
         /// 采购直送供应商id需要用当前选中供应商

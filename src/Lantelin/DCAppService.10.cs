@@ -18,7 +18,7 @@ using Gma.QrCodeNet;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         /// <summary>
         /// Each present, non-empty parameter adds one filter; an empty dictionary gives an empty

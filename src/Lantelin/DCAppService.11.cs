@@ -25,7 +25,7 @@ using EVMETOR.ESHOP5.Domain.Hrm.Entities;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         /// <summary>
         /// 导入盘点初始化 

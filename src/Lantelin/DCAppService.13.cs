@@ -13,80 +13,10 @@ using EVMETOR.ESHOP5.Application.Mis.Pos;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO,
-        t_im_check_master, t_im_check_detail>
-    {
-        /// <summary>
-        /// 转换为 List<DCItemDTO> 对象
-        /// </summary>
-        protected List<DCItemDTO> Convert2ItemDTO_New(List<InnerItemInfo> items)
-        {
-            // This takes the same field mapping as the single-item overload, applied in memory.
-            // ToList materializes the result immediately, and an empty input gives an empty list.
-            return items.Select(item => new DCItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                valid_days = item.valid_days,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_qty = item.stock_qty ?? 0,
-                balance_qty = -(item.stock_qty ?? 0),
-                build_date = item.build_date,
-                large_qty = 0,
-                real_qty = 0,
-                day_clean = item.day_clean,
-            }).ToList();
-        }
+    public partial class DCAppService
 
-        /// <summary>
-        /// 转换为 DCItemDTO 对象
-        /// </summary>
-        protected DCItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            // With real_qty set to 0, the shortfall equals minus the stock on hand. For example, a
-            // stock of 12 gives a balance_qty of -12, and a null stock counts as 0.
-            return new DCItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                valid_days = item.valid_days,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_qty = item.stock_qty ?? 0,
-                balance_qty = -(item.stock_qty ?? 0),
-                build_date = item.build_date,
-                large_qty = 0,
-                real_qty = 0,
-                day_clean = item.day_clean,
-            };
-        }
+    {
+
 
         /// <summary>
         /// 转换为 List<DCDetailDTO> 对象
@@ -130,45 +60,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return results.ToList();
         }
 
-        /// <summary>
-        /// 转换为 DCDetailDTO 对象
-        /// </summary>
-        protected DCDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // This mirrors the queryable overload field for field. Keep the two in step so that
-            // single lines and bulk lines come out alike. Unlike the item DTO, stock_qty is copied
-            // as is, so a null stock stays null here while balance_qty still treats it as 0.
-            return new DCDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                sale_price = item.sale_price,
-                real_qty = 0,
-                stock_qty = item.stock_qty,
-                large_qty = 0,
-                balance_qty = -(item.stock_qty ?? 0),
-                in_amt = 0,
-                balance_amt = -(item.stock_qty ?? 0) * item.avg_cost,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_type = item.stock_type,
-                memo = "",
-            };
-        }
 
         /// <summary>
         /// A branch counts as the headquarters only when its row has trade_type "1". An unknown

@@ -10,7 +10,7 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         #region 取得机构ID
         /// <summary>
@@ -60,25 +60,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #endregion
 
-        protected void RefreshScanDetailDTO(DCDetailDTO d)
-        {
-            d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
-            // Example: real_qty 24 with spec 12 gives large_qty 2. A null spec counts as 1, so
-            // large_qty then equals real_qty.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1); ;
-        }
 
-        protected void RefreshItemDTO(DCItemDTO d)
-        {
-            d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1); ;
-        }
 
-        protected void RefreshImportDetailDTO(DCDetailDTO d)
-        {
-            d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1); ;
-        }
 
         protected void RefreshImportDetailDTO(DCDetailDTO d, List<ImportColumnMap> columnMaps, EnumerableRowCollection<DataRow> importData)
         {
@@ -110,35 +93,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #region GetBarcodes
 
-        /// <summary>
-        /// Returns 0 with msg set, 1 with itemDTO filled, or the match count with itemDTO left
-        /// null.
-        /// </summary>
-        public virtual int GetBarcodes(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curStockNo, out ItemBarcodeDTO itemDTO, ref string msg)
-        {
-            itemDTO = null;
-            var itemNo = Convert.ToString(queryParams.ContainsKey("itemNo") ? queryParams["itemNo"] : "");
-            IQueryable<ItemBarcodeDTO> queryable = GetLikeQueryableBarcodes(stockNo, queryParams, curOperId, curStockNo);
-
-            var items = queryable.ToList();
-            var count = items.Count();
-
-            if (count == 0)
-            {
-                msg = "没有找到该批次信息!";
-                return 0;
-            }
-            else if (count == 1)
-            {
-                var item = items.First();
-                itemDTO = item;
-                return 1;
-            }
-            else
-            {
-                return items.Count;
-            }
-        }
 
         protected virtual IQueryable<ItemBarcodeDTO> GetLikeQueryableBarcodes(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curStockNo)
         {

@@ -5,7 +5,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         public List<BranchDTO> QueryBranchById(string id, bool isArea, string areaNo, Dictionary<string, object> queryParams)
         {

@@ -14,7 +14,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         public virtual List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchByIdWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
         {

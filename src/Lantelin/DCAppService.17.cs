@@ -11,7 +11,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         /// <summary>
         /// 查询门店档案

@@ -17,7 +17,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         public virtual List<System.Linq.Expressions.Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
         {

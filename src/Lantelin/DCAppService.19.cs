@@ -7,7 +7,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         public virtual List<BranchAreaDTO> Convert2BranchAreaDTO(IQueryable<t_bd_branch_area> query, Dictionary<string, dynamic> queryParams)
             {

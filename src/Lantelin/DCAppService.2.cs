@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// Approval of stock-count sheets, with helpers that hand bundled or auto-processed goods on a
     /// sheet to database procedures for conversion into components.
     /// </summary>
-    public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO,t_im_check_master,t_im_check_detail>
+    public partial class DCAppService
     {
         #region 合并、转换成分、自加工
         /// <summary>
@@ -145,27 +145,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             };
             return master;
         }
-        protected override void DealApproveReturnMasterDTO(DCMasterDTO mstDTO,
-            t_im_check_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Copies the approval results back so the caller's DTO shows who approved and when,
-            // without reloading.
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-        protected override List<Expression<Func<t_im_check_master, object>>> GetMasterApproveProperties()
-        {
-            // The approval fields, matching those set in CreateApproveMaster.
-            return new List<Expression<Func<t_im_check_master, object>>>
-            {
-                 e => e.approve_flag,
-                e => e.confirm_man,
-                e => e.work_date            
-            };
-        }
         /// <summary>
         /// 检查盘点单记录中，实盘数量是否为0
         /// </summary>
@@ -201,9 +180,5 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
         #endregion
 
-        protected override DCMasterDTO GetMasterDTO(t_im_check_master master)
-        {
-            return new DCMasterDTO();
-        }
     }
 }

@@ -10,7 +10,7 @@ using EntityIM = EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, EntityIM.t_im_check_master, EntityIM.t_im_check_detail>
+    public partial class DCAppService
     {
         protected virtual IQueryable<InnerItemInfo> GetItemsByClsNo(string id, string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
         {
@@ -90,13 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return items;
         }
 
-        public void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
 
-        public void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
 
         protected override void BeforeDelete(string sheetNo, string operId, string branchNo)
         {
@@ -135,53 +129,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             Repository.Save();
         }
 
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            return null;
-        }
 
-        public override List<DCDetailDTO> GetFooterDTO(List<DCDetailDTO> details)
-        {
-            List<DCDetailDTO> footerDetails = new List<DCDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal totalLargeQty = 0;
-                decimal totalRealQty = 0;
-                decimal totalSubAmt = 0;
-                decimal totalTaxAmt = 0;
-                decimal totalSaleTotal = 0;
-                decimal totalStockQty = 0;
-                foreach (DCDetailDTO detail in details)
-                {
-                    // Null quantities and amounts count as zero, so one incomplete line does not
-                    // blank the totals.
-                    totalLargeQty += detail.large_qty.GetValueOrDefault(0);
-                    totalRealQty += detail.real_qty.GetValueOrDefault(0);
-                    // Sale total is rebuilt per line as real_qty × sale_price, for example 3 ×
-                    // 2.50 = 7.50, instead of summing a stored line total.
-                    totalSaleTotal += detail.real_qty.GetValueOrDefault(0) * detail.sale_price.GetValueOrDefault(0);
-                    totalSubAmt += detail.sub_amt.GetValueOrDefault(0);
-                    totalTaxAmt += detail.tax_amt.GetValueOrDefault(0);
-                    totalStockQty += detail.stock_qty.GetValueOrDefault(0);
-                }
-                DCDetailDTO footer = new DCDetailDTO();
-                footer.item_no = "合计";
-                footer.large_qty = totalLargeQty;
-                footer.real_qty = totalRealQty;
-                footer.sale_total = totalSaleTotal;
-                footer.sub_amt = totalSubAmt;
-                footer.tax_amt = totalTaxAmt;
-                footer.stock_qty = totalStockQty;
-                footerDetails.Add(footer);
-            }
-            // A null or empty list still yields one "合计" row, with its totals left unset.
-            if (footerDetails.Count == 0)
-            {
-                DCDetailDTO footer = new DCDetailDTO();
-                footer.item_no = "合计";
-                footerDetails.Add(footer);
-            }
-            return footerDetails;
-        }
     }
 }

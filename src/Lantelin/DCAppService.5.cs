@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
   /// <summary>
   /// 盘点服务类
   /// </summary>
-  public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+  public partial class DCAppService
   {
 
     /// <summary>
@@ -72,68 +72,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
       return items;
     }
 
-    /// <summary>
-    /// 根据公盘号去重
-    /// </summary>
-    /// <param name="items">商品</param>
-    protected virtual List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
-    {
-      // Which records count as duplicates is decided by InnerItemInfoComparer. A missing
-      // sale_price becomes 0.
-      return items.Select(i => new DistinctInnerItemInfo()//去重
-      {
-        item_no = i.item_no,//公盘号
-        valid_days = i.valid_days,
-        item_name = i.item_name,//商品名称
-        item_subno = i.item_subno,//厂商编号
-        item_size = i.item_size,//规格
-        item_price = i.item_price,//零售价
-        item_rem = i.item_rem,//货位号
-        item_supcust = i.item_supcust,//主供应商
-        item_clsno = i.item_clsno,//父类
-        item_brand = i.item_brand,
-        item_brandname = i.item_brandname,
-        unit_no = i.unit_no,
-        pro_code1 = i.pro_code1,//扩展
-        pro_code2 = i.pro_code2,
-        pro_code3 = i.pro_code3,
-        pro_code4 = i.pro_code4,
-        pro_code5 = i.pro_code5,
-        pro_code6 = i.pro_code6,
-        main_supcust = i.main_supcust,
-        purchase_spec = i.purchase_spec,
-        shipment_spec = i.shipment_spec,
-        purchase_tax = i.purchase_tax,
-        sale_tax = i.sale_tax,
-        combine_sta = i.combine_sta,
-        item_stock = i.item_stock,
-        status = i.status,
-        stock_type = i.stock_type,
-        branch_no = i.branch_no,
-        sale_flag = i.sale_flag,
-        price = i.price,
-        base_price = i.base_price,
-        sale_price = i.sale_price.HasValue ? i.sale_price.Value : 0,
-        vip_price = i.vip_price,
-        scheme_price = i.scheme_price,
-        vip_price2 = i.vip_price2,
-        vip_price3 = i.vip_price3,
-        vip_price4 = i.vip_price4,
-        vip_price5 = i.vip_price5,
-        base_price1 = i.base_price1,
-        base_price2 = i.base_price2,
-        base_price3 = i.base_price3,
-        base_price4 = i.base_price4,
-        base_price5 = i.base_price5,
-        base_price6 = i.base_price6,
-        base_price7 = i.base_price7,
-        base_price8 = i.base_price8,
-        product_area = i.product_area,
-        stock_qty = i.stock_qty,
-        avg_cost = i.avg_cost,
-        cr_stock_qty = i.cr_stock_qty
-      }).Distinct(new InnerItemInfoComparer()).ToList();
-    }
 
   }
 }

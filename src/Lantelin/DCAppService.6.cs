@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
     public partial class DCAppService
-        : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+
     {
         /// <summary>
         /// 获取盘点的商品信息
@@ -145,10 +145,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
 
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams, false);
-        }
 
         protected void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
@@ -163,19 +159,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             item.avg_cost = avgCostDTOLst.First().price;
         }
 
-        /// <summary>
-        /// 继承并扩展基础查询功能，添加对扫描特定条件筛选
-        /// </summary>
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams, false);
-        }
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> wheres = CreateBaseWhereExpr(dicQueryParams, false);
-            return wheres;
-        }
 
         public void CompletePriceInfo(List<DCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
@@ -197,12 +181,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             });
         }
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            // Import is the only filter builder that passes true; entry, scan and selection pass
-            // false.
-            return CreateBaseWhereExpr(dicQueryParams, true);
-        }
 
 
         protected IQueryable<InnerItemInfo> GetInQueryableItems(string stockNo, string curOperId, List<string> lstItemNo)
@@ -284,44 +262,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return null;
         }
 
-        private DataTable GetNewDetailTable()
-        {
-            // Rows added to this table must use exactly these column names.
-            var dt = new DataTable()
-            {
-                Columns = { "sheet_no", "item_no", "check_date", "in_price", "sale_price", 
-                            "real_qty", "recheck_qty", "memo", "item_barcode", "row_id",
-                            "produce_date","valid_date","stock_qty"
-                          }
-            };
-            return dt;
-        }
 
-        /// <summary>
-        /// 从items中获取一个与itemNo匹配的InnerItemInfo
-        /// </summary>
-        protected InnerItemInfo GetFirstItem(string itemNo, List<InnerItemInfo> items, List<t_bd_item_barcode> lstBarcode = null)
-        {
-            // Lookup order is item_no, then subno, then barcode. The first hit wins, so an exact
-            // item number beats a subno that has the same value.
-            var itemResult = items.FirstOrDefault(i => i.item_no == itemNo);
-            if (itemResult != null) return itemResult;
-
-            itemResult = items.FirstOrDefault(i => i.item_subno == itemNo);
-            if (itemResult != null) return itemResult;
-
-            if (lstBarcode != null && lstBarcode.Count > 0)
-            {
-                var barcodes = lstBarcode.FindAll(l => l.item_barcode == itemNo);
-                if (barcodes != null && barcodes.Count > 0)
-                {
-                    // Barcode matches are checked only when a barcode list is supplied. Null is
-                    // returned if nothing matches.
-                    itemResult = items.FirstOrDefault(i => barcodes.Exists(b => b.item_no == i.item_no));
-                    if (itemResult != null) return itemResult;
-                }
-            }
-            return null;
-        }
     }
 }

@@ -16,71 +16,8 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
-        /// <summary>
-        /// Tries matches in a fixed order and returns the first hit. importFlag records which rule
-        /// matched: 1 item code, 2 name prefix, 3 item barcode, 4 rule barcode, 5 extra barcode
-        /// table. It stays 0 when nothing matches and null is returned.
-        /// </summary>
-        protected DCDetailDTO GetFirstItem2(string itemNo, List<DCDetailDTO> items, List<t_bd_item_barcode> lstBarcode, out int importFlag)
-        {
-            DCDetailDTO temp = null;
-            importFlag = 0;
-
-            //精确匹配商品编码
-            temp = items.FirstOrDefault(p => p.item_no == itemNo);
-            if (temp != null)
-            {
-                importFlag = 1;
-                return temp;
-            }
-
-            //右模糊匹配商品名称
-            temp = items.FirstOrDefault(p => (p.item_name ?? "").StartsWith(itemNo));
-            if (temp != null)
-            {
-                importFlag = 2;
-                return temp;
-            }
-
-            //精准匹配商品条码库
-            temp = items.FirstOrDefault(p => p.item_barcode == itemNo);
-            if (temp != null)
-            {
-                importFlag = 3;
-                return temp;
-            }
-
-            //精准匹配rulebarcode
-            temp = items.FirstOrDefault(p => p.rule_barcode == itemNo);
-            if (temp != null)
-            {
-                importFlag = 4;
-                return temp;
-            }
-
-            //匹配商品条码
-            if (lstBarcode != null && lstBarcode.Count > 0)
-            {
-                var barcodes = lstBarcode.FindAll(p => p.item_barcode == itemNo);
-                if (barcodes != null && barcodes.Count > 0)
-                {
-                    // Takes the first item, in list order, whose item_no has any barcode row equal
-                    // to the scanned code.
-                    temp = items.FirstOrDefault(p => barcodes.FirstOrDefault(e => e.item_no == p.item_no) != null);
-                    if (temp != null)
-                    {
-                        importFlag = 5;
-                        // This writes the scanned code onto the matched element of the caller's
-                        // list, not onto a copy.
-                        temp.item_barcode = itemNo;
-                        return temp;
-                    }
-                }
-            }
-            return null;
-        }
 
         //获取当前输入的商品详情
         //stockNo即如‘0001’

@@ -15,8 +15,8 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO,
-        t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
+
     {
         //创建复杂查询条件
         private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, dynamic> dicQueryParams, bool isImportOper = false)
@@ -87,13 +87,5 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return ls;
         }
 
-        private string GetInsertSQL(int index)
-        {
-            string sQuery = string.Format(@"INSERT t_im_check_detail (sheet_no, item_no, check_date, in_price, sale_price, real_qty, stock_qty, memo, item_barcode, row_id, produce_date, valid_date,stock_qty)
-VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_{0}, @real_qty_{0}, @stock_qty_{0}, @memo_{0}, @item_barcode_{0}, @row_id_{0},
-@produce_date_{0}, @valid_date_{0},@stock_qty_{0} )", index.ToString());
-
-            return sQuery;
-        }
     }
 }

@@ -15,49 +15,12 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 配送单.
     /// </summary>
-    public class DCAppService : Core.BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class DCAppService
     {
         #region 属性
-        private IOperGrantService _grantSrv;
-        private IBranchService _branchSrv;
         #endregion
 
         #region 方法
-        /// <summary>
-        /// 生成查询参数字符串已“||”分割
-        /// </summary>
-        /// <typeparam name="TElement">泛型，查询参数表达式表示的类型</typeparam>
-        /// <typeparam name="TValue">泛型，查询参数表达式值类型</typeparam>
-        /// <param name="valueSelector"></param>
-        /// <param name="propertyName"></param>
-        /// <param name="values"></param>
-        /// <returns></returns>
-        public static Expression<Func<TElement, bool>> BuildContainsExpression<TElement, TValue>(
-            Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerable<TValue> values)
-        {
-            // The body and the lambda share this one parameter instance, or the lambda cannot be
-            // built.
-            ParameterExpression p = Expression.Parameter(typeof(TElement));
-
-            MethodInfo startsWithMethod = typeof(string).GetMethod("StartsWith", new Type[] { typeof(string) });
-
-            // The property must exist on TElement and be a string. Otherwise GetProperty returns
-            // null and Expression.Property throws, or the StartsWith call cannot bind.
-            MemberExpression propertyExp = Expression.Property(p, typeof(TElement).GetProperty(propertyName));//获取类型属性
-
-            // Each value becomes a StartsWith prefix match, not an equality test. With values "01"
-            // and "02", "0123" matches and "1201" does not.
-            IEnumerable<Expression> equals = values.Select(value => (Expression)Expression.Call(propertyExp, startsWithMethod, Expression.Constant(value)));
-
-
-            // Aggregate without a seed throws InvalidOperationException when values is empty, so
-            // at least one value is required. Expression.Or joins the matches, so a row passes if
-            // its property starts with any value.
-            Expression body = equals.Aggregate<Expression>((accumulate, equal) => Expression.Or(accumulate, equal));
-
-            return Expression.Lambda<Func<TElement, bool>>(body, p);
-            
-        }
 
         /// <summary>
         /// 查询可调用的单号列表.
@@ -138,47 +101,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return result;
         }
 
-        /// <summary>
-        /// 调出数量Post处理.
-        /// 开单时判断是否首选供应商和计算价格（当开单必填项只保留商品编码的时候需要）
-        /// 判断的顺序是先判断本地商品档案的供应商，然后判断总部商品档案的供应商。
-        /// </summary>
-        /// <param name="itemNo">商品编码.</param>
-        /// <param name="branchNo">门店编码.</param>
-        /// <param name="loginBranchNo">登录门店编码.</param>
-        /// <param name="operId">操作员.</param>
-        /// <param name="queryParams">查询参数.</param>
-        /// <returns></returns>
-        public ReferenceInfoDTO LoadReferenceInfo(string itemNo, string branchNo, string loginBranchNo, string operId, Dictionary<string, object> queryParams)
-        {
-            POItemService service = new POItemService();
-            ReferenceInfoDTO reference = service.GetItemStockPrice(itemNo, branchNo, false);
-
-            var query = this._grantSrv.GetPriceRights(operId);
-
-            //库存价格处理.
-            this.UpdateStockInfoForReferenceInfo(reference, loginBranchNo, queryParams);
-
-            //价格处理.
-            this.UpdatePriceInfoForReferenceInfo(reference, loginBranchNo, queryParams);
-
-            //进货价.
-            if (!query.Contains(PriceGrantType.采购价) && !query.Contains(PriceGrantType.全部价格))
-            {
-                // The prices are cleared after both update calls, so those updates cannot restore
-                // a price the operator may not see. Without PriceGrantType.采购价 or 全部价格, sale_price
-                // becomes 0.
-                reference.sale_price = 0;
-            }
-            //出货价.
-            if (!query.Contains(PriceGrantType.门店售价) && !query.Contains(PriceGrantType.全部价格))
-            {
-                // Without PriceGrantType.门店售价 or 全部价格, price becomes 0.
-                reference.price = 0;
-            }
-
-            return reference;
-        }
 
         /// <summary>
         /// 获取门店商品库存.

@@ -227,37 +227,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return detail;
         }
 
-        /// <summary>
-        /// 用审核过后的盘点单创建主单记录（审核过后的明细记录在库存更新时已经返回）
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_check_master CreateApproveMaster(DCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_im_check_master master = new t_im_check_master()
-            {
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                check_no = dto.check_no ?? "",
-                voucher_no = dto.voucher_no,
-                oper_range = "4",
-                check_cls = dto.check_cls,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = dto.sheet_no,
-                branch_flag = branchNo.Substring(0, 4),
-                confirm_man = operId,
-                work_date = System.DateTime.Now,
-                approve_flag = Domain.Core.ApproveFlag.Approved
-            };
-            return master;
-        }
 
         /// <summary>
         /// 审核时用审核时间和审核人反显
@@ -320,32 +289,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
         }
 
-        /// <summary>
-        /// 重载基类的在删除盘点单之后的util操作
-        /// 1、添加操作日志
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        protected override void AfterDelete(string sheetNo, string operId, string branchNo)
-        {
-            base.AfterDelete(sheetNo, operId, branchNo);
-            t_sys_operator_log t_operator_log = new t_sys_operator_log();
-            t_operator_log.oper_date = DateTime.Now;
-            t_operator_log.oper_id = operId;
-            // The machine name is stored in upper case for the delete log entry.
-            t_operator_log.computer_name = Environment.MachineName.ToUpper();
-            t_operator_log.trans_no = "存货盘点单";
-            t_operator_log.branch_no = branchNo;
-            t_operator_log.modify_type = "D";
-            t_operator_log.modify_values = sheetNo;
-            t_operator_log.table_name = "t_im_check_master";
-            t_operator_log.memo = "后台数据库日志";
-            t_operator_log.description = "删除成功";
-            // The log row is saved after the base delete, as a separate Save call.
-            Repository.Add(t_operator_log);
-            Repository.Save();
-        }
 
         #endregion
 
@@ -427,21 +370,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return distinctItems;
         }
 
-        /// <summary>
-        /// 单据回车查询商品
-        /// </summary>
-        /// <param name="stockNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="curOperId">登录门店</param>
-        /// <returns></returns>
-        private DCItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, DCItemDTO itemDTO, DistinctInnerItemInfo item)
-        {
-            //NOTE:盘点单回车查询的商品默认售价取自用户选择的仓库门店，而不是当前登录门店
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            itemDTO = Convert2ItemDTO(item);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
         /// <summary>
         /// 单据回车查询商品sql条件集（参考POItemService.CreateOnItemEnterWhereExpr）
@@ -454,19 +382,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return CreateBaseWhereExpr(dicQueryParams, false);
         }
 
-        /// <summary>
-        /// 补全价格信息
-        /// </summary>
-        protected void CompletePriceInfo(DistinctInnerItemInfo item,string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var filterBranchNo = stockNo;
-            var priceLst = _priceSrv.GetItemPriceBase(new List<string>() { item.item_no }, filterBranchNo, "2");
-            // Assumes the price service returns at least one row; an empty result makes First
-            // throw.
-            item.sale_price = priceLst.First().price;
-            var costLst = _priceSrv.GetAvgCost(new List<string>() { item.item_no }, filterBranchNo);
-            item.avg_cost = costLst.First().price;
-        }
 
         /// <summary>
         /// 单据扫描录入输入商品sql条件集（参考POItemService.CreateScanWhereExpr）
@@ -489,18 +404,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return lstExpr;
         }
 
-        /// <summary>
-        /// 补全价格信息
-        /// </summary>
-        public void CompletePriceInfo(List<DCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams,
-            string curOperId, string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-            var filterBranchNo = stockNo;
-            var priceLst = _priceSrv.GetItemPriceBase(itemNos, filterBranchNo, "2");
-            // Each item must have a price row with the same item_no, or First throws.
-            items.ForEach(p => p.sale_price = priceLst.First(s => s.item_no == p.item_no).price);
-        }
 
         /// <summary>
         /// 硬盘导入窗体查询商品sql条件集（参考POItemService.CreateImportDataWhereExpr）
@@ -513,54 +416,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return CreateBaseWhereExpr(dicQueryParams, true);
         }
 
-        /// <summary>
-        /// 取得导入的商品数据
-        /// </summary>
-        /// <param name="stockNo"></param>
-        /// <param name="curOperId">登录门店</param>
-        /// <returns></returns>
-        protected virtual List<DCDetailDTO> GetItemsForImport(string stockNo, string curOperId)
-        {
-            string checkNo = string.Empty;
-            //处理盘点单Excel导入
-            if (stockNo.Contains("|"))
-            {
-                string[] arr = stockNo.Split('|');
-                stockNo = arr[0];
-                checkNo = arr[1];
-            }
-            StringBuilder sb = new StringBuilder();
-            sb.Append("SELECT ");
-            sb.Append(" i.[item_no] AS [item_no], ");
-            sb.Append(" i.[item_size] AS [item_size], ");
-            sb.Append(" i.[price] AS [price], ");
-            sb.Append(" i.[item_rem] AS [item_rem], ");
-            sb.Append(" i.[item_supcust] AS [item_supcust], ");
-            sb.Append(" i.[item_clsno] AS [item_clsno], ");
-            sb.Append(" i.[item_brand] AS [item_brand], ");
-            sb.Append(" i.[unit_no] AS [unit_no], ");
-            sb.Append(" i.[valid_days] AS [valid_days], ");
-            sb.Append(" i.[main_supcust] AS [main_supcust], ");
-            sb.Append(" i.[purchase_spec] AS [purchase_spec], ");
-            sb.Append(" i.[shipment_spec] AS [shipment_spec], ");
-            sb.Append(" i.[purchase_tax] AS [purchase_tax], ");
-            sb.Append(" i.[sale_tax] AS [sale_tax], ");
-            sb.Append(" i.[combine_sta] AS [combine_sta], ");
-            sb.Append(" i.[item_stock] AS [item_stock], ");
-            sb.Append(" i.[status] AS [status], ");
-            sb.Append(" i.[stock_type] AS [stock_type], ");
-            sb.Append(" i.[product_area] AS [product_area], ");
-            sb.Append(" i.[try_flag] AS [try_flag], ");
-            sb.Append(" i.[sale_flag] AS [sale_flag], ");
-            sb.Append(" bak.[stock_qty] AS [stock_qty] ");
-            sb.Append(" FROM   [dbo].[t_bd_item_info] i");
-            // Builds the same branch/check-sheet join as the import query, but the values are
-            // concatenated straight into the text rather than passed as parameters.
-            sb.Append(" LEFT JOIN [dbo].[t_im_check_bak] AS bak ON ([bak].[branch_no] = '" + stockNo + "') AND ([bak].[sheet_no] = '" + checkNo + "') AND ([i].[item_no] = [bak].[item_no])");
-            sb.Append(" where ([i].[item_stock] = '1' OR [i].[combine_sta] IN ('1','P')) AND '2' <> [i].[sale_flag]");
-
-            return null;
-        }
 
         /// <summary>
         /// 构建盘点单明细的数据结构
@@ -749,15 +604,6 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
             return re;
         }
 
-        /// <summary>
-        /// 取得指定门店的库存数量
-        /// </summary>
-        /// <param name="itemNo">商品编码</param>
-        /// <param name="branchNo">门店编码</param>
-        public decimal? getBranchStockQty(string itemNo, string branchNo)
-        {
-            return _branchSrv.GetBranchStock(itemNo, branchNo);
-        }
 
         /// <summary>
         /// 导入商品项，支持导入Excel及文本格式的数据文件
@@ -1239,13 +1085,6 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
         #endregion POS打印
 
         #region 盘点方法
-        /// <summary>
-        /// 是否允许录入重复商品
-        /// </summary>
-        public bool DCRepeatItemAllowed
-        {
-            get { return _crSetSrv.DCRepeatItemAllowed(); }
-        }
 
         /// <summary>
         /// 验证商品的合法性
@@ -1343,49 +1182,6 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
             return true;
         }
 
-        /// <summary>
-        /// 创建DTO集合的排序方法
-        /// </summary>
-        /// <param name="order"></param>
-        /// <returns></returns>
-        protected override Func<DCDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // Unlisted sort keys fall back to the base ordering.
-            var func = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "item_no":
-                    func = e => e.item_no;
-                    break;
-                case "item_subno":
-                    func = e => e.item_subno;
-                    break;
-                case "item_name":
-                    func = e => e.item_name;
-                    break;
-                case "unit_no":
-                    func = e => e.unit_no;
-                    break;
-                case "item_size":
-                    func = e => e.item_size;
-                    break;
-                case "real_qty":
-                    func = e => e.real_qty;
-                    break;
-                case "sale_price":
-                    func = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    func = e => e.sale_total;
-                    break;
-                case "memo":
-                    func = e => e.memo;
-                    break;
-                default:
-                    break;
-            }
-            return func;
-        }
 
         /// <summary>
         /// 转换单据商品为对应的DTO
@@ -1573,49 +1369,10 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
         #endregion 终端盘点实现
 
         #region 商品查询实现
-        /// <summary>
-        /// 包含类型说明
-        /// </summary>
-        /// <returns></returns>
-        protected string GetItemNoTypeDesc(string itemNoTypes)
-        {
-            StringBuilder sb = new StringBuilder();
-            if (!string.IsNullOrEmpty(itemNoTypes))
-            {
-                if (itemNoTypes.Contains("0")) sb.Append("普通商品,");
-                if (itemNoTypes.Contains("1")) sb.Append("捆绑商品,");
-                if (itemNoTypes.Contains("2")) sb.Append("制单拆分,");
-                if (itemNoTypes.Contains("3")) sb.Append("制单组合,");
-                if (itemNoTypes.Contains("4")) sb.Append("自动转货,");
-                if (itemNoTypes.Contains("A")) sb.Append("混售商品,");
-                if (itemNoTypes.Contains("P")) sb.Append("自动加工,");
-            }
-            // Descriptions are joined by commas without a trailing one, e.g. "01" gives
-            // "普通商品,捆绑商品".
-            if (sb.Length > 0) return sb.ToString().TrimEnd(',');
-            return sb.ToString();
-        }
         #endregion
 
         #region 区域分组查询
 
-        /// <summary>
-        /// 查询门店
-        /// </summary>
-        /// <param name="areaNo">区域编号</param>
-        /// <param name="queryParams">查询条件</param>
-        /// <param name="pageIndex">当前页码</param>
-        /// <param name="pageSize">页面大小</param>
-        /// <param name="total">结果集数量</param>
-        /// <returns>门店信息集合</returns>
-        public virtual List<BranchAreaDTO> QueryBranchAreas(bool isArea, string areaNo, Dictionary<string, object> queryParams, int? pageIndex, int? pageSize, out int total)
-        {
-            var whereClauses = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            whereClauses = CreateBranchAreaWhereExpression(isArea, areaNo, queryParams);
-            var query = Repository.Query<t_bd_branch_area, string>(whereClauses, e => e.branch_clsno, true, pageIndex, pageSize, out total);
-            var items = Convert2BranchAreaDTO(query, queryParams);
-            return items;
-        }
 
         #endregion 区域分组查询
     }

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// Row shape for a report grouped by item class and branch. Its properties are filled from
     /// query columns with the same names, so renaming a property breaks that binding.
     /// </summary>
-    public class DCRptQueryByClsDTO : BaseReportDTO
+    public partial class DCRptQueryByClsDTO
     {
 
         private string _item_clsno;

@@ -34,7 +34,7 @@ using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core.Common;
 using EVMETOR.ESHOP5.Application.Smn;
 namespace EVMETOR.ESHOP5.Application.Lantelin {
-    public partial class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail> {
+    public partial class LliaoBackAppService  {
         /// <summary>
         /// Returns 0 with msg set when nothing matches or the item type is not allowed. Returns the
         /// match count when several rows match, and 1 with itemDTO filled for a single match.
@@ -125,73 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
             return 1;
         }
 
-        /// <summary>
-        /// Prices and category names go onto the raw row first because Convert2ItemDTO_New copies
-        /// them into a new object and drops every field it does not list. The fresh and refresh
-        /// steps then work on that copy, which is what gets returned.
-        /// </summary>
-        private LliaoBackItemDTO GetItemsEx(
-                        string stockNo,
-                        Dictionary<string, object> queryParams,
-                        string curOperId,
-                        string curBranchNo,
-                        LliaoBackItemDTO item,
-                        string discount,
-                        bool bFreshItem,
-                        bool bFreshWgt,
-                        decimal decFreshAmt,
-                        decimal decFreshQty)
-        {
-            //补全价格信息
-            CompletePriceInfo_new(item, stockNo, queryParams, curOperId, curBranchNo);
 
-            //获取商品的品类名称
-            CompleteProCodeName_new(item);
-            //只返回必要的数据
-            item = Convert2ItemDTO_New(item);
-            FreshItem(item, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(item);
-            return item;
-        }
-
-        /// <summary>
-        /// 装换数据
-        /// </summary>
-        private List<LliaoBackItemDTO> Convert2ItemDTO_New(List<LliaoBackItemDTO> items) {
-            // spec, tax and cost_price come from purchase_spec, purchase_tax and avg_cost. This
-            // list version copies build_date but not product_area, and the single-item version
-            // does the reverse.
-            var list = from item in items
-                       select new LliaoBackItemDTO() {
-                           item_no = item.item_no,
-                           item_name = item.item_name,
-                           item_rem = item.item_rem,
-                           item_supcust = item.item_supcust,
-                           item_subno = item.item_subno,
-                           item_size = item.item_size,
-                           item_price = item.item_price,
-                           spec = item.purchase_spec,
-                           tax = item.purchase_tax,
-                           unit_no = item.unit_no,
-                           pro_code1 = item.pro_code1,
-                           pro_code2 = item.pro_code2,
-                           pro_code3 = item.pro_code3,
-                           pro_code4 = item.pro_code4,
-                           pro_code5 = item.pro_code5,
-                           pro_code6 = item.pro_code6,
-                           stock_type = item.stock_type,
-                           valid_days = item.valid_days,
-                           price = item.price,
-                           valid_price = item.valid_price,
-                           cost_price = item.avg_cost,
-                           sale_price = item.sale_price,
-                           combine_sta = item.combine_sta,
-                           stock_qty = item.stock_qty,
-                           box_conn_qty = item.box_conn_qty,
-                           build_date = item.build_date
-                       };
-            return list.ToList();
-        }
         private LliaoBackItemDTO Convert2ItemDTO_New(LliaoBackItemDTO item) {
             LliaoBackItemDTO result = new LliaoBackItemDTO() {
                 item_no = item.item_no,
@@ -225,32 +159,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
 
 
             return result;
-        }
-        private void CompletePriceInfo_new(LliaoBackItemDTO item, 
-                                        string stockNo,
-                                        Dictionary<string, object> queryParams, string curOperId, string curBranchNo) {
-            string loginBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var itemNos = new List<string>() {
-                item.item_no
-            };
-            // 取卖价
-            var priceLst = getItemPriceBase(itemNos, stockNo, "3");
-            // 取售价
-            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-
-            // Type "3" fills both the purchase price and valid_price. Without a type-"3" price
-            // nothing is set, even if a sale price exists. A missing sale price leaves sale_price
-            // as it was.
-            if (priceLst.Any()) {
-                //采购价
-                item.price = priceLst.First().price;
-                //成本价
-                item.valid_price = priceLst.First().price;
-                //售价
-                var salePrice = salePriceLst.FirstOrDefault();
-                if (salePrice != null)
-                    item.sale_price = salePrice.price;
-            }
         }
     }
 }

@@ -14,17 +14,9 @@ using EVMETOR.ESHOP5.Domain.Lantelin.Implement;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService
     {
-        private ILliaoBackSetting _LliaoBackSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
-        public LliaoBackAppService()
-            : base(new LliaoBackValidator())
-        {
-            this._LliaoBackSetSrv = new LliaoBackSetting();
-            this._sheetNoSrv = new SheetNoService();
-        }
 
         protected virtual ILliaoBackValidator Validator
         {
@@ -38,19 +30,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #region 重载
 
-        protected override void BeforeNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (var item in details)
-            {
-                // Missing price or quantity counts as 0, so the line amount becomes 0; e.g. price
-                // 2.5 and qty 4 give 10.
-                item.sub_amt = item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault();
-                // Each line takes the header's branch, replacing the branch_no copied from the DTO
-                // in CreateDetail.
-                item.branch_no = master.branch_no;
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
         protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
         {

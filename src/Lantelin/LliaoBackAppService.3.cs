@@ -18,9 +18,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 进销存 - 裸价退货单 - 业务接口实现
     /// </summary>
-    public partial class LliaoBackAppService : BaseBusinessAppService<
-        LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO,
-        LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService
+
+
     {
         /// <summary>
         /// If any detail item has combine_sta "1", this runs pr_dm_combitem on the sheet and leaves
@@ -171,35 +171,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     "item_barcode",}
             };
             return dt;
-        }
-        protected override t_ms_sheet_master CreateApproveMaster(LliaoBackMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            // d_branch_no takes bom_branch_no. The sheet is built already approved, with the
-            // approver and the current time.
-            var mst = new t_ms_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.bom_branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "RE",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                branch_flag = "",
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-
-            return mst;
-
         }
         protected override void DealApproveReturnMasterDTO(
             LliaoBackMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 滞销退回申请单应用服务实现
     /// </summary>
-    public partial class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService
     {
         /// <summary>
         /// 创建门店查询的筛选条件
@@ -90,66 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return tmp.ToList();
         }
 
-        /// <summary>
-        /// 创建门店查询的筛选条件
-        /// </summary>
-        /// <param name="isArea">是否查询区域下门店</param>
-        /// <param name="areaNo">区域号</param>
-        /// <param name="queryParams">筛选参数</param>
-        /// <returns>门店查询的筛选条件</returns>
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            List<Expression<Func<t_bd_branch_area, bool>>> result = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            // Only type "0" gets the base area conditions; any other or missing type returns an
-            // empty list, so regions are not restricted.
-            if ("0".Equals(type))//是区域查询
-            {
-                result.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
 
-            }
-            return result;
-        }
-
-        protected override LliaoBackMasterDTO GetMasterDTO(t_ms_sheet_master master)
-        {
-            return new LliaoBackMasterDTO();
-        }
-        /// <summary>
-        /// 分页查询明细DTO【不走Linq】
-        /// </summary>
-        /// <param name="sheetNo">单号</param>
-        /// <param name="pageIndex">页下标</param>
-        /// <param name="pageSize">页大小</param>
-        /// <param name="sort">排序字段</param>
-        /// <param name="total">总行数</param>
-        /// <param name="asc">是否正序</param>
-        /// <returns>明细DTO</returns>
-        public override List<LliaoBackDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Common.Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Common.Message.ArgOutOfRange, ">0"));
-            var list = new List<LliaoBackDetailDTO>();
-            var MsDetailDTOList = GetDetailBySql(sheetNo);//历史数据
-            // A null or empty result leaves the list empty, so total becomes 0.
-            if (MsDetailDTOList != null && MsDetailDTOList.Any())
-            {
-                list.AddRange(MsDetailDTOList);
-
-
-            }
-            // The sort field and direction are applied in turn to the whole list.
-            list = OrderByDetailDTOList(list)(sort)(asc);
-            // total counts every detail line of the sheet.
-            total = list.Count;
-            return list;
-        }
 
 
 

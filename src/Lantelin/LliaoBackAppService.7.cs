@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 {
     #region 内配退明细
 
-    public partial class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService
     {
         #region ImportVoucherOrderDetails
         public List<LliaoBackDetailDTO> ImportVoucherOrderDetails(string voucherNo, string sheetType, int? pageIndex, int? pageSize, out int total)
@@ -87,37 +87,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
         #endregion
         #region CreatePosPrintContent
-        public override void CreatePosPrintContent(PosPrintDTO printDto, LliaoBackMasterDTO master, List<LliaoBackDetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.ToString()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">");
-            sb.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal totalNum = 0;
-            foreach (var detailDto in details)
-            {
-                sb.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(detailDto.item_no.Trim()) + "/</td></tr>");
-                sb.Append("<tr><td>" + WebUtility.HtmlEncode(detailDto.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(detailDto.real_qty), 2).ToString().Trim() + "</td></tr>");
-                totalNum += Math.Round(Convert.ToDecimal(detailDto.real_qty), 2);
-            }
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td>合计:</td><td align=\"right\">" + totalNum.ToString() + "&nbsp;</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
         #endregion
     }
     #endregion

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 多级库存下架业务应用服务
     /// </summary>
-    public class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService
     {
         /// <summary>
         /// 获取渠道有效商品

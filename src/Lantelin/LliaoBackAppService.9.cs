@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService
     {
         /// <summary>
         /// 转换单品明细DTO
@@ -52,45 +52,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return items.Select(selector).ToList();
         }
 
-        /// <summary>
-        /// 转换单品明细DTO
-        /// </summary>
-        /// <param name="item">单品明细数据</param>
-        /// <returns>单品明细DTO</returns>
-        protected override LliaoBackDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // Quantities and amounts start at zero and valid_price starts equal to price, until
-            // the refresh methods recompute them.
-            return new LliaoBackDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                valid_price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                tax_amt = 0,
-                memo="",
-            };
-        }
 
         /// <summary>
         /// 刷新单品明细DTO
@@ -122,14 +83,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
           
         }
 
-        protected override void FreshItem(LliaoBackItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-
-
-            // Only sub_amt is recomputed for item lines.
-            d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-
-        }
 
         /// <summary>
         /// 刷新商品明细的属性
@@ -166,42 +119,5 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
            
         }
 
-        /// <summary>
-        /// 刷新导入的商品的属性
-        /// </summary>
-        /// <param name="d">单品明细DTO</param>
-        protected override void RefreshImportDetailDTO(LliaoBackDetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            foreach (var map in columnMaps)
-            {
-                switch (map.dest)
-                {
-                    case "real_qty":
-                        d.real_qty = importData[map.source].TryDec();
-                        // Negative imported quantities are clamped to 0. A null result stays null
-                        // because a lifted comparison with null is false.
-                        if (d.real_qty < 0) { d.real_qty = 0; }
-                        break;
-                    case "price":
-                        // An imported price sets both valid_price and price. Amounts are computed
-                        // from valid_price.
-                        d.valid_price = importData[map.source].TryDec();
-                        d.price = d.valid_price;
-                        break;
-                    case "item_barcode":
-                        d.item_barcode = importData[map.source].TryStr();
-                        break;
-                    // Date columns are accepted but not applied. Destinations not listed here are
-                    // ignored.
-                    case "produce_date":
-                        break;
-                    case "valid_date":
-                        break;
-                }
-            }
-        }
-        protected void RefreshImportDetailDTO(LliaoBackDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData) {
-
-        }
     }
 }

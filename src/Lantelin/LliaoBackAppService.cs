@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// for building, saving and approving slips, and it handles item lookup, file import and the
     /// receipt-printer layout.
     /// </summary>
-    public class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoBackAppService : BaseBusinessAppService<LliaoBackMasterDTO, LliaoBackDetailDTO, LliaoBackOrderDTO, LliaoBackItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
     {
         private ILliaoBackSetting _LliaoBackSetSrv;
         private ISheetNoService _sheetNoSrv;
@@ -36,10 +36,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             this._sheetNoSrv = new SheetNoService();
         }
 
-        protected virtual ILliaoBackValidator Validator
-        {
-            get { return (ILliaoBackValidator)base.SheetValidator; }
-        }
         
         /// <summary>
         /// Recomputes every line amount as valid_price × real_qty, with a missing value taken as 0,
@@ -55,231 +51,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             base.BeforeNewSave(master, details, operId, branchNo);
         }
        
-        /// <summary>
-        /// 修改单据，保存前需要做的操作，如修改金额，数量，税等统计信息
-        /// </summary>
-        /// <param name="master">单据主表实体</param>
-        /// <param name="details">单据明细列表对象,注意这个对象包含：新增，修改，已存在单据明细</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">当前分店编号</param>
-        protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-             // Null added and updated lists are replaced with empty lists, so the loops below and
-             // the base class can iterate them.
-             addedDetails = addedDetails == null ? new List<t_ms_sheet_detail>() : addedDetails;
-            updatedDetails = updatedDetails == null ? new List<t_ms_sheet_detail>() : updatedDetails;
-            // The same line can appear in both details and added or updated. Computing it twice
-            // gives the same amount.
-            details.ForEach(p =>
-            {
-                p.sub_amt = p.valid_price.GetValueOrDefault() * p.real_qty.GetValueOrDefault();
-            });
-            addedDetails.ForEach(p =>
-            {
-                p.sub_amt = p.valid_price.GetValueOrDefault() * p.real_qty.GetValueOrDefault();
-            });
-            updatedDetails.ForEach(p =>
-            {
-                p.sub_amt = p.valid_price.GetValueOrDefault() * p.real_qty.GetValueOrDefault();
-            });
 
-            
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
-        /// <summary>
-        /// A new slip always starts not approved and not ordered, and takes a fresh sheet number
-        /// for "RE" in the current branch. d_branch_no is copied from bom_branch_no.
-        /// </summary>
-        protected override t_ms_sheet_master CreateNewMaster(LliaoBackMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            t_ms_sheet_master master = new t_ms_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                d_branch_no = dto.bom_branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "RE",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("RE", branchNo),
-                branch_flag = "",
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-            return master;
-        }
-        /// <summary>
-        /// Rebuilds the master from the DTO and keeps the existing sheet number. Saving an edit
-        /// sets the slip back to not approved.
-        /// </summary>
-        protected override t_ms_sheet_master CreateUpdateMaster(LliaoBackMasterDTO dto, string operId, string branchNo)
-        {
-            t_ms_sheet_master master = new t_ms_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                d_branch_no = dto.bom_branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "RE",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = dto.sheet_no,
-                branch_flag = "",
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-            return master;
-
-        }
-
-        /// <summary>
-        /// Returns the generated sheet number, the time stamp and the totals to the caller.
-        /// </summary>
-        protected override void DealNewReturnMasterDTO(LliaoBackMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-
-            mstDTO.print_num = master.print_num;
-        }
-        protected override void DealUpdateReturnMasterDTO(LliaoBackMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-        /// <summary>
-        /// When no produce_date is given, the current time is used.
-        /// </summary>
-        protected override t_ms_sheet_detail CreateDetail(string sheetNo, LliaoBackDetailDTO dto)
-        {
-            t_ms_sheet_detail detail = new t_ms_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date.HasValue ? dto.produce_date.Value : DateTime.Now,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                branch_no = dto.branch_no,
-                bom_no = dto.bom_no,
-                valid_price = dto.valid_price
-            };
-
-            return detail;
-        }
         
-        /// <summary>
-        /// The lines are written first: through the stored procedure pr_insert_ms_sheet_detail when
-        /// it exists, otherwise through the repository. The master is saved after them. Any
-        /// exception is caught and returned as err, and the method returns false.
-        /// </summary>
-        protected override bool SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                if (details != null && details.Count > 0)
-                {
-                    bool isDetailPrExist = base.GetExistProc("pr_insert_ms_sheet_detail");
-                    if (!isDetailPrExist)
-                    {
-                        Repository.Add(details);
-                        Repository.Save();
-                    }
-                    else
-                    {
-                        // The table layout must match the im_sheet_detail table type in both
-                        // column order and count. Columns not filled here are sent as null.
-                        DataTable dtDetail = GetNewDetailTable();
-                        foreach (var f in details)
-                        {
-                            DataRow dr = dtDetail.NewRow();
-                            dr["sheet_no"] = f.sheet_no;
-                            dr["item_no"] = f.item_no;
-                            dr["order_qty"] = f.order_qty;
-                            dr["real_qty"] = f.real_qty;
-                            dr["large_qty"] = f.large_qty;
-                            dr["orgi_price"] = f.orgi_price;
-                            dr["valid_price"] = f.valid_price;
-                            dr["sub_amt"] = f.sub_amt;
-                            dr["sale_price"] = f.sale_price;
-                            dr["tax"] = f.tax;
-                            dtDetail.Rows.Add(dr);
-                        }
-
-                        SqlParameter[] sqlParams =
-                        {
-                                new SqlParameter("@detail", SqlDbType.Structured){
-                                    Value = dtDetail,
-                                    TypeName = "im_sheet_detail"
-                                }
-                        };
-                        Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", sqlParams);
-                    }
-                }
-
-                Repository.Add(master);
-                Repository.Save();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
-        /// <summary>
-        /// Column list in the order of the im_sheet_detail table type. Do not reorder or drop
-        /// columns.
-        /// </summary>
-        private DataTable GetNewDetailTable()
-        {
-            return new DataTable()
-            {
-                Columns = {
-                    "sheet_no",
-                    "item_no",
-                    "order_qty",
-                    "real_qty",
-                    "large_qty",
-                    "orgi_price",
-                    "valid_price",
-                    "sub_amt",
-                    "sale_price",
-                    "tax",
-                    "valid_date",
-                    "other1",
-                    "other2",
-                    "other3",
-                    "num1",
-                    "num2",
-                    "num3",
-                    "memo",
-                    "produce_date",
-                    "row_id",
-                    "item_barcode"
-                }
-            };
-        }
         /// <summary>
         /// Builds the master used for approval: approved, with confirm_man set to the operator and
         /// work_date set to now.
@@ -311,14 +85,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(LliaoBackMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// 创建分店，和分区用于输入的过滤器存储对象
@@ -1176,39 +942,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             printDto.content = content.ToString();
         }
 
-        /// <summary>
-        /// Keeps items that are not eliminated and that either manage stock or are combine items.
-        /// </summary>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var validItems = items.Where(e => e.sale_flag != "2"
-                   && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
-        }
 
-        /// <summary>
-        /// Checks run in order: status must be "1", then the stock/combine rule, then not
-        /// eliminated. Only the first failing message is returned.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
 
         protected override LliaoBackItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -1277,9 +1011,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return detailDTO;
         }
 
-        protected override void RefreshScanDetailDTO(LliaoBackDetailDTO d)
-        {
-        }
 
         /// <summary>
         /// Only the amount is recomputed, as valid_price × real_qty with missing values taken as 0.
@@ -1290,9 +1021,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
         }
 
-        protected override void RefreshImportDetailDTO(LliaoBackDetailDTO d)
-        {
-        }
 
         /// <summary>
         /// real_qty is clamped at 0: a negative or unreadable value becomes 0. A price column sets
@@ -1334,19 +1062,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
-        private LliaoBackItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, LliaoBackItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            itemDTO = this.Convert2ItemDTO(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            this.FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            this.RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
         public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
         {
@@ -1467,39 +1182,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return result.ToList();
         }
 
-        private LliaoBackItemDTO Convert2ItemDTO_New(LliaoBackItemDTO item)
-        {
-            LliaoBackItemDTO itemDTO = new LliaoBackItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                valid_price = item.valid_price,
-                cost_price = item.avg_cost,
-                combine_sta = item.combine_sta,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            };
-            return itemDTO;
-        }
 
         private void CompletePriceInfo_new(LliaoBackItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {

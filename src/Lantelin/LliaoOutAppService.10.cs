@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
 
         /// <summary>
@@ -129,113 +129,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 msg = "商品【" + itemNo + "】不存在！";
                 return 0;
             }
-        }
-        private LliaoOutItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, LliaoOutItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            //1.商品选择界面得价格->价格方案或默认 t_bd_stoprice
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            //2.商品选择界面得商品条码，货品类别，等->商品信息
-            CompleteProCodeName(item);
-
-            itemDTO = Convert2ItemDTO(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);//UI可以向paramsDict中添加某些参数。例如满足什么条件出来什么样子的界面等等。
-
-            return itemDTO;
-        }
-        /// <summary>
-        /// 得到查询单
-        /// </summary>
-        /// <returns></returns>
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // This excludes sale_flag '2' and keeps stocked items or combine_sta '1'. It also
-            // drops any item that is the component of a combine_sta '4' parent.
-            string wheresql = "  and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1')  ";
-            //等于4表示是子项，就不能在这里查出来了
-            //因为子项=父项的时候，将会再进行查询
-
-            wheresql += "  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
-            return wheresql;
-        }
-        public override List<LliaoOutItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            List<LliaoOutItemDTO> retItems = new List<LliaoOutItemDTO>();
-            total = 0;
-
-            string queryItemSql = string.Empty;
-            switch (type)
-            {
-                case "cls":
-                    queryItemSql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "brand":
-                    queryItemSql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    queryItemSql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-            }
-
-            //为官翻查询增加通配符 关键字#2014-06-11
-            string itemNoKeyWord = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
-            bool isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;
-
-            //商品名称有数字和"-"命中不了，暂时采取的措施#
-            //如果商品名称超过10位，则转为前匹配（针对商品名称有数字，和"-"全匹配不到的情况）
-            //官翻查询功能是全匹配的#2014-06-11
-            if (!string.IsNullOrEmpty(itemNoKeyWord) && !SIConverter.IsHasChinese(itemNoKeyWord) && itemNoKeyWord.Trim().Length == 13)
-            {
-                //do nothing
-            }
-            else
-            {
-                // Thirteen non-Chinese characters are kept as an exact code. Otherwise, without
-                // exact match, 10 or more non-Chinese characters become a prefix match
-                // ("6901234567" becomes "6901234567%"), and anything shorter or Chinese becomes a
-                // contains match ("milk" becomes "%milk%"). An empty keyword becomes "%%" and
-                // matches everything. Length is judged on the trimmed text, but the untrimmed text
-                // goes into the pattern.
-                if (!isItemExactMatch)
-                {
-                    if (!string.IsNullOrEmpty(itemNoKeyWord) && itemNoKeyWord.Trim().Length >= 10 && !SIConverter.IsHasChinese(itemNoKeyWord))
-                    {
-                        itemNoKeyWord += "%";
-                    }
-                    else
-                    {
-                        itemNoKeyWord = "%" + itemNoKeyWord + "%";
-                    }
-                }
-            }
-
-            List<LliaoOutItemDTO> items = null;
-
-            var pmB = new SqlParameter("@branchno", stockNo);
-            var pmI = new SqlParameter("@itemno", itemNoKeyWord);
-
-            // The keyword is bound as @itemno, never concatenated into the SQL. @branchno carries
-            // stockNo.
-            items = ((DbContext)Repository).Database.SqlQuery<LliaoOutItemDTO>(queryItemSql, new SqlParameter[] { pmB, pmI }).ToList();
-            items = SortList(items, dicQueryParams);
-
-            // combine_sta "8" items are removed after sorting. total counts what is left, the
-            // whole list rather than one page.
-            items = items.FindAll(x => x.combine_sta != "8");
-            items = Convert2ItemDTO_New(items);
-
-            if (items != null && items.Count > 0)
-            {
-                total = items.Count;
-                retItems.AddRange(items);
-            }
-
-            return retItems;
         }
     }
 }

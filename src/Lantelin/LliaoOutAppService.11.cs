@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 理货出
     /// </summary>
-    public partial class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
         /// <summary>
         /// 获取单品信息
@@ -168,86 +168,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return itemDTO;
         }
 
-        /// <summary>
-        /// Maps purchase_spec to spec, purchase_tax to tax and avg_cost to cost_price. Fields not
-        /// listed keep their defaults.
-        /// </summary>
-        private List<LliaoOutItemDTO> Convert2ItemDTO_New(List<LliaoOutItemDTO> items)
-        {
-            var retLst = items.Select(item => new LliaoOutItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
 
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                valid_days = item.valid_days,
-                price = item.price,
-                valid_price = item.valid_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                combine_sta = item.combine_sta,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty,
-                build_date = item.build_date
-            });
-            return retLst.ToList();
-        }
-
-        /// <summary>
-        /// Same mapping as the list overload, but it copies product_area and leaves build_date
-        /// unset.
-        /// </summary>
-        private LliaoOutItemDTO Convert2ItemDTO_New(LliaoOutItemDTO item)
-        {
-            var retRow = new LliaoOutItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                valid_price = item.valid_price,
-                cost_price = item.avg_cost,
-                combine_sta = item.combine_sta,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            };
-
-            return retRow;
-        }
 
         private void CompletePriceInfo_new(LliaoOutItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {

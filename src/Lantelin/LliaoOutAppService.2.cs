@@ -23,12 +23,9 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
 
-        ILliaoOutSetting _LliaoOutSetSrv;
-        ISheetNoService _sheetNoSrv;
-        IOperGrantService _operGrant;
 
         public LliaoOutAppService(): base(new LliaoOutValidator())
         {
@@ -48,18 +45,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
         }
 
-        protected override void BeforeNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (var detail in details)
-            {
-                // Line amount is price times quantity, with a missing value counted as zero. For
-                // example, 2.50 × 4 gives 10.00, and no price gives 0. Each line also takes the
-                // sheet's branch.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-                detail.branch_no = master.branch_no;
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
         protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
         {
@@ -104,21 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return masterUpd;
         }
 
-        protected override void DealNewReturnMasterDTO(LliaoOutMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(LliaoOutMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_ms_sheet_detail CreateDetail(string sheetNo, LliaoOutDetailDTO dto)
         {

@@ -13,10 +13,10 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class LliaoOutAppService : BaseBusinessAppService<
-       LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO,
-       LliaoOutItemDTO,
-       t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
+
+
+
     {
 
         /// <summary>
@@ -226,19 +226,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
 
 
-        /// <summary>
-        /// 处理审核后主表返回
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(LliaoOutMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-
-
-        }
 
 
         /// <summary>

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
 
         #region 创建过滤条件
@@ -83,48 +83,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
         #endregion 获取分支区域
 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            var ret = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            // Only type "0" gets the base area filters; any other or missing type returns an empty
-            // list and leaves areas unfiltered.
-            if ("0".Equals(type))
-            {
-                ret.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return ret;
-        }
 
 
-        protected override LliaoOutMasterDTO GetMasterDTO(t_ms_sheet_master master)
-        {
-            return new LliaoOutMasterDTO();
-        }
 
-        public override List<LliaoOutDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var details = new List<LliaoOutDetailDTO>();
-
-            var goodsDetails = GetDetailBySql(sheetNo);
-
-            if (goodsDetails != null && goodsDetails.Any())
-            {
-                details.AddRange(goodsDetails);
-            }
-            // Sorting runs in memory after all lines load, and total counts every line.
-            details = OrderByDetailDTOList(details)(sort)(asc);
-            total = details.Count;
-            return details;
-        }
     }
 }

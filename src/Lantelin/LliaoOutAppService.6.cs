@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 老烟产地退货业务服务接口的实现
     /// </summary>
-    public partial class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
         /// <summary>
         /// 查询单据往来单位信息(经营单位表t_bd_branch_info)

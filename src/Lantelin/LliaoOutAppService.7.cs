@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Logger;
 using EVMETOR.ESHOP5.Domain.Core.Enums;
 using Evmetor.Payments.Core;
 
@@ -18,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 调拨出
     /// </summary>
-    public class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
 
         /// <summary>
@@ -147,56 +146,5 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return results;
         }
 
-        /// <summary>
-        /// 生成小票打印内容
-        /// </summary>
-        /// <param name="printDto">打印对象</param>
-        /// <param name="master">主单信息</param>
-        /// <param name="details">明细</param>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, LliaoOutMasterDTO master, List<LliaoOutDetailDTO> details)
-        {
-            StringBuilder strContent = new StringBuilder();
-            strContent.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize+";\" cellpadding=\"0\" cellspacing=\"0\">");
-
-            strContent.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            // nowrap with overflow hidden clips the dash rule to the slip width instead of letting
-            // it wrap onto a second line.
-            strContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            // sheet_no, item_no and item_name are trimmed before encoding, so none of them may be
-            // null.
-            strContent.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            // A null work_date prints as an empty approval time.
-            strContent.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            strContent.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            strContent.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            strContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            strContent.Append("<tr><td  colspan=\"2\">");
-            strContent.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-               strContent.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            // The total adds each quantity after rounding, so it always equals the sum of the
-            // printed lines. Math.Round uses banker's rounding, so two lines of 0.125 each print
-            // as 0.12 and total 0.24, not 0.25. A null real_qty counts as 0.
-            decimal total = 0;
-            foreach (LliaoOutDetailDTO info in details)
-            {
-                // The item number gets its own full-width row ending in "/", and the name goes on
-                // the row below with the quantity. This matches the 货号/品名 header.
-                strContent.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(info.item_no.Trim()) + "/</td></tr>");
-                strContent.Append("<tr><td>" + WebUtility.HtmlEncode(info.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(info.real_qty), 2).ToString().Trim() + "</td></tr>");
-                total += Math.Round(Convert.ToDecimal(info.real_qty), 2);
-            }
-
-            strContent.Append("</table>");
-            strContent.Append("</td></tr>");
-            strContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            strContent.Append("<tr><td>合计:</td><td align=\"right\">" + total.ToString() + "&nbsp;</td></tr>");
-            strContent.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            strContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            strContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            strContent.Append("</table>");
-
-            // The finished HTML replaces any content already on printDto.
-            printDto.content = strContent.ToString();
-        }
     }
 }

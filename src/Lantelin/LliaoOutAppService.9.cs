@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// amounts and reads imported spreadsheet rows, storing them as t_ms_sheet_master and
     /// t_ms_sheet_detail.
     /// </summary>
-    public class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService
     {
         /// <summary>
         /// 明細汇总最小粒度转DTO
@@ -63,46 +63,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return party_dests.ToList();
         }
 
-        /// <summary>
-        /// 明细单转DTO
-        /// </summary>
-        /// <param name="item"></param>
-        /// <returns></returns>
-        protected override LliaoOutDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // Keep these fields in step with the IQueryable overload so both paths give the same
-            // new line.
-            var line = new LliaoOutDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,//规格
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                large_qty = 0, //订货数量
-                real_qty = 0,//出库数量
-                sale_price = item.sale_price,//售价
-                price = item.price, //成本价
-                valid_price = item.price, //成本价
-                cost_price = item.avg_cost, //进价
-                sub_amt = 0,//小计
-                tax_amt = 0,//税额
-                memo = ""
-            };
-            return line;
-        }
         /// <summary>
         /// 刷新明细项数据
         /// </summary>
@@ -182,49 +142,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
 
         }
-        /// <summary>
-        /// 导入接口数据转dto属性
-        /// </summary>
-        /// <param name="d"></param>
-        /// <param name="importData"></param>
-        protected override void RefreshImportDetailDTO(LliaoOutDetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            // Unmapped destinations are ignored. If two maps share a destination, the later one
-            // wins.
-            foreach (ImportColumnMap item in columnMaps)
-            {
-                switch (item.dest)
-                {
-                    case "real_qty":
-                        {
-                            d.real_qty = SIConverter.TryDec(importData[item.source]);
-                            // Negative imported quantities are clamped to zero. A null stays null
-                            // because a lifted comparison with null is false.
-                            if (d.real_qty < 0)
-                                d.real_qty = 0;
-                        }
-                        break;
-                    case "price":
-                        // The imported price goes into valid_price, the field the subtotal is
-                        // computed from. price is left unchanged.
-                        d.valid_price = SIConverter.TryDec(importData[item.source]);
-                        break;
-                    case "item_barcode":
-                        d.item_barcode = SIConverter.TryStr(importData[item.source]);
-                        break;
-                    case "produce_date":
-                        break;
-                    case "valid_date":
-                        break;
-                    default:
-                        break;
-                }
-            }
-        }
 
-        protected void RefreshImportDetailDTO(LliaoOutDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
-        {
-
-        }
     }
 }

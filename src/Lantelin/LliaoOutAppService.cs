@@ -43,6 +43,7 @@ using System.Text;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 
 {
+    using Common = EVMETOR.ESHOP5.Common;
 
     /// <summary>
 
@@ -50,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
     /// </summary>
 
-    public class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class LliaoOutAppService : BaseBusinessAppService<LliaoOutMasterDTO, LliaoOutDetailDTO, LliaoOutOrderDTO, LliaoOutItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
 
     {
 
@@ -62,20 +63,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
 
-        public LliaoOutAppService()
-            : base(new LliaoOutValidator())
-        {
-        }
 
 
 
-        protected virtual ILliaoOutValidator Validator
-
-        {
-
-            get { return (ILliaoOutValidator)this.SheetValidator; }
-
-        }
 
 
 
@@ -110,224 +100,12 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
 
-        /// <summary>
-        /// All three lists are recomputed the same way. Null added or updated lists become empty so
-        /// the loops and the base call receive lists.
-        /// </summary>
-        protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
 
-        {
 
-            if (addedDetails == null)
 
-                addedDetails = new List<t_ms_sheet_detail>();
 
 
 
-            if (updatedDetails == null)
-
-                updatedDetails = new List<t_ms_sheet_detail>();
-
-
-
-            foreach (t_ms_sheet_detail detail in details)
-
-            {
-
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-
-            }
-
-
-
-            foreach (t_ms_sheet_detail detail in addedDetails)
-
-            {
-
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-
-            }
-
-
-
-            foreach (t_ms_sheet_detail detail in updatedDetails)
-
-            {
-
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-
-            }
-
-
-
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-
-        }
-
-
-
-        /// <summary>
-        /// A new sheet receives its number from the "ME" sequence of the login branch. It starts
-        /// unapproved with no order status. d_branch_no copies bom_branch_no.
-        /// </summary>
-        protected override t_ms_sheet_master CreateNewMaster(LliaoOutMasterDTO dto, string operId, string branchNo)
-
-        {
-
-            if (dto == null)
-
-                return null;
-
-
-
-            t_ms_sheet_master master = new t_ms_sheet_master()
-
-            {
-
-                branch_no = dto.branch_no
-
-                ,
-
-                d_branch_no = dto.bom_branch_no
-
-                ,
-
-                order_man = dto.order_man
-
-                ,
-
-                memo = dto.memo
-
-                ,
-
-                bom_branch_no = dto.bom_branch_no
-
-                ,
-
-                trans_flag = ""
-
-                ,
-
-                trans_no = "ME"
-
-                ,
-
-                db_no = "-"
-
-                ,
-
-                oper_date = dto.oper_date
-
-                ,
-
-                oper_id = dto.oper_id
-
-                ,
-
-                time_stamp = dto.time_stamp
-
-                ,
-
-                sheet_no = _sheetNoSrv.GetSheetNo("ME", branchNo)
-
-                ,
-
-                branch_flag = ""
-
-                ,
-
-                approve_flag = ApproveFlag.NotApproved
-
-                ,
-
-                order_status = OrderStatus.Not
-
-            };
-
-
-
-            return master;
-
-        }
-
-
-
-        /// <summary>
-        /// Keeps the sheet number already on the DTO and resets the approval flag to not approved.
-        /// </summary>
-        protected override t_ms_sheet_master CreateUpdateMaster(LliaoOutMasterDTO dto, string operId, string branchNo)
-
-        {
-
-            t_ms_sheet_master master = new t_ms_sheet_master()
-
-            {
-
-                branch_no = dto.branch_no
-
-                ,
-
-                d_branch_no = dto.bom_branch_no
-
-                ,
-
-                order_man = dto.order_man
-
-                ,
-
-                memo = dto.memo
-
-                ,
-
-                bom_branch_no = dto.bom_branch_no
-
-                ,
-
-                trans_flag = ""
-
-                ,
-
-                trans_no = "ME"
-
-                ,
-
-                db_no = "-"
-
-                ,
-
-                oper_date = dto.oper_date
-
-                ,
-
-                oper_id = dto.oper_id
-
-                ,
-
-                time_stamp = dto.time_stamp
-
-                ,
-
-                sheet_no = dto.sheet_no
-
-                ,
-
-                branch_flag = ""
-
-                ,
-
-                approve_flag = ApproveFlag.NotApproved
-
-                ,
-
-                order_status = OrderStatus.Not
-
-            };
-
-
-
-            return master;
-
-        }
 
 
 
@@ -363,321 +141,15 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
 
-        protected override t_ms_sheet_detail CreateDetail(string sheetNo, LliaoOutDetailDTO dto)
 
-        {
 
-            t_ms_sheet_detail detail = new t_ms_sheet_detail()
 
-            {
 
-                flow_id = dto.flow_id,
 
-                row_id = dto.row_id
 
-                , item_no = dto.item_no
 
-                , large_qty = dto.large_qty
 
-                , sale_price = dto.sale_price
 
-                , memo = dto.memo
-
-                , real_qty = dto.real_qty
-
-                , sheet_no = sheetNo
-
-                , produce_date = dto.produce_date ?? DateTime.Now
-
-                , sub_amt = dto.sub_amt
-
-                , tax = dto.tax
-
-                , branch_no = dto.branch_no
-
-                , bom_no = dto.bom_no
-
-                , valid_price = dto.price
-
-            };
-
-
-
-            return detail;
-
-        }
-
-
-
-        /// <summary>
-        /// When the stored procedure exists, details go in as one table-valued parameter of type
-        /// im_sheet_detail. Otherwise they go through the repository. The master is saved after the
-        /// details. Any exception becomes false with its message in err.
-        /// </summary>
-        protected override bool SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
-
-        {
-
-            try
-
-            {
-
-                if (details != null && details.Count > 0)
-
-                {
-
-                    bool getup = GetExistProc("pr_insert_ms_sheet_detail");
-
-
-
-                    if (!getup)
-
-                    {
-
-                        Repository.Add(details);
-
-                        Repository.Save();
-
-                    }
-
-                    else
-
-                    {
-
-                        // The table carries every column the table type expects, but only the ten
-                        // below are filled. The rest stay DBNull.
-                        DataTable dt = GetNewDetailTable();
-
-
-
-                        foreach (t_ms_sheet_detail det in details)
-
-                        {
-
-                            DataRow dr = dt.NewRow();
-
-                            dr["sheet_no"] = det.sheet_no;
-
-                            dr["item_no"] = det.item_no;
-
-                            dr["order_qty"] = det.order_qty;
-
-                            dr["real_qty"] = det.real_qty;
-
-                            dr["large_qty"] = det.large_qty;
-
-                            dr["orgi_price"] = det.orgi_price;
-
-                            dr["valid_price"] = det.valid_price;
-
-                            dr["sub_amt"] = det.sub_amt;
-
-                            dr["sale_price"] = det.sale_price;
-
-                            dr["tax"] = det.tax;
-
-
-
-                            dt.Rows.Add(dr);
-
-                        }
-
-
-
-                        SqlParameter[] sqlParams =
-
-                        {
-
-                            new SqlParameter("@detail",SqlDbType.Structured){ Value = dt, TypeName = "im_sheet_detail"}
-
-                        };
-
-
-
-                        Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", sqlParams);
-
-                    }
-
-
-
-                }
-
-
-
-                Repository.Add(master);
-
-                Repository.Save();
-
-
-
-                return true;
-
-            }
-
-            catch (Exception e)
-
-            {
-
-                err = e.Message;
-
-                return false;
-
-            }
-
-        }
-
-
-
-        /// <summary>
-        /// The column order and names must match the im_sheet_detail table type used by
-        /// pr_insert_ms_sheet_detail.
-        /// </summary>
-        private DataTable GetNewDetailTable()
-
-        {
-
-            return new DataTable()
-
-            {
-
-                Columns =
-
-                {
-
-                    "sheet_no",
-
-                    "item_no",
-
-                    "order_qty",
-
-                    "real_qty",
-
-                    "large_qty",
-
-                    "orgi_price",
-
-                    "valid_price",
-
-                    "sub_amt",
-
-                    "sale_price",
-
-                    "tax",
-
-                    "valid_date",
-
-                    "other1",
-
-                    "other2",
-
-                    "other3",
-
-                    "num1",
-
-                    "num2",
-
-                    "num3",
-
-                    "memo",
-
-                    "produce_date",
-
-                    "row_id",
-
-                    "item_barcode"
-
-                }
-
-            };
-
-        }
-
-
-
-        /// <summary>
-        /// Approval stamps the operator as confirm_man and the current time as work_date.
-        /// </summary>
-        protected override t_ms_sheet_master CreateApproveMaster(LliaoOutMasterDTO dto, string operId, string branchNo)
-
-        {
-
-            if (dto == null)
-
-                return null;
-
-
-
-            t_ms_sheet_master master = new t_ms_sheet_master()
-
-            {
-
-                sheet_no = dto.sheet_no
-
-                ,
-
-                branch_no = dto.branch_no
-
-                ,
-
-                d_branch_no = dto.bom_branch_no
-
-                ,
-
-                order_man = dto.order_man
-
-                ,
-
-                memo = dto.memo
-
-                ,
-
-                bom_branch_no = dto.bom_branch_no
-
-                ,
-
-                trans_flag = ""
-
-                ,
-
-                trans_no = "ME"
-
-                ,
-
-                db_no = "-"
-
-                ,
-
-                oper_date = dto.oper_date
-
-                ,
-
-                oper_id = dto.oper_id
-
-                ,
-
-                time_stamp = dto.time_stamp
-
-                ,
-
-                branch_flag = ""
-
-                ,
-
-                confirm_man = operId
-
-                ,
-
-                work_date = DateTime.Now
-
-                ,
-
-                approve_flag = ApproveFlag.Approved
-
-            };
-
-            return master;
-
-        }
 
 
 
@@ -2503,18 +1975,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
 
-        /// <summary>
-        /// Keeps items that are not obsolete and that manage stock or are combination items.
-        /// </summary>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-
-        {
-
-            var result = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-
-            return result;
-
-        }
 
 
 
@@ -2738,11 +2198,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         /// <param name="d"></param>
 
-        protected override void RefreshScanDetailDTO(LliaoOutDetailDTO d)
-
-        {
-
-        }
 
 
 
@@ -2762,14 +2217,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         /// <param name="bFreshWgt"></param>
 
-        protected override void FreshItem(LliaoOutItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-
-        {
-
-            // The line amount is valid_price × real_qty, and a null on either side counts as 0.
-            d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-
-        }
 
 
 
@@ -2781,11 +2228,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         /// <param name="d"></param>
 
-        protected override void RefreshImportDetailDTO(LliaoOutDetailDTO d)
-
-        {
-
-        }
 
 
 
@@ -3100,41 +2542,6 @@ string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctI
 
 
 
-        private LliaoOutItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, LliaoOutItemDTO itemDTO,
-
-            string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-
-        {
-
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-
-
-
-            //获取商品分类信息
-
-            CompleteProCodeName_new(itemDTO);
-
-
-
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-
-
-
-            //刷新商品行金额
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-
-
-            //刷新操作
-
-            RefreshItemDTO(itemDTO);
-
-
-
-            return itemDTO;
-
-        }
 
 
 
@@ -3292,35 +2699,6 @@ string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctI
 
         /// <param name="queryParams"></param>
 
-        private void CompletePriceInfo_new(LliaoOutItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-
-        {
-
-            var branchNo = (queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "");
-
-
-
-            var itemNos = new List<string>() { item.item_no };
-
-            var priceList = getItemPriceBase(itemNos, stockNo, "3");
-
-            var salePriceList = getItemPriceBase(itemNos, stockNo, "2");
-
-
-
-            if (priceList.Any())
-
-            {
-
-                item.price = priceList.First().price;
-
-                item.valid_price = priceList.First().price;
-
-                item.sale_price = salePriceList.First().price;
-
-            }
-
-        }
 
 
 

@@ -5,89 +5,21 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// Lliao查询报表DTO(按明细)
     /// </summary>
-    public class LliaoOutRptQueryByDetailDTO : BaseReportDTO
+    public partial class LliaoOutRptQueryByDetailDTO
     {
 
-        /// <summary>
-        /// 单据编号
-        /// </summary>
-        public string sheet_no { get; set; }
 
-        /// <summary>
-        /// 部门编码
-        /// </summary>
-        public string branch_no { get; set; }
 
-        /// <summary>
-        /// 部门名称
-        /// </summary>
-        public string branch_name { get; set; }
 
-        /// <summary>
-        /// 经营日期
-        /// </summary>
-        public System.DateTime? oper_date { get; set; }
 
-        /// <summary>
-        /// 业务日期
-        /// </summary>
-        public System.DateTime? work_date { get; set; }
 
-        /// <summary>
-        /// 小类编码
-        /// </summary>
-        public string item_clsno { get; set; }
 
-        /// <summary>
-        /// 小类名称
-        /// </summary>
-        public string item_clsname { get; set; }
 
-        /// <summary>
-        /// 商品编号
-        /// </summary>
-        public string item_no { get; set; }
 
-        /// <summary>
-        /// 商品名称
-        /// </summary>
-        public string item_name { get; set; }
 
-        /// <summary>
-        /// 实盘数量
-        /// </summary>
-        public decimal? real_qty { get; set; }
 
-        /// <summary>
-        /// 有效定价
-        /// </summary>
-        public decimal? valid_price { get; set; }
 
-        /// <summary>
-        /// 金额
-        /// </summary>
-        public decimal? valid_money { get; set; }
-        /// <summary>
-        /// 零售价
-        /// </summary>
-        public decimal? sale_price { get; set; }
 
-        /// <summary>
-        /// 零售金额
-        /// </summary>
-        public decimal? sale_money { get; set; }
-        /// <summary>
-        /// 备注
-        /// </summary>
-        public string memo { get; set; }
-        /// <summary>
-        /// 税率
-        /// </summary>
-        public decimal? tax { get; set; }
-        /// <summary>
-        /// 审核标志
-        /// </summary>
-        public string approve_flag { get; set; }
 
         /// <summary>
         /// 审核文本
@@ -110,10 +42,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 }
             }
         }
-        /// <summary>
-        /// 平均成本
-        /// </summary>
-        public decimal? avg_cost { get; set; }
 
     }
 }

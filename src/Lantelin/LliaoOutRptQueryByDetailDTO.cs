@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// One detail line of the material issue report. Property names match the column aliases of the
     /// SELECT in LliaoOutRptQueryByDetailAppService.
     /// </summary>
-    public class LliaoOutRptQueryByDetailDTO : BaseReportDTO
+    public partial class LliaoOutRptQueryByDetailDTO : BaseReportDTO
     {
         /// <summary>
         /// 申请单号
@@ -78,24 +78,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         /// 审批状态
         /// </summary>
         private string approve_flag1;
-        /// <summary>
-        /// Only the flag "1" gives approved text; null, empty and any other value give not-approved
-        /// text.
-        /// </summary>
-        private string approve_text
-        {
-            get
-            {
-                if (string.IsNullOrEmpty(approve_flag) == false && approve_flag == "1")
-                {
-                    return "已审批";
-                }
-                else
-                {
-                    return "未审批";
-                }
-            }
-        }
         /// <summary>
         /// 成本价
         /// </summary>

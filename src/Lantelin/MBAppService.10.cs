@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     using System.Data;
     using EVMETOR.ESHOP5.PublicComponent;
 
-    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
         /// <summary>
         /// 根据门店号/仓库号、popPageSizeSet查询弹出页面需要的商品信息 
@@ -168,80 +168,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #region 商品转换相关方法
 
-        /// <summary>
-        /// 转换商品的DTO对象
-        /// </summary>
-        /// <param name="items">商品集合</param>
-        /// <returns>转换后的商品DTO对象</returns>
-        private List<MBItemDTO> Convert2ItemDTO_New(List<MBItemDTO> items)
-        {
-            var itemDTOS = items.Select(item => new MBItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                valid_days = item.valid_days,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                combine_sta = item.combine_sta,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty,
-                build_date = item.build_date
-            });
-            return itemDTOS.ToList();
-        }
 
-        /// <summary>
-        /// 转换商品的DTO对象
-        /// </summary>
-        private MBItemDTO Convert2ItemDTO_New(MBItemDTO item)
-        {
-            // Unlike the list overload, this copies product_area and not build_date.
-            var itemDTO = new MBItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                combine_sta = item.combine_sta,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty,
-            };
-            return itemDTO;
-        }
         #endregion
 
         #region 获取价格区域

@@ -15,15 +15,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
-        /// <summary>
-        /// MBAppService类构造函数。
-        /// </summary>
-        public MBAppService()
-			: base(new MBValidator())
-        {
-        }
 
         /// <summary>
         /// 报货单验证接口对象
@@ -35,59 +28,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             get { return (IMBValidator)base.SheetValidator; }
         }
 
-        private IMBSetting _MBSetSrv = new MBSetting();
 
-        private ISheetNoService _sheetNoSrv = new SheetNoService();
 
         #region 抽象成员实现
-        protected override void BeforeNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (t_ms_sheet_detail detail in details)
-            {
-                // Line amount is price times quantity, with a missing value counted as 0. For
-                // example, 2.5 × 4 gives 10, and a null price gives 0. This replaces any sub_amt
-                // copied from the DTO.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-                // Every line takes the master's branch, whatever branch_no the DTO carried.
-                detail.branch_no = master.branch_no;
-            }
 
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
-
-        protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null change lists become empty lists so the loops below do not throw. The base
-            // method then receives the empty lists instead of null.
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_ms_sheet_detail>();
-            }
-
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_ms_sheet_detail>();
-            }
-
-            // The same line may appear in several lists. Recomputing is harmless because the
-            // result depends only on that line's price and quantity.
-            foreach (t_ms_sheet_detail detail in details)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            foreach (t_ms_sheet_detail detail in addedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            foreach (t_ms_sheet_detail detail in updatedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
         protected override t_ms_sheet_master CreateNewMaster(MBMasterDTO dto, string operId, string branchNo)
         {
@@ -152,35 +96,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(MBMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(MBMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName; 
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
-        protected override t_ms_sheet_detail CreateDetail(string sheetNo, MBDetailDTO dto)
-        {
-
-            // A missing production date becomes the current local time. valid_price comes from
-            // dto.price, which the save step multiplies by real_qty.
-            t_ms_sheet_detail detail = new t_ms_sheet_detail { flow_id = dto.flow_id, row_id = dto.row_id, item_no = dto.item_no, large_qty = dto.large_qty,
-                sale_price = dto.sale_price, memo = dto.memo, real_qty = dto.real_qty, sheet_no = sheetNo,
-                produce_date = dto.produce_date.HasValue ? dto.produce_date.Value : DateTime.Now,
-
-                sub_amt = dto.sub_amt, tax = dto.tax, branch_no = dto.branch_no, bom_no = dto.bom_no, valid_price = dto.price };
-
-            return detail;
-        }
 
         /// <summary>
         /// Only these master fields are listed as changeable by an edit. Approval, order status,

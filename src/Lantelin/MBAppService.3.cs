@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     using System.Linq;
     using System.Linq.Expressions;
 
-    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
         /// <summary>
         /// Converts bundled items on the saved sheet into their components. It always returns true;
@@ -147,20 +147,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 return false;
             }
         }
-        /// <summary>
-        /// Column order must follow the im_sheet_detail table type. Columns added by name only get
-        /// the default string type.
-        /// </summary>
-        private DataTable GetNewDetailTable()
-        {
-            return new DataTable()
-            {
-                Columns = { //依次向表中添加列   
-                        "sheet_no" ,"item_no" ,"order_qty" ,"real_qty" ,"large_qty" ,"orgi_price" ,"valid_price" ,"sub_amt" ,"sale_price" ,"tax" ,"valid_date" ,
-                        "other1" ,"other2" ,"other3" ,"num1","num2","num3","memo","produce_date","row_id", "item_barcode"
-                }
-            };
-        }
 
         /// <summary>
         /// Builds the master used for approval. A null dto gives null. trans_no "MB" and db_no "+"
@@ -193,14 +179,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 m.approve_flag = ApproveFlag.Approved;
                 return m;
             }
-        }
-        protected override void DealApproveReturnMasterDTO(MBMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
         /// <summary>
         /// Lists the master columns treated as changed on approval. The other values set in

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
         // D2B-Start
 
@@ -57,16 +57,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
         //D2B-End
 
-        // DMO-START 3.4.3 MOD    
-        /// <summary>
-        /// 构造{MasterDTO}数据传输对象，可被子类重写，扩展属性
-        /// </summary>
-        /// <param name="master">表实体类型</param>
-        /// <returns>表实体{MasterDTO}数据传输对象</returns>
-        protected override MBMasterDTO GetMasterDTO(t_ms_sheet_master master)
-        {
-            return new MBMasterDTO();
-        }
 
         public override List<MBDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
         {
@@ -196,24 +186,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         // D2B-Start
 
-        /// <summary>
-        /// 构建区域基础数据查询条件的方法，可被子类重写，扩展自定义查询条件-序时簿.s
-        /// </summary>
-        /// <param name="isArea">是否是区域编号</param> 
-        /// <param name="areaNo">当前登陆机构所属的区域编号</param> 
-        /// <returns>区域基础数据的{t_bd_branch_area}查询条件list</returns> 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            // Starts empty rather than from base, so only type "0" gets the base conditions; any
-            // other type leaves areas unfiltered.
-            List<Expression<Func<t_bd_branch_area, bool>>> whereExpressions = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            if ("0".Equals(type))
-            {
-                whereExpressions.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return whereExpressions;
-        }
         /// <summary>
         /// 根据查询条件，转换成 BranchAreaDTO，可被子类重写
         /// </summary>

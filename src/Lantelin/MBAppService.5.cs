@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MBAppService : EVMETOR.ESHOP5.Application.Core.BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, EVMETOR.ESHOP5.Entity.t_ms_sheet_master, EVMETOR.ESHOP5.Entity.t_ms_sheet_detail>
+    public partial class MBAppService
     {
         #region [查询机构列表]
 

@@ -12,7 +12,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes,
             string query, int? pageIndex, int? pageSize, out int total, string currentOperId,

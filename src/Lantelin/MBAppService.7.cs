@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 调拨单
     /// </summary>
-    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
         #region 扩展实现
         /// <summary>
@@ -158,50 +158,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return ret;
         }
 
-        public override void CreatePosPrintContent(EVMETOR.ESHOP5.Application.Core.PosPrintDTO printDto, MBMasterDTO master, List<MBDetailDTO> details)
-        {
-            StringBuilder strHtml = new StringBuilder();
-            strHtml.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            strHtml.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + WebUtility.HtmlEncode(printDto.title) + "</td></tr>");
-            // nowrap with overflow hidden clips the dashed rule to the slip width instead of
-            // wrapping it onto a second line.
-            strHtml.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            // sheet_no, and item_no and item_name below, must be non-null because they are trimmed
-            // before encoding.
-            strHtml.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            // A missing approval time prints as an empty field.
-            strHtml.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : WebUtility.HtmlEncode(master.work_date.ToString())) + "</td></tr>");
-            strHtml.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            strHtml.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            strHtml.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            strHtml.Append("<tr><td  colspan=\"2\">");
-            strHtml.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            strHtml.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal allqty = 0m;
-            foreach (var d in details)
-            {
-                // The item number stands on its own full-width row with the name and quantity on
-                // the next, matching the two-part header.
-                strHtml.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(d.item_no.Trim()) + "/</td></tr>");
-                strHtml.Append("<tr><td>" + WebUtility.HtmlEncode(d.item_name.Trim()) + "</td><td align=\"right\">" +
-                    Math.Round(Convert.ToDecimal(d.real_qty), 2).ToString().Trim() + "</td></tr>");
-                // Each quantity is rounded to 2 places before it is added, so the total equals the
-                // sum of the printed lines. For example, two lines of 1.004 print as 1.00 each and
-                // total 2.00, not 2.01.
-                allqty = allqty + Math.Round(Convert.ToDecimal(d.real_qty), 2);
-            }
-            strHtml.Append("</table>");
-            strHtml.Append("</td></tr>");
-            strHtml.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            strHtml.Append("<tr><td>合计:</td><td align=\"right\">" + allqty.ToString() + "&nbsp;</td></tr>");
-            strHtml.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            // The 50px rows leave blank space for handwritten signatures.
-            strHtml.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            strHtml.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            strHtml.Append("</table>");
-            // The slip is handed back through printDto.content, not a return value.
-            printDto.content = strHtml.ToString();
-        }
         #endregion
     }
 }

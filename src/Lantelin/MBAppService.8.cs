@@ -11,7 +11,7 @@ using Evmetor.Payments;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
         /// <summary>
         /// Keeps stock-managed products that are not bundled (combine_sta not "1") and not retired
@@ -188,29 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             var ritems = items.Where(e => e.item_stock == "1" || e.combine_sta == "1").ToList().Where(e => e.sale_flag != "2").ToList(); ;
 
             return ritems;
-        }
-        /// <summary>
-        /// Checks run in order status, stock, retired. Only the first failure is reported.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
         }
     }
 }

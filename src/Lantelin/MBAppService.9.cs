@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService
     {
 
         //鲜食
@@ -106,35 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
         }
 
-        /// <summary>
-        /// Same completion sequence as the scan path, producing an item DTO instead of a detail
-        /// line.
-        /// </summary>
-        private MBItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,
-            MBItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt,
-            DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            if (!String.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            itemDTO = Convert2ItemDTO(item);
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // Appended to the item query: excludes sale_flag '2' and keeps only items with
-            // item_stock '1' or combine_sta '1'.
-            string result = "  and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1')  ";
-            // Excludes items that are components of a combination item whose combine_sta is '4'.
-            result += "  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
-            return result;
-        }
 
         public override List<MBItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
         {

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 【现烤入库单】业务逻辑层,限现烤支店
     /// </summary>
-    public class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MBAppService : BaseBusinessAppService<MBMasterDTO, MBDetailDTO, MBOrderDTO, MBItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
     {
 
         #region A、属性
@@ -50,13 +50,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #region C、方法
 
-        protected virtual IMBValidator Validator
-        {
-            get
-            {
-                return (IMBValidator)this.SheetValidator;
-            }
-        }
         #region 保存单据管理
         /// <summary>
         /// 保存前置业务处理
@@ -125,56 +118,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
 
         /// <summary>
-        /// 新增【现烤入库单】单据主表数据基类（新增单据的时候使用）
-        /// </summary>
-        protected override t_ms_sheet_master CreateNewMaster(MBMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            t_ms_sheet_master master = new t_ms_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "", //调拨标识
-                trans_no = "MB",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("MB", branchNo),
-                branch_flag = "", //配送中心标志
-                approve_flag = ApproveFlag.NotApproved, //暂时审核时候使用
-                order_status = OrderStatus.Not, //暂时审核时候使用
-            };
-            return master;
-        }
-        /// <summary>
-        /// 创建【现烤入库单】更新时主表数据(更新时使用)
-        /// </summary>
-        protected override t_ms_sheet_master CreateUpdateMaster(MBMasterDTO dto, string operId, string branchNo)
-        {
-            t_ms_sheet_master master = new t_ms_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "", //调拨标识
-                trans_no = "MB",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = dto.sheet_no,
-                branch_flag = "", //配送中心标志
-                approve_flag = ApproveFlag.NotApproved, //暂时审核时候使用
-                order_status = OrderStatus.Not, //暂时审核时候使用
-            };
-            return master;
-        }
-        /// <summary>
         /// 处理保存单据时返回的单据主表DTO属性
         /// </summary>
         protected override void DealNewReturnMasterDTO(MBMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
@@ -221,64 +164,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             };
             return detail;
         }
-        //有成本做出数据
-        protected override Boolean SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                if (details != null && details.Count > 0)
-                {
-                    // Details go through the stored procedure when it exists. Otherwise they are
-                    // added through the repository. In both cases the master is saved after the
-                    // details.
-                    var isExist = GetExistProc("pr_insert_ms_sheet_detail");
-                    if (!isExist)
-                    {
-                        Repository.Add(details);
-                        Repository.Save();
-                    }
-                    else
-                    {
-                        DataTable dataTable = GetNewDetailTable();
-                        foreach (var detail in details)
-                        {
-                            var row = dataTable.NewRow();
-
-                            row["sheet_no"] = detail.sheet_no;
-                            row["item_no"] = detail.item_no;
-                            row["order_qty"] = detail.order_qty;
-                            row["real_qty"] = detail.real_qty;
-                            row["large_qty"] = detail.large_qty;
-                            row["orgi_price"] = detail.orgi_price;
-                            row["valid_price"] = detail.valid_price;
-                            row["sub_amt"] = detail.sub_amt;
-                            row["sale_price"] = detail.sale_price;
-                            row["tax"] = detail.tax;
-
-                            dataTable.Rows.Add(row);
-                        }
-
-                        // The table-valued parameter must match the database type im_sheet_detail.
-                        // GetNewDetailTable supplies its column layout, and only the first ten
-                        // columns are filled here.
-                        SqlParameter[] pars = new SqlParameter[1] { new SqlParameter("@detail", SqlDbType.Structured) {
-                            Value = dataTable, TypeName = "im_sheet_detail" } };
-                        Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", pars);
-                    }
-                }
-                Repository.Add<t_ms_sheet_master>(master);
-                Repository.Save();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Any failure is reported through err with a false return instead of throwing.
-                // With the procedure path, details may already be written when the master save
-                // fails.
-                err = ex.Message;
-                return false;
-            }
-        }
 
         private DataTable GetNewDetailTable()
         {
@@ -316,34 +201,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         #endregion 保存单据管理
 
         #region 审核单据管理
-        /// <summary>
-        /// 新建【现烤入库单】单据主表数据基类（新增单据的时候使用）
-        /// </summary>
-        protected override t_ms_sheet_master CreateApproveMaster(MBMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            var master = new t_ms_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "", //调拨标识
-                trans_no = "MB",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                branch_flag = "", //配送中心标志
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-            };
-
-            return master;
-        }
 
         /// <summary>
         /// 处理审核单据时返回的单据主表DTO属性
@@ -393,37 +250,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return mstDTO;
         }
 
-        /// <summary>
-        /// 【现烤入库单】 获取单据明细信息，包括关联信息。扩展方法
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="total"></param>
-        public override List<MBDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            // Empty sheet numbers and negative or zero paging values are rejected, yet the result
-            // returned is never paged.
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new System.ArgumentNullException("sheetNo");
-
-            if (pageIndex != null && pageIndex < 0)
-                throw new System.ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize != null && pageSize <= 0)
-                throw new System.ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            var retDTO = new List<MBDetailDTO>();
-            var list = GetDetailBySql(sheetNo);
-            if (list != null && list.Any())
-            {
-                retDTO.AddRange(list);
-            }
-            retDTO = this.OrderByDetailDTOList(retDTO)(sort)(asc);
-            // total counts every detail of the sheet after sorting.
-            total = retDTO.Count;
-            return retDTO;
-
-        }
         #endregion
 
         #region 公用
@@ -870,113 +696,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return sql;
         }
 
-        /// <summary>
-        /// 获取品类、品牌、供应商窗口取值
-        /// </summary>
-        /// <param name="type">cls=按品类查询；brand=按品牌查询；supply=按供应商查询</param>
-        /// <param name="id">品类，品牌，供应商编码</param>
-        /// <param name="stockNo">机构</param>
-        /// <param name="dicQueryParams">界面参数</param>
-        /// <param name="currentOperId">操作员编号</param>
-        /// <param name="currentBranchNo">操作员机构</param>
-        /// <param name="pageIndex">分页编号</param>
-        /// <param name="pageSize">分页大小</param>
-        /// <param name="total">总数</param>
-        /// <returns></returns>
-        public override List<MBItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId,
-                                            string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            var result = new List<MBItemDTO>();
-            total = 0;
-            var sql = string.Empty;
-            switch (type)
-            {
-                case "cls":
-                    sql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "brand":
-                    sql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    sql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                default:
-                    break;
-            }
-            var itemNo = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
-            var isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;
 
-            // A 13-character code without Chinese characters is treated as a barcode and matched
-            // exactly.
-            if (!string.IsNullOrEmpty(itemNo) && !itemNo.IsHasChinese() && itemNo.Trim().Length == 13)
-            {
-                //EAN码 不需要拼接%
-            }
-            else
-            {
-                if (!isItemExactMatch)
-                {
-                    // Otherwise, unless an exact match is requested, codes of 10 or more
-                    // characters get a prefix wildcard, "1234567890%". Shorter codes get a
-                    // contains wildcard, "%12%".
-                    if (!string.IsNullOrEmpty(itemNo) && itemNo.Trim().Length >= 10 && !itemNo.IsHasChinese())
-                    {
-                        itemNo += "%";
-                    }
-                    else
-                    {
-                        itemNo = "%" + itemNo + "%";
-                    }
-                }
-            }
-            //追加条件
-            List<MBItemDTO> itemList = null;
-            var parms = new List<SqlParameter>()
-            {
-                new SqlParameter("@branchno", stockNo),
-                new SqlParameter("@itemno", itemNo),
-            };
-            itemList = Repository.Database.SqlQuery<MBItemDTO>(sql, parms.ToArray()).ToList();
-            itemList = SortList(itemList, dicQueryParams);
-            // Items with combine_sta "8" are never offered in the selection window.
-            itemList = itemList.FindAll(x => x.combine_sta != "8");//排除复杂捆绑
-            itemList = Convert2ItemDTO_New(itemList);
-            if (itemList != null && itemList.Count > 0)
-            {
-                total = itemList.Count;
-                result.AddRange(itemList);
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// 获取查询的商品信息（方法内部可以根据需求修改）
-        /// </summary>
-        /// <param name="stockNo"></param>
-        private MBItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,
-        MBItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-
-
-            #region 更新数据并返回
-
-            //组织价格查询
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-
-            // 组织商品分类
-            CompleteProCodeName_new(itemDTO);
-
-            // item dto
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-            //补充商品信息
-            RefreshItemDTO(itemDTO);
-
-            return itemDTO;
-            #endregion
-        }
 
         private List<MBItemDTO> Convert2ItemDTO_New(List<MBItemDTO> items)
         {
@@ -1045,32 +765,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return dto;
         }
 
-        private void CompletePriceInfo_new(MBItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var priceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "3");
-            var salePriceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
-            }
-        }
         #endregion
 
         #region 检索时候排序
-        /// <summary>
-        /// 过滤有效商品
-        /// </summary>
-        /// <param name="items"></param>
-        /// <returns></returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Items are kept when they are not discontinued and are either stock-managed or
-            // bundled.
-            var validItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
-        }
         #endregion
 
         #region 打印

@@ -11,8 +11,8 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO,
-		t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
+
     {
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {
@@ -186,13 +186,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This uses the same rule as ValidateItems but does not exclude auto-convert
-            // components.
-            var vidItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return vidItems;
-        }
 
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {

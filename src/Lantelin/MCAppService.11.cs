@@ -12,7 +12,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     {
         #region 扫码处理
         public override int GetScanDetail(string stockNo, string itemNo, decimal? count,
@@ -111,90 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 return 0;
             }
         }
-        private MCItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId,
-           string curBranchNo, MCItemDTO itemDTO, string discount, Boolean bFreshItem, Boolean bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            itemDTO = Convert2ItemDTO(item);
 
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
-
-        /// <summary>
-        /// 单据添加商品送模糊匹配，或指定类别送商品时调用
-        /// </summary>
-        public override List<MCItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            List<MCItemDTO> retList = new List<MCItemDTO>();
-            total = 0;
-
-            string sql = string.Empty;
-            switch (type)
-            {
-                case "cls":
-                    sql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "brand":
-                    sql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    sql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-            }
-
-            //精确匹配
-            string itemNo = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
-            bool isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;
-            // A 13-character code with no Chinese is always matched exactly as typed.
-            if (!string.IsNullOrEmpty(itemNo) && !SIConverter.IsHasChinese(itemNo) && (itemNo.Trim().Length == 13))
-            {
-            }
-            else
-            {
-
-                if (!isItemExactMatch)
-                {
-                    // A long code with no Chinese is matched as a prefix. Anything else is matched
-                    // anywhere in the text. An empty value becomes "%%" and matches every item.
-                    if (!string.IsNullOrEmpty(itemNo) && (itemNo.Trim().Length >= 10 && !SIConverter.IsHasChinese(itemNo)))
-                    {
-                        itemNo = itemNo + "%";
-                    }
-                    else
-                    {
-                        itemNo = "%" + itemNo + "%";
-                    }
-                }
-
-            }
-
-            List<MCItemDTO> allItemDTOs = null;
-            // The branch parameter is bound to the stock number.
-            List<SqlParameter> sqlParams = new List<SqlParameter>() { new SqlParameter("@branchno", stockNo), new SqlParameter("@itemno", itemNo) };
-            allItemDTOs = Repository.Database.SqlQuery<MCItemDTO>(sql, sqlParams.ToArray()).ToList();
-            allItemDTOs = SortList(allItemDTOs, dicQueryParams);
-            // Items with combine_sta "8" are removed after sorting, so the sort order of the rest
-            // is kept.
-            allItemDTOs = allItemDTOs.FindAll(x => x.combine_sta != "8");
-            allItemDTOs = Convert2ItemDTO_New(allItemDTOs);
-
-            if (allItemDTOs != null && allItemDTOs.Count > 0)
-            {
-                // The total is the number of rows returned, counted after the filter.
-                total = allItemDTOs.Count;
-                retList.AddRange(allItemDTOs);
-            }
-            return retList;
-        }
 
         #region SQL
         public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)

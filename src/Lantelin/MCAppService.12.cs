@@ -20,7 +20,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     { 
 
 
@@ -129,22 +129,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return 1;
         }
 
-        private MCItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, MCItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-
-            // Prices go onto the queried row before conversion, because conversion builds a new
-            // object that copies price and sale_price from it. Fresh-item values are applied after
-            // conversion so they end up on the object that is returned.
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-
-            CompleteProCodeName_new(itemDTO);
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            
-            RefreshItemDTO(itemDTO);
-
-            return itemDTO;
-        }
 
         /// <summary>
         /// Maps purchase_spec to spec, purchase_tax to tax and avg_cost to cost_price. This list
@@ -238,48 +222,5 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
 
 
-        /// <summary>
-        /// 得到备份配方
-        /// </summary>
-        /// <returns></returns>
-        public List<MCItemDTO> GetBakPeiFang(string comb_item_no)
-        {
-            string sql = string.Empty;
-            StringBuilder strb = new StringBuilder();
-            // The left join keeps recipe lines whose component has no row in t_bd_item_info, so
-            // their name, unit and size come back null. price repeats cost_price. sub_amt is
-            // cost_price times Unit_qty, so 2.50 × 4 gives 10.00. rtrim drops trailing spaces from
-            // the codes. A product with no recipe lines gives an empty list.
-            strb.Append(@"                                      
-                        SELECT 
-                        rtrim(Extent1.[comb_item_no])AS [comb_item_no], 
-                        [Extent1].[bom_no] AS [bom_no], 
-                        rtrim([Extent1].[item_no]) AS [item_no], 
-		                 rtrim([Extent2].item_subno) AS item_subno, 
-                        [Extent1].[item_qty] AS [item_qty],
-		                [Extent1].Unit_qty AS real_qty,
-                        [Extent1].[memo] AS [memo], 
-                        [Extent2].[item_name] AS [item_name], 
-                        [Extent1].[branch_no] AS [branch_no], 
-                        [Extent2].[unit_no] AS [unit_no], 
-		                 [Extent2].item_size AS item_size, 
-                        [Extent1].[loserate] AS [loserate], 
-                        [Extent1].[cost_price] AS [cost_price], 
-                        Extent1.cost_price AS price,
-		                Extent1.cost_price * Extent1.Unit_qty AS sub_amt,
-                        [Extent1].[Unit_qty] AS [Unit_qty] 
-                        FROM  [dbo].[t_bd_item_bom_detail] AS [Extent1]
-                        LEFT OUTER JOIN [dbo].[t_bd_item_info] AS [Extent2] ON [Extent1].[item_no] = [Extent2].[item_no]
-                        WHERE [Extent1].[comb_item_no] = @itemno  ");
-            sql = strb.ToString();
-            List<SqlParameter> sqlParams = new List<SqlParameter>()
-            {   
-                  new SqlParameter("@itemno", comb_item_no)
-            };
-            var lst = Repository.Database.SqlQuery<MCItemDTO>(
-               sql, sqlParams.ToArray())
-               .ToList();
-            return lst;
-        }
     }
 }

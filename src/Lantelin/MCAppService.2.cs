@@ -18,14 +18,12 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 组装拆卸业务的应用服务类
     /// </summary>
-    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO,t_ms_sheet_master,t_ms_sheet_detail>
+    public partial class MCAppService
     {
-        private IMCSetting _MCSetSrv;
         /// <summary>
         /// 单据编码器
         /// </summary>
         private ISheetNoService _sheetNoSrv;
-        private IPriceService _priceSrv;
         public MCAppService()
             : base(new MCValidator())
         {
@@ -67,47 +65,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             base.BeforeNewSave(master, details, operId, branchNo);
         }
 
-        /// <summary>
-        /// 更新单据之前的业务处理钩子
-        /// </summary>
-        /// <param name="master">新增单据的单据主对象</param>
-        /// <param name="details">新增单据的单据明细表列表</param>
-        /// <param name="addedDetails">新增的单据明细列表</param>
-        /// <param name="deletedDetails">删除单据明细列表</param>
-        /// <param name="updatedDetails">修改单据明细列表</param>
-        /// <param name="operId">操作人编号</param>
-        /// <param name="branchNo">门店编号</param>
-        protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null lists become empty ones, so the loops and the base hook never get null.
-            if (addedDetails == null) addedDetails = new List<t_ms_sheet_detail>();
-            if (updatedDetails == null) updatedDetails = new List<t_ms_sheet_detail>();
-            //设置单据明细的应付金额
-            foreach (var item in details)
-            {
-                // Amounts are recomputed here for every kind of line, since prices or quantities
-                // may have changed.
-                item.sub_amt = item.valid_price.GetValueOrDefault() *
-                    item.real_qty.GetValueOrDefault();
-            }
-            if (addedDetails != null)
-            {
-                foreach (var item in addedDetails)
-                {
-                    item.sub_amt = item.valid_price.GetValueOrDefault() *
-                                       item.real_qty.GetValueOrDefault();
-                }
-            }
-            if (updatedDetails != null)
-            {
-                foreach (var item in updatedDetails)
-                {
-                    item.sub_amt = item.valid_price.GetValueOrDefault() *
-                                       item.real_qty.GetValueOrDefault();
-                }
-            }
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
         #endregion
 
@@ -170,28 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         #endregion
 
         #region 新增、修改和查询后返回主表界面DTO前的钩子重写
-        /// <summary>
-        /// The generated number, amount and time stamp are copied back so the caller sees the saved
-        /// values.
-        /// </summary>
-        protected override void DealNewReturnMasterDTO(MCMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        /// <summary>
-        /// After an update only the modifier's name and the stored time stamp are refreshed.
-        /// </summary>
-        protected override void DealUpdateReturnMasterDTO(MCMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
         #endregion
 
 

@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     {
         /// <summary>
         /// 捆绑商品（临时出入库）转换成成分商品
@@ -95,70 +95,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
             return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
         }
-        protected override bool SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // Lines are stored before the master; with no lines only the master is saved.
-                if (details != null && details.Count > 0)
-                {
-                    // When the bulk-insert procedure exists, all lines go in one call through a
-                    // table-valued parameter; otherwise they are saved through Entity Framework.
-                    bool exist = GetExistProc("pr_insert_ms_sheet_detail");
-                    if (!exist)
-                    {
-                        Repository.Add(details);
-                        Repository.Save();
-                    }
-                    else
-                    {
-                        // Only ten columns are filled; the rest stay DBNull.
-                        DataTable dtDetail = GetNewDetailTable();
-                        foreach (var item in details)
-                        {
-                            var drDetail = dtDetail.NewRow();
-
-                            drDetail["sheet_no"] = item.sheet_no;
-                            drDetail["item_no"] = item.item_no;
-                            drDetail["order_qty"] = item.order_qty;
-                            drDetail["real_qty"] = item.real_qty;
-                            drDetail["large_qty"] = item.large_qty;
-                            drDetail["orgi_price"] = item.orgi_price;
-                            drDetail["valid_price"] = item.valid_price;
-                            drDetail["sub_amt"] = item.sub_amt;
-                            drDetail["sale_price"] = item.sale_price;
-                            drDetail["tax"] = item.tax;
-                            dtDetail.Rows.Add(drDetail);
-                        }
-                        System.Data.SqlClient.SqlParameter[] parameters = {
-			                        new System.Data.SqlClient.SqlParameter("@detail", System.Data.SqlDbType.Structured){Value=dtDetail,TypeName="im_sheet_detail"}};
-                        this.Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", parameters);
-                    }
-                }
-                this.Repository.Add(master);
-                this.Repository.Save();
-                return true;
-            }
-            catch (Exception e)
-            {
-                err = e.Message;
-                return false;
-            }
-        }
-        /// <summary>
-        /// 创建要保存的零售商品明细数据集
-        /// </summary>
-        /// <returns></returns>
-        private DataTable GetNewDetailTable()
-        {
-            // A DataTable passed as a table-valued parameter is matched by column position, so
-            // this order must follow the im_sheet_detail type.
-            DataTable dtDetail = new DataTable()
-            {
-                Columns = { "sheet_no", "item_no", "order_qty", "real_qty", "large_qty", "orgi_price", "valid_price", "sub_amt", "sale_price", "tax", "valid_date", "other1", "other2", "other3", "num1", "num2", "num3", "memo", "produce_date", "row_id", "item_barcode" }
-            };
-            return dtDetail;
-        }
         protected override t_ms_sheet_master CreateApproveMaster(MCMasterDTO dto, string operId, string branchNo)
         {
             // A null DTO yields a null master.
@@ -192,14 +128,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return mst;
         }
 
-        protected override void DealApproveReturnMasterDTO(MCMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// These are the only columns listed for the approval update.

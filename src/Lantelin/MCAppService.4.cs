@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// ☆☆☆被服采购订单☆☆☆
     /// </summary>
-    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     {
         #region "入出库"
         /// <summary>
@@ -81,32 +81,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return dtoQuery.ToList();
         }
 
-        /// <summary>
-        ///重写入出库发货地点查询条件 
-        ///过滤其他业态
-        /// </summary>
-        /// <param name="isArea"></param>
-        /// <param name="areaNo"></param>
-        /// <param name="queryParams"></param>
-        /// <returns></returns>
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            var retList = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            // Only type "0" picks up the base area conditions. A missing or other type returns an
-            // empty list.
-            if ("0".Equals(type))
-            {
-                retList.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return retList;
-        }
-        protected override MCMasterDTO GetMasterDTO(t_ms_sheet_master master)
-        {
-            // The master is ignored; an empty DTO is always returned.
-            return new MCMasterDTO();
-
-        }
         /// <summary>
         /// 获取配货单明细行数据
         /// </summary>

@@ -14,40 +14,8 @@ using NewtonsoftJson1 = Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     {
-        //获取第一个明细
-        protected virtual MCDetailDTO GetFirstItem(String itemNo, List<MCDetailDTO> items, List<t_bd_item_barcode> lstBarcode = null)
-        {
-            // An exact code match is checked before the prefix match, so a code that also begins
-            // longer codes still returns its own line.
-            MCDetailDTO item = items.FirstOrDefault(m => m.item_no == itemNo);
-            if (item != null)
-                return item;
-
-            // Returns the first line in list order whose code starts with the input, so several
-            // candidates resolve by list order.
-            item = items.FirstOrDefault(m => m.item_no.StartsWith(itemNo));
-            if (item != null)
-                return item;
-
-            //按条码搜索
-            if (lstBarcode != null && lstBarcode.Count > 0)
-            {
-                // The barcode lookup runs only when a barcode list is passed; otherwise only code
-                // matches count.
-                var barcodes = lstBarcode.FindAll(m => m.barcode == itemNo);
-                if (barcodes != null && barcodes.Count > 0)
-                {
-                    item = items.FirstOrDefault(m => barcodes.Exists(n => n.barcode != null && n.barcode == m.item_no));
-                    if (item != null)
-                        return item;
-                }
-            }
-
-            // Null means no exact, prefix or barcode match was found.
-            return null;
-        }
 
         /// <summary>
         /// 是否支持导入选择
@@ -60,11 +28,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
         }
 
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var whereExpr = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return whereExpr;
-        }
 
         /// <summary>
         /// 查询单号

@@ -18,10 +18,9 @@ using EVMETOR.ESHOP5.Domain.Common.Model;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-	public class MCAppService :  BaseBusinessAppService<MCMasterDTO, MCDetailDTO,MCOrderDTO,MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+	public partial class MCAppService
     {
 		
-		 private IPriceService _priceSrv;
 
         public List<MIDetailDTO> QuerySheetNoList(string type, string tradeType, string branchNo, string query, string operId, int? pageIndex, int? pageSize, out int total)
         {

@@ -12,7 +12,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, 
             string status, string query, int? pageIndex, int? pageSize, out int total, string loginTradeType = "", string isRptQuery = "0",string queryType="")

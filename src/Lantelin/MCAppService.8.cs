@@ -5,7 +5,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin {
-    public class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail> {
+    public partial class MCAppService  {
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0", string isRptQuery = "0", string queryType = "") {
             // The query, clsNo and loginBranchNo values are trimmed unguarded below, and areaNo is
             // too when isArea is set, so a null there throws NullReferenceException.

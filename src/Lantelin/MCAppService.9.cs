@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MCAppService : ESHOP5.Application.Core.BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService
     {
         #region 导入单据
         /// <summary>

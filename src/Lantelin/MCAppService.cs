@@ -22,37 +22,13 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MCAppService : BaseBusinessAppService<MCMasterDTO, MCDetailDTO, MCOrderDTO, MCItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
     {
         private IMCSetting _MCSetSrv;
-        private ISheetNoService _sheetNoSrv;
         private IPriceService _priceSrv;
 
-        public MCAppService() : base(new MCValidator())
-        {
-            _MCSetSrv = new MCSetting();
-            _sheetNoSrv = new SheetNoService();
-            _priceSrv = new PriceService();
-        }
 
-        protected virtual IMBValidator Validator
-        {
-            get { return (IMBValidator)this.SheetValidator; }
-        }
 
-        protected override void BeforeNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo)
-        {
-            //计算明细金额
-            foreach (var detail in details)
-            {
-                // A missing price or quantity counts as 0, so the line amount is 0 and not null.
-                detail.sub_amt = (detail.valid_price ?? 0) * (detail.real_qty ?? 0);
-                // Each detail line is saved under the master's branch, whatever branch the line
-                // carried.
-                detail.branch_no = master.branch_no;
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
         protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails,
             List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
@@ -86,67 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
         }
 
-        /// <summary>
-        /// 创建新的单据主表对象
-        /// </summary>
-        /// <param name="dto">主表DTO对象</param>
-        /// <param name="operId">操作员工号（预处理参数）</param>
-        /// <param name="branchNo">分店（门店）-机构编码（预处理参数）</param>
-        /// <returns>新的单据主表对象</returns>
-        protected override t_ms_sheet_master CreateNewMaster(MCMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO gives a null master; the base class has to handle that case.
-            if (dto == null) return null;
-            t_ms_sheet_master master = new t_ms_sheet_master
-            {
-                comb_item_no = dto.bom_item_no,
-                com_item_qty = dto.Com_item_qty,
-                price = dto.price,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MC",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("MC", branchNo),
-                branch_flag = "",
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-            return master;
-        }
 
-        /// <summary>
-        /// 将修改的主单DTO对象赋值到主单对象上
-        /// </summary>
-        /// <param name="dto">主表DTO</param>
-        /// <param name="operId">操作员工号（预处理参数）</param>
-        /// <param name="branchNo">分店（门店）-机构编码（预处理参数）</param>
-        protected override t_ms_sheet_master CreateUpdateMaster(MCMasterDTO dto, string operId, string branchNo)
-        {
-            t_ms_sheet_master master = new t_ms_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MC",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = dto.sheet_no,
-                branch_flag = "",
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-            return master;
-        }
 
 
         /// <summary>
@@ -183,32 +99,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        /// <summary>
-        /// 创建单据明细对象
-        /// </summary>
-        /// <param name="dto">明细DTO</param>
-        /// <param name="sheetNo">单据号（预处理参数）</param>
-        protected override t_ms_sheet_detail CreateDetail(string sheetNo, MCDetailDTO dto)
-        {
-            var detail = new t_ms_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date ?? DateTime.Now,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                branch_no = dto.branch_no,
-                bom_no = dto.bom_no,
-                valid_price = dto.price
-            };
-            return detail;
-        }
 
         /// <summary>
         /// 单据新增保存处理
@@ -304,41 +194,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return dt;
         }
 
-        /// <summary>
-        /// 创建新的单据主表对象
-        /// </summary>
-        /// <param name="dto">主表DTO对象</param>
-        /// <param name="operId">操作员工号（预处理参数）</param>
-        /// <param name="branchNo">分店（门店）-机构编码（预处理参数）</param>
-        /// <returns>新的单据主表对象</returns>
-        protected override t_ms_sheet_master CreateApproveMaster(MCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            // Approval builds a fresh master with the approver, the current time and the approved
-            // flag.
-            t_ms_sheet_master master = new t_ms_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MC",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                branch_flag = "",
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                comb_item_no = dto.bom_item_no,
-                com_item_qty = dto.Com_item_qty,
-                price = dto.price
-            };
-            return master;
-        }
 
         /// <summary>
         /// 对审核成功之后的主单DTO对象做相应处理
@@ -389,40 +244,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return new MCMasterDTO();
         }
 
-        /// <summary>
-        /// 获取明细数据
-        /// </summary>
-        /// <param name="sheetNo">单据号</param>
-        /// <param name="pageIndex">当前页码</param>
-        /// <param name="pageSize">每页数量</param>
-        /// <param name="sort">排序字段</param>
-        /// <param name="asc">升序</param>
-        /// <param name="total">数据条数</param>
-        /// <returns>明细数据列表</returns>
-        public override List<MCDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (String.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            // Paging values are checked but not applied; all details are returned, and total is
-            // the full count.
-            if (pageIndex.HasValue && pageIndex < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", String.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", String.Format(Message.ArgOutOfRange, ">0"));
-
-            var details = new List<MCDetailDTO>();
-            List<MCDetailDTO> curdetails = GetDetailBySql(sheetNo);
-            if (curdetails != null && curdetails.Any())
-            {
-                details.AddRange(curdetails);
-            }
-            //排序
-            details = this.OrderByDetailDTOList(details)(sort)(asc);
-            total = details.Count;
-            return details;
-        }
 
         /// <summary>
         /// 生成商品明细导出文件名
@@ -1265,11 +1086,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return null;
         }
 
-        public override bool ImportChoose
-        {
-            // Always true, so import always builds the where clause from the chosen key type.
-            get { return true; }
-        }
 
         /// <summary>
         /// 公共方法
@@ -1284,49 +1100,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return whereExprLst;
         }
 
-        /// <summary>
-        /// 创建打印机的串口打印的内容
-        /// </summary>
-        /// <param name="printDto">打印DTO</param>
-        /// <param name="master">主单数据</param>
-        /// <param name="details">明细</param>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, MCMasterDTO master, List<MCDetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            // A null work date prints as blank; any other value uses the server's default date
-            // format.
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">");
-            sb.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal sumQty = 0;
-            foreach (var item in details)
-            {
-                // item_no and item_name are trimmed without a null check, so a null value throws
-                // here.
-                sb.Append("<tr><td colspan=\"2\">" + WebUtility.HtmlEncode(item.item_no.Trim()) + "/" + "</td></tr>");
-                // Quantities are rounded to two places before being added up, so the total matches
-                // the printed lines.
-                sb.Append("<tr><td>" + WebUtility.HtmlEncode(item.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim() + "</td></tr>");
-                sumQty = sumQty + Math.Round(Convert.ToDecimal(item.real_qty), 2);
-            }
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td>合计:</td><td align=\"right\">" + sumQty.ToString() + "&nbsp;</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
 
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
@@ -1336,27 +1109,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return ret;
         }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // Checks run in this order, so only the first failing rule's message is returned.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
 
         protected override MCItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -1498,14 +1250,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
 
         #endregion
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // Also excludes child items whose combination parent has combine_sta '4'.
-            string sql = "  and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1')  ";
-            //过滤当前商品为子品捆绑时父品为套餐的商品
-            sql += "  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
-            return sql;
-        }
 
         public override List<MCItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
         {
@@ -1588,87 +1332,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         }
 
-        private List<MCItemDTO> Convert2ItemDTO_New(List<MCItemDTO> items)
-        {
-            IEnumerable<MCItemDTO> queryItems = items.Select(item => new MCItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                valid_days = item.valid_days,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                combine_sta = item.combine_sta,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty,
-                build_date = item.build_date
-            });
-            return queryItems.ToList();
-        }
 
-        private MCItemDTO Convert2ItemDTO_New(MCItemDTO item)
-        {
-            var itemDTO = new MCItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                combine_sta = item.combine_sta,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            };
-            return itemDTO;
-        }
 
-        private void CompletePriceInfo_new(MCItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<string> itemNos = new List<string> { item.item_no };
-            List<PriceDTO> salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-            List<PriceDTO> priceLst = getItemPriceBase(itemNos, stockNo, "3");
-
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-                // Like the other price helpers, this throws when a purchase price exists but no
-                // sale price does.
-                item.sale_price = salePriceLst.First().price;
-            }
-
-        }
 
         /// <summary>
         /// 取得仓库调拨单备份的配方

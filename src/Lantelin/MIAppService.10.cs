@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 其他入库业务应用服务接口
     /// </summary>
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
         /// <summary>
         /// 获取有效的商品
@@ -231,18 +231,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return validItems.Count;
         }
 
-        /// <summary>
-        /// 获取有效的商品
-        /// </summary>
-        /// <param name="items">待过滤商品</param>
-        /// <returns>处理后的商品</returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This uses the same rule as the filter in ValidateItems, so the two must change
-            // together.
-            var entities = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return entities;
-        }
         /// <summary>
         /// 校验商品是否可发生业务
         /// </summary>

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
         /// <summary>
         /// Returns 1 with detailDTO filled, or 0 with detailDTO null and msg set.
@@ -123,22 +123,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return 1;
         }
 
-        private MIItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, MIItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-
-            itemDTO = Convert2ItemDTO(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
         public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
         {

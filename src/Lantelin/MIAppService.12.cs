@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
 
         //抽离获取单条商品信息
@@ -184,39 +184,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         }
 
-        private MIItemDTO Convert2ItemDTO_New(MIItemDTO item)
-        {
-            var result = new MIItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                day_clean = item.day_clean,
-                cost_price = item.avg_cost,
-                combine_sta = item.combine_sta,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            };
-            return result;
-        }
 
         /// <summary>
         /// 完善 item 价格信息

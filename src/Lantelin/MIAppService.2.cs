@@ -8,9 +8,8 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
-        private IMISetting _MISetSrv;
         private EVMETOR.ESHOP5.Domain.Common.Contract.ISheetNoService _sheetNoSrv;
         private EVMETOR.ESHOP5.Domain.Common.Contract.IPriceService _priceSrv;
 
@@ -22,58 +21,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             _priceSrv = new EVMETOR.ESHOP5.Domain.Common.Implement.PriceService();
         }
 
-        /// <summary>
-        /// The cast holds because the constructor hands an MIValidator to the base class.
-        /// </summary>
-        protected virtual IMIValidator Validator
-        {
-            get { return (IMIValidator)this.SheetValidator; }
-        }
 
-        protected override void BeforeNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (t_ms_sheet_detail detail in details)
-            {
-                // Amount is price times quantity, with a missing price or quantity counting as
-                // zero, so 2.5 × 4 gives 10. This replaces any sub_amt copied from the DTO in
-                // CreateDetail.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-                // Every line takes the header's branch, whatever branch the DTO carried.
-                detail.branch_no = master.branch_no;
-            }
 
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
-
-        protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null added or updated lists become empty ones, so the loops below run without a null
-            // check and the base receives these empty lists.
-            if (addedDetails == null)
-                addedDetails = new List<t_ms_sheet_detail>();
-
-            if (updatedDetails == null)
-                updatedDetails = new List<t_ms_sheet_detail>();
-
-            // Amounts are recomputed on existing, added and updated lines alike, so every saved
-            // line uses the same price times quantity rule.
-            foreach (t_ms_sheet_detail detail in details)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            foreach (t_ms_sheet_detail detail in addedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            foreach (t_ms_sheet_detail detail in updatedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
         protected override t_ms_sheet_master CreateNewMaster(MIMasterDTO dto, string operId, string branchNo)
         {
@@ -136,21 +85,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(MIMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;      //将单据总金额返回界面查看
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(MIMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_ms_sheet_detail CreateDetail(string sheetNo, MIDetailDTO dto)
         {

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 加工生产
     /// </summary>
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
         /// <summary>
         /// 自加工的商品出库前转换成成份商品

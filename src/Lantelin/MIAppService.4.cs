@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 物流分配
     /// </summary>
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
         /// <summary>
 		/// 构造网点查询条件
@@ -123,27 +123,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return branchAreas.ToList();
         }
 
-        /// <summary>
-		/// 构造区域网点查询条件
-		/// </summary>
-		/// <param name="isArea">是否地区</param>
-		/// <param name="areaNo">地区编号</param>
-		/// <param name="queryParams">查询参数</param>
-		/// <returns>区域网点查询条件</returns>
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            // Starts from an empty list instead of the base result, so any type other than "0",
-            // including a missing one, yields no conditions.
-            var whereLambdas = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            // 区域类别
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            // 派件区域
-            if ("0".Equals(type))
-            {
-                whereLambdas.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return whereLambdas;
-        }
 
         /// <summary>
         /// 构造主单DTO

@@ -21,39 +21,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 多品种调价 应用层实现
     /// </summary>
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
-        /// <summary>
-        /// Matches by item_no first, then item_subno, then through the barcode list; returns null
-        /// when nothing matches.
-        /// </summary>
-        protected virtual MIDetailDTO GetFirstItem(string itemNo, List<MIDetailDTO> items, List<t_bd_item_barcode> lstBarcode = null)
-        {
-            //货号相等
-            MIDetailDTO firstItem = items.FirstOrDefault(m => m.item_no == itemNo);
-            if (firstItem != null) return firstItem;
-            //等于商品编码
-            firstItem = items.FirstOrDefault(m => m.item_subno == itemNo);
-            if (firstItem != null) return firstItem;
-
-            if (lstBarcode != null && lstBarcode.Count > 0)
-            {
-                // Any one of the code or barcode columns equal to itemNo counts as a match.
-                var barcodes = lstBarcode.FindAll(m => m.item_subno == itemNo || m.smallbarcode == itemNo || m.sml_bar == itemNo || m.midbarcode == itemNo || m.mid_bar == itemNo || m.barcode == itemNo || m.bar_code == itemNo);
-                if (barcodes != null && barcodes.Count > 0)
-                {
-                    // Only the first matching barcode row is used; if its item_no is not among
-                    // items, the result is null even when a later barcode row would match.
-                    firstItem = items.FirstOrDefault(m => m.item_no == barcodes[0].item_no);
-                    if (firstItem != null) return firstItem;
-                }
-            }
-            return null;
-        }
 
         #region 导入模板/导入明细
 
-        public override bool ImportChoose { get { return true; } }
 
         #endregion
 

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Domain.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
         /// <summary>
         /// Returns one page of active catalogue items with their branch prices filled in. The type,

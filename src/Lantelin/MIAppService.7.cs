@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 分拨配发
     /// </summary>
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
     {
 
         /// <summary>

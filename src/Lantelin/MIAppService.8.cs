@@ -9,8 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 调入调出
     /// </summary>
-    public partial class MIAppService : BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO
-        , t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MIAppService
+
     {
         /// <summary>
         ///调出分店海鼎查询

@@ -24,19 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     public partial class MIAppService :BaseBusinessAppService<MIMasterDTO, MIDetailDTO, MIOrderDTO, MIItemDTO,t_ms_sheet_master ,t_ms_sheet_detail>
     {
         private IMISetting _MISetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IPriceService _priceSrv;
         #region 构造方法
-        /// <summary>
-        /// 构造方法
-        /// </summary>
-        public MIAppService()
-            : base(new MIValidator())
-        {
-            _MISetSrv = new MISetting();
-            this._sheetNoSrv = new SheetNoService();
-            this._priceSrv = new PriceService();
-        }
 
         protected virtual IMIValidator Validator
         {
@@ -99,68 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
         }
 
-        /// <summary>
-        /// A null DTO returns a null master. Every call takes a new sheet number from the number
-        /// service for type "MI" and the login branch, so a failed save can leave that number
-        /// unused.
-        /// </summary>
-        protected override t_ms_sheet_master CreateNewMaster(MIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
 
-            var m = new t_ms_sheet_master
-            {
-                comb_item_no = dto.bom_item_no,
-                com_item_qty = dto.com_item_qty,
-                price = dto.price,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MI",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = this._sheetNoSrv.GetSheetNo("MI", branchNo),
-                branch_flag = "",
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-
-            return m;
-        }
-
-        /// <summary>
-        /// An updated sheet is always rebuilt as not approved, keeping the number it already has.
-        /// Unlike creation, a null DTO is not checked here and would raise an error.
-        /// </summary>
-        protected override t_ms_sheet_master CreateUpdateMaster(MIMasterDTO dto, string operId, string branchNo)
-        {
-            var m = new t_ms_sheet_master
-            {
-                comb_item_no = dto.bom_item_no,
-                com_item_qty = dto.com_item_qty,
-                price = dto.price,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MI",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = dto.sheet_no,
-                branch_flag = "",
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-
-            return m;
-        }
 
         protected override void DealNewReturnMasterDTO(MIMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -178,143 +105,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        protected override t_ms_sheet_detail CreateDetail(string sheetNo, MIDetailDTO dto)
-        {
-            var m = new t_ms_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date ?? DateTime.Now,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                branch_no = dto.branch_no,
-                bom_no = dto.bom_no,
-                valid_price = dto.price
-            };
 
-            return m;
-        }
 
-        /// <summary>
-        /// The lines are written before the master. Any exception is caught and returned as false
-        /// with its message, so callers must check the result and err rather than wait for an
-        /// exception.
-        /// </summary>
-        protected override bool SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                if (details != null && details.Count > 0)
-                {
-                    // When the pr_insert_ms_sheet_detail procedure exists, the lines go in as one
-                    // table-valued parameter of type im_sheet_detail; otherwise they are added
-                    // through Entity Framework.
-                    var exec = GetExistProc("pr_insert_ms_sheet_detail");
-                    if (!exec)
-                    {
-                        Repository.Add(details);
-                        Repository.Save();
-                    }
-                    else
-                    {
-                        // Only the first ten columns are filled. The rest stay DBNull, and a null
-                        // value copied from a line has to be accepted by the matching column.
-                        var table = GetNewDetailTable();
-                        foreach (var p in details)
-                        {
-                            var row = table.NewRow();
-                            row["sheet_no"] = p.sheet_no;
-                            row["item_no"] = p.item_no;
-                            row["order_qty"] = p.order_qty;
-                            row["real_qty"] = p.real_qty;
-                            row["large_qty"] = p.large_qty;
-                            row["orgi_price"] = p.orgi_price;
-                            row["valid_price"] = p.valid_price;
-                            row["sub_amt"] = p.sub_amt;
-                            row["sale_price"] = p.sale_price;
-                            row["tax"] = p.tax;
-                            table.Rows.Add(row);
-                        }
 
-                        SqlParameter[] ps = new SqlParameter[]
-                        {
-                            new SqlParameter("@detail", SqlDbType.Structured){Value=table, TypeName="im_sheet_detail"}
-                        };
-                        this.Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", ps);
-                    }
-                }
 
-                Repository.Add(master);
-                Repository.Save();
-                return true;
-            }
-            catch (Exception e)
-            {
-                err = e.Message;
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// The column names and their order must match the im_sheet_detail table type, because a
-        /// structured parameter is passed to SQL Server by position.
-        /// </summary>
-        private DataTable GetNewDetailTable()
-        {
-            var table = new DataTable
-            {
-                Columns = { "sheet_no","item_no","order_qty","real_qty","large_qty","orgi_price","valid_price","sub_amt","sale_price","tax","valid_date","other1","other2","other3","num1","num2","num3","memo","produce_date","row_id","item_barcode" }
-            };
-            return table;
-        }
-
-        /// <summary>
-        /// A null DTO returns null. The approved master records the approving operator and the
-        /// server time as work_date.
-        /// </summary>
-        protected override t_ms_sheet_master CreateApproveMaster(MIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-
-            var m = new t_ms_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MI",
-                db_no = "+",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                branch_flag = "",
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                comb_item_no = dto.bom_item_no,
-                com_item_qty = dto.com_item_qty,
-                price = dto.price
-            };
-
-            return m;
-        }
-
-        protected override void DealApproveReturnMasterDTO(MIMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
         {
@@ -331,45 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return LambdaList;
         }
 
-        /// <summary>
-        /// Returns an empty DTO; no master field is copied here.
-        /// </summary>
-        protected override MIMasterDTO GetMasterDTO(t_ms_sheet_master master)
-        {
-            return new MIMasterDTO();
-        }
 
-        public override List<MIDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            // A null or empty sheet number throws. pageIndex must be 0 or more and pageSize more
-            // than 0 when they are given.
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-          
-            var list = new List<MIDetailDTO>();
-
-            var sourceItems = GetDetailBySql(sheetNo);
-            if (sourceItems != null && sourceItems.Any())
-            {
-                list.AddRange(sourceItems);
-            }
-          
-            // All lines are sorted and returned at once; pageIndex and pageSize are only checked,
-            // and total is the full line count.
-            list = OrderByDetailDTOList(list)(sort)(asc);
-            total = list.Count;
-            return list;
-        }
 
         public override string GenerateItemDetailsExportFileName(string sheetNo)
         {
@@ -1212,52 +968,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #endregion Set overriden
 
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var LambdaList = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return LambdaList;
-        }
 
-        public override void CreatePosPrintContent(PosPrintDTO printDto, MIMasterDTO master, List<MIDetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-
-            // The width, font size, title and text of the sheet are joined into the HTML without
-            // encoding, so markup characters in them reach the printout unchanged.
-            sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">No:" + master.sheet_no.Trim() + "</td></tr>");
-            // A null work_date prints as an empty approval time.
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + master.oper_name + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">");
-            sb.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-
-            decimal detail_num = 0;
-            foreach (var d in details)
-            {
-                // item_no and item_name must not be null, because Trim() is called on them.
-                sb.Append("<tr><td colspan=\"2\">" + d.item_no.Trim() + "/</td></tr>");
-                // Each quantity is rounded to 2 decimals before it is printed and added, so the
-                // total equals the sum of the printed values. For example, 1.005 + 2.004 prints as
-                // 1.00 (banker's rounding) and 2.00, with a total of 3.00.
-                sb.Append("<tr><td>" + d.item_name.Trim() + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(d.real_qty), 2).ToString().Trim() + "</td></tr>");
-                detail_num = detail_num + Math.Round(Convert.ToDecimal(d.real_qty), 2);
-            }
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td>合计:</td><td align=\"right\">" + detail_num.ToString() + "&nbsp;</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
 
         /// <summary>
         /// An item is kept only if it is not retired (sale_flag "2") and it either manages stock or
@@ -1270,32 +981,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return validItems;
         }
 
-        /// <summary>
-        /// Checks run in order and the first failure decides the message: status must be "1", then
-        /// the stock or combination rule, then not retired.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
 
         protected override MIItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -1457,137 +1142,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return itemDTO;
         }
 
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // Item pickers for this sheet show only items that are not retired and that manage
-            // stock or are combination items. Children of a combine/split parent whose combine_sta
-            // is '4' are also excluded.
-            string where = "  and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1')  "; //BODY中特殊增加的条件
-            //2019.9.26 禁止组装分割的子商品使用
-            where += "  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
-
-            return where;
-        }
-
-        public override List<MIItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            List<MIItemDTO> ret = new List<MIItemDTO>();
-            total = 0;
-            string sql = string.Empty;
-            // An unknown type leaves the SQL text empty.
-            switch (type)
-            {
-                case "cls":
-                    sql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "brand":
-                    sql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    sql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                default:
-                    break;
-            }
-
-            string itemno = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";//商品编码
-            var isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;//商品模糊查询
-
-            //是否精确比配，如果不是，则查询条件结尾加上'%'    
-            if (!string.IsNullOrEmpty(itemno) && !itemno.IsHasChinese() && itemno.Trim().Length == 13)
-            {
-                //精确查询
-            }
-            else
-            {
-                // In fuzzy mode, a non-Chinese code of 10 or more characters becomes a prefix
-                // match, so "1234567890" becomes "1234567890%". Anything else becomes a contains
-                // match, so "面包" becomes "%面包%". An empty code becomes "%%", which matches every
-                // item.
-                if (!isItemExactMatch)//模糊匹配
-                {
-                    if (!string.IsNullOrEmpty(itemno) && itemno.Trim().Length >= 10 && !itemno.IsHasChinese())
-                    {
-                        itemno += "%";
-                    }
-                    else
-                    {
-                        itemno = "%" + itemno + "%";
-                    }
-                }
-            }
-
-            List<MIItemDTO> queryEntity = null;
-
-            var paramList = new List<SqlParameter>() { new SqlParameter("@branchno", stockNo), new SqlParameter("@itemno", itemno) };
-            queryEntity = Repository.Database.SqlQuery<MIItemDTO>(sql, paramList.ToArray()).ToList();
-            queryEntity = SortList(queryEntity, dicQueryParams);
-            // Items with combine_sta "8" are removed after sorting, and total counts only what
-            // remains.
-            queryEntity = queryEntity.FindAll(x => x.combine_sta != "8");
 
 
-            // Copies purchase_spec and purchase_tax into spec and tax, and avg_cost into
-            // cost_price. Fields not listed in the copy are dropped from the result.
-            queryEntity = Convert2ItemDTO_New(queryEntity);
 
-            if (queryEntity != null && queryEntity.Count > 0)
-            {
-                total = queryEntity.Count;
-                ret.AddRange(queryEntity);
-            }
-
-            return ret;
-        }
-
-        private MIItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId,
-                               string curBranchNo, MIItemDTO itemDTO, string discount, bool bFreshItem,
-                               bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-            // Prices here use types "3" and "2" for stockNo, with the same First() rule as
-            // CompletePriceInfo.
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-
-            return itemDTO;
-        }
-
-        private List<MIItemDTO> Convert2ItemDTO_New(List<MIItemDTO> items)
-        {
-            return items.Select(item => new MIItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                day_clean = item.day_clean,
-                cost_price = item.avg_cost,
-                combine_sta = item.combine_sta,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days=item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            }).ToList();
-        }
 
         private MIItemDTO Convert2ItemDTO_New(MIItemDTO item)
         {
@@ -1624,145 +1181,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return ii;
         }
 
-        /// <summary>
-        /// 查询调入价、调出价
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="stockNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="curOperId"></param>
-        /// <param name="curBranchNo"></param>
-        private void CompletePriceInfo_new(MIItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId,
-                                   string curBranchNo)
-        {
-            var priceLst = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "3");
-            var salePriceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
 
-            // sale_price is set only together with price, and it expects a type "2" price whenever
-            // a type "3" price exists.
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
-            }
-        }
-
-        /// <summary>
-        /// 查询配方明细商品信息
-        /// </summary>
-        /// <param name="branchno">门店</param>
-        /// <param name="itemno">配方编号</param>
-        /// <returns></returns>
-        public List<MIItemDTO> GetItemPeiFang(string branchno, string itemno)
-        {
-            // Lists the lines of one recipe. Each line's unit quantity becomes both real_qty and
-            // large_qty. Retired items, items with status '2', and items that neither manage stock
-            // nor are combination items are left out.
-            var sql = @" select  a.Unit_qty  AS real_qty, a.Unit_qty AS large_qty,
-    ISNULL(ic.item_clsname, '') AS item_clsname,
-    ISNULL(ibr.item_brandname, '') AS item_brandname,
-    ISNULL(ibr.item_brand, '') AS item_brand,
-    ii.item_no,
-    ii.item_name,
-    ii.item_subno,
-    ii.item_size,
-    ii.price AS item_price,
-    ii.item_sup_flag,
-    ii.item_rem,
-    ii.item_supcust,
-    ii.item_clsno,
-    ii.item_brand,
-    ii.unit_no,
-    ii.package_ratio,
-    ii.pro_code1,
-    ii.pro_code2,
-    ii.pro_code3,
-    ii.pro_code4,
-    ii.pro_code5,
-    ii.pro_code6,
-    ISNULL(ii.pro_code7, '') AS pro_code7,
-    ISNULL(ii.pro_code8, '') AS pro_code8,
-    ISNULL(ii.pro_code9, '') AS pro_code9,
-    ii.purchase_spec,
-    ii.shipment_spec,
-    ii.combine_sta,
-    ii.item_stock,
-    ii.status,
-    ii.try_flag,
-    ii.product_area,
-    ii.box_conn_qty,
-    ISNULL(bp.branch_no, '') AS branch_no,
-    ii.price AS price,
-    ISNULL(bp.vip_price, ii.scheme_price) AS scheme_price,
-    ISNULL(bp.vip_price, ii.vip_price) AS vip_price,
-    ISNULL(bp.vip_price2, ii.vip_price2) AS vip_price2,
-    ISNULL(bp.vip_price3, ii.vip_price3) AS vip_price3,
-    ISNULL(bp.vip_price4, ii.vip_price4) AS vip_price4,
-    ISNULL(bp.vip_price5, ii.vip_price5) AS vip_price5,
-    ISNULL(bp.base_price1, ii.base_price1) AS base_price1,
-    ISNULL(bp.base_price2, ii.base_price2) AS base_price2,
-    ISNULL(bp.base_price3, ii.base_price3) AS base_price3,
-    ISNULL(bp.base_price4, ii.base_price4) AS base_price4,
-    ISNULL(bp.base_price5, ii.base_price5) AS base_price5,
-    ISNULL(bp.base_price6, ii.base_price6) AS base_price6,
-    ISNULL(bp.base_price7, ii.base_price7) AS base_price7,
-    ISNULL(bp.base_price8, ii.base_price8) AS base_price8,
-    ii.base_price AS base_price,
-    ii.sale_price AS sale_price,
-    '' AS place_no,
-    '' AS place_name,
-    ISNULL(bs.stock_qty, 0) AS stock_qty,
-    ISNULL(ii.day_clean, '0') AS day_clean,
-    ii.build_date,
-    ii.purchase_tax,
-    ii.sale_tax,
-    ISNULL(bp.sale_flag, ii.sale_flag) AS sale_flag,
-    ii.valid_days,
-    ISNULL(bp.supcust_no, '') AS main_supcust,
-    ISNULL(bs.avg_cost, 0) AS avg_cost,
-    sup.sup_name,
-    ii.not_sale_days,
-    ii.stock_type,
-    ii.measure_flag
-FROM t_bd_item_bom_detail as a 
-    left join t_bd_item_info ii WITH (NOLOCK) ON a.item_no = ii.item_no 
-    LEFT JOIN t_bd_item_cls ic WITH (NOLOCK)
-        ON ic.item_clsno = ii.item_clsno
-    LEFT JOIN t_bd_item_brand ibr WITH (NOLOCK)
-        ON ibr.item_brand = ii.item_brand
-    LEFT JOIN t_pc_branch_price bp WITH (NOLOCK)
-        ON bp.item_no = ii.item_no
-           AND bp.branch_no = @branchno
-    LEFT JOIN t_bd_supcust_info sup WITH (NOLOCK)
-        ON sup.supcust_no = bp.supcust_no
-    LEFT JOIN
-    (
-        SELECT item_no,
-               SUM(stock_qty) AS stock_qty,
-               AVG(avg_cost) AS avg_cost
-        FROM t_im_branch_stock ibs
-        WHERE ibs.branch_no = @branchno
-        GROUP BY item_no
-    ) bs
-        ON bs.item_no = ii.item_no
-WHERE 1 = 1
-      AND ii.sale_flag != '2'
-      AND (
-              ii.item_stock = '1'
-              OR ii.combine_sta = '1'
-          )
-and a.bom_no = @itemno AND ii.status != '2'
-      ";
-            // A null recipe or branch number is sent as an empty string, which matches only rows
-            // whose values are stored as empty strings.
-            var paramList = new List<SqlParameter>() { new SqlParameter("@itemno", itemno ?? string.Empty), new SqlParameter("@branchno", branchno ?? string.Empty) };
-
-            var queryEntity = Repository.Database.SqlQuery<MIItemDTO>(sql, paramList.ToArray()).ToList();
-            
-            queryEntity = Convert2ItemDTO_New(queryEntity);
-
-
-            return queryEntity;
-        }
     }
 }

@@ -16,13 +16,13 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MKAppService : BaseBusinessAppService<
-    MKMasterDTO,
-    MKDetailDTO,
-    MKOrderDTO,
-    MKItemDTO,
-    t_ms_sheet_master,
-    t_ms_sheet_detail>
+    public partial class MKAppService
+
+
+
+
+
+
     {
 
 
@@ -180,93 +180,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #region 代替方法
 
-        /// <summary> 商品信息代替
-        /// 
-        /// </summary>
-        /// <param name="items"></param>
-        /// <returns></returns>
-        private List<MKItemDTO> Convert2ItemDTO_New(List<MKItemDTO> items)
-        {
-            // The query is deferred until the ToList below.
-            IEnumerable<MKItemDTO> query =
-                 from item in items
-                 select new MKItemDTO
-                 {
-                     item_no = item.item_no,
-                     item_name = item.item_name,
-                     item_rem = item.item_rem,
-                     item_supcust = item.item_supcust,
-                     item_subno = item.item_subno,
-                     item_size = item.item_size,
-                     item_price = item.item_price,
 
-                     spec = item.purchase_spec,
-                     tax = item.purchase_tax,
-                     unit_no = item.unit_no,
-                     pro_code1 = item.pro_code1,
-                     pro_code2 = item.pro_code2,
-                     pro_code3 = item.pro_code3,
-                     pro_code4 = item.pro_code4,
-                     pro_code5 = item.pro_code5,
-                     pro_code6 = item.pro_code6,
-                     stock_type = item.stock_type,
-                     valid_days = item.valid_days,
-
-                     price = item.price,
-                     cost_price = item.avg_cost,
-                     sale_price = item.sale_price,
-                     combine_sta = item.combine_sta,
-                     stock_qty = item.stock_qty,
-                     box_conn_qty = item.box_conn_qty,//箱规
-                     build_date = item.build_date
-                     
-                 };
-
-            return query.ToList();
-        }
-
-        /// <summary> 商品信息
-        /// 
-        /// </summary>
-        /// <param name="item"></param>
-        /// <returns></returns>
-        private MKItemDTO Convert2ItemDTO_New(MKItemDTO item)
-        {
-            // Purchase spec and tax are stored as spec and tax, and average cost as cost_price.
-            MKItemDTO q =
-                 new MKItemDTO
-                 {
-                     item_no = item.item_no,
-                     item_name = item.item_name,
-                     item_rem = item.item_rem,
-                     item_supcust = item.item_supcust,
-                     item_subno = item.item_subno,
-                     item_size = item.item_size,
-                     item_price = item.item_price,
-
-                     spec = item.purchase_spec,
-                     tax = item.purchase_tax,
-                     unit_no = item.unit_no,
-                     pro_code1 = item.pro_code1,
-                     pro_code2 = item.pro_code2,
-                     pro_code3 = item.pro_code3,
-                     pro_code4 = item.pro_code4,
-                     pro_code5 = item.pro_code5,
-                     pro_code6 = item.pro_code6,
-                     stock_type = item.stock_type,
-                   
-                     price = item.price,
-                     cost_price = item.avg_cost,
-                     combine_sta = item.combine_sta,
-                     sale_price = item.sale_price,
-                     product_area = item.product_area,
-                     valid_days = item.valid_days,
-                     stock_qty = item.stock_qty,
-                     box_conn_qty = item.box_conn_qty
-                 };
-
-            return q;
-        }
 
         private void CompletePriceInfo_new(MKItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {

@@ -17,70 +17,12 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MKAppService
     {
-        private IMKSetting _MKSetSrv;
-        private ISheetNoService _sheetNoSrv;
-
-        protected virtual IMKValidator Validator
-        {
-            get
-            {
-                // The constructor supplies an MKValidator, so this cast holds for this class.
-                return (IMKValidator)SheetValidator;
-            }
-        }
-
-        public MKAppService()
-            : base(new MKValidator())
-        {
-            _MKSetSrv = new MKSetting();
-            _sheetNoSrv = new SheetNoService();
-
-        }
-
-        protected override void BeforeNewSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (var m in details)
-            {
-                // Any incoming sub_amt is replaced by price × quantity, with a missing value
-                // counting as 0 (for example 2.5 × 4 = 10). Each line also takes the header's
-                // branch.
-                m.sub_amt = m.valid_price.GetValueOrDefault() * m.real_qty.GetValueOrDefault();
-                m.branch_no = master.branch_no;
-            }
 
 
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
-        protected override void BeforeUpdateSave(t_ms_sheet_master master, List<t_ms_sheet_detail> details, List<t_ms_sheet_detail> addedDetails, List<t_ms_sheet_detail> deletedDetails, List<t_ms_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null added or updated lists become empty lists, so the loops below and the base call
-            // always get non-null lists. deletedDetails is passed through as given.
-            if (addedDetails == null)
-                addedDetails = new List<t_ms_sheet_detail>();
 
-            if (updatedDetails == null)
-                updatedDetails = new List<t_ms_sheet_detail>();
-
-            // The line amount is recomputed on every list, because any of them may carry a changed
-            // price or quantity.
-            foreach (var m in details)
-            {
-                m.sub_amt = m.valid_price.GetValueOrDefault() * m.real_qty.GetValueOrDefault();
-            }
-            foreach (var m in addedDetails)
-            {
-                m.sub_amt = m.valid_price.GetValueOrDefault() * m.real_qty.GetValueOrDefault();
-            }
-            foreach (var m in updatedDetails)
-            {
-                m.sub_amt = m.valid_price.GetValueOrDefault() * m.real_qty.GetValueOrDefault();
-            }
-
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
         protected override t_ms_sheet_master CreateNewMaster(MKMasterDTO dto, string operId, string branchNo)
         {
@@ -134,16 +76,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(MKMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // The returned DTO takes the number assigned in CreateNewMaster.
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
         protected override void DealUpdateReturnMasterDTO(MKMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {

@@ -16,7 +16,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO,  MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MKAppService
     {
 
         bool CombineStaToComponent(t_ms_sheet_master master, List<t_ms_sheet_detail> details, ref string msg)
@@ -72,62 +72,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
         }
 
-        protected override bool SaveNew(t_ms_sheet_master master, List<t_ms_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-
-                if (details != null && details.Count > 0)
-                {
-                    // When the stored procedure exists, all lines go in one call as a table-valued
-                    // parameter; otherwise they go through Entity Framework.
-                    bool op = GetExistProc("pr_insert_ms_sheet_detail");
-                    if (op == false)
-                    {
-                        Repository.Add<t_ms_sheet_detail>(details);
-                        this.Repository.Save();
-                    }
-                    else
-                    {
-                        // Only ten columns are filled; the rest stay DBNull and reach the
-                        // procedure as NULL.
-                        DataTable dt = GetNewDetailTable();
-                        foreach (EVMETOR.ESHOP5.Entity.t_ms_sheet_detail obj in details)
-                        {
-                            DataRow row = dt.NewRow();
-                            row["sheet_no"] = obj.sheet_no;
-                            row["item_no"] = obj.item_no;
-                            row["order_qty"] = obj.order_qty;
-                            row["real_qty"] = obj.real_qty;
-                            row["large_qty"] = obj.large_qty;
-                            row["orgi_price"] = obj.orgi_price;
-                            row["valid_price"] = obj.valid_price;
-                            row["sub_amt"] = obj.sub_amt;
-                            row["sale_price"] = obj.sale_price;
-                            row["tax"] = obj.tax;
-                            dt.Rows.Add(row);
-                        }
-                        // The TypeName must name the database table type that the procedure's
-                        // @detail parameter expects.
-                        SqlParameter[] parms = {
-						new SqlParameter("@detail", SqlDbType.Structured){Value=dt,TypeName="im_sheet_detail"}
-			            };
-                        this.Repository.Database.ExecuteSqlCommand("pr_insert_ms_sheet_detail @detail", parms);
-
-                    }
-                }
-                // Details are written before the master, and both paths save immediately. A
-                // failure in either step is reported through err rather than thrown.
-                this.Repository.Add<t_ms_sheet_master>(master);
-                this.Repository.Save();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
 
         private DataTable GetNewDetailTable()
         {
@@ -182,14 +126,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(MKMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         protected override List<System.Linq.Expressions.Expression<Func<t_ms_sheet_master, object>>> GetMasterApproveProperties()
         {

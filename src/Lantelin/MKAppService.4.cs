@@ -11,7 +11,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MKAppService
     {
         public override List<Expression<Func<t_bd_branch_info, Boolean>>> CreateBranchWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
         {
@@ -69,19 +69,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return queryDTO.ToList();
         }
 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            var whereSearchBranchArea = new List<Expression<Func<t_bd_branch_area, bool>>>();
-
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            // Base area filters apply only for type "0". Any other type returns no filter, so
-            // every area is listed.
-            if ("0".Equals(type))
-            {
-                whereSearchBranchArea.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return whereSearchBranchArea;
-        }
         protected override MKMasterDTO GetMasterDTO(t_ms_sheet_master master)
         {
             MKMasterDTO masterDTO = new MKMasterDTO();
@@ -89,34 +76,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return masterDTO;
         }
 
-        public override List<MKDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<MKDetailDTO> details = new List<MKDetailDTO>();
-
-            List<MKDetailDTO> dList = GetDetailBySql(sheetNo);
-
-            if (dList != null && dList.Any())
-            {
-                details.AddRange(dList);
-            }
-
-            // Sorting runs in memory after all lines are loaded, and total counts every line of
-            // the sheet.
-            details = this.OrderByDetailDTOList(details).Invoke(sort).Invoke(asc);
-
-            total = details.Count;
-
-            return details;
-
-        }
         public List<MKDetailDTO> GetDetailBySql(string sheet_no)
         {
             t_ms_sheet_master model = (from a in this.Repository.t_ms_sheet_master

@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Application.Service;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MKAppService
     {
         /// <summary>
         /// 根据条件查询分支机构

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Infrastructure.DB;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-  public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+  public partial class MKAppService
   {
     public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType,bool isArea,string areaNo, string clsNo,
       string contrainTradeTypes, string filterTradeTypes,string query, int? pageIndex, int? pageSize, out int total,string currentOperId,string chainStoreType="0", string isRptQuery="0",string queryType="")

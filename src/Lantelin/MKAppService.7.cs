@@ -14,8 +14,9 @@ using System.Net;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public partial class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO,
-         Entity.t_ms_sheet_master, Entity.t_ms_sheet_detail>
+    using Common = EVMETOR.ESHOP5.Common;
+    public partial class MKAppService
+
     {
         #region 获取选择数据
 

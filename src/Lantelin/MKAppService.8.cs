@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     /// <summary>
     /// 库存调整管理，模板入库
     /// </summary>
-    public class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MKAppService
     {
 
         /// <summary>
@@ -197,28 +197,5 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return dtos;
         }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            //仅有正常维护状态的商品当前数据允许发生业务数据关联
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
     }
 }

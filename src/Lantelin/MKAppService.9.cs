@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    public class MKAppService : BaseBusinessAppService<MKMasterDTO, MKDetailDTO, MKOrderDTO, MKItemDTO, t_ms_sheet_master, t_ms_sheet_detail>
+    public partial class MKAppService
     {
         public override int GetScanDetail(string stockNo, string itemNo, decimal? count, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo, out MKDetailDTO detailDTO, ref string msg)
         {
@@ -156,74 +156,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             whereSQL += "  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
 
             return whereSQL;
-        }
-        public override List<MKItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            List<MKItemDTO> result = new List<MKItemDTO>();
-            total = 0;
-
-            string selectSql = string.Empty;
-            switch (type)
-            {
-                // Any other type leaves selectSql empty.
-                case "cls":
-                    selectSql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams,currentOperId,currentBranchNo);
-                    break;
-                case "brand":
-                    selectSql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    selectSql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-            }
-            string itemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "");
-            bool isItemExactMatch = Convert.ToBoolean(dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false);
-
-            // A 13-character code without Chinese is kept as-is, so the query matches it without
-            // wildcards.
-            if (!String.IsNullOrEmpty(itemNo) && !SIConverter.IsHasChinese(itemNo) && itemNo.Trim().Length == 13)
-            {
-                //如果是小张边
-            }
-            else
-            {
-                if (!isItemExactMatch)
-                {//模糊查询
-                    // For example, "6901234567" becomes "6901234567%" (a prefix match), while
-                    // "abc" becomes "%abc%" and an empty code becomes "%%".
-                    if (!String.IsNullOrEmpty(itemNo) && itemNo.Trim().Length >= 10 && !SIConverter.IsHasChinese(itemNo))
-                    {
-                        itemNo = itemNo + "%";//前匹配
-                    }
-                    else
-                    {
-                        itemNo = "%" + itemNo + "%";
-                    }
-                }
-            }
-
-
-
-            List<MKItemDTO> tempResult = null;
-
-            List<SqlParameter> paraList = new List<SqlParameter>(){
-                new SqlParameter("@branchno",stockNo),
-                 new SqlParameter("@itemno",itemNo)
-            };
-            tempResult = this.Repository.Database.SqlQuery<MKItemDTO>(selectSql, paraList.ToArray()).ToList();
-
-            tempResult = SortList(tempResult, dicQueryParams);
-
-            //过滤商品条码
-            tempResult = tempResult.FindAll(x => x.combine_sta != "8");
-            tempResult = Convert2ItemDTO_New(tempResult);
-            if (tempResult != null && tempResult.Count > 0)
-            {
-                // total is the size of the full filtered list, not of one page.
-                total = tempResult.Count;
-                result.AddRange(tempResult);
-            }
-            return result;
         }
 
 

@@ -118,71 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
         }
 
-        /// <summary>
-        /// 根据新增实体类构造数据库实体类。
-        /// </summary>
-        /// <param name="dto">新增实体类。</param>
-        /// <param name="operId">当前操作员编号。</param>
-        /// <param name="branchNo">当前登录机构编号。</param>
-        /// <returns>构造成功的数据库实体类。</returns>
-        protected override t_ms_sheet_master CreateNewMaster(MKMasterDTO dto, string operId, string branchNo)
-        {
-          
-            if (dto== null)
-            {
-                return null;
-            }
 
-            t_ms_sheet_master entity = new t_ms_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MK",
-                db_no = "-",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("MK", branchNo),
-                branch_flag = "",
-                approve_flag = EVMETOR.ESHOP5.Domain.Core.ApproveFlag.NotApproved,
-                order_status = EVMETOR.ESHOP5.Domain.Core.OrderStatus.Not
-            };
-            return entity;
-        }
-
-        /// <summary>
-        /// 根据修改实体类构造数据库实体类。
-        /// </summary>
-        /// <param name="dto">修改实体类。</param>
-        /// <param name="operId">当前操作员编号。</param>
-        /// <param name="branchNo">当前登录机构编号。</param>
-        /// <returns>构造成功的数据库实体类。</returns>
-        protected override t_ms_sheet_master CreateUpdateMaster(MKMasterDTO dto, string operId, string branchNo)
-        {
-            // Unlike CreateNewMaster there is no null check, so a null dto throws
-            // NullReferenceException. The edit also resets the sheet to not approved.
-            t_ms_sheet_master entity = new t_ms_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MK",
-                db_no = "-",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = dto.sheet_no,
-                branch_flag = "",
-                approve_flag = EVMETOR.ESHOP5.Domain.Core.ApproveFlag.NotApproved,
-                order_status = EVMETOR.ESHOP5.Domain.Core.OrderStatus.Not
-            };
-            return entity;
-        }
 
         /// <summary>
         /// 处理新增操作中返回的抬头实体。
@@ -203,48 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             mstDTO.print_num = master.print_num;
         }
 
-        /// <summary>
-        /// 处理修改操作中返回的抬头实体。
-        /// </summary>
-        /// <param name="mstDTO">需返回的抬头实体。</param>
-        /// <param name="master">修改操作后的数据表实体。</param>
-        /// <param name="operId">当前操作员编号。</param>
-        /// <param name="operName">当前操作员姓名。</param>
-        /// <param name="branchNo">当前机构编号。</param>
-        /// <param name="branchName">当前机构名称。</param>
-        protected override void DealUpdateReturnMasterDTO(MKMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
-        /// <summary>
-        /// 根据细表DTO构造数据库细表实体。
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <param name="dto">传输的细表数据对象。</param>
-        /// <returns>构造的数据库细表实体。</returns>
-        protected override t_ms_sheet_detail CreateDetail(string sheetNo, MKDetailDTO dto)
-        {
-            t_ms_sheet_detail entity = new t_ms_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date == null ? DateTime.Now : dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                branch_no = dto.branch_no,
-                bom_no = dto.bom_no,
-                valid_price = dto.price,
-            };
-            return entity;
-        }
 
         /// <summary>
         /// 保存需要新增的实体类。
@@ -323,74 +218,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
         }
 
-        /// <summary>
-        /// 获取细表数据表对象。
-        /// </summary>
-        /// <returns>细表数据表对象</returns>
-        private DataTable GetNewDetailTable()
-        {
-            return new DataTable()
-            {
-                Columns = {
-                   "sheet_no",
-                   "item_no",
-                   "order_qty",
-                   "real_qty",
-                   "large_qty",
-                   "orgi_price",
-                   "valid_price",
-                   "sub_amt",
-                   "sale_price",
-                   "tax",                     
-                   "valid_date",
-                   "other1",
-                   "other2",
-                   "other3",
-                   "num1",
-                   "num2",
-                   "num3",
-                   "memo",
-                   "produce_date",
-                   "row_id",
-                    "item_barcode"
-                }
-            };
-        }
 
-        /// <summary>
-        /// 根据审核实体类构造数据库实体类。
-        /// </summary>
-        /// <param name="dto">审核实体类。</param>
-        /// <param name="operId">当前操作员编号。</param>
-        /// <param name="branchNo">当前登录机构编号。</param>
-        /// <returns>构造成功的数据库实体类。</returns>
-        protected override t_ms_sheet_master CreateApproveMaster(MKMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            t_ms_sheet_master entity = new t_ms_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                bom_branch_no = dto.bom_branch_no,
-                trans_flag = "",
-                trans_no = "MK",
-                db_no = "-",
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                branch_flag = "",
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = EVMETOR.ESHOP5.Domain.Core.ApproveFlag.Approved
-            };
-            return entity;
-        }
 
         /// <summary>
         /// 处理审核操作中返回的抬头实体。
@@ -433,11 +261,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return lstWhereExpr;
         }
 
-        protected override MKMasterDTO GetMasterDTO(t_ms_sheet_master master)
-        {
-            //此处原打印表有流程,后要求去除流程,new 一个空的业务实体
-            return new MKMasterDTO();
-        }
 
         /// <summary>
         /// 根据单据编号获取单据细表。
@@ -1328,55 +1151,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         #region posPrint
 
-        /// <summary>
-        /// 创建套打的内容
-        /// </summary>
-        /// <param name="printDto">套打对象</param>
-        /// <param name="master">单据抬头</param>
-        /// <param name="details">单据细表</param>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, MKMasterDTO master, List<MKDetailDTO> details)
-        {
-            StringBuilder sbPrint = new StringBuilder();
-            sbPrint.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sbPrint.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\">No:" + master.sheet_no.Trim() + "</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\">审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.ToString()) + "</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\">制单人：" + master.oper_name + "</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\">");
-            sbPrint.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sbPrint.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal totReal_qty = 0;
-            foreach (MKDetailDTO item in details)
-            {
-                // item_no and item_name must not be null here, or Trim throws.
-                sbPrint.Append("<tr><td colspan=\"2\">" + item.item_no.Trim() + "/</td></tr>");
-                // Each quantity is rounded to 2 decimals before both printing and adding, so the
-                // total equals the sum of the printed values.
-                sbPrint.Append("<tr><td>" + item.item_name.Trim() + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim() + "</td></tr>");
-                totReal_qty += Math.Round(Convert.ToDecimal(item.real_qty), 2);
-            }
-            sbPrint.Append("</table>");
-            sbPrint.Append("</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbPrint.Append("<tr><td>合计:</td><td align=\"right\">" + totReal_qty.ToString() + "&nbsp;</td></tr>");
-            sbPrint.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
-            sbPrint.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sbPrint.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            sbPrint.Append("</table>");
-            printDto.content = sbPrint.ToString();
-        }
 
         #endregion
 
         #region 出现货号时判断 状态
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var ret = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return ret;
-        }
 
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {
@@ -1514,28 +1292,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
         }
 
-        private MKItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, MKItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            itemDTO = Convert2ItemDTO(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            //此处将多货号条码商品查出来，可以将这个客户端判断修改。但相关酒类程序没有客户化，没有此处理。
-            string extraWhere = "  and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1')  ";
-            // Excludes items that are a component of a bundle whose combine_sta is '4'.
-            extraWhere += "  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
-
-            return extraWhere;
-        }
         public override List<MKItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
         {
             List<MKItemDTO> ret = new List<MKItemDTO>();
@@ -1605,15 +1361,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
 
 
-        private MKItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, MKItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
         /// <summary>
         /// 转换商品列表
         /// </summary>
@@ -1689,30 +1436,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             return dto;
         }
 
-        /// <summary>
-        /// 查询商品表取价格
-        /// </summary>
-        /// <param name="item">item</param>
-        /// <param name="stockNo">stockNo</param>
-        /// <param name="queryParams">queryParams</param>
-        /// <param name="curOperId">curOperId</param>
-        /// <param name="curBranchNo">curBranchNo</param>
-        private void CompletePriceInfo_new(MKItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-
-            List<PriceDTO> priceLst = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "3");
-            List<PriceDTO> itemPriceLst = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-                // Same rule as the single-item CompletePriceInfo: a found cost price requires a
-                // sale price entry, otherwise First throws.
-                item.sale_price = itemPriceLst.First().price;
-            }
-
-
-        }
 
         #endregion
     }

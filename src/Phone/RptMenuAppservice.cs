@@ -5,7 +5,7 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Adm;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Phone

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// DM促销单AppService(Application Service)
     /// </summary>
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
     {
         /// <summary>
         /// 终止
@@ -83,22 +83,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
         }
 
-        protected override t_dm_sheet_master CreateStopMaster(DMMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            // stop_date takes the server's local clock; approve_flag is set to "2" as the stop
-            // state.
-            var master = new t_dm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                stop_date = DateTime.Now,
-                stop_man = operId,
-                approve_flag = "2",
-                time_stamp = dto.time_stamp
-            };
-            return master;
-        }
 
         /// <summary>
         /// This list must match the fields set in CreateStopMaster, or a stop value is dropped or a
@@ -141,9 +125,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
         }
 
 
-        protected virtual void AfterStop(t_dm_sheet_master master, List<t_dm_sheet_detail> details, string operId, string branchNo)
-        {
-        }
 
         /// <summary>
         /// Builds the receipt HTML into printDto.content. Sheet text is HTML-encoded, but width,

@@ -16,12 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
     using System.Collections.Generic;
     using System.Linq;
 
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
     {
-        private ISheetNoService _sheetNoSrv;
-        private ISysSettingService _sysSrv;
-        private IOperGrantService _grantSrv;
-        private IPOSetting _poSetSrv;
 
         public DMAppService()
             : base(new DMValidator())
@@ -107,9 +103,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return this.CreateBaseWhereExpr(dicQueryParams);
         }
 
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-        }
 
         protected override List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
         {
@@ -121,15 +114,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return this.CreateBaseWhereExpr(dicQueryParams);
         }
 
-        public override void CompletePriceInfo(List<DMDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<string> itemNoLst = (from p in items select p.item_no).ToList<string>();
-            // A missing supplyNo becomes an empty string rather than null.
-            dynamic supplyNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString((dynamic)queryParams["supplyNo"]) : "";
-            List<PriceDTO> priceLst = this.GetValidPrice(stockNo, supplyNo, itemNoLst);
-            // Throws if two prices share an item_no; an item with no price gets null.
-            items.ForEach(p => p.last_item_price = priceLst.SingleOrDefault(t => t.item_no == p.item_no));
-        }
 
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {

@@ -12,56 +12,16 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {
-    public partial class DMAppService : EVMETOR.ESHOP5.Application.Core.BaseBusinessAppService<EVMETOR.ESHOP5.Application.Prc.DMMasterDTO, EVMETOR.ESHOP5.Application.Prc.DMDetailDTO, EVMETOR.ESHOP5.Application.Prc.DMOrderDTO, EVMETOR.ESHOP5.Application.Prc.DMItemDTO, EVMETOR.ESHOP5.Entity.t_dm_sheet_master, EVMETOR.ESHOP5.Entity.t_dm_sheet_detail>
+    public partial class DMAppService
     {
-        /// <summary>
-        /// Returns the number of usable items, or 0 with msg set. A null list is treated like an
-        /// empty one.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var itemsTemp = items ?? new List<InnerItemInfo>();
-            if (itemsTemp.Count == 0) { msg = string.Format("商品【{0}】不存在或无效！", itemNo); return 0; }
-            // Only a single match gets a specific reason. Status is checked before sale_flag, so
-            // an item that is both not purchasable and withdrawn reports "not purchasable".
-            if (itemsTemp.Count == 1)
-            {
-                var validItem = itemsTemp.First();
-                if (validItem.status != "1") { msg = string.Format("商品【{0}】不允许采购！", itemNo); return 0; }
-                if (validItem.sale_flag == "3") { msg = string.Format("商品【{0}】已停购！", itemNo); return 0; }
-                if (validItem.sale_flag == "2") { msg = string.Format("商品【{0}】已淘汰！", itemNo); return 0; }
-            }
-            // With several matches, only sale_flag 2 and 3 are dropped and status is not checked.
-            // A single match that passed the checks above also survives this filter.
-            validItems = itemsTemp.Where(e => e.sale_flag != "2" && e.sale_flag != "3").ToList();
-            if (validItems.Count == 0) { msg = "没有符合条件的商品！"; return 0; };
-
-            return validItems.Count;
-        }
 
         #region private methods
-        /// <summary>
-        /// The list is always empty, so imports are not narrowed by any query parameter.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams) 
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> where = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return where;
-        }
 
         #endregion
 
-        protected override void RefreshScanDetailDTO(DMDetailDTO d) { }
 
-        protected override void RefreshItemDTO(DMItemDTO d) { }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams) 
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override void RefreshImportDetailDTO(DMDetailDTO detDTO) { }
 
         protected override void RefreshImportDetailDTO(DMDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
         {

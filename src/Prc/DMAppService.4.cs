@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// 报废业务服务
     /// </summary>
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
     {
         #region 转换
 
@@ -63,51 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
         }
 
 
-        /// <summary>
-        /// 转换dto数据集
-        /// </summary>
-        /// <param name="item"></param>
-        /// <returns></returns>
-        protected override DMItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            // Single-item mapping; a null item_price becomes 0 here, while the list version copies
-            // it as it is.
-            DMItemDTO dto = new DMItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price ?? 0,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                old_price = item.sale_price,
-                in_price = item.price
-            };
 
-            return dto;
-        }
-
-        protected override List<DMDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
-        {
-            return new List<DMDetailDTO>();
-        }
         #endregion
 
         #region 私有方法
@@ -202,42 +158,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return result;
         }
 
-        protected override DMDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // A new write-off line starts with zero quantities and amounts; null price and
-            // avg_cost become 0 so later arithmetic on the line has numbers to work with.
-            DMDetailDTO dto = new DMDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-
-                large_qty = 0,
-                real_qty = 0,
-                price = item.price ?? 0,
-                cost_price = item.avg_cost ?? 0,
-                sub_amt = 0,
-                tax_amt = 0,
-                in_price = item.price ?? 0,
-                old_price = item.sale_price,
-
-            };
-
-            return dto;
-        }
         #endregion
 
         #region 查询
@@ -269,9 +189,5 @@ namespace EVMETOR.ESHOP5.Application.Prc
         }
         #endregion
 
-        protected override DMMasterDTO GetMasterDTO(t_dm_sheet_master master)
-        {
-            return new DMMasterDTO();
-        }
     }
 }

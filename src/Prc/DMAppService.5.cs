@@ -10,7 +10,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
     {
         public override List<DMDetailDTO> GetDetails(List<string> sheetNo)
         {
@@ -50,32 +50,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return lstResult;
         }
 
-        protected override t_dm_sheet_master CreateNewMaster(DMMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_dm_sheet_master master = new t_dm_sheet_master();
-            master.branch_no = branchNo;
-            master.start_date = dto.start_date;
-            // Expects a date-only end date and stretches it to the last second of that day, e.g.
-            // 00:00:00 becomes 23:59:59 on the same day.
-            master.end_date = dto.end_date.AddHours(23).AddMinutes(59).AddSeconds(59);
-            master.memo = dto.memo;
-            master.oper_date = DateTime.Now;
-            master.oper_man = operId;
-            master.time_stamp = dto.time_stamp;
-            // The sheet number is generated per branch with the "DM" prefix.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("DM", branchNo);
-            master.vip_type = dto.vip_type;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.trans_no = "DM";
-            master.audit_status = "0";
-            master.oper_id = operId;
-            master.branch_flag = branchNo;
-
-            return master;
-        }
 
         protected override void DealNewReturnMasterDTO(DMMasterDTO mstDTO, t_dm_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -141,42 +115,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
         }
 
-        protected override t_dm_sheet_master CreateUpdateMaster(DMMasterDTO dto, string operId, string branchNo)
-        {
-            t_dm_sheet_master master = new t_dm_sheet_master();
 
-            master.sheet_no = dto.sheet_no;
-            master.memo = dto.memo;
-            // Any edit resets the sheet to not approved, so it must be approved again.
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.vip_type = dto.vip_type;
-            master.start_date = dto.start_date;
-            // Uses the same end-of-day stretch as creation. The incoming end date must again be
-            // date-only.
-            master.end_date = dto.end_date.AddHours(23).AddMinutes(59).AddSeconds(59);
-            master.branch_no = branchNo;
-            master.time_stamp = dto.time_stamp;
-
-            return master;
-        }
-
-        protected override t_dm_sheet_master CreateApproveMaster(DMMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_dm_sheet_master master = new t_dm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-
-            // Approval rewrites the end date with the same stretch, so the caller must send the
-            // date-only value.
-            master.end_date = dto.end_date.AddHours(23).AddMinutes(59).AddSeconds(59);
-            master.time_stamp = dto.time_stamp;
-
-            return master;
-        }
     }
 }

@@ -18,8 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// 档期管理
     /// </summary>
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO,
-        t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
+
     {
 
         #region 2.protected   
@@ -64,79 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
         }
 
-        /// <summary>
-        /// 转换成商品导出数据表
-        /// </summary>
-        public override Boolean Convert2ItemNoExportDataTable(string sheetNo, DataTable dt, ref String error)
-        {
-            // Sheet numbers made only of spaces are rejected because the check runs after Trim.
-            if (string.IsNullOrEmpty(sheetNo.Trim()))
-            {
-                error = "导出单据编号获取失败！";
-                return false;
-            }
 
-            var items = GetDetailsBySheetNo(sheetNo.Trim());
-            if (items.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            // Only the item_no column is exported.
-            dt.Merge(items.Select(d => new ExportItemNoDTO { item_no = d.item_no }).ToDataTable<ExportItemNoDTO>());
-            // Merge appends to dt, so this counts any rows dt already held as well as the new
-            // ones.
-            if (dt.Rows.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            else
-                return true;
-        }
-
-        /// <summary>
-        /// 转换成商品档期导出数据表
-        /// </summary>
-        public override Boolean Convert2ItemDetailExportDataTable(string sheetNo, DataTable dt, ref String error)
-        {
-            if (string.IsNullOrEmpty(sheetNo.Trim()))
-            {
-                error = "导出单据编号获取失败！";
-                return false;
-            }
-
-            var items = GetDetailsBySheetNo(sheetNo.Trim());
-
-            if (items.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            dt.Merge(items.ToDataTable<DMDetailDTO>());
-            // The calls run in ascending ordinal order so each column lands after the ones already
-            // placed. Reordering the calls changes the resulting column layout. Only item_no is
-            // moved without a Contains check.
-            dt.Columns["item_no"].SetOrdinal(0);
-            if (dt.Columns.Contains("item_subno")) dt.Columns["item_subno"].SetOrdinal(1);
-            if (dt.Columns.Contains("item_name")) dt.Columns["item_name"].SetOrdinal(2);
-            if (dt.Columns.Contains("unit_no")) dt.Columns["unit_no"].SetOrdinal(3);
-            if (dt.Columns.Contains("item_size")) dt.Columns["item_size"].SetOrdinal(4);
-            if (dt.Columns.Contains("old_price")) dt.Columns["old_price"].SetOrdinal(5);
-            if (dt.Columns.Contains("spec_saleprice")) dt.Columns["spec_saleprice"].SetOrdinal(6);
-            if (dt.Columns.Contains("limit_qty")) dt.Columns["limit_qty"].SetOrdinal(7);
-            if (dt.Columns.Contains("rate_flag")) dt.Columns["rate_flag"].SetOrdinal(8);
-            if (dt.Columns.Contains("sup_rate")) dt.Columns["sup_rate"].SetOrdinal(9);
-            if (dt.Columns.Contains("pre_saleqty")) dt.Columns["pre_saleqty"].SetOrdinal(10);
-            if (dt.Columns.Contains("in_price")) dt.Columns["in_price"].SetOrdinal(11);
-            if (dt.Rows.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            else
-                return true;
-        }
         #endregion
 
         public List<DMDetailDTO> GetDetailsBySheetNo(string sheetNo)

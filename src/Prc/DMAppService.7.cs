@@ -18,10 +18,10 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// 限时促销
     /// </summary>
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, 
-        DMDetailDTO,
-        DMOrderDTO, DMItemDTO,
-        t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
+
+
+
     {
         /// <summary>
         /// 查询单据明细
@@ -35,21 +35,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
         #region -- 重写保存方法 --
 
-        protected override t_dm_sheet_detail CreateDetail(string sheetNo, DMDetailDTO dto)
-        {
-            return new t_dm_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                spec_saleprice = dto.spec_saleprice,
-                item_no = dto.item_no,
-                limit_qty = dto.limit_qty,
-                rate_flag = dto.rate_flag == "不启用" ? "0" : "1",
-                sheet_no = sheetNo,
-                sup_rate = dto.sup_rate,
-                pre_saleqty = dto.pre_saleqty,
-                old_saleprice = dto.old_price ?? 0
-            };
-        }
 
         /// <summary>
         /// 获取明细DTO
@@ -196,31 +181,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
         {
         }
 
-        /// <summary>
-        /// 处理新单保存
-        /// </summary>
-        protected bool SaveNew(t_dm_sheet_master master, List<t_dm_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // 保存
-                if (details != null && details.Count > 0)
-                {
-                    Repository.Add(details);
-                    Repository.Save();
-                }
-
-                Repository.Add(master);
-                Repository.Save();
-
-                return true;
-            }
-            catch (Exception e)
-            {
-                err = e.Message;
-                return false;
-            }
-        }
 
         #endregion
 

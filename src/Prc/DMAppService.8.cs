@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {
-	public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+	public partial class DMAppService
 	{
 		#region 新增
 
@@ -103,9 +103,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
 		#region 修改
 
-		protected void BeforeUpdateSave(t_dm_sheet_master master, List<t_dm_sheet_detail> details, List<t_dm_sheet_detail> addedDetails, List<t_dm_sheet_detail> deletedDetails, List<t_dm_sheet_detail> updatedDetails, string operId, string branchNo)
-		{
-		}
 
 		protected virtual bool SaveUpdate(t_dm_sheet_master master, List<t_dm_sheet_detail> details, List<t_dm_sheet_detail> addedDetails, List<t_dm_sheet_detail> deletedDetails, List<t_dm_sheet_detail> updatedDetails, string operId, string branchNo, ref String err)
 		{

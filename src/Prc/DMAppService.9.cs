@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Domain.Prc.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {
-    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService
     {
         /// <summary>
         /// Returns false for an empty sheet number, an unknown sheet or any exception. retMaster

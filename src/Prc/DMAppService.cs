@@ -28,33 +28,16 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// into the shared business service: price lookup, item validation, import mapping, master and
     /// detail construction, export layout and the receipt HTML.
     /// </summary>
-    public class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
+    public partial class DMAppService : BaseBusinessAppService<DMMasterDTO, DMDetailDTO, DMOrderDTO, DMItemDTO, t_dm_sheet_master, t_dm_sheet_detail>
     {
         private ISheetNoService _sheetNoSrv;
         private ISysSettingService _sysSrv;
         private IOperGrantService _grantSrv;
         private IPOSetting _poSetSrv;
 
-        public DMAppService()
-            : base(new DMValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-            _sysSrv = new SysSettingService();
-            _grantSrv = new OperGrantService();
-            _poSetSrv = new POSetting();
-        }
 
         #region DM促销单独有接口实现
 
-        /// <summary>
-        /// 创建商品录入Grid数据查询的条件表达式列表
-        /// </summary>
-        /// <param name="dicQueryParams">界面传递的查询参数字典</param>
-        /// <returns>条件表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         /// <summary>
         /// 完整价格信息
@@ -68,25 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
         {
         }
 
-        /// <summary>
-        /// 创建扫描明细的条件表达式列表
-        /// </summary>
-        /// <param name="dicQueryParams">界面传递的查询参数字典</param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        /// <summary>
-        /// 选择单品商品时，创建商品查询的条件表达式列表
-        /// </summary>
-        /// <param name="dicQueryParams">界面传递的查询参数字典</param>
-        /// <returns>条件表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         /// <summary>
         /// 完整价格信息
@@ -212,35 +177,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
         {
         }
 
-        /// <summary>
-        /// 根据导入列映射填充明细
-        /// </summary>
-        protected override void RefreshImportDetailDTO(DMDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            foreach (ImportColumnMap map in columnMaps)
-            {
-                // Only these five destination columns are mapped. Any other dest in the column map
-                // is ignored.
-                switch (map.dest)
-                {
-                    case "spec_saleprice":
-                        detDTO.spec_saleprice = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "limit_qty":
-                        detDTO.limit_qty = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "sup_rate":
-                        detDTO.sup_rate = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "pre_saleqty":
-                        detDTO.pre_saleqty = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "rate_flag":
-                        detDTO.rate_flag = SIConverter.TryStr(importData[map.source]);
-                        break;
-                }
-            }
-        }
 
         protected override DMItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -280,41 +216,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return new List<DMDetailDTO>();
         }
 
-        /// <summary>
-        /// 创建明细排序表达式
-        /// </summary>
-        /// <param name="order">排序字段</param>
-        /// <returns>排序表达式</returns>
-        protected Expression<Func<t_dm_sheet_detail, decimal>> SortExpression(string order)
-        {
-            ParameterExpression param = Expression.Parameter(typeof(t_dm_sheet_detail));
-            Type detailType = typeof(t_dm_sheet_detail);
-            if (string.IsNullOrEmpty(order))
-                order = "flow_id";
-            order = order.Trim();
-            // An empty, unknown or misspelled field name falls back to flow_id, so
-            // Expression.Property never gets a name that does not exist. The match is exact and
-            // case-sensitive after trimming.
-            if (!detailType.GetProperties().AsEnumerable().Select(p => p.Name).Contains(order))
-            {
-                order = "flow_id";
-            }
-            MemberExpression member = Expression.Property(param, order);
-            Type propType = detailType.GetProperty(order).PropertyType;
-            Expression<Func<t_dm_sheet_detail, decimal>> orderExpr;
-            // Primitive and Nullable<> properties go through CreateDetailOrderByExpression. Any
-            // other property is used directly as the decimal sort key, so it has to be decimal.
-            // Decimal is not a primitive type, so it takes this branch.
-            if (propType.IsPrimitive || propType.IsGenericType && propType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
-            {
-                orderExpr = CreateDetailOrderByExpression(order);
-            }
-            else
-            {
-                orderExpr = Expression.Lambda<Func<t_dm_sheet_detail, decimal>>(member, param);
-            }
-            return orderExpr;
-        }
 
         protected override DMDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
         {
@@ -353,11 +254,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return new DMMasterDTO();
         }
 
-        public override List<DMDetailDTO> GetFooterDTO(List<DMDetailDTO> details)
-        {
-            List<DMDetailDTO> footers = new List<DMDetailDTO>();
-            return footers;
-        }
 
         /// <summary>
         /// 创建新增的单据主表
@@ -523,9 +419,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return detail;
         }
 
-        protected void BeforeNewSave(t_dm_sheet_master master, List<t_dm_sheet_detail> details, string operId, string branchNo)
-        {
-        }
 
         /// <summary>
         /// 保存新单据
@@ -555,30 +448,13 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
         }
 
-        private string GetDeleteBranchSql(string sheetNo)
-        {
-            // Single quotes in the sheet number are doubled, so the value stays inside the SQL
-            // string literal. For example, O'1 becomes O''1.
-            return string.Format("DELETE FROM t_dm_sheet_branch WHERE sheet_no='{0}'", sheetNo == null ? null : sheetNo.Replace("'", "''"));
-        }
 
         protected void BeforeUpdateSave(t_dm_sheet_master master, List<t_dm_sheet_detail> details, List<t_dm_sheet_detail> addedDetails, List<t_dm_sheet_detail> deletedDetails, List<t_dm_sheet_detail> updatedDetails, string operId, string branchNo)
         {
         }
 
-        protected virtual bool BeforeApprove(t_dm_sheet_master master, List<t_dm_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
-        protected virtual bool AfterApprove(t_dm_sheet_master master, List<t_dm_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
-        protected virtual void BeforeStop(t_dm_sheet_master master, List<t_dm_sheet_detail> details, string operId, string branchNo)
-        {
-        }
 
         /// <summary>
         /// 创建终止的单据主表
@@ -602,46 +478,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
         {
         }
 
-        /// <summary>
-        /// 生成小票打印内容
-        /// </summary>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, DMMasterDTO master, List<DMDetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("<table border=\"0\"   class=\"posprint\"  style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">DM促销单</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">No:" + HtmlText(master.sheet_no.Trim()) + "</td></tr>");
-            // A null source sheet number prints as an empty string, not as an encoded null.
-            sb.Append("<tr><td  colspan=\"2\">源促销进价单:" + (master.pf_sheetno == null ? "" : HtmlText(master.pf_sheetno)) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">会员等级:" + HtmlText(master.vip_type.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">分店列表:" + HtmlText(master.branch_no.Trim()) + "</td></tr>");
-            // The approval time shown is work_date. When it has no value, the line is printed
-            // empty.
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (!master.work_date.HasValue ? "" : HtmlText(master.work_date.ToString())) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + HtmlText(master.confirm_manName) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + HtmlText(master.oper_name) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">");
-            sb.Append("<table border=\"0\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">特价</td></tr>");
-            foreach (DMDetailDTO detail in details)
-            {
-                // Item number and name are HTML-encoded, so characters such as < or & in item data
-                // do not break the receipt markup.
-                sb.AppendFormat("<tr><td colspan=\"2\">{0}/{1}</td></tr>", HtmlText(detail.item_no.Trim()), HtmlText(detail.item_name.Trim()));
-                // The special price is rounded to two decimals with the default midpoint-to-even
-                // rule. For example, 12.345 prints as 12.34 and 12.355 as 12.36. A null price
-                // prints as 0.
-                sb.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td></tr>", Math.Round(Convert.ToDecimal(detail.spec_saleprice), 2).ToString().Trim());
-            }
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + HtmlText(master.memo) + "</td></tr>");
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
 
         private static string HtmlText(string value)
         {

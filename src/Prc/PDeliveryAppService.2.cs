@@ -27,28 +27,9 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// t_pd_sheet_master and item lines in t_pd_sheet_detail. Save, approve and stop report
     /// failures through err with a null result.
     /// </summary>
-    public class PDeliveryAppService : PDeliveryBusinessAppService<PDeliveryMasterDTO, PDeliveryDetailDTO, PDeliveryOrderDTO, t_pd_sheet_master, t_pd_sheet_detail>
+    public partial class PDeliveryAppService
     {
-        /// <summary>
-        /// 单据编号服务
-        /// </summary>
-        private ISheetNoService _sheetNoSrv;
-        private ISysSettingService _sysSrv;
-        /// <summary>
-        /// 操作员权限服务
-        /// </summary>
-        private IOperGrantService _grantSrv;
-        private IPOSetting _poSetSrv;
-        private static bool _isItemExactMatch = false;
 
-        public PDeliveryAppService()
-            : base(new PDeliveryValidator())
-        {
-            this._sheetNoSrv = new SheetNoService();
-            this._sysSrv = new SysSettingService();
-            this._grantSrv = new OperGrantService();
-            this._poSetSrv = new POSetting();
-        }
 
         #region 组织机构名称转换
         /// <summary>
@@ -388,9 +369,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
         }
 
-        protected void BeforeNewSave(t_pd_sheet_master master, List<t_pd_sheet_detail> details, string operId, string branchNo)
-        {
-        }
 
         /// <summary>
         /// Details are added and saved before the master, and both saves run inside the caller's
@@ -485,9 +463,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
         }
 
-        protected void BeforeUpdateSave(t_pd_sheet_master master, List<t_pd_sheet_detail> details, List<t_pd_sheet_detail> addedDetails, List<t_pd_sheet_detail> deletedDetails, List<t_pd_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-        }
 
         protected virtual bool SaveUpdate(t_pd_sheet_master master, List<t_pd_sheet_detail> details, List<t_pd_sheet_detail> addedDetails, List<t_pd_sheet_detail> deletedDetails, List<t_pd_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
         {
@@ -556,15 +531,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return properties;
         }
 
-        protected virtual bool AfterUpdateSave(t_pd_sheet_master master, List<t_pd_sheet_detail> details, List<t_pd_sheet_detail> addedDetails, List<t_pd_sheet_detail> deletedDetails, List<t_pd_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
-        protected virtual bool BeforeApprove(t_pd_sheet_master master, List<t_pd_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
         public override PDeliveryMasterDTO ApproveSheet(PDeliveryMasterDTO mstDTO, List<PDeliveryDetailDTO> detDTOs, string operId, string operName, string branchNo, string branchName, ref string err, FocusHelper focus = null)
         {
@@ -641,10 +608,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return properties;
         }
 
-        protected virtual bool AfterApprove(t_pd_sheet_master master, List<t_pd_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
         protected virtual void BeforeStop(t_pd_sheet_master master, List<t_pd_sheet_detail> details, string operId, string branchNo)
         {
@@ -743,44 +706,10 @@ namespace EVMETOR.ESHOP5.Application.Prc
         #endregion
 
         #region 聚焦点
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<PriceDTO> schemePrice = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "X");
-            // With no price found, scheme_price keeps the value the item already had.
-            if (schemePrice.Any())
-            {
-                item.scheme_price = schemePrice.First().price;
-            }
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        public override void CompletePriceInfo(List<PDeliveryDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<string> item_nos = items.Select(p => p.item_no).ToList();
-            List<PriceDTO> schemePrice = getItemPriceBase(item_nos, stockNo, "X");
-            items.ForEach(p =>
-            {
-                // Every item must have a price row, because First throws when an item_no is
-                // missing from schemePrice. Both prices start equal, and diff_price is left
-                // unchanged.
-                p.scheme_price = schemePrice.First(s => s.item_no == p.item_no).price;
-                p.plan_scheme_price = schemePrice.First(s => s.item_no == p.item_no).price;
-            });
-        }
         #endregion
 
         #region  扫码录入
@@ -794,57 +723,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return items;
         }
 
-        /// <summary>
-        /// 对ItemNo的扫描结果进行校验
-        /// </summary>
-        /// <param name="items">通过扫描的ItemNo得到的商品信息</param>
-        /// <param name="itemNo">请求扫描的ItemNo</param>
-        /// <param name="validItems">经过校验后仍然满足条件的商品</param>
-        /// <param name="msg">出错的消息</param>
-        /// <returns>满足条件的商品数量，0：没有满足条件的商品</returns>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            List<InnerItemInfo> allItem = items ?? new List<InnerItemInfo>();
-            if (allItem.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            // Only a single match gets a specific reason. With several matches status is not
-            // checked, and only sale_flag "2" and "3" are dropped. For example, three matches with
-            // one sale_flag "2" return 2.
-            if (allItem.Count == 1)
-            {
-                InnerItemInfo item = allItem.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰！", itemNo);
-                    return 0;
-                }
-            }
-
-            validItems = allItem.Where(e => e.sale_flag != "2" && e.sale_flag != "3").ToList();
-
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            return validItems.Count;
-        }
 
         private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {
@@ -858,46 +736,16 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
         #region 组织机构录入
 
-        protected override void RefreshScanDetailDTO(PDeliveryDetailDTO d)
-        {
-        }
 
-        protected override void RefreshItemDTO(PDeliveryItemDTO d)
-        {
-        }
 
         #endregion
 
         #region 导入数据相关操作
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         #region 转换相关
 
-        protected override void RefreshImportDetailDTO(PDeliveryDetailDTO detDTO)
-        {
-        }
 
-        protected override void RefreshImportDetailDTO(PDeliveryDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            foreach (var colMap in columnMaps)
-            {
-                // Only the two price columns are read from an import row, and any other dest is
-                // ignored. diff_price is not recomputed here.
-                switch (colMap.dest)
-                {
-                    case "scheme_price":
-                        detDTO.scheme_price = importData[colMap.source].TryDec();
-                        break;
-                    case "plan_scheme_price":
-                        detDTO.plan_scheme_price = importData[colMap.source].TryDec();
-                        break;
-                }
-            }
-        }
         #endregion
         #endregion
 
@@ -1000,10 +848,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return dto;
         }
 
-        protected override List<PDeliveryDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
-        {
-            return new List<PDeliveryDetailDTO>();
-        }
 
         protected override PDeliveryDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
         {
@@ -1108,30 +952,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
         #endregion
 
         #region 转Master
-        protected override t_pd_sheet_master CreateNewMaster(PDeliveryMasterDTO mDTO, string operId, string branchNo)
-        {
-            if (mDTO == null)
-                return null;
-
-            t_pd_sheet_master model = new t_pd_sheet_master
-            {
-                branch_no = branchNo,
-                branch_list = mDTO.branch_list,
-                start_date = mDTO.start_date,
-                end_date = mDTO.end_date,
-                memo = mDTO.memo,
-                oper_date = DateTime.Now,
-                oper_id = operId,
-                time_stamp = mDTO.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("ZZ", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                trans_no = "ZZ",                            //单据类型
-                audit_status = "0"                          //单据审核状态为未审核
-            };
-            return model;
-        }
 
         #endregion
 
@@ -1167,44 +987,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
             mstDTO.branch_list = branchNames;
         }
 
-        protected override t_pd_sheet_master CreateUpdateMaster(PDeliveryMasterDTO dto, string operId, string branchNo)
-        {
-            // Of these values, only memo, branch_list, start_date and end_date are in
-            // GetMasterUpdateProperties.
-            t_pd_sheet_master model = new t_pd_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_list = dto.branch_list,
-                memo = dto.memo,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                branch_flag = branchNo,
-                start_date = dto.start_date,
-                end_date = dto.end_date,
-                branch_no = branchNo
-            };
-            return model;
-        }
 
-        protected override t_pd_sheet_master CreateApproveMaster(PDeliveryMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_pd_sheet_master model = new t_pd_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                start_date = dto.start_date,
-                end_date = dto.end_date,
-                memo = dto.memo,
-                branch_list = dto.branch_list
-            };
-            return model;
-        }
 
         protected override void DealApproveReturnMasterDTO(PDeliveryMasterDTO mstDTO, t_pd_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {

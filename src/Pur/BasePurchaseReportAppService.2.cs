@@ -21,15 +21,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// 采购相关报表
     /// </summary>
     /// <typeparam name="TReportDTO"></typeparam>
-    public abstract class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO>
-         where TReportDTO : BaseReportDTO, new()
-    {
-        private IOperGrantService _grantSrv;
+    public abstract partial class BasePurchaseReportAppService<TReportDTO>
 
-        public BasePurchaseReportAppService()
-        {
-            _grantSrv = new OperGrantService();
-        }
+    {
+
 
         /// <summary>
         /// 获取应传入到Data层的连锁字段

@@ -4,7 +4,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-	public abstract class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO> where TReportDTO : BaseReportDTO, new()
+	public abstract partial class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO> where TReportDTO : BaseReportDTO, new()
 	{
 		private IOperGrantService _grantSrv;
 
@@ -13,14 +13,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 			this._grantSrv = new OperGrantService();
 		}
 
-		/// <summary>
-		/// Always false here, so a subclass must override it for any branch to count as a franchise
-		/// branch.
-		/// </summary>
-		protected virtual bool IsJiaMengBranch(string branch_no)
-		{
-			return false;
-		}
 
 		private static string QuoteText(string e)
 		{

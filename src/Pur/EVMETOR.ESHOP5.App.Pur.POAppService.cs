@@ -4,7 +4,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     using EVMETOR.ESHOP5.Entity;
     using System.Linq;
 
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, EVMETOR.ESHOP5.Entity.t_pm_sheet_master, EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class POAppService
     {
         /// <summary>
         /// Builds a purchase-order line from an item record, then runs three separate database

@@ -21,26 +21,14 @@ using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PFAppService : PFBusinessAppService<PFMasterDTO,
-        PFDetailDTO, PFOrderDTO, t_pf_sheet_master, t_pf_sheet_detail>
+    public partial class PFAppService
+
     {
 
-        private ISheetNoService _sheetNoSrv;
-
-        private ISysSettingService _sysSrv;
-        private IOperGrantService _grantSrv;
-
-        private IPOSetting _poSetSrv;
 
 
-        public PFAppService()
-            : base(new PFValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-            _sysSrv = new SysSettingService();
-            _grantSrv = new OperGrantService();
-            _poSetSrv = new POSetting();
-        }
+
+
 
         public override List<PFOrderDTO> GetOrders(List<Expression<Func<t_pf_sheet_master, bool>>> wheres,
             int? pageIndex, int? pageSize, Expression<Func<PFOrderDTO, object>> orderBy, bool asc, out int total)
@@ -132,13 +120,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return ret;
         }
 
-        /// <summary>
-        /// Item entry, scan and item selection all use the same base filter.
-        /// </summary>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams,
             string curOperId, string curBranchNo)
@@ -156,15 +137,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
     }
 }

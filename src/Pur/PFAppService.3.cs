@@ -14,20 +14,8 @@ using EVMETOR.ESHOP5.Common.Constants;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO, Entity.t_pf_sheet_master, Entity.t_pf_sheet_detail>
+    public partial class PFAppService
     {
-        public override void CompletePriceInfo(List<PFDetailDTO> items, string stockNo
-            ,Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<string> listItemNo = items.Select(p => p.item_no).ToList();
-
-            // A missing supplyNo becomes an empty string for the price lookup.
-            dynamic supplyNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString(queryParams["supplyNo"]) : "";
-            List<PriceDTO> priceLst =  this.GetValidPrice(stockNo, supplyNo, listItemNo);
-            // One retail price is fetched for the whole item list and given to every line.
-            decimal salePrice = getItemPriceBase(listItemNo, stockNo, "2"); //2-零售价
-            items.ForEach(p => p.SetPriceInfo(priceLst, salePrice));
-        }
 
         /// <summary>
         /// Only items with status "1" whose sale flag is neither retired ("2") nor stopped ("3")
@@ -106,22 +94,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return conditionList;
         }
 
-        protected override void RefreshScanDetailDTO(PFDetailDTO d)
-        {
-        }
 
-        protected override void RefreshItemDTO(PFItemDTO d)
-        {
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override void RefreshImportDetailDTO(PFDetailDTO detDTO)
-        { 
-        }
 
         protected override void RefreshImportDetailDTO(PFDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
         {

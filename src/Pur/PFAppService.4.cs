@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.IService;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-	public partial class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO, t_pf_sheet_master, t_pf_sheet_detail>
+	public partial class PFAppService
     {
         protected override List<PFItemDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
         {
@@ -50,42 +50,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 ).ToList();
         }
 
-        protected override PFItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            return new PFItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price ?? 0,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                combine_sta = item.combine_sta,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                old_saleprice = item.sale_price
-            };
-        }
 
-        protected override List<PFDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
-        {
-            return new List<PFDetailDTO>();
-        }
 
         /// <summary>
         /// Returns one page of a single sheet's detail lines, in the order chosen by
@@ -106,41 +71,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return array;
         }
 
-        protected Expression<Func<t_pf_sheet_detail, object>> SortExpression(string order)
-        {
-            ParameterExpression p = Expression.Parameter(typeof(t_pf_sheet_detail));
-            
-            Type dtoType = typeof(t_pf_sheet_detail);
-            // An empty sort name, or one that names no property of the detail entity, falls back
-            // to row_id, so every listing keeps a defined row order.
-            if (string.IsNullOrEmpty(order))
-            {
-                order = "row_id";
-            }
-            var names = dtoType.GetProperties().AsEnumerable().Select(prop => prop.Name);
-            if (!names.Contains(order.Trim()))
-            {
-                order = "row_id";
-            }
-            MemberExpression body = Expression.Property(p, order);
-            PropertyInfo property = dtoType.GetProperty(order);
-            Type type = property.PropertyType;
-            Expression<Func<t_pf_sheet_detail, object>> sortLambda;
-            // Expression trees do not box on their own, so a value-type or nullable property
-            // cannot be the body of a lambda that returns object. Those columns go through an
-            // anonymous-type projection, while reference-type columns such as strings are used
-            // directly.
-            if (type.IsPrimitive || (type.IsGenericType && type.GetGenericTypeDefinition().Equals(typeof(Nullable<>))))
-            {
-                sortLambda = this.CreateDetailOrderByExpression(order);
-            }
-            else
-            {
-                sortLambda = Expression.Lambda<Func<t_pf_sheet_detail, object>>(body, new ParameterExpression[] { p });
-            }
-
-            return sortLambda;
-        }
 
         protected Expression<Func<t_pf_sheet_detail, object>> CreateDetailOrderByExpression(string order)
         {

@@ -12,9 +12,9 @@ using EVMETOR.ESHOP5.Domain.Pur.Interface;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PFAppService : PFBusinessAppService<
-        PFMasterDTO,PFDetailDTO, PFOrderDTO,
-        t_pf_sheet_master, t_pf_sheet_detail >
+    public partial class PFAppService
+
+
     {
 
         /// <summary>
@@ -146,34 +146,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
         }
 
-        /// <summary>
-        /// Empty hook, called before new-sheet validation.
-        /// </summary>
-        protected void BeforeNewSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo)
-        {
-        }
 
-        protected bool SaveNew(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // A null or empty detail list still stores the master. Details are saved before
-                // the master, each with its own Save call.
-                if (details != null && details.Count > 0)
-                {
-                    Repository.Add(details);
-                    Repository.Save();
-                }
-                Repository.Add(master);
-                Repository.Save();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Failures come back as false plus err, so the caller skips Commit.
-                err = ex.Message;
-                return false;
-            }
-        }      
     }
 }

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Infrastructure.Exceptions;
 using EVMETOR.ESHOP5.Infrastructure.Cookies;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO, t_pf_sheet_master, t_pf_sheet_detail>
+    public partial class PFAppService
     {
 
         protected virtual bool AfterNewSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
@@ -95,9 +95,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
 
-        protected void BeforeUpdateSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, List<t_pf_sheet_detail> addedDetails, List<t_pf_sheet_detail> deletedDetails, List<t_pf_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-        }
 
        
         protected virtual bool SaveUpdate(t_pf_sheet_master master, List<t_pf_sheet_detail> details, List<t_pf_sheet_detail> addedDetails, List<t_pf_sheet_detail> deletedDetails, List<t_pf_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
@@ -171,70 +168,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return result;
         }
 
-        protected virtual bool AfterUpdateSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, List<t_pf_sheet_detail> addedDetails, List<t_pf_sheet_detail> deletedDetails, List<t_pf_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
-        protected virtual bool BeforeApprove(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            // sheet_id is the two-character prefix of sheet_no, matching its VarChar(2) size. A
-            // sheet_no shorter than two characters throws below.
-            SqlParameter[] Param ={
-              new SqlParameter("@sheet_id",SqlDbType.VarChar,2),
-              new SqlParameter("@sheet_no",SqlDbType.VarChar,20)
-           };
-            Param[0].Value = master.sheet_no.Substring(0, 2);
-            Param[1].Value = master.sheet_no;
-
-            // Sheets with the "CF" prefix skip the approval status check.
-            if (master.sheet_no.Substring(0, 2) == "CF")
-                return true;
-
-
-            var result2 = Repository.Database.SqlQuery<AuditTabResult>("exec pr_get_sheet_status @sheet_id,@sheet_no",
-              Param).ToList();
-
-          string str_err = ""; string str_flag = ""; string str_status = "";
-            // Every returned row must pass. An err of "-1" means no approval data was found,
-            // status 2 means rejected, and 3 or 4 mean approval is unfinished. Status 0, status 1
-            // and any other value let the row pass, and an empty result allows approval.
-            foreach (var m in result2)
-            {
-                str_err = m.err.ToString();
-                str_flag = m.approve_flag.ToString();
-                str_status = m.audit_status.ToString();
-                if (str_err == "-1")
-                {
-                    err = "获取审批状态异常，未找到【" + master.sheet_no + "】相关审批判断信息！";
-                    return false;
-                }
-                if (str_status == "0")
-                {
-                    continue;
-                }
-                else if (str_status == "1")
-                {
-                    continue;
-                }
-                else if (str_status == "2")
-                {
-                    err = "审批不通过，不能进行审核！";
-                    return false;
-                }
-                else if (str_status == "3")
-                {
-                    err = "审批还没完成，不能进行审核！";
-                    return false;
-                }
-                else if (str_status == "4")
-                {
-                    err = "审批还没完成，不能进行审核！";
-                    return false;
-                }
-            }
-            return true;
-        }
 
 
         public override PFMasterDTO ApproveSheet(PFMasterDTO mstDTO, List<PFDetailDTO> detDTOs,

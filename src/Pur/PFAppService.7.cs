@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Domain.Pur.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO, t_pf_sheet_master,t_pf_sheet_detail>
+    public partial class PFAppService
     {
         /// <summary>
         /// 审核后做DM
@@ -138,16 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        /// <summary>
-        /// 停止促销单之前
-        /// </summary>
-        /// <param name="master">促销单</param>
-        /// <param name="details">补差单价明细表（每个单商品只要做1项的差价）</param>
-        /// <param name="operId">操作员Id</param>
-        protected virtual void BeforeStop(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo)
-        {
-
-        }
 
         /// <summary>
         /// 停止促销
@@ -254,12 +244,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return properties;
         }
 
-        protected override void DealStopReturnMasterDTO(PFMasterDTO mstDTO, t_pf_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Only time_stamp is copied back into the returned DTO. The new flag and status are
-            // not reflected in it.
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         /// <summary>
         /// 停止促销单据之后

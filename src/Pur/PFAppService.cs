@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// filters, price filling, import/export, create/update/approve/stop hooks and the promotion
     /// sheet built on approval.
     /// </summary>
-    public class PFAppService : PFBusinessAppService<
+    public partial class PFAppService : PFBusinessAppService<
         PFMasterDTO,
         PFDetailDTO,
         PFOrderDTO,
@@ -68,25 +68,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>
-        /// Fills the current purchase price of a single entered item from the valid prices for the
-        /// chosen supplier; when no price is found the item's price is left as it was.
-        /// </summary>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, 
-            string stockNo, 
-            Dictionary<string, object> queryParams, 
-            string curOperId,
-            string curBranchNo)
-        {
-            // Unlike the list overload, this cast expects the "supplyNo" key to be present: a
-            // missing key throws KeyNotFoundException, and a non-string value fails the cast.
-            var supNo = (string)queryParams["supplyNo"];
-            var priceLst = GetValidPrice(stockNo, supNo, new List<string> { item.item_no });
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-            }
-        }
 
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(
             Dictionary<string, object> dicQueryParams)
@@ -127,60 +108,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             });
         }
 
-        /// <summary>
-        /// Returns how many items may be added and fills validItems with them; on 0, msg holds the
-        /// reason to show. A null list counts as empty.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var tmpItems = items ?? new List<InnerItemInfo>();
-
-            #region 验证商品有效性 & 设置提示信息
-
-            if (tmpItems.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            // Only a single match gets a specific reason (not purchasable, stopped or obsolete);
-            // with several matches the failing ones are dropped quietly by the filter below.
-            if (tmpItems.Count == 1)
-            {
-                var first = tmpItems.First();
-                // Any status other than "1" rejects the single match before its sale_flag is
-                // checked.
-                if (first.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-
-                if (first.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购！", itemNo);
-                    return 0;
-                }
-                if (first.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰！", itemNo);
-                    return 0;
-                }
-            }
-            // 过滤非商品【淘汰&停购】
-            validItems = tmpItems.Where(e => e.sale_flag != "2" && e.sale_flag != "3").ToList();
-
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            #endregion
-
-            return validItems.Count;
-        }
 
         protected override void RefreshScanDetailDTO(PFDetailDTO d)
         {
@@ -201,25 +128,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
         }
 
-        /// <summary>
-        /// Copies only the new purchase price and the special sale price from an imported row;
-        /// other mapped destinations are ignored. SIConverter.TryDec converts the cell text.
-        /// </summary>
-        protected override void RefreshImportDetailDTO(PFDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            foreach (var importColumnMap in columnMaps)
-            {
-                switch (importColumnMap.dest)
-                {
-                    case "new_price":
-                        detDTO.new_price = SIConverter.TryDec(importData[importColumnMap.source]);
-                        break;
-                    case "spec_saleprice":
-                        detDTO.spec_saleprice = SIConverter.TryDec(importData[importColumnMap.source]);
-                        break;
-                }
-            }
-        }
 
         protected override PFItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -679,23 +587,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
         }
 
-        /// <summary>
-        /// 修改的时候，返回那些字段需要更新
-        /// 一般情况下不需要主动调用或重写该方法
-        /// </summary>
-        /// <returns></returns>
-        protected List<System.Linq.Expressions.Expression<Func<t_pf_sheet_detail, object>>> GetDetailUpdateProperties()
-        {
-            // Only these detail columns are written on update; any other detail field change is
-            // not persisted.
-            return new List<System.Linq.Expressions.Expression<Func<t_pf_sheet_detail, object>>>()
-            {
-                ee => ee.item_no,
-                ee=>ee.old_price,
-                ee => ee.new_price,
-                ee => ee.spec_saleprice
-            };
-        }
 
         /// <summary>
         /// 保存后触发
@@ -770,113 +661,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        /// <summary>
-        /// 审核后触发
-        /// 一般情况下不需要主动调用或重写该方法
-        /// </summary>
-        protected virtual bool AfterApprove(t_pf_sheet_master master,
-            List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            // When dm_flag is "1", approval also creates a promotion (DM) sheet with the same
-            // items and branches. Any exception is returned through err and false.
-            try
-            {
-                //生成促销单
-                string val = _sysSetSrv.GetSystemValByVarId("pf_cte_dm_approve", "", true);
-                var pfNo = master.sheet_no;
-                if (master.dm_flag == "1")
-                {
-                    //采购单转促销
-                    var pfSheetMaster = master;
-                    if (pfSheetMaster != null)
-                    {
-                        #region 参赋值
-                        var dmSheetMaster = new t_dm_sheet_master();
-                        dmSheetMaster.sheet_no = _sheetNoSrv.GetSheetNo("DM", branchNo);//根据分支机构来生成单据编号
-                        dmSheetMaster.branch_no = branchNo;
-                        dmSheetMaster.start_date = pfSheetMaster.start_date;
-                        dmSheetMaster.end_date = pfSheetMaster.end_date;
-                        // The end date is moved to 23:59:59 so the promotion also covers its last
-                        // day. For example, 2 May 00:00 becomes 2 May 23:59:59.
-                        if (dmSheetMaster.end_date != null)
-                        {
-                            dmSheetMaster.end_date = dmSheetMaster.end_date.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        }
-                        dmSheetMaster.memo = pfSheetMaster.memo;
-                        dmSheetMaster.oper_date = DateTime.Now;
-                        dmSheetMaster.oper_man = operId;
-                        dmSheetMaster.time_stamp = pfSheetMaster.time_stamp;
-                        dmSheetMaster.vip_type = "ALL";
-                        if (string.IsNullOrEmpty(val) || val.Equals("1"))
-                        {
-                            dmSheetMaster.approve_flag = ApproveFlag.Approved;
-                        }
-                        else
-                        {
-                            dmSheetMaster.approve_flag = ApproveFlag.NotApproved;
-                        }
-                        dmSheetMaster.confirm_date = DateTime.Now;
-                        dmSheetMaster.work_date = DateTime.Now;
-                        dmSheetMaster.confirm_man = operId;
-                        dmSheetMaster.trans_no = "DM";
-                        dmSheetMaster.audit_status = "0";
-                        dmSheetMaster.oper_id = operId;
-                        dmSheetMaster.pf_sheetno = pfNo;
-                        Repository.Add(dmSheetMaster);
-
-                        List<t_dm_sheet_detail> dmsDetail = new List<t_dm_sheet_detail>();
-                        t_dm_sheet_detail dmDetail;
-                        // Each PF line becomes a promotion line at its special sale price, with no
-                        // quantity limit, rate or pre-sale quantity. Missing prices become 0.
-                        foreach (var d in details)
-                        {
-                            dmDetail = new t_dm_sheet_detail();
-                            dmDetail.sheet_no = dmSheetMaster.sheet_no;
-                            dmDetail.item_no = d.item_no.Trim();
-                            dmDetail.spec_saleprice = d.spec_saleprice ?? 0;
-                            dmDetail.limit_qty = 0;
-                            dmDetail.rate_flag = "0";
-                            dmDetail.sup_rate = 0;
-                            dmDetail.pre_saleqty = 0;
-                            dmDetail.old_saleprice = d.old_saleprice ?? 0;
-
-                            dmsDetail.Add(dmDetail);
-                        }
-                        if (dmsDetail.Count > 0)
-                        {
-                            Repository.Add(dmsDetail);
-                        }
-                        #endregion
-                        //促销执行分支时间
-                        List<t_dm_sheet_branch> branchList = new List<t_dm_sheet_branch>();
-                        // Split(',') keeps empty entries, so a trailing comma adds a branch row
-                        // with an empty branch number. A null branch_list throws here.
-                        foreach (var b in pfSheetMaster.branch_list.Split(','))
-                        {
-                            t_dm_sheet_branch branch = new t_dm_sheet_branch();
-                            branch.sheet_no = dmSheetMaster.sheet_no;
-                            branch.branch_no = b;
-                            branchList.Add(branch);
-                        }
-                        if (branchList.Count > 0)
-                        {
-                            Repository.Add(branchList);
-                        }
-                        // Master, lines and branches are written in one Save, after the PF
-                        // approval itself.
-                        Repository.Save();
-                    }
-
-                }
-
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-            return true;
-        }
 
         /// <summary>
         /// 停购单据前调用，参数依据业务模块入参参数为准
@@ -889,25 +673,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
         }
 
-        /// <summary>
-        /// 创建停购主单
-        /// </summary>
-        protected override t_pf_sheet_master CreateStopMaster(PFMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            // Stopping sets approve_flag "3" and the stopped order status, and carries only the
-            // key, supplier and time stamp.
-            var master = new t_pf_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                supcust_no = dto.sup_no,
-                time_stamp = dto.time_stamp,
-                approve_flag = "3",//已停购
-                order_status = OrderStatus.Stop
-            };
-            return master;
-        }
 
         /// <summary>
         /// 处理生成的停购主单数据

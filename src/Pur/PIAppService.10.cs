@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     using System.Linq.Expressions;
     using System.Data;
 
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>
         /// Builds a new receipt line from item data with every quantity and amount at 0; the

@@ -29,14 +29,14 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 入库单应用服务
     /// </summary>
-    public partial class PIAppService : PurchaseBusinessAppService<
-        PIMasterDTO
-        , PIDetailDTO
-        , PIOrderDTO
-        , PIItemDTO
-        , t_pm_sheet_master
-        , t_pm_sheet_detail
-    >
+    public partial class PIAppService
+
+
+
+
+
+
+
     {
 
         #region  撤销、反审核等回滚操作
@@ -203,15 +203,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return result;
         }
         #endregion
-        /// <summary>
-        /// 获取当前配置的单据录入天数
-        /// </summary>
-        /// <returns></returns>
-        public string GetSheetDay()
-        {
-            // The setting comes back as an unparsed string.
-            return base.sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
-        }
 
     }
 }

@@ -18,7 +18,7 @@ using EVMETOR.ESHOP5.BLL.Pny;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>获取单据编号列表</summary>
         /// <param name="sheetType"></param>

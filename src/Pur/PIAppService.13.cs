@@ -13,10 +13,8 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
-        private ISysSettingService _sysSrv;
-        private ICache _cache;
 
         public override List<PIItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
         {

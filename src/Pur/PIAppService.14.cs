@@ -18,7 +18,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         #region Override Method
 

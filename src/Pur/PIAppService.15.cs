@@ -17,12 +17,12 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-     public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO,
-                                                            PIDetailDTO,
-                                                            PIOrderDTO,
-                                                            PIItemDTO,
-                                                            t_pm_sheet_master,
-                                                            t_pm_sheet_detail>
+     public partial class PIAppService
+
+
+
+
+
     {
         /// <summary>
         /// 得到一些全局的查询条件

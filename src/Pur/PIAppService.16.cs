@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     ///<summary>
     ///要货单应用层 - 基于领域应用层
     ///</summary>
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         protected override string GetImportString(Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)
         {

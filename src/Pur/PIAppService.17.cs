@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 调价单
     /// </summary>
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>
         /// 快速调价

@@ -12,14 +12,14 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// 采购单
     /// </summary>
     public partial class PIAppService
-        : PurchaseBusinessAppService<
-            PIMasterDTO,    // 查询取头表 
-            PIDetailDTO,    // 明细查询用 
-            PIOrderDTO,     // 订货方式查询
-            PIItemDTO,      // 品项查询
-		    t_pm_sheet_master,
-            t_pm_sheet_detail
-            >
+
+
+
+
+
+
+
+
     {
         // 验证采购单供应商是否正确，品项的供应商设置须为供应商+总部分店
         bool ValidateMainSupplyHead(string main_supcust_no, String itemNoList, ref string err)

@@ -22,13 +22,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购进货
     /// </summary>
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
-        private IPOSetting _poSetSrv;
-        private ISheetNoService _sheetNoSrv;
         private ISysSettingService _sysSrv;
-        private IOperGrantService _grantSrv;
-        private ICache _cache;
 
         /// <summary>
         /// 采购进货app
@@ -43,13 +39,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             _cache = new Cache();
         }
 
-        /// <summary>
-        /// 验证器
-        /// </summary>
-        protected virtual IPIValidator Validator
-        {
-            get { return (IPIValidator)base.SheetValidator; }
-        }
 
         /// <summary>
         /// 根据条件, 查询要退的订单列表
@@ -187,8 +176,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #region 加盟环境采购
 
         private bool isJiaMengPurchase = false;
-        private string _curOperId;
-        private string _curBranchNo;
 
         #endregion
     }

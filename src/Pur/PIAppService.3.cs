@@ -14,7 +14,7 @@ using System.Linq.Expressions;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
 
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         protected override void BeforeUpdateSave(t_pm_sheet_master master, List<t_pm_sheet_detail> details, List<t_pm_sheet_detail> addedDetails, List<t_pm_sheet_detail> deletedDetails, List<t_pm_sheet_detail> updatedDetails, string operId, string branchNo)
         {
@@ -233,29 +233,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
 
 
-        /// <summary>
-        /// There is no null check here, so a null dto throws NullReferenceException. Every update
-        /// resets approve_flag to NotApproved and stamps the operator and current time.
-        /// </summary>
-        protected override t_pm_sheet_master CreateUpdateMaster(PIMasterDTO dto, string operId, string branchNo)
-        {
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.sale_way = dto.sale_way;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.pay_date = dto.pay_date;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.modified_id = operId;
-            master.modified_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.branch_flag = branchNo;
-            master.trans_no = "PI";
-            return master;
-        }
 
 
 
@@ -272,13 +249,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             mstDTO.print_num = master.print_num;
         }
 
-        protected override void DealUpdateReturnMasterDTO(PIMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_pm_sheet_detail CreateDetail(string sheetNo, PIDetailDTO dto)
         {

@@ -15,10 +15,9 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO,
-        PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
+
     {
-        private ISysSettingService _sysSrv;
 
         /// <summary>
         /// Only these detail columns are offered for update, so a newly editable column must be
@@ -128,15 +127,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return retMaster;
         }
 
-        protected override void DealApproveReturnMasterDTO(PIMasterDTO mstDTO,
-            t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Only these three master columns are written on approval. The other fields set in
@@ -240,10 +230,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override PIMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new PIMasterDTO();
-        }
         public override List<t_pm_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {
             return Repository.t_pm_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList<t_pm_sheet_detail>();
@@ -258,11 +244,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return result;
         }
 
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            var result = base.GenerateItemNoExportFileName(sheetNo);
-            result = "采购收货" + result;
-            return result;
-        }
     }
 }

@@ -15,8 +15,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO,
-          t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
+
     {
         private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {

@@ -17,7 +17,7 @@ using System.Xml.Serialization;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>
         /// 校验商品权限，是否越权操作

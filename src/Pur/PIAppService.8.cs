@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购入库单应用层服务
     /// </summary>
-    public class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>
         /// Every purchasing-setting property below reads through this service on each access;
@@ -197,23 +197,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 return _poSetSrv.PiQtyLimitByOrder();
             }
         }
-        public bool BranchInOutByCenter{
-            get
-            {
-                return _poSetSrv.BranchInOutByCenter();
-            }
-        }
-        public String PosPrintLeftPad{
-            get{
-                return _poSetSrv.PosPrintLeftPad();
-            }
-        }
-        public bool OverNotIn{
-            get
-            {
-                return _poSetSrv.OverNotIn();
-            }
-        }
         /// <summary>
         /// 忽略批次
         /// </summary>
@@ -221,12 +204,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             get
             {
                 return _poSetSrv.IgnoreItemBatch();
-            }
-        }
-        public bool ColdChainFunc{
-            get
-            {
-                return _poSetSrv.ColdChainFunc();
             }
         }
 
@@ -417,26 +394,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        public List<PriceDTO> GetValidPurchasePrice(string branchNo, Dictionary<string, dynamic> queryParams, List<string> itemNos)
-        {
-            // queryParams must contain "supplyNo". A missing key throws KeyNotFoundException, and
-            // a value that is not a string fails the cast at run time.
-            string supply_no = (string)queryParams["supplyNo"];
 
-            var prices = base.GetValidPrice(branchNo, supply_no, itemNos);
-
-            return prices;
-        }
-
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, dynamic> queryParams, List<string> itemNos)
-        {
-            // queryParams must contain "loginBranchNo", holding a string. That value is passed on
-            // as the originating branch, separate from the to and from branches.
-            string orgBranchNo = (string)queryParams["loginBranchNo"];
-
-            var prices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, orgBranchNo);
-
-            return prices;
-        }
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购单应用服务实现
     /// </summary>
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>
         /// Sort key for detail rows in database queries. Each column is wrapped in an anonymous

@@ -20,7 +20,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, t_pm_sheet_master,t_pm_sheet_detail>
+    public partial class PIAppService
     {
         /// <summary>
         /// 导入检验证书

@@ -32,15 +32,11 @@ using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, 
+    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO,
         t_pm_sheet_master, t_pm_sheet_detail>
 
     {
         #region 域
-        /// <summary>
-        /// 采购参数接口
-        /// </summary>
-        IPOSetting _poSetSrv;
 
 
         /// <summary>
@@ -50,10 +46,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
 
 
-        /// <summary>
-        /// 系统参数服务
-        /// </summary>
-        ISysSettingService _sysSrv;
 
         /// <summary>
         /// 操作员权限服务
@@ -62,7 +54,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         private ICache _cache;
 
-        private bool isJiaMengPurchase;
 
         private string _curOperId;
 
@@ -71,14 +62,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region 构造函数
 
-        public PIAppService() : base(new PIValidator())
-        {
-            _poSetSrv = new POSetting();
-            _sheetNoSrv = new SheetNoService();
-            _sysSrv = new SysSettingService();
-            _grantSrv = new OperGrantService();
-            _cache = new Cache();
-        }
 
         #endregion
         #region 属性
@@ -93,34 +76,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
         #region 公共方法
 
-        /// <summary>
-        /// 创建新的单据主表实体 - 用于新增业务单据 - 抽象方法
-        /// </summary>
-        /// <param name="dto">采购入库主表数据传输对象</param>
-        /// <returns>采购入库主表实体</returns>
-        protected override t_pm_sheet_master CreateNewMaster(PIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.branch_no = dto.branch_no;
-            master.order_man = dto.order_man;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.pay_date = dto.pay_date;
-            master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            master.voucher_no = dto.voucher_no;
-            master.sale_way = dto.sale_way;
-            master.sheet_no = _sheetNoSrv.GetSheetNo("PI", branchNo);
-            master.branch_flag = branchNo;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-            master.db_no = "+";
-            master.trans_no = "PI";
-            master.audit_status = "0";
-            return master;
-        }
 
         /// <summary>
         /// 创建修改的单据主表实体 - 用于修改未审核的单据 - 抽象方法
@@ -147,16 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(PIMasterDTO mstDTO, t_pm_sheet_master master, 
-            string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
         protected override void DealUpdateReturnMasterDTO(PIMasterDTO mstDTO, t_pm_sheet_master master,
             string operId, string operName, string branchNo, string branchName)
@@ -167,60 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        /// <summary>
-        /// 创建修改的单据明细表实体 - 抽象方法
-        /// </summary>
-        /// <param name="dto">采购入库明细数据传输对象</param>
-        /// <returns>采购入库明细实体</returns>
-        protected override t_pm_sheet_detail CreateDetail(string sheetNo, PIDetailDTO dto)
-        {
-            t_pm_sheet_detail detail = new t_pm_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty ?? 0,
-                memo = dto.memo,
-                real_qty = dto.real_qty ?? 0,
-                sale_price = dto.sale_price ?? 0,
-                send_qty = dto.send_qty ?? 0,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt ?? 0,
-                tax = dto.tax ?? 0,
-                valid_price = dto.price ?? 0,
-                valid_date = dto.valid_date,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                order_qty = 0,
-                come_num = 0,
-                package_ratio = dto.package_ratio ?? 0
-            };
-            return detail;
-        }
 
-        /// <summary>  
-        /// 创建新的单据实体 - 用于审核业务单据 - 抽象方法  
-        /// 仅用于业务当中的主表保存操作，不用于表头保存操作  
-        /// </summary>  
-        /// <param name="dto">采购入库主表数据传输对象</param>  
-        /// <returns>采购入库主表实体</returns>  
-        protected override t_pm_sheet_master CreateApproveMaster(PIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.supcust_no = dto.sup_no;
-            master.pay_date = dto.pay_date;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            master.trans_no = "PI";
-            return master;
-        }
 
         protected override void DealApproveReturnMasterDTO(PIMasterDTO mstDTO, t_pm_sheet_master master,
             string operId, string operName, string branchNo, string branchName)
@@ -246,12 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
 
         #region 导出模板
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "采购收货" + fileName;
-            return fileName;
-        }
         public override string GenerateItemNoExportFileName(string sheetNo)
         {
             var fileName = base.GenerateItemNoExportFileName(sheetNo);
@@ -417,167 +303,23 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary> 
-        /// 检查数据权限 
-        /// </summary> 
-        /// <param name="operId"></param> 
-        /// <param name="type"></param> 
-        /// <param name="grantData"></param> 
-        /// <returns></returns> 
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            type = DataRightType.AllBranch;
-            grantData = string.Empty;
-
-            var lstRights = _grantSrv.GetDataRights(operId);
-            if (!lstRights.Any()) return false;
-            if (!lstRights.Any(e => e.dataRightType == DataRightType.AllBranch))
-            {
-                foreach (var currentRight in lstRights)
-                {
-                    if (currentRight.dataRightType == DataRightType.SupcustType)
-                    {
-                        if (currentRight.typeList.Count > 0)
-                        {
-                            type = DataRightType.SupcustType;
-                            var placeNos = currentRight.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                            grantData = string.Join(",", placeNos);
-                        }
-                    }
-                    if (currentRight.dataRightType == DataRightType.Branch)
-                    {
-                        if (currentRight.typeList.Count > 0)
-                        {
-                            type = DataRightType.Branch;
-                            var placeNos = currentRight.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                            grantData = string.Join(",", placeNos);
-                        }
-                    }
-                }
-            }
-            return true;
-        }
 
         #region 保存明细时用于完善商品信息的方法
-        private void getItemsEx(ref PIItemDTO itemDTO, ref string msg,
-            bool isProCodeOpen, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo firstItem)
-        {
-            if (isProCodeOpen)
-            {
-                try
-                {
-                    CompleteProCodeName(firstItem);
-                }
-                catch (Exception ex)
-                {
-                    msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", ex.Message);
-                }
-            }
-            itemDTO = Convert2ItemDTO(firstItem);
-            if (bFreshItem && bFreshWgt) itemDTO.real_qty = decFreshQty;
-            itemDTO.is_fresh_item = bFreshItem;
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-        }
         #endregion
 
         #region 采购参数接口的实现
 
-        /// <summary>
-        /// 1.2       加载有效期比率 
-        /// </summary>
-        public int PayValidDay
-        {
-            get { return _poSetSrv.PayValidDay(); }
-        }
 
-        /// <summary>
-        ///  加载是否允许采购大型卖场的门店商品 
-        /// </summary>
-        public bool UseMainSupply
-        {
-            get { return _poSetSrv.UseMainSupply(); }
-        }
 
-        /// <summary>
-        /// 1.4       加载采购入价高于进价时是否提示 
-        /// </summary>
-        public bool PromptInPriceLargerCost
-        {
-            get { return _poSetSrv.PromptInPriceLargerCost(); }
-        }
 
-        /// <summary>
-        /// 1.5       加载采购入价高于信息录入时是否提示 
-        /// </summary>
-        public bool PromptInPriceLargerInfoIn
-        {
-            get { return _poSetSrv.PromptInPriceLargerInfoIn(); }
-        }
 
-        /// <summary>
-        /// 1.6       加载单位换算错误是否强制操作 
-        /// </summary>
-        public bool MustOrder
-        {
-            get { return _poSetSrv.MustOrder(); }
-        }
 
-        /// <summary>
-        /// 1.7       加载保存后是否立即付款 
-        /// </summary>
-        public bool PromptPayAfterApprove
-        {
-            get { return _poSetSrv.PromptPayAfterApprove(); }
-        }
 
-        /// <summary>
-        /// 1.8       加载自动进价和售价计算 
-        /// </summary>
-        public bool AutoCalcPrice
-        {
-            get { return _poSetSrv.AutoCalcPrice(); }
-        }
 
-        /// <summary>
-        /// 1.9       加载是否允许进货数量为负数 
-        /// </summary>
-        public bool PiZero
-        {
-            get { return _poSetSrv.PiZero(); }
-        }
 
-        /// <summary>
-        /// 1.10     加载进货是否根据商品主档修改成本价. 
-        /// </summary>
-        public bool PiUpdateInPrice
-        {
-            get { return _poSetSrv.PiUpdateInPrice(); }
-        }
 
-        /// <summary>
-        /// 1.11     加载进货是否根据商品资料更新指定进货商. 
-        /// </summary>
-        public bool PiUpdateSupply
-        {
-            get { return _poSetSrv.PiUpdateSupply(); }
-        }
 
-        /// <summary>
-        /// 1.12     加载进货时是否只允许保存，不允许审核 
-        /// </summary>
-        public bool InOnlyOne
-        {
-            get { return _poSetSrv.InOnlyOne(); }
-        }
 
-        /// <summary>
-        /// 1.13     加载进货数量是否不允许大于订单数量 
-        /// </summary>
-        public bool PiQtyLimitByOrder
-        {
-            get { return _poSetSrv.PiQtyLimitByOrder(); }
-        }
 
         /// <summary>
         /// 1.17     加载分店进货是否由总部建议进价给加盟店负责 
@@ -603,13 +345,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             get { return _poSetSrv.OverNotIn(); }
         }
 
-        /// <summary>
-        /// 1.20       加载忽略商品批号 
-        /// </summary>
-        public bool IgnoreItemBatch
-        {
-            get { return _poSetSrv.IgnoreItemBatch(); }
-        }
 
         /// <summary>
         /// 1.21       加载是否需要冷链检验功能 
@@ -621,78 +356,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
 
 
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var temp = items ?? new List<InnerItemInfo>();
-            if (temp.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或者无效！", itemNo);
-                return 0;
-            }
-            if (temp.Count == 1)
-            {
-                var item = temp.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-            validItems = temp.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var temp = items.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return temp;
-        }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
 
         public class RefInfoDto
         {
@@ -926,92 +591,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return result;
         }
 
-        protected override Func<PIDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            var expr = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    expr = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    expr = e => e.sale_total;
-                    break;
-                case "send_qty":
-                    expr = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    expr = e => e.send_amt;
-                    break;
-                case "avg_rate":
-                    expr = e => e.avg_rate;
-                    break;
-                case "stock_type":
-                    expr = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    expr = e => e.item_barcode;
-                    break;
-                case "produce_date":
-                    expr = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    expr = e => e.valid_date;
-                    break;
-                case "po_large_qty":
-                    expr = e => e.po_large_qty;
-                    break;
-                case "po_real_qty":
-                    expr = e => e.po_real_qty;
-                    break;
-                case "po_price":
-                    expr = e => e.po_price;
-                    break;
-                case "po_send_qty":
-                    expr = e => e.po_send_qty;
-                    break;
-                case "valid_days":
-                    expr = e => e.valid_days;
-                    break;
-                case "place_no":
-                    expr = e => e.place_no;
-                    break;
-                case "place_name":
-                    expr = e => e.place_name;
-                    break;
-                case "package_ratio":
-                    expr = e => e.package_ratio;
-                    break;
-                case "item_clsname":
-                    expr = e => e.item_clsname;
-                    break;
-            }
-            return expr;
-        }
 
         #region 明细查询
-        /// <summary> 
-        /// 获取单据的明细信息 
-        /// </summary> 
-        /// <param name="sheetNo">单据编号</param> 
-        /// <param name="branchNo">门店编号,用于获取商品的库存数量，进而生成相应的排序</param> 
-        /// <param name="pageIndex">页号(从0开始)</param> 
-        /// <param name="pageSize">页的大小</param> 
-        /// <param name="sort">需要单独排序的列名</param> 
-        /// <param name="asc">true:升序，false:降序</param> 
-        public List<PIDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo)) throw new ArgumentNullException("sheetNo");
-            if (pageIndex < 0) throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize <= 0) throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<PIDetailDTO> retVal = new List<PIDetailDTO>();
-            var dts = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            var lstTemp = GetDetailDTO(dts, branchNo);
-            if (lstTemp != null && lstTemp.Any()) { retVal.AddRange(lstTemp); }
-            retVal = OrderByDetailDTOList(retVal)(sort)(asc);
-            return retVal;
-        }
         #endregion
 
         public string GetSheetDay()
@@ -1293,34 +874,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     		};
         }
 
-        /// <summary> 
-        /// 进货扫描之后需要进行的操作 
-        /// </summary> 
-        protected override void GetImportAfter(Dictionary<string, object> dicQueryParams, List<PIDetailDTO> ret)
-        {
-            base.GetImportAfter(dicQueryParams, ret);
 
-            if (ret != null && ret.Count > 0)
-            {
-                ret.ForEach(CompleteImportDetail);
-            }
-        }
-
-        public override void GetSpecPriceForReferenceInfo(ReferenceInfoDTO obj, string branchNo, string itemNo, Dictionary<string, object> queryParams)
-        {
-            try
-            {
-                var pc = new[] { new SqlParameter("@item_no",SqlDbType.VarChar,20),new SqlParameter("@branch_no",SqlDbType.VarChar,8) };
-                pc[0].Value = itemNo;
-                pc[1].Value = branchNo.Substring(0, 4);
-                var val = Repository.QueryReadUncommitted<decimal>("select dbo.fn_get_spec_price(@item_no,@branch_no)", pc);
-                obj.spec_saleprice = val.Count > 0 ? val[0] : 0;
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
 
         /// <summary>
         /// 验证单个进货商或者批量进货商是否可以采购

@@ -15,38 +15,14 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购服务
     /// </summary>
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, EVMETOR.ESHOP5.Entity.t_pm_sheet_master, EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class POAppService
     {
-        /// <summary>
-        /// 采购单有效天数
-        /// </summary>
-        public int POValidDay { get { return _poSetSrv.POValidDay(); } }
 
 
-        /// <summary>
-        /// 是否使用主供商供货
-        /// </summary>
-        public bool UseMainSupply { get { return _poSetSrv.UseMainSupply(); } }
 
-        /// <summary>
-        /// 进价大于成本时给予提示（给采购员）
-        /// </summary>
-        public bool PromptInPriceLargerCost { get { return _poSetSrv.PromptInPriceLargerCost(); } }
 
-        /// <summary>
-        /// 采购验货时进价大于商品进货价格时给予提示（给品类管理员）
-        /// </summary>
-        public bool PromptInPriceLargerInfoIn { get { return _poSetSrv.PromptInPriceLargerInfoIn(); } }
 
-        /// <summary>
-        /// 是否根据规则自动计算价格
-        /// </summary>
-        public bool AutoCalcPrice { get { return _poSetSrv.AutoCalcPrice(); } }
 
-        /// <summary>
-        /// 批次管理业务中忽略批次管理
-        /// </summary>
-        public bool IgnoreItemBatch { get { return _poSetSrv.IgnoreItemBatch(); } }
 
         /// <summary>
         /// Keeps only items that may be purchased: status "1", stock-managed or bundled, and

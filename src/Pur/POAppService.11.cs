@@ -20,7 +20,7 @@ using EVMETOR.ESHOP5.Common.Tools.Session;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, EVMETOR.ESHOP5.Entity.t_pm_sheet_master, EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class POAppService
     {
         /// <summary>
         /// 重写创建明细查询排序表达式方法

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
         protected override PODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
         {

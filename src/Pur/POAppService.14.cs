@@ -15,7 +15,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
         public override List<SqlParameter> GetParameter(string stockNo, Dictionary<string, dynamic> queryParams)
         {

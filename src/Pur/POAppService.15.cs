@@ -7,8 +7,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO,
-        POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
+
     {
         
         #region 自定义方法

@@ -10,7 +10,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
         /// <summary>
         /// 对比这次添加的商品是否之前有单据在制作

@@ -12,12 +12,12 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.PartIService;
 
 namespace EVMETOR.ESHOP5.Application.Pur {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO,
-                                                           PODetailDTO,
-                                                           POOrderDTO,
-                                                           POItemDTO,
-                                                           Entity.t_pm_sheet_master,
-                                                           Entity.t_pm_sheet_detail> {
+    public partial class POAppService
+
+
+
+
+ {
 
         /// <summary>
         /// Returns a string of SQL conditions, each starting with " and ", to append to the item

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 using System.Security.Cryptography;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-   public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+   public partial class POAppService
     {
        private void GetItemsEx(ref POItemDTO itemDTO, ref string msg, bool isProCodeOpen, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, POItemDTO item)
        {

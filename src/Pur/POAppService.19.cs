@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购订货单
     /// </summary>
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
 
         protected override string GetImportString(System.Collections.Generic.Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)

@@ -22,7 +22,7 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-	public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+	public partial class POAppService
 	{
 		//采购订单特有的处理【销售价，参考价，最近价等】
 		public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, dynamic> queryParams)

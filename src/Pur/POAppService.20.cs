@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
         protected override void GetImportAfter(Dictionary<string, object> dicQueryParams, List<PODetailDTO> ret)
         {

@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购业务处理
     /// </summary>
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
         /// <summary>
         /// Builds extra WHERE fragments for the scan query, using the alias rs for the scanned item

@@ -27,10 +27,10 @@ using System.Net.Http;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService
-        <
-        POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO,
-        t_pm_sheet_master, t_pm_sheet_detail >
+    public partial class POAppService
+
+
+
     {
         private bool ValidateMainSupplyHead(string main_supcust_no, string itemNoList, ref string err)
         {

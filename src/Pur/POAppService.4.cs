@@ -13,52 +13,10 @@ using EVMETOR.ESHOP5.Infrastructure.Cache;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
-        ICache _cache;
 
         #region public method
-        /// <summary>
-        /// 获取单据明细信息
-        /// </summary>
-        /// <param name="sheetNo">单据号</param>
-        /// <param name="branchNo">当前门店编号</param>
-        /// <param name="pageIndex">当前页码</param>
-        /// <param name="pageSize">每页记录数</param>
-        /// <param name="sort">排序列</param>
-        /// <param name="asc">DESC | ASC</param>
-        /// <param name="total">总记录数</param>
-        /// <returns>查询的多条记录</returns>
-        public List<PODetailDTO> GetDetails(string sheetNo, string branchNo,
-                          int? pageIndex, int? pageSize, string sort, bool asc,
-                          out int total)
-        {
-            // A sheet number is required; pageIndex must be 0 or more and pageSize above 0 when
-            // given, and null leaves paging to GetInnerDetails.
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex != null && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex"
-                    , string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize != null && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize"
-                    , string.Format(Message.ArgOutOfRange, ">0"));
-
-            var result = new List<PODetailDTO>();
-
-            var details = GetInnerDetails(sheetNo, pageIndex,
-                pageSize, sort, asc, out total);
-            
-            var detailsDTO = GetDetailDTO(details, branchNo);
-            if (detailsDTO != null && detailsDTO.Any())
-            {
-                result.AddRange(detailsDTO);
-            }
-            // Sorting runs on the converted DTO list, so it applies whatever the details query
-            // returned.
-            result = OrderByDetailDTOList(result)(sort)(asc);
-            return result;
-        }
         public override List<POItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams,
                                                string currentOperId, string currentBranchNo,
                                                int? pageIndex, int? pageSize, out int total)

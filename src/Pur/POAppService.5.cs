@@ -25,8 +25,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购业务
     /// </summary>
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO,
-            PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
+
     {
 
         #region 变量取值

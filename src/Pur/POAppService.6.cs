@@ -15,8 +15,8 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO,
-        POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
+
     {
         /// <summary>
         /// Only these columns are written when existing detail lines are updated.
@@ -92,26 +92,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        protected override t_pm_sheet_master CreateApproveMaster(POMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO gives a null master.
-            if (null == dto)
-            {
-                return null;
-            }
-            var entity = new t_pm_sheet_master { sheet_no = dto.sheet_no, 
-                branch_no = dto.branch_no,
-                supcust_no = dto.sup_no, 
-                valid_date = dto.valid_date, 
-                order_man = dto.order_man, 
-                time_stamp = dto.time_stamp,
-                confirm_man = operId, 
-                work_date = DateTime.Now, 
-                approve_flag = ApproveFlag.Approved, 
-                trans_no = "PO"
-            };
-            return entity;
-        }
 
         protected override void DealApproveReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, 
             string operName, string branchNo, string branchName)
@@ -227,17 +207,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override t_pm_sheet_master CreateStopMaster(POMasterDTO dto, string operId, string branchNo)
-        {
-            if (null == dto)
-            {
-                return null;
-            }
-            var entity = new t_pm_sheet_master { sheet_no = dto.sheet_no, branch_no = dto.branch_no,
-                supcust_no = dto.sup_no, valid_date = dto.valid_date, order_man = dto.order_man, time_stamp = dto.time_stamp,
-                modified_id = operId, modified_date = DateTime.Now, order_status = OrderStatus.Stop };
-            return entity;
-        }
 
         /// <summary>
         /// Stopping writes only these three columns.
@@ -252,18 +221,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             };
         }
 
-        protected override void DealStopReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
-        protected override POMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new POMasterDTO();
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购订单服务实现
     /// </summary>
-    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService
     {
         /// <summary>
         /// 是否有数据权限并获取数据权限条件

@@ -23,15 +23,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private ISysSettingService _sysSrv = new SysSettingService();
         private IOperGrantService _grantSrv = new OperGrantService();
         private ICache _cache = new Cache();
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                // AutoCalcPrice only mirrors isJiaMengPurchase, which no code here ever sets, so
-                // it stays false unless other code changes it.
-                return this.isJiaMengPurchase;
-            }
-        }
         private bool isJiaMengPurchase;
         private string _curOperId;
         private string _curBranchNo;
@@ -341,23 +332,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return result;
         }
 
-        /// <summary>
-        /// 采购审核处理返回对象
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealApproveReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// 作废采购单返回对象

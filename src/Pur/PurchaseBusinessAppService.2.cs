@@ -11,12 +11,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// </summary>
     /// <typeparam name="TMaster">数据模型业务方法(主表)</typeparam>
     /// <typeparam name="TDetail">数据模型业务方法(明细表)</typeparam>
-    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail> : BaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
-        where TMasterDTO : BaseBusinessMasterDTO
-        where TDetailDTO : BaseBusinessDetailDTO, new()
-        where TItemDTO : BaseItemDTO
-        where TMaster : BaseBusinessMaster, new()
-        where TDetail : BaseBusinessDetail
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
+
+
+
+
+
     {
         protected override IQueryable<InnerItemInfo> GetItemsByBaseWhere(string stockNo, System.Collections.Generic.Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
         {

@@ -34,12 +34,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购业务服务类
     /// </summary>
-    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail> : BaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
-       where TMasterDTO : BaseBusinessMasterDTO
-       where TDetailDTO : BaseBusinessDetailDTO, new()
-       where TItemDTO : BaseItemDTO
-       where TMaster : Entity.BaseBusinessMaster, new()
-       where TDetail : Entity.BaseBusinessDetail
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
+
+
+
+
+
     {
         #region 录入品种后，查询
         /// <summary>

@@ -10,12 +10,12 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail> : BaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
-        where TMasterDTO : BaseBusinessMasterDTO
-        where TDetailDTO : BaseBusinessDetailDTO, new()
-        where TItemDTO : BaseItemDTO
-        where TMaster : BaseBusinessMaster, new()
-        where TDetail : BaseBusinessDetail
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
+
+
+
+
+
     {
 
         /// <summary>

@@ -19,12 +19,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <typeparam name="TItemDTO"></typeparam>
     /// <typeparam name="TMaster"></typeparam>
     /// <typeparam name="TDetail"></typeparam>
-    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail> : BaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
-        where TMasterDTO : BaseBusinessMasterDTO
-        where TDetailDTO : BaseBusinessDetailDTO, new()
-        where TItemDTO : BaseItemDTO
-        where TMaster : BaseBusinessMaster, new()
-        where TDetail : BaseBusinessDetail
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
+
+
+
+
+
     {
         /// <summary>
         /// 通过组合拆分关系转换商品编码

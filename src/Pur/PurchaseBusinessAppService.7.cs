@@ -6,12 +6,12 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur {
-	public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail> : EVMETOR.ESHOP5.Application.Core.BaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
-		where TMasterDTO : EVMETOR.ESHOP5.Application.Core.BaseBusinessMasterDTO
-		where TDetailDTO : EVMETOR.ESHOP5.Application.Core.BaseBusinessDetailDTO, new()
-		where TItemDTO : EVMETOR.ESHOP5.Application.Core.BaseItemDTO
-		where TMaster : EVMETOR.ESHOP5.Entity.BaseBusinessMaster, new()
-		where TDetail : EVMETOR.ESHOP5.Entity.BaseBusinessDetail {
+	public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TMaster, TDetail>
+
+
+
+
+ {
 		/// <summary>
 		/// Builds the typed parameters for the item lookup when an item is scanned onto a purchase
 		/// document.

@@ -34,7 +34,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         protected override bool BeforeApprove(t_pm_sheet_master master, List<t_pm_sheet_detail> details, string operId, string branchNo, ref string err)
         {
@@ -121,10 +121,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override ROMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new ROMasterDTO();
-        }
         /// <summary>
         /// 还要查商品名称
         /// </summary>
@@ -268,12 +264,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             string result = base.GenerateItemDetailsExportFileName(sheetNo);
             // Export file names get the purchase-return prefix in front of the base name.
-            result = "采购退货" + result;
-            return result;
-        }
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            string result = base.GenerateItemDetailsExportFileName(sheetNo);
             result = "采购退货" + result;
             return result;
         }

@@ -39,56 +39,9 @@ using EVMETOR.ESHOP5.DTO.Supply.Size;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO,
-        t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
+
     {
-        /// <summary>
-        /// 检查用户的数据授权
-        /// </summary>
-        /// <param name="operId"></param>
-        /// <param name="type"></param>
-        /// <param name="grantData"></param>
-        /// <returns></returns>
-        protected bool CheckDataGrant(String operId, out DataRightType type, out String grantData)
-        {
-            type = DataRightType.区域;
-            grantData = String.Empty;
-            // The 区域 default stands for unrestricted access. An operator with no rights at all
-            // gets false here.
-            List<DataRight> list = _grantSrv.GetDataRights(operId);
-            if (!list.Any())
-                return false;
-            // Any 区域 right overrides every brand or category right, so the method returns before
-            // grantData is built.
-            if (list.Any(e => e.dataRightType == DataRightType.区域))
-                return true;
-            // Later rights overwrite earlier ones. If both brand and category rights have entries,
-            // the last one in the list decides type and grantData. Rights with an empty typeList
-            // leave the 区域 default in place.
-            foreach (DataRight right in list)
-            {
-                if (right.dataRightType == DataRightType.品牌)
-                {
-                    if (right.typeList.Count > 0)
-                    {
-                        type = DataRightType.品牌;
-                        // Each code is quoted and comma-joined, e.g. ["01","A"] gives "'01','A'".
-                        var types  = right.typeList.Select(e => String.Format("'{0}'", e)).ToList();
-                        grantData = String.Join(",", types);
-                    }
-                }
-                if (right.dataRightType == DataRightType.商品类别)
-                {
-                    if (right.typeList.Count > 0)
-                    {
-                        type = DataRightType.商品类别;
-                        var types = right.typeList.Select(e => String.Format("'{0}'", e)).ToList();
-                        grantData = String.Join(",", types);
-                    }
-                }
-            }
-            return true;
-        }
 
         /// <summary>
         /// 根据商品货号获取所有主供应商信息

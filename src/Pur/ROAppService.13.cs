@@ -18,8 +18,8 @@ using System.Web.UI.WebControls;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO,
-        t_pm_sheet_master,t_pm_sheet_detail>
+    public partial class ROAppService
+
     {
         /// <summary>
         /// 验证当前商品是否属于供应商的(已用于添加时商品的时候)

@@ -23,30 +23,13 @@ using EVMETOR.ESHOP5.Domain;
   
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
 
 
 
         // 局部
         #region ItemSearch2
-        private void getItemsEx(ref ROItemDTO itemDTO, ref string msg, bool isProCodeOpen, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo item)
-        {
-            //成分含量
-            if (isProCodeOpen) { try { CompleteProCodeName(item); } catch (Exception eex) { msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", eex.Message); } }
-            // The DTO is still built when loading the custom attributes fails; that error is only
-            // appended to msg.
-            itemDTO = Convert2ItemDTO(item);
-
-            //刷新商品
-            if (bFreshItem && bFreshWgt)
-            {
-                // For weighed fresh items, the refresh quantity must be set before FreshItem runs.
-                itemDTO.real_qty = decFreshQty;//计重刷新
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);        //汇总单头信息
-        }
         #endregion
 
         #region ImportDIOrder

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购退货
     /// </summary>
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
 
         #region 自定义-单据查询
@@ -135,78 +135,19 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region 系统设置
 
-        /// <summary>
-        /// Each setting is read from _poSetSrv on every get, and nothing is cached here.
-        /// </summary>
-        public int PayValidDay
-        {
-            get { return _poSetSrv.PayValidDay(); }
-        }
 
-        public bool UseMainSupply
-        {
-            get { return _poSetSrv.UseMainSupply(); }
-        }
 
-        public bool PromptInPriceLargerCost
-        {
-            get { return _poSetSrv.PromptInPriceLargerCost(); }
-        }
 
-        public bool PromptInPriceLargerInfoIn
-        {
-            get { return _poSetSrv.PromptInPriceLargerInfoIn(); }
-        }
 
-        public bool MustOrder
-        {
-            get { return _poSetSrv.MustOrder(); }
-        }
 
-        public bool PromptPayAfterApprove
-        {
-            get { return _poSetSrv.PromptPayAfterApprove(); }
-        }
 
-        public bool BranchInOutByCenter
-        {
-            get { return _poSetSrv.BranchInOutByCenter(); }
-        }
 
-        public String PosPrintLeftPad
-        {
-            get { return _poSetSrv.PosPrintLeftPad(); }
-        }
 
-        public bool ReturnBySheet
-        {
-            get { return _poSetSrv.ReturnBySheet(); }
-        }
 
-        public bool AutoCalcPrice
-        {
-            get { return _poSetSrv.AutoCalcPrice(); }
-        }
 
-        public bool ReturnBySheetOnlyOne
-        {
-            get { return _poSetSrv.ReturnBySheetOnlyOne(); }
-        }
 
-        public bool PromptReturnPriceLowerCost
-        {
-            get { return _poSetSrv.PromptReturnPriceLowerCost(); }
-        }
 
-        public bool IgnoreItemBatch
-        {
-            get { return _poSetSrv.IgnoreItemBatch(); }
-        }
 
-        public bool ColdChainFunc
-        {
-            get { return _poSetSrv.ColdChainFunc(); }
-        }
 
         #endregion
 

@@ -6,7 +6,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         /// <summary>
         /// Maps a sort key to an ordering expression over detail entities for database queries.
@@ -162,73 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return func;
         }
 
-        /// <summary>
-        /// In-memory counterpart for detail DTOs. Its key set differs from the query version: keys
-        /// such as "sale_total" or "place_name" only sort here, and keys such as "num1" only sort
-        /// in the query.
-        /// </summary>
-        protected override Func<RODetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            Func<RODetailDTO, object> func = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-
-                // Columns are returned directly and boxed. This only works because the ordering
-                // runs in LINQ to Objects, not in a database query.
-                case "sale_price":
-                    func = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    func = e => e.sale_total;
-                    break;
-                case "send_qty":
-                    func = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    func = e => e.send_amt;
-                    break;
-                case "avg_rate":
-                    func = e => e.avg_rate;
-                    break;
-                case "stock_type":
-                    func = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    func = e => e.item_barcode;
-                    break;
-                case "produce_date":
-                    func = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    func = e => e.valid_date;
-                    break;
-                case "po_large_qty":
-                    func = e => e.po_large_qty;
-                    break;
-                case "po_real_qty":
-                    func = e => e.po_real_qty;
-                    break;
-                case "po_price":
-                    func = e => e.po_price;
-                    break;
-                case "po_send_qty":
-                    func = e => e.po_send_qty;
-                    break;
-                case "valid_days":
-                    func = e => e.valid_days;
-                    break;
-                case "place_no":
-                    func = e => e.place_no;
-                    break;
-                case "place_name":
-                    func = e => e.place_name;
-                    break;
-                case "package_ratio":
-                    func = e => e.package_ratio;
-                    break;
-            }
-            return func;
-        }
 
         /// <summary>
         /// Builds an order item entry from a stock item record. It adds the packaging ratio, brand

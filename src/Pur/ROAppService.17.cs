@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         protected override void RefreshImportDetailDTO(RODetailDTO d)
         {
@@ -321,42 +321,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return list;
         }
 
-        /// <summary>
-        ///     通过单号 分页 排序
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="sort"></param>
-        /// <param name="asc"></param>
-        /// <param name="total"></param>
-        /// <returns></returns>
-        public List<RODetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex != null && pageIndex < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize != null && pageSize <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            var list = new List<RODetailDTO>();
-            var details = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            var results = GetDetailDTO(details, branchNo);
-            if (results != null && results.Any())
-            {
-                list.AddRange(results);
-            }
-            // The rows of the current page are sorted again with the same sort and direction after
-            // mapping to DTOs.
-            list = OrderByDetailDTOList(list)(sort)(asc);
-            return list;
-        }
-        public string GetSheetDay()
-        {
-            // The raw "in_sheet_day" setting string is returned without parsing.
-            var r = base.sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
-            return r;
-        }
     }
 }

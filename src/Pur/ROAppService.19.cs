@@ -13,7 +13,7 @@ using System.Web.Security;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, Entity.t_pm_sheet_master, Entity.t_pm_sheet_detail>
+    public partial class ROAppService
     {
         /// <summary>
         /// Returns either an empty string or clauses that each begin with " and ", using the

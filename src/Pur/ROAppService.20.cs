@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 	///<summary>
 	/// 采购订货单的应用层实现
 	///</summary>
-	public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+	public partial class ROAppService
 	{
 		protected override string GetImportString(Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)
 		{

@@ -142,28 +142,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
 
 
-        public override void GetSpecPriceForReferenceInfo(ReferenceInfoDTO obj, string branchNo, string itemNo, Dictionary<string, Object> queryParams)
-        {
-            try
-            {
-                SqlParameter[] parasArray = new SqlParameter[]
-                {
-                    new SqlParameter("@item_no", SqlDbType.VarChar,20),
-                    new SqlParameter("@branch_no", SqlDbType.VarChar,8)
-                };
-                parasArray[0].Value = itemNo;
-                parasArray[1].Value = branchNo.Substring(0, 4);
-
-                List<Decimal> ret = Repository.QueryReadUncommitted<Decimal>("select dbo.fn_get_spec_price(@item_no,@branch_no)", parasArray);
-                obj.spec_saleprice = ret.Count > 0 ? ret[0] : 0;
-
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-
-            }
-        }
 
     }
 }

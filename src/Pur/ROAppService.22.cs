@@ -10,7 +10,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         /// <summary>
         /// 总部的供应商与商品验证

@@ -13,7 +13,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService :PurchaseBusinessAppService<ROMasterDTO,  RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         #region Internal Methods
         //填充价格数据
@@ -181,45 +181,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
             // Refreshing runs last so it sees the quantity and fresh adjustments.
             RefreshItemDTO(itemDTO);
-        }
-        /// <summary>
-        /// 导入配货单明细
-        /// </summary>
-        /// <param name="voucherNo"></param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="total"></param>
-        /// <returns></returns>
-        public List<RODetailDTO> ImportVoucherDIOrderDetails(string voucherNo, string supplyNo,string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            // A null pageIndex or pageSize passes these checks, and paging is then left to
-            // GetDIInnerDetails.
-            if (string.IsNullOrEmpty(voucherNo))
-                throw new ArgumentNullException("voucherNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<RODetailDTO> validItems = new List<RODetailDTO>();
-            #region ORDER LOGIC
-            // Only the first four characters of branchNo are used, e.g. "0101A" becomes "0101". A
-            // branchNo shorter than four characters throws here.
-            branchNo = branchNo.Substring(0, 4);
-            var details = GetDIInnerDetails(voucherNo, pageIndex, pageSize, out total);
-            // The price procedure setting is read with a null fallback and passed on to
-            // ChangeDIPrice unchanged.
-            string supplyPriceProc = sysSetSrv.GetSystemValByVarId("get_supplier_price", null, true);
-            List<RODetailDTO> trueItems = ChangeDIPrice(ConvertVoucher2DIDetailDTO(details), supplyNo, branchNo, supplyPriceProc);
-            // A null or empty result yields an empty list, never null. total still reflects the
-            // fetched order details.
-            if (trueItems != null && trueItems.Count > 0)
-            {
-                validItems.AddRange(trueItems);
-            }
-            #endregion
-
-            return validItems;
         }
 
         public int PayValidDay

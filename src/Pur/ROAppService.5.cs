@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// 门店叫货
     /// </summary>
     /// <date>2014-02-20</date>
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         #region 获取明细单列表
 

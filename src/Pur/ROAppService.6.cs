@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 商品退货单
     /// </summary>
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, EVMETOR.ESHOP5.Entity.t_pm_sheet_master, EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class ROAppService
     {
         ///<summary>
         ///按指定列对商品进行排序

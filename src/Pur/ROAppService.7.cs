@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
         protected override List<SqlParameter> GetImportParams(Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo)
         {

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 退货单服务层
     /// </summary>
-    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService
     {
 
 

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ROAppService:PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, Entity.t_pm_sheet_master, Entity.t_pm_sheet_detail>
+    public partial class ROAppService
     {
         /// <summary>
         /// 变化时修改的主表的列

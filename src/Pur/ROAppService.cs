@@ -274,38 +274,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return detail;
         }
 
-        /// <summary>
-        /// Approval builds a partial master that carries the confirming operator, the current time
-        /// and the approved flag. A null client master yields null.
-        /// </summary>
-        protected override t_pm_sheet_master CreateApproveMaster(ROMasterDTO dto, string operId, string branchNo)
-        {
-            if ( dto == null )
-                return null;
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.supcust_no = dto.sup_no;
-            master.pay_date = dto.pay_date;// 加入付款日的修改,付款日数据库中定义为datatime2(0)格式
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            master.trans_no = "RO";
-            return master;
-        }
 
-        protected override void DealApproveReturnMasterDTO( ROMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName )
-        {
-            // The confirming operator is taken from the caller rather than from the saved master.
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Returns an empty DTO. No fields are copied from the master.

@@ -6,7 +6,7 @@ using System.Security.Claims;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<EVMETOR.ESHOP5.Application.Core.ROMasterDTO, EVMETOR.ESHOP5.Application.Core.ReturnGuideDetailDTO, EVMETOR.ESHOP5.Application.Core.ROOrderDTO,EVMETOR.ESHOP5.Application.Core.ROItemDTO, EVMETOR.ESHOP5.Entity.t_pm_sheet_master, EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
 
         /// <summary>

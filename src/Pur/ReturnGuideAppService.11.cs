@@ -15,10 +15,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 进货模块-采购退货业务
     /// </summary>
-    public class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO,
-        t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
+
     {
-        private ISheetNoService _sheetNoSrv;
 
         /// <summary>
         /// 依据导入列映射关系刷新单明细
@@ -208,36 +207,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return details;
         }
 
-        /// <summary>
-        /// 获取实体单据的明细分页列表
-        /// </summary>
-        /// <param name="sheetNo">单据号</param>
-        /// <param name="branchNo">分店</param>
-        /// <param name="pageIndex">页码</param>
-        /// <param name="pageSize">页尺寸</param>
-        /// <param name="total">总数</param>
-        /// <returns>明细分页列表</returns>
-        public List<ReturnGuideDetailDTO> GetDetails(string sheetNo, string branchNo,
-            int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            List<ReturnGuideDetailDTO> details = new List<ReturnGuideDetailDTO>();
-            var trueDetails = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            var dtoDetails = GetDetailDTO(trueDetails, branchNo);
-            if (dtoDetails != null && dtoDetails.Any())
-            {
-                details.AddRange(dtoDetails);
-            }
-            // The result is sorted in memory again after paging, so this order applies within the
-            // returned page.
-            details = OrderByDetailDTOList(details)(sort)(asc);
-            return details;
-        }
 
         /// <summary>
         /// 商品组合拆分转换
@@ -354,11 +323,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return 0;
         }
 
-        public string GetSheetDay()
-        {
-            // The raw setting is returned as it is, with no default.
-            string valday = sysSetSrv.GetSystemValByVarId("in_sheet_day");
-            return valday;
-        }
     }
 }

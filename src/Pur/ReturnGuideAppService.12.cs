@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Infrastructure.CrossCutting;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
         /// <summary>
         /// Returns the match count: above 1 caches the list, 1 fills itemDTO, 0 leaves itemDTO null

@@ -30,8 +30,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO
-        , ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
+
     {
         /// <summary>
         /// Returns a fragment that starts with " and" and uses the aliases bp and ii, so the query

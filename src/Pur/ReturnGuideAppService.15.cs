@@ -15,8 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购退货出库单应用服务类，继承自PurchaseBusinessAppService
     /// </summary>
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO,
-        ROOrderDTO, ROItemDTO, Entity.t_pm_sheet_master, Entity.t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
+
     {
         /// <summary>
         /// 按商品扫描条码获取商品明细数据的查询限定条件Sql语句

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
         protected override string GetImportString(Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)
         {

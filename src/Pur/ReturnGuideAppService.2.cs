@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 退货出库单应用层基类
     /// </summary>
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
         protected override List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, object>>> GetMasterUpdateProperties()
         {
@@ -221,9 +221,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
         #endregion
 
-        protected override ROMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new ROMasterDTO();
-        }
     }
 }

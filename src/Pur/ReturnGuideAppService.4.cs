@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-	public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+	public partial class ReturnGuideAppService
 	{
 		private string checkItemNo(string item_no, string curOperId)
 		{

@@ -21,7 +21,7 @@ using EvmetorPayCore.CommonFun;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
         /// <summary>
         /// Returns 1 when the item may be returned and 0 when it is rejected, with msg set to the

@@ -14,8 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <Description> 提供业务逻辑，操纵数据进行数据持久化操作 </Description>
     /// </summary>
 
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO,
-            ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
+
     {
         /// <summary>
         /// Replaces itemDTO with a new DTO built from item. msg only accumulates errors.

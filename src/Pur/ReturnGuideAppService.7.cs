@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Domain.Pur;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
         /// <summary>
         /// 采购进货单查询
@@ -153,35 +153,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             get { return this._poSetSrv.BranchInOutByCenter(); }
         }
 
-        public string PosPrintLeftPad
-        {
-            get { return _poSetSrv.PosPrintLeftPad(); }
-        }
 
-        public bool ReturnBySheet
-        {
-            get { return _poSetSrv.ReturnBySheet(); }
-        }
 
-        public bool AutoCalcPrice
-        {
-            get { return _poSetSrv.AutoCalcPrice(); }
-        }
 
-        public bool ReturnBySheetOnlyOne
-        {
-            get { return _poSetSrv.ReturnBySheetOnlyOne(); }
-        }
 
-        public bool PromptReturnPriceLowerCost
-        {
-            get { return _poSetSrv.PromptReturnPriceLowerCost(); }
-        }
 
-        public bool IgnoreItemBatch
-        {
-            get { return _poSetSrv.IgnoreItemBatch(); }
-        }
 
         /// <summary>
         /// Valid items are active, kept in stock or combined, and have sale_flag other than "2".

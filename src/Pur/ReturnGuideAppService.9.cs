@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 退货指引
     /// </summary>
-    public partial class ReturnGuideAppService : PurchaseBusinessAppService<ROMasterDTO, ReturnGuideDetailDTO, ROOrderDTO, ROItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ReturnGuideAppService
     {
         /// <summary>
         /// Overrides the base query ordering only for the keys in the switch; any other key,

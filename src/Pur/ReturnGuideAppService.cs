@@ -319,37 +319,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             detail.package_ratio = dto.package_ratio;
             return detail;
         }
-        /// <summary>
-        /// Approval master carries the approving operator as confirm_man and the server time as
-        /// work_date; returns null when dto is null.
-        /// </summary>
-        protected override t_pm_sheet_master CreateApproveMaster(ROMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_pm_sheet_master master = new t_pm_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;//门店代码
-            master.voucher_no = dto.voucher_no;//订单号
-            master.supcust_no = dto.sup_no;//供应商编号
-            master.pay_date = dto.pay_date;//付款日期
-            master.order_man = dto.order_man;//订货人
-            master.time_stamp = dto.time_stamp;//时间戳
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            master.trans_no = "RO";//退货单代号
-            return master;
-        }
 
-        protected override void DealApproveReturnMasterDTO(ROMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo,
-            string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Returns an empty DTO; no field of the master is copied.
@@ -663,172 +633,26 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        /// <summary>
-        /// 返回权限过滤条件
-        /// </summary>
-        /// ref DataRightType type 权限类型
-        /// ref string grantData 权限值
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            // Defaults to All with no data; returns false only when the operator has no data
-            // rights at all.
-            type = DataRightType.All;
-            grantData = string.Empty;
-            var list = _grantSrv.GetDataRights(operId);
-            if (!list.Any()) return false;
-            // Any right of type All wins over Area or Branch rights.
-            if (list.Any(e => e.dataRightType == DataRightType.All))
-            {
-                return true;
-            }
-            else
-            {
-                // When several Area or Branch rights exist, the last matching one in list order
-                // decides type and grantData.
-                foreach (var item in list)
-                {
-                    if (item.dataRightType == DataRightType.Area && (item.typeList.Count > 0))
-                    {
-                        type = DataRightType.Area;
-                        // Values are wrapped in single quotes and joined by commas, e.g. A and B
-                        // become 'A','B', for use in an SQL IN list; the values are not escaped.
-                        var lstData = item.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                        grantData = string.Join(",", lstData);
-                    }
-                    if (item.dataRightType == DataRightType.Branch && (item.typeList.Count > 0))
-                    {
-                        type = DataRightType.Branch;
-                        var lstData = item.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                        grantData = string.Join(",", lstData);
-                    }
-                }
-                return true;
-            }
-        }
         #endregion
 
         #region 私有方法
 
         
 
-        private void getItemsEx(ref ROItemDTO itemDTO, ref string msg, bool isProCodeOpen
-            , bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo item)
-        {
-            if (isProCodeOpen)
-            {
-                try
-                {
-                    CompleteProCodeName(item);
-                }
-                catch (Exception ex)
-                {
-                    msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", ex.Message);
-                }
-            }
-            itemDTO = Convert2ItemDTO(item);
-            // A fresh weighed item takes the supplied fresh quantity before the fresh amount is
-            // applied.
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty;
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-        }
         #endregion
 
         #region 从入库单导入
 
-        public List<ReturnGuideDetailDTO> ImportVoucherDIOrderDetails(string voucherNo, string supplyNo, string branchNo,
-            int? pageIndex, int? pageSize, out int total)
-        {
-            // voucherNo is required; a zero pageIndex is allowed, while pageSize must be positive
-            // when given.
-            if (string.IsNullOrEmpty(voucherNo))
-                throw new ArgumentNullException("voucherNo");
-
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<ReturnGuideDetailDTO> dtoList = new List<ReturnGuideDetailDTO>();
-            // Only the first four characters of the branch code are kept; a branch code shorter
-            // than four characters throws here.
-            branchNo = branchNo.Substring(0, 4);//门店代码多存了一位T
-            var queryable = GetDIInnerDetails(voucherNo, pageIndex, pageSize, out total);
-            var poList = ConvertVoucher2DIDetailDTO(queryable);
-            // Prices of the imported receipt lines are recalculated for the given supplier and
-            // branch before returning.
-            var result = ChangeDIPrice(poList,supplyNo, branchNo);
-            if (result != null && result.Count > 0)
-            {
-                dtoList.AddRange(result);
-            }
-            return dtoList;
-        }
 
         #endregion
 
         #region properity
-        /// <summary>
-        /// 验收批号有效天数
-        /// </summary>
-        public int PayValidDay
-        {
-            // Each setting property reads the purchase configuration on every access; nothing is
-            // cached here.
-            get { return _poSetSrv.PayValidDay(); }
-        }
 
-        /// <summary>
-        /// 使用主供应商启用验证
-        /// </summary>
-        public bool UseMainSupply
-        {
-            get { return _poSetSrv.UseMainSupply(); }
-        }
 
-        /// <summary>
-        /// 零售价小于成本价提醒
-        /// </summary>
-        public bool PromptInPriceLargerCost
-        {
-            get { return _poSetSrv.PromptInPriceLargerCost(); }
-        }
 
-        /// <summary>
-        /// 配送价小于进价提醒
-        /// </summary>
-        public bool PromptInPriceLargerInfoIn
-        {
-            get { return _poSetSrv.PromptInPriceLargerInfoIn(); }
-        }
 
-        /// <summary>
-        /// 是否强制要求订单
-        /// </summary>
-        public bool MustOrder
-        {
-            get { return _poSetSrv.MustOrder(); }
-        }
 
-        /// <summary>
-        /// 强制审核后付款
-        /// </summary>
-        public bool PromptPayAfterApprove
-        {
-            get { return _poSetSrv.PromptPayAfterApprove(); }
-        }
 
-        /// <summary>
-        /// 门店配送中心统一退货
-        /// </summary>
-        public bool BranchInOutByCenter
-        {
-            get { return _poSetSrv.BranchInOutByCenter(); }
-        }
 
         /// <summary>
         /// 小票打印
@@ -1029,94 +853,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
 
         #region 单据打印
-        public override void CreatePosPrintContent(PosPrintDTO printDto, ROMasterDTO master, List<ReturnGuideDetailDTO> details)
-        {
-            //暂时约定 小票的宽度为8cm ，字体为14px  合计300px
-            var isItemBarcodeServices = _sysSrv.GetSystemValByVarId("purchase_kcsl", "0") == "1";
-            var sb = new StringBuilder();
-            sb.Append("<table border=\"0\"   class=\"posprint\"  style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            // Text fields are HTML-encoded before insertion; sheet_no, sup_name, branch_name,
-            // item_no and item_name must not be null because they are trimmed first.
-            sb.Append("<tr><td  colspan=\"2\">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">订单号:" + (master.voucher_no == null ? "" : WebUtility.HtmlEncode(master.voucher_no.Trim())) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">供应商:" + WebUtility.HtmlEncode(master.sup_name.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">收货仓库:" + WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">");
-            sb.Append("<table border=\"0\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            if (!isItemBarcodeServices)
-            {
-                sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            }
-            else
-            {
-                sb.Append("<tr><td style=\"width:50%\">货号/品名</td><td  style=\"width:20%\" align=\"right\">数量</td><td  style=\"width:30%\" align=\"right\">库存数量</td></tr>");
-            }
-            // The total adds quantities already rounded to two places, so it matches the sum of
-            // the printed figures.
-            decimal total = 0;
-            foreach (var d in details)
-            {
-
-                if (!isItemBarcodeServices)
-                {
-                    sb.AppendFormat("<tr><td colspan=\"2\">{0}/{1}</td></tr>", WebUtility.HtmlEncode(d.item_no.Trim()), WebUtility.HtmlEncode(d.item_name.Trim()));
-                    // Null real_qty converts to zero.
-                    sb.Append("<tr><td colspan=\"2\" align=\"right\">" + Math.Round(Convert.ToDecimal(d.real_qty), 2).ToString().Trim() + "</td></tr>");
-                }
-                else
-                {
-                    sb.AppendFormat("<tr><td colspan=\"3\">{0}/{1}</td></tr>", WebUtility.HtmlEncode(d.item_no.Trim()), WebUtility.HtmlEncode(d.item_name.Trim()));
-                    sb.AppendFormat("<tr><td></td><td colspan=\"1\" align=\"right\">{0}</td><td colspan=\"1\" align=\"right\">{1}</td></tr>",
-                       Math.Round(Convert.ToDecimal(d.real_qty), 2).ToString().Trim(), Math.Round(Convert.ToDecimal(d.stock_qty), 2).ToString().Trim());
-                }
-                total += Math.Round(Convert.ToDecimal(d.real_qty), 2);
-            }
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td>合计:</td><td align=\"right\">" + total.ToString() + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
         #endregion        
 
         #region 排序
-        protected override Func<ReturnGuideDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // Base ordering is kept for any key not listed here.
-            var result = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price": result = e => e.sale_price; break;
-                case "sale_total": result = e => e.sale_total; break;
-                case "send_qty": result = e => e.send_qty; break;
-                case "avg_rate": result = e => e.avg_rate; break;
-                case "stock_type": result = e => e.stock_type; break;
-                case "item_barcode": result = e => e.item_barcode; break;
-                case "produce_date": result = e => e.produce_date; break;
-                case "valid_date": result = e => e.valid_date; break;
-                case "po_large_qty": result = e => e.po_large_qty; break;
-                case "po_real_qty": result = e => e.po_real_qty; break;
-                case "po_price": result = e => e.po_price; break;
-                case "po_send_qty": result = e => e.po_send_qty; break;
-                case "valid_days": result = e => e.valid_days; break;
-                case "place_no": result = e => e.place_no; break;
-                case "place_name": result = e => e.place_name; break;
-                case "package_ratio": result = e => e.package_ratio; break;
-            }
-
-            return result;
-        }
         #endregion
 
         #region 列表加载
@@ -1303,70 +1042,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
 
         #region 选择商品私有方法
-        private void GetItemsEx(ref ROItemDTO itemDTO, ref string msg, bool isProCodeOpen
-          , bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, ROItemDTO item)
-        {
-            if (isProCodeOpen)
-            {
-                try
-                {
-                    CompleteProCodeName_new(item);
-                }
-                catch (Exception ex)
-                {
-                    msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", ex.Message);
-                }
-            }
-            itemDTO = Convert2ItemDTO_new(item);
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty;
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-        }
 
-        /// <summary>
-        /// Unlike Convert2ItemDTO_New, a null item_price becomes 0, only pro_code1 to pro_code6 are
-        /// copied, and build_date is not.
-        /// </summary>
-        private ROItemDTO Convert2ItemDTO_new(ROItemDTO item)
-        {
-            ROItemDTO itemDTO = new ROItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price ?? 0,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                package_ratio = item.package_ratio,
-                item_brandname = item.item_brandname,
-                item_clsname = item.item_clsname,
-                main_supcust = item.main_supcust,
-                sup_name = item.sup_name,
-                box_conn_qty = item.box_conn_qty
-            };
-            return itemDTO;
-        }
         #endregion
 
         #region 导入条码支持

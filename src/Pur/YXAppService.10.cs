@@ -22,10 +22,11 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// 虚单拣货 & 实单收货 共用的AppService
     /// </summary>
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YXAppService
     {
         public List<YXDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, out int total)
         {
@@ -86,7 +87,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return t;
         }
 
-        private static bool _isItemExactMatch = false;
 
         /// <summary>
         /// 扫描明细操作

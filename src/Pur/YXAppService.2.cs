@@ -9,8 +9,8 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO,
-        t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YXAppService
+
     {
         /// <summary>
         /// 单据保存的后置事件

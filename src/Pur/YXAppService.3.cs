@@ -17,17 +17,10 @@ using EVMETOR.ESHOP5.Util;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService :
-        PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, t_pm_sheet_master,
-            t_pm_sheet_detail>
+    public partial class YXAppService
+
+
     {
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // If branchNo is absent from the query parameters, stock is looked up with an empty
-            // branch number. loginBranchNo plays no part here.
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
 
         //更新【参照时】的信息：未收量
         public override void UpdateUncollectedForReferenceInfo(ReferenceInfoDTO obj, string BranchNo, string itemNo,Dictionary<string, object> queryParams)
@@ -48,19 +41,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             select new { a, b }).Select(p => new { uncollected = p.a.real_qty - p.a.order_qty }).ToList();
             // With no matching lines the sum is 0, not null.
             obj.uncollected = grouped1.Sum(p => p.uncollected);
-        }
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            // The order-type prefix goes before whatever name the base class builds.
-            fileName = "永续订单" + fileName;
-            return fileName;
-        }
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemNoExportFileName(sheetNo);
-            fileName = "永续订单" + fileName;
-            return fileName;
         }
         public override List<YXDetailDTO> GetFooterDTO(List<YXDetailDTO> details)
         {

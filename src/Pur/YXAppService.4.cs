@@ -42,7 +42,6 @@ using EVMETOR.ESHOP5.Domain.Core.ValueObject.Sales;
 using EVMETOR.ESHOP5.Domain.Core.ValueObject.File;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Assistants.Excel;
-using EVMETOR.ESHOP5.Common.ExcelHelper;
 using EVMETOR.ESHOP5.Domain.Service.Report.BaseStatistic.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract.Config;
 using EVMETOR.ESHOP5.Domain.Core.ValueObject.BaseInfo;
@@ -51,7 +50,7 @@ using EVMETOR.ESHOP5.Common.Cache;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YXAppService
     {
         /// <summary>
         /// Returns the active item's main supplier when the operator's data rights cover it,

@@ -12,9 +12,9 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Service;
 
 namespace EVMETOR.ESHOP5.Application.Pur {
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO,
-    YXOrderDTO, YXItemDTO,
-    t_pm_sheet_master, t_pm_sheet_detail> {
+    public partial class YXAppService
+
+ {
 
         /// <summary>
         /// Returns 1 when the item passes and 0 when it fails, with msg set only on failure.

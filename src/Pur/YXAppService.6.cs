@@ -13,13 +13,13 @@ using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService : PurchaseBusinessAppService<
-        YXMasterDTO,
-        YXDetailDTO,
-        YXOrderDTO,
-        YXItemDTO,
-        t_pm_sheet_master,
-        t_pm_sheet_detail>
+    public partial class YXAppService
+
+
+
+
+
+
     {      
         /// <summary>
         /// Returns 1 with itemDTO filled when one item is resolved, 0 with msg set when a check

@@ -19,9 +19,9 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO,
-            EVMETOR.ESHOP5.Entity.t_pm_sheet_master,
-            EVMETOR.ESHOP5.Entity.t_pm_sheet_detail>
+    public partial class YXAppService
+
+
     {
         /// <summary>
         /// Builds itemDTO from item. msg is only ever appended to here, never cleared, so earlier
@@ -244,38 +244,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // A positive return is the number of valid items. A return of 0 always comes with msg
             // set.
             return (validItems.Count);
-        }
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // The condition reduces to item_stock "1", so bundled items that are not stock-managed
-            // are dropped here.
-            return items.Where(e => (e.sale_flag != "2" && e.sale_flag != "3") && (e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1"))).ToList();
-        }
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item,ref string msg)
-        {
-            // The order of checks decides which single message is reported. It matches the order
-            // used in ValidateItems.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1") //3.捆绑标识
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "3") //3已停购 
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            else if (item.sale_flag == "2")//2:已淘汰
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
         }
 
         #endregion

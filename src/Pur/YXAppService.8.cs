@@ -16,7 +16,7 @@ using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YXAppService
     {
         /// <summary>
         /// Maps a detail sort key to a LINQ to Entities expression. Keys not listed here keep
@@ -94,48 +94,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return orderBy;
         }
 
-        /// <summary>
-        /// In-memory sort over already converted DTOs. A bare property access is enough here
-        /// because the delegate is never translated to SQL.
-        /// </summary>
-        protected override Func<YXDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // This list differs from the entity list. Keys such as sale_total, stock_type,
-            // item_barcode, place_name and package_ratio are only sorted here, after conversion.
-            // Keys not listed fall back to the base ordering.
-            var orderBy = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    orderBy = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    orderBy = e => e.sale_total;
-                    break;
-                case "send_qty":
-                    orderBy = e => e.send_qty;
-                    break;
-                case "stock_type":
-                    orderBy = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    orderBy = e => e.item_barcode;
-                    break;
-                case "produce_date":
-                    orderBy = e => e.produce_date;
-                    break;
-                case "place_no":
-                    orderBy = e => e.place_no;
-                    break;
-                case "place_name":
-                    orderBy = e => e.place_name;
-                    break;
-                case "package_ratio":
-                    orderBy = e => e.package_ratio;
-                    break;
-            }
-            return orderBy;
-        }
 
         /// <summary>
         /// Builds a purchase item from a distinct stock item, filling package ratio, brand name and

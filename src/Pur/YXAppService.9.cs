@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, Entity.t_pm_sheet_master, Entity.t_pm_sheet_detail>
+    public partial class YXAppService
     {
         protected override List<YXDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
         {

@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// 9、获取参考采购价
     ///10、获取参考库存
     /// </summary>
-    public class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class YXAppService : PurchaseBusinessAppService<YXMasterDTO, YXDetailDTO, YXOrderDTO, YXItemDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         #region Fields
         #region 系统服务
@@ -287,103 +287,13 @@ namespace EVMETOR.ESHOP5.Application.Pur
             };
             return detail;
         }
-        protected override t_pm_sheet_master CreateApproveMaster(YXMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
 
-            // Approval records the operator as confirm_man and the server clock as work_date.
-            var master = new t_pm_sheet_master()
-            {
-                sheet_no = dto.sheet_no
-                ,
-                branch_no = dto.branch_no
-                ,
-                supcust_no = dto.sup_no
-                ,
-                valid_date = dto.valid_date
-                ,
-                order_man = dto.order_man
-                ,
-                time_stamp = dto.time_stamp
-                ,
-                confirm_man = operId
-                ,
-                work_date = DateTime.Now
-                ,
-                approve_flag = ApproveFlag.Approved
-            };
-            return master;
-        }
 
-        protected override void DealApproveReturnMasterDTO(YXMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            // The approver returned is the current operator, not a value read back from the
-            // master.
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-        protected override t_pm_sheet_master CreateStopMaster(YXMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
 
-            // Stopping changes order_status only. approve_flag is not set here.
-            var master = new t_pm_sheet_master()
-            {
-                sheet_no = dto.sheet_no
-                ,
-                branch_no = dto.branch_no
-                ,
-                supcust_no = dto.sup_no
-                ,
-                valid_date = dto.valid_date
-                ,
-                order_man = dto.order_man
-                ,
-                time_stamp = dto.time_stamp
-                ,
-                modified_id = operId
-                ,
-                modified_date = DateTime.Now
-                ,
-                order_status = OrderStatus.Stop
-            };
-            return master;
-        }
-
-        protected override void DealStopReturnMasterDTO(YXMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override YXMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new YXMasterDTO();
-        }
         #region GetValidPurchasePrice 进价
-        public List<PriceDTO> GetValidPurchasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            // queryParams must contain a "supplyNo" string. A missing key throws
-            // KeyNotFoundException, and a value that is not a string throws InvalidCastException.
-            string supplyNo = (string)queryParams["supplyNo"];
-            return base.GetValidPrice(branchNo, supplyNo, itemNos);
-        }
         #endregion
 
         #region GetSchemePrice 供货价
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            // queryParams must contain a "loginBranchNo" string, on the same terms as "supplyNo"
-            // above.
-            string loginBranchNo = (string)queryParams["loginBranchNo"];
-            return base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
-        }
         #endregion
 
         #endregion
@@ -391,24 +301,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #region ISHEET接口
 
         #region 参考信息
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // Missing keys fall back to an empty string instead of throwing.
-            object stockNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            object supplyNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString(queryParams["supplyNo"]) : "";
-            var priceDTO = this.GetValidPrice(Convert.ToString(stockNo), Convert.ToString(supplyNo), new List<string>() { obj.item_no });
-            var salePriceDTO = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
-            // Prices are copied only when a lookup returns rows. Otherwise the reference info
-            // keeps its previous values.
-            if (priceDTO.Any())
-            {
-                obj.price = priceDTO.First().price;
-            }
-            if (salePriceDTO.Any())
-            {
-                obj.sale_price = salePriceDTO.First().price;
-            }
-        }
         public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
             object stockNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
@@ -434,65 +326,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
 
         #region 获取表尾
-        /// <summary>
-        /// 获取表尾
-        /// </summary>
-        /// <returns></returns>
-        public override List<YXDetailDTO> GetFooterDTO(List<YXDetailDTO> details)
-        {
-            // The result always holds exactly one row labelled with the total text. Null
-            // quantities and amounts count as zero. Empty or null input yields a row with only the
-            // label.
-            List<YXDetailDTO> detailList = new List<YXDetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                decimal decTotal_L = 0;
-                decimal decTotal_Q = 0;
-                decimal decTotal_S = 0;
-                decimal decTotal_A = 0;
-                decimal decTotal_SA = 0;
-                decimal decTotal_TA = 0;
-                foreach (YXDetailDTO item in details)
-                {
-                    decTotal_L += item.large_qty.GetValueOrDefault(0);
-                    decTotal_Q += item.real_qty.GetValueOrDefault(0);
-                    decTotal_S += item.send_qty.GetValueOrDefault(0);
-                    decTotal_A += item.sub_amt.GetValueOrDefault(0);
-                    decTotal_SA += item.sale_total.GetValueOrDefault(0);
-                    decTotal_TA += item.tax_amt.GetValueOrDefault(0);
-                }
-                YXDetailDTO footer = new YXDetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = decTotal_L,
-                    real_qty = decTotal_Q,
-                    send_qty = decTotal_S,
-                    sub_amt = decTotal_A,
-                    sale_total = decTotal_SA,
-                    tax_amt = decTotal_TA
-                };
-                detailList.Add(footer);
-            }
-            if (detailList.Count == 0)
-            {
-                YXDetailDTO footer = new YXDetailDTO
-                {
-                    item_no = "合计"
-                };
-                detailList.Add(footer);
-            }
-            return detailList;
-        }
         #endregion
 
         #region 按全部商品录入
         #region 状态改变事件
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            // Every entry path (enter, scan, select, import) shares the same base filter.
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
         #endregion
 
@@ -666,143 +503,19 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region 选择商品
         #region OnItemScan
-        /// <summary>
-        /// 扫描单条商品
-        /// </summary>
-        /// <param name="itemDTO"></param>
-        /// <param name="msg"></param>
-        /// <param name="isProCodeOpen"></param>
-        /// <param name="bFreshItem"></param>
-        /// <param name="bFreshWgt"></param>
-        /// <param name="decFreshAmt"></param>
-        /// <param name="decFreshQty"></param>
-        /// <param name="item"></param>
-        private void getItemsEx(ref YXItemDTO itemDTO, ref string msg, bool isProCodeOpen, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty, DistinctInnerItemInfo item)
-        {
-            // A failure to load custom attributes is appended to msg and the scan goes on without
-            // them.
-            if (isProCodeOpen)
-            {
-                try
-                {
-                    this.CompleteProCodeName(item);
-                }
-                catch (Exception ex)
-                {
-                    msg += ";" + "获取商品自定义属性失败" + ":" + ex.Message;
-                }
-            }
-
-            itemDTO = Convert2ItemDTO(item);
-            // For weighed fresh items the quantity is set before FreshItem runs, so FreshItem sees
-            // the weighed quantity.
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty;
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-
-
-            RefreshItemDTO(itemDTO);
-        }
         #endregion
         #region 系统服务
 
-        /// <summary>
-        /// 永续订单的有效期
-        /// </summary>
-        public int POValidDay => _yxSetSrv.POValidDay();
-
-        /// <summary>
-        /// 取品牌的主供应商
-        /// </summary>
-        public bool UseMainSupply => _yxSetSrv.UseMainSupply();
-
-        /// <summary>
-        /// 进价高于本次进价时提示
-        /// </summary>
-        public bool PromptInPriceLargerCost => _yxSetSrv.PromptInPriceLargerCost();
-
-        /// <summary>
-        /// 进价高于原始进价时提示
-        /// </summary>
-        public bool PromptInPriceLargerInfoIn => _yxSetSrv.PromptInPriceLargerInfoIn();
-
-        /// <summary>
-        /// 自动计算金额时价格取值
-        /// </summary>
-        public bool AutoCalcPrice => _yxSetSrv.AutoCalcPrice();
 
 
-        /// <summary>
-        /// 商品不允许跨效期
-        /// </summary>
-        public bool IgnoreItemBatch => _yxSetSrv.IgnoreItemBatch();
+
+
+
+
 
         #endregion
         #region 商品编码扫描录入
         #region 检验商品是否符合事务单据存储要求
-        /// <summary>
-        /// 检验商品是否符合事务单据存储要求
-        /// </summary>
-        /// <param name="items"></param>
-        /// <param name="itemNo"></param>
-        /// <param name="validItems"></param>
-        /// <param name="msg"></param>
-        /// <returns></returns>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            // The checks run in a fixed order, and only the first failing one reports its message.
-            // A single match gets a specific reason. Several matches are filtered silently.
-            validItems = new List<InnerItemInfo>();
-            List<InnerItemInfo> listItems = items ?? new List<InnerItemInfo>();
-            if (listItems.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            if (listItems.Count == 1)
-            {
-                InnerItemInfo item = listItems.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // The filter also admits combine_sta "P" items whose stock is not managed. A lone item
-            // of that kind is rejected earlier by the stock check.
-            validItems = listItems.Where(e => e.sale_flag != "2" && e.sale_flag != "3"
-            && ((e.item_stock == "1"
-                || e.combine_sta == "1")
-            || e.combine_sta == "P")).ToList();
-
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            // The return value is the number of usable items. Zero always comes with a message in
-            // msg.
-            return validItems.Count;
-        }
         #endregion
         #region 获取商品中符合该事务单据存储要求的
         /// <summary>
@@ -894,36 +607,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
 
         #region 选择单据
-        public List<YXDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            // A pageIndex of zero is allowed. Null pageIndex and pageSize skip these checks.
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-            var yxDts = new List<YXDetailDTO>();
-            // total comes from the inner query and is not affected by the mapping below.
-            var details = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-
-            var detailDrs = GetDetailDTO(details, branchNo);
-            if (detailDrs != null && detailDrs.Any())
-            {
-                yxDts.AddRange(detailDrs);
-            }
-            // Sorting is applied after mapping, so fields that exist only on the DTO can be used
-            // as sort keys within the returned page.
-            yxDts = OrderByDetailDTOList(yxDts)(sort)(asc);
-
-            return yxDts;
-        }
         #endregion
 
         #endregion

@@ -6,7 +6,7 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, Entity.t_zm_sheet_master, Entity.t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         public override List<SqlParameter> GetParameter(string stockNo, Dictionary<string, dynamic> queryParams)
         {

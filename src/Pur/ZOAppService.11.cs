@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Domain.BD.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         /// <summary>
         /// Returns the match count: above 1 caches the list and leaves itemDTO null, 1 fills

@@ -18,7 +18,7 @@ using EVMETOR.ESHOP5.Common.Configuration;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         /// <summary>
         /// Returns a fragment appended to an existing WHERE clause, so every piece it adds starts

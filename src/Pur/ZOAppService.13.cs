@@ -14,9 +14,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购订单
     /// </summary>
-    public partial class ZOAppService : PurchaseBusinessAppService<
-                                        ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO,
-                                        t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
+
+
     {
         /// <summary>
         /// 获取导入字符串

@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         
         protected override void GetImportAfter(System.Collections.Generic.Dictionary<string, object> dicQueryParams, System.Collections.Generic.List<ZODetailDTO> ret)

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 卖场直接收发
     /// </summary>
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         /// <summary>
         /// Each fragment starts with " and" and refers to the caller's alias rs.
@@ -107,22 +107,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return wher.ToString();
         }
 
-     public List<DOVoucherNoDTO> QuerySheetNoList(string sheetType, string loginBranchNo, string tradeType
-            , string query, string orderBy, bool asc, int? pageIndex, int? pageSize, out int total, bool isArea = false, string areaNo = null, bool allstatus = false)
-        {
-            total = 0;
-            // Any other sheet type returns an empty list with total 0.
-            switch (sheetType)
-            {
-                case "DY"://调拨
-                    return QuerySheetNoListForDY(tradeType, loginBranchNo, isArea, areaNo, query, orderBy, asc, pageIndex, pageSize, out total);
-                case "ZO"://直营点收货物
-                    return QuerySheetNoListForZO(tradeType, loginBranchNo, isArea, areaNo, query, orderBy, asc, pageIndex, pageSize, out total, null, allstatus);
-                default:
-                    break;
-            }
-            return new List<DOVoucherNoDTO>();
-
-        }
     }
 }

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 调拨单(水吧转货)应用服务。
     /// </summary>
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO,ZOOrderDTO,ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         /// <summary>
         /// 明细单可更新字段
@@ -287,9 +287,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        protected override ZOMasterDTO GetMasterDTO(t_zm_sheet_master master)
-        {
-            return new ZOMasterDTO();
-        }
     }
 }

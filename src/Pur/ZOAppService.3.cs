@@ -10,13 +10,13 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<
-        ZOMasterDTO,
-        ZODetailDTO,
-        ZOOrderDTO,
-        ZOItemDTO,
-        t_zm_sheet_master,
-        t_zm_sheet_detail>
+    public partial class ZOAppService
+
+
+
+
+
+
     {
         #region 重载基类
 

@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService:PurchaseBusinessAppService<ZOMasterDTO,ZODetailDTO,ZOOrderDTO,ZOItemDTO,t_zm_sheet_master,t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         #region 校验数据权限
         /// <summary>

@@ -15,7 +15,7 @@ using j = EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
         /// <summary>
         /// Returns 1 when the item may be entered and 0 when it may not; msg is set only on the 0

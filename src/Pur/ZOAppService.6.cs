@@ -16,7 +16,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO, t_zm_sheet_master, t_zm_sheet_detail>
+    public partial class ZOAppService
     {
 
         #region 参数相关

@@ -17,13 +17,13 @@ namespace EVMETOR.ESHOP5.Application.Pur {
     /// 采购发货单(ZO)
     /// (服务实现)
     /// </summary>
-    public partial class ZOAppService : PurchaseBusinessAppService< 
-        ZOMasterDTO, 
-        ZODetailDTO,
-        ZOOrderDTO,
-        ZOItemDTO,
-        t_zm_sheet_master, 
-        t_zm_sheet_detail> {
+    public partial class ZOAppService
+
+
+
+
+
+ {
 
         #region 重写服务内多实体排序
 

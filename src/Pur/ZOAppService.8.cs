@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public partial class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO,t_zm_sheet_master,t_zm_sheet_detail>
+    public partial class ZOAppService
     {
 
         /// <summary>

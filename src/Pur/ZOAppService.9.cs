@@ -13,9 +13,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// Order sheet service that builds lines from catalogue items and keeps their case counts,
     /// amounts, retail totals and included tax up to date.
     /// </summary>
-    public class ZOAppService : PurchaseBusinessAppService<ZOMasterDTO, ZODetailDTO, ZOOrderDTO, ZOItemDTO,
-        EVMETOR.ESHOP5.Entity.t_zm_sheet_master,
-        EVMETOR.ESHOP5.Entity.t_zm_sheet_detail>
+    public partial class ZOAppService
+
+
     {
         protected override ZODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
         {

@@ -251,64 +251,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return detail;
         }
 
-        protected override t_zm_sheet_master CreateApproveMaster(ZOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
 
-            t_zm_sheet_master master = new t_zm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                supcust_no = dto.sup_no,
-                valid_date = dto.valid_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                trans_no = "ZO"
-            };
-            return master;
-        }
 
-        protected override void DealApproveReturnMasterDTO(ZOMasterDTO mstDTO, t_zm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
-        protected override t_zm_sheet_master CreateStopMaster(ZOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_zm_sheet_master master = new t_zm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                supcust_no = dto.sup_no,
-                valid_date = dto.valid_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                order_status = OrderStatus.Stop
-            };
-            return master;
-        }
-
-        protected override void DealStopReturnMasterDTO(ZOMasterDTO mstDTO, t_zm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override ZOMasterDTO GetMasterDTO(t_zm_sheet_master master)
         {
@@ -574,230 +519,25 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region Check Grant
 
-        /// <summary>
-        /// 检查是否授予采购入库数据权限
-        /// </summary>
-        /// <param name="type"> 权限类型</param>
-        /// <param name="grantData"> 操作员数据  判断可操作的往来单位档案</param>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            type = DataRightType.DataAll;
-            grantData = string.Empty;
-            //检查操作员采购权限
-            var binding = _grantSrv.GetDataRights(operId);
-            if (!binding.Any())
-                return false;
-
-            if (!binding.Any(e => e.dataRightType == DataRightType.DataAll))
-            {
-                // When several non-empty branch or supplier rights exist, the last one in the loop
-                // sets both type and grantData.
-                foreach (var dataRight in binding)
-                {
-                    if (dataRight.dataRightType == DataRightType.DataBranch)
-                    {
-                        if (dataRight.typeList.Count > 0)
-                        {
-                            type = DataRightType.DataBranch;
-                            // grantData becomes a quoted, comma-separated list, e.g. items A and B
-                            // give 'A','B'.
-                            var typeList = dataRight.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                            grantData = string.Join(",", typeList);
-                        }
-                    }
-                    if (dataRight.dataRightType == DataRightType.DataSupplier)
-                    {
-                        if (dataRight.typeList.Count > 0)
-                        {
-                            type = DataRightType.DataSupplier;
-                            var typeList = dataRight.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                            grantData = string.Join(",", typeList);
-                        }
-                    }
-                }
-            }
-
-            return true;
-        }
         #endregion
 
         #region POSetting
 
-        public int POValidDay
-        {
-            get { return _poSetSrv.POValidDay(); }
-        }
 
-        public bool UseMainSupply
-        {
-            get { return _poSetSrv.UseMainSupply(); }
-        }
 
-        public bool PromptInPriceLargerCost
-        {
-            get { return _poSetSrv.PromptInPriceLargerCost(); }
-        }
 
-        public bool PromptInPriceLargerInfoIn
-        {
-            get { return _poSetSrv.PromptInPriceLargerInfoIn(); }
-        }
 
-        public bool AutoCalcPrice
-        {
-            get { return _poSetSrv.AutoCalcPrice(); }
-        }
 
-        public bool IgnoreItemBatch
-        {
-            get { return _poSetSrv.IgnoreItemBatch(); }
-        }
 
         #endregion
 
         #region 【验证商品可用性】
 
-        /// <summary>
-        /// A single match gets a specific rejection message, and the order of checks decides which
-        /// message wins. Several matches are filtered silently, with one generic message when none
-        /// remain.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var queryElements = items ?? new List<InnerItemInfo>();
-            if (queryElements.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
 
-            if (queryElements.Count == 1)
-            {
-                var item = queryElements.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
 
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (item.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // Besides stocked or bundled items, items with combine_sta "P" also pass this filter.
-            validItems = queryElements.Where(e => e.sale_flag != "2"
-                                                  && e.sale_flag != "3"
-                                                  && ((e.item_stock == "1" || e.combine_sta == "1") || e.combine_sta == "P")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
-
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var queryElements = items.Where(e => e.sale_flag != "2"
-                                                 && e.sale_flag != "3"
-                                                 && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return queryElements;
-        }
-
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
 
         #endregion
-        protected override Func<ZODetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // Keys not listed keep the base class ordering.
-            var orderFunc = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price": orderFunc = e => e.sale_price; break;
-                case "sale_total": orderFunc = e => e.sale_total; break;
-                case "send_qty": orderFunc = e => e.send_qty; break;
-                case "stock_type": orderFunc = e => e.stock_type; break;
-                case "item_barcode": orderFunc = e => e.item_barcode; break;
-                case "produce_date": orderFunc = e => e.produce_date; break;
-                case "place_no": orderFunc = e => e.place_no; break;
-                case "place_name": orderFunc = e => e.place_name; break;
-                case "package_ratio": orderFunc = e => e.package_ratio; break;
-                case "item_clsname": orderFunc = e => e.item_clsname; break;
-            }
-            return orderFunc;
-        }
 
-        public List<ZODetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            //查询订货单 全部订货明细
-            var dos = new List<ZODetailDTO>();
-
-            var eleOrder = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            var dtos = GetDetailDTO(eleOrder, branchNo);
-            //加入订货列表
-            if (dtos != null && dtos.Any())
-            {
-                dos.AddRange(dtos);
-            }
-
-            // The page fetched above is sorted again in memory with the same sort key and
-            // direction.
-            dos = OrderByDetailDTOList(dos)(sort)(asc);
-
-            return dos;
-        }
 
         public List<DOVoucherNoDTO> QuerySheetNoList(string sheetType, string loginBranchNo,string tradeType,string query, string orderBy, bool asc, int? pageIndex, int? pageSize, out int total, bool isArea = false, string areaNo = null,bool allstatus=false)
         {

@@ -17,62 +17,22 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Row of the monthly target report: one department's target for the month, its sales so far
     /// and the achievement rate.
     /// </summary>
-    public class RptCLSTargetAtCLSMonthDTO : BaseReportDTO
+    public partial class RptCLSTargetAtCLSMonthDTO : BaseReportDTO
     {
         private string _year_month;
 
-        /// <summary>
-        /// 月份
-        /// </summary>
-        public string year_month
-        {
-            get { return _year_month; }
-            set { _year_month = value; }
-        }
 
         private string _code_id;
 
-        /// <summary>
-        /// 部門
-        /// </summary>
-        public string code_id
-        {
-            get { return _code_id; }
-            set { _code_id = value; }
-        }
 
         private string _codeName;
 
-        /// <summary>
-        /// 部門
-        /// </summary>
-        public string codeName 
-        {
-            get { return _codeName; }
-            set { _codeName = value; }
-        }
 
         private decimal? _targetamt;
 
-        /// <summary>
-        /// 部門當月目標金額
-        /// </summary>
-        public decimal? targetamt
-        {
-            get { return _targetamt; }
-            set { _targetamt = value; }
-        }
 
         private decimal? _monthamt;
 
-        /// <summary>
-        /// 部門當月累計銷售
-        /// </summary>
-        public decimal? monthamt
-        {
-            get { return _monthamt; }
-            set { _monthamt = value; }
-        }
 
         /// <summary>
         /// The achievement rate is carried as text, so its format is set wherever the row is
@@ -80,14 +40,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// </summary>
         private string _monthper;
 
-        /// <summary>
-        /// 月銷售達成率
-        /// </summary>
-        public string monthper 
-        {
-            get { return _monthper; }
-            set { _monthper = value; }
-        }
 
 
     }
@@ -96,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Builds the parameters for the monthly department target report; the query text comes from
     /// the base report service.
     /// </summary>
-    public class RptCLSTargetAtCLSMonthAppService : BaseReportAppService<RptCLSTargetAtCLSMonthDTO>
+    public partial class RptCLSTargetAtCLSMonthAppService
     {
 
         protected override string GetSumSqlString()
@@ -159,83 +111,31 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Row of the yearly target report; year_month holds the year, per its summary.
     /// </summary>
-    public class RptCLSTargetAtCLSYearDTO : BaseReportDTO
+    public partial class RptCLSTargetAtCLSYearDTO : BaseReportDTO
     {
         private string _year_month;
 
-        /// <summary>
-        /// 年份
-        /// </summary>
-        public string year_month
-        {
-            get { return _year_month; }
-            set { _year_month = value; }
-        }
 
         private string _code_id;
 
-        /// <summary>
-        /// 部門
-        /// </summary>
-        public string code_id
-        {
-            get { return _code_id; }
-            set { _code_id = value; }
-        }
 
         private string _codeName;
 
-        /// <summary>
-        /// 部門名稱
-        /// </summary>
-        public string codeName
-        {
-            get { return _codeName; }
-            set { _codeName = value; }
-        }
 
         private decimal? _targetamt;
 
-        /// <summary>
-        /// 部門年度目標金額
-        /// </summary>
-        public decimal? targetamt
-        {
-            get { return _targetamt; }
-            set { _targetamt = value; }
-        }
 
         private decimal? _yearamt;
         
-        /// <summary>
-        /// 部門本年累計銷售
-        /// </summary>
-        public decimal? yearamt
-        {
-            get { return _yearamt; }
-            set { _yearamt = value; }
-        }
 
         private string _yearper;
         
-        /// <summary>
-        /// 年度銷售達成率
-        /// </summary>
-        public string yearper
-        {
-            get { return _yearper; }
-            set { _yearper = value; }
-        }
     }
     /// <summary>
     /// Same as the monthly service, but it sums yearamt instead of monthamt.
     /// </summary>
-    public class RptCLSTargetAtCLSYearAppService : BaseReportAppService<RptCLSTargetAtCLSYearDTO>
+    public partial class RptCLSTargetAtCLSYearAppService
     {
-        protected override string GetSumSqlString()
-        {
-            return " sum(targetamt) as targetamt,sum(yearamt) as yearamt";
-        }
 
 
         protected override string GetDefaultSort()

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Row of the monthly category report. Property names match the column aliases of BaseSql.
     /// monthper is text ending in "%", or "0.00" when the target is zero.
     /// </summary>
-    public class RptCLSTargetAtCLSMonthDTO: BaseReportDTO
+    public partial class RptCLSTargetAtCLSMonthDTO
     {
 
         private string wgo;
@@ -97,7 +97,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
     }
 
-    public class RptCLSTargetAtCLSMonthAppService : BaseReportAppService<RptCLSTargetAtCLSMonthDTO>
+    public partial class RptCLSTargetAtCLSMonthAppService : BaseReportAppService<RptCLSTargetAtCLSMonthDTO>
     {
         /// <summary>
         /// A category collects sales from every code that starts with item_clsno, so category "01"
@@ -167,30 +167,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // These aliases must match the inner column names. The percentage text is not summed.
-            return "sum(targetamt) as targetamt , sum(monthamt) as monthamt ";
-        }
 
-        protected override string GetDefaultSort()
-        {
-            return "code_id";
-        }
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> listSqlParam = new List<SqlParameter>();
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // The value is passed with no wildcard added, so the category code must match
-                // exactly unless the input contains % or _.
-                listSqlParam.Add(new SqlParameter("@code_id", conditions["item_clsno"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("year_month") && !string.IsNullOrEmpty(conditions["year_month"].ToObject<string>().Trim()))
-            {
-                listSqlParam.Add(new SqlParameter("@year_month", conditions["year_month"].ToObject<string>().Trim()));
-            }
-            return listSqlParam;
-        }
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Row of the yearly category report. Property names match the column aliases of BaseSql.
     /// yearper is text ending in "%", or "0.00" when the target is zero.
     /// </summary>
-    public class RptCLSTargetAtCLSYearDTO : BaseReportDTO
+    public partial class RptCLSTargetAtCLSYearDTO
     {
 
         private string wgu;
@@ -97,7 +97,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
     }
 
-    public class RptCLSTargetAtCLSYearAppService : BaseReportAppService<RptCLSTargetAtCLSYearDTO>
+    public partial class RptCLSTargetAtCLSYearAppService : BaseReportAppService<RptCLSTargetAtCLSYearDTO>
     {
         /// <summary>
         /// The yearly target's year_month must equal the first four characters of oper_date,
@@ -170,24 +170,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
             // These aliases must match the inner column names.
             return " sum(targetamt) as targetamt,sum(yearamt) as yearamt";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "code_id";
-        }
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> listSqlParam = new List<SqlParameter>();
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // The trailing % makes this a prefix match, so "01" also returns category "0101".
-                listSqlParam.Add(new SqlParameter("@code_id", conditions["item_clsno"].ToObject<string>().Trim()+"%"));
-            }
-            if (conditions.ContainsKey("year_month") && !string.IsNullOrEmpty(conditions["year_month"].ToObject<string>().Trim()))
-            {
-                listSqlParam.Add(new SqlParameter("@year_month", conditions["year_month"].ToObject<string>().Trim()));
-            }
-            return listSqlParam;
         }
     }
 }

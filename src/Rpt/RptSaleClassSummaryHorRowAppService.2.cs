@@ -11,7 +11,7 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptSaleClassSummaryHorRowAppService : BaseReportAppService<BaseReportDTO>
+    public partial class RptSaleClassSummaryHorRowAppService
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -151,14 +151,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return !string.IsNullOrEmpty(code) && code.All(char.IsLetterOrDigit);
         }
 
-        /// <summary>
-        /// 获取汇总行sql字段，不要score_id,Id字段, 已经带了逗号分隔符
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            return null;
-        }
 
         /// <summary>
         /// 获取默认排序字段，如 :item_no
@@ -170,63 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return "item_clsno";
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> perpms = new List<SqlParameter>();
-            // Wide default bounds stand in when no date is given.
-            DateTime beginDate = new DateTime(1900, 1, 1);
-            DateTime endDate = new DateTime(9999, 1, 1);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var dt = conditions["beginDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                    beginDate = dt.Value;
-            }
-            perpms.Add(new SqlParameter("@beginDate", beginDate));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var dt = conditions["endDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    // An end date of today or later, when a time is supplied, is capped at that
-                    // time. Any other end date is pushed to 23:59:59 of that day, e.g. 2015-03-02
-                    // becomes 2015-03-02 23:59:59.
-                    if (dt.Value >= DateTime.Now.Date && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        endDate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            perpms.Add(new SqlParameter("@endDate", endDate));
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                var str = conditions["branch_no"].ToObject<string>().Trim();
-                string[] v = str.Split(';');
-                var disStr = string.Empty;
-                foreach (var c in v)
-                {
-                    disStr += c.Substring(c.LastIndexOf('[') + 1, 4) + ",";
-                }
-                disStr = disStr.TrimEnd(',').ToString();
-                perpms.Add(new SqlParameter("@branch_no", disStr));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // The '%' makes this a prefix match, so "01" also matches class "0101".
-                perpms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                // Prefix match on the area code, same as the class filter.
-                perpms.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            return perpms;
-        }
 
 
         public List<BranchDTO> QueryBranch(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string currentOperId, string branchlist = "")
@@ -306,101 +241,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
 
         #region 动态获取列
-        public List<GridColumnDTO> GetGridColumnsDynamic(Dictionary<string, object> dic)
-        {
-            // Returns null when there is no input, and also below when the scope holds no branch,
-            // so callers get no column list.
-            if (dic == null || dic.Count <= 0) return null;
-            string currentBranchNo = dic.ContainsKey("loginBranchNo") && dic["loginBranchNo"] != null ? dic["loginBranchNo"].ToString() : null;
-            string currentBranchTradeType = dic.ContainsKey("loginTradeType") && dic["loginTradeType"] != null ? dic["loginTradeType"].ToString() : null;
-            bool isAreaLogin = dic.ContainsKey("isArea") && dic["isArea"] != null && EVMETOR.ESHOP5.Common.SIConverter.TryBool(dic["isArea"].ToString());
-            string currentAreaNo = dic.ContainsKey("areaNo") && dic["areaNo"] != null ? dic["areaNo"].ToString() : null;
-            string currentOperId = dic.ContainsKey("currentOperId") && dic["currentOperId"] != null ? dic["currentOperId"].ToString() : null;
-            string disBranch = string.Empty;
-            if (dic.ContainsKey("branch_no") && !string.IsNullOrEmpty(dic["branch_no"].ToString().Trim()))
-            {
-                disBranch = dic["branch_no"].ToString().Trim();
-            }
-            // The selected branches are passed on so that the grid has columns only for them,
-            // matching the columns the query returns.
-            var branches = QueryBranch(currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, currentOperId, disBranch);
-            if (branches == null || branches.Count <= 0) return null;
-            var cols = new List<GridColumnDTO>();
-            cols.Add(new GridColumnDTO
-            {
-                flag = "RptSaleClassSummaryHorRow",
-                field = "item_clsno",
-                title = "类别",
-                width = 110,
-                align = "left",
-                halign = "center",
-                formatter = "",
-                editor = "",
-                sortable = true,
-                hidden = false,
-                checkbox = false,
-                isPrint = "1",
-                styler = "",
-                orderIndex = 0
-            });
-            cols.Add(new GridColumnDTO
-            {
-                flag = "RptSaleClassSummaryHorRow",
-                field = "item_clsname",
-                title = "类别名称",
-                width = 130,
-                align = "left",
-                halign = "center",
-                formatter = "",
-                editor = "",
-                sortable = true,
-                hidden = false,
-                checkbox = false,
-                isPrint = "1",
-                styler = "",
-                orderIndex = 1
-            });
-            // Two columns per branch, quantity then amount, with fields matching the qty_/amt_
-            // aliases in the query.
-            branches.ForEach(p =>
-            {
-                cols.Add(new GridColumnDTO
-                {
-                    flag = "RptSaleClassSummaryHorRow",
-                    field = "qty_" + p.id.Trim(),
-                    title = p.name + "销量",
-                    width = 100,
-                    align = "left",
-                    halign = "center",
-                    formatter = "qty",
-                    editor = "",
-                    sortable = true,
-                    hidden = false,
-                    checkbox = false,
-                    isPrint = "1",
-                    styler = "",
-                    orderIndex = 3
-                });
-                cols.Add(new GridColumnDTO
-                {
-                    flag = "RptSaleClassSummaryHorRow",
-                    field = "amt_" + p.id.Trim(),
-                    title = p.name + "金额",
-                    width = 100,
-                    align = "left",
-                    halign = "center",
-                    formatter = "amount",
-                    editor = "",
-                    sortable = true,
-                    hidden = false,
-                    checkbox = false,
-                    isPrint = "1",
-                    styler = "",
-                    orderIndex = 3
-                });
-            });
-            return cols;
-        }
         #endregion 动态获取列
 
         #region 合计行

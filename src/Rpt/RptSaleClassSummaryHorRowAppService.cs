@@ -15,143 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 类别销售汇总表-横表
     /// </summary>
-    public class RptSaleClassSummaryHorRowAppService : BaseReportAppService<BaseReportDTO>
+    public partial class RptSaleClassSummaryHorRowAppService : BaseReportAppService<BaseReportDTO>
     {
-        /// <summary>
-        /// 获取过滤条件sql语句
-        /// </summary>
-        /// <param name="conditions">过滤条件集合</param>
-        /// <param name="currentOperId">当前登陆人员Id</param>
-        /// <param name="currentBranchNo">当前登陆人员所属门店</param>
-        /// <param name="currentBranchTradeType">当前登陆人员所属门店类型</param>
-        /// <param name="isAreaLogin">是否通过区域登陆</param>
-        /// <param name="currentAreaNo">当前区域</param>
-        /// <returns></returns>
-        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            // Both halves pivot the same daysum rows by branch, one summing net quantity and one
-            // net amount. They are joined on category, so t1 gives qty_ columns and t2 gives amt_
-            // columns. Placeholders: {0} select list, {1} per-branch SUMs, {2} pivot branch list,
-            // {3} extra filters.
-            string sqlFormat = @"SELECT t1.item_clsno,t1.item_clsname {0} 
-                        FROM 
-                        (SELECT item_clsno,item_clsname {1}  
-                        FROM
-                        (SELECT c.item_clsno,c.item_clsname,a.branch_no,
-                        (ISNULL(a.so_qty,0)+ISNULL(a.pos_qty,0)+ISNULL(a.pos_send_qty,0)-ISNULL(a.pos_ret_qty,0)) as qty
-                        FROM t_da_jxc_daysum a
-                         LEFT JOIN t_bd_item_info i ON i.item_no = a.item_no 
-		                 LEFT JOIN t_bd_item_cls c ON c.item_clsno = i.item_clsno 
-		                 LEFT JOIN t_bd_branch_info b ON b.branch_no = a.branch_no  
-                        WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate ) {3}
-                        ) as t
-                        PIVOT (SUM(qty) FOR branch_no IN ({2})) AS t
-                        GROUP BY item_clsno,item_clsname) as t1
-                        LEFT JOIN
-                        (SELECT item_clsno,item_clsname {1}   
-                        FROM
-                        (SELECT c.item_clsno,c.item_clsname,a.branch_no,
-                        (ISNULL(a.so_amt,0)+ISNULL(a.pos_amt,0)+ISNULL(a.pos_send_amt,0)-ISNULL(a.pos_ret_amt,0)) as amt
-                        FROM t_da_jxc_daysum a
-                         LEFT JOIN t_bd_item_info i ON i.item_no = a.item_no 
-		                 LEFT JOIN t_bd_item_cls c ON c.item_clsno = i.item_clsno 
-		                 LEFT JOIN t_bd_branch_info b ON b.branch_no = a.branch_no 
-                        WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate ) {3}
-                        ) as t
-                        PIVOT (SUM(amt) FOR branch_no IN ({2})) AS t 
-                        GROUP BY item_clsno,item_clsname) as t2
-                        ON t2.item_clsno = t1.item_clsno";
-
-            StringBuilder sb = new StringBuilder();
-            string strWhere1 = string.Empty;
-            string strWhere2 = string.Empty;
-            string strWhere3 = string.Empty;
-
-            //首先获取登陆人能看得到的门店
-            List<BranchDTO> listBranchs = QueryBranch(currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, currentOperId, "");
-
-            // If the login sees no branches, {0}, {1} and {2} stay empty and the PIVOT IN list is
-            // empty, so the SQL will not run. The branch filter also only builds columns inside
-            // this check.
-            if (listBranchs != null && listBranchs.Count > 0)
-            {
-                string branch_no;
-                string total_qty = "(";
-                string total_amt = "(";
-                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) 
-                {
-                    branch_no = conditions["branch_no"].ToObject<string>().Trim();
-                    string[] arrBranchs = branch_no.Split(';');
-                    foreach (var v in arrBranchs)
-                    {
-                        // Branch entries are taken as four characters after the last '['; a code
-                        // of another length is cut or makes Substring throw, and an entry with no
-                        // '[' is read from its start. SafeBranchNo keeps only letters, digits and
-                        // '_' because the code is put straight into SQL text.
-                        branch_no = SafeBranchNo(v.Substring(v.LastIndexOf('[') + 1, 4));
-                        strWhere1 += " ,ISNULL(SUM([" + branch_no + "]),0) AS [" + branch_no + "] ";
-                        total_qty += " t1.[" + branch_no + "]+";
-                        total_amt += " t2.[" + branch_no + "]+";
-                        strWhere2 += "[" + branch_no + "],";
-                        strWhere3 += ",t1.[" + branch_no + "] as qty_" + branch_no + ",t2.[" + branch_no + "] as amt_" + branch_no;
-                    }
-                }
-                else 
-                {
-                    // With no branch filter, every branch visible to the login becomes a column.
-                    // This must match the branch set used in GetGridColumnsDynamic and
-                    // GetDynamicSumSqlString, or grid fields and SQL columns drift apart.
-                    listBranchs.ForEach((r) => 
-                    {
-                        strWhere1 += " ,ISNULL(SUM([" + r.id.Trim() + "]),0) AS [" + r.id.Trim() + "] ";
-                        total_qty += " t1.[" + r.id.Trim() + "]+";
-                        total_amt += " t2.[" + r.id.Trim() + "]+";
-                        strWhere2 += "[" + r.id.Trim() + "],";
-                        strWhere3 += ",t1.[" + r.id.Trim() + "] as qty_" + r.id.Trim() + ",t2.[" + r.id.Trim() + "] as amt_" + r.id.Trim();
-                    });
-                }
-
-                strWhere2 = strWhere2.TrimEnd(',').ToString();
-                // Each branch added a trailing '+', so the last one is trimmed. For branches 0001
-                // and 0002 this gives "( t1.[0001]+ t1.[0002]) AS total_qty".
-                total_qty = total_qty.TrimEnd('+').ToString();
-                total_amt = total_amt.TrimEnd('+').ToString();
-                total_qty += ") AS total_qty ";
-                total_amt += ") AS total_amt ";
-                strWhere3 += "," + total_qty + "," + total_amt;
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sb.Append(" AND i.item_clsno like @item_clsno");
-            }
-
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                sb.Append(" AND b.branch_clsno like @branch_area ");
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                string branch_no = conditions["branch_no"].ToObject<string>().Trim();
-                string[] arrBranchs = branch_no.Split(';');
-                branch_no = string.Empty;
-                foreach (var v in arrBranchs)
-                {
-                    // The same four-character rule as the column build is used here, so the IN
-                    // filter names the same branches as the pivot columns.
-                    branch_no += "'" + SafeBranchNo(v.Substring(v.LastIndexOf('[') + 1, 4)) + "',";
-                }
-                branch_no = branch_no.TrimEnd(',').ToString();
-                sb.Append(" AND b.branch_no in (" + branch_no + ") ");
-            }
-
-            // The placeholder order must match sqlFormat: strWhere3 goes to {0}, strWhere1 to {1},
-            // strWhere2 to {2}, and the filters to {3}.
-            string strSql = string.Format(sqlFormat, strWhere3, strWhere1, strWhere2, sb);
-
-            return strSql;
-        }
         /// <summary>
         /// 获取汇总sql语句
         /// </summary>
@@ -160,14 +25,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
             // There is no fixed totals SQL here; totals come from GetDynamicSumSqlString.
             return null;
-        }
-        /// <summary>
-        /// 默认排序字段
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
         }
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -271,54 +128,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             });
 
             return cols;
-        }
-        protected override string GetDynamicSumSqlString(Dictionary<string, JToken> conditions, Dictionary<string, object> whereCondition)
-        {
-            string operId = string.Empty;
-            string loginBranchNo = string.Empty;
-            string loginTradeType = string.Empty;
-            bool isArea = false;
-            string areaNo = string.Empty;
-            if (whereCondition != null && whereCondition.Count > 0)
-            {
-                if (whereCondition.ContainsKey("loginBranchNo") && whereCondition["loginBranchNo"] != null) loginBranchNo = whereCondition["loginBranchNo"].ToString();
-                if (whereCondition.ContainsKey("loginTradeType") && whereCondition["loginTradeType"] != null) loginTradeType = whereCondition["loginTradeType"].ToString();
-                if (whereCondition.ContainsKey("isArea") && whereCondition["isArea"] != null) isArea = SIConverter.TryBool(whereCondition["isArea"]);
-                if (whereCondition.ContainsKey("areaNo") && whereCondition["areaNo"] != null) areaNo = whereCondition["areaNo"].ToString();
-                if (whereCondition.ContainsKey("currentOperId") && whereCondition["currentOperId"] != null) operId = whereCondition["currentOperId"].ToString();
-            }
-            List<BranchDTO> listBranchs = QueryBranch(loginBranchNo, loginTradeType, isArea, areaNo, operId, "");//首先获取登陆人能看得到的门店
-            // An empty string is returned when the login sees no branches.
-            if (listBranchs == null || listBranchs.Count <= 0) return string.Empty;
-            // Sums the total columns and every per-branch qty_/amt_ column of the main query to
-            // form the totals row. The trailing comma is trimmed at the end.
-            string StrTotalSql = "SUM(total_qty) AS total_qty,SUM(total_amt) AS total_amt,";
-            string branch_no = string.Empty;
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                branch_no = conditions["branch_no"].ToObject<string>().Trim();
-            }
-            if (!string.IsNullOrEmpty(branch_no))
-            {
-                string[] arrBranchs = branch_no.Split(';');
-                foreach (var v in arrBranchs)
-                {
-                    // Branches are parsed the same way as in GetSqlString, so the aliases line up
-                    // with the main query's columns.
-                    branch_no = SafeBranchNo(v.Substring(v.LastIndexOf('[') + 1, 4));
-                    StrTotalSql = StrTotalSql + "SUM(qty_" + branch_no + ") AS qty_" + branch_no + ",SUM(amt_" + branch_no + ") AS amt_" + branch_no + ",";
-                }
-            }
-            else
-            {
-                foreach (BranchDTO dto in listBranchs)
-                {
-                    StrTotalSql = StrTotalSql + "SUM(qty_" + dto.id.Trim() + ") AS qty_" + dto.id.Trim() + ",SUM(amt_" + dto.id.Trim() + ") AS amt_" + dto.id.Trim() + ",";
-                }
-            }
-            StrTotalSql = StrTotalSql.TrimEnd(',');
-
-            return StrTotalSql;
         }
         /// <summary>
         /// 门店编号只保留字母、数字和下划线

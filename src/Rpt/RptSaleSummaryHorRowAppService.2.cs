@@ -20,14 +20,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// each item. The SQL, the grid columns and the totals each get their store list from
     /// QueryBranch, so their column names match.
     /// </summary>
-    public class RptSaleSummaryHorRowAppService : BaseReportAppService<BaseReportDTO>
+    public partial class RptSaleSummaryHorRowAppService
     {
         #region ---查询Report SQL -----
 
-        /// <summary>
-        /// 需要使用HISDB, 相关的全累积表。
-        /// </summary>
-        protected override bool ReportUseHisdb { get { return true; } }
 
         /// <summary>
         /// 获取SQL
@@ -194,135 +190,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
             return "item_no";
         }
-        /// <summary>
-        /// 取参数
-        /// </summary>
-        /// <param name="conditions">前台请求参数</param>
-        /// <param name="time">服务器当前系统时间，已加上数据时间偏移量。时间偏移量用处：前台可以用服务器当前时间逻辑特殊处理。比如终止日期（两个地方）。</param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parms = new List<SqlParameter>();
-            //日期类型
-            DateTime dtBegin = new DateTime(1900, 1, 1,0,0,0);
-            DateTime dtEnd = new DateTime(9999, 1, 1,0,0,0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dtWant = conditions["beginDate"].ToObject<DateTime?>();
-                if(dtWant != null)
-                {
-                    dtBegin = dtWant.Value;
-                }
-                
-            }
-            parms.Add(new SqlParameter("@beginDate", dtBegin));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dtWant = conditions["endDate"].ToObject<DateTime?>();
-                if (dtWant != null)
-                {
-                    DateTime dt = dtWant.Value;
-                    // An end date of today or later ends the range at the server time passed in,
-                    // which already includes the data offset. Any earlier end date covers that
-                    // whole day, e.g. a given day at 00:00:00 becomes 23:59:59 of the same day.
-                    if (DateTime.Compare(dt, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        dtEnd = time.Value;//默认为服务器当前时间
-                    }
-                    else
-                    {
-                        dtEnd = dtWant.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            parms.Add(new SqlParameter("@endDate", dtEnd));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                string[] strs = conditions["branch_no"].ToObject<string>().Trim().Split(';');
-                string ids = string.Empty;
-                foreach (var item in strs)
-                {
-                    ids = ids + item.Substring(item.LastIndexOf('[') + 1, 4) + ",";
-                }
-                ids = ids.TrimEnd(',').ToString();
-                parms.Add(new SqlParameter("@branch_no", ids));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // A trailing '%' makes the LIKE a prefix match, e.g. "01" matches "0105".
-                parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                string stCondition = conditions["sup_no"].ToObject<string>().Trim();
-                // A value starting with '[' and containing ']' uses the text inside the brackets
-                // as an exact code, e.g. "[S12]x" gives "S12". Anything else becomes a prefix
-                // match.
-                if (stCondition.IndexOf('[') == 0 && stCondition.Contains('[') && stCondition.Contains(']'))
-                {
-                    stCondition = stCondition.Substring(1, stCondition.IndexOf(']') - 1);//截取[]中的字符串
-                    parms.Add(new SqlParameter("@sup_no", stCondition));
-                }
-                else
-                {
-                    parms.Add(new SqlParameter("@sup_no", stCondition + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim() + "%"));
-            }
-
-
-
-            return parms;
-        }
 
 
         #endregion
 
 
         #region --判断供应商-----
-        /// <summary>
-        /// 判断供应商/区域编号是否真的存在
-        /// </summary>
-        /// <param name="supcust_no"></param>
-        /// <param name="supcust_flag"></param>
-        /// <returns></returns>
-        private bool checkSupplyNo(string supcust_no,string supcust_flag)
-        {
-            // Returns true when at least one row has both this number and flag. A null argument is
-            // sent as DBNull, which never matches with '=', so it gives false.
-            EvmetorRepository repo = new EvmetorRepository();
-            string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var data = repo.Database.SqlQuery<t_bd_supcust_info>(sql,
-                new SqlParameter("@supcust_no", (object)supcust_no ?? DBNull.Value),
-                new SqlParameter("@supcust_flag", (object)supcust_flag ?? DBNull.Value)).ToList();
-            if(data.Count==0)
-            {
-                return false;
-            }else
-            {
-                return true;
-             }
-        }
         #endregion
 
 
@@ -401,109 +274,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
 
 
-        /// <summary>
-        /// Field names qty_&lt;id&gt; and amt_&lt;id&gt; must match the aliases built in
-        /// GetSqlString and GetDynamicSumSqlString. Columns always cover every store the user may
-        /// manage, whatever stores the request picks. Returns null when dic is empty or no store is
-        /// found.
-        /// </summary>
-        public List<GridColumnDTO> GetGridColumnsDynamic(Dictionary<string, object> dic)
-        {
-            if (dic == null || dic.Count <= 0)
-                return null;
-
-            string loginBranchNo = dic.ContainsKey("loginBranchNo") && dic["loginBranchNo"] != null ? dic["loginBranchNo"].ToString() : null;
-            string loginTradeType = dic.ContainsKey("loginTradeType") && dic["loginTradeType"] != null ? dic["loginTradeType"].ToString() : null;
-            // isArea is true only when the value is present and TryBool accepts its text.
-            bool isArea = dic.ContainsKey("isArea") && dic["isArea"] != null && SIConverter.TryBool(dic["isArea"].ToString());
-            string areaNo = dic.ContainsKey("areaNo") && dic["areaNo"] != null ? dic["areaNo"].ToString() : null;
-            string currentOperId = dic.ContainsKey("currentOperId") && dic["currentOperId"] != null ? dic["currentOperId"].ToString() : null;
-
-            List<BranchDTO> branches = QueryBranch(loginBranchNo, loginTradeType, isArea, areaNo, currentOperId);
-
-            if (branches == null || branches.Count <= 0)
-                return null;
-            //构建列表
-            var cols = new List<GridColumnDTO>();
-            cols.Add(new GridColumnDTO { flag = "RptSaleSummaryHorRow", field = "item_no", title = "货号", width = 110, orderIndex = 0, halign = "center", align = "left", formatter = "", editor = "", sortable = true, hidden = false, checkbox = false, isPrint = "1", styler = "" });
-            cols.Add(new GridColumnDTO { flag = "RptSaleSummaryHorRow", field = "item_name", title = "商品名称", width = 130, orderIndex = 1, halign = "center", align = "left", formatter = "", editor = "", sortable = true, hidden = false, checkbox = false, isPrint = "1", styler = "" });
-            cols.Add(new GridColumnDTO { flag = "RptSaleSummaryHorRow", field = "unit_no", title = "单位", width = 60, orderIndex = 2, halign = "center", align = "left", formatter = "", editor = "", sortable = true, hidden = false, checkbox = false, isPrint = "1", styler = "" });
-
-            branches.ForEach(p =>
-            {
-                // All store columns share orderIndex 3, so their order comes from the order of the
-                // store list.
-                cols.Add(new GridColumnDTO { flag = "RptSaleSummaryHorRow", field = "qty_" + p.id.Trim(), title = p.name + "销量", width = 100, orderIndex = 3, halign = "center", align = "left", formatter = "qty", editor = "", sortable = true, hidden = false, checkbox = false, isPrint = "1", styler = "" });
-                cols.Add(new GridColumnDTO { flag = "RptSaleSummaryHorRow", field = "amt_" + p.id.Trim(), title = p.name + "金额", width = 100, orderIndex = 3, halign = "center", align = "left", formatter = "amount", editor = "", sortable = true, hidden = false, checkbox = false, isPrint = "1", styler = "" });
-            });
-            return cols;
-        }
 
 
-        /// <summary>
-        /// The totals query sums the aliased columns of the report SQL. Each name here has to match
-        /// an alias from strWhere3, and the chosen stores take priority over the managed list, just
-        /// as they do there.
-        /// </summary>
-        protected override string GetDynamicSumSqlString(Dictionary<string, JToken> conditions, Dictionary<string, object> whereCondition)
-        {
-            string currentOperId = string.Empty;
-            string loginBranchNo = string.Empty;
-            string loginTradeType = string.Empty;
-            bool isArea = false;
-            string areaNo = string.Empty;
-
-            if (whereCondition != null && whereCondition.Count > 0)
-            {
-                if (whereCondition.ContainsKey("loginBranchNo") && whereCondition["loginBranchNo"] != null)
-                    loginBranchNo = whereCondition["loginBranchNo"].ToString();
-                if (whereCondition.ContainsKey("loginTradeType") && whereCondition["loginTradeType"] != null)
-                    loginTradeType = whereCondition["loginTradeType"].ToString();
-                if (whereCondition.ContainsKey("isArea") && whereCondition["isArea"] != null)
-                    isArea = SIConverter.TryBool(whereCondition["isArea"]);
-                if (whereCondition.ContainsKey("areaNo") && whereCondition["areaNo"] != null)
-                    areaNo = whereCondition["areaNo"].ToString();
-                if (whereCondition.ContainsKey("currentOperId") && whereCondition["currentOperId"] != null)
-                    currentOperId = whereCondition["currentOperId"].ToString();
-            }
-
-            List<BranchDTO> branches = QueryBranch(loginBranchNo, loginTradeType, isArea, areaNo, currentOperId);
-            if (branches == null || branches.Count <= 0)
-                return string.Empty;
-
-            string dynamicSum = "SUM(total_qty) AS total_qty,SUM(total_amt) AS total_amt," ;
-            string filterBranchNos = string.Empty;
-
-            //动态统计数量
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                filterBranchNos = conditions["branch_no"].ToObject<string>().Trim();
-            }
-
-            //判断前台请求是否有选择门店。如果有，则根据选择出来的列展示报表，否则通过计算出来的门店列表展示。
-            if (!string.IsNullOrEmpty(filterBranchNos))
-            {
-                string[] branchNos = filterBranchNos.Split(';');
-                foreach (var branchNo in branchNos)
-                {
-                    string formatBranchNo = CleanBranchId(branchNo.Substring(branchNo.LastIndexOf('[') + 1, 4));
-                    dynamicSum = dynamicSum + "SUM(qty_" + formatBranchNo + ") AS qty_" + formatBranchNo
-                                               + ",SUM(amt_" + formatBranchNo + ") AS amt_" + formatBranchNo + ",";
-                }
-            }
-            else
-            {
-                foreach (BranchDTO p in branches)
-                {
-                    dynamicSum = dynamicSum + "SUM(qty_" + p.id.Trim() + ") AS qty_" + p.id.Trim()
-                                               + ",SUM(amt_" + p.id.Trim() + ") AS amt_" + p.id.Trim() + ",";
-                }
-            }
-
-            // With store 0012 the result is "SUM(total_qty) AS total_qty,SUM(total_amt) AS
-            // total_amt,SUM(qty_0012) AS qty_0012,SUM(amt_0012) AS amt_0012".
-            dynamicSum = dynamicSum.TrimEnd(',');
-            return dynamicSum;
-        }
     }
 }

@@ -14,9 +14,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptVipWsmSaleAppService : BaseReportAppService<RptVipWsmSaleDTO>
+    public partial class RptVipWsmSaleAppService : BaseReportAppService<RptVipWsmSaleDTO>
     {
-        private IVipSettingService _sysVipSet;
 
         public RptVipWsmSaleAppService()
         {
@@ -283,10 +282,6 @@ WHERE (sale.sale_count>0 OR sheet.sale_count>0) {2}";
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_money) AS sale_money,SUM(sale_count) AS sale_count";
-        }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -388,29 +383,10 @@ WHERE (sale.sale_count>0 OR sheet.sale_count>0) {2}";
             return sqlParams;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "sale_money desc";
-        }
     }
 
-    public class RptVipWsmSaleDTO : BaseReportDTO
+    public partial class RptVipWsmSaleDTO : BaseReportDTO
     {
-        public string card_id { get; set; }
-        public string card_no { get; set; }
-        public string vip_name { get; set; }
-        public string type_name { get; set; }
-        public decimal? sale_money { get; set; }
 
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? birthday { get; set; }
-        public string vip_add { get; set; }
-        public string vip_tel { get; set; }
-        public string mobile { get; set; }
-        public string oper_name { get; set; }
-        public string sale_name { get; set; }
-        public string branch_name { get; set; }
-        public int? sale_count { get; set; }
-        public int? day_notconsume { get; set; }
     }
 }

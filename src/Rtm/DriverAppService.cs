@@ -15,14 +15,9 @@ using EVMETOR.ESHOP5.Application.Col;
 using System.IO;
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-  public  class DriverAppService : EVMETOR.ESHOP5.Application.Core.BaseInfoAppService<DriverDTO, DriverDTO, EVMETOR.ESHOP5.Entity.t_bd_travel_driver>
+  public  partial class DriverAppService : EVMETOR.ESHOP5.Application.Core.BaseInfoAppService<DriverDTO, DriverDTO, EVMETOR.ESHOP5.Entity.t_bd_travel_driver>
     {
 
-        public DriverAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
         protected override EVMETOR.ESHOP5.Entity.t_bd_travel_driver CreateEntity(DriverDTO dto, string operId)
         {
             EVMETOR.ESHOP5.Entity.t_bd_travel_driver t_Bd_Travel_Driver = new EVMETOR.ESHOP5.Entity.t_bd_travel_driver()
@@ -72,35 +67,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             System.Linq.Expressions.Expression<Func<DriverDTO, object>> expression = t => t.driver_no;
             return expression;
         }
-        public virtual bool Export(List<System.Linq.Expressions.Expression<Func<DriverDTO, bool>>> exps, List<ExcelColumn> columns, Dictionary<string, JToken> conditions, System.Linq.Expressions.Expression<Func<DriverDTO, object>> orderBy, bool? asc, ref string filePath, ref string error)
-        {
-            int total;
-            try
-            {
-                // The empty check relies on total, not on the row list, so an export with no
-                // matches fails with a message and writes no file.
-                var rows = this.LoadData(exps, null, null, orderBy, asc, out total);
-                if (total == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-                HandleExportDatas(rows);
-                var formatters = new Dictionary<string, ExcelColumnFormatter>();
-                var styles = new Dictionary<string, string>();
-                // Columns are written in orderIndex order, not in the order they are passed in.
-                var cs = columns.OrderBy(e => e.orderIndex).ToList();
-                filePath = createExcel(rows, cs, formatters, styles, conditions);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Any failure while loading or writing is turned into an error message and a false
-                // result, so callers must check the return value rather than catch.
-                error = ex.Message;
-                return false;
-            }
-        }
         /// <summary>
         /// This hook runs after loading and before the file is written, so overrides can change
         /// rows in place.
@@ -108,27 +74,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         protected virtual void HandleExportDatas(List<DriverDTO> lst)
         {
             
-        }
-        protected virtual string createExcel(List<DriverDTO> rows, List<EVMETOR.ESHOP5.Common.ExcelColumn> columns, Dictionary<string, EVMETOR.ESHOP5.Common.ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // The .xls format holds at most 65,536 rows per sheet, so 65,535 or more data rows
-            // plus a header switch the export to .xlsx.
-            var is2011 = rows.Count() >= 65535; ;
-            // Without a reportName condition, files are named "report_yyyy-MM-dd_HHmmss.xls" (or
-            // .xlsx).
-            var reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            var file = CreateFileName(reportName, is2011);
-            var serverFilePath = GetServerExportPath();
-            var serverFile = Path.Combine(serverFilePath, file);
-
-            var cs = columns.OrderBy(e => e.orderIndex).ToList();
-            if (is2011)
-                ExcelHelper.GenerateExcelXLSX(rows, cs, formatters, styles, serverFile);
-            else
-                ExcelHelper.GenerateExcel(rows, cs, formatters, styles, serverFile);
-
-            var clientFile = GetClientExportFilePath(file);
-            return clientFile;
         }
         private string CreateFileName(string reportName, bool is2007 = false)
         {

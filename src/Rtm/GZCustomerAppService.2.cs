@@ -19,55 +19,13 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Temporary customers keyed by temp_cust_no and tied to a store through branch_no; lists,
     /// validation, deletion and spreadsheet export are customised here.
     /// </summary>
-    public class GZCustomerAppService : BaseInfoAppService<GZCustomerListDTO, GZCustomerDTO, t_rm_gzcustomer_temp>
+    public partial class GZCustomerAppService
     {
-        private ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
 
-        public GZCustomerAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
-        protected override t_rm_gzcustomer_temp CreateEntity(GZCustomerDTO dto, string operId)
-        {
-            // Address and the two extra fields are not taken from the DTO; new rows always store
-            // them as empty strings.
-            var entity = new t_rm_gzcustomer_temp
-            {
-                branch_no=dto.branch_no,
-                cust_name=dto.cust_name,
-                cust_man=dto.cust_man,
-                cust_tel=dto.cust_tel,
-                cust_addr="",
-                cust_other1="",
-                cust_other2="",
-                temp_cust_no=dto.temp_cust_no
 
-            };
-
-            return entity;
-        }
-
-        /// <summary>
-        /// Only the key is filled, so removal depends on temp_cust_no alone.
-        /// </summary>
-        protected override t_rm_gzcustomer_temp CreateEntityForDelete(GZCustomerListDTO dto)
-        {
-            var entity = new t_rm_gzcustomer_temp
-            {
-                temp_cust_no=dto.temp_cust_no
-            };
-
-            return entity;
-        }
 
    
 
-        protected override void BeforeModify(t_rm_gzcustomer_temp entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
         protected override IQueryable<GZCustomerListDTO> CreateBaseEntityDTO(IQueryable<t_rm_gzcustomer_temp> entities)
         {
             IQueryable<GZCustomerListDTO> result;
@@ -149,31 +107,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
 
-        protected virtual string createExcel(List<GZCustomerListDTO> rows, List<ExcelColumn> columns,
-            Dictionary<string, ExcelColumnFormatter> formatters,
-            Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // At 65535 rows or more the xlsx format is used, since an xls sheet holds at most
-            // 65536 rows.
-            var is2007 = rows.Count() >= 65535;
-            // Without a "reportName" condition the file is named "report".
-            string reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            var fileName = CreateFileName(reportName, is2007);
-            var dir = GetServerExportPath();
-            var path = Path.Combine(dir, fileName);
-            var exportCols = columns.OrderBy(e => e.orderIndex).ToList();
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX(rows, exportCols, formatters, styles, path);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel(rows, exportCols, formatters, styles, path);
-            }
-
-            var relativePath = GetClientExportFilePath(fileName);
-            return relativePath;
-        }
         private string CreateFileName(string reportName, bool is2007 = false)
         {
             string fileName = String.Empty;
@@ -210,30 +143,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return "ExportFiles/" + fileName;
         }
 
-        /// <summary>
-        /// 服务器端生成导出文件的地址
-        /// </summary>
-        /// <returns></returns>
-        private string GetServerExportPath()
-        {
-            string tempBasePath = "~/" + "ExportFiles";
-            // Needs HttpContext.Current, so this only works while serving a request.
-            var basePath = HttpContext.Current.Server.MapPath(tempBasePath);
-            if (!Directory.Exists(basePath))
-            {
-                var dirInfo = Directory.CreateDirectory(basePath);
-                DirectorySecurity dSecurity = new DirectorySecurity();
-                // ContainerInherit with InheritOnly makes the Modify grant apply to subfolders
-                // rather than to this folder itself.
-                dSecurity.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit,
-        PropagationFlags.InheritOnly, AccessControlType.Allow));
-  
-                dirInfo.SetAccessControl(dSecurity);
-            }
-    
-
-            return basePath;
-        }
 
         protected override IQueryable<GZCustomerDTO> CreateBaseDetailEntityDTO(IQueryable<t_rm_gzcustomer_temp> entities)
         {

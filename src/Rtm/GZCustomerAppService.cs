@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// orders by temp_cust_no by default and exports rows to Excel files under the server's
     /// ExportFiles folder.
     /// </summary>
-    public class GZCustomerAppService : BaseInfoAppService<GZCustomerListDTO, GZCustomerDTO, t_rm_gzcustomer_temp>
+    public partial class GZCustomerAppService : BaseInfoAppService<GZCustomerListDTO, GZCustomerDTO, t_rm_gzcustomer_temp>
     {
         private ISysSettingService _sysSetSrv = null;
         private IOperGrantService _operGrant = null;
@@ -69,50 +69,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             base.BeforeModify(entity, operId, operName, branchNo, branchName);
         }
 
-        protected override Expression<Func<GZCustomerListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<GZCustomerListDTO, object>> expression = e => e.temp_cust_no;
 
-            return expression;
-        }
 
-        /// <summary>
-        /// Returns false with a message when no rows match or anything throws; on success filePath
-        /// holds the client-relative path of the new file.
-        /// </summary>
-        public virtual bool Export(List<Expression<Func<GZCustomerListDTO,bool>>> exps, List<ExcelColumn> columns, Dictionary<string, JToken> conditions, Expression<Func<GZCustomerListDTO,object>> orderBy, bool? asc, ref string filePath, ref string error)
-        {            
-            try
-            {
-                var total = 0;
-                // Passing null for the two paging arguments loads every matching row, not one
-                // page.
-                var rows = this.LoadData(exps, null, null, orderBy, asc, out total);
-                // The check uses the reported total rather than rows.Count.
-                if (total == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-                HandleExportDatas(rows);
-                var formatters = new Dictionary<string, ExcelColumnFormatter>();
-                var styles = new Dictionary<string, string>();
-                var columnsNew = columns.OrderBy(e => e.orderIndex).ToList();
-
-                filePath = createExcel(rows, columnsNew, formatters, styles, conditions);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-        }
-
-        protected virtual void HandleExportDatas(List<GZCustomerListDTO> lst)
-        {
-           
-        }
 
 
         /// <summary>
@@ -142,24 +100,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return filePath;
         }
 
-        /// <summary>
-        /// Example: "report" at 14:05:09 on a given day gives "report_yyyy-MM-dd_140509.xls"; two
-        /// exports in the same second with the same name collide.
-        /// </summary>
-        private string CreateFileName(string reportName, bool is2007 = false)
-        {
-            var fileName = string.Empty;
-
-            var preFixStr = "xls";
-            if (is2007)
-            {
-                preFixStr = "xlsx";
-            }
-
-            fileName += string.Format("{0}_{1}." + preFixStr, reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"));
-
-            return fileName;
-        }
 
         /// <summary>
         /// The trailing separator stops a sibling like "ExportFilesX" from matching "ExportFiles";
@@ -171,10 +111,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
         }
 
-        private string GetClientExportFilePath(string fileName)
-        {
-            return "ExportFiles/" + fileName;
-        }
 
         /// <summary>
         /// Needs a live HttpContext, so it cannot run outside a web request.

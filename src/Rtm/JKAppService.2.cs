@@ -20,49 +20,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 现金交款单
     /// </summary>
-    public class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
+    public partial class JKAppService
     {
         /// <summary>
         /// 单号服务
         /// </summary>
         private ISheetNoService _sheetNoSrv;
-        private ISaleSettingService _saleSet;
 
-        /// <summary>
-        /// 构造函数，向基类传入单据验证器
-        /// </summary>
-        public JKAppService()
-            : base(new JKValidator())
-        {
-            // Both services are created per instance of this service.
-            _sheetNoSrv = new SheetNoService();
-            _saleSet = new SaleSettingService();
-        }
 
         #region 根据表头、表身和汇总列设置Grid
-        /// <summary>
-        /// 主表转DTO具体实现
-        /// </summary>
-        /// <param name="master"></param>
-        /// <returns></returns>
-        protected override JKMasterDTO GetMasterDTO(t_rm_payin_master master)
-        {
-            return new JKMasterDTO() { };
-        }
-        /// <summary>
-        /// 需要更改的审核主表字段
-        /// </summary>
-        /// <returns></returns>
-        protected override List<Expression<Func<t_rm_payin_master, object>>> GetMasterApproveProperties()
-        {
-            // Only these three columns are written when a slip is approved.
-            return new List<Expression<Func<t_rm_payin_master, object>>>
-            {               
-                e=>e.approve_flag,
-                e=>e.confirm_man,
-                e=>e.work_date
-            };
-        }
         #endregion
 
         #region 主表、表身查询条件下拉菜单
@@ -152,48 +118,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
         #region 单据-保存新单
         /// <summary>
-        /// 构建新建主表对象
-        /// </summary>
-        /// <param name="dto">用户提交的主表DTO对象</param>
-        /// <param name="operId">操作员</param>
-        /// <param name="branchNo">分店</param>
-        /// <returns>返回主表实体对象</returns>
-        protected override t_rm_payin_master CreateNewMaster(JKMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null master instead of throwing.
-            if (dto == null)
-                return null;
-
-            t_rm_payin_master master = new t_rm_payin_master
-            {
-                memo = dto.memo,
-                approve_flag = ApproveFlag.NotApproved,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                com_flag = "0",
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("JK", branchNo),
-                trans_no = "JK",
-                branch_flag = branchNo,
-                num1 = 0,
-                num2 = 0,
-                sheet_amt = 0,
-                create_date = DateTime.Now,
-                create_operid = dto.oper_id,
-                create_branch = branchNo,
-                branch_no = dto.branch_no,
-                selldate = dto.selldate,
-                payin_date = dto.payin_date,
-                cheque = 0,
-                ccard = 0,
-                fcard = 0,
-                gcert = 0,
-                oncd = 0,
-                opay = 0
-            };
-            return master;
-        }
-        /// <summary>
         ///  处理服务端添加新单成功后需要返回的主表DTO的其它属性
         /// </summary>
         /// <param name="mstDTO">主表DTO对象</param>
@@ -234,63 +158,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
         }
-        protected override t_rm_payin_master CreateUpdateMaster(JKMasterDTO dto, string operId, string branchNo)
-        {
-            t_rm_payin_master master = new t_rm_payin_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                branch_flag = branchNo,
-                memo = dto.memo,
-                oper_date=dto.oper_date,
-                oper_id=dto.oper_id,
-                selldate = dto.selldate,
-                payin_date = dto.payin_date,              
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved
-            };
-            return master;
-        }
         #endregion
 
         #region 单据-保存单身
-        /// <summary>
-        /// 构建新建单身对象
-        /// </summary>
-        /// <param name="dto">用户提交的单身DTO对象</param>
-        /// <returns>返回单身实体对象</returns>
-        protected override t_rm_payin_detail CreateDetail(string sheetNo, JKDetailDTO dto)
-        {
-            t_rm_payin_detail detlModel = new t_rm_payin_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                par_value = dto.par_value,
-                rate = dto.rate,
-                amount = 1,
-                casher_id = dto.cashier_id,
-                memo = dto.memo,
-                pay_way = dto.pay_way
-            };
-            return detlModel;
-        }
 
-        /// <summary>
-        /// rate is updatable, so a row's contribution to sheet_amt follows the rate sent on each
-        /// save.
-        /// </summary>
-        protected override List<Expression<Func<t_rm_payin_detail, object>>> GetDetailUpdateProperties()
-        {
-            return new List<Expression<Func<t_rm_payin_detail, object>>>
-            {
-                e=>e.casher_id,
-                e => e.rate,
-                e => e.pay_way,
-                e => e.par_value,
-                e => e.memo
-            };
-        }
         #endregion
 
         #region 单据-修改单身
@@ -325,32 +196,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         #endregion
 
         #region 单据-审核单据
-        /// <summary>
-        /// 构建批准对象
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_rm_payin_master CreateApproveMaster(JKMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_rm_payin_master master = new t_rm_payin_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_flag = dto.branch_flag,
-                branch_no = dto.branch_no,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                selldate = dto.selldate,
-                approve_flag = ApproveFlag.Approved
-            };
-
-            return master;
-        }
         /// <summary>
         /// 反写服务端审核成功返回的DTO对象的属性
         /// </summary>

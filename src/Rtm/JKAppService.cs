@@ -24,10 +24,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Service for cash hand-in sheets with the trans type "JK". The base sheet service drives the
     /// save, update and approve flow, and it calls the overrides below.
     /// </summary>
-    public class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
+    public partial class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
     {
        
-        private ISheetNoService _sheetNoSrv;
         private ISaleSettingService _saleSet; 
         public JKAppService()
             : base(new JKValidator())
@@ -60,54 +59,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                      e=> e.confirm_man,
                      e=> e.work_date,
                 };
-        }
-        /// <summary>
-        /// Always returns exactly one footer row, labelled in cashier_id. Its par_value is the
-        /// plain sum of face values, not weighted by rate. With null or empty details the row has
-        /// no total.
-        /// </summary>
-        public override List<JKDetailDTO> GetFooterDTO(List<JKDetailDTO> details)
-        {
-            var footerDTO = new List<JKDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal total = 0;
-                foreach (var d in details)
-                {
-                    // A null face value counts as zero.
-                    total += d.par_value??0;
-                }
-                var dto = new JKDetailDTO();
-
-                dto.cashier_id = "合计";
-                dto.par_value = total;
-                footerDTO.Add(dto);
-            }
-            if (footerDTO.Count == 0)
-            {
-                var dto = new JKDetailDTO();
-                dto.cashier_id = "合计";
-                footerDTO.Add(dto);
-            }
-            return footerDTO;
-        }
-        /// <summary>
-        /// Sheet amount is the sum of par_value times rate. For example, 100 at rate 1 plus 50 at
-        /// rate 6.5 gives 425. A null on either side makes that row zero.
-        /// </summary>
-        protected override void BeforeNewSave(t_rm_payin_master master, List<t_rm_payin_detail> details, string operId, string branchNo)
-        {
-            // The base step runs first, so the total below is set after it and cannot be
-            // overwritten by it.
-            base.BeforeNewSave(master, details, operId, branchNo);
-            //汇总明细的金额
-            decimal? total = 0;
-            foreach (var d in details)
-            {
-                total = total + (d.par_value??0) * (d.rate??0);
-            }
-
-            master.sheet_amt = total;
         }
 
 
@@ -155,25 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return entity;
         }
 
-        protected override void DealNewReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
         /// <summary>
         /// Only the fields listed here are set for an update, and the sheet goes back to not
@@ -236,22 +169,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                
             };
         }
-        /// <summary>
-        /// This repeats the new-sheet total over the full detail list, not over the added or
-        /// updated rows alone.
-        /// </summary>
-        protected override void BeforeUpdateSave(t_rm_payin_master master, List<t_rm_payin_detail> details, List<t_rm_payin_detail> addedDetails, List<t_rm_payin_detail> deletedDetails, List<t_rm_payin_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            //汇总明细的金额
-            decimal? total = 0;
-            foreach (var d in details)
-            {
-                total = total + (d.par_value??0) * (d.rate??0);
-            }
-
-            master.sheet_amt = total;
-        }
 
         /// <summary>
         /// Returns null when dto is null. The approver is the caller and the work date is the
@@ -275,68 +192,13 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return entity;
         }
 
-        /// <summary>
-        /// Marks the returned DTO as approved, so the caller can see the state change without
-        /// reloading.
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
-        {
 
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
-        /// <summary>
-        /// True only when the branch trade type, after trimming, is "8". A branch that is not
-        /// found, or a null trade_type, throws.
-        /// </summary>
-        public bool getBranchesById(string loginBranchNo)
-        {
-            BranchService branchSrv = new BranchService();
-            t_bd_branch_info branch = branchSrv.GetBranchInfo(loginBranchNo);
-            return branch.trade_type.Trim() == "8";
-        }
 
-        /// <summary>
-        /// Always returns null and an empty message.
-        /// </summary>
-        public List<JKDetailDTO> GetDPDTOBySelectedSupcustNo(string supcustNo, string branch_no, out string msg)
-        {
-            msg = string.Empty;
-            return null;
-        }
 
-        /// <summary>
-        /// The alert and amount limits below are read from sale settings on every access and are
-        /// not cached.
-        /// </summary>
-        public int JKUpAlert
-        {
-            get { return _saleSet.JKUpAlert(); }
-        }
 
-        public int JKDownAlert
-        {
-            get { return _saleSet.JKDownAlert(); }
-        }
 
-        public int JKDownAmt
-        {
-            get { return _saleSet.JKDownAmt(); }
-        }
 
-        public int JKUpAmt
-        {
-            get { return _saleSet.JKUpAmt(); }
-        }
-
-        public int JKAmtFs
-        {
-            get { return _saleSet.JKAmtFs(); }
-        }
 
         /// <summary>
         /// 查询梯度信息[RM0012107，RM0012108]

@@ -16,53 +16,14 @@ using System.Security.AccessControl;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class ReceptionSheetNoAppService : BaseInfoAppService<ReceptionDTO, ReceptionDTO, t_rm_travel_reception>
+    public partial class ReceptionSheetNoAppService
     {
         private ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
 
-        public ReceptionSheetNoAppService()
-            : base()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
 
-        protected override t_rm_travel_reception CreateEntity(ReceptionDTO dto, String operId)
-        {
-            return new t_rm_travel_reception()
-            {
-                reception_no = dto.reception_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                oper_id = operId,
-                oper_date = DateTime.Now
-            };
-        }
 
-        /// <summary>
-        /// Only key and data fields are set; operator fields are not needed to remove the row.
-        /// </summary>
-        protected override t_rm_travel_reception CreateEntityForDelete(ReceptionDTO dto)
-        {
-            return new t_rm_travel_reception()
-            {
-                reception_no = dto.reception_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-            };
-        }
 
-        /// <summary>
-        /// Operator and time are stamped after the base step, so these values are the ones saved on
-        /// every edit.
-        /// </summary>
-        protected override void BeforeModify(t_rm_travel_reception entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);       
-            entity.oper_date = DateTime.Now;
-            entity.oper_id = operId;
-        }
 
         protected override IQueryable<ReceptionDTO> CreateBaseEntityDTO(IQueryable<t_rm_travel_reception> entities)
         {
@@ -81,11 +42,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return result;
         }
 
-        protected override Expression<Func<ReceptionDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<ReceptionDTO, object>> orderBy = t => t.reception_no;
-            return orderBy;
-        }
         /// <summary>
         /// 导出
         /// </summary>
@@ -123,8 +79,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
         }
 
-        protected virtual void HandleExportDatas(List<ReceptionDTO> lst)
-        { }
 
         protected virtual string createExcel(List<ReceptionDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
         {
@@ -181,21 +135,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // This relative path must stay in step with the "~/ExportFiles" folder that
             // GetServerExportPath maps on the server.
             return "ExportFiles/" + fileName;
-        }
-        private string GetServerExportPath()
-        {
-            string path = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            if (!Directory.Exists(path))
-            {
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(path);
-
-                DirectorySecurity ds = new DirectorySecurity();
-                // This access rule is applied only when the folder is first created; an existing
-                // folder keeps whatever permissions it already has.
-                ds.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
-                directoryInfo.SetAccessControl(ds);
-            }
-            return path;
         }
         /// <summary>
         /// Detail rows carry no branch_name, unlike list rows.

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// One row of the luggage detail report. The property names follow the snake_case column names
     /// of the luggage query, such as limit_qty, item_clsname and last_pick_date.
     /// </summary>
-    public class RptLuggageQueryDetailDTO:BaseReportDTO
+    public partial class RptLuggageQueryDetailDTO
     {
         private System.String _branch_no;
         

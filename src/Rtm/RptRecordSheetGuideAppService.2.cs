@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 单据附加费信息表服务接口
     /// </summary>
-    public class RptRecordSheetGuideAppService : BaseInfoAppService<RptRecordSheetGuideListDTO, RptRecordSheetGuideDTO, t_rm_record_sheet_guide>
+    public partial class RptRecordSheetGuideAppService
     {
         /// <summary>
         /// 单据序号服务接口
@@ -41,11 +41,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return dtos;
         }
 
-        protected override Expression<Func<RptRecordSheetGuideListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // When the caller gives no order, lists are sorted by record_no.
-            return t => t.record_no;
-        }
 
         /// <summary>
         /// 创建单个DTO
@@ -208,28 +203,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
         }
 
-        private string GetClientExportFilePath(string fileName)
-        {
-            return "ExportFiles/" + fileName;
-        }
 
-        private string GetServerExportPath()
-        {
-            //执行导出操作
-            String serverPath = System.Web.HttpContext.Current.Server.MapPath("~/ExportFiles");
-            if (!Directory.Exists(serverPath))
-            {
-                var dirInfo = Directory.CreateDirectory(serverPath);//创建多级目录
-                DirectorySecurity dirSecurity = new DirectorySecurity();//创建新的目录安全主体
-                // ContainerInherit with InheritOnly applies the Modify grant to subfolders created
-                // later, not to the folder itself or files placed in it. This only runs when the
-                // folder is first created; an existing folder keeps its current permissions.
-                FileSystemAccessRule fsar = new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);//创建访问规则
-                dirSecurity.AddAccessRule(fsar);//为目录安全主体添加访问规则
-                dirInfo.SetAccessControl(dirSecurity);//应用目录访问控制列表
-            }
-            return serverPath;
-        }
 
         #region 校验
 

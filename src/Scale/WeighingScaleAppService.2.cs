@@ -22,7 +22,7 @@ using System.Reflection;
 
 namespace EVMETOR.ESHOP5.Application.Scale
 {
-    public partial class WeighingScaleAppService : BaseInfoAppService<WeighingScaleListDTO, WeighingScaleDTO, t_bd_scale_transfer_flow>
+    public partial class WeighingScaleAppService
     {
 
         /// <summary>

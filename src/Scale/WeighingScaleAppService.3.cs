@@ -27,7 +27,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Scale
 {
-    public partial class WeighingScaleAppService : BaseInfoAppService<WeighingScaleListDTO, WeighingScaleDTO, t_bd_scale_transfer_flow>
+    public partial class WeighingScaleAppService
     {
         /// <summary>
         /// Both scale_code and scale_name must match exactly. Returns an empty string when no scale

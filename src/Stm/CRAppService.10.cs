@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 盘点单应用
     /// </summary>
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         #region 表达式树合并建造
 
@@ -179,38 +179,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
         #region 商品、售价、库存
-        /// <summary>
-        /// 单品引用加载商品、售价、进价、毛利率、库存等信息
-        /// </summary>
-        /// <param name="itemNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="loginBranchNo"></param>
-        /// <param name="operId"></param>
-        /// <param name="queryParams"></param>
-        /// <returns></returns>
-        public ReferenceInfoDTO LoadReferenceInfo(string itemNo, string branchNo, string loginBranchNo, string operId, Dictionary<string, object> queryParams)
-        {
-            POItemService _itemSrv = new POItemService();
-            ReferenceInfoDTO itemPriceInfo = _itemSrv.GetItemStockPrice(itemNo, branchNo, false);
-            
-            List<PriceGrantType> grants = _grantSrv.GetPriceRights(operId);
-
-            // These updates run before the rights check below, so any price they fill in is still
-            // zeroed when the operator lacks the right. PRICE_ALL grants both the sale price and
-            // the purchase price.
-            UpdateStockInfoForReferenceInfo(itemPriceInfo, loginBranchNo, queryParams);
-            UpdatePriceInfoForReferenceInfo(itemPriceInfo, loginBranchNo, queryParams);
-
-
-            //无价格权限则售价设置为0
-            if (!grants.Contains(PriceGrantType.SALE_PRICE) && !grants.Contains(PriceGrantType.PRICE_ALL))
-                itemPriceInfo.sale_price = 0m;
-            //无毛利权限则进价设置为0
-            if (!grants.Contains(PriceGrantType.GROSS_MARGIN) && !grants.Contains(PriceGrantType.PRICE_ALL))
-                itemPriceInfo.price = 0m;
-
-            return itemPriceInfo;
-        }
         #endregion
 
         #region 商品库存

@@ -18,8 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
 
-    public partial class CRAppService :
-        BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
+
     {
 
         #region 重写父类方法

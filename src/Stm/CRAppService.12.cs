@@ -13,7 +13,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         /// <summary>
         /// 获取导入的数据

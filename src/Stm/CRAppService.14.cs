@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         protected override List<CRDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
         {
@@ -45,42 +45,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }).ToList();
         }
 
-        protected CRDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // Unlike the query version, this also copies brand, sale price and stock type.
-            // stock_qty starts equal to cr_stock_qty.
-            return new CRDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_brandname = item.item_brandname,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                sale_price = item.sale_price,
-                valid_days = item.valid_days,
-                real_qty = 0,
-
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_type=item.stock_type,
-                memo = "",
-
-                stock_qty = item.cr_stock_qty,      //默认为 CR商品库存
-                cr_stock_qty = item.cr_stock_qty
-            };
-        }
 
         /// <summary>
         /// 判断是否为门店（退仓上传时用）

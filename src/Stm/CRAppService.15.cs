@@ -19,33 +19,8 @@ using EVMETOR.ESHOP5.Domain.Common.ConstDefine;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
-        //根据批次号查询批次还可以查询商品号或商品大码
-        public virtual int GetBarcodes(string stockNo, Dictionary<string, dynamic> queryParams, string curOperId, string curStockNo,out ItemBarcodeDTO itemDTO, ref string msg)
-        {
-            itemDTO = null;
-            string itemNo = queryParams.ContainsKey("itemNo") ? Convert.ToString(queryParams["itemNo"]) : "";
-            var queryResult = GetLikeQueryableBarcodes(stockNo, queryParams, curOperId, curStockNo);
-            var list=queryResult.ToList();
-            int cnt = list.Count();
-            // Return contract: 0 sets msg and leaves itemDTO null, 1 sets itemDTO, and more than 1
-            // returns the count with itemDTO still null, so the caller has to pick a batch.
-            if (cnt == 0)
-            {
-                msg = "没有找到该批次信息!";
-                return 0;
-            }
-            else if (cnt == 1)
-            {
-                var outItem = list.First();
-                itemDTO = outItem;
-
-                return 1;
-            }
-            else
-                return list.Count;   
-        }
 
         protected virtual IQueryable<ItemBarcodeDTO> GetLikeQueryableBarcodes(string stockNo, Dictionary<string, dynamic> queryParams, string curOperId, string curStockNo)
         {

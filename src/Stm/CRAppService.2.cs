@@ -16,23 +16,9 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
-        private ICRSetting _crSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IPriceService _priceSrv;
-        private IOperGrantService _grantSrv;
-        private IBranchService _branchSrv;
         
-        public CRAppService()
-            : base(new CRValidator())
-        {
-            _crSetSrv = new CRSetting();
-            _sheetNoSrv = new SheetNoService();
-            _priceSrv = new PriceService();
-            _grantSrv = new OperGrantService();
-            _branchSrv = new BranchService();
-        }
 
         /// <summary>
         /// The constructor passes a CRValidator to the base, so this cast holds.
@@ -88,33 +74,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         #region 保存
-        protected override t_im_check_master CreateNewMaster(CRMasterDTO dto, string operId, string branchNo)
-        {
-            // A missing DTO yields no master.
-            if (dto == null) return null;
-
-            var master = new t_im_check_master();
-            master.branch_no = dto.branch_no;
-            master.memo = dto.memo;
-            master.check_no = dto.check_no;
-            master.voucher_no = dto.voucher_no;
-            master.oper_range = dto.oper_range;
-            master.check_cls = dto.check_cls;
-            master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-
-            // The sheet number is always issued here. Any value in the DTO is ignored for new
-            // sheets.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("CR", branchNo);
-            // branchNo must have at least four characters, or Substring throws.
-            master.branch_flag = branchNo.Substring(0, 4);
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.trans_no = "CR";
-            master.voucher_no = dto.voucher_no;
-
-            return master;
-        }
 
         /// <summary>
         /// The existing row is identified by dto.sheet_no. Operator and date fields are not carried
@@ -151,32 +110,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.print_num = master.print_num;
         }
 
-        protected override void DealUpdateReturnMasterDTO(CRMasterDTO mstDTO, t_im_check_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
         #endregion
 
-        protected override t_im_check_detail CreateDetail(string sheetNo, CRDetailDTO dto)
-        {
-            var detail = new t_im_check_detail();
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            detail.item_no = dto.item_no;
-            detail.memo = dto.memo;
-            detail.sale_price = dto.sale_price;
-            detail.real_qty = dto.real_qty;
-            detail.sheet_no = sheetNo;
-            detail.item_barcode = dto.item_barcode;
-            detail.produce_date = dto.produce_date;
-            detail.valid_date = dto.valid_date;
-            // The DTO's cost_price is stored as in_price.
-            detail.in_price = dto.cost_price;
-            detail.stock_qty = dto.stock_qty;
-
-            return detail;
-        }
 
         /// <summary>
         /// Only these columns are written when an existing sheet is updated. voucher_no is included

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Domain.Validator.Ims;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         #region 捆绑分解成分商品
 
@@ -126,33 +126,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 审核
 
-        /// <summary>
-        /// Only the key, time_stamp and approval fields are filled, since this object just carries
-        /// the approval.
-        /// </summary>
-        protected override t_im_check_master CreateApproveMaster(CRMasterDTO dto, string operId, string branchNo)
-        {
-            if (null == dto) return null;
 
-            var master = new t_im_check_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(CRMasterDTO mstDTO, t_im_check_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            // The confirmer is the approving operator.
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         protected override List<Expression<Func<t_im_check_master, object>>> GetMasterApproveProperties()
         {
@@ -222,9 +196,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
 
 
-        protected override CRMasterDTO GetMasterDTO(t_im_check_master master)
-        {
-            return new CRMasterDTO();
-        }
     }
 }

@@ -18,8 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 库存盘点（按库存盘点）应用服务
     /// </summary>
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO,
-        t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
+
     {
         //根据开窗输入的货号匹配查询
         protected virtual IQueryable<InnerItemInfo> GetLikeQueryableItemsWithItemNameQuery(string stockNo, string curOperId, string itemNo)

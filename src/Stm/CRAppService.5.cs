@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 存货盘点单
     /// </summary>
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         protected virtual IQueryable<InnerItemInfo> GetItemsByBrandNo(string id, string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
         {
@@ -111,21 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return result;
         }
 
-        /// <summary>
-        /// 更新价格信息
-        /// </summary>
-        /// <param name="obj"></param>
-        public void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
 
-        /// <summary>
-        /// 更新库存信息
-        /// </summary>
-        /// <param name="obj"></param>
-        public void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
 
         //删除单据_Begin
         protected override void BeforeDelete(string sheetNo, string operId, string branchNo)
@@ -145,30 +131,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             Repository.Save();
         }
 
-        protected override void AfterDelete(string sheetNo, string operId, string branchNo)
-        {
-            // The base delete handling runs before the audit entry is written.
-            base.AfterDelete(sheetNo, operId, branchNo);
-
-            // The deleted sheet number is stored in modify_values, and the machine name is
-            // upper-cased.
-            t_sys_operator_log log = new t_sys_operator_log()
-            {
-                oper_date = DateTime.Now,
-                oper_id = operId,
-                computer_name = Environment.MachineName.ToUpper(),
-                trans_no = "存货盘点单",
-                branch_no = branchNo,
-                modify_type = "D",
-                modify_values = sheetNo,
-                table_name = "t_im_check_master",
-                memo = "后台数据库日志",
-                description = "删除成功"
-            };
-
-            Repository.Add(log);
-            Repository.Save();
-        }
 
         #region 储值卡价
 
@@ -188,56 +150,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 计算表尾
 
-        /// <summary>
-        /// 获取表尾
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<CRDetailDTO> GetFooterDTO(List<CRDetailDTO> details)
-        {
-            var list = new List<CRDetailDTO>();
-            var largeQty = 0M;
-            var realQty = 0M;
-            var subAmt = 0M;
-            var taxAmt = 0M;
-            var saleAmt = 0M;
-            var qtyAmt = 0M;
-
-            if (details != null && details.Count > 0)
-            {
-                // Null quantities and amounts count as zero.
-                largeQty = details.Sum(p => p.large_qty ?? 0M);
-                realQty = details.Sum(p => p.real_qty ?? 0M);
-                saleAmt = details.Sum(p => (p.real_qty ?? 0M) * (p.sale_price ?? 0M));
-                subAmt = details.Sum(p => p.sub_amt ?? 0M);
-                taxAmt = details.Sum(p => p.tax_amt ?? 0M);
-                qtyAmt = details.Sum(p => p.stock_qty ?? 0M);
-
-                CRDetailDTO footer = new CRDetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = largeQty,
-                    real_qty = realQty,
-                    sale_total = saleAmt,
-                    sub_amt = subAmt,
-                    tax_amt = taxAmt,
-                    stock_qty = qtyAmt
-                };
-                list.Add(footer);
-            }
-
-            // The result always holds exactly one "合计" row. For null or empty details, that row
-            // carries no totals.
-            if (list.Count == 0)
-            {
-                list.Add(new CRDetailDTO()
-                {
-                    item_no = "合计"
-                });
-            }
-
-            return list;
-        }
 
         #endregion
 

@@ -13,7 +13,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         /// <summary>
         /// 所有商品入口
@@ -138,14 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         }
 
-        private CRItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, CRItemDTO itemDTO, DistinctInnerItemInfo item)
-        {
-            // Prices must be set on the item before conversion so the DTO carries them.
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            itemDTO = Convert2ItemDTO(item);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
         /// <summary>
         /// Item entry, scan and select share the base filters with the flag false; only import
         /// passes true.
@@ -177,11 +169,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return lstExpr;
         }
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var lstExpr = CreateBaseWhereExpr(dicQueryParams, false);
-            return lstExpr;
-        }
 
         /// <summary>
         /// 用于重新完善门店盘点表中的价格信息（门店售价）
@@ -234,56 +221,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return queryableItems;
         }
 
-        protected virtual List<CRDetailDTO> GetItemsForImport(string stockNo, string curOperId)
-        {
-            string masterSheetNo = string.Empty;
-            // Undoes the "stock|checkNo" packing done in GetItems; without '|' the sheet number
-            // stays empty.
-            if (stockNo.Contains("|"))
-            {
-                var spective = stockNo.Split('|');
-                stockNo = spective[0];
-                masterSheetNo = spective[1];
-            }
-            StringBuilder sb = new StringBuilder();
-            sb.Append("SELECT ");
-            sb.Append(" i.[item_no] AS [item_no], ");
-            sb.Append(" i.[item_size] AS [item_size], ");
-            sb.Append(" i.[price] AS [price], ");
-            sb.Append(" i.[item_rem] AS [item_rem], ");
-            sb.Append(" i.[item_supcust] AS [item_supcust], ");
-            sb.Append(" i.[item_clsno] AS [item_clsno], ");
-            sb.Append(" i.[item_brand] AS [item_brand], ");
-            sb.Append(" i.[unit_no] AS [unit_no], ");
-            sb.Append(" i.[valid_days] AS [valid_days], ");
-            sb.Append(" i.[main_supcust] AS [main_supcust], ");
-            sb.Append(" i.[purchase_spec] AS [purchase_spec], ");
-            sb.Append(" i.[shipment_spec] AS [shipment_spec], ");
-            sb.Append(" i.[purchase_tax] AS [purchase_tax], ");
-            sb.Append(" i.[sale_tax] AS [sale_tax], ");
-            sb.Append(" i.[combine_sta] AS [combine_sta], ");
-            sb.Append(" i.[item_stock] AS [item_stock], ");
-            sb.Append(" i.[status] AS [status], ");
-            sb.Append(" i.[stock_type] AS [stock_type], ");
-            sb.Append(" i.[product_area] AS [product_area], ");
-            sb.Append(" i.[try_flag] AS [try_flag], ");
-            sb.Append(" i.[sale_flag] AS [sale_flag], ");
-            sb.Append(" bak.[stock_qty] AS [stock_qty] ");
-            sb.Append(" FROM   [dbo].[t_bd_item_info] i");
-            // The left join keeps items with no backup row; their stock_qty comes back NULL.
-            sb.Append(" LEFT JOIN [dbo].[t_im_check_bak] AS bak ON ([bak].[branch_no] = '" + stockNo + "') AND ([bak].[sheet_no] = '" + masterSheetNo + "') AND ([i].[item_no] = [bak].[item_no])");
-            // Only items with item_stock '1' or combine_sta '1'/'P' are kept, and any item whose
-            // sale_flag is '2' is left out.
-            sb.Append(" where ([i].[item_stock] = '1' OR [i].[combine_sta] IN ('1','P')) AND '2' <> [i].[sale_flag]");
-            return null;
-        }
 
-        private DataTable GetNewDetailTable()
-        {
-            // Columns added by name are string-typed, so callers must convert dates and quantities
-            // themselves.
-            return new DataTable { Columns = { "sheet_no", "item_no", "check_date", "in_price", "sale_price", "real_qty", "recheck_qty", "memo", "item_barcode", "row_id", "produce_date", "valid_date", "stock_qty" } };
-        }
 
     }
 

@@ -13,7 +13,7 @@ using System.Collections.Concurrent;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService
     {
         /// <summary>
         /// 创建基础查询条件表达式
@@ -86,16 +86,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return whereExprs;
         }
 
-        private string GetInsertSQL(int index)
-        {
-            // The index suffixes every parameter name, so several rows can share one command
-            // without collisions. For example, index 3 gives @sheet_no_3, and the caller must
-            // supply parameters with matching names.
-            var insertSQL = string.Format(@"INSERT t_im_check_detail (sheet_no, item_no, check_date, in_price, sale_price, real_qty, recheck_qty, memo, item_barcode, row_id, produce_date, valid_date,stock_qty)  
-VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_{0}, @real_qty_{0}, @recheck_qty_{0}, @memo_{0}, @item_barcode_{0}, @row_id_{0}, 
-@produce_date_{0}, @valid_date_{0},@stock_qty_{0} )", index.ToString());
-
-            return insertSQL;
-        }
     }
 }

@@ -23,9 +23,8 @@ using EVMETOR.ESHOP5.Domain.Bas.Contract;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>存货盘点单服务</summary>
-    public class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
+    public partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO, t_im_check_master, t_im_check_detail>
     {
-        protected virtual ICRValidator Validator { get { return (ICRValidator)SheetValidator; } }
         #region 构造方法
 
         private ICRSetting _crSetSrv;
@@ -45,22 +44,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion 构造方法
 
         #region public override方法（新增、修改、审批专用）
-        /// <summary>
-        /// The sheet amount is the sum of real_qty × sale_price, with a missing value counted as 0.
-        /// For example, 3 × 2.5 + 2 × 4 = 15.5. The base logic runs first, so the total is taken
-        /// from the detail list as it stands after it.
-        /// </summary>
-        protected override void BeforeNewSave(t_im_check_master master, List<t_im_check_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            //计算总金额
-            decimal? totalAmt = 0;
-            foreach (var sd in details)
-            {
-                totalAmt += (sd.real_qty ?? 0) * (sd.sale_price ?? 0);
-            }
-            master.sheet_amt = totalAmt;
-        }
 
         /// <summary>
         /// A null dto yields null. branchNo must have at least four characters, or the branch_flag
@@ -91,36 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return result;
         }
 
-        /// <summary>
-        /// This method does not check for null. Any update resets approve_flag to NotApproved.
-        /// oper_date and oper_id are not copied here.
-        /// </summary>
-        protected override t_im_check_master CreateUpdateMaster(CRMasterDTO dto, string operId, string branchNo)
-        {
-            var result = new t_im_check_master();
-            result.sheet_no = dto.sheet_no;
-            result.branch_no = dto.branch_no;
-            result.check_no = dto.check_no;
-            result.voucher_no = dto.voucher_no;
-            result.oper_range = dto.oper_range;
-            result.check_cls = dto.check_cls;
-            // branchNo must have at least four characters, as it does for a new sheet.
-            result.branch_flag = branchNo.Substring(0, 4);
-            result.memo = dto.memo;
-            result.time_stamp = dto.time_stamp;
-            result.approve_flag = ApproveFlag.NotApproved;
-            return result;
-        }
 
-        protected override void DealNewReturnMasterDTO(CRMasterDTO mstDTO, t_im_check_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
         protected override void DealUpdateReturnMasterDTO(CRMasterDTO mstDTO, t_im_check_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -188,20 +142,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.isApproved = true;
         }
 
-        /// <summary>
-        /// The approval columns listed here are the same ones CreateApproveMaster fills. Adding a
-        /// field to one of the two methods without the other leaves that value either unset or
-        /// unsaved.
-        /// </summary>
-        protected override List<Expression<Func<t_im_check_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<Expression<Func<t_im_check_master, object>>>()
-            {
-               e=>e.approve_flag,
-               e=>e.confirm_man,
-               e=>e.work_date,
-            };
-        }
         protected override CRMasterDTO GetMasterDTO(t_im_check_master master)
         {
             CRMasterDTO tempInfo = new CRMasterDTO();
@@ -246,16 +186,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #endregion 记日志
         }
 
-        /// <summary>获取调价单最新折扣价</summary>
-        /// <param name="toBranchNo">调往分店编码</param>
-        /// <param name="fromBranchNo">调出方分店编码</param>
-        /// <param name="queryParams">查询参数</param>
-        /// <param name="itemNos">货号集合</param>
-        /// <returns>最新折扣价对象集合</returns>
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            return null;
-        }
         #endregion public override方法（新增、修改、审批专用）
 
         #region public override方法（导入专用）
@@ -385,34 +315,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return itemDTO;
         }
 
-        /// <summary>生成新增时的查询语句Where部分表达式集合</summary>
-        /// <param name="dicQueryParams">条件参数集合</param>
-        /// <returns>Where部分表达式集合</returns>
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams, false);
-        }
 
-        /// <summary>
-        /// Price type "2" is requested from the price service. Both lookups use First(), so the
-        /// service must return at least one row for the item, or this throws.
-        /// </summary>
-        protected void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var toStockNo = stockNo;
-            var priceLst = _priceSrv.GetItemPriceBase(new List<string> { item.item_no }, toStockNo, "2");
-            item.sale_price = priceLst.First().price;
-            var priceAvgLst = _priceSrv.GetAvgCost(new List<string> { item.item_no }, toStockNo);
-            item.avg_cost = priceAvgLst.First().price;
-        }
 
-        /// <summary>条码输入时生成查询表达式</summary>
-        /// <param name="dicQueryParams">条件参数集合</param>
-        /// <returns>生成查询表达式集合</returns>
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams, false);
-        }
 
         /// <summary>单据选择明细输入弹出框查询时生成查询表达式（新增、修改共用）</summary>
         /// <param name="dicQueryParams">条件参数集合</param>
@@ -423,29 +327,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return result;
         }
 
-        /// <summary>
-        /// Every item_no in items must appear in the price list. First with a predicate throws when
-        /// one is missing.
-        /// </summary>
-        public void CompletePriceInfo(List<CRDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var innerCodeLst = items.Select(p => p.item_no).ToList();
-            var toStockNo = stockNo;
-            List<PriceDTO> priceLst = _priceSrv.GetItemPriceBase(innerCodeLst, toStockNo, "2");
-            items.ForEach(p =>
-            {
-                var tempItemNo = p.item_no;
-                p.sale_price = priceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
 
-        /// <summary>生成根据明细数据新增之前的验证条件表达式</summary>
-        /// <param name="dicQueryParams">查询参数</param>
-        /// <returns>过滤表达式集合</returns>
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams, true);
-        }
 
         /// <summary>
         /// 获取导入时使用的商品资料
@@ -596,35 +478,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
         #endregion
 
-        /// <summary>
-        /// Builds e =&gt; e.P.StartsWith(v1) | e.P.StartsWith(v2) | …, using prefix matching.
-        /// Expression.Or is the non-short-circuit OR, so every term is evaluated. values must not
-        /// be empty, because Aggregate throws on an empty sequence. propertyName must name a string
-        /// property on TElement.
-        /// </summary>
-        public static Expression<Func<TElement, bool>> BuildContainsExpression<TElement, TValue>(Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerable<TValue> values)
-        {
-            MethodInfo startsWithMethod = typeof(string).GetMethod("StartsWith", new[] { typeof(string) });
-            var parameter = Expression.Parameter(typeof(TElement));
-            var param = Expression.Property(parameter, typeof(TElement).GetProperty(propertyName));
-            var body = values.Select(value => (Expression)Expression.Call(param, startsWithMethod, Expression.Constant(value, typeof(TValue))))
-                .Aggregate((accumulate, equal) => Expression.Or(accumulate, equal));
-            return Expression.Lambda<Func<TElement, bool>>(body, parameter);
-        }
 
 
         #region 计算表身合计
-        /// <summary>
-        /// 计算表身合计
-        /// </summary>
-        /// <param name="details"></param>
-        public void CalcSaleTotal(List<CRDetailDTO> details)
-        {
-            foreach (var d in details)
-            {
-                d.sale_total = (d.real_qty ?? 0) * (d.sale_price ?? 0);
-            }
-        }
         #endregion 计算表身合计
 
         /// <summary>
@@ -654,10 +510,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return obj;
         }
 
-        public decimal? getBranchStockQty(string itemNo, string branchNo)
-        {
-            return _branchSrv.GetBranchStock(itemNo, branchNo);
-        }
 
         /// <summary>
         /// Reads an import file and turns it into count-sheet detail rows. The first column holds a
@@ -1119,16 +971,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
         #endregion 生成蓝牙打印数据
 
-        /// <summary>
-        /// This value is read from the setting service on every access and is not cached.
-        /// </summary>
-        public bool CRRepeatItemAllowed
-        {
-            get
-            {
-                return _crSetSrv.CRRepeatItemAllowed();
-            }
-        }
 
         #region GetImportNo2
         /// <summary>验证导入的数据是否满足条件</summary>
@@ -1332,34 +1174,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return tempInfo;
         }
 
-        /// <summary>
-        /// sale_total = sale_price × real_qty, and large_qty = real_qty / spec, with a missing spec
-        /// counted as 1. For example, 24 at spec 12 gives 2. A spec of 0 throws
-        /// DivideByZeroException. The same formulas are used in the next two methods.
-        /// </summary>
-        protected void RefreshScanDetailDTO(CRDetailDTO d)
-        {
-            //刷新行的金额字段
-            d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            //计算大单位数量
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
-        }
 
-        protected void RefreshItemDTO(CRItemDTO d)
-        {
-            //刷新行的金额字段
-            d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            //计算大单位数量
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
-        }
 
-        protected void RefreshImportDetailDTO(CRDetailDTO d)
-        {
-            //刷新行的金额字段
-            d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            //计算大单位数量
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
-        }
         #endregion 私有方法
         #region 新增查询批次
         /// <summary>
@@ -1392,27 +1208,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return list.Count;
         }
 
-        /// <summary>
-        /// Maps each known type character to its label, in a fixed order. For example, "1P" gives
-        /// "捆绑商品,自动加工". Unknown characters are ignored, and null or empty input gives "".
-        /// </summary>
-        protected string GetItemNoTypeDesc(string itemNoTypes)
-        {
-            StringBuilder sb = new StringBuilder();
-            if (!string.IsNullOrEmpty(itemNoTypes))
-            {
-                if (itemNoTypes.Contains("0")) sb.Append("普通商品,");
-                if (itemNoTypes.Contains("1")) sb.Append("捆绑商品,");
-                if (itemNoTypes.Contains("2")) sb.Append("制单拆分,");
-                if (itemNoTypes.Contains("3")) sb.Append("制单组合,");
-                if (itemNoTypes.Contains("4")) sb.Append("自动转货,");
-                if (itemNoTypes.Contains("A")) sb.Append("混售商品,");
-                if (itemNoTypes.Contains("P")) sb.Append("自动加工,");
-            }
-            if (sb.Length > 0)
-                return sb.ToString().TrimEnd(',');
-            return sb.ToString();
-        }
 
         #endregion 新增查询批次
     }

@@ -11,7 +11,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
     {
         /// <summary>
         /// Builds one condition per active filter. A missing key reads as empty and adds no

@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     ///  组合拆分--AppService
     /// </summary>
-    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
     {
         /// <summary>
         /// Returns the number of usable records and fills validItems. 0 means rejected, with the

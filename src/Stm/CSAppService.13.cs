@@ -14,12 +14,12 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService : BaseSheetAppService<
-         CSMasterDTO,
-         CSDetailDTO,
-         CSOrderDTO,
-         t_im_comb_split_master,
-         t_im_comb_split_detail>
+    public partial class CSAppService
+
+
+
+
+
     {
         /// <summary>
         /// Builds a fresh sheet line per item: spec and tax come from the purchase fields,

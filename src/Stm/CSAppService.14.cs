@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 组合拆分单。
     /// </summary>
-    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
     {
         /// <summary>
         /// 通过ItemDTO返回商品详细信息。

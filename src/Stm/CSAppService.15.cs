@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService:BaseSheetAppService<CSMasterDTO,CSDetailDTO,CSOrderDTO,t_im_comb_split_master,t_im_comb_split_detail>
+    public partial class CSAppService
     {
         /// <summary>
         /// Builds a deferred query of barcode suggestions for one item in the given branch,

@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 组合拆分单服务
     /// </summary>
-    public class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
     {
         private ICSSetting _csSetSrv = new CSSetting();
         private ISheetNoService _sheetNoSrv = new SheetNoService();

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService: EVMETOR.ESHOP5.Application.Core.BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
     {
         /// <summary>
         /// Creates barcode stock rows for the sheet's detail lines and its master item. A row is

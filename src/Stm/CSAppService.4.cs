@@ -18,9 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 组合拆分单AppService
     /// </summary>
-    public class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
     {
-        private IPriceService _priceSrv;
 
         /// <summary>
         /// 重写方法
@@ -135,19 +134,21 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>
-        /// 组合拆分-组合明细录入参照-补充组合信息
-        /// </summary>
-        public void CompletePriceInfo(List<CSDetailDTO> items, string stockNo, Dictionary<string, dynamic> queryParams, string curOperId, string curBranchNo)
+        //条码输入 - 扫描 - 计算额外信息
+        public void CompletePriceInfo(List<CSDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            //查找物品信息
-            List<String> itemNos = items.Select(p => p.item_no).ToList();
+            List<string> itemNos = items.Select(p => p.item_no).ToList();
 
-            List<PriceDTO> priceLst = _priceSrv.GetItemPriceBase(itemNos, stockNo, "0");
-
-            items.ForEach(detail =>
-                {
-                });
+            var priceLst = (List<PriceDTO>)_priceSrv.GetItemPriceBase(itemNos, stockNo, "0");
+            items.ForEach(p =>
+            {
+                // First throws InvalidOperationException when the price list has no row for an
+                // item, so every item number passed in must have a price row for this stock; one
+                // missing price aborts the whole batch rather than leaving that row unpriced.
+                p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                // Null qty or price counts as 0, so the row amount is 0 rather than null.
+                p.sub_amt = (p.qty.GetValueOrDefault() * p.price.GetValueOrDefault());
+            });
         }
 
         /// <summary>

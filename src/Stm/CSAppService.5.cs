@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, Entity.t_im_comb_split_master, Entity.t_im_comb_split_detail>
+    public partial class CSAppService
     {
         /// <summary>
         /// type 父组合类型

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 拆并货单服务类
     /// </summary>
-    public class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
     {
 		 /// <summary>
         /// 从合单规则组合商品中取出订货单详情列表

@@ -30,8 +30,8 @@ using EVMETOR.ESHOP5.Domain.ColSale.VO;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO,
-          t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
+
     {
         /// <summary>
         /// Returns one predicate per active filter; the closed-branch condition is always the first

@@ -21,8 +21,8 @@ using System.Security.Cryptography;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO,
-        t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService
+
     {
         /// <summary>
         /// 查询机构

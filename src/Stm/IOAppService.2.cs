@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class IOAppService
     {
         private IIOSetting _ioSetSrv = null;
         private ISheetNoService _sheetNoSrv = null;
@@ -34,18 +34,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 保存
 
-        protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (t_im_sheet_detail detail in details)
-            {
-                // The line amount is always recomputed here as valid_price times real_qty, so any
-                // sub_amt sent from the screen is replaced. A null price or quantity counts as 0.
-                // For example, price 2.5 and qty 4 give 10, and a null qty gives 0. This has to
-                // run before the base call so the computed amounts are what get saved.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
 
         protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
         {

@@ -16,7 +16,7 @@ using EVMETOR.ESHOP5.Domain.BRPT;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class IOAppService
     {
         //获取出入库预期数据时，分公司下拉的查询条件通过 CreateBranchWhereExpression 和 CreateBranchByIdWhereExpression 拼接；
         public override List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchByIdWhereExpression(bool isArea, String areaNo, Dictionary<string, object> queryParams)

@@ -16,8 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 进出仓应用服务 及 逻辑业务处理
     /// </summary>
-    public partial class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO, 
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class IOAppService
+
     {
         #region 方法重写
 

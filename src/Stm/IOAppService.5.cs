@@ -12,43 +12,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 出入库单服务类
     /// </summary>
-    public partial class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class IOAppService
     {
       
-        protected override IOItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            // The purchase pack size and purchase tax become spec and tax, and the average cost
-            // becomes cost_price.
-            var d = new IOItemDTO
-            {
-                item_no=item.item_no,
-                item_name=item.item_name,
-                item_rem=item.item_rem,
-                item_supcust=item.item_supcust,
-                item_subno=item.item_subno,
-    	        item_size=item.item_size,
-    	        item_clsno=item.item_clsno,
-    	        item_clsname=item.item_clsname,
-    	        item_price=item.item_price,
-    	        spec=item.purchase_spec,
-    	        tax =item.purchase_tax,
-    	        unit_no=item.unit_no,
-    	        pro_code1=item.pro_code1,
-    	        pro_code2=item.pro_code2,
-    	        pro_code3=item.pro_code3,
-    	        pro_code4=item.pro_code4,
-    	        pro_code5=item.pro_code5,
-    	        pro_code6=item.pro_code6,
-    	        stock_type=item.stock_type,
-    	        price=item.price,//入库成本
-    	        cost_price=item.avg_cost,
-    	        sale_price=item.sale_price,
-    	        product_area=item.product_area,
-                valid_days = item.valid_days,
-                stock_qty=item.stock_qty
-            };
-            return d;
-        }
         protected override List<IODetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
         {
             // Entity Framework turns this projection into a query. Quantities and amounts start at
@@ -89,50 +55,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // ToList runs the query once and returns the materialized lines.
             return itemDTOs.ToList();
         }
-        protected override IODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            var d = new IODetailDTO();
-            d.item_no = item.item_no;
-            d.item_name = item.item_name;
-            d.item_subno = item.item_subno;
-            d.item_supcust = item.item_supcust;
-            d.item_rem = item.item_rem;
-            d.item_size = item.item_size;
-            d.item_clsno = item.item_clsno;
-            d.item_clsname = item.item_clsname;
-            d.spec = item.purchase_spec;
-            d.tax = item.purchase_tax;
-            d.unit_no = item.unit_no;
-            d.item_price = item.item_price;
-            d.pro_code1 = item.pro_code1;
-            d.pro_code2 = item.pro_code2;
-            d.pro_code3 = item.pro_code3;
-            d.pro_code4 = item.pro_code4;
-            d.pro_code5 = item.pro_code5;
-            d.pro_code6 = item.pro_code6;
-            d.stock_type = item.stock_type;
-            d.product_area = item.product_area;
-            d.large_qty = 0;
-            d.real_qty = 0;
-            d.sale_price = item.sale_price;
-            d.price = item.price;
-            d.cost_price = item.avg_cost;
-            d.sub_amt = 0;
-            d.sale_total = 0;
-            d.tax_amt = 0;
-            d.memo = "";
-            // item_clsname is copied again after CompleteItemClsInfo runs, so the line gets
-            // whatever class name that call leaves on the item.
-            CompleteItemClsInfo(item);
-            d.item_clsname = item.item_clsname;
-            return d;
-        }
-        protected override void FreshDeatil(IODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // Only sub_amt is recomputed here. large_qty, sale_total, tax_amt and avg_rate keep
-            // their previous values.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
         protected override void RefreshScanDetailDTO(IODetailDTO d)
         {
             // Pack count is real_qty divided by the purchase pack size, and a null spec counts as
@@ -159,11 +81,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             decimal sale_total = d.sale_total ?? 0;
             d.avg_rate = ((sale_total - (d.sub_amt ?? 0)) / (sale_total == 0 ? 1 : sale_total));
          
-        }
-        protected override void FreshItem(IOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // Only sub_amt is recomputed here. The other totals are left as they were.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
         }
         protected override void RefreshImportDetailDTO(IODetailDTO d)
         {

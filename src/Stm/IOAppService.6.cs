@@ -15,8 +15,8 @@ using System.Data;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>   An io application service. </summary>
-    public partial class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO,
-        IOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class IOAppService
+
     {
         #region 辅助函数
 

@@ -33,20 +33,11 @@ using System.Net.Http.Headers;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO
+    public partial class IOAppService : BaseBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO
         , t_im_sheet_master, t_im_sheet_detail>
     {
-        private IIOSetting _ioSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
-        public IOAppService()
-            : base(new IOValidator())
-        {
-            _ioSetSrv = new IOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        protected virtual IIOValidator Validator { get { return (IIOValidator)SheetValidator; } }
 
         /// <summary>
         /// Line amounts are recomputed from valid_price times real_qty before the base save, so any
@@ -62,153 +53,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             base.BeforeNewSave(master, details, operId, branchNo);
         }
 
-        /// <summary>
-        /// Added and updated line lists may arrive null and are swapped for empty lists so the
-        /// loops and the base call can iterate them. deletedDetails is passed through untouched
-        /// because its amounts no longer matter.
-        /// </summary>
-        protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            if (addedDetails == null) addedDetails = new List<t_im_sheet_detail>();
-            if (updatedDetails == null) updatedDetails = new List<t_im_sheet_detail>();
 
-            foreach (var d in details)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            foreach (var d in addedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            foreach (var d in updatedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
 
-        /// <summary>
-        /// A new sheet always starts not approved, with status Not, direction "+" and transaction
-        /// type "IO". Its number is drawn from the sheet number service under the login branch, not
-        /// under dto.branch_no.
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(IOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var r = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
 
-                sheet_no = _sheetNoSrv.GetSheetNo("IO", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "+",
-                trans_no = "IO"
-            };
 
-            return r;
-        }
 
-        /// <summary>
-        /// The update master carries time_stamp from the DTO, which the base save can use as a
-        /// concurrency token. Every update resets the sheet to not approved.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(IOMasterDTO dto, string operId, string branchNo)
-        {
-            var r = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
 
-            };
-
-            return r;
-        }
-
-        protected override void DealNewReturnMasterDTO(IOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(IOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// valid_price is taken from dto.price, and the save hooks recompute sub_amt from that
-        /// field.
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, IODetailDTO dto)
-        {
-            var r = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price,
-            };
-
-            return r;
-        }
-
-        /// <summary>
-        /// Approval records the operator and the current server time as work_date. Fields left
-        /// unset here keep their defaults in the new entity.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(IOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var r = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-            };
-
-            return r;
-        }
 
         protected override void DealApproveReturnMasterDTO(IOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {

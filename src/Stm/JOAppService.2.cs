@@ -13,11 +13,10 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("JOGrid", "JOSheet")]
-    public class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO,
-        JOOrderDTO, JOItemDTO,
-        Entity.t_im_sheet_master, Entity.t_im_sheet_detail
-        >
+    public partial class JOAppService
+
+
+
     {
         protected override void DealApproveReturnMasterDTO(JOMasterDTO mstDTO,
             EVMETOR.ESHOP5.Entity.t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)

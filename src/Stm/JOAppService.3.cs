@@ -20,8 +20,7 @@ using EVMETOR.ESHOP5.Infrastructure.Repository;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("JOGrid", "JOSheet")]
-    public class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO,JOOrderDTO,JOItemDTO,t_im_sheet_master,t_im_sheet_detail>
+    public partial class JOAppService
     {
         public override System.Collections.Generic.List<BranchAreaDTO> Convert2BranchAreaDTO(System.Linq.IQueryable<Entity.t_bd_branch_area> query,Dictionary<string,object> queryParams)
         {
@@ -199,29 +198,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return flag;
         }
 
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            var flag = base.GenerateItemDetailsExportFileName(sheetNo);
-            flag = "报损单" + flag;
-            return flag;
-        }
 
-        //更新控件引用的价格
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var storeNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            // The sale price comes from price type "2" at the login branch. The price comes from
-            // type "3" at the branchNo passed in, or an empty branch when that key is absent.
-            var costTypeList = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
-            var vipTypeList = getItemPriceBase(new List<string>() { obj.item_no }, storeNo, "3");
-            // If no price row is found, the value already on obj is kept.
-            if (vipTypeList.Any())
-            {
-                obj.price = vipTypeList.First().price;
-            }
-            if (costTypeList.Any()) {
-                obj.sale_price = costTypeList.First().price;
-            }
-        }
     }
 }

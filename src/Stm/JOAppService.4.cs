@@ -10,8 +10,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditionalAttribute("JOGrid", "JOSheet")]
-    public class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class JOAppService
     {
         public override bool ImportChoose
         {

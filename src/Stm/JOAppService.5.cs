@@ -6,8 +6,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("JOGrid", "JOSheet")]
-    public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class JOAppService
     {
         /// <summary>
         /// 判断items里面是否存在无效或者禁用的商品。
@@ -174,18 +173,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        /// <summary>
-        /// 过滤获取可以进行库存操作的商品
-        /// </summary>
-        /// <param name="items"></param>
-        /// <returns></returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This keeps items that are stock-managed or bundled, and not retired. It does not
-            // check status or auto-convert.
-            var iSheetItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return iSheetItems;
-        }
 
         /// <summary>
         /// 验证商品

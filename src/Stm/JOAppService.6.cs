@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class JOAppService
     {
         protected override JOItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class JOAppService
     {
         /// <summary>
         /// Quantities and amounts start at 0 here. The caller fills in real_qty and then refreshes
@@ -70,12 +70,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        // 刷新明细实体的关键取值和计算
-        protected override void FreshDeatil(JODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // 自动计算金额，规则：单价*数量
-            d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-        }
 
         protected override void RefreshScanDetailDTO(JODetailDTO d)
         {
@@ -108,11 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.avg_rate = (realSaleTotal - d.sub_amt.GetValueOrDefault(0)) / (realSaleTotal == 0 ? 1 : realSaleTotal);
         }
 
-        protected override void FreshItem(JOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // 自动计算金额，规则：单价*数量
-            d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-        }
 
         protected override void RefreshItemDTO(JOItemDTO d)
         {

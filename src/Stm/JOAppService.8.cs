@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 进货（单）
     /// </summary>
-    public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class JOAppService
     {
         /// <summary>
         /// 重写获取项信息的方法

@@ -25,7 +25,7 @@ using HeaderBase = EVMETOR.ESHOP5.Entity.t_im_sheet_master;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     [BaseAdditional("JOGrid", "JOSheet")]
-    public class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, HeaderBase, EntityBase>
+    public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, HeaderBase, EntityBase>
     {
         /// <summary>
         /// Tells the base service that items carry extra properties for this sheet type.
@@ -287,73 +287,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(JOMasterDTO mstDTO, HeaderBase master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, Object> queryParams)
-        {
-            List<Expression<Func<t_bd_branch_area, bool>>> WhereLambda = new List<Expression<Func<t_bd_branch_area, bool>>>();
-
-
-            string t = "";
-            if (queryParams.ContainsKey("type"))
-            {
-                // The value is read through a dynamic ToObject call, so it is expected to be a
-                // JSON token. Area filters apply only when type is "0"; for any other value the
-                // list stays empty and no area condition is added.
-                t = ((dynamic)queryParams["type"]).ToObject<string>();
-            }
-            if ("0"== t)
-            {
-                WhereLambda.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return WhereLambda;
-
-        }
         #endregion 完成BaseBusinessAppService多个抽象方法
 
         #region 完成抽象方法
 
-        protected override JOMasterDTO GetMasterDTO(HeaderBase master) { return new JOMasterDTO(); }
-        public override List<JODetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            // A null or empty sheet number throws. A page index must be 0 or more, and a page size
-            // must be above 0.
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
 
-            List<JODetailDTO> relist = new List<JODetailDTO>();
-
-            // All detail rows are loaded and sorted in memory, without paging. The total is the
-            // full row count.
-            var lst = GetDetailBySql(sheetNo);
-            if (lst != null && lst.Any())
-            {
-                relist.AddRange(lst);
-            }
-
-            relist = OrderByDetailDTOList(relist)(sort)(asc);
-            total = relist.Count;
-
-            return relist;
-        }
-
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            var defaultFileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            defaultFileName = "报损单" + defaultFileName;
-            return defaultFileName;
-        }
 
         public override string GenerateItemNoExportFileName(string sheetNo)
         {
@@ -1140,68 +1079,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 导入的扩展
 
-        /// <summary>
-        /// 导入是否需要选择商品编码方式
-        /// </summary>
-        public override Boolean ImportChoose { get { return true; } }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-        /// <summary>
-        /// No expressions, so item entry, scan, selection and import add no filters of their own
-        /// here.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> WhereLambda = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return WhereLambda;
-        }
         #endregion
 
 
         #region 辅助方法
 
-        public override void CreatePosPrintContent(PosPrintDTO printDto, JOMasterDTO master, List<JODetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">报损单</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-------------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">No:" + master.sheet_no.Trim() + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">调出:" + master.branch_name.Trim() + "</td></tr>");
-            // A null approval time prints as blank, and a set one prints as a date only.
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.Value.ToString("yyyy-MM-dd")) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + master.oper_name + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-------------------------------------------------</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">");
-
-            sb.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal totalqty = 0;
-            // Each quantity is rounded to 2 places before summing, so the total equals the sum of
-            // the printed figures. For example, 1.005 and 2.004 print as 1.00 and 2.00 and total
-            // 3.00.
-            foreach (var i in details)
-            {
-                sb.Append(
-                    "<tr><td>" + i.item_no.Trim() + "/" + i.item_name + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(i.real_qty), 2).ToString().Trim() + "</td></tr>"
-                    );
-                totalqty += Math.Round(Convert.ToDecimal(i.real_qty), 2);
-            }
-            sb.Append("</table>");
-
-            sb.Append("</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-------------------------------------------------</td></tr>");
-            sb.Append("<tr><td>合计:</td><td align=\"right\">" + totalqty.ToString() + "&nbsp;</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
 
 
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
@@ -1212,30 +1095,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return validateItems;
         }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // Checks run in order, so only the first failing reason is reported: status not "1",
-            // then neither stock-managed nor a bundle, then sale flag "2".
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
 
         protected override void FreshDeatil(JODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
         {
@@ -1248,23 +1107,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.sub_amt = (d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0));
         }
 
-        //扫描商品/选取商品 调用
-        private JOItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, JOItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            // The DTO is built before the discount is stored, so num1 set below reaches the item
-            // but not the DTO just built.
-            itemDTO = Convert2ItemDTO(item);
-
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
         private static string EscapeSqlValue(string value)
         {

@@ -27,12 +27,9 @@ using EVMETOR.ESHOP5.Domain.SA.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("KOGrid", "KOSheet")]
-    public partial class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO,
-        Entity.t_im_sheet_master, Entity.t_im_sheet_detail>
+    public partial class KOAppService
+
     {
-        private IKOSetting _koSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
         /// <summary>
         /// 外部项目是否传递额外属性
@@ -42,19 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             get { return true; }
         }
 
-        public KOAppService()
-            : base(new KOValidator())
-        {
-            _koSetSrv = new KOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        protected virtual IKOValidator Validator
-        {
-            // With "as", this is null rather than an exception when the base validator is not an
-            // IKOValidator.
-            get { return SheetValidator as IKOValidator; }
-        }
 
         protected override void BeforeNewSave(Entity.t_im_sheet_master master, List<Entity.t_im_sheet_detail> details,
             string operId, string branchNo)

@@ -24,8 +24,8 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class KOAppService
+
     {
         /// <summary>
         /// Only these columns are written when the sheet is approved.

@@ -21,7 +21,7 @@ using EVMETOR.ESHOP5.PublicComponent.Interface;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO,KOOrderDTO, KOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class KOAppService
     {
         /// <summary>
         /// Fills one item's prices from its stock's price rows. Nothing changes when no type "3"
@@ -48,14 +48,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 item.sale_amt = 0;
             }
         }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         /// <summary>
         /// Every item needs a row in both price lists, or First throws. Duplicate item numbers all
         /// get the same price.
@@ -78,10 +70,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 p.sale_amt = Convert.ToDecimal((p.sale_price * p.qty).ToString("f2"));
             });
         }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         public override bool ImportChoose
         {
             get
@@ -90,14 +78,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
         #region    Private Func
-        /// <summary>
-        /// An empty list adds no filter. Scan, select and import all share it.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var expressions = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return expressions;
-        }
         #endregion
 
         /// <summary>
@@ -143,52 +123,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     
             }
             return result;
-        }
-        /// <summary>
-        /// Builds the slip as HTML into printDto.content. Header, item and signature rows span two
-        /// columns.
-        /// </summary>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, KOMasterDTO master, List<KODetailDTO> details)
-        {
-            var sbContent = new StringBuilder();
-            sbContent.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sbContent.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            // nowrap with hidden overflow clips the dash line to the slip width instead of
-            // wrapping it.
-            sbContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            // Sheet number, branch name, item number and item name are trimmed, so none of them
-            // may be null.
-            sbContent.Append("<tr><td  colspan=\"2\">No:" + HttpUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\">调出:" + HttpUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-            // A missing approval time prints as an empty value.
-            sbContent.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\">审核人：" + HttpUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\">制单人：" + HttpUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\">");
-            sbContent.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sbContent.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            var totalQty = new Decimal();
-            foreach (var item in details)
-            {
-                // The item number sits on its own full-width row. The name and quantity follow on
-                // the next row, matching the "货号/品名" heading.
-                sbContent.Append("<tr><td colspan=\"2\">" + HttpUtility.HtmlEncode(item.item_no.Trim()) + "/</td></tr>");
-                sbContent.Append("<tr><td>" + HttpUtility.HtmlEncode(item.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim() + "</td></tr>");
-                // The total adds the rounded line quantities so it matches what is printed. For
-                // example, 1.004 + 1.004 prints 1.00 twice and totals 2.00, not 2.01.
-                totalQty += Math.Round(Convert.ToDecimal(item.real_qty), 2);
-            }
-            sbContent.Append("</table>");
-            sbContent.Append("</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbContent.Append("<tr><td>合计:</td><td align=\"right\">" + totalQty.ToString() + "&nbsp;</td></tr>");
-            sbContent.Append("<tr><td  colspan=\"2\">备注：" + HttpUtility.HtmlEncode(master.memo) + "</td></tr>");
-            // The 50px rows leave room for handwritten signatures.
-            sbContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sbContent.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-            sbContent.Append("</table>");
-            printDto.content = sbContent.ToString();
         }
     }
 }

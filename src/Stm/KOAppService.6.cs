@@ -11,8 +11,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("KOGrid", "KOSheet")]
-    public class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class KOAppService
     {       
         #region 生成一览数据（根据租户本身的绝对值进行转换）
         //生成新单
@@ -74,59 +73,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         }
 
-        protected override KODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // Unlike the list overload, this one also copies stock_type, product_area and
-            // valid_days. It does not set cost_amt or sale_amt.
-            return new KODetailDTO
-            {
-                item_no = item.item_no,                       //商品编码
-                item_name = item.item_name,                   //商品名称
-                item_subno = item.item_subno,                 //商品副码                
-                item_supcust = item.item_supcust,             //供应商编码
-                item_rem = item.item_rem,                     //商品备注
-                item_size = item.item_size,                   //规格
-
-                spec = item.purchase_spec,                    //规格
-
-                tax = item.purchase_tax,                         //进项税
-
-                unit_no = item.unit_no,                       //单位
-                item_price = item.item_price,                 //原价
-
-
-                pro_code1 = item.pro_code1,                   //属性1
-                pro_code2 = item.pro_code2,                   //属性2
-                pro_code3 = item.pro_code3,                   //属性3
-                pro_code4 = item.pro_code4,                   //属性4
-                pro_code5 = item.pro_code5,                   //属性5
-                pro_code6 = item.pro_code6,                   //属性6
-                pro_code7 = item.pro_code7,                   //属性7
-                pro_code8 = item.pro_code8,                   //属性8
-                pro_code9 = item.pro_code9,                   //属性9
-
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                large_qty = 0,
-                real_qty = 0,
-
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-
-                sub_amt = 0,
-                sale_total = 0,
-
-                tax_amt = 0,
-
-                memo = "",
-
-                //下面是生成一览后显示数据需要
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            };
-        }
         #endregion
 
         #region  价格或者金额发生变化时刷新一览数据

@@ -10,8 +10,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("KOGrid", "KOSheet")]
-    public class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class KOAppService
     {
         protected override void RefreshImportDetailDTO(KODetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
         {

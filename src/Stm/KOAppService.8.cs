@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// 重载方法：根据条件，获取缺货单
     /// 重载方法：根据条件，获取缺货单对应的明细
     /// </summary>
-    public partial class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class KOAppService
     {
         #region 商品输入
         /// <summary>
@@ -139,21 +139,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #endregion
         }
 
-        private KOItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, KOItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            // Price info is completed before the promotion name and before the item is converted
-            // to the DTO.
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            itemDTO = Convert2ItemDTO(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
         #endregion
     }
 }

@@ -21,13 +21,12 @@ using EVMETOR.ESHOP5.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     [BaseAdditionalAttribute("KOGrid", "KOSheet")]
-    public class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class KOAppService : BaseBusinessAppService<KOMasterDTO, KODetailDTO, KOOrderDTO, KOItemDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         #region 字段、属性
         private IKOSetting _koSetSrv;
         private Domain.Common.Contract.ISheetNoService _sheetNoSrv;
 
-        public override bool IsItemAdditionalProps { get { return true; } }
         #endregion
 
         #region 构造方法
@@ -48,167 +47,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 数据保存
 
-        /// <summary>
-        /// 新单保存前调用此方法进行业务相关操作
-        /// </summary>
-        protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (t_im_sheet_detail d in details)
-            {
-                // Line amount is valid_price times real_qty, with a missing value counted as 0; a
-                // line with price 4.50 and quantity 3 gets sub_amt 13.50. It is set here so the
-                // stored amount matches the stored price and quantity whatever the client sent.
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
-        /// <summary>
-        /// 修改保存前调用此方法进行业务相关操作
-        /// </summary>
-        protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Either list may come in null; empty lists stand in for them so the loops below and
-            // the base class both get a list to walk.
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_im_sheet_detail>();
-            }
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_im_sheet_detail>();
-            }
-            // The same line amount rule as for a new sheet is applied to every list the base class
-            // may write, so no saved line keeps an amount the client computed.
-            foreach (t_im_sheet_detail d in details)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
 
-            foreach (t_im_sheet_detail d in addedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
 
-            foreach (t_im_sheet_detail d in updatedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-
-            // Amounts must be set before the base save, because the base class works with the
-            // detail rows as they are when it is called.
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-
-        }
-
-        protected override t_im_sheet_master CreateNewMaster(KOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO gives a null master, and nothing is created.
-            if (dto == null) return null;
-            t_im_sheet_master model = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("OO", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = dto.db_no,
-                reason_no = dto.reason_no,
-                trans_no = "OO"
-            };
-            return model;
-        }
-        protected override t_im_sheet_master CreateUpdateMaster(KOMasterDTO dto, string operId, string branchNo)
-        {
-            // This is not null-checked, unlike the new and approve builders, so a null DTO throws
-            // here.
-            t_im_sheet_master model = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                branch_flag = dto.branch_no,
-                reason_no = dto.reason_no,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = dto.db_no,
-
-            };
-            return model;
-        }
-        protected override void DealNewReturnMasterDTO(KOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-        protected override void DealUpdateReturnMasterDTO(KOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, KODetailDTO dto)
-        {
-            // The client's price goes into valid_price, which is the field the save hooks multiply
-            // to get sub_amt. The sub_amt copied below is overwritten there.
-            t_im_sheet_detail d = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price,
-            };
-            return d;
-        }
-
-        protected override t_im_sheet_master CreateApproveMaster(KOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_im_sheet_master model = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                db_no = dto.db_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-            };
-            return model;
-        }
-        protected override void DealApproveReturnMasterDTO(KOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
         #endregion
 
         #region 数据读取方法
@@ -259,48 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 公共方法
 
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            // Price kind "3" is read twice, once as the line price and once as the cost price;
-            // kind "2" is the sale price.
-            var priceLst = this.getItemPriceBase(new List<string> { item.item_no }, stockNo, "3");
-            var salePriceLst = this.getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            var avgCostPriceLst = this.getItemPriceBase(new List<string> { item.item_no }, stockNo, "3");
-            // Only priceLst is tested for rows. salePriceLst.First() throws if kind "2" has no
-            // row, and the First with a predicate throws if no row matches item_no.
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
-                item.cost_price = avgCostPriceLst.First(s => s.item_no == item.item_no).price;
-                // Amounts start at 0 because no quantity has been entered yet.
-                item.cost_amt = 0;
-                item.sale_amt = 0;
-            }
-        }
 
-        public override void CompletePriceInfo(List<KODetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            // All items are priced in one batch lookup per kind, not one call per line.
-            var priceLst = this.getItemPriceBase(itemNos, stockNo, "3");
-            var salePriceLst = this.getItemPriceBase(itemNos, stockNo, "2");
-            items.ForEach(delegate (KODetailDTO p)
-            {
-                var itemNo = p.item_no;
-                // First with a predicate throws if any item has no kind "3" price, while a missing
-                // sale price just leaves the old value.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                var tempSalePricePolicy = salePriceLst.FirstOrDefault(c => c.item_no == p.item_no);
-                if (tempSalePricePolicy != null)
-                {
-                    p.sale_price = tempSalePricePolicy.price;
-                }
-            });
-
-        }
 
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
@@ -399,7 +198,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        public override bool ImportChoose { get { return true; } }
 
         private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {
@@ -453,14 +251,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 组合商品拆分
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // An item is kept when it is not marked "2" for sale_flag and either manages stock or
-            // is a combined item. This is the same rule as the last two checks in
-            // CheckItemIsValid.
-            var retLst = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return retLst;
-        }
 
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {
@@ -566,19 +356,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return dto;
         }
 
-        protected override void FreshDeatil(KODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            //金额
-            d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-        }
 
 
-        protected override void FreshItem(KOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            //金额
-            d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-
-        }
 
         private KOItemDTO getItemsEx(string shopNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, KOItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
         {

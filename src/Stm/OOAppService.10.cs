@@ -14,8 +14,8 @@ using EVMETOR.ESHOP5.Infrastructure.Page;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master,
-        t_im_sheet_detail>
+    public partial class OOAppService
+
     {
         /// <summary>
         /// Returns 0 with msg set when nothing usable is found, the match count when several rows
@@ -122,91 +122,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return 1;
         }
 
-        private OOItemDTO GetItemsEx(string stockNo, Dictionary<String, Object> queryParams, string curOperId, string curBranchNo, OOItemDTO itemDTO, string discount,
-            bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-            
-            // Builds a new DTO that maps purchase_spec to spec, purchase_tax to tax and avg_cost
-            // to cost_price. Prices and category names must be filled before this step, because
-            // only copied fields survive.
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            //是否生鲜转换
-            
-                FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            
-
-            //计算金额和优惠后金额
-            RefreshItemDTO(itemDTO);
-
-            return itemDTO;
-        }
 
        
 
-        private List<OOItemDTO> Convert2ItemDTO_New(List<OOItemDTO> items)
-        {
-            var itemsRet = items.Select(item => new OOItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                valid_days = item.valid_days,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty,
-                build_date = item.build_date
-            });
-            return itemsRet.ToList();
-        }
-        private OOItemDTO Convert2ItemDTO_New(OOItemDTO item)
-        {
-            OOItemDTO itemRet = new OOItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty
-            };
-            return itemRet;
-        }
 
 
 
@@ -253,13 +171,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         
 
-        /// <summary>
-        /// Read through the settings service on every access; the value is not cached.
-        /// </summary>
-        public bool ReasonMust
-        {
-            get { return _ooSetSrv.ReasonMust(); }
-        }
 
         
     }

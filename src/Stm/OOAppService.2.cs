@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 调拨出库服务类
     /// </summary>
-    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
     {
         #region 检查调出商品中包含捆绑商品的情形
         /// <summary>
@@ -218,38 +218,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
 
         #region 创建单据master记录
-        protected override t_im_sheet_master CreateApproveMaster(OOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null dto gives a null master and no exception.
-            if (dto == null) return null;
-            var master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.db_no = dto.db_no;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            // The timestamp is taken from the dto so the approval update is made against the
-            // version the client last saw.
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            // Local server time.
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;//已审核
-            return master;
-        }
         #endregion
 
         #region 处理审核时候的回填DTO
-        protected override void DealApproveReturnMasterDTO(OOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
         #endregion 
         #region 返回表头审核属性表达式集合
         /// <summary>

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Order sheet service that limits branch choices by region, home branch and trade type, and
     /// loads lines with stock and margin.
     /// </summary>
-    public class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
     {
         /// <summary>
         /// 创建分店调用条件表达式
@@ -77,52 +77,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        /// <summary>
-        /// 创建分店区域调用条件表达式
-        /// </summary>
-        /// <param name="isArea"></param>
-        /// <param name="areaNo"></param>
-        /// <param name="queryParams"></param>
-        /// <returns></returns>
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            List<Expression<Func<t_bd_branch_area, bool>>> resultExpressionList = new List<Expression<Func<t_bd_branch_area, bool>>>();
 
-            string searchType = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
 
-            // Only type "0" applies the base area filters; any other type returns no filters at
-            // all.
-            if ("0".Equals(searchType))
-            {
-                resultExpressionList.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return resultExpressionList;
-        }
-
-        protected override OOMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            var masterDTO = new OOMasterDTO();
-            return masterDTO;
-        }
-
-        public override List<OODetailDTO> GetDetails(string sheetNo,int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo)) throw new ArgumentNullException("sheetNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0) throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0) throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var details = new List<OODetailDTO>();
-            var dtoList3 = this.GetDetailBySql(sheetNo);
-            if (dtoList3 != null && dtoList3.Any())
-            {
-                details.AddRange(dtoList3);
-            }
-            // Sorting covers all lines, and total is the count of every line on the sheet.
-            details = OrderByDetailDTOList(details)(sort)(asc);
-            total = details.Count;
-
-            return details;
-        }
 
         public List<OODetailDTO> GetDetailBySql(string sheet_no)
         {

@@ -20,7 +20,7 @@ using EVMETOR.ESHOP5.Domain.Core.Repositories;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     //! 单据表应用服务实现类
-    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
     {
         /// <summary>
         /// 5.0  获取门店列表信息

@@ -16,8 +16,8 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO,
-                                                       t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
+
     {
         #region 出库单处理
 

@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
     {
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {
@@ -194,17 +194,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        /// <summary>
-        /// 获取合法的货号
-        /// </summary>
-        /// <param name="items"></param>
-        /// <returns>合法项集合</returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Same rule as GetValidQueryableItems and ValidateItems; keep all three in step.
-            items = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return items;
-        }
 
         /// <summary>
         /// 检查商品是否合法

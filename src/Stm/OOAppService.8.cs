@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 批发报价单（SO)
     /// </summary>
-    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
     {
         /// <summary>
         /// 物料查询结果转换到球台Detail，这个用于物料采集扫描进单加载球台时物料转换
@@ -56,56 +56,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return infos;
         }
 
-        /// <summary>
-        /// 这个用于物料采集扫描进单加载球台时物料转换
-        /// </summary>
-        /// <param name="item"></param>
-        /// <returns></returns>
-        protected override OODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new OODetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                large_qty = 0,
-                real_qty = 0,//采集有扫描数量的时候扫描的数量是基本单位，这里注意重新计算大的数量
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                box_conn_qty = item.box_conn_qty
-            };
-        }
 
         #region 金额刷新
-        /// <summary>
-        /// Only the line amount is recomputed here; carton count, tax and margin keep their
-        /// previous values.
-        /// </summary>
-        protected override void FreshDeatil(OODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0); //这个方法是前台刷新的时候辅助方法，用来刷新明细的金额相关属性，建议实现靠近前台
-        }
 
         /// <summary>
         /// Every derived field is rebuilt from real_qty, price, sale_price, tax and spec, so it is

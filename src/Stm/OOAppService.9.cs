@@ -13,8 +13,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO,
-       OOOrderDTO, OOItemDTO, EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
+    public partial class OOAppService
+
 
     {
         /// <summary>
@@ -259,94 +259,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return ret;
         }
 
-        /// <summary>
-        /// 获取对应单据类型的额外过滤条件
-        /// </summary>
-        /// <returns></returns>
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            /// where子句表达式
-            string strWhere = @"  and ii.sale_flag != '2' and (ii.item_stock = '1' or ii.combine_sta = '1')  ";
 
-            // Excludes items that are components of a combination item whose combine_sta is '4'.
-            strWhere += @"  and NOT exists(SELECT TOP 1 1 from t_bd_item_info i left join t_bd_item_combsplit c on c.comb_item_no = i.item_no WHERE c.item_no = ii.item_no and i.combine_sta = '4'  )    ";
-
-            return strWhere;
-        }
-
-        /// <summary>
-        /// type selects the query as "cls", "brand" or "supply". total is the count of all rows
-        /// returned after filtering.
-        /// </summary>
-        public override List<OOItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            List<OOItemDTO> listOOItemDTO = new List<OOItemDTO>();
-            total = 0;
-
-            String strSql = string.Empty;
-
-            switch (type)
-            {
-                case "cls":
-                    strSql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "brand":
-                    strSql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    strSql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-            }
-
-            string itemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? dicQueryParams["itemNo"] : "");
-            bool isItemExactMatch = SIConverter.TryBool(dicQueryParams.ContainsKey("isItemExactMatch") ? dicQueryParams["isItemExactMatch"] : false);
-
-            // A 13-character code without Chinese characters is matched exactly, without
-            // wildcards.
-            if (!string.IsNullOrEmpty(itemNo) && !SIConverter.IsHasChinese(itemNo) && itemNo.Trim().Length == 13)
-            {
-                //13位十三条码不处理
-            }
-            else
-            {
-                if (!isItemExactMatch)
-                {
-                    // Codes of 10 or more characters are treated as barcodes and prefix-matched.
-                    // Shorter text or Chinese names are matched anywhere.
-                    if (!string.IsNullOrEmpty(itemNo) && itemNo.Trim().Length >= 10 && !SIConverter.IsHasChinese(itemNo) /*查询标准为9则10位即是商品条码*/)
-                    {
-                        itemNo = itemNo + "%";
-                    }
-                    else
-                    {
-                        itemNo = "%" + itemNo + "%";
-                    }
-                }
-            }
-
-            List<OOItemDTO> listItems = null;
-
-            List<SqlParameter> pars = new List<SqlParameter> {
-            new SqlParameter("@branchno", stockNo),
-            new SqlParameter("@itemno", itemNo) };
-
-            // @branchno is bound to stockNo, not to the operator's branch.
-            listItems = ((DbContext)this.Repository).Database.SqlQuery<OOItemDTO>(strSql, pars.ToArray()).ToList();
-            listItems = SortList(listItems, dicQueryParams);
-
-            // Items with combine_sta "8" are dropped after sorting and before conversion, so they
-            // are not counted in total.
-            listItems = listItems.FindAll(x => x.combine_sta != "8");
-
-            listItems = Convert2ItemDTO_New(listItems);
-            if (listItems != null && listItems.Count > 0)
-            {
-                total = listItems.Count;
-                listOOItemDTO.AddRange(listItems);
-            }
-
-            return listOOItemDTO;
-        }
 
     }
 }

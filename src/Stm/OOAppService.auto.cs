@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// business service's hooks for saving, approving, pricing, importing and POS printing. Sheets
     /// are stored in t_im_sheet_master and t_im_sheet_detail.
     /// </summary>
-    public class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService
     {
 #pragma warning disable
         private EVMETOR.ESHOP5.Domain.Stm.Contract.IOOSetting _ooSetSrv;
@@ -130,36 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return sheetMst;
         }
 
-        protected override t_im_sheet_master CreateUpdateMaster(OOMasterDTO dto, string operId, string branchNo)
-        {
-            // 取得ERP单据信息
-            t_im_sheet_master sheetMst = new t_im_sheet_master();
-            sheetMst.sheet_no = dto.sheet_no;
-            sheetMst.branch_no = dto.branch_no;
-            sheetMst.memo = dto.memo;
-            sheetMst.supcust_no = dto.sup_no;
-            sheetMst.order_man = dto.order_man;
-            // The time stamp from the DTO is carried through, so the base can compare it with the
-            // stored row.
-            sheetMst.time_stamp = dto.time_stamp;
-            sheetMst.branch_flag = dto.branch_no;
-            sheetMst.reason_no = dto.reason_no;
-            sheetMst.approve_flag = ApproveFlag.NotApproved;
-            sheetMst.order_status = OrderStatus.Not;
-            sheetMst.db_no = dto.db_no;
-            return sheetMst;
-        }
 
-        //新增返回信息
-        protected override void DealNewReturnMasterDTO(OOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
         /// <summary>
         /// 处理编辑时的返回Dto信息
@@ -192,89 +163,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return d;
         }
 
-        protected override bool SaveNew(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // Details are written first and the master last. An empty or null list saves the
-                // master alone.
-                if (details != null && details.Count > 0)
-                {
-                    bool blGetExistProc;
-                    //获取局部类参数
-                    blGetExistProc = this.GetExistProc("pr_insert_im_sheet_detail");
-                    if (!blGetExistProc)
-                    {
-                        this.Repository.Add(details);
-                        this.Repository.Save();
-                    }
-                    else
-                    {
-                        // Column names and order must match the im_sheet_detail table type,
-                        // because table-valued parameters bind columns by position.
-                        DataTable importTable = GetNewDetailTable();
-                        foreach (var v in details)
-                        {
-                            DataRow tr = importTable.NewRow();
-                            tr["sheet_no"] = v.sheet_no;
-                            tr["item_no"] = v.item_no;
-                            tr["order_qty"] = v.order_qty;
-                            tr["real_qty"] = v.real_qty;
-                            tr["large_qty"] = v.large_qty;
-                            tr["orgi_price"] = v.orgi_price;
-                            tr["valid_price"] = v.valid_price;
-                            tr["sub_amt"] = v.sub_amt;
-                            tr["sale_price"] = v.sale_price;
-                            tr["tax"] = v.tax;
-                            // Null values fill the cells as is; the table's columns carry no type.
-                            tr["valid_date"] = v.valid_date;
-                            tr["other1"] = v.other1;
-                            tr["other2"] = v.other2;
-                            tr["other3"] = v.other3;
-                            tr["num1"] = v.num1;
-                            tr["num2"] = v.num2;
-                            tr["num3"] = v.num3;
-                            tr["memo"] = v.memo;
-                            tr["produce_date"] = v.produce_date;
-                            tr["row_id"] = v.row_id;
-                            tr["item_barcode"] = v.item_barcode;
-                            importTable.Rows.Add(tr);
-                        }
-                        var sqlParas = new List<SqlParameter>(){
-                                new SqlParameter("@detail",SqlDbType.Structured){Value=importTable,TypeName="im_sheet_detail"}};
-                        // The procedure call runs directly against the database, separately from
-                        // the Repository.Save that stores the master below.
-                        this.Repository.Database.ExecuteSqlCommand("pr_insert_im_sheet_detail @detail", sqlParas.ToArray());
-                    }
-                }
 
-                // The master is added and saved after the details in both branches.
-                this.Repository.Add(master);
-                this.Repository.Save();
-
-                return true;
-
-            }
-            catch (Exception ex)
-            {
-                // Any failure is returned as a message with false instead of being thrown. Details
-                // already written by the procedure are not removed here.
-                err = ex.Message;
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// The DataTable columns are untyped. Their order must follow the im_sheet_detail table
-        /// type.
-        /// </summary>
-        private DataTable GetNewDetailTable()
-        {
-            return new DataTable()
-            {
-                Columns = { "sheet_no", "item_no", "order_qty", "real_qty", "large_qty", "orgi_price", "valid_price", "sub_amt", "sale_price", "tax", "valid_date", "other1", "other2", "other3", "num1", "num2", "num3", "memo", "produce_date", "row_id", "item_barcode" }
-            };
-        }
 
         protected override t_im_sheet_master CreateApproveMaster(OOMasterDTO dto, string operId, string branchNo)
         {
@@ -1211,56 +1100,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
 
 
-        /// <summary>
-        /// POS打印纸单据内容赋值
-        /// </summary>
-        /// <param name="master">信息</param>
-        /// <param name="details">明细</param>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, OOMasterDTO master, List<OODetailDTO> details)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">" + printDto.title + "</td></tr>");
-            sb.Append(
-                "<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            // Text fields are HTML-encoded before being placed into the markup. The sheet number
-            // and branch name must be non-null because Trim is called on them.
-            sb.Append("<tr><td  colspan=\"2\">No:" + System.Net.WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">调出:" + System.Net.WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核时间:" + (master.work_date == null?"":master.work_date.ToString()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + System.Net.WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + System.Net.WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            sb.Append(
-                "<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            //====明细start=====
-            sb.Append("<tr><td  colspan=\"2\">");
-            sb.Append("<table border=\"0\"  style=\"width:97%;font-size:" + printDto.fontSize +
-                      ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            decimal decACount = (decimal)0.00;
-            foreach (var d in details)
-            {
-                sb.Append("<tr><td colspan=\"2\">" + System.Net.WebUtility.HtmlEncode(d.item_no.Trim()) + "/</td></tr>");
-                // Each quantity is rounded to two places before printing and before being added.
-                // The printed total therefore equals the sum of the printed lines: 1.004 and 2.333
-                // print as 1.00 and 2.33, total 3.33.
-                sb.Append("<tr><td>" + System.Net.WebUtility.HtmlEncode(d.item_name.Trim()) + "</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(d.real_qty), 2) + "</td></tr>");
-
-                decACount += Math.Round(Convert.ToDecimal(d.real_qty), 2);
-            }
-            sb.Append("</table>");
-            sb.Append("</td></tr>");
-            //====明细end=====
-            sb.Append(
-                "<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sb.Append("<tr><td>合计:</td><td align=\"right\">" + decACount + "&nbsp;</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + System.Net.WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
-            sb.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
-
-            sb.Append("</table>");
-            printDto.content = sb.ToString();
-        }
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
               // Keeps items that are not retired and are either stock-managed or have combine_sta
@@ -1269,28 +1108,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
               return lst;
         }
 
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // Checks run in this order, so an item with a status other than "1" gets the status
-            // message even if it also breaks the later rules.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-
-        }
 
       
 
@@ -1382,68 +1199,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        /// <summary>
-        /// 刷新订单商品数据
-        /// </summary>
-        protected override void FreshItem(OOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
 
         #region 选择商品navigator
 
-        private OOItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, OOItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            itemDTO = Convert2ItemDTO(item);
-
-            if (!string.IsNullOrEmpty(discount))
-            {
-                // The discount is written to the source item after the DTO has been built, so it
-                // does not reach itemDTO.
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-
-            return itemDTO;
-        }
 
         #endregion
 
 
-        protected override Func<OODetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // These keys are sorted here; every other key keeps the base ordering.
-            var func = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    func = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    func = e => e.sale_total;
-                    break;
-                case "produce_date":
-                    func = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    func = e => e.valid_date;
-                    break;
-                case "product_area":
-                    func = e => e.product_area;
-                    break;
-                case "vip_price":
-                    func = e => e.vip_price;
-                    break;
-                case "item_barcode":
-                    func = e => e.item_barcode;
-                    break;
-            }
-            return func;
-        }
 
 
         /// <summary>
@@ -1624,19 +1386,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
 
-        private void CompletePriceInfo_new(OOItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            dynamic branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            List<PriceDTO> priceLst = this.getItemPriceBase(new List<string>() { item.item_no }, stockNo, "3");
-            List<PriceDTO> salePriceLst = this.getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
-            if (priceLst.Any())
-            {
-                // The sale price is set only when a purchase price was found, taking the first
-                // sale price row.
-                item.price = (decimal?)priceLst.First().price;
-                item.sale_price = (decimal?)salePriceLst.First().price;
-            }
-        }
 
         public bool ReasonMust
         {

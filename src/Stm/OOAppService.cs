@@ -24,90 +24,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 出库通知单应用服务
     /// </summary>
-    public class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService : BaseBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        /// <summary>
-        /// The cast throws InvalidCastException if the base validator is not an IOOValidator.
-        /// </summary>
-        protected virtual IOOValidator Validator
-        {
-            get
-            {
-                return (IOOValidator)base.SheetValidator;
-            }
-        }
 
-        //当前出库通知单对应库存量处理设置服务
-        private IOOSetting _ooSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        public OOAppService()
-            : base(new OOValidator())
-        {
-            _ooSetSrv = new OOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (var detail in details)
-            {
-                // A missing price or quantity counts as zero, so 2.5 × 4 gives 10 but a null price
-                // gives 0. This replaces the sub_amt copied from the DTO, and it runs before the
-                // base call so the base step sees the recomputed amounts.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
-        protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null lists become empty so the loops below cannot throw. The replacement lists, not
-            // nulls, reach the base call. deletedDetails is neither replaced nor recomputed.
-            if (addedDetails == null)
-                addedDetails = new List<t_im_sheet_detail>();
-            if (updatedDetails == null)
-                updatedDetails = new List<t_im_sheet_detail>();
-            foreach (var detail in details)
-            {
-                // Same price × quantity rule as for new sheets.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-            foreach (var detail in addedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-            foreach (var detail in updatedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-
-        }
-        protected override t_im_sheet_master CreateNewMaster(OOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields no master rather than an exception.
-            if (dto == null)
-                return null;
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.branch_no = dto.branch_no;
-            master.order_man = dto.order_man;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            // The sheet number uses the "OO" prefix and the operator's branch, not dto.branch_no.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("OO", branchNo);
-            master.branch_flag = branchNo;
-            master.approve_flag = ApproveFlag.NotApproved;//审核标志初始化为未审核
-            master.order_status = OrderStatus.Not;//订货标志初始化为未订货
-
-            //多供应商出库
-            master.db_no = dto.db_no;
-            master.reason_no = dto.reason_no;  //出库原因
-            // Matches the prefix used for the sheet number.
-            master.trans_no = "OO";
-            return master;
-        }
         protected override t_im_sheet_master CreateUpdateMaster(OOMasterDTO dto, string operId, string branchNo)
         {
             t_im_sheet_master master = new t_im_sheet_master();
@@ -140,34 +60,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
-        }
-        /// <summary>
-        /// After an update only the modifier name and the new time stamp are returned.
-        /// </summary>
-        protected override void DealUpdateReturnMasterDTO(OOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, OODetailDTO dto)
-        {
-            t_im_sheet_detail detail = new t_im_sheet_detail();
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            detail.item_no = dto.item_no;
-            detail.large_qty = dto.large_qty;
-            detail.sale_price = dto.sale_price;
-            detail.memo = dto.memo;
-            detail.real_qty = dto.real_qty;
-            detail.sheet_no = sheetNo;
-            detail.item_barcode = dto.item_barcode;
-            detail.produce_date = dto.produce_date;
-            detail.sub_amt = dto.sub_amt;
-            detail.tax = dto.tax;
-            detail.valid_date = dto.valid_date;
-            // valid_price comes from the DTO's price field, and it is the price used for sub_amt.
-            detail.valid_price = dto.price;
-            return detail;
         }
         /// <summary>
         /// Master fields written on update. trans_no, oper_id, oper_date and sheet_no are not among

@@ -31,15 +31,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 调价单应用层服务。
     /// </summary>
-    public partial class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PCAppService
     {
 
         #region 构造函数及属性
 
-        private ICRSetting _crSetSrv;
-        private ISysSettingService _sysSetSrv;
-        private IOperGrantService _grantSrv;
-        private ISheetNoService _sheetNoSrv;
         private bool isOrderProceDiff;
 
         /// <summary>

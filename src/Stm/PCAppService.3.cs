@@ -9,8 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 { /// <summary>
   /// 商品调价  存储单据类
   /// </summary>
-    public partial class PCAppService : BaseBusinessAppService
-        <PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PCAppService
+
     {
         #region 查询是否正常
 
@@ -136,24 +136,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return whereList;
         }
 
-        /// <summary>
-        /// Builds e =&gt; e.P.StartsWith(v1) | e.P.StartsWith(v2) ..., where P is the property
-        /// named by propertyName. It must be a string property of TElement. The values must not be
-        /// empty, because Aggregate without a seed throws on an empty sequence.
-        /// </summary>
-        public static Expression<Func<TElement, bool>> BuildContainsExpression<TElement, TValue>(Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerable<TValue> values)
-        {
-            var startsWithMethod = typeof(string).GetMethod("StartsWith", new Type[] { typeof(string) });
-            var param=Expression.Parameter(typeof(TElement));
-
-            var prop = Expression.Property(param, 
-                typeof(TElement).GetProperty(propertyName));
-
-            var equals = values.Select(value => Expression.Call(prop, startsWithMethod, Expression.Constant(value)));
-            var body = equals.Aggregate<Expression>((accumulate, equal) => Expression.Or(accumulate, equal));
-
-            return Expression.Lambda<Func<TElement, bool>>(body, param);
-        }
         #endregion
 
         #region 抽象方法重载

@@ -10,9 +10,8 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PCAppService
     {
-        private ISheetNoService _sheetNoSrv;
         /// <summary>
         /// Detail columns listed for update. price_type and price_diff are not among them.
         /// </summary>
@@ -35,37 +34,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return mstDTO;
         }
 
-        /// <summary>
-        /// Always returns exactly one totals row. Null or empty input gives a row holding only the
-        /// label, with null totals.
-        /// </summary>
-        public override List<PCDetailDTO> GetFooterDTO(List<PCDetailDTO> details)
-        {
-            List<PCDetailDTO> footerList = new List<PCDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal totalAmt = 0, totalQty = 0;
-                foreach (var detail in details)
-                {
-                    // Null quantities and differences count as zero, so stock 5, null and 3 sum to
-                    // 8.
-                    totalQty += detail.stock_qty.GetValueOrDefault(0);
-                    totalAmt += detail.price_diff.GetValueOrDefault(0);
-                }
-                var dto = new PCDetailDTO();
-                dto.item_no = "合计";
-                dto.stock_qty = totalQty;
-                dto.price_diff = totalAmt;
-                footerList.Add(dto);
-            }
-            if (footerList.Count == 0)
-            {
-                var dto = new PCDetailDTO();
-                dto.item_no = "合计";
-                footerList.Add(dto);
-            }
-            return footerList;
-        }
 
         /// <summary>
         /// Only these three master columns are listed for approval.

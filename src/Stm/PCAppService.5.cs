@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Price-change order service: builds order lines from product records, then recalculates pack
     /// counts, line totals and included tax.
     /// </summary>
-    public class PCAppService : EVMETOR.ESHOP5.Application.Core.BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PCAppService
     {
         /// <summary>
         /// 把待转换的集合转为明细集合

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 调价：价格成本调价
     /// </summary>
-    public partial class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PCAppService
     {
         #region 输入商品串影响业务逻辑处理
 
@@ -94,33 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>
-        /// 进行价格信息补充:子类可以改写此方法
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="stockNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="curOperId"></param>
-        /// <param name="curBranchNo"></param>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var prices = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
-            // With no price row, sale_price keeps its current value. With several rows, the first
-            // one wins.
-            if (prices.Any())
-            {
-                item.sale_price = prices.First().price;
-            }
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
         public override void CompletePriceInfo(List<PCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
@@ -166,10 +140,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
         });
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
         }
 
 

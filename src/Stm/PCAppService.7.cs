@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PCAppService
     {
         /// <summary>
         /// 获取导入的数据

@@ -550,53 +550,50 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return predicates;
         }
         /// <summary>
-        /// 打印小票内容
+        /// 创建门店盘点的打印信息
         /// </summary>
-        /// <param name="printDto">打印输出对象</param>
-        /// <param name="master">主表对象</param>
-        /// <param name="details">明细对象</param>
+        /// <param name="master">门店盘点的头对象</param>
+        /// <param name="details">门店盘点的明细集合</param>
         public override void CreatePosPrintContent(PosPrintDTO printDto, PDMasterDTO master, List<PDDetailDTO> details)
         {
-            // sheet_no, branch_name, oper_range and every item_no are trimmed, so none of them may
-            // be null. details must not be null either. Names and memo are inserted as is, without
-            // HTML encoding.
             StringBuilder sb = new StringBuilder();
-            //表头样式
+            // The width and font size from printDto are placed into the style attribute as given,
+            // with no encoding.
             sb.Append("<table border=\"0\"  class=\"posprint\"   style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            //标题
+            //父标题
             sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">差异处理单</td></tr>");
             sb.Append("<tr><td colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-------------------------------------------------</td></tr>");
-            //单据编号
-            sb.Append("<tr><td colspan=\"2\">No:" + master.sheet_no.Trim() + "</td></tr>");
-            //盘点仓库
-            sb.Append("<tr><td colspan=\"2\">盘点仓库:" + master.branch_name.Trim() + "</td></tr>");
-            //盘点范围
-            string range = master.oper_range.Trim();
-            // Range codes 0 to 3 print as their names. Any other code prints as the trimmed raw
-            // value.
+            // Trim is called on sheet_no and branch_name, so either being null throws a
+            // NullReferenceException before any content is produced.
+            sb.Append("<tr><td colspan=\"2\">No:" + System.Net.WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
+            sb.Append("<tr><td colspan=\"2\">盘点仓库:" + System.Net.WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
+            //盘点类型
+            string CheckType = master.oper_range.Trim();
             switch (master.oper_range.Trim())
             {
                 case "0":
-                    range = "全场盘点";
+                    CheckType = "全场盘点";
                     break;
                 case "1":
-                    range = "单品盘点";
+                    CheckType = "单品盘点";
                     break;
                 case "2":
-                    range = "类别盘点";
+                    CheckType = "类别盘点";
                     break;
                 case "3":
-                    range = "品牌盘点";
+                    CheckType = "品牌盘点";
                     break;
             }
-            sb.Append("<tr><td colspan=\"2\">盘点范围:" + range + "</td></tr>");
+
+            sb.Append("<tr><td colspan=\"2\">盘点范围:" + System.Net.WebUtility.HtmlEncode(CheckType) + "</td></tr>");
             //审核时间
-            sb.Append("<tr><td colspan=\"2\">审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.Value.ToString("yyyy-MM-dd")) + "</td></tr>");
+            sb.Append("<tr><td colspan=\"2\">审核时间:" + (master.work_date == null ? "" : master.work_date.Value.ToString("yyyy-MM-dd")) + "</td></tr>");
             //审核人
-            sb.Append("<tr><td colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
+            sb.Append("<tr><td colspan=\"2\">审核人：" + System.Net.WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
             //制单人
-            sb.Append("<tr><td colspan=\"2\">制单人：" + master.oper_name + "</td></tr>");
+            sb.Append("<tr><td colspan=\"2\">制单人：" + System.Net.WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
             sb.Append("<tr><td colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-------------------------------------------------</td></tr>");
+            //详细信息部分
             sb.Append("<tr><td colspan=\"2\">");
             sb.Append("<table border=\"0\"  style=\"width:97%;table-layout:fixed;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
             sb.Append("<tr>");
@@ -606,45 +603,48 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sb.Append("<th style=\"font-weight:normal;\" align=\"right\">差异</th>");
             sb.Append("</tr>");
 
-            decimal stock_qty = 0;
-            decimal check_qty = 0;
-            decimal balance_qty = 0;
-            foreach (PDDetailDTO d in details)
+            decimal stock_qty = 0m;
+            decimal check_qty = 0m;
+            decimal balance_qty = 0m;
+            // details is iterated directly, so a null list throws; an empty list prints a header
+            // row and zero totals.
+            foreach (var det in details)
             {
                 sb.Append("<tr>");
-                sb.Append("<td style=\"width: 35%;word-wrap: break-word;\">" + d.item_no.Trim() + "</td>");
-                // Row quantities are rounded to 2 decimal places for display only.
-                sb.Append("<td style=\"text-align: right\">" + Math.Round(Convert.ToDecimal(d.stock_qty), 2).ToString().Trim() + "</td>");
-                sb.Append("<td style=\"text-align: right\">" + Math.Round(Convert.ToDecimal(d.check_qty), 2).ToString().Trim() + "</td>");
-                sb.Append("<td style=\"text-align: right\">" + Math.Round(Convert.ToDecimal(d.balance_qty), 2).ToString().Trim() + "</td>");
+                // item_no is trimmed before encoding, so a null item number throws.
+                sb.Append("<td style=\"width: 35%;word-wrap: break-word;\">" + System.Net.WebUtility.HtmlEncode(det.item_no.Trim()) + "</td>");
+                // Convert.ToDecimal turns a null quantity into 0, so missing values print as 0 and
+                // add nothing to the totals.
+                sb.Append("<td style=\"text-align: right\">" + Math.Round(Convert.ToDecimal(det.stock_qty), 2).ToString().Trim() + "</td>");
+                sb.Append("<td style=\"text-align: right\">" + Math.Round(Convert.ToDecimal(det.check_qty), 2).ToString().Trim() + "</td>");
+                sb.Append("<td style=\"text-align: right\">" + Math.Round(Convert.ToDecimal(det.balance_qty), 2).ToString().Trim() + "</td>");
                 sb.Append("</tr>");
-                sb.Append("<tr><td colspan=\"4\">" + d.item_name + "</td></tr>");
-                // Totals add the unrounded quantities and are rounded once at the end, so they can
-                // differ from the sum of the printed rows. Two rows of 1.004 print as 1.00 each,
-                // but the total prints 2.01. A null quantity converts to 0.
-                stock_qty += Convert.ToDecimal(d.stock_qty);
-                check_qty += Convert.ToDecimal(d.check_qty);
-                balance_qty += Convert.ToDecimal(d.balance_qty);
+                sb.Append("<tr><td colspan=\"4\">" + System.Net.WebUtility.HtmlEncode(det.item_name) + "</td></tr>");
+
+                // Totals add the unrounded values and are rounded only when printed, so e.g. 0.004
+                // plus 0.004 prints per row as 0 and 0 but totals 0.01.
+                stock_qty += Convert.ToDecimal(det.stock_qty);
+                check_qty += Convert.ToDecimal(det.check_qty);
+                balance_qty += Convert.ToDecimal(det.balance_qty);
             }
             sb.Append("</table>");
             sb.Append("</td></tr>");
             sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">-------------------------------------------------</td></tr>");
             sb.Append("<tr>");
             sb.Append("<td colspan=\"2\">");
-            //表格样式
             sb.Append("<table border=\"0\" style=\"width: 100%; table-layout: fixed; font-size: 12\" cellpadding=\"0\" cellspacing=\"0\">");
-            //合记
             sb.Append("<td style=\"width: 35%; word-wrap: break-word\">合计:</td>");
+            // Each total is rounded to two places; the trailing en space keeps the figures off the
+            // right edge of the receipt.
             sb.AppendFormat("<td style=\"text-align: right\">{0}&ensp;</td>", Math.Round(Convert.ToDecimal(stock_qty), 2).ToString());
-            //数量
             sb.AppendFormat("<td style=\"text-align: right\">{0}&ensp;</td>", Math.Round(Convert.ToDecimal(check_qty), 2).ToString());
             sb.AppendFormat("<td style=\"text-align: right\">{0}&ensp;</td>", Math.Round(Convert.ToDecimal(balance_qty), 2).ToString());
             sb.Append("</table>");
             sb.Append("</td>");
             sb.Append("</tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
-            sb.Append("</table>");
 
+            sb.Append("<tr><td  colspan=\"2\">备注：" + System.Net.WebUtility.HtmlEncode(master.memo) + "</td></tr>");
+            sb.Append("</table>");
             printDto.content = sb.ToString();
         }
         /// <summary>

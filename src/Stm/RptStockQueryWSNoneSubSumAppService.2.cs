@@ -21,10 +21,8 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryWSNoneSubSumAppService : BaseReportAppService<RptStockQueryWSDTO>
+    public partial class RptStockQueryWSNoneSubSumAppService
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
-        private IOperGrantService operGntSrv = new OperGrantService();
 
         //没有下级权限的情况下使用
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -499,13 +497,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return result;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,
-                     SUM(stock_sale) AS stock_sale,SUM(stock_base) AS stock_base,SUM(nottax_amt) AS nottax_amt ,
-                     SUM(stock_scheme) AS stock_scheme ";
-        }
 
         /// <summary>
         /// 检查供应商是否存在
@@ -531,97 +522,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        
-        {
-            var parameters = new List<SqlParameter>();
-            //分支查询条件
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //商品内码查询条件
-            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            //商品名称查询条件
-            if (conditions.ContainsKey("item_name") && !String.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_name", "%" + conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-            //商品货号查询条件
-            if (conditions.ContainsKey("item_subno") && !String.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            //值货类型
-            if (conditions.ContainsKey("item_rem") && !String.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-            //商品规格
-            if (conditions.ContainsKey("item_supcust") && !String.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-            //商品类别查询条件
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            //商品品牌查询条件
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                //是否统计六位品牌 最新
-                var six_branch = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true);
-                if (six_branch == "1")
-                {
-                    //如果开启六位品牌统计则 生效
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            //主要供应商--revised
-            if (conditions.ContainsKey("supcust_no") && !String.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                string strSupNo = conditions["supcust_no"].ToObject<string>().Trim();
-                if (strSupNo.IndexOf('[') == 0 && strSupNo.Contains('[') && strSupNo.Contains(']'))
-                {
-                    strSupNo = strSupNo.Substring(1, strSupNo.IndexOf(']') - 1);
-                    parameters.Add(new SqlParameter("@supcust_no", strSupNo));
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@supcust_no", strSupNo + "%"));
-                }
-            }
-            //门店类别查询条件
-            if (conditions.ContainsKey("branch_clsno") && !String.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
 
-            //库存量小于
-            if (conditions.ContainsKey("stock_less") && !String.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()) && conditions["stock_less"].ToObject<decimal?>().HasValue)
-            {
-                parameters.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-            }
-            //库存量大于
-            if (conditions.ContainsKey("stock_more") && !String.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()) && conditions["stock_more"].ToObject<decimal?>().HasValue)
-            {
-                parameters.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-            }
-            return parameters;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
 
         public string SupGrantFlag(string CurrentOperId)
         {

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 库存查询（带辅助数量、金额、无汇总）推荐
     /// </summary>
-    public class RptStockQueryWSNoneSubSumAppService : BaseReportAppService<RptStockQueryWSDTO>
+    public partial class RptStockQueryWSNoneSubSumAppService : BaseReportAppService<RptStockQueryWSDTO>
     {
         /// <summary>
         /// Report service for stock totals with auxiliary quantities and amounts; it supplies only
@@ -42,33 +42,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         private ISysSettingService sysSetSrv = new SysSettingService();
         private IOperGrantService operGntSrv = new OperGrantService();
 
-        /// <summary>
-        /// 检查唯一
-        /// </summary>
-        /// <param name="supcust_no"></param>
-        /// <param name="supcust_flag"></param>
-        /// <returns>存在:true,不存在:false</returns>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            //判断条件
-            var repos = new EvmetorRepository();
-            // Exact match on both code and flag; the result is only tested for emptiness, so more
-            // than one matching row still counts as existing.
-            string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var list = repos.Database.SqlQuery<t_bd_supcust_info>(sql,
-                                                 new SqlParameter("@supcust_no", supcust_no),
-                                                 new SqlParameter("@supcust_flag", supcust_flag)).ToList();
-
-            // An empty result means the supplier code is not registered under that flag.
-            if (list.Count == 0)
-            {
-                return false;
-            }
-            else
-            {
-                return true;
-            }
-        }
 
         /// <summary>
         /// Turns the request conditions into SQL parameters. A parameter is added only when its key

@@ -17,9 +17,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 商品库存查询统计报表
     /// </summary>
-    public class RptStockQueryWStockAppService : BaseGroupReportAppService<RptStockQueryWStockDTO>
+    public partial class RptStockQueryWStockAppService
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>
         /// 根据SQL参数获取SQL命令
@@ -621,46 +620,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        protected override string GetSumSqlString()
-        {
-            // Each summed column must exist in the query above and appear the same way in
-            // GetSumDictionary. Unit prices such as cost_price and sale_price are not summed.
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(no_dv_qty) AS no_dv_qty,
-                     SUM(stock_sale) AS stock_sale,SUM(stock_base) AS stock_base,SUM(nottax_amt) AS nottax_amt ";
-        }
 
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            // Keys must match the query's column names, and this map lists the same nine columns
-            // as GetSumSqlString.
-            return new Dictionary<string, SumExpression>{
-                 {"stock_qty", new  SumExpression("SUM(stock_qty)")},
-                 {"jcstock_qty", new  SumExpression("SUM(jcstock_qty)")},
-                 {"large_qty", new  SumExpression("SUM(large_qty)")},
-                 {"stock_amt", new  SumExpression("SUM(stock_amt)")},
-                 {"jcstock_amt", new  SumExpression("SUM(jcstock_amt)")},
-                 {"stock_sale", new  SumExpression("SUM(stock_sale)")},
-                 {"stock_base", new  SumExpression("SUM(stock_base)")},
-                 {"nottax_amt", new  SumExpression("SUM(nottax_amt)")},
-                 {"no_dv_qty", new  SumExpression("SUM(no_dv_qty)")},
-
-            };
-        }
-        /// <summary>
-        /// 分组的字符串
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetGroupByFields()
-        {
-            // Grouping and the default sort both use branch_no.
-            List<string> result = new List<string>
-            {
-               "branch_no"
-            };
-
-            return result;
-        }
         /// <summary>
         /// 排序字符
         /// </summary>
@@ -673,121 +633,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return result;
         }
 
-        //检验供应商编号是否存在
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository entities = new EvmetorRepository();
-            string sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            List<t_bd_supcust_info> bshList = entities.Database.SqlQuery<t_bd_supcust_info>(sql,
-                                     new SqlParameter("@supcust_no", supcust_no),
-                                     new SqlParameter("@supcust_flag", supcust_flag)
-                                      ).ToList();
-            // True when at least one supplier row matches both code and flag.
-            if (bshList.Count == 0) return false;
-            else return true;
-        }
-
-        /// <summary>
-        /// 参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="time"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % makes this a prefix match, so '0001' also takes longer stock
-                // branch codes that start with it.
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                // Item names match anywhere in the name, while the other text filters match as a
-                // prefix.
-                parameters.Add(new SqlParameter("@item_name", "%" + conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
 
 
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                string brandSix = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true);
-                if (brandSix == "1")
-                {
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                // A value starting with '[' and containing ']' is an exact code: '[S01]Name' gives
-                // 'S01' with no wildcard. Any other value matches as a prefix.
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-                    parameters.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@supcust_no", supcust_no + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("stock_less") && !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>())
-                && conditions["stock_less"].ToObject<decimal?>().HasValue)
-            {
-                // The value is passed as a decimal parameter, so the comparison is numeric.
-                parameters.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-            }
-
-            if (conditions.ContainsKey("stock_more") && !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>())
-                 && conditions["stock_more"].ToObject<decimal?>().HasValue)
-            {
-                parameters.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-            }
-
-            return parameters;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
     }
 }

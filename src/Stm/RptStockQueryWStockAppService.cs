@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Per-branch grouped stock report; it uses the same filter parameters as the ungrouped stock
     /// query and adds no_dv_qty to the totals.
     /// </summary>
-    public class RptStockQueryWStockAppService : BaseGroupReportAppService<RptStockQueryWStockDTO>
+    public partial class RptStockQueryWStockAppService : BaseGroupReportAppService<RptStockQueryWStockDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -58,14 +58,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return fieldList;
         }
 
-        /// <summary>
-        /// An empty list adds no extra ordering beyond what the base class applies.
-        /// </summary>
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> fieldList = new List<string>();
-            return fieldList;
-        }
 
         /// <summary>
         /// Read only to decide between exact and prefix matching on brand.

@@ -9,7 +9,7 @@ using System;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
     {
         public override int GetItems(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, out TGItemDTO itemDTO, ref string msg)
         {
@@ -110,118 +110,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return 1;
         }
 
-        /// <summary>
-        /// GetItemsEx-New
-        /// </summary>
-        private TGItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,
-            TGItemDTO itemDTO,
-            string discount,
-            bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-            // Prices are filled on the queried row before conversion because the converter copies
-            // price and sale_price from it. The fresh-goods step and the refresh then work on the
-            // new copy, and that copy is what is returned.
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-            itemDTO = Convert2ItemDTO_New(itemDTO);
 
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
 
-            return itemDTO;
-        }
 
-        /// <summary>
-        /// 构造前端的ItemDTO-New
-        /// </summary>
-        /// <param name="items"></param>
-        /// <returns></returns>
-        private List<TGItemDTO> Convert2ItemDTO_New(List<TGItemDTO> items)
-        {
-            var query = from item in items
-                        select new TGItemDTO
-                        {
-                            item_no = item.item_no,
-                            item_name = item.item_name,
-                            item_rem = item.item_rem,
-                            item_supcust = item.item_supcust,
-                            item_subno = item.item_subno,
-                            item_size = item.item_size,
-                            item_price = item.item_price,
-                            spec = item.purchase_spec,
-                            tax = item.purchase_tax,
-                            unit_no = item.unit_no,
-                            pro_code1 = item.pro_code1,
-                            pro_code2 = item.pro_code2,
-                            pro_code3 = item.pro_code3,
-                            pro_code4 = item.pro_code4,
-                            pro_code5 = item.pro_code5,
-                            pro_code6 = item.pro_code6,
-                            stock_type = item.stock_type,
-                            valid_days = item.valid_days,
-                            price = item.price,
-                            cost_price = item.avg_cost,
-                            sale_price = item.sale_price,
-                            stock_qty = item.stock_qty,
-                            box_conn_qty = item.box_conn_qty,
-                            db_no = "-",
-                            build_date = item.build_date
-                        };
-            return query.ToList();
-        }
-
-        /// <summary>
-        /// Unlike the list overload, this copies product_area and leaves build_date out. cost_price
-        /// comes from avg_cost, and spec and tax come from the purchase fields.
-        /// </summary>
-        private TGItemDTO Convert2ItemDTO_New(TGItemDTO item)
-        {
-            TGItemDTO item_dto = new TGItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty,
-                box_conn_qty = item.box_conn_qty,
-                db_no = "-"
-            };
-
-            return item_dto;
-        }
-
-        private void CompletePriceInfo_new(TGItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            string loginBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            List<string> itemnos = new List<string> { item.item_no };
-            List<PriceDTO> priceLst = getItemPriceBase(itemnos, stockNo, "3");
-            List<PriceDTO> salePriceLst = getItemPriceBase(itemnos, stockNo, "2");
-
-            // sale_price is set from the second lookup only when the first lookup found a price.
-            // Otherwise both prices stay as the query loaded them.
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
-            }
-        }
     }
 }

@@ -18,24 +18,10 @@ using Gma.QrCodeNet.Encoding;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("TGGrid", "TGSheet")]
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO,TGItemDTO,t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
     {
-        public override bool IsItemAdditionalProps => true;
 
-        private ITGSetting _tgSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        /// <summary>
-        /// The validator given to the base constructor is read back here as the TG validator.
-        /// </summary>
-        protected virtual ITGValidator Validator => (ITGValidator)base.SheetValidator;
 
-        public TGAppService()
-            : base(new TGValidator())
-        {
-            _tgSetSrv = new TGSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
         protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
         {
@@ -127,25 +113,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return m;
         }
 
-        protected override t_im_sheet_master CreateUpdateMaster(TGMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_sheet_master m = new t_im_sheet_master();
-            // sheet_no from the DTO identifies the stored sheet being edited.
-            m.sheet_no = dto.sheet_no;
-            m.branch_no = dto.branch_no;
-            m.memo = dto.memo;
-            m.supcust_no = dto.sup_no;
-            m.order_man = dto.order_man;
-            m.time_stamp = dto.time_stamp;
-            // On update, branch_flag follows the DTO branch rather than the caller's branch.
-            m.branch_flag = dto.branch_no;
-            m.reason_no = dto.reason_no;
-            // Saving an edit puts the sheet back to not approved with no order status.
-            m.approve_flag = ApproveFlag.NotApproved;
-            m.order_status = OrderStatus.Not;
-            m.db_no = dto.db_no;
-            return m;
-        }
 
         protected override void DealNewReturnMasterDTO(TGMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -158,11 +125,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.print_num = master.print_num;
         }
 
-        protected override void DealUpdateReturnMasterDTO(TGMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_im_sheet_master CreateApproveMaster(TGMasterDTO dto, string operId, string branchNo)
         {

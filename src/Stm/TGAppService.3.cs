@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
     {
         #region 审核&明细审核数据查询
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterApproveProperties()

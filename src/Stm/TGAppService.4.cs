@@ -15,10 +15,9 @@ using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("TGGrid", "TGSheet")]
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO,
-        TGItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
+
+
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo,
             bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes,

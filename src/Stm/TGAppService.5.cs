@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Application.Core.Dto.Bas.Prods;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0" , string isRptQuery = "0", string queryType = "")
         {

@@ -16,7 +16,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class TGAppService: BaseBusinessAppService<TGMasterDTO,TGDetailDTO,TGOrderDTO,TGItemDTO,t_im_sheet_master,t_im_sheet_detail>
+    public partial class TGAppService
     {
         /// <summary>
         /// 根据单据号和单据类型导入明细单

@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
     {
         /// <summary>
         /// 获取有效的查询对象。
@@ -212,18 +212,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        /// <summary>
-        /// 获取DTO集合。
-        /// </summary>
-        /// <param name="items">商品DTO集合</param>
-        /// <returns>DTO集合</returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Unlike GetValidQueryableItems, this keeps bundle items (combine_sta "1") even when
-            // they are not stock-managed.
-            List<InnerItemInfo> list = items.Where(e => e.sale_flag != "2" &&
-                                              (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return list;
-        }
     }
 }

@@ -17,8 +17,7 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    [BaseAdditional("TGGrid", "TGSheet")]
-    public class TGAppService : EVMETOR.ESHOP5.Application.Core.BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
     {
         /// <summary>
         /// The projection runs inside the IQueryable, so Entity Framework must translate it. Adding

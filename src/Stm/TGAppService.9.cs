@@ -19,8 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// TG为存储TG->Grid TG->Sheet缩写
     /// 注意：资源先取Grid的，再取Sheet的
     /// </summary>
-    public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO,
-        t_im_sheet_master, t_im_sheet_detail>
+    public partial class TGAppService
+
     {
         #region Scan
 
@@ -148,67 +148,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        private TGItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, TGItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName(item);
-            itemDTO = Convert2ItemDTO(item);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                item.num1 = Convert.ToDecimal(discount);
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
         #endregion
 
-        protected override Func<TGDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // Keys not listed here keep the base class ordering.
-            Func<TGDetailDTO, object> orderBy = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    orderBy = e => e.sale_price;
-                    break;
-                case "sale_total":
-                    orderBy = e => e.sale_total;
-                    break;
-                case "produce_date":
-                    orderBy = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    orderBy = e => e.valid_date;
-                    break;
-                case "product_area":
-                    orderBy = e => e.product_area;
-                    break;
-                case "vip_price":
-                    orderBy = e => e.vip_price;
-                    break;
-                case "item_barcode":
-                    orderBy = e => e.item_barcode;
-                    break;
-                default:
-                    break;
-            }
-            return orderBy;
-        }
         #endregion
 
         #region Load Select Item
-        /// <summary>
-        /// 获取额外的WhereSQL
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // Starts with " and " because it is appended to a WHERE clause that already exists.
-            string strSQL = " and ii.sale_flag <> '2' and ii.item_stock = '1' and ii.combine_sta <> '1'";
-            return strSQL;
-        }
         public override List<TGItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
         {
             List<TGItemDTO> lstRet = new List<TGItemDTO>();

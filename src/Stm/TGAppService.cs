@@ -20,7 +20,7 @@ using System.Runtime.CompilerServices;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
 	[BaseAdditional("TGGrid", "TGSheet")]
-	public class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
+	public partial class TGAppService : BaseBusinessAppService<TGMasterDTO, TGDetailDTO, TGOrderDTO, TGItemDTO, t_im_sheet_master, t_im_sheet_detail>
 	{
 		// 转货设置
 		private ITGSetting _tgSetSrv;
@@ -42,85 +42,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 		protected virtual ITGValidator Validator { get { return (ITGValidator)SheetValidator; } }
 
-		protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
-		{
-			// The total is nullable, so any outgoing line with a null sub_amt makes the whole sum
-			// null by lifted addition.
-			decimal? total = 0;
-			foreach (t_im_sheet_detail detail in details)
-			{
-				// Only lines whose db_no is "-" count toward the sheet total, so the stored
-				// sheet_amt is the outgoing amount only. For example, lines of -,30 / +,20 / -,5
-				// give 35.
-				if (detail.db_no == "-")
-					total += detail.sub_amt;
-			}
-			// On a new save, sub_amt is taken as sent and not recomputed here, unlike the update
-			// path.
-			master.sheet_amt = total;
-		}
 
-		protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details,
-										List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails,
-										List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
-		{
-			// Null added or updated lists are replaced with empty ones so the loops below can run
-			// without null checks.
-			if (addedDetails == null) addedDetails = new List<t_im_sheet_detail>();
-			if (updatedDetails == null) updatedDetails = new List<t_im_sheet_detail>();
 
-			decimal? total = 0;
-			foreach (t_im_sheet_detail detail in details)
-			{
-				// On update, each line's amount is rebuilt from valid_price times real_qty, with
-				// null read as 0. For example, 12.5 × 4 gives 50, and a null price gives 0. This
-				// happens before the line is summed.
-				detail.sub_amt = (detail.valid_price ?? 0) * (detail.real_qty ?? 0);
-				if (detail.db_no == "-")
-					total += detail.sub_amt;
-			}
-
-			// Added and updated lines get the same amount rule but are not summed here. Only the
-			// details list feeds sheet_amt.
-			foreach (t_im_sheet_detail detail in addedDetails)
-			{
-				detail.sub_amt = (detail.valid_price ?? 0) * (detail.real_qty ?? 0);
-			}
-			foreach (t_im_sheet_detail detail in updatedDetails)
-			{
-				detail.sub_amt = (detail.valid_price ?? 0) * (detail.real_qty ?? 0);
-			}
-
-			// The master total is assigned after all lines are recomputed, so it reflects the
-			// rebuilt amounts.
-			master.sheet_amt = total;
-		}
-
-		protected override t_im_sheet_master CreateNewMaster(TGMasterDTO dto, string operId, string branchNo)
-		{
-			if (dto == null) return null;
-			t_im_sheet_master obj = new t_im_sheet_master();
-			obj.branch_no = dto.branch_no;
-			obj.order_man = dto.order_man;
-			obj.memo = dto.memo;
-			obj.supcust_no = dto.sup_no;
-
-			obj.oper_date = dto.oper_date;
-			obj.oper_id = dto.oper_id;
-			obj.time_stamp = dto.time_stamp;
-
-			// A new sheet number with prefix "TG" is drawn for the login branch, not for
-			// dto.branch_no. branch_flag below records the same login branch.
-			obj.sheet_no = _sheetNoSrv.GetSheetNo("TG", branchNo);
-			obj.branch_flag = branchNo;
-			// New sheets always start unapproved with order status Not, whatever the DTO carries.
-			obj.approve_flag = ApproveFlag.NotApproved;
-			obj.order_status = OrderStatus.Not;
-			obj.db_no = dto.db_no;
-			obj.reason_no = dto.reason_no;
-			obj.trans_no = "TG";
-			return obj;
-		}
 
 		protected override t_im_sheet_master CreateUpdateMaster(TGMasterDTO dto, string operId, string branchNo)
 		{
@@ -144,15 +67,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 			return obj;
 		}
 
-		protected override void DealNewReturnMasterDTO(TGMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-		{
-			mstDTO.sheet_no = master.sheet_no;
-			mstDTO.oper_id = operId;
-			mstDTO.oper_name = operName;
-			mstDTO.time_stamp = master.time_stamp;
-			mstDTO.sheet_amt = master.sheet_amt;
-			mstDTO.print_num = master.print_num;
-		}
 
 		protected override void DealUpdateReturnMasterDTO(TGMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
 		{
@@ -160,57 +74,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 			mstDTO.time_stamp = master.time_stamp;
 		}
 
-		protected override t_im_sheet_detail CreateDetail(string sheetNo, TGDetailDTO dto)
-		{
-			t_im_sheet_detail obj = new t_im_sheet_detail();
-			obj.flow_id = dto.flow_id;
-			obj.row_id = dto.row_id;
-			obj.item_no = dto.item_no;
-			obj.large_qty = dto.large_qty;
-			obj.sale_price = dto.sale_price;
-			obj.memo = dto.memo;
-			obj.real_qty = dto.real_qty;
-			obj.sheet_no = sheetNo;
-			obj.item_barcode = dto.item_barcode;
-			obj.produce_date = dto.produce_date;
-			obj.sub_amt = dto.sub_amt;
-			obj.tax = dto.tax;
-			obj.valid_date = dto.valid_date;
-			// The DTO's price is stored as valid_price, which later drives sub_amt on update.
-			obj.valid_price = dto.price;
-			obj.db_no = dto.db_no;
-			return obj;
-		}
 
-		protected override t_im_sheet_master CreateApproveMaster(TGMasterDTO dto, string operId, string branchNo)
-		{
-			if (dto == null) return null;
-			t_im_sheet_master obj = new t_im_sheet_master();
-			obj.sheet_no = dto.sheet_no;
-			obj.branch_no = dto.branch_no;
-			obj.d_branch_no = dto.d_branch_no;
-			obj.voucher_no = dto.voucher_no;
-			obj.db_no = dto.db_no;
-			obj.supcust_no = dto.sup_no;
-			obj.order_man = dto.order_man;
-			obj.time_stamp = dto.time_stamp;
 
-			obj.confirm_man = operId;
-			// The approval time is the server's local clock at the moment the master is built.
-			obj.work_date = DateTime.Now;
-			obj.approve_flag = ApproveFlag.Approved;
-			return obj;
-		}
-
-		protected override void DealApproveReturnMasterDTO(TGMasterDTO mstDTO, t_im_sheet_master master, string operId,
-																string operName, string branchNo, string branchName)
-		{
-			mstDTO.work_date = master.work_date;
-			mstDTO.confirm_man = operId;
-			mstDTO.confirm_manName = operName;
-			mstDTO.time_stamp = master.time_stamp;
-			mstDTO.isApproved = true;
-		}
 
 		#region 获取能看到的调出调入库房
 
@@ -597,53 +462,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 		}
 		#endregion
 			
-		/// <summary>
-		/// POS机打印
-		/// </summary>
-		/// <param name="printDto"></param>
-		/// <param name="master"></param>
-		/// <param name="details"></param>
-		public override void CreatePosPrintContent(PosPrintDTO printDto, TGMasterDTO master, List<TGDetailDTO> details)
-		{
-			StringBuilder content = new StringBuilder();
-
-			content.Append(@"<table border=""0""  class=""posprint""   style=""width:" + printDto.tbWidth + @";font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-			content.Append(@"<tr style=""height:" + printDto.titleHeight + @";""><td align=""center""  colspan=""2"">" + printDto.title + @"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------------</td></tr>");
-			// Text values are HTML-encoded, while print settings such as width and title are
-			// inserted as given.
-			content.Append(@"<tr><td  colspan=""2"">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + @"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"">调出:" + WebUtility.HtmlEncode(master.branch_name.Trim()) + @"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"">审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + @"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + @"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"">制单人：" + WebUtility.HtmlEncode(master.oper_name) + @"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------------</td></tr>");
-
-            content.Append(@"<tr><td  colspan=""2"">");
-			content.Append(@"<table border=""0""  style=""width:97%;font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-			content.Append(@"<tr><td style=""width:70%"">货号/品名</td><td  style=""width:30%"" align=""right"">数量</td></tr>");
-			decimal sum_qty = 0;
-
-			foreach (TGDetailDTO detail in details)
-			{
-				// item_no and item_name are trimmed, so a null value throws here.
-				content.Append(@"<tr><td colspan=""2"">" + WebUtility.HtmlEncode(detail.item_no.Trim()) + @"/</td></tr>");
-				// Quantities are rounded to 2 places per line, and the total adds those rounded
-				// values. For example, 1.005 + 2.004 prints 1.01 and 2.00 with a total of 3.01.
-				content.Append(@"<tr><td>" + WebUtility.HtmlEncode(detail.item_name.Trim()) + @"</td><td align=""right"">" + Math.Round(Convert.ToDecimal(detail.real_qty), 2).ToString().Trim() + @"</td></tr>");
-				sum_qty += Math.Round(Convert.ToDecimal(detail.real_qty), 2);
-			}
-			content.Append(@"</table>");
-			content.Append(@"</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------------</td></tr>");
-			content.Append(@"<tr><td>合计:</td><td align=""right"">" + sum_qty.ToString() + @"&nbsp;</td></tr>");
-			content.Append(@"<tr><td  colspan=""2"">备注：" + WebUtility.HtmlEncode(master.memo) + @"</td></tr>");
-			content.Append(@"<tr style=""height:50px""><td  colspan=""2"">取货人签名：</td></tr>");
-			content.Append(@"<tr style=""height:50px""><td  colspan=""2"">收货人签名：</td></tr>");
-			content.Append(@"</table>");
-
-			printDto.content = content.ToString();
-		}
 
 		#region 商品监控相关
 
@@ -711,52 +529,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 			};
 			return dto;
 		}
-		protected override TGDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-		{
-			return new TGDetailDTO
-			{
-				item_no = item.item_no,
-				item_name = item.item_name,
-				item_subno = item.item_subno,
-				item_supcust = item.item_supcust,
-				item_rem = item.item_rem,
-				item_size = item.item_size,
-				spec = item.purchase_spec,
-				tax = item.purchase_tax,
-				unit_no = item.unit_no,
-				item_price = item.item_price,
-				pro_code1 = item.pro_code1,
-				pro_code2 = item.pro_code2,
-				pro_code3 = item.pro_code3,
-				pro_code4 = item.pro_code4,
-				pro_code5 = item.pro_code5,
-				pro_code6 = item.pro_code6,
-				stock_type = item.stock_type,
-				product_area = item.product_area,
-				valid_days = item.valid_days,
-				large_qty = 0,
-				real_qty = 0,
-				sale_price = item.sale_price,
-				price = item.price,
-				cost_price = item.avg_cost,
-				sub_amt = 0,
-				sale_total = 0,
-				tax_amt = 0,
-				memo = "",
-				box_conn_qty = item.box_conn_qty
-			};
-		}
-		protected override void FreshDeatil(TGDetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-		{
-			// The line amount is price times real quantity, with null read as 0. The refresh flags
-			// are ignored.
-			d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-		}
 
-		protected override void FreshItem(TGItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-		{
-			d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-		}
 
 
 		private TGItemDTO getItemsEx(string stockNo, Dictionary<string, dynamic> queryParams, string curOperId,
@@ -818,87 +591,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 			return extraWhere;
 		}
 
-		/// <summary>
-		/// 搜索商品扩展方法
-		/// </summary>
-		/// <param name="type">类型，如按类别查商品 (cls)，品牌 (brand)，供应商 (supply)</param>
-		/// <param name="id">类型对应的值，如类别编码、品牌编码、供应商编码</param>
-		/// <param name="stockNo">所属库房</param>
-		/// <param name="dicQueryParams">其他参数字典</param>
-		/// <param name="currentOperId">当前操作人</param>
-		/// <param name="currentBranchNo">当前库房</param>
-		/// <param name="pageIndex">当前页</param>
-		/// <param name="pageSize">每页记录行数</param>
-		/// <param name="total">总数</param>
-		/// <returns>返回商品列表</returns>  
-		public override List<TGItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, dynamic> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
-		{
-			List<TGItemDTO> items = new List<TGItemDTO>();
-			total = 0;
-			string sql = string.Empty;
-			switch (type)
-			{
-				case "cls":
-					sql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-					break;
-				case "brand":
-					sql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-					break;
-				case "supply":
-					sql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-					break;
-			}
-
-			string itemno = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
-			bool isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;
-			// A 13-character code without Chinese characters is kept for an exact match. Otherwise
-			// non-exact searches use a prefix match for codes of 10 or more characters, and a
-			// contains match for everything else, including empty input.
-			if (!string.IsNullOrEmpty(itemno) && !SIConverter.IsHasChinese(itemno) && (itemno.Trim().Length == 13))
-			{
-			}
-			else
-			{
-				if (!isItemExactMatch)
-				{
-					if (!string.IsNullOrEmpty(itemno) && (itemno.Trim().Length >= 10) && !SIConverter.IsHasChinese(itemno))
-					{
-						itemno += "%";
-					}
-					else
-					{
-						itemno = "%" + itemno + "%";
-					}
-
-				}
-			}
-
-			List<TGItemDTO> itemlist = null;
-
-			var parameters = new List<SqlParameter>()
-			{
-				new SqlParameter("@branchno", stockNo),
-				new SqlParameter("@itemno", itemno)
-			};
-			// Both values are passed as SQL parameters. The SQL text comes from the type-specific
-			// builder, and an unknown type leaves it empty.
-			itemlist = Repository.Database.SqlQuery<TGItemDTO>(sql, parameters.ToArray()).ToList();
-			//修改排序规则
-			itemlist = SortList(itemlist, dicQueryParams);
-			// Rows with combine_sta "8" are removed after sorting.
-			itemlist = itemlist.FindAll(x => x.combine_sta != "8");
-			//将查询结果封装成DTO对象...
-			itemlist = Convert2ItemDTO_New(itemlist);
-
-			//如果存在该商品
-			if (itemlist != null && itemlist.Count > 0)
-			{
-				// total is the count of rows returned, not a paged count.
-				total = itemlist.Count;
-				items.AddRange(itemlist);
-			}
-			return items;
-		}
 
 		/// <summary>
 		/// 刷新转货商品的价格、属性信息并转换为商品DTO

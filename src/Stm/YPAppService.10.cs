@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Stock-take sheet service that builds item and count-line records from catalogue items and
     /// merges imported spreadsheet rows into a count line.
     /// </summary>
-    public class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
         protected List<YPItemDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
         {
@@ -121,51 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return ddto;
         }
 
-        protected void RefreshScanDetailDTO(YPDetailDTO d)
-        {
-        }
 
-        protected void RefreshImportDetailDTO(YPDetailDTO d)
-        {
-            d.cf_diversity = d.c_qty.GetValueOrDefault(0) - d.f_qty.GetValueOrDefault(0);
-            d.m_diversity = d.f_qty.GetValueOrDefault(0) - d.m_qty.GetValueOrDefault(0);
-        }
 
-        protected void RefreshImportDetailDTO(YPDetailDTO d, List<ImportColumnMap> columnMaps, List<System.Data.DataRow> importData)
-        {
-            var isShowSys = IsShowSysSetFunc("cr_sheet_realqty");
-            // Maps whose dest is not one of the four handled names are skipped.
-            foreach (var map in columnMaps)
-            {
-                switch (map.dest)
-                {
-                    case "c_qty":
-                        // Adds the sum of this column over all imported rows to the line's
-                        // existing value, so importing the same rows twice counts them twice.
-                        d.c_qty = d.c_qty.TryDec() + importData.Sum(r => r[map.source].TryDec());
-                        // Unless the cr_sheet_realqty setting is on, a negative counted total is
-                        // clamped to 0.
-                        if (!isShowSys)
-                            d.c_qty = d.c_qty < 0 && d.c_qty.HasValue ? 0 : d.c_qty;
-                        break;
-                    case "f_qty":
-                        d.f_qty = d.f_qty.TryDec() + importData.Sum(r => r[map.source].TryDec());
-                        break;
-                    case "m_qty":
-                        d.m_qty = d.m_qty.TryDec() + importData.Sum(r => r[map.source].TryDec());
-                        break;
-                    case "item_barcode":
-                        // The barcode is taken from the first imported row only for stock_type
-                        // "P"; other types get an empty string. First() throws if importData is
-                        // empty.
-                        d.item_barcode = d.stock_type == "P" ? importData.First()[map.source].TryStr().Trim() : "";
-                        break;
-                }
-            }
-
-            // Null quantities count as 0. With c=10, f=7, m=4: cf_diversity=3 and m_diversity=3.
-            d.cf_diversity = d.c_qty.GetValueOrDefault(0) - d.f_qty.GetValueOrDefault(0);
-            d.m_diversity = d.f_qty.GetValueOrDefault(0) - d.m_qty.GetValueOrDefault(0);
-        }
     }
 }

@@ -14,7 +14,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
         /// <summary>
         /// Each known code character adds its label. Unknown characters are ignored, and labels
@@ -47,8 +47,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             else
                 return sb.ToString();
         }
-        static bool _isItemExactMatch = false;
-        static readonly string _exportDirName = "ExportFiles";
 
         public List<string> QueryPalceItemInfoList(string place_no)
         {
@@ -91,14 +89,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             return query;
 
-        }
-       public bool IsOpenPalceChoose()
-        {
-            // The setting is read on every call, so a change takes effect without a restart.
-            ISysSettingService sysSettingService = new SysSettingService();
-            bool ret = false;
-                ret = sysSettingService.ShowSysVarId("open_yp_place");
-            return ret;
         }
 
 
@@ -181,10 +171,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         public override void CreatePosPrintContent(PosPrintDTO printDto, YPMasterDTO master, List<YPDetailDTO> details)
         {
             StringBuilder sbPrint = new StringBuilder();
@@ -216,36 +202,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sbPrint.Append(@"<tr><td  colspan=""2"">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
             sbPrint.Append("</table>");
             printDto.content = sbPrint.ToString();
-        }
-        //转换预盘状态
-        private string GetSheetPosPrintStatus(string order_status)
-        {
-            // Each digit maps to a status label and other characters are skipped. For example,
-            // "12" gives "初盘,复盘".
-            if (string.IsNullOrEmpty(order_status))
-                return "";
-            else
-            {
-                string retsheetpricestatus = "";
-                foreach (var ch in order_status)
-                {
-                    switch (ch)
-                    {
-                        case '1':
-                            retsheetpricestatus += "初盘,";
-                            break;
-                        case '2':
-                            retsheetpricestatus += "复盘,";
-                            break;
-                        case '3':
-                            retsheetpricestatus += "抽查,";
-                            break;
-
-                    }
-                }
-                return retsheetpricestatus.TrimEnd(',');
-
-            }
         }
     }
 }

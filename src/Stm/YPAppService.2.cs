@@ -18,7 +18,7 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
         EvmetorRepository _rep = new EvmetorRepository();
         IYPSetting _ypSetSrv = new YPSetting();
@@ -27,9 +27,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         ISysSettingService _sysSetSrv = new SysSettingService();
         ISupplyService _supSrv = new SupplyService();
         IBranchService _branchSrv = new EVMETOR.ESHOP5.Domain.Bas.Implement.BranchService();
-        public YPAppService() :base(new YPValidator()) 
-        {
-        }
 
         /// <summary>
         /// The constructor supplies a YPValidator. The as cast yields null rather than throwing if
@@ -106,11 +103,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        protected override void DealUpdateReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_im_checkrecord_detail CreateDetail(string sheetNo, YPDetailDTO dto)
         {
@@ -310,38 +302,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         }
 
-        protected override YPMasterDTO GetMasterDTO(t_im_checkrecord_master master)
-        {
-            return new YPMasterDTO();
-        }
 
         #endregion
 
         #region override methods
 
-        public override List<YPDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex != null && pageIndex < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize != null && pageSize <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<YPDetailDTO> lst = new List<YPDetailDTO>();
-            // A null or empty result gives an empty list with total 0. Otherwise every line of the
-            // sheet is returned and sorted by the given column and direction.
-            List<YPDetailDTO> detailLst = GetDetailDTOBySql(sheetNo);
-            if (detailLst != null && detailLst.Any())
-            {
-                lst.AddRange(detailLst);
-            }
-            lst = OrderByDetailDTOList(lst)(sort)(asc);
-
-            // total is the number of lines in the returned list.
-            total = lst.Count;
-            return lst;
-        }
 
         #endregion
     }

@@ -15,76 +15,11 @@ using EVMETOR.ESHOP5.Domain.Bas.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
 
-        private IBranchService _branchSrv;
 
         #region 访问DB数据
-        /// <summary>
-        /// 根据单号获取商品明细SQL
-        /// </summary>
-        /// <param name="sheet_no"></param>
-        /// <returns></returns>
-        protected List<YPDetailDTO> GetDetailDTOBySql(string sheet_no)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.AppendLine("select ");
-            sb.AppendLine("flow_id = p.flow_id,");
-            sb.AppendLine("row_id = p.row_id,");
-            sb.AppendLine("item_no = p.item_no,");
-            sb.AppendLine("item_name = i.item_name,");
-            sb.AppendLine("item_size = i.item_size,");
-            sb.AppendLine("item_subno = i.item_subno,");
-            sb.AppendLine("item_rem = i.item_rem,");
-            sb.AppendLine("pro_code1=ISNULL(b1.code_name,''),");
-            sb.AppendLine("pro_code2=ISNULL(b2.code_name,''),");
-            sb.AppendLine("pro_code3=ISNULL(b3.code_name,''),");
-            sb.AppendLine("pro_code4=ISNULL(b4.code_name,''),");
-            sb.AppendLine("pro_code5=ISNULL(b5.code_name,''),");
-            sb.AppendLine("pro_code6=ISNULL(b6.code_name,''),");
-            sb.AppendLine("pro_code7=ISNULL(b7.code_name,''),");
-            sb.AppendLine("pro_code8=ISNULL(b8.code_name,''),");
-            sb.AppendLine("pro_code9=ISNULL(b9.code_name,''),");
-            sb.AppendLine("unit_no = i.unit_no,");
-            sb.AppendLine("sheet_no = p.sheet_no,");
-            sb.AppendLine("item_barcode = p.item_barcode,");
-            sb.AppendLine("c_qty = p.c_qty,");
-            sb.AppendLine("f_qty = p.f_qty,");
-            sb.AppendLine("m_qty = p.m_qty,");
-
-            sb.AppendLine("stock_type = i.stock_type");
-            sb.AppendLine("from t_im_checkrecord_detail p");
-            // The inner join drops any count line whose item_no has no row in t_bd_item_info.
-            sb.AppendLine("inner join t_bd_item_info i on p.item_no = i.item_no");
-            // The left joins keep the line when an attribute code has no match for its type, and
-            // ISNULL then shows an empty name.
-            sb.AppendLine("left join t_bd_base_code b1 on b1.code_id = i.pro_code1 and b1.type_no = 'S1'");
-            sb.AppendLine("left join t_bd_base_code b2 on b2.code_id = i.pro_code2 and b2.type_no = 'S2'");
-            sb.AppendLine("left join t_bd_base_code b3 on b3.code_id = i.pro_code3 and b3.type_no = 'S3'");
-            sb.AppendLine("left join t_bd_base_code b4 on b4.code_id = i.pro_code4 and b4.type_no = 'S4'");
-            sb.AppendLine("left join t_bd_base_code b5 on b5.code_id = i.pro_code5 and b5.type_no = 'S5'");
-            sb.AppendLine("left join t_bd_base_code b6 on b6.code_id = i.pro_code6 and b6.type_no = 'S6'");
-            sb.AppendLine("left join t_bd_base_code b7 on b7.code_id = i.pro_code7 and b7.type_no = 'S7'");
-            sb.AppendLine("left join t_bd_base_code b8 on b8.code_id = i.pro_code8 and b8.type_no = 'S8'");
-            sb.AppendLine("left join t_bd_base_code b9 on b9.code_id = i.pro_code9 and b9.type_no = 'S9'");
-     
-            // The sheet number is passed as a parameter, not concatenated into the SQL text.
-            sb.AppendLine("where p.sheet_no=@sheet_no");
-            List<SqlParameter> param = new List<SqlParameter>();
-            param.Add(new SqlParameter("@sheet_no", sheet_no));
-            List<YPDetailDTO> detailList = Repository.QueryReadUncommitted<YPDetailDTO>(sb.ToString(), param.ToArray());
-            foreach (var d in detailList)
-            {
-                // Null quantities count as zero. The book-vs-first-count difference is c_qty minus
-                // f_qty, so c_qty 10 and f_qty 8 give cf_diversity 2.
-                d.cf_diversity = d.c_qty.GetValueOrDefault() - d.f_qty.GetValueOrDefault();
-                // The recount difference is f_qty minus m_qty, so f_qty 8 and m_qty 9 give
-                // m_diversity -1.
-                d.m_diversity = d.f_qty.GetValueOrDefault() - d.m_qty.GetValueOrDefault();
-            }
-            return detailList;
-        }
 
 
 
@@ -134,16 +69,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
         #region 巡店任务专用方法
-        /// <summary>
-        /// 获取门店当前库存
-        /// </summary>
-        /// <param name="itemNo"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        public Decimal? getBranchStockQty(string itemNo, string branchNo)
-        {
-            return _branchSrv.GetBranchStock(itemNo, branchNo);
-        }
         #endregion
 
 

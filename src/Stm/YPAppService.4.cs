@@ -14,8 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Stm {
     /// <summary>
     /// 盘点单应用服务类。
     /// </summary>
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO,
-        t_im_checkrecord_master, t_im_checkrecord_detail> {
+    public partial class YPAppService
+ {
         protected virtual IQueryable<InnerItemInfo>
             GetLikeQueryableItems(string stockNo, string curOperId, string itemNo, bool exactMatch = false) {
             var items = GetAllQueryableItems(stockNo, curOperId);

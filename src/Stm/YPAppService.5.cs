@@ -19,7 +19,7 @@ using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
         #region 重写
 

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 商品盈亏
     /// </summary>
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
         public virtual List<YPDetailDTO> GetImportNo(string filePath, string fileExtension, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, out int total, out string txtFilePath, string serverMapPath,out bool hasHeadCol,out string invailditems)
         {

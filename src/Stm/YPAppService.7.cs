@@ -15,89 +15,15 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
-        protected virtual YPDetailDTO GetFirstItem(string itemNo, List<YPDetailDTO> items, List<t_bd_item_barcode> lstBarcode = null)
-        {
-            // Lookup order is item code, then the row's own barcode, then the barcode table. The
-            // first hit wins. If lstBarcode is null or empty, only the first two steps run.
-            YPDetailDTO first = items.FirstOrDefault(e => e.item_no.ToString() == itemNo);
-            if (first != null) return first;
-
-            first = items.FirstOrDefault(e => e.item_barcode.ToString() == itemNo);
-            if (first != null) return first;
-
-            if(lstBarcode != null && lstBarcode.Count > 0)
-            {
-                var barcodes = lstBarcode.FindAll(e => e.item_barcode == itemNo);
-                if(barcodes != null && barcodes.Count > 0)
-                {
-                    // This picks the first sheet row whose item_no is linked to the scanned code
-                    // in the barcode table. Ties follow the order of items, not the order of the
-                    // barcode rows.
-                    first = items.FirstOrDefault(p => barcodes.Any(b => b.item_no == p.item_no.ToString()));
-                    if (first != null) return first;
-                }
-            }
-
-            return null;
-
-        }
-
-        public override bool ImportChoose
-        {
-            get
-            {
-                return true;
-            }
-        }
-
-        /// <summary>
-        /// Exact matches are tried in the order code, barcode, name, spelling, then
-        /// item_name_shorterm. The first hit wins, and null is returned when nothing matches.
-        /// </summary>
-        protected virtual InnerItemInfo GetFirstItem(string itemNo, List<InnerItemInfo> items)
-        {
-            InnerItemInfo first = items.FirstOrDefault(e => e.item_no == itemNo);
-            if (first != null) return first;
-
-            first = items.FirstOrDefault(e => e.item_barcode == itemNo);
-            if (first != null) return first;
-
-            first = items.FirstOrDefault(e => e.item_name == itemNo);
-            if (first != null) return first;
-            first = items.FirstOrDefault(e => e.item_name_spell == itemNo);
-            if (first != null) return first;
-
-            first = items.FirstOrDefault(e => e.item_name_shorterm == itemNo);
-            if (first != null) return first;
-            return null;
-
-        }
-
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
 
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        public virtual bool ValidateBeforeBatchInputDetails(Dictionary<string, object> param, string operId, string branchNo, ref string msg)
-        {
-            return true;
-        }
+
+
+
 
         public virtual bool ValidateItemNoIsOrNotFreshNo(Dictionary<string, dynamic> queryParams, ref string msg)
         {
@@ -138,15 +64,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return isFresh;
         }
 
-        /// <summary>
-        /// This always returns an empty list, so the three callers add no conditions.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> lstWhere = new List<Expression<Func<InnerItemInfo, bool>>>();
-
-            return lstWhere;
-        }
 
         /// <summary>
         /// 创建货码库存过滤条件
@@ -268,7 +185,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         public bool ItemBatch { get { return base.SysSettingSrv.ItemBatch(); } }
 
-        public bool RepeatItemAllowed { get { return _ypSetSrv.RepeatItemAllowed(); } }
 
     }
 }

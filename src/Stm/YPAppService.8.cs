@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 移出移入单
     /// </summary>
-    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
 
         /// <summary> 获取有效的商品</summary>

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     using System.Data.Entity;
     using System.Linq;
     
-    public class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService
     {
         /// <summary>
         /// 校验商品集合
@@ -105,35 +105,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        protected List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Unlike ValidateItems, combine_sta "P" does not qualify here, and status is not
-            // checked.
-            var result = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return result;
-        }
 
-        /// <summary>
-        /// Checks status, then stock tracking, then discontinued; msg names only the first failure.
-        /// </summary>
-        protected bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format(@"商品【{0}】不允许预盘！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1" && item.combine_sta != "P")
-            {
-                msg = string.Format(@"商品【{0}】不管理库存并且非捆绑商品，禁止发生盘点业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format(@"商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
     }
 }

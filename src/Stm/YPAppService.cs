@@ -25,18 +25,11 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
     {
 
         #region 内部变量
 
-        private EvmetorRepository _rep;
-        private IYPSetting _ypSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IOperGrantService _grantSrv;
-        private ISysSettingService _sysSetSrv;
-        private ISupplyService _supSrv;
-        private IBranchService _branchSrv;
 
         #endregion
 
@@ -56,86 +49,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             _branchSrv = new BranchService();
         }
 
-        protected virtual IYPValidator Validator
-        {
-            get
-            {
-                // This cast relies on the constructor passing a YPValidator to the base class.
-                return (IYPValidator)SheetValidator;
-            }
-        }
-
-        protected override t_im_checkrecord_master CreateNewMaster(YPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_im_checkrecord_master master = new t_im_checkrecord_master
-            {
-                branch_no = dto.branch_no,
-                check_id = dto.check_id,
-                memo = dto.memo,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
 
 
-                //默认属性
-                sheet_no = _sheetNoSrv.GetSheetNo("YP", branchNo),
-                branch_flag = branchNo,
 
-                //dto 中没有，又必须赋初值的属性
-                approve_flag = ApproveFlag.NotApproved,
-                trans_no = "YP",
-                order_status = dto.order_status,
-
-                num2 = 0
-
-            };
-
-            // shelf_no is stored only when the place option is on. Otherwise the DTO's shelf value
-            // is ignored.
-            if (IsOpenPalceChoose())
-            {
-                master.shelf_no = dto.shelf_no;
-            }
-
-            return master;
-        }
-
-        protected override t_im_checkrecord_master CreateUpdateMaster(YPMasterDTO dto, string operId, string branchNo)
-        {
-
-            t_im_checkrecord_master master = new t_im_checkrecord_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                check_id = dto.check_id,
-                //修改时间
-                time_stamp = dto.time_stamp,
-
-                //不允许修改的状态
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = dto.order_status
-            };
-
-            if (IsOpenPalceChoose())
-            {
-                master.shelf_no = dto.shelf_no;
-            }
-
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.print_num = master.print_num;
-        }
 
         protected override void DealUpdateReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -143,54 +59,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        protected override t_im_checkrecord_detail CreateDetail(string sheetNo, YPDetailDTO dto)
-        {
-            t_im_checkrecord_detail d = new t_im_checkrecord_detail
-            {
-                item_no = dto.item_no,
-                c_qty = dto.c_qty,
-                f_qty = dto.f_qty,
-                m_qty = dto.m_qty,
-                item_barcode = dto.item_barcode,
-                row_id = dto.row_id,
-                flow_id = dto.flow_id,
-                sheet_no = sheetNo
-            };
-
-            return d;
 
 
-        }
 
-        protected override t_im_checkrecord_master CreateApproveMaster(YPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_im_checkrecord_master master = new t_im_checkrecord_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                time_stamp = dto.time_stamp
-            };
-
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName, string branchNo, string branchName)
-        {
-        }
-
-        protected override List<Expression<Func<t_im_checkrecord_master, object>>> GetMasterApproveProperties()
-        {
-            // The list is empty, so approval updates no master properties.
-            List<Expression<Func<t_im_checkrecord_master, object>>> properties = new List<Expression<Func<t_im_checkrecord_master, object>>>
-            {
-
-            };
-
-            return properties;
-        }
 
         /// <summary>
         /// This returns a blank DTO. No master fields are copied into it.
@@ -315,44 +186,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return _branchSrv.GetBranchStock(itemNo, branchNo);
         }
 
-        /// <summary>
-        /// 获取明细汇总
-        /// </summary>
-        /// <param name="details">明细列表</param>
-        /// <returns></returns>
-        public override List<YPDetailDTO> GetFooterDTO(List<YPDetailDTO> details)
-        {
-            List<YPDetailDTO> footers = new List<YPDetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                //总数量
-                decimal c_qty_total = 0m;
-                decimal f_qty_total = 0m;
-                decimal m_qty_total = 0m;
-                foreach (YPDetailDTO d in details)
-                {
-                    // Null quantities count as 0 in the totals.
-                    c_qty_total += d.c_qty.GetValueOrDefault(0);
-                    f_qty_total += d.f_qty.GetValueOrDefault(0);
-                    m_qty_total += d.m_qty.GetValueOrDefault(0);
-                }
-                YPDetailDTO footer = new YPDetailDTO();
-                footer.c_qty = c_qty_total;
-                footer.f_qty = f_qty_total;
-                footer.m_qty = m_qty_total;
-                footer.item_no = "合计";
-                footers.Add(footer);
-            }
-
-            if (footers.Count == 0)
-            {
-                YPDetailDTO footer = new YPDetailDTO();
-                footer.item_no = "合计";
-                footers.Add(footer);
-            }
-            return footers;
-        }
 
 
 
@@ -506,43 +339,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 .ToList();
         }
 
-        /// <summary>
-        /// 重写获取导入文件的列名集合
-        /// </summary>
-        /// <param name="filePath"></param>
-        /// <returns></returns>
-        public virtual List<string> GetImportColumns(string filePath, string fileExtension, bool hasColumnHeader)
-        {
-            List<string> columns = new List<string>();
-            // A missing file yields an empty column list rather than an error.
-            if (!System.IO.File.Exists(filePath))
-                return columns;
-
-            DataTable dt = null;
-            // Extensions are compared as given, so the caller must pass lower-case values. Any
-            // other extension leaves dt null and ends in the "no data" error.
-            if (fileExtension == ".xls" || fileExtension == ".xlsx")
-            {
-                //以excel格式导入
-                dt = ExcelHelper.GetDataTable(filePath, hasColumnHeader);
-            }
-            else if (fileExtension == ".txt")
-            {
-                //以txt格式导入
-                dt = TxtHelper.GetDatatable(filePath, hasColumnHeader);
-            }
-
-            if (dt == null || dt.Rows.Count == 0)
-            {
-                throw new ArgumentException("导入文件没有任何数据！");
-            }
-            foreach (DataColumn dc in dt.Columns)
-            {
-                columns.Add(dc.ColumnName);
-            }
-
-            return columns;
-        }
 
         /// <summary>
         /// 由导入文件获取导入的数据
@@ -1178,88 +974,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
         #region 保存
-        protected override bool SaveNew(t_im_checkrecord_master master, List<t_im_checkrecord_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // The master is saved before the details. This gives the master its stored state
-                // before the detail insert runs.
-                Repository.Add<t_im_checkrecord_master>(master);
-                Repository.Save();
-
-                if (details != null && details.Count > 0)
-                {
-                    //数据存储过程是否存在
-                    bool isExistProc = GetExistProc("pr_insert_im_checkrecord_detail");
-                    if (!isExistProc)
-                    {
-                        //不存在存储过程就直接插入数据库
-                        Repository.Add<t_im_checkrecord_detail>(details);
-                        Repository.Save();
-                    }
-                    else
-                    {
-                        //通过存储过程批量向t_im_checkrecord_detail插入数据
-                        #region 数据处理
-                        DataTable dt = GetNewDetailTable();
-                        //循环遍历每条数据，转换成dt
-                        foreach (t_im_checkrecord_detail detail in details)
-                        {
-                            DataRow row = dt.NewRow();
-                            // The column names must match the database table type
-                            // im_checkrecord_detail. flow_id is not sent on this path.
-                            row["sheet_no"] = detail.sheet_no;
-                            row["item_no"] = detail.item_no;
-                            row["c_qty"] = detail.c_qty;
-                            row["f_qty"] = detail.f_qty;
-                            row["m_qty"] = detail.m_qty;
-                            row["item_barcode"] = detail.item_barcode;
-                            row["row_id"] = detail.row_id;
-                            dt.Rows.Add(row);
-                        }
-                        SqlParameter[] sqlParams = new SqlParameter[]{
-                            new SqlParameter("@detail",SqlDbType.Structured){Value=dt,TypeName="im_checkrecord_detail"}
-                        };
-                        //调用存储过程插入数据
-                        Repository.Database.ExecuteSqlCommand(@"pr_insert_im_checkrecord_detail @detail", sqlParams);
-                        #endregion
-                    }
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Any failure is reported through err and a false return instead of being thrown.
-                err = ex.Message;
-                return false;
-            }
-        }
 
 
-        private DataTable GetNewDetailTable()
-        {
-            // The column order follows the field order of the table type.
-            DataTable dt = new DataTable
-            {
-                Columns = { "sheet_no", "item_no", "c_qty", "f_qty", "m_qty", "item_barcode", "row_id" }
-            };
-            return dt;
-        }
         #endregion
 
         #region 系统参数接口
 
-        /// <summary>
-        /// 多条录入判据
-        /// </summary>
-        public bool ItemBatch
-        {
-            get
-            {
-                return _sysSetSrv.ItemBatch();
-            }
-        }
 
         /// <summary>
         /// 同一商品明细是否允许重复录入判据
@@ -1310,47 +1030,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return true;
         }
 
-        protected YPItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            YPItemDTO ret = new YPItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                stock_qty = item.stock_qty               
-            };
-            return ret;
-        }
 
-        protected YPDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new YPDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1, pro_code2 = item.pro_code2, pro_code3 = item.pro_code3, pro_code4 = item.pro_code4, pro_code5 = item.pro_code5, pro_code6 = item.pro_code6,
-                c_qty = 0,
-                f_qty = 0,
-                m_qty = 0,
-                cf_diversity = 0,
-                m_diversity = 0
-            };
-        }
 
         protected void RefreshScanDetailDTO(YPDetailDTO d)
         {
@@ -1403,24 +1083,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.m_diversity = d.f_qty.GetValueOrDefault(0) - d.m_qty.GetValueOrDefault(0);
         }
 
-        protected string GetItemNoTypeDesc(string itemNoTypes)
-        {
-            StringBuilder sb = new StringBuilder();
-            if (!string.IsNullOrEmpty(itemNoTypes))
-            {
-                // Each code character present in the string adds its label. For example, "1P"
-                // gives "捆绑商品,自动加工". Unknown characters are ignored.
-                if (itemNoTypes.Contains("0")) sb.Append("普通商品,");
-                if (itemNoTypes.Contains("1")) sb.Append("捆绑商品,");
-                if (itemNoTypes.Contains("2")) sb.Append("制单拆分,");
-                if (itemNoTypes.Contains("3")) sb.Append("制单组合,");
-                if (itemNoTypes.Contains("4")) sb.Append("自动转货,");
-                if (itemNoTypes.Contains("A")) sb.Append("混售商品,");
-                if (itemNoTypes.Contains("P")) sb.Append("自动加工,");
-            }
-            if (sb.Length > 0) return sb.ToString().TrimEnd(',');
-            return sb.ToString();
-        }
 
         #endregion
 
@@ -1443,39 +1105,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
 
         #region 出单打印
-        public override void CreatePosPrintContent(PosPrintDTO printDto, YPMasterDTO master, List<YPDetailDTO> details)
-        {
-            StringBuilder sbHtml = new StringBuilder();
-            sbHtml.Append("<table border=\"0\"   class=\"posprint\"  style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-
-            //**店头
-            sbHtml.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">预盘单</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">No:" + HtmlText(master.sheet_no.Trim()) + "</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">仓库:" + HtmlText(master.branch_no) + "</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">抄单人:" + HtmlText(master.check_name) + "</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">制单人：" + HtmlText(master.oper_name) + "</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">制单日期:" + ((master.oper_date == null) ? "" : master.oper_date.ToString()) + "</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">预盘状态：" + GetSheetPosPrintStatus(master.order_status) + "</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">");
-            sbHtml.Append("<table border=\"0\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sbHtml.Append("<tr><td style=\"width:70%\">货号/品名</td><td  style=\"width:30%\" align=\"right\">初盘数量</td></tr>");
-            foreach (YPDetailDTO item in details)
-            {
-                sbHtml.AppendFormat("<tr><td colspan=\"2\">{0}/{1}</td></tr>", HtmlText(item.item_no.Trim()), HtmlText(item.item_name.Trim()));
-                // Convert.ToDecimal turns a null count into 0, and the count is rounded to 2
-                // decimals for the receipt.
-                sbHtml.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td></tr>", Math.Round(Convert.ToDecimal(item.c_qty), 2).ToString().Trim());
-            }
-            sbHtml.Append("</table>");
-            sbHtml.Append("</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
-            sbHtml.Append("<tr><td  colspan=\"2\">备注：" + HtmlText(master.memo) + "</td></tr>");
-            //**店尾
-            sbHtml.Append("</table>");
-            printDto.content = sbHtml.ToString();
-        }
 
         private static string HtmlText(string value)
         {

@@ -7,6 +7,7 @@ using System;
 
 namespace EVMETOR.ESHOP5.Application.Timingtask
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// 会员复购营销方案计划定时
     ///  - 处理历史交易流水数据

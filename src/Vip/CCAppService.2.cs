@@ -18,15 +18,11 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class CCAppService :
-        BaseSheetAppService
-            <CCMasterDTO, CCDetailDTO, CCOrderDTO,
-                t_rm_tend_vip_conver_master, t_rm_tend_vip_conver_detail>
+    public partial class CCAppService
+
+
+
     {
-        public CCAppService()
-            : base(new CCValidator())
-        {
-        }
 
         public void SetPrintNumber(string sheetNo)
         {
@@ -36,10 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             Repository.SaveChanges();
         }
 
-        protected override CCMasterDTO GetMasterDTO(t_rm_tend_vip_conver_master master)
-        {
-            return new CCMasterDTO();
-        }
 
         protected override List<CCDetailDTO> GetDetailDTO(IQueryable<t_rm_tend_vip_conver_detail> details)
         {
@@ -193,25 +185,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return master;
         }
 
-        protected override t_rm_tend_vip_conver_detail CreateDetail(string sheetNo, CCDetailDTO dto)
-        {
-            t_rm_tend_vip_conver_detail detail = new t_rm_tend_vip_conver_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                item_no = dto.item_no,
-                old_qty = dto.old_qty,
-                old_amt = dto.old_amt,
-                num1 = dto.num1,
-                real_qty = dto.real_qty,
-                sale_price = dto.sale_price,
-                comments = dto.comments,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date
-            };
-            return detail;
-        }
 
         /// <summary>
         /// Approval takes branch, oper_date and operator from the DTO. confirm_man is the approving
@@ -243,17 +216,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(CCMasterDTO mstDTO, t_rm_tend_vip_conver_master master, string operId,
-            string operName,
-            string branchNo, string branchName)
-        {
-            // Only the approval fields of the returned DTO are refreshed; the rest stays as sent.
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         public List<CCDetailDTO> GetCCDTOBySelectedCardId(string card_id, string branch_no, string tendId, out string msg)
         {
@@ -386,17 +348,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        private List<Expression<Func<t_rm_vip_info, object>>> getVipUpdateProperties()
-        {
-            return new List<Expression<Func<t_rm_vip_info, object>>>
-            {
-                e => e.modify_oper,
-                e => e.modify_date,
-                e => e.residual_amt,
-                e => e.consum_count,
-                e => e.consum_amt
-            };
-        }
         /// <summary>
         /// Any error is rolled back and not reported. The sheet is re-read afterwards, so the
         /// caller sees the stored pay way, unchanged on failure.

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     ///     礼品积分转换
     /// </summary>
-    public class CCAppService :
+    public partial class CCAppService :
         BaseSheetAppService<CCMasterDTO, CCDetailDTO, CCOrderDTO, t_rm_tend_vip_conver_master,
             t_rm_tend_vip_conver_detail>
     {
@@ -37,36 +37,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             };
         }
 
-        /// <summary>
-        /// Always returns exactly one totals row labelled "合计"; num1 holds the summed point use,
-        /// and a null entry counts as 0, e.g. lines of 5, null and 3 give 8.
-        /// </summary>
-        public override List<CCDetailDTO> GetFooterDTO(List<CCDetailDTO> details)
-        {
-            List<CCDetailDTO> footers = new List<CCDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal realQtySum = 0;
-                foreach (var item in details)
-                {
-                    // Only num1 is summed; real_qty, old_qty and old_amt are not totalled in the
-                    // footer.
-                    realQtySum += item.num1 ?? 0;
-                }
-                footers.Add(new CCDetailDTO()
-                {
-                    item_no = "合计",
-                    num1 = realQtySum
-                });
-
-            }
-            // Null or empty input still yields a totals row, with num1 left null instead of 0.
-            if (footers.Count == 0)
-            {
-                footers.Add(new CCDetailDTO() { item_no = "合计" });
-            }
-            return footers;
-        }
         /// <summary>
         /// 创建单据详情信息
         /// </summary>

@@ -37,11 +37,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// Editable plan header; plan_no is its key, returned through primary_key.
     /// </summary>
-    public class CommunicationPlanDTO : CommunicationMasterDTO
+    public partial class CommunicationPlanDTO
     {
-        public string plan_no { get; set; }
-        public string plan_name { get; set; }
-        public string talk_content { get; set; }
         /// <summary>
         /// Plan dates go through the full date-time converter, unlike talk_date on registration
         /// lines, which is written as year-month-day only.
@@ -52,8 +49,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public DateTime? end_date { get; set; }
         [Newtonsoft.Json.JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? finish_date { get; set; }
-        public string model_no { get; set; }
-        public string mk_no { get; set; }
         [Newtonsoft.Json.JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? stop_date { get; set; }
         public string stop_man { get; set; }
@@ -62,30 +57,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// Display name for stop_man, filled for the client and not part of the plan key.
         /// </summary>
         public string stop_manName { get; set; }
-        public override string primary_key
-        {
-            get
-            {
-                return plan_no;
-            }
-        }
     }
 
     /// <summary>
     /// One member on a plan; the fields from card_no down describe the member and come from the
     /// member tables rather than the plan line.
     /// </summary>
-    public class CommunicationPlanDetailDTO : CommunicationDetailDTO
+    public partial class CommunicationPlanDetailDTO
     {
-        public string plan_no { get; set; }
-        public string card_id { get; set; }
-        public string talk_status { get; set; }
 
-        public string card_no { get; set; }
-        public string vip_name { get; set; }
-        public string vip_sex { get; set; }
-        public string vip_typename { get; set; }
-        public string mobile { get; set; }
-        public DateTime? oper_date { get; set; }
     }
 }

@@ -19,9 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Contact plan service: the master is a plan, and the details are the members to contact with
     /// their talk status.
     /// </summary>
-    public class CommunicationPlanAppService : CommunicationAppService<CommunicationPlanDTO, CommunicationPlanDetailDTO, CommunicationPlanListDTO,t_vip_gt_plan_master, t_vip_gt_plan_detail>
+    public partial class CommunicationPlanAppService
     {
-        private IOperGrantService _grantSrv;
 
         public CommunicationPlanAppService()
             : base(new ComPlanValidator())
@@ -173,12 +172,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return mstDTO;
         }
 
-        public override List<CommunicationPlanDetailDTO> GetFooterDTO(List<CommunicationPlanDetailDTO> details)
-        {
-            List<CommunicationPlanDetailDTO> dataList = new List<CommunicationPlanDetailDTO>();
-
-            return dataList;
-        }
 
 
         protected override t_vip_gt_plan_master CreateNewMaster(CommunicationPlanDTO dto, string operId, string branchNo)
@@ -199,20 +192,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 oper_date = DateTime.Now,
             };
             return masterOrg;
-        }
-        protected override void DealNewReturnMasterDTO(CommunicationPlanDTO mstDTO, t_vip_gt_plan_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Values are copied from the built master so the caller receives the generated
-            // plan_no.
-            mstDTO.plan_no = master.plan_no;
-            mstDTO.plan_name = master.plan_name;
-            mstDTO.model_no = master.model_no;
-            mstDTO.mk_no = master.mk_no;
-            mstDTO.begin_date = master.begin_date;
-            mstDTO.end_date = master.end_date;
-            mstDTO.finish_date = master.finish_date;
-            mstDTO.talk_content = master.talk_content;
-            mstDTO.oper_manName = operName;
         }
 
 
@@ -240,103 +219,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
         
         
-        protected override t_vip_gt_plan_master CreateUpdateMaster(CommunicationPlanDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            
-            t_vip_gt_plan_master masterOrg = new t_vip_gt_plan_master
-            {
-                plan_no = dto.plan_no,
-                plan_name = dto.plan_name,
-                model_no = dto.model_no,
-                mk_no = dto.mk_no,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                talk_content = dto.talk_content,
-                approve_flag = ApproveFlag.NotApproved,
-                oper_man = dto.oper_man,
-                oper_date = dto.oper_date,
-            };
-
-            return masterOrg;
-        }
-        protected override t_vip_gt_plan_detail CreateDetail(string sheetNo, CommunicationPlanDetailDTO dto)
-        {
-            t_vip_gt_plan_detail detailOrg= new t_vip_gt_plan_detail
-            {
-                flow_id = dto.flow_id,
-                plan_no = sheetNo,
-                card_id = dto.card_id,
-                talk_status = dto.talk_status,
-            };
-            return detailOrg;
-        }
-        protected override t_vip_gt_plan_master CreateApproveMaster(CommunicationPlanDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_vip_gt_plan_master masterOrg = new t_vip_gt_plan_master
-            {
-                plan_no = dto.plan_no,
-                plan_name = dto.plan_name,
-                model_no = dto.model_no,
-                mk_no = dto.mk_no,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                talk_content = dto.talk_content,
-                approve_flag = ApproveFlag.Approved,
-                oper_man = dto.oper_man,
-                oper_date = dto.oper_date,
-                confirm_man = operId,
-                confirm_date = DateTime.Now,
-            };
-
-            return masterOrg;
-        }
-
-        protected override void DealApproveReturnMasterDTO(CommunicationPlanDTO mstDTO, t_vip_gt_plan_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.confirm_date = master.confirm_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.isApproved = true;
-        }
-
-        protected override bool BeforeApprove(t_vip_gt_plan_master master, List<t_vip_gt_plan_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
-
-        protected override t_vip_gt_plan_master CreateStopMaster(CommunicationPlanDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            
-            t_vip_gt_plan_master masterOrg = new t_vip_gt_plan_master
-            {
-                plan_no = dto.plan_no,
-                plan_name = dto.plan_name,
-                model_no = dto.model_no,
-                mk_no = dto.mk_no,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                talk_content = dto.talk_content,
-                approve_flag = "2",
-                oper_man = dto.oper_man,
-                oper_date = dto.oper_date,
-                confirm_man = dto.confirm_man,
-                confirm_date = dto.confirm_date,
-                stop_man = operId,
-                stop_date = DateTime.Now,
-            };
-
-            return masterOrg;
-        }
 
 
-        public override string KeyFieldName
-        {
-            // Must match the plan_no property that the Create methods fill.
-            get { return "plan_no"; }
-        }
+
+
+
 
         protected override IQueryable<t_vip_gt_plan_detail> GetInnerDetails(List<string> sheetNo)
         {

@@ -17,50 +17,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
 {
     public partial class CommunicationPlanAppService : CommunicationAppService<CommunicationPlanDTO, CommunicationPlanDetailDTO, CommunicationPlanListDTO, t_vip_gt_plan_master, t_vip_gt_plan_detail>
     {
-        public CommunicationPlanAppService()
-            : base(new ComPlanValidator())
-        {
-            _grantSrv = new OperGrantService();
-        }
         private IOperGrantService _grantSrv;
 
-        /// <summary>
-        /// Returns the members of the marketing plan mk_no that have a non-empty sale_id, meaning
-        /// they have a sales contact; members without a type still come back because the type join
-        /// is left. A null mk_no is sent as an empty value and matches no plan.
-        /// </summary>
-        public List<CommunicationPlanDetailDTO> GetMKVips(string mk_no)
-        {
-            List<CommunicationPlanDetailDTO> lst = new List<CommunicationPlanDetailDTO>();
-            //从营销计划 增加到 通讯计划
-            string sql = @"select i.card_id,i.card_no,i.vip_name,t.[type_name] as vip_typename,i.vip_sex,i.mobile,i.oper_date 
-                            from t_vip_mk_plan_vip v
-                            inner join t_rm_vip_info i on v.card_id = i.card_id
-                            left join t_rm_vip_type t on i.card_type = t.[type_id]
-                            where v.plan_no={0} and isnull(i.sale_id,'')<>'' ";
-            // {0} is turned into a SQL parameter by SqlQuery, so mk_no is not placed into the
-            // text. Columns are mapped to DTO properties by name, which is why type_name is
-            // aliased to vip_typename.
-            var query = this.Repository.Database.SqlQuery<CommunicationPlanDetailDTO>(sql, mk_no ?? string.Empty);
-            // Any() runs the query and ToList() runs it again; an empty result keeps the empty
-            // list, never null.
-            if (query.Any())
-            {
-                lst = query.ToList();
-            }
-            return lst;
-
-        }
 
         #region abstract impl
 
-        /// <summary>
-        /// Returns an empty DTO with no fields copied from the master.
-        /// </summary>
-        protected override CommunicationPlanDTO GetMasterDTO(t_vip_gt_plan_master master)
-        {
-            return new CommunicationPlanDTO();
-        }
 
         public override List<CommunicationPlanDetailDTO> GetFooterDTO(List<CommunicationPlanDetailDTO> details)
         {
@@ -69,30 +30,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         }
 
-        /// <summary>
-        /// A new plan always gets a fresh "GT" sheet number for the branch and starts unapproved,
-        /// whatever number or flag the DTO carries; a null DTO gives null.
-        /// </summary>
-        protected override t_vip_gt_plan_master CreateNewMaster(CommunicationPlanDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_vip_gt_plan_master result = new t_vip_gt_plan_master()
-            {
-                plan_no = new SheetNoService().GetSheetNo("GT", branchNo),
-                plan_name = dto.plan_name,
-                model_no = dto.model_no,
-                mk_no = dto.mk_no,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                talk_content = dto.talk_content,
-
-                approve_flag = ApproveFlag.NotApproved,
-                oper_man = operId,
-                oper_date = DateTime.Now
-                
-            };
-            return result;
-        }
 
         protected override void DealNewReturnMasterDTO(CommunicationPlanDTO mstDTO, t_vip_gt_plan_master master, string operId, string operName, string branchNo, string branchName)
         {

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Application.Core;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     [DataContract, Serializable]
-    public class CommunicationPlanDTO : CommunicationMasterDTO
+    public partial class CommunicationPlanDTO : CommunicationMasterDTO
     {
         /// <summary>
         /// The plan number is the sheet key, matching KeyFieldName "plan_no" in the service.
@@ -22,17 +22,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public string plan_name { get; set; }//计划名称
         public string model_no { get; set; }//计划模版
         public string mk_no { get; set; }//营销计划
-        /// <summary>
-        /// 日期类型为可空时 如果属性为空 绑定到控件会报错
-        /// </summary>
-        public DateTime? begin_date { get; set; }//开始日期
-        public DateTime? end_date { get; set; }//截止日期
-        public DateTime? finish_date { get; set; }//完成日期
         public string talk_content { get; set; }//通讯内容
     }
 
     [DataContract, Serializable]
-    public class CommunicationPlanDetailDTO : CommunicationDetailDTO
+    public partial class CommunicationPlanDetailDTO : CommunicationDetailDTO
     {
         public string card_no { get; set; }//会员卡号
         public string vip_name { get; set; }//会员姓名
@@ -48,30 +42,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public string plan_no { get; set; }//营销计划
         public string card_id { get; set; }//会员ID
         public string talk_status { get; set; }//通讯情况
-    }
-
-    /// <summary>
-    /// List DTO used for sheet lists; it redeclares isApproved and approve_flag, which hide the
-    /// base class members of the same name, so code typed as the base class reads different
-    /// properties.
-    /// </summary>
-    [DataContract, Serializable]
-    public class CommunicationPlanListDTO : CommunicationMasterDTO
-    {
-        public override string primary_key
-        {
-            get { return this.plan_no; }
-        }
-        public string plan_no { get; set; }//营销计划
-        public string plan_name { get; set; }//计划名称
-        public string model_no { get; set; }//计划模版
-        public string mk_no { get; set; }//营销计划
-        public DateTime? begin_date { get; set; }//开始日期
-        public DateTime? end_date { get; set; }//截止日期
-        public DateTime? finish_date { get; set; }//完成日期
-        public string talk_content { get; set; }//通讯内容
-        public bool isApproved { get; set; }//审核完毕
-        public string approve_flag { get; set; }//审核标记
     }
 
     [DataContract, Serializable]

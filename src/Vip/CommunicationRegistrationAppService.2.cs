@@ -15,8 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// keyed by sheet_no, and each detail row is one contact with a member. Validation goes through
     /// ComRegValidator.
     /// </summary>
-    public class CommunicationRegistrationAppService : CommunicationAppService<CommunicationRegistrationDTO, CommunicationRegistrationDetailDTO,
-        CommunicationRegistrationListDTO, t_vip_ta_flow_master, t_vip_ta_flow_detail>
+    public partial class CommunicationRegistrationAppService
+
     {
         private IOperGrantService _grantSrv = null;
         public CommunicationRegistrationAppService() : base(new Domain.Vip.Implement.ComRegValidator())
@@ -51,41 +51,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return rows;
         }
 
-        public List<CommunicationRegistrationDetailDTO> GetPlanVips(string plan_no, string saleId)
-        {
-            List<CommunicationRegistrationDetailDTO> rows = new List<CommunicationRegistrationDetailDTO>();
-            // Inner joins drop plan rows whose plan master, model or member is missing. Left joins
-            // keep members that have no type or branch. Only members whose own sale_id matches are
-            // returned.
-            string sql = @"select i.card_id,i.card_no,i.vip_name,t.[type_name] as vip_typename,i.vip_sex,i.mobile,bi.branch_name,i.oper_date,m.talk_type,v.talk_status 
-                            from t_vip_gt_plan_detail v
-                            inner join t_vip_gt_plan_master pm on pm.plan_no = v.plan_no
-							inner join t_vip_gt_model m on m.model_no = pm.model_no
-                            inner join t_rm_vip_info i on v.card_id = i.card_id
-                            left join t_rm_vip_type t on i.card_type = t.[type_id]
-                            left join t_bd_branch_info bi on i.branch_no = bi.branch_no
-                            where v.plan_no=@p0 and i.sale_id=@p1";
-            // A null argument becomes an empty string, so the positional parameters @p0 and @p1
-            // always carry a value.
-            var vdtos = this.Repository.Database.SqlQuery<CommunicationRegistrationDetailDTO>(sql, plan_no ?? string.Empty, saleId ?? string.Empty);
-            // The caller always gets a list, which is empty when nothing matches.
-            if (vdtos.Any())
-            {
-                rows = vdtos.ToList();
-            }
-            return rows;
-        }
 
 
-        protected override CommunicationRegistrationDTO GetMasterDTO(t_vip_ta_flow_master master)
-        {
-            return new CommunicationRegistrationDTO();
-        }
 
-        public override List<CommunicationRegistrationDetailDTO> GetFooterDTO(List<CommunicationRegistrationDetailDTO> details)
-        {
-            return new List<CommunicationRegistrationDetailDTO>();
-        }
 
         protected override t_vip_ta_flow_master CreateNewMaster(CommunicationRegistrationDTO dto, string operId, string branchNo)
         {
@@ -131,66 +99,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected override t_vip_ta_flow_master CreateUpdateMaster(CommunicationRegistrationDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            // Saving an edit always resets the sheet to not approved. The creator and creation
-            // time come from the DTO, not from the current operator.
-            return new t_vip_ta_flow_master()
-            {
-                sheet_no = dto.sheet_no,
-                sale_id = dto.sale_id,
-                plan_no = dto.plan_no,
-                approve_flag = ApproveFlag.NotApproved,
-                oper_man = dto.oper_man,
-                oper_date = dto.oper_date,
-            };
-        }
 
-        protected override t_vip_ta_flow_detail CreateDetail(string sheetNo, CommunicationRegistrationDetailDTO dto)
-        {
-            return new t_vip_ta_flow_detail()
-            {
-                flow_id = dto.flow_id,
-                sheet_no = sheetNo,
-                card_id = dto.card_id,
-                talk_date = dto.talk_date,
-                talk_status = dto.talk_status,
-                talk_type = dto.talk_type,
-                talk_result = dto.talk_result,
-            };
-        }
 
-        protected override t_vip_ta_flow_master CreateApproveMaster(CommunicationRegistrationDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
 
-            // The current operator and the current time become the confirmer. The original creator
-            // and creation date are kept from the DTO.
-            return new t_vip_ta_flow_master()
-            {
-                sheet_no = dto.sheet_no,
-                sale_id = dto.sale_id,
-                plan_no = dto.plan_no,
-                approve_flag = ApproveFlag.Approved,
-                oper_man = dto.oper_man,
-                oper_date = dto.oper_date,
-                confirm_man = operId,
-                confirm_date = DateTime.Now,
-            };
-        }
-
-        protected override void DealApproveReturnMasterDTO(CommunicationRegistrationDTO mstDTO, t_vip_ta_flow_master master, string operId, string operName,
-            string branchNo, string branchName)
-        {
-            mstDTO.confirm_date = master.confirm_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// There are no extra checks, so approval always goes ahead.
@@ -201,13 +112,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
 
-        public override string KeyFieldName
-        {
-            get
-            {
-                return "sheet_no";
-            }
-        }
 
         protected override IQueryable<t_vip_ta_flow_detail> GetInnerDetails(string sheetNo, int? pageIndex, int? pageSize, out int total)
         {

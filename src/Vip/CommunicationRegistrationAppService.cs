@@ -19,15 +19,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Contact registration sheets (master plus detail lines) recording a salesperson's contact
     /// with plan members.
     /// </summary>
-    public class CommunicationRegistrationAppService : CommunicationAppService<CommunicationRegistrationDTO, CommunicationRegistrationDetailDTO, CommunicationRegistrationListDTO, t_vip_ta_flow_master, t_vip_ta_flow_detail>
+    public partial class CommunicationRegistrationAppService : CommunicationAppService<CommunicationRegistrationDTO, CommunicationRegistrationDetailDTO, CommunicationRegistrationListDTO, t_vip_ta_flow_master, t_vip_ta_flow_detail>
     {
         
-        IOperGrantService _grantSrv;
 
-        public CommunicationRegistrationAppService():base(new ComRegValidator())
-        {
-            _grantSrv = new OperGrantService();
-        }
 
         /// <summary>
         /// Lists the members on a plan whose sale_id matches the given salesperson. A null plan_no
@@ -73,32 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return new List<CommunicationRegistrationDetailDTO>();
         }
 
-        /// <summary>
-        /// A new sheet always starts unapproved and stamps the current operator and time. The sheet
-        /// number is drawn from the "TA" series for the branch.
-        /// </summary>
-        protected override t_vip_ta_flow_master CreateNewMaster(CommunicationRegistrationDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
 
-            var master = new t_vip_ta_flow_master
-            {
-                sheet_no = new SheetNoService().GetSheetNo("TA", branchNo),
-                sale_id = dto.sale_id,
-                plan_no = dto.plan_no,
-                approve_flag = ApproveFlag.NotApproved,
-                oper_man = operId,
-                oper_date = DateTime.Now
-            };
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(CommunicationRegistrationDTO mstDTO, t_vip_ta_flow_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_manName = operName;
-        }
 
         /// <summary>
         /// Rebuilds the whole master from the DTO rather than loading it. oper_man and oper_date
@@ -174,13 +144,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             mstDTO.isApproved = true;
         }
 
-        /// <summary>
-        /// No extra checks before approval; every sheet passes.
-        /// </summary>
-        protected override bool BeforeApprove(t_vip_ta_flow_master master, List<t_vip_ta_flow_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
 
         #region properties
 
@@ -198,18 +161,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// Flat row shape for listing registration sheets.
     /// </summary>
-    public class CommunicationRegistrationListDTO : BaseEntityDTO
+    public partial class CommunicationRegistrationListDTO
     {
-        public string sheet_no { get; set; }
-        public string sale_id { get; set; }
-        public string sale_name { get; set; }
-        public string plan_no { get; set; }
-        public bool approved { get; set; }
-        public string approve_flag { get; set; }
-        public DateTime? oper_date { get; set; }
-        public string oper_man { get; set; }
-        public DateTime? confirm_date { get; set; }
-        public string confirm_man { get; set; }
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// List row for one communication sheet. The setters store values as given, so nothing keeps
     /// approved and approve_flag in agreement. Each is set independently by whoever fills the row.
     /// </summary>
-    public class CommunicationRegistrationListDTO : BaseEntityDTO
+    public partial class CommunicationRegistrationListDTO : BaseEntityDTO
     {
         private string _sheet_no;
         private string _sale_id;

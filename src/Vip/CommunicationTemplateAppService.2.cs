@@ -13,7 +13,7 @@ using System.Security.AccessControl;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class CommunicationTemplateAppService : BaseInfoAppService<CommunicationTemplateListDTO, CommunicationTemplateDTO, t_vip_gt_model>
+    public partial class CommunicationTemplateAppService
     {
         /// <summary>
         /// Template code is copied as given; ValidateBeforeInsert rejects a code that already
@@ -68,10 +68,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return dtos;
         }
 
-        protected override Expression<Func<CommunicationTemplateListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return t => t.model_no;
-        }
 
         public override bool Delete(CommunicationTemplateListDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
         {
@@ -163,23 +159,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        //导出数据的预处理，如绑定枚举字段
-        protected virtual void HandleExportDatas(List<CommunicationTemplateListDTO> lst)
-        {
-            foreach (var entity in lst)
-            {
-                //处理回访方式
-                if (entity.talk_type == "0") entity.talk_type = "电话";
-                else if (entity.talk_type == "1") entity.talk_type = "短信";
-                else if (entity.talk_type == "2") entity.talk_type = "微信";
-                else if (entity.talk_type == "3") entity.talk_type = "QQ";
-                else if (entity.talk_type == "4") entity.talk_type = "邮件";
-                else entity.talk_type = "";
-                //处理状态
-                if (entity.status == "1") entity.status = "停用";
-                else entity.status = "正常";
-            }
-        }
         //生成Excel
         protected virtual string createExcel(List<CommunicationTemplateListDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
         {

@@ -21,11 +21,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 券使用营销方案
     /// </summary>
-    public class LsPlanAppService : BaseReportAppService<VipLsPlanMasterDTO>
+    public partial class LsPlanAppService
     {
         #region 2.0 字段成员
 
-        private ISheetNoService _sheetNoSrv;
 
         #endregion 2.0 字段成员
 
@@ -135,15 +134,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return querySource;
         }
 
-        /// 5.2 获取Sql字符串
-        /// <summary>
-        /// 获取Sql字符串
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            return null;
-        }
 
         /// 5.3 获取Sql参数
         /// <summary>
@@ -212,15 +202,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return sqlParams;
         }
 
-        /// 5.4 获取默认排序
-        /// <summary>
-        /// 获取默认排序
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            return "plan_no,plan_name";
-        }
 
         /// 5.5 插入处理
         /// <summary>
@@ -277,24 +258,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        private List<t_vip_ls_plan_branch> CreateDtoToEntityBranchs(VipLsPlanMasterDTO master)
-        {
-            var result = new List<t_vip_ls_plan_branch>();
-            if (master.branchs != null)
-            {
-                foreach (var item in master.branchs)
-                {
-                    var entity = new t_vip_ls_plan_branch()
-                    {
-                        plan_no = item.plan_no,
-                        branch_no = item.branch_no
-                    };
-                    result.Add(entity);
-                }
-            }
-
-            return result;
-        }
 
         /// 5.5.1 dto转entity
         /// <summary>
@@ -722,44 +685,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
 
-        private List<t_vip_ls_send_cert> CreateDtoToEntitySend(VipLsPlanMasterDTO master)
-        {
-            var result = new List<t_vip_ls_send_cert>();
-            if (master.send_certs != null)
-            {
-                foreach (var item in master.send_certs)
-                {
-                    var entity = new t_vip_ls_send_cert()
-                    {
-                        plan_no = item.plan_no,
-                        cert_code = item.cert_code,
-                        send_num = item.send_num
-                    };
-                    result.Add(entity);
-                }
-            }
 
-            return result;
-        }
-
-        private List<t_vip_ls_statistics_cert> CreateDtoToEntityStatistics(VipLsPlanMasterDTO master)
-        {
-            var result = new List<t_vip_ls_statistics_cert>();
-            if (master.statistics_certs != null)
-            {
-                foreach (var item in master.statistics_certs)
-                {
-                    var entity = new t_vip_ls_statistics_cert()
-                    {
-                        plan_no = item.plan_no,
-                        cert_code = item.cert_code
-                    };
-                    result.Add(entity);
-                }
-            }
-
-            return result;
-        }
 
         /// 5.8.1 删除前的数据验证
         /// <summary>
@@ -802,53 +728,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
 
-        /// 5.9 审核处理
-        /// <summary>
-        /// 审核处理
-        /// </summary>
-        /// <param name="dtos"></param>
-        /// <param name="dicQueryParams"></param>
-        /// <param name="currentOperId"></param>
-        /// <param name="currentBranchNo"></param>
-        /// <param name="error"></param>
-        /// <returns></returns>
-        public Boolean Approve(List<VipLsPlanMasterDTO> dtos, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, ref string error)
-        {
-            try
-            {
-                List<t_vip_ls_plan_master> entityList = dtos.ConvertAll(v => CreateDtoToEntity(v));
-
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-
-                    foreach (var entity in entityList)
-                    {
-                        BeforeApprove(entity, currentOperId, currentBranchNo);
-
-                        if (!ValidateBeforeApprove(entity, currentBranchNo, ref error))
-                        {
-                            trans.Rollback();
-                            return false;
-                        }
-                        var properties = new List<Expression<Func<t_vip_ls_plan_master, object>>>();
-                        properties.Add(e => e.confirm_date);
-                        properties.Add(e => e.confirm_man);
-                        properties.Add(e => e.approve_flag);
-                        Repository.UpdateProperties(entity, properties);
-                        Repository.Save();
-                    }
-
-                    trans.Commit();
-                }
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-
-            return true;
-        }
 
         /// 5.9.1 审核前的预处理
         /// <summary>
@@ -910,52 +789,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
 
-        /// 5.10 终止处理
-        /// <summary>
-        /// 终止处理
-        /// </summary>
-        /// <param name="dtos"></param>
-        /// <param name="dicQueryParams"></param>
-        /// <param name="currentOperId"></param>
-        /// <param name="currentBranchNo"></param>
-        /// <param name="error"></param>
-        /// <returns></returns>
-        public Boolean Stop(List<VipLsPlanMasterDTO> dtos, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, ref string error)
-        {
-            try
-            {
-                List<t_vip_ls_plan_master> entityList = dtos.ConvertAll(v => CreateDtoToEntity(v));
-
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    foreach (var entity in entityList)
-                    {
-                        BeforeStop(entity, currentOperId, currentBranchNo);
-
-                        if (!ValidateBeforeStop(entity, ref error))
-                        {
-                            trans.Rollback();
-                            return false;
-                        }
-                        var properties = new List<Expression<Func<t_vip_ls_plan_master, object>>>();
-                        properties.Add(e => e.stop_date);
-                        properties.Add(e => e.stop_man);
-                        properties.Add(e => e.approve_flag);
-                        Repository.UpdateProperties(entity, properties);
-                        Repository.Save();
-                    }
-
-                    trans.Commit();
-                }
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-
-            return true;
-        }
 
         /// 5.10.1 终止前的预处理
         /// <summary>

@@ -6,6 +6,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// Detail recharge report with one row per approved recharge sheet. Plan, branch, operator,
     /// salesman and payment names are joined in. The base report class runs the SQL, parameters,

@@ -12,6 +12,7 @@ using EVMETOR.ESHOP5.Common.SisGlobalVariable;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     public class RptMonthOnMonthBasisBranchAppService:EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptMonthOnMonthBasisBranchDTO>
     {
         private IVipSettingService _sysVipSet;

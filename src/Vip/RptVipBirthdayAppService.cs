@@ -9,6 +9,7 @@ using System.Linq;
 using System.Text;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     public class RptVipBirthdayAppService : BaseReportAppService<RptVipBirthdayDTO>
     {
         // 当前登陆操作员对会员信息查询的方式

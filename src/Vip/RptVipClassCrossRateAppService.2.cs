@@ -13,101 +13,12 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipClassCrossRateAppService : BaseReportAppService<RptVipClassCrossRateDTO>
+    public partial class RptVipClassCrossRateAppService
     {
-        private IOperGrantService _operGrant;
-        private ISysSettingService _sysSet;
 
-        public RptVipClassCrossRateAppService()
-        {
-            _operGrant = new OperGrantService();
-            _sysSet = new SysSettingService();
-        }
 
-        protected override List<SqlParameter> GetSPParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
-        {
-            List<SqlParameter> list = new List<SqlParameter>();
-            // These defaults leave the range effectively open when a date is missing, blank or
-            // unparsable.
-            DateTime from = new DateTime(1900, 1, 1);
-            DateTime to = new DateTime(9999, 1, 1);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? nullable = conditions["beginDate"].ToObject<DateTime?>();
-                if (nullable.HasValue)
-                {
-                    from = nullable.Value;
-                }
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? nullable = conditions["endDate"].ToObject<DateTime?>();
-                if (nullable.HasValue)
-                {
-                    DateTime value = nullable.Value;
-                    DateTime now = DateTime.Now;
-                    // For an end date of today or later, the bound is the supplied time, when
-                    // there is one, rather than the end of that day.
-                    if (DateTime.Compare(value, now.Date) >= 0 && time.HasValue)
-                    {
-                        to = time.Value;
-                    }
-                    else
-                    {
-                        // A past end date becomes inclusive up to 23:59:59 of that day, so times
-                        // after that second on the same day are not covered.
-                        to = nullable.Value.AddHours(23.0).AddMinutes(59.0).AddSeconds(59.0);
-                    }
-                }
-            }
-            list.Add(new SqlParameter("@from", from));
-            list.Add(new SqlParameter("@to", to));
-            if (conditions.ContainsKey("flag"))
-            {
-                // Each of these parameters is added only when its key is present in the
-                // conditions.
-                list.Add(new SqlParameter("@cls_len", conditions["flag"].ToObject<string>()));
-            }
-            if (conditions.ContainsKey("clsNo"))
-            {
-                // The trailing "%" turns the code into a prefix pattern, so "01" matches "01",
-                // "0101" and so on.
-                list.Add(new SqlParameter("@item_clsno", conditions["clsNo"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("clsNo1"))
-            {
-                list.Add(new SqlParameter("@match_cls1", conditions["clsNo1"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("clsNo2"))
-            {
-                list.Add(new SqlParameter("@match_cls2", conditions["clsNo2"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("clsNo3"))
-            {
-                list.Add(new SqlParameter("@match_cls3", conditions["clsNo3"].ToObject<string>().Trim() + "%"));
-            }
-            return list;
-        }
-        protected override string GetSPSqlString()
-        {
-            return "exec pr_brand_cls_cross_report @from=@from, @to=@to, @item_clsno=@item_clsno, @cls_len=@cls_len, @match_cls1=@match_cls1, @match_cls2=@match_cls2, @match_cls3=@match_cls3;";
-        }
-        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            // The rows come from a global temporary table, which SQL Server makes visible across
-            // sessions.
-            return "select \r\n                        cond_id,\r\n\t\t                item_clsno,\r\n\t\t                item_clsname,\r\n\t\t                vip_salenum,\r\n\t\t                vip_flownum,\r\n\t\t                cust_price,\r\n\t\t                cust_amount,\r\n\t\t                cls_salenum,\r\n\t\t                avg_salenum,\r\n\t\t                match_clsnum1,\r\n\t\t                clsnum1_tax,\r\n\t\t                match_clsnum2,\r\n\t\t                clsnum2_tax,\r\n\t\t                match_clsnum3,\r\n\t\t                clsnum3_tax\r\n\t                from ##RptVipClassCrossRate";
-        }
 
-        protected override string GetSumSqlString()
-        {
-            return string.Empty;
-        }
 
-        protected override string GetDefaultSort()
-        {
-            return "cond_id";
-        }
 
         /// <summary>
         /// 查询数据

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Report of how often members who bought one item class also bought up to three matching
     /// classes, read from a global temp table the stored procedure fills.
     /// </summary>
-    public class RptVipClassCrossRateAppService : BaseReportAppService<RptVipClassCrossRateDTO>
+    public partial class RptVipClassCrossRateAppService : BaseReportAppService<RptVipClassCrossRateDTO>
     {
         private IOperGrantService _operGrant;
         private ISysSettingService _sysSet;

@@ -12,6 +12,7 @@ using EVMETOR.ESHOP5.Infrastructure.Extensions;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// Counter-voucher amount report: one row per member save-list entry with a non-zero gwqamt.
     /// Rows are filtered by the search conditions and, for every operator except 1001, by the

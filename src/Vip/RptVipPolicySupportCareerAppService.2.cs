@@ -48,70 +48,57 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// 查询所有汇总数据
+        /// 查询统计汇总数据
         /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="currentOperId"></param>
+        /// <param name="conditions">查询条件</param>
+        /// <param name="currentOperId">当前操作员</param>
+        /// <param name="currentBranchNo">当前门店</param>
+        /// <param name="currentBranchTradeType">当前门店交易类型</param>
+        /// <param name="isAreaLogin">是否区域登录</param>
+        /// <param name="currentAreaNo">当前区域编号</param>
         /// <returns></returns>
-        private DataTable QueryProfitSum(
-            Dictionary<string, JToken> conditions,
-            string currentOperId,
-            string currentBranchNo,
-             string currentBranchTradeType,
-            bool isAreaLogin,
-            string currentAreaNo)
+        private DataTable QueryProfitSum(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType,
+            bool isAreaLogin, string currentAreaNo)
         {
-            string sqlString = GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            string sumMember = GetProfitSumSqlString();
-
-            string sqlWhere = string.Empty;
+            string sql = this.GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            string sumsql = this.GetProfitSumSqlString();
+            string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                sqlWhere = conditions["filter"].ToObject<string>();
-
-            List<SqlParameter> lstParameters = GetParams(conditions, null);
-
-            if (string.IsNullOrEmpty(sqlString))
+                filter = conditions["filter"].ToObject<string>();
+            List<SqlParameter> pars = GetParams(conditions, null);
+            if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
-
-            string sql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}) SELECT COUNT(1) AS total {1} FROM det WHERE 1=1 {2} ;set ARITHABORT OFF  ",
-                sqlString,
-                !string.IsNullOrEmpty(sumMember) ? "," + sumMember : "",
-                !string.IsNullOrEmpty(sqlWhere) ? string.Format("AND {0}", sqlWhere) : "");
-
+            string strSql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}) SELECT COUNT(1) AS total {1} FROM det WHERE 1=1 {2} ;set ARITHABORT OFF  ",
+                sql, !string.IsNullOrEmpty(sumsql) ? ("," + sumsql) : "", !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "");
             SqlConnection conn = new SqlConnection(this.Repository.Database.Connection.ConnectionString);
-
-            if (!(conn.State == ConnectionState.Open))
+            if (conn.State != ConnectionState.Open)
             {
                 conn.Open();
             }
-
-            SqlTransaction tran = conn.BeginTransaction(IsolationLevel.ReadUncommitted);
-
+            SqlTransaction trans = conn.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);//ReadUncommitted读取，在当前事务中更改行，但尚未提交修改
             try
             {
-                SqlCommand cmdTxt = new SqlCommand(sql, conn, tran);
-                cmdTxt.CommandTimeout = 360;
-                cmdTxt.Parameters.AddRange(lstParameters.ToArray());
-
+                SqlCommand cmd = new SqlCommand(strSql, conn, trans);
+                cmd.CommandTimeout = 360;
+                cmd.Parameters.AddRange(pars.ToArray());
                 DataTable dt = new DataTable();
-
-                // 由 SqlCommand 和 SqlConnection 创建  SqlDataAdapter 实例  
-                SqlDataAdapter adapter = new SqlDataAdapter(cmdTxt);
-                adapter.Fill(dt);
-                tran.Commit();
+                SqlDataAdapter sdap = new SqlDataAdapter(cmd);
+                sdap.Fill(dt);
+                trans.Commit();
                 return dt;
             }
             catch (Exception ex)
             {
-                tran.Rollback();
+                trans.Rollback();
                 throw ex;
             }
             finally
             {
-                if (tran != null)
-                    (tran as IDisposable).Dispose();
+                if (trans != null)
+                    trans.Dispose();
+                conn.Dispose();
             }
         }
 

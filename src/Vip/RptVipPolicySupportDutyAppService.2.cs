@@ -13,6 +13,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -99,63 +100,61 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
         /// <summary>
-        /// 查询报表数据
+        /// 获取客户消费数据(职业类型)
         /// </summary>
-        /// <param name="beginPosition">开始行</param>
-        /// <param name="endPosition">结束行</param>
-        /// <param name="sort">排序列字段 </param>
-        /// <param name="asc">是否正序 true是 false否</param>
+        /// <param name="beginPosition">起始位置</param>
+        /// <param name="endPosition">结束位置</param>
+        /// <param name="sort">排序字段(如"i_no DESC,i_date DESC")</param>
+        /// <param name="asc">是否升序</param>
         /// <param name="conditions">查询条件</param>
-        /// <param name="currentOperId">当前登录用户ID</param>
+        /// <param name="currentOperId">当前操作员</param>
         /// <param name="currentBranchNo">当前门店</param>
         /// <param name="currentBranchTradeType">当前门店交易类型</param>
+        /// <param name="isAreaLogin">是否区域登录</param>
+        /// <param name="currentAreaNo">当前区域编号</param>
         /// <returns></returns>
-        public List<RptVipPolicySupportDutyProfitDTO> QueryProfit(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
+        public List<RptVipPolicySupportDutyProfitDTO> QueryProfit(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType,
+            bool isAreaLogin, string currentAreaNo, DateTime? time)
         {
-            //主查询
-            var sql = GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            //sql字符串参数
-            List<SqlParameter> paras = GetParams(conditions, time);
-
-            //默认排序
-            string defultSort = GetProfitDefaultSort();
-            //二次过滤条件
+            string sql = this.GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            List<SqlParameter> pars = this.GetParams(conditions, time);
+            string defaultSort = this.GetProfitDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
                 filter = conditions["filter"].ToObject<string>();
-
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
-            string defSort = defultSort;
+
+            int pagebegin = (beginPosition != null && endPosition != null) ? beginPosition.Value : -1;
+            int pageend = (beginPosition != null && endPosition != null) ? (endPosition.Value - beginPosition.Value + 1) : -1;
+
+            if (!string.IsNullOrEmpty(sort) && !Regex.IsMatch(sort, @"^[\w\s,\.\[\]]+$"))
+                sort = null;
+            string mysort = defaultSort;
             if (!string.IsNullOrEmpty(sort))
-                defSort = sort;
-            string se = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF ",
-                                        sql, defSort, !string.IsNullOrEmpty(sort) ? asc ? "ASC" : "DESC" : "",
-                                        !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "",
-                                        beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
-                                        endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
-            //开启事务
-            var transaction = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted);
+                mysort = sort;
+            string strSql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF ",
+            sql, mysort, !string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "", !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "", beginPosition != null ? string.Format(" AND rn >= {0}", beginPosition.Value) : "", endPosition != null ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
+            DbContextTransaction trans = this.Repository.Database.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);//ReadUncommitted读取，在当前事务中更改行，但尚未提交修改
             try
             {
-                var query = Repository.Database.SqlQuery<RptVipPolicySupportDutyProfitDTO>(se, paras.ToArray());
-                List<RptVipPolicySupportDutyProfitDTO> list = query.ToList<RptVipPolicySupportDutyProfitDTO>();
-                transaction.Commit();
-                return list;
+                DbRawSqlQuery<RptVipPolicySupportDutyProfitDTO> query = this.Repository.Database.SqlQuery<RptVipPolicySupportDutyProfitDTO>(strSql, pars.ToArray());
+                List<RptVipPolicySupportDutyProfitDTO> dtos = query.ToList();
+                trans.Commit();
+                return dtos;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                transaction.Rollback();
-                throw e;
+                trans.Rollback();
+                throw ex;
             }
             finally
             {
-                if (transaction != null)
-                    transaction.Dispose();
+                if (trans != null)
+                    trans.Dispose();
             }
-
         }
 
         /// <summary>

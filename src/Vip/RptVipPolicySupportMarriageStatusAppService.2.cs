@@ -11,6 +11,7 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -114,62 +115,51 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// 查询可用计算毛利报表数据
+        /// 分页查询明细数据
         /// </summary>
-        /// <param name="beginPosition">分页起始位置</param>
-        /// <param name="endPosition">分页结束位置</param>
-        /// <param name="sort">排序字段</param>
-        /// <param name="asc">是否升序排序</param>
-        /// <param name="conditions">参数数组</param>
-        /// <param name="currentOperId">当前操作员id</param>
-        /// <param name="currentBranchNo">当前操作员所属门店</param>
-        /// <param name="currentBranchTradeType">当前门店经营类型</param>
-        /// <param name="isAreaLogin">是否区域登录</param>
-        /// <param name="currentAreaNo">当前操作员所属区域</param>
-        /// <param name="time">为大于当天日期的参数赋值(endDate)</param>
-        /// <returns></returns>
         public List<RptVipPolicySupportMarriageStatusProfitDTO> QueryProfit(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
         {
-            string sqlString = GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            List<SqlParameter> paramList = GetParams(conditions, time);
+            string sql = GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            List<SqlParameter> ps = GetParams(conditions, time);
             string defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
-
-            if (string.IsNullOrEmpty(sqlString))
+            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
 
-            string sortStr = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
-                sortStr = sort;
+            if (!string.IsNullOrEmpty(sort) && !Regex.IsMatch(sort, @"^[\w\.\[\]]+$")) sort = null;
+            string sortstr = defaultSort;
+            if (!(string.IsNullOrEmpty(sort))) sortstr = sort;
 
-            string innerSql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF ",
-                                                                        sqlString,
-                                                                        sortStr,
-                                                                        (!string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : ""),
-                                                                        (!string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : ""),
-                                                                        (beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : ""),
-                                                                        (endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : ""));
-            DbContextTransaction tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted);
+            sql = string.Format("set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF ",
+                sql,
+                sortstr,
+                !string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "",
+                !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "",
+                beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
+                endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
+
+            DbContextTransaction tran = this.Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted);
             try
             {
-                var dto = Repository.Database.SqlQuery<RptVipPolicySupportMarriageStatusProfitDTO>(innerSql, paramList.ToArray());
-                var list = dto.ToList();
+                DbRawSqlQuery<RptVipPolicySupportMarriageStatusProfitDTO> dbSqlQuery = this.Repository.Database.SqlQuery<RptVipPolicySupportMarriageStatusProfitDTO>(sql, ps.ToArray());
+                var list = dbSqlQuery.ToList();
                 tran.Commit();
                 return list;
             }
-            catch (Exception ex)
+            catch (Exception e)
             {
                 tran.Rollback();
-                throw ex;
+                throw e;
             }
             finally
             {
                 if (tran != null)
-                    tran.Dispose();
+                {
+                    tran.Dispose();//事务回收... using
+                }
             }
         }
 

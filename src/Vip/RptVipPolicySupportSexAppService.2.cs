@@ -9,6 +9,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     public class RptVipPolicySupportSexAppService : BaseReportAppService<RptVipPolicySupportSexAmtDTO>
     {
         private Domain.Vip.Contract.IVipSettingService _sysVipSet;

@@ -11,6 +11,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     public class RptVipPolicySupportVipTypeAppService : BaseReportAppService<RptVipPolicySupportVipTypeAmtDTO>
     {
         private EVMETOR.ESHOP5.Domain.Vip.Contract.IVipSettingService _sysVipSet;

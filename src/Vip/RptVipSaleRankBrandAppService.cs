@@ -343,7 +343,7 @@ GROUP BY b.item_brand,d.card_type";
     /// <summary>
     /// 会员小类销售统计报表DTO
     /// </summary>
-    public class RptVipSaleRankBrandDTO : BaseReportDTO
+    public partial class RptVipSaleRankBrandDTO
     {
         /// <summary>
         /// 卡类型

@@ -2,6 +2,7 @@ using System;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// One row of the customer-plan report, with fields named as the query columns. The amount and
     /// consume count are strings, not numbers, and is_send holds the report's own text. Both dates

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// VIP适用销售单AppService
     /// </summary>
-    public partial class VSAppService:BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
         #region 保存修改
         protected bool SaveUpdate(t_rm_vip_speprice_master master,

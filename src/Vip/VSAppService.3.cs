@@ -8,7 +8,7 @@ using System.Linq;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
 
-    public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
         protected List<VSDetailDTO> GetDetailDTO(IQueryable<t_rm_vip_speprice_detail> details)
         {

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
         /// <summary>
         /// Returns 0 when nothing usable is found, with msg possibly set. Returns 1 when exactly

@@ -17,7 +17,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
         /// <summary>
         /// Builds the item query for a stock and narrows it by itemNo across code, sub code,

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 专柜(供应商)参与特价活动场景
     /// </summary>
-    public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
         #region valid item
 

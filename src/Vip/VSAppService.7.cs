@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
     #endregion
 
-    public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
 
         /// <summary>

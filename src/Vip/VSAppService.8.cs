@@ -12,7 +12,7 @@ using Gma.QrCodeNet.Encoding.Windows.Render;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
+    public partial class VSAppService
     {
         protected List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {

@@ -10,6 +10,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
+    using Common = EVMETOR.ESHOP5.Common;
     /// <summary>
     /// Back-office maintenance of baby age and pregnancy ranges. The list query, its parameters,
     /// default sort and export labels are supplied through the BaseReportAppService overrides

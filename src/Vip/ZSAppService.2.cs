@@ -21,18 +21,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
     using EVMETOR.ESHOP5.Common.Helper;
 
 
-    public class ZSAppService : BaseSheetAppService<ZSMasterDTO, ZSDetailDTO, ZSOrderDTO, t_rm_vipmmzs_master, t_rm_vipmmzs_detail>
+    public partial class ZSAppService
     {
-        private IOOSetting      _ooSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
-        public ZSAppService() : base(new ZSValidator())
-        {
-            _ooSetSrv   = new OOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        protected virtual IZSValidator Validator { get { return (IZSValidator)SheetValidator; } }
         //需要重写的方法
         #region 需要重写的方法
         #region 保存
@@ -69,54 +61,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             master.sheet_qty = sheetqty;
         }
 
-        protected override t_rm_vipmmzs_master CreateNewMaster(ZSMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields no master. Sheet numbers are drawn per branch with the "ZS"
-            // prefix, and new sheets start not approved.
-            if (dto == null) return null;
-            var master = new t_rm_vipmmzs_master
-            {
-                memo = dto.memo,
 
-                //创建时需要的属性---begin
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                //创建时需要的属性---end
-                plan_no = dto.plan_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("ZS", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                trans_no = "ZS"
-            };
 
-            return master;
-        }
-
-        protected override t_rm_vipmmzs_master CreateUpdateMaster(ZSMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_rm_vipmmzs_master
-            {
-                //更新时需要的属性--begin
-                sheet_no = dto.sheet_no,
-                plan_no = dto.plan_no,
-                memo = dto.memo,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                //更新时需要的属性--end
-            };
-
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(ZSMasterDTO mstDTO, t_rm_vipmmzs_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.print_num = master.print_num;
-        }
         protected override void DealUpdateReturnMasterDTO(ZSMasterDTO mstDTO, t_rm_vipmmzs_master master, string operId, string operName, string branchNo, string branchName)
         {
             mstDTO.modify_name = operName;
@@ -124,20 +70,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        protected override t_rm_vipmmzs_detail CreateDetail(string sheetNo, ZSDetailDTO dto)
-        {
-            var detail = new t_rm_vipmmzs_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                real_qty = dto.real_qty,
-                card_id = dto.card_id,
-                memo = dto.memo,
-                sheet_no = sheetNo
-            };
-
-            return detail;
-        }
 
         protected override List<Expression<Func<t_rm_vipmmzs_master, object>>> GetMasterUpdateProperties()
         {
@@ -175,25 +107,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region 审核
-        protected override t_rm_vipmmzs_master CreateApproveMaster(ZSMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            // Approval records the approving operator in confirm_man and the current time in
-            // work_date.
-            var master = new t_rm_vipmmzs_master
-            {
-                sheet_no = dto.sheet_no,
-                plan_no = dto.plan_no,
-
-                time_stamp = dto.time_stamp,
-                //---begin
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-                //---end
-            };
-            return master;
-        }
         protected override void DealApproveReturnMasterDTO(ZSMasterDTO mstDTO, t_rm_vipmmzs_master master, string operId, string operName, string branchNo, string branchName)
         {
             //返回前端必须重新赋值的属性
@@ -202,18 +115,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             mstDTO.confirm_manName = operName;
             mstDTO.time_stamp   = master.time_stamp;
             mstDTO.isApproved   = true;
-        }
-        protected override List<Expression<Func<t_rm_vipmmzs_master, object>>> GetMasterApproveProperties()
-        {
-            // Only these three columns are written on approval, so other fields sent with the
-            // approve request are not saved.
-            List<Expression<Func<t_rm_vipmmzs_master, object>>> exprs = new List<Expression<Func<t_rm_vipmmzs_master, object>>>() { 
-                            //需要赋值的属性--begin
-                            e=>e.approve_flag,
-                            e=>e.confirm_man,
-                            e=>e.work_date };
-            //需要赋值的属性--end
-            return exprs;
         }
 
         protected override bool BeforeApprove(t_rm_vipmmzs_master master, List<t_rm_vipmmzs_detail> details, string operId, string branchNo, ref string err)
@@ -268,49 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         #region 单据查询
 
-        protected override ZSMasterDTO GetMasterDTO(t_rm_vipmmzs_master master)
-        {
-            return new ZSMasterDTO();
-        }
-        /// <summary>
-        /// Always returns exactly one footer row labelled in card_id. With null or empty input its
-        /// real_qty is left unset. Null row quantities count as 0, e.g. 3, null and 2 give 5.
-        /// </summary>
-        public override List<ZSDetailDTO> GetFooterDTO(List<ZSDetailDTO> details)
-        {
-            List<ZSDetailDTO> footDetails = new List<ZSDetailDTO>();
 
-            if (details != null && details.Count > 0)
-            {
-                decimal? totRealQty = 0;
-                foreach (ZSDetailDTO det in details)
-                {
-                    totRealQty += det.real_qty.GetValueOrDefault(0);
-                }
-                ZSDetailDTO footDet = new ZSDetailDTO
-                {
-                    card_id = "合计",
-                    real_qty = totRealQty,
-                };
-                footDetails.Add(footDet);
-            }
-            if (footDetails.Count == 0)
-            {
-                ZSDetailDTO footDet = new ZSDetailDTO
-                {
-                    card_id = "合计",
-                };
-                footDetails.Add(footDet);
-            }
-            return footDetails;
-        }
-
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var exprs = new List<Expression<Func<InnerItemInfo, bool>>>();
-
-            return exprs;
-        }
         #endregion
 
         #region 扩展方法
@@ -412,15 +271,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             });
             return dtos.ToList();
         }
-        private ZSItemDTO Convert2ItemDTO_New(ZSItemDTO item)
-        {
-            //必须使用新建对象，确保新字段的数据还是在，并且不会损坏原有DTO
-            var dto = new ZSItemDTO
-            {
-
-            };
-            return dto;
-        }
         /// <summary>
         /// 得到满赠方案
         /// </summary>
@@ -507,65 +357,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 return null;
             }
 
-        }
-        /// <summary>
-        /// 设置vip发券明细
-        /// </summary>
-        /// <param name="detDTOs"></param>
-        /// <param name="vipfqinfo"></param>
-        /// <returns></returns>
-        public override bool GetQtyNum(List<ZSDetailDTO> detDTOs, List<ZSDetailDTO> vipfqinfo)
-        {
-            // Returns false as soon as one card's planned quantity is not covered, and stops
-            // checking. vipfqinfo must not be null, but GetRmVipFqNum returns null when it finds
-            // no rows, so check its result before passing it here.
-            bool flag = true;
-            // Row quantities are totalled per card first, so several rows for one card are checked
-            // as one amount. Rows with a null real_qty add nothing, e.g. -2, null and -3 give -5.
-            var query = from det in detDTOs
-                        group det by det.card_id into grop
-                        select new{
-                            Expense = grop.Key, 
-                            ExpenseAmount = grop.Sum(t => t.real_qty) 
-                        };
-            foreach (var qitem in query)
-            {
-               
-                foreach (ZSDetailDTO ditem in vipfqinfo)
-                {
-                    if (qitem.Expense == ditem.card_id)
-                    {
-                        // Only a zero or negative card total is tested. Positive totals always
-                        // pass, and so does any card with no matching issued-coupon row.
-                        if (qitem.ExpenseAmount <= 0)
-                        {
-                            // A non-positive total must be covered by the acc_qty of each matching
-                            // coupon row on its own. A total of -5 with acc_qty 3 gives -2 and
-                            // fails; with acc_qty 5 it gives 0 and passes. acc_qty must not be
-                            // null here, or Value throws.
-                            if ((qitem.ExpenseAmount + ditem.acc_qty.Value) < 0)
-                            {
-                                flag = false;
-                                break;
-                            }
-                        }
-                    }
-                    else
-                    {
-                        if(flag == false)
-                        {
-                            if(qitem.ExpenseAmount < 0)
-                            {
-                                flag = false;
-                                break;
-                            }
-                        }
-                    }
-                }
-                if (flag == false)
-                    break;
-            }
-            return flag;
         }
         public List<string> getVipClaim(List<string> vips,string planNo)
         {

@@ -23,7 +23,7 @@ using EVMETOR.ESHOP5.Domain.Prm.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class ZSAppService : BaseSheetAppService<ZSMasterDTO, ZSDetailDTO, ZSOrderDTO, t_rm_vipmmzs_master, t_rm_vipmmzs_detail>
+    public partial class ZSAppService : BaseSheetAppService<ZSMasterDTO, ZSDetailDTO, ZSOrderDTO, t_rm_vipmmzs_master, t_rm_vipmmzs_detail>
     {
         public ZSAppService()
             : base(new ZSValidator())
@@ -44,46 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         #region Save
 
-        /// <summary>
-        /// The base hook runs before sheet_qty is set. sheet_qty is the sum of real_qty over all
-        /// details, and any null real_qty makes the whole total null, because lifted decimal
-        /// addition propagates null.
-        /// </summary>
-        protected override void BeforeNewSave(t_rm_vipmmzs_master master, List<t_rm_vipmmzs_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            decimal? sheet_qty = 0;
-            foreach (var item in details)
-            {
-                sheet_qty += item.real_qty;
-            }
-            master.sheet_qty = sheet_qty;
-        }
 
-        /// <summary>
-        /// Recomputes sheet_qty from the full details list, not from the added, updated or deleted
-        /// lists, so the stored total matches the rows after the update. A null real_qty makes the
-        /// total null.
-        /// </summary>
-        protected override void BeforeUpdateSave(t_rm_vipmmzs_master master, List<t_rm_vipmmzs_detail> details, List<t_rm_vipmmzs_detail> addedDetails, List<t_rm_vipmmzs_detail> deletedDetails, List<t_rm_vipmmzs_detail> updatedDetails, string operId, string branchNo)
-        {
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_rm_vipmmzs_detail>();
-            }
-
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_rm_vipmmzs_detail>();
-            }
-
-            decimal? sheet_qty = 0;
-            foreach (var item in details)
-            {
-                sheet_qty += item.real_qty;
-            }
-            master.sheet_qty = sheet_qty;
-        }
 
         /// <summary>
         /// The sheet number is drawn with the "ZS" prefix for this branch. The sheet always starts
@@ -133,11 +94,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             mstDTO.print_num = master.print_num;
         }
 
-        protected override void DealUpdateReturnMasterDTO(ZSMasterDTO mstDTO, t_rm_vipmmzs_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         protected override t_rm_vipmmzs_detail CreateDetail(string sheetNo, ZSDetailDTO dto)
         {
@@ -173,14 +129,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 approve_flag = ApproveFlag.Approved
             };
             return ds;
-        }
-        protected override void DealApproveReturnMasterDTO(ZSMasterDTO mstDTO, t_rm_vipmmzs_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         /// <summary>
@@ -248,11 +196,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return conds;
         }
 
-        private List<ZSItemDTO> Convert2ItemDTO_New(List<ZSItemDTO> items)
-        {
-            var result = items.Select(item => new ZSItemDTO { }).ToList();
-            return result;
-        }
         private ZSItemDTO Convert2ItemDTO_New(ZSItemDTO item)
         {
             ZSItemDTO result = new ZSItemDTO

@@ -11,54 +11,16 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Web
 {
-    public class WebUserManageAppService: BaseInfoAppService<WebUserManageDTO, WebUserManageDetailDTO, t_sys_webuser>
+    public partial class WebUserManageAppService
     {
-        private ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
         public WebUserManageAppService()
         {
             this._sysSetSrv = new SysSettingService();
             this._operGrant = new OperGrantService();
         }
 
-        protected override void BeforeInsert(t_sys_webuser entity, string operId, string operName, string branchNo, string branchName)
-        {
-            entity.web_pwd = SignatureTool.AESEncrypt(entity.web_pwd, "UTF-8", "<AES_KEY>", "<AES_IV>");
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-        }
 
-        protected override void BeforeModify(t_sys_webuser entity, string operId, string operName, string branchNo, string branchName)
-        {
-            entity.web_pwd = SignatureTool.AESEncrypt(entity.web_pwd, "UTF-8", "<AES_KEY>", "<AES_IV>");
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
 
-        protected override t_sys_webuser CreateEntity(WebUserManageDetailDTO dto, string operId)
-        {
-            t_sys_webuser t = new t_sys_webuser()
-            {
-                web_id=dto.web_id,
-                web_name=dto.web_name,
-                web_pwd=dto.web_pwd,
-                supcust_flag=dto.supcust_flag,
-                report_flag=dto.report_flag,
-                wholesale_flag=dto.wholesale_flag,
-                sheet_flag=dto.sheet_flag,
-                branch_flag=dto.branch_flag,
-                login_supcust=dto.login_supcust,
-                login_report=dto.login_report,
-                login_wholesale=dto.login_wholesale,
-                login_branch=dto.login_branch,
-                index_flag=dto.index_flag,
-                user_ip=dto.user_ip,
-                login_itme=dto.login_itme,
-                login_sheet=dto.login_sheet,
-                sheet_branch=dto.sheet_branch,
-                web_status=dto.web_status,
-                valid_date = dto.valid_date,
-            };
-            return t;
-        }
 
         protected override t_sys_webuser CreateEntityForDelete(WebUserManageDTO dto)
         {
@@ -128,28 +90,8 @@ namespace EVMETOR.ESHOP5.Application.Web
                         });
             return temp;
         }
-        public override List<WebUserManageDTO> LoadData(List<Expression<Func<WebUserManageDTO, bool>>> whereExpressions, int? pageIndex, int? pageSize, Expression<Func<WebUserManageDTO, object>> orderBy, bool? asc, out int total)
-        {
-            List<WebUserManageDTO> list = base.LoadData(whereExpressions, pageIndex, pageSize, orderBy, asc, out total);
-            foreach (WebUserManageDTO web in list)
-            {
-                web.web_pwd = SignatureTool.AESDecrypt(web.web_pwd, "UTF-8", "<AES_KEY>", "<AES_IV>");
-            }
-            return list;
-        }
 
-        public override WebUserManageDetailDTO QueryEntity(List<Expression<Func<t_sys_webuser, bool>>> lstWhere)
-        {
-            WebUserManageDetailDTO web = base.QueryEntity(lstWhere);
-            web.web_pwd = SignatureTool.AESDecrypt(web.web_pwd, "UTF-8", "<AES_KEY>", "<AES_IV>");
-            return web;
-        }
 
-        protected override Expression<Func<WebUserManageDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<WebUserManageDTO, object>> orderBy = t => t.web_id;
-            return orderBy;
-        }
         protected override bool ValidateBeforeInsert(t_sys_webuser entity, string operId, string operName, string branchNo, string branchName, ref string message)
         {
             IQueryable<t_sys_webuser> userQuery = this.Repository.t_sys_webuser.Where(t => t.web_id.Equals(entity.web_id));

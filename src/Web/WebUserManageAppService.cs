@@ -13,16 +13,11 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Web
 {
-    public class WebUserManageAppService : BaseInfoAppService<WebUserManageDTO, WebUserManageDetailDTO, t_sys_webuser>
+    public partial class WebUserManageAppService : BaseInfoAppService<WebUserManageDTO, WebUserManageDetailDTO, t_sys_webuser>
     {
         private ISysSettingService _sysSetSrv;
 
         private IOperGrantService _operGrant;
-        public WebUserManageAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
 
         protected override void BeforeInsert(t_sys_webuser entity, string operId, string operName, string branchNo, string branchName)
         {
@@ -65,14 +60,6 @@ namespace EVMETOR.ESHOP5.Application.Web
             return entity;
         }
 
-        protected override t_sys_webuser CreateEntityForDelete(WebUserManageDTO dto)
-        {
-            t_sys_webuser entity = new t_sys_webuser()
-            {
-                web_id = dto.web_id
-            };
-            return entity;
-        }
 
         public override System.Collections.Generic.List<WebUserManageDTO> LoadData(System.Collections.Generic.List<System.Linq.Expressions.Expression<Func<WebUserManageDTO, bool>>> whereExpressions, int? pageIndex, int? pageSize, System.Linq.Expressions.Expression<Func<WebUserManageDTO, object>> orderBy, bool? asc, out int total)
         {
@@ -99,17 +86,6 @@ namespace EVMETOR.ESHOP5.Application.Web
             return orderBy;
         }
 
-        /// <summary>
-        /// 设置单据经办人与WebERP账号映射关系
-        /// </summary>
-        /// <param name="user"></param>
-        /// <returns></returns>
-        public bool InsertWebUser(t_sys_oper_web user)
-        {
-            Repository.t_sys_oper_web.Add(user);
-            int successNumber = Repository.SaveChanges();
-            return successNumber > 0;
-        }
     }
 
     public class SysOperWebDTO : BaseEntityDTO

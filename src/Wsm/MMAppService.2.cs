@@ -9,11 +9,10 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class MMAppService : BaseBusinessAppService<MMMasterDTO, MMDetailDTO, MMOrderDTO, MMItemDTO,
-            t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class MMAppService
+
     {
 
-        private ISheetNoService _sheetNoSrv;
         /// <summary>
         /// Overwrites only the fields whose import column maps to one of the names below; any other
         /// dest is ignored. The derived fields are then recomputed from the result, so they always
@@ -76,10 +75,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             d.cost_price = d.cost_price.GetValueOrDefault();                                                // 默认情况下，成本价为零  
         }
 
-        public override List<MMMasterDTO> GetMasterDTOBySheetNo(string sheetNo)
-        {
-            return GetMasters(new List<string>() { sheetNo });
-        }
 
         public override List<t_wm_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {
@@ -223,80 +218,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return wmsheet;
         }
 
-        /// <summary>
-        /// Always returns exactly one footer row, labelled in CardId. Null values on a line count
-        /// as 0.
-        /// </summary>
-        public override List<MMDetailDTO> GetFooterDTO(List<MMDetailDTO> details)
-        {
-            var footerList = new List<MMDetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty_sum = 0,
-                    real_qty_sum = 0,
-                    send_qty_sum = 0,
-                    total_qty_sum = 0,
-                    stock_qty_sum = 0,
-                    sub_amt_sum = 0,
-                    sale_amt_sum = 0,
-                    tax_amt_sum = 0,
-                    orgi_amt_sum = 0,
-                    send_amt_sum = 0,
-                    untaxed_income_sum = 0,
-                    cost_price_sum = 0,
-                    cost_amt_sum = 0;
-                foreach (var d in details)
-                {
-                    large_qty_sum += d.large_qty.GetValueOrDefault();
-                    real_qty_sum += d.real_qty.GetValueOrDefault();
-                    send_qty_sum += d.send_qty.GetValueOrDefault();
-                    total_qty_sum += d.total_qty.GetValueOrDefault(); ;
-                    stock_qty_sum += d.stock_qty.GetValueOrDefault();
-                    sub_amt_sum += d.sub_amt.GetValueOrDefault();
-                    sale_amt_sum += d.sale_amt.GetValueOrDefault();
-                    tax_amt_sum += d.tax_amt.GetValueOrDefault();
-                    orgi_amt_sum += d.orgi_amt.GetValueOrDefault();
-                    send_amt_sum += d.send_amt.GetValueOrDefault();
-                    untaxed_income_sum += d.untaxed_income.GetValueOrDefault();
-                    // This is a plain sum of unit cost prices, not weighted by quantity.
-                    cost_price_sum += d.cost_price.GetValueOrDefault();
-                    cost_amt_sum += d.cost_amt.GetValueOrDefault();
-                }
-
-                var footer = new MMDetailDTO()
-                {
-                    CardId = "合计",
-                    large_qty = large_qty_sum,
-                    real_qty = real_qty_sum,
-                    send_qty = send_qty_sum,
-                    total_qty = total_qty_sum,
-                    stock_qty = stock_qty_sum,
-                    sub_amt = sub_amt_sum,
-                    sale_amt = sale_amt_sum,
-                    tax_amt = tax_amt_sum,
-                    orgi_amt = orgi_amt_sum,
-                    send_amt = send_amt_sum,
-                    untaxed_income = untaxed_income_sum,
-                    cost_price = cost_price_sum,
-                    cost_amt = cost_amt_sum
-                };
-                footerList.Add(footer);
-            }
-
-            // Reached only when details is null or empty, so callers always get a labelled footer
-            // row with no totals.
-            if (footerList.Count == 0)
-            {
-                var footer = new MMDetailDTO()
-                {
-                    CardId = "合计"
-                };
-                footerList.Add(footer);
-            }
-
-            return footerList;
-        }
 
         /// <summary>
         /// A null dto gives null and no sheet number is requested.
@@ -336,20 +257,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(MMMasterDTO mstDTO, t_wm_sheet_master master,
-                string operId, string operName, string branchNo, string branchName)
-        {
-            // 建单后需要返回对象,用于客户端显示
-            // base
-            mstDTO.sheet_no = master.sheet_no;
-            // Taken from the parameter, not from the saved master.
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
         /// <summary>
         /// CombineStaToComponent must succeed before the base save step runs. If it fails, the base

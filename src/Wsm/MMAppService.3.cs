@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
     /// <summary>
     /// 要货单应用服务
     /// </summary>
-    public partial class MMAppService : BaseBusinessAppService<MMMasterDTO, MMDetailDTO, MMOrderDTO, MMItemDTO, t_wm_sheet_master, t_wm_sheet_detail> {
+    public partial class MMAppService  {
         /// <summary>
         /// 创建 明细OrderBy表达式
         /// </summary>
@@ -158,37 +158,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
             return result;
         }
 
-        /// <summary>
-        /// The stored line takes its sheet number from sheetNo, never from the DTO, so every line
-        /// is bound to the sheet being saved.
-        /// </summary>
-        protected override t_wm_sheet_detail CreateDetail(string sheetNo, MMDetailDTO dto) {
-            // order_qty and come_num are always stored as 0 whatever the DTO carries. The other
-            // fields are copied as entered.
-            return new t_wm_sheet_detail() { 
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                order_qty = 0,
-                come_num = 0,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                send_qty = dto.send_qty,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_price = dto.valid_price,
-                sale_price = dto.sale_price,
-                orgi_price = dto.orgi_price,
-                num1 = dto.num1,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                valid_date = dto.valid_date,
-                cost_price = dto.cost_price,
-                package_ratio = dto.package_ratio
-            };
-        }
 
         /// <summary>
         /// 创建审核主单实体

@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class MMAppService : BaseBusinessAppService<MMMasterDTO, MMDetailDTO, MMOrderDTO, MMItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class MMAppService
     {
         protected override bool BeforeApprove(t_wm_sheet_master master, List<t_wm_sheet_detail> details, string operId, string branchNo, ref string err)
         {
@@ -171,14 +171,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        public List<PriceDTO> GetValidBasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            // queryParams must hold a string under "supplyNo"; a missing key or another type
-            // throws.
-            string supplyNo = (string)queryParams["supplyNo"];
-            List<PriceDTO> list = GetBasePrice(branchNo, supplyNo, itemNos);
-            return list;
-        }
 
         public override List<object> QuerySheetNoList(string sheetType, string tradeType, List<Expression<Func<t_wm_sheet_master, bool>>> queryExp, int? pageIndex, int? pageSize, out int total)
         {
@@ -263,38 +255,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         #region 公司内部设置
 
-        /// <summary>
-        /// 商品进货价低于成本价提示
-        /// </summary>
-        public bool PromptPriceBelowCost
-        {
-            get
-            {
-                return _ssSetSrv.PromptPriceBelowCost();
-            }
-        }
 
-        /// <summary>
-        /// 销售是否根据订购
-        /// </summary>
-        public bool SOBySS
-        {
-            get
-            {
-                return _ssSetSrv.SOBySS();
-            }
-        }
 
-        /// <summary>
-        /// 验收单审核后生成付款单
-        /// </summary>
-        public bool PayAfterApprove
-        {
-            get
-            {
-                return _ssSetSrv.PayAfterApprove();
-            }
-        }
 
         /// <summary>
         /// 结算有效期
@@ -308,38 +270,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        /// <summary>
-        /// 订购到货有效期
-        /// </summary>
-        public int SSValidDay
-        {
-            get
-            {
-                return _ssSetSrv.SSValidDay();
-            }
-        }
 
-        /// <summary>
-        /// 自动计算进货价或者零售价
-        /// </summary>
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                return _ssSetSrv.AutoCalcPrice();
-            }
-        }
 
-        /// <summary>
-        /// 批发订单是否展示待发货量
-        /// </summary>
-        public bool SODisplayPresale
-        {
-            get
-            {
-                return _ssSetSrv.SODisplayPresale();
-            }
-        }
         #endregion
     }
 }

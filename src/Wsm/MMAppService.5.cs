@@ -14,8 +14,8 @@ using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class MMAppService : BaseBusinessAppService<MMMasterDTO, MMDetailDTO, MMOrderDTO, MMItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class MMAppService
+
     {
 
         #region

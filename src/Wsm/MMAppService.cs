@@ -286,16 +286,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return m1;
         }
 
-        /// <summary>
-        /// 转换Master
-        /// </summary>
-        /// <param name="master"></param>
-        /// <returns></returns>
-        protected override MMMasterDTO GetMasterDTO(t_wm_sheet_master master)
-        {
-            var masterDTo = new MMMasterDTO();
-            return masterDTo;
-        }
 
         /// <summary>
         /// 表体合计
@@ -372,41 +362,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return resultList;
         }
 
-        /// <summary>
-        ///  创建订奶单主表
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_wm_sheet_master CreateNewMaster(MMMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            return new t_wm_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                other = dto.deliveryAreaId,  //存储配送区域id
-                memo = dto.memo,
-                pay_date = dto.pay_date,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("MM", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",      //固定传"-"存表示
-                trans_no = "MM",  //订单
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                valid_date = dto.valid_date
-            };
-        }
 
         /// <summary>
         ///  处理新增保存后订奶单主表的返回结果
@@ -515,53 +470,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             };
         }
 
-        /// <summary>
-        /// 处理审核保存后订奶单主表
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_wm_sheet_master CreateApproveMaster(MMMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
 
-            return new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                valid_date = dto.valid_date,
-                pay_date = dto.pay_date,
-                order_man = dto.order_man,
-                voucher_no = dto.voucher_no,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,  //订单审核人
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                other = dto.deliveryAreaId,  //存储配送区域id
-            };
-        }
-
-        /// <summary>
-        /// 处理审核保存后订奶单主表的返回值
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealApproveReturnMasterDTO(MMMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
 
         /// <summary>
         /// 根据订奶单主表DTO创建作废的订奶单主表
@@ -647,98 +556,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             obj.stock_qty = getBranchStockQty(obj.item_no, supplyNo);
         }
 
-        /// <summary>
-        /// 明细排序Order集合
-        /// </summary>
-        /// <param name="order"></param>
-        /// <returns></returns>
-        protected override Func<MMDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // The base class supplies the default ordering; the cases below replace it only for
-            // the MM-specific columns, and any other name keeps the base delegate.
-            var _orderDelegate = base.CreateDetailDTOOrderBy(order);
-
-            switch (order)
-            {
-                case "sale_price":
-                    _orderDelegate = e => e.sale_price;
-                    break;
-                case "valid_price":
-                    _orderDelegate = e => e.valid_price;
-                    break;
-                case "sale_amt":
-                    _orderDelegate = e => e.sale_amt;
-                    break;
-                case "send_qty":
-                    _orderDelegate = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    _orderDelegate = e => e.send_amt;
-                    break;
-                case "stock_type":
-                    _orderDelegate = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    _orderDelegate = e => e.item_barcode;
-                    break;
-                case "num1":
-                    _orderDelegate = e => e.num1;
-                    break;
-                case "total_qty":
-                    _orderDelegate = e => e.total_qty;
-                    break;
-                case "orgi_price":
-                    _orderDelegate = e => e.orgi_price;
-                    break;
-                case "orgi_amt":
-                    _orderDelegate = e => e.orgi_amt;
-                    break;
-                case "item_clsno":
-                    _orderDelegate = e => e.item_clsno;
-                    break;
-                case "item_clsname":
-                    _orderDelegate = e => e.item_clsname;
-                    break;
-                case "item_brand":
-                    _orderDelegate = e => e.item_brand;
-                    break;
-                case "item_brandname":
-                    _orderDelegate = e => e.item_brandname;
-                    break;
-                case "main_supcust":
-                    _orderDelegate = e => e.main_supcust;
-                    break;
-                case "product_area":
-                    _orderDelegate = e => e.product_area;
-                    break;
-                case "produce_date":
-                    _orderDelegate = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    _orderDelegate = e => e.valid_date;
-                    break;
-                case "stock_qty":
-                    _orderDelegate = e => e.stock_qty;
-                    break;
-                case "base_price":
-                    _orderDelegate = e => e.base_price;
-                    break;
-                case "valid_days":
-                    _orderDelegate = e => e.valid_days;
-                    break;
-                case "place_no":
-                    _orderDelegate = e => e.place_no;
-                    break;
-                case "place_name":
-                    _orderDelegate = e => e.place_name;
-                    break;
-                case "package_ratio":
-                    _orderDelegate = e => e.package_ratio;
-                    break;
-            }
-
-            return _orderDelegate;
-        }
 
         /// <summary>
         ///	创建订奶单明细表
@@ -827,16 +644,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        /// <summary>
-        /// 采购订单货约定付款日期
-        /// </summary>
-        public int PayValidDay
-        {
-            get
-            {
-                return _poSetSrv.PayValidDay();
-            }
-        }
 
         /// <summary>
         /// 订奶单货约定送货日期
@@ -874,120 +681,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         #region 取得订奶单明细
 
-        /// <summary>
-        /// 取得订奶单明细DTO
-        /// </summary>
-        /// <param name="sheetNo">单据编号 不可为null或empty</param>
-        /// <param name="branchNo">门店编号 允许为空</param>
-        /// <param name="pageIndex">第几页 从0开始 允许为null(取所有数据)</param>
-        /// <param name="pageSize">每页条数 大于0 允许为null(取所有数据,需要同时将pageIndex赋值为null)</param>
-        /// <param name="sort">排序字段名称</param>
-        /// <param name="asc">排序规则 true为正序 false为反序</param>
-        /// <returns>订奶单明细DTO</returns>
-        public List<MMDetailDTO> GetDetails(string sheetNo, string branchNo,
-           int? pageIndex, int? pageSize,
-            string sort, bool asc, out int total)
-        {
-            #region 参数验证
 
-            // A null or empty sheet number throws; paging is either both null (all rows) or a page
-            // index of 0 or more with a page size above 0.
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex != null && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize != null && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            #endregion 参数验证
-
-            var resultList = new List<MMDetailDTO>();
-            //取得原始表的
-            var details = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            //取得扩展表的
-            var extensionDetails = GetExtensionDetails(details);
-            var dtos = BindDetailDtos(details, extensionDetails, branchNo);
-
-            if (dtos != null && dtos.Any())
-            {
-                resultList.AddRange(dtos);
-            }
-
-            //OrderByDetailDTOList(resultList)(返回对应委托)//排序
-            resultList = OrderByDetailDTOList(resultList)(sort)(asc);
-
-            return resultList;
-        }
-
-        /// <summary>
-        /// 拼接会员订单明细表和订奶扩展表数据为订奶表数据
-        /// </summary>
-        /// <param name="details">会员录单明细数据</param>
-        /// <param name="extensionDetails">订奶扩展表数据</param>
-        /// <param name="warehouseNo">库存</param>
-        /// <returns>订奶表数据</returns>
-        private List<MMDetailDTO> BindDetailDtos(IQueryable<t_wm_sheet_detail> details, IQueryable<t_wm_sheet_detail_extension> extensionDetails, string warehouseNo)
-        {
-            List<MMDetailDTO> result = new List<MMDetailDTO>();
-
-            // Both queries are run once into memory so the per-row lookup below does not go back
-            // to the database.
-            var detailList = details.ToList();
-            var extensionDetailList = extensionDetails.ToList();
-
-            detailList.ForEach(u =>
-            {
-                // Only detail rows that have a matching extension row (same flow_id) are returned;
-                // a detail without customer and delivery data is dropped from the result, and on
-                // duplicates the first extension row is used.
-                var extensionDetail = extensionDetailList.FirstOrDefault(n => n.flow_id == u.flow_id);
-                if (extensionDetail == null)
-                    return;
-
-                result.Add(new MMDetailDTO
-                {
-                    DeliveryTime = extensionDetail.delivery_time,
-                    DeliveryTimeName = extensionDetail.delivery_time_name,
-
-                    plan_id = extensionDetail.plan_id,
-                    CardId = extensionDetail.vip_card_id,
-                    VipName = extensionDetail.vip_name,
-                    VipAddress = extensionDetail.vip_address,
-                    AreaId = extensionDetail.area_id,
-                    AreaName = extensionDetail.area_name,
-
-                    valid_date = u.valid_date,
-                    valid_price = u.valid_price,
-                    sale_price = u.sale_price,
-                    send_qty = u.send_qty,
-                    cost_price = u.cost_price,
-                    num1 = u.num1,
-                    orgi_price = u.orgi_price,
-                    produce_date = u.produce_date,
-                    item_barcode = u.item_barcode,
-                    package_ratio = u.package_ratio,
-
-                    item_no = u.item_no,
-                    tax = u.tax,
-                    large_qty = u.large_qty,
-                    real_qty = u.real_qty,
-                    sub_amt = u.sub_amt,
-                    memo = u.memo,
-                    flow_id = u.flow_id,
-                    row_id = u.row_id
-                });
-            });
-
-
-            //获取配送时间点集合
-            CompleteItemInfo(ref result);
-
-            //填充库存
-            CompleteItemStock(ref result, warehouseNo);
-
-            //返回
-            return result;
-        }
 
         /// <summary>
         /// 获取配送时间信息

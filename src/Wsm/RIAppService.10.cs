@@ -38,7 +38,7 @@ using EVMETOR.ESHOP5.Domain.DTO.Sys;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService
     {
         #region 采购商品查询
 
@@ -187,30 +187,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return 1;
         }
 
-        private RIItemDTO GetItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,RIItemDTO itemDTO,string discount,
-            bool bFreshItem,bool bFreshWgt,decimal decFreshAmt,decimal decFreshQty)
-        {
-            CompletePriceInfo_new(itemDTO,stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-            if (!string.IsNullOrEmpty(discount))
-            {
-                // Convert.ToDecimal throws on a non-numeric discount. For example, base price 10
-                // with discount "0.9" gives valid_price 9.
-                itemDTO.num1 = Convert.ToDecimal(discount);
-            }
-
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            // real_qty is set after the conversion because Convert2ItemDTO_New builds a new
-            // instance that does not carry real_qty. The weighed quantity from the label is used
-            // only for a fresh code that is also weighed.
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty;
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
 
         #region  获取商品价格信息——GetItems和FuzzyMatchItems方法共用
         private void CompletePriceInfo_new(RIItemDTO item,string stockNo, Dictionary<string, object> queryParams, string curOperId, String curBranchNo)
@@ -306,52 +282,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
 
             return items;
-        }
-        private RIItemDTO Convert2ItemDTO_New(RIItemDTO item)
-        {
-            EvmetorRepository repository = new EvmetorRepository();
-            // Fields not listed here, such as num1, avg_cost and real_qty, are dropped from the
-            // returned object.
-            RIItemDTO rItem = new RIItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_rem = item.item_rem,
-                unit_no = item.unit_no,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                base_price = item.base_price,
-                tax = item.sale_tax,
-                sale_price = item.sale_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                pro_code7 = item.pro_code7,
-                pro_code8 = item.pro_code8,
-                pro_code9 = item.pro_code9,
-                stock_type = item.stock_type,
-                stock_qty = item.stock_qty,
-                item_clsno = item.item_clsno,
-                item_brand = item.item_brand,
-                cost_price = item.avg_cost,
-                main_supcust = item.main_supcust,
-                valid_days = item.valid_days,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                price = item.price,
-                vip_price = item.vip_price,
-                valid_price = item.num1 == null ? item.base_price : item.base_price * item.num1,//折后价
-                item_clsname = item.item_clsname,
-                item_brandname = item.item_brandname,
-                package_ratio = item.package_ratio,//采购单位配货率
-                box_conn_qty = item.box_conn_qty//采购单位连装量
-            };
-
-            return rItem;
         }
         #endregion
         #endregion

@@ -10,7 +10,7 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService
     {
         protected override void GetDetailsAfter(Dictionary<string, object> dicParams, List<RIDetailDTO> dtos)
         {
@@ -69,35 +69,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 }
             }
         }
-        /// <summary>
-        /// 刷新明细的价格
-        /// </summary>
-        /// <param name="detDTO"></param>
-        /// <param name="stockNo"></param>
-        protected void RefreshImportPrice(RIDetailDTO detDTO, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<RIDetailDTO> listes = new List<RIDetailDTO> { detDTO };
-            CompletePriceInfo(listes, stockNo, queryParams, curOperId, curBranchNo);
-            detDTO = listes[0];
-        }
 
-        /// <summary>
-        /// SO_import_price  设置为1， 应用后输入商品编码的时候，会根据预约单显示对应的 预约数量，预约辅位数量，预约实物 数量。
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <param name="detDTO"></param>
-        /// <param name="currentOperId"></param>
-        /// <param name="currentBranchNo"></param>
-        protected override void GetImportItemBefore(Dictionary<string, object> dicQueryParams, RIDetailDTO detDTO, string currentOperId, string currentBranchNo)
-        {
-            // The setting defaults to "0", so prices are refreshed only when it reads exactly "1".
-            bool boolean = _sysSetSrv.GetSystemValByVarId("SO_import_price", "0", true) == "1";
-            // Without branchNo, an empty warehouse number is passed on.
-            string stockNo = dicQueryParams.ContainsKey("branchNo") ? Convert.ToString(dicQueryParams["branchNo"]) : "";
-            if (boolean)
-            {
-                RefreshImportPrice(detDTO, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-            }
-        }
     }
 }

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 仓库调整单应用服务实现
     /// </summary>
-    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService
     {
         /// <summary>
         /// 导入款号
@@ -193,36 +193,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return detailDTOLst;
         }
 
-        /// <summary>
-        /// 获取页脚合计数据
-        /// </summary>
-        /// <param name="orders">订货单集合</param>
-        /// <returns></returns>
-        public List<RIOrderDTO> GetOrderFooterDTO(List<RIOrderDTO> orders)
-        {
-            var lst = new List<RIOrderDTO>();
-            decimal real_qty = 0;
-            if (orders != null && orders.Count > 0)
-            {
-                foreach (var d in orders)
-                {
-                    // Null amounts count as 0. Example: 10, null and 5 give 15.
-                    real_qty += d.sheet_amt ?? 0;
-                }
-                var footerDTO = new RIOrderDTO();
-                footerDTO.sheet_no = "合计";
-                footerDTO.sheet_amt = real_qty;
-                lst.Add(footerDTO);
-            }
-            // The footer row always exists. With no orders, its sheet_amt is left unset.
-            if (lst.Count == 0)//如果不存在数据，增加一条数据,保证页脚永远存在
-            {
-                var footerDTO = new RIOrderDTO();
-                footerDTO.sheet_no = "合计";
-                lst.Add(footerDTO);
-            }
-            return lst;
-        }
         /// <summary>
         /// 订货单单号查询
         /// </summary>

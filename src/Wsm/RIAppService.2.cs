@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Application.Core.Utils;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService
     {	
 		protected override void RefreshScanDetailDTO(RIDetailDTO d)
         {
@@ -97,10 +97,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         protected override void RefreshImportDetailDTO(RIDetailDTO d)
         {

@@ -16,8 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Return-sheet service. It maps catalogue items to sheet lines, builds the totals row, and
     /// fills the sheet header on create and update.
     /// </summary>
-    public class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO,
-        t_wm_sheet_master,t_wm_sheet_detail>
+    public partial class RIAppService
+
     {
         private ISheetNoService _sheetNoSrv;
 
@@ -147,70 +147,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return new RIMasterDTO();
         }
 
-        /// <summary>
-        /// Always returns exactly one row labelled as the totals row. A null or empty list gives
-        /// that row with only item_no set and every quantity and amount left at its default.
-        /// </summary>
-        public override List<RIDetailDTO> GetFooterDTO(List<RIDetailDTO> details)
-        {
-            List<RIDetailDTO> retF = new List<RIDetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                decimal largeQty = 0;
-                decimal realQty = 0;
-                decimal sendQty = 0;
-                decimal totalQty = 0;
-                decimal subAmt = 0;
-                decimal saleAmt = 0;
-                decimal taxAmt = 0;
-                decimal orgiAmt = 0;
-                decimal sendAmt = 0;
-                decimal notTaxAmt = 0;
-
-                foreach (var det in details)
-                {
-                    // Null quantities and amounts count as zero, so one incomplete line does not
-                    // blank the whole total.
-                    largeQty += det.large_qty ?? 0;
-                    realQty += det.real_qty ?? 0;
-                    sendQty += det.send_qty ?? 0;
-                    totalQty += det.total_qty ?? 0;
-                    subAmt += det.sub_amt ?? 0;
-                    saleAmt += det.sale_amt ?? 0;
-                    taxAmt += det.tax_amt ?? 0;
-                    orgiAmt += det.orgi_amt ?? 0;
-                    sendAmt += det.send_amt ?? 0;
-                    notTaxAmt=notTaxAmt + (det.not_tax_amt ?? 0);
-                }
-
-                var ret = new RIDetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = largeQty,
-                    real_qty = realQty,
-                    send_qty = sendQty,
-                    total_qty = totalQty,
-                    sub_amt = subAmt,
-                    sale_amt = saleAmt,
-                    tax_amt = taxAmt,
-                    orgi_amt = orgiAmt,
-                    send_amt = sendAmt,
-                    not_tax_amt = notTaxAmt
-                    
-                };
-                retF.Add(ret);
-            }
-            if (retF.Count == 0)
-            {
-                var ret = new RIDetailDTO()
-                {
-                    item_no = "合计"
-                };
-                retF.Add(ret);
-            }
-            return retF;
-        }
         #endregion
 
         #region 保存

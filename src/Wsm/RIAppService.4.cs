@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 	/// <summary>
 	/// 批发进货单
 	/// </summary>
-	public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+	public partial class RIAppService
 	{
 
 		#region Property

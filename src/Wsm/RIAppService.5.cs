@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO,RIDetailDTO,RIOrderDTO,RIItemDTO,t_wm_sheet_master,t_wm_sheet_detail>
+    public partial class RIAppService
     {
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj,string loginBranchNo, Dictionary<string, object> queryParams)
         {

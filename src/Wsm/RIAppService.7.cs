@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// 客户退货、申请单是两套单据
     /// Name:RIAppService; Code:RI;
     /// </summary>
-    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService
     {
         /// <summary>
         /// 获取客户详细信息
@@ -348,21 +348,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         #region 重载调用代理方法
-        /// <summary>
-        /// 获取批发价格 扩展传入参数
-        /// </summary>
-        /// <param name="branchNo">门市号</param>
-        /// <param name="queryParams">往来单位编号</param>
-        /// <param name="itemNos">物料辞典编号列表</param>
-        /// <returns></returns>
-        public List<PriceDTO> GetValidBasePrice(string branchNo,Dictionary<string,object> queryParams,List<string> itemNos)
-        {
-            // queryParams must contain "supplyNo" holding a string. A missing key or another type
-            // throws at runtime.
-            var  supplyNo = (string)(dynamic)queryParams["supplyNo"];
-
-            return base.GetBasePrice(branchNo, supplyNo, itemNos);
-        }
 
         #endregion
 

@@ -21,8 +21,8 @@ using EVMETOR.ESHOP5.Application.Core.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO,
-       RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService
+
     {
         /// <summary>
         /// 是否支持按订单批发
@@ -141,17 +141,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        /// <summary>
-        /// 基础查询条件表达式转换
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var lstWhere = new List<Expression<Func<InnerItemInfo, bool>>>();
-
-            return lstWhere;
-        }
 
         /// <summary>
         /// 根据单号获取明细行
@@ -315,36 +304,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             Repository.Add(model);
             Repository.Save();
-            return entity;
-        }
-        public SOExpressDTO EditSheetExpress(SOExpressDTO entity, ref string err)
-        {
-            // An Id below 1 is rejected, since only a stored record can be edited.
-            if (entity.Id < 1)
-            {
-                err = "信息不存在";
-                return null;
-            }
-            if (string.IsNullOrWhiteSpace(entity.ExpressName))
-            {
-                err = "物流公司必填";
-                return null;
-            }
-            if (string.IsNullOrWhiteSpace(entity.ExpressNo))
-            {
-                err = "物流单号必填";
-                return null;
-            }
-            var model = ConvertSOExpressDTO(entity);
-            // Only company, tracking number and memo are written, so the stored sheet number and
-            // oper_date stay as they were.
-            var uplist = new List<Expression<Func<t_wm_express, object>>>();
-            uplist.Add(e => e.express_name);
-            uplist.Add(e => e.express_no);
-            uplist.Add(e => e.memo);
-            Repository.UpdateProperties(model, uplist);
-            Repository.Save();
-
             return entity;
         }
         public bool DeleteSheetExpress(long id, ref string err)

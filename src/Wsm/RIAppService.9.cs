@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Infrastructure.Cache;
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
 
-	public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+	public partial class RIAppService
 	{
 		public override List<RIItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)
 		{

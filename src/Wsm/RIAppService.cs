@@ -22,11 +22,10 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
         SOAppService _soAppSrv = new SOAppService();
         ISSSetting _ssSetSrv;
-        ISheetNoService _sheetNoSrv;
         IOperGrantService _grantSrv;
         EVMETOR.ESHOP5.Infrastructure.Cache.ICache _cache;
 
@@ -210,11 +209,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return exprLst;
         }
 
-        protected override RIMasterDTO GetMasterDTO(t_wm_sheet_master master)
-        {
-            var mstDTO = new RIMasterDTO();
-            return mstDTO;
-        }
 
         public override List<RIDetailDTO> GetFooterDTO(List<RIDetailDTO> details)
         {
@@ -268,379 +262,20 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return rets;
         }
 
-        protected override t_wm_sheet_master CreateNewMaster(RIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            return new t_wm_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.sale_man,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("RI", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",
-                trans_no = "RI",
-                voucher_no = dto.voucher_no,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                car_id = dto.car_id,
-                SeasonalOrder = "0"
-            };
-        }
-
-        protected override void DealNewReturnMasterDTO(RIMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(RIMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override t_wm_sheet_master CreateUpdateMaster(RIMasterDTO dto, string operId, string branchNo)
-        {
-            return new t_wm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                order_man = dto.sale_man,
-                voucher_no = dto.voucher_no,
-                car_id = dto.car_id,
-                trans_no = "RI"
-            };
-        }
-
-        protected override t_wm_sheet_master CreateStopMaster(RIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            return new t_wm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                order_status = OrderStatus.Stop,
-            };
-        }
-
-        protected override void DealStopReturnMasterDTO(RIMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
-
-        public override void UpdateHistoryPriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            String itemNo = ((dynamic)queryParams["itemNo"]).ToObject<string>();
-            String branchNo = ((dynamic)queryParams["branchNo"]).ToObject<string>();
-            String supCustNo = ((dynamic)queryParams["SupcustNo"]).ToObject<string>();
-            obj.HistoryPrice = GetHistoryPrice(itemNo, "SO", supCustNo, branchNo);
-        }
-
-        protected override Func<RIDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            var result = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    result = e => e.sale_price;
-                    break;
-                case "valid_price":
-                    result = e => e.valid_price;
-                    break;
-                case "sale_amt":
-                    result = e => e.sale_amt;
-                    break;
-                case "send_qty":
-                    result = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    result = e => e.send_amt;
-                    break;
-                case "stock_type":
-                    result = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    result = e => e.item_barcode;
-                    break;
-                case "num1":
-                    result = e => e.num1;
-                    break;
-                case "total_qty":
-                    result = e => e.total_qty;
-                    break;
-                case "orgi_price":
-                    result = e => e.orgi_price;
-                    break;
-                case "orgi_amt":
-                    result = e => e.orgi_amt;
-                    break;
-                case "item_clsno":
-                    result = e => e.item_clsno;
-                    break;
-                case "item_clsname":
-                    result = e => e.item_clsname;
-                    break;
-                case "item_brand":
-                    result = e => e.item_brand;
-                    break;
-                case "item_brandname":
-                    result = e => e.item_brandname;
-                    break;
-                case "main_supcust":
-                    result = e => e.main_supcust;
-                    break;
-                case "product_area":
-                    result = e => e.product_area;
-                    break;
-                case "produce_date":
-                    result = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    result = e => e.valid_date;
-                    break;
-                case "base_price":
-                    result = e => e.base_price;
-                    break;
-                case "valid_days":
-                    result = e => e.valid_days;
-                    break;
-                case "place_no":
-                    result = e => e.place_no;
-                    break;
-                case "place_name":
-                    result = e => e.place_name;
-                    break;
-                case "package_ratio":
-                    result = e => e.package_ratio;
-                    break;
-            }
-            return result;
-        }
-
-        public override void CreatePosPrintContent(PosPrintDTO printDto, RIMasterDTO master, List<RIDetailDTO> details)
-        {
-            var sb = new StringBuilder();
-            sb.Append(@"<table border=""0"" class=""posprint"" style=""width:" + printDto.tbWidth + @";font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-            sb.Append(@"<tr style=""height:" + printDto.titleHeight + @";""><td align=""center""  colspan=""2"">" + printDto.title + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------------</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">No:" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">原单号:" + WebUtility.HtmlEncode(master.voucher_no.Trim()) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">客户:" + WebUtility.HtmlEncode(master.cust_name.Trim()) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">发货仓库:" + WebUtility.HtmlEncode(master.branch_name.Trim())+ @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">审核时间:" + (master.work_date==null?"":master.work_date.ToString()) + @"</td></tr>");            
-            sb.Append(@"<tr><td  colspan=""2"">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">制单人：" + WebUtility.HtmlEncode(master.oper_name) + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------------</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">");
-            decimal total = 0;
-            decimal totalAmt = 0;
-            renderPosPrintQty(printDto, master, details, sb, ref total);
-            sb.Append(@"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"" style=""white-space: nowrap;overflow:hidden"">---------------------------------------------</td></tr>");
-            sb.Append(@"<tr><td  >数量合计:</td><td align=""right"">" + total.ToString() + @"</td></tr>");
-            sb.Append(@"<tr><td  colspan=""2"">备注："+WebUtility.HtmlEncode(master.memo)+@"</td></tr>");
-            sb.Append(@"</table>");
-
-            printDto.content =sb.ToString();
-        }
-
-        private void renderPosPrintQty(PosPrintDTO printDto, RIMasterDTO master, List<RIDetailDTO> details, StringBuilder sb, ref decimal total)
-        {
-            sb.Append(@"<table border=""0""  style=""width:100%;font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-            sb.Append(@"<tr><td style=""width:70%"">货号/品名</td><td  style=""width:30%"" align=""right"">数量</td></tr>");
-            foreach (var rd in details)
-            {
-                var ItemQty = rd.real_qty ?? 0;
-                var ItemPrice = rd.valid_price ?? 0;
-                var ItemAmt = rd.sub_amt ?? 0;
-                var SendQty = rd.send_qty ?? 0;
-                sb.AppendFormat(@"<tr><td  colspan=""2"" align=""left"">{0}/{1}</td></tr>",
-                    WebUtility.HtmlEncode(rd.item_no.Trim()), WebUtility.HtmlEncode(rd.item_name.Trim()));
-                sb.AppendFormat(@"<tr><td  colspan=""2"" align=""right"">{0}"
-                    , Math.Round(Convert.ToDecimal(ItemQty), 2).ToString().Trim()
-                    );
-                if (SendQty > 0)
-                {
-                    sb.AppendFormat(@"(赠:{0})"
-                    , Math.Round(Convert.ToDecimal(SendQty), 2).ToString().Trim());
-                }
-                    sb.Append(@"</td></tr>");
-                total = total + Math.Round(Convert.ToDecimal(ItemQty), 2);
-            }
-            sb.Append(@"</table>");
-        }
-        private void renderPosPrintAmt(PosPrintDTO printDto, RIMasterDTO master, List<RIDetailDTO> details, StringBuilder sb, ref decimal total)
-        {
-            sb.Append(@"<table border=""0""  style=""width:100%;font-size:" + printDto.fontSize + @";"" cellpadding=""0"" cellspacing=""0"">");
-            sb.Append(@"<tr><td style=""width:35%"">货号/品名</td><td style=""width:15%"" align=""right"">单价</td><td style=""width:50%"" align=""right"">金额</td></tr>");
-            foreach (var rd in details)
-            {
-                var ItemQty = rd.valid_price ?? 0;
-                var ItemAmt = rd.sub_amt ?? 0;
-                sb.AppendFormat(@"<tr><td colspan=""3"" align=""left"">{0}/{1}</td></tr>",
-                    WebUtility.HtmlEncode(rd.item_no.Trim()), WebUtility.HtmlEncode(rd.item_name.Trim()));
-                sb.AppendFormat(@"<tr><td colspan=""2"" align=""right"">{0}</td>",
-                    Math.Round(Convert.ToDecimal(ItemQty), 2).ToString().Trim());
-                sb.AppendFormat(@"                  <td align=""right"">{0}</td></tr>",
-                    Math.Round(Convert.ToDecimal(ItemAmt), 2).ToString().Trim());
-                total = total + Math.Round(Convert.ToDecimal(ItemAmt), 2);
-            }
-            sb.Append(@"</table>");
-        }
-
-        public override string CreateBluetoothPrintContent(RIMasterDTO master, List<RIDetailDTO> details)
-        {
-            var lstByte = new List<byte>();
-            var bPrint = new BluetoothPrintHelper();
-            lstByte.AddRange(bPrint.GetText("批发退货单\n"));
-            StringBuilder strMst = new StringBuilder();
-            strMst.Append(bPrint.DashLine2);
-            strMst.Append("No:" + master.sheet_no + "\n");
-            strMst.Append("订单号:" + (string.IsNullOrEmpty(master.voucher_no) ? "\n" : master.voucher_no.Trim() + "\n"));
-            strMst.Append("客户:" + master.cust_name.Trim() + "\n");
-            var supCustDetail = clientDetail(master.cust_no.Trim());
-            if(supCustDetail.Count>0)
-            {
-                strMst.Append("客户地址:" + supCustDetail["sup_addr"].ToString().Trim() + "\n");
-                strMst.Append("客户电话:" + supCustDetail["sup_tel"].ToString().Trim() + "\n");
-            }
-            strMst.Append("审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "\n");
-            strMst.Append("审核人:" + master.confirm_manName  + "\n");
-            strMst.Append("制单人:" + master.oper_name  + "\n");
-            strMst.Append("打印时间:" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "\n");
-            strMst.Append(bPrint.DashLine2);
-            lstByte.AddRange(bPrint.GetText(strMst.ToString()));
-
-            decimal total = 0;
-            decimal totalAmt = 0;
-            lstByte.AddRange(bPrint.GetText("货号/品名\t\t"+"数量".PadLeft(8)+"金额".PadLeft(8)+"\n"));
-            foreach (var rd in details)
-            {
-                var ItemQty = rd.real_qty ?? 0;
-                var ItemPrice = rd.valid_price ?? 0;
-                var ItemAmt = rd.sub_amt ?? 0;
-                var SendQty = rd.send_qty ?? 0;
-                lstByte.AddRange(bPrint.GetText(
-                    rd.item_no + "/" + rd.item_name + "\n"));
 
 
-                var delQty = Math.Round(Convert.ToDecimal(ItemQty), 2).ToString();
-                if (SendQty > 0)
-                {
-                    delQty+=string.Format("(赠:{0})", Math.Round(Convert.ToDecimal(SendQty), 2).ToString().Trim());
-                    total = total + Math.Round(Convert.ToDecimal(SendQty), 2);
-                }
-                lstByte.AddRange(bPrint.GetText(
-                    "         \t\t" + delQty.PadLeft(10)
-                    + "" + Math.Round(Convert.ToDecimal(ItemAmt), 2).ToString().Trim().PadLeft(10)  + "\n"));
 
-                total = total + Math.Round(Convert.ToDecimal(ItemQty), 2);
-                totalAmt = totalAmt + Math.Round(Convert.ToDecimal(ItemAmt), 2);
-            }
-            lstByte.AddRange(bPrint.GetText(bPrint.DashLine2));
 
-            lstByte.AddRange(bPrint.GetText("合计数量:\t\t" + total.ToString().PadLeft(20).PadLeft(20) + "\n"));
-            lstByte.AddRange(bPrint.GetText("合计金额:\t\t" + totalAmt.ToString().PadLeft(20) + "\n"));
-            lstByte.AddRange(bPrint.GetText("备注:" + master.memo + "\n\n\n"));
-            string bText = System.Text.Encoding.UTF8.GetString(lstByte.ToArray());
-            return bText;
-        }
 
-        protected override t_wm_sheet_detail CreateDetail(string sheetNo, RIDetailDTO dto)
-        {
-            return new t_wm_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                order_qty = 0,
-                come_num = 0,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                send_qty = dto.send_qty,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_price = dto.valid_price,
-                sale_price = dto.sale_price,
-                orgi_price = dto.orgi_price,
-                num1 = dto.num1,
-                item_barcode = dto.item_barcode,
-                produce_date = dto.produce_date,
-                valid_date = dto.valid_date,
-                cost_price = dto.cost_price,
-                package_ratio = dto.package_ratio
-            };
-        }
 
-        protected override t_wm_sheet_master CreateApproveMaster(RIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            return new t_wm_sheet_master() 
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                supcust_no = dto.cust_no,
-                voucher_no = dto.voucher_no,
-                pay_date = dto.pay_date,
-                order_man = dto.sale_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                oper_id = dto.oper_id,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                car_id=dto.car_id,
-                trans_no = "RI",
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                memo=dto.memo
-            };
-        }
 
-        protected override void DealApproveReturnMasterDTO(RIMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
+
+
+
+
+
+
+
 
         public List<PriceDTO> GetValidBasePrice(string branchNo, Dictionary<string, Object> queryParams, List<string> itemNos)
         {
@@ -649,41 +284,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return priceLst;
         }
 
-        public string VipManageByArea
-        {
-            get { return _ssSetSrv.VipManageByArea(); }
-        }
 
-        public bool Buyerdefault
-        {
-            get { return _ssSetSrv.Buyerdefault(); }
-        }
 
-        public bool SupcustAsyncVip
-        {
-            get { return _ssSetSrv.SupcustAsyncVip(); }
-        }
         
-        public bool Iswmusevip
-        {
-            get { return _ssSetSrv.Iswmusevip(); }
-        }
-        public bool AutoCalcPrice
-        {
-            get { return _ssSetSrv.AutoCalcPrice(); }
-        }
-        public bool PromptPriceBelowCost
-        {
-            get { return _ssSetSrv.PromptPriceBelowCost(); }
-        }
-        public bool RIBySO
-        {
-            get { return _ssSetSrv.RIBySO(); }
-        }
-        public bool PayAfterApprove
-        {
-            get { return _ssSetSrv.PayAfterApprove(); }
-        }
 
         private List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {
@@ -728,43 +331,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return entity;
         }
 
-        private SOExpressGridDTO ConvertToSOExpressGridDTO(t_wm_express entity)
-        {
-            if (entity == null) return null;
 
-            return new SOExpressGridDTO() 
-            { 
-                Id=entity.Id,
-                express_name=entity.express_name,
-                express_no=entity.express_no,
-                memo=entity.memo,
-                Oper_date=entity.oper_date
-            };
-        }
 
-        private t_wm_express ConvertSOExpressDTO(SOExpressDTO entity)
-        {
-            return new t_wm_express()
-            {
-                Id=entity.Id,
-                sheet_no=entity.SheetNo,
-                express_name=entity.ExpressName,
-                express_no=entity.ExpressNo,
-                memo=entity.Memo,
-                oper_date=System.DateTime.Now
-            };
-        }
-
-        private SOExpressDTO ConvertWmExpress(t_wm_express entity)
-        {
-            return new SOExpressDTO()
-            {
-                Id = entity.Id,
-                SheetNo=entity.sheet_no,
-                ExpressName=entity.express_name,
-                ExpressNo=entity.express_no
-            };
-        }
 
         /// <summary>
         /// 取商品详细信息
@@ -806,75 +374,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return itemDTO;
         }
 
-        private void CompletePriceInfo_new(RIItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            string supplyNo = (string)queryParams["supplyNo"];
-            var priceLst = GetBasePrice(stockNo, supplyNo, new List<string>() { item.item_no });
-            var salePriceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            var costPriceLst = GetAvgCost(new List<string>() { item.item_no }, stockNo);
 
-            if (priceLst.Any()) item.base_price = priceLst.First().price;
-            if (salePriceLst.Any()) item.sale_price = salePriceLst.First().price;
-            if (costPriceLst.Any()) item.avg_cost = costPriceLst.First().price;
-        }
 
-        private List<RIItemDTO> ConvertToDTO(DataTable data)
-        {
-            var dtos = new List<RIItemDTO>();
-            foreach (DataRow dataRow in data.Rows)
-            {
-                var dto = new RIItemDTO();
-                dto.item_no = dataRow["item_no"].ToString();
-                dto.item_name = dataRow["item_name"].ToString();
-                dto.item_subno = dataRow["item_subno"].ToString();
-                dto.item_rem = dataRow["item_rem"].ToString();
-                dto.unit_no = dataRow["unit_no"].ToString();
-                dto.item_size = dataRow["item_size"].ToString();
-                dto.spec = Convert.ToDecimal(dataRow["purchase_spec"].ToString());
-                dto.base_price = Convert.ToDecimal(dataRow["base_price"]);
-                dto.tax = Convert.ToDecimal(dataRow["sale_tax"]);
-                dto.sale_price = Convert.ToDecimal(dataRow["sale_price"]);
-
-                dto.pro_code1 = dataRow["pro_code1"].ToString();
-                dto.pro_code2 = dataRow["pro_code2"].ToString();
-                dto.pro_code3 = dataRow["pro_code3"].ToString();
-                dto.pro_code4 = dataRow["pro_code4"].ToString();
-                dto.pro_code5 = dataRow["pro_code5"].ToString();
-                dto.pro_code6 = dataRow["pro_code6"].ToString();
-                dto.pro_code7 = dataRow["pro_code7"] == null ? "" : dataRow["pro_code7"].ToString();
-                dto.pro_code8 = dataRow["pro_code8"] == null ? "" : dataRow["pro_code8"].ToString();
-                dto.pro_code9 = dataRow["pro_code9"] == null ? "" : dataRow["pro_code9"].ToString();
-                dto.stock_type = dataRow["stock_type"].ToString();
-                dto.stock_qty = Convert.ToDecimal(dataRow["stock_qty"]);
-                dto.item_clsno =dataRow["item_clsno"].ToString();
-                dto.item_brand = dataRow["item_brand"].ToString();
-                dto.cost_price = Convert.ToDecimal(dataRow["avg_cost"]);
-                dto.cost_amt = 0;
-                dto.main_supcust = dataRow["main_supcust"].ToString();
-                dto.valid_days = Convert.ToDecimal(dataRow["valid_days"]);
-                dto.not_sale_days= Convert.ToSByte(dataRow["not_sale_days"]);
-                dto.place_no = dataRow["place_no"].ToString();
-                dto.place_name = dataRow["place_name"].ToString();
-                dto.vip_price = Convert.ToDecimal(dataRow["vip_price"]);
-                dto.combine_sta= dataRow["combine_sta"].ToString();
-                dtos.Add(dto);
-            }
-
-            return dtos;
-        }
-
-        private List<RIItemDTO> Convert2ItemDTO_New(List<RIItemDTO> items)
-        {
-            foreach(var item in items)
-            {
-                item.cost_price = item.avg_cost ?? 0;
-                item.tax = item.sale_tax ;
-                item.cost_amt = 0;
-                item.spec = item.purchase_spec;
-                item.com_price = item.valid_price.GetValueOrDefault(0) * item.spec.GetValueOrDefault(1);
-            }
-            return items;
-        }
         
         private RIItemDTO Convert2ItemDTO_New(RIItemDTO item)
         {
@@ -1425,11 +926,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
         #endregion
 
-        protected override string GetScanDetailWhereSql(Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append(" AND rs.SeasonalGoods ='0' ");
-            return sb.ToString();
-        }
     }
 }

@@ -5,9 +5,9 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<
-        SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
+
+
     {
         /// <summary>
         /// Header columns that an edit may change. A column left off this list is not part of the

@@ -24,7 +24,7 @@ using EVMETOR.ESHOP5.Common.Tool.ExceptionHandling;
 using System.Transactions;
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         /// <summary>
         /// 补充客户合同价、最低价、基准价、市场价、进价、售价
@@ -93,11 +93,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
 
 
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString((dynamic)queryParams["branchNo"]) : "";
-            // stock_qty is always overwritten, even when branchNo is empty.
-            obj.stock_qty = this.getBranchStockQty(obj.item_no, branchNo);
-        }
     }
 }

@@ -25,7 +25,7 @@ using System.Transactions;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         protected override Expression<Func<t_wm_sheet_detail, object>> CreateDetailOrderByExpression(string order)
         {
@@ -172,108 +172,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return delegt;
         }
 
-        /// <summary>
-        /// pos打印
-        /// </summary>
-        public override void CreatePosPrintContent(PosPrintDTO printDto, SOMasterDTO master, List<SODetailDTO> details)
-        {
-            // The setting defaults to "0" when unset. Only "1" selects the 80 mm layout; any other
-            // value keeps the width already set on printDto.
-            if (this.sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                printDto.tbWidth = "248px";
-            }
-            StringBuilder content = new StringBuilder();
-
-            // table
-            content.Append("<table border=\"0\" class=\"posprint\" style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            content.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">批发销售单</td></tr>");
-            if (this.sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                // The longer dash rule matches the wider table. nowrap with overflow:hidden clips
-                // it to the table width instead of letting it wrap.
-                content.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">-----------------------------------------------</td></tr>");
-            }
-            else
-            {
-                content.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------</td></tr>");
-            }
-            // 主表内容
-            content.Append("<tr><td  colspan=\"2\">No：" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            content.Append("<tr><td  colspan=\"2\">订单号：" + WebUtility.HtmlEncode((master.voucher_no ?? "").Trim()) + "</td></tr>");
-            // sheet_no, cust_name, cust_no, branch_name and branch_no are trimmed without a null
-            // check, so they must be non-null. voucher_no may be null and then prints empty.
-            content.Append("<tr><td  colspan=\"2\">客户：" + WebUtility.HtmlEncode(master.cust_name.Trim()) + "</td></tr>");
-            Dictionary<string, string> custDetail = clientDetail(master.cust_no.Trim());
-            // Address and phone print only when the lookup returns entries. A non-empty result
-            // must contain both sup_addr and sup_tel.
-            if (custDetail.Count > 0)
-            {
-                content.Append("<tr><td  colspan=\"2\">客户地址：" + WebUtility.HtmlEncode(custDetail["sup_addr"].ToString().Trim()) + "</td></tr>");
-                content.Append("<tr><td  colspan=\"2\">客户电话：" + WebUtility.HtmlEncode(custDetail["sup_tel"].ToString().Trim()) + "</td></tr>");
-            }
-            content.Append("<tr><td  colspan=\"2\">发货仓库：" + WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-            Dictionary<string, string> branch = branchDetail(master.branch_no.Trim());
-            // A non-empty branch lookup must contain both address and branch_tel.
-            if (branch.Count > 0)
-            {
-                content.Append("<tr><td  colspan=\"2\">仓库地址：" + WebUtility.HtmlEncode(branch["address"].ToString().Trim()) + "</td></tr>");
-                content.Append("<tr><td  colspan=\"2\">仓库电话：" + WebUtility.HtmlEncode(branch["branch_tel"].ToString().Trim()) + "</td></tr>");
-            }
-            // A null work_date prints as an empty value. Otherwise it uses the default DateTime
-            // format of the current culture.
-            content.Append("<tr><td  colspan=\"2\">审核时间：" + (master.work_date == null ? "" : master.work_date.ToString()) + "</td></tr>");
-            // WebUtility.HtmlEncode returns null for null input, so a missing name, or a missing
-            // memo below, prints as empty.
-            content.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            content.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            // This is the server's local clock at render time, not the time the sheet was saved.
-            content.Append("<tr><td  colspan=\"2\">打印时间：" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "</td></tr>");
-            if (this.sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                content.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">-----------------------------------------------</td></tr>");
-            }
-            else
-            {
-                content.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------</td></tr>");
-            }
-
-            // All line rows are rendered inside this single two-column cell, so the renderer's
-            // markup must close within it.
-            content.Append("<tr><td  colspan=\"2\">");
-            // 从表内容
-            decimal total_qty = 0;
-            // Both totals start at zero and are accumulated by the renderer through ref. With no
-            // detail rows they print as 0.
-            decimal total_amt_sum = 0;
-
-            if (this.sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                renderPosPrintQtyAndAmt80(printDto, master, details, content, ref total_qty, ref total_amt_sum);
-            }
-            else
-            {
-                renderPosPrintQtyAndAmt(printDto, master, details, content, ref total_qty, ref total_amt_sum);
-
-            }
-
-            content.Append("</td></tr>");
-            if (this.sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                content.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">-----------------------------------------------</td></tr>");
-            }
-            else
-            {
-                content.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------</td></tr>");
-            }
-            // decimal.ToString keeps the scale of the summed values and uses the current culture.
-            // For example, 2.50 + 1.25 prints "3.75", and 1.50 + 1.50 prints "3.00".
-            content.Append("<tr><td  >合计数量:</td><td align=\"right\">" + total_qty.ToString() + "</td></tr>");
-            content.Append("<tr><td  >合计金额:</td><td align=\"right\">" + total_amt_sum.ToString() + "</td></tr>");
-            content.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-
-            content.Append("</table>");
-            printDto.content = content.ToString();
-        }
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     using System.Linq.Expressions;
     using System.Transactions;
 
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         /// <summary>
         /// 处理返回给客户端的单据主表DTO

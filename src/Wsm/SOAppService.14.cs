@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         /// <summary>
         /// Picks the source table by sheet type: "WO" reads chat-channel order lines, "SS" and "SO"
@@ -74,8 +74,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             return result;
         }
-        public bool PromptPriceBelowCost { get { return _ssSetSrv.PromptPriceBelowCost(); } }
-        public bool Buyerdefault { get { return _ssSetSrv.Buyerdefault(); } }
 
         public string DefaultPaywayName
         {
@@ -97,19 +95,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        public bool SupcustAsyncVip { get { return _ssSetSrv.SupcustAsyncVip(); } }
-        public bool PromitLessCredit { get { return _ssSetSrv.PromitLessCredit(); } }
-        public bool Iswmusevip { get { return _ssSetSrv.Iswmusevip(); } }
-        public string VipManageByArea { get { return _ssSetSrv.VipManageByArea(); } }
-        public bool SOBySS { get { return _ssSetSrv.SOBySS(); } }
-        public bool PayAfterApprove { get { return _ssSetSrv.PayAfterApprove(); } }
-        public int PayValidDay { get { return _poSetSrv.PayValidDay(); } }
-        public int SSValidDay { get { return _ssSetSrv.SSValidDay(); } }
-        public bool AutoCalcPrice { get { return _ssSetSrv.AutoCalcPrice(); } }
-        public bool SODisplayPresale { get { return _ssSetSrv.SODisplayPresale(); } }
-        public string ChangeWeiXinSheet { get { return _ssSetSrv.ChangeWeiXinSheet(); } }
-        public string ShowNotPrintStyle { get { return _ssSetSrv.ShowNotPrintStyle(); } }
-        public string PreStockQty { get { return _ssSetSrv.PromptPreStockZero(); } }
 
         /// <summary>
         /// 审核后收款

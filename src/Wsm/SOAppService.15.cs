@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         #region 审核后付款
         /// <summary>
@@ -149,59 +149,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return false;
         }
 
-        /// <summary>
-        /// 直接付款 - 付款方式：现金
-        /// </summary>
-        /// <param name="mst">正在操作的出库单</param>
-        /// <param name="pmst">要付款的单据</param>
-        /// <param name="err"></param>
-        /// <returns></returns>
-        private bool PayMoneyAfterApproveByRMB(t_wm_sheet_master mst, t_fm_recpay_master pmst, ref string err, ref decimal payMoney)
-        {
-            // Cash payment: a single line against the order for the full amount, with the order's
-            // dis_amt as other_amt.
-            var detail = new t_fm_recpay_detail
-            {
-                sheet_no = pmst.sheet_no,
-                voucher_no = mst.sheet_no,
-                discount = 1,
-                chr_selected = "1",
-                coin_no = "RMB",
-                sheet_amt = pmst.sheet_amt,
-                sheet_amt_native = pmst.sheet_amt,
-                other_amt = mst.dis_amt
-            };
-
-            using (DbContextTransaction ts = this.Repository.Database.BeginTransaction())
-            {
-                try
-                {
-                    this.Repository.Add(pmst);
-                    this.Repository.Add(detail);
-
-                    this.Repository.Save();
-
-                    pmst.approve_flag = "1";
-                    pmst.confirm_man = pmst.oper_id;
-                    pmst.work_date = DateTime.Now;
-
-                    //修改销售出库单已付款金额
-                    mst.paid_amt = (mst.paid_amt ?? 0) + (pmst.sheet_amt ?? 0);
-
-                    this.Repository.Save();
-                    ts.Commit();
-
-                    payMoney = pmst.sheet_amt.Value;
-                    return true;
-                }
-                catch (Exception ex)
-                {
-                    ts.Rollback();
-                    err = ex.Message;
-                    return false;
-                }
-            }
-        }
         #endregion
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// SO单服务实现
     /// </summary>
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         /// <summary>
         /// 生成基础项查询表达式

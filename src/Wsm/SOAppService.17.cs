@@ -26,8 +26,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
     /// <summary>
     /// 批发销售订单应用服务
     /// </summary>
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail> {
+    public partial class SOAppService
+ {
 
         /// <summary>
         /// 批发订货会预售数量应用实现

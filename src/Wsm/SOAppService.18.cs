@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         /// <summary>
         /// Returns branch stock and the quantity held by other pending, unapproved SO and DO sheets

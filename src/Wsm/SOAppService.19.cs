@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 销售出库单
     /// </summary>
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         #region 销售通知单查询
 
@@ -144,36 +144,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return entity;
         }
 
-        public SOExpressDTO EditSheetExpress(SOExpressDTO entity, ref string err)
-        {
-            // Id values below 1 are rejected before any database access.
-            if (entity.Id < 1)
-            {
-                err = "信息不存在";
-                return null;
-            }
-            if (string.IsNullOrWhiteSpace(entity.ExpressName))
-            {
-                err = "物流公司必填";
-                return null;
-            }
-            if (string.IsNullOrWhiteSpace(entity.ExpressNo))
-            {
-                err = "物流单号必填";
-                return null;
-            }
-            // Only express_name, express_no and memo are written. sheet_no and the fresh oper_date
-            // set by ConvertSOExpressDTO are left unchanged in the stored row.
-            var model = ConvertSOExpressDTO(entity);
-            var pros = new List<System.Linq.Expressions.Expression<Func<t_wm_express, object>>>();
-            pros.Add(e => e.express_name);
-            pros.Add(e => e.express_no);
-            pros.Add(e => e.memo);
-            Repository.UpdateProperties(model, pros);
-            Repository.Save();
-            return entity;
-
-        }
 
         public bool DeleteSheetExpress(long id, ref string err)
         {
@@ -215,14 +185,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return list;
         }
 
-        private SOExpressGridDTO ConvertToSOExpressGridDTO(t_wm_express entity)
-        {
-            // Null entities map to null, and QuerySheetExpress skips them.
-            if (entity == null)
-                return null;
-            return new SOExpressGridDTO()
-            { Id = entity.Id, express_name = entity.express_name, express_no = entity.express_no, memo = entity.memo, Oper_date = entity.oper_date };
-        }
 
         private t_wm_express ConvertSOExpressDTO(SOExpressDTO entity)
         {
@@ -375,14 +337,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         #region 追加额外where 条件
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // In SQL a NULL sale_flag makes both comparisons unknown, so rows with no sale_flag
-            // are excluded too.
-            string extraWhere = " and bp.sale_flag <> '1' and bp.sale_flag <> '2'";//过滤掉 销售方式为全国特价和二批特价的商品
-
-            return extraWhere;
-        }
         #endregion
     }
 }

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发销售单应用服务
     /// </summary>
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         /// <summary>
         /// 生成底部DTO
@@ -93,126 +93,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return footers;
         }
 
-        /// <summary>
-        /// 生成主表实体
-        /// </summary>
-        /// <returns></returns>
-        protected override t_wm_sheet_master CreateNewMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null entity, and the base class must handle that.
-            if (dto == null)
-            {
-                return null;
-            }
-            return new t_wm_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.sale_man,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("SO", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",
-                trans_no = "SO",
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                dis_amt = dto.dis_amt,
-                car_id = dto.car_id,
-                SeasonalOrder = "0" ,//默认普通订单
-                delivery_date=dto.delivery_date,//配送日期
-            };
-        }
 
-        /// <summary>
-        /// This copies server-generated values, such as the sheet number, time stamp and amount,
-        /// back into the DTO so the client sees what was saved.
-        /// </summary>
-        protected override void DealNewReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master
-            , string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
 
-        protected override void DealUpdateReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master
-            , string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
 
-        /// <summary>
-        /// 生成用于更新的主表实体
-        /// </summary>
-        /// <returns></returns>
-        protected override t_wm_sheet_master CreateUpdateMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            return new t_wm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved, //每次修改后将审核状态设置为未审核
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                dis_amt = dto.dis_amt,
-                order_man = dto.sale_man,
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                car_id = dto.car_id,
-                trans_no = "SO",
-                delivery_date = dto.delivery_date,
-            };
-        }
 
-        protected override t_wm_sheet_master CreateStopMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // Only the key, time stamp, modifier and status are filled in, so a stop changes only
-            // those fields and leaves the other columns alone.
-            return new t_wm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                order_status = OrderStatus.Stop,
-            };
-        }
 
-        protected override void DealStopReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master
-            , string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         public override void UpdateStockInfoForReferenceInfo(EVMETOR.ESHOP5.Domain.Common.Implement.ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
@@ -222,96 +107,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
         }
 
-        protected override Func<SODetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // The base selector is the default. Columns listed here replace it, and any other
-            // column name keeps the base result.
-            var keySelector = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    // Selectors return object, so value-type columns are boxed, and null values
-                    // sort as the comparer for object decides.
-                    keySelector = (e) => e.sale_price;
-                    break;
-                case "valid_price":
-                    keySelector = (e) => e.valid_price;
-                    break;
-                case "sale_amt":
-                    keySelector = (e) => e.sale_amt;
-                    break;
-                case "send_qty":
-                    keySelector = (e) => e.send_qty;
-                    break; 
-                case "send_amt":
-                    keySelector = (e) => e.send_amt;
-                    break;
-                case "stock_type":
-                    keySelector = (e) => e.stock_type;
-                    break;
-                case "item_barcode":
-                    keySelector = (e) => e.item_barcode;
-                    break;
-                case "num1":
-                    keySelector = (e) => e.num1;
-                    break;
-                case "total_qty":
-                    keySelector = (e) => e.total_qty;
-                    break;
-                case "orgi_price":
-                    keySelector = (e) => e.orgi_price;
-                    break;
-                case "orgi_amt":
-                    keySelector = (e) => e.orgi_amt;
-                    break;
-                case "item_clsno":
-                    keySelector = (e) => e.item_clsno;
-                    break;
-                case "item_clsname":
-                    keySelector = (e) => e.item_clsname;
-                    break;
-                case "item_brand":
-                    keySelector = (e) => e.item_brand;
-                    break;
-                case "item_brandname":
-                    keySelector = (e) => e.item_brandname;
-                    break;
-                case "product_area":
-                    keySelector = (e) => e.product_area;
-                    break;
-                case "main_supcust":
-                    keySelector = (e) => e.main_supcust;
-                    break;
-                case "produce_date":
-                    keySelector = (e) => e.produce_date;
-                    break;
-                case "valid_date":
-                    keySelector = (e) => e.valid_date;
-                    break;
-                case "stock_qty":
-                    keySelector = (e) => e.stock_qty;
-                    break;
-                case "base_price":
-                    keySelector = (e) => e.base_price;
-                    break;
-                case "presell_qty":
-                    keySelector = (e) => e.presell_qty;
-                    break;
-                case "valid_days":
-                    keySelector = (e) => e.valid_days;
-                    break;
-                case "place_no":
-                    keySelector = (e) => e.place_no;
-                    break;
-                case "place_name":
-                    keySelector = (e) => e.place_name;
-                    break;
-                case "package_ratio":
-                    keySelector = (e) => e.package_ratio;
-                    break;
-            }
-            return keySelector;
-        }
 
         /// <summary>
         /// 生成POS单据打印内容

@@ -16,8 +16,8 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO,
-        SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
+
     {
         /// <summary>
         /// Returns 0 with msg set when nothing usable is found, the hit count when there are
@@ -220,66 +220,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 item.avg_cost = avgCostDTOs.First().price;
             }
         }
-        private List<SOItemDTO> ConvertToDTO(DataTable data)
-        {
-            List<SOItemDTO> items = new List<SOItemDTO>();
-            SOItemDTO item;
-            foreach (DataRow row in data.Rows)
-            {
-                item = new SOItemDTO();
-                item.item_no = row["item_no"].ToString();
-                item.item_name = row["item_name"].ToString();
-                item.item_subno = row["item_subno"].ToString();
-                item.item_rem = row["item_rem"].ToString();
-                item.unit_no = row["unit_no"].ToString();
-                item.item_size = row["item_size"].ToString();
-                item.spec = Convert.ToDecimal(row["purchase_spec"].ToString());
-                item.base_price = Convert.ToDecimal(row["base_price"]);
-                item.tax = Convert.ToDecimal(row["sale_tax"]);
-                item.sale_price = Convert.ToDecimal(row["sale_price"]);
-                item.pro_code1 = row["pro_code1"].ToString();
-                item.pro_code2 = row["pro_code2"].ToString();
-                item.pro_code3 = row["pro_code3"].ToString();
-                item.pro_code4 = row["pro_code4"].ToString();
-                item.pro_code5 = row["pro_code5"].ToString();
-                item.pro_code6 = row["pro_code6"].ToString();
-                item.pro_code7 = row["pro_code7"] == null ? "" : row["pro_code7"].ToString();
-                item.pro_code8 = row["pro_code8"] == null ? "" : row["pro_code8"].ToString();
-                item.pro_code9 = row["pro_code9"] == null ? "" : row["pro_code9"].ToString();
-                item.stock_type = row["stock_type"].ToString();
-                item.stock_qty = Convert.ToDecimal(row["stock_qty"]);
-                item.item_clsno = row["item_clsno"].ToString();
-                item.item_brand = row["item_brand"].ToString();
-                item.cost_price = Convert.ToDecimal(row["avg_cost"]);
-                item.cost_amt = Convert.ToDecimal(0);
-                item.main_supcust = row["main_supcust"].ToString();
-                item.product_area = row["product_area"].ToString();
-                item.valid_days = Convert.ToDecimal(row["valid_days"]);
-                // Values outside -128 to 127 throw OverflowException.
-                item.not_sale_days = Convert.ToSByte(row["not_sale_days"]);
-                item.place_no = row["place_no"].ToString();
-                item.place_name = row["place_name"].ToString();
-                item.vip_price = Convert.ToDecimal(row["vip_price"]);
-                item.combine_sta = row["combine_sta"].ToString();
-                items.Add(item);
-            }
-            return items;
-        }
 
-        private List<SOItemDTO> Convert2ItemDTO_New(List<SOItemDTO> items)
-        {
-            foreach (var itemDTO in items)
-            {
-                // A missing average cost becomes 0.
-                itemDTO.cost_price = itemDTO.avg_cost ?? 0;
-                itemDTO.tax = itemDTO.sale_tax;
-                itemDTO.cost_amt = 0;
-                itemDTO.spec = itemDTO.purchase_spec;
-                // A missing valid_price counts as 0 and a missing spec as 1. For example, 2.50 ×
-                // 12 gives 30.00.
-                itemDTO.com_price = (itemDTO.valid_price ?? 0) * (itemDTO.spec ?? 1);
-            }
-            return items;
-        }
     }
 }

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Entity.Enumeration;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-	public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+	public partial class SOAppService
 
 	{
 		#region 添加一行订单

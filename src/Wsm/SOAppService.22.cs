@@ -15,8 +15,8 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO,
-        EVMETOR.ESHOP5.Entity.t_wm_sheet_master, EVMETOR.ESHOP5.Entity.t_wm_sheet_detail>
+    public partial class SOAppService
+
     {
         /// <summary>
         /// 分页/模糊  获取分公司　按照地市  省分公司添加-地市筛选功能   2017-04-29

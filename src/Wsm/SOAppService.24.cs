@@ -14,7 +14,7 @@ using System;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, Entity.t_wm_sheet_master, Entity.t_wm_sheet_detail>
+    public partial class SOAppService
     {
         protected override void GetImportAfter(Dictionary<string, object> dicQueryParams, List<ImportColumnMap> columnMaps, List<SODetailDTO> ret)
         {

@@ -12,15 +12,15 @@ using System.Collections.Generic;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService :
-        WholesaleBusinessAppService<
-            SOMasterDTO,
-            SODetailDTO,
-            SOOrderDTO,
-            SOItemDTO,
-            t_wm_sheet_master,
-            t_wm_sheet_detail
-        >
+    public partial class SOAppService
+
+
+
+
+
+
+
+
     {
         /// <summary>
         /// 合计行数据

@@ -34,7 +34,7 @@ using EVMETOR.ESHOP5.Domain.Sys.Implement;
 
 
 namespace EVMETOR.ESHOP5.Application.Wsm {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail> {
+    public partial class SOAppService  {
 
         /// <summary>
         /// Writes the quantity-only receipt table and adds each line's received quantity to total.
@@ -297,25 +297,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
             };
             return master;
         }
-        /// <summary>
-        /// Copies the approval results back onto the DTO so that the caller sees the confirmer, the
-        /// time stamp and the sheet amount without reloading.
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName) {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
 
-        public List<PriceDTO> GetValidBasePrice(string branchNo, Dictionary<string,object>queryParams,List<string> itemNos) {
-            // queryParams must contain "supplyNo" holding a string. Otherwise the lookup throws.
-            string supplyNo = (string)queryParams["supplyNo"]; 
-            var basePriceList = base.GetBasePrice(branchNo, supplyNo, itemNos);
-            return basePriceList;
-        }
 
         public bool PromptPriceBelowCost {
             get {
@@ -490,24 +472,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
                 Oper_date = entity.oper_date
             };
         }
-        private t_wm_express ConvertSOExpressDTO(SOExpressDTO entity) {
-            return new t_wm_express() {
-                Id = entity.Id,
-                sheet_no = entity.SheetNo,
-                express_name = entity.ExpressName,
-                express_no = entity.ExpressNo,
-                memo = entity.Memo,
-                oper_date = DateTime.Now
-            };
-        }
-        private SOExpressDTO ConvertWmExpress(t_wm_express entity) {
-            return new SOExpressDTO() {
-                Id = entity.Id,
-                SheetNo = entity.sheet_no,
-                ExpressName = entity.express_name,
-                ExpressNo = entity.express_no
-            };
-        }
 
         /// <summary>
         /// The returned text is appended to an existing WHERE clause, so it must begin with " and".
@@ -520,46 +484,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
         }
 
 
-        /// <summary>
-        /// The order of steps matters. Prices are filled first, then the discount overrides num1,
-        /// then the DTO is converted. The quantity override applies only when both the refresh flag
-        /// and the weight flag are set, and it comes before FreshItem recalculates the line.
-        /// RefreshItemDTO runs last.
-        /// </summary>
-        private SOItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, SOItemDTO itemDTO, string discount, Boolean bFreshItem, Boolean bFreshWgt, Decimal decFreshAmt, Decimal decFreshQty) {
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-            if (!string.IsNullOrEmpty(discount)) {
-                itemDTO.num1 = Convert.ToDecimal(discount);
-            }
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            //刷新商品金额数量
-            if (bFreshItem && bFreshWgt) {
-                itemDTO.real_qty = decFreshQty;
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
-        /// <summary>
-        /// Each price is taken from the first row returned. When a lookup returns no rows, the
-        /// existing value on the item is left unchanged.
-        /// </summary>
-        private void CompletePriceInfo_new(SOItemDTO item, string stockNo, Dictionary<string,object>queryParams, string curOperId, string curBranchNo) {
-            string supcustNo = (string)queryParams["supplyNo"]; 
-            List<PriceDTO> listbasePrice = GetBasePrice(stockNo, supcustNo, new List<string> { item.item_no });
-            List<PriceDTO> listSalePrice = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            List<PriceDTO> listAvgCost = GetAvgCost(new List<string> { item.item_no }, stockNo);
-            if (listbasePrice.Any()) {
-                item.base_price = listbasePrice.First().price;
-            }
-            if (listSalePrice.Any()) {
-                item.sale_price = listSalePrice.First().price;
-            }
-            if (listAvgCost.Any()) {
-                item.avg_cost = listAvgCost.First().price;
-            }
-        }
 
         /// <summary>
         /// Maps every row of the table to an item DTO. Numeric columns go through

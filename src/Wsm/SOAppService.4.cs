@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Application.wsc;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         private List<SOItemDTO> Convert2ItemDTO_New(List<SOItemDTO> items)
         {

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 要货单应用服务类
     /// </summary>
-    public class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         protected override List<SqlParameter> GetImportParams(Dictionary<string, Object> dicQueryParams, string currentOperId, string currentBranchNo)
         {

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     ///SO 出库开单
     /// </summary>
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         //导入出库商品加载sql
         protected override string GetImportString(Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)

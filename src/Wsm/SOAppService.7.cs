@@ -7,10 +7,9 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
+
     {
-        private string _curBranchNo;
 
         public override void CompletePriceInfo(List<SODetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
@@ -85,55 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        protected override void FreshDeatil(SODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
-            // The given amount applies only when it is positive. In weight mode the quantity is
-            // kept and the price is derived: 30 / 4 = 7.5. Otherwise the price is kept and the
-            // quantity is derived: 30 / 6 = 5. A zero divisor yields 0.
-            if (bFreshItem == true && decFreshAmt > 0 && decFreshAmt != null)
-            {
-                d.sub_amt = decFreshAmt;
-                if (bFreshWgt == true)
-                {
-                    // 保留数量计算单价
-                    d.valid_price = d.real_qty == 0 ? 0 : d.sub_amt / d.real_qty;
-                }
-                else
-                {
-                    d.real_qty = d.valid_price == 0 ? 0 : d.sub_amt / d.valid_price;
-                }
-            }
-            else
-            {
-                d.sub_amt = d.real_qty * d.valid_price;
-            }
-            d.com_price = (d.valid_price ?? 0) * (d.spec ?? 1);
-        }
 
-        protected override void FreshItem(SOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
-            // Same rule as FreshDeatil, applied to the item DTO.
-            if (bFreshItem == true && decFreshAmt > 0 && decFreshAmt != null)
-            {
-                d.sub_amt = decFreshAmt;
-                if (bFreshWgt == true)
-                {
-                    // 保留数量计算单价
-                    d.valid_price = d.real_qty == 0 ? 0 : d.sub_amt / d.real_qty;
-                }
-                else
-                {
-                    d.real_qty = d.valid_price == 0 ? 0 : d.sub_amt / d.valid_price;
-                }
-            }
-            else
-            {
-                d.sub_amt = d.real_qty * d.valid_price;
-            }
-            d.com_price = (d.valid_price ?? 0) * (d.spec ?? 1);
-        }
 
         protected override void RefreshScanDetailDTO(SODetailDTO d)
         {
@@ -179,10 +130,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         /// <summary>
         /// 采购明细计算

@@ -11,7 +11,7 @@ using System;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService:WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
         protected override void RefreshImportDetailDTO(SODetailDTO d)
         {

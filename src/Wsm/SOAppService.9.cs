@@ -15,7 +15,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SOAppService
     {
 
         protected override SOItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
@@ -159,78 +159,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return ret;
         }
 
-        protected override SOMasterDTO GetMasterDTO(t_wm_sheet_master master)
-        {
-            return new SOMasterDTO();
-        }
 
-        /// <summary>
-        /// Always returns exactly one row, labelled "合计". Null or empty input gives that row with
-        /// every total left unset. Null line values count as 0 in the sums.
-        /// </summary>
-        public override List<SODetailDTO> GetFooterDTO(List<SODetailDTO> details)
-        {
-            var list = new List<SODetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal total_qty = 0;
-                decimal stock_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_amt = 0;
-                decimal tax_amt = 0;
-                decimal orgi_amt = 0;
-                decimal send_amt = 0;
-                decimal untaxed_income = 0;
-                decimal cost_price = 0;
-                decimal cost_amt = 0;
-                foreach (var s in details)
-                {
-                    large_qty += s.large_qty.GetValueOrDefault(0);
-                    real_qty += s.real_qty.GetValueOrDefault(0);
-                    send_qty += s.send_qty.GetValueOrDefault(0);
-                    total_qty += s.total_qty.GetValueOrDefault(0);
-                    stock_qty += s.stock_qty.GetValueOrDefault(0);
-                    sub_amt += s.sub_amt.GetValueOrDefault(0);
-                    sale_amt += s.sale_amt.GetValueOrDefault(0);
-                    tax_amt += s.tax_amt.GetValueOrDefault(0);
-                    orgi_amt += s.orgi_amt.GetValueOrDefault(0);
-                    send_amt += s.send_amt.GetValueOrDefault(0);
-                    untaxed_income += s.untaxed_income.GetValueOrDefault(0);
-                    cost_price += s.cost_price.GetValueOrDefault(0);
-                    cost_amt += s.cost_amt.GetValueOrDefault(0);
-                }
-                // Only the item_no label and the summed fields are set; unit prices and other
-                // per-item fields stay empty on the totals row.
-                var dto = new SODetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    total_qty = total_qty,
-                    stock_qty = stock_qty,
-                    sub_amt = sub_amt,
-                    sale_amt = sale_amt,
-                    tax_amt = tax_amt,
-                    orgi_amt = orgi_amt,
-                    send_amt = send_amt,
-                    untaxed_income = untaxed_income,
-                    cost_amt = cost_amt
-                };
-                list.Add(dto);
-            }
-            if (list.Count == 0)
-            {
-                var dto = new SODetailDTO();
-                dto.item_no = "合计";
-                list.Add(dto);
-            }
-
-            return list;
-        }
 
         #region 新建
 

@@ -177,11 +177,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
 
         protected override void FreshDeatil(SODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)

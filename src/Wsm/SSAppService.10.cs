@@ -20,7 +20,7 @@ using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
         /// <summary>
         /// An unmatched type leaves preSql empty, so a database query then runs with no SQL text.

@@ -23,9 +23,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 客户销售单
     /// </summary>
-    public partial class SSAppService : WholesaleBusinessAppService<
-                SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO,
-                t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
+
+
     {
         #region 商品导入，必须重写方法
         protected override string GetImportString(Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 門店銷售模組
     /// </summary>
-    public class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, Entity.t_wm_sheet_master, Entity.t_wm_sheet_detail>
+    public partial class SSAppService
     {
         /// <summary>
         /// 匯入後，針對匯入資料補上基本標籤與有效標籤

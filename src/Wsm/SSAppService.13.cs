@@ -36,7 +36,7 @@ using EVMETOR.ESHOP5.Application.Co;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
         /// <summary>
         /// 获取明细条码扫描返回值（销售）

@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Domain.Common.Service;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
         public override List<t_wm_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {

@@ -30,8 +30,8 @@ using EVMETOR.ESHOP5.Domain.Core.Paper;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO,
-        SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
+
     {
         protected override bool BeforeApprove(t_wm_sheet_master master, List<t_wm_sheet_detail> details, string operId, string branchNo, ref string err)
         {

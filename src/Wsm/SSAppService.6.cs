@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Application.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
 
         /// <summary>

@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Application.Contract.Wsm;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {

@@ -6,7 +6,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
 		/// <summary>
         /// 续单状态查询配送店

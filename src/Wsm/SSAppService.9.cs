@@ -28,7 +28,7 @@ using EVMETOR.ESHOP5.Application.Core.Dto;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class SSAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService
     {
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo,string clsNo, string contrainTradeTypes, string filterTradeTypes,
             string query, int? pageIndex, int? pageSize, out int total, string currentOperId,string chainStoreType= "0")

@@ -25,7 +25,7 @@ using EVMETOR.ESHOP5.Infrastructure.Utilities;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
     {
         /// <summary>
         /// 查询商品信息

@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Wholesale sheet service: import query parameters, scan-time line amounts, detail saving and
     /// special-price lookup.
     /// </summary>
-    public class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO,RIItemDTO,t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
     {
 
         protected override List<SqlParameter> GetImportParams(Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo)

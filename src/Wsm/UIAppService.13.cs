@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发管理应用服务，UIAppService用于UI，APIAppService用于服务接口，各自定义不同的操作方法。
     /// </summary>
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, EVMETOR.ESHOP5.Entity.t_wm_sheet_master, EVMETOR.ESHOP5.Entity.t_wm_sheet_detail>
+    public partial class UIAppService
     {
         /// <summary>
         /// Reads the import file and returns one detail per distinct item no that passes the

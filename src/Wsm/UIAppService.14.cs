@@ -8,9 +8,9 @@ using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
     //wsm uiservice
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO,
-        RIDetailDTO, RIOrderDTO, RIItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
+
+
     {
         private static void CalcDetailWithPrice(RIDetailDTO p, List<PriceDTO> priceLst, List<PriceDTO> costPriceLst, List<PriceDTO> salePriceLst)
         {

@@ -13,8 +13,8 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
+
     {
         protected override void RefreshScanDetailDTO(RIDetailDTO d)
         {

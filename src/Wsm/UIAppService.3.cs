@@ -16,9 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 采购入库单
     /// </summary>
-    public class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
     {
-        private ISheetNoService _sheetNoSrv;
 
         protected override RIItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {

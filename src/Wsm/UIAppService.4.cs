@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     using System.Transactions;
     using EVMETOR.ESHOP5.Domain.Core.Wholesale;
 
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
     {
 
         protected override List<Expression<Func<t_wm_sheet_detail, object>>> GetDetailUpdateProperties()

@@ -36,7 +36,7 @@ using System.Security.Cryptography;
 using System.Transactions;
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, EVMETOR.ESHOP5.Entity.t_wm_sheet_master, EVMETOR.ESHOP5.Entity.t_wm_sheet_detail>
+    public partial class UIAppService
     {
         /// <summary>
         /// Fills the price fields for obj.item_no. A missing branchNo, supplyNo or customerNo key

@@ -13,7 +13,7 @@ using Entity = EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, Entity.t_wm_sheet_master, Entity.t_wm_sheet_detail>
+    public partial class UIAppService
     {
         /// <summary>
         /// Starts from the base ordering and replaces it only for the columns listed here; any

@@ -13,7 +13,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
     {
         public Dictionary<string,string> clientDetail(string custNo)
         {

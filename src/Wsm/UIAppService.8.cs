@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 销售进货订单的应用层服务
     /// </summary>
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UIAppService
     {
         public bool PromptPriceBelowCost
         {

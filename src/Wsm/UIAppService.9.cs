@@ -19,9 +19,9 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UIAppService : WholesaleBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO,//DTO对象
-        t_wm_sheet_master, t_wm_sheet_detail//实体对象                                                 
-        >
+    public partial class UIAppService
+
+
     {
         /// <summary>
         /// 加载选择商品列表

@@ -12,7 +12,7 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, EVMETOR.ESHOP5.Entity.t_wm_sheet_master, EVMETOR.ESHOP5.Entity.t_wm_sheet_detail>
+    public partial class UOAppService
     {
         /// <summary>
         /// Only these header fields are written back when a sheet is edited. Fields left out, such
@@ -76,23 +76,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
         }
 
-        /// <summary>
-        /// Returns null when dto is null. Otherwise the entity is built fresh rather than loaded,
-        /// so only the fields set here hold data and every other field keeps its default.
-        /// </summary>
-        protected override t_wm_sheet_master CreateStopMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            if (null == dto) return null;
-
-            return new t_wm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                order_status = OrderStatus.Stop
-            };
-        }
 
         /// <summary>
         /// Keep this list in step with the fields set in CreateStopMaster. sheet_no and time_stamp

@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         protected override Expression<Func<t_wm_sheet_detail, object>> CreateDetailOrderByExpression(string order)
         {
@@ -71,95 +71,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return result;
         }
 
-        protected override Func<SODetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            // This sorts DTOs in memory, so returning a field as object is fine. The key set
-            // differs from the database version: keys such as sale_amt, item_barcode and stock_qty
-            // sort only here. Unlisted keys fall back to the base class.
-            Func<SODetailDTO, object> result = base.CreateDetailDTOOrderBy(order);
-            switch (order)
-            {
-                case "sale_price":
-                    result = e => e.sale_price;
-                    break;
-                case "valid_price":
-                    result = e => e.valid_price;
-                    break;
-                case "sale_amt":
-                    result = e => e.sale_amt;
-                    break;
-                case "send_qty":
-                    result = e => e.send_qty;
-                    break;
-                case "send_amt":
-                    result = e => e.send_amt;
-                    break;
-                case "stock_type":
-                    result = e => e.stock_type;
-                    break;
-                case "item_barcode":
-                    result = e => e.item_barcode;
-                    break;
-                case "num1":
-                    result = e => e.num1;
-                    break;
-                case "total_qty":
-                    result = e => e.total_qty;
-                    break;
-                case "orgi_price":
-                    result = e => e.orgi_price;
-                    break;
-                case "orgi_amt":
-                    result = e => e.orgi_amt;
-                    break;
-                case "item_clsno":
-                    result = e => e.item_clsno;
-                    break;
-                case "item_clsname":
-                    result = e => e.item_clsname;
-                    break;
-                case "item_brand":
-                    result = e => e.item_brand;
-                    break;
-                case "item_brandname":
-                    result = e => e.item_brandname;
-                    break;
-                case "main_supcust":
-                    result = e => e.main_supcust;
-                    break;
-                case "product_area":
-                    result = e => e.product_area;
-                    break;
-                case "produce_date":
-                    result = e => e.produce_date;
-                    break;
-                case "valid_date":
-                    result = e => e.valid_date;
-                    break;
-                case "stock_qty":
-                    result = e => e.stock_qty;
-                    break;
-                case "base_price":
-                    result = e => e.base_price;
-                    break;
-                case "presell_qty":
-                    result = e => e.presell_qty;
-                    break;
-                case "valid_days":
-                    result = e => e.valid_days;
-                    break;
-                case "place_no":
-                    result = e => e.place_no;
-                    break;
-                case "place_name":
-                    result = e => e.place_name;
-                    break;
-                case "package_ratio":
-                    result = e => e.package_ratio;
-                    break;
-            }
-            return result;
-        }
 
 
         /// <summary>

@@ -16,7 +16,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Infrastructure.Helper;
 using EVMETOR.ESHOP5.Application.GARRITIX;
-using CommonGARRITIX = EVMETOR.ESHOP5.Common.GarritixExtend;
 #endregion
 
 namespace EVMETOR.ESHOP5.Application.Wsm
@@ -24,21 +23,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发销售服务类
     /// </summary>
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO,
-        SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
+
     {
-        /// <summary>
-        /// 审核后回填主表DTO
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
 
         /// <summary>
         /// 审核时更新的主表属性
@@ -222,19 +209,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return true;
         }
 
-        /// <summary>
-        /// 补充方法
-        /// </summary>
-        /// <param name="branchNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="itemNos"></param>
-        /// <returns></returns>
-        public List<PriceDTO> GetValidBasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            // Throws if "supplyNo" is missing or not a string; a null value passes through.
-            string sSupplyNo = (string)queryParams["supplyNo"];
-            return GetBasePrice(branchNo, sSupplyNo, itemNos);
-        }
 
 
         #region 补充方法

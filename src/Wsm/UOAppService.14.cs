@@ -48,17 +48,14 @@ using EVMETOR.ESHOP5.Application.Core;
 namespace EVMETOR.ESHOP5.Application.Wsm
 
 {
-    public class UOAppService:WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, 
+    public partial class UOAppService
 
-        SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+
 
     {
 
-        private ISSSetting _ssSetSrv;
 
-        private ISheetNoService _sheetNoSrv;
 
-        private IPOSetting _poSetSrv;
 
 
 
@@ -155,17 +152,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         #region
 
-        /// <summary>
-        /// These settings read through to the settings services on every access; nothing is cached
-        /// here.
-        /// </summary>
-        public bool PromptPriceBelowCost
-
-        {
-
-            get { return _ssSetSrv.PromptPriceBelowCost(); }
-
-        }
 
 
 
@@ -216,13 +202,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
 
 
-        public bool SupcustAsyncVip
-
-        {
-
-            get { return _ssSetSrv.SupcustAsyncVip(); }
-
-        }
 
 
 
@@ -290,23 +269,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
 
 
-        public int SSValidDay
-
-        {
-
-            get { return _ssSetSrv.SSValidDay(); }
-
-        }
 
 
 
-        public bool AutoCalcPrice
-
-        {
-
-            get { return _ssSetSrv.AutoCalcPrice(); }
-
-        }
 
 
 

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 	/// <summary>
 	/// 销售单(UO)服务类
 	/// </summary>
-	public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+	public partial class UOAppService
 	{
 		/// <summary>
 		/// Starts from the sale_flag rule. The flags "1" and "2" are the same codes reported by

@@ -9,7 +9,7 @@ using System.Yjb.Siss.Core;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         /// <summary>
         /// 获取指定商品的预售信息

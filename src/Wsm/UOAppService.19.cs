@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 配送出库
     /// </summary>
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         #region iuapi
         /// <summary>
@@ -267,21 +267,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
 
-        /// <summary>
-        /// oper_date is always the current time, not a value from the DTO.
-        /// </summary>
-        private t_wm_express ConvertSOExpressDTO(SOExpressDTO entity)
-        {
-            return new t_wm_express
-            {
-                Id = entity.Id,
-                sheet_no = entity.SheetNo,
-                express_name = entity.ExpressName,
-                express_no = entity.ExpressNo,
-                memo = entity.Memo,
-                oper_date = DateTime.Now
-            };
-        }
 
         /// <summary>
         /// Memo and oper_date are not copied back to the DTO.
@@ -438,17 +423,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return listReturn;
         }
 
-        /// <summary>
-        /// 配送出库单，过滤条件
-        /// </summary>
-        /// <param name="dicQueryParams">查询参数</param>
-        /// <returns></returns>
-        public override string GetExtraWhereSQL(Dictionary<string, object> dicQueryParams)
-        {
-            // Starts with " and " so it can be appended to an existing WHERE clause. Goods with
-            // sale_flag '1' or '2' are left out of the selection.
-            string resultWhere = " and bp.sale_flag <> '1' and bp.sale_flag <> '2'";
-            return resultWhere;
-        }
     }
 }

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         #region GetFooterDTO
         public override List<SODetailDTO> GetFooterDTO(List<SODetailDTO> details)
@@ -76,55 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         #region 真实业务处理
-        protected override t_wm_sheet_master CreateNewMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_wm_sheet_master master = new t_wm_sheet_master
-            {
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                order_man = dto.sale_man,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("SO", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",
-                trans_no = "SO",
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                dis_amt = dto.dis_amt,
-                car_id = dto.car_id,
 
-                SeasonalOrder = "1"
-            };
-            return master;
-        }
-        protected override void DealNewReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
         /// <summary>
         ///  更新订单
         /// </summary>
@@ -173,26 +125,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             };
             return master;
         }
-        protected override void DealStopReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
         #endregion
 
 
 
         #region 其他
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // A missing branchNo key gives an empty branch number, which is passed on to the stock
-            // lookup as it is.
-            string branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            obj.stock_qty = this.getBranchStockQty(obj.item_no, branchNo);
-        }
 
         /// <summary>
         /// 构建订单详情搜索中的排序  例如  序号，货号 等等
@@ -291,102 +228,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         #region 打印相关
-        public override void CreatePosPrintContent(PosPrintDTO printDto, SOMasterDTO master, List<SODetailDTO> details)
-        {
-            // When the 80 mm paper setting "so_pos_paper_80" is "1" the table width is widened;
-            // otherwise the width already on printDto is kept. The same setting is read again
-            // below to pick the dash line length and the detail renderer, so all of them follow
-            // the one switch.
-            if (sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                printDto.tbWidth = "248px";
-            }
-
-            //打印设置
-            StringBuilder sb = new StringBuilder();
-            sb.Append("<table border=\"0\" class=\"posprint\" style=\"width:" + printDto.tbWidth + ";font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            //标题
-            sb.Append("<tr style=\"height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"2\">批发销售单</td></tr>");
-            //虚线分割
-            if (sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                // The 80 mm dash line is longer so it fills the wider table; the cell hides
-                // overflow so a line that is too long is clipped and does not wrap.
-                sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">-----------------------------------------------</td></tr>");
-            }
-            else
-            {
-                sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------</td></tr>");
-            }
-            //销售单基本信息
-            sb.Append("<tr><td  colspan=\"2\">No：" + WebUtility.HtmlEncode(master.sheet_no.Trim()) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">订单号：" + (string.IsNullOrEmpty(master.voucher_no) ? "" : WebUtility.HtmlEncode(master.voucher_no.Trim())) + "</td></tr>");
-            // cust_name, cust_no, branch_name, branch_no and sheet_no are trimmed without a null
-            // check, so each must be set on the master.
-            sb.Append("<tr><td  colspan=\"2\">客户：" + WebUtility.HtmlEncode(master.cust_name.Trim()) + "</td></tr>");
-            Dictionary<string, string> custDetail = this.clientDetail(master.cust_no.Trim());
-            // Address and phone rows appear only when a detail record was found; the keys sup_addr
-            // and sup_tel are then expected to be present.
-            if (custDetail.Count > 0)
-            {
-                sb.Append("<tr><td  colspan=\"2\">客户地址：" + WebUtility.HtmlEncode(custDetail["sup_addr"].ToString().Trim()) + "</td></tr>");
-                sb.Append("<tr><td  colspan=\"2\">客户电话：" + WebUtility.HtmlEncode(custDetail["sup_tel"].ToString().Trim()) + "</td></tr>");
-            }
-            sb.Append("<tr><td  colspan=\"2\">发货仓库：" + WebUtility.HtmlEncode(master.branch_name.Trim()) + "</td></tr>");
-            Dictionary<string, string> branchDetail = this.branchDetail(master.branch_no.Trim());
-            // Warehouse address and phone rows appear only when branch details exist, and they
-            // read the keys address and branch_tel.
-            if (branchDetail.Count > 0)
-            {
-                sb.Append("<tr><td  colspan=\"2\">仓库地址：" + WebUtility.HtmlEncode(branchDetail["address"].ToString().Trim()) + "</td></tr>");
-                sb.Append("<tr><td  colspan=\"2\">仓库电话：" + WebUtility.HtmlEncode(branchDetail["branch_tel"].ToString().Trim()) + "</td></tr>");
-            }
-            // An empty approval time is printed for an order that has not been approved.
-            sb.Append("<tr><td  colspan=\"2\">审核时间：" + (master.work_date.HasValue ? master.work_date.ToString() : "") + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">审核人：" + WebUtility.HtmlEncode(master.confirm_manName) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">制单人：" + WebUtility.HtmlEncode(master.oper_name) + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">打印时间：" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss") + "</td></tr>");
-            //进行详细信息
-            if (sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">-----------------------------------------------</td></tr>");
-            }
-            else
-            {
-                sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------</td></tr>");
-            }
-            sb.Append("<tr><td  colspan=\"2\">");
-            // These totals are filled by the renderer through ref parameters and are printed in
-            // the summary rows after the detail block.
-            decimal real_qty = 0;
-            decimal sale_amt = 0;
-            if (sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                this.renderPosPrintQtyAndAmt80(printDto, master, details, sb, ref real_qty, ref sale_amt);
-            }
-            else
-            {
-                this.renderPosPrintQtyAndAmt(printDto, master, details, sb, ref real_qty, ref sale_amt);
-            }
-            sb.Append("</td></tr>");
-            //虚线分割
-            if (sysSetSrv.GetSystemValByVarId("so_pos_paper_80", "0", true) == "1")
-            {
-                sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">-----------------------------------------------</td></tr>");
-            }
-            else
-            {
-                sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------</td></tr>");
-            }
-            //统计信息
-            sb.Append("<tr><td  >合计数量:</td><td align=\"right\">" + real_qty.ToString() + "</td></tr>");
-            sb.Append("<tr><td  >合计金额:</td><td align=\"right\">" + sale_amt.ToString() + "</td></tr>");
-            //备注
-            sb.Append("<tr><td  colspan=\"2\">备注：" + WebUtility.HtmlEncode(master.memo) + "</td></tr>");
-            sb.Append("</table>");
-
-            printDto.content = sb.ToString();
-        }
 
         public override string CreateBluetoothPrintContent(SOMasterDTO master, List<SODetailDTO> details)
         {

@@ -27,7 +27,7 @@ using EVMETOR.ESHOP5.Domain.Sys.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, EVMETOR.ESHOP5.Entity.t_wm_sheet_master, EVMETOR.ESHOP5.Entity.t_wm_sheet_detail>
+    public partial class UOAppService
     {
         public override int GetItems(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, out SOItemDTO itemDTO, ref string msg)
         {
@@ -178,28 +178,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return -1;
         }
 
-        private SOItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, SOItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, decimal decFreshQty)
-        {
-            CompletePriceInfo_new(itemDTO, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName_new(itemDTO);
-
-            if (!string.IsNullOrEmpty(discount))
-            {
-                // The discount must parse as a decimal in the current culture, or
-                // Convert.ToDecimal throws.
-                itemDTO.num1 = Convert.ToDecimal(discount);
-            }
-            //商品转换
-            itemDTO = Convert2ItemDTO_New(itemDTO);
-            // For a weighed barcode, the quantity encoded in the barcode overrides real_qty.
-            if (bFreshItem && bFreshWgt)
-            {
-                itemDTO.real_qty = decFreshQty;
-            }
-            FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
-            RefreshItemDTO(itemDTO);
-            return itemDTO;
-        }
         /// <summary>
         /// 补充商品的零售、进货和成本价信息
         /// </summary>
@@ -228,53 +206,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        private List<SOItemDTO> ConvertToDTO(DataTable data)
-        {
-            List<SOItemDTO> itemList = new List<SOItemDTO>();
-            foreach (DataRow row in data.Rows)
-            {
-                SOItemDTO item = new SOItemDTO();
-
-                item.item_no = row["item_no"].ToString();
-                item.item_name = row["item_name"].ToString();
-                item.item_subno = row["item_subno"].ToString();
-                item.item_rem = row["item_rem"].ToString();
-                item.unit_no = row["unit_no"].ToString();
-                item.item_size = row["item_size"].ToString();
-                item.spec = Convert.ToDecimal(row["purchase_spec"].ToString());
-                item.base_price = Convert.ToDecimal(row["base_price"]);
-                item.tax = Convert.ToDecimal(row["sale_tax"]);
-                item.sale_price = Convert.ToDecimal(row["sale_price"]);
-                item.pro_code1 = row["pro_code1"].ToString();
-                item.pro_code2 = row["pro_code2"].ToString();
-                item.pro_code3 = row["pro_code3"].ToString();
-                item.pro_code4 = row["pro_code4"].ToString();
-                item.pro_code5 = row["pro_code5"].ToString();
-                item.pro_code6 = row["pro_code6"].ToString();
-                // Null column values arrive as DBNull and become "" through ToString. Numeric
-                // columns holding DBNull make Convert.ToDecimal throw.
-                item.pro_code7 = row["pro_code7"] == null ? "" : row["pro_code7"].ToString();
-                item.pro_code8 = row["pro_code8"] == null ? "" : row["pro_code8"].ToString();
-                item.pro_code9 = row["pro_code9"] == null ? "" : row["pro_code9"].ToString();
-                item.stock_type = row["stock_type"].ToString();
-                item.stock_qty = Convert.ToDecimal(row["stock_qty"]);
-                item.item_clsno = row["item_clsno"].ToString();
-                item.item_brand = row["item_brand"].ToString();
-                item.cost_price = Convert.ToDecimal(row["avg_cost"]);
-                item.cost_amt = 0;
-                item.main_supcust = row["main_supcust"].ToString();
-                item.product_area = row["product_area"].ToString();
-                item.valid_days = Convert.ToDecimal(row["valid_days"]);
-                // Convert.ToSByte throws above 127, so not_sale_days must lie in -128..127.
-                item.not_sale_days = (short)Convert.ToSByte(row["not_sale_days"]);
-                item.place_no = row["place_no"].ToString();
-                item.place_name = row["place_name"].ToString();
-                item.vip_price = Convert.ToDecimal(row["vip_price"]);
-                item.combine_sta = row["combine_sta"].ToString();//是否属于组包商品   1：是  0：否
-                itemList.Add(item);
-            }
-            return itemList;
-        }
 
         private List<SOItemDTO> Convert2ItemDTO_New(List<SOItemDTO> items)
         {

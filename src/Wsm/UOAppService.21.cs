@@ -30,7 +30,7 @@ using EVMETOR.ESHOP5.Model.Dto;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 配送单应用服务类
     /// </summary>
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         /// <summary>
         /// Lists open stores an order may be delivered to, each paired with its supplying branch.

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 门店订货
     /// </summary>
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         protected override void GetImportAfter(Dictionary<string, object> dicQueryParams, List<EVMETOR.ESHOP5.Application.Core.ImportColumnMap> columnMaps, List<SODetailDTO> ret)
         {

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发单据 应用类
     /// </summary>
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         protected override bool GetScanDetailAfter(Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo, SODetailDTO inDto, out SODetailDTO outDto, out string msg)
         {

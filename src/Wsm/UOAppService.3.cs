@@ -35,12 +35,10 @@ using EVMETOR.ESHOP5.Common.Config;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
+
     {
         #region 变量
-        private ISSSetting _ssSetSrv;
-        private IPOSetting _poSetSrv;
         #endregion
         #region 打印相关函数
 
@@ -362,13 +360,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        public bool Buyerdefault
-        {
-            get
-            {
-                return _ssSetSrv.Buyerdefault();
-            }
-        }
 
         public bool SupcustAsyncVip
         {
@@ -378,53 +369,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        public bool PromitLessCredit
-        {
-            get
-            {
-                return _ssSetSrv.PromitLessCredit();
-            }
-        }
 
-        public bool Iswmusevip
-        {
-            get
-            {
-                return _ssSetSrv.Iswmusevip();
-            }
-        }
 
-        public string VipManageByArea
-        {
-            get
-            {
-                return _ssSetSrv.VipManageByArea();
-            }
-        }
 
-        public bool SOBySS
-        {
-            get
-            {
-                return _ssSetSrv.SOBySS();
-            }
-        }
 
-        public bool PayAfterApprove
-        {
-            get
-            {
-                return _ssSetSrv.PayAfterApprove();
-            }
-        }
 
-        public int PayValidDay
-        {
-            get
-            {
-                return _poSetSrv.PayValidDay();
-            }
-        }
 
         public int SSValidDay
         {
@@ -442,144 +391,17 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        public bool SODisplayPresale
-        {
-            get
-            {
-                return _ssSetSrv.SODisplayPresale();
-            }
-        }
 
-        public string ChangeWeiXinSheet
-        {
-            get
-            {
-                return _ssSetSrv.ChangeWeiXinSheet();
-            }
-        }
 
-        public string ShowNotPrintStyle
-        {
-            get { return _ssSetSrv.ShowNotPrintStyle(); }
-        }
 
-        /// <summary>
-        /// PreStockQty returns the PromptPreStockZero setting.
-        /// </summary>
-        public string PreStockQty
-        {
-            get { return _ssSetSrv.PromptPreStockZero(); }
-        }
         #endregion
 
-        private bool PayMoneyAfterApproveByRMB(t_wm_sheet_master mst, t_fm_recpay_master pmst, ref string err, ref decimal payMoney)
-        {
-            // The detail links the payment sheet (sheet_no) to the sales sheet (voucher_no). It is
-            // always booked in RMB at a discount of 1, so the native and foreign amounts are
-            // equal, and the sheet's dis_amt is carried as other_amt.
-            t_fm_recpay_detail pdMst = new t_fm_recpay_detail()
-            {
-                sheet_no = pmst.sheet_no,
-                voucher_no = mst.sheet_no,
-                discount = 1,
-                chr_selected = "1",
-                coin_no = "RMB",
-                sheet_amt = pmst.sheet_amt,
-                sheet_amt_native = pmst.sheet_amt,
-                other_amt = mst.dis_amt
-            };
-            // The recpay master and detail are saved first, then approved and added to the sheet's
-            // paid_amt, all inside one transaction. A failure at either Save rolls back both
-            // steps, so paid_amt never moves without a stored payment record.
-            DbContextTransaction tran = Repository.Database.BeginTransaction();
-            try
-            {
-                Repository.Add(pmst);
-                Repository.Add(pdMst);
-                Repository.Save();
-
-                pmst.approve_flag = "1";
-                pmst.confirm_man = pmst.oper_id;
-                pmst.work_date = DateTime.Now;
-
-                // paid_amt accumulates, and either side being null counts as 0. With paid_amt 30
-                // and a payment of 20, the sheet ends at 50.
-                mst.paid_amt = (mst.paid_amt ?? 0) + (pmst.sheet_amt ?? 0);
-
-                Repository.Save();
-
-                tran.Commit();
-                // payMoney is only set after the commit, so the caller sees it changed only when
-                // true is returned. A null sheet_amt has already added 0 to paid_amt and then
-                // throws here, after the commit has happened.
-                payMoney = pmst.sheet_amt.Value;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // On failure the transaction is rolled back, the message is returned through err
-                // and the method returns false. Nothing is rethrown to the caller.
-                tran.Rollback();
-                err = ex.Message;
-                return false;
-            }
-            finally
-            {
-                if (tran != null) tran.Dispose();
-            }
-        }
 
         #region 物流
 
         #region Express
 
-        /// <summary>
-        /// Only express_name, express_no and memo are updated on the existing row. sheet_no and
-        /// oper_date set on the converted entity are not written. Id must be 1 or more, and the
-        /// carrier name and tracking number must be non-blank. Otherwise err is set and null is
-        /// returned.
-        /// </summary>
-        public SOExpressDTO EditSheetExpress(SOExpressDTO entity, ref string err)
-        {
-            if (entity.Id < 1)
-            {
-                err = "信息不存在";
-                return null;
-            }
-            if (string.IsNullOrWhiteSpace(entity.ExpressName))
-            {
-                err = "物流公司必填";
-                return null;
-            }
-            if (string.IsNullOrWhiteSpace(entity.ExpressNo))
-            {
-                err = "物流单号必填";
-                return null;
-            }
-            var wmExpress = ConvertSOExpressDTO(entity);
-            var list = new List<Expression<Func<t_wm_express, object>>>{
-                                                                    e=>e.express_name,
-                                                                    e=>e.express_no,
-                                                                    e=>e.memo
-                                                                };
-            Repository.UpdateProperties(wmExpress, list);
-            Repository.Save();
 
-            return entity;
-        }
-
-        private SOExpressGridDTO ConvertToSOExpressGridDTO(t_wm_express entity)
-        {
-            if (entity == null) return null;
-            return new SOExpressGridDTO
-            {
-                Id = entity.Id,
-                express_name = entity.express_name,
-                express_no = entity.express_no,
-                memo = entity.memo,
-                Oper_date = entity.oper_date
-            };
-        }
 
         private t_wm_express ConvertSOExpressDTO(SOExpressDTO entity)
         {
@@ -595,16 +417,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return _entity;
         }
 
-        private SOExpressDTO ConvertWmExpress(t_wm_express entity)
-        {
-            return new SOExpressDTO
-            {
-                Id = entity.Id,
-                SheetNo = entity.sheet_no,
-                ExpressName = entity.express_name,
-                ExpressNo = entity.express_no
-            };
-        }
         #endregion
         #endregion
         /// <summary>
@@ -652,28 +464,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return itemDTO;
         }
 
-        /// <summary>
-        /// Base price, sale price (price type "2") and average cost are each looked up for the
-        /// single item in the given stock branch. The first result is used, and if a lookup returns
-        /// nothing the item's existing value is left unchanged.
-        /// </summary>
-        private void CompletePriceInfo_new(SOItemDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            string supplyNo = (string)queryParams["supplyNo"];
-
-            var prices_basePrice = GetBasePrice(stockNo, supplyNo, new List<string> { item.item_no });
-            var prices_salePrice = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-
-            var avgcost = GetAvgCost(new List<string> { item.item_no }, stockNo);
-            if (prices_basePrice.Any())
-                item.base_price = prices_basePrice.First().price;
-
-            if (prices_salePrice.Any())
-                item.sale_price = prices_salePrice.First().price;
-
-            if (avgcost.Any())
-                item.avg_cost = avgcost.First().price;
-        }
         #endregion
 
         /// <summary>

@@ -9,20 +9,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
-		private List<SOItemDTO> Convert2ItemDTO_New(List<SOItemDTO> items)
-		{
-			foreach (var t in items)
-			{
-				t.cost_price = t.avg_cost ?? 0;
-				t.tax = t.sale_tax;
-				t.cost_amt = 0;
-				t.spec = t.purchase_spec;
-				t.com_price = (t.valid_price ?? 0) * (t.spec ?? 1);
-			}
-			return items;
-		}
 
 		protected override string GetDetailsSqlString(Dictionary<string, object> dicParams, string sheetNo, string branchNo, string orderBy)
 		{

@@ -5,8 +5,8 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, 
-        EVMETOR.ESHOP5.Entity.t_wm_sheet_master, EVMETOR.ESHOP5.Entity.t_wm_sheet_detail>
+    public partial class UOAppService
+
     {
         protected override List<SqlParameter> GetImportParams(Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo)
         {

@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, Entity.t_wm_sheet_master, Entity.t_wm_sheet_detail>
+    public partial class UOAppService
     {
         protected override string GetImportString(Dictionary<string, object> dicQueryParams, List<string> lstItemNo, string currentOperId, string currentBranchNo)
         {

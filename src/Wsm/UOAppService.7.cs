@@ -12,7 +12,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService :WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
     {
         //填充单据明细从表的价格信息（进价、售价等，从新取价）
         public override void CompletePriceInfo(List<SODetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
@@ -96,59 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        //统一计算
-        protected override void FreshDeatil(SODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-            {
-            d.sub_amt = d.valid_price.GetValueOrDefault()*d.real_qty.GetValueOrDefault();
-            // A null decFreshAmt makes the lifted comparison false, so the plain amount path runs.
-            if (bFreshItem && decFreshAmt > 0)
-            {
-                d.sub_amt = decFreshAmt;
-                // With the weight flag, the typed amount fixes the price. Otherwise it fixes the
-                // quantity. Example: amount 50 at price 2.5 gives qty 20.
-                if (bFreshWgt)
-                {
-                    // A zero quantity yields price 0 instead of a division.
-                    d.valid_price = d.real_qty == 0 ? 0 : d.sub_amt/d.real_qty; //价格 = 金额/数量
-                }
-                else
-                {
-                    d.real_qty = d.valid_price == 0 ? 0 : d.sub_amt/d.valid_price; //数量 = 金额/价格
-                }
-            }
-            else
-            {
-                // This uses lifted multiplication, so sub_amt becomes null when quantity or price
-                // is null.
-                d.sub_amt = d.real_qty*d.valid_price; //金额
-            }
-            // This is the price per large unit, with spec defaulting to 1. Example: 2.5 × 12 = 30.
-            d.com_price = d.valid_price.GetValueOrDefault()*d.spec.GetValueOrDefault(1);  // 分店价
-        }
 
-        //批量计算 
-        protected override void FreshItem(SOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            if (bFreshItem && decFreshAmt > 0)
-            {
-                d.sub_amt = decFreshAmt;
-                if (bFreshWgt)
-                {
-                    d.valid_price = d.real_qty == 0 ? 0 : d.sub_amt / d.real_qty; //价格 = 金额/数量
-                }
-                else
-                {
-                    d.real_qty = d.valid_price == 0 ? 0 : d.sub_amt / d.valid_price; //数量 = 金额/价格
-                }
-            }
-            else
-            {
-                d.sub_amt = d.real_qty * d.valid_price;//金额  
-            }
-            ;
-            d.com_price = d.valid_price.GetValueOrDefault() * d.spec.GetValueOrDefault(1);  //分店价
-        }
 
         // 扫描用品单据填充明细
 

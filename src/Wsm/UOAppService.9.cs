@@ -9,8 +9,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class UOAppService : WholesaleBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class UOAppService
+
     {
         /// <summary>
         /// Builds an item-picker row from a product record: copies the record's fields, adds class
@@ -149,75 +149,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return soMaster;
         }
 
-        /// <summary>
-        /// Always returns exactly one summary row, marked by the item number text. Null values
-        /// count as zero when summed.
-        /// </summary>
-        public override List<SODetailDTO> GetFooterDTO(List<SODetailDTO> details)
-        {
-            List<SODetailDTO> footerDetailDTOs = new List<SODetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal total_qty = 0;
-                decimal stock_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_amt = 0;
-                decimal tax_amt = 0;
-                decimal orgi_amt = 0;
-                decimal send_amt = 0;
-                decimal untaxed_income = 0;
-                decimal cost_price = 0;
-                decimal cost_amt = 0;
-                // The summed cost price is not copied to the summary row. Only cost amount is.
-                foreach (var podetail in details)
-                {
-                    large_qty += podetail.large_qty ?? 0;
-                    real_qty += podetail.real_qty ?? 0;
-                    send_qty += podetail.send_qty ?? 0;
-                    total_qty += podetail.total_qty ?? 0;
-                    stock_qty += podetail.stock_qty ?? 0;
-                    sub_amt += podetail.sub_amt ?? 0;
-                    sale_amt += podetail.sale_amt ?? 0;
-                    tax_amt += podetail.tax_amt ?? 0;
-                    orgi_amt += podetail.orgi_amt ?? 0;
-                    send_amt += podetail.send_amt ?? 0;
-                    untaxed_income += podetail.untaxed_income ?? 0;
-                    cost_price += podetail.cost_price ?? 0;
-                    cost_amt += podetail.cost_amt ?? 0;
-                }
-                var footerDetailDTO = new SODetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    total_qty = total_qty,
-                    stock_qty = stock_qty,
-                    sub_amt = sub_amt,
-                    sale_amt = sale_amt,
-                    tax_amt = tax_amt,
-                    orgi_amt = orgi_amt,
-                    send_amt = send_amt,
-                    untaxed_income = untaxed_income,
-                    cost_amt = cost_amt
-                };
-                footerDetailDTOs.Add(footerDetailDTO);
-            }
-            // Null or empty input still yields a summary row that carries only the marker.
-            if (footerDetailDTOs.Count == 0)
-            {
-                var footerDetailDTO = new SODetailDTO
-                {
-                    item_no = "合计"
-                };
-                footerDetailDTOs.Add(footerDetailDTO);
-            }
-
-            return footerDetailDTOs;
-        }
 
         /// <summary>
         /// Creates a new unapproved header with a freshly generated "SO" sheet number. A null dto
@@ -293,34 +224,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             mstDTO.sheet_amt = master.sheet_amt;
         }
 
-        /// <summary>
-        /// Rebuilds the header for an update and keys it by the sheet number from the dto. The dto
-        /// must carry it.
-        /// </summary>
-        protected override t_wm_sheet_master CreateUpdateMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-                pay_way = dto.pay_way,
-                other1 = dto.other1, 
-                dis_amt = dto.dis_amt,
-                order_man = dto.sale_man,
-                voucher_no = dto.voucher_no, 
-                discount = dto.discount,
-                car_id=dto.car_id,
-                trans_no = "SO"
-            };
-
-            return master;
-        }
     }
 }

@@ -28,14 +28,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         private ICache _cache;
         private string _curBranchNo;
 
-        /// <summary>
-        /// This is always false, so the save hooks always recompute sub_amt from price and
-        /// quantity.
-        /// </summary>
-        public bool AutoCalcPrice
-        {
-            get => false;
-        }
 
         public UOAppService() : base(new SOValidator())
         {
@@ -186,10 +178,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         protected override void FreshDeatil(SODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
         {
@@ -254,15 +242,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             d.com_price = d.valid_price.GetValueOrDefault(0) * d.spec.GetValueOrDefault(1);
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
-        protected override SOMasterDTO GetMasterDTO(t_wm_sheet_master master)
-        {
-            // This returns a new empty DTO and does not copy anything from master.
-            return new SOMasterDTO();
-        }
     }
 }

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 采购
     /// </summary>
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
     {
         /// <summary>
         /// 获取商品

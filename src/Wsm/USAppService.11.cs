@@ -20,7 +20,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
      	{
 
         #region ImportChoose

@@ -11,8 +11,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class USAppService
-        : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
+
     {   
         #region 价格计算
 

@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
     {
         public override List<t_wm_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {

@@ -10,8 +10,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO,
-                               t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
+
     {
         /// <summary>
         /// Only these header columns are listed for update; approve_flag, confirm_man and work_date

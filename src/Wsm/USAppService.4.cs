@@ -14,9 +14,9 @@ using EVMETOR.ESHOP5WSM.Component.SheetStatusFlow;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class USAppService : WholesaleBusinessAppService<
-        SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO,
-        t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
+
+
     {
         /// <summary>
         /// 审核前的回调方法

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// US订货单服务
     /// </summary>
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
     {
         public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {

@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Domain.Common.Sheet;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
     {
         /// <summary>
         /// Returns filters for the caller to apply. The non-stock filter is added only when

@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
     {
         /// <summary>
         /// Drops from the queryable the components of automatically converted owner-bundle items

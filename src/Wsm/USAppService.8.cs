@@ -15,7 +15,7 @@ using EVMETOR.ESHOP5.Common.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public partial class USAppService : WholesaleBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class USAppService
     {
         #region 查询往来单位
         /// <param name="id">条件信息(机构编码或机构名称) 为空时查询所有</param>

@@ -19,13 +19,12 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
     /// date-of-birth time rows and coupon rows, all keyed by plan_no. approve_flag moves from
     /// NotApproved to Approved, and from either of those to Stopped.
     /// </summary>
-    public class BSPlanAppService : BaseInfoAppService<BSPlanDTO, BSPlanDetailDTO, t_vip_bs_plan_master>
+    public partial class BSPlanAppService
     {
         /// <summary>
         /// 参数服务接口
         /// </summary>
         protected ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
 
         /// <summary>
         /// 流水服务接口
@@ -33,32 +32,8 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
         protected ISheetNoService _sheetNoSrv;
 
 
-        public BSPlanAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
 
-            _sheetNoSrv = new SheetNoService();
-        }
 
-        /// <summary>
-        /// Insert builds its master with CreateNewMaster, so this returns an empty entity.
-        /// </summary>
-        protected override t_vip_bs_plan_master CreateEntity(BSPlanDetailDTO dto, string operId)
-        {
-            return new t_vip_bs_plan_master();
-        }
-
-        /// <summary>
-        /// Only plan_no is carried; no other field of the plan is read here.
-        /// </summary>
-        protected override t_vip_bs_plan_master CreateEntityForDelete(BSPlanDTO dto)
-        {
-            return new t_vip_bs_plan_master()
-            {
-                plan_no = dto.plan_no,
-            };
-        }
 
         /// <summary>
         /// 根据方案号和页数、页面大小获取详细子表数据
@@ -504,16 +479,6 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
             };
         }
 
-        protected override void DealReturnDTOAfterInsert(BSPlanDetailDTO dto, t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
-            dto.plan_no = entity.plan_no;
-
-            //补充操作人和操作日期
-            dto.oper_man = operId;
-            dto.oper_man_name = operName;
-            dto.oper_date = entity.oper_date;
-        }
 
         public virtual t_vip_bs_plan_master CreateUpdateMaster(BSPlanDetailDTO dto)
         {

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
 {
-    public class BSPlanAppService : BaseInfoAppService<BSPlanDTO, BSPlanDetailDTO, t_vip_bs_plan_master>
+    public partial class BSPlanAppService : BaseInfoAppService<BSPlanDTO, BSPlanDetailDTO, t_vip_bs_plan_master>
     {
         /// <summary>
         /// 新建子对象实体
@@ -41,96 +41,12 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
             return entity;
         }
 
-        /// <summary>
-        /// The base step runs first, then the operator and time are overwritten, so these values
-        /// win over anything the base sets.
-        /// </summary>
-        protected override void BeforeInsert(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_man = operId;
-            entity.oper_date = DateTime.Now;
-        }
 
-        protected override void BeforeModify(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            // The base step runs before the operator and time are stamped, so these values are the
-            // ones saved.
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-            entity.oper_date = DateTime.Now;
-            entity.oper_man = operId;
-        }
 
-        protected override Expression<Func<BSPlanDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // Lists are sorted by plan number unless the caller gives another order.
-            Expression<Func<BSPlanDTO, object>> orderByExpression = t => t.plan_no;
-            return orderByExpression;
-        }
 
-        protected override bool ValidateBeforeDelete(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Only approved plans are blocked from deletion. New and stopped plans can be deleted,
-            // so an approved plan must be stopped first, as the message tells the user.
-            if(entity.approve_flag==approve_flag.已审核)
-            {
-                message = "已审核的方案不允许删除，如要删除请先终止方案！";
-                return false;
-            }
-            else
-                return true;
-        }
 
-        protected bool ValidateBeforeApprove(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Approval is allowed only from the new state; an approved or stopped plan cannot be
-            // approved again.
-            if (entity.approve_flag != approve_flag.新建)
-            {
-                message = "已审核或已终止的方案不允许审核！";
-                return false;
-            }
-            else
-                return true;
-        }
 
-        protected bool ValidateBeforeStop(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Stopping is refused only for a plan that is already stopped, so both new and
-            // approved plans can be stopped.
-            if (entity.approve_flag == approve_flag.已终止)
-            {
-                message = "已终止的方案不允许终止！";
-                return false;
-            }
-            else
-                return true;
-        }
 
-        /// <summary>
-        /// 新建实体--方案主表
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        public virtual t_vip_bs_plan_master CreateNewMaster(BSPlanDetailDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null entity instead of throwing; callers must handle the null.
-            if (dto == null)
-                return null;
-            return new t_vip_bs_plan_master()
-            {
-                plan_name = dto.plan_name,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                plan_memo = dto.plan_memo,
-                vip_type = dto.vip_type,
-                oper_man = operId,
-                approve_flag = approve_flag.新建,
-                plan_no = _sheetNoSrv.GetSheetNo("BS",branchNo),
-                cal_type = dto.cal_type,
-                oper_date = DateTime.Now
-            };
-        }
 
         protected override void DealReturnDTOAfterInsert(BSPlanDetailDTO dto, t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName)
         {
@@ -145,126 +61,11 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
             dto.oper_date = entity.oper_date;
         }
 
-        /// <summary>
-        /// 创建修改的实体--方案
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        public virtual t_vip_bs_plan_master CreateUpdateMaster(BSPlanDetailDTO dto)
-        {
-            // Returns null for a null DTO, as CreateNewMaster does.
-            if (dto == null)
-                return null;
-            // The update entity carries plan_no from the DTO as its key and leaves the status,
-            // approval and stop fields at their defaults, and oper_man is not set here but in
-            // BeforeModify.
-            return new t_vip_bs_plan_master()
-            {
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                cal_type = dto.cal_type,
-                plan_memo = dto.plan_memo,
-                plan_name = dto.plan_name,
-                vip_type = dto.vip_type,
-                oper_date = DateTime.Now,
-                plan_no = dto.plan_no,
-            };
-        }
 
-        /// <summary>
-        /// 新建<审核>实体 -- 审核时更改状态
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <returns></returns>
-        public t_vip_bs_plan_master CreateApproveMaster(t_vip_bs_plan_master master, string operId)
-        {
-            if (master == null)
-                return null;
-            // The passed entity is changed in place and returned, not copied; the caller must have
-            // checked ValidateBeforeApprove first, since this sets the state unconditionally.
-            master.approve_flag = approve_flag.已审核;
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            return master;
-        }
 
-        /// <summary>
-        ///  新建<终止> 实体--终止时更改状态
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <returns></returns>
-        public t_vip_bs_plan_master CreateStopMaster(t_vip_bs_plan_master master, string operId)
-        {
-            if (master == null)
-                return null;
-            // Changes the passed entity in place, like CreateApproveMaster; ValidateBeforeStop
-            // should run before this call.
-            master.approve_flag = approve_flag.已终止;
-            master.stop_man = operId;
-            master.stop_date = DateTime.Now;
-            return master;
-        }
 
-        /// <summary>
-        /// 创建【按出生日期】的方案细表对象
-        /// </summary>
-        /// <param name="detailDto"></param>
-        /// <param name="plan_no"></param>
-        /// <returns></returns>
-        public t_vip_bs_plan_time CreateDetailsForTime(BSPlanDetailForTime detailDto,string plan_no)
-        {
-            // A null band yields null; the caller must skip it before saving.
-            if (detailDto == null)
-                return null;
-            // time_guid comes from the client and is copied unchanged. Coupon rows from
-            // CreateDetailsForCert carry the same value, which is what ties each coupon to its age
-            // band, so both lists must use matching guids.
-            t_vip_bs_plan_time detail = new t_vip_bs_plan_time
-            {
-                //由客户端给时间段分配一个标识，保证和证券的对应性
-                time_guid = detailDto.time_guid,
-                plan_no = plan_no,
-                birth_days = detailDto.birth_days
-            };
-            //如果出生日期起止都不是零说明是范围出生日期而不是固定的 则保存起止日期
-            if (detailDto.birth_range_begin != 0 && detailDto.birth_range_end != 0)
-            {
-                // The range is stored only when both bounds are non-zero, as text "begin,end", for
-                // example 30 and 90 give "30,90". If either bound is zero, birth_range stays unset
-                // and only birth_days describes the band.
-                detail.birth_range = string.Format("{0},{1}", detailDto.birth_range_begin, detailDto.birth_range_end);
-            }
-            return detail;
-        }
 
-        /// <summary>
-        /// 创建【证券明细】的方案细表对象
-        /// </summary>
-        /// <param name="detailDto"></param>
-        /// <param name="plan_no"></param>
-        /// <returns></returns>
-        public t_vip_bs_plan_cert CreateDetailsForCert(BSPlanDetailForCert detailDto,string plan_no)
-        {
-            // A null coupon row yields null; the caller must skip it before saving.
-            if (detailDto == null)
-                return null;
-            // Only the coupon code, quantity and days-early are kept here; cert_type,
-            // cert_facevalue and flow_id on the DTO are not copied into the row.
-            t_vip_bs_plan_cert detail = new t_vip_bs_plan_cert
-            {
-                time_guid = detailDto.time_guid,
-                plan_no = plan_no,
-                cert_code = detailDto.cert_code,
-                send_num = detailDto.send_num,
-                pre_day=detailDto.pre_day
-            };
-            return detail;
-        }
-        protected ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
-        protected ISheetNoService _sheetNoSrv;
         /// <summary>
         /// The services are created directly in the constructor, so each instance has its own
         /// copies.

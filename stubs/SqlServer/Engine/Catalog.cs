@@ -1,0 +1,79 @@
+// Stand-in for SQL Server: what the stand-in knows of the tables it holds (names as declared, types, identity columns).
+using System;
+using System.Collections.Generic;
+using Npgsql;
+using SqlServerStandIn.Tds;
+
+namespace SqlServerStandIn.Engine
+{
+    public sealed class ColumnInfo
+    {
+        public string Name;        // as declared in T-SQL
+        public SqlType Type;
+        public bool IsIdentity;
+    }
+
+    public sealed class TableInfo
+    {
+        public string Name;        // as declared in T-SQL
+        public readonly List<ColumnInfo> Columns = new List<ColumnInfo>();
+        public ColumnInfo Identity;
+
+        public ColumnInfo Find(string name)
+        {
+            foreach (var c in Columns) if (string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)) return c;
+            return null;
+        }
+    }
+
+    /// <summary>Table types declared with CREATE TYPE ... AS TABLE (used by table-valued parameters).</summary>
+    public sealed class TableTypeInfo
+    {
+        public string Name;
+        public readonly List<ColumnInfo> Columns = new List<ColumnInfo>();
+    }
+
+    public sealed class Catalog
+    {
+        private volatile Dictionary<string, TableInfo> _tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
+        private volatile Dictionary<string, string> _names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public readonly Dictionary<string, TableTypeInfo> TableTypes = new Dictionary<string, TableTypeInfo>(StringComparer.OrdinalIgnoreCase);
+
+        public TableInfo Table(string name) => name != null && _tables.TryGetValue(name, out var t) ? t : null;
+
+        /// <summary>The declared spelling of a column or table name, for result column names.</summary>
+        public string DeclaredName(string lower) => _names.TryGetValue(lower, out var n) ? n : null;
+
+        /// <summary>Reads the public schema of the PostgreSQL database (names as declared are kept in comments).</summary>
+        public void Refresh(NpgsqlConnection conn)
+        {
+            var tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
+            var names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            const string sql = @"select c.relname, a.attname, format_type(a.atttypid, a.atttypmod), a.attidentity <> '',
+                coalesce(obj_description(c.oid, 'pg_class'), c.relname), coalesce(col_description(c.oid, a.attnum), a.attname)
+                from pg_class c join pg_namespace n on n.oid = c.relnamespace join pg_attribute a on a.attrelid = c.oid
+                where n.nspname = 'public' and c.relkind in ('r','v','p') and a.attnum > 0 and not a.attisdropped
+                order by c.relname, a.attnum";
+            using (var cmd = new NpgsqlCommand(sql, conn))
+            using (var r = cmd.ExecuteReader())
+            {
+                while (r.Read())
+                {
+                    string table = r.GetString(0);
+                    if (!tables.TryGetValue(table, out var t))
+                    {
+                        t = new TableInfo { Name = r.GetString(4) };
+                        tables[table] = t;
+                        names.TryAdd(table, t.Name);
+                    }
+                    var col = new ColumnInfo { Name = r.GetString(5), Type = PgTypes.FromPgTypeName(r.GetString(2)), IsIdentity = r.GetBoolean(3) };
+                    t.Columns.Add(col);
+                    if (col.IsIdentity) t.Identity = col;
+                    names.TryAdd(r.GetString(1), col.Name);
+                }
+            }
+            _tables = tables;
+            _names = names;
+        }
+    }
+}

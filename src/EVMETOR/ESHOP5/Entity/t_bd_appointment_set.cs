@@ -1,0 +1,17 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_bd_appointment_set
+    {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
+        public string app_interval { get; set; }
+        public decimal? app_qty { get; set; }
+        public string auto_confirm { get; set; }
+        public string better_arrive { get; set; }
+        public string branch_no { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_bd_selfpurchase_detail
+    {
+        [Key, Column(Order = 0)]
+        public string sp_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string item_no { get; set; }
+        public decimal? sup_rate { get; set; }
+    }
+}

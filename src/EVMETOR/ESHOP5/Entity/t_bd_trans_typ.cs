@@ -1,0 +1,12 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_bd_trans_typ
+    {
+        [Key]
+        public string trans_no { get; set; }
+        public string is_oil { get; set; }
+        public string seq_no { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_fm_recpay_ft_master : BaseSheetMaster
+    {
+        public string audit_status { get; set; }
+        public string branch_flag { get; set; }
+        public string branch_no { get; set; }
+        public string confirm_man { get; set; }
+        public DateTime? create_date { get; set; }
+        public string create_operid { get; set; }
+        public string memo { get; set; }
+        public string pay_way { get; set; }
+        public decimal? sheet_amt { get; set; }
+        public string supcust_no { get; set; }
+        public string trans_no { get; set; }
+        public DateTime? work_date { get; set; }
+    }
+}

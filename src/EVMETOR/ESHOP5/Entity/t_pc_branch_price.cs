@@ -1,0 +1,17 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_pc_branch_price
+    {
+        [Key, Column(Order = 0)]
+        public string branch_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string item_no { get; set; }
+        public decimal? price { get; set; }
+        public string price_type { get; set; }
+        public string sale_flag { get; set; }
+        public string supcust_no { get; set; }
+    }
+}

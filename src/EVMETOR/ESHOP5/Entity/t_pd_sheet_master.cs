@@ -1,0 +1,13 @@
+using System;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_pd_sheet_master : BaseBusinessMaster
+    {
+        public string audit_status { get; set; }
+        public string branch_list { get; set; }
+        public DateTime? end_date { get; set; }
+        public string order_status { get; set; }
+        public DateTime? start_date { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_rm_rebate_branch
+    {
+        [Key, Column(Order = 0)]
+        public string rebate_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string branch_no { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_rm_vip_delivery_time
+    {
+        [Key, Column(Order = 0)]
+        public int plan_id { get; set; }
+        [Key, Column(Order = 1)]
+        public DateTime delivery_time { get; set; }
+    }
+}

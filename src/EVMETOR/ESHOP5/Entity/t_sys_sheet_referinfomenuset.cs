@@ -1,0 +1,13 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_sys_sheet_referinfomenuset
+    {
+        [Key, Column(Order = 0)]
+        public string menu_id { get; set; }
+        [Key, Column(Order = 1)]
+        public string refer_no { get; set; }
+    }
+}

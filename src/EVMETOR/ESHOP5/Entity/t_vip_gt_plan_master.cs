@@ -1,0 +1,25 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_vip_gt_plan_master
+    {
+        [Key]
+        public string plan_no { get; set; }
+        public string approve_flag { get; set; }
+        public DateTime? begin_date { get; set; }
+        public DateTime? confirm_date { get; set; }
+        public string confirm_man { get; set; }
+        public DateTime? end_date { get; set; }
+        public DateTime? finish_date { get; set; }
+        public string mk_no { get; set; }
+        public string model_no { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_man { get; set; }
+        public string plan_name { get; set; }
+        public DateTime? stop_date { get; set; }
+        public string stop_man { get; set; }
+        public string talk_content { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_vip_repurchase_plan_jc
+    {
+        [Key, Column(Order = 0)]
+        public string plan_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string jc_plan_no { get; set; }
+        public string branch_no { get; set; }
+    }
+}

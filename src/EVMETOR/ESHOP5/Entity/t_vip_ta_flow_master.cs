@@ -1,0 +1,18 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public class t_vip_ta_flow_master
+    {
+        [Key]
+        public string sheet_no { get; set; }
+        public string approve_flag { get; set; }
+        public DateTime? confirm_date { get; set; }
+        public string confirm_man { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_man { get; set; }
+        public string plan_no { get; set; }
+        public string sale_id { get; set; }
+    }
+}

@@ -15,6 +15,8 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
 using EVMETOR.ESHOP5.Entity;
+using EntityKey = System.Data.Entity.Core.EntityKey;
+using EntityState = System.Data.Entity.EntityState;
 
 namespace EVMETOR.ESHOP5.Infrastructure.Repositories
 {

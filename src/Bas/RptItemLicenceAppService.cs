@@ -161,7 +161,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // CheckDataGrant may overwrite both this and dataRightType through ref. Class_Number
             // is only the starting value.
             string operGrandNos = null;
-            bool isGrantOpers = this.CheckDataGrant(currentOperId, ref dataRightType, ref operGrandNos);
+            bool isGrantOpers = this.CheckDataGrant(currentOperId, out dataRightType, out operGrandNos);
             // Class/brand grants only filter when price data authorization is switched on. When it
             // is on, an operator without a grant sees nothing.
             if (isUsePriceDataAuthorization)

@@ -150,7 +150,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // When price data authorization is off, no brand or category filter applies. When it
             // is on and the operator has no grant, no rows are returned.
             bool userPriceDataAuthorization = UsePriceDataAuthorization();
-            bool CheckDataGrant = this.CheckDataGrant(currentOperId, ref dataRightType, ref dataRightValue);
+            bool CheckDataGrant = this.CheckDataGrant(currentOperId, out dataRightType, out dataRightValue);
 
             if (userPriceDataAuthorization)
             {

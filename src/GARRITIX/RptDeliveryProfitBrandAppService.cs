@@ -135,7 +135,7 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
             DataRightType dataRightType = default(DataRightType);
             string dataRightClsString = null;
             bool isOpenPriceGrant = UsePriceDataAuthorization();
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightClsString);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out dataRightClsString);
             if (isOpenPriceGrant)
             {
                 // When price-data authorization is on, an operator without a data grant gets no

@@ -133,7 +133,7 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
             DataRightType dataRightType = default(DataRightType);
             string dataRightClsString = null;
             bool isOpenPriceGrant = UsePriceDataAuthorization();
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightClsString);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out dataRightClsString);
             if (isOpenPriceGrant)
             {
                 // With price-data authorization on and no data grant, AND 1=2 removes every row.

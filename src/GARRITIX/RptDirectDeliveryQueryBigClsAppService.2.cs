@@ -224,7 +224,7 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),left(i.item_clsno,2) ";
             string prcRightCodes = null;
             // CheckDataGrant fills the right type and the code list through ref. The list is
             // inserted into IN(...) as given.
-            var hasPrcRight = CheckDataGrant(currentOperId, ref prcRightType, ref prcRightCodes);
+            var hasPrcRight = CheckDataGrant(currentOperId, out prcRightType, out prcRightCodes);
             if (priceAuth)//启用了价格授权
             {
                 if (hasPrcRight)//有价格授权数据

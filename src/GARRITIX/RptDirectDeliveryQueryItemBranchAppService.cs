@@ -333,7 +333,7 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
             var query = UsePriceDataAuthorization();
             DataRightType rightType = default(DataRightType);
             string rightConditions = null;
-            var hasDataRight = CheckDataGrant(currentOperId, ref rightType, ref rightConditions);
+            var hasDataRight = CheckDataGrant(currentOperId, out rightType, out rightConditions);
             if (query)
             {
                 if (hasDataRight)

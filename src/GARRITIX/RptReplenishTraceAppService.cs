@@ -360,7 +360,7 @@ FROM    ( SELECT    c.d_branch_no ,  ---发货机构
             string _dataRights = null;
             // The data-right check runs even when price data authorization is off; its result is
             // only used inside the branch below.
-            var checkDataResult = CheckDataGrant(currentOperId, ref rightType, ref _dataRights);
+            var checkDataResult = CheckDataGrant(currentOperId, out rightType, out _dataRights);
             if (isPriceDataAuth)
             {
                 if (checkDataResult)

@@ -103,7 +103,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // all.
             bool shouldGrant = this.UsePriceDataAuthorization();
             // Fills type and authData by ref. Both are reused for the second part of the union.
-            bool datagranted = this.CheckDataGrant(currentOperId, ref type, ref authData);
+            bool datagranted = this.CheckDataGrant(currentOperId, out type, out authData);
             // When authorization is on and the operator has no data grant, this part returns no
             // rows. When it is off, no brand or class filter is added.
             if (shouldGrant)

@@ -219,7 +219,7 @@ GROUP BY b.item_clsno ,
                 DataRightType dataRightType = default(DataRightType);
                 string idstr = default(String);
                 bool isPriceTypeDataGrant = UsePriceDataAuthorization();
-                bool isSuccess = CheckDataGrant(currentOperId, ref dataRightType, ref idstr);
+                bool isSuccess = CheckDataGrant(currentOperId, out dataRightType, out idstr);
                 if (isAreaLogin)
                 {
                     builder_where.Append(" AND left(a.branch_no,4) IN(" + branch + ")");

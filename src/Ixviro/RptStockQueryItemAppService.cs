@@ -432,7 +432,7 @@ namespace EVMETOR.ESHOP5.Application.Ixviro
             var priceAuthorization = UsePriceDataAuthorization();
             DataRightType dataRightType = default(DataRightType);
             string dataRightValue = null;
-            var grant = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightValue);
+            var grant = CheckDataGrant(currentOperId, out dataRightType, out dataRightValue);
             if (priceAuthorization)
             {
                 if (grant)

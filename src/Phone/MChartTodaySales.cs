@@ -101,7 +101,7 @@ and left(branch_no,4) in (select branch_no from t_bd_branch_info with(nolock) wh
             string dataValues = null;
             // When price rights are off, the price filter stays empty.
             bool blnUse = UsePriceDataAuthorization();
-            bool blnDataGrant = CheckDataGrant(currentOperId, ref dataType, ref dataValues);
+            bool blnDataGrant = CheckDataGrant(currentOperId, out dataType, out dataValues);
             if (blnUse)
             {
                 if (blnDataGrant)

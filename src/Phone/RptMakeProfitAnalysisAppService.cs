@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     if (dataRightType == DataRightType.Brand)
                     {
                         // DataGrant = 1 按品牌
-                        var oneLevelBrandLength = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", defaultValue: "0");
+                        var oneLevelBrandLength = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", defaultVal: "0");
                         // A setting of "1" compares the full brand code. Any other value compares
                         // the first two or the first one character of the brand with the granted
                         // list.

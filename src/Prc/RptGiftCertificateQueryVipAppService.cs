@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
             // tmpSql is SQL text spliced directly into the clauses below, not a parameter. An
             // empty result means the operator has no granted branch.
-            var tmpSql = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, provideNolock: true);
+            var tmpSql = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
 
             //验证权限
             if (currentOperId != "1001")

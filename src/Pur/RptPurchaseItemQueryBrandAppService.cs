@@ -139,7 +139,7 @@ LEFT JOIN t_bd_item_brand ON t_bd_item_brand.item_brand=t_bd_item_info.item_bran
             DataRightType dataRightType = default(DataRightType);
             string dataRightVal = null;
             bool usePriceDataAuthorization = UsePriceDataAuthorization();//是否开启授权价控制权限
-            bool result = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightVal);
+            bool result = CheckDataGrant(currentOperId, out dataRightType, out dataRightVal);
             // Rights are applied only when price data authorization is on. Then a failed grant
             // check returns no rows. Right types other than brand or class add no filter.
             if (usePriceDataAuthorization)

@@ -257,7 +257,7 @@ FROM    t_bd_item_info
             var deadBreachNos = string.Empty;
             var grantType = default(DataRightType);
             var usePriceDataAuthorization = UsePriceDataAuthorization();
-            var checkDataGrant = CheckDataGrant(currentOperId, ref grantType, ref deadBreachNos);
+            var checkDataGrant = CheckDataGrant(currentOperId, out grantType, out deadBreachNos);
 
             // With price data authorization on, an operator without a data grant gets no rows. A
             // Brand or ItemCls grant limits items to the codes in deadBreachNos, which is also

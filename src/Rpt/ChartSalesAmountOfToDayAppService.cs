@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // When price data authorisation is on, an operator without a grant sees no rows. With
             // a grant, rows are limited to their brand or category codes.
             bool PriceDataAuthorization = UsePriceDataAuthorization();
-            bool IsPriceDataPower = CheckDataGrant(currentOperId, ref priceModelType, ref PriceCodes);
+            bool IsPriceDataPower = CheckDataGrant(currentOperId, out priceModelType, out PriceCodes);
             string brandLevel;
             if (PriceDataAuthorization)
             {

@@ -203,7 +203,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var useDataGrant = UsePriceDataAuthorization();
             DataRightType dataRightType = default(DataRightType);
             string allPri = null;
-            var canPromotion = CheckDataGrant(currentOperId, ref dataRightType, ref allPri);
+            var canPromotion = CheckDataGrant(currentOperId, out dataRightType, out allPri);
             // When price data authorization is on, an operator who fails the check gets no rows.
             // Partial jurisdiction keeps categories whose first one or two characters are in
             // allPri. Other right types see all categories. allPri goes into the SQL text as

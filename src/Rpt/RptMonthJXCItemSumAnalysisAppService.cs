@@ -347,7 +347,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string rights = null;
             // CheckDataGrant is called whatever the setting, but its result is used only when
             // price data authorization is on.
-            bool isGrant = CheckDataGrant(currentOperId, ref dataRightType, ref rights);
+            bool isGrant = CheckDataGrant(currentOperId, out dataRightType, out rights);
             if (isPriceDataAuthorization)
             {
                 if (isGrant)

@@ -178,7 +178,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             DataRightType datarighttype = default(DataRightType);
             string qxString = null;
             bool usePriceDataAuthorization = this.UsePriceDataAuthorization();  //检查，已确定是实价数据权限后，还要看用户组的权限，
-            bool hasGrant = CheckDataGrant(currentOperId, ref datarighttype, ref qxString);
+            bool hasGrant = CheckDataGrant(currentOperId, out datarighttype, out qxString);
             //实价数据权限间设置是否启用 以及 检查
             if (usePriceDataAuthorization)
             {

@@ -246,7 +246,7 @@ WHERE (sale.sale_count>0 OR sheet.sale_count>0) {2}";
             var useAuthirize = UsePriceDataAuthorization();
             DataRightType dataRightType = default(DataRightType);
             String accessData = null;
-            var dataFlag = CheckDataGrant(currentOperId, ref dataRightType, ref accessData);
+            var dataFlag = CheckDataGrant(currentOperId, out dataRightType, out accessData);
             //商品查询
             if (useAuthirize)
             {

@@ -213,7 +213,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string OperCls = null;
             // This runs even when price data authorization is off. Its result is only used when
             // usepricedataauth is true.
-            bool bllOperCls = CheckDataGrant(OperId, ref RightType, ref OperCls);
+            bool bllOperCls = CheckDataGrant(OperId, out RightType, out OperCls);
             if (usepricedataauth)
             {
                 if (bllOperCls)

@@ -122,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // When price/data authorization is on and the operator holds no grant, the report is
             // empty. When it is off, no brand or category filter applies.
             bool useDataAuth = UsePriceDataAuthorization();
-            bool hasGrant = CheckDataGrant(currentOperId, ref dataRightType, ref approvalValueNos);
+            bool hasGrant = CheckDataGrant(currentOperId, out dataRightType, out approvalValueNos);
 
             if (useDataAuth)
             {

@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string approvalValueNos = null;
 
             bool useDataAuth = UsePriceDataAuthorization();
-            bool hasGrant = CheckDataGrant(currentOperId, ref dataRightType, ref approvalValueNos);
+            bool hasGrant = CheckDataGrant(currentOperId, out dataRightType, out approvalValueNos);
 
             // Only brand rights narrow this report, and any other granted right type adds no
             // filter. With authorization on and no grant, the result is empty.

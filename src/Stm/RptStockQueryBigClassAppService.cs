@@ -461,7 +461,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string bySql = "";
             // Only the starting value; CheckDataGrant can replace both this and bySql through ref.
             DataRightType AuthorizationType = DataRightType.供应链大类;
-            bool haveDataGrant = CheckDataGrant(currentOperId, ref AuthorizationType, ref bySql);
+            bool haveDataGrant = CheckDataGrant(currentOperId, out AuthorizationType, out bySql);
 
             if (havePriceDataAuthorization)
             {

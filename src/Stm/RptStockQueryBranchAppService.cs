@@ -421,7 +421,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var brandPer = UsePriceDataAuthorization();//品牌分类权限
             DataRightType type = default(DataRightType);
             string grantstr = null;
-            bool blnGetGrant = CheckDataGrant(currentOperId, ref type, ref grantstr);
+            bool blnGetGrant = CheckDataGrant(currentOperId, out type, out grantstr);
             // With brand/category authorization on, an operator with no grant gets "1=2", which
             // returns no rows.
             if (brandPer)

@@ -490,7 +490,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // only when grantChk is true.
             DataRightType grantType = default(DataRightType);
             string grantValue = null;
-            bool grantChk = CheckDataGrant(currentOperId, ref grantType, ref grantValue);
+            bool grantChk = CheckDataGrant(currentOperId, out grantType, out grantValue);
 
             // When data authorization is on and the grant check fails, "1=2" makes the report
             // empty. grantValue is inserted verbatim into IN(...), so it must already be a SQL

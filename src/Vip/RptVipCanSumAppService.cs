@@ -212,7 +212,7 @@ GROUP BY a.card_type ,
             if (usePriceDataAuthorization)
             {
                 //判断是否设置权限
-                bool flag = CheckDataGrant(currentOperId, ref right, ref oper_str);
+                bool flag = CheckDataGrant(currentOperId, out right, out oper_str);
                 // When data rights are enabled but none are granted to this operator, the report
                 // returns no rows.
                 if (flag)

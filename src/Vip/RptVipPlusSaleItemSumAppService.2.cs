@@ -231,7 +231,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             bool priceDataIsGrant = UsePriceDataAuthorization();
             DataRightType brightType = default(DataRightType);
             string brightValue = null;
-            bool isBGrant = CheckDataGrant(currentOperId, ref brightType, ref brightValue);
+            bool isBGrant = CheckDataGrant(currentOperId, out brightType, out brightValue);
             if (priceDataIsGrant)
             {
                 if (isBGrant)

@@ -319,7 +319,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             DataRightType oneLevelAuth = default(DataRightType);
             string strGrantPrice = null;
             var useDataGrant = UsePriceDataAuthorization();
-            var checkDataGrant = CheckDataGrant(currentOperId, ref oneLevelAuth, ref strGrantPrice);
+            var checkDataGrant = CheckDataGrant(currentOperId, out oneLevelAuth, out strGrantPrice);
             if (useDataGrant)//启用品牌-品类权限
             {
                 if (checkDataGrant)   //有权限
@@ -482,7 +482,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             DataRightType oneLevelAuth = default(DataRightType);
             string strGrantPrice = null;
             var useDataGrant = UsePriceDataAuthorization();
-            var checkDataGrant = CheckDataGrant(currentOperId, ref oneLevelAuth, ref strGrantPrice);
+            var checkDataGrant = CheckDataGrant(currentOperId, out oneLevelAuth, out strGrantPrice);
             if (useDataGrant)//启用品牌-品类权限
             {
                 if (checkDataGrant)   //有权限

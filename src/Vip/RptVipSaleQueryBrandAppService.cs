@@ -211,7 +211,7 @@ GROUP BY b.item_brand";
 
             Domain.Admin.Contract.DataRightType dataRight = default(Domain.Admin.Contract.DataRightType);
             string grantSession = null;
-            var isSetDataRight = base.CheckDataGrant(currentOperId, ref dataRight, ref grantSession);
+            var isSetDataRight = base.CheckDataGrant(currentOperId, out dataRight, out grantSession);
 
             if (usePriceDataAuthorization)
             {

@@ -374,7 +374,7 @@ FROM    t_rm_saleflow a with(nolock)
             // only used when it is.
             DataRightType dataRightType = default(DataRightType);
             string dataRightGratned = null;
-            bool isPriceDataGrantValid = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightGratned);
+            bool isPriceDataGrantValid = CheckDataGrant(currentOperId, out dataRightType, out dataRightGratned);
             if (isPassPriceDataGrant)
             {
                 if (isPriceDataGrantValid)

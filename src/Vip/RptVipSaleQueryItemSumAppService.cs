@@ -276,7 +276,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             //数据权限类型，CLSNO H品类 BRAND 品牌
             DataRightType dataType = default(DataRightType);
             string clsno = "";
-            bool getDataGrant = CheckDataGrant(currentOperId, ref dataType, ref clsno);
+            bool getDataGrant = CheckDataGrant(currentOperId, out dataType, out clsno);
 
 
 

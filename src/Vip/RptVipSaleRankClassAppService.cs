@@ -198,7 +198,7 @@ GROUP BY b.item_clsno,d.card_type";
             DataRightType rightType = default(DataRightType);
             string rightValues = null;
             bool usePriceDataAuth = UsePriceDataAuthorization();
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref rightType, ref rightValues);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out rightType, out rightValues);
             // With price data authorization on, an operator without a grant sees nothing.
             // rightValues goes into IN(...) as is, so it must already be a SQL value list. A right
             // type other than Brand or Class adds no filter.

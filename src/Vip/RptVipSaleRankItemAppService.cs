@@ -200,7 +200,7 @@ GROUP BY b.item_no,d.card_type,b.item_size,b.unit_no";
             DataRightType rightType = default(DataRightType);
             string rightValues = null;
             bool usePriceDataAuth = UsePriceDataAuthorization();
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref rightType, ref rightValues);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out rightType, out rightValues);
             // Price data authorization without a grant yields "1=2". rightValues is inserted into
             // IN(...) verbatim and must already be a SQL value list. Rights other than Brand or
             // Class add no filter.

@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             DataRightType dataRightType = default(DataRightType);
             string changePriceType = null;
             bool isUsePriceDataAuthorization = UsePriceDataAuthorization();
-            bool bl = CheckDataGrant(currentOperId, ref dataRightType, ref changePriceType);
+            bool bl = CheckDataGrant(currentOperId, out dataRightType, out changePriceType);
             // When price data authorization is on, an operator with no grant sees nothing. A brand
             // grant matches the whole brand code when brand_one_level_6bit is "1", otherwise the
             // first two or first one characters. A class grant matches the first two or first one

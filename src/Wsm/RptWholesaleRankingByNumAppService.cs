@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             string grantItemNos = "";
             bool secondHandBrandReportDataAuthorization = UsePriceDataAuthorization();
 
-            bool branchHasDataRight = CheckDataGrant(currentOperId, ref grantType, ref grantItemNos);
+            bool branchHasDataRight = CheckDataGrant(currentOperId, out grantType, out grantItemNos);
             // Item data rights apply only when this setting is on. If it is on and the operator
             // has no data right, 1=2 empties the result.
             if (secondHandBrandReportDataAuthorization)
@@ -195,12 +195,12 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                         dto.profit_per = ((dto.avg_amt / dto.sub_amt) * 100).Value.ToString("0.00") + "%";
                     }
                 }
-                HandleExportDatas<RptWholesaleRankingByNumDTO>(list);
+                HandleExportDatas(list);
                 // The sum row is appended after the margin loop, so its profit_per is not computed
                 // here. It is always the last exported row.
                 if (sum != null && sum.row != null)
                 {
-                    HandleExportSumDatas<RptWholesaleRankingByNumDTO>(sum.row);
+                    HandleExportSumDatas(sum.row);
                     list.Add(sum.row);
                 }
                 Dictionary<string, ExcelColumnFormatter> formatterDic = CreateExcelColumnFormatterDic();

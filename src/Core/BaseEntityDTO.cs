@@ -1,0 +1,27 @@
+using System;
+
+namespace EVMETOR.ESHOP5.Application.Core
+{
+    /// <summary>
+    /// Base of the DTOs that the info, data and sheet services hand to the client. It carries no
+    /// column of its own: each DTO declares the columns of its screen.
+    /// </summary>
+    [Serializable]
+    public abstract class BaseEntityDTO
+    {
+    }
+
+    public static class BaseEntityDTOExtensions
+    {
+        /// <summary>
+        /// Runs the given change step on the DTO, typed as the DTO's own class, and returns it.
+        /// </summary>
+        public static T Changes<T>(this T dto, Action<T> change) where T : BaseEntityDTO
+        {
+            if (change == null)
+                throw new ArgumentNullException("change");
+            change(dto);
+            return dto;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace EVMETOR.ESHOP5.Domain.Bas.Contract
+{
+    /// <summary>
+    /// The prices of an item at a branch, as the price sheets show them before a change.
+    /// </summary>
+    public class PXPriceDTO
+    {
+        public string item_no { get; set; }
+
+        public string branch_no { get; set; }
+
+        /// <summary>进价</summary>
+        public decimal? price { get; set; }
+
+        /// <summary>批发价</summary>
+        public decimal? base_price { get; set; }
+
+        /// <summary>售价</summary>
+        public decimal? sale_price { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
+
+namespace EVMETOR.ESHOP5.Domain.Lantelin.Implement
+{
+    /// <summary>
+    /// MC单参数; the sheet reads no setting of its own.
+    /// </summary>
+    public class MCSetting : IMCSetting
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Base.Implement;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Pur.Contract;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Domain.Pur.Implement
+{
+    /// <summary>
+    /// 采购订单 (PO): the ordering branch, the supplier and item lines.
+    /// </summary>
+    public class POValidator : SheetContentValidator<t_pm_sheet_master, t_pm_sheet_detail>, IPOValidator
+    {
+        protected override bool CheckContent(t_pm_sheet_master master, List<t_pm_sheet_detail> details, ref string err, FocusHelper focus)
+        {
+            return SheetRules.Required(master.branch_no, "branch_no", "机构不能为空！", ref err, focus)
+                && SheetRules.Required(master.supcust_no, "supcust_no", "供应商不能为空！", ref err, focus)
+                && SheetRules.ItemLines(details, d => d.item_no, d => d.real_qty, d => d.valid_price, ref err, focus);
+        }
+    }
+}

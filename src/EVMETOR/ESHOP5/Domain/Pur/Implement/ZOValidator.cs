@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Base.Implement;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Pur.Contract;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Domain.Pur.Implement
+{
+    /// <summary>
+    /// ZO sheet: the branch and item lines.
+    /// </summary>
+    public class ZOValidator : SheetContentValidator<t_zm_sheet_master, t_zm_sheet_detail>, IZOValidator
+    {
+        protected override bool CheckContent(t_zm_sheet_master master, List<t_zm_sheet_detail> details, ref string err, FocusHelper focus)
+        {
+            return SheetRules.Required(master.branch_no, "branch_no", "机构不能为空！", ref err, focus)
+                && SheetRules.ItemLines(details, d => d.item_no, d => d.real_qty, d => d.valid_price, ref err, focus);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using EVMETOR.ESHOP5.Domain.Stm.Contract;
+
+namespace EVMETOR.ESHOP5.Domain.Stm.Implement
+{
+    /// <summary>
+    /// KO单参数; the sheet reads no setting of its own.
+    /// </summary>
+    public class KOSetting : IKOSetting
+    {
+    }
+}

@@ -6,6 +6,10 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Web;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using EVMETOR.ESHOP5.PublicComponent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -15,6 +19,8 @@ namespace EVMETOR.ESHOP5.Web
     /// POST /api/&lt;Module&gt;/&lt;Service&gt;/&lt;Method&gt; with a JSON object of named arguments:
     /// creates EVMETOR.ESHOP5.Application.&lt;Module&gt;.&lt;Service&gt;, calls that public method and answers
     /// {"result": ..., "out": {ref and out values by name}}; errors answer {"error": ...} with a non-200 status.
+    /// The logged-in context (GlobalContext.Gvar) comes from the headers X-Oper-Id and X-Branch-No, else from the
+    /// arguments currentOperId/operId and currentBranchNo/branchNo, completed from the branch and the operator's rights.
     /// </summary>
     public class ApiHandler : IHttpHandler
     {
@@ -42,7 +48,8 @@ namespace EVMETOR.ESHOP5.Web
             }
             else
             {
-                answer = Invoke(parts[1], parts[2], parts[3], body, out status);
+                answer = Invoke(parts[1], parts[2], parts[3], body, out status,
+                    context.Request.Headers["X-Oper-Id"], context.Request.Headers["X-Branch-No"]);
             }
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json; charset=utf-8";
@@ -50,7 +57,8 @@ namespace EVMETOR.ESHOP5.Web
         }
 
         /// <summary>Calls Application.&lt;module&gt;.&lt;service&gt;.&lt;method&gt; with the named arguments of <paramref name="json"/>.</summary>
-        public static string Invoke(string module, string service, string method, string json, out int status)
+        public static string Invoke(string module, string service, string method, string json, out int status,
+            string operId = null, string branchNo = null)
         {
             Type type = FindService(module, service);
             if (type == null)
@@ -99,6 +107,7 @@ namespace EVMETOR.ESHOP5.Web
             }
             try
             {
+                GlobalContext.Gvar = LoginContext(args, operId, branchNo);
                 object instance = Activator.CreateInstance(type);
                 object result = target.Invoke(instance, values);
                 var outs = new JObject();
@@ -117,6 +126,43 @@ namespace EVMETOR.ESHOP5.Web
                 status = 500;
                 return Error(ex.GetType().Name + ": " + ex.Message);
             }
+        }
+
+        /// <summary>Who calls: the operator and login branch, the branch's trade type and head, the operator's item data rights.</summary>
+        private static GlobalVariable LoginContext(JObject args, string operId, string branchNo)
+        {
+            operId = operId ?? Arg(args, "currentOperId", "operId");
+            branchNo = branchNo ?? Arg(args, "currentBranchNo", "branchNo");
+            if (operId == null && branchNo == null) return null;
+            var gvar = new GlobalVariable { OperId = operId, LoginBranchNo = branchNo, IsAreaOper = Arg(args, "isAreaLogin") == "true" };
+            if (branchNo != null)
+            {
+                using (var repository = new EvmetorRepository())
+                {
+                    var branch = repository.t_bd_branch_info.FirstOrDefault(b => b.branch_no == branchNo);
+                    if (branch != null)
+                    {
+                        gvar.TradeType = branch.trade_type;
+                        gvar.BranchHeader = branch.branch_header;
+                    }
+                }
+            }
+            if (operId != null)
+            {
+                List<DataRight> rights = new OperGrantService().GetDataRights(operId);
+                List<string> classes = rights.Where(r => r.dataRightType == DataRightType.Class).SelectMany(r => r.typeList).ToList();
+                List<string> brands = rights.Where(r => r.dataRightType == DataRightType.Brand).SelectMany(r => r.typeList).ToList();
+                gvar.DataGrantType = classes.Count > 0 ? "0" : brands.Count > 0 ? "1" : null;
+                gvar.ItemClsDataGrant = string.Join(",", classes.Select(c => "'" + c.Replace("'", "''") + "'"));
+                gvar.ItemBrandDataGrant = string.Join(",", brands.Select(b => "'" + b.Replace("'", "''") + "'"));
+            }
+            return gvar;
+        }
+
+        private static string Arg(JObject args, params string[] names)
+        {
+            JProperty found = args.Properties().FirstOrDefault(p => names.Any(n => string.Equals(p.Name, n, StringComparison.OrdinalIgnoreCase)));
+            return found == null || found.Value.Type == JTokenType.Null ? null : found.Value.ToString();
         }
 
         private static Type FindService(string module, string service)

@@ -29,10 +29,13 @@ namespace EVMETOR.ESHOP5.Tests.Web
             BaseUrl = "http://127.0.0.1:" + port + "/";
         }
 
-        /// <summary>POSTs a JSON body to api/module/service/method; returns the status and the answer.</summary>
-        public HttpStatusCode Post(string path, string json, out string answer)
+        /// <summary>POSTs a JSON body to api/module/service/method as the given operator and login branch; returns the status and the answer.</summary>
+        public HttpStatusCode Post(string path, string json, out string answer, string operId = null, string branchNo = null)
         {
-            var resp = _client.PostAsync(BaseUrl + path, new StringContent(json, Encoding.UTF8, "application/json")).Result;
+            var request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + path) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+            if (operId != null) request.Headers.Add("X-Oper-Id", operId);
+            if (branchNo != null) request.Headers.Add("X-Branch-No", branchNo);
+            var resp = _client.SendAsync(request).Result;
             answer = resp.Content.ReadAsStringAsync().Result;
             return resp.StatusCode;
         }

@@ -34,7 +34,7 @@ pg_start() {
   fi
   if ! as_pg "$PGBIN/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
     as_pg "$PGBIN/pg_ctl" -D "$PGDATA" -w -t 60 -l "$DIR/postgres.log" \
-      -o "-p $PGPORT -c listen_addresses=127.0.0.1 -k $DIR -c fsync=off -c synchronous_commit=off -c full_page_writes=off -c max_connections=300" start >/dev/null \
+      -o "-p $PGPORT -c listen_addresses=127.0.0.1 -k $DIR -c fsync=off -c synchronous_commit=off -c full_page_writes=off -c jit=off -c max_connections=300" start >/dev/null \
       || { tail -20 "$DIR/postgres.log"; exit 1; }
   fi
 }

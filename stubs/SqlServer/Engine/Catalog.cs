@@ -1,5 +1,6 @@
 // Stand-in for SQL Server: what the stand-in knows of the tables it holds (names as declared, types, identity columns).
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Npgsql;
 using SqlServerStandIn.Tds;
@@ -31,6 +32,37 @@ namespace SqlServerStandIn.Engine
     {
         public string Name;
         public readonly List<ColumnInfo> Columns = new List<ColumnInfo>();
+        public Microsoft.SqlServer.TransactSql.ScriptDom.TableDefinition Definition;
+    }
+
+    /// <summary>A parameter of a stored procedure or function.</summary>
+    public sealed class ParamInfo
+    {
+        public string Name;                 // with the @
+        public SqlType Type;
+        public string TableType;            // READONLY table-valued parameter: the table type's name
+        public bool IsOutput;
+        public Microsoft.SqlServer.TransactSql.ScriptDom.ScalarExpression Default;
+    }
+
+    /// <summary>A stored procedure: the stand-in runs its T-SQL body statement by statement.</summary>
+    public sealed class ProcedureInfo
+    {
+        public string Name;
+        public int ObjectId;
+        public readonly List<ParamInfo> Parameters = new List<ParamInfo>();
+        public Microsoft.SqlServer.TransactSql.ScriptDom.StatementList Body;
+    }
+
+    /// <summary>A user function, held by PostgreSQL as a function of the same name.</summary>
+    public sealed class FunctionInfo
+    {
+        public string Name;
+        public int ObjectId;
+        public string Type;                 // FN scalar, IF inline table-valued, TF multi-statement table-valued
+        public readonly List<ParamInfo> Parameters = new List<ParamInfo>();
+        public SqlType ReturnType;          // scalar functions
+        public readonly List<ColumnInfo> Columns = new List<ColumnInfo>();   // table-valued functions
     }
 
     public sealed class Catalog
@@ -38,6 +70,16 @@ namespace SqlServerStandIn.Engine
         private volatile Dictionary<string, TableInfo> _tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
         private volatile Dictionary<string, string> _names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, TableTypeInfo> TableTypes = new Dictionary<string, TableTypeInfo>(StringComparer.OrdinalIgnoreCase);
+        public readonly ConcurrentDictionary<string, ProcedureInfo> Procedures = new ConcurrentDictionary<string, ProcedureInfo>(StringComparer.OrdinalIgnoreCase);
+        public readonly ConcurrentDictionary<string, FunctionInfo> Functions = new ConcurrentDictionary<string, FunctionInfo>(StringComparer.OrdinalIgnoreCase);
+
+        public TableTypeInfo TableType(string name)
+        {
+            lock (TableTypes) return name != null && TableTypes.TryGetValue(name, out var t) ? t : null;
+        }
+
+        public ProcedureInfo Procedure(string name) => name != null && Procedures.TryGetValue(name, out var p) ? p : null;
+        public FunctionInfo Function(string name) => name != null && Functions.TryGetValue(name, out var f) ? f : null;
 
         public TableInfo Table(string name) => name != null && _tables.TryGetValue(name, out var t) ? t : null;
 
@@ -49,10 +91,12 @@ namespace SqlServerStandIn.Engine
         {
             var tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
             var names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            const string sql = @"select c.relname, a.attname, format_type(a.atttypid, a.atttypmod), a.attidentity <> '',
+            const string sql = @"select c.relname, a.attname, format_type(a.atttypid, a.atttypmod),
+                a.attidentity <> '' or coalesce(pg_get_expr(d.adbin, d.adrelid) like 'nextval(%', false),
                 coalesce(obj_description(c.oid, 'pg_class'), c.relname), coalesce(col_description(c.oid, a.attnum), a.attname)
                 from pg_class c join pg_namespace n on n.oid = c.relnamespace join pg_attribute a on a.attrelid = c.oid
-                where n.nspname = 'public' and c.relkind in ('r','v','p') and a.attnum > 0 and not a.attisdropped
+                left join pg_attrdef d on d.adrelid = a.attrelid and d.adnum = a.attnum
+                where n.nspname in ('public', 'tsql_global') and c.relkind in ('r','v','p') and a.attnum > 0 and not a.attisdropped
                 order by c.relname, a.attnum";
             using (var cmd = new NpgsqlCommand(sql, conn))
             using (var r = cmd.ExecuteReader())

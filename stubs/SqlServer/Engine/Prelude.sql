@@ -223,16 +223,22 @@ CREATE FUNCTION serverproperty(p text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
     WHEN 'machinename' THEN 'ESHOP5-STANDIN' WHEN 'servername' THEN 'ESHOP5-STANDIN' WHEN 'isfulltextinstalled' THEN '0'
     WHEN 'isintegratedsecurityonly' THEN '0' WHEN 'isclustered' THEN '0' END $$;
 
--- OBJECT_ID('dbo.t'), OBJECT_ID('tempdb..#t'): the PostgreSQL relation's oid
-CREATE FUNCTION object_id(name text, kind text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE AS $$
-  SELECT (SELECT c.oid::int FROM pg_class c
-          WHERE c.relname = lower(regexp_replace(regexp_replace(name, '^.*\.', ''), '[\[\]"]', '', 'g'))
-            AND (c.relnamespace = 'public'::regnamespace OR c.relnamespace = pg_my_temp_schema())
-          ORDER BY c.relnamespace = pg_my_temp_schema() DESC LIMIT 1)
-  UNION ALL SELECT (SELECT p.oid::int FROM pg_proc p WHERE p.proname = lower(regexp_replace(regexp_replace(name, '^.*\.', ''), '[\[\]"]', '', 'g')) LIMIT 1)
-  LIMIT 1 $$;
-
 CREATE SCHEMA sys;
+-- ##global temp tables: real tables, shared by all sessions, dropped when the session that made them ends
+CREATE SCHEMA tsql_global;
+-- stored procedures and user functions (their bodies are held by the stand-in, functions also by PostgreSQL)
+CREATE SEQUENCE sys.tsql_module_ids START WITH 1800000000;
+CREATE TABLE sys.tsql_modules (object_id integer PRIMARY KEY DEFAULT nextval('sys.tsql_module_ids'), name varchar(128) NOT NULL, type char(2) NOT NULL);
+
+-- OBJECT_ID('dbo.t'), OBJECT_ID('tempdb..#t'), OBJECT_ID('pr_x'): a procedure's or function's id, else the relation's oid
+CREATE FUNCTION object_id(name text, kind text DEFAULT NULL) RETURNS integer LANGUAGE sql STABLE AS $$
+  SELECT coalesce(
+    (SELECT m.object_id FROM sys.tsql_modules m WHERE lower(m.name) = lower(regexp_replace(regexp_replace($1, '^.*\.', ''), '[\[\]"]', '', 'g'))),
+    (SELECT c.oid::int FROM pg_class c
+          WHERE c.relname = lower(regexp_replace(regexp_replace(name, '^.*\.', ''), '[\[\]"]', '', 'g'))
+            AND (c.relnamespace IN ('public'::regnamespace, 'tsql_global'::regnamespace) OR c.relnamespace = pg_my_temp_schema())
+          ORDER BY c.relnamespace = pg_my_temp_schema() DESC LIMIT 1)) $$;
+
 CREATE VIEW sys.databases AS
   SELECT v.name::varchar(128) AS name, v.id AS database_id
   FROM (VALUES ('master', 1), ('tempdb', 2), ('model', 3), ('msdb', 4)) v(name, id)
@@ -241,7 +247,15 @@ CREATE VIEW sys.schemas AS SELECT 'dbo'::varchar(128) AS name, 1 AS schema_id;
 CREATE VIEW sys.objects AS
   SELECT coalesce(obj_description(c.oid, 'pg_class'), c.relname)::varchar(128) AS name, c.oid::int AS object_id, 1 AS schema_id,
          (CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END)::char(2) AS type
-  FROM pg_class c WHERE c.relnamespace = 'public'::regnamespace AND c.relkind IN ('r', 'v', 'p');
+  FROM pg_class c WHERE c.relnamespace = 'public'::regnamespace AND c.relkind IN ('r', 'v', 'p')
+  UNION ALL SELECT m.name, m.object_id, 1, m.type FROM sys.tsql_modules m;
+CREATE VIEW sys.procedures AS SELECT name, object_id, schema_id, type FROM sys.objects WHERE type = 'P';
+CREATE FUNCTION objectproperty(id integer, property text) RETURNS integer LANGUAGE sql STABLE AS $$
+  SELECT CASE lower(property)
+    WHEN 'isprocedure' THEN (o.type = 'P')::int WHEN 'isusertable' THEN (o.type = 'U')::int WHEN 'isview' THEN (o.type = 'V')::int
+    WHEN 'isscalarfunction' THEN (o.type = 'FN')::int WHEN 'istablefunction' THEN (o.type IN ('IF', 'TF'))::int
+    WHEN 'isinlinefunction' THEN (o.type = 'IF')::int WHEN 'istable' THEN (o.type = 'U')::int END
+  FROM sys.objects o WHERE o.object_id = id $$;
 CREATE VIEW sys.tables AS SELECT name, object_id, schema_id, type FROM sys.objects WHERE type = 'U';
 CREATE VIEW sys.views AS SELECT name, object_id, schema_id, type FROM sys.objects WHERE type = 'V';
 CREATE VIEW sys.columns AS
@@ -260,3 +274,49 @@ CREATE VIEW tsql_information_schema.columns AS
   SELECT current_setting('tsql.database', true)::varchar(128) AS table_catalog, 'dbo'::varchar(128) AS table_schema,
          o.name AS table_name, c.name AS column_name, c.column_id AS ordinal_position
   FROM sys.columns c JOIN sys.objects o ON o.object_id = c.object_id;
+
+-- ---- xml held as text: FOR XML PATH escaping, nodes() and value() over a list split into elements ---------------
+
+CREATE FUNCTION tsql_xml_escape(s text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT replace(replace(replace(s, '&', '&amp;'), '<', '&lt;'), '>', '&gt;') $$;
+CREATE FUNCTION tsql_xml_unescape(s text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT replace(replace(replace(replace(replace(s, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&') $$;
+-- xml fragments (several top elements) get a root; absolute paths are read below it, relative ones from the
+-- node that nodes() gave (marked by a leading processing instruction) or from the root
+CREATE FUNCTION tsql_xml_doc(x text) RETURNS xml LANGUAGE sql IMMUTABLE AS $$
+  SELECT xmlparse(document '<tsqlroot>' || coalesce(x, '') || '</tsqlroot>') $$;
+CREATE FUNCTION tsql_xml_path(p text, x text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT regexp_replace(q, '^(\(*)(?![/(])', CASE WHEN x LIKE '<?tsqlnode?>%' THEN '\1/tsqlroot/*[1]/' ELSE '\1/tsqlroot/' END)
+  FROM (SELECT regexp_replace(p, '(^|[(|\s])/', '\1/tsqlroot/', 'g') AS q) s $$;
+CREATE FUNCTION tsql_xml_nodes(x text, p text) RETURNS SETOF text LANGUAGE sql IMMUTABLE AS $$
+  SELECT '<?tsqlnode?>' || n::text FROM unnest(xpath(tsql_xml_path(p, x), tsql_xml_doc(x))) AS n WHERE x IS NOT NULL $$;
+CREATE FUNCTION tsql_xml_value(x text, p text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN x IS NULL THEN NULL ELSE tsql_xml_unescape((xpath('string(' || tsql_xml_path(p, x) || ')', tsql_xml_doc(x)))[1]::text) END $$;
+CREATE FUNCTION tsql_xml_exist(x text, p text) RETURNS integer LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN x IS NULL THEN NULL WHEN cardinality(xpath(tsql_xml_path(p, x), tsql_xml_doc(x))) > 0 THEN 1 ELSE 0 END $$;
+CREATE FUNCTION tsql_xml_query(x text, p text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT array_to_string(xpath(tsql_xml_path(p, x), tsql_xml_doc(x))::text[], '') $$;
+
+-- ---- string equality as Chinese_PRC_CI_AS compares: case-insensitive, trailing spaces ignored ----------------
+-- These operators shadow PostgreSQL's own = and <> on text and char(n) (sessions search public first); LIKE is
+-- already made case-insensitive by the translator. Hash joins keep working through the hash operator classes.
+CREATE FUNCTION tsql_ci_eq(a text, b text) RETURNS boolean LANGUAGE sql IMMUTABLE STRICT PARALLEL SAFE AS
+  $$ SELECT lower(rtrim(a, ' ')) OPERATOR(pg_catalog.=) lower(rtrim(b, ' ')) $$;
+CREATE FUNCTION tsql_ci_ne(a text, b text) RETURNS boolean LANGUAGE sql IMMUTABLE STRICT PARALLEL SAFE AS
+  $$ SELECT lower(rtrim(a, ' ')) OPERATOR(pg_catalog.<>) lower(rtrim(b, ' ')) $$;
+CREATE FUNCTION tsql_ci_hash(a text) RETURNS integer LANGUAGE sql IMMUTABLE STRICT PARALLEL SAFE AS $$ SELECT hashtext(lower(rtrim(a, ' '))) $$;
+CREATE FUNCTION tsql_ci_eq(a bpchar, b bpchar) RETURNS boolean LANGUAGE sql IMMUTABLE STRICT PARALLEL SAFE AS
+  $$ SELECT lower(rtrim(a::text, ' ')) OPERATOR(pg_catalog.=) lower(rtrim(b::text, ' ')) $$;
+CREATE FUNCTION tsql_ci_ne(a bpchar, b bpchar) RETURNS boolean LANGUAGE sql IMMUTABLE STRICT PARALLEL SAFE AS
+  $$ SELECT lower(rtrim(a::text, ' ')) OPERATOR(pg_catalog.<>) lower(rtrim(b::text, ' ')) $$;
+CREATE FUNCTION tsql_ci_hash(a bpchar) RETURNS integer LANGUAGE sql IMMUTABLE STRICT PARALLEL SAFE AS $$ SELECT hashtext(lower(rtrim(a::text, ' '))) $$;
+DO $$
+DECLARE t text;
+BEGIN
+  FOREACH t IN ARRAY ARRAY['text', 'bpchar'] LOOP
+    EXECUTE format('CREATE OPERATOR public.= (LEFTARG = %1$s, RIGHTARG = %1$s, FUNCTION = tsql_ci_eq, COMMUTATOR = OPERATOR(public.=), NEGATOR = OPERATOR(public.<>), RESTRICT = eqsel, JOIN = eqjoinsel, HASHES)', t);
+    EXECUTE format('CREATE OPERATOR public.<> (LEFTARG = %1$s, RIGHTARG = %1$s, FUNCTION = tsql_ci_ne, COMMUTATOR = OPERATOR(public.<>), NEGATOR = OPERATOR(public.=), RESTRICT = neqsel, JOIN = neqjoinsel)', t);
+    EXECUTE format('CREATE OPERATOR FAMILY tsql_ci_%1$s_ops USING hash', t);
+    EXECUTE format('CREATE OPERATOR CLASS tsql_ci_%1$s_hash FOR TYPE %1$s USING hash FAMILY tsql_ci_%1$s_ops AS OPERATOR 1 public.=(%1$s, %1$s), FUNCTION 1 tsql_ci_hash(%1$s)', t);
+  END LOOP;
+END $$;

@@ -7,9 +7,29 @@ using SqlServerStandIn.Translate;
 
 namespace SqlServerStandIn.Engine
 {
+    /// <summary>One result set, read whole before it is sent (or inserted, for INSERT ... EXEC).</summary>
+    public sealed class ResultSet
+    {
+        public List<TdsColumn> Columns;
+        public List<object[]> Rows;
+    }
+
     public static class Results
     {
         public static long Send(NpgsqlDataReader r, PgStatement pg, SqlSession session, Response resp)
+        {
+            var set = Read(r, pg, session);
+            Write(set, resp);
+            return set.Rows.Count;
+        }
+
+        public static void Write(ResultSet set, Response resp)
+        {
+            resp.ColMetadata(set.Columns);
+            foreach (var row in set.Rows) resp.Row(set.Columns, row);
+        }
+
+        public static ResultSet Read(NpgsqlDataReader r, PgStatement pg, SqlSession session)
         {
             int n = r.FieldCount;
             var schema = r.GetColumnSchema();
@@ -40,16 +60,14 @@ namespace SqlServerStandIn.Engine
                 rows.Add(row);
             }
             for (int i = 0; i < n; i++) SizeFromValues(cols[i].Type, rows, i);
-            resp.ColMetadata(cols);
-            foreach (var row in rows) resp.Row(cols, row);
-            return rows.Count;
+            return new ResultSet { Columns = cols, Rows = rows };
         }
 
         private static string ColumnName(string pgName, PgStatement pg, SqlSession session)
         {
             if (pgName.StartsWith(Translator.NoName, StringComparison.Ordinal)) return "";
             if (pg.Aliases.TryGetValue(pgName, out var alias)) return alias;
-            return session.Catalog.DeclaredName(pgName) ?? pgName;
+            return session.DeclaredName(pgName) ?? pgName;
         }
 
         /// <summary>Column sizes that PostgreSQL does not tell: string lengths and the scale of untyped numerics.</summary>

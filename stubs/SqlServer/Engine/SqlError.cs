@@ -9,6 +9,8 @@ namespace SqlServerStandIn.Engine
         public readonly int Number;
         public readonly int Class;
         public readonly int State;
+        public string Procedure;        // the stored procedure the error happened in
+        public int Line;
 
         public SqlError(int number, string message, int cls = 16, int state = 1) : base(message)
         {
@@ -28,6 +30,7 @@ namespace SqlServerStandIn.Engine
                 case "42703": return new SqlError(207, "Invalid column name '" + Quoted(m) + "'. (" + m + ")");
                 case "42883": return new SqlError(195, m + " (not a recognized built-in function or operator in the stand-in)");
                 case "42601": return new SqlError(102, "Incorrect syntax: " + m);
+                case "42P07": return new SqlError(2714, "There is already an object named '" + Quoted(m) + "' in the database. (" + m + ")");
                 case "23505": return new SqlError(2627, "Violation of PRIMARY KEY or UNIQUE constraint '" + e.ConstraintName + "'. Cannot insert duplicate key in object '" + e.TableName + "'. (" + m + ")", 14);
                 case "23502": return new SqlError(515, "Cannot insert the value NULL into column '" + e.ColumnName + "', table '" + e.TableName + "'; column does not allow nulls. INSERT fails.");
                 case "23503": return new SqlError(547, "The statement conflicted with the FOREIGN KEY constraint '" + e.ConstraintName + "'. (" + m + ")");
@@ -46,7 +49,7 @@ namespace SqlServerStandIn.Engine
         private static string Quoted(string m)
         {
             int a = m.IndexOf('"'); int b = a >= 0 ? m.IndexOf('"', a + 1) : -1;
-            return a >= 0 && b > a ? m.Substring(a + 1, b - a - 1) : m;
+            return (a >= 0 && b > a ? m.Substring(a + 1, b - a - 1) : m).Replace("tsql_global.", "");
         }
     }
 }

@@ -20,6 +20,9 @@ namespace SqlServerStandIn.Engine
         public string Name;
         public SqlType Type;
         public object Value;
+        public string Table;        // table variables: the PostgreSQL temp table that holds the rows
+        public TableInfo TableInfo;
+        public bool OwnsTable;      // the table goes when the variable's batch or procedure ends
     }
 
     public sealed partial class SqlSession : IDisposable, ITranslateContext
@@ -32,7 +35,14 @@ namespace SqlServerStandIn.Engine
         private volatile NpgsqlCommand _current;
         private volatile bool _cancelled;
         private IsolationLevel _isolation = IsolationLevel.ReadCommitted;
-        private Dictionary<string, Variable> _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+        private Dictionary<string, Variable> _vars = NewScope();
+        private int _tranCount;
+        private int _error;
+        private bool _xactAbort;
+        private TSqlStatement _stmt;
+        private readonly List<Action> _undo = new List<Action>();   // catalog changes a rollback takes back
+
+        private static Dictionary<string, Variable> NewScope() => new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
 
         public string DatabaseName { get; private set; }
         public int DateFirst { get; private set; } = 7;
@@ -41,6 +51,8 @@ namespace SqlServerStandIn.Engine
         public object ScopeIdentity { get; private set; }
         public Catalog Catalog => _db.Catalog;
         public bool InTransaction => _tx != null;
+        public int TranCount => _tx == null ? 0 : Math.Max(_tranCount, 1);
+        public int ErrorNumber => _error;
 
         public SqlSession(Database db, string database)
         {
@@ -52,6 +64,15 @@ namespace SqlServerStandIn.Engine
         {
             get
             {
+                if (_conn != null && _conn.State != System.Data.ConnectionState.Open)
+                {
+                    // PostgreSQL ended the connection (a statement broke it): a new one, without the lost transaction
+                    Log.Write("PostgreSQL connection lost; opening a new one");
+                    _conn.Dispose();
+                    _conn = null;
+                    _tx = null; _tranCount = 0; _txId = 0;
+                    _temps.Clear();
+                }
                 if (_conn == null)
                 {
                     _conn = _db.Open();
@@ -67,9 +88,10 @@ namespace SqlServerStandIn.Engine
         public void ExecuteBatch(string sql, IList<RpcParam> unused, Response resp)
         {
             _cancelled = false;
-            _vars.Clear();   // variables live for one batch
+            _vars = NewScope();   // variables live for one batch
             var frame = new Frame(resp, 0xFD);
-            Run(sql, frame);
+            try { Run(sql, frame); }
+            finally { EndScope(_vars, null); }
             frame.Finish();
         }
 
@@ -84,25 +106,27 @@ namespace SqlServerStandIn.Engine
             name = name.Trim('[', ']');
             if (name != "sp_executesql")
             {
-                resp.Error(2812, 16, "Could not find stored procedure '" + proc + "'.");
-                resp.Done(0xFE, DoneStatus.Error, 0, 0);
+                ExecuteProcedureRpc(name, pars, frame);
                 return;
             }
             var saved = _vars;
-            _vars = new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase);
+            _vars = NewScope();
             try
             {
                 string stmt = pars.Count > 0 ? pars[0].Value as string : null;
                 string decl = pars.Count > 1 ? pars[1].Value as string : null;
                 var declared = ParseParamDeclarations(decl);
-                for (int i = 2; i < pars.Count; i++)
+                bool ok = RunTop(() =>
                 {
-                    var p = pars[i];
-                    string pname = string.IsNullOrEmpty(p.Name) ? (i - 2 < declared.Count ? declared[i - 2].Name : "@p" + i) : p.Name;
-                    var type = declared.FirstOrDefault(d => string.Equals(d.Name, pname, StringComparison.OrdinalIgnoreCase))?.Type ?? p.Type;
-                    _vars[pname] = new Variable { Name = pname, Type = type, Value = Values.ConvertTo(p.Value, type) };
-                }
-                bool ok = stmt == null || Run(stmt, frame);
+                    for (int i = 2; i < pars.Count; i++)
+                    {
+                        var p = pars[i];
+                        string pname = string.IsNullOrEmpty(p.Name) ? (i - 2 < declared.Count ? declared[i - 2].Name : "@p" + i) : p.Name;
+                        if (p.Value is TableValue tv) { _vars[pname] = NewTableParameter(pname, tv); continue; }
+                        var type = declared.FirstOrDefault(d => string.Equals(d.Name, pname, StringComparison.OrdinalIgnoreCase))?.Type ?? p.Type;
+                        _vars[pname] = new Variable { Name = pname, Type = type, Value = Values.ConvertTo(p.Value, type) };
+                    }
+                }, frame) && (stmt == null || Run(stmt, frame));
                 resp.ReturnStatus(ok ? 0 : -6);
                 for (int i = 2; i < pars.Count; i++)
                 {
@@ -113,7 +137,7 @@ namespace SqlServerStandIn.Engine
                 }
                 resp.Done(0xFE, ok ? DoneStatus.Final : DoneStatus.Error, 0, 0);
             }
-            finally { _vars = saved; }
+            finally { EndScope(_vars, null); _vars = saved; }
         }
 
         /// <summary>Runs a script file at start-up; returns the errors instead of sending them.</summary>
@@ -125,13 +149,15 @@ namespace SqlServerStandIn.Engine
             if (script == null) return errors;
             foreach (var batch in script.Batches)
             {
+                _vars = NewScope();
                 foreach (var st in batch.Statements)
                 {
                     var frame = new Frame(resp, 0xFD);
                     try { Execute(st, frame); }
-                    catch (SqlError e) { errors.Add("line " + st.StartLine + ": " + e.Message); }
-                    catch (PostgresException e) { errors.Add("line " + st.StartLine + ": " + SqlError.FromPostgres(e).Message); }
+                    catch (ControlFlow) { }
+                    catch (Exception e) { errors.Add("line " + st.StartLine + ": " + ToSqlError(e).Message); }
                 }
+                EndScope(_vars, null);
             }
             return errors;
         }
@@ -147,12 +173,16 @@ namespace SqlServerStandIn.Engine
             if (!keepTransaction && _tx != null)
             {
                 try { _tx.Rollback(); } catch { }
-                _tx.Dispose(); _tx = null; _txId = 0;
+                _tx.Dispose(); _tx = null; _txId = 0; _tranCount = 0;
+                for (int i = _undo.Count - 1; i >= 0; i--) _undo[i]();
+                _undo.Clear();
             }
-            _vars.Clear();
-            NoCount = false; DateFirst = 7; _isolation = IsolationLevel.ReadCommitted;
+            _vars = NewScope();
+            NoCount = false; DateFirst = 7; _isolation = IsolationLevel.ReadCommitted; _xactAbort = false; _error = 0;
             if (_tx == null && _conn != null)
             {
+                _temps.Clear();
+                _cursors.Clear();
                 // drops temporary tables and other session state, as a new SQL Server session would have none
                 try { using var c = new NpgsqlCommand("DISCARD ALL", _conn); c.ExecuteNonQuery(); SetSessionSettings(); } catch { }
             }
@@ -169,6 +199,7 @@ namespace SqlServerStandIn.Engine
         {
             try { _tx?.Rollback(); } catch { }
             _tx = null;
+            DropGlobalTables();
             _conn?.Dispose();
             _conn = null;
         }
@@ -183,6 +214,7 @@ namespace SqlServerStandIn.Engine
                 return;
             }
             _tx = Conn.BeginTransaction(level == IsolationLevel.Snapshot ? IsolationLevel.RepeatableRead : level);
+            _tranCount = 1;
             _txId = System.Threading.Interlocked.Increment(ref _nextTransaction);
             resp.EnvChangeBytes(8, BitConverter.GetBytes(_txId), null);
         }
@@ -190,6 +222,7 @@ namespace SqlServerStandIn.Engine
         public void Commit(Response resp)
         {
             if (_tx == null) { resp.Error(3902, 16, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION."); return; }
+            _undo.Clear();
             try { _tx.Commit(); }
             catch (PostgresException e) { var se = SqlError.FromPostgres(e); resp.Error(se.Number, se.Class, se.Message); }
             finally { EndTransaction(9, resp); }
@@ -200,6 +233,8 @@ namespace SqlServerStandIn.Engine
             if (_tx == null) { resp.Error(3903, 16, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION."); return; }
             try { _tx.Rollback(); } catch (Exception) { }
             finally { EndTransaction(10, resp); }
+            for (int i = _undo.Count - 1; i >= 0; i--) _undo[i]();
+            _undo.Clear();
         }
 
         public void SaveTransaction(string name, Response resp)
@@ -214,39 +249,57 @@ namespace SqlServerStandIn.Engine
         {
             _tx.Dispose();
             _tx = null;
+            _tranCount = 0;
             resp.EnvChangeBytes(envType, null, BitConverter.GetBytes(_txId));
             _txId = 0;
         }
 
         // ---- batches -----------------------------------------------------------------------------------------
 
-        /// <summary>Where the tokens of the statements of one request go.</summary>
+        /// <summary>Where the tokens of the statements of one request go. A capturing frame (INSERT ... EXEC)
+        /// keeps the result sets instead of sending them.</summary>
         private sealed class Frame
         {
             public readonly Response Resp;
             public readonly int DoneToken;
+            public readonly List<ResultSet> Capture;
             private long _lastDone = -1;
 
-            public Frame(Response resp, int doneToken) { Resp = resp; DoneToken = doneToken; }
+            public Frame(Response resp, int doneToken, List<ResultSet> capture = null) { Resp = resp; DoneToken = doneToken; Capture = capture; }
 
             public void Done(int status, int curCmd, long count)
             {
+                if (Capture != null) return;
                 _lastDone = Resp.W.Length + 1;
                 Resp.Done(DoneToken, status | DoneStatus.More, curCmd, count);
             }
 
+            /// <summary>Ends the response with a final DONE: the last statement's, unless tokens came after it
+            /// (messages, transaction changes), which the final DONE must follow.</summary>
             public void Finish()
             {
                 if (DoneToken != 0xFD) return;
-                if (_lastDone < 0) { Resp.Done(0xFD, DoneStatus.Final, 0, 0); return; }
+                if (_lastDone < 0 || Resp.W.Length != _lastDone + 12) { Resp.Done(0xFD, DoneStatus.Final, 0, 0); return; }
                 Resp.W.PatchUShort(_lastDone, Resp.W.ReadUShortAt(_lastDone) & ~DoneStatus.More);
             }
         }
+
+        /// <summary>RETURN, BREAK, CONTINUE and cancellation leave statements by exceptions of this kind.</summary>
+        private class ControlFlow : Exception { }
+        private sealed class LoopControl : ControlFlow { public readonly bool Break; public LoopControl(bool b) { Break = b; } }
+        private sealed class ReturnControl : ControlFlow { public readonly int Value; public ReturnControl(int v) { Value = v; } }
+        private sealed class Cancelled : ControlFlow { }
 
         private static TSqlScript Parse(string sql, out IList<ParseError> errors)
         {
             var parser = new TSql160Parser(true, SqlEngineType.All);
             return parser.Parse(new StringReader(sql), out errors) as TSqlScript;
+        }
+
+        private static SqlError SyntaxError(string sql, ParseError e)
+        {
+            Log.Write("parse error: " + e.Message + " in: " + Shorten(sql));
+            return new SqlError(102, "Incorrect syntax near '" + Near(sql, e) + "'. (" + e.Message + ")", 15) { Line = e.Line };
         }
 
         /// <summary>Runs every statement of a batch text; returns false when one failed.</summary>
@@ -255,33 +308,32 @@ namespace SqlServerStandIn.Engine
             var script = Parse(sql, out var errors);
             if (errors.Count > 0)
             {
-                var e = errors[0];
-                Log.Write("parse error: " + e.Message + " in: " + Shorten(sql));
-                frame.Resp.Error(102, 15, "Incorrect syntax near '" + Near(sql, e) + "'. (" + e.Message + ")", e.Line);
-                frame.Done(DoneStatus.Error, 0, 0);
+                Report(SyntaxError(sql, errors[0]), frame);
                 return false;
             }
-            foreach (var batch in script.Batches)
+            return RunTop(() => { foreach (var batch in script.Batches) ExecuteList(batch.Statements, frame); }, frame);
+        }
+
+        /// <summary>Runs a request's statements; an error that ends the batch is sent, and false returned.</summary>
+        private bool RunTop(Action body, Frame frame)
+        {
+            try { body(); return true; }
+            catch (ReturnControl) { return true; }
+            catch (LoopControl) { return true; }
+            catch (Cancelled) { return false; }
+            catch (Exception ex)
             {
-                foreach (var st in batch.Statements)
-                {
-                    if (_cancelled) return false;
-                    try
-                    {
-                        Execute(st, frame);
-                    }
-                    catch (Exception ex) when (!(ex is LoopControl))
-                    {
-                        var se = ex as SqlError ?? (ex is PostgresException pe ? SqlError.FromPostgres(pe) : new SqlError(50000, ex.GetType().Name + ": " + ex.Message));
-                        if (!(ex is SqlError || ex is PostgresException)) Log.Write("unexpected: " + ex);
-                        Log.Write("error " + se.Number + ": " + se.Message + " in: " + Shorten(Translator.Text(st)));
-                        frame.Resp.Error(se.Number, se.Class, se.Message, st.StartLine, se.State);
-                        frame.Done(DoneStatus.Error, 0, 0);
-                        return false;
-                    }
-                }
+                var se = Annotate(ex, _stmt);
+                if (_xactAbort && _tx != null) Rollback(frame.Resp);
+                Report(se, frame);
+                return false;
             }
-            return true;
+        }
+
+        private void Report(SqlError se, Frame frame)
+        {
+            frame.Resp.Error(se.Number, se.Class, se.Message, Math.Max(se.Line, 1), se.State, se.Procedure ?? "");
+            frame.Done(DoneStatus.Error, 0, 0);
         }
 
         private static string Near(string sql, ParseError e)
@@ -294,6 +346,61 @@ namespace SqlServerStandIn.Engine
 
         private static string Shorten(string s) => s.Length > 600 ? s.Substring(0, 600) + "..." : s;
 
+        /// <summary>The SQL Server error for an exception.</summary>
+        private static SqlError ToSqlError(Exception ex) => ex switch
+        {
+            SqlError se => se,
+            PostgresException pe => SqlError.FromPostgres(pe),
+            FormatException _ => new SqlError(245, "Conversion failed: " + ex.Message),
+            OverflowException _ => new SqlError(8115, "Arithmetic overflow error converting expression to data type."),
+            _ => new SqlError(50000, ex.GetType().Name + ": " + ex.Message)
+        };
+
+        /// <summary>The error with the procedure and line it happened at, logged once.</summary>
+        private SqlError Annotate(Exception ex, TSqlStatement st)
+        {
+            var se = ToSqlError(ex);
+            if (se.Line != 0 || se.Procedure != null) return se;
+            if (!(ex is SqlError || ex is PostgresException || ex is FormatException || ex is OverflowException)) Log.Write("unexpected: " + ex);
+            se.Procedure = _procName;
+            se.Line = st == null ? 1 : Math.Max(1, st.StartLine - _procLine + 1);
+            Log.Write("error " + se.Number + ": " + se.Message + (_procName != null ? " (procedure " + _procName + ")" : "") + " in: " + (st == null ? "" : Shorten(Translator.Text(st))));
+            return se;
+        }
+
+        /// <summary>Errors that end only their statement on SQL Server; the batch goes on, with @@ERROR set.</summary>
+        private static bool EndsStatementOnly(int number) => number is 2627 or 2601 or 547 or 515 or 8152 or 2714 or 3902 or 3903;
+
+        private void ExecuteList(IList<TSqlStatement> list, Frame frame)
+        {
+            foreach (var st in list)
+            {
+                if (_cancelled) throw new Cancelled();
+                ExecuteStatement(st, frame);
+            }
+        }
+
+        private void ExecuteStatement(TSqlStatement st, Frame frame)
+        {
+            _stmt = st;
+            try
+            {
+                Execute(st, frame);
+                if (!(st is IfStatement || st is WhileStatement || st is BeginEndBlockStatement || st is TryCatchStatement)) _error = 0;
+            }
+            catch (Exception ex) when (!(ex is ControlFlow))
+            {
+                var se = Annotate(ex, st);
+                if (_tryDepth > 0 || _xactAbort || !EndsStatementOnly(se.Number))
+                {
+                    if (ReferenceEquals(se, ex)) throw;
+                    throw se;
+                }
+                Report(se, frame);
+                _error = se.Number;
+            }
+        }
+
         // ---- statements --------------------------------------------------------------------------------------
 
         private void Execute(TSqlStatement st, Frame frame)
@@ -303,14 +410,32 @@ namespace SqlServerStandIn.Engine
                 case SelectStatement sel when sel.QueryExpression is QuerySpecification qs && qs.SelectElements.Any(e => e is SelectSetVariable):
                     AssignFromSelect(sel, qs, frame);
                     break;
+                case SelectStatement sel when sel.Into != null:
+                    {
+                        RunQuery(st, frame, out var pg);
+                        string into = sel.Into.BaseIdentifier.Value;
+                        if (into.StartsWith("#") && !into.StartsWith("##")) { TempCreated(into, ReadTempInfo(into, pg.Aliases)); break; }
+                        if (into.StartsWith("##")) _globals.Add(into);
+                        // result columns keep the spelling of the select list, as for tables made by CREATE TABLE
+                        foreach (var kv in pg.Aliases)
+                            if (kv.Value != kv.Key)
+                                try { Exec("COMMENT ON COLUMN " + Translator.TableSql(into, this) + "." + Translator.Ident(kv.Key) + " IS " + Values.Quote(kv.Value)); }
+                                catch (PostgresException) { }   // an alias of a subquery, not a column of the new table
+                        _db.Catalog.Refresh(Conn);
+                        break;
+                    }
+                case InsertStatement ins when ins.InsertSpecification.InsertSource is ExecuteInsertSource eis:
+                    InsertExec(ins.InsertSpecification, eis, frame);
+                    break;
                 case SelectStatement _:
                 case InsertStatement _:
                 case UpdateStatement _:
                 case DeleteStatement _:
-                    RunQuery(st, frame);
+                    RunQuery(st, frame, out _);
                     break;
                 case PredicateSetStatement ps:
                     if ((ps.Options & SetOptions.NoCount) != 0) NoCount = ps.IsOn;
+                    if ((ps.Options & SetOptions.XactAbort) != 0) _xactAbort = ps.IsOn;
                     break;
                 case SetCommandStatement sc:
                     foreach (var c in sc.Commands)
@@ -332,15 +457,23 @@ namespace SqlServerStandIn.Engine
                 case SetOnOffStatement _:
                     break;
                 case DeclareVariableStatement dv:
+                    // a DECLARE that runs again (in a loop) keeps the variable; only its initial value is assigned again
                     foreach (var d in dv.Declarations)
                     {
-                        var type = SqlType.Parse(Translator.Text(d.DataType));
-                        _vars[d.VariableName.Value] = new Variable
+                        _vars.TryGetValue(d.VariableName.Value, out var old);
+                        if (d.DataType is UserDataTypeReference u && _db.Catalog.TableType(u.Name.BaseIdentifier.Value) is TableTypeInfo tt)
                         {
-                            Name = d.VariableName.Value, Type = type,
-                            Value = d.Value == null ? null : Values.ConvertTo(EvaluateScalar(d.Value), type)
-                        };
+                            if (old?.Table == null) _vars[d.VariableName.Value] = NewTableVariable(d.VariableName.Value, tt.Definition);
+                            continue;
+                        }
+                        var type = SqlType.Parse(Translator.Text(d.DataType));
+                        var v = old ?? (_vars[d.VariableName.Value] = new Variable { Name = d.VariableName.Value, Type = type });
+                        if (d.Value != null) v.Value = Values.ConvertTo(EvaluateScalar(d.Value), type);
                     }
+                    break;
+                case DeclareTableVariableStatement dt:
+                    if (!_vars.TryGetValue(dt.Body.VariableName.Value, out var declared) || declared.Table == null)
+                        _vars[dt.Body.VariableName.Value] = NewTableVariable(dt.Body.VariableName.Value, dt.Body.Definition);
                     break;
                 case SetVariableStatement sv:
                     {
@@ -351,10 +484,13 @@ namespace SqlServerStandIn.Engine
                         break;
                     }
                 case BeginTransactionStatement _:
-                    BeginTransaction(_isolation, frame.Resp);
+                    if (_tx != null) _tranCount++;
+                    else BeginTransaction(_isolation, frame.Resp);
                     break;
                 case CommitTransactionStatement _:
-                    Commit(frame.Resp);
+                    if (_tx != null && _tranCount > 1) _tranCount--;
+                    else if (_tx == null) throw new SqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
+                    else Commit(frame.Resp);
                     break;
                 case RollbackTransactionStatement rb:
                     if (rb.Name != null && _tx != null)
@@ -362,6 +498,7 @@ namespace SqlServerStandIn.Engine
                         string sp = SavepointName(rb.Name.Value);
                         try { _tx.Rollback(sp.Trim('"')); } catch (Exception) { Rollback(frame.Resp); }
                     }
+                    else if (_tx == null) throw new SqlError(3903, "The ROLLBACK TRANSACTION request has no corresponding BEGIN TRANSACTION.");
                     else Rollback(frame.Resp);
                     break;
                 case SaveTransactionStatement sv:
@@ -386,37 +523,137 @@ namespace SqlServerStandIn.Engine
                     RunDdl(st, frame);
                     break;
                 case BeginEndBlockStatement block:
-                    foreach (var inner in block.StatementList.Statements) { if (_cancelled) break; Execute(inner, frame); }
+                    ExecuteList(block.StatementList.Statements, frame);
                     break;
                 case IfStatement ifs:
-                    if (Test(ifs.Predicate)) Execute(ifs.ThenStatement, frame);
-                    else if (ifs.ElseStatement != null) Execute(ifs.ElseStatement, frame);
+                    if (Test(ifs.Predicate)) ExecuteStatement(ifs.ThenStatement, frame);
+                    else if (ifs.ElseStatement != null) ExecuteStatement(ifs.ElseStatement, frame);
                     break;
                 case WhileStatement ws:
                     for (int guard = 0; !_cancelled && Test(ws.Predicate); guard++)
                     {
                         if (guard > 10_000_000) throw new SqlError(50000, "WHILE loop ran away in the stand-in");
-                        try { Execute(ws.Statement, frame); }
+                        try { ExecuteStatement(ws.Statement, frame); }
                         catch (LoopControl lc) when (lc.Break) { break; }
                         catch (LoopControl) { }
                     }
                     break;
                 case BreakStatement _: throw new LoopControl(true);
                 case ContinueStatement _: throw new LoopControl(false);
+                case ReturnStatement ret:
+                    throw new ReturnControl(ret.Expression == null ? 0 : Convert.ToInt32(Values.ConvertTo(EvaluateScalar(ret.Expression), new SqlType(SqlKind.Int)), CultureInfo.InvariantCulture));
+                case TryCatchStatement tc:
+                    TryCatch(tc, frame);
+                    break;
+                case RaiseErrorStatement re:
+                    RaiseError(re, frame);
+                    break;
+                case ThrowStatement th:
+                    if (th.ErrorNumber == null)
+                        throw _caught ?? new SqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.", 15);
+                    throw new SqlError(Convert.ToInt32(EvaluateScalar(th.ErrorNumber), CultureInfo.InvariantCulture),
+                                       Convert.ToString(EvaluateScalar(th.Message), CultureInfo.InvariantCulture), 16,
+                                       Convert.ToInt32(EvaluateScalar(th.State), CultureInfo.InvariantCulture));
                 case ExecuteStatement ex:
-                    throw new SqlError(2812, "Could not find stored procedure '" + (ex.ExecuteSpecification?.ExecutableEntity as ExecutableProcedureReference)?.ProcedureReference?.ProcedureReference?.Name?.BaseIdentifier?.Value + "'.");
+                    ExecuteProcedure(ex.ExecuteSpecification, frame);
+                    break;
+                case CreateProcedureStatement _:
+                case AlterProcedureStatement _:
+                case CreateOrAlterProcedureStatement _:
+                    CreateProcedure((ProcedureStatementBody)st, frame);
+                    break;
+                case CreateFunctionStatement _:
+                case AlterFunctionStatement _:
+                case CreateOrAlterFunctionStatement _:
+                    CreateFunction((FunctionStatementBody)st, frame);
+                    break;
+                case DropProcedureStatement dp:
+                    DropModules(dp.Objects, dp.IsIfExists, true, frame);
+                    break;
+                case DropFunctionStatement df:
+                    DropModules(df.Objects, df.IsIfExists, false, frame);
+                    break;
+                case DeclareCursorStatement _:
+                case OpenCursorStatement _:
+                case FetchCursorStatement _:
+                case CloseCursorStatement _:
+                case DeallocateCursorStatement _:
+                    Cursor(st);
+                    break;
                 default:
                     throw SqlError.NotSupported("the statement " + st.GetType().Name);
             }
         }
 
-        private sealed class LoopControl : Exception { public readonly bool Break; public LoopControl(bool b) { Break = b; } }
+        private int _tryDepth;
+        private SqlError _caught;
+
+        public SqlError CaughtError => _caught;
+
+        private void TryCatch(TryCatchStatement tc, Frame frame)
+        {
+            SqlError caught = null;
+            _tryDepth++;
+            try { ExecuteList(tc.TryStatements.Statements, frame); }
+            catch (Exception ex) when (!(ex is ControlFlow)) { caught = Annotate(ex, _stmt); }
+            finally { _tryDepth--; }
+            if (caught == null) return;
+            var saved = _caught;
+            _caught = caught;
+            _error = caught.Number;
+            try { ExecuteList(tc.CatchStatements.Statements, frame); }
+            finally { _caught = saved; }
+        }
+
+        /// <summary>RAISERROR(msg, severity, state, args...): below 11 a message, else an error that does not end
+        /// the batch (inside TRY it goes to CATCH).</summary>
+        private void RaiseError(RaiseErrorStatement re, Frame frame)
+        {
+            object first = EvaluateScalar(re.FirstParameter);
+            int severity = Convert.ToInt32(EvaluateScalar(re.SecondParameter), CultureInfo.InvariantCulture);
+            int state = Convert.ToInt32(EvaluateScalar(re.ThirdParameter), CultureInfo.InvariantCulture);
+            var args = re.OptionalParameters.Select(EvaluateScalar).ToList();
+            int number = first is string ? 50000 : Convert.ToInt32(first, CultureInfo.InvariantCulture);
+            string message = first is string fmt ? FormatMessage(fmt, args) : "Error " + number + ".";
+            if (severity <= 10)
+            {
+                frame.Resp.Info(number, message);
+                return;
+            }
+            var se = new SqlError(number, message, Math.Min(severity, 25), state) { Procedure = _procName, Line = Math.Max(1, re.StartLine - _procLine + 1) };
+            if (_tryDepth > 0) throw se;
+            Log.Write("raiserror " + number + ": " + message);
+            Report(se, frame);
+            _error = number;
+        }
+
+        /// <summary>printf-style substitution of RAISERROR: %s %d %i %u %x and %%.</summary>
+        private static string FormatMessage(string fmt, List<object> args)
+        {
+            var sb = new StringBuilder();
+            int next = 0;
+            for (int i = 0; i < fmt.Length; i++)
+            {
+                if (fmt[i] != '%' || i + 1 >= fmt.Length) { sb.Append(fmt[i]); continue; }
+                if (fmt[i + 1] == '%') { sb.Append('%'); i++; continue; }
+                int j = i + 1;
+                while (j < fmt.Length && "-+ #0123456789.lh".IndexOf(fmt[j]) >= 0) j++;
+                if (j >= fmt.Length) { sb.Append(fmt, i, fmt.Length - i); break; }
+                object a = next < args.Count ? args[next++] : null;
+                string v = a == null ? "(null)" : fmt[j] == 'x' || fmt[j] == 'X'
+                    ? Convert.ToInt64(a, CultureInfo.InvariantCulture).ToString(fmt[j] == 'x' ? "x" : "X")
+                    : TdsTypes.ToText(a);
+                sb.Append(v);
+                i = j;
+            }
+            return sb.ToString();
+        }
 
         /// <summary>Evaluates a search condition (IF/WHILE) through PostgreSQL.</summary>
         private bool Test(BooleanExpression predicate)
         {
             using var cmd = NewCommand("SELECT CASE WHEN " + Translator.TranslateFragment(predicate, this) + " THEN 1 ELSE 0 END");
-            return System.Convert.ToInt32(cmd.ExecuteScalar()) == 1;
+            return InTry(() => System.Convert.ToInt32(cmd.ExecuteScalar()) == 1);
         }
 
         private Variable Var(string name)
@@ -431,8 +668,11 @@ namespace SqlServerStandIn.Engine
             if (e is Literal || e is VariableReference) return Values.Evaluate(this, e);
             var pg = Translator.TranslateExpression(e, this);
             using var cmd = NewCommand("SELECT " + pg);
-            return Values.FromPg(cmd.ExecuteScalar());
+            return InTry(() => Values.FromPg(cmd.ExecuteScalar()));
         }
+
+        /// <summary>Inside TRY an error must leave the transaction usable for the CATCH block.</summary>
+        private T InTry<T>(Func<T> body) => _tryDepth > 0 ? Guarded(body) : body();
 
         private void AssignFromSelect(SelectStatement sel, QuerySpecification qs, Frame frame)
         {
@@ -442,10 +682,17 @@ namespace SqlServerStandIn.Engine
                 if (e is SelectSetVariable ssv) targets.Add(ssv);
                 else throw new SqlError(141, "A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.", 15);
             }
-            var pg = Translator.TranslateAssignmentSelect(sel, qs, this);
+            // SELECT @s = @s + col + ',' FROM ...: each row adds to the value the row before left; the query gives
+            // what each row adds, the session does the adding
+            var parts = new Dictionary<SelectSetVariable, (ScalarExpression rest, ScalarExpression seed)>();
+            foreach (var t in targets)
+                if (t.AssignmentKind == AssignmentKind.Equals && Accumulator(t.Expression, t.Variable.Name, out var rest, out var seed)) parts[t] = (rest, seed);
+            var seeds = parts.ToDictionary(kv => kv.Key, kv => kv.Value.seed == null ? null : EvaluateScalar(kv.Value.seed));
+            var pg = Translator.TranslateAssignmentSelect(sel, qs, this, t => parts.TryGetValue(t, out var p) ? p.rest : null);
             int rows = 0;
-            using (var cmd = NewCommand(pg.Sql))
+            Guarded(() =>
             {
+                using var cmd = NewCommand(pg.Sql);
                 _current = cmd;
                 try
                 {
@@ -457,15 +704,42 @@ namespace SqlServerStandIn.Engine
                         {
                             var v = Var(targets[i].Variable.Name);
                             object value = Values.FromPg(r.GetValue(i));
-                            if (targets[i].AssignmentKind != AssignmentKind.Equals) value = Values.Compound(targets[i].AssignmentKind, v.Value, value);
+                            if (parts.ContainsKey(targets[i])) value = Values.Compound(AssignmentKind.AddEquals, v.Value ?? seeds[targets[i]], value);
+                            else if (targets[i].AssignmentKind != AssignmentKind.Equals) value = Values.Compound(targets[i].AssignmentKind, v.Value, value);
                             v.Value = Values.ConvertTo(value, v.Type);
                         }
                     }
                 }
                 finally { _current = null; }
-            }
+                return 0;
+            });
             RowCount = rows;
             if (!NoCount) frame.Done(DoneStatus.Count, CurCmd.Select, rows);
+        }
+
+        /// <summary>Whether e is @v + a + b ... (or ISNULL(@v, x) + a + ...): then rest is a + b ... and seed is x.</summary>
+        private static bool Accumulator(ScalarExpression e, string name, out ScalarExpression rest, out ScalarExpression seed)
+        {
+            rest = null; seed = null;
+            var right = new List<ScalarExpression>();
+            while (e is ParenthesisExpression p) e = p.Expression;
+            while (e is BinaryExpression b && b.BinaryExpressionType == BinaryExpressionType.Add)
+            {
+                right.Insert(0, b.SecondExpression);
+                e = b.FirstExpression;
+                while (e is ParenthesisExpression p2) e = p2.Expression;
+            }
+            if (right.Count == 0) return false;
+            if (e is FunctionCall f && f.CallTarget == null && string.Equals(f.FunctionName.Value, "isnull", StringComparison.OrdinalIgnoreCase) && f.Parameters.Count == 2)
+            {
+                seed = f.Parameters[1];
+                e = f.Parameters[0];
+            }
+            if (!(e is VariableReference v && string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase))) return false;
+            rest = right[0];
+            for (int i = 1; i < right.Count; i++)
+                rest = new BinaryExpression { BinaryExpressionType = BinaryExpressionType.Add, FirstExpression = rest, SecondExpression = right[i] };
+            return true;
         }
 
         private NpgsqlCommand NewCommand(string sql)
@@ -473,6 +747,8 @@ namespace SqlServerStandIn.Engine
             Log.Debug("pg: " + sql);
             return new NpgsqlCommand(sql, Conn, _tx) { CommandTimeout = 0 };
         }
+
+        private void Exec(string sql) => Guarded(() => { using var cmd = NewCommand(sql); cmd.ExecuteNonQuery(); return 0; });
 
         /// <summary>Runs one statement inside a savepoint when a transaction is open, so that a failing
         /// statement leaves the transaction usable, as it does on SQL Server.</summary>
@@ -493,37 +769,39 @@ namespace SqlServerStandIn.Engine
             }
         }
 
-        private void RunQuery(TSqlStatement st, Frame frame)
+        private void RunQuery(TSqlStatement st, Frame frame, out PgStatement pg)
         {
-            var pg = Translator.Translate(st, this);
+            var q = pg = Translator.Translate(st, this);
             Guarded(() =>
             {
-                using var cmd = NewCommand(pg.Sql);
+                using var cmd = NewCommand(q.Sql);
                 _current = cmd;
                 try
                 {
                     using var r = cmd.ExecuteReader();
-                    if (pg.ReturnsIdentity)
+                    if (q.ReturnsIdentity)
                     {
                         long n = 0; object last = null;
                         while (r.Read()) { n++; last = r.GetValue(0); }
                         if (last != null) ScopeIdentity = last;
                         RowCount = n;
-                        if (!NoCount) frame.Done(DoneStatus.Count, pg.CurCmd, n);
+                        if (!NoCount) frame.Done(DoneStatus.Count, q.CurCmd, n);
                         return 0;
                     }
                     if (r.FieldCount > 0)
                     {
-                        long n = Results.Send(r, pg, this, frame.Resp);
-                        RowCount = n;
-                        frame.Done(DoneStatus.Count, CurCmd.Select, n);
+                        var set = Results.Read(r, q, this);
+                        if (frame.Capture != null) frame.Capture.Add(set);
+                        else Results.Write(set, frame.Resp);
+                        RowCount = set.Rows.Count;
+                        frame.Done(DoneStatus.Count, CurCmd.Select, set.Rows.Count);
                         return 0;
                     }
                     r.Close();
                     long affected = Math.Max(0, r.RecordsAffected);
                     RowCount = affected;
-                    if (!NoCount) frame.Done(DoneStatus.Count, pg.CurCmd, affected);
-                    else frame.Done(0, pg.CurCmd, 0);
+                    if (!NoCount) frame.Done(DoneStatus.Count, q.CurCmd, affected);
+                    else frame.Done(0, q.CurCmd, 0);
                     return 0;
                 }
                 finally { _current = null; }
@@ -532,11 +810,46 @@ namespace SqlServerStandIn.Engine
 
         private void RunDdl(TSqlStatement st, Frame frame)
         {
-            foreach (var sql in Ddl.Translate(st, this))
+            foreach (var sql in Ddl.Translate(st, this)) Exec(sql);
+            bool refresh = true;
+            switch (st)
             {
-                Guarded(() => { using var cmd = NewCommand(sql); cmd.ExecuteNonQuery(); return 0; });
+                case CreateTableStatement ct:
+                    {
+                        string name = ct.SchemaObjectName.BaseIdentifier.Value;
+                        if (name.StartsWith("##")) _globals.Add(name);
+                        else if (name.StartsWith("#")) { TempCreated(name, Ddl.Info(name, ct.Definition)); refresh = false; }
+                        break;
+                    }
+                case DropTableStatement dt:
+                    refresh = false;
+                    foreach (var o in dt.Objects)
+                    {
+                        string name = o.BaseIdentifier.Value;
+                        if (name.StartsWith("##")) { _globals.Remove(name); refresh = true; }
+                        else if (name.StartsWith("#")) { _temps.Remove(name); _scopeTemps?.Remove(name); }
+                        else refresh = true;
+                    }
+                    break;
+                case TruncateTableStatement _:
+                    refresh = false;
+                    break;
+                case CreateTypeTableStatement tt:
+                    {
+                        string name = tt.Name.BaseIdentifier.Value;
+                        if (_tx != null) _undo.Add(() => { lock (_db.Catalog.TableTypes) _db.Catalog.TableTypes.Remove(name); });
+                        refresh = false;
+                        break;
+                    }
+                case AlterTableAddTableElementStatement a when a.SchemaObjectName.BaseIdentifier.Value.StartsWith("#") && !a.SchemaObjectName.BaseIdentifier.Value.StartsWith("##"):
+                    RefreshTemp(a.SchemaObjectName.BaseIdentifier.Value);
+                    refresh = false;
+                    break;
+                case CreateIndexStatement ci when ci.OnName.BaseIdentifier.Value.StartsWith("#") && !ci.OnName.BaseIdentifier.Value.StartsWith("##"):
+                    refresh = false;
+                    break;
             }
-            if (!(st is CreateTableStatement ct && ct.SchemaObjectName.BaseIdentifier.Value.StartsWith("#"))) _db.Catalog.Refresh(Conn);
+            if (refresh) _db.Catalog.Refresh(Conn);
             frame.Done(0, CurCmd.None, 0);
         }
 
@@ -547,6 +860,36 @@ namespace SqlServerStandIn.Engine
             if (_vars.TryGetValue(name, out var v)) { type = v.Type; value = v.Value; return true; }
             type = null; value = null;
             return false;
+        }
+
+        public string VariableSql(string name) => null;
+
+        public string TableVariable(string name)
+        {
+            if (_vars.TryGetValue(name, out var v) && v.Table != null) return v.Table;
+            throw new SqlError(1087, "Must declare the table variable \"" + name + "\".", 15);
+        }
+
+        public TableInfo FindTable(string name)
+        {
+            if (name == null) return null;
+            if (name.StartsWith("@")) return _vars.TryGetValue(name, out var v) ? v.TableInfo : null;
+            if (name.StartsWith("#") && !name.StartsWith("##")) return _temps.TryGetValue(name, out var t) ? t : null;
+            return _db.Catalog.Table(name);
+        }
+
+        /// <summary>The declared spelling of a column name (temp tables first), for result column names.</summary>
+        public string DeclaredName(string lower)
+        {
+            foreach (var t in _temps.Values)
+                foreach (var c in t.Columns)
+                    if (string.Equals(c.Name, lower, StringComparison.OrdinalIgnoreCase)) return c.Name;
+            var name = _db.Catalog.DeclaredName(lower);
+            if (name != null) return name;
+            foreach (var f in _db.Catalog.Functions.Values)
+                foreach (var c in f.Columns)
+                    if (string.Equals(c.Name, lower, StringComparison.OrdinalIgnoreCase)) return c.Name;
+            return null;
         }
 
         public static List<Variable> ParseParamDeclarations(string decl)

@@ -64,6 +64,14 @@ namespace SqlServerStandIn.Tds
         }
     }
 
+    /// <summary>The rows of a table-valued parameter (SqlDbType.Structured) as the client sent them.</summary>
+    public sealed class TableValue
+    {
+        public string TypeName;
+        public List<bool> Sent;              // per column of the table type: whether values are sent for it
+        public readonly List<object[]> Rows = new List<object[]>();
+    }
+
     /// <summary>One result column as it is described to the client.</summary>
     public sealed class TdsColumn
     {
@@ -289,141 +297,237 @@ namespace SqlServerStandIn.Tds
         /// <summary>Reads TYPE_INFO and the value of one RPC parameter.</summary>
         public static object ReadParamValue(TdsReader r, out SqlType type)
         {
-            byte t = r.Byte();
-            switch (t)
+            var info = ReadTypeInfo(r);
+            type = info.Type;
+            return info.Token == 0xF3 ? ReadTable(r, info) : ReadValue(r, info);
+        }
+
+        /// <summary>The TYPE_INFO of a parameter or of a table-valued parameter's column.</summary>
+        public sealed class TypeInfo
+        {
+            public byte Token;
+            public int Max;
+            public byte[] Collation;
+            public SqlType Type;
+            public string TypeName;                          // table-valued parameters
+            public List<TypeInfo> Columns;
+            public List<bool> Sent;                          // false: a default column, no values are sent for it
+        }
+
+        public static TypeInfo ReadTypeInfo(TdsReader r)
+        {
+            var i = new TypeInfo { Token = r.Byte() };
+            switch (i.Token)
             {
-                case 0x26: // INTN
+                case 0x26: i.Max = r.Byte(); i.Type = new SqlType(i.Max == 1 ? SqlKind.TinyInt : i.Max == 2 ? SqlKind.SmallInt : i.Max == 4 ? SqlKind.Int : SqlKind.BigInt); break;
+                case 0x30: i.Type = new SqlType(SqlKind.TinyInt); break;
+                case 0x34: i.Type = new SqlType(SqlKind.SmallInt); break;
+                case 0x38: i.Type = new SqlType(SqlKind.Int); break;
+                case 0x7F: i.Type = new SqlType(SqlKind.BigInt); break;
+                case 0x32: i.Type = new SqlType(SqlKind.Bit); break;
+                case 0x68: i.Max = r.Byte(); i.Type = new SqlType(SqlKind.Bit); break;
+                case 0x6D: i.Max = r.Byte(); i.Type = new SqlType(i.Max == 4 ? SqlKind.Real : SqlKind.Float); break;
+                case 0x3E: i.Type = new SqlType(SqlKind.Float); break;
+                case 0x3B: i.Type = new SqlType(SqlKind.Real); break;
+                case 0x6E: i.Max = r.Byte(); i.Type = SqlType.Of(SqlKind.Money, -1, 19, 4); break;
+                case 0x6A: case 0x6C:
                     {
-                        int max = r.Byte(); int len = r.Byte();
-                        type = new SqlType(max == 1 ? SqlKind.TinyInt : max == 2 ? SqlKind.SmallInt : max == 4 ? SqlKind.Int : SqlKind.BigInt);
+                        i.Max = r.Byte(); byte prec = r.Byte(); byte scale = r.Byte();
+                        i.Type = SqlType.Of(SqlKind.Decimal, -1, prec, scale);
+                        break;
+                    }
+                case 0x6F: i.Max = r.Byte(); i.Type = new SqlType(SqlKind.DateTime); break;
+                case 0x3D: i.Type = new SqlType(SqlKind.DateTime); break;
+                case 0x28: i.Type = new SqlType(SqlKind.Date); break;
+                case 0x29: case 0x2A: case 0x2B:
+                    {
+                        byte scale = r.Byte();
+                        i.Type = SqlType.Of(i.Token == 0x29 ? SqlKind.Time : i.Token == 0x2A ? SqlKind.DateTime2 : SqlKind.DateTimeOffset, -1, 27, scale);
+                        break;
+                    }
+                case 0x24: i.Max = r.Byte(); i.Type = new SqlType(SqlKind.Guid); break;
+                case 0xA7: case 0xAF: case 0xE7: case 0xEF: // (N)VARCHAR/(N)CHAR
+                    {
+                        i.Max = r.UShort(); i.Collation = r.Bytes(5);
+                        bool unicode = i.Token == 0xE7 || i.Token == 0xEF;
+                        i.Type = SqlType.Of(unicode ? SqlKind.NVarChar : SqlKind.VarChar, i.Max == 0xFFFF ? -1 : (unicode ? i.Max / 2 : i.Max));
+                        break;
+                    }
+                case 0xA5: case 0xAD: // VARBINARY/BINARY
+                    i.Max = r.UShort();
+                    i.Type = SqlType.Of(SqlKind.VarBinary, i.Max == 0xFFFF ? -1 : i.Max);
+                    break;
+                case 0x23: case 0x63: case 0x22: // TEXT, NTEXT, IMAGE
+                    r.Int(); i.Collation = i.Token == 0x22 ? null : r.Bytes(5);
+                    i.Type = SqlType.Of(i.Token == 0x22 ? SqlKind.VarBinary : i.Token == 0x63 ? SqlKind.NVarChar : SqlKind.VarChar, -1);
+                    break;
+                case 0xF1: // XML
+                    {
+                        int schemaPresent = r.Byte();
+                        if (schemaPresent != 0) { r.BVarChar(); r.BVarChar(); r.UsVarChar(); }
+                        i.Type = SqlType.Of(SqlKind.Xml, -1);
+                        break;
+                    }
+                case 0xF3: // TVP: type name, column metadata, optional ordering tokens
+                    {
+                        r.BVarChar(); r.BVarChar(); i.TypeName = r.BVarChar();
+                        i.Type = SqlType.Of(SqlKind.NVarChar, -1);
+                        i.Columns = new List<TypeInfo>();
+                        i.Sent = new List<bool>();
+                        int count = r.UShort();
+                        if (count != 0xFFFF)
+                            for (int c = 0; c < count; c++)
+                            {
+                                r.UInt();                       // user type
+                                int flags = r.UShort();
+                                var col = ReadTypeInfo(r);
+                                r.BVarChar();                   // column name (empty)
+                                i.Columns.Add(col);
+                                i.Sent.Add((flags & 0x0200) == 0);
+                            }
+                        while (true)
+                        {
+                            byte token = r.Byte();
+                            if (token == 0x00) break;
+                            if (token == 0x10) { int n = r.UShort(); r.Skip(n * 3); }
+                            else if (token == 0x11) { int n = r.UShort(); r.Skip(n * 2); }
+                            else throw new NotSupportedException("unknown table-valued parameter token 0x" + token.ToString("X2"));
+                        }
+                        break;
+                    }
+                default:
+                    throw new NotSupportedException("parameter TDS type 0x" + i.Token.ToString("X2") + " is not supported by the stand-in");
+            }
+            return i;
+        }
+
+        /// <summary>A value of the type TYPE_INFO describes (TYPE_VARBYTE).</summary>
+        public static object ReadValue(TdsReader r, TypeInfo info)
+        {
+            switch (info.Token)
+            {
+                case 0x26:
+                    {
+                        int len = r.Byte();
                         if (len == 0) return null;
                         return len switch { 1 => (object)(int)r.Byte(), 2 => (int)r.Short(), 4 => r.Int(), _ => r.Long() };
                     }
-                case 0x30: type = new SqlType(SqlKind.TinyInt); return (int)r.Byte();
-                case 0x34: type = new SqlType(SqlKind.SmallInt); return (int)r.Short();
-                case 0x38: type = new SqlType(SqlKind.Int); return r.Int();
-                case 0x7F: type = new SqlType(SqlKind.BigInt); return r.Long();
-                case 0x32: type = new SqlType(SqlKind.Bit); return r.Byte() != 0;
-                case 0x68: // BITN
+                case 0x30: return (int)r.Byte();
+                case 0x34: return (int)r.Short();
+                case 0x38: return r.Int();
+                case 0x7F: return r.Long();
+                case 0x32: return r.Byte() != 0;
+                case 0x68: { int len = r.Byte(); return len == 0 ? null : (object)(r.Byte() != 0); }
+                case 0x6D:
                     {
-                        r.Byte(); int len = r.Byte(); type = new SqlType(SqlKind.Bit);
-                        return len == 0 ? null : (object)(r.Byte() != 0);
-                    }
-                case 0x6D: // FLTN
-                    {
-                        int max = r.Byte(); int len = r.Byte();
-                        type = new SqlType(max == 4 ? SqlKind.Real : SqlKind.Float);
+                        int len = r.Byte();
                         if (len == 0) return null;
                         return len == 4 ? (object)(double)BitConverter.ToSingle(r.Bytes(4), 0) : BitConverter.ToDouble(r.Bytes(8), 0);
                     }
-                case 0x3E: type = new SqlType(SqlKind.Float); return BitConverter.ToDouble(r.Bytes(8), 0);
-                case 0x3B: type = new SqlType(SqlKind.Real); return (double)BitConverter.ToSingle(r.Bytes(4), 0);
-                case 0x6E: // MONEYN
+                case 0x3E: return BitConverter.ToDouble(r.Bytes(8), 0);
+                case 0x3B: return (double)BitConverter.ToSingle(r.Bytes(4), 0);
+                case 0x6E:
                     {
-                        r.Byte(); int len = r.Byte(); type = SqlType.Of(SqlKind.Money, -1, 19, 4);
+                        int len = r.Byte();
                         if (len == 0) return null;
                         if (len == 4) return r.Int() / 10000m;
                         long hi = r.Int(); long lo = r.UInt();
                         return ((hi << 32) | lo) / 10000m;
                     }
-                case 0x6A: case 0x6C: // DECIMALN / NUMERICN
+                case 0x6A: case 0x6C:
                     {
-                        r.Byte(); byte prec = r.Byte(); byte scale = r.Byte();
-                        type = SqlType.Of(SqlKind.Decimal, -1, prec, scale);
                         int len = r.Byte();
                         if (len == 0) return null;
                         int sign = r.Byte();
                         var mag = r.Bytes(len - 1);
                         var bi = new BigInteger(mag, isUnsigned: true, isBigEndian: false);
-                        decimal d = (decimal)bi / Pow10(scale);
+                        decimal d = (decimal)bi / Pow10(info.Type.Scale);
                         return sign == 0 ? -d : d;
                     }
-                case 0x6F: // DATETIMN
+                case 0x6F:
                     {
-                        r.Byte(); int len = r.Byte(); type = new SqlType(SqlKind.DateTime);
+                        int len = r.Byte();
                         if (len == 0) return null;
                         if (len == 4) { int d = r.UShort(); int m = r.UShort(); return Epoch1900.AddDays(d).AddMinutes(m); }
                         int days = r.Int(); uint t300 = r.UInt();
                         return Epoch1900.AddDays(days).AddTicks((long)Math.Round(t300 * (TimeSpan.TicksPerSecond / 300.0)));
                     }
-                case 0x3D: // DATETIME
+                case 0x3D:
                     {
-                        type = new SqlType(SqlKind.DateTime);
                         int days = r.Int(); uint t300 = r.UInt();
                         return Epoch1900.AddDays(days).AddTicks((long)Math.Round(t300 * (TimeSpan.TicksPerSecond / 300.0)));
                     }
-                case 0x28: // DATEN
+                case 0x28:
                     {
-                        type = new SqlType(SqlKind.Date);
                         int len = r.Byte();
                         if (len == 0) return null;
                         int days = r.Byte() | r.Byte() << 8 | r.Byte() << 16;
                         return DateTime.MinValue.AddDays(days);
                     }
-                case 0x29: case 0x2A: case 0x2B: // TIMEN, DATETIME2N, DATETIMEOFFSETN
+                case 0x29: case 0x2A: case 0x2B:
                     {
-                        byte scale = r.Byte();
-                        type = SqlType.Of(t == 0x29 ? SqlKind.Time : t == 0x2A ? SqlKind.DateTime2 : SqlKind.DateTimeOffset, -1, 27, scale);
+                        int scale = info.Type.Scale;
                         int len = r.Byte();
                         if (len == 0) return null;
                         int tl = TimeBytes(scale);
                         long units = 0;
                         for (int i = 0; i < tl; i++) units |= (long)r.Byte() << (8 * i);
                         var time = new TimeSpan(units * (long)Math.Pow(10, 7 - scale));
-                        if (t == 0x29) return time;
+                        if (info.Token == 0x29) return time;
                         int days = r.Byte() | r.Byte() << 8 | r.Byte() << 16;
                         var dt = DateTime.MinValue.AddDays(days).Add(time);
-                        if (t == 0x2A) return dt;
+                        if (info.Token == 0x2A) return dt;
                         short off = r.Short();
                         return new DateTimeOffset(dt.AddMinutes(off), TimeSpan.FromMinutes(off)).DateTime;
                     }
-                case 0x24: // GUIDTYPE
+                case 0x24: { int len = r.Byte(); return len == 0 ? null : (object)new Guid(r.Bytes(16)); }
+                case 0xA7: case 0xAF: case 0xE7: case 0xEF:
                     {
-                        r.Byte(); int len = r.Byte(); type = new SqlType(SqlKind.Guid);
-                        return len == 0 ? null : (object)new Guid(r.Bytes(16));
-                    }
-                case 0xA7: case 0xAF: case 0xE7: case 0xEF: // (N)VARCHAR/(N)CHAR
-                    {
-                        int max = r.UShort(); var coll = r.Bytes(5);
-                        bool unicode = t == 0xE7 || t == 0xEF;
-                        type = SqlType.Of(unicode ? SqlKind.NVarChar : SqlKind.VarChar, max == 0xFFFF ? -1 : (unicode ? max / 2 : max));
+                        bool unicode = info.Token == 0xE7 || info.Token == 0xEF;
                         byte[] b;
-                        if (max == 0xFFFF) b = r.Plp();
+                        if (info.Max == 0xFFFF) b = r.Plp();
                         else { int len = r.UShort(); b = len == 0xFFFF ? null : r.Bytes(len); }
                         if (b == null) return null;
-                        return unicode ? Encoding.Unicode.GetString(b) : EncodingOf(coll).GetString(b);
+                        return unicode ? Encoding.Unicode.GetString(b) : EncodingOf(info.Collation).GetString(b);
                     }
-                case 0xA5: case 0xAD: // VARBINARY/BINARY
+                case 0xA5: case 0xAD:
                     {
-                        int max = r.UShort();
-                        type = SqlType.Of(SqlKind.VarBinary, max == 0xFFFF ? -1 : max);
-                        if (max == 0xFFFF) return r.Plp();
+                        if (info.Max == 0xFFFF) return r.Plp();
                         int len = r.UShort();
                         return len == 0xFFFF ? null : r.Bytes(len);
                     }
-                case 0x23: case 0x63: case 0x22: // TEXT, NTEXT, IMAGE
+                case 0x23: case 0x63: case 0x22:
                     {
-                        r.Int(); byte[] coll = t == 0x22 ? null : r.Bytes(5);
-                        type = SqlType.Of(t == 0x22 ? SqlKind.VarBinary : t == 0x63 ? SqlKind.NVarChar : SqlKind.VarChar, -1);
                         int len = r.Int();
                         if (len == -1) return null;
                         var b = r.Bytes(len);
-                        return t == 0x22 ? b : t == 0x63 ? Encoding.Unicode.GetString(b) : (object)EncodingOf(coll).GetString(b);
+                        return info.Token == 0x22 ? b : info.Token == 0x63 ? Encoding.Unicode.GetString(b) : (object)EncodingOf(info.Collation).GetString(b);
                     }
-                case 0xF1: // XML
+                case 0xF1:
                     {
-                        int schemaPresent = r.Byte();
-                        if (schemaPresent != 0) { r.BVarChar(); r.BVarChar(); r.UsVarChar(); }
-                        type = SqlType.Of(SqlKind.Xml, -1);
                         var b = r.Plp();
-                        if (b == null) return null;
-                        return Encoding.Unicode.GetString(b);
+                        return b == null ? null : Encoding.Unicode.GetString(b);
                     }
-                case 0xF3:
-                    throw new NotSupportedException("table-valued parameters (SqlDbType.Structured) are not supported by the SQL Server stand-in yet");
                 default:
-                    throw new NotSupportedException("parameter TDS type 0x" + t.ToString("X2") + " is not supported by the stand-in");
+                    throw new NotSupportedException("parameter TDS type 0x" + info.Token.ToString("X2") + " is not supported by the stand-in");
             }
+        }
+
+        /// <summary>The rows of a table-valued parameter: TVP_ROW tokens up to TVP_END_TOKEN.</summary>
+        private static TableValue ReadTable(TdsReader r, TypeInfo info)
+        {
+            var tv = new TableValue { TypeName = info.TypeName, Sent = info.Sent };
+            while (true)
+            {
+                byte token = r.Byte();
+                if (token == 0x00) break;
+                if (token != 0x01) throw new NotSupportedException("unknown table-valued parameter row token 0x" + token.ToString("X2"));
+                var row = new List<object>();
+                for (int c = 0; c < info.Columns.Count; c++)
+                    if (info.Sent[c]) row.Add(ReadValue(r, info.Columns[c]));
+                tv.Rows.Add(row.ToArray());
+            }
+            return tv;
         }
     }
 }

@@ -8,11 +8,24 @@ namespace SqlServerStandIn.Translate
     public interface ITranslateContext
     {
         bool TryGetVariable(string name, out SqlType type, out object value);
+        /// <summary>The PostgreSQL text that stands for a variable in a compiled function (a PL/pgSQL variable),
+        /// or null when the variable's value is put into the statement.</summary>
+        string VariableSql(string name);
+        /// <summary>The PostgreSQL table that holds a table variable (DECLARE @t TABLE, table-valued parameters).</summary>
+        string TableVariable(string name);
+        /// <summary>A table by its T-SQL name: the session's #temp tables and table variables, then the catalog.</summary>
+        TableInfo FindTable(string name);
+        /// <summary>The error a CATCH block handles (ERROR_MESSAGE() and the like), or null.</summary>
+        SqlError CaughtError { get; }
         int DateFirst { get; }
         long RowCount { get; }
         object ScopeIdentity { get; }
         string DatabaseName { get; }
         bool InTransaction { get; }
+        int TranCount { get; }
+        /// <summary>@@ERROR: the error number of the statement before, 0 when it succeeded.</summary>
+        int ErrorNumber { get; }
+        int FetchStatus { get; }
         Catalog Catalog { get; }
     }
 

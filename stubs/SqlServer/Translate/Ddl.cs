@@ -25,7 +25,7 @@ namespace SqlServerStandIn.Translate
                     break;
                 case CreateTypeTableStatement tt:
                     {
-                        var info = new TableTypeInfo { Name = tt.Name.BaseIdentifier.Value };
+                        var info = new TableTypeInfo { Name = tt.Name.BaseIdentifier.Value, Definition = tt.Definition };
                         foreach (var c in tt.Definition.ColumnDefinitions)
                             info.Columns.Add(new ColumnInfo { Name = c.ColumnIdentifier.Value, Type = SqlType.Parse(Translator.Text(c.DataType)) });
                         lock (ctx.Catalog.TableTypes) ctx.Catalog.TableTypes[info.Name] = info;
@@ -38,26 +38,34 @@ namespace SqlServerStandIn.Translate
                 case CreateIndexStatement ci:
                     {
                         string table = ci.OnName.BaseIdentifier.Value;
-                        string sql = "CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX " + Ident(table + "__" + ci.Name.Value) + " ON " + Ident(table) + " (" +
+                        string sql = "CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX " + Ident(table + "__" + ci.Name.Value) + " ON " + Table(table, ctx) + " (" +
                                      string.Join(", ", ci.Columns.Select(c => Ident(c.Column.MultiPartIdentifier.Identifiers.Last().Value) + (c.SortOrder == SortOrder.Descending ? " DESC" : ""))) + ")";
                         if (ci.IncludeColumns.Count > 0) sql += " INCLUDE (" + string.Join(", ", ci.IncludeColumns.Select(c => Ident(c.MultiPartIdentifier.Identifiers.Last().Value))) + ")";
                         if (ci.FilterPredicate != null) sql += " WHERE " + Translator.TranslateFragment(ci.FilterPredicate, ctx);
                         list.Add(sql);
+                        if (ci.FilterPredicate == null)
+                            CiIndex(table, ci.Columns.Select(c => c.Column.MultiPartIdentifier.Identifiers.Last().Value), ctx.FindTable(table), null, ctx, list);
                         break;
                     }
                 case DropTableStatement dt:
-                    foreach (var o in dt.Objects) list.Add("DROP TABLE " + (dt.IsIfExists ? "IF EXISTS " : "") + Ident(o.BaseIdentifier.Value));
+                    foreach (var o in dt.Objects) list.Add("DROP TABLE " + (dt.IsIfExists ? "IF EXISTS " : "") + Table(o.BaseIdentifier.Value, ctx));
                     break;
                 case TruncateTableStatement tr:
-                    list.Add("TRUNCATE TABLE " + Ident(tr.TableName.BaseIdentifier.Value) + " RESTART IDENTITY");
+                    list.Add("TRUNCATE TABLE " + Table(tr.TableName.BaseIdentifier.Value, ctx) + " RESTART IDENTITY");
                     break;
                 case AlterTableAddTableElementStatement at:
                     {
-                        string table = Ident(at.SchemaObjectName.BaseIdentifier.Value);
+                        string table = Table(at.SchemaObjectName.BaseIdentifier.Value, ctx);
                         foreach (var c in at.Definition.ColumnDefinitions)
                         {
-                            list.Add("ALTER TABLE " + table + " ADD COLUMN " + Column(c, ctx, null));
-                            Comment(at.SchemaObjectName.BaseIdentifier.Value, c.ColumnIdentifier.Value, list);
+                            var before = new List<string>();
+                            var after = new List<string>();
+                            string name = at.SchemaObjectName.BaseIdentifier.Value;
+                            string col = Column(c, ctx, name, IsTemp(name), before, after);
+                            list.AddRange(before);
+                            list.Add("ALTER TABLE " + table + " ADD COLUMN " + col);
+                            list.AddRange(after);
+                            Comment(table, c.ColumnIdentifier.Value, list);
                         }
                         foreach (var k in at.Definition.TableConstraints)
                         {
@@ -67,13 +75,16 @@ namespace SqlServerStandIn.Translate
                             {
                                 var s = Constraint(k, ctx);
                                 if (s != null) list.Add("ALTER TABLE " + table + " ADD " + s);
+                                if (k is UniqueConstraintDefinition u)
+                                    CiIndex(at.SchemaObjectName.BaseIdentifier.Value, u.Columns.Select(c => c.Column.MultiPartIdentifier.Identifiers.Last().Value),
+                                            ctx.FindTable(at.SchemaObjectName.BaseIdentifier.Value), null, ctx, list);
                             }
                         }
                         break;
                     }
                 case AlterTableAlterColumnStatement ac:
                     {
-                        string table = Ident(ac.SchemaObjectName.BaseIdentifier.Value);
+                        string table = Table(ac.SchemaObjectName.BaseIdentifier.Value, ctx);
                         string col = Ident(ac.ColumnIdentifier.Value);
                         if (ac.DataType != null) list.Add("ALTER TABLE " + table + " ALTER COLUMN " + col + " TYPE " + PgType(ac.DataType));
                         if (ac.AlterTableAlterColumnOption == AlterTableAlterColumnOption.NoOptionDefined && ac.DataType != null)
@@ -85,7 +96,7 @@ namespace SqlServerStandIn.Translate
                     }
                 case AlterTableDropTableElementStatement ad:
                     {
-                        string table = Ident(ad.SchemaObjectName.BaseIdentifier.Value);
+                        string table = Table(ad.SchemaObjectName.BaseIdentifier.Value, ctx);
                         foreach (var e in ad.AlterTableDropTableElements)
                             list.Add("ALTER TABLE " + table + (e.TableElementType == TableElementType.Column ? " DROP COLUMN " : " DROP CONSTRAINT ") + Ident(e.Name.Value));
                         break;
@@ -96,7 +107,37 @@ namespace SqlServerStandIn.Translate
             return list;
         }
 
-        private static string PgType(DataTypeReference d)
+        private static string Table(string name, ITranslateContext ctx) => Translator.TableSql(name, ctx);
+
+        /// <summary>CREATE TEMP TABLE for a table variable or a table-valued parameter, from its T-SQL definition.</summary>
+        public static string CreateTemp(string pgName, TableDefinition def, ITranslateContext ctx)
+        {
+            var parts = new List<string>();
+            var before = new List<string>();
+            var after = new List<string>();
+            foreach (var c in def.ColumnDefinitions) parts.Add(Column(c, ctx, pgName, true, before, after));
+            foreach (var k in def.TableConstraints)
+            {
+                var s = Constraint(k, ctx);
+                if (s != null) parts.Add(s);
+            }
+            return string.Join("; ", before.Append("CREATE TEMP TABLE " + Ident(pgName) + " (" + string.Join(", ", parts) + ")").Concat(after));
+        }
+
+        /// <summary>What the translator knows of a table from its definition (declared names and types).</summary>
+        public static TableInfo Info(string name, TableDefinition def)
+        {
+            var t = new TableInfo { Name = name };
+            foreach (var c in def.ColumnDefinitions)
+            {
+                var col = new ColumnInfo { Name = c.ColumnIdentifier.Value, Type = SqlType.Parse(Translator.Text(c.DataType)), IsIdentity = c.IdentityOptions != null };
+                t.Columns.Add(col);
+                if (col.IsIdentity) t.Identity = col;
+            }
+            return t;
+        }
+
+        public static string PgType(DataTypeReference d)
         {
             var t = SqlType.Parse(Translator.Text(d));
             bool fixedChar = d is SqlDataTypeReference s && (s.SqlDataTypeOption == SqlDataTypeOption.Char || s.SqlDataTypeOption == SqlDataTypeOption.NChar);
@@ -109,31 +150,59 @@ namespace SqlServerStandIn.Translate
         private static void CreateTable(CreateTableStatement ct, ITranslateContext ctx, List<string> list)
         {
             string name = ct.SchemaObjectName.BaseIdentifier.Value;
-            bool temp = name.StartsWith("#");
+            bool temp = name.StartsWith("#") && !name.StartsWith("##");
             var parts = new List<string>();
-            foreach (var c in ct.Definition.ColumnDefinitions) parts.Add(Column(c, ctx, name));
+            var before = new List<string>();
+            var after = new List<string>();
+            foreach (var c in ct.Definition.ColumnDefinitions) parts.Add(Column(c, ctx, name, temp, before, after));
+            list.AddRange(before);
             foreach (var k in ct.Definition.TableConstraints)
             {
                 var s = Constraint(k, ctx);
                 if (s != null) parts.Add(s);
             }
-            list.Add("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Ident(name) + " (" + string.Join(", ", parts) + ")");
+            list.Add("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Table(name, ctx) + " (" + string.Join(", ", parts) + ")");
+            list.AddRange(after);
             foreach (var k in ct.Definition.TableConstraints)
                 if (k is DefaultConstraintDefinition dc)
-                    list.Add("ALTER TABLE " + Ident(name) + " ALTER COLUMN " + Ident(dc.Column.Value) + " SET DEFAULT " + Translator.TranslateExpression(dc.Expression, ctx));
+                    list.Add("ALTER TABLE " + Table(name, ctx) + " ALTER COLUMN " + Ident(dc.Column.Value) + " SET DEFAULT " + Translator.TranslateExpression(dc.Expression, ctx));
             if (!temp)
             {
-                if (name != name.ToLowerInvariant()) list.Add("COMMENT ON TABLE " + Ident(name) + " IS " + Values.Quote(name));
-                foreach (var c in ct.Definition.ColumnDefinitions) Comment(name, c.ColumnIdentifier.Value, list);
+                foreach (var c in ct.Definition.ColumnDefinitions)
+                    if (c.Constraints.Any(k => k is UniqueConstraintDefinition)) CiIndex(name, new[] { c.ColumnIdentifier.Value }, null, ct.Definition, ctx, list);
+                foreach (var k in ct.Definition.TableConstraints)
+                    if (k is UniqueConstraintDefinition u) CiIndex(name, u.Columns.Select(c => c.Column.MultiPartIdentifier.Identifiers.Last().Value), null, ct.Definition, ctx, list);
+                if (name != name.ToLowerInvariant()) list.Add("COMMENT ON TABLE " + Table(name, ctx) + " IS " + Values.Quote(name));
+                foreach (var c in ct.Definition.ColumnDefinitions) Comment(Table(name, ctx), c.ColumnIdentifier.Value, list);
             }
+        }
+
+        /// <summary>Strings compare as SQL Server's collation compares them (Prelude.sql: case-insensitive, trailing
+        /// spaces ignored); an index on the same expression lets keys and indexed codes still be looked up by index.</summary>
+        private static void CiIndex(string table, IEnumerable<string> columns, TableInfo info, TableDefinition def, ITranslateContext ctx, List<string> list)
+        {
+            var exprs = new List<string>();
+            bool anyString = false;
+            foreach (var col in columns)
+            {
+                var type = info?.Find(col)?.Type
+                           ?? (def?.ColumnDefinitions.FirstOrDefault(c => string.Equals(c.ColumnIdentifier.Value, col, StringComparison.OrdinalIgnoreCase)) is ColumnDefinition cd
+                               ? SqlType.Parse(Translator.Text(cd.DataType)) : null);
+                bool str = type != null && type.IsString;
+                anyString |= str;
+                exprs.Add(str ? "lower(rtrim(" + Ident(col) + "::text, ' '))" : Ident(col));
+            }
+            if (anyString) list.Add("CREATE INDEX ON " + Table(table, ctx) + " (" + string.Join(", ", exprs) + ")");
         }
 
         private static void Comment(string table, string column, List<string> list)
         {
-            if (column != column.ToLowerInvariant()) list.Add("COMMENT ON COLUMN " + Ident(table) + "." + Ident(column) + " IS " + Values.Quote(column));
+            if (column != column.ToLowerInvariant()) list.Add("COMMENT ON COLUMN " + table + "." + Ident(column) + " IS " + Values.Quote(column));
         }
 
-        private static string Column(ColumnDefinition c, ITranslateContext ctx, string table)
+        private static bool IsTemp(string name) => name.StartsWith("#") && !name.StartsWith("##");
+
+        private static string Column(ColumnDefinition c, ITranslateContext ctx, string table, bool temp, List<string> before, List<string> after)
         {
             string sql = Ident(c.ColumnIdentifier.Value) + " ";
             if (c.ComputedColumnExpression != null) throw SqlError.NotSupported("computed columns");
@@ -143,8 +212,20 @@ namespace SqlServerStandIn.Translate
             {
                 string seed = c.IdentityOptions.IdentitySeed != null ? Translator.Text(c.IdentityOptions.IdentitySeed) : "1";
                 string inc = c.IdentityOptions.IdentityIncrement != null ? Translator.Text(c.IdentityOptions.IdentityIncrement) : "1";
-                // BY DEFAULT: explicit values are accepted, as with SET IDENTITY_INSERT ON
-                sql += " GENERATED BY DEFAULT AS IDENTITY (START WITH " + seed + " INCREMENT BY " + inc + ")";
+                if (type.Kind is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int or SqlKind.BigInt)
+                {
+                    // BY DEFAULT: explicit values are accepted, as with SET IDENTITY_INSERT ON
+                    sql += " GENERATED BY DEFAULT AS IDENTITY (START WITH " + seed + " INCREMENT BY " + inc + ")";
+                }
+                else
+                {
+                    // numeric(18,0) IDENTITY: PostgreSQL's identity columns are integers only, so a sequence of the
+                    // table gives the values (the catalog counts a nextval default as identity)
+                    string seq = Translator.TableSql(table + "_" + c.ColumnIdentifier.Value + "_seq", ctx);
+                    before.Add("CREATE " + (temp ? "TEMP " : "") + "SEQUENCE " + seq + " START WITH " + seed + " INCREMENT BY " + inc);
+                    after.Add("ALTER SEQUENCE " + seq + " OWNED BY " + Translator.TableSql(table, ctx) + "." + Ident(c.ColumnIdentifier.Value));
+                    sql += " DEFAULT nextval(" + Values.Quote(seq) + ")";
+                }
             }
             foreach (var k in c.Constraints)
             {

@@ -52,8 +52,14 @@ namespace SqlServerStandIn.Translate
             var a = fc.Parameters;
             if (fc.CallTarget != null)
             {
+                var udf = UserFunction(fc);
+                if (udf == null && IsXmlMethod(name) && !(fc.CallTarget is MultiPartIdentifierCallTarget mp && mp.MultiPartIdentifier.Count == 1 && IsSchema(mp.MultiPartIdentifier[0].Value)))
+                {
+                    XmlMethod(fc);
+                    return;
+                }
                 // dbo.fn_x(...) and other user functions: the schema goes, the function is looked up by name
-                Out(Ident(fc.FunctionName.Value) + "(" + Args(a) + ")");
+                Out(Ident(fc.FunctionName.Value) + "(" + UdfArgs(a, udf) + ")");
                 return;
             }
             string over = fc.OverClause != null ? " " + Sub(fc.OverClause) : "";
@@ -105,11 +111,64 @@ namespace SqlServerStandIn.Translate
                 case "host_name": Out("'localhost'"); return;
                 case "app_name": Out("''"); return;
                 case "object_id": Out("object_id(" + Args(a) + ")"); return;
+                case "error_message": Out(_ctx.CaughtError == null ? "CAST(NULL AS text)" : Values.Quote(_ctx.CaughtError.Message)); return;
+                case "error_number": Out(_ctx.CaughtError == null ? "CAST(NULL AS integer)" : _ctx.CaughtError.Number.ToString(CultureInfo.InvariantCulture)); return;
+                case "error_severity": Out(_ctx.CaughtError == null ? "CAST(NULL AS integer)" : _ctx.CaughtError.Class.ToString(CultureInfo.InvariantCulture)); return;
+                case "error_state": Out(_ctx.CaughtError == null ? "CAST(NULL AS integer)" : _ctx.CaughtError.State.ToString(CultureInfo.InvariantCulture)); return;
+                case "error_line": Out(_ctx.CaughtError == null ? "CAST(NULL AS integer)" : _ctx.CaughtError.Line.ToString(CultureInfo.InvariantCulture)); return;
+                case "error_procedure": Out(_ctx.CaughtError?.Procedure == null ? "CAST(NULL AS text)" : Values.Quote(_ctx.CaughtError.Procedure)); return;
+                case "xact_state": Out(_ctx.InTransaction ? "1" : "0"); return;
                 case "str": Out("str(" + Args(a) + ")"); return;
                 case "string_agg": Out("string_agg(" + Args(a) + ")"); return;
                 default:
                     Out(name + "(" + distinct + (a.Count == 1 && a[0] is ColumnReferenceExpression w && w.ColumnType == ColumnType.Wildcard ? "*" : Args(a)) + ")" + over);
                     return;
+            }
+        }
+
+        /// <summary>The user function a call names (dbo.fn_x(...)), or null.</summary>
+        private FunctionInfo UserFunction(FunctionCall fc)
+            => fc.CallTarget is MultiPartIdentifierCallTarget ? _ctx.Catalog.Function(fc.FunctionName.Value) : null;
+
+        /// <summary>Arguments of a user function call, converted to the parameters' types as SQL Server converts them.</summary>
+        private string UdfArgs(IList<ScalarExpression> args, FunctionInfo fi)
+        {
+            if (fi == null) return Args(args);
+            if (args.Count > fi.Parameters.Count) throw new SqlError(8144, "Procedure or function " + fi.Name + " has too many arguments specified.");
+            var list = new List<string>();
+            for (int i = 0; i < args.Count; i++)
+            {
+                var p = fi.Parameters[i];
+                var arg = args[i];
+                if (Unparen(arg) is DefaultLiteral)
+                {
+                    if (p.Default == null) { list.Add("NULL"); continue; }
+                    arg = p.Default;
+                }
+                list.Add(Capture(() => ConvertCore(p.Type, false, arg, "0")));
+            }
+            if (args.Count < fi.Parameters.Count) throw new SqlError(313, "An insufficient number of arguments were supplied for the procedure or function " + fi.Name + ".");
+            return string.Join(", ", list);
+        }
+
+        /// <summary>A PostgreSQL expression converted to a SQL Server type as an assignment converts it
+        /// (variables of compiled functions, xml values, inserted rows).</summary>
+        public static string AssignPg(string e, SqlType t)
+        {
+            switch (t.Kind)
+            {
+                case SqlKind.VarChar: case SqlKind.NVarChar: case SqlKind.Xml:
+                    return t.Length > 0 ? "left(tsql_tostr(" + e + ", 0), " + t.Length + ")" : "tsql_tostr(" + e + ", 0)";
+                case SqlKind.TinyInt: case SqlKind.SmallInt: case SqlKind.Int: case SqlKind.BigInt:
+                    return "CAST(tsql_toint(" + e + ") AS " + PgTypes.ToPg(t) + ")";
+                case SqlKind.Bit:
+                    return "tsql_tobit(" + e + ")";
+                case SqlKind.DateTime: case SqlKind.DateTime2: case SqlKind.DateTimeOffset:
+                    return "CAST(tsql_todatetime(" + e + ", 0) AS " + PgTypes.ToPg(t) + ")";
+                case SqlKind.Date:
+                    return "CAST(tsql_todatetime(" + e + ", 0) AS date)";
+                default:
+                    return "CAST(" + e + " AS " + PgTypes.ToPg(t) + ")";
             }
         }
 
@@ -131,10 +190,10 @@ namespace SqlServerStandIn.Translate
 
         /// <summary>CONVERT(type, x[, style]) and CAST(x AS type), with SQL Server's conversion rules.</summary>
         private void Convert(DataTypeReference dtr, ScalarExpression x, ScalarExpression styleExpr)
+            => ConvertCore(SqlType.Parse(Text(dtr)), dtr is SqlDataTypeReference sd && IsFixedChar(sd), x, styleExpr == null ? "0" : Sub(styleExpr));
+
+        private void ConvertCore(SqlType target, bool fixedChar, ScalarExpression x, string style)
         {
-            var target = SqlType.Parse(Text(dtr));
-            bool fixedChar = dtr is SqlDataTypeReference sd && IsFixedChar(sd);
-            string style = styleExpr == null ? "0" : Sub(styleExpr);
             string arg = Sub(x);
             var source = TypeOf(x);
             switch (target.Kind)

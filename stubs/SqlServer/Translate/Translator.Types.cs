@@ -39,7 +39,7 @@ namespace SqlServerStandIn.Translate
         private Scope ScopeOfTable(string table, string alias, Scope parent)
         {
             var s = new Scope { Parent = parent };
-            s.Sources.Add(new Source { Alias = alias ?? table, Table = _ctx.Catalog.Table(table) });
+            s.Sources.Add(new Source { Alias = alias ?? table, Table = _ctx.FindTable(table) });
             return s;
         }
 
@@ -61,7 +61,20 @@ namespace SqlServerStandIn.Translate
                         if (nt.SchemaObject.SchemaIdentifier == null && _ctes.TryGetValue(name, out var cols))
                             s.Sources.Add(new Source { Alias = alias, Columns = cols });
                         else
-                            s.Sources.Add(new Source { Alias = alias, Table = _ctx.Catalog.Table(name) });
+                            s.Sources.Add(new Source { Alias = alias, Table = _ctx.FindTable(name) });
+                        break;
+                    }
+                case VariableTableReference vt:
+                    s.Sources.Add(new Source { Alias = vt.Alias?.Value ?? vt.Variable.Name, Table = _ctx.FindTable(vt.Variable.Name) });
+                    break;
+                case PivotedTableReference pv:
+                    s.Sources.Add(new Source { Alias = pv.Alias?.Value, Columns = PivotColumns(pv, s.Parent, out _) });
+                    break;
+                case SchemaObjectFunctionTableReference ft when _ctx.Catalog.Function(ft.SchemaObject.BaseIdentifier.Value) is FunctionInfo fi:
+                    {
+                        var cols = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
+                        for (int i = 0; i < fi.Columns.Count; i++) cols[i < ft.Columns.Count ? ft.Columns[i].Value : fi.Columns[i].Name] = fi.Columns[i].Type;
+                        s.Sources.Add(new Source { Alias = ft.Alias?.Value ?? fi.Name, Columns = cols });
                         break;
                     }
                 case QueryDerivedTable dt:
@@ -127,8 +140,12 @@ namespace SqlServerStandIn.Translate
             return result;
         }
 
-        private SqlType ColumnTypeOf(ColumnReferenceExpression c)
+        private SqlType ColumnTypeOf(ColumnReferenceExpression c) => ColumnSource(c, out var t) != null ? t : null;
+
+        /// <summary>The source (table, derived table, CTE) in scope that a column reference names, and its type.</summary>
+        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type)
         {
+            type = null;
             if (c.ColumnType != Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular || c.MultiPartIdentifier == null) return null;
             var ids = c.MultiPartIdentifier.Identifiers;
             string col = ids[ids.Count - 1].Value;
@@ -138,10 +155,17 @@ namespace SqlServerStandIn.Translate
                 foreach (var src in s.Sources)
                 {
                     if (qual != null && !string.Equals(src.Alias, qual, StringComparison.OrdinalIgnoreCase)) continue;
-                    if (src.TryFind(col, out var t)) return t;
+                    if (src.TryFind(col, out type)) return src;
                 }
             }
             return null;
+        }
+
+        /// <summary>The column name as its table declares it (temp tables included), for result column names.</summary>
+        private string DeclaredColumn(ColumnReferenceExpression c)
+        {
+            var src = ColumnSource(c, out _);
+            return src?.Table?.Find(c.MultiPartIdentifier.Identifiers.Last().Value)?.Name;
         }
 
         /// <summary>The SQL Server type of an expression, or null when the translator cannot tell.</summary>
@@ -192,7 +216,8 @@ namespace SqlServerStandIn.Translate
 
         private SqlType FunctionType(FunctionCall fc)
         {
-            if (fc.CallTarget != null) return null;
+            if (fc.CallTarget != null)
+                return UserFunction(fc)?.ReturnType ?? (IsXmlMethod(fc.FunctionName.Value) && fc.FunctionName.Value.ToLowerInvariant() == "value" ? XmlValueType(fc) : null);
             var a = fc.Parameters;
             switch (fc.FunctionName.Value.ToLowerInvariant())
             {
@@ -219,6 +244,10 @@ namespace SqlServerStandIn.Translate
                     return SqlType.Of(SqlKind.VarChar, 8000);
                 case "power": case "sqrt": case "exp": case "log": case "log10": case "rand": case "pi": case "sin": case "cos":
                     return new SqlType(SqlKind.Float);
+                case "error_message": case "error_procedure":
+                    return SqlType.Of(SqlKind.NVarChar, 4000);
+                case "error_number": case "error_severity": case "error_state": case "error_line": case "xact_state":
+                    return new SqlType(SqlKind.Int);
                 case "scope_identity": case "ident_current":
                     return SqlType.Of(SqlKind.Decimal, -1, 38, 0);
                 default: return null;

@@ -26,6 +26,7 @@ namespace SqlServerStandIn.Translate
         private QueryExpression _topQuery;
         private readonly List<(Scope scope, HashSet<string> exprs)> _grouped = new List<(Scope, HashSet<string>)>();
         private int _noName;
+        private Func<SelectSetVariable, ScalarExpression> _assigned;
 
         private Translator(ITranslateContext ctx) { _ctx = ctx; }
 
@@ -75,9 +76,10 @@ namespace SqlServerStandIn.Translate
         }
 
         /// <summary>SELECT @a = x, @b = y FROM ... becomes SELECT x, y FROM ...; the session assigns the values.</summary>
-        public static PgStatement TranslateAssignmentSelect(SelectStatement sel, QuerySpecification qs, ITranslateContext ctx)
+        public static PgStatement TranslateAssignmentSelect(SelectStatement sel, QuerySpecification qs, ITranslateContext ctx,
+                                                             Func<SelectSetVariable, ScalarExpression> expression = null)
         {
-            var t = new Translator(ctx) { _tokens = sel.ScriptTokenStream };
+            var t = new Translator(ctx) { _tokens = sel.ScriptTokenStream, _assigned = expression };
             if (sel.WithCtesAndXmlNamespaces != null) t.Emit(sel.WithCtesAndXmlNamespaces);
             t.QuerySpec(qs, assignment: true);
             t._result.Sql = t._sb.ToString();
@@ -107,6 +109,15 @@ namespace SqlServerStandIn.Translate
         private string Sub(TSqlFragment f) => f == null ? "" : Capture(() => Emit(f));
 
         public static string Ident(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
+
+        /// <summary>The PostgreSQL name of a table: ##global tables live in schema tsql_global, table variables
+        /// in session temp tables, #temp tables are PostgreSQL temp tables.</summary>
+        public static string TableSql(string name, ITranslateContext ctx)
+        {
+            if (name.StartsWith("@")) return Ident(ctx.TableVariable(name));
+            if (name.StartsWith("##")) return "tsql_global." + Ident(name);
+            return Ident(name);
+        }
 
         /// <summary>The T-SQL text of a fragment.</summary>
         public static string Text(TSqlFragment f)
@@ -175,6 +186,7 @@ namespace SqlServerStandIn.Translate
                         if (_sb.Length > 0 && _sb[_sb.Length - 1] != ' ') _sb.Append(' ');
                         break;
                     case TSqlTokenType.Semicolon:
+                    case TSqlTokenType.Exists:      // written by ExistsPredicate
                         break;
                     case TSqlTokenType.QuotedIdentifier:
                         Out(Ident(tok.Text.Substring(1, tok.Text.Length - 2)));
@@ -264,6 +276,13 @@ namespace SqlServerStandIn.Translate
                 case SelectScalarExpression sse: SelectScalar(sse); return;
                 case SelectStarExpression star: SelectStar(star); return;
                 case NamedTableReference nt: NamedTable(nt); return;
+                case VariableTableReference vt:
+                    Out(TableSql(vt.Variable.Name, _ctx));
+                    if (vt.Alias != null) Out(" AS " + Ident(vt.Alias.Value));
+                    return;
+                case PivotedTableReference pv: Pivot(pv); return;
+                case SchemaObjectFunctionTableReference ft: FunctionTable(ft); return;
+                case VariableMethodCallTableReference vm: XmlNodes(vm.MethodName.Value, Sub(vm.Variable), vm.Parameters, vm.Alias, vm.Columns); return;
                 case QueryDerivedTable dt: DerivedTable(dt); return;
                 case UnqualifiedJoin uj: UnqualifiedJoin(uj); return;
                 case FunctionCall fc: Function(fc); return;
@@ -279,6 +298,7 @@ namespace SqlServerStandIn.Translate
                 case SimpleCaseExpression smc: SimpleCase(smc); return;
                 case BinaryExpression be: Binary(be); return;
                 case LikePredicate lp: Like(lp); return;
+                case ExistsPredicate ep: Out(" EXISTS "); Emit(ep.Subquery); return;   // its tokens start at '(', without EXISTS
                 case ExpressionWithSortOrder es: SortItem(es); return;
                 case SqlDataTypeReference dtr: Out(PgTypes.ToPg(SqlType.Parse(Text(dtr)), IsFixedChar(dtr))); return;
                 case UserDataTypeReference udt: Out(PgTypes.ToPg(SqlType.Parse(Text(udt)))); return;
@@ -299,7 +319,7 @@ namespace SqlServerStandIn.Translate
             string name = son.BaseIdentifier.Value;
             if (schema == "sys") Out("sys." + Ident(name));
             else if (schema == "information_schema") Out("tsql_information_schema." + Ident(name));
-            else Out(Ident(name));
+            else Out(TableSql(name, _ctx));
         }
 
         private void Column(ColumnReferenceExpression c)
@@ -322,6 +342,8 @@ namespace SqlServerStandIn.Translate
 
         private void Variable(string name)
         {
+            var pgVar = _ctx.VariableSql(name);
+            if (pgVar != null) { Out(pgVar); return; }
             if (!_ctx.TryGetVariable(name, out var type, out var value))
                 throw new SqlError(137, "Must declare the scalar variable \"" + name + "\".", 15);
             Out(Values.Literal(type, value));
@@ -334,13 +356,14 @@ namespace SqlServerStandIn.Translate
                 case "@@rowcount": Out(_ctx.RowCount.ToString(CultureInfo.InvariantCulture)); return;
                 case "@@identity": Out(IdentityLiteral()); return;
                 case "@@datefirst": Out(_ctx.DateFirst.ToString(CultureInfo.InvariantCulture)); return;
-                case "@@trancount": Out(_ctx.InTransaction ? "1" : "0"); return;
-                case "@@error": Out("0"); return;
+                case "@@trancount": Out(_ctx.TranCount.ToString(CultureInfo.InvariantCulture)); return;
+                case "@@error": Out(_ctx.ErrorNumber.ToString(CultureInfo.InvariantCulture)); return;
+                case "@@nestlevel": case "@@procid": Out("0"); return;
                 case "@@spid": Out("pg_backend_pid()"); return;
                 case "@@version": Out("'Microsoft SQL Server 2014 - 12.0.2000.8 (stand-in on PostgreSQL)'"); return;
                 case "@@servername": case "@@servicename": Out("'ESHOP5-STANDIN'"); return;
                 case "@@language": Out("'us_english'"); return;
-                case "@@fetch_status": Out("(-1)"); return;
+                case "@@fetch_status": Out("(" + _ctx.FetchStatus.ToString(CultureInfo.InvariantCulture) + ")"); return;
                 default: throw SqlError.NotSupported(name);
             }
         }
@@ -353,7 +376,8 @@ namespace SqlServerStandIn.Translate
         {
             if (s.Into != null)
             {
-                bool temp = s.Into.BaseIdentifier.Value.StartsWith("#");
+                string into = s.Into.BaseIdentifier.Value;
+                bool temp = into.StartsWith("#") && !into.StartsWith("##");
                 Out(temp ? "CREATE TEMP TABLE " : "CREATE TABLE ");
                 Emit(s.Into);
                 Out(" AS ");
@@ -421,6 +445,7 @@ namespace SqlServerStandIn.Translate
 
         private void QuerySpec(QuerySpecification q, bool assignment)
         {
+            if (q.ForClause is XmlForClause xml) { ForXmlPath(q, xml); return; }
             var outer = _scope;
             _scope = BuildScope(q.FromClause, outer);
             bool top = ReferenceEquals(_topQuery, q);
@@ -444,7 +469,7 @@ namespace SqlServerStandIn.Translate
                     first = false;
                     if (e is SelectSetVariable ssv)
                     {
-                        Emit(ssv.Expression);
+                        Emit(_assigned?.Invoke(ssv) ?? ssv.Expression);
                         continue;
                     }
                     if (top && e is SelectScalarExpression se && se.ColumnName == null && !(Unparen(se.Expression) is ColumnReferenceExpression))
@@ -522,7 +547,7 @@ namespace SqlServerStandIn.Translate
             else if (Unparen(se.Expression) is ColumnReferenceExpression cr && cr.ColumnType == ColumnType.Regular)
             {
                 string name = cr.MultiPartIdentifier.Identifiers.Last().Value;
-                string declared = _ctx.Catalog.DeclaredName(name.ToLowerInvariant());
+                string declared = DeclaredColumn(cr) ?? _ctx.Catalog.DeclaredName(name.ToLowerInvariant());
                 _result.Aliases.TryAdd(name.ToLowerInvariant(), declared ?? name);
             }
         }
@@ -572,6 +597,7 @@ namespace SqlServerStandIn.Translate
         private string TargetName(TableReference t)
         {
             if (t is NamedTableReference nt) return nt.SchemaObject.BaseIdentifier.Value;
+            if (t is VariableTableReference vt) return vt.Variable.Name;
             throw SqlError.NotSupported("this kind of DML target");
         }
 
@@ -581,9 +607,8 @@ namespace SqlServerStandIn.Translate
             if (ins.WithCtesAndXmlNamespaces != null) { Emit(ins.WithCtesAndXmlNamespaces); Out(" "); }
             if (spec.TopRowFilter != null) throw SqlError.NotSupported("INSERT TOP");
             string table = TargetName(spec.Target);
-            var info = _ctx.Catalog.Table(table);
-            Out("INSERT INTO ");
-            Emit(((NamedTableReference)spec.Target).SchemaObject);
+            var info = _ctx.FindTable(table);
+            Out("INSERT INTO " + TableSql(table, _ctx));
             var colTypes = new List<SqlType>();
             if (spec.Columns.Count > 0)
             {
@@ -629,7 +654,7 @@ namespace SqlServerStandIn.Translate
         }
 
         /// <summary>Finds the FROM-clause table that an UPDATE/DELETE target names (by alias or by table name).</summary>
-        private static NamedTableReference FindTarget(IList<TableReference> refs, string name)
+        private static TableReferenceWithAlias FindTarget(IList<TableReference> refs, string name)
         {
             foreach (var r in refs)
             {
@@ -638,6 +663,10 @@ namespace SqlServerStandIn.Translate
                     case NamedTableReference nt:
                         if (string.Equals(nt.Alias?.Value, name, StringComparison.OrdinalIgnoreCase) ||
                             (nt.Alias == null && string.Equals(nt.SchemaObject.BaseIdentifier.Value, name, StringComparison.OrdinalIgnoreCase))) return nt;
+                        break;
+                    case VariableTableReference vt:
+                        if (string.Equals(vt.Alias?.Value, name, StringComparison.OrdinalIgnoreCase) ||
+                            (vt.Alias == null && string.Equals(vt.Variable.Name, name, StringComparison.OrdinalIgnoreCase))) return vt;
                         break;
                     case JoinTableReference j:
                         var f = FindTarget(new[] { j.FirstTableReference, j.SecondTableReference }, name);
@@ -656,83 +685,85 @@ namespace SqlServerStandIn.Translate
         {
             var spec = up.UpdateSpecification;
             if (up.WithCtesAndXmlNamespaces != null) { Emit(up.WithCtesAndXmlNamespaces); Out(" "); }
-            if (spec.TopRowFilter != null) throw SqlError.NotSupported("UPDATE TOP");
             if (spec.OutputClause != null || spec.OutputIntoClause != null) throw SqlError.NotSupported("the OUTPUT clause");
+            if (spec.WhereClause?.Cursor != null) throw SqlError.NotSupported("WHERE CURRENT OF");
             string target = TargetName(spec.Target);
-            NamedTableReference inFrom = spec.FromClause == null ? null : FindTarget(spec.FromClause.TableReferences, target);
-            string table = inFrom != null ? inFrom.SchemaObject.BaseIdentifier.Value : target;
-            var info = _ctx.Catalog.Table(table);
+            var inFrom = spec.FromClause == null ? null : FindTarget(spec.FromClause.TableReferences, target);
+            string table = inFrom != null ? TargetName(inFrom) : target;
+            var info = _ctx.FindTable(table);
             var outer = _scope;
-            _scope = spec.FromClause != null ? BuildScope(spec.FromClause, outer) : ScopeOfTable(table, ((NamedTableReference)spec.Target).Alias?.Value, outer);
+            string alias = (spec.Target as TableReferenceWithAlias)?.Alias?.Value;
+            _scope = spec.FromClause != null ? BuildScope(spec.FromClause, outer) : ScopeOfTable(table, alias, outer);
             try
             {
-                Out("UPDATE " + Ident(table));
-                string self = null;
-                if (inFrom != null) { self = "__upd"; Out(" AS " + self); }
-                Out(" SET ");
-                bool first = true;
+                var sets = new List<(string col, string value)>();
                 foreach (var sc in spec.SetClauses)
                 {
-                    if (!first) Out(", ");
-                    first = false;
-                    if (sc is AssignmentSetClause a && a.Column != null)
+                    if (!(sc is AssignmentSetClause a && a.Column != null)) throw SqlError.NotSupported("SET @variable in UPDATE");
+                    string col = a.Column.MultiPartIdentifier.Identifiers.Last().Value;
+                    var ctype = info?.Find(col)?.Type;
+                    if (a.AssignmentKind == AssignmentKind.Equals) { sets.Add((col, Coerce(a.NewValue, ctype))); continue; }
+                    string op = a.AssignmentKind switch
                     {
-                        string col = a.Column.MultiPartIdentifier.Identifiers.Last().Value;
-                        var ctype = info?.Find(col)?.Type;
-                        Out(Ident(col) + " = ");
-                        if (a.AssignmentKind == AssignmentKind.Equals) Out(Coerce(a.NewValue, ctype));
-                        else
-                        {
-                            string op = a.AssignmentKind switch
-                            {
-                                AssignmentKind.AddEquals => "+", AssignmentKind.SubtractEquals => "-", AssignmentKind.MultiplyEquals => "*",
-                                AssignmentKind.DivideEquals => "/", AssignmentKind.ModEquals => "%", _ => throw SqlError.NotSupported("this compound assignment")
-                            };
-                            Out((inFrom != null ? Ident(inFrom.Alias?.Value ?? table) + "." : "") + Ident(col) + " " + op + " (" + Sub(a.NewValue) + ")");
-                        }
-                    }
-                    else throw SqlError.NotSupported("SET @variable in UPDATE");
+                        AssignmentKind.AddEquals => "+", AssignmentKind.SubtractEquals => "-", AssignmentKind.MultiplyEquals => "*",
+                        AssignmentKind.DivideEquals => "/", AssignmentKind.ModEquals => "%", _ => throw SqlError.NotSupported("this compound assignment")
+                    };
+                    string self = inFrom != null ? Qualifier(inFrom, table) + "." : spec.TopRowFilter != null ? Ident(alias ?? table) + "." : "";
+                    sets.Add((col, self + Ident(col) + " " + op + " (" + Sub(a.NewValue) + ")"));
                 }
-                if (spec.FromClause != null)
+                if (inFrom == null && spec.TopRowFilter == null)
                 {
-                    Out(" FROM ");
-                    FromList(spec.FromClause.TableReferences);
+                    Out("UPDATE " + TableSql(table, _ctx) + " SET " + string.Join(", ", sets.Select(x => Ident(x.col) + " = " + x.value)));
+                    if (spec.FromClause != null) { Out(" FROM "); FromList(spec.FromClause.TableReferences); }
+                    if (spec.WhereClause != null) { Out(" WHERE "); Emit(spec.WhereClause.SearchCondition); }
+                    return;
                 }
-                var conds = new List<string>();
-                if (inFrom != null) conds.Add(self + ".ctid = " + Ident(inFrom.Alias?.Value ?? table) + ".ctid");
-                if (spec.WhereClause != null)
-                {
-                    if (spec.WhereClause.Cursor != null) throw SqlError.NotSupported("WHERE CURRENT OF");
-                    conds.Add("(" + Sub(spec.WhereClause.SearchCondition) + ")");
-                }
-                if (conds.Count > 0) Out(" WHERE " + string.Join(" AND ", conds));
+                // the target is one of the FROM tables (UPDATE alias SET ... FROM ... JOIN), or TOP limits the rows:
+                // the new values are worked out over the FROM rows, then written to the target rows they came from
+                string q = inFrom != null ? Qualifier(inFrom, table) : Ident(alias ?? table);
+                Out("UPDATE " + TableSql(table, _ctx) + " AS __upd SET " + string.Join(", ", sets.Select((x, i) => Ident(x.col) + " = __src.__v" + i)));
+                Out(" FROM (SELECT " + q + ".ctid AS __ctid" + string.Concat(sets.Select((x, i) => ", " + x.value + " AS __v" + i)) + " FROM ");
+                if (spec.FromClause != null) FromList(spec.FromClause.TableReferences);
+                else Out(TableSql(table, _ctx) + " AS " + q);
+                if (spec.WhereClause != null) { Out(" WHERE "); Emit(spec.WhereClause.SearchCondition); }
+                if (spec.TopRowFilter != null) { Out(" LIMIT "); Emit(spec.TopRowFilter.Expression); }
+                Out(") AS __src WHERE __upd.ctid = __src.__ctid");
             }
             finally { _scope = outer; }
         }
+
+        private string Qualifier(TableReferenceWithAlias r, string table)
+            => r.Alias != null ? Ident(r.Alias.Value) : table.StartsWith("@") ? Ident(_ctx.TableVariable(table)) : Ident(table);
 
         private void Delete(DeleteStatement del)
         {
             var spec = del.DeleteSpecification;
             if (del.WithCtesAndXmlNamespaces != null) { Emit(del.WithCtesAndXmlNamespaces); Out(" "); }
-            if (spec.TopRowFilter != null) throw SqlError.NotSupported("DELETE TOP");
             if (spec.OutputClause != null || spec.OutputIntoClause != null) throw SqlError.NotSupported("the OUTPUT clause");
+            if (spec.WhereClause?.Cursor != null) throw SqlError.NotSupported("WHERE CURRENT OF");
             string target = TargetName(spec.Target);
-            NamedTableReference inFrom = spec.FromClause == null ? null : FindTarget(spec.FromClause.TableReferences, target);
-            string table = inFrom != null ? inFrom.SchemaObject.BaseIdentifier.Value : target;
+            var inFrom = spec.FromClause == null ? null : FindTarget(spec.FromClause.TableReferences, target);
+            string table = inFrom != null ? TargetName(inFrom) : target;
+            string alias = (spec.Target as TableReferenceWithAlias)?.Alias?.Value;
             var outer = _scope;
-            _scope = spec.FromClause != null ? BuildScope(spec.FromClause, outer) : ScopeOfTable(table, null, outer);
+            _scope = spec.FromClause != null ? BuildScope(spec.FromClause, outer) : ScopeOfTable(table, alias, outer);
             try
             {
-                Out("DELETE FROM " + Ident(table));
-                var conds = new List<string>();
-                if (spec.FromClause != null)
+                if (inFrom == null && spec.TopRowFilter == null)
                 {
-                    if (inFrom != null) { Out(" AS __del"); conds.Add("__del.ctid = " + Ident(inFrom.Alias?.Value ?? table) + ".ctid"); }
-                    Out(" USING ");
-                    FromList(spec.FromClause.TableReferences);
+                    Out("DELETE FROM " + TableSql(table, _ctx));
+                    if (spec.FromClause != null) { Out(" USING "); FromList(spec.FromClause.TableReferences); }
+                    if (spec.WhereClause != null) { Out(" WHERE "); Emit(spec.WhereClause.SearchCondition); }
+                    return;
                 }
-                if (spec.WhereClause != null) conds.Add("(" + Sub(spec.WhereClause.SearchCondition) + ")");
-                if (conds.Count > 0) Out(" WHERE " + string.Join(" AND ", conds));
+                // the target is one of the FROM tables, or TOP limits the rows: the rows to go are picked by ctid
+                string q = inFrom != null ? Qualifier(inFrom, table) : Ident(alias ?? table);
+                Out("DELETE FROM " + TableSql(table, _ctx) + " AS __del WHERE __del.ctid IN (SELECT " + q + ".ctid FROM ");
+                if (spec.FromClause != null) FromList(spec.FromClause.TableReferences);
+                else Out(TableSql(table, _ctx) + " AS " + q);
+                if (spec.WhereClause != null) { Out(" WHERE "); Emit(spec.WhereClause.SearchCondition); }
+                if (spec.TopRowFilter != null) { Out(" LIMIT "); Emit(spec.TopRowFilter.Expression); }
+                Out(")");
             }
             finally { _scope = outer; }
         }

@@ -12,6 +12,7 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 
 namespace EVMETOR.ESHOP5.Web
 {
@@ -25,6 +26,9 @@ namespace EVMETOR.ESHOP5.Web
     public class ApiHandler : IHttpHandler
     {
         private static readonly Assembly Application = typeof(EVMETOR.ESHOP5.Application.ReferenceColumnDTO).Assembly;
+
+        /// <summary>Arguments and results carry every public property, also on DTOs marked [DataContract] without [DataMember].</summary>
+        private static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new AllPropertiesResolver() });
 
         public bool IsReusable { get { return true; } }
 
@@ -93,7 +97,7 @@ namespace EVMETOR.ESHOP5.Web
                     JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
                         .Select(p => p.Value).FirstOrDefault();
                     if (token != null && !pars[i].IsOut)
-                        values[i] = token.ToObject(pt);
+                        values[i] = token.ToObject(pt, Serializer);
                     else if (pars[i].HasDefaultValue)
                         values[i] = pars[i].DefaultValue;
                     else
@@ -113,9 +117,9 @@ namespace EVMETOR.ESHOP5.Web
                 var outs = new JObject();
                 for (int i = 0; i < pars.Length; i++)
                     if (pars[i].ParameterType.IsByRef)
-                        outs[pars[i].Name] = values[i] == null ? JValue.CreateNull() : JToken.FromObject(values[i]);
+                        outs[pars[i].Name] = values[i] == null ? JValue.CreateNull() : JToken.FromObject(values[i], Serializer);
                 var answer = new JObject();
-                answer["result"] = target.ReturnType == typeof(void) || result == null ? JValue.CreateNull() : JToken.FromObject(result);
+                answer["result"] = target.ReturnType == typeof(void) || result == null ? JValue.CreateNull() : JToken.FromObject(result, Serializer);
                 answer["out"] = outs;
                 status = 200;
                 return answer.ToString(Formatting.None);
@@ -182,6 +186,26 @@ namespace EVMETOR.ESHOP5.Web
                 .OrderByDescending(m => m.GetParameters().Count(p => given.Contains(p.Name)))
                 .ThenBy(m => m.GetParameters().Length)
                 .FirstOrDefault();
+        }
+
+        private sealed class AllPropertiesResolver : DefaultContractResolver
+        {
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            {
+                if (objectType.GetCustomAttribute<System.Runtime.Serialization.DataContractAttribute>() == null)
+                    return base.GetSerializableMembers(objectType);
+                return objectType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(p => p.GetIndexParameters().Length == 0 && p.GetCustomAttribute<JsonIgnoreAttribute>() == null)
+                    .Cast<MemberInfo>().ToList();
+            }
+
+            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+            {
+                JsonProperty property = base.CreateProperty(member, memberSerialization);
+                if (member.GetCustomAttribute<JsonIgnoreAttribute>() == null)
+                    property.Ignored = false;
+                return property;
+            }
         }
 
         private static string Error(string message)

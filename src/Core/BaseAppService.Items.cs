@@ -90,9 +90,11 @@ namespace EVMETOR.ESHOP5.Application.Core
                        from s in ss.DefaultIfEmpty()
                        join br0 in db.t_bd_item_brand on i.item_brand equals br0.item_brand into brs
                        from br in brs.DefaultIfEmpty()
+                       join cls0 in db.t_bd_item_cls on i.item_clsno equals cls0.item_clsno into clss
+                       from cls in clss.DefaultIfEmpty()
                        select new
                        {
-                           i, p, s, br,
+                           i, p, s, br, cls,
                            barcode = (string)null, place_no = (string)null, place_name = (string)null
                        };
 
@@ -103,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                        from b in bs.DefaultIfEmpty()
                        select new
                        {
-                           r.i, r.p, r.s, r.br, barcode = b.item_barcode, r.place_no, r.place_name
+                           r.i, r.p, r.s, r.br, r.cls, barcode = b.item_barcode, r.place_no, r.place_name
                        };
             }
             if (withPlaces)
@@ -117,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                                     select pl).FirstOrDefault()
                        select new
                        {
-                           r.i, r.p, r.s, r.br, r.barcode, place_no = place.place_no, place_name = place.place_name
+                           r.i, r.p, r.s, r.br, r.cls, r.barcode, place_no = place.place_no, place_name = place.place_name
                        };
             }
 
@@ -134,6 +136,9 @@ namespace EVMETOR.ESHOP5.Application.Core
                        item_clsno = r.i.item_clsno,
                        item_brand = r.i.item_brand,
                        item_brandname = r.br.item_brandname,
+                       item_clsname = r.cls.item_clsname,
+                       package_ratio = r.i.package_ratio,
+                       supcust_no = r.p.supcust_no ?? r.i.main_supcust,
                        main_supcust = r.i.main_supcust,
                        item_stock = r.i.item_stock,
                        combine_sta = r.i.combine_sta,

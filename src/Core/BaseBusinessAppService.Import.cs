@@ -207,7 +207,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             List<TDetailDTO> lines = ExportedLines(sheetNo, ref error);
             if (lines == null)
                 return false;
-            dt.Merge(lines.Select(l => new ExportDetailLine
+            dt.Merge(lines.Select(l => new ExportedDetailLine
             {
                 item_no = l.item_no,
                 item_name = l.item_name,
@@ -249,7 +249,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             return lines;
         }
 
-        private sealed class ExportDetailLine
+        private sealed class ExportedDetailLine
         {
             public string item_no { get; set; }
             public string item_name { get; set; }

@@ -246,6 +246,37 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
+        /// The line the code names among lines already built: by item code, then the barcode the
+        /// line carries, then through the barcode list given; null when none matches.
+        /// </summary>
+        protected virtual TDetailDTO GetFirstItem(string itemNo, List<TDetailDTO> items, List<t_bd_item_barcode> lstBarcode = null)
+        {
+            if (items == null || itemNo == null)
+                return null;
+            string code = itemNo.Trim();
+            TDetailDTO line = items.FirstOrDefault(i => i.item_no != null && i.item_no.Trim() == code)
+                ?? items.FirstOrDefault(i => (i.barcode != null && i.barcode.Trim() == code) || (i.item_barcode != null && i.item_barcode.Trim() == code));
+            if (line == null && lstBarcode != null)
+            {
+                t_bd_item_barcode barcode = lstBarcode.FirstOrDefault(b => (b.item_barcode != null && b.item_barcode.Trim() == code) || (b.barcode != null && b.barcode.Trim() == code));
+                if (barcode != null)
+                    line = items.FirstOrDefault(i => i.item_no == barcode.item_no);
+            }
+            return line;
+        }
+
+        /// <summary>
+        /// One row per item as a query: the first row of each item (by barcode and place), so
+        /// that the database pages and counts the items.
+        /// </summary>
+        protected IQueryable<DistinctInnerItemInfo> DistinctQueryableItems(IQueryable<InnerItemInfo> items)
+        {
+            IQueryable<InnerItemInfo> firstRows = items.GroupBy(i => i.item_no)
+                .Select(g => g.OrderBy(i => i.item_barcode).ThenBy(i => i.place_no).FirstOrDefault());
+            return PropertyAccess.Project<InnerItemInfo, DistinctInnerItemInfo>(firstRows);
+        }
+
+        /// <summary>
         /// The item type picked when a code matches items of several types, leaving out the types
         /// of the filter: ordinary ("0") first, then split ("2"), automatic conversion ("4") and
         /// "5"; "0" when none of them is left.
@@ -300,7 +331,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             bool byPlace = !string.IsNullOrEmpty(QueryValue(queryParams, "requirePlace"));
             bool exactMatch = SIConverter.TryBool(QueryValue(queryParams, "isItemExactMatch"));
 
-            FreshCode fresh = ReadFreshCode(itemNo);
+            ScaleLabelCode fresh = ReadScaleLabelCode(itemNo);
             if (fresh.IsFresh)
                 itemNo = fresh.ItemNo;
 
@@ -339,6 +370,88 @@ namespace EVMETOR.ESHOP5.Application.Core
             FreshItem(itemDTO, fresh.IsFresh, fresh.Amount, fresh.ByWeight);
             RefreshItemDTO(itemDTO);
             return 1;
+        }
+
+        /// <summary>
+        /// 录入商品编码 through the SQL item query (GetItemsByBaseWhereSQL), for the sheets whose
+        /// setting enterQueryItem_alpha asks for it: the typed text matches exactly with
+        /// isItemExactMatch, otherwise anywhere ("%text%"); then as GetItems.
+        /// </summary>
+        protected int GetItems_beta(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, out TItemDTO itemDTO, ref string msg)
+        {
+            itemDTO = null;
+            queryParams = queryParams ?? new Dictionary<string, object>();
+            string itemNo = QueryValue(queryParams, "itemNo");
+            ScaleLabelCode fresh = ReadScaleLabelCode(itemNo);
+            if (fresh.IsFresh)
+                itemNo = fresh.ItemNo;
+            bool exact = SIConverter.TryBool(QueryValue(queryParams, "isItemExactMatch"));
+            var sqlParams = new Dictionary<string, object>(queryParams);
+            sqlParams["itemNo"] = itemNo;
+            List<InnerItemInfo> items = Repository.QueryReadUncommitted<InnerItemInfo>(GetItemsByBaseWhereSQL(stockNo, sqlParams, curOperId, curBranchNo),
+                new SqlParameter("@branchno", stockNo ?? string.Empty),
+                new SqlParameter("@itemno", exact ? itemNo : "%" + itemNo + "%"));
+            foreach (Expression<Func<InnerItemInfo, bool>> where in CreateOnItemEnterWhereExpr(queryParams) ?? new List<Expression<Func<InnerItemInfo, bool>>>())
+                items = items.Where(where.Compile()).ToList();
+
+            List<InnerItemInfo> validItems;
+            if (ValidateItems(items, itemNo, out validItems, ref msg) == 0)
+                return 0;
+            List<DistinctInnerItemInfo> distinct = DistinctQueryableItems(validItems);
+            if (distinct.Count != 1)
+            {
+                InnerItemInfo named = GetFirstItem(itemNo, validItems);
+                if (named == null)
+                    return distinct.Count;
+                distinct = new List<DistinctInnerItemInfo> { named };
+            }
+            DistinctInnerItemInfo item = distinct[0];
+            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
+            itemDTO = Convert2ItemDTO(item);
+            if (fresh.IsFresh && fresh.ByWeight)
+                itemDTO.real_qty = fresh.Qty;
+            FreshItem(itemDTO, fresh.IsFresh, fresh.Amount, fresh.ByWeight);
+            RefreshItemDTO(itemDTO);
+            return 1;
+        }
+
+        /// <summary>
+        /// 选择商品（列表） through the SQL item query (GetItemsBy{Cls,Brand,Supply}NoSQL), for the
+        /// sheets whose setting enterQueryItem_alpha asks for it; null for another type, so that
+        /// the caller falls back to LoadSelectItems. Sorted by SortList, one page when both paging
+        /// values are given; total counts all.
+        /// </summary>
+        protected List<TItemDTO> LoadSelectItems_alpha(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId,
+            string currentBranchNo, int? pageIndex, int? pageSize, out int total)
+        {
+            total = 0;
+            dicQueryParams = dicQueryParams ?? new Dictionary<string, object>();
+            string sql;
+            switch (type)
+            {
+                case "cls":
+                    sql = GetItemsByClsNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
+                    break;
+                case "brand":
+                    sql = GetItemsByBrandNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
+                    break;
+                case "supply":
+                    sql = GetItemsBySupplyNoSQL(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
+                    break;
+                default:
+                    return null;
+            }
+            string itemNo = QueryValue(dicQueryParams, "itemNo");
+            bool exact = SIConverter.TryBool(QueryValue(dicQueryParams, "isItemExactMatch"));
+            List<TItemDTO> items = Repository.QueryReadUncommitted<TItemDTO>(sql,
+                new SqlParameter("@branchno", stockNo ?? string.Empty),
+                new SqlParameter("@itemno", exact ? itemNo : "%" + itemNo + "%"));
+            items = SortList(items, dicQueryParams);
+            total = items.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+                items = items.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            items.ForEach(RefreshItemDTO);
+            return items;
         }
 
         /// <summary>
@@ -505,7 +618,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                 return 0;
             }
             string code = itemNo.Trim();
-            FreshCode fresh = ReadFreshCode(code);
+            ScaleLabelCode fresh = ReadScaleLabelCode(code);
             if (fresh.IsFresh)
                 code = fresh.ItemNo;
             code = GetScanDetailBefore(dicQueryParams, code, curOperId, curBranchNo);
@@ -687,7 +800,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                 sql.Append("TOP (" + top + ") ");
             sql.Append("ii.item_no, ii.item_name, ii.item_subno, ii.item_size, ii.unit_no, ii.item_rem, ii.item_supcust, ii.item_clsno, ii.item_brand,");
             sql.Append(" ISNULL(ic.item_clsname,'') AS item_clsname, ISNULL(ibr.item_brandname,'') AS item_brandname, ii.main_supcust,");
-            sql.Append(" ISNULL(bp.supcust_no, ii.main_supcust) AS supcust_no, ii.item_stock, ii.combine_sta, ISNULL(bp.sale_flag, ii.sale_flag) AS sale_flag,");
+            sql.Append(" ISNULL(bp.supcust_no, ii.main_supcust) AS supcust_no, sup.sup_name, ii.package_ratio, ii.item_englishname, ii.item_stock, ii.combine_sta, ISNULL(bp.sale_flag, ii.sale_flag) AS sale_flag,");
             sql.Append(" ii.status, ii.stock_type, ii.product_area, ii.try_flag, ii.item_sup_flag, ii.day_clean, ii.box_conn_qty, ii.valid_days,");
             sql.Append(" CAST(ii.not_sale_days AS int) AS not_sale_days, ii.build_date, ii.price AS item_price,");
             sql.Append(" CAST(ii.purchase_spec AS numeric(18,4)) AS purchase_spec, CAST(ii.shipment_spec AS numeric(18,4)) AS shipment_spec,");
@@ -710,6 +823,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             sql.Append(" FROM t_bd_item_info ii");
             sql.Append(" LEFT JOIN t_bd_item_cls ic ON ic.item_clsno = ii.item_clsno");
             sql.Append(" LEFT JOIN t_bd_item_brand ibr ON ibr.item_brand = ii.item_brand");
+            sql.Append(" LEFT JOIN t_bd_supcust_info sup ON sup.supcust_no = ii.main_supcust");
             sql.Append(" LEFT JOIN t_pc_branch_price bp ON bp.item_no = ii.item_no AND bp.branch_no = LEFT(" + branchParam + ",4)");
             sql.Append(" LEFT JOIN t_im_branch_stock bs ON bs.item_no = ii.item_no AND bs.branch_no = " + branchParam);
             sql.Append(" LEFT JOIN t_bd_branch_info bi ON bi.branch_no = " + branchParam);

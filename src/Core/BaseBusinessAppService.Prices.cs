@@ -31,9 +31,9 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// 商品价格 at the branch by type: "0" purchase, "1" wholesale, "2" sale, "3" cost price,
         /// "X" the promotion price in force; one row per known item.
         /// </summary>
-        protected List<PriceDTO> getItemPriceBase(List<string> itemNos, string branchNo, string type)
+        protected List<PriceDTO> getItemPriceBase(List<string> itemNos, string stockNo, string priceType)
         {
-            return PriceSrv.GetItemPriceBase(itemNos, branchNo, type);
+            return PriceSrv.GetItemPriceBase(itemNos, stockNo, priceType);
         }
 
         /// <summary>移动平均成本 of the items at the branch; one row per known item.</summary>
@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// delivering store's, else the item's; sale_price is the sale price at the receiving
         /// branch. One row per known item.
         /// </summary>
-        protected virtual List<PriceDTO> GetSchemePrice(List<string> itemNos, string toBranchNo, string fromBranchNo, string loginBranchNo)
+        public virtual List<PriceDTO> GetSchemePrice(List<string> itemNos, string toBranchNo, string fromBranchNo, string loginBranchNo)
         {
             List<PriceDTO> prices = QueryPrices(
                 "SELECT i.item_no, CAST(ISNULL(tp.scheme_price, ISNULL(fp.scheme_price, i.scheme_price)) AS numeric(18,4)) AS price FROM t_bd_item_info i" +
@@ -138,14 +138,14 @@ namespace EVMETOR.ESHOP5.Application.Core
                     args.Add(new SqlParameter("@item" + i, chunk[i]));
                 }
                 string sql = select + " WHERE i.item_no IN (" + string.Join(",", names) + ")";
-                result.AddRange(Repository.Database.SqlQuery<ItemPrice>(sql, args.ToArray()).ToList()
+                result.AddRange(Repository.Database.SqlQuery<QueriedItemPrice>(sql, args.ToArray()).ToList()
                     .Select(r => new PriceDTO { item_no = r.item_no, price = r.price, price_type = priceType, branch_no = branchNo }));
             }
             Dictionary<string, int> order = numbers.Select((n, i) => new { n, i }).ToDictionary(x => x.n, x => x.i);
             return result.OrderBy(r => order.ContainsKey((r.item_no ?? string.Empty).Trim()) ? order[r.item_no.Trim()] : int.MaxValue).ToList();
         }
 
-        private sealed class ItemPrice
+        private sealed class QueriedItemPrice
         {
             public string item_no { get; set; }
             public decimal? price { get; set; }
@@ -276,9 +276,9 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>A typed or scanned code read as a scale label (setting pos_plu_freshno, default "22").</summary>
-        private FreshCode ReadFreshCode(string code)
+        private ScaleLabelCode ReadScaleLabelCode(string code)
         {
-            var fresh = new FreshCode { ItemNo = code };
+            var fresh = new ScaleLabelCode { ItemNo = code };
             string prefix = _sysSetSrv.GetSystemValByVarId("pos_plu_freshno", "22", true);
             if (string.IsNullOrEmpty(prefix) || string.IsNullOrEmpty(code) || !code.StartsWith(prefix))
                 return fresh;
@@ -297,7 +297,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             return fresh;
         }
 
-        private sealed class FreshCode
+        private sealed class ScaleLabelCode
         {
             public string ItemNo;
             public bool IsFresh;

@@ -51,12 +51,43 @@ namespace EVMETOR.ESHOP5.Application.Core
             return Repository.Set<TDetail>().Where(d => d.sheet_no == sheetNo).OrderBy(d => d.flow_id).ToList();
         }
 
+        /// <summary>
+        /// 汇总栏: one row labelled 合计 (item_no) with the sums of large_qty, real_qty, sub_amt,
+        /// tax_amt and sale_amt over the lines (a null counts as 0); without lines the row holds
+        /// the label only.
+        /// </summary>
+        public override List<TDetailDTO> GetFooterDTO(List<TDetailDTO> details)
+        {
+            var footer = new TDetailDTO { item_no = "合计" };
+            if (details != null && details.Count > 0)
+            {
+                footer.large_qty = details.Sum(d => d.large_qty ?? 0);
+                footer.real_qty = details.Sum(d => d.real_qty ?? 0);
+                footer.sub_amt = details.Sum(d => d.sub_amt ?? 0);
+                footer.tax_amt = details.Sum(d => d.tax_amt ?? 0);
+                footer.sale_amt = details.Sum(d => d.sale_amt ?? 0);
+            }
+            return new List<TDetailDTO> { footer };
+        }
+
         /// <summary>单据主单, as a list of one (empty when no sheet has this number).</summary>
         public virtual List<TMasterDTO> GetMasterDTOBySheetNo(string sheetNo)
         {
             if (string.IsNullOrEmpty(sheetNo))
                 throw new ArgumentNullException("sheetNo");
             return GetMasters(new List<string> { sheetNo });
+        }
+
+        /// <summary>明细实体到 DTO, with each line's stock at the branch (stock_qty).</summary>
+        protected virtual List<TDetailDTO> GetDetailDTO(IQueryable<TDetail> details, string branchNo)
+        {
+            List<TDetailDTO> lines = GetDetailDTO(details) ?? new List<TDetailDTO>();
+            List<string> itemNos = lines.Select(l => l.item_no).Distinct().ToList();
+            var stock = Repository.t_im_branch_stock.Where(s => s.branch_no == branchNo && itemNos.Contains(s.item_no))
+                .Select(s => new { s.item_no, s.stock_qty }).ToList();
+            foreach (TDetailDTO line in lines)
+                line.stock_qty = stock.Where(s => s.item_no == line.item_no).Sum(s => s.stock_qty ?? 0);
+            return lines;
         }
 
         /// <summary>
@@ -85,6 +116,48 @@ namespace EVMETOR.ESHOP5.Application.Core
             return GetOrders(conditions, pageIndex, pageSize, orderBy, asc, out total);
         }
 
+        /// <summary>审核：DTO 到明细实体, for the master being approved.</summary>
+        protected virtual TDetail CreateApproveDetail(TDetailDTO dto, TMaster master)
+        {
+            return CreateDetail(master.sheet_no, dto);
+        }
+
+        /// <summary>
+        /// 引单明细: lines of a voucher (any sheet's line rows or DTOs) as new lines of this sheet:
+        /// the columns of the same name, without flow_id and sheet number, with the item's
+        /// descriptions where the voucher has none and, with a branch, the stock there.
+        /// </summary>
+        protected List<TDetailDTO> ConvertVoucher2DetailDTO<TVoucher>(IEnumerable<TVoucher> details, string branchNo = null) where TVoucher : class
+        {
+            List<TDetailDTO> lines = (details ?? Enumerable.Empty<TVoucher>()).ToList().Select(d =>
+            {
+                TDetailDTO line = PropertyAccess.Copy(d, new TDetailDTO());
+                line.flow_id = 0;
+                line.sheet_no = null;
+                return line;
+            }).ToList();
+            List<string> itemNos = lines.Select(l => l.item_no).Distinct().ToList();
+            var items = Repository.t_bd_item_info.Where(i => itemNos.Contains(i.item_no))
+                .Select(i => new { i.item_no, i.item_name, i.item_subno, i.item_size, i.unit_no }).ToList();
+            var stock = string.IsNullOrEmpty(branchNo)
+                ? null
+                : Repository.t_im_branch_stock.Where(s => s.branch_no == branchNo && itemNos.Contains(s.item_no)).Select(s => new { s.item_no, s.stock_qty }).ToList();
+            foreach (TDetailDTO line in lines)
+            {
+                var item = items.FirstOrDefault(i => i.item_no == line.item_no);
+                if (item != null && string.IsNullOrEmpty(line.item_name))
+                {
+                    line.item_name = item.item_name;
+                    line.item_subno = line.item_subno ?? item.item_subno;
+                    line.item_size = line.item_size ?? item.item_size;
+                    line.unit_no = line.unit_no ?? item.unit_no;
+                }
+                if (stock != null)
+                    line.stock_qty = stock.Where(s => s.item_no == line.item_no).Sum(s => s.stock_qty ?? 0);
+            }
+            return lines;
+        }
+
         #endregion
 
         #region 单号选择
@@ -109,10 +182,43 @@ namespace EVMETOR.ESHOP5.Application.Core
         public virtual List<object> QuerySheetNoList(string sheetType, string tradeType, List<Expression<Func<TMaster, bool>>> queryExp,
             int? pageIndex, int? pageSize, out int total)
         {
+            return QuerySheetNoList(sheetType, tradeType, queryExp, pageIndex, pageSize, out total, false);
+        }
+
+        /// <summary>单号列表 as above; loadAllStatus lists the approved sheets of every order status, with their status.</summary>
+        public virtual List<object> QuerySheetNoList(string sheetType, string tradeType, List<Expression<Func<TMaster, bool>>> queryExp,
+            int? pageIndex, int? pageSize, out int total, bool loadAllStatus = false)
+        {
             var conditions = queryExp == null ? new List<Expression<Func<TMaster, bool>>>() : new List<Expression<Func<TMaster, bool>>>(queryExp);
-            conditions.AddRange(OpenSheetConditions(sheetType));
+            conditions.AddRange(loadAllStatus ? ApprovedSheetConditions(sheetType) : OpenSheetConditions(sheetType));
             IQueryable<TMaster> masters = Repository.Query<TMaster, string>(conditions, m => m.sheet_no, false, pageIndex, pageSize, out total);
-            return Convert2SheetNoDTO(masters);
+            return loadAllStatus ? Convert2SheetNoDTOByWhere(masters, "all") : Convert2SheetNoDTO(masters);
+        }
+
+        /// <summary>单号列表的行 (sheet_no, oper_date, memo) of the masters, whatever their date.</summary>
+        protected List<object> Convert2SheetNoDTONoLimitDate(IQueryable<TMaster> masters)
+        {
+            return Convert2SheetNoDTO<TMaster>(masters);
+        }
+
+        /// <summary>
+        /// 单号列表的行 for a wider list: with "all" each row also carries the sheet's order
+        /// status, as the list then holds sheets of every status.
+        /// </summary>
+        protected List<object> Convert2SheetNoDTOByWhere(IQueryable<TMaster> masters, string where)
+        {
+            List<object> rows = Convert2SheetNoDTO<TMaster>(masters);
+            if (where != "all" || PropertyAccess.Find(typeof(TMaster), "order_status") == null)
+                return rows;
+            Dictionary<string, string> status = masters.ToList().ToDictionary(m => (m.sheet_no ?? string.Empty).Trim(),
+                m => PropertyAccess.Get(m, "order_status") as string);
+            foreach (Dictionary<string, object> row in rows.OfType<Dictionary<string, object>>())
+            {
+                string sheetNo = row["sheet_no"] as string ?? string.Empty;
+                string value;
+                row["order_status"] = status.TryGetValue(sheetNo, out value) ? value : null;
+            }
+            return rows;
         }
 
         /// <summary>
@@ -149,13 +255,20 @@ namespace EVMETOR.ESHOP5.Application.Core
             return Convert2SheetNoDTO(PropertyAccess.Page(PropertyAccess.Sort(masters, order, asc), pageIndex, pageSize));
         }
 
-        /// <summary>The approved, still open sheets of one type.</summary>
-        private static List<Expression<Func<TMaster, bool>>> OpenSheetConditions(string sheetType)
+        /// <summary>The approved sheets of one type.</summary>
+        private static List<Expression<Func<TMaster, bool>>> ApprovedSheetConditions(string sheetType)
         {
             var conditions = new List<Expression<Func<TMaster, bool>>>();
             if (!string.IsNullOrEmpty(sheetType))
                 conditions.Add(m => m.trans_no == sheetType);
             conditions.Add(m => m.approve_flag == ApproveFlag.Approved);
+            return conditions;
+        }
+
+        /// <summary>The approved, still open sheets of one type.</summary>
+        private static List<Expression<Func<TMaster, bool>>> OpenSheetConditions(string sheetType)
+        {
+            List<Expression<Func<TMaster, bool>>> conditions = ApprovedSheetConditions(sheetType);
             if (PropertyAccess.Find(typeof(TMaster), "order_status") != null)
             {
                 conditions.Add(Or(PropertyAccess.IsEqual<TMaster, string>("order_status", null),
@@ -168,11 +281,11 @@ namespace EVMETOR.ESHOP5.Application.Core
         private static Expression<Func<T, bool>> Or<T>(Expression<Func<T, bool>> left, Expression<Func<T, bool>> right)
         {
             Expression body = Expression.OrElse(left.Body, Expression.Invoke(right, left.Parameters[0]));
-            return Expression.Lambda<Func<T, bool>>(new ParameterRebinder().Visit(body), left.Parameters);
+            return Expression.Lambda<Func<T, bool>>(new InlineInvokedLambdas().Visit(body), left.Parameters);
         }
 
         /// <summary>Inlines the invoked lambdas of Or, which LINQ to Entities cannot call.</summary>
-        private sealed class ParameterRebinder : ExpressionVisitor
+        private sealed class InlineInvokedLambdas : ExpressionVisitor
         {
             protected override Expression VisitInvocation(InvocationExpression node)
             {
@@ -418,12 +531,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             table.Columns.Add("supcust_no", typeof(string));
             table.Columns.Add("price", typeof(decimal));
             table.Columns.Add("real_qty", typeof(decimal));
-            List<HistoryPriceRow> rows = Repository.Database.SqlQuery<HistoryPriceRow>(sql,
+            List<ItemHistoryPriceRow> rows = Repository.Database.SqlQuery<ItemHistoryPriceRow>(sql,
                 new SqlParameter("@item_no", itemNo ?? string.Empty),
                 new SqlParameter("@trans_no", sheetType ?? string.Empty),
                 new SqlParameter("@branch_no", branchNo ?? string.Empty),
                 new SqlParameter("@supcust_no", supcustNo ?? string.Empty)).ToList();
-            foreach (HistoryPriceRow row in rows)
+            foreach (ItemHistoryPriceRow row in rows)
             {
                 table.Rows.Add(row.sheet_no, (object)row.oper_date ?? DBNull.Value, row.supcust_no,
                     (object)row.price ?? DBNull.Value, (object)row.real_qty ?? DBNull.Value);
@@ -431,7 +544,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             return table;
         }
 
-        private sealed class HistoryPriceRow
+        private sealed class ItemHistoryPriceRow
         {
             public string sheet_no { get; set; }
             public DateTime? oper_date { get; set; }

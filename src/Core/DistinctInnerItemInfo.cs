@@ -63,6 +63,25 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string item_barcode { get; set; }
         public string place_no { get; set; }
         public string place_name { get; set; }
+        public string item_no_type
+        {
+            get { return combine_sta; }
+            set { combine_sta = value; }
+        }
+
+        public string item_clsname { get; set; }
+
+        /// <summary>A discount carried with the item while a line is built (促销折扣).</summary>
+        public decimal? num1 { get; set; }
+
+        /// <summary>Cost price, cost and sale amounts of the item as a line would carry them.</summary>
+        public decimal? cost_price { get; set; }
+        public decimal? cost_amt { get; set; }
+        public decimal? sale_amt { get; set; }
+        public string supcust_no { get; set; }
+        public string sup_name { get; set; }
+        public decimal? package_ratio { get; set; }
+        public string item_englishname { get; set; }
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }
         public string pro_code3 { get; set; }

@@ -76,6 +76,41 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string place_no { get; set; }
         public string place_name { get; set; }
 
+        /// <summary>sale_flag of a retired item (淘汰).</summary>
+        public const string SaleFlag_deleted = "2";
+
+        /// <summary>The main supplier (main_supcust) under the name the purchase lookups read.</summary>
+        public string main_supper
+        {
+            get { return main_supcust; }
+            set { main_supcust = value; }
+        }
+
+        /// <summary>The item type (combine_sta) under the name the purchase lookups read.</summary>
+        public string item_style
+        {
+            get { return combine_sta; }
+            set { combine_sta = value; }
+        }
+
+        /// <summary>The item type (combine_sta) as the item-type filters (filterItemNoType) compare it.</summary>
+        public string item_no_type
+        {
+            get { return combine_sta; }
+            set { combine_sta = value; }
+        }
+
+        public string item_clsname { get; set; }
+
+        /// <summary>A discount carried with the item while a line is built (促销折扣).</summary>
+        public decimal? num1 { get; set; }
+
+        /// <summary>The supplier of the branch price (else the main supplier) and its name.</summary>
+        public string supcust_no { get; set; }
+        public string sup_name { get; set; }
+        public decimal? package_ratio { get; set; }
+        public string item_englishname { get; set; }
+
         /// <summary>The names of the item's own codes (t_bd_base_code S1..S9).</summary>
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }

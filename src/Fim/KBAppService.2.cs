@@ -705,7 +705,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 			}
 
 			List<InnerItemInfo> validItemLis = null;
-			int n = this.ValidateItems(innerItemLis, itemNo, ref validItemLis, ref msg);
+			int n = this.ValidateItems(innerItemLis, itemNo, out validItemLis, ref msg);
 			if (n == 0)
 			{
 				return 0;
@@ -893,7 +893,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 			}
 
 			List<InnerItemInfo> items = null;
-			int n = ValidateItems(infoLst, itemNo, ref items, ref msg);
+			int n = ValidateItems(infoLst, itemNo, out items, ref msg);
 			if (n == 0) return 0;
 
 			var distinctItems = DistinctQueryableItems(items);

@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(filterItemNoType1))
                 {
-                    rs0 = rs0.Where(p => p.item_type == filterItemNoType1).ToList();
+                    rs0 = rs0.Where(p => p.item_no_type == filterItemNoType1).ToList();
                     if (rs0.Count == 0)
                     {
                         string strItemNoTypeDesc = GetItemNoTypeDesc(filterItemNoType1);
@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
 
             List<InnerItemInfo> queryableItems = null;
-            int returnC = ValidateItems(rs0, itemNo1, ref queryableItems, ref msg);
+            int returnC = ValidateItems(rs0, itemNo1, out queryableItems, ref msg);
             if (returnC == 0) return 0;
 
             //去重

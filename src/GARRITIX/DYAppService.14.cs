@@ -174,7 +174,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 // Union also removes duplicates, so an item found both ways is sent once.
                 autoConvertItems = autoConvertItems.Union(
                     validItems
-                        .Where(e => e.item_type == "3" || e.item_type == "4")
+                        .Where(e => e.item_no_type == "3" || e.item_no_type == "4")
                         .Select(e => e.item_no)).ToList();
 
                 var convertItems = new List<InnerItemInfo>();

@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    items = items.Where(p => p.item_type == filterItemNoType).ToList();
+                    items = items.Where(p => p.item_no_type == filterItemNoType).ToList();
                     if (items.Count == 0)
                     {
                         var itemTypeStr = GetItemNoTypeDesc(filterItemNoType);
@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     }
                 }
             }
-            var result = isCTMOpen ? ValidateItems(items, itemNo, stockNo, ref iinfo, ref msg) : ValidateItems(items, itemNo, ref iinfo, ref msg);
+            var result = isCTMOpen ? ValidateItems(items, itemNo, stockNo, out iinfo, ref msg) : ValidateItems(items, itemNo, out iinfo, ref msg);
 
             // Validation has already set msg.
             if (result == 0)

@@ -85,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
                     //按编码类型筛选,提示信息
-                    items = items.Where(info => info.item_attr == filterItemNoType).ToList();
+                    items = items.Where(info => info.item_no_type == filterItemNoType).ToList();
                     if (items.Count == 0)
                     {
                         string itemNoType = GetItemNoTypeDesc(filterItemNoType);
@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
             }
 
-            int result = bCTMOpen ? ValidateItems(items, itemNo, stockNo, out items, out msg) : ValidateItems(items, itemNo, out items, out msg);
+            int result = bCTMOpen ? ValidateItems(items, itemNo, stockNo, out items, ref msg) : ValidateItems(items, itemNo, out items, ref msg);
             if (result == 0)
                 return result;
             //检查冗余信息

@@ -107,8 +107,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 #endregion
             }
             var ret = isCTMOpen
-                ? ValidateItems(items, itemNo, stockNo, out retItems, out msg)
-                : ValidateItems(items, itemNo, out retItems, out msg);
+                ? ValidateItems(items, itemNo, stockNo, out retItems, ref msg)
+                : ValidateItems(items, itemNo, out retItems, ref msg);
             if (ret == 0) return 0;
             #endregion
 

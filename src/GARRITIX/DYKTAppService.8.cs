@@ -98,8 +98,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
             }
             // When isCTMOpen is set, validation uses the overload that also receives stockNo.
-            int queryItemsCount = !isCTMOpen ? ValidateItems(itemsList, itemNo, out List<InnerItemInfo> queryableItems, out msg)
-                : ValidateItems(itemsList, itemNo, stockNo, out queryableItems, out msg);
+            int queryItemsCount = !isCTMOpen ? ValidateItems(itemsList, itemNo, out List<InnerItemInfo> queryableItems, ref msg)
+                : ValidateItems(itemsList, itemNo, stockNo, out queryableItems, ref msg);
             if (queryItemsCount == 0) return 0;
             var lstDistinctItems = DistinctQueryableItems(queryableItems);
             // If there are several distinct products, one whose number equals the entered code

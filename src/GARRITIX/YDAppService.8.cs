@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    tmpInnerItems = tmpInnerItems.Where(t => t.item_type != filterItemNoType).ToList();
+                    tmpInnerItems = tmpInnerItems.Where(t => t.item_no_type != filterItemNoType).ToList();
                     if (tmpInnerItems.Count == 0)
                     {
                         string typeDesc = GetItemNoTypeDesc(filterItemNoType);
@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
 
             //验证商品是否可用
-            int rstValidate = !isCTMOpen ? this.ValidateItems(tmpInnerItems, itemNo, ref scanedItems, ref msg) : this.ValidateItems(tmpInnerItems, itemNo, stockNo, ref scanedItems, ref msg);
+            int rstValidate = !isCTMOpen ? this.ValidateItems(tmpInnerItems, itemNo, out scanedItems, ref msg) : this.ValidateItems(tmpInnerItems, itemNo, stockNo, out scanedItems, ref msg);
             if (rstValidate == 0)
             {
                 return 0;//未找到商品

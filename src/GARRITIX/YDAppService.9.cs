@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 // row; with several rows it is not applied.
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    items = items.Where((s) => s.itemNoType != filterItemNoType).ToList();
+                    items = items.Where((s) => s.item_no_type != filterItemNoType).ToList();
                     if (items.Count == 0)
                     {
                         string typeText = GetItemNoTypeDesc(filterItemNoType);
@@ -88,11 +88,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             int validateFlag;
             if (!isCTMOpen)
             {
-                validateFlag = this.ValidateItems(items, itemNo, out temItems, out msg);
+                validateFlag = this.ValidateItems(items, itemNo, out temItems, ref msg);
             }
             else
             {
-                validateFlag = this.ValidateItems(items, itemNo, stockNo, out temItems, out msg);
+                validateFlag = this.ValidateItems(items, itemNo, stockNo, out temItems, ref msg);
             }
             // 0 means the items failed validation; ValidateItems has set msg for the caller.
             if (validateFlag == 0)

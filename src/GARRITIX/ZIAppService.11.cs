@@ -226,7 +226,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 // ValidItemSup runs first, so its message takes precedence over the generic
                 // not-found message.
-                if (ValidItemSup(orgItemNo, curOperId, queryParams, out msg) == 0)
+                if (ValidItemSup(orgItemNo, curOperId, queryParams, ref msg) == 0)
                 {
                     return 0;
                 }

@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             //检查商品数据
             List<InnerItemInfo> validItems = null;//商品
             // On 0, ValidateItems has already set msg.
-            int fret = ValidateItems(items, itemNo, ref validItems, ref msg);
+            int fret = ValidateItems(items, itemNo, out validItems, ref msg);
             if (fret == 0) return 0;
 
 

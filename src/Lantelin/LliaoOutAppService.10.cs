@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             List<InnerItemInfo> itemBarcodeList = null;
             // A result of 0 means msg is already set. On success it fills itemBarcodeList for the
             // pick below.
-            var validateResult = ValidateItems(validItemList, itemNo, ref itemBarcodeList, ref msg);
+            var validateResult = ValidateItems(validItemList, itemNo, out itemBarcodeList, ref msg);
             if (validateResult == 0)
             {
                 return 0;

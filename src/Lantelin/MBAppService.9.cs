@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 }
             }
             List<InnerItemInfo> validItems = null;
-            int isValidRtn = ValidateItems(tempItems, itemNo, ref validItems, ref msg);
+            int isValidRtn = ValidateItems(tempItems, itemNo, out validItems, ref msg);
             if (isValidRtn == 0)//不可用 
             {
                 return 0;

@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
             List<InnerItemInfo> retItems;
             // A result of 0 means validation failed, and the message is then set by ValidateItems.
-            int validateRes = ValidateItems(itemInfos, itemNo, out retItems, out msg);
+            int validateRes = ValidateItems(itemInfos, itemNo, out retItems, ref msg);
             if (validateRes == 0)
             {
                 return validateRes;

@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    items = items.Where(x => x.itemnotype != filterItemNoType).ToList();
+                    items = items.Where(x => x.item_no_type != filterItemNoType).ToList();
 
                     if (items.Count == 0)
                     {
@@ -81,7 +81,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
             List<InnerItemInfo> queryedItems = null;
-            int ret = ValidateItems(items, itemNo, ref queryedItems, ref msg);
+            int ret = ValidateItems(items, itemNo, out queryedItems, ref msg);
 
             if (ret == 0)
             {

@@ -32,6 +32,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return CreateDetail(sheetNo, dto, true);
         }
 
+        /// <summary>单据的明细; isSub (是否包含子商品) makes no difference to these lines.</summary>
+        public virtual List<TDetail> GetDetailBySheetNo(string sheetNo, bool isSub)
+        {
+            return GetDetailBySheetNo(sheetNo);
+        }
+
         /// <summary>明细到明细DTO</summary>
         /// <param name="isSub">是否包含子商品</param>
         protected abstract List<TDetailDTO> GetDetailDTO(IQueryable<TDetail> details, bool isSub = true);

@@ -7,27 +7,15 @@ using System.Data.Entity;
 using Quartz;
 using System.Net.Http;
 
-using EVMETOR.ESHOP5.Application.Dto;
-using EVMETOR.ESHOP5.Infrastructure.Core.QueryParse;
-using EVMETOR.ESHOP5.Application.PG;
-using EVMETOR.ESHOP5.Application.TG;
-using EVMETOR.ESHOP5.Application.Store;
 using EVMETOR.ESHOP5.Common;
 
 using System.Security.Cryptography;
-using EVMETOR.ESHOP5.Infrastructure.Core.AOP;
 using Entity = EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Core.Page;
-using EVMETOR.ESHOP5.Infrastructure.Core.Number;
-using EVMETOR.ESHOP5.Entity.Store;
-using EVMETOR.ESHOP5.Application.Fina;
-using EVMETOR.ESHOP5.Common.Utils;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using Gma.QrCodeNet.Encoding;
-using EVMETOR.ESHOP5.Application.Exp;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
@@ -181,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 }
 
                 //DISTINCT ALL ITEM INFO
-                results = ValidateItems(allDistinctItems, itemNo, out List<InnerItemInfo> validItems, out msg);
+                results = ValidateItems(allDistinctItems, itemNo, out List<InnerItemInfo> validItems, ref msg);
                 if (results != 0)
                 {
                     // Several valid rows can collapse to one distinct item. Only that case
@@ -293,7 +281,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             // This pass has no further fallback, so a result of 0 is final.
-            results = ValidateItems(allDistinctItems, itemNo, out List<InnerItemInfo> validItems2, out msg);
+            results = ValidateItems(allDistinctItems, itemNo, out List<InnerItemInfo> validItems2, ref msg);
             if (results == 0)
             {
                 return results;

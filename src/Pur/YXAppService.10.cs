@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 // Only the parsed copy is trimmed. The untrimmed code is still used when the label
                 // is not recognised as fresh.
-                FreshItemParse(freshItemHead, itemNo.Trim(), ref barcode, ref bIsFresh, out isPriceWeight, out itemValue, out itemWeight);
+                FreshItemParse(freshItemHead, itemNo.Trim(), out barcode, out bIsFresh, out isPriceWeight, out itemValue, out itemWeight);
                 if (bIsFresh)   //如果是生鲜或称重
                 {
                     itemNo = barcode; //扫描结果转为「barcode = 编码」
@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             var innerItemInfos = query.ToList();
-            var itemCount = ValidateItems(innerItemInfos, itemNo, out items, out msg);
+            var itemCount = ValidateItems(innerItemInfos, itemNo, out items, ref msg);
             // ValidateItems sets msg when nothing matches, so it is returned as is.
             if (itemCount == 0) return 0;
             var item = GetFirstItem(itemNo, items, null);

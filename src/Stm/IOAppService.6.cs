@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
             // msg is an out argument here, so any message passed in by the caller is replaced.
-            int validateRet = ValidateItems(tempItems, itemNo, out barItems, out msg);
+            int validateRet = ValidateItems(tempItems, itemNo, out barItems, ref msg);
             if (validateRet == 0)
             {
                 return 0;
@@ -255,7 +255,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             
             List<InnerItemInfo> barItems;
                         
-            int validateRet =  ValidateItems(tempItems, itemNo, out barItems, out msg);
+            int validateRet =  ValidateItems(tempItems, itemNo, out barItems, ref msg);
             if(validateRet == 0)
             {
                 return 0;

@@ -284,7 +284,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             List<InnerItemInfo> listItems = null;
-            int itemsCount = ValidateItems(items, itemNo, ref listItems, ref msg);
+            int itemsCount = ValidateItems(items, itemNo, out listItems, ref msg);
             if (itemsCount == 0)
                 return 0;
 

@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             List<InnerItemInfo> lst_inner_item_info = default(List<InnerItemInfo>);
-            int res = ValidateItems(list, itemNo, ref lst_inner_item_info, ref msg);
+            int res = ValidateItems(list, itemNo, out lst_inner_item_info, ref msg);
             if (res == 0)
             {
                 return 0;

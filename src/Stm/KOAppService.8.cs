@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             //校验
             List<InnerItemInfo> queriedItemLstEx = null;
 
-            int retCode = ValidateItems(queriedItemLst, itemNo, out queriedItemLstEx, out msg);
+            int retCode = ValidateItems(queriedItemLst, itemNo, out queriedItemLstEx, ref msg);
             // A return of 0 means msg has been set and no item is filled in.
             if (retCode == 0) return 0;
 

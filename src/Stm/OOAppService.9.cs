@@ -173,7 +173,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
             List<InnerItemInfo> validTemp = null;
-            int ret = ValidateItems(rawItems, itemNo, ref validTemp, ref msg);
+            int ret = ValidateItems(rawItems, itemNo, out validTemp, ref msg);
 
             if (ret == 0)
             {

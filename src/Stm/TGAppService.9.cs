@@ -114,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             List<InnerItemInfo> lstUsefulItem = null;
             // ValidateItems overwrites msg, and on Error its message is the one returned.
-            int ret = ValidateItems(lstItem, itemNo, out lstUsefulItem, out msg);
+            int ret = ValidateItems(lstItem, itemNo, out lstUsefulItem, ref msg);
             if (ret == (int)BaseAppResult.Error)
             {
                 return ret;

@@ -212,7 +212,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             else
             {
                 // total is passed on by reference, so the base import sets the count.
-                details = base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, ref total);
+                details = base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, out total);
             }
             return details;
         }

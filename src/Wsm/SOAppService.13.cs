@@ -250,7 +250,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                return base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, ref total); 
+                return base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, out total); 
             }
             return details;
         }

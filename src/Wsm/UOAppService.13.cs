@@ -289,7 +289,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                list = base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, ref total);
+                list = base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, out total);
             }
 
             return list;

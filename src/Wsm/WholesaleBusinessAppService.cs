@@ -148,6 +148,15 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return lines;
         }
 
+        /// <summary>
+        /// 有效价格 of the items for the partner of a sheet type: the supplier's valid purchase
+        /// price for purchase sheets (PI, PO), the customer's wholesale price for the others.
+        /// </summary>
+        protected List<Domain.Common.Contract.PriceDTO> GetValidPrice(string branchNo, string supplyNo, string sheetType, List<string> itemNos)
+        {
+            return sheetType == "PI" || sheetType == "PO" ? GetValidPrice(branchNo, supplyNo, itemNos) : GetBasePrice(branchNo, supplyNo, itemNos);
+        }
+
         #endregion
 
         #region 导入

@@ -7,12 +7,10 @@ using System.Data.Entity;
 using System.Data.Entity.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Domain.Pos;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

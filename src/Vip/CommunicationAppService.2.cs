@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.EF;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.Entity;
 using System.Data.Entity.Core;

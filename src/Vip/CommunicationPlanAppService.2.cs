@@ -1,13 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Policy;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Policy.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Repository;
-using EVMETOR.ESHOP5.UnitOfWorks;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.Vip

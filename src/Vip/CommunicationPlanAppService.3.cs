@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Vip;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Admin;
 using System;
 using System.Collections.Generic;
 using System.Linq;

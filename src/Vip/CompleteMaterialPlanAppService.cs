@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Col;
 using System;
 using System.Collections.Generic;
 using System.Linq;

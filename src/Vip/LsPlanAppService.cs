@@ -6,7 +6,6 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain;

@@ -15,7 +15,6 @@ using System.Security.Principal;
 using Quartz.Util;
 using EVMETOR.ESHOP5.Common.Attributes;
 using System.Linq.Expressions;
-using EvmetorPayCore.PaymentCore;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -5,7 +5,6 @@ using System.Text;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Application.Admin;
 using System.Data.Entity;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;

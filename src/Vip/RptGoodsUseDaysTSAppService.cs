@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Sql;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;

@@ -1,8 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Tool;
-using EVMETOR.ESHOP5.BLL;
-using ISHOP.DAL;
-using ISHOP.DAL.DB;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

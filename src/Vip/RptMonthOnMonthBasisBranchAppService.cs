@@ -4,11 +4,9 @@ using System.Linq;
 using System.Text;
 using System.Data.Entity;
 using System.Linq.Expressions;
-using AutoMapper;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Common.SisGlobalVariable;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

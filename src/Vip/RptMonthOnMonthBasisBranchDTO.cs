@@ -1,5 +1,4 @@
 using System;
-using AutoMapper;
 using System.ComponentModel.DataAnnotations;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Sql;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip

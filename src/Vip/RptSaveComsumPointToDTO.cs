@@ -2,9 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
-using EVMETOR.ESHOP5.Domain.Vip.Entity;
 using System;
 using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.Vip

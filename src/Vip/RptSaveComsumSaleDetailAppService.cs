@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

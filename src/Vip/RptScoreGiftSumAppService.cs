@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain;
 using System.Data;
 using System.Runtime.Remoting.Messaging;
 using EVMETOR.ESHOP5.Application.Core;
-using Evmetor.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain;
 using System.Data;
 using EVMETOR.ESHOP5.Application.Core;
-using Evmetor.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 

@@ -1,20 +1,12 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Permission.Contract;
-using EVMETOR.ESHOP5.Domain.Permission.Implement;
-using EVMETOR.ESHOP5.Entity.Vip;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Implement;
-using EVMETOR.ESHOP5.Infrastructure.DataLaye.Abstract;
-using EVMETOR.ESHOP5.Infrastructure.DataLaye.Concrete;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

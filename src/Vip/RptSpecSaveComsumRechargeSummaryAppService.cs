@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Core.Interface.Service;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.Common.Helper;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.Common.Helper;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

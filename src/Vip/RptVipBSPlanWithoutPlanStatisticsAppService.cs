@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Vip

@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain;
 

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.CommonComponent.Security;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Vip

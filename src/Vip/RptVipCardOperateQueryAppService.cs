@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.EF;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

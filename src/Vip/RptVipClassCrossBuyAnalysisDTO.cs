@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.CommonComponent.Security;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -3,8 +3,6 @@ using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Contract;
-using EVMETOR.ESHOP5.Domain.Contract.Vip;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

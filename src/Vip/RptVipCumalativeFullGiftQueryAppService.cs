@@ -1,11 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Physical.Contract;
-using EVMETOR.ESHOP5.Domain.Physical.Implement;
-using EVMETOR.ESHOP5.Domain.Retail;
-using EVMETOR.ESHOP5.Domain.Retail.Contract;
-using EVMETOR.ESHOP5.Domain.Retail.Implement;
 using EVMETOR.ESHOP5.Domain.Vip;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
@@ -14,16 +9,9 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.SqlClient;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Message;
-using EVMETOR.ESHOP5.Domain.Coupon;
-using EVMETOR.ESHOP5.Domain.Price;
 using EVMETOR.ESHOP5.Domain.Base;
 using EVMETOR.ESHOP5.Domain.Base.Contract;
 using EVMETOR.ESHOP5.Domain.Base.Implement;
-using EVMETOR.ESHOP5.Application.WebAPI.Vip;
-using EVMETOR.ESHOP5.Domain.Price.Contract;
-using EVMETOR.ESHOP5.Domain.Price.Implement;
-using EVMETOR.ESHOP5.Domain.Vip.Model.Query;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using System.Text;
-using EvmetorPayCore;
 using System;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;

@@ -2,8 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Common;
-using EVMETOR.ESHOP5.Infrastructure.Repository.DbAccess.Object;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
@@ -16,7 +15,6 @@ using System.Linq;
 using System.Text;
 using System.Data.Entity.Infrastructure;
 using System.Text.RegularExpressions;
-using EVMETOR.Common; 
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -4,13 +4,10 @@ using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
-using EVMETOR.ESHOP5.Domain.Vip.Entity;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
-using Evmetor.Common.Log;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

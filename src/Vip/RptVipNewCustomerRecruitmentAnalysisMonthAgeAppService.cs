@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 月龄新客招募分析  RptVipNewCustomerRecruitmentAnalysisMonthAgeAppService
     /// </summary>
-    public class RptVipNewCustomerRecruitmentAnalysisMonthAgeAppService : BaseReportAppService<Entity.RptVipNewCustomerRecruitmentAnalysisMonthAgeDTO>
+    public class RptVipNewCustomerRecruitmentAnalysisMonthAgeAppService : BaseReportAppService<RptVipNewCustomerRecruitmentAnalysisMonthAgeDTO>
     {
         private IVipSettingService _sysVipSet;
         public RptVipNewCustomerRecruitmentAnalysisMonthAgeAppService()

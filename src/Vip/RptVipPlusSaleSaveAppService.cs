@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.DTO.Vip;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.EntityFramework.Code.Account;
 
  
 

@@ -7,10 +7,8 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Public;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

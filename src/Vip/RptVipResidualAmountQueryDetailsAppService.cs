@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Data.Entity;
-using EVMETOR.ESHOP5.Application.Core.Impl;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ISHOP4.DalFactory;
 using System.Data;

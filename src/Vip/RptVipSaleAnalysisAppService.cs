@@ -9,8 +9,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Data.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Interface;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -4,8 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Util.Contract;
-using EVMETOR.ESHOP5.Domain.Util.Implement;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;

@@ -5,14 +5,10 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Col.RptTree;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
-using EVMETOR.ESHOP5.Domain.RetailTrade;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Util.Implement;
-using EVMETOR.ESHOP5.Domain.Util.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -13,8 +13,6 @@ using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Core.Model;
-using EVMETOR.ESHOP5.Entity.BasicData;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Vip.Entity;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
 	///<summary>

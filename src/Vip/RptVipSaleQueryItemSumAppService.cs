@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
-using EVMETOR.ESHOP5.Domain.Vip.Entity;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System;
 using System.Collections.Generic;

@@ -9,9 +9,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Caching;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Application.Core.Utilities;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Attributes;
 using EVMETOR.ESHOP5.Common.Attributes;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;

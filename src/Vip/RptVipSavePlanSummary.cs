@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
-using EVMETOR.ESHOP5.Domain.Vip.Contract.Data;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using Newtonsoft.Json.Linq;
 using System;

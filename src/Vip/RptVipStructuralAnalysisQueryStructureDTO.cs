@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using Evmetor.Payments.Actions;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     public class RptVipStructuralAnalysisQueryStructureDTO : BaseReportDTO

@@ -6,16 +6,8 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Core.Utilities;
 using System.Web;
-using EVMETOR.ESHOP5.Infrastructure.Data;
-using EVMETOR.ESHOP5.Domain.SCM.Contract;
-using EVMETOR.ESHOP5.Domain.SCM.Implement;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Implement;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 

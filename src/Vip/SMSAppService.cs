@@ -1,5 +1,3 @@
-using Evmetor.Common.Log;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
@@ -14,7 +12,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Entity.Dto;
 using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Vip

@@ -6,11 +6,9 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 
-using EVMETOR.ESHOP5.AutoMapper;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Application.Co;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     public partial class SaleManPlanAppService : BaseInfoAppService<SaleManPlanDTO, SaleManPlanDetailDTO, t_vip_saleman_plan>

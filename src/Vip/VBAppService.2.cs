@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.CustomEntity;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Entity;
 using System.ComponentModel.DataAnnotations;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Pos.Contract.Data;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -4,12 +4,10 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helpers;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using Evmetor.Payments;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -2,15 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Domain.Outcry;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.Account;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.AutoMapper;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

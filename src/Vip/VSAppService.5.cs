@@ -1,16 +1,7 @@
-using AutoMapper;
-using AutoMapper.QueryableExtensions;
-using EVMETOR.ESHOP5.Application.CommCode;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Collections;
-using EVMETOR.ESHOP5.Common.Utils;
-using EVMETOR.ESHOP5.Common.WebServiceProxy;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract.RepositoryInterface;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core.Repository;
-using EVMETOR.ESHOP5.PublicComponent.Cache;
 using System;
 using System.Collections.Generic;
 using System.Linq;

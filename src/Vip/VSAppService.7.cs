@@ -2,7 +2,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 {
     #region using
 
-    using EVMETOR.Common;
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Domain;
@@ -19,9 +18,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
     using System.Data.Entity;
     using System.Drawing.Imaging;
     using System.Net.Http;
-    using Evmetor.Payments;
-    using EVMETOR.ESHOP5.AutoMapper;
-    using EvmetorPayCore;
     using Newtonsoft.Json;
 
     #endregion

@@ -3,18 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Vip.Condition;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Application.Common.ImportModel;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

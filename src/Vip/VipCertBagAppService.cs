@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Core.PaymentMethod;
 using EVMETOR.ESHOP5.Common;
 using System.Web;
 using System.Data.SqlClient;

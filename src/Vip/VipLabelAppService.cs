@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.IDomain;
 using System;
 using System.Collections.Generic;
 using System.Linq;

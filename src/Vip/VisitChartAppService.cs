@@ -6,17 +6,10 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System.Text;
-using EVMETOR.ESHOP5.DTO.SysSetting.DefaultPageParam;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.DTO.ViewModels.Report;
-using EVMETOR.ESHOP5.Entity.Core;
-using EVMETOR.ESHOP5.Entity.DataModels;
-using EVMETOR.ESHOP5.Entity.DTO;
 using System.Linq;
-using EVMETOR.ESHOP5.DTO;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.PublicComponent.System;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

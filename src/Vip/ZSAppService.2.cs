@@ -17,8 +17,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
     using System.Linq.Expressions;
     using EVMETOR.ESHOP5.Domain.Admin.Contract;
     using EVMETOR.ESHOP5.Domain.Admin.Implement;
-    using EVMETOR.ESHOP5.Application.Dtos.ModifyTracke;
-    using EVMETOR.ESHOP5.Common.Helper;
 
 
     public partial class ZSAppService
@@ -277,7 +275,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         /// <param name="sheet_no"></param>
         /// <returns></returns>
-        public override ZSMasterDTO GetvipfullgiftNum(string sheet_no)
+        public ZSMasterDTO GetvipfullgiftNum(string sheet_no)
         {
             // An empty DTO is returned both when nothing matches and when the query throws, so
             // callers cannot tell the two apart.
@@ -319,7 +317,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <param name="startdate"></param>
         /// <param name="enddate"></param>
         /// <returns></returns>
-        public override List<ZSDetailDTO> GetRmVipFqNum(string plan_no, DateTime startdate, DateTime enddate)
+        public List<ZSDetailDTO> GetRmVipFqNum(string plan_no, DateTime startdate, DateTime enddate)
         {
             // Returns null rather than an empty list when no row matches or the query throws.
             try

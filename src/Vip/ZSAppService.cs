@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using System.Linq.Expressions;
@@ -14,10 +13,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Application.RetailSearch.DTO;
-using EVMETOR.ESHOP5.Application.BaseSearch.DTO;
-using EVMETOR.ESHOP5.Application.Col.Dto;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Prm.Contract;
 using EVMETOR.ESHOP5.Domain.Prm.Implement;
 
@@ -213,7 +208,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// zero. Example: rows of -30 and -50 for one card make -80, and with acc_qty 70 the check
         /// fails, since 70 - 80 = -10.
         /// </summary>
-        public override bool GetQtyNum(List<ZSDetailDTO> detDTOs,List<ZSDetailDTO> vipfqinfo)
+        public bool GetQtyNum(List<ZSDetailDTO> detDTOs,List<ZSDetailDTO> vipfqinfo)
         {
             bool ds = true;
             // Groups detail rows by card_id and sums real_qty, so the balance check uses the net

@@ -2,7 +2,6 @@ using System;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.BaseSearch.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -4,11 +4,11 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    public class t_vip_ta_flow_detail
+    public class t_vip_ta_flow_detail : CommunicationDetail
     {
         [Key]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
-        public decimal flow_id { get; set; }
+        public override decimal flow_id { get; set; }
         public string card_id { get; set; }
         public string sheet_no { get; set; }
         public DateTime? talk_date { get; set; }

@@ -157,6 +157,21 @@ namespace EVMETOR.ESHOP5.Application.Core
             return result;
         }
 
+        /// <summary>
+        /// The totals of the report at the given time as a table: one row with the row count (total) and
+        /// the GetSumSqlString columns, through the report's procedure when it has one.
+        /// </summary>
+        protected DataTable QuerySum(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
+        {
+            bool byProc = IsQueryByProc(conditions);
+            string spSql = byProc ? RequireProcedure() : string.Empty;
+            List<SqlParameter> parameters = byProc
+                ? ProcedureParams(conditions, time, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, null, null, 1)
+                : GetParams(conditions, time);
+            string sql = CreateSumSql(spSql, GetSumSqlString(), conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            return RunTable(sql, parameters, conditions, currentOperId);
+        }
+
         /// <summary>CreateReportSum through the report's procedure (@sumFlag 1).</summary>
         protected ReportSumDTO<TReportDTO> CreateReportSumProc(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {

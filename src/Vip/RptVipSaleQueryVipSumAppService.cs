@@ -255,7 +255,7 @@ SELECT card_type ,
                     if (currentBranchNo == "0000" && isAreaLogin)
                     {
                         //是否允许查看非会员消费记录
-                        if (_sysSetSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", BranchNo) == "0" || conditions["IsVipOnly"].ToObject<string>().Trim() == "1")
+                        if (_sysSetSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", true) == "0" || conditions["IsVipOnly"].ToObject<string>().Trim() == "1")
                         {
                             // The indexer on "IsVipOnly" runs only when vip_otherbranch_qty is not
                             // "0". On that path the key must be present, or a KeyNotFoundException
@@ -320,7 +320,7 @@ SELECT card_type ,
                 // happened.
                 if (currentBranchNo != "0000" || (currentBranchNo == "0000" && isAreaLogin))
                 {
-                    if (_sysSetSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", BranchNo) == "0" || conditions["IsVipOnly"].ToObject<string>().Trim() == "1")
+                    if (_sysSetSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", true) == "0" || conditions["IsVipOnly"].ToObject<string>().Trim() == "1")
                     {
                         if (!string.IsNullOrEmpty(grantBranchSql))
                         {
@@ -358,7 +358,7 @@ SELECT card_type ,
                 {
                     if (dataRightType == DataRightType.BrandAuth)
                     {
-                        string brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", BranchNo);
+                        string brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true);
                         if (brand_one_level_6bit == "1")
                         {
                             _sbCondition.AppendFormat(" AND (b.item_brand IN({0})) ", itemValues);

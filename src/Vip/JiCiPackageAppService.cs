@@ -1,4 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Vip;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Stored service line belonging to a package. package_no links it to its header, and flow_id
     /// numbers the line.
     /// </summary>
-    public class JiCiPackageDetailDTO : BaseEntity
+    public class JiCiPackageDetailDTO : BaseEntityDTO
     {
         /// <summary>
         /// 流水号

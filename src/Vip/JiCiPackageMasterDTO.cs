@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Package header record. package_id holds the package type code, and package_id_name is its
     /// display name.
     /// </summary>
-    public class JiCiPackageMasterDTO : BaseEntity
+    public class JiCiPackageMasterDTO : BaseEntityDTO
     {
         /// <summary>
         /// 单号

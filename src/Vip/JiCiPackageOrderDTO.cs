@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Package order row. Its money fields are plain decimals with no Precision attribute, unlike
     /// JiCiPackageMasterDTO.
     /// </summary>
-    public class JiCiPackageOrderDTO : BaseEntity
+    public class JiCiPackageOrderDTO : BaseEntityDTO
     {
         public string package_no { get; set; }
 

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string cert_type { get; set; }
         public DateTime? end_date { get; set; }
         public string limit_sendbranch { get; set; }
-        public int limitget_all { get; set; }
+        public int? limitget_all { get; set; }
         public string memo { get; set; }
         public string send_status { get; set; }
         public string validity_type { get; set; }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string flag { get; set; }
         public string ladder_flag { get; set; }
         public string memo { get; set; }
-        public string min_sale { get; set; }
+        public decimal? min_sale { get; set; }
         public DateTime? oper_date { get; set; }
         public string oper_id { get; set; }
         public string sale_id { get; set; }

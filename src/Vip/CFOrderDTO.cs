@@ -1,0 +1,6 @@
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    public class CFOrderDTO
+    {
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    public class VipBdMarketingDetailDTO
+    {
+        public DateTime? begin_date { get; set; }
+        public string chk_acc { get; set; }
+        public decimal? chk_amt { get; set; }
+        public string chk_cert { get; set; }
+        public List<VipBdMarketingCertDTO> detail { get; set; }
+        public DateTime? end_date { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_man { get; set; }
+        public string oper_man_name { get; set; }
+        public string plan_memo { get; set; }
+        public string plan_name { get; set; }
+        public string plan_no { get; set; }
+        public string send_acc { get; set; }
+        public decimal? send_amt { get; set; }
+        public string vip_type { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    public class VipCertBagUseBranchDTO
+    {
+        public string use_branch_no { get; set; }
+    }
+}

@@ -1,0 +1,101 @@
+// The member (Vip) reports through the program's handler: each report answers its rows and totals,
+// and the stored-value reports return what their SQL computes from data the test makes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Vip
+{
+    [Collection("web")]
+    public class VipReportTests
+    {
+        private readonly WebHostFixture _web;
+
+        public VipReportTests(WebHostFixture web) { _web = web; }
+
+        /// <summary>The reports that take the plain conditions (a period and the direct-card choice).</summary>
+        public static IEnumerable<object[]> Reports()
+        {
+            const string names = "LsPlan PreMarketEffectGiftEffect PreMarketEffectVipNoSaleMan PreMarketEffectVipSaleMan RptCommunicationPlan RptCommunicationPlanDetail RptCommunicationPlanSummary RptGoodsUseDaysTS RptJCConBill RptJCQueryBranchConsumSum RptJCQueryBranchRechargeSum RptJCQueryConsumDetail RptJCQueryNoLimitCount RptJCQueryRechargeDetail RptJCQueryRechargeSum RptJCQueryRetOrder RptJCQuerySaleManConsumSum RptJCQuerySaleManRechargeSum RptReserveMilk RptSaleManCreateVip RptSaleManDeductDetail RptSaleManDeductSum RptSaveAndPay RptSaveAndPayDetail RptSaveCardPaysumBranch RptSaveCardPaysumRecharge RptSaveCardPaysumVip RptSaveComsumItemSum RptSaveComsumPayDetail RptSaveComsumPaySum RptSaveComsumPointTo RptSaveComsumSaleDetail RptScoreGiftDetail RptScoreGiftSum RptScoreQuery RptScoreSummary RptSpecSaveComsumQuery RptSpecSaveComsumRechargeFlow RptSpecSaveComsumRechargeSummary RptSpecSaveComsumSaveQuery RptSpecSaveSendQuery RptVBSheetResultQuery RptVipAmountInOut RptVipAppointment RptVipAutoUpgrateQuery RptVipBirthday RptVipBranchOperatingConditions RptVipBrandCreditGrantDateQuery RptVipBSPlanWithoutPlanStatistics RptVipBSPlanWithPlanStatistics RptVipCanSum RptVipCardChangeQuery RptVipCardOperateQuery RptVipCertBagSale RptVipCommunicatePlanRepurchaseAnalysis RptVipCumalativeFullGiftQuery RptVipCustomerPriceAnalysisCustomerPrice RptVipCustomerPriceAnalysisCustomerPriceBranch RptVipCustomerPriceAnalysisCustomerPriceMonthSum RptVipCustomerPriceAnalysisCustomerPriceSaleMan RptVipFullGiftQuery RptVipGWQAmtQuery RptVipInfoQuery RptVipLsPanEffectQuery RptVipMombabySpecQuery RptVipNewCustomerRecruitmentAnalysisBranch RptVipNewCustomerRecruitmentAnalysisMonthAge RptVipNewCustomerRecruitmentAnalysisSaleMan RptVipNewRecharge RptVipNewSale RptVipPJQueryForEnvironmentAndServe RptVipPlusSaleBrand RptVipPlusSaleClass RptVipPlusSaleItemDetail RptVipPlusSaleItemSum RptVipPlusSaleManPercentageDetail RptVipPlusSaleManPercentageSum RptVipPlusSaleSave RptVipPlusSaleVipDetail RptVipPlusSaleVipSum RptVipPolicySupportAgeStage RptVipPolicySupportCareer RptVipPolicySupportDuty RptVipPolicySupportInShop RptVipPolicySupportMarriageStatus RptVipPolicySupportSex RptVipPolicySupportTrade RptVipPolicySupportVipType RptVipPurchaseFrequencyFBabyAge RptVipPurchaseFrequencyFBranchSaleManSum RptVipPurchaseFrequencyFBranchSum RptVipPurchaseFrequencyFSum RptVipSaleAnalysis RptVipSaleManQueryCnt RptVipSaleManQueryDetail RptVipSaleProportionForBranch RptVipSaleProportionForBrand RptVipSaleProportionForCls RptVipSaleProportionRanking RptVipSaleQueryBrand RptVipSaleQueryClass RptVipSaleQueryItemDetail RptVipSaleQueryItemSum RptVipSaleQueryVipDetail RptVipSaleQueryVipSum RptVipSaleRankBranch RptVipSaleRankBrand RptVipSaleRankClass RptVipSaleRankItem RptVipSaleSummaryBySaleMan RptVipSavePlanStatistic RptVipSavePlanSummary RptYearOnYearBasisAnalysis VipAllocationQuery VisitSelect";
+            return names.Split(' ').Select(n => new object[] { n });
+        }
+
+        private static string Conditions(string extra = null)
+        {
+            var c = new JObject
+            {
+                ["beginDate"] = DateTime.Today.AddYears(-1).ToString("yyyy-MM-dd"),
+                ["endDate"] = DateTime.Today.ToString("yyyy-MM-dd"),
+                ["IsVipOnly"] = "0"
+            };
+            if (extra != null) c.Merge(JObject.Parse(extra));
+            return c.ToString();
+        }
+
+        private JObject Call(string service, string method, string args)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Vip/" + service + "/" + method, args, out answer, "1001", "0000");
+            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
+            return JObject.Parse(answer);
+        }
+
+        private JObject Query(string service, string conditions)
+        {
+            string args = "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}";
+            return Call(service, "Query", args);
+        }
+
+        private JObject Sum(string service, string conditions)
+        {
+            string args = "{\"conditions\":" + conditions + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+            return Call(service, "CreateReportSum", args);
+        }
+
+        [Theory]
+        [MemberData(nameof(Reports))]
+        public void Report_answers_its_rows_and_totals(string report)
+        {
+            string service = report + "AppService";
+            Assert.Equal(JTokenType.Array, Query(service, Conditions())["result"].Type);
+            JToken sum = Sum(service, Conditions())["result"];
+            Assert.True((int)sum["total"] >= 0);
+        }
+
+        [Fact]
+        public void Privilege_card_consumption_lists_the_consumption_of_the_card()
+        {
+            string card = "VT" + DateTime.Now.Ticks % 100000000;
+            try
+            {
+                TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES (@b, N'会员测试店', '0')", "@b", "VT01");
+                TestDb.Exec("INSERT INTO t_rm_vip_type (type_id, type_name) VALUES (@t, N'特权卡')", "@t", "VT");
+                TestDb.Exec("INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no) VALUES (@c, @c, N'张三', 'VT', 'VT01')", "@c", card);
+                TestDb.Exec(@"INSERT INTO t_rm_vip_savelist (flow_no, card_id, branch_no, oper_type, oper_id, ope_date, consum_amt, db_flag, specsav_flag, memo)
+                              VALUES (@f1, @c, 'VT01', '5', '1001', @d, 12.5, 1, '1', 'a'), (@f2, @c, 'VT01', '4', '1001', @d, 3, -1, '1', 'b'),
+                                     (@f3, @c, 'VT01', '5', '1001', @d, 7, 1, '0', 'not privilege')",
+                    "@f1", card + "1", "@f2", card + "2", "@f3", card + "3", "@c", card, "@d", DateTime.Today.AddDays(-1).AddHours(9));
+                string cond = Conditions("{\"card_id\":\"" + card + "\"}");
+                JArray rows = (JArray)Query("RptSpecSaveComsumQueryAppService", cond)["result"];
+                Assert.Equal(new[] { 12.5m, -3m }, rows.OrderBy(r => (string)r["flow_no"]).Select(r => (decimal)r["consum_amt"]));
+                Assert.All(rows, r => Assert.Equal("张三", (string)r["vip_name"]));
+                Assert.Equal("特权卡", (string)rows[0]["card_type"]);
+                JToken sum = Sum("RptSpecSaveComsumQueryAppService", cond)["result"];
+                Assert.Equal(2, (int)sum["total"]);
+                Assert.Equal(9.5m, (decimal)sum["row"]["consum_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_savelist WHERE card_id = @c", "@c", card);
+                TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id = @c", "@c", card);
+                TestDb.Exec("DELETE FROM t_rm_vip_type WHERE type_id = 'VT'");
+                TestDb.Exec("DELETE FROM t_bd_branch_info WHERE branch_no = 'VT01'");
+            }
+        }
+    }
+}

@@ -1,0 +1,62 @@
+// Member SMS through the program's handler: the message goes to the gateway named by the settings
+// (the gateway stand-in of stubs/Servers) with each member's name put in, and is logged.
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Vip
+{
+    [Collection("web")]
+    public class VipSmsTests
+    {
+        private readonly WebHostFixture _web;
+
+        public VipSmsTests(WebHostFixture web) { _web = web; }
+
+        private static void Setting(string id, string value)
+        {
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = @id", "@id", id);
+            TestDb.Exec("INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES (@id, @v)", "@id", id, "@v", value);
+        }
+
+        [Fact]
+        public void Send_puts_the_member_name_in_and_the_gateway_gets_the_message()
+        {
+            string card = "VS" + DateTime.Now.Ticks % 100000000;
+            string mobile = "139" + (DateTime.Now.Ticks % 100000000).ToString("D8");
+            Setting("mess_supplier", "吉信通");
+            Setting("link_net_user", "eshop");
+            Setting("link_net_pass", "secret");
+            Setting("link_net_ref", "http://127.0.0.1:18091/jxt?");
+            TestDb.Exec("INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, mobile) VALUES (@c, @c, N'李四', @m)", "@c", card, "@m", mobile);
+            try
+            {
+                var info = new JObject
+                {
+                    ["Title"] = "生日祝福",
+                    ["Content"] = "#cust您好，【会员日】到店有礼",
+                    ["Loan"] = "测试店",
+                    ["OperId"] = "1001",
+                    ["Vips"] = new JArray(new JObject { ["CardId"] = card, ["VipName"] = "李四", ["Mobile"] = mobile })
+                };
+                string answer;
+                Assert.Equal(HttpStatusCode.OK, _web.Post("api/Vip/SMSAppService/Send", new JObject { ["info"] = info }.ToString(), out answer, "1001", "0000"));
+                Assert.True((bool)JObject.Parse(answer)["result"], answer);
+
+                string messages = new HttpClient().GetStringAsync("http://127.0.0.1:18091/stub/messages").Result;
+                JToken sent = JArray.Parse(messages).Single(m => (string)m["Mobile"] == mobile);
+                Assert.Equal("李四您好，[会员日]到店有礼[测试店]", (string)sent["Content"]);
+                Assert.Equal("1", (string)TestDb.Scalar("SELECT region FROM t_ms_mess_flow WHERE mobile = @m", "@m", mobile));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_ms_mess_flow WHERE mobile = @m", "@m", mobile);
+                TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id = @c", "@c", card);
+            }
+        }
+    }
+}

@@ -56,6 +56,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             {
                 TestDb.Exec("DELETE FROM t_ms_mess_flow WHERE mobile = @m", "@m", mobile);
                 TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id = @c", "@c", card);
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id IN ('mess_supplier', 'link_net_user', 'link_net_pass', 'link_net_ref')");
             }
         }
     }

@@ -92,6 +92,20 @@ namespace EVMETOR.ESHOP5.Application.Core
             }
         }
 
+        /// <summary>One T per row of the table, its properties filled from the columns of the same name (SyncPropertyValue).</summary>
+        protected List<T> ToList<T>(DataTable table) where T : new()
+        {
+            var list = new List<T>();
+            if (table == null) return list;
+            foreach (DataRow row in table.Rows)
+            {
+                var item = new T();
+                SyncPropertyValue(item, row);
+                list.Add(item);
+            }
+            return list;
+        }
+
         #region 数据权限
 
         /// <summary>

@@ -12,7 +12,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     using EVMETOR.ESHOP5.Domain.Core;
     using EVMETOR.ESHOP5.Infrastructure;
     using EVMETOR.ESHOP5.Common;
-    using Evmetor.Common;
 
     /// <summary>
     /// 门店销售分析

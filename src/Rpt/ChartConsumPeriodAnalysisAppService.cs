@@ -8,7 +8,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     using EVMETOR.ESHOP5.Domain.Core;
     using EVMETOR.ESHOP5.Infrastructure;
 
-    using Evmetor.Common;
     using Newtonsoft.Json.Linq;
 
     /// <summary>

@@ -4,9 +4,6 @@ using System.Linq;
 using System.Text;
 
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Caching;
-using EVMETOR.ESHOP5.Domain.Report;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

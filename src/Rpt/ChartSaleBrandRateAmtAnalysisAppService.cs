@@ -4,9 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Caching;
-using EVMETOR.ESHOP5.Domain.Report;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Commands;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Commands;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Extensions;
 using Newtonsoft.Json.Linq;
 
 

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Commands;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.ApplicationImpl;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Extensions;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Rpt.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
-using EVMETOR.ESHOP5.Data;
 using System.Data.SqlClient;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application;

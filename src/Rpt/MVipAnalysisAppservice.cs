@@ -1,8 +1,6 @@
 using System.Linq;
-using EVMETOR.ESHOP5.Data;
 using System.Data.SqlClient;
 using System.Data;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application;

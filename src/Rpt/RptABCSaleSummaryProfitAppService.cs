@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Mvc;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
-using EVMETOR.ESHOP5.Infrastructure.DbContext;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

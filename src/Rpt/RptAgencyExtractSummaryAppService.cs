@@ -4,10 +4,8 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -1,5 +1,3 @@
-using EVMETOR.ESHOP5.Common.Mvc;
-using EVMETOR.ESHOP5.Domain.Admin.BasicDataManage;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Mvc;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System;
@@ -8,8 +7,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
-using EVMETOR.ESHOP5.Infrastructure.DbContext;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 机构日对账明细报表AppService
     /// </summary>
-    public class RptBranchDailyDetailTableAppService : BaseReportAppService<BaseReportDTO>
+    public partial class RptBranchDailyDetailTableAppService : BaseReportAppService<BaseReportDTO>
     {
         /// <summary>
         /// 获取Sql语句(必须指定列别名 如：a.goods_qty AS goodsQty)

@@ -9,12 +9,9 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Domain;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.UoW;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Column;
-using EVMETOR.ESHOP5.Application.Rpt.LoadTotalSaleImply;
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
      #region 报表列设置：保存、显示、外聚
@@ -25,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// 用途:   供门店当日汇总查询（品类）使用
     /// 创建时间:2018/1/18 10:17:00 
     /// </summary>
-    public class RptBranchDailySummaryTableAppService : BaseReportAppService<BaseReportDTO>
+    public partial class RptBranchDailySummaryTableAppService : BaseReportAppService<BaseReportDTO>
     {
 
         /// <summary>

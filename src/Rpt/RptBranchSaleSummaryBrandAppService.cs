@@ -5,12 +5,10 @@ using System.Text;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Contract;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
@@ -11,10 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.AutoMapper;
-using Evmetor.Payments;
 
-using EvmetorPayCore;
 using System.Data.SqlClient;
 using System.Transactions;
 using Newtonsoft.Json;

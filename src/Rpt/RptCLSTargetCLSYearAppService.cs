@@ -1,6 +1,4 @@
-using Evmetor.Utility;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Security;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
-using Evmetor.Utility;
 using EVMETOR.ESHOP5.Application.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
-using EVMETOR.ESHOP5.Application.Security;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin;
 

@@ -1,4 +1,3 @@
-using EVMETOR.DBUtility.EFExtention;
 using EVMETOR.ESHOP5.Application.Core;
 using System.ComponentModel.DataAnnotations;
 

@@ -6,15 +6,9 @@ using System.Linq;
 using System.Text;
 
 using EVMETOR.ESHOP5.Application.Core;
-using System.Web.Http;
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Application.Contract.Rpt;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
-using System.Web.Http.Controllers;
-using EVMETOR.ESHOP5.Application.Core.Helper;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.Common;
 using System.Net.Http;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -6,9 +6,6 @@ using System.Linq;
 using System.Text;
 
 using EVMETOR.ESHOP5.Application.Core;
-using System.Web.Http;
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Application.Contract.Rpt;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
 

@@ -2,13 +2,10 @@ using System;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Domain.Admin.Service;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Enum;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 

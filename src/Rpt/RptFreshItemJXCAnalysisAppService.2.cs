@@ -4,20 +4,15 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Contracts;
-using EVMETOR.ESHOP5.Application.Contracts.Form;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ISHOP4.BLL.Core;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Order.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Web;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using Quartz;
 using System.Data.Common;
-using EVMETOR.ESHOP5.Common.Rpt;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

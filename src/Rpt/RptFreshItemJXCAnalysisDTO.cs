@@ -1,11 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Pagers;
 using System.Transactions;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Application.Order;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Basic;
 
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Contract;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -8,7 +7,6 @@ using System.Text;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Entity.Base;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

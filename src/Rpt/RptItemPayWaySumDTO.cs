@@ -2,7 +2,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 {
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Entity;
-    using EVMETOR.ESHOP5.Common.Com;
     using System.Data.SqlClient;
     using EVMETOR.ESHOP5.Domain.Admin.Contract;
     using EVMETOR.ESHOP5.Domain.Admin.Implement;

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common;
-using EVMETOR.Common.SqlDataBase;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ISHOP4.BLL;

@@ -7,12 +7,9 @@ using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.Common;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.IImplement;
 
 
 namespace EVMETOR.ESHOP5.Application.Rpt
@@ -281,7 +278,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sb.Append(grantByBranch);
 
             bool usePriceDataAuthorization = UsePriceDataAuthorization();
-            DataRightType? dataRightType;
+            DataRightType dataRightType;
             string dataRightValue;
             var hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out dataRightValue);
             // With price data authorization on, a user without a data grant gets 1=2 and so an

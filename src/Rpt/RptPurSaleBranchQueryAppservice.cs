@@ -7,7 +7,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     using System;
     using System.Text;
     using Domain.Admin.Contract;
-    using Domain.Admin.Service;
 
     /// <summary>
     /// 品类查询-进销存明细查询-单品详细查询 应用服务接口的实现

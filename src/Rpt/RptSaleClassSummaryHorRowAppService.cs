@@ -4,11 +4,9 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.PublicComponent.Comm;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -1,5 +1,3 @@
-using EVMETOR.Common;
-using EVMETOR.Common.SqlDataBase;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rpt;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

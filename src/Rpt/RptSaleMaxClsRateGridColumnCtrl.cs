@@ -1,5 +1,3 @@
-using EVMETOR.Common;
-using EVMETOR.Common.SqlDataBase;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 using System;

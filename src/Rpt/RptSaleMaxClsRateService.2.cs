@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Rpt.Contract;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Sale;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -2,8 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity.RBAC;
-using EVMETOR.ESHOP5.Infrastructure.Service;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -9,8 +9,6 @@ using System.Text;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using Evmetor.Payments;
-using EvmetorPayCore;
 using Newtonsoft.Json;
 
 

@@ -2,15 +2,12 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.DapperExts;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
 using System.Linq;
-using EVMETOR.ESHOP5.Infrastructure.DapperExts.Extensions;
-using EVMETOR.ESHOP5.Application.Other.Sys.Auth;
 using EVMETOR.ESHOP5.Application.Rpt;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

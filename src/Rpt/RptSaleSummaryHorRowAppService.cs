@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Service;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Repositories;
-using EVMETOR.ESHOP5.Domain.EFRepositories;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data.SqlClient;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Core.EvmetorUow;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

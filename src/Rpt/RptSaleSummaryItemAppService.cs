@@ -5,25 +5,16 @@ using System.Linq.Expressions;
 using System.Text;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.IRepositories;
-using EVMETOR.ESHOP5.Domain.IRepositories;
-using EVMETOR.ESHOP5.Domain.IServices;
 using EVMETOR.ESHOP5.Common;
 
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Repositories;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.NoRootDomains;
 using System.Net.Http;
-using EVMETOR.ESHOP5.PublicComponent.Organization;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Entity.Dto;
-using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

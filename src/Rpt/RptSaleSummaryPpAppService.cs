@@ -1,16 +1,8 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Models;
-using EVMETOR.ESHOP5.Common.Model;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
-using EVMETOR.ESHOP5.Domain.Bas.Contract.Model;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Contract.CMD;
-using EVMETOR.ESHOP5.Domain.Core.Contract.DTO;
-using EVMETOR.ESHOP5.Domain.Core.Contract.QO;
-using EVMETOR.ESHOP5.Domain.Core.Contract.QO.Attribute;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;

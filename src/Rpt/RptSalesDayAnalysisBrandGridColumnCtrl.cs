@@ -8,14 +8,11 @@ using Gma.QrCodeNet.Encoding.Windows.Render;
 
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Sale;
-using EVMETOR.ESHOP5.Domain.Bill;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.ColModel;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

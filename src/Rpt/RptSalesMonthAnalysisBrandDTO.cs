@@ -1,11 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common.Attributes;
-using EVMETOR.ESHOP5.Domain.Rpt.RptDcsDrawers;
-using EVMETOR.ESHOP5.Domain.Rpt.RptDcsDrawersByPeople;
-using EVMETOR.ESHOP5.Domain.Rpt.RptDcsDrawersByProvice;
-using EVMETOR.ESHOP5.Domain.Rpt.RptForex;
-using EVMETOR.ESHOP5.Domain.Rpt.RptForexByOper;
-using EVMETOR.ESHOP5.Domain.Rpt.RptIncomeByMonths;
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
     /// <summary>

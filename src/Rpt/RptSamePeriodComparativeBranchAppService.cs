@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

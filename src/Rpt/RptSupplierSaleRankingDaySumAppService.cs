@@ -1,11 +1,7 @@
-using AutoMapper;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using System;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Domain.Rpt;
-using EVMETOR.ESHOP5.Domain.Rpt.Specifications;
-using EVMETOR.ESHOP5.Domain.Core.DbOper;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure;

@@ -1,11 +1,8 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.CacheBank;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Component;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -10,16 +10,10 @@ using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Sal.Implement;
-using EVMETOR.ESHOP5.Domain.Pos.Implement;
-using EVMETOR.ESHOP5.Domain.Rpt.Contract;
-using EVMETOR.ESHOP5.Domain.Rpt.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Context;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Inv.Implement;
 
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -1,12 +1,8 @@
-using AutoMapper;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using System;
 using System.Collections.Generic;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Rpt;
-using EVMETOR.ESHOP5.Domain.Rpt.Specifications;
-using EVMETOR.ESHOP5.Domain.Core.DbOper;
 using System.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Core;

@@ -7,9 +7,6 @@ using Newtonsoft.Json;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using System.Web;
-using EVMETOR.ESHOP5.Application.Core.Interface;
-using EVMETOR.ESHOP5.Application.Core.Dto.Base;
-using EVMETOR.ESHOP5.Application.Core.Dto;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Common;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Core.Entity.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -1,8 +1,3 @@
-using Abp.Application.Services;
-using Abp.Domain.Repositories;
-using Abp.Configuration;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using System.Linq.Dynamic;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -10,19 +5,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Entities.priceDistri;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.PublicComponent.Util;
-using EVMETOR.ESHOP5.Domain.Pur.Contract.BizInfo;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.Admin;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.BdOper;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Core.Entities;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -1,7 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.DynamicQuery;
-using EVMETOR.ESHOP5.Common.Query;
-using EVMETOR.ESHOP5.Common.RuntimeParameters;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using System;

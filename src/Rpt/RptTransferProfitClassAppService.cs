@@ -7,10 +7,7 @@ using System.Text;
 
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.IApplication.Contract.Admin;
-using EVMETOR.ESHOP5.Infrastructure.Common.Extension;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -6,10 +6,7 @@ using System.Linq;
 using System.Text;
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.IApplication.Contract.Admin;
-using EVMETOR.ESHOP5.Infrastructure.Common.Extension;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

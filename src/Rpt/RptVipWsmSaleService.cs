@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Entity.Rpt;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -1,16 +1,10 @@
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Bas;
-using EVMETOR.ESHOP5.Domain.Rtl;
-using EVMETOR.ESHOP5.Domain.So;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;
 using System.Data.SqlClient;
 
-using EVMETOR.ESHOP5.Application.Sp.Instances;
 using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -1,15 +1,6 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Sp.Instances;
-using EVMETOR.ESHOP5.AutoMapper.Core;
-using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.Rtl;
-using EVMETOR.ESHOP5.Domain.Sp;
-using EVMETOR.ESHOP5.Domain.Sp.Implement;
-using EVMETOR.ESHOP5.Domain.So;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 消费时段销售金额分析
     /// </summary>
-    public class ChartConsumPeriodAmtAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAmtAnalysisQueryBaseDTO>
+    public partial class ChartConsumPeriodAmtAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAmtAnalysisQueryBaseDTO>
     {
         /// <summary>
         /// Maps each hourly row to one chart point, named by its hour, with the single amount value

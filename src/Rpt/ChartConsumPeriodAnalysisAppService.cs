@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 消费时段分析
     /// </summary>
-    public class ChartConsumPeriodAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAnalysisQueryBaseDTO>
+    public partial class ChartConsumPeriodAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAnalysisQueryBaseDTO>
     {
         /// <summary>
         /// Maps each hourly row to one chart point, named by its hour, whose only value is the

@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 优惠券发放回收
     /// </summary>
-    public class ChartCouponAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartCouponAnalysisQueryBaseDTO>
+    public partial class ChartCouponAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartCouponAnalysisQueryBaseDTO>
     {
         /// <summary>
         /// 转换结果集

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// 
     /// 首页->品牌销售占比看板 应用服务实现
     /// </summary>
-    public class ChartSaleBrandRateAmtAnalysisAppService : BaseReportAppService<ChartSaleBrandRateAmtAnalysisDTO>
+    public partial class ChartSaleBrandRateAmtAnalysisAppService : BaseReportAppService<ChartSaleBrandRateAmtAnalysisDTO>
     {
         /// <summary>
         /// 获取Sum语句
@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <returns>默认排序</returns>
         protected override string GetDefaultSort()
         {
-            return "item_clsno";
+            return "item_brand";
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Feeds the category sales-share report. The base report service runs the query and uses the
     /// members below for the totals row, the default order and the parameters.
     /// </summary>
-    public class ChartSaleClsRateAmtAnalysisAppService : BaseReportAppService<ChartSaleClsRateAmtAnalysisDTO>
+    public partial class ChartSaleClsRateAmtAnalysisAppService : BaseReportAppService<ChartSaleClsRateAmtAnalysisDTO>
     {
         protected override string GetSumSqlString()
         {

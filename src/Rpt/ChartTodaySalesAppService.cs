@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 门户 = 移动终端销售统计报表
     /// </summary>
-    public class ChartTodaySalesAppService : BasePhoneReportAppService<MRptTodaySalesDTO>
+    public partial class ChartTodaySalesAppService : BasePhoneReportAppService<MRptTodaySalesDTO>
     {
         /// <summary>
         /// Totals row for the mobile sales summary: quantity, amount and profit.

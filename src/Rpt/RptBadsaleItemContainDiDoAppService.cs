@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Slow-selling item report that includes branch filters (branch_no and branch_area) on top of
     /// the item filters.
     /// </summary>
-    public class RptBadsaleItemContainDiDoAppService : BaseReportAppService<RptBadsaleItemDTO>
+    public partial class RptBadsaleItemContainDiDoAppService : BaseReportAppService<RptBadsaleItemDTO>
     {
         /// <summary>
         /// 获取统计字段语句

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Slow-selling item report without per-branch breakdown; parameters match the branch variant
     /// except that branch_no and branch_area are never sent.
     /// </summary>
-    public class RptBadsaleItemNoBranchAppService : BaseReportAppService<RptBadsaleItemNoBranchDTO>
+    public partial class RptBadsaleItemNoBranchAppService : BaseReportAppService<RptBadsaleItemNoBranchDTO>
     {
         /// <summary>
         /// 获取统计字段语句

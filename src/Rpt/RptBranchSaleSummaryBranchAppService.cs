@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Sales, cost and profit summary grouped by branch, read from the history database.
     /// </summary>
-    public class RptBranchSaleSummaryBranchAppService : BaseGroupReportAppService<RptBranchSaleSummaryBranchDTO>
+    public partial class RptBranchSaleSummaryBranchAppService : BaseGroupReportAppService<RptBranchSaleSummaryBranchDTO>
     {
         protected override bool ReportUseHisdb
         {

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 进销存报表
     /// </summary>
-    public class RptDaysumAnalysisSumAppService : BaseReportAppService<RptDaysumAnalysisSumDTO>
+    public partial class RptDaysumAnalysisSumAppService : BaseReportAppService<RptDaysumAnalysisSumDTO>
     {
 
         protected string SumTypeSql()

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptFreshItemJXCAnalysisClassMAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptFreshItemJXCAnalysisClassMDTO>
+    public partial class RptFreshItemJXCAnalysisClassMAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptFreshItemJXCAnalysisClassMDTO>
     {
         protected string SumTypeSql()
         {

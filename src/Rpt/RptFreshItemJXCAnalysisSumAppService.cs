@@ -6,7 +6,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptFreshItemJXCAnalysisSumAppService : BaseReportAppService<RptFreshItemJXCAnalysisSumDTO>
+    public partial class RptFreshItemJXCAnalysisSumAppService : BaseReportAppService<RptFreshItemJXCAnalysisSumDTO>
     {
         protected string SumTypeSql()
         {

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Report service for the monthly item stock analysis; supplies the total row, the default sort
     /// and the SQL parameters.
     /// </summary>
-    public class RptMonthItemJXCAnalysisAppService : BaseReportAppService<RptMonthJXCAnalysisDTO>
+    public partial class RptMonthItemJXCAnalysisAppService : BaseReportAppService<RptMonthJXCAnalysisDTO>
     {
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Report service for the new-item sales analysis: date range, branch, supplier, category,
     /// brand, area and day filters.
     /// </summary>
-    public class RptNewItemAnalysisAppService : BaseReportAppService<RptNewItemAnalysisDTO>
+    public partial class RptNewItemAnalysisAppService : BaseReportAppService<RptNewItemAnalysisDTO>
     {
 
         /// <summary>

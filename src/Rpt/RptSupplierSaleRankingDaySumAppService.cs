@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptSupplierSaleRankingDaySumAppService : BaseReportAppService<RptSupplierSaleRankingDaySumDTO>
+    public partial class RptSupplierSaleRankingDaySumAppService : BaseReportAppService<RptSupplierSaleRankingDaySumDTO>
     {
         /// <summary>
         /// Same totals as the item ranking, with avg_cost_amt summed and avg_rate again derived

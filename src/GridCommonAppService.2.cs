@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application
     /// rights, extra item and member property columns, system widths and the operator's saved
     /// layout on top.
     /// </summary>
-    public class GridCommonAppService : BaseAppService
+    public partial class GridCommonAppService : BaseAppService
     {
         private IItemSettingService _itemSetSrv;
         private IVipSettingService _vipSetSrv;

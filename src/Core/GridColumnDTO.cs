@@ -19,8 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string formatter { get; set; }
         public string editor { get; set; }
         public bool editable { get; set; }
-        public bool sortable { get; set; }
-        public bool hidden { get; set; }
+        public bool? sortable { get; set; }
+        public bool? hidden { get; set; }
         public bool checkbox { get; set; }
         public string styler { get; set; }
         public string isPrint { get; set; }

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.WX;
-using EVMETOR.ESHOP5.Domain.Ord.Contract;
-using EVMETOR.ESHOP5.Domain.Ord.Implement;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft;
 using Newtonsoft.Json;
@@ -14,7 +11,6 @@ using EVMETOR.ESHOP5.Domain.Base.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

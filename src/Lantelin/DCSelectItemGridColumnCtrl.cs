@@ -1,8 +1,5 @@
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
-    using AutoMapper;
-    using Domain.Sm.Contract;
-    using Domain.Sm.Implement;
     using Entity;
     using System.Collections.Generic;
     using EVMETOR.ESHOP5.Application.Core;

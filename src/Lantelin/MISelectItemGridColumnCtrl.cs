@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.ComponentModel.DataAnnotations;
-using EVMETOR.ESHOP5.Domain.Core.Extend;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

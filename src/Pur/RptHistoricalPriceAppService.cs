@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.System.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Implement;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

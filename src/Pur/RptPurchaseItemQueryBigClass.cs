@@ -1,30 +1,21 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.AutoMapper;
 using System;
-using EvmetorLib.Util;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Base.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Pur.Contract.Redis;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
-using EvmetorLib.ComponentInterface.DbCommon;
-using MethodParam = EVMETOR.ESHOP5.Application.Core.MethodParam;
-using Evmetor.Payments.IService;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Pur.Entity;
 using EVMETOR.ESHOP5.Domain.Base.Implement;
-using EVMETOR.ESHOP5.Domain.Base.Entity;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Pur.Entity.Redis;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

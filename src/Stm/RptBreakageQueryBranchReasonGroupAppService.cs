@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Basic;
-using EVMETOR.ESHOP5.Domain.Basic.Contract;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

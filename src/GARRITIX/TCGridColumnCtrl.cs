@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// Column rights of the grid of 直送应收单 (TC) lines, after the base has taken out the price columns:
+    /// its amounts are at the delivery price and need that right, cost and profit need the purchase price right; stock needs the stock right.
+    /// </summary>
+    public class TCGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            IOperGrantService grants = new OperGrantService();
+            GridColumnRights.RequirePriceRight(grants, operId, cols, PriceGrantType.SchemePrice, null, GridColumnRights.SheetAmounts, GridColumnRights.DeliveryAmounts);
+            GridColumnRights.RequirePriceRight(grants, operId, cols, PriceGrantType.Purchase, null, GridColumnRights.CostAndProfit);
+            GridColumnRights.RequireStockRight(grants, operId, cols, null, GridColumnRights.StockQty);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// The columns the default layout of the picker of the direct-delivery receivable requests (TN) gets: the sending and the receiving branch.
+    /// </summary>
+    public class TNSelectSheetNoGridColumnSpec : IGridColumnSpec
+    {
+        public void Spec(IList<t_sys_grid_column_setting> cols)
+        {
+            cols.Add(new t_sys_grid_column_setting { flag = "BaseSelectSheetNo", field = "branch_name", title = "发出机构", width = 100, align = "left", halign = "center", formatter = "", editor = "", sortable = "1", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 3, operId = "" });
+            cols.Add(new t_sys_grid_column_setting { flag = "BaseSelectSheetNo", field = "d_branch_name", title = "接收机构", width = 100, align = "left", halign = "center", formatter = "", editor = "", sortable = "1", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 4, operId = "" });
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application.Stm
+{
+    /// <summary>
+    /// The columns the default layout of the picker of the pre-counts (YP) a stock count takes its lines from gets: the warehouse and the remark.
+    /// </summary>
+    public class CRSelectYPSheetNoGridColumnSpec : IGridColumnSpec
+    {
+        public void Spec(IList<t_sys_grid_column_setting> cols)
+        {
+            cols.Add(new t_sys_grid_column_setting { flag = "BaseSelectSheetNo", field = "branch_name", title = "仓库", width = 100, align = "left", halign = "center", formatter = "", editor = "", sortable = "1", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 3, operId = "" });
+            cols.Add(new t_sys_grid_column_setting { flag = "BaseSelectSheetNo", field = "memo", title = "备注", width = 100, align = "left", halign = "center", formatter = "", editor = "", sortable = "1", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 4, operId = "" });
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    /// <summary>
+    /// Column rights of the grid of 批发退货单 (RI, UI) lines, after the base has taken out the price columns:
+    /// its amounts are at the wholesale price and need that right, cost and profit need the purchase price right; stock needs the stock right.
+    /// </summary>
+    public class RIGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            IOperGrantService grants = new OperGrantService();
+            GridColumnRights.RequirePriceRight(grants, operId, cols, PriceGrantType.wholesalePrice, null, GridColumnRights.SheetAmounts);
+            GridColumnRights.RequirePriceRight(grants, operId, cols, PriceGrantType.Purchase, null, GridColumnRights.CostAndProfit);
+            GridColumnRights.RequireStockRight(grants, operId, cols, null, GridColumnRights.StockQty);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    /// <summary>
+    /// Column rights of the grid of 试销分析 by item, after the base has taken out the price columns:
+    /// stock valued at cost, cost and profit need the purchase price right, retail values the sale price right; stock needs the stock right.
+    /// </summary>
+    public class RptTryStockQueryItemStockSummaryGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            IOperGrantService grants = new OperGrantService();
+            GridColumnRights.RequirePriceRight(grants, operId, cols, PriceGrantType.Purchase, null, GridColumnRights.StockCostAmounts, GridColumnRights.CostAndProfit);
+            GridColumnRights.RequirePriceRight(grants, operId, cols, PriceGrantType.Sale, null, GridColumnRights.RetailValues);
+            GridColumnRights.RequireStockRight(grants, operId, cols, null, GridColumnRights.StockQty);
+        }
+    }
+}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Commands;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
@@ -16,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Feeds the category sales-share report. The base report service runs the query and uses the
     /// members below for the totals row, the default order and the parameters.
     /// </summary>
-    public class ChartSaleClsRateAmtAnalysisAppService : BaseReportAppService<ChartSaleClsRateAmtAnalysisDTO>
+    public partial class ChartSaleClsRateAmtAnalysisAppService : BaseReportAppService<ChartSaleClsRateAmtAnalysisDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -213,5 +213,41 @@ namespace EVMETOR.ESHOP5.Application.Core
             return string.Join("\u001f", values.Select(v => v == null || v == DBNull.Value
                 ? "\u0000" : Convert.ToString(v, CultureInfo.InvariantCulture)));
         }
+
+        /// <summary>
+        /// The open branches (not trade_type 5) the login sees, as the report's branch columns: an
+        /// area login its area's branches; a store its own branches (a chain head, trade_type 1,
+        /// also those it heads and the franchise branches, trade_type 8); head office (0000) every
+        /// branch for 1001, else those it heads directly outside the chain heads.
+        /// </summary>
+        protected List<BranchDTO> QueryBranch(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string currentOperId)
+        {
+            var query = Repository.t_bd_branch_info.Where(b => b.IsClose != "1" && b.trade_type != "5");
+            string login = (loginBranchNo ?? string.Empty).Trim();
+            string area = (areaNo ?? string.Empty).Trim();
+            if (isArea && area.Length > 0)
+            {
+                query = query.Where(e => e.branch_clsno.StartsWith(area));
+            }
+            else if (login != "0000")
+            {
+                if (loginTradeType == "1")
+                    query = query.Where(e => e.branch_no.Substring(0, 4) == login || e.branch_header == login || e.trade_type == "8");
+                else
+                    query = query.Where(e => e.branch_no.Substring(0, 4) == login && e.trade_type != "8");
+            }
+            else if (currentOperId != "1001")
+            {
+                List<string> chainHeads = Repository.t_bd_branch_info.Where(e => e.trade_type == "1").Select(e => e.branch_no).ToList();
+                query = query.Where(e => e.branch_header == "0000" && !chainHeads.Contains(e.branch_no.Substring(0, 4)));
+            }
+            return query.OrderBy(t => t.branch_no).Select(t => new BranchDTO
+            {
+                id = t.branch_no,
+                name = t.branch_name,
+                man = t.branch_man,
+                tel = t.branch_tel
+            }).ToList();
+        }
     }
 }

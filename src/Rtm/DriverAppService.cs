@@ -5,13 +5,9 @@ using System.Security.Cryptography;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Offline.Implement;
-using EVMETOR.ESHOP5.Domain.Offline.Contract;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using ExcelSetting = EVMETOR.ESHOP5.Application.Col.ExcelSetting;
-using EVMETOR.ESHOP5.Application.Col;
 using System.IO;
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

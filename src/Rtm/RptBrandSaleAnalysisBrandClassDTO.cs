@@ -1,7 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
-using Evmetor.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Data.Core;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

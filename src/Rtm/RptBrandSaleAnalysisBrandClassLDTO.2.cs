@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

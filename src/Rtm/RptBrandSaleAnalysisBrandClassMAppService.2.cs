@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Log;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -1,8 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Col.Extension;
-using EVMETOR.ESHOP5.Infrastructure.Log;
 using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Rtm

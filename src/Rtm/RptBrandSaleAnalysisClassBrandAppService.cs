@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

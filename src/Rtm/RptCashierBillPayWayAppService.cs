@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Sal;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System;
 using System.Collections.Generic;

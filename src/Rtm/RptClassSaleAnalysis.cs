@@ -8,11 +8,9 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.ScheduleJob.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Transactions;
 using EVMETOR.ESHOP5.Domain.Rtm;
-using EVMETOR.ESHOP5.Domain.Erm;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -5,8 +5,6 @@ using System;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Core.Cache;
-using EVMETOR.ESHOP5.Infrastructure.CustomException;
 using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DataAccess.Core;
-using EVMETOR.ESHOP5.Domain.Persistence;
-using EVMETOR.ESHOP5.EntityFramework;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.Rtm

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Common.ApplicationStatus;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;

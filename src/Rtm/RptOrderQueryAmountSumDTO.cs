@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Infrastructure.Wx;
 using EVMETOR.ISHOP4.BLL;
 using System;
 using System.Data.SqlClient;

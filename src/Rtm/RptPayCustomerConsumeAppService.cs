@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.EntityFramework;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

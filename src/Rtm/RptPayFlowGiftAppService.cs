@@ -1,10 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.PublicAE;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.PublicES;
-using EVMETOR.ESHOP5.EntityFramework;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

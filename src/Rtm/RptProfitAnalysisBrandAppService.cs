@@ -1,7 +1,6 @@
 /// <summary>
 /// 品牌销售毛利分析报表
 /// </summary> 
-using EVMETOR.ESHOP5.Application.Admin.Dto;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

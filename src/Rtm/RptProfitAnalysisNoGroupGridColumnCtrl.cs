@@ -1,10 +1,8 @@
 using System.Xml.Serialization;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utilities;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.TD.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Entity;

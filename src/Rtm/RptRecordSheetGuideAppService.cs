@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Admin;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -1,9 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Core;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.Rtm.Dtos.Outs;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

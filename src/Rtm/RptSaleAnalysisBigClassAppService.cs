@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using Evmetor.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Rtm

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.EFContext;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.Entity;

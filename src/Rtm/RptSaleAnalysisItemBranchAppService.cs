@@ -8,7 +8,6 @@ using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Context;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

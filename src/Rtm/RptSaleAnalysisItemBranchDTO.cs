@@ -1,7 +1,5 @@
 using System.Web;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Global;
-using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

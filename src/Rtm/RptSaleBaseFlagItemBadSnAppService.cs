@@ -7,9 +7,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.DTO.Rtm;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Im;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

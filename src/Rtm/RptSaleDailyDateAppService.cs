@@ -3,7 +3,6 @@ using System.Data.SqlClient;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Dtos;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.Rtm

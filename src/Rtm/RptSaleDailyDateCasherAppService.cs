@@ -1,7 +1,4 @@
-using EVMETOR.Common.Helper;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Text;
-using EVMETOR.ESHOP5.Domain.Core.Core.Abstact.Application;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Rtm.SC;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Repositories;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 

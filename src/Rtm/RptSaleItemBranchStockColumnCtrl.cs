@@ -1,11 +1,8 @@
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Global;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.PublicComponent.Grid;
 using System.Collections.Generic;
 using System.Linq;
 

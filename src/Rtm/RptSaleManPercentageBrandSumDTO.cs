@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
-using EVMETOR.ESHOP5.Domain.Rtm.Entity;
 using EVMETOR.ESHOP5.Domain.Rtm.Implement;
 
 

@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 

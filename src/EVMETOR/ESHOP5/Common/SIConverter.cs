@@ -192,7 +192,7 @@ namespace EVMETOR.ESHOP5.Common
         /// Maps each row to a new <typeparamref name="T"/>, filling the public writable properties
         /// whose names match a column (case-insensitive) with the converted cell value.
         /// </summary>
-        public static IEnumerable<T> ConvertToModel<T>(DataTable table) where T : new()
+        public static IEnumerable<T> ConvertToModel<T>(this DataTable table) where T : new()
         {
             if (table == null) yield break;
             var props = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string coin_no { get; set; }
         public string com_flag { get; set; }
         public string confirm_man { get; set; }
-        public string inout_flag { get; set; }
+        public int? inout_flag { get; set; }
         public string memo { get; set; }
         public string order_man { get; set; }
         public DateTime? pay_date { get; set; }

@@ -6,5 +6,8 @@ namespace EVMETOR.ESHOP5.Entity
     {
         [Key]
         public string set_no { get; set; }
+        public string supcust_no { get; set; }
+        public string branch_no { get; set; }
+        public string is_calc { get; set; }
     }
 }

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // The tables use implicit inner joins, so sales whose branch, item or salesperson has
             // no matching row are dropped. The group by includes branch_no, so two branches that
             // share a name stay as separate rows.
-            sql = @"SELECT t_bd_branch_info.branch_name,
+            sql = @"SELECT t_rm_saleflow.branch_no,t_bd_branch_info.branch_name,
 		 	t_bd_item_info.item_brand,
          pp_name = (select item_brandname from t_bd_item_brand where item_brand = t_bd_item_info.item_brand),
 		 	t_rm_saleman.sale_name,

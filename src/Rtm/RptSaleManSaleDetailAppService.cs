@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 			// Category names come from scalar subqueries, so each type_no and code_id pair must
 			// match at most one t_bd_base_code row, or the query fails. Rows with sell_way 'C' are
 			// left out of the totals.
-			_strSql = @"SELECT t_bd_branch_info.branch_name,
+			_strSql = @"SELECT t_rm_saleflow.branch_no,t_bd_branch_info.branch_name,
 		 	t_bd_item_info.item_no, 
 		 	t_bd_item_info.item_name,
 		 	t_rm_saleman.sale_name,

@@ -7,7 +7,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
     using Application.Core;
     using System.Linq;
     using EVMETOR.ESHOP5.Domain;
-    using EVMETOR.ESHOP5.Entity.Proc;
     using System.Linq.Expressions;
 
     /// <summary>

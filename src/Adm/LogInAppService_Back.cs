@@ -14,8 +14,6 @@ using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using EVMETOR.Common;
-using EVMETOR.ESHOP5.PublicComponent.CommonImpl;
 
 namespace EVMETOR.ESHOP5.Application.Adm
 {

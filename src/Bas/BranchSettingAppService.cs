@@ -5,24 +5,13 @@ using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Report.Model;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Bas.Models;
-using EVMETOR.ESHOP5.Common.Util;
 using System.Data.Entity.SqlServer;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.Report.ReportJXC.Column;
-using EVMETOR.ESHOP5.Toolkit.Tools;
-using EVMETOR.PublicComponent.Log;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ESHOP5.Entity.SalesPromotion.SalePro.Column;
-using EVMETOR.ESHOP5.Domain.Svc.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Models;
 using EVMETOR.ESHOP5.Domain.Bas;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Entity.Admin.SysMgr.Column;
-using EVMETOR.ESHOP5.Domain.Admin.Enums;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

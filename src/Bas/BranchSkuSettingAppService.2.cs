@@ -10,7 +10,6 @@ using System.Data.Entity;
 using System.Linq.Expressions;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -18,8 +17,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Common.Contract;
-using EVMETOR.ESHOP5.Application.Common.ConcreteCommon;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

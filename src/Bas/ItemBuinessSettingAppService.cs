@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Result;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;

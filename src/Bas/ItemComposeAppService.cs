@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evmetor.Payments;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;

@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EvmetorPayCore;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Abstract;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data;
-using Evmetor.Payments;
 using Gma.QrCodeNet.Encoding.Net35;
 
 namespace EVMETOR.ESHOP5.Application.Bas

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Data;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Web;
 using System.IO;

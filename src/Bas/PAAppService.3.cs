@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Commands.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Linq.Expressions;
 using System.Data.Entity;

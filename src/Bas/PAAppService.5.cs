@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.EntityFramework;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Common;
 

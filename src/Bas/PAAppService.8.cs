@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity.SqlServer;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.AutoMapper;
 using System.Data.Entity;
 using System.Data;
 using System.Transactions;

@@ -20,7 +20,6 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;

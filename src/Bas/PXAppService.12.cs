@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data;
@@ -10,9 +9,6 @@ using System.Data.Entity;
 using System.Linq.Expressions;
 using System.Transactions;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.Payments.Service.Domain;
-using EVMETOR.ESHOP5.Api.DTO;
-using EVMETOR.ESHOP5.Common.Conf;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;

@@ -1,8 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.SheetOrder;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Core.Log;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Linq.Expressions;

@@ -4,22 +4,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Linq;
-using AutoMapper;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Core.Contract.Bas;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Order.Contract;
-using EVMETOR.ESHOP5.Domain.Order.Entity;
-using EVMETOR.ESHOP5.Domain.Bas.Entity;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 
 //使用统一Log4.Net日志解决方案
-using evmetor.cn.log;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 #endregion

@@ -21,7 +21,6 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Web.UI;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using System;
@@ -9,7 +8,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using static EVMETOR.ESHOP5.Common.GlobalEnumDefine;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

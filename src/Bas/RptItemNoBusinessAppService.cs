@@ -8,13 +8,9 @@ using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
-using ISHOP.Common;
 using EVMETOR.ESHOP5.Domain.Bas;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Application.WorkFlow;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.CommonClass;
-using EVMETOR.ESHOP5.GridColumnSetting;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

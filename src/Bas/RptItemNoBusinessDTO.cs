@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 
 using EVMETOR.ESHOP5.Domain.Bas;
 using Newtonsoft.Json.Linq;
-using ISHOP.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Bas

@@ -13,7 +13,6 @@ using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 using System.Data.Entity.Infrastructure;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Infrastructure;

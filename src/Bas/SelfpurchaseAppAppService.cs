@@ -14,7 +14,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using Newtonsoft.Json.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Application.Sal;
 namespace EVMETOR.ESHOP5.Application.Bas
 {
 	public partial class SelfpurchaseAppAppService : BaseAppService

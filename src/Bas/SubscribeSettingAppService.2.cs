@@ -1,8 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.RespCode;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.PublicConnentity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;

@@ -16,8 +16,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using Quartz.Impl;
 using Quartz;
-using Quartz.Job;
-using EVMETOR.ESHOP5.Common.Enums;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

@@ -4,14 +4,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Common;
-using EVMETOR.ESHOP5.Application.Core.Rpt;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Data;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using Utility = EVMETOR.ESHOP5.Application.Core.MessageDealHelper.Utility;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DTO;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Entity;
@@ -9,10 +8,8 @@ using System.Linq;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Domain.Wsm.Contract.Repositories;
 using System.Net.Http;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Infrastructure.Utilities;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

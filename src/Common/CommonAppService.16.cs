@@ -8,19 +8,13 @@ using System.Linq.Expressions;
 using System.Web;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
-using EVMETOR.ESHOP5.BLL.Basis;
-using EVMETOR.ESHOP5.Domain.POS.Contract;
-using EVMETOR.ESHOP5.Domain.POS.Core;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Const;
 using EVMETOR.ESHOP5.Domain.Core;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 
 using System.Drawing.Imaging;
-using EVMETOR.ESHOP5.AutoMapper.POS.PosData.Query;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

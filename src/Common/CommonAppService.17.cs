@@ -7,17 +7,11 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using AutoMapper;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data.Entity;
 using System.Linq.Expressions;
 using System.Web.Security;
-using EVMETOR.ESHOP5.Domain.Admin.Enum;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Services;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Infrastructure.Cookie;
-using EVMETOR.ESHOP5.Domain.Business.B2B.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

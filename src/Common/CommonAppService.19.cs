@@ -3,13 +3,8 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.CommodityCenter.DTO;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Util;
-using EVMETOR.ESHOP5.Domain.CommodityCenter.Contract;
-using EVMETOR.ESHOP5.Domain.CommodityCenter.Repository;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.CommodityCenter;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Common.Log;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Configuration;
 using System.Data;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Admin.Entities;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 namespace EVMETOR.ESHOP5.Application.Common
 {

@@ -4,12 +4,7 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Category;
-using EVMETOR.ESHOP5.Application.Category.DTO;
-using EVMETOR.ESHOP5.Application.Auth;
-using EVMETOR.ESHOP5.Infrastructure.UnitWork;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Entity.Model;
 
 #region 模块说明
 /**

@@ -5,7 +5,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Paging;
 using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Common

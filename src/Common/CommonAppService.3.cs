@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

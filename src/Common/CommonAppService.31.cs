@@ -1,8 +1,4 @@
-using AutoMapper;
-using AutoMapper.QueryableExtensions;
-using Com.Alipay;
 using Newtonsoft.Json;
-using Evmetor.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

@@ -3,27 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Security;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Common.Oper;
-using Evmetor.Log;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
-using EVMETOR.ESHOP5.Domain.Sale.Implement;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Common.SalesUtils;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Builder.OverallControl;
-using EVMETOR.ESHOP5.Application.Col.DTO;
-using EVMETOR.ESHOP5.Application.Core.DTO;
-using EVMETOR.ESHOP5.Builder.OverallControl.Dto;
 using EVMETOR.ESHOP5.Domain.Core;
-using AutoMapper;
-using EVMETOR.ESHOP5.Application.Common.Component;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

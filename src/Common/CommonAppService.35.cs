@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Sys_base;
-using EVMETOR.ESHOP5.Domain.Core.DTO.YYDDL;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

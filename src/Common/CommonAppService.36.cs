@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Common.Impl;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 

@@ -1,10 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DBUtility;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ISHOP4.Utility;
-using EvmetorPayCore.Payment;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.DBConfig;
 using System;
 using System.Collections.Generic;
 using System.Linq;

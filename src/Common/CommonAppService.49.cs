@@ -5,8 +5,6 @@ using System.Linq.Expressions;
 using System.Data;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.UtiHelper;
-using EVMETOR.ESHOP5.Common.ExceptionHandling;
 using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Common

@@ -1,11 +1,7 @@
 using Microsoft.Win32;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.OnLineBooking;
 using EVMETOR.ESHOP5.Application.Rtm;
-using EVMETOR.ESHOP5.Application.Stock;
-using EVMETOR.ESHOP5.Domain.Stock;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;

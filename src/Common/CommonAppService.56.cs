@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.uow;
 
 namespace EVMETOR.ESHOP5.Application.Common{
     /// <summary>

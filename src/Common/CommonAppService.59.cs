@@ -1,12 +1,7 @@
-using AutoMapper;
-using EVMETOR.ESHOP5.Application.Common.Implements;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Records.IContracts;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Log;
-using EVMETOR.TPS.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

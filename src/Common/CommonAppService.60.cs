@@ -1,8 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.services;
-using EVMETOR.ESHOP5.Domain.Core.Code;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System.Collections.Generic;
 using System.Linq;
 

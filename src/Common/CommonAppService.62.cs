@@ -1,21 +1,16 @@
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.IRepositories;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EvmetorRepository = EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository;
 using System;
 using System.Linq;
-using EVMETOR.ESHOP5.Common.Utils;
 using Quartz;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.Common;
 using Quartz.Impl;
-using EVMETOR.ESHOP5.Entity.Display;
 using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Common

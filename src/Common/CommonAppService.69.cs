@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.SystemContext;
 using System;
 using System.Collections.Generic;
 using System.Data;

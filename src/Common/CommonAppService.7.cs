@@ -4,12 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.CommonModel;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ESHOP5.Application.Core.CommonModel;
-using EVMETOR.ESHOP5.Application.CommonService;
 using System.Data;
-using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Infrastructure;
 

@@ -5,10 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Col;
 using int64 = System.Int64;
-using Evmetor.Payments;
-using EvmetorPayCore;
 
 
 namespace EVMETOR.ESHOP5.Application.Common

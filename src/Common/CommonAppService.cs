@@ -1,8 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Contract;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Application.Wsm;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
@@ -13,7 +11,6 @@ using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Channel.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

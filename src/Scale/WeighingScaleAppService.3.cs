@@ -3,8 +3,6 @@
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Barcode;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
@@ -12,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Auth.Config;
 using Quartz.Impl.AdoJobStore;
 using System;
 using System.Collections.Generic;

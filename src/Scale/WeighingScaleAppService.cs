@@ -7,10 +7,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Config;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data;
-using EVMETOR.ESHOP5.Application.ErpInterface;
 
 using EVMETOR.ESHOP5.Application.Common;
 

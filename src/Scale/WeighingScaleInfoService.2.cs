@@ -4,16 +4,10 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Firm.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contracts;
-using EVMETOR.ESHOP5.Domain.Firm;
-using EVMETOR.ESHOP5.Domain.Firm.Contracts;
-using EVMETOR.ESHOP5.Domain.Firm.Repostories;
 
 namespace EVMETOR.ESHOP5.Application.Scale
 {

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using Quartz;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Adm;
 using EVMETOR.ESHOP5.Application.Bas;
-using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -12,9 +10,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.MsgPush;
-using EVMETOR.ESHOP5.PublicComponent.CreateGraph;
-using EVMETOR.ESHOP_5.HotTag_LSB;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -25,7 +20,6 @@ using System.Text;
 using System.Web;
 using System.Data;
 using EVMETOR.ESHOP5.PublicComponent;
-using EvmetorPayCore;
 namespace EVMETOR.ESHOP5.Application.TS
 {
     /// <summary>

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
 using System;

@@ -7,6 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
         [Key]
         public string menu_id { get; set; }
         public string branch_flag { get; set; }
+        public string m_order { get; set; }
         public string menu_code { get; set; }
         public string menu_name { get; set; }
         public int? menu_order { get; set; }

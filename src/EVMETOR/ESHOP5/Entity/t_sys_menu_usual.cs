@@ -9,6 +9,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string oper_id { get; set; }
         [Key, Column(Order = 1)]
         public string menu_id { get; set; }
-        public decimal? use_num { get; set; }
+        public int use_num { get; set; }
     }
 }

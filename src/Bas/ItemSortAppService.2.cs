@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                        item_no = i.item_no,
                        item_name = i.item_name,
                        item_clsno = i.item_clsno,
-                       item_order = i.item_order
+                       item_order = i.item_order ?? 0
                    };
         }
 

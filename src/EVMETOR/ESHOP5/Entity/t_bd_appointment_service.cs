@@ -10,6 +10,6 @@ namespace EVMETOR.ESHOP5.Entity
         [Key, Column(Order = 1)]
         public string service_id { get; set; }
         public string branch_no { get; set; }
-        public string flow_no { get; set; }
+        public decimal flow_no { get; set; }
     }
 }

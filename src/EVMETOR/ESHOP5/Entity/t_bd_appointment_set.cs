@@ -8,10 +8,10 @@ namespace EVMETOR.ESHOP5.Entity
         [Key]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public decimal flow_id { get; set; }
-        public string app_interval { get; set; }
-        public decimal? app_qty { get; set; }
+        public int app_interval { get; set; }
+        public int app_qty { get; set; }
         public string auto_confirm { get; set; }
-        public string better_arrive { get; set; }
+        public int better_arrive { get; set; }
         public string branch_no { get; set; }
     }
 }

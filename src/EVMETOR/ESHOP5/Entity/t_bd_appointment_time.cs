@@ -9,8 +9,8 @@ namespace EVMETOR.ESHOP5.Entity
         [Key]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public decimal time_no { get; set; }
-        public DateTime? begin_time { get; set; }
-        public DateTime? end_time { get; set; }
+        public string begin_time { get; set; }
+        public string end_time { get; set; }
         public decimal flow_id { get; set; }
     }
 }

@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Entity
         [Key, Column(Order = 0)]
         public decimal time_no { get; set; }
         [Key, Column(Order = 1)]
-        public string week_no { get; set; }
+        public decimal week_no { get; set; }
         public string week_val { get; set; }
     }
 }

@@ -13,14 +13,14 @@ namespace EVMETOR.ESHOP5.Entity
         public string group_no { get; set; }
         public decimal? limited_qty { get; set; }
         public string memo { get; set; }
-        public string new_base1 { get; set; }
-        public string new_base2 { get; set; }
-        public string new_base3 { get; set; }
-        public string new_base4 { get; set; }
-        public string new_base5 { get; set; }
-        public string new_base6 { get; set; }
-        public string new_base7 { get; set; }
-        public string new_base8 { get; set; }
+        public decimal? new_base1 { get; set; }
+        public decimal? new_base2 { get; set; }
+        public decimal? new_base3 { get; set; }
+        public decimal? new_base4 { get; set; }
+        public decimal? new_base5 { get; set; }
+        public decimal? new_base6 { get; set; }
+        public decimal? new_base7 { get; set; }
+        public decimal? new_base8 { get; set; }
         public decimal? new_lyrate { get; set; }
         public decimal? new_price { get; set; }
         public decimal? new_price1 { get; set; }
@@ -29,19 +29,19 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? new_price4 { get; set; }
         public decimal? new_price5 { get; set; }
         public decimal? new_price6 { get; set; }
-        public string new_vip1 { get; set; }
-        public string new_vip2 { get; set; }
-        public string new_vip3 { get; set; }
-        public string new_vip4 { get; set; }
-        public string new_vip5 { get; set; }
-        public string old_base1 { get; set; }
-        public string old_base2 { get; set; }
-        public string old_base3 { get; set; }
-        public string old_base4 { get; set; }
-        public string old_base5 { get; set; }
-        public string old_base6 { get; set; }
-        public string old_base7 { get; set; }
-        public string old_base8 { get; set; }
+        public decimal? new_vip1 { get; set; }
+        public decimal? new_vip2 { get; set; }
+        public decimal? new_vip3 { get; set; }
+        public decimal? new_vip4 { get; set; }
+        public decimal? new_vip5 { get; set; }
+        public decimal? old_base1 { get; set; }
+        public decimal? old_base2 { get; set; }
+        public decimal? old_base3 { get; set; }
+        public decimal? old_base4 { get; set; }
+        public decimal? old_base5 { get; set; }
+        public decimal? old_base6 { get; set; }
+        public decimal? old_base7 { get; set; }
+        public decimal? old_base8 { get; set; }
         public decimal? old_lyrate { get; set; }
         public decimal? old_price { get; set; }
         public decimal? old_price1 { get; set; }
@@ -50,11 +50,11 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? old_price4 { get; set; }
         public decimal? old_price5 { get; set; }
         public decimal? old_price6 { get; set; }
-        public string old_vip1 { get; set; }
-        public string old_vip2 { get; set; }
-        public string old_vip3 { get; set; }
-        public string old_vip4 { get; set; }
-        public string old_vip5 { get; set; }
+        public decimal? old_vip1 { get; set; }
+        public decimal? old_vip2 { get; set; }
+        public decimal? old_vip3 { get; set; }
+        public decimal? old_vip4 { get; set; }
+        public decimal? old_vip5 { get; set; }
         public string price_type { get; set; }
         public decimal? real_qty { get; set; }
         public DateTime? start_date { get; set; }

@@ -43,65 +43,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         public List<decimal> SaleAmount { get; set; }
         public List<string> SaleTime { get; set; }
     }
-    public class PXDetailDTO : Core.BaseBusinessDetailDTO
-    {
-        public decimal? avg_rate { get; set; }
-        public decimal? base_price { get; set; }
-        public decimal? base_price1 { get; set; }
-        public decimal? base_price2 { get; set; }
-        public decimal? base_price3 { get; set; }
-        public decimal? base_price4 { get; set; }
-        public decimal? base_price5 { get; set; }
-        public decimal? base_price6 { get; set; }
-        public decimal? base_price7 { get; set; }
-        public decimal? base_price8 { get; set; }
-        public decimal? counter_price { get; set; }
-        public decimal? lyrate { get; set; }
-        public decimal? old_base_price { get; set; }
-        public decimal? old_base_price1 { get; set; }
-        public decimal? old_base_price2 { get; set; }
-        public decimal? old_base_price3 { get; set; }
-        public decimal? old_base_price4 { get; set; }
-        public decimal? old_base_price5 { get; set; }
-        public decimal? old_base_price6 { get; set; }
-        public decimal? old_base_price7 { get; set; }
-        public decimal? old_base_price8 { get; set; }
-        public decimal? old_counter_price { get; set; }
-        public decimal? old_lyrate { get; set; }
-        public decimal? old_price { get; set; }
-        public decimal? old_sale_min_price { get; set; }
-        public decimal? old_sale_price { get; set; }
-        public decimal? old_scheme_price { get; set; }
-        public decimal? old_vip_price { get; set; }
-        public decimal? old_vip_price2 { get; set; }
-        public decimal? old_vip_price3 { get; set; }
-        public decimal? old_vip_price4 { get; set; }
-        public decimal? old_vip_price5 { get; set; }
-        public decimal? price_amount_diff { get; set; }
-        public decimal? sale_min_price { get; set; }
-        public decimal? sale_price { get; set; }
-        public decimal? sale_price_amount_diff { get; set; }
-        public decimal? scheme_price { get; set; }
-        public decimal? vip_price { get; set; }
-        public decimal? vip_price2 { get; set; }
-        public decimal? vip_price3 { get; set; }
-        public decimal? vip_price4 { get; set; }
-        public decimal? vip_price5 { get; set; }
-    }
-    public class PXItemDTO
-    {
-    }
-    public class PXMasterDTO : Core.BaseBusinessMasterDTO
-    {
-        public string branch_area { get; set; }
-        public string branch_list { get; set; }
-        public string branch_no { get; set; }
-        public string price_list { get; set; }
-        public DateTime? start_date { get; set; }
-    }
-    public class PXOrderDTO
-    {
-    }
     public class RptAItemSaleQueryDTO : Core.BaseReportDTO
     {
     }
@@ -114,9 +55,19 @@ namespace EVMETOR.ESHOP5.Application.Bas
     public class RptPriceChangeQueryDTO : Core.BaseReportDTO
     {
     }
+    /// <summary>
+    /// An item's supplier at a branch (t_pc_branch_price), for self-purchase settings.
+    /// </summary>
     public class SelfpurchaseInfoDTO
     {
+        public string branch_no { get; set; }
         public string item_no { get; set; }
+        public string item_subno { get; set; }
+        public string item_name { get; set; }
+        public string unit_no { get; set; }
+        public string item_size { get; set; }
         public string supcust_no { get; set; }
+        public string sup_name { get; set; }
+        public decimal? sup_rate { get; set; }
     }
 }

@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var selectBuilder = new StringBuilder();
             selectBuilder.Append("SELECT a.item_no, a.item_subno, a.item_name, a.item_subname,a.item_englishname,a.vip_acc_num,");
             selectBuilder.Append(" a.item_rem, a.item_clsno, a.item_brand,");
-            selectBuilder.Append("a.unit_no, a.item_size, a.purchase_spec,a.product_area,");
+            selectBuilder.Append("a.unit_no, a.item_size, a.purchase_spec,a.product_area");
             selectBuilder.Append(" FROM t_bd_item_info a ");
             selectBuilder.Append(" {0}");
 
@@ -163,7 +163,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
         /// <param name="currentAreaNo">当前联营商编号</param>
         public List<RptItemQueryDTO> Query(int? beginPosition, int? endPosition, string sort, bool asc,Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,string currentBranchTradeType,bool isAreaLogin,string currentAreaNo, DateTime? time, bool? isExport = false)
         {
-            var sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, isExport);
+            var sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             var param = GetParams(conditions, time);
             var defaultSort = GetDefaultSort();
 

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 	/// <summary>
 	/// 自采品服务层
 	/// </summary>
-	public class SelfpurchaseInfoAppService : BaseAppService
+	public partial class SelfpurchaseInfoAppService : BaseAppService
 	{
 		private EVMETOR.ESHOP5.Domain.Pur.Contract.ISupplyService _supSrv;
 		private EVMETOR.ESHOP5.Domain.Common.Contract.ISheetNoService _sheetNoSrv;

@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             }
             else
             {
-                result = Repository.Query<t_bd_item_brand>(predicts, e => e.item_brand, true, pageIndex, pageSize, out total);
+                result = Repository.Query<t_bd_item_brand, string>(predicts, e => e.item_brand, true, pageIndex, pageSize, out total);
             }
 
             var data = from c in result

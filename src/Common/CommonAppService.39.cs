@@ -30,18 +30,18 @@ namespace EVMETOR.ESHOP5.Application.Common
         protected virtual IQueryable<t_bd_item_info> GetItemsByBaseWhere(Dictionary<string, Object> dicQueryParams, string curOperId, string curBranchNo)
         {
             // A missing key becomes an empty string, which skips that filter below.
-            var itemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "");
-            var try_flag = Convert.ToString(dicQueryParams.ContainsKey("try_flag") ? Convert.ToString(dicQueryParams["try_flag"]) : "");
-            var itemNoType = Convert.ToString(dicQueryParams.ContainsKey("itemNoType") ? Convert.ToString(dicQueryParams["itemNoType"]) : "");
-            var measureFlag = Convert.ToString(dicQueryParams.ContainsKey("measureFlag") ? Convert.ToString(dicQueryParams["measureFlag"]) : "");
-            var itemcls = Convert.ToString(dicQueryParams.ContainsKey("Subclass") ? Convert.ToString(dicQueryParams["Subclass"]) : "");
-            var searchVal = Convert.ToString(dicQueryParams.ContainsKey("searchVal") ? Convert.ToString(dicQueryParams["searchVal"]) : "");
-            var ItemCls = Convert.ToString(dicQueryParams.ContainsKey("ItemCls") ? Convert.ToString(dicQueryParams["ItemCls"]) : "");
-            var bathBrand = Convert.ToString(dicQueryParams.ContainsKey("bathBrand") ? Convert.ToString(dicQueryParams["bathBrand"]) : "");
-            var bathClss = Convert.ToString(dicQueryParams.ContainsKey("bathClss") ? Convert.ToString(dicQueryParams["bathClss"]) : "");
-            var sale_flag = Convert.ToString(dicQueryParams.ContainsKey("sale_flag") ? Convert.ToString(dicQueryParams["sale_flag"]) : "");
-            var item_stock = Convert.ToString(dicQueryParams.ContainsKey("item_stock") ? Convert.ToString(dicQueryParams["item_stock"]) : "");
-            var combine_sta = Convert.ToString(dicQueryParams.ContainsKey("combine_sta") ? Convert.ToString(dicQueryParams["combine_sta"]) : "");
+            var itemNo = System.Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? System.Convert.ToString(dicQueryParams["itemNo"]) : "");
+            var try_flag = System.Convert.ToString(dicQueryParams.ContainsKey("try_flag") ? System.Convert.ToString(dicQueryParams["try_flag"]) : "");
+            var itemNoType = System.Convert.ToString(dicQueryParams.ContainsKey("itemNoType") ? System.Convert.ToString(dicQueryParams["itemNoType"]) : "");
+            var measureFlag = System.Convert.ToString(dicQueryParams.ContainsKey("measureFlag") ? System.Convert.ToString(dicQueryParams["measureFlag"]) : "");
+            var itemcls = System.Convert.ToString(dicQueryParams.ContainsKey("Subclass") ? System.Convert.ToString(dicQueryParams["Subclass"]) : "");
+            var searchVal = System.Convert.ToString(dicQueryParams.ContainsKey("searchVal") ? System.Convert.ToString(dicQueryParams["searchVal"]) : "");
+            var ItemCls = System.Convert.ToString(dicQueryParams.ContainsKey("ItemCls") ? System.Convert.ToString(dicQueryParams["ItemCls"]) : "");
+            var bathBrand = System.Convert.ToString(dicQueryParams.ContainsKey("bathBrand") ? System.Convert.ToString(dicQueryParams["bathBrand"]) : "");
+            var bathClss = System.Convert.ToString(dicQueryParams.ContainsKey("bathClss") ? System.Convert.ToString(dicQueryParams["bathClss"]) : "");
+            var sale_flag = System.Convert.ToString(dicQueryParams.ContainsKey("sale_flag") ? System.Convert.ToString(dicQueryParams["sale_flag"]) : "");
+            var item_stock = System.Convert.ToString(dicQueryParams.ContainsKey("item_stock") ? System.Convert.ToString(dicQueryParams["item_stock"]) : "");
+            var combine_sta = System.Convert.ToString(dicQueryParams.ContainsKey("combine_sta") ? System.Convert.ToString(dicQueryParams["combine_sta"]) : "");
             var queryable = GetLikeQueryableItemsWithItemNameQuery(curOperId, itemNo);
             
             //商品列表默认不显示套装子商品

@@ -21,13 +21,13 @@ namespace EVMETOR.ESHOP5.Application.Common
         /// </summary>
         protected virtual IQueryable<t_bd_scale_info> GetScaleInfoByBaseWhere(Dictionary<string, object> dicQueryParams, String curOperId, String curBranchNo)
         {
-            String itemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") == true ? dicQueryParams["itemNo"] : "");
-            String measureType = Convert.ToString(dicQueryParams.ContainsKey("try_flag") == true ? dicQueryParams["try_flag"] : "");
-            String itemNoType = Convert.ToString(dicQueryParams.ContainsKey("itemNoType") == true ? dicQueryParams["itemNoType"] : "");
-            String measureFlag = Convert.ToString(dicQueryParams.ContainsKey("measureFlag") == true ? dicQueryParams["measureFlag"] : "");
-            String Subclass = Convert.ToString(dicQueryParams.ContainsKey("Subclass") == true ? dicQueryParams["Subclass"] : "");
-            String searchVal = Convert.ToString(dicQueryParams.ContainsKey("searchVal") == true ? dicQueryParams["searchVal"] : "");
-            String ItemCls = Convert.ToString(dicQueryParams.ContainsKey("ItemCls") == true ? dicQueryParams["ItemCls"] : "");
+            String itemNo = System.Convert.ToString(dicQueryParams.ContainsKey("itemNo") == true ? dicQueryParams["itemNo"] : "");
+            String measureType = System.Convert.ToString(dicQueryParams.ContainsKey("try_flag") == true ? dicQueryParams["try_flag"] : "");
+            String itemNoType = System.Convert.ToString(dicQueryParams.ContainsKey("itemNoType") == true ? dicQueryParams["itemNoType"] : "");
+            String measureFlag = System.Convert.ToString(dicQueryParams.ContainsKey("measureFlag") == true ? dicQueryParams["measureFlag"] : "");
+            String Subclass = System.Convert.ToString(dicQueryParams.ContainsKey("Subclass") == true ? dicQueryParams["Subclass"] : "");
+            String searchVal = System.Convert.ToString(dicQueryParams.ContainsKey("searchVal") == true ? dicQueryParams["searchVal"] : "");
+            String ItemCls = System.Convert.ToString(dicQueryParams.ContainsKey("ItemCls") == true ? dicQueryParams["ItemCls"] : "");
 
             IQueryable<t_bd_scale_info> queryResult = Repository.t_bd_scale_info.AsQueryable().Where(a => a.status == "0");
 

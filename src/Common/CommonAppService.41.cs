@@ -26,19 +26,19 @@ namespace EVMETOR.ESHOP5.Application.Common
         {
             // Comes from the "itemNo" key and goes only to the base query; the combine_sta filter
             // below reads the separate "itemNoType" key.
-            string itemNoType = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? dicQueryParams["itemNo"] : "");
-            string try_flag = Convert.ToString(dicQueryParams.ContainsKey("try_flag") ? dicQueryParams["try_flag"] : "");
+            string itemNoType = System.Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? dicQueryParams["itemNo"] : "");
+            string try_flag = System.Convert.ToString(dicQueryParams.ContainsKey("try_flag") ? dicQueryParams["try_flag"] : "");
             // A missing key or null value becomes an empty string, which skips that filter.
             var where = new
             {
                 // 商品类型(1原材料/3中间产品/4制成品/5产成品/9虚拟商品)
-                itemNoType = Convert.ToString(dicQueryParams.ContainsKey("itemNoType") ? dicQueryParams["itemNoType"] : ""),
+                itemNoType = System.Convert.ToString(dicQueryParams.ContainsKey("itemNoType") ? dicQueryParams["itemNoType"] : ""),
                 // 计量单位类型：数量-取0，数量+支配-取1，金额-取2
-                measureFlag = Convert.ToString(dicQueryParams.ContainsKey("measureFlag") ? dicQueryParams["measureFlag"] : ""),
+                measureFlag = System.Convert.ToString(dicQueryParams.ContainsKey("measureFlag") ? dicQueryParams["measureFlag"] : ""),
                 // 商品大类
-                itemcls = Convert.ToString(dicQueryParams.ContainsKey("Subclass") ? dicQueryParams["Subclass"] : ""),
-                searchVal = Convert.ToString(dicQueryParams.ContainsKey("searchVal") ? dicQueryParams["searchVal"] : ""),
-                ItemCls = Convert.ToString(dicQueryParams.ContainsKey("ItemCls") ? dicQueryParams["ItemCls"] : "")
+                itemcls = System.Convert.ToString(dicQueryParams.ContainsKey("Subclass") ? dicQueryParams["Subclass"] : ""),
+                searchVal = System.Convert.ToString(dicQueryParams.ContainsKey("searchVal") ? dicQueryParams["searchVal"] : ""),
+                ItemCls = System.Convert.ToString(dicQueryParams.ContainsKey("ItemCls") ? dicQueryParams["ItemCls"] : "")
             };
             IQueryable<t_bd_item_info> q_itemInfoWhere = GetLikeQueryableItemInfoWithItemNameQuery(curOperId, itemNoType, curBranchNo);
             q_itemInfoWhere = q_itemInfoWhere.Where<t_bd_item_info>(t => t.sale_flag != "2"); //过滤掉不销售商品

@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             int num = 20;
             if (dicQueryParams.ContainsKey("topNum"))
             {
-                num = Convert.ToInt32(dicQueryParams["topNum"]);
+                num = System.Convert.ToInt32(dicQueryParams["topNum"]);
             }
 
             string supNo = "";

@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             // The page size defaults to 20 when topNum is absent.
             var topNum = 20;
             if (dicQueryParams.ContainsKey("topNum"))
-                topNum = Convert.ToInt32(dicQueryParams["topNum"]);
+                topNum = System.Convert.ToInt32(dicQueryParams["topNum"]);
 
             var supNo = "";
             if (dicQueryParams.ContainsKey("supNo"))

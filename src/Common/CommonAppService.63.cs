@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             var topNum=20;
             if (dicQueryParams.ContainsKey("topNum"))
             {
-                topNum=Convert.ToInt32(dicQueryParams["topNum"]);
+                topNum=System.Convert.ToInt32(dicQueryParams["topNum"]);
             }
             var searchVal = "";
             if (dicQueryParams.ContainsKey("searchVal"))

@@ -73,8 +73,8 @@ namespace EVMETOR.ESHOP5.Application.Common
             // "21:45", and any seconds or date part are dropped.
             if (info6 != null&&info6.sys_var_value != "/")
             {
-                model.saleSMS_sendbgTitem = Convert.ToDateTime(info6.sys_var_value.Split('/')[0]).ToString("HH:mm");
-                model.saleSMS_sendedTitem = Convert.ToDateTime(info6.sys_var_value.Split('/')[1]).ToString("HH:mm");
+                model.saleSMS_sendbgTitem = System.Convert.ToDateTime(info6.sys_var_value.Split('/')[0]).ToString("HH:mm");
+                model.saleSMS_sendedTitem = System.Convert.ToDateTime(info6.sys_var_value.Split('/')[1]).ToString("HH:mm");
 
             }
             else
@@ -83,8 +83,8 @@ namespace EVMETOR.ESHOP5.Application.Common
                 // come out as the current HH:mm. A call at 14:05 gives "14:05" for both. They
                 // differ only when the clock crosses a minute between the two reads of
                 // DateTime.Now.
-                model.saleSMS_sendbgTitem = Convert.ToDateTime((DateTime.Now).AddHours(-24)).ToString("HH:mm");
-                model.saleSMS_sendedTitem = Convert.ToDateTime((DateTime.Now).AddYears(100)).ToString("HH:mm");
+                model.saleSMS_sendbgTitem = System.Convert.ToDateTime((DateTime.Now).AddHours(-24)).ToString("HH:mm");
+                model.saleSMS_sendedTitem = System.Convert.ToDateTime((DateTime.Now).AddYears(100)).ToString("HH:mm");
             }
 
             var exp17 = Repository.mess_t_sys_system.Where(t => t.sys_var_id.Equals("clearmsg_save"));

@@ -320,25 +320,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         public string place_name { get; set; }
         public string place_no { get; set; }
     }
-    public class PosPreviewDTO
-    {
-        public string branch_name { get; set; }
-        public string branch_no { get; set; }
-        public string card_id { get; set; }
-        public string discount_amt { get; set; }
-        public string flow_no { get; set; }
-        public decimal now_acc_num { get; set; }
-        public string oper_man { get; set; }
-        public string pay_items { get; set; }
-        public string pos_amt { get; set; }
-        public string pos_qty { get; set; }
-        public string resFlag { get; set; }
-        public string sale_date { get; set; }
-        public string sale_items { get; set; }
-        public string sale_man { get; set; }
-        public decimal vip_acc_num { get; set; }
-        public string vip_name { get; set; }
-    }
     public class PriceTypeDTO
     {
         public string id { get; set; }

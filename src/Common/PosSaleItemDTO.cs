@@ -98,6 +98,9 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// </summary>
     public class PromotionTypeDTO
     {
+        /// <summary>The promotion's range of application (t_bd_sale_typ.app_range).</summary>
+        public string subject { get; set; }
+
         /// <summary>
         /// 促销类型ID
         /// </summary>
@@ -147,6 +150,12 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// </summary>
     public class TransTypeDTO
     {
+        /// <summary>The transaction type's code (EnumTransType name).</summary>
+        public string transType { get; set; }
+
+        /// <summary>Where the goods are delivered (EnumDeliverPlace name).</summary>
+        public string deliverPlace { get; set; }
+
         /// <summary>
         /// 交易类型ID
         /// </summary>

@@ -12,6 +12,13 @@ namespace EVMETOR.ESHOP5.Common
     /// </summary>
     public static class EnumerableExtension
     {
+        /// <summary>Runs the action on each item of the sequence, in order.</summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (T item in source)
+                action(item);
+        }
+
         /// <summary>
         /// A table with one column per public readable property of <typeparamref name="T"/> (named
         /// as the property, typed by it, nullable types by their underlying type) and one row per

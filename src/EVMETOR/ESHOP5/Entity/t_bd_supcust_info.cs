@@ -9,6 +9,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string acc_level { get; set; }
         public decimal? backup_amt { get; set; }
         public string branch_grant { get; set; }
+        public string autocreate_flag { get; set; }
         public int check_out_date { get; set; }
         public int check_out_day { get; set; }
         public string check_out_flag { get; set; }

@@ -6,6 +6,8 @@ namespace EVMETOR.ESHOP5.Entity
     {
         [Key]
         public string trans_no { get; set; }
+        public string trans_name { get; set; }
+        public string deliver_place { get; set; }
         public string is_oil { get; set; }
         public string seq_no { get; set; }
     }

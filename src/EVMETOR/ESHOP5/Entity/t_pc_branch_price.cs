@@ -13,5 +13,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string price_type { get; set; }
         public string sale_flag { get; set; }
         public string supcust_no { get; set; }
+        public decimal? sup_rate { get; set; }
     }
 }

@@ -17,5 +17,21 @@ namespace EVMETOR.ESHOP5.Domain.Bas.Contract
 
         /// <summary>售价</summary>
         public decimal? sale_price { get; set; }
+
+        public decimal? vip_price { get; set; }
+        public decimal? vip_price2 { get; set; }
+        public decimal? vip_price3 { get; set; }
+        public decimal? vip_price4 { get; set; }
+        public decimal? vip_price5 { get; set; }
+        public decimal? scheme_price { get; set; }
+        public decimal? base_price1 { get; set; }
+        public decimal? base_price2 { get; set; }
+        public decimal? base_price3 { get; set; }
+        public decimal? base_price4 { get; set; }
+        public decimal? base_price5 { get; set; }
+        public decimal? base_price6 { get; set; }
+        public decimal? base_price7 { get; set; }
+        public decimal? base_price8 { get; set; }
+        public decimal? ly_rate { get; set; }
     }
 }

@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RptAItemSaleQueryAppService : BaseGroupReportAppService<RptAItemSaleQueryDTO>
+    public partial class RptAItemSaleQueryAppService : BaseGroupReportAppService<RptAItemSaleQueryDTO>
     {
         #region 构建Sql串
         /// <summary>

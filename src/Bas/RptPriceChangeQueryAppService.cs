@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RptPriceChangeQueryAppService : BaseReportAppService<RptPriceChangeQueryDTO>
+    public partial class RptPriceChangeQueryAppService : BaseReportAppService<RptPriceChangeQueryDTO>
     {
         protected override string GetSumSqlString()
         {

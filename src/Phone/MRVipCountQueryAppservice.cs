@@ -7,7 +7,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
     using System.Text;
 
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Domain.Admin.BranchInfo;
     
     /// <summary>
     /// 会员计次查询AppService

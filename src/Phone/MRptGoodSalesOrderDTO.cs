@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.PublicComponent.ORMap;
 using EVMETOR.ESHOP5.Application.Phone;
 using EVMETOR.ESHOP5.Domain.Core;
 

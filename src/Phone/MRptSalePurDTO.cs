@@ -2,11 +2,9 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Collections.Generic;
 using System;
 using System.Linq;
-using EVMETOR.ESHOP5.Entity.Entities;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Prc;
-using EVMETOR.ESHOP5.Common.Util;
 using System.Text;
 using System.Text.RegularExpressions;
 

@@ -8,7 +8,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
     using System.Data.SqlClient;
     using System.Linq;
     using System.Text;
-    using Utility;
 
     public class MRptVipIntegralRecordAppService : BasePhoneReportAppService<MRptVipIntegralRecordDTO>
     {

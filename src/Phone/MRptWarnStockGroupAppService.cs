@@ -5,7 +5,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
     using System.Data;
     using System.Data.SqlClient;
     using System;
-    using Utility;
     using Domain.Admin.Contract;
     using Newtonsoft.Json.Linq;
     using System.Text;

@@ -7,7 +7,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
     using Newtonsoft.Json.Linq;
     using System.Text;
     using Core;
-    using Domain.Admin.BranchInfo;
 
     using Domain.Admin.Contract;
     using Domain.Admin.Implement;

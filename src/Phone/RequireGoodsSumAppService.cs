@@ -4,12 +4,9 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Inventory;
-using EVMETOR.ESHOP5.AutoMapper;
 namespace EVMETOR.ESHOP5.Application.Phone
 {
     /// <summary>

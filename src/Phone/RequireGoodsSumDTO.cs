@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Admin;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {

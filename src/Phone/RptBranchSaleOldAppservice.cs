@@ -3,23 +3,13 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 
-using EVMETOR.ESHOP5.Common.Helper;
 
-using EVMETOR.ESHOP5.Domain.Common.DTO;
-using EVMETOR.ESHOP5.Domain.Common.Interface;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 
-using EVMETOR.ESHOP5.Domain.SO.Model;
-using EVMETOR.ESHOP5.Domain.SO.Interface;
-using EVMETOR.ESHOP5.Domain.SO.Implement;
-using EVMETOR.ESHOP5.Domain.MO.Interface;
 
-using EVMETOR.ESHOP5.Domain.Report.Model;
-using EVMETOR.ESHOP5.Domain.Report.Interface;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json.Linq;
 

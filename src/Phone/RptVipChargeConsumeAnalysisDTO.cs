@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Domain.Core.Attributes;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Interfaces.Entities;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {

@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Utilities.Anotations;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {

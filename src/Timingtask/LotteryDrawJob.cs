@@ -1,6 +1,5 @@
 using Quartz;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.QrCodes;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -8,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -1,10 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.PublicComponent;
-using EVMETOR.ESHOP5.Application.Authentication;
-using EVMETOR.ESHOP5.Domain.Sale.Implement;
-using EVMETOR.ESHOP5.Domain.Sale.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 

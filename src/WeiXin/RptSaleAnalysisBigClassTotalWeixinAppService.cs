@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.DTO;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json.Linq;

@@ -4,7 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.WeiXin
 {

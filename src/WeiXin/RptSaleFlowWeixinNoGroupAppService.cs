@@ -7,12 +7,9 @@ using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Rm.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Core;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Domain.Core.Implement.Rpt;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.WeiXin

@@ -1,11 +1,7 @@
-using Maticsoft.DBUtility;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Component.Public.Contract.ColumnSetting;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Context;
-using EVMETOR.ESHOP5.Infrastructure.DataAccess;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

@@ -2,9 +2,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Core.Dto;
-using EVMETOR.ESHOP5.Application.Define;
-using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Phone.Vip
 {

@@ -9,8 +9,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Entity.Base;
-using EVMETOR.ESHOP5.Entity.Core;
 
 namespace EVMETOR.ESHOP5.Application.Phone.Vip
 {

@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Entity
         public int? po_cycle { get; set; }
         public decimal? price { get; set; }
         public string product_area { get; set; }
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
         public decimal? purchase_tax { get; set; }
         public string sale_flag { get; set; }
         public decimal? sale_price { get; set; }

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
     {
         EvmetorRepository repository = new EvmetorRepository();
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

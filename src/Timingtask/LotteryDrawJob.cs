@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
             _sysSettingSrv = new SysSettingService();
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

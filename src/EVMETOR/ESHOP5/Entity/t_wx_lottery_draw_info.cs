@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     public class t_wx_lottery_draw_info
     {
         [Key]
-        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public long id { get; set; }
         public long? award_id { get; set; }
         public long? award_id2 { get; set; }

@@ -137,23 +137,11 @@ namespace EVMETOR.ESHOP5.Application.Common
         public string id { get; set; }
         public string name { get; set; }
     }
-    public class CashierDTO
-    {
-        public string id { get; set; }
-        public string name { get; set; }
-    }
     public class CertBagDTO
     {
         public string id { get; set; }
         public string name { get; set; }
         public decimal? price { get; set; }
-    }
-    public class CouponTypeDTO
-    {
-        public decimal? cert_amt { get; set; }
-        public string id { get; set; }
-        public string memo { get; set; }
-        public string name { get; set; }
     }
     public class CustomerAreaDTO
     {
@@ -200,18 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Common
     {
         public string id { get; set; }
         public string name { get; set; }
-    }
-    public class ItemBrandDTO
-    {
-        public string id { get; set; }
-        public string name { get; set; }
-        public string pid { get; set; }
-    }
-    public class ItemClassDTO
-    {
-        public string id { get; set; }
-        public string name { get; set; }
-        public string pid { get; set; }
     }
     public class ItemClsDTO
     {
@@ -300,15 +276,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         public string mobile { get; set; }
         public string name { get; set; }
     }
-    public class PayWayDTO
-    {
-        public string jf_flag { get; set; }
-        public string jk_flag { get; set; }
-        public string pay_memo { get; set; }
-        public string pay_name { get; set; }
-        public string pay_way { get; set; }
-        public decimal? rate { get; set; }
-    }
     public class PaymentTypeDTO
     {
         public string id { get; set; }
@@ -392,12 +359,6 @@ namespace EVMETOR.ESHOP5.Application.Common
     public class VipLabelDTO
     {
         public string id { get; set; }
-        public string name { get; set; }
-    }
-    public class VipTypeDTO
-    {
-        public string id { get; set; }
-        public string memo { get; set; }
         public string name { get; set; }
     }
     public class VisitSubjectDTO

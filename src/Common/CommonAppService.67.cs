@@ -4,30 +4,15 @@ using System;
 using System.Linq;
 using System.Web;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.CommonADO;
-using EVMETOR.ESHOP5.Common.MD5;
 using System.Data;
-using EVMETOR.ESHOP5.Entity.FlowChart;
-using EVMETOR.ESHOP5.Application.Common.Dto.Input;
-using EVMETOR.ESHOP5.Domain.Core.Extensions;
-using EVMETOR.ESHOP5.Infrastructure.PkUtils;
 using Gma.QrCodeNet.Encoding;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using Gma.QrCodeNet;
-using ToolsLibrary;
-using BLL.IBLL;
-using BLL;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Entity.CommonDTO;
-using EVMETOR.ESHOP5.Application.Common.Dto;
 using System.Security.Cryptography;
 using System.Data.SqlClient;
-using EfRepository = EVMETOR.ESHOP5.Domain.Core.Repositories.IRepository;
-using EVMETOR.ESHOP5.Common.Exceptions;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Application.Col.Dto;
 using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.Common
 {
@@ -88,8 +73,8 @@ namespace EVMETOR.ESHOP5.Application.Common
             // "21:45", and any seconds or date part are dropped.
             if (info6 != null&&info6.sys_var_value != "/")
             {
-                model.saleSMS_sendbgTitem = Convert.ToDateTime(info6.sys_var_value.Split('/')[0]).ToString("HH:mm");
-                model.saleSMS_sendedTitem = Convert.ToDateTime(info6.sys_var_value.Split('/')[1]).ToString("HH:mm");
+                model.saleSMS_sendbgTitem = System.Convert.ToDateTime(info6.sys_var_value.Split('/')[0]).ToString("HH:mm");
+                model.saleSMS_sendedTitem = System.Convert.ToDateTime(info6.sys_var_value.Split('/')[1]).ToString("HH:mm");
 
             }
             else
@@ -98,8 +83,8 @@ namespace EVMETOR.ESHOP5.Application.Common
                 // come out as the current HH:mm. A call at 14:05 gives "14:05" for both. They
                 // differ only when the clock crosses a minute between the two reads of
                 // DateTime.Now.
-                model.saleSMS_sendbgTitem = Convert.ToDateTime((DateTime.Now).AddHours(-24)).ToString("HH:mm");
-                model.saleSMS_sendedTitem = Convert.ToDateTime((DateTime.Now).AddYears(100)).ToString("HH:mm");
+                model.saleSMS_sendbgTitem = System.Convert.ToDateTime((DateTime.Now).AddHours(-24)).ToString("HH:mm");
+                model.saleSMS_sendedTitem = System.Convert.ToDateTime((DateTime.Now).AddYears(100)).ToString("HH:mm");
             }
 
             var exp17 = Repository.mess_t_sys_system.Where(t => t.sys_var_id.Equals("clearmsg_save"));

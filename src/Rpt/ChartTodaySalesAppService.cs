@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Commands;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Extensions;
 using Newtonsoft.Json.Linq;
 
 
@@ -16,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 门户 = 移动终端销售统计报表
     /// </summary>
-    public class ChartTodaySalesAppService : BasePhoneReportAppService<MRptTodaySalesDTO>
+    public partial class ChartTodaySalesAppService : BasePhoneReportAppService<MRptTodaySalesDTO>
     {
         /// <summary>
         /// Totals row for the mobile sales summary: quantity, amount and profit.

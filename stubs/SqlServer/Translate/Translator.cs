@@ -216,6 +216,10 @@ namespace SqlServerStandIn.Translate
                 return;
             }
             EmitNode(f);
+            // Chinese_PRC collations order Chinese text by pinyin, as ICU's Chinese collation does.
+            if (f is PrimaryExpression pe && pe.Collation != null
+                && pe.Collation.Value.StartsWith("Chinese_PRC", StringComparison.OrdinalIgnoreCase))
+                Out(" COLLATE \"zh-x-icu\"");
         }
 
         private static bool IsGroupable(TSqlFragment f) => f is FunctionCall || f is LeftFunctionCall || f is RightFunctionCall || f is ConvertCall || f is CastCall || f is BinaryExpression;

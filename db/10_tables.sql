@@ -908,6 +908,7 @@ CREATE TABLE [dbo].[t_bd_supcust_info] (
     [supcust_flag] varchar(10) NULL,
     [trans_flag] varchar(10) NULL,
     [vip_bind_type] varchar(10) NULL,
+    [autocreate_flag] nvarchar(200) NULL,
     CONSTRAINT [PK_t_bd_supcust_info] PRIMARY KEY ([supcust_no])
 );
 
@@ -978,6 +979,8 @@ CREATE TABLE [dbo].[t_bd_trans_typ] (
     [trans_no] varchar(40) NOT NULL,
     [is_oil] varchar(10) NULL,
     [seq_no] varchar(40) NULL,
+    [trans_name] nvarchar(200) NULL,
+    [deliver_place] nvarchar(200) NULL,
     CONSTRAINT [PK_t_bd_trans_typ] PRIMARY KEY ([trans_no])
 );
 
@@ -2674,6 +2677,24 @@ CREATE TABLE [dbo].[t_pm_sheet_master_dx] (
 
 CREATE TABLE [dbo].[t_rm_balance_info] (
     [item_no] varchar(40) NOT NULL,
+    [id] nvarchar(200) NULL,
+    [weighing] nvarchar(200) NULL,
+    [usedate] nvarchar(200) NULL,
+    [unit] nvarchar(200) NULL,
+    [tare] numeric(16,4) NULL,
+    [packtype] nvarchar(200) NULL,
+    [packweight] numeric(16,4) NULL,
+    [packerror] nvarchar(200) NULL,
+    [account] nvarchar(200) NULL,
+    [other1] nvarchar(200) NULL,
+    [other2] nvarchar(200) NULL,
+    [other3] nvarchar(200) NULL,
+    [other4] nvarchar(200) NULL,
+    [other5] nvarchar(200) NULL,
+    [other6] nvarchar(200) NULL,
+    [other7] nvarchar(200) NULL,
+    [other8] nvarchar(200) NULL,
+    [depart_no] nvarchar(200) NULL,
     CONSTRAINT [PK_t_rm_balance_info] PRIMARY KEY ([item_no])
 );
 
@@ -3228,6 +3249,9 @@ CREATE TABLE [dbo].[t_rm_tax_ticket] (
 
 CREATE TABLE [dbo].[t_rm_tdm_master] (
     [set_no] varchar(40) NOT NULL,
+    [supcust_no] nvarchar(200) NULL,
+    [branch_no] nvarchar(200) NULL,
+    [is_calc] nvarchar(200) NULL,
     CONSTRAINT [PK_t_rm_tdm_master] PRIMARY KEY ([set_no])
 );
 
@@ -4090,6 +4114,7 @@ CREATE TABLE [dbo].[t_sys_menu] (
     [menu_type] varchar(10) NULL,
     [open_parameter] nvarchar(max) NULL,
     [open_type] varchar(10) NULL,
+    [m_order] nvarchar(200) NULL,
     CONSTRAINT [PK_t_sys_menu] PRIMARY KEY ([menu_id])
 );
 

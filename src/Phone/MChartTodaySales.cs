@@ -154,7 +154,7 @@ and left(branch_no,4) in (select branch_no from t_bd_branch_info with(nolock) wh
             results.Add(new SqlParameter("@begin_date", systemDate.Value.ToString("yyyy-MM-dd")) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 10 });
             // At 10:00 this gives tomorrow 09:59:59, sent as tomorrow's date. Because the query
             // uses oper_date < @end_date, the range ends at midnight tonight.
-            results.Add(new SqlParameter("@end_date", systemDate.Value.AddDays(1).AddSeconds(-1).ToString("yyyy-MM-dd")) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 10 });
+            results.Add(new SqlParameter("@end_date", systemDate.Value.AddDays(1).ToString("yyyy-MM-dd")) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 10 });
 
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {

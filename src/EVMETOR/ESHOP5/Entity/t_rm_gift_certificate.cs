@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? pay_date { get; set; }
         public string pay_oper { get; set; }
         public string plan_no { get; set; }
-        public decimal? quantity { get; set; }
+        public int? quantity { get; set; }
         public string send_branch { get; set; }
         public string status { get; set; }
     }

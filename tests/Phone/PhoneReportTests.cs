@@ -1,0 +1,136 @@
+// The phone reports through the program's handler (api/Phone/<Service>/Query), each on rows of one store
+// (P901) that the fixture makes: one item sold today, one lying in stock, a member, a salesman, targets and
+// sheets. Each case gives the report's conditions and the rows its query computes from those rows.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Phone
+{
+    public class PhoneReportRows : ReportData
+    {
+        public PhoneReportRows()
+        {
+            DateTime today = Today, now = DateTime.Now;
+            string month = today.ToString("yyyy-MM");
+            Row("t_bd_branch_area", new { branch_clsno = "P9", branch_clsname = "P9区" });
+            Row("t_bd_branch_info", new { branch_no = "P901", branch_name = "P9门店", branch_clsno = "P9", trade_type = "0", branch_header = "0000" });
+            Row("t_bd_branch_info", new { branch_no = "P90101", branch_name = "P9仓", branch_clsno = "P9", trade_type = "5", branch_header = "0000" });
+            Row("t_bd_item_cls", new { item_clsno = "P9", item_clsname = "P9大类" });
+            Row("t_bd_item_cls", new { item_clsno = "P901", item_clsname = "P9小类" });
+            Row("t_bd_item_brand", new { item_brand = "P9", item_brandname = "P9品牌" });
+            Row("t_bd_supcust_info", new { supcust_no = "P9SP", sup_name = "P9供应商", supcust_flag = "S" });
+            Row("t_bd_item_info", new { item_no = "P9I1", item_stock = "1", item_subno = "P9S1", item_name = "P9商品一", item_rem = "P9SPY", item_clsno = "P901", item_brand = "P9", main_supcust = "P9SP", price = 6m, sale_price = 10m, unit_no = "个", combine_sta = "0", status = "1", sale_flag = "0", build_date = today.AddDays(-100) });
+            Row("t_bd_item_info", new { item_no = "P9I2", item_stock = "1", item_subno = "P9S2", item_name = "P9商品二", item_rem = "P9SPE", item_clsno = "P901", item_brand = "P9", main_supcust = "P9SP", price = 4m, sale_price = 8m, unit_no = "个", combine_sta = "0", status = "1", sale_flag = "0", build_date = today.AddDays(-100) });
+            Row("t_pc_branch_price", new { branch_no = "P901", item_no = "P9I1", sale_flag = "0", sale_price = 10m, last_pmdate = today.AddDays(-60) });
+            Row("t_pc_branch_price", new { branch_no = "P901", item_no = "P9I2", sale_flag = "0", sale_price = 8m, last_pmdate = today.AddDays(-60) });
+            Row("t_im_branch_stock", new { branch_no = "P90101", item_no = "P9I1", stock_qty = 200m, avg_cost = 6m, cost_amt = 1200m });
+            Row("t_im_branch_stock", new { branch_no = "P90101", item_no = "P9I2", stock_qty = 7m, avg_cost = 4m, cost_amt = 28m });
+            Row("t_im_stock_target", new { branch_no = "P90101", item_no = "P9I1", min_qty = 250m, max_qty = 400m });
+            Row("t_da_jxc_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), pos_qty = 3m, pos_amt = 30m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, so_qty = 0m, so_amt = 0m, pi_qty = 0m, avg_cost_amt = 18m, avg_profit_amt = 12m, cost_price = 6m, kb_amt2 = 0m });
+            Row("t_da_jxc_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.AddDays(-1).ToString("yyyy-MM-dd"), pos_qty = 2m, pos_amt = 20m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, so_qty = 0m, so_amt = 0m, pi_qty = 0m, avg_cost_amt = 12m, avg_profit_amt = 8m, cost_price = 6m, kb_amt2 = 0m });
+            Row("t_rm_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today, sale_qty = 3m, sale_amt = 30m, ret_qty = 0m, ret_amt = 0m, giv_qty = 0m });
+            Row("t_rm_saleman", new { sale_id = "P9SM", sale_name = "P9营业员", branch_no = "P901", sale_status = "0" });
+            Row("t_da_saleman_daysum", new { sale_id = "P9SM", branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), pos_qty = 2m, pos_amt = 20m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, cost_price = 6m });
+            Row("t_sys_operator", new { oper_id = "P9OP", oper_name = "P9操作员", branch_no = "P901" });
+            Row("t_rm_vip_type", new { type_id = "P9", type_name = "P9卡" });
+            Row("t_rm_vip_info", new { card_id = "P9V1", card_no = "P9C1", vip_name = "P9会员", mobile = "13900000009", vip_tel = "", branch_no = "P901", card_type = "P9", card_status = "0", residual_amt = 100m, acc_num = 50m, dec_num = 10m, sale_id = "P9SM", oper_date = today, birthday = today.AddYears(-30) });
+            Row("t_rm_vip_acclist", new { card_id = "P9V1", card_no = "P9C1", branch_no = "P901", ope_date = now, acc_num = 15m, db_flag = 1, oper_type = "1", oper_des = "消费积分" });
+            Row("t_rm_vip_savelist", new { flow_no = "P9SV1", card_id = "P9V1", branch_no = "P901", ope_date = now, consum_amt = 50m, oper_type = "4", db_flag = 1, oper_des = "储值卡充值", memo = "" });
+            Row("t_rm_vip_savelist", new { flow_no = "P9SV2", card_id = "P9V1", branch_no = "P901", ope_date = now.AddMinutes(-1), consum_amt = 20m, oper_type = "5", db_flag = -1, oper_des = "储值卡消费", memo = "" });
+            Row("t_bd_base_code", new { code_id = "P9T", type_no = "JC", code_name = "P9计次类" });
+            Row("t_rm_vip_storedinfo", new { server_no = "P9SRV", server_id = "P9T", server_name = "P9项目", stored_flag = "0", branch_no = "P901" });
+            Row("t_rm_vip_stored", new { sheet_no = "P9JC1", cust_no = "P9C1", cust_name = "P9会员", tel_no = "13900000009", card_id = "P9V1", server_no = "P9SRV", server_type_code = "P9T", ret_num = 5m, tot_num = 6m, ret_amt = 60m, valid_date = today.AddDays(30), approve_flag = "1", branch_no = "P901", oper_date = now, sale_man = "P9SM" });
+            Row("t_rm_tend_vip_conver_master", new { sheet_no = "P9TV1", branch_no = "P901", sheet_amt = 80m, oper_date = now });
+            Row("t_vip_certbags_flow", new { flow_no = "P9CB1", branch_no = "P901", card_id = "P9V1", certbags_price = 25m, sale_num = 2m, oper_date = now });
+            Row("t_rm_giftcert_baseinfo", new { cert_code = "P9CERT", cert_amt = 20m, cert_type = "0", validity_type = "1", limit_sendbranch = "0" });
+            Row("t_rm_gift_certificate", new { giftcert_no = "P9G1", cert_code = "P9CERT", card_id = "P9V1", gift_type = "0", gift_money = 20m, status = "1", controlflag = "1", begin_date = today.AddDays(-1), end_date = today.AddDays(30) });
+            Row("t_rm_saleflow", new { flow_no = "P9F1", flow_id = 1m, branch_no = "P901", item_no = "P9I1", card_id = "P9V1", sale_qnty = 3m, sale_money = 30m, sale_price = 10m, source_price = 12m, sell_way = "A", oper_date = now, oper_id = "P9OP", sale_man = "P9SM" });
+            Row("t_rm_payflow", new { flow_no = "P9F1", flow_id = 1m, branch_no = "P901", card_id = "P9V1", pay_way = "P9R", pay_amount = 30m, sale_amount = 30m, sell_way = "A", oper_date = now, oper_id = "P9OP" });
+            Row("t_bd_payment_info", new { pay_way = "P9R", pay_name = "P9现金", pay_flag = "0", rate = 1m });
+            Row("t_da_sale_target", new { code_id = "P9", year_month = month, time_type = "0", plan_type = "1", sale_amt = 1000m, profit_amt = 300m });
+            Row("t_da_sale_target", new { code_id = "P9OP", year_month = month, time_type = "0", plan_type = "4", sale_amt = 500m, profit_amt = 100m });
+            Row("t_da_sale_target", new { code_id = "P9SM", year_month = month, time_type = "0", plan_type = "3", sale_amt = 400m, profit_amt = 80m });
+            Row("t_rm_month_sale", new { code = "P9", code_type = "0", oper_date = month, sale_amt = 250m });
+            Row("t_rm_month_sale", new { code = "P9SM", code_type = "3", oper_date = month, sale_amt = 100m });
+            Row("t_im_flow", new { order_man = "P9OP", trans_no = "RI", db_no = "-", sheet_amt = 40m, profit_amt = 9m, branch_no = "P901", item_no = "P9I1", oper_date = today });
+            Row("t_im_flow", new { order_man = "P9SM", trans_no = "PT", sale_way = "A", db_no = "+", sheet_amt = 30m, profit_amt = 12m, branch_no = "P901", item_no = "P9I1", oper_date = today });
+            Row("t_im_sheet_master", new { sheet_no = "P9JO1", trans_no = "JO", db_no = "-", branch_no = "P901", approve_flag = "1", work_date = today, oper_date = now });
+            Row("t_im_sheet_detail", new { sheet_no = "P9JO1", item_no = "P9I1", real_qty = 2m, valid_price = 6m });
+            Row("t_pm_sheet_master", new { sheet_no = "P9DY1", trans_no = "DY", branch_no = "P901", approve_flag = "1", order_status = "0", valid_date = today.AddDays(3), work_date = today, oper_date = now });
+            Row("t_pm_sheet_detail", new { sheet_no = "P9DY1", item_no = "P9I1", real_qty = 6m, valid_price = 6m });
+            Row("t_wm_sheet_master", new { sheet_no = "P9SO1", trans_no = "SO", branch_no = "P901", approve_flag = "1", oper_date = now });
+            Row("t_wm_sheet_detail_origin", new { sheet_no = "P9SO1", flow_id = 1m, item_no = "P9I1", real_qty = 4m, valid_price = 9m, send_qty = 0m });
+        }
+    }
+
+    [Collection("web")]
+    public class PhoneReportTests : IClassFixture<PhoneReportRows>
+    {
+        private readonly WebHostFixture _web;
+
+        public PhoneReportTests(WebHostFixture web, PhoneReportRows rows) { _web = web; }
+
+        private static string Day(int days) { return ReportData.Today.AddDays(days).ToString("yyyy-MM-dd"); }
+
+        public static IEnumerable<object[]> Cases()
+        {
+            string month = ReportData.Today.ToString("yyyy-MM"), today = Day(0);
+            string period = "\"beginDate\":\"" + today + "\",\"endDate\":\"" + today + "\",\"branch_no\":\"P901\"";
+            yield return new object[] { "Phone/ChartItemClsTargetAnalysisAppService", "{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"itemcls_id\":\"P9\"}", "[{\"target_amt\":1000,\"sale_amt\":250}]" };
+            yield return new object[] { "Phone/ChartSaleManPlanAnalysisAppService", "{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"oper_id\":\"P9OP\"}", "[{\"target_amt\":500,\"sale_amt\":40}]" };
+            yield return new object[] { "Phone/ChartSellManTargetAnalysisAppService", "{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"sale_man\":\"P9SM\"}", "[{\"target_amt\":400,\"sale_amt\":100}]" };
+            yield return new object[] { "Phone/MSaleManPlanAnalysisAppService", "{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"oper_id\":\"P9OP\"}", "[{\"code_id\":\"P9OP\",\"codeName\":\"P9操作员\",\"target_amt\":500,\"finish_amt\":40,\"finish_rate\":\"8%\"}]" };
+            yield return new object[] { "Phone/RptSellManTargetAnalysisAppservice", "{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"sale_man\":\"P9SM\"}", "[{\"sale_man\":\"P9营业员\",\"target_amt\":400,\"sale_amt\":100,\"target_per\":0.25,\"un_sale_amt\":300}]" };
+            yield return new object[] { "Phone/ChartBrandStartSellAppService", "{" + period + "}", "[{\"brand_no\":\"P9\",\"brand_name\":\"P9品牌\",\"sale_amt\":30,\"profit_amt\":12,\"profit_rate\":0.4,\"sumamt\":30}]" };
+            yield return new object[] { "Phone/ChartItemStartSellAppService", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"sale_amt\":30,\"profit_amt\":12,\"profit_rate\":0.4}]" };
+            yield return new object[] { "Phone/ChartSellManStartSellAppService", "{" + period + "}", "[{\"sale_id\":\"P9SM\",\"sale_name\":\"P9营业员\",\"sale_amt\":30,\"profit_amt\":12}]" };
+            yield return new object[] { "Phone/MChartCashierBillAppService", "{" + period + "}", "[{\"sale_amt\":30,\"ret_amt\":0,\"send_amt\":0}]" };
+            yield return new object[] { "Phone/MChartTodaySalesAppService", "{\"branch_no\":\"P901\"}", "[{\"sale_amt\":30,\"profit_amt\":12,\"czcz_amt\":50,\"xmcz_amt\":80,\"qb_amt\":50,\"jc_amt\":60}]" };
+            yield return new object[] { "Phone/MRptUnsalableBranchAppService", "{\"branch_no\":\"P901\"}", "[{\"branch_name\":\"P9门店\",\"stock_qty\":7}]" };
+            yield return new object[] { "Phone/MRptUnSalableStockAppService", "{\"branch_no\":\"P901\"}", "[{\"item_no\":\"P9I2\",\"stock_qty\":7,\"stock_amt\":28,\"sale_qty\":0}]" };
+            yield return new object[] { "Phone/RptUnsalableAnalysisAppService", "{\"branch_no\":\"P901\",\"data_type\":\"list\"}", "[{\"item_name\":\"P9商品二\",\"stock_qty\":7,\"sale_qty\":0}]" };
+            yield return new object[] { "Phone/MRptOverStockAppService", "{\"branch_no\":\"P901\"}", "[{\"item_no\":\"P9I1\",\"branch_no\":\"P901\",\"stock_qty\":200,\"sale_qty\":3,\"sale_amt\":30}]" };
+            yield return new object[] { "Phone/MRptWarnStockAppService", "{\"branch_no\":\"P901\"}", "[{\"item_no\":\"P9I1\",\"branch_no\":\"P90101\",\"stock_qty\":200,\"min_qty\":250,\"stock_flag\":\"低于下限\"}]" };
+            yield return new object[] { "Phone/MRptWarnStockGroupAppService", "{\"branch_no\":\"P901\"}", "[{\"group_count\":1,\"stock_flag\":\"低于下限\"}]" };
+            yield return new object[] { "Phone/RptStockQueryForClsAppService", "{\"branch_no\":\"P901\",\"clsno_type\":\"Large\"}", "[{\"item_clsname\":\"P9大类\",\"stock_qty\":207,\"stock_amt\":1228}]" };
+            yield return new object[] { "Phone/MRptVipInfoQueryAppService", "{\"branch_no\":\"P901\",\"query\":\"P9\"}", "[{\"card_id\":\"P9V1\",\"acc_num\":40,\"giftcert_count\":1}]" };
+            yield return new object[] { "Phone/MRVipCountQueryAppservice", "{\"branch_no\":\"P901\"}", "[{\"sheet_no\":\"P9JC1\",\"Consumer\":\"P9项目\",\"server_id\":\"P9计次类\",\"branch_name\":\"P9门店\",\"stored_flag\":\"0\"}]" };
+            yield return new object[] { "Phone/MRptVipIntegralRecordAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"card_id\":\"P9V1\",\"integral\":15,\"type\":\"消费积分\"}]" };
+            yield return new object[] { "Phone/MRptVipSaveComsumAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"save_amt\":50,\"type\":0},{\"save_amt\":20,\"type\":1}]" };
+            yield return new object[] { "Phone/MRptSalePurAppService", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"pos_qty\":3,\"stock_qty\":200,\"sup_name\":\"P9供应商\"}]" };
+            yield return new object[] { "Phone/MRptWholesaleItemClsQueryAppService", "{" + period + ",\"querytype\":\"rank_sum\"}", "[{\"item_no\":\"P9I1\",\"item_number\":4,\"item_amount\":36}]" };
+            yield return new object[] { "Phone/RequireGoodsSumAppService", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"real_qty\":6,\"real_amt\":36}]" };
+            yield return new object[] { "Phone/RptBranchSaleOldAppservice", "{" + period + ",\"flag\":\"全部\"}", "[{\"branch_name\":\"P9门店\",\"sale_qty\":3,\"sale_amt\":30,\"sale_rate\":1}]" };
+            yield return new object[] { "Phone/RptLossQueryAppservice", "{" + period + "}", "[{\"item_no\":\"P901\",\"item_name\":\"P9门店\",\"real_qty\":2,\"sub_amt\":12}]" };
+            yield return new object[] { "Phone/RptMakeProfitAnalysisAppService", "{" + period + ",\"show_type\":\"show_list\"}", "[{\"branch_name\":\"P9门店\",\"sale_amt\":30,\"profit_amt\":6,\"profit_per\":0.2}]" };
+            yield return new object[] { "Phone/RptSaleAnalysisForBigClassAppservice", "{" + period + "}", "[{\"item_clsno\":\"P9\",\"sale_qty\":3,\"sale_amt\":30,\"profit_amt\":12}]" };
+            yield return new object[] { "Phone/RptSaleManCreateVipAnalysisAppservice", "{" + period + "}", "[{\"branch_name\":\"P9门店\",\"vip_nums\":1}]" };
+            yield return new object[] { "Phone/RptSaleManPerAnalysisAppservice", "{" + period + "}", "[{\"sale_name\":\"P9营业员\",\"sale_money\":20}]" };
+            yield return new object[] { "Phone/RptSaleQueryByItemAppservice", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"sale_qty\":3,\"sale_amt\":30}]" };
+            yield return new object[] { "Phone/RptSaleQueryByPosAppservice", "{" + period + ",\"flag\":\"全部\"}", "[{\"item_no\":\"P9I1\",\"sale_qty\":3,\"sale_amt\":30}]" };
+            yield return new object[] { "Phone/RptSaleQueryByStoreAppservice", "{" + period + ",\"flag\":\"全部\"}", "[{\"item_no\":\"P9I1\",\"branch_name\":\"P9门店\",\"sale_qty\":3,\"sale_amt\":30}]" };
+            yield return new object[] { "Phone/RptSalesAmountOfToDayQueryAppservice", "{\"branch_no\":\"P901\",\"date\":\"" + today + "\"}", "[{\"oper_date\":\"TODAY\",\"sale_amt\":30,\"growth_rate\":0.5}]".Replace("TODAY", today) };
+            yield return new object[] { "Phone/RptVipChargeConsumeAnalysisAppservice", "{" + period + "}", "[{\"oper_date\":\"TODAY\",\"charge_amt\":50,\"consume_amt\":20,\"amt_per\":0.4}]".Replace("TODAY", today) };
+            yield return new object[] { "Phone/RptVipSaleRankAnalysisAppservice", "{" + period + ",\"rank_type\":\"rank_cls\"}", "[{\"code_name\":\"P9大类\",\"sale_qty\":3,\"sale_money\":30}]" };
+            yield return new object[] { "Phone.Vip/MRptVipSaleAppService", "{" + period + "}", "[{\"card_no\":\"P9C1\",\"flow_no\":\"P9F1\",\"sale_money\":30}]" };
+            yield return new object[] { "Phone.Vip/MVipInfoAppService", "{\"card_id\":\"P9V1\"}", "[{\"card_id\":\"P9V1\",\"type_name\":\"P9卡\",\"latest_consum_date\":\"TODAY\"}]".Replace("TODAY", today) };
+            yield return new object[] { "Phone.Vip/MMakeVipWriteAppservice", "{\"query\":\"P9G1\"}", "[{\"giftcert_no\":\"P9G1\",\"gyft_name\":\"代金券\",\"gift_money\":20,\"state_name\":\"可用\"}]" };
+        }
+
+        [Theory]
+        [MemberData(nameof(Cases))]
+        public void Report_returns_the_rows_its_query_computes(string service, string conditions, string expected)
+        {
+            string body = "{\"conditions\":" + conditions + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+            string answer;
+            HttpStatusCode status = _web.Post("api/" + service + "/Query", body, out answer, "1001", "0000");
+            Assert.True(status == HttpStatusCode.OK, answer);
+            var rows = (JArray)JObject.Parse(answer)["result"];
+            Assert.True(ReportData.Matches(JArray.Parse(expected), rows), rows.ToString(Newtonsoft.Json.Formatting.None));
+        }
+    }
+}

@@ -132,5 +132,17 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             var rows = (JArray)JObject.Parse(answer)["result"];
             Assert.True(ReportData.Matches(JArray.Parse(expected), rows), rows.ToString(Newtonsoft.Json.Formatting.None));
         }
+
+        [Fact]
+        public void Detail_lists_give_the_lines_of_one_member_sale_and_of_the_wholesale_sheets()
+        {
+            string answer;
+            Assert.Equal(HttpStatusCode.OK, _web.Post("api/Phone.Vip/MRptVipSaleAppService/GetVipSaleDetail", "{\"conditions\":{\"flow_no\":\"P9F1\"}}", out answer, "1001", "0000"));
+            Assert.True(ReportData.Matches(JArray.Parse("[{\"item_name\":\"P9商品一\",\"number\":3,\"item_amount\":30}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+            string today = Day(0);
+            Assert.Equal(HttpStatusCode.OK, _web.Post("api/Phone/MRptWholesaleItemClsQueryAppService/QueryWsmDetail",
+                "{\"conditions\":{\"beginDate\":\"" + today + "\",\"endDate\":\"" + today + "\",\"branch_no\":\"P901\",\"query\":\"P9I1\"},\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}", out answer, "1001", "0000"));
+            Assert.True(ReportData.Matches(JArray.Parse("[{\"item_no\":\"P9SO1\",\"item_number\":4,\"item_amount\":36}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+        }
     }
 }

@@ -8,13 +8,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     using EVMETOR.ESHOP5.Domain.Core;
     using EVMETOR.ESHOP5.Infrastructure;
 
-    using Evmetor.Common;
     using Newtonsoft.Json.Linq;
 
     /// <summary>
     /// 消费时段销售金额分析
     /// </summary>
-    public class ChartConsumPeriodAmtAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAmtAnalysisQueryBaseDTO>
+    public partial class ChartConsumPeriodAmtAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAmtAnalysisQueryBaseDTO>
     {
         /// <summary>
         /// Maps each hourly row to one chart point, named by its hour, with the single amount value

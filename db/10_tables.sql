@@ -248,7 +248,7 @@ CREATE TABLE [dbo].[t_bd_appitem_info] (
     [po_cycle] int NULL,
     [price] numeric(16,4) NULL,
     [product_area] nvarchar(100) NULL,
-    [purchase_spec] int NULL,
+    [purchase_spec] numeric(16,4) NULL,
     [purchase_tax] numeric(16,4) NULL,
     [sale_flag] varchar(10) NULL,
     [sale_price] numeric(16,4) NULL,
@@ -270,7 +270,7 @@ CREATE TABLE [dbo].[t_bd_appitem_info] (
     [stop_date] datetime NULL,
     [return_rate] numeric(16,4) NULL,
     [abc] nvarchar(100) NULL,
-    [branch_price] numeric(16,4) NULL,
+    [branch_price] nvarchar(100) NULL,
     [sale_min_price] numeric(16,4) NULL,
     [com_flag] varchar(10) NULL,
     [vip_acc_num] numeric(16,4) NULL DEFAULT (0),
@@ -576,7 +576,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [branch_clsname] nvarchar(200) NULL,
     [build_date] datetime NULL,
     [certbags_price] numeric(16,4) NULL,
-    [change_price] numeric(16,4) NULL,
+    [change_price] nvarchar(100) NULL,
     [d_branch_no] varchar(40) NULL,
     [en_dis] varchar(10) NULL,
     [en_gift] varchar(10) NULL,
@@ -2341,6 +2341,7 @@ CREATE TABLE [dbo].[t_order_bill_weixin] (
     [price] numeric(16,4) NULL,
     [real_qty] numeric(16,4) NULL DEFAULT (0),
     [source_id] varchar(40) NULL,
+    [IsDownload] varchar(10) NULL,
     CONSTRAINT [PK_t_order_bill_weixin] PRIMARY KEY ([flow_id])
 );
 
@@ -2755,7 +2756,7 @@ CREATE TABLE [dbo].[t_rm_gift_certificate] (
     [pay_branch] varchar(40) NULL,
     [pay_date] datetime NULL,
     [pay_oper] varchar(40) NULL,
-    [quantity] numeric(16,4) NULL,
+    [quantity] int NULL,
     [status] varchar(10) NULL,
     [begin_date] datetime NULL,
     [card_id] varchar(40) NULL,
@@ -2763,7 +2764,7 @@ CREATE TABLE [dbo].[t_rm_gift_certificate] (
     [flow_no] varchar(40) NULL,
     [oper_date] datetime NULL,
     [plan_no] varchar(40) NULL,
-    [putcount] numeric(16,4) NULL DEFAULT (0),
+    [putcount] int NULL DEFAULT (0),
     [sale_id] varchar(40) NULL,
     [send_branch] varchar(40) NULL,
     [send_flowno] varchar(40) NULL,
@@ -5190,7 +5191,7 @@ CREATE TABLE [dbo].[t_wm_sheet_master] (
 );
 
 CREATE TABLE [dbo].[t_wx_lottery_draw_info] (
-    [id] bigint IDENTITY(1,1) NOT NULL,
+    [id] bigint NOT NULL,
     [award_id] bigint NULL,
     [award_id2] bigint NULL,
     [award_id3] bigint NULL,
@@ -5216,7 +5217,7 @@ CREATE TABLE [dbo].[t_wx_lottery_draw_info] (
     [starttime] datetime NULL,
     [typeflag] int NOT NULL DEFAULT (0),
     [useflag] varchar(10) NULL,
-    [flow_id] numeric(16,4) NULL,
+    [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
     CONSTRAINT [PK_t_wx_lottery_draw_info] PRIMARY KEY ([id])
 );
 

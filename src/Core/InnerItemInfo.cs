@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? package_ratio { get; set; }
         public string item_englishname { get; set; }
 
-        /// <summary>The names of the item's own codes (t_bd_base_code S1..S9).</summary>
+        /// <summary>The item's own codes (pro_code1..9); CompleteProCodeName turns them into their names (t_bd_base_code S1..S9).</summary>
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }
         public string pro_code3 { get; set; }

@@ -43,5 +43,31 @@ namespace EVMETOR.ESHOP5.Entity
         public string unit_no { get; set; }
         public int? valid_days { get; set; }
         public decimal? vip_price { get; set; }
+        public string pro_code1 { get; set; }
+        public string pro_code2 { get; set; }
+        public string pro_code3 { get; set; }
+        public string pro_code4 { get; set; }
+        public string pro_code5 { get; set; }
+        public string pro_code6 { get; set; }
+        public string pro_code7 { get; set; }
+        public string pro_code8 { get; set; }
+        public string pro_code9 { get; set; }
+        public decimal? vip_price2 { get; set; }
+        public decimal? vip_price3 { get; set; }
+        public decimal? vip_price4 { get; set; }
+        public decimal? vip_price5 { get; set; }
+        public decimal? base_price1 { get; set; }
+        public decimal? base_price2 { get; set; }
+        public decimal? base_price3 { get; set; }
+        public decimal? base_price4 { get; set; }
+        public decimal? base_price5 { get; set; }
+        public decimal? base_price6 { get; set; }
+        public decimal? base_price7 { get; set; }
+        public decimal? base_price8 { get; set; }
+        public decimal? scheme_price { get; set; }
+        public decimal? shipment_spec { get; set; }
+        public decimal? sale_tax { get; set; }
+        public int? not_sale_days { get; set; }
+        public System.DateTime? build_date { get; set; }
     }
 }

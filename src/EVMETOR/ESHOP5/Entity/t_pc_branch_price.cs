@@ -13,5 +13,21 @@ namespace EVMETOR.ESHOP5.Entity
         public string price_type { get; set; }
         public string sale_flag { get; set; }
         public string supcust_no { get; set; }
+        public decimal? base_price { get; set; }
+        public decimal? sale_price { get; set; }
+        public decimal? scheme_price { get; set; }
+        public decimal? vip_price { get; set; }
+        public decimal? vip_price2 { get; set; }
+        public decimal? vip_price3 { get; set; }
+        public decimal? vip_price4 { get; set; }
+        public decimal? vip_price5 { get; set; }
+        public decimal? base_price1 { get; set; }
+        public decimal? base_price2 { get; set; }
+        public decimal? base_price3 { get; set; }
+        public decimal? base_price4 { get; set; }
+        public decimal? base_price5 { get; set; }
+        public decimal? base_price6 { get; set; }
+        public decimal? base_price7 { get; set; }
+        public decimal? base_price8 { get; set; }
     }
 }

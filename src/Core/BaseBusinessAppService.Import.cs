@@ -61,7 +61,8 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>
         /// The import run shared by the sheets: reads the file, asks lookup once for all the
         /// codes of the item_no column (it answers a line for a code, or null), fills each line
-        /// from its rows (the quantity of repeated rows adds up) and writes the invalid codes.
+        /// from its rows (rows naming the same item, by any of its codes, add up their quantity)
+        /// and writes the invalid codes.
         /// </summary>
         protected List<TDetailDTO> ImportLines(string filePath, bool hasColumnHeader, List<ImportColumnMap> columnMaps, string serverMapPath,
             Func<List<string>, Func<string, TDetailDTO>> lookup, out List<string> lstInvalidItemNo, out string txtFilePath)
@@ -104,6 +105,15 @@ namespace EVMETOR.ESHOP5.Application.Core
                 {
                     lstInvalidItemNo.Add(code);
                     invalidRows.Add(i + (hasColumnHeader ? 2 : 1));
+                    continue;
+                }
+                TDetailDTO sameItem = lines.FirstOrDefault(l => l.item_no == line.item_no);
+                if (sameItem != null)
+                {
+                    decimal? qty = sameItem.real_qty;
+                    RefreshImportDetailDTO(sameItem, columnMaps, row);
+                    sameItem.real_qty = (qty ?? 0) + (sameItem.real_qty ?? 0);
+                    byCode[code] = sameItem;
                     continue;
                 }
                 RefreshImportDetailDTO(line, columnMaps, row);

@@ -266,14 +266,12 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// One row per item as a query: the first row of each item (by barcode and place), so
-        /// that the database pages and counts the items.
+        /// One row per item for a query of item rows (the first row of each item), as a query
+        /// over the rows read, so that the caller counts, orders and pages the items.
         /// </summary>
         protected IQueryable<DistinctInnerItemInfo> DistinctQueryableItems(IQueryable<InnerItemInfo> items)
         {
-            IQueryable<InnerItemInfo> firstRows = items.GroupBy(i => i.item_no)
-                .Select(g => g.OrderBy(i => i.item_barcode).ThenBy(i => i.place_no).FirstOrDefault());
-            return PropertyAccess.Project<InnerItemInfo, DistinctInnerItemInfo>(firstRows);
+            return DistinctQueryableItems(items.ToList()).AsQueryable();
         }
 
         /// <summary>
@@ -721,7 +719,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             if (SIConverter.TryBool(QueryValue(dicQueryParams, "filterNonStock")))
                 sql.Append(" AND ISNULL(bs.stock_qty,0) <> 0");
             sql.Append(GetExtraWhereSQL(dicQueryParams));
-            sql.Append(ItemRightsSql(dicQueryParams, curOperId, curBranchNo));
+            sql.Append(GetAuthorizationSQL(curOperId));
             if (!string.IsNullOrEmpty(itemNo))
             {
                 string op = exact ? "=" : "LIKE";
@@ -776,15 +774,15 @@ namespace EVMETOR.ESHOP5.Application.Core
             };
         }
 
-        /// <summary>The operator's class and brand rights as conditions on ii.</summary>
-        private string ItemRightsSql(Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
+        /// <summary>
+        /// The operator's item data rights (class and brand) as " AND ..." conditions on the item
+        /// alias ii of the item SQL; "" when the operator is not limited.
+        /// </summary>
+        protected virtual string GetAuthorizationSQL(string curOperId)
         {
             var conditions = new Dictionary<string, Newtonsoft.Json.Linq.JToken>();
-            string tradeType = QueryValue(dicQueryParams, "TradeType");
-            bool isAreaLogin = SIConverter.TryBool(QueryValue(dicQueryParams, "IsAreaLogin"));
-            string areaNo = QueryValue(dicQueryParams, "CurrentAreaNo");
-            return GrantByClass("ii", "item_clsno", conditions, curOperId, curBranchNo, tradeType, isAreaLogin, areaNo)
-                   + GrantByBrand("ii", "item_brand", conditions, curOperId, curBranchNo, tradeType, isAreaLogin, areaNo);
+            return GrantByClass("ii", "item_clsno", conditions, curOperId, null, null, false, null)
+                   + GrantByBrand("ii", "item_brand", conditions, curOperId, null, null, false, null);
         }
 
         /// <summary>

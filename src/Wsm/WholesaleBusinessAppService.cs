@@ -107,8 +107,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected virtual string GetDetailsSqlString(Dictionary<string, object> dicParams, string sheetNo, string branchNo, string orderBy)
         {
             return string.Format(
-                "SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY d.flow_id) AS line_no, d.* FROM {0} d WHERE d.sheet_no = @p_sheet_no) t" +
-                " WHERE t.line_no > (@p_pageIndex - 1) * @p_pageSize AND t.line_no <= @p_pageIndex * @p_pageSize {1}",
+                "SELECT * FROM (SELECT ROW_NUMBER() OVER (ORDER BY d.flow_id) AS detail_rn, d.* FROM {0} d WHERE d.sheet_no = @p_sheet_no) t" +
+                " WHERE t.detail_rn > (@p_pageIndex - 1) * @p_pageSize AND t.detail_rn <= @p_pageIndex * @p_pageSize {1}",
                 typeof(TDetail).Name, orderBy);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
@@ -394,9 +395,26 @@ namespace EVMETOR.ESHOP5.Application.Core
             return ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, out total);
         }
 
-        /// <summary>批量录入明细前的检查; the sheet services that offer it add their rules.</summary>
+        /// <summary>
+        /// 批量录入明细前的检查: lines may be added in a batch to a new sheet, or to a stored sheet
+        /// (param sheetNo) that is not yet approved; the sheet services add their rules.
+        /// </summary>
         public virtual bool ValidateBeforeBatchInputDetails(Dictionary<string, object> param, string operId, string branchNo, ref string msg)
         {
+            string sheetNo = QueryValue(param, "sheetNo");
+            if (sheetNo.Length == 0)
+                return true;
+            TMaster stored = Repository.Set<TMaster>().AsNoTracking().FirstOrDefault(m => m.sheet_no == sheetNo);
+            if (stored == null)
+            {
+                msg = "单据已被删除，请刷新！";
+                return false;
+            }
+            if (stored.approve_flag == ApproveFlag.Approved)
+            {
+                msg = "单据已审核，不能修改！";
+                return false;
+            }
             return true;
         }
 

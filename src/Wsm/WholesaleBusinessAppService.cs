@@ -166,7 +166,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// GetImportString and the parameters of GetImportParams (one row per item, matched by
         /// code, own code or barcode); each line is filled from its rows, then priced by
         /// GetImportItemBefore (with the batch stock of the branch, t_im_barcode_stock), and the
-        /// whole list goes through GetImportAfter. Invalid codes as in the base import.
+        /// whole list goes through GetImportAfter, which computes the line columns. Invalid codes as in the base import.
         /// </summary>
         public override List<TDetailDTO> GetImportData(string filePath, bool hasColumnHeader, List<ImportColumnMap> columnMaps, string stockNo,
             Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, out List<string> lstInvalidItemNo,
@@ -202,10 +202,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             List<t_im_barcode_stock> batchStock = Repository.t_im_barcode_stock
                 .Where(s => s.branch_no == branchNo && lineItems.Contains(s.item_no) && s.stock_qty > 0).ToList();
             foreach (TDetailDTO line in lines)
-            {
                 GetImportItemBefore(dicQueryParams, line, currentOperId, currentBranchNo, batchStock);
-                RefreshImportDetailDTO(line);
-            }
             GetImportAfter(dicQueryParams, columnMaps, lines);
             return lines;
         }
@@ -272,9 +269,10 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
-        /// <summary>导入之后: the list as imported.</summary>
+        /// <summary>导入之后: the computed columns of each line (RefreshImportDetailDTO), now that the lines are priced.</summary>
         protected virtual void GetImportAfter(Dictionary<string, object> dicQueryParams, List<ImportColumnMap> columnMaps, List<TDetailDTO> ret)
         {
+            ret.ForEach(RefreshImportDetailDTO);
         }
 
         #endregion

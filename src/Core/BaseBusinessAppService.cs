@@ -42,6 +42,32 @@ namespace EVMETOR.ESHOP5.Application.Core
         {
         }
 
+        #region 保存
+
+        /// <summary>新单保存前: the sheet amount (sheet_amt) is the sum of the lines' amounts (sub_amt).</summary>
+        protected override void BeforeNewSave(TMaster master, List<TDetail> details, string operId, string branchNo)
+        {
+            SumSheetAmount(master, details);
+            base.BeforeNewSave(master, details, operId, branchNo);
+        }
+
+        /// <summary>修改保存前: the sheet amount is the sum of the amounts of the sheet's lines (details).</summary>
+        protected override void BeforeUpdateSave(TMaster master, List<TDetail> details, List<TDetail> addedDetails, List<TDetail> deletedDetails,
+            List<TDetail> updatedDetails, string operId, string branchNo)
+        {
+            SumSheetAmount(master, details);
+            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
+        }
+
+        private static void SumSheetAmount(TMaster master, List<TDetail> details)
+        {
+            if (master == null || details == null || PropertyAccess.Find(typeof(TDetail), "sub_amt") == null)
+                return;
+            master.sheet_amt = details.Sum(d => (PropertyAccess.Get(d, "sub_amt") as decimal?) ?? 0);
+        }
+
+        #endregion
+
         #region 明细、主单查询
 
         /// <summary>单据的明细实体, in line order.</summary>

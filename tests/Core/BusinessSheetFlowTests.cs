@@ -75,6 +75,7 @@ namespace EVMETOR.ESHOP5.Tests.Core
             DataTable lines = Lines(sheetNo);
             Assert.Equal(1, lines.Rows.Count);
             Assert.Equal(20m, Convert.ToDecimal(lines.Rows[0]["sub_amt"]));
+            Assert.Equal(20m, SheetAmount(sheetNo));
 
             // The pear is scanned by its barcode; the update adds it and deletes the apple.
             JObject scan = Call("GetScanDetail", new JObject
@@ -95,6 +96,7 @@ namespace EVMETOR.ESHOP5.Tests.Core
             lines = Lines(sheetNo);
             Assert.Equal(1, lines.Rows.Count);
             Assert.Equal(_pear, (string)lines.Rows[0]["item_no"]);
+            Assert.Equal(24m, SheetAmount(sheetNo));
 
             JObject master = new JObject { ["sheet_no"] = sheetNo, ["branch_no"] = _branch, ["sup_no"] = _supplier };
             JObject approved = Call("ApproveSheet", ApproveArgs(master, new JArray(Line(pear, 3, Convert.ToDecimal(lines.Rows[0]["flow_id"])))));
@@ -169,6 +171,11 @@ namespace EVMETOR.ESHOP5.Tests.Core
             {
                 ["flow_id"] = flowId, ["item_no"] = item["item_no"], ["real_qty"] = qty, ["price"] = price, ["sub_amt"] = price * qty
             };
+        }
+
+        private static decimal SheetAmount(string sheetNo)
+        {
+            return Convert.ToDecimal(TestDb.Scalar("SELECT sheet_amt FROM t_zm_sheet_master WHERE sheet_no = @n", "@n", sheetNo));
         }
 
         private static DataTable Lines(string sheetNo)

@@ -2,11 +2,9 @@ using System;
 using Quartz;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.Common;
 using System.Data;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -19,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
     {
         EvmetorRepository repository = new EvmetorRepository();
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

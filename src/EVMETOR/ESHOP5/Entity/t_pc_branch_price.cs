@@ -29,5 +29,6 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? base_price6 { get; set; }
         public decimal? base_price7 { get; set; }
         public decimal? base_price8 { get; set; }
+        public decimal? sup_rate { get; set; }
     }
 }

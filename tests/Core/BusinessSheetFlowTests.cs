@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Tests.Core
             // The item typed by its code comes back priced and stocked for the branch.
             JObject items = Call("GetItems", new JObject
             {
-                ["stockNo"] = _branch, ["queryParams"] = new JObject { ["itemNo"] = _apple, ["isItemExactMatch"] = true },
+                ["stockNo"] = _branch, ["queryParams"] = new JObject { ["itemNo"] = _apple, ["isItemExactMatch"] = true, ["branchNo"] = _branch },
                 ["curOperId"] = "1001", ["curBranchNo"] = _branch, ["msg"] = ""
             });
             Assert.Equal(1, (int)items["result"]);
@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Tests.Core
             // The pear is scanned by its barcode; the update adds it and deletes the apple.
             JObject scan = Call("GetScanDetail", new JObject
             {
-                ["stockNo"] = _branch, ["itemNo"] = _barcode, ["count"] = 3, ["dicQueryParams"] = new JObject(),
+                ["stockNo"] = _branch, ["itemNo"] = _barcode, ["count"] = 3, ["dicQueryParams"] = new JObject { ["branchNo"] = _branch },
                 ["curOperId"] = "1001", ["curBranchNo"] = _branch, ["msg"] = ""
             });
             Assert.Equal(1, (int)scan["result"]);

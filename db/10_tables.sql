@@ -648,6 +648,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [dpfm_type] varchar(10) NULL,
     [base_sn_flag] varchar(10) NULL,
     [memo] nvarchar(500) NULL,
+    [SeasonalGoods] char(1) NULL DEFAULT ('0'),
     CONSTRAINT [PK_t_bd_item_info] PRIMARY KEY ([item_no])
 );
 

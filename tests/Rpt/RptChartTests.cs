@@ -1,0 +1,77 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Rpt
+{
+    /// <summary>
+    /// The home-page dashboards and the phone's reports over RptData, as the administrator at the head office: the
+    /// points (or rows) each gives and the total of their values.
+    /// </summary>
+    [Collection("web")]
+    public class RptChartTests
+    {
+        private readonly WebHostFixture _web;
+
+        public RptChartTests(WebHostFixture web)
+        {
+            _web = web;
+            RptData.Make();
+        }
+
+        public static IEnumerable<object[]> Charts()
+        {
+            yield return C("ChartBigClsSaleAnalysisAppService", 2, 50);
+            yield return C("ChartBranchSaleAnalysisAppService", 2, 50);
+            yield return C("ChartConsumPeriodAmtAnalysisAppService", 24, 90);
+            yield return C("ChartConsumPeriodAnalysisAppService", 24, 3);
+            yield return C("ChartCouponAnalysisAppService", 12, 2);
+            yield return C("ChartSaleFlowRateAnalysisAppService", 2, 70);
+            yield return C("ChartSaleQtyAnalysisAppService", 2, 4);
+            yield return C("ChartSaleQtyAnalysisClsAppService", 1, 4);
+            yield return C("ClsChartSaleRateAnalysisAppService", 1, 60);
+            yield return C("ChartTodaySaleAnalysisAppService", 24, 10);
+        }
+
+        private static object[] C(string service, int points, decimal total)
+        {
+            return new object[] { service, points, total };
+        }
+
+        [Theory]
+        [MemberData(nameof(Charts))]
+        public void ChartGivesItsPoints(string service, int points, decimal total)
+        {
+            JArray chart = Call(service, "Query", "{\"conditions\":" + RptReportTests.Conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
+            Assert.Equal(points, chart.Count);
+            Assert.Equal(total, chart.Sum(p => p["value"].Type == JTokenType.Array ? p["value"].Sum(v => (decimal)v) : ((decimal?)p["value"] ?? 0)));
+        }
+
+        /// <summary>The phone's reports of a day: the rows per store and their total sales.</summary>
+        [Theory]
+        [InlineData("ChartSalesAmountOfToDayAppService", 1, "sale_amt", 40)]
+        [InlineData("ChartTodaySalesAppService", 2, "sale_amt", 40)]
+        public void PhoneReportGivesTheDay(string service, int rows, string field, decimal total)
+        {
+            string args = "{\"conditions\":" + RptReportTests.Conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+            JArray page = Call(service, "Query", args);
+            JObject sum = Call(service, "CreateReportSum", args);
+            Assert.Equal(rows, page.Count);
+            Assert.Equal(rows, (int)sum["total"]);
+            Assert.Equal(total, (decimal)sum["row"][field]);
+        }
+
+        private dynamic Call(string service, string method, string json)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Rpt/" + service + "/" + method, json, out answer);
+            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
+            return JObject.Parse(answer)["result"];
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Rpt
+{
+    /// <summary>
+    /// The grid layout job (GridCommonAppService, top-level namespace EVMETOR.ESHOP5.Application): a grid's default
+    /// columns cut to the operator's rights by the grid's column control, a sheet picker completed by its spec, and an
+    /// operator's own layout saved, applied and recovered to the defaults.
+    /// </summary>
+    [Collection("web")]
+    public class GridLayoutTests
+    {
+        private readonly WebHostFixture _web;
+
+        public GridLayoutTests(WebHostFixture web)
+        {
+            _web = web;
+            TestDb.Exec(@"DELETE FROM t_sys_grid_column_setting WHERE flag IN ('POGrid', 'BaseSelectSheetNo') AND operId IN ('', '9RG1');
+DELETE FROM t_sys_operator WHERE oper_id = '9RG1';
+INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, price_grant, stock_flag, sup_grant_flag, oper_status) VALUES ('9RG1', 'Rpt clerk', '9R01', '01000', '0', '0', '1');
+INSERT INTO t_sys_grid_column_setting (operId, flag, field, title, width, orderIndex, hidden, sortable, isPrint) VALUES
+('', 'POGrid', 'item_no', '货号', 100, 1, '0', '1', '1'), ('', 'POGrid', 'in_price', '进价', 80, 2, '0', '1', '1'),
+('', 'POGrid', 'sub_amt', '金额', 80, 3, '0', '1', '1'), ('', 'POGrid', 'stock_qty', '库存', 80, 4, '0', '1', '1'),
+('', 'POGrid', 'sale_price', '售价', 80, 5, '0', '1', '1'), ('', 'BaseSelectSheetNo', 'sheet_no', '单号', 120, 1, '0', '1', '1');");
+        }
+
+        [Fact]
+        public void ColumnsFollowRightsSpecsAndTheOperatorsLayout()
+        {
+            // a clerk with the sale price right only: no purchase price, no amount at it, no stock
+            Assert.Equal(new[] { "item_no", "sale_price" }, Fields(Call("LoadGridColumns", "{\"gridFlag\":\"POGrid\",\"sheetType\":\"\",\"operId\":\"9RG1\"}")));
+            Assert.Equal(new[] { "item_no", "in_price", "sub_amt", "stock_qty", "sale_price" },
+                Fields(Call("LoadGridColumns", "{\"gridFlag\":\"POGrid\",\"sheetType\":\"\",\"operId\":\"1001\"}")));
+            // the purchase sheet picker gets the supplier and the remark
+            Assert.Equal(new[] { "sheet_no", "supply_name", "memo" },
+                Fields(Call("LoadGridColumns", "{\"gridFlag\":\"BaseSelectSheetNo\",\"sheetType\":\"PI\",\"operId\":\"1001\"}")));
+
+            JArray mine = Call("LoadGridColumns", "{\"gridFlag\":\"POGrid\",\"sheetType\":\"\",\"operId\":\"9RG1\"}");
+            mine[0]["title"] = "Code";
+            mine[0]["width"] = 150;
+            JObject saved = Post("SaveColumnSetting", "{\"dtos\":" + mine.ToString() + ",\"gridFlag\":\"POGrid\",\"operId\":\"9RG1\",\"err\":null}");
+            Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
+            JToken code = Call("LoadGridColumns", "{\"gridFlag\":\"POGrid\",\"sheetType\":\"\",\"operId\":\"9RG1\"}")[0];
+            Assert.Equal("Code", (string)code["title"]);
+            Assert.Equal(150, (int)code["width"]);
+
+            JArray recovered = Call("RecoverDefaultColumnsSetting", "{\"gridFlag\":\"POGrid\",\"sheetType\":\"\",\"operId\":\"9RG1\"}");
+            Assert.Equal("货号", (string)recovered[0]["title"]);
+            Assert.Equal(0L, System.Convert.ToInt64(TestDb.Scalar("SELECT COUNT(1) FROM t_sys_grid_column_setting WHERE flag = 'POGrid' AND operId = '9RG1'")));
+        }
+
+        private static string[] Fields(JArray columns)
+        {
+            return columns.Select(c => (string)c["field"]).ToArray();
+        }
+
+        private JArray Call(string method, string json)
+        {
+            return (JArray)Post(method, json)["result"];
+        }
+
+        private JObject Post(string method, string json)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Application/GridCommonAppService/" + method, json, out answer);
+            Assert.True(status == HttpStatusCode.OK, method + ": " + answer);
+            return JObject.Parse(answer);
+        }
+    }
+}

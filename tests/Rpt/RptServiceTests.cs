@@ -63,6 +63,23 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             Assert.Equal(new[] { 30m, 20m }, rows.Select(r => (decimal)r["amt_9R"]).ToArray());
         }
 
+        /// <summary>The reports whose columns follow the data (a column per store or class): rows and one total.</summary>
+        [Theory]
+        [InlineData("RptSaleClassSummaryHorRowAppService", 1, "amt_9R02", 20)]
+        [InlineData("RptSaleSummaryHorRowAppService", 2, "total_amt", 60)]
+        [InlineData("RptBranchDailyDetailTableAppService", 1, "amt_9R", 30)]
+        public void DynamicReportSpreadsColumns(string service, int rows, string field, decimal total)
+        {
+            const string where = "{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false}";
+            const string conditions = "{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"branch_no\":\"Rpt store 1[9R01];Rpt store 2[9R02]\",\"item_clsno\":\"9R\"}";
+            string filtered = service == "RptSaleClassSummaryHorRowAppService" || service == "RptSaleSummaryHorRowAppService" ? conditions : conditions.Replace(",\"branch_no\":\"Rpt store 1[9R01];Rpt store 2[9R02]\"", "");
+            JArray page = Call(service, "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":" + filtered + ",\"whereCondition\":" + where + "}")["result"];
+            JObject sum = Call(service, "CreateReportDynamicSum", "{\"conditions\":" + filtered + ",\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(rows, page.Count);
+            Assert.Equal(rows, (int)sum["total"]);
+            Assert.Equal(total, (decimal)sum["row"][field]);
+        }
+
         [Fact]
         public void ExportWritesTheRowsAndTotals()
         {

@@ -66,6 +66,17 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             Assert.Equal(total, (decimal)sum["row"][field]);
         }
 
+        /// <summary>The phone's sales of today per store with the members' top-ups (a batch of temporary tables, listed only).</summary>
+        [Fact]
+        public void PhoneSalesListTheStores()
+        {
+            JArray rows = Call("MRptTodaySalesAppservice", "Query", "{\"conditions\":" + RptReportTests.Conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
+            Assert.Equal(new[] { "9R01", "9R02" }, rows.Select(r => (string)r["branch_no"]).OrderBy(b => b).ToArray());
+            Assert.Equal(10m, rows.Sum(r => (decimal)r["sale_amt"]));
+            Assert.Equal(50m, rows.Sum(r => (decimal)r["czcz_amt"]));
+        }
+
         private dynamic Call(string service, string method, string json)
         {
             string answer;

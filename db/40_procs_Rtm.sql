@@ -309,7 +309,8 @@ GO
 -- ##RptConvertGoodsTotal with one row per store, auto-converted parent item (combine_sta '4') and part: the part's
 -- retail (pos: sales less returns, gifts counted in the quantity) and wholesale (so) quantity and amount from
 -- t_da_jxc_daysum over the days of @date_from..@date_to, costed at the parent's average cost (t_im_branch_stock)
--- times the part's share of the parent (t_bd_item_combsplit.item_qty, proportion); sale_* is pos plus so.
+-- times the part's share of the parent (t_bd_item_combsplit.item_qty, shown as the text proportion); sale_* is pos plus
+-- so.
 -- The filters are LIKE patterns on the store, store area, parent or part number, and the parent's class, brand and
 -- main supplier. @operid is the operator asking; the report applies his branch rights to the rows.
 CREATE PROCEDURE [dbo].[pr_rpt_combine_item_total]
@@ -329,15 +330,15 @@ BEGIN
     SET @from = CONVERT(varchar(10), @date_from, 120)
     SET @to = CONVERT(varchar(10), @date_to, 120)
     IF OBJECT_ID('tempdb..##RptConvertGoodsTotal') IS NOT NULL DROP TABLE ##RptConvertGoodsTotal
-    SELECT t.branch_no, br.branch_name, t.comb_item_no, p.item_name AS comb_item_name, t.avg_cost, t.proportion,
-           t.item_no, i.item_name,
+    SELECT t.branch_no, br.branch_name, t.comb_item_no, p.item_name AS comb_item_name, t.avg_cost,
+           CONVERT(varchar(20), t.share) AS proportion, t.item_no, i.item_name,
            t.pos_qty + t.so_qty AS sale_qty, t.pos_amt + t.so_amt AS sale_amt,
-           (t.pos_qty + t.so_qty) * t.avg_cost * t.proportion AS sale_cost_amt,
-           t.pos_qty, t.pos_amt, t.pos_qty * t.avg_cost * t.proportion AS pos_cost_amt,
-           t.so_qty, t.so_amt, t.so_qty * t.avg_cost * t.proportion AS so_cost_amt,
+           (t.pos_qty + t.so_qty) * t.avg_cost * t.share AS sale_cost_amt,
+           t.pos_qty, t.pos_amt, t.pos_qty * t.avg_cost * t.share AS pos_cost_amt,
+           t.so_qty, t.so_amt, t.so_qty * t.avg_cost * t.share AS so_cost_amt,
            p.main_supcust, s.sup_name
       INTO ##RptConvertGoodsTotal
-      FROM (SELECT d.branch_no, c.comb_item_no, c.item_no, ISNULL(c.item_qty, 1) AS proportion,
+      FROM (SELECT d.branch_no, c.comb_item_no, c.item_no, ISNULL(c.item_qty, 1) AS share,
                    ISNULL((SELECT TOP 1 k.avg_cost FROM t_im_branch_stock k WHERE k.branch_no = d.branch_no AND k.item_no = c.comb_item_no), 0) AS avg_cost,
                    SUM(ISNULL(d.pos_qty, 0) - ISNULL(d.pos_ret_qty, 0) + ISNULL(d.pos_send_qty, 0)) AS pos_qty,
                    SUM(ISNULL(d.pos_amt, 0) - ISNULL(d.pos_ret_amt, 0)) AS pos_amt,

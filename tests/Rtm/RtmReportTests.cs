@@ -139,6 +139,28 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
             };
         }
 
+        /// <summary>
+        /// The receipt analyses that count the visitors of a store and day in a subquery of a grouped query; the
+        /// SQL Server stand-in cannot run that form yet (/tmp/team/standin-notes.md, "[rtm, issue 20]").
+        /// </summary>
+        public static IEnumerable<object[]> ReceiptAnalyses()
+        {
+            string m = March + Blank;
+            return new List<object[]>
+            {
+                R("RptCustomerConsumeBranchAppService", m, "rows=1; 0.oper_date=2011-03-05; 0.pos_amt=36; 0.pos_qty=1; 0.joint_rate=3; 0.conversion=1"),
+                R("RptCustomerConsumeBranchTotalAppService", m, "rows=1; 0.pos_amt=36; 0.pos_qty=1; 0.vip_pos_qty=1; 0.amt_rate=1"),
+                R("RptCustomerConsumeSaleManAppService", m, "rows=1; 0.sale_id=R201; 0.pos_amt=36; 0.pos_qty=1; 0.avg_price=36"),
+            };
+        }
+
+        [Theory(Skip = "the SQL Server stand-in does not run a correlated subquery over a grouped expression yet")]
+        [MemberData(nameof(ReceiptAnalyses))]
+        public void A_receipt_analysis_answers_the_receipts_of_the_seeded_sales(string service, string conditions, string expected)
+        {
+            A_report_answers_the_rows_and_totals_of_the_seeded_sales(service, conditions, expected);
+        }
+
         private static object[] R(string service, string conditions, string expected)
         {
             return new object[] { service, "{" + conditions + "}", expected };

@@ -4,9 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Caching;
-using EVMETOR.ESHOP5.Domain.Report;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -16,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// 
     /// 首页->品牌销售占比看板 应用服务实现
     /// </summary>
-    public class ChartSaleBrandRateAmtAnalysisAppService : BaseReportAppService<ChartSaleBrandRateAmtAnalysisDTO>
+    public partial class ChartSaleBrandRateAmtAnalysisAppService : BaseReportAppService<ChartSaleBrandRateAmtAnalysisDTO>
     {
         /// <summary>
         /// 获取Sum语句
@@ -34,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <returns>默认排序</returns>
         protected override string GetDefaultSort()
         {
-            return "item_clsno";
+            return "item_brand";
         }
 
         /// <summary>

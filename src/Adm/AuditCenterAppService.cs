@@ -70,6 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                     // row. Keep the fields it sets in step with GetAuditFlowUpdateProperties.
                     this.Repository.UpdateProperties<t_au_sheet_auditflow>(newSheetAuditflow, this.GetAuditFlowUpdateProperties());
                     this.Repository.Save();
+                    this.UpdateSheetStatus(flow);
                     this.Repository.Save();
                     transaction.Commit();
                     return true;

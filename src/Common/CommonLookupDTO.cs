@@ -182,11 +182,11 @@ namespace EVMETOR.ESHOP5.Application.Common
         public string oper_id { get; set; }
         public string oper_name { get; set; }
         public string pay_flag { get; set; }
-        public string point { get; set; }
-        public string point_qty { get; set; }
+        public decimal? point { get; set; }
+        public decimal? point_qty { get; set; }
         public string tel { get; set; }
         public decimal? total_cash { get; set; }
-        public string total_gift_cash { get; set; }
+        public decimal? total_gift_cash { get; set; }
         public string vip_card_id { get; set; }
         public string vip_card_no { get; set; }
     }

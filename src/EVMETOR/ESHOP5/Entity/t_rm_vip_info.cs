@@ -16,18 +16,18 @@ namespace EVMETOR.ESHOP5.Entity
         public int? consum_count { get; set; }
         public decimal? consume_amt { get; set; }
         public decimal? consume_amt_cash { get; set; }
-        public string consume_amt_gift { get; set; }
+        public decimal? consume_amt_gift { get; set; }
         public decimal? deposit_amt { get; set; }
         public bool freeze_flag { get; set; }
-        public string freeze_intg { get; set; }
+        public decimal? freeze_intg { get; set; }
         public string id_card_no { get; set; }
         public string mobile { get; set; }
         public DateTime? modify_date { get; set; }
         public string modify_oper { get; set; }
         public string openid { get; set; }
         public DateTime? oper_date { get; set; }
-        public string point { get; set; }
-        public string present_intg { get; set; }
+        public decimal? point { get; set; }
+        public decimal? present_intg { get; set; }
         public string residual_amt { get; set; }
         public string sale_id { get; set; }
         public DateTime? sav_end_date { get; set; }

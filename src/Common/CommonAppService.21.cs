@@ -116,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 total = query3.Count();
-                query3 = query3.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+                query3 = query3.OrderBy(e => e.sheet_no).Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
             }
             return query3.ToList();
         }

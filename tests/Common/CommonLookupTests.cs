@@ -1,0 +1,133 @@
+using System.Linq;
+using EVMETOR.ESHOP5.Tests.Adm;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Common
+{
+    /// <summary>The shared lookups (CommonAppService), one test per lookup group.</summary>
+    [Collection("web")]
+    public class CommonLookupTests
+    {
+        private readonly WebHostFixture _web;
+
+        public CommonLookupTests(WebHostFixture web) { _web = web; }
+
+        private JToken Call(string method, object args)
+        {
+            return Api.Call(_web, "Common/CommonAppService/" + method, args)["result"];
+        }
+
+        [Fact]
+        public void BranchesAreFoundByNumberOrName()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_branch_info WHERE branch_no LIKE 'T4%';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno) VALUES ('T401', N'测试北店', '01');
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno) VALUES ('T40101', N'测试北店仓', '01');");
+            var found = (JArray)Call("QueryBranchs", new { query = "测试北", pageIndex = 1, pageSize = 10, total = 0 });
+            Assert.Equal("T401", (string)found.Single()["id"]);
+        }
+
+        [Fact]
+        public void OperatorsAndCashiersAreListed()
+        {
+            TestDb.Exec(@"DELETE FROM t_sys_operator WHERE oper_id LIKE 'T93%';
+                INSERT INTO t_sys_operator (oper_id, oper_name, oper_pw, branch_no, oper_status, cashier_flag) VALUES ('T931', N'收银甲 ', 'x', '0000', '0', '1');");
+            var opers = (JArray)Call("QueryOpers", new { query = "T931", operType = "", pageIndex = 1, pageSize = 10, total = 0 });
+            Assert.Equal("收银甲", (string)opers.Single()["name"]);
+        }
+
+        [Fact]
+        public void SupplierIsFoundWithItsTermsAndAFrozenOneIsRefused()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_supcust_info WHERE supcust_no LIKE 'TS%';
+                INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, pay_flag, check_out_flag, check_out_day, sale_way, order_flag, branch_grant)
+                    VALUES ('TS01', N'甲供应商', 'S', '0', '2', 30, 'A', '0', '0000');
+                INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, pay_flag, check_out_flag, sale_way, order_flag, branch_grant)
+                    VALUES ('TS02', N'冻结供应商', 'S', '0', '1', 'A', '1', '0000');");
+            var one = Api.Call(_web, "Common/CommonAppService/QuerySupplyById",
+                new { id = "TS01", currentBranchNo = "0000", supDTO = (object)null, msg = "", conditions = new { OperId = "1001", IsSupVisible = "true" } });
+            Assert.Equal(1, (int)one["result"]);
+            Assert.Equal("甲供应商", (string)one["out"]["supDTO"]["name"]);
+            Assert.Equal(30, (int)one["out"]["supDTO"]["check_out_day"]);
+            var frozen = Api.Call(_web, "Common/CommonAppService/QuerySupplyById",
+                new { id = "TS02", currentBranchNo = "0000", supDTO = (object)null, msg = "", conditions = new { OperId = "1001" } });
+            Assert.Equal(0, (int)frozen["result"]);
+            Assert.NotEqual("", (string)frozen["out"]["msg"]);
+        }
+
+        [Fact]
+        public void ItemClassesAndBrandsAreListedAsTreeNodes()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_item_cls WHERE item_clsno LIKE 'T5%'; DELETE FROM t_bd_item_brand WHERE item_brand LIKE 'T5%';
+                INSERT INTO t_bd_item_cls (item_clsno, item_clsname, cls_parent, cls_no, cls_name) VALUES ('T5', N'测试大类', '', '07', N'大类');
+                INSERT INTO t_bd_item_cls (item_clsno, item_clsname, cls_parent, cls_no, cls_name) VALUES ('T501', N'测试小类', 'T5', '03', N'小类');
+                INSERT INTO t_bd_item_brand (item_brand, item_brandname, brand_parent, brand_code, brand_name) VALUES ('T51', N'测试品牌', '', 'T51', N'测试品牌');");
+            var brandCls = (JArray)Call("QueryItemClass", new { clsType = "5", query = "", pageIndex = (int?)null, pageSize = (int?)null, total = 0 });
+            Assert.Contains(brandCls, c => (string)c["id"] == "T5");
+            Assert.DoesNotContain(brandCls, c => (string)c["id"] == "T501");
+            var brands = (JArray)Call("QueryItemBrands", new { query = "T51", pageIndex = 1, pageSize = 10, total = 0 });
+            Assert.Equal("[T51]测试品牌", (string)brands.Single()["name"]);
+        }
+
+        [Fact]
+        public void MemberCardGivesTheCustomerWithBalanceAndPoints()
+        {
+            TestDb.Exec(@"DELETE FROM t_rm_vip_info WHERE card_id = 'TV01';
+                INSERT INTO t_rm_vip_info (card_id, vip_code, vip_name, deposit_amt, consume_amt, present_intg, freeze_intg) VALUES ('TV01', 'TV01', N'会员甲', 500, 120, 200, 50);");
+            var cust = Call("QueryCustomerByVipcardId", new { vipCardId = "TV01" });
+            Assert.Equal(380m, (decimal)cust["balance_amt"]);
+            Assert.Equal(250m, (decimal)cust["point_qty"]);
+            Assert.Equal(JTokenType.Null, Call("QueryCustomerByVipcardId", new { vipCardId = "NONE" }).Type);
+        }
+
+        [Fact]
+        public void PaymentWaysAndBaseCodesAreListed()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_payment_info WHERE pay_way IN ('TP1', 'CZP'); DELETE FROM t_bd_base_code WHERE type_no = 'TT';
+                INSERT INTO t_bd_payment_info (pay_way, pay_name, pay_flag, rate) VALUES ('TP1', N'测试卡', '2', 1);
+                INSERT INTO t_bd_payment_info (pay_way, pay_name, pay_flag, rate) VALUES ('CZP', N'储值', '2', 1);
+                INSERT INTO t_bd_base_code (type_no, code_id, code_name) VALUES ('TT', '1', N'一');
+                INSERT INTO t_bd_base_code (type_no, code_id, code_name) VALUES ('TT', 'D', N'不列');");
+            var ways = (JArray)Call("QueryPayWay", new { query = "", pageIndex = 1, pageSize = 100, total = 0 });
+            Assert.Contains(ways, w => (string)w["pay_way"] == "TP1");
+            Assert.DoesNotContain(ways, w => (string)w["pay_way"] == "CZP");
+            var codes = (JArray)Call("QueryBaseCodeByTypeNo", new { typeno = "TT" });
+            Assert.Equal(new[] { "ALL", "1" }, codes.Select(c => (string)c["id"]).ToArray());
+        }
+
+        [Fact]
+        public void StockCheckSheetsOfStoresAreOffered()
+        {
+            TestDb.Exec(@"DELETE FROM t_im_check_init WHERE sheet_no LIKE 'TCK%'; DELETE FROM t_bd_branch_info WHERE branch_no = 'T601';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('T601', N'盘点店', '5');
+                INSERT INTO t_im_check_init (sheet_no, branch_no, approve_flag, oper_range, check_cls) VALUES ('TCK1', 'T601', '0', '1', '');
+                INSERT INTO t_im_check_init (sheet_no, branch_no, approve_flag, oper_range, check_cls) VALUES ('TCK2', 'T601', '1', '1', '');");
+            var sheets = (JArray)Call("QueryCheckNos", new { branchNo = "T601", query = "", pageIndex = 1, pageSize = 10, total = 0 });
+            Assert.Equal("TCK1", (string)sheets.Single()["sheet_no"]);
+            Assert.Equal("盘点店", (string)sheets.Single()["branch_name"]);
+        }
+
+        [Fact]
+        public void ValueAddedServicesStayOffWithoutTheirLicence()
+        {
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id IN ('vafunc_26', 'vafunc_27')");
+            Assert.False((bool)Call("WapRegisterService", new { }));
+            Assert.False((bool)Call("MapRegisterService", new { }));
+        }
+
+        [Fact]
+        public void TransactionTypesAreNamedForDisplay()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_trans_typ WHERE trans_no IN ('TZ1', 'TZ2');
+                INSERT INTO t_bd_trans_typ (trans_no, trans_name, is_oil, seq_no, deliver_place) VALUES ('TZ1', N'直调收货单', '1', '1', 'bound');
+                INSERT INTO t_bd_trans_typ (trans_no, trans_name, is_oil, seq_no) VALUES ('TZ2', N'普通', '0', '2');");
+            var types = (JArray)Call("GetTransTypes", new { isOil = true, currentBranchNo = "0000" });
+            var t = types.Single(x => (string)x["id"] == "TZ1");
+            Assert.Equal("直调入库单", (string)t["name"]);
+            Assert.Equal("bound", (string)t["deliverPlace"]);
+            Assert.DoesNotContain(types, x => (string)x["id"] == "TZ2");
+        }
+    }
+}

@@ -8,13 +8,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     using EVMETOR.ESHOP5.Domain.Core;
     using EVMETOR.ESHOP5.Infrastructure;
 
-    using Evmetor.Common;
     using Newtonsoft.Json.Linq;
 
     /// <summary>
     /// 消费时段分析
     /// </summary>
-    public class ChartConsumPeriodAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAnalysisQueryBaseDTO>
+    public partial class ChartConsumPeriodAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAnalysisQueryBaseDTO>
     {
         /// <summary>
         /// Maps each hourly row to one chart point, named by its hour, whose only value is the

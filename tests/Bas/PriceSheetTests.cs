@@ -57,5 +57,32 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             var delete = Api.Call(_web, "Bas/PXAppService/DeleteSheet", new { sheetNo, operId = "1001", branchNo = "0000", err = "" });
             Assert.False((bool)delete["result"]);
         }
+    
+
+        [Fact]
+        public void AutomaticPriceRuleIsSavedReadBackAndApprovedForItsBranches()
+        {
+            TestDb.Exec("DELETE FROM t_pc_price_auto_branch WHERE branch_no = 'T811'; DELETE FROM t_pc_price_auto_detail WHERE oper_code = 'TX01'");
+            var master = new { branch_area = "01", branch_list = "T811", start_date = "2026-01-01", end_date = "2026-12-31", memo = "自动调价" };
+            var rule = new { item_no = "TX01", oper_type = "1", oper_code = "TX01", price_type = "sale_price", baseprice_type = "price", compute_sign = "*", compute_val = 1.5m, lastnum_type = "0", dec_num = "2" };
+            var saved = Api.Call(_web, "Bas/PAAppService/SaveSheet", new
+            {
+                mstDTO = master, detDTOs = new[] { rule }, addedDetDTOs = new object[0], deletedDetDTOs = new object[0], updatedDetDTOs = new object[0],
+                operId = "1001", operName = "admin", branchNo = "0000", branchName = "", err = ""
+            });
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            Assert.StartsWith("PA", sheetNo);
+            var lines = (JArray)Api.Call(_web, "Bas/PAAppService/GetDetails", new { sheetNo, pageIndex = (int?)null, pageSize = (int?)null, sort = "", asc = true, total = 0 })["result"];
+            Assert.Equal(1.5m, (decimal)lines.Single()["compute_val"]);
+            Assert.Equal("T811", TestDb.Scalar("SELECT branch_no FROM t_pc_price_auto_branch WHERE sheet_no = @s", "@s", sheetNo));
+
+            var approved = Api.Call(_web, "Bas/PAAppService/ApproveSheet", new
+            {
+                mstDTO = new { sheet_no = sheetNo, branch_area = "01", branch_list = "T811", start_date = "2026-01-01", end_date = "2026-12-31" },
+                detDTOs = new object[0], operId = "1001", operName = "admin", branchNo = "0000", branchName = "", err = ""
+            });
+            Assert.True((bool)approved["result"]["isApproved"], (string)approved["out"]["err"]);
+            Assert.Equal("1", TestDb.Scalar("SELECT approve_flag FROM t_pc_price_auto_master WHERE sheet_no = @s", "@s", sheetNo));
+        }
     }
 }

@@ -4,11 +4,116 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
+using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
     public partial class SelfpurchaseAppAppService
     {
+        /// <summary>
+        /// 修改: the application's new supplier, memo and item lines (data: master, detail); an
+        /// application already approved is refused. Returns the application as saved, or null
+        /// with the reason in error.
+        /// </summary>
+        public virtual SelfpurchaseAppDTO Modify(Dictionary<string, JToken> data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) throw new ArgumentNullException("data");
+            try
+            {
+                var masterDto = data["master"].ToObject<SelfpurchaseAppDTO>();
+                var detailDtos = data["detail"].ToObject<List<SelfpurchaseAppDetailDTO>>();
+                var masterEntity = this.CreateEntity(masterDto, operId);
+                var detailEntities = this.CreateDetails(masterDto, detailDtos, operId);
+                using (var tran = this.Repository.Database.BeginTransaction())
+                {
+                    var stored = this.Repository.Set<t_bd_selfpurchase_master>().FirstOrDefault(e => e.sp_no == masterEntity.sp_no);
+                    if (stored == null || stored.approve_flag == "1")
+                    {
+                        error = stored == null ? string.Format("申请{0}不存在！", masterEntity.sp_no) : "状态为[同意]的申请不能修改！";
+                        tran.Rollback();
+                        return null;
+                    }
+                    this.BeforeModify(masterEntity, detailEntities, operId, operName, branchNo, branchName);
+                    if (!this.ValidateBeforeModify(masterEntity, detailEntities, operId, operName, branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return null;
+                    }
+                    stored.supcust_no = masterEntity.supcust_no;
+                    stored.sp_memo = masterEntity.sp_memo;
+                    stored.oper_id = masterEntity.oper_id;
+                    stored.oper_date = masterEntity.oper_date;
+                    this.Repository.Database.ExecuteSqlCommand(this.GetDeleteDetailSql(masterEntity.sp_no));
+                    this.Repository.Add(detailEntities);
+                    this.Repository.Save();
+                    tran.Commit();
+                }
+                return GetMasterDTO(masterEntity.sp_no);
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// 审核: approves (approve true) or rejects the applications of data["master"]. Approval
+        /// checks each line's item and hands the branch's items to the applied supplier (branch
+        /// prices and branch stock); rejection only marks the application "2". Applications
+        /// already approved are refused.
+        /// </summary>
+        public virtual bool Approve(Dictionary<string, JToken> data, bool approve, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) throw new ArgumentNullException("data");
+            try
+            {
+                var masters = data["master"].ToObject<List<SelfpurchaseAppDTO>>();
+                var entities = this.CreateEntityForApprove(masters, operId, approve);
+                using (var tran = this.Repository.Database.BeginTransaction())
+                {
+                    foreach (var entity in entities)
+                    {
+                        var spNo = entity.sp_no;
+                        var stored = this.Repository.Set<t_bd_selfpurchase_master>().FirstOrDefault(e => e.sp_no == spNo);
+                        if (stored == null || stored.approve_flag == "1")
+                        {
+                            error = stored == null ? string.Format("申请{0}不存在！", spNo) : string.Format("申请{0}已经审核！", spNo);
+                            tran.Rollback();
+                            return false;
+                        }
+                        entity.branch_no = stored.branch_no;
+                        entity.supcust_no = stored.supcust_no;
+                        if (approve)
+                        {
+                            var details = this.Repository.Set<t_bd_selfpurchase_detail>().Where(e => e.sp_no == spNo).ToList();
+                            if (!this.ValidateBeforeDetailsForApprove(details, ref error))
+                            {
+                                tran.Rollback();
+                                return false;
+                            }
+                            this.Repository.Database.ExecuteSqlCommand(this.GetApproveMasterSql(entity));
+                            this.Repository.Database.ExecuteSqlCommand(this.GetApproveMasterSqlStock(entity));
+                        }
+                        else
+                        {
+                            stored.approve_flag = entity.approve_flag;
+                            stored.confirm_id = entity.confirm_id;
+                            stored.confirm_date = entity.confirm_date;
+                            this.Repository.Save();
+                        }
+                    }
+                    tran.Commit();
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+
         /// <summary>The self-purchase applications with their supplier's and branch's names.</summary>
         protected IQueryable<SelfpurchaseAppDTO> CreateBaseEntityDTO(IQueryable<t_bd_selfpurchase_master> masters)
         {

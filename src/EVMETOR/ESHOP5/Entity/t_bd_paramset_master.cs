@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     public class t_bd_paramset_master
     {
         [Key]
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int pro_id { get; set; }
         public DateTime creationtime { get; set; }
         public string flag { get; set; }

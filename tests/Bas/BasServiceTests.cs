@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using EVMETOR.ESHOP5.Tests.Adm;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Bas
+{
+    /// <summary>The service trade's store data: services, technician schedules, appointment settings.</summary>
+    [Collection("web")]
+    public class BasServiceTests
+    {
+        private readonly WebHostFixture _web;
+
+        public BasServiceTests(WebHostFixture web)
+        {
+            _web = web;
+            TestDb.Exec(@"DELETE FROM t_bd_branch_info WHERE branch_no = 'T841';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name) VALUES ('T841', N'服务店');
+                DELETE FROM t_bd_service_info WHERE service_id = 'TSV1'; DELETE FROM t_bd_service_branch WHERE service_id = 'TSV1';
+                DELETE FROM t_bd_technician_info WHERE technician_no = 'TT41'; DELETE FROM t_bd_technician_cla WHERE technician_no = 'TT41';
+                DELETE FROM t_bd_base_classes WHERE branch_no = 'T841';
+                INSERT INTO t_bd_technician_info (technician_no, technician_name, branch_no, job) VALUES ('TT41', N'赵技师', 'T841', '1');
+                INSERT INTO t_bd_base_classes (branch_no, class_name) VALUES ('T841', N'早班');");
+        }
+
+        [Fact]
+        public void ServiceIsSavedForItsBranchesAndListed()
+        {
+            var service = new { service_id = "TSV1", service_name = "洗剪吹", service_status = "0", group_id = "" };
+            var saved = Api.Call(_web, "Bas/ServiceInfoAppService/SaveServiceInfo", new
+            {
+                isAdd = true, curBranchNo = "0000", err = "", serviceinfo = service,
+                branches = new[] { new { branch_no = "T841" } }, addBranches = new object[0], delBranches = new object[0]
+            });
+            Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
+            Assert.Equal("T841", TestDb.Scalar("SELECT branch_no FROM t_bd_service_branch WHERE service_id = 'TSV1'"));
+            var found = Api.Call(_web, "Bas/ServiceInfoAppService/FindServiceInfoById", new { serviceid = "TSV1" })["result"];
+            Assert.Equal("洗剪吹", (string)found["service_name"]);
+        }
+
+        [Fact]
+        public void TechnicianScheduleIsSavedAndShownForItsWeek()
+        {
+            decimal classId = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_bd_base_classes WHERE branch_no = 'T841'"));
+            var day = new DateTime(2026, 3, 2);
+            var schedule = new { technician_no = "TT41", cla_date = day, class_id = classId };
+            var saved = Api.Call(_web, "Bas/ScheduleManageAppService/SaveScheduleManage", new { schedule, err = "" });
+            Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
+            var week = (JArray)Api.Call(_web, "Bas/ScheduleManageAppService/LoadTechnicianClass", new { branchNo = "T841", cla_date = day, err = "" })["result"];
+            var row = week.Single(r => (string)r["technician_no"] == "TT41");
+            Assert.Equal("早班", (string)row["class_name"]);
+        }
+    }
+}

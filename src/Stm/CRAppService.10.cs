@@ -11,10 +11,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Bus.Contract;
-using EVMETOR.ESHOP5.Domain.Bus.Implement;
 using System.Transactions;
-using EVMETOR.ESHOP5.Framework.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Stm

@@ -2,11 +2,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 {
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Common;
-    using EVMETOR.ESHOP5.Domain.Col.Contract;
-    using EVMETOR.ESHOP5.Domain.Lcm.Contract;
     using EVMETOR.ESHOP5.Domain.Stm.Contract;
     using EVMETOR.ESHOP5.Entity;
-    using EVMETOR.ESHOP5.Infrastructure.Shared;
 
     using System.Collections.Generic;
     using System.Data.SqlClient;

@@ -7,15 +7,10 @@ using System;
 using System.Linq;
 using System.Data.Entity.Core.EntityClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.ConstDefine;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.ConstDefine;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Entity.Stm;
-using EVMETOR.ESHOP5.Domain.Sale.ConstDefine;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.ConstDefine;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

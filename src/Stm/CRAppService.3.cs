@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
 using System.Data;
-using EVMETOR.ESHOP5.Domain.Validator.Ims;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

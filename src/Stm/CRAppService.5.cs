@@ -1,19 +1,12 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Im;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Extend;
-using EVMETOR.ESHOP5.Infrastructure.Common;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using EVMETOR.ESHOP5.Infrastructure.Framework;
-using EVMETOR.Component.LinqExtension;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Transactions;
-using AutoMapper;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Stm.Validate;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 

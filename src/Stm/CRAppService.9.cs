@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Application.Col;
 using System.Data;
 using System.Reflection;
 using System.IO;

@@ -1,7 +1,5 @@
-using AutoMapper;
 using Quartz;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Stm;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;

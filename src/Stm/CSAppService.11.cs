@@ -7,17 +7,10 @@ using System.Text;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.PublicComponent.BaseModels;
 
-using EVMETOR_ESHOP4_DAL_DataAdapter;
 
-using EVMETOR_ESHOP;
-using EVMETOR_ESHOP_BLL;
-using EVMETOR_ESHOP_BLL.Cache;
-using EVMETOR_ESHOP_ws_client;
 using EVMETOR.ESHOP5.Entity;
 using Gma.QrCodeNet.Encoding;
-using EVMETOR.ESHOP5.Common.Utils;
 
 
 

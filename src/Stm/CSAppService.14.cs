@@ -1,4 +1,3 @@
-using EVMETOR.Common.Utility;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;

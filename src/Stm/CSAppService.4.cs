@@ -6,12 +6,10 @@ using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Enum;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Common.Cache;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

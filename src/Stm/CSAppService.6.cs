@@ -5,11 +5,9 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.SysSettingContext;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
 using System.Data.Entity;
 using System.Data.SqlClient;
 

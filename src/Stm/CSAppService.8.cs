@@ -1,14 +1,7 @@
-using EVMETOR.ESHOP5.Application.Inventory;
-using EVMETOR.ESHOP5.Application.Stm.Adapter;
-using EVMETOR.ESHOP5.Application.Transport;
-using EVMETOR.ESHOP5.BLL;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Extentions;
-using EVMETOR.ESHOP5.Domain.Stm.Models;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.RepositoryInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,17 +9,11 @@ using System.Linq.Expressions;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Application.MkSapi;
-using EVMETOR.ESHOP5.Application.ColSale;
 using Gma.QrCodeNet.Encoding;
 using System.Net.Http.Headers;
 using System.Net.Http;
-using Evmetor.Sign;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.Order;
-using EVMETOR.ESHOP5.Application.Completeness;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Domain.ColSale.VO;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -5,18 +5,13 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Common.Configs;
-using EVMETOR.ESHOP5.Domain.Interface;
 using EVMETOR.ISHOP4.BLL.Utility;
 using EVMETOR.ISHOP4.Common.Utility;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.Common;
 using System.Data;
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Common.Utility;
 using Newtonsoft.Json;
-using AutoMapper;
 using System.Security.Cryptography;
 
 namespace EVMETOR.ESHOP5.Application.Stm

@@ -6,13 +6,10 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Filter.Admin;
 using EVMETOR.ESHOP5.Domain.Stm;
-using EVMETOR.ESHOP5.Application.Filter.Stm;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.BRPT;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

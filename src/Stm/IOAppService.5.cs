@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Enums;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;

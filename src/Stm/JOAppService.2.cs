@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Entity = EVMETOR.ESHOP5.Entity;
-using BLL;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Contract.Procedure;
 using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm

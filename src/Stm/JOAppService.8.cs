@@ -1,14 +1,7 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Common;
-using EVMETOR.ESHOP5.Entity.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
-using EVMETOR.ESHOP5.Message.Core;
-using EVMETOR.ESHOP5.PublicComponent.PriceCenter;
-using EvmetorPayCore;
 using System;
 using System.Collections.Generic;
 using System.Data;

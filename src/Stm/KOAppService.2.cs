@@ -8,22 +8,10 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.PublicComponent;
-using QuartzHelper;
 using Quartz;
-using EVMETOR.ESHOP5.QuartzJob;
-using EVMETOR.ESHOP5.QuartzJob.Core;
-using EVMETOR.ESHOP5.Domain.Purchase;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.DataAccess;
-using EVMETOR.ESHOP5.DataAccess.Payment;
-using Evmetor.Common;
-using Evmetor.Payments.Common;
-using EVMETOR.ESHOP5.Domain.CM;
-using EVMETOR.ESHOP5.Domain.CM.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.SA;
-using EVMETOR.ESHOP5.Domain.SA.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -13,11 +13,8 @@ using EVMETOR.ESHOP5.Domain.Core;
 using System.Linq.Expressions;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
-using EVMETOR.Common;
-using EvmetorPayCore;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.PublicComponent.Interface;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

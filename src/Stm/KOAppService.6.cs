@@ -1,6 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Application.Col.Application;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;

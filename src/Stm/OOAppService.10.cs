@@ -9,8 +9,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Client;
-using EVMETOR.ESHOP5.Infrastructure.Page;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

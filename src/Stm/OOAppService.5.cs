@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Col;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -8,14 +7,9 @@ using EVMETOR.ESHOP5.Application.Core; using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Excel;
-using Evmetor.Payments;
-using EVMETOR.BasicServerCode;
-using EVMETOR.CommonBLL.Data;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.AutoMapper;
 using System.Data;
-using EVMETOR.ESHOP5.Domain.Core.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

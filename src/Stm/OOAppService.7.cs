@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Infrastructure.StmBillPrint;
-using EVMETOR.ESHOP5.Infrastructure.ItemSerial;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
-using AutoMapper;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Api;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -12,10 +11,8 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Entity.Contract;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.AdvSearch;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>

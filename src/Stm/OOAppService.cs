@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
-using EVMETOR.ESHOP5.Application.Base.DTO;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.AutoMapper;
@@ -18,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data;
 using System.Data.SqlClient;
 using System.Transactions;
-using EVMETOR.ESHOP5.Application.Col;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Cache;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.Common;

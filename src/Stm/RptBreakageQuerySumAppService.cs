@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Basic.Contract;
 using EVMETOR.ESHOP5.Domain.Common;
 using System;
 using System.Collections.Generic;

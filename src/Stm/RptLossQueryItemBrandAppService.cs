@@ -1,15 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.ViewModel;
-using EVMETOR.ESHOP5.Application.Sales;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Entity.Stm;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Value.Core;
-using EVMETOR.ESHOP5.Value.Enum;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

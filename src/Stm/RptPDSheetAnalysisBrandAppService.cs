@@ -6,14 +6,10 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Criterion;
-using EVMETOR.ESHOP5.Domain.Core.DataModel;
-using EVMETOR.ESHOP5.Domain.Core.Extension;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.EF;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

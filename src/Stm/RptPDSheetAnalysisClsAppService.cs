@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Data.Entity.Infrastructure;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.BLL;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;

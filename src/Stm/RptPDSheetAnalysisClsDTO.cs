@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// 税率
         /// </summary>
         [ExportExcelConfig(Hide = true)]
-        public string purchase_tax { get; set; }
+        public decimal? purchase_tax { get; set; }
 
         /// <summary>
         /// 盘点成本税额

@@ -2,8 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Page;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

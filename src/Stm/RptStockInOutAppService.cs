@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using EVMETOR.ESHOP5.Application.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using Newtonsoft.Json.Linq;
 using System.Data;

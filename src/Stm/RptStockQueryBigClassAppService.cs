@@ -2,28 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.DataExchange.Contract;
-using EVMETOR.ESHOP5.Domain.DataExchange.Implement;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.ViewModel;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Bm.Contract;
 using System.Transactions;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using EVMETOR.SSPA.Application.Dto.Proto2.ServiceInterfaces;
-using EVMETOR.Recom.Parameter;
-using EVMETOR.SSPA.Application.Dto.Proto2.DataContracts.Shared;
-using EVMETOR.SSPA.Application.Dto.Proto2.DataContracts.Request;
-using EVMETOR.ESHOP5.Domain.Bm.Enumerations;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

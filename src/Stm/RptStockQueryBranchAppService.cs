@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.AutoMapper;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Domain.Report.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 

@@ -1,10 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Report.ReportQuery.Model;
-using EVMETOR.ESHOP5.Application.Stm.DTOs;
-using EVMETOR.ESHOP5.Common.Configs;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Services;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Enums;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -16,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 进销存汇总表
     /// </summary>
-    public class RptStockQuerySummaryCcAppService : BaseReportAppService<RptStockQuerySummaryCcDTO>
+    public partial class RptStockQuerySummaryCcAppService : BaseReportAppService<RptStockQuerySummaryCcDTO>
     {
         ISysSettingService sysSetSrv = new SysSettingService();
         /// <summary>

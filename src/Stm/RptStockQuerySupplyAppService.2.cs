@@ -5,16 +5,12 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.DTO;
-using EVMETOR.ESHOP5.Entity.Mapper;
-using EVMETOR.ESHOP5.Infrastructure.DbHelper;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Entity.DO;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 

@@ -5,7 +5,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 库存供应商统计
     /// </summary>
-    public class RptStockQuerySupplyDTO : BaseReportDTO
+    public partial class RptStockQuerySupplyDTO : BaseReportDTO
     {
     }
 }

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// Low-stock warning list with totals of stock quantity and pur_qty.
     /// </summary>
-    public class RptStockWarningAppService : BaseReportAppService<RptStockWarningDTO>
+    public partial class RptStockWarningAppService : BaseReportAppService<RptStockWarningDTO>
     {
         protected override string GetSumSqlString()
         {

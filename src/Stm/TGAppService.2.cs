@@ -6,8 +6,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using System.Linq.Expressions;
-using Evmetor.Payments;
-using SIS.PayConfigEntity;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 using Gma.QrCodeNet.Encoding.Windows.Render;

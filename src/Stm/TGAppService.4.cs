@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
 using System.Data;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Infrastructure.Integration;
 using EVMETOR.ESHOP5.PublicComponent;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,17 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Stm.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Paras;
-using AutoMapper;
-using EVMETOR.ESHOP5.Common.Expansion;
-using EVMETOR.ESHOP5.Domain.Core.Bas.Repositories;
-using EVMETOR.ESHOP5.Common.Consts;
-using EVMETOR.ESHOP5.Application.Core.Dto.Bas.SheetMarks;
-using EVMETOR.ESHOP5.Application.Core.Dto.Bas.Categories;
-using EVMETOR.ESHOP5.Application.Core.Dto.Bas.Prods;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -1,10 +1,5 @@
-using Evmetor.Log;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Im;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Cache;
-using EVMETOR.ESHOP5.Common.Code;
-using EVMETOR.ESHOP5.Common.Helpers;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Adm.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Stm

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.PublicComponent.Extensions;
-using EVMETOR.ESHOP5.PublicComponent.CommonObjects;
-using EVMETOR.ESHOP5.PublicComponent.CommonObjects.CommonValue;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Utils;
 using EVMETOR.ISHOP4.BLL;
 
 namespace EVMETOR.ESHOP5.Application.Stm {

@@ -1,21 +1,14 @@
 using Quartz;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Helpers;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.ConditionQuery;
-using EVMETOR.ESHOP5.Repository.OrganizationalStructure;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
-using SisSiCommon.Common;
-using EvmetorESCommon;
-using EvmetorESCommon.DataAccess.Common;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

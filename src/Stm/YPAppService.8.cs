@@ -8,7 +8,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
     using System.Web;
 
     using Application.Core;
-    using Application.Stm.DTO;
 
     using EVMETOR.ESHOP5.Entity;
 

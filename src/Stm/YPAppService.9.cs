@@ -1,13 +1,10 @@
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Application.Stm.DTO;
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Domain.Stm;
     using EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.PublicComponent;
-    using EVMETOR.ESHOP5.PublicComponent.Dto;
-    using EVMETOR.ESHOP5.PublicComponent.Dto.Request;
     using System;
     using System.Collections.Generic;
     using System.Data.Entity;

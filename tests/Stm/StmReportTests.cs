@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using NPOI.SS.UserModel;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Stm
+{
+    /// <summary>
+    /// The stock reports (Stm, Ixviro), run as the screens run them, as the administrator at the head office: the
+    /// totals (CreateReportSum) and the first page (Query) over StmData, filtered to its stores, class and days.
+    /// One case per report: the number of rows and one total its query computes from the data.
+    /// </summary>
+    [Collection("web")]
+    public class StmReportTests
+    {
+        private const string Conditions = "{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"branch_no\":\"9S\",\"item_clsno\":\"9S\"}";
+        private const string Login = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null";
+
+        private readonly WebHostFixture _web;
+
+        public StmReportTests(WebHostFixture web)
+        {
+            _web = web;
+            StmData.Make();
+        }
+
+        public static IEnumerable<object[]> Reports()
+        {
+            // stock on hand: 16 of item 1 (cost 80) and 4 of item 2 (cost 32), 4 and 2 boxes
+            yield return R("Stm", "RptBatchStockQueryAppService", 1, "stock_qty", 16);
+            yield return R("Stm", "RptStockQueryBranchAppService", 2, "stock_qty", 20);
+            yield return R("Stm", "RptStockQueryBigClassAppService", 1, "stock_amt", 112);
+            yield return R("Stm", "RptStockQueryBrandAppService", 1, "large_qty", 6);
+            yield return R("Stm", "RptStockQueryClassAppService", 1, "stock_amt", 112);
+            yield return R("Stm", "RptStockQuerySupplyAppService", 1, "stock_amt", 112);
+            yield return R("Stm", "RptStockQueryWSNoneSubSumAppService", 2, "stock_qty", 20);
+            yield return R("Ixviro", "RptStockQueryItemAppService", 2, "stock_qty", 20);
+            // retail value 240 less cost 112
+            yield return R("Stm", "RptStockQuerySummaryCcAppService", 2, "jxc_diff_amt", 128);
+            // item 1 is 4 below its lower limit of 20: 34 to reach the upper limit of 50
+            yield return R("Stm", "RptStockWarningAppService", 1, "pur_qty", 34);
+            // the loss sheet: 2 at 5, against 10 received
+            yield return R("Stm", "RptBreakageQuerySumAppService", 1, "real_qty", 2);
+            yield return R("Stm", "RptLossQueryBranchSumAppService", 1, "jo_qty", 2);
+            yield return R("Stm", "RptLossQueryItemBrandAppService", 1, "di_qty", 10);
+            yield return R("Stm", "RptLossQueryItemClsAppService", 1, "jo_qty", 2);
+            yield return R("Stm", "RptLossQueryItemDetailAppService", 1, "jo_qty", 2);
+            // the transfer-out: 1 at 8
+            yield return R("Stm", "RptStockAdjustQuerySumAppService", 1, "real_qty", -1);
+            yield return R("Stm", "RptStockAdjustQueryTopAppService", 1, "sub_amt", -8);
+            // the count: 15 found of 16, one missing at 5 (retail 10)
+            yield return R("Stm", "RptPDSheetAnalysisBranchAppService", 1, "balance_qty", -1);
+            yield return R("Stm", "RptPDSheetAnalysisBrandAppService", 1, "balance_amt", -5);
+            yield return R("Stm", "RptPDSheetAnalysisClsAppService", 1, "sale_amt", -10);
+            yield return R("Stm", "RptPDSheetAnalysisSupplierAppService", 1, "balance_sale_amt", -10);
+            yield return R("Stm", "RptPDSheetAnalysisWSAppService", 1, "check_qty", 15);
+            // the counted item lies outside the count's class range
+            yield return R("Stm", "RptPDSheetAnalysisMoreAppService", 1, null, 0);
+            // the stock ledger: in 10, out 2 and 1 (18 at cost)
+            yield return R("Stm", "RptStockInOutNotSmallAppService", 3, "out_qty", 3);
+            // the places of the stock rooms: item 1 on shelf 9SP1 (counted once per item), item 2 on none
+            yield return R("Stm", "RptStockQueryPlaceAppService", 2, "stock_qty", 16);
+            yield return R("Stm", "RptStockInOutSummaryAppService", 2, "out_amt", 18);
+        }
+
+        private static object[] R(string module, string service, int rows, string field, decimal value)
+        {
+            return new object[] { module, service, rows, field, value };
+        }
+
+        [Theory]
+        [MemberData(nameof(Reports))]
+        public void ReportTotalsAndPageCountItsRows(string module, string service, int rows, string field, decimal value)
+        {
+            JObject sum = Call(module, service, "CreateReportSum", "{\"conditions\":" + Conditions + Login + "}")["result"];
+            Assert.Equal(rows, (int)sum["total"]);
+            if (field != null) Assert.Equal(value, (decimal)sum["row"][field]);
+            JToken page = Call(module, service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions
+                + Login + ",\"time\":\"" + (string)sum["time"] + "\"}")["result"];
+            Assert.Equal(rows, page.Count());
+        }
+
+        public static IEnumerable<object[]> GroupReports()
+        {
+            // per store and reason, per item and reason, per stock room and place, per store and item: a subtotal after each group
+            yield return R("Stm", "RptBreakageQueryBranchReasonGroupAppService", 2, "sub_amt", 10);
+            yield return R("Stm", "RptStockAdjustQueryBranchResonGroupAppService", 2, "sub_amt", -8);
+            yield return R("Stm", "RptStockAdjustQuerySumGroupAppService", 2, "Csub_amt", -8);
+            yield return R("Stm", "RptStockQueryWSAppService", 4, "stock_qty", 20);
+            yield return R("Stm", "RptStockQueryWStockAppService", 4, "stock_qty", 20);
+            yield return R("Stm", "RptStockInOutAppService", 5, "in_qty", 10);
+        }
+
+        /// <summary>
+        /// A report grouped into subtotals: its totals, the shown rows (CreateMapping: the row numbers with a subtotal
+        /// row after each group, whose subtotals add up to the total) and its rows (Query).
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(GroupReports))]
+        public void GroupedReportAddsSubtotals(string module, string service, int shownRows, string field, decimal value)
+        {
+            JObject sum = Call(module, service, "CreateReportSum", "{\"conditions\":" + Conditions + Login + "}")["result"];
+            Assert.Equal(value, (decimal)sum["row"][field]);
+            string time = ",\"time\":\"" + (string)sum["time"] + "\"}";
+            JObject mapping = Call(module, service, "CreateMapping", "{\"sort\":null,\"asc\":true,\"conditions\":" + Conditions + Login + time)["result"];
+            Assert.Equal(shownRows, mapping.Count);
+            List<JToken> subtotals = mapping.Properties().Select(p => p.Value).Where(v => v.Type == JTokenType.Object).ToList();
+            Assert.All(subtotals, s => Assert.Equal(1, (int)s["level"]));
+            Assert.Equal(value, subtotals.Sum(r => (decimal)r[field]));
+            JToken page = Call(module, service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions + Login + time)["result"];
+            Assert.Equal((int)sum["total"], page.Count());
+            Assert.Equal(shownRows - subtotals.Count, page.Count());
+        }
+
+        /// <summary>The stock per stock room side by side: a column per chosen room, the rows and the totals per room.</summary>
+        [Fact]
+        public void StockByRoomHasAColumnPerRoom()
+        {
+            const string service = "RptStockQueryBranchHorRowAppService";
+            const string rooms = "Stm stock room 1[9S0101];Stm stock room 2[9S0201]";
+            string conditions = "{\"branch_no\":\"" + rooms + "\",\"item_no\":\"9S\"}";
+            string where = "{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false}";
+            JArray columns = Call("Stm", service, "GetGridColumnsDynamic", "{\"dic\":{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false,\"branch_no\":\"" + rooms + "\"}}")["result"];
+            Assert.Contains(columns, c => (string)c["field"] == "qty_9S0201");
+            JArray page = Call("Stm", service, "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(2, page.Count);
+            Assert.Equal(16m, (decimal)page.Single(r => (string)r["item_no"] == "9SI001")["qty_9S0101"]);
+            JObject sum = Call("Stm", service, "CreateReportDynamicSum", "{\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(4m, (decimal)sum["row"]["qty_9S0201"]);
+            Assert.Equal(20m, (decimal)sum["row"]["total_qty"]);
+        }
+
+        /// <summary>The loss rate is worked out for the exported rows: 2 lost of 10 received is 20.00%.</summary>
+        [Fact]
+        public void LossExportWritesTheRate()
+        {
+            const string service = "RptLossQueryItemClsAppService";
+            string conditions = Conditions.Replace("{", "{\"reportName\":\"stm-loss\",");
+            JObject sum = Call("Stm", service, "CreateReportSum", "{\"conditions\":" + conditions + Login + "}")["result"];
+            JObject answer = Call("Stm", service, "Export", "{\"sort\":null,\"asc\":true,\"sum\":" + sum.ToString()
+                + ",\"columns\":[{\"field\":\"item_clsno\",\"title\":\"类别\",\"orderIndex\":1},{\"field\":\"jo_rate\",\"title\":\"损耗率\",\"orderIndex\":2}],"
+                + "\"conditions\":" + conditions + Login + ",\"filePath\":null,\"error\":null}");
+            Assert.True((bool)answer["result"], (string)answer["out"]["error"]);
+            string webDir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(webDir, "web", "Web.config"))) webDir = Path.GetDirectoryName(webDir.TrimEnd('/'));
+            string file = Path.Combine(webDir, "web", (string)answer["out"]["filePath"]);
+            try
+            {
+                IWorkbook book;
+                using (var stream = File.OpenRead(file)) book = WorkbookFactory.Create(stream);
+                ISheet sheet = book.GetSheetAt(0);
+                var texts = Enumerable.Range(0, sheet.LastRowNum + 1).Select(sheet.GetRow).Where(r => r != null)
+                    .SelectMany(r => r.Cells).Select(c => c.ToString()).ToList();
+                Assert.Contains("9S", texts);
+                Assert.Contains("20.00%", texts);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        private dynamic Call(string module, string service, string method, string json)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/" + module + "/" + service + "/" + method, json, out answer);
+            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
+            return JObject.Parse(answer);
+        }
+    }
+}

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 {
     public partial class CRAppService
     {
-        protected override List<CRDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
+        protected List<CRDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
         {
             // Quantities and amounts start at zero and are filled in later by the refresh methods.
             return items.Select(item => new CRDetailDTO
@@ -97,7 +97,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return grant;
         }
 
-        protected override void RefreshScanDetailDTO(CRDetailDTO d)
+        protected void RefreshScanDetailDTO(CRDetailDTO d)
         {
             // A missing sale price or quantity counts as 0, so sale_total becomes 0.
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -106,19 +106,19 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.large_qty = d.real_qty.GetValueOrDefault(0)/d.spec.GetValueOrDefault(1);
         }
 
-        protected override void RefreshItemDTO(CRItemDTO d)
+        protected void RefreshItemDTO(CRItemDTO d)
         {
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
         }
 
-        protected override void RefreshImportDetailDTO(CRDetailDTO d)
+        protected void RefreshImportDetailDTO(CRDetailDTO d)
         {
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
         }
 
-        protected override void RefreshImportDetailDTO(CRDetailDTO d, List<ImportColumnMap> columnMaps, EnumerableRowCollection<DataRow> importData)
+        protected void RefreshImportDetailDTO(CRDetailDTO d, List<ImportColumnMap> columnMaps, EnumerableRowCollection<DataRow> importData)
         {
             foreach (ImportColumnMap map in columnMaps)
             {

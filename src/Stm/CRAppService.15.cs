@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return outItem;
         }
 
-        public override bool CheckPdOrder(string piciNo)
+        public bool CheckPdOrder(string piciNo)
         {
             // True when at least one t_im_check_init row has this sheet number.
             var query = Repository.t_im_check_init.Where(tb => tb.sheet_no.Equals(piciNo));

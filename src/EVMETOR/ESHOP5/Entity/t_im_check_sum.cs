@@ -7,5 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string memo { get; set; }
         public string process_status { get; set; }
         public decimal? row_id { get; set; }
+        public decimal? stock_qty { get; set; }
+        public decimal? balance_qty { get; set; }
     }
 }

@@ -1,0 +1,12 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Stm
+{
+    /// <summary>
+    /// A combine/split sheet in the list of sheets.
+    /// </summary>
+    public class CSOrderDTO
+    {
+    }
+}

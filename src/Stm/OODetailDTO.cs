@@ -1,0 +1,31 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Stm
+{
+    /// <summary>
+    /// A line of a transfer-out sheet (t_im_sheet_detail).
+    /// </summary>
+    public class OODetailDTO : BaseBusinessDetailDTO
+    {
+        public decimal? sale_price { get; set; }
+
+        public decimal? sale_total { get; set; }
+
+        public decimal? vip_price { get; set; }
+
+        public decimal? avg_rate { get; set; }
+
+        public decimal? not_tax_amt { get; set; }
+
+        public string box_conn_qty { get; set; }
+
+        public string product_area { get; set; }
+
+        public DateTime? produce_date { get; set; }
+
+        public DateTime? valid_date { get; set; }
+
+        public int? valid_days { get; set; }
+    }
+}

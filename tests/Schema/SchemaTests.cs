@@ -3,6 +3,7 @@
 // rules. Needs the stand-in running (bash stubs/SqlServer/run.sh start). Each test works in a transaction
 // that is rolled back, so it leaves no rows behind.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
@@ -48,7 +49,9 @@ namespace EVMETOR.ESHOP5.Tests.Schema
                     try
                     {
                         var query = (IQueryable)Take.MakeGenericMethod(entity).Invoke(null, new object[] { repository.Set(entity).AsNoTracking(), 1 });
-                        query.GetEnumerator().MoveNext();
+                        IEnumerator rows = query.GetEnumerator();
+                        using (rows as IDisposable)
+                            rows.MoveNext();
                     }
                     catch (Exception ex)
                     {

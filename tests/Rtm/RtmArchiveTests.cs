@@ -10,14 +10,13 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Rtm
 {
     [Collection("web")]
-    public class RtmArchiveTests
+    public class RtmArchiveTests : IClassFixture<RtmSeed>
     {
         private readonly WebHostFixture _web;
 
-        public RtmArchiveTests(WebHostFixture web)
+        public RtmArchiveTests(WebHostFixture web, RtmSeed data)
         {
             _web = web;
-            RtmSeed.Ensure();
         }
 
         [Theory]

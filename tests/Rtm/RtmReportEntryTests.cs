@@ -14,14 +14,13 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Rtm
 {
     [Collection("web")]
-    public class RtmReportEntryTests
+    public class RtmReportEntryTests : IClassFixture<RtmSeed>
     {
         private readonly WebHostFixture _web;
 
-        public RtmReportEntryTests(WebHostFixture web)
+        public RtmReportEntryTests(WebHostFixture web, RtmSeed data)
         {
             _web = web;
-            RtmSeed.Ensure();
         }
 
         private static readonly JObject Login = new JObject

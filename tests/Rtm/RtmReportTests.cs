@@ -13,7 +13,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Rtm
 {
     [Collection("web")]
-    public class RtmReportTests
+    public class RtmReportTests : IClassFixture<RtmSeed>
     {
         private const string March = "\"beginDate\":\"2011-03-01\",\"endDate\":\"2011-03-31\",\"branch_no\":\"R201\"";
         private const string April = "\"beginDate\":\"2011-04-01\",\"endDate\":\"2011-04-30\",\"branch_no\":\"R201\"";
@@ -21,10 +21,9 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
 
         private readonly WebHostFixture _web;
 
-        public RtmReportTests(WebHostFixture web)
+        public RtmReportTests(WebHostFixture web, RtmSeed data)
         {
             _web = web;
-            RtmSeed.Ensure();
         }
 
         /// <summary>

@@ -1,24 +1,24 @@
-// The retail data the Rtm report tests read: one store (R201) of area R2 with two items, a salesman, a cashier
-// and a member, their sales of 2011-03-05/06 (receipt lines, payments, day summaries), coupons, on-account sales,
-// a cash hand-in, luggage, serial numbers, cutting, and in April converted goods, a scan-to-buy order and a
-// takeaway order; February 2010 holds one archived sale. Every key starts with R2, and the rows are deleted
-// before they are written, so the data can be made again at any time.
+// The retail data the Rtm tests read: one store (R201) of area R2 with two items, a salesman, a cashier and a
+// member, their sales of 2011-03-05/06 (receipt lines, payments, day summaries), coupons, on-account sales, a cash
+// hand-in, luggage, serial numbers, cutting, and in April converted goods, a scan-to-buy order and a takeaway
+// order; February 2010 holds one archived sale. Every key starts with R2. A test class takes it as a fixture: the
+// rows are written when the class starts (after deleting any left over) and deleted when it ends, so the reports
+// of other modules do not meet them.
+using System;
+using System.Linq;
+
 namespace EVMETOR.ESHOP5.Tests.Rtm
 {
-    internal static class RtmSeed
+    public sealed class RtmSeed : IDisposable
     {
-        private static readonly object Gate = new object();
-        private static bool _made;
-
-        /// <summary>Writes the data once per test run.</summary>
-        public static void Ensure()
+        public RtmSeed()
         {
-            lock (Gate)
-            {
-                if (_made) return;
-                TestDb.Exec(Sql);
-                _made = true;
-            }
+            TestDb.Exec(Sql);
+        }
+
+        public void Dispose()
+        {
+            TestDb.Exec(string.Join("\n", Sql.Split('\n').Where(l => l.TrimStart().StartsWith("DELETE", StringComparison.Ordinal))));
         }
 
         private const string Sql = @"
@@ -193,6 +193,11 @@ INSERT INTO waimai_order_detail (orderno, ch_dishno, num_num, num_price) VALUES 
 -- the salesman commission rate the commission reports show (销售提成比例)
 DELETE FROM t_sys_system WHERE sys_var_id = 'sale_rate';
 INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('sale_rate', N'提成比例', '0.05');
+-- rows the archive and sheet tests write under R2 codes of their own
+DELETE FROM t_bd_travel_agency_cls WHERE agency_cls_no = 'R2AC';
+DELETE FROM t_bd_province_info WHERE province_no = 'R2';
+DELETE FROM t_bd_base_code WHERE type_no = 'IN' AND code_id LIKE 'R2%';
+DELETE FROM t_sys_sheetno_flow WHERE branch_no = 'R201';
 ";
     }
 }

@@ -11,14 +11,13 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Rtm
 {
     [Collection("web")]
-    public class RtmSheetTests
+    public class RtmSheetTests : IClassFixture<RtmSeed>
     {
         private readonly WebHostFixture _web;
 
-        public RtmSheetTests(WebHostFixture web)
+        public RtmSheetTests(WebHostFixture web, RtmSeed data)
         {
             _web = web;
-            RtmSeed.Ensure();
         }
 
         private JObject Call(string service, string method, JObject args)

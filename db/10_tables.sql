@@ -1133,7 +1133,7 @@ CREATE TABLE [dbo].[t_custom_payanalysis] (
     [sale_amount] numeric(16,4) NULL DEFAULT (0),
     [prefer_amount] numeric(16,4) NULL DEFAULT (0),
     [pay_amount] numeric(16,4) NULL DEFAULT (0),
-    [pos_qty] numeric(16,4) NULL DEFAULT (0),
+    [pos_qty] int NULL DEFAULT (0),
     [pay_amount_10] numeric(16,4) NULL DEFAULT (0)
 );
 
@@ -1402,7 +1402,7 @@ CREATE TABLE [dbo].[t_dm_sheet_master] (
 
 CREATE TABLE [dbo].[t_fm_cash_detail] (
     [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [fee_amount] int NOT NULL DEFAULT (0),
+    [fee_amount] numeric(16,4) NULL DEFAULT (0),
     [fee_code] varchar(40) NULL,
     [memo] nvarchar(500) NULL,
     [row_id] numeric(16,4) NULL,
@@ -1420,7 +1420,7 @@ CREATE TABLE [dbo].[t_fm_cash_master] (
     [coin_no] varchar(40) NULL,
     [com_flag] varchar(10) NULL,
     [confirm_man] varchar(40) NULL,
-    [inout_flag] varchar(10) NULL,
+    [inout_flag] int NULL,
     [memo] nvarchar(500) NULL,
     [order_man] varchar(40) NULL,
     [pay_date] datetime NULL,
@@ -2081,7 +2081,7 @@ CREATE TABLE [dbo].[t_im_item_sn] (
     [item_no] varchar(40) NULL,
     [branch_no] varchar(40) NULL,
     [oper_type] varchar(10) NULL,
-    CONSTRAINT [PK_t_im_item_sn] PRIMARY KEY ([item_sn])
+    [oper_date] datetime NULL
 );
 
 CREATE TABLE [dbo].[t_im_sheet_detail] (
@@ -2724,7 +2724,7 @@ CREATE TABLE [dbo].[t_rm_daysum] (
     [item_brand] varchar(40) NULL,
     [item_clsno] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [oper_date] datetime NULL,
+    [oper_date] varchar(10) NULL,
     [quantity] numeric(16,4) NULL,
     [ret_amt] numeric(16,4) NULL DEFAULT (0),
     [ret_qty] numeric(16,4) NULL DEFAULT (0),
@@ -3255,6 +3255,12 @@ CREATE TABLE [dbo].[t_rm_tdm_master] (
     [branch_no] nvarchar(200) NULL,
     [is_calc] nvarchar(200) NULL,
     CONSTRAINT [PK_t_rm_tdm_master] PRIMARY KEY ([set_no])
+);
+
+CREATE TABLE [dbo].[t_rm_tdm_detail] (
+    [set_no] varchar(40) NOT NULL,
+    [row_id] int NOT NULL,
+    CONSTRAINT [PK_t_rm_tdm_detail] PRIMARY KEY ([set_no], [row_id])
 );
 
 CREATE TABLE [dbo].[t_rm_technician_flow] (
@@ -5295,6 +5301,35 @@ CREATE TABLE [dbo].[t_zm_sheet_master] (
     CONSTRAINT [PK_t_zm_sheet_master] PRIMARY KEY ([sheet_no])
 );
 
+CREATE TABLE [dbo].[waimai_order_detail] (
+    [orderno] varchar(40) NOT NULL,
+    [ch_dishno] varchar(40) NOT NULL,
+    [num_num] numeric(16,4) NULL,
+    [num_price] numeric(16,4) NULL,
+    CONSTRAINT [PK_waimai_order_detail] PRIMARY KEY ([orderno], [ch_dishno])
+);
+
+CREATE TABLE [dbo].[waimai_order_master] (
+    [orderno] varchar(40) NOT NULL,
+    [ch_billno] varchar(40) NULL,
+    [ch_state] varchar(10) NULL,
+    [ch_branchno] varchar(40) NULL,
+    [contact] nvarchar(100) NULL,
+    [mobile] varchar(40) NULL,
+    [dt_operdate] datetime NULL,
+    [vch_operID] varchar(40) NULL,
+    [diningtime] datetime NULL,
+    [ch_memberno] varchar(40) NULL,
+    [vch_address] nvarchar(200) NULL,
+    [back_reason] nvarchar(200) NULL,
+    [vch_memo] nvarchar(500) NULL,
+    [ch_payflag] varchar(10) NULL,
+    [ch_paymode] nvarchar(100) NULL,
+    [ch_payno] varchar(40) NULL,
+    [note] nvarchar(500) NULL,
+    CONSTRAINT [PK_waimai_order_master] PRIMARY KEY ([orderno])
+);
+
 CREATE TABLE [dbo].[waimai_order_refund] (
     [OrderId] varchar(40) NULL
 );
@@ -5309,7 +5344,8 @@ CREATE TABLE [dbo].[wxasf_order_master] (
     [pay_type] varchar(10) NULL,
     [tot_amt] numeric(16,4) NULL DEFAULT (0),
     [check_status] varchar(10) NULL,
-    [operdate] datetime NULL
+    [operdate] datetime NULL,
+    [paystatus] int NULL
 );
 
 CREATE TABLE [dbo].[wxsf_order_master] (

@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             Row("t_im_stock_target", new { branch_no = "P90101", item_no = "P9I1", min_qty = 250m, max_qty = 400m });
             Row("t_da_jxc_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), pos_qty = 3m, pos_amt = 30m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, so_qty = 0m, so_amt = 0m, pi_qty = 0m, avg_cost_amt = 18m, avg_profit_amt = 12m, cost_price = 6m, kb_amt2 = 0m });
             Row("t_da_jxc_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.AddDays(-1).ToString("yyyy-MM-dd"), pos_qty = 2m, pos_amt = 20m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, so_qty = 0m, so_amt = 0m, pi_qty = 0m, avg_cost_amt = 12m, avg_profit_amt = 8m, cost_price = 6m, kb_amt2 = 0m });
-            Row("t_rm_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today, sale_qty = 3m, sale_amt = 30m, ret_qty = 0m, ret_amt = 0m, giv_qty = 0m });
+            Row("t_rm_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), sale_qty = 3m, sale_amt = 30m, ret_qty = 0m, ret_amt = 0m, giv_qty = 0m });
             Row("t_rm_saleman", new { sale_id = "P9SM", sale_name = "P9营业员", branch_no = "P901", sale_status = "0" });
             Row("t_da_saleman_daysum", new { sale_id = "P9SM", branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), pos_qty = 2m, pos_amt = 20m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, cost_price = 6m });
             Row("t_sys_operator", new { oper_id = "P9OP", oper_name = "P9操作员", branch_no = "P901" });

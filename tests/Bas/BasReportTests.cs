@@ -49,6 +49,17 @@ namespace EVMETOR.ESHOP5.Tests.Bas
                 INSERT INTO t_bd_item_place (branch_no, place_no, place_name) VALUES ('T801', 'TRP1', N'一号货架');
                 INSERT INTO t_im_stock_target (branch_no, item_no, place_no, min_qty, max_qty) VALUES ('T801', 'TR01', 'TRP1', 1, 9);",
                 new { item_no = "TR01" }, "place_name", "一号货架" };
+            yield return new object[] { "PeiFangYCJCAppService", Items + @" INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, unit_no, sale_price, combine_sta) VALUES ('TR06', N'配方面包', 'TRC', N'个', 8, '6');",
+                new { item_no = "TR06" }, "item_clsname", "报表类" };
+            yield return new object[] { "RptTechnicianDeductSumAppService", Items + @" DELETE FROM t_rm_technician_flow WHERE technician_no = 'TRT1'; DELETE FROM t_rm_vip_stored WHERE sheet_no = 'TRV1';
+                DELETE FROM t_bd_technician_info WHERE technician_no = 'TRT1'; DELETE FROM t_bd_technician_grade WHERE grade_no = 'TRG';
+                INSERT INTO t_bd_technician_grade (grade_no, grade_name) VALUES ('TRG', N'高级');
+                INSERT INTO t_bd_technician_info (technician_no, technician_name, branch_no, grade) VALUES ('TRT1', N'钱技师', 'T801', 'TRG');
+                INSERT INTO t_rm_vip_stored (sheet_no, server_no, branch_no, oper_date) VALUES ('TRV1', 'SV1', 'T801', GETDATE());
+                INSERT INTO t_rm_technician_flow (sheet_no, server_no, technician_no, deduct_amt, oper_date) VALUES ('TRV1', 'SV1', 'TRT1', 15, GETDATE());
+                INSERT INTO t_rm_technician_flow (sheet_no, server_no, technician_no, deduct_amt, oper_date) VALUES ('TRV1', 'SV1', 'TRT1', 5, GETDATE());",
+                new { technician_no = "TRT1", beginDate = DateTime.Now.ToString("yyyy-MM-dd"), endDate = DateTime.Now.ToString("yyyy-MM-dd") }, "deduct_amt", "20" };
+            yield return new object[] { "RptBatchImportPicAppService", Items, new { item_no = "TR01" }, "item_subno", "S01" };
         }
 
         private readonly WebHostFixture _web;

@@ -93,5 +93,24 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.Equal(100m, (decimal)day["SaleAmount"]);
             TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE oper_date = @d", "@d", today);
         }
+    
+
+        [Fact]
+        public void ItemDisplayOrderIsSaved()
+        {
+            var order = new[] { new { item_no = "TE01", item_order = 3 } };
+            Assert.True((bool)Api.Call(_web, "Bas/ItemSortAppService/Save", new { data = order, err = "" })["result"]);
+            Assert.Equal(3, System.Convert.ToInt32(TestDb.Scalar("SELECT item_order FROM t_bd_item_info WHERE item_no = 'TE01'")));
+        }
+
+        [Fact]
+        public void ClassSkuLimitOfABranchIsSavedAndListed()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_branchcls_sku WHERE branch_no = 'T831'; DELETE FROM t_bd_item_cls WHERE item_clsno = 'TEC';
+                INSERT INTO t_bd_item_cls (item_clsno, item_clsname) VALUES ('TEC', N'饮料');");
+            var saved = Api.Call(_web, "Bas/BranchSkuSettingAppService/Insert", new { data = new { branch_no = "T831", item_clsno = "TEC", sku = 30, memo = "" }, operId = "1001", operName = "admin", branchNo = "0000", branchName = "", error = "" });
+            Assert.Equal("TEC", (string)saved["result"]["item_clsno"]);
+            Assert.Equal(30, System.Convert.ToInt32(TestDb.Scalar("SELECT sku FROM t_bd_branchcls_sku WHERE branch_no = 'T831' AND item_clsno = 'TEC'")));
+        }
     }
 }

@@ -52,5 +52,32 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             var row = week.Single(r => (string)r["technician_no"] == "TT41");
             Assert.Equal("早班", (string)row["class_name"]);
         }
+    
+
+        [Fact]
+        public void ShiftsAreDefinedPerBranch()
+        {
+            var shift = new { branch_no = "T841", class_name = "晚班", class_del = "0" };
+            var saved = Api.Call(_web, "Bas/ScheduleDefineAppService/SaveScheduleInfo", new
+            {
+                isAdd = true, curBranchNo = "T841", err = "", classinfo = shift,
+                times = new object[0], addTimes = new object[0], delTimes = new object[0]
+            });
+            Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
+            var shifts = (JArray)Api.Call(_web, "Bas/ScheduleDefineAppService/FindScheduleByBranchNo", new { branchNo = "T841" })["result"];
+            Assert.Equal(new[] { "早班", "晚班" }, shifts.Select(x => (string)x["class_name"]).OrderByDescending(x => x == "早班").ToArray());
+        }
+
+        [Fact]
+        public void ServiceItemsAreKeptWithTheirGoodsName()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_service_item WHERE item_no = 'TSI1'; DELETE FROM t_bd_item_info WHERE item_no = 'TSI1';
+                INSERT INTO t_bd_item_info (item_no, item_name) VALUES ('TSI1', N'洗发水');");
+            var saved = Api.Call(_web, "Bas/ServiceItemAppService/Insert", new { data = new { item_no = "TSI1", item_unit = "ml" }, operId = "1001", operName = "admin", branchNo = "0000", branchName = "", error = "" });
+            Assert.Equal("TSI1", (string)saved["result"]["item_no"]);
+            var list = (JArray)Api.Call(_web, "Bas/ServiceItemAppService/LoadData", new { query = "TSI", pageIndex = (int?)null, pageSize = (int?)null, orderBy = (object)null, asc = (bool?)null, totalCount = 0 })["result"];
+            Assert.Equal("洗发水", (string)list.Single(x => (string)x["item_no"] == "TSI1")["item_name"]);
+            Assert.True((bool)Api.Call(_web, "Bas/ServiceItemAppService/BatchDelById", new { ids = new[] { "TSI1" } })["result"]);
+        }
     }
 }

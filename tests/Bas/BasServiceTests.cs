@@ -79,5 +79,24 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.Equal("洗发水", (string)list.Single(x => (string)x["item_no"] == "TSI1")["item_name"]);
             Assert.True((bool)Api.Call(_web, "Bas/ServiceItemAppService/BatchDelById", new { ids = new[] { "TSI1" } })["result"]);
         }
+    
+
+        [Fact]
+        public void AppointmentSettingOfABranchIsSavedWithItsTimesAndServices()
+        {
+            TestDb.Exec(@"UPDATE t_bd_branch_info SET trade_type = '0' WHERE branch_no = 'T841';
+                DELETE FROM t_bd_appointment_service WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no = 'T841');
+                DELETE FROM t_bd_appointment_week WHERE time_no IN (SELECT time_no FROM t_bd_appointment_time WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no = 'T841'));
+                DELETE FROM t_bd_appointment_time WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no = 'T841');
+                DELETE FROM t_bd_appointment_set WHERE branch_no = 'T841';");
+            var times = new[] { new { time_no = 0m, begin_time = "09:00", end_time = "12:00", week_no = 1m, week_val = "1" } };
+            var services = new[] { new { flow_no = 0m, flow_id = 0m, service_id = "S1" } };
+            var set = new { flow_id = 0m, app_qty = 2, app_interval = 30, app_arrive = 10, auto_confirm = "1", branch_no = "T841" };
+            var saved = Api.Call(_web, "Bas/SubscribeSettingAppService/Insert", new { curBranchNo = "T841", err = "", set, times, services, addServcies = new object[0], delServices = new object[0] });
+            Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
+            var branches = (JArray)Api.Call(_web, "Bas/SubscribeSettingAppService/LoadData", new { query = "T841", pageIndex = (int?)null, pageSize = (int?)null, orderBy = (object)null, asc = (bool?)null, total = 0 })["result"];
+            Assert.Equal("1", (string)branches.Single()["has_set"]);
+            Assert.Equal("09:00", TestDb.Scalar("SELECT t.begin_time FROM t_bd_appointment_time t JOIN t_bd_appointment_set s ON s.flow_id = t.flow_id WHERE s.branch_no = 'T841'"));
+        }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Adm
 {
     [Collection("web")]
-    public class AuditTests
+    public class AuditTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -76,5 +76,7 @@ namespace EVMETOR.ESHOP5.Tests.Adm
             var missing = Api.Call(_web, "Adm/AuditCenterAppService/QueryFlow", new { sheet_no = "NONE", au_id = 1, operId = "T922", branchNo = "0000", error = "" });
             Assert.Equal("单据已被删除，请刷新重试！", (string)missing["out"]["error"]);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

@@ -4,7 +4,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Adm
 {
     [Collection("web")]
-    public class LoginTests
+    public class LoginTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -62,5 +62,7 @@ namespace EVMETOR.ESHOP5.Tests.Adm
             Assert.StartsWith("请求许可服务异常", (string)answer["out"]["errMsg"]);
             Assert.Equal("", (string)answer["out"]["customer"]);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

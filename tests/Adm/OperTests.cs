@@ -7,7 +7,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Adm
 {
     [Collection("web")]
-    public class OperTests
+    public class OperTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -85,5 +85,7 @@ namespace EVMETOR.ESHOP5.Tests.Adm
             while (!File.Exists(Path.Combine(dir, "web", "Web.config"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             return Path.Combine(dir, "web");
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
 {
     /// <summary>Base data of the stores: self-purchase, technicians and grades, combined items.</summary>
     [Collection("web")]
-    public class BasDataTests
+    public class BasDataTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -107,5 +107,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.Equal("捆绑商品", (string)box["combine_sta"]);
             Assert.Equal("是", (string)box["hav_sub"]);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

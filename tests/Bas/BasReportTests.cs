@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
 {
     /// <summary>The base-data reports: each runs its query on rows it makes and shows them.</summary>
     [Collection("web")]
-    public class BasReportTests
+    public class BasReportTests : System.IDisposable
     {
         private const string Items = @"DELETE FROM t_bd_item_info WHERE item_no LIKE 'TR%'; DELETE FROM t_pc_branch_price WHERE item_no LIKE 'TR%';
             DELETE FROM t_bd_branch_info WHERE branch_no = 'T801'; DELETE FROM t_bd_item_cls WHERE item_clsno = 'TRC'; DELETE FROM t_bd_item_brand WHERE item_brand = 'TRB';
@@ -80,5 +80,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             string actual = rows[0][column].Type == JTokenType.Float ? ((decimal)rows[0][column]).ToString("0.####") : (string)rows[0][column];
             Assert.Equal(expected, actual);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

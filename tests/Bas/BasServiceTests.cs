@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
 {
     /// <summary>The service trade's store data: services, technician schedules, appointment settings.</summary>
     [Collection("web")]
-    public class BasServiceTests
+    public class BasServiceTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -98,5 +98,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.Equal("1", (string)branches.Single()["has_set"]);
             Assert.Equal("09:00", TestDb.Scalar("SELECT t.begin_time FROM t_bd_appointment_time t JOIN t_bd_appointment_set s ON s.flow_id = t.flow_id WHERE s.branch_no = 'T841'"));
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
 {
     /// <summary>Store settings: store mode, TV display items, branch item service, item business settings, appointments, the TV dashboard.</summary>
     [Collection("web")]
-    public class BasSettingsTests
+    public class BasSettingsTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -112,5 +112,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.Equal("TEC", (string)saved["result"]["item_clsno"]);
             Assert.Equal(30, System.Convert.ToInt32(TestDb.Scalar("SELECT sku FROM t_bd_branchcls_sku WHERE branch_no = 'T831' AND item_clsno = 'TEC'")));
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

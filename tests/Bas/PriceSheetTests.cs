@@ -7,7 +7,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Bas
 {
     [Collection("web")]
-    public class PriceSheetTests
+    public class PriceSheetTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -84,5 +84,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.True((bool)approved["result"]["isApproved"], (string)approved["out"]["err"]);
             Assert.Equal("1", TestDb.Scalar("SELECT approve_flag FROM t_pc_price_auto_master WHERE sheet_no = @s", "@s", sheetNo));
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

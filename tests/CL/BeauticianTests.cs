@@ -7,7 +7,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.CL
 {
     [Collection("web")]
-    public class BeauticianTests
+    public class BeauticianTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -47,5 +47,7 @@ namespace EVMETOR.ESHOP5.Tests.CL
             Assert.Equal(0, (int)Api.Call(_web, "CL/ServiceTypeAppService/Remove", new { typeNo = "TB9" })["result"]["State"]);
             Assert.Equal(1, (int)Api.Call(_web, "CL/ServiceTypeAppService/Find", new { typeNo = "" })["result"]["State"]);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Tests.Common
 {
     /// <summary>The shared lookups (CommonAppService), one test per lookup group.</summary>
     [Collection("web")]
-    public class CommonLookupTests
+    public class CommonLookupTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -129,5 +129,7 @@ namespace EVMETOR.ESHOP5.Tests.Common
             Assert.Equal("bound", (string)t["deliverPlace"]);
             Assert.DoesNotContain(types, x => (string)x["id"] == "TZ2");
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

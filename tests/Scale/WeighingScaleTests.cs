@@ -8,7 +8,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Scale
 {
     [Collection("web")]
-    public class WeighingScaleTests
+    public class WeighingScaleTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -90,5 +90,7 @@ namespace EVMETOR.ESHOP5.Tests.Scale
             Assert.Equal("TW01", (string)line["item_no"]);
             Assert.Equal(8.8m, (decimal)line["sale_price"]);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

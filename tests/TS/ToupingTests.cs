@@ -8,7 +8,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.TS
 {
     [Collection("web")]
-    public class ToupingTests
+    public class ToupingTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -51,5 +51,7 @@ namespace EVMETOR.ESHOP5.Tests.TS
             Assert.True(names.IndexOf("西店") < names.IndexOf("东店"));
             TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE branch_no IN ('T301', 'T302')");
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

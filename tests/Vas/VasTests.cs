@@ -8,7 +8,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Vas
 {
     [Collection("web")]
-    public class VasTests
+    public class VasTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -45,5 +45,7 @@ namespace EVMETOR.ESHOP5.Tests.Vas
             Assert.True((bool)Api.Call(_web, "Vas/VASSettingAppService/SaveSetting", new { dic = values })["result"]);
             Assert.Equal("7", TestDb.Scalar("SELECT sys_var_value FROM t_sys_system WHERE sys_var_id = 'lend_limit_day'"));
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

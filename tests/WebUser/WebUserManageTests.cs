@@ -7,7 +7,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.WebUser
 {
     [Collection("web")]
-    public class WebUserManageTests
+    public class WebUserManageTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -32,5 +32,7 @@ namespace EVMETOR.ESHOP5.Tests.WebUser
             var again = Api.Call(_web, "Web/WebUserManageAppService/Insert", new { data = user, operId = "1001", operName = "a", branchNo = "0000", branchName = "", error = "" });
             Assert.Equal("已存在编码[TWU1]！", (string)again["out"]["error"]);
         }
+
+        public void Dispose() { Api.Cleanup(); }
     }
 }

@@ -50,7 +50,18 @@ namespace EVMETOR.ESHOP5.Tests.Adm
                 DELETE FROM t_bd_item_combsplit WHERE comb_item_no = 'TD09'; DELETE FROM t_bd_selfpurchase_detail WHERE item_no IN " + Items + @";
                 DELETE FROM t_bd_tv_show_item WHERE group_id = 91; DELETE FROM t_bd_parameter_setting WHERE setting_no = 'TPS1';
                 DELETE FROM t_bd_service_info WHERE service_id = 'TSV1'; DELETE FROM t_bd_service_branch WHERE service_id = 'TSV1';
-                DELETE FROM t_bd_service_item WHERE item_no = 'TSI1'; DELETE FROM t_bd_branchcls_sku WHERE branch_no = 'T831';");
+                DELETE FROM t_bd_service_item WHERE item_no = 'TSI1'; DELETE FROM t_bd_branchcls_sku WHERE branch_no = 'T831';
+                DELETE FROM t_bd_appointment_service WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no = 'T841');
+                DELETE FROM t_bd_appointment_week WHERE time_no IN (SELECT time_no FROM t_bd_appointment_time WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no = 'T841'));
+                DELETE FROM t_bd_appointment_time WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no = 'T841');
+                DELETE FROM t_bd_appointment_set WHERE branch_no = 'T841';
+                DELETE FROM t_sys_mac WHERE mac_addr = 'AA-01'; DELETE FROM t_sys_operator_mac WHERE oper_id = 'T901';
+                DELETE FROM t_sys_webuser WHERE web_id = 'TWU1'; DELETE FROM t_is_payment_detail WHERE Trans_no = 'TV1';
+                DELETE FROM t_cl_beautician_info WHERE beautician_no = 'TB01'; DELETE FROM t_cl_beautician_type WHERE type_no = 'TB1'; DELETE FROM t_cl_service_type WHERE type_no = 'TB9';
+                DELETE FROM t_bd_technician_service WHERE technician_no = 'TT01';
+                DELETE FROM t_bd_selfpurchase_master WHERE branch_no = 'T821'; DELETE FROM t_bd_paramset_master WHERE setting_no = 'TPS1';
+                DELETE FROM t_sys_system WHERE sys_var_id IN ('vip_price_show', 'sys_mobile2_rul', 'sys_mobile2_name', 'oper_cen_name', 'oper_cen_theme', 'vafunc_27',
+                    'is_price_auto', 'lend_limit_day', 'lend_ret_once', 'shop_mode');");
         }
     }
 }

@@ -16,6 +16,8 @@ namespace EVMETOR.ESHOP5.Web
         protected void Application_Start(object sender, EventArgs e)
         {
             System.IO.Directory.CreateDirectory(Server.MapPath("~/ExportFiles"));
+            // The operators' QR codes: OperAppService maps "../../PhoneWeb/image/" from the path of its API call.
+            System.IO.Directory.CreateDirectory(Server.MapPath("~/api/PhoneWeb/image"));
             _scheduler = new StdSchedulerFactory().GetScheduler().Result;
             ScheduleJobs(_scheduler);
             _scheduler.Start().Wait();

@@ -171,7 +171,8 @@ namespace EVMETOR.ESHOP5.Web
 
         private static Type FindService(string module, string service)
         {
-            string name = "EVMETOR.ESHOP5.Application." + module + "." + service;
+            // Services of no module (GridCommonAppService) stand directly in EVMETOR.ESHOP5.Application: /api/Application/<Service>/...
+            string name = "EVMETOR.ESHOP5.Application." + (module == "Application" ? "" : module + ".") + service;
             return Application.GetType(name, false, false) ?? Application.GetType(name, false, true);
         }
 

@@ -194,6 +194,18 @@ BEGIN
       EXECUTE format('CREATE OPERATOR %s (LEFTARG = %s, RIGHTARG = text, FUNCTION = %s)', op, n, fn);
     END LOOP;
   END LOOP;
+  -- arithmetic of strings with numbers: the string is converted to the number's type
+  FOREACH n IN ARRAY ARRAY['smallint', 'integer', 'bigint', 'numeric', 'double precision'] LOOP
+    FOREACH op IN ARRAY ARRAY['+', '-', '*', '/'] LOOP
+      i := i + 1;
+      fn := 'tsql_arith_s_' || i;
+      EXECUTE format('CREATE FUNCTION %s(s text, v %s) RETURNS %s LANGUAGE sql IMMUTABLE AS $f$ SELECT tsql_tonum(s)::%s %s v $f$', fn, n, n, n, op);
+      EXECUTE format('CREATE OPERATOR %s (LEFTARG = text, RIGHTARG = %s, FUNCTION = %s)', op, n, fn);
+      fn := 'tsql_arith_n_' || i;
+      EXECUTE format('CREATE FUNCTION %s(v %s, s text) RETURNS %s LANGUAGE sql IMMUTABLE AS $f$ SELECT v %s tsql_tonum(s)::%s $f$', fn, n, n, op, n);
+      EXECUTE format('CREATE OPERATOR %s (LEFTARG = %s, RIGHTARG = text, FUNCTION = %s)', op, n, fn);
+    END LOOP;
+  END LOOP;
   -- bit compared with numbers
   FOREACH op IN ARRAY ARRAY['=', '<>'] LOOP
     i := i + 1;

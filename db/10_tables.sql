@@ -397,7 +397,7 @@ CREATE TABLE [dbo].[t_bd_branch_info] (
     [thisyear_profit] numeric(16,4) NULL,
     [thisyear_salesum] numeric(16,4) NULL DEFAULT (0),
     [pi_limited] numeric(16,4) NULL,
-    [oper_num] numeric(16,4) NULL DEFAULT (0),
+    [oper_num] int NULL DEFAULT (0),
     [area] numeric(16,4) NULL,
     CONSTRAINT [PK_t_bd_branch_info] PRIMARY KEY ([branch_no])
 );
@@ -1347,7 +1347,9 @@ CREATE TABLE [dbo].[t_da_saleman_deduct_flow] (
 
 CREATE TABLE [dbo].[t_da_sell_aim] (
     [branch_no] varchar(40) NULL,
-    [year_month] varchar(10) NULL
+    [year_month] varchar(10) NULL,
+    [flag] int NULL DEFAULT (0),
+    [month_aim] numeric(16,4) NULL
 );
 
 CREATE TABLE [dbo].[t_dm_sheet_branch] (
@@ -3088,7 +3090,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
 
 CREATE TABLE [dbo].[t_rm_record_sheet] (
     [record_no] varchar(40) NOT NULL,
-    [person_num] numeric(16,4) NULL,
+    [person_num] int NULL,
     [recept_date] datetime NULL,
     [reception_no] varchar(40) NULL,
     [status] varchar(10) NULL,
@@ -3164,6 +3166,7 @@ CREATE TABLE [dbo].[t_rm_saleflow] (
     [item_rate] numeric(16,4) NULL,
     [dpfm_type] varchar(10) NULL,
     [pref_amt] numeric(16,4) NULL DEFAULT (0),
+    [com_no] varchar(40) NULL,
     CONSTRAINT [PK_t_rm_saleflow] PRIMARY KEY ([flow_no], [flow_id])
 );
 
@@ -3202,7 +3205,7 @@ CREATE TABLE [dbo].[t_rm_saleman] (
 
 CREATE TABLE [dbo].[t_rm_tax_ticket] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [amount] nvarchar(100) NULL,
+    [amount] numeric(16,4) NULL,
     [branch_no] varchar(40) NULL,
     [card_id] varchar(40) NULL,
     [checker] varchar(40) NULL,
@@ -4843,7 +4846,7 @@ CREATE TABLE [dbo].[t_vip_saleman_deduct_result] (
     [deduct_rate] numeric(16,4) NULL,
     [end_goal] numeric(16,4) NULL,
     [ladder_flag] varchar(10) NULL,
-    [month_date] datetime NULL,
+    [month_date] varchar(10) NULL,
     [sale_id] varchar(40) NULL,
     [saleplan_flag] varchar(10) NULL,
     [saleplan_id] varchar(40) NULL,

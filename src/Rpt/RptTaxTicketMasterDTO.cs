@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     {
         public int Id { get; set; }
 
-        public string amount { get; set; }
+        public decimal? amount { get; set; }
 
         public string branch_no { get; set; }
 

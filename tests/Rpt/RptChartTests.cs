@@ -77,6 +77,15 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             Assert.Equal(50m, rows.Sum(r => (decimal)r["czcz_amt"]));
         }
 
+        /// <summary>The salesman's commission of this month, computed step by step of the plan on the phone.</summary>
+        [Fact]
+        public void SalesmanPlanIsComputedForTheMonth()
+        {
+            JArray steps = Call("MRptSaleManPlanAnalysisAppservice", "Query", "{\"conditions\":{\"sale_id\":\"9RM1\"}"
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
+            Assert.Equal(new[] { 10m, 20m }, steps.Select(r => (decimal)r["deduct_num"]).OrderBy(v => v).ToArray());
+        }
+
         private dynamic Call(string service, string method, string json)
         {
             string answer;

@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     {
         [Key]
         public string record_no { get; set; }
-        public decimal? person_num { get; set; }
+        public int? person_num { get; set; }
         public DateTime? recept_date { get; set; }
         public string reception_no { get; set; }
         public string status { get; set; }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Entity
         [Key]
         [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public int Id { get; set; }
-        public string amount { get; set; }
+        public decimal? amount { get; set; }
         public string branch_no { get; set; }
         public string card_id { get; set; }
         public string checker { get; set; }

@@ -53,6 +53,25 @@ INSERT INTO t_sys_grid_column_setting (operId, flag, field, title, width, orderI
             Assert.Equal(0L, System.Convert.ToInt64(TestDb.Scalar("SELECT COUNT(1) FROM t_sys_grid_column_setting WHERE flag = 'POGrid' AND operId = '9RG1'")));
         }
 
+        /// <summary>A sheet screen's reference columns: all shown by default, the operator's own choice kept, and recovered.</summary>
+        [Fact]
+        public void ReferenceColumnsFollowTheOperatorsChoice()
+        {
+            TestDb.Exec(@"DELETE FROM t_sys_sheet_referinfolist WHERE refer_no LIKE '9R%'; DELETE FROM t_sys_sheet_referinfomenuset WHERE menu_id = '9RM';
+DELETE FROM t_sys_sheet_referinfooperset WHERE menu_id = '9RM';
+INSERT INTO t_sys_sheet_referinfolist (refer_no, refer_name, refer_type, field) VALUES ('9RF1', '库存', '1', 'stock_qty'), ('9RF2', '进价', '1', 'in_price');
+INSERT INTO t_sys_sheet_referinfomenuset (menu_id, refer_no) VALUES ('9RM', '9RF1'), ('9RM', '9RF2');");
+            JArray all = Call("LoadDefaultReferenceColumns", "{\"menu_id\":\"9RM\",\"CurrentOperId\":\"9RG1\"}");
+            Assert.True(all.All(c => (bool)c["isShow"]));
+            JObject saved = Post("SaveReferenceConfig", "{\"configs\":[" + all.First(c => (string)c["refer_no"] == "9RF1").ToString()
+                + "],\"menu_id\":\"9RM\",\"CurrentOperId\":\"9RG1\",\"err\":null}");
+            Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
+            JArray mine = Call("LoadDefaultReferenceColumns", "{\"menu_id\":\"9RM\",\"CurrentOperId\":\"9RG1\"}");
+            Assert.Equal(new[] { "9RF1" }, mine.Where(c => (bool)c["isShow"]).Select(c => (string)c["refer_no"]).ToArray());
+            Assert.True((bool)Post("RecoverDefaultReferenceSetting", "{\"menuId\":\"9RM\",\"CurrentOperId\":\"9RG1\",\"err\":null}")["result"]);
+            Assert.True(Call("LoadDefaultReferenceColumns", "{\"menu_id\":\"9RM\",\"CurrentOperId\":\"9RG1\"}").All(c => (bool)c["isShow"]));
+        }
+
         private static string[] Fields(JArray columns)
         {
             return columns.Select(c => (string)c["field"]).ToArray();

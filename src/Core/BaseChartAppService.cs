@@ -84,8 +84,16 @@ namespace EVMETOR.ESHOP5.Application.Core
             var pointTable = new DataTable();
             pointTable.Columns.Add("name", typeof(string));
             pointTable.Columns.Add("value", typeof(object));
+            // Rows of a label and a figure (pay_name, pay_count) are the points; otherwise each
+            // column of the rows is one (vipsale, novipsale).
+            bool labelled = table.Columns.Count == 2 && table.Columns[0].DataType == typeof(string);
             foreach (DataRow row in table.Rows)
             {
+                if (labelled)
+                {
+                    pointTable.Rows.Add(row[0] == DBNull.Value ? null : row[0], row[1]);
+                    continue;
+                }
                 foreach (DataColumn column in table.Columns)
                 {
                     pointTable.Rows.Add(column.ColumnName, row[column]);

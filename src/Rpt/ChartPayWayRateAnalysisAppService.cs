@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // used to least. The text has no format placeholders, so the filter and branch
             // arguments passed to string.Format do not change it.
             sb.Append(@"select b.pay_name,COUNT(*) as pay_count from t_rm_payflow a left join t_bd_payment_info b on a.pay_way=b.pay_way
-						where sell_way='A' AND (b.acc_flag!=1 or b.acc_flag is null) and b.pay_flag=0 and a.oper_date=GETDATE() group by b.pay_name
+						where sell_way='A' AND (b.acc_flag!=1 or b.acc_flag is null) and b.pay_flag=0 and CONVERT(date,a.oper_date)=CONVERT(date,GETDATE()) group by b.pay_name
 						order by pay_count desc");
             #endregion
 

@@ -29,11 +29,10 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             yield return C("ChartConsumPeriodAmtAnalysisAppService", 24, 90);
             yield return C("ChartConsumPeriodAnalysisAppService", 24, 3);
             yield return C("ChartCouponAnalysisAppService", 12, 2);
-            yield return C("ChartSaleFlowRateAnalysisAppService", 2, 70);
             yield return C("ChartSaleQtyAnalysisAppService", 2, 4);
             yield return C("ChartSaleQtyAnalysisClsAppService", 1, 4);
             yield return C("ClsChartSaleRateAnalysisAppService", 1, 60);
-            yield return C("ChartTodaySaleAnalysisAppService", 24, 10);
+            yield return C("ChartVipSaleRateAnalysisAppService", 1, 1);
         }
 
         private static object[] C(string service, int points, decimal total)
@@ -64,6 +63,27 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             Assert.Equal(rows, page.Count);
             Assert.Equal(rows, (int)sum["total"]);
             Assert.Equal(total, (decimal)sum["row"][field]);
+        }
+
+        /// <summary>
+        /// The charts over the whole company, which no store filter narrows: today's sales by hour, today's payments by
+        /// pay way, and the payments with and without a member card. Other rows may add to them, so RptData's part is
+        /// checked: today's sale of 10 in its hour, the one payment in cash, the card payments.
+        /// </summary>
+        [Fact]
+        public void CompanyChartsCountTodaysSale()
+        {
+            string args = "{\"conditions\":" + RptReportTests.Conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+            JArray hours = Call("ChartTodaySaleAnalysisAppService", "Query", args);
+            Assert.Equal(24, hours.Count);
+            int slot = System.DateTime.Now.AddMinutes(-1).Hour + 1;
+            Assert.True((decimal)hours.Single(p => (string)p["name"] == slot.ToString())["value"][0] >= 10m);
+            JArray payWays = Call("ChartPayWayRateAnalysisAppService", "Query", args);
+            Assert.Equal(1, (int)payWays.Single(p => (string)p["name"] == "Rpt cash")["value"]);
+            JArray cards = Call("ChartSaleFlowRateAnalysisAppService", "Query", args);
+            Assert.Equal(new[] { "vipsale", "novipsale" }, cards.Select(p => (string)p["name"]).ToArray());
+            Assert.True((decimal)cards[0]["value"] >= 80m);
         }
 
         /// <summary>The phone's sales of today per store with the members' top-ups (a batch of temporary tables, listed only).</summary>

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
     /// operator's own layout saved, applied and recovered to the defaults.
     /// </summary>
     [Collection("web")]
-    public class GridLayoutTests
+    public class GridLayoutTests : System.IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -70,6 +70,13 @@ INSERT INTO t_sys_sheet_referinfomenuset (menu_id, refer_no) VALUES ('9RM', '9RF
             Assert.Equal(new[] { "9RF1" }, mine.Where(c => (bool)c["isShow"]).Select(c => (string)c["refer_no"]).ToArray());
             Assert.True((bool)Post("RecoverDefaultReferenceSetting", "{\"menuId\":\"9RM\",\"CurrentOperId\":\"9RG1\",\"err\":null}")["result"]);
             Assert.True(Call("LoadDefaultReferenceColumns", "{\"menu_id\":\"9RM\",\"CurrentOperId\":\"9RG1\"}").All(c => (bool)c["isShow"]));
+        }
+
+        public void Dispose()
+        {
+            TestDb.Exec(@"DELETE FROM t_sys_grid_column_setting WHERE flag IN ('POGrid', 'BaseSelectSheetNo') AND operId IN ('', '9RG1');
+DELETE FROM t_sys_operator WHERE oper_id = '9RG1'; DELETE FROM t_sys_sheet_referinfolist WHERE refer_no LIKE '9R%';
+DELETE FROM t_sys_sheet_referinfomenuset WHERE menu_id = '9RM'; DELETE FROM t_sys_sheet_referinfooperset WHERE menu_id = '9RM';");
         }
 
         private static string[] Fields(JArray columns)

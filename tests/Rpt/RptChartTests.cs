@@ -12,14 +12,13 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
     /// points (or rows) each gives and the total of their values.
     /// </summary>
     [Collection("web")]
-    public class RptChartTests
+    public class RptChartTests : IClassFixture<RptDataFixture>
     {
         private readonly WebHostFixture _web;
 
         public RptChartTests(WebHostFixture web)
         {
             _web = web;
-            RptData.Make();
         }
 
         public static IEnumerable<object[]> Charts()

@@ -13,14 +13,13 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
     /// analysis, the reports whose columns follow the data, the Excel export and the POS tax invoices.
     /// </summary>
     [Collection("web")]
-    public class RptServiceTests
+    public class RptServiceTests : IClassFixture<RptDataFixture>
     {
         private readonly WebHostFixture _web;
 
         public RptServiceTests(WebHostFixture web)
         {
             _web = web;
-            RptData.Make();
         }
 
         [Fact]

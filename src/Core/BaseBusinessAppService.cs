@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
@@ -40,6 +41,32 @@ namespace EVMETOR.ESHOP5.Application.Core
             : base(busVal)
         {
         }
+
+        #region 保存
+
+        /// <summary>新单保存前: the sheet amount (sheet_amt) is the sum of the lines' amounts (sub_amt).</summary>
+        protected override void BeforeNewSave(TMaster master, List<TDetail> details, string operId, string branchNo)
+        {
+            SumSheetAmount(master, details);
+            base.BeforeNewSave(master, details, operId, branchNo);
+        }
+
+        /// <summary>修改保存前: the sheet amount is the sum of the amounts of the sheet's lines (details).</summary>
+        protected override void BeforeUpdateSave(TMaster master, List<TDetail> details, List<TDetail> addedDetails, List<TDetail> deletedDetails,
+            List<TDetail> updatedDetails, string operId, string branchNo)
+        {
+            SumSheetAmount(master, details);
+            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
+        }
+
+        private static void SumSheetAmount(TMaster master, List<TDetail> details)
+        {
+            if (master == null || details == null || PropertyAccess.Find(typeof(TDetail), "sub_amt") == null)
+                return;
+            master.sheet_amt = details.Sum(d => (PropertyAccess.Get(d, "sub_amt") as decimal?) ?? 0);
+        }
+
+        #endregion
 
         #region 明细、主单查询
 
@@ -394,9 +421,26 @@ namespace EVMETOR.ESHOP5.Application.Core
             return ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, out total);
         }
 
-        /// <summary>批量录入明细前的检查; the sheet services that offer it add their rules.</summary>
+        /// <summary>
+        /// 批量录入明细前的检查: lines may be added in a batch to a new sheet, or to a stored sheet
+        /// (param sheetNo) that is not yet approved; the sheet services add their rules.
+        /// </summary>
         public virtual bool ValidateBeforeBatchInputDetails(Dictionary<string, object> param, string operId, string branchNo, ref string msg)
         {
+            string sheetNo = QueryValue(param, "sheetNo");
+            if (sheetNo.Length == 0)
+                return true;
+            TMaster stored = Repository.Set<TMaster>().AsNoTracking().FirstOrDefault(m => m.sheet_no == sheetNo);
+            if (stored == null)
+            {
+                msg = "单据已被删除，请刷新！";
+                return false;
+            }
+            if (stored.approve_flag == ApproveFlag.Approved)
+            {
+                msg = "单据已审核，不能修改！";
+                return false;
+            }
             return true;
         }
 

@@ -79,6 +79,15 @@ namespace EVMETOR.ESHOP5.Application.Core
         private IQueryable<InnerItemInfo> QueryItems(string stockNo, string curOperId, bool withBarcodes, bool withPlaces)
         {
             stockNo = stockNo ?? string.Empty;
+            // A count sheet asks for "branch|stock-take": the branch's items with the stock the
+            // stock-take began with (cr_stock_qty, t_im_check_bak).
+            string checkNo = null;
+            int bar = stockNo.IndexOf('|');
+            if (bar >= 0)
+            {
+                checkNo = stockNo.Substring(bar + 1);
+                stockNo = stockNo.Substring(0, bar);
+            }
             string store = stockNo.Length > 4 ? stockNo.Substring(0, 4) : stockNo;
             bool noItemPrice = Repository.t_bd_branch_info.Any(b => b.branch_no == stockNo && b.trade_type == "8");
             EvmetorRepository db = Repository;
@@ -190,7 +199,8 @@ namespace EVMETOR.ESHOP5.Application.Core
                        avg_cost = r.s.avg_cost,
                        item_barcode = r.barcode,
                        place_no = r.place_no,
-                       place_name = r.place_name
+                       place_name = r.place_name,
+                       cr_stock_qty = db.Set<t_im_check_bak>().Where(k => checkNo != null && k.sheet_no == checkNo && k.branch_no == stockNo && k.item_no == r.i.item_no).Sum(k => k.stock_qty)
                    };
         }
     }

@@ -160,5 +160,11 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         /// <summary>商品属性9</summary>
         public string pro_code9 { get; set; }
+
+        /// <summary>
+        /// The item's other rows (number and item type), when the lookup gives them: the item-type
+        /// filter of a scan keeps the item only when one of them has its number and the type asked for.
+        /// </summary>
+        public System.Collections.Generic.List<InnerItemInfo> itemOtherInfo { get; set; }
     }
 }

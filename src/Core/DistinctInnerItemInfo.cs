@@ -109,6 +109,13 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>The stock counted on the check sheet in progress.</summary>
         public decimal? cr_stock_qty { get; set; }
 
+        /// <summary>The item's PLU code (item_no under the name the in/out sheet's exact match uses).</summary>
+        public string plu_no
+        {
+            get { return item_no; }
+            set { item_no = value; }
+        }
+
         public static implicit operator DistinctInnerItemInfo(InnerItemInfo item)
         {
             return item == null ? null : PropertyAccess.Copy(item, new DistinctInnerItemInfo());

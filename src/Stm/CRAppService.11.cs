@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (!string.IsNullOrEmpty(freshHead) && item_barcode.StartsWith(freshHead))
             {
                 int lgth = item_barcode.Trim().Length;
-                FreshItemParse(freshHead, item_barcode.Trim(), ref item_No, ref isPluFlag, ref isFreshFlag, ref quantity, ref Price);
+                FreshItemParse(freshHead, item_barcode.Trim(), out item_No, out isPluFlag, out isFreshFlag, out quantity, out Price);
                 // Only the PLU flag decides the result. When it is false, the barcode is reported
                 // as not fresh even though it carries the prefix.
                 if (isPluFlag)

@@ -60,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             decimal lsPrice = 0;
             if (!string.IsNullOrEmpty(fresh_no) && itemDTOParam.itemNo.StartsWith(fresh_no))
             {
-                FreshItemParse(fresh_no, itemDTOParam.itemNo.Trim(), ref itemNo, ref isxp, ref isyp, ref xpPrice, ref lsPrice);
+                FreshItemParse(fresh_no, itemDTOParam.itemNo.Trim(), out itemNo, out isxp, out isyp, out xpPrice, out lsPrice);
                 // Only a parsed xp barcode swaps in the embedded item code; otherwise the full
                 // scanned code is searched as typed.
                 if (isxp)

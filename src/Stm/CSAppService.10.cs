@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// Builds one condition per active filter. A missing key reads as empty and adds no
         /// condition, but the open-only check and the store scope at the end are always added.
         /// </summary>
-        public virtual List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea,string areaNo, Dictionary<string, object> queryParams)
+        public virtual List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea,string areaNo, Dictionary<string, dynamic> queryParams)
         {
             var branchWhere = new List<Expression<Func<t_bd_branch_info, bool>>>();
             string tradeType = queryParams.ContainsKey("tradeType") ? queryParams["tradeType"].ToObject<string>() : "";
@@ -23,9 +23,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
             //区域未封闭;
             branchWhere.Add(e=>e.IsClose!="1");
-            var query = queryParams.ContainsKey("query") ? queryParams["query"].ToObject<string>() : "";
-            var clsNo = queryParams.ContainsKey("clsNo") ? queryParams["clsNo"].ToObject<string>() : "";
-            var loginBranchNo = queryParams.ContainsKey("loginBranchNo") ? queryParams["loginBranchNo"].ToObject<string>() : "";
+            string query = queryParams.ContainsKey("query") ? queryParams["query"].ToObject<string>() : "";
+            string clsNo = queryParams.ContainsKey("clsNo") ? queryParams["clsNo"].ToObject<string>() : "";
+            string loginBranchNo = queryParams.ContainsKey("loginBranchNo") ? queryParams["loginBranchNo"].ToObject<string>() : "";
             // Blank or whitespace-only text adds no filter. Otherwise it matches part of the store
             // number or the name.
             if (!string.IsNullOrEmpty(query.Trim()) && !string.IsNullOrWhiteSpace(query.Trim()))

@@ -210,7 +210,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
             //按item_no排序分页获取t_bd_item_info
-            IQueryable<t_bd_item_info> lst = Repository.Query<t_bd_item_info>(funcWheres, m => m.item_no, false, pageIndex, pageSize, out total);
+            IQueryable<t_bd_item_info> lst = Repository.Query(funcWheres, m => m.item_no, false, pageIndex, pageSize, out total);
 
             //获取当前机构的t_im_barcode_stock
             var allLst = lst.GroupJoin(Repository.t_im_barcode_stock,

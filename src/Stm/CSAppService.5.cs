@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             var query2 = query1;
-            List<PriceBase> priceLst;
+            List<Domain.Common.Contract.PriceDTO> priceLst;
             priceLst = _priceSrv.GetItemPriceBase(itemInfoQuery.Select(p => p.item_no).ToList(),branchNo, "0");
             total = 0;
             var result = query2.ToList();

@@ -31,15 +31,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var priceLst = getItemPriceBase(new List<string>() {item.item_no }, stockNo, "3");
             var salePriceLst = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
             var costPriceLst = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "3");
-            // Only the type "3" list is checked. The sale lookup and the primary-market cost
+            // Only the type "3" list is checked. The sale lookup and the cost
             // lookup use First, so either one throws InvalidOperationException when its row is
             // missing.
             if (priceLst.Any()) {
                 item.price=priceLst.First().price;
                 item.sale_price = salePriceLst.First().price;
-                // The cost comes from the primary market's row, while price takes the first type
-                // "3" row of any market.
-                item.cost_price = costPriceLst.First(p => p.market_no == bm_market_list.Get().primary_market).price;
+                // The cost is the branch's type "3" price, as price is.
+                item.cost_price = costPriceLst.First().price;
                 // Amounts are reset to zero here, not computed from a quantity.
                 item.cost_amt = 0;
                 item.sale_amt = 0;
@@ -63,8 +62,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 p.sale_price = salePriceLst.First(t => t.item_no == p.item_no).price;
                 // Amounts are rounded to two decimals through "f2" text. For example, 2.499 × 3 =
                 // 7.497 is stored as 7.50.
-                p.price_amt = Convert.ToDecimal((p.price * p.qty).ToString("f2"));
-                p.sale_amt = Convert.ToDecimal((p.sale_price * p.qty).ToString("f2"));
+                p.price_amt = Convert.ToDecimal((p.price * p.qty)?.ToString("f2"));
+                p.sale_amt = Convert.ToDecimal((p.sale_price * p.qty)?.ToString("f2"));
             });
         }
         public override bool ImportChoose

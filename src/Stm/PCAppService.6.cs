@@ -116,19 +116,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 p.after_avg_cost = p.avg_cost;
                 p.after_cost_rate = p.cost_rate;
 
-            //limitqty
-                var limitqty = VirtualItemSubQty.QueryItem;
-                // When QueryItem is null or has no row for the item, exchange_limit_qty is left
-                // unchanged.
-                if (limitqty != null)
-            {
-                    var limitinfo = limitqty.FirstOrDefault(x => x.item_no == p.item_no);
-                if (limitinfo != null)
-                {
-                    p.exchange_limit_qty = limitinfo.limit_max;
-                }
-
-                }
 
             var avgCost = costPriceLst.FirstOrDefault(c => c.item_no == p.item_no);
             // With no cost record for the item, avg_cost and cost_rate keep their incoming values.

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (!string.IsNullOrEmpty(freshNo) && itemNo.StartsWith(freshNo))
             {
                 int itemlen = itemNo.Trim().Length;
-                FreshItemParse(freshNo, itemNo.Trim(), ref replaceItemNo, ref isok, ref isweight, ref parseweightqty, ref parseamount);
+                FreshItemParse(freshNo, itemNo.Trim(), out replaceItemNo, out isok, out isweight, out parseweightqty, out parseamount);
                 if (isok)
                 {
                     itemNo = replaceItemNo;

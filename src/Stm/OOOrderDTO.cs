@@ -1,12 +1,40 @@
 using System;
-using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>
-    /// A transfer-out sheet in the list of sheets.
+    /// A transfer-out sheet in the list of sheets (t_im_sheet_master).
     /// </summary>
     public class OOOrderDTO
     {
+        public string sheet_no { get; set; }
+
+        public string branch_no { get; set; }
+
+        public string approve_flag { get; set; }
+
+        public string oper_id { get; set; }
+
+        public DateTime? oper_date { get; set; }
+
+        public DateTime? work_date { get; set; }
+
+        public string confirm_man { get; set; }
+
+        public decimal? sheet_amt { get; set; }
+
+        public string memo { get; set; }
+
+        public string d_branch_no { get; set; }
+
+        public string db_no { get; set; }
+
+        public string voucher_no { get; set; }
+
+        public string order_man { get; set; }
+
+        public string reason_no { get; set; }
+
+        public string order_status { get; set; }
     }
 }

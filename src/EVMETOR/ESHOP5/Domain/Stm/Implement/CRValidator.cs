@@ -22,6 +22,23 @@ namespace EVMETOR.ESHOP5.Domain.Stm.Implement
                 && SheetRules.ItemLines(details, d => d.item_no, d => d.real_qty, d => d.in_price, ref err, focus, priceField: "in_price");
         }
 
+        /// <summary>
+        /// The approval head (CRAppService.CreateApproveMaster) carries the branch but not the count
+        /// batch, which stays the saved sheet's: the rules are checked with that batch.
+        /// </summary>
+        public override bool ValidateBeforeApprove(t_im_check_master master, List<t_im_check_detail> details, ref string err, FocusHelper focus = null)
+        {
+            if (master != null && string.IsNullOrEmpty(master.check_no))
+            {
+                using (var repository = new EvmetorRepository())
+                {
+                    master.check_no = repository.t_im_check_master.AsNoTracking().Where(e => e.sheet_no == master.sheet_no)
+                        .Select(e => e.check_no).FirstOrDefault();
+                }
+            }
+            return base.ValidateBeforeApprove(master, details, ref err, focus);
+        }
+
         public virtual bool ValidateBeforeBatchInputDetails(Dictionary<string, object> param, ref string err)
         {
             object value;

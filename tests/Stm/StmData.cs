@@ -28,7 +28,21 @@ namespace EVMETOR.ESHOP5.Tests.Stm
 
         public static void Remove()
         {
+            // the sheets the sheet tests saved at the stores and stock rooms 9S..
             TestDb.Exec(@"
+DELETE FROM t_im_sheet_detail WHERE sheet_no IN (SELECT sheet_no FROM t_im_sheet_master WHERE branch_no LIKE '9S%');
+DELETE FROM t_im_check_detail WHERE sheet_no IN (SELECT sheet_no FROM t_im_check_master WHERE branch_no LIKE '9S%');
+DELETE FROM t_im_check_master WHERE branch_no LIKE '9S%';
+DELETE FROM t_im_checkrecord_detail WHERE sheet_no IN (SELECT sheet_no FROM t_im_checkrecord_master WHERE branch_no LIKE '9S%');
+DELETE FROM t_im_checkrecord_master WHERE branch_no LIKE '9S%';
+DELETE FROM t_im_check_sum WHERE branch_no LIKE '9S%';
+DELETE FROM t_im_check_bak WHERE branch_no LIKE '9S%';
+DELETE FROM t_im_check_init WHERE branch_no LIKE '9S%';
+DELETE FROM t_pc_price_flow_detail WHERE sheet_no IN (SELECT sheet_no FROM t_pc_price_flow_master WHERE branch_no LIKE '9S%');
+DELETE FROM t_pc_price_flow_master WHERE branch_no LIKE '9S%';
+DELETE FROM t_im_comb_split_detail WHERE sheet_no IN (SELECT sheet_no FROM t_im_comb_split_master WHERE branch_no LIKE '9S%');
+DELETE FROM t_im_comb_split_master WHERE branch_no LIKE '9S%';
+DELETE FROM t_im_sheet_master WHERE branch_no LIKE '9S%';
 DELETE FROM t_bd_branch_area WHERE branch_clsno LIKE '9S%';
 DELETE FROM t_bd_branch_info WHERE branch_no LIKE '9S%';
 DELETE FROM t_bd_item_cls WHERE item_clsno LIKE '9S%';

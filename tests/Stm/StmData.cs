@@ -3,14 +3,14 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     /// <summary>
     /// The data the stock reports read: two stores (9S01, 9S02) of the branch class 9S, two items of the class
     /// 9S01 and the brand 9SB from the supplier 9SS1, their stock, prices, places and stock targets, the stock
-    /// movements of 4 March 2019 (a receipt of 10 and a loss of 2 of item 1 at store 1, a transfer-out of 1 of
+    /// movements of 8 April 2019 (a receipt of 10 and a loss of 2 of item 1 at store 1, a transfer-out of 1 of
     /// item 2 at store 2), the approved loss (JO) and transfer-out (OO) sheets behind them, and a stock count of
     /// store 1 that found 15 of the 16 pieces. Codes start with 9S, so the reports filtered by them see these rows
     /// only. Made once for the test run; Remove takes them out again.
     /// </summary>
     public static class StmData
     {
-        public const string Begin = "2019-03-04", End = "2019-03-05";
+        public const string Begin = "2019-04-08", End = "2019-04-09";
 
         private static readonly object Gate = new object();
         private static bool _made;
@@ -86,20 +86,20 @@ INSERT INTO t_im_barcode_stock (branch_no, item_no, item_barcode, produce_date, 
 VALUES ('9S0101', '9SI001', '9SB0001', '2019-03-01', '2019-09-01', 16);
 INSERT INTO t_bd_item_place (branch_no, place_no, place_name, status) VALUES ('9S0101', '9SP1', 'Stm shelf 1', '1');
 INSERT INTO t_im_stock_target (branch_no, item_no, place_no, place_name, min_qty, max_qty) VALUES ('9S0101', '9SI001', '9SP1', 'Stm shelf 1', 20, 50), ('9S0201', '9SI002', NULL, NULL, 1, 10);
--- 4 March: receipt of 10 of item 1 at store 1 (daily summary), the loss sheet 9SJO1 of 2 at 5, the transfer-out 9SOO1 of 1 of item 2 at 8
-INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, pi_qty, pi_amt, di_qty, di_amt) VALUES ('9S01', '9SI001', '2019-03-04', 10, 50, 0, 0);
+-- 8 April: receipt of 10 of item 1 at store 1 (daily summary), the loss sheet 9SJO1 of 2 at 5, the transfer-out 9SOO1 of 1 of item 2 at 8
+INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, pi_qty, pi_amt, di_qty, di_amt) VALUES ('9S01', '9SI001', '2019-04-08', 10, 50, 0, 0);
 INSERT INTO t_im_sheet_master (sheet_no, trans_no, db_no, branch_no, d_branch_no, approve_flag, order_status, reason_no, order_man, oper_id, oper_date, work_date, sheet_amt)
-VALUES ('9SJO1', 'JO', '-', '9S01', '', '1', '0', '9S1', '1001', '1001', '2019-03-04 10:00:00', '2019-03-04 10:00:00', 10),
-       ('9SOO1', 'OO', '-', '9S02', '', '1', '0', '9S2', '1001', '1001', '2019-03-04 11:00:00', '2019-03-04 11:00:00', 8);
+VALUES ('9SJO1', 'JO', '-', '9S01', '', '1', '0', '9S1', '1001', '1001', '2019-04-08 10:00:00', '2019-04-08 10:00:00', 10),
+       ('9SOO1', 'OO', '-', '9S02', '', '1', '0', '9S2', '1001', '1001', '2019-04-08 11:00:00', '2019-04-08 11:00:00', 8);
 INSERT INTO t_im_sheet_detail (sheet_no, item_no, db_no, real_qty, valid_price, price, sale_price, sub_amt, item_barcode, row_id)
 VALUES ('9SJO1', '9SI001', '-', 2, 5, 5, 10, 10, '9SB0001', 1), ('9SOO1', '9SI002', '-', 1, 8, 8, 20, 8, '', 1);
 INSERT INTO t_im_flow (branch_no, item_no, db_no, trans_no, voucher_no, oper_date, oper_id, pre_qnty, real_qty, price, cost_price, sale_price, combine_sta, sheet_item, item_barcode)
-VALUES ('9S0101', '9SI001', '+', 'PI', '9SPI1', '2019-03-04 09:00:00', '1001', 8, 10, 5, 5, 10, '0', '9SI001', '9SB0001'),
-       ('9S0101', '9SI001', '-', 'JO', '9SJO1', '2019-03-04 10:00:00', '1001', 18, 2, 5, 5, 10, '0', '9SI001', '9SB0001'),
-       ('9S0201', '9SI002', '-', 'OO', '9SOO1', '2019-03-04 11:00:00', '1001', 5, 1, 8, 8, 20, '0', '9SI002', '');
+VALUES ('9S0101', '9SI001', '+', 'PI', '9SPI1', '2019-04-08 09:00:00', '1001', 8, 10, 5, 5, 10, '0', '9SI001', '9SB0001'),
+       ('9S0101', '9SI001', '-', 'JO', '9SJO1', '2019-04-08 10:00:00', '1001', 18, 2, 5, 5, 10, '0', '9SI001', '9SB0001'),
+       ('9S0201', '9SI002', '-', 'OO', '9SOO1', '2019-04-08 11:00:00', '1001', 5, 1, 8, 8, 20, '0', '9SI002', '');
 -- the approved stock count 9SPD1 of the class 9S02 in stock room 1: item 1 (of another class) counted, 16 in stock, 15 found
 INSERT INTO t_im_check_init (sheet_no, trans_no, branch_no, approve_flag, oper_range, check_cls, oper_id, oper_date, work_date)
-VALUES ('9SPD1', 'PD', '9S0101', '1', '2', '9S02', '1001', '2019-03-04 18:00:00', '2019-03-04 18:00:00');
+VALUES ('9SPD1', 'PD', '9S0101', '1', '2', '9S02', '1001', '2019-04-08 18:00:00', '2019-04-08 18:00:00');
 INSERT INTO t_im_check_sum (sheet_no, branch_no, item_no, stock_qty, check_qty, balance_qty, in_price, sale_price, process_status, row_id)
 VALUES ('9SPD1', '9S0101', '9SI001', 16, 15, -1, 5, 10, '1', 1);
 ";

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     [Collection("web")]
     public class StmReportTests
     {
-        private const string Conditions = "{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"branch_no\":\"9S\",\"item_clsno\":\"9S\"}";
+        private const string Conditions = "{\"beginDate\":\"2019-04-08\",\"endDate\":\"2019-04-09\",\"branch_no\":\"9S\",\"item_clsno\":\"9S\"}";
         private const string Login = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null";
 
         private readonly WebHostFixture _web;

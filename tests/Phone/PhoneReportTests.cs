@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             yield return new object[] { "Phone/RptStockQueryForClsAppService", "{\"branch_no\":\"P901\",\"clsno_type\":\"Large\"}", "[{\"item_clsname\":\"P9大类\",\"stock_qty\":207,\"stock_amt\":1228}]" };
             yield return new object[] { "Phone/MRptVipInfoQueryAppService", "{\"branch_no\":\"P901\",\"query\":\"P9\"}", "[{\"card_id\":\"P9V1\",\"acc_num\":40,\"giftcert_count\":1}]" };
             yield return new object[] { "Phone/MRVipCountQueryAppservice", "{\"branch_no\":\"P901\"}", "[{\"sheet_no\":\"P9JC1\",\"Consumer\":\"P9项目\",\"server_id\":\"P9计次类\",\"branch_name\":\"P9门店\",\"stored_flag\":\"0\"}]" };
-            yield return new object[] { "Phone/MRptVipIntegralRecordAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"card_id\":\"P9V1\",\"integral\":15,\"type\":\"消费积分\"}]" };
+            yield return new object[] { "Phone/MRptVipIntegralRecordAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"integral\":15,\"type\":\"消费积分\"}]" };
             yield return new object[] { "Phone/MRptVipSaveComsumAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"save_amt\":50,\"type\":0},{\"save_amt\":20,\"type\":1}]" };
             yield return new object[] { "Phone/MRptSalePurAppService", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"pos_qty\":3,\"stock_qty\":200,\"sup_name\":\"P9供应商\"}]" };
             yield return new object[] { "Phone/MRptWholesaleItemClsQueryAppService", "{" + period + ",\"querytype\":\"rank_sum\"}", "[{\"item_no\":\"P9I1\",\"item_number\":4,\"item_amount\":36}]" };

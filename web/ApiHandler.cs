@@ -96,7 +96,11 @@ namespace EVMETOR.ESHOP5.Web
                     Type pt = pars[i].ParameterType.IsByRef ? pars[i].ParameterType.GetElementType() : pars[i].ParameterType;
                     JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
                         .Select(p => p.Value).FirstOrDefault();
-                    if (token != null && !pars[i].IsOut)
+                    if (token != null && !pars[i].IsOut && pt == typeof(Dictionary<string, object>) && token is JObject)
+                        // Free-form query arguments (Dictionary<string, dynamic>) keep the client's values as JTokens,
+                        // which the services read with ToObject<T>() or a cast.
+                        values[i] = ((JObject)token).Properties().ToDictionary(p => p.Name, p => (object)p.Value);
+                    else if (token != null && !pars[i].IsOut)
                         values[i] = token.ToObject(pt, Serializer);
                     else if (pars[i].HasDefaultValue)
                         values[i] = pars[i].DefaultValue;

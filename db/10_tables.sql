@@ -2111,7 +2111,6 @@ CREATE TABLE [dbo].[t_im_sheet_detail] (
     [sale_price] numeric(16,4) NULL,
     [sub_amt] numeric(16,4) NULL,
     [tax] numeric(16,4) NULL,
-    [trans_no] varchar(40) NULL,
     [valid_date] datetime NULL,
     [valid_price] numeric(16,4) NULL,
     [item_no] varchar(40) NULL,

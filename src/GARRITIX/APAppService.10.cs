@@ -1,20 +1,14 @@
-using EVMETOR.ESHOP5.Application.Contracts.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Core;
-using EVMETOR.ESHOP5.Entity.GARRITIX;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
-using Evmetor.Quartz;
-using Evmetor.Export;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

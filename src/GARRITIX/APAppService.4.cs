@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using System.IO;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

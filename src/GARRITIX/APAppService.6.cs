@@ -3,24 +3,14 @@
  */
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.CM.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Service;
-using EVMETOR.ESHOP5.Domain.MerchantPlatform.Contract;
-using EVMETOR.ESHOP5.Domain.MerchantPlatform.Service;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Enum;
-using EVMETOR.ESHOP5.Common.Extend;
 using EVMETOR.ESHOP5.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using Quartz;
 using Quartz.Impl;
-using EVMETOR.ESHOP5.Infrastructure.Utility.SessionManagement;
-using EVMETOR.ESHOP5.Application.GARRITIXTask;
-using EVMETOR.ESHOP5.Application.GARRITIXTask.Job;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -3,22 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Model;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Common.DomainModel;
-using EVMETOR.ESHOP5.Domain.BD.Contract;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Util.Helpers;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Log;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.BaseModel;
-using EVMETOR.ESHOP5.Domain.BS.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.CM;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Enum;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
@@ -12,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Common;
 using System.Data;
-using EVMETOR.ESHOP5.Domain.Common.Utils;
 using System.Text;
 using Expressions = System.Linq.Expressions;
 

@@ -20,8 +20,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using EVMETOR.ESHOP5.Infrastructure.Entity;
 using EVMETOR.ISHOP4.BLL;
 
 #endregion

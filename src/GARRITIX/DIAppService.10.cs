@@ -3,7 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Domain;
-using AutoMapper;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
@@ -13,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.Payments.BLL;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX {
     /// <summary>

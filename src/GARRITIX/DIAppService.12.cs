@@ -1,30 +1,16 @@
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Application.Contract.Common;
-using EVMETOR.ESHOP5.Application.Contract.GARRITIX;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.CMM.Interface;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Interface;
-using EVMETOR.ESHOP5.Domain.IM.Interface;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Infrastructure.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using EVMETOR.ESHOP5.Application.MD;
-using EVMETOR.ESHOP5.Common.Enums;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data.SqlClient;
 using System.Data;
-using EVMETOR.ESHOP5.Infrastructure.Service;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.CM;
-using EVMETOR.ESHOP5.Application.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Application.Common.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class DIAppService

@@ -6,13 +6,10 @@ using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.PO.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Domain.Bulletin.Implement;
-using EVMETOR.ESHOP5.Domain.Bulletin.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class DIAppService

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Assemblers;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using System.Data;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.GARRITIX.Assemblers;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,8 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.DomainInterfaces.Filters;
-using EVMETOR.ESHOP5.Infrastructure.Utility.Filters;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,17 +2,8 @@ using Newtonsoft.Json;
 using Quartz;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.GARRITIX;
-using EVMETOR.ESHOP5.Domain.DataSet;
-using EVMETOR.ESHOP5.Domain.IDataSet;
-using EVMETOR.ESHOP5.Domain.IRepository;
-using EVMETOR.ESHOP5.Domain.Merchandise;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Others;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.PublicComponent.LocalCacheService;
-using EVMETOR.ESHOP5.PublicComponent.ScheduleService;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -20,10 +11,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net.Http;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Domain.PurchaseAndSales;
-using EVMETOR.ESHOP5.Tools.CheckLibrary;
-using EVMETOR.Payments;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

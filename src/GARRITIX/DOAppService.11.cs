@@ -1,14 +1,7 @@
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.GARRITIX.IAppService;
-using EVMETOR.ESHOP5.Application.GARRITIX.IAppService.DTO;
-using EVMETOR.ESHOP5.Application.GARRITIX.IAppService.IDTO;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.ElectricityInvoices;
-using EVMETOR.ESHOP5.Domain.IDomainSevice;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Coupon;
 using System;
 using System.Collections.Generic;
 using System.Linq;

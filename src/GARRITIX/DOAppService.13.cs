@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Col;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Timers;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Extension;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 

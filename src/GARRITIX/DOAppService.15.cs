@@ -5,9 +5,7 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Common.EnumEntity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.Extension;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.AutoMapper;
 

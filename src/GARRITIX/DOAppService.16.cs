@@ -3,13 +3,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Transactions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.GARRITIX.DTO;
 
-using EVMETOR.ESHOP5.Common.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Constant;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.Common;
 using System.Web;
 using Gma.QrCodeNet.Encoding;
 using System;
@@ -18,22 +14,15 @@ using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.AutoMapper;
 using System.Dynamic;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 
 
-using WebIsoft.Print;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using CheckLibrary;
-using EVMETOR.ESHOP5.Application.CM.DTO;
-using EVMETOR.ESHOP5.Application.Ecom;
-using EVMETOR.ESHOP5.Domain.Base.ValueObject;
 using System.Net.Http;
 using Newtonsoft.Json;
 
 
 
-using EVMETOR.ESHOP5.Entity.Order;
 using EVMETOR.ESHOP5.Common;
 
 

@@ -3,29 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.GARRITIX.AutoMapper;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX_Sheet.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX_Sheet.Implement;
 using EVMETOR.ESHOP5.Entity;
-using Maticsoft.DBUtility;
 using System.Data;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Domain.IM_Sheet_Archive.Contract;
-using EVMETOR.ESHOP5.Domain.IM_Sheet_Archive.Implement;
-using EVMETOR.ESHOP5.Domain.Basic;
-using EVMETOR.ESHOP5.Domain.Account.Contract;
-using EVMETOR.ESHOP5.Domain.Account.Implement;
-using EVMETOR.ESHOP5.Domain.Account.Domain.Log.Contract;
-using EVMETOR.ESHOP5.Domain.Account.Domain.Log.Implement;
-using EVMETOR.ESHOP5.Domain.GARRITIX_Sheet.Implement.Cache.MemCached;
-using EVMETOR.ESHOP5.Domain.GARRITIX_Sheet.Implement.Cache.Redis;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Contract.DTO.GARRITIX.Print;
-using EVMETOR.ESHOP5.Application.Core.Print;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

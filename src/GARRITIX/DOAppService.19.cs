@@ -5,23 +5,17 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using Domain.Admin.Contract;
     using Domain.Admin.Implement;
     using Entity;
-    using Infrastructure.Middleware;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;
-    using PublicComponent.Common;
     using Quartz;
-    using Evmetor.Xzp;
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Domain.Admin.Implement;
-    using EVMETOR.ESHOP5.Domain.Core.Conditions;
-    using EVMETOR.ESHOP5.Infrastructure.Core;
     using System;
     using System.Collections.Generic;
     using System.Data;
     using System.Data.Common;
     using System.Linq;
-    using System.Linq.Dynamic;
     using System.Linq.Expressions;
     using System.Web;
 

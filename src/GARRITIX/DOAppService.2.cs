@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Common;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.ESHOP5.Common.Vari;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository.Contract;
 using EVMETOR.ESHOP5.Application;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

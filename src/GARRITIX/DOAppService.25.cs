@@ -4,8 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.DataTransfer;
-using EVMETOR.ESHOP5.Domain.Core.Sheet;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
 

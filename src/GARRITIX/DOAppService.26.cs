@@ -4,15 +4,11 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Component;
-using EVMETOR.ESHOP5.Infrastructure.Utilities;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
 using System.Data;
-using EVMETOR.ESHOP5.Application.GARRITIX.Dto;
-using EVMETOR.ESHOP5.Application.Core.Dto;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

@@ -9,31 +9,16 @@ using System.Transactions;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Enum;
 using EVMETOR.ESHOP5.Domain.GARRITIX;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core.Helper;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.PublicComponent.Buss;
-using EVMETOR.ESHOP5.Application.IFM;
-using log4net;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using Microsoft.Practices.Unity;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Common.Loader;
-using Evmetor.Payments;
 using Gma.QrCodeNet.Encoding.Web;
 using Gma.QrCodeNet.Encoding;
 using System.Drawing;
-using EVMETOR.ESHOP5.Application.Col.Enum;
 using EVMETOR.ESHOP5.AutoMapper;
-using Evmetor.Payments.Enum;
-using EVMETOR.ESHOP5.Domain.Common.Impl;
-using CheckLibrary;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX {
 	/// <summary>

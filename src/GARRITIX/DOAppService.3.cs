@@ -1,6 +1,5 @@
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    using EVMETOR.ESHOP5.Application.Col;
     using EVMETOR.ESHOP5.Application.Core;
     using System;
     using System.Collections.Generic;
@@ -8,10 +7,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using EVMETOR.ESHOP5.AutoMapper;
     using System.Linq.Expressions;
     using EVMETOR.ESHOP5.Domain.Common.Contract;
-    using EVMETOR.ESHOP5.Infrastructure.Core.EntityFramework;
-    using EVMETOR.ESHOP5.PublicComponent.Common;
-    using EVMETOR.ESHOP5.Domain.Common.QueryDto;
-    using EVMETOR.ESHOP5.Common.AutoId;
     using EVMETOR.ESHOP5.Entity;
     using static EVMETOR.ESHOP5.PublicComponent.Common.ConstantSetting;
     using System.Data;

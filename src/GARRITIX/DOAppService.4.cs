@@ -5,7 +5,6 @@ using System.Net;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.EnumDefine;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

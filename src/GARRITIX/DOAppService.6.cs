@@ -4,14 +4,10 @@ using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Log;
-using EVMETOR.ESHOP5.Application.PublicComponent.Interfaces;
-using EVMETOR.ESHOP5.Application.Core.BasicSearch;
 using System.Web.SessionState;
 using System.Web;
 
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Enum;
 
 using System.IO;
 using System.Data;
@@ -19,14 +15,10 @@ using System.Data.SqlClient;
 
 using Newtonsoft.Json;
 
-using EVMETOR.ESHOP5.Application.PublicComponent;
 
-using EVMETOR.ESHOP5.Application.Pdt;
 
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Application.BD.DTO;
 
-using EVMETOR.ESHOP5.Application.Admin;
 
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;

@@ -6,11 +6,8 @@ using System.Linq.Expressions;
 using System.Transactions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.GARRITIX;
-using EVMETOR.ESHOP5.Common.Exception;
-using EVMETOR.ESHOP5.Domain.Areas.GARRITIX;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.SheetNOGenerator;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

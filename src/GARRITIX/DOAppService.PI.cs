@@ -1,30 +1,17 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.CommonService;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Accuracies.Contract;
-using EVMETOR.ESHOP5.Domain.General.Enums;
-using EVMETOR.ESHOP5.Domain.Inventory.Contract;
-using EVMETOR.ESHOP5.Domain.Inventory.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Branch.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Entity.IntegratedOrderEntity;
-using EVMETOR.ESHOP5.Infrastructure.FileTransfer;
-using EVMETOR.ESHOP5.Infrastructure.Scheduler;
 using Newtonsoft.Json;
 using Common = EVMETOR.ESHOP5.Domain.General.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.General.Implement;
-using CheckLibrary;
-using EVMETOR.ESHOP5.PublicComponent.Exception;
 using ExceptionID = EVMETOR.ESHOP5.Entity.ExceptionID;
-using EvmetorWebUtils;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Persistence.Repository;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
@@ -17,11 +16,8 @@ using EVMETOR.ESHOP5.Infrastructure.Cache;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using SISISS_CS_ExcelHelperit;
 using Newtonsoft.Json;
-using EvmetorBarcode;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

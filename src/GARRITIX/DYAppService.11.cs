@@ -1,13 +1,7 @@
 using Quartz.Util;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.BLL.Col;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Common;
-using EVMETOR.ESHOP5.Domain.Core.Dto.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Enums;
-using EVMETOR.ESHOP5.Infrastructure.Services;
-using EVMETOR.ESHOP5.IService;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

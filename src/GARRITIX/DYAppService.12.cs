@@ -3,27 +3,15 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Contract.GARRITIX;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Comm;
-using EVMETOR.ESHOP5.Domain.Core.Auth;
 using EVMETOR.ESHOP5.Entity;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Col.Contract;
 using Gma.QrCodeNet.Encoding.Net35;
 using System.Drawing.Imaging;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Excp;
-using EVMETOR.ESHOP5.Domain.Core.Service;
-using EVMETOR.ESHOP5.Application.Contract.OG;
-using EVMETOR.ESHOP5.Domain.Contract;
-using EVMETOR.ESHOP5.Application.Contract.COL;
-using EVMETOR.ESHOP5.SCM.Common.CommonTypes;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

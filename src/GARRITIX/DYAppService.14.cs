@@ -5,13 +5,8 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
-using EVMETOR.Common;
-using Evmetor.Payments.Common.Utils.Extension;
-using Evmetor.Payments.Common.Utils.Json;
 using EVMETOR.ESHOP5.Common;
-using EvmetorPayCore;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ESHOP5.Application.DCP;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Application.Core.Enum;
 using EVMETOR.ESHOP5.Entity;
 using System;
 

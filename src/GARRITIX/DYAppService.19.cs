@@ -9,20 +9,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using EVMETOR.ESHOP5.AutoMapper;
-using com.evmetor.payment;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.WebServices;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Core.API;
-using EVMETOR.ESHOP5.Application.Core.Print;
-using EVMETOR.ESHOP5.Application.Core.Drug;
 using System.Data.Common;
 using System.Transactions;
-using EVMETOR.ESHOP5.API.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using sisscloudgy;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -4,14 +4,10 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Repository;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Core.Service;
-using EVMETOR.ESHOP5.Entity.Extend;
 using System.Data.SqlClient;
 using System.Net.Http;
-using EVMETOR.ESHOP5.Application.Col;
 using System.Data;
 using EVMETOR.ESHOP5.PublicComponent;
 

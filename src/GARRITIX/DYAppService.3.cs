@@ -4,14 +4,9 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Collection;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.IOC;
-using EVMETOR.ESHOP5.Core.Tools;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Transaction;
 using System.Text;
-using EVMETOR.ESHOP5.BLL.V4;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -5,22 +5,12 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.ESHOP5.Domain.Common.Service;
-using EVMETOR.ESHOP5.Domain.Constants;
-using EVMETOR.ESHOP5.Domain.Core.Service;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Service;
 using EVMETOR.ESHOP5.Domain.Bas;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Payment;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.MobileInterface.Models;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Helper;
 using Gma.QrCodeNet.Encoding.Net35.Windows.Forms;
 using System.Net.Http;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Bas.Service;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class DYAppService

@@ -1,20 +1,12 @@
 using System;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Entity;
-using EVMETOR.ESHOP5.Domain.BN.Entity;
 using EVMETOR.ESHOP5.Application.Core;
-using AutoMapper;
-using EVMETOR.ESHOP5.Domain.IN.Entity;
-using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.Domain.RI.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.RI.Contract;
 
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

@@ -2,24 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.UserManagement.Contract;
-using EVMETOR.ESHOP5.Common.LogUtils;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.NCM.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.VATComponent;
-using EVMETOR.ESHOP5.Application.NCM.Contract;
-using EVMETOR.ESHOP5.VATComponent.SgnVAT;
-using EVMETOR.ESHOP5.Domain.Core.Cache;
-using EVMETOR.ESHOP5.Entity.Partial;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.PaymentV2.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

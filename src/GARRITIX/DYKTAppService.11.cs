@@ -1,12 +1,10 @@
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.Common.Data;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,9 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.Common.DataModel;
-using EVMETOR.ESHOP5.Common.ExceptionHandling;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.DcmaddService;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

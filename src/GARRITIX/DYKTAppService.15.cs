@@ -5,9 +5,7 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using Evmetor.Payments;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.Common;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class DYKTAppService

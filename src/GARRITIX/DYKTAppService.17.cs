@@ -7,18 +7,12 @@ using EVMETOR.ESHOP5.Domain;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Settings;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Basic.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX;
-using EVMETOR.ESHOP5.Domain.MY;
-using EVMETOR.ESHOP5.Domain.QD;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.FI.Contract;
 using System.Data;
 using System.Transactions;
-using EVMETOR.ESHOP5.Domain.PosApp;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 

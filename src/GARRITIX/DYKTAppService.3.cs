@@ -8,12 +8,7 @@ using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json;
 using System;
 using System.Web.Compilation;
-using EVMETOR.ESHOP5.ACC.Service;
-using EVMETOR.Common;
 
-using EVMETOR.ESHOP5.Application.Core.Enums;
-using EVMETOR.ESHOP5.Application.Core.ServiceInterface;
-using EVMETOR.ESHOP5.Application.GARRITIX.ViewModels;
 
 using System.Data;
 using System.Data.Entity;
@@ -21,14 +16,7 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Interfaces.Services;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
-using EVMETOR.ESHOP5.Domain.Core.Interfaces.Logger;
-using EVMETOR.ESHOP5.Domain.Core.Interfaces.ExceptionTracer;
-using EVMETOR.ESHOP5.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Interfaces.Repositories;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.GARRITIX.ViewModels.BMP;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -4,32 +4,14 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DAL.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Dependency;
-using EVMETOR.ESHOP5.Application.Core.Enum;
-using EVMETOR.ESHOP5.DTO;
-using EVMETOR.ESHOP5.Infrastructure.Extension;
-using EVMETOR.ESHOP5.PublicComponent.Log;
 using EVMETOR.ESHOP5.Domain.GARRITIX;
-using EVMETOR.ESHOP5.Entity.Enum;
 using EVMETOR.ESHOP5.Domain;
 using System.Data.Entity.Infrastructure;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.BCM;
-using EVMETOR.ESHOP5.Domain.SCM;
-using EVMETOR.ESHOP5.DTO.CloudManage;
-using EVMETOR.ESHOP5.Infrastructure.KingDCenterCore;
 using System.Runtime.CompilerServices;
-using EVMETOR.ESHOP5.Application.Core.Extend;
-using Evmetor.Payments;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Core.Print;
-using Evmetor.Common.Sqlserver;
-using SIS.Common;
-using EVMETOR.ESHOP5.ClusterInfrastructure;
-using Evmetor.Common;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -4,17 +4,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Application.BusinessExtensionBase.Base;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.BusinessExtensionBase;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.EntityFramework;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Application.Framework.Basic.Dto;
-using EVMETOR.ESHOP5.Application.Base;
-using EVMETOR.ESHOP5.Entity.EditHelper;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -5,21 +5,11 @@ using System.Linq.Expressions;
 using System.Collections.Generic;
 using System.Transactions;
 
-using AutoMapper;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Models;
-using EVMETOR.ESHOP5.DTO.Request.PriceControl;
-using EVMETOR.ESHOP5.DTO.Response.PriceControl;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 
-using EVMETOR.ESHOP5.Common.IdGenerater;
-using EVMETOR.ESHOP5.Domain.InfrastructureCore.Models;
-using EVMETOR.ESHOP5.Entity.CustomEntity;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.SaleCommon;
-using EVMETOR.ESHOP5.DTO.Response.Promotion;
-using EVMETOR.ESHOP5.DTO.Response.CommonQuery;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

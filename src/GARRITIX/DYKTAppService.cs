@@ -17,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Extensions;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

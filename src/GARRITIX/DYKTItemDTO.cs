@@ -1,10 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json;
-using EVMETOR.Common.Utility;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Code;
-using EVMETOR.ESHOP5.Domain.Utility.Implement;
-using EVMETOR.ESHOP5.Domain.Utility.Contract.Surface;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;

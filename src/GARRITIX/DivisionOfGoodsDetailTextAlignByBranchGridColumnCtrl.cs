@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;

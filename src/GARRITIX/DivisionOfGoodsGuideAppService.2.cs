@@ -7,19 +7,11 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Implementation.core.Sheets;
-using EVMETOR.ESHOP5.Domain.Interface;
-using Evmetor;
-using Evmetor.Log;
 using EVMETOR.ISHOP4.BLL;
 using System.Data;
 using System.Transactions;
-using EVMETOR.ESHOP5.Domain.Interface.GARRITIX;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Interface.Message;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,24 +1,11 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Quartz;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Barcode.Contract;
-using EVMETOR.ESHOP5.Domain.BD.Contract;
-using EVMETOR.ESHOP5.Domain.BigData.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Finance.Contract;
-using EVMETOR.ESHOP5.Domain.LogisticsGARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.OLS;
-using EVMETOR.ESHOP5.Domain.OLS.Contract;
-using EVMETOR.ESHOP5.Domain.RPM;
-using EVMETOR.ESHOP5.Domain.RPM.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EvmetorPayCore;
-using EVMETOR.ESHOP5.Domain.Report;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -27,8 +14,6 @@ using System.Web;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Drawing.Imaging;
-using EVMETOR.ESHOP5.Domain.MobilePay;
-using EVMETOR.ESHOP5.Application.Col.PromotionCalculate;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Domain.Order.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Data;
 

@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Transactions;
-using AutoMapper;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Mapper;
-using EVMETOR.ESHOP5.Application.Core.Util;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Logger;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.GARRITIX

@@ -6,8 +6,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
-using EVMETOR.ESHOP5.Domain.Payment.Contract;
-using EVMETOR.ESHOP5.Domain.Payment.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
@@ -23,10 +21,7 @@ using Newtonsoft.Json.Linq;
 using System.Web;
 using System.IO;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Pur.ValueObject;
 using Gma.QrCodeNet.Encoding;
-using EVMETOR.Common.SSO;
-using EVMETOR.Common;
 using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

@@ -1,13 +1,7 @@
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Application.Contract.GARRITIX;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.GARRITIX.Mapping;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
-using EVMETOR.ESHOP5.Domain.Common.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.PropertyChecks;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;

@@ -7,7 +7,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Domain;
-    using EVMETOR.ESHOP5.Domain.Model;
     using EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Infrastructure;
 

@@ -1,10 +1,6 @@
-using EVMETOR.ESHOP5.Application.Col.DTO.Print;
-using EVMETOR.ESHOP5.Application.Col.Orders;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Extensions;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.DTO.BASIC;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;

@@ -6,9 +6,6 @@ using System.Text;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.Ic.Contract;
-using EVMETOR.ESHOP5.Domain.Ic.Implement;
-using EVMETOR.ESHOP5.Infrastructure.DataAccess;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -18,10 +15,8 @@ using EVMETOR.ESHOP5.Common;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Application.BaseInterface;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

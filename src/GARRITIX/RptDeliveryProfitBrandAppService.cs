@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Application.Admin.Contract;
-using EVMETOR.ESHOP5.Application.Admin.Contract.DTO;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.DTO;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

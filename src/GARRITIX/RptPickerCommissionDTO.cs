@@ -1,12 +1,8 @@
 using System.Data.SqlClient;
-using Evmetor.Payments;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.BasicData.Contract;
-using EVMETOR.ESHOP5.Domain.BasicData.Implement;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;

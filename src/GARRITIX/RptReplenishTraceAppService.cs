@@ -2,8 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Dapper;
-using EVMETOR.ESHOP5.Infrastructure.EntityFramework;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Admin.Contract;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DTO.DM;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System;
 using System.Collections.Generic;

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // item's main_supcust. The join to d drops a sheet whose first four characters name no
             // branch. UNION removes rows that are identical in every column. trans_no is grouped
             // and selected, so a requisition row and a transfer row never merge.
-            string strSql = $@"
+            string strSql = @"
 SELECT  item_no ,
         branch_no ,
         branch_name ,

@@ -9,7 +9,6 @@ using System.Data;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.ApplicationDTO.Sys;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -6,12 +6,9 @@ using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.ServiceInterfaces;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.Implement.Services;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using AutoMapper;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.GARRITIX;
 

@@ -19,8 +19,6 @@ using System.Data;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Branch;
-using EVMETOR.ESHOP5.Domain.Branch;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

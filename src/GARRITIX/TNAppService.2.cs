@@ -5,19 +5,15 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Net;
 using System.Text;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Service.CheckService;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Resource;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.BusinessComplexType;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

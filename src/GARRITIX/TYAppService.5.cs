@@ -8,9 +8,7 @@ using EVMETOR.ISHOP4.BLL;
 using System.Linq.Expressions;
 using System.Data.Entity;
 using System.Data.SqlClient;
-using Evmetor.Log;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.Print;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -6,19 +6,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Service.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Service;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Service;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.EVMETORQueryProvider;
-using EVMETOR.ESHOP5.Domain.SYS.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
-using EVMETOR.ESHOP5.Domain.BD.Service;
-using EVMETOR.ESHOP5.Domain.BD.Contract;
-using EVMETOR.ESHOP5.Domain.CA.Contract;
-using EVMETOR.ESHOP5.Domain.REP.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -3,12 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Tools;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Entity;
-using EVMETOR.ESHOP5.Entity.OrderSheetEntity;
-using EVMETOR.ESHOP5.Domain.Core.Oper;
-using EVMETOR.ESHOP5.PublicComponent.Utils;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

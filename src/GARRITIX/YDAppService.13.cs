@@ -2,20 +2,11 @@ using System;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.ESHOP5.Common.IO;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.CacheSetting;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Service;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Domain.Core.Component;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Common.Utility;
-using EVMETOR.ESHOP5.Common.UtilityDB;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

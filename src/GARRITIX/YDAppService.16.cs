@@ -1,17 +1,12 @@
 using System.Linq;
 using System.Data;
-using Evmetor.Pay.TenPayCore;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.COL;
 using EVMETOR.ESHOP5.Application.GARRITIX;
-using EVMETOR.ESHOP5.Application.SALS;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Caching;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json;
 using System;

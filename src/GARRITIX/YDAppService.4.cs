@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Linq;

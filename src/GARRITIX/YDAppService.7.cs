@@ -7,25 +7,14 @@ using EVMETOR.ESHOP5.Domain;
 using System.Linq.Expressions;
 using System.Linq;
 using System.Transactions;
-using EVMETOR.ESHOP5.Application.Common.Core;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Services.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using Common.Log;
-using EVMETOR.ESHOP5.Application.SellGoods;
-using EVMETOR.ESHOP5.Application.Common.Pos99;
-using CKStore.Domain.Services;
-using EVMETOR.ESHOP5.Application.Service.BLL;
-using EVMETOR.ESHOP5.Common.Dtos;
 using Config = EVMETOR.ESHOP5.Appliceation.Common.Config;
 using Ab = EVMETOR.ESHOP5.Application.CKS_API.Abb;
 using System.Drawing.Imaging;
-using CKStore.Util;
-using CKStore.Util.Properties;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

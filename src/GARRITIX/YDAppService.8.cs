@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
-using EVMETOR.BLL;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Internal;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

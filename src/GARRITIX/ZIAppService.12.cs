@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.Application.DTO.Pur;
-using EVMETOR.ESHOP5.Application.DTO.Pos;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;

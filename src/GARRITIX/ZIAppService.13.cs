@@ -1,11 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.Application.Pur.Application;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;

@@ -8,15 +8,9 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Factories;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Internal.Validators.SheetValidators;
-using EVMETOR.ESHOP5.Infrastructure.ViewModel;
-using EVMETOR.ESHOP5.PublicComponent.BusinessQuery;
 using Quartz;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
-using EVMETOR.ESHOP5.Domain.OutsideService.CustomBusinessService;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,14 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.Application.DTO.GARRITIX;
-using EVMETOR.ESHOP5.Application.Pub;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.AutoMapper.Mapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Col;
-using EVMETOR.ESHOP5.Domain.Pub.Contract;
 using EF = EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
@@ -17,12 +10,9 @@ using System.Linq;
 using System.Web;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Service;
-using EVMETOR.ESHOP5.Domain.Pub;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Data.SqlClient;
-using CheckLibrary;
 using EVMETOR.ESHOP5.Domain.Pur;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

@@ -9,13 +9,7 @@ using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Application.Core.Contract;
-using EVMETOR.ESHOP5.Application.Core.Contract.com;
-using EVMETOR.ESHOP5.Domain.Models;
-using AutoMapper.QueryableExtensions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -1,29 +1,13 @@
 using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Interface.Core;
-using EVMETOR.ESHOP5.Domain.IRepositories.SM;
 using EVMETOR.ESHOP5.Entity;
-using System.Linq.Dynamic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Dal;
-using EVMETOR.ESHOP5.Application.Interface.Ops;
-using EVMETOR.ESHOP5.Application.PayObj;
-using EVMETOR.ESHOP5.PUC.Utils;
-using EVMETOR.ESHOP5.Application.Pay;
-using EVMETOR.ESHOP5.Entity.Pay;
-using EVMETOR.ESHOP5.Domain.IRepositories.Base;
-using EVMETOR.ESHOP5.Domain.Core.Interface.Query;
-using EVMETOR.Framework;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Core.Interface;
-using EVMETOR.ESHOP5.Entity.Pur;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.PublicComponent.BdFunc;
-using EVMETOR.ESHOP5.Application.BdCom;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

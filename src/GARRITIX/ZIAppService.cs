@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using Evmetor.Common.Log;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -23,13 +22,8 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Pur;
 using System.Transactions;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Domain.Stock.Contract;
 using EVMETOR.ESHOP5.Domain.Bas;
-using EVMETOR.ESHOP5.Domain.Pur.ValidateRule;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.Payments.PayApi;
-using EVMETOR.Payments;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Core.ColStore;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -6,22 +6,10 @@ using System.Data.Entity;
 
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.GARRITIX.IService;
-using EVMETOR.ESHOP5.Domain.GARRITIX.IService;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.Domain.GARRITIX.Model;
-using EVMETOR.ESHOP5.Domain.Msg.IService;
-using EVMETOR.ESHOP5.Domain.Msg.Model;
-using EVMETOR.ESHOP5.Domain.CC;
 using System.Transactions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.IService;
-using EVMETOR.ESHOP5.Domain.Core.Model;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Domain.Ar.IService;
-using EVMETOR.ESHOP5.Domain.Ar.Model;
-using EVMETOR.ESHOP5.Application.COL.GARRITIX.IService;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

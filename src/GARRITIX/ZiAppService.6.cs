@@ -3,25 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Basic;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Logistics;
-using EVMETOR.ESHOP5.Infrastructure.Core.Repo;
-using EVMETOR.ESHOP5.Application.Basic;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
-using EVMETOR.ESHOP5.Domain.Bas.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Common.Dictionay;
 using EVMETOR.ESHOP5.Application.GARRITIX;
-using EVMETOR.ESHOP5.Domain.Logistics.Contract;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.Domain.Common.Entity;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Application.Basic.BranchRegion;
 using System.Data;
-using EVMETOR.ESHOP5.Entity.Invoice;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

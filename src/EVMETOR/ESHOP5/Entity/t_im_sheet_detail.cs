@@ -29,7 +29,6 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? sale_price { get; set; }
         public decimal? sub_amt { get; set; }
         public decimal? tax { get; set; }
-        public string trans_no { get; set; }
         public DateTime? valid_date { get; set; }
         public decimal? valid_price { get; set; }
     }

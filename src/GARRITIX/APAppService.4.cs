@@ -261,7 +261,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
 
         #region 添加库存提示
-        List<StockModel> stockModel = new List<StockModel>();
+        List<KTStockModel> stockModel = new List<KTStockModel>();
         if (service.CurStockDisplay || service.TargetStockDisplay)
         {
             stockModel = service.QueryStock(currentBranchNo, stockNo, itemNoList);

@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             string desc = string.Empty;
             if (!string.IsNullOrEmpty(filterItemNoType)) desc = this.GetItemNoTypeDesc(filterItemNoType);
             var app = new DYAppService();
-            var lstStock = new List<StockModel>();
+            var lstStock = new List<KTStockModel>();
             //如果需要取库存则从库存表搜索出指定商品的库存
             if (app.CurStockDisplay || app.TargetStockDisplay)
             {

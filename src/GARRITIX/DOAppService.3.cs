@@ -8,7 +8,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using System.Linq.Expressions;
     using EVMETOR.ESHOP5.Domain.Common.Contract;
     using EVMETOR.ESHOP5.Entity;
-    using static EVMETOR.ESHOP5.PublicComponent.Common.ConstantSetting;
     using System.Data;
 
     /// <summary>

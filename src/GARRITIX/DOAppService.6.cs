@@ -489,7 +489,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             var _dySrv = new DYAppService();
             //查询库存
-            var lstStock = new List<StockModel>();
+            var lstStock = new List<KTStockModel>();
             // Stock is queried only when at least one stock column is shown. Otherwise lstStock
             // stays empty.
             var isSetMyStock = _sysSetSrv.GetSystemValByVarId("my_stock_display", "1", true) == "1";
@@ -562,8 +562,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 Predicate<DODetailDTO> predicate = null;
                 Func<DataRow, bool> where = null;
-                Func<StockModel, bool> whereMystock = null;
-                Func<StockModel, bool> whereOtherstock = null;
+                Func<KTStockModel, bool> whereMystock = null;
+                Func<KTStockModel, bool> whereOtherstock = null;
                 var result_item_no = itemNo.Trim();
                 idx++;
                 DODetailDTO item = null;
@@ -636,12 +636,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     {
                         // Stock figures come from the first stock row for the item, and 0 when
                         // none exists. Both are reassigned on every row of the same detail.
-                        detail.my_stock = lstStock.Where(whereMystock = ((StockModel c) => c.item_no == result_item_no)).
+                        detail.my_stock = lstStock.Where(whereMystock = ((KTStockModel c) => c.item_no == result_item_no)).
                             Select(c => c.stock_qty).FirstOrDefault();
                     }
                     if (isSetOtherStock)
                     {
-                        detail.other_stock = lstStock.Where(whereOtherstock = ((StockModel c) => c.item_no == result_item_no)).
+                        detail.other_stock = lstStock.Where(whereOtherstock = ((KTStockModel c) => c.item_no == result_item_no)).
                             Select(c => c.other_stock_qty).FirstOrDefault();
                     }
 

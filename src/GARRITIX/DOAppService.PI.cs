@@ -9,9 +9,7 @@ using System.Configuration;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using Newtonsoft.Json;
-using Common = EVMETOR.ESHOP5.Domain.General.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using ExceptionID = EVMETOR.ESHOP5.Entity.ExceptionID;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
         
 
-        public List<StockModel> QueryDY(string dBranchNo, List<string> itemNos)
+        public List<KTStockModel> QueryDY(string dBranchNo, List<string> itemNos)
         {
             string dsValue = sysSetSrv.GetSystemValByVarId("dy_sheet_one", "0", true);
             // Formatting and re-parsing drops the time of day, so a sheet whose valid_date is
@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                      where m.approve_flag == "1" && m.d_branch_no == dBranchNo.Substring(0, 4) && m.valid_date >= dt && itemNos.Contains(p.item_no)
                      && p.real_qty > (p.order_qty == null ? 0 : p.order_qty)
                      group p by p.item_no into k
-                     select new StockModel
+                     select new KTStockModel
                      {
                          item_no = k.Key,
                          dyqty = k.Sum(e => e.real_qty - (e.order_qty == null?0: e.order_qty))
@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                      where m.approve_flag == "1" && m.d_branch_no == dBranchNo.Substring(0, 4) && m.valid_date >= dt && itemNos.Contains(p.item_no)
                      && p.real_qty > (p.order_qty == null ? 0 : p.order_qty) && m.order_status != "2"
                      group p by p.item_no into k
-                     select new StockModel
+                     select new KTStockModel
                      {
                          item_no = k.Key,
                          dyqty = k.Sum(e => e.real_qty - (e.order_qty == null ? 0 : e.order_qty))

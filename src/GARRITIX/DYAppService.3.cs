@@ -189,7 +189,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             
 
 
-            var stocks = new List<StockModel>();
+            var stocks = new List<KTStockModel>();
             if (DYqty && dylist != null && dylist.Count > 0)
             {
                 var itemNos = dylist.Select(p => p.item_no).ToList();

@@ -44,5 +44,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             get { return _dyqty; }
             set { this._dyqty = value; }
         }
+        /// <summary>条码 of a line kept by barcode (stock type P); empty for stock kept by item.</summary>
+        public String item_barcode { get; set; }
+        /// <summary>库存类型 of the item.</summary>
+        public String stock_type { get; set; }
+        /// <summary>The branch the quantities are of.</summary>
+        public String branch_no { get; set; }
     }
 }

@@ -16,9 +16,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class YDAppService
     {
-        public List<StockModel> QueryDY(string dBranchNo,List<string> itemNos)
+        public List<KTStockModel> QueryDY(string dBranchNo,List<string> itemNos)
         {
-            IQueryable<StockModel> q;
+            IQueryable<KTStockModel> q;
             // Drops the time of day so sheets valid through today still match. The date is
             // formatted and parsed in the current culture.
             var dt = DateTime.Parse(DateTime.Now.ToString("d"));
@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             q = Repository.t_pm_sheet_detail.Join(Repository.t_pm_sheet_master, p => p.sheet_no, m => m.sheet_no, (p, m) => new
             {
                 p,m
-            }).Where(p => p.m.approve_flag == "1" && p.m.d_branch_no == dBranchNo.Substring(0,4) && p.m.valid_date >= dt && itemNos.Contains(p.p.item_no) && p.p.real_qty > (p.p.order_qty == null ? 0 : p.p.order_qty) ).GroupBy(p => p.p.item_no, p => p.p).Select(k=>new StockModel { item_no= k.Key,dyqty= k.Sum(e=>e.real_qty - (e.order_qty == null ? 0 : e.order_qty)) });
+            }).Where(p => p.m.approve_flag == "1" && p.m.d_branch_no == dBranchNo.Substring(0,4) && p.m.valid_date >= dt && itemNos.Contains(p.p.item_no) && p.p.real_qty > (p.p.order_qty == null ? 0 : p.p.order_qty) ).GroupBy(p => p.p.item_no, p => p.p).Select(k=>new KTStockModel { item_no= k.Key,dyqty= k.Sum(e=>e.real_qty - (e.order_qty == null ? 0 : e.order_qty)) });
             return q.ToList();
         }
     }

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //如果是选其他门店进行订货则不显示全部门店
             if (!string.IsNullOrWhiteSpace(fromBranchNo) && obj.isOtherStore)
             {
-                obj.StoreStock = obj.StoreStock.Where(s => s.BranchNo != Convert.ToString(fromBranchNo)).ToList();
+                obj.StoreStock = obj.StoreStock.Where(s => s.branch_no != Convert.ToString(fromBranchNo)).ToList();
             }
             // branchNo needs at least four characters. When the key is absent it is empty, and
             // Substring throws. Daily sums are matched on this four-character prefix.

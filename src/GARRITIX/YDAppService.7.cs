@@ -12,8 +12,6 @@ using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using Config = EVMETOR.ESHOP5.Appliceation.Common.Config;
-using Ab = EVMETOR.ESHOP5.Application.CKS_API.Abb;
 using System.Drawing.Imaging;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX

@@ -166,7 +166,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // Each of these three lookups reads a field straight off the first matching row, so a
             // row is expected for the item number, the brand and the category. Every call runs its
             // own repository query for each item converted.
-            dto.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
+            dto.package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             dto.item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == iteminfo.item_brand).item_brandname;
             // The brand code is copied as-is; the name above comes from the brand table.
             dto.item_brand = iteminfo.item_brand;

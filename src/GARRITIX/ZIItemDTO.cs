@@ -37,5 +37,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         public string supcust_no { get; set; }
         public string sup_name { get; set; }
+        /// <summary>The item's supplier at the branch (else its main supplier), which a purchase from a supplier must match.</summary>
+        public string vendor_code { get; set; }
+        /// <summary>The item type (combine_sta: ordinary, split, automatic conversion ...).</summary>
+        public string item_no_type { get; set; }
     }
 }

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 // The name of branch "000001" is read from the branch service on every get, and
                 // nothing is cached.
-                BranchDTO data = _branchSrv.GetBranchInfo("000001");
+                var data = _branchSrv.GetBranchInfo("000001");
                 return data.branch_name;
             }
         }

@@ -12,5 +12,11 @@ namespace EVMETOR.ESHOP5.Common
         {
             return first.CompareTo(second) >= 0 ? first : second;
         }
+
+        /// <summary>The larger of the two values, a missing value counting as the type's default (0).</summary>
+        public static T GetMax<T>(T? first, T? second) where T : struct, IComparable<T>
+        {
+            return GetMax(first.GetValueOrDefault(), second.GetValueOrDefault());
+        }
     }
 }

@@ -29,6 +29,12 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? sale_price { get; set; }
         public decimal? sub_amt { get; set; }
         public decimal? tax { get; set; }
+        /// <summary>
+        /// The sheet type is the master's (t_im_sheet_master.trans_no); the table has no such column, since the reports
+        /// join master and detail and name trans_no unqualified. Set by the quick DI receipt, not stored.
+        /// </summary>
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+        public string trans_no { get; set; }
         public DateTime? valid_date { get; set; }
         public decimal? valid_price { get; set; }
     }

@@ -100,6 +100,7 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         public DbSet<t_im_checkrecord_master> t_im_checkrecord_master { get; set; }
         public DbSet<t_im_comb_split_detail> t_im_comb_split_detail { get; set; }
         public DbSet<t_im_divisionofgoods_detail> t_im_divisionofgoods_detail { get; set; }
+        public DbSet<t_im_divisionofgoods_master> t_im_divisionofgoods_master { get; set; }
         public DbSet<t_im_flow> t_im_flow { get; set; }
         public DbSet<t_im_sheet_detail> t_im_sheet_detail { get; set; }
         public DbSet<t_im_sheet_master> t_im_sheet_master { get; set; }

@@ -5,8 +5,13 @@ namespace EVMETOR.ESHOP5.Domain.Common.Contract
     /// <summary>
     /// A price of an item.
     /// </summary>
-    public class PriceDTO
+    public class PriceDTO : EVMETOR.ESHOP5.Common.ItemPrice
     {
+        /// <summary>ItemNo, Price and BatchPrice (the wholesale lookup's price) read the item_no and price of this row.</summary>
+        public override string ItemNo { get { return item_no; } set { item_no = value; } }
+        public override decimal? Price { get { return price; } set { price = value; } }
+        public override decimal? BatchPrice { get { return price; } set { price = value; } }
+
         public string item_no { get; set; }
 
         public decimal? price { get; set; }

@@ -1,0 +1,36 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using Newtonsoft.Json;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// APDetailDTO
+    /// </summary>
+    public class APDetailDTO : BaseBusinessDetailDTO
+    {
+    
+        public decimal? avg_rate { get; set; }
+
+        public string box_conn_qty { get; set; }
+
+        public decimal? my_stock { get; set; }
+
+        public decimal? num { get; set; }
+
+        public decimal? other_stock { get; set; }
+
+        [JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? produce_date { get; set; }
+
+        public string product_area { get; set; }
+
+        public decimal? sale_price { get; set; }
+
+        public decimal? sale_total { get; set; }
+
+        [JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? valid_date { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using Newtonsoft.Json;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// CHItemDTO
+    /// </summary>
+    public class CHItemDTO : BaseItemDTO
+    {
+    
+        public string box_conn_qty { get; set; }
+
+        public string product_area { get; set; }
+
+        public decimal? sale_price { get; set; }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using Newtonsoft.Json;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// DIMasterDTO
+    /// </summary>
+    public class DIMasterDTO : BaseBusinessMasterDTO
+    {
+    
+        public string branch_no { get; set; }
+
+        public string d_branch_no { get; set; }
+
+        public string order_man { get; set; }
+
+        public string package_list { get; set; }
+
+        public string sup_no { get; set; }
+
+        public string voucher_no { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using Newtonsoft.Json;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// InternalPayDTO
+    /// </summary>
+    public class InternalPayDTO
+    {
+    }
+}

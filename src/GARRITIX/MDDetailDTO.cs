@@ -1,0 +1,40 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using Newtonsoft.Json;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// MDDetailDTO
+    /// </summary>
+    public class MDDetailDTO : BaseBusinessDetailDTO
+    {
+    
+        public decimal? avg_rate { get; set; }
+
+        public bool isabort { get; set; }
+
+        public string place_name { get; set; }
+
+        public string place_no { get; set; }
+
+        [JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? produce_date { get; set; }
+
+        public string product_area { get; set; }
+
+        public decimal? purchase_price { get; set; }
+
+        public decimal? sale_price { get; set; }
+
+        public decimal? sale_total { get; set; }
+
+        public decimal? scheme_price { get; set; }
+
+        public decimal? sheet_price { get; set; }
+
+        [JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? valid_date { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using Newtonsoft.Json;
+
+namespace EVMETOR.ESHOP5.Application.GARRITIX
+{
+    /// <summary>
+    /// MDItemDTO
+    /// </summary>
+    public class MDItemDTO : BaseItemDTO
+    {
+    
+        public string product_area { get; set; }
+
+        public decimal? sale_price { get; set; }
+    }
+}

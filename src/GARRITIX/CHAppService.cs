@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Data.Entity;
 using System.Data.Entity.Core;
 using System.Data.SqlClient;
@@ -20,8 +19,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using EVMETOR.ESHOP5.Infrastructure.Entity;
 using EVMETOR.ISHOP4.BLL;
 
 #endregion

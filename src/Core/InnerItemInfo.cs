@@ -121,5 +121,15 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string pro_code7 { get; set; }
         public string pro_code8 { get; set; }
         public string pro_code9 { get; set; }
+
+        /// <summary>The stock counted on the check sheet in progress (盘点单库存).</summary>
+        public decimal? cr_stock_qty { get; set; }
+
+        /// <summary>The item type (combine_sta) as the count sheet's item-type filter reads it.</summary>
+        public string item_feature
+        {
+            get { return combine_sta; }
+            set { combine_sta = value; }
+        }
     }
 }

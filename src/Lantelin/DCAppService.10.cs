@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DAL.Lantelin;
 using EVMETOR.ESHOP5.Domain.Lantelin;
 using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
-using EVMETOR.ESHOP5.Domain.SM;
-using EVMETOR.ESHOP5.Domain.SM.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Lantelin;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain;
@@ -101,7 +97,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // Length is taken from the trimmed barcode before item_no is replaced by the
                 // parsed code.
                 int len = item_no.Trim().Length;
-                FreshItemParse(FreshItemPrefix, item_no.Trim(), ref out_msg, ref isPrice, ref isActRma, ref out_num, ref out_fresh_price);
+                FreshItemParse(FreshItemPrefix, item_no.Trim(), out out_msg, out isPrice, out isActRma, out out_num, out out_fresh_price);
                 // Only isPrice from FreshItemParse marks success; out_msg is then used as the item
                 // code.
                 if (isPrice)

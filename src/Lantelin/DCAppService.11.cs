@@ -12,16 +12,8 @@ using EVMETOR.ESHOP5.Application.Stm;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using System.Transactions;
-using EVMETOR.ESHOP5.Domain.Factories;
-using EVMETOR.ESHOP5.Domain.Core.Models;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.mssql;
-using EVMETOR.ESHOP5.Domain.Cmt;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Common.Tools;
 using System.Data.SqlTypes;
-using EVMETOR.ESHOP5.Domain.Cmt.Repository;
-using EVMETOR.ESHOP5.Domain.Hrm.Entities;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,15 +1,10 @@
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.AttributeEx;
-using EVMETOR.ESHOP5.Application.Core.Domain;
-using EVMETOR.ESHOP5.Application.External_System;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Helper;
 using System.Data.Entity;
 using System.Linq;
 using System.Transactions;
-using EVMETOR.ESHOP5.Application.Mis.Pos;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

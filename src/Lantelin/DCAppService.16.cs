@@ -1,4 +1,3 @@
-using AutoMapper;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Lantelin;
@@ -6,7 +5,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Code;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using EVMETOR.Common;
 using System.Linq.Expressions;
 
 using System.Drawing.Imaging;

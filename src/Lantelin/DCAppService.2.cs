@@ -5,14 +5,10 @@ using Microsoft.CSharp.RuntimeBinder;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Filters;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq;
-using Evmetor.Payments.Core.Common;
 using System.Data;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.SmsService;
-using EVMETOR.ESHOP5.Infrastructure.DBUtility;
 using System.Data.Entity;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

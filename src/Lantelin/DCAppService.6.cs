@@ -9,8 +9,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.EF;
-using EVMETOR.ESHOP5.Domain.Repo.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 
@@ -53,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // of the scanned code.
             if (!string.IsNullOrEmpty(freshCode) && itemNo.StartsWith(freshCode))
             {
-                FreshItemParse(freshCode, itemNo.Trim(), ref itemNoNew, ref isFreshCode, ref isEofSeparator, ref freshPrice, ref weight);
+                FreshItemParse(freshCode, itemNo.Trim(), out itemNoNew, out isFreshCode, out isEofSeparator, out freshPrice, out weight);
                 if (isFreshCode)
                 {
                     itemNo = itemNoNew;
@@ -172,7 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
                 // Items absent from the price list keep their current price. A found price is
                 // written to both price and price_sale.
-                var price = priceLst.FirstOrDefault(pLst => pLst.itemNo == p.item_no);
+                var price = priceLst.FirstOrDefault(pLst => pLst.item_no == p.item_no);
                 if (price != null)
                 {
                     p.price = price.price;

@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             decimal numAmount = 0;      //生鲜数量
             if (!string.IsNullOrEmpty(fresh_prefix) && itemNo.StartsWith(fresh_prefix))
             {
-                FreshItemParse(fresh_prefix, itemNo.Trim(), ref freshItemNo, ref hasFreshItemNo, ref hasBarcodePrice, ref barcodePrice, ref numAmount);
+                FreshItemParse(fresh_prefix, itemNo.Trim(), out freshItemNo, out hasFreshItemNo, out hasBarcodePrice, out barcodePrice, out numAmount);
                 if (hasFreshItemNo)
                 {
                     itemNo = freshItemNo;

@@ -3,9 +3,7 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Application.Col;
 
-using EVMETOR.ESHOP5.Domain.Exceptions;
 using System;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;

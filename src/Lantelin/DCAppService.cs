@@ -1,21 +1,12 @@
 using System.Web.UI;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Cr;
-using EVMETOR.ESHOP5.Application.Rds;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Payment.Contract.Model;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Integration.RDS;
-using EVMETOR.ESHOP5.Infrastructure.Payment.Common.Constant;
-using EVMETOR.ESHOP5.Infrastructure.Print;
-using EVMETOR.ESHOP5.Infrastructure.Resouce;
-using EVMETOR.ESHOP5.Infrastructure.Util;
-using EVMETOR.ESHOP5.Infrastructure.WebSrvInvocation;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,7 +19,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
 using System.Transactions;
-using EVMETOR.ESHOP5.Application.Cust;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,9 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Dto;
-using Dic = EVMETOR.ESHOP5.Application.Core.DynamicPropertyDictionary;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.RedisCacheConfig;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

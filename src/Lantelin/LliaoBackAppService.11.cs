@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -10,29 +9,14 @@ using Newtonsoft.Json;
 using System.Data.Entity;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Core.Services;
-using EVMETOR.ESHOP5.Application.Cm;
 using EVMETOR.ESHOP5.Common;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Member.Contract;
-using EVMETOR.ESHOP5.Domain.Member;
-using EVMETOR.ESHOP5.Application.Pos;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.SmsSendSrv.Contract;
 using System.Data;
-using EVMETOR.ESHOP5.Application.Core.Attribute;
-using EVMETOR.ESHOP5.Domain.SYS.Contract;
 using Newtonsoft.Json.Converters;
-using EVMETOR.ESHOP5.Common.Interface;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Infrastructure.Base;
-using EVMETOR.ESHOP5.Infrastructure.App;
-using EVMETOR.ESHOP5.Common.App;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Application.Core.Common;
-using EVMETOR.ESHOP5.Application.Smn;
 namespace EVMETOR.ESHOP5.Application.Lantelin {
     public partial class LliaoBackAppService  {
         /// <summary>

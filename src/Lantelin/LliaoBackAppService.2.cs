@@ -116,8 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             mstDTO.oper_name = operName;
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.sheet_amt = master.sheet_amt;
-            // print_num is non-nullable on the entity and wrapped for the DTO.
-            mstDTO.print_num = new int?(master.print_num);
+            mstDTO.print_num = master.print_num;
         }
         protected override void DealUpdateReturnMasterDTO(LliaoBackMasterDTO mstDTO, t_ms_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Interface.Lantelin;
-using EVMETOR.ESHOP5.Application.MapperConfig;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Interface.Pos;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Infrastructure.Utilities;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Lantelin;
 using EVMETOR.ESHOP5.AutoMapper;

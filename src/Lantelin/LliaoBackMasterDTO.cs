@@ -1,6 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Filter;
-using EVMETOR.ESHOP5.Domain.BaseParty;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

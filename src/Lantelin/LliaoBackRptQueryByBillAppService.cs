@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
     /// <summary>

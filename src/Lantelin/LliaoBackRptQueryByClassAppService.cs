@@ -1,11 +1,7 @@
-using ESHOP.BUSINESSLOGIC;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Core.Enum;
-using EVMETOR.ESHOP5.Application.ISHOP5.Core.DataAccess;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Platform.ORM;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -6,22 +6,10 @@ using System.Data.SqlClient;
 
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Operation.VO;
-using EVMETOR.ESHOP5.Domain.Operation.Sheet;
-using EVMETOR.ESHOP5.Domain.Operation.Contract;
-using EVMETOR.ESHOP5.Domain.Operation.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.VO;
-using EVMETOR.ESHOP5.Domain.BasicData;
-using EVMETOR.ESHOP5.Common.Exception;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Implement;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.DTO;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

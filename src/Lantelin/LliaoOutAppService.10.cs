@@ -7,10 +7,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Application.Core.BusinessParterService;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Core.Consts;
-using EVMETOR.ESHOP5.Application.Core.ExportImport;
 using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Data;
 using System.Linq.Expressions;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.Domain.Models;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;

@@ -5,12 +5,9 @@ using System.Net;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Enums;
-using Evmetor.Payments.Core;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.ConstElement;
-using EVMETOR.ESHOP5.PublicComponent.Common;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

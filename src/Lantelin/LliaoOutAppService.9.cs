@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Repos;
 using EVMETOR.ESHOP5.Entity;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Core.Domains;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

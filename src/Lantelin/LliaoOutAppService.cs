@@ -16,11 +16,9 @@ using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
 
 using EVMETOR.ESHOP5.Domain.Lantelin.Implement;
 
-using EVMETOR.ESHOP5.Domain.Lantelin.Models;
 
 using EVMETOR.ESHOP5.Entity;
 
-using EVMETOR.ESHOP5.Entity.DTO;
 
 using System;
 

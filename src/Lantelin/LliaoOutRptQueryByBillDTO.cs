@@ -1,5 +1,4 @@
 using System;
-using EVMETOR.ESHOP5.Application.Core.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Entity.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,6 +1,5 @@
 using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Entity.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

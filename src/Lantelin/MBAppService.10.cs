@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // excluded type, the call fails with a message and returns 0.
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    itemList = itemList.Where(x => x.item_no_type != filterItemNoType).ToList();
+                    itemList = itemList.Where(x => x.combine_sta != filterItemNoType).ToList();
                     if (itemList.Count == 0)
                     {
                         string itemNoTypeDesc = GetItemNoTypeDesc(filterItemNoType);

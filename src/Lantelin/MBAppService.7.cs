@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.DataContext;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Data.SqlClient;
@@ -7,7 +6,6 @@ using System.Net;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Core.Extention;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using System.Text;

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
-using Evmetor.Payments;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,6 +1,4 @@
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Dto.BD;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -11,7 +9,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
 using EVMETOR.ESHOP5.Domain.Lantelin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;

@@ -5,8 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using Evmetor.Common.Uow;
-using EVMETOR.ESHOP5.Infrastructure.Uow;
 using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin

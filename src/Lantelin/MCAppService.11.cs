@@ -1,9 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Lantelin.Run;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Constant;
-using EVMETOR.ESHOP5.Infrastructure.Element.Dao;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -2,20 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using AutoMapper;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Dto.Common;
 using System.Data.Entity;
-using EVMETOR.Payments.Core;
-using EVMETOR.ESHOP5.Application.Frm;
 using System.Data;
-using EVMETOR.ESHOP5.Application.Inf;
 using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Domain.PmtOrderMaster;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin

@@ -17,17 +17,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
     public partial class MCAppService
     {
 
-        /// <summary>
-        /// 是否支持导入选择
-        /// </summary>
-        public override bool ImportChoose
-        {
-            get
-            {
-                return true;
-            }
-        }
-
 
         /// <summary>
         /// 查询单号

@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Query;
 using EVMETOR.ESHOP5.Domain;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.AutoMapper;
@@ -14,7 +13,6 @@ using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Model;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

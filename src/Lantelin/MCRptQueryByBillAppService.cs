@@ -7,12 +7,7 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Core;
-using EVMETOR.ESHOP5.Repository.Core;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Entity.Lantelin;
-using EVMETOR.ESHOP5.Entity.Common;
-using EVMETOR.ESHOP5.Entity.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 namespace EVMETOR.ESHOP5.Application.Lantelin

@@ -5,16 +5,12 @@ using System.Text;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 
-using EVMETOR.ESHOP5.Entity.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Core;
-using EVMETOR.ESHOP5.Repository.Core;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Entity.Lantelin;
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {
     /// <summary>

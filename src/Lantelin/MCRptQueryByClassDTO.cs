@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Entity.Admin;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin

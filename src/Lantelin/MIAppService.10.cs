@@ -1,5 +1,3 @@
-using AutoMapper;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;

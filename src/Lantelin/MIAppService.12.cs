@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using CheckLibrary;
-using EVMETOR.ESHOP5.Common.Cache;
 using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
@@ -98,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // wildcard pattern.
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    opItems = opItems.Where(e => e.item_type == filterItemNoType).ToList();
+                    opItems = opItems.Where(e => e.combine_sta == filterItemNoType).ToList();
                     if (opItems.Count == 0)
                     {
                         var typeDesc = GetItemNoTypeDesc(filterItemNoType);

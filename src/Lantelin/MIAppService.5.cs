@@ -6,15 +6,11 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Core.ValueObject;
-using EVMETOR.ESHOP5.Application.Col.Coordination.Dto;
-using EVMETOR.ESHOP5.Domain.Common.Entity;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.Common.DataUtility;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -5,15 +5,12 @@ using System.Web;
 
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Dto;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
-using EVMETOR.ESHOP5.Domain.Lantelin.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Utility;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -10,12 +9,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Sale.Contract;
-using EVMETOR.ESHOP5.Domain.Sale.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
-using EVMETOR.ESHOP5.Entity.Model;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,13 +1,7 @@
-using EVMETOR.ESHOP5.Application.Contract.Lantelin;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DTO.Lantelin;
-using EVMETOR.ESHOP5.Application.DTO.Lantelin.Dao;
-using EVMETOR.ESHOP5.Application.DTO.Till;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Common.Api;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Lantelin;
 using System;
 using System.Collections.Generic;
 using System.Data;

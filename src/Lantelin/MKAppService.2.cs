@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.BD.Contract;
 using System.Data.SqlClient;
 using System.Data.Entity.Infrastructure;
 using System.Data;

@@ -7,15 +7,11 @@ using EVMETOR.ESHOP5.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
-using Evmetor.Payments;
 using System.Web;
 using Gma.QrCodeNet.Encoding.Net35;
 using System.Web.Hosting;
 using System.Net.Http;
 using System.Net.Security;
-using EVMETOR.ESHOP5.Application.Core.Calculator;
-using EVMETOR.ESHOP5.Application.Service;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

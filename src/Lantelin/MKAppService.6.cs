@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.DB;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

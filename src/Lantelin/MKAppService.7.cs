@@ -1,12 +1,10 @@
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.RequestResult;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.DbEfDAO;
 using System.ComponentModel.Design;
 using EVMETOR.ESHOP5.Common;
 using System.Text;

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.PublicComponent.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

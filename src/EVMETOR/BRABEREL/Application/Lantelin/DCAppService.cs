@@ -1,58 +1,23 @@
-using EVMETOR.BRABEREL.Application.Core;
-using EVMETOR.BRABEREL.Domain.Admin.Contract;
-using EVMETOR.BRABEREL.Domain.Bas.Contract;
-using EVMETOR.BRABEREL.Domain.Common.Contract;
-using EVMETOR.BRABEREL.Domain.Core;
-using EVMETOR.BRABEREL.Domain.Lantelin.Contract;
-using EVMETOR.BRABEREL.Domain.Lantelin.Implement;
-using EVMETOR.BRABEREL.Domain.Admin.Implement;
-using EVMETOR.BRABEREL.Domain.Bas.Implement;
-using EVMETOR.BRABEREL.Domain.Common.Implement;
-using EVMETOR.BRABEREL.Entity;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Bas.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
+using EVMETOR.ESHOP5.Domain.Lantelin.Implement;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace EVMETOR.BRABEREL.Application.Lantelin
+namespace EVMETOR.ESHOP5.Application.Lantelin
 {
     public partial class DCAppService : BaseSheetAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO,
         t_im_check_master, t_im_check_detail>
     {
-        private IDCSetting _crSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IPriceService _priceSrv;
-        private IOperGrantService _grantSrv;
-        private IBranchService _branchSrv;
-
-        public DCAppService()
-            : base(new DCValidator())
-        {
-            _crSetSrv = new DCSetting();
-            _sheetNoSrv = new SheetNoService();
-            _priceSrv = new PriceService();
-            _grantSrv = new OperGrantService();
-            _branchSrv = new BranchService();
-        }
-
-        protected virtual IDCValidator Validator { get { return (IDCValidator)SheetValidator; } }
-
-        protected override void BeforeNewSave(t_im_check_master master, List<t_im_check_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            decimal? mstQty;
-            mstQty = 0;
-            foreach (var detail in details)
-            {
-                // Same total as on update: null quantity or price counts as 0, and an empty detail
-                // list gives 0.
-                mstQty += (detail.real_qty ?? 0) * (detail.sale_price ?? 0); ;
-            }
-
-             
-            master.sheet_amt = mstQty;
-
-        }
-
 
         protected override void BeforeUpdateSave(t_im_check_master master, List<t_im_check_detail> details, List<t_im_check_detail> addedDetails,
            List<t_im_check_detail> deletedDetails, List<t_im_check_detail> updatedDetails, string operId, string branchNo)
@@ -89,95 +54,6 @@ namespace EVMETOR.BRABEREL.Application.Lantelin
             // Commits the count record flags here, ahead of the sheet save itself.
             Repository.Save();
             master.sheet_amt = mstQty;
-        }
-
-        
-
-        protected override t_im_check_master CreateNewMaster(DCMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields no master.
-            if (dto == null)
-                return null;
-            var master = new t_im_check_master();
-            master.branch_no = dto.branch_no;
-            master.memo = dto.memo;
-            master.check_no = dto.check_no ?? "";
-            master.voucher_no = dto.voucher_no;
-            master.oper_range = "4";
-			master.check_cls = dto.check_cls;
-            master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            // The sheet number is drawn from the "DC" series for the operator's branch, not for
-            // dto.branch_no.
-            master.sheet_no =_sheetNoSrv.GetSheetNo("DC", branchNo);
-            // branchNo must have at least 4 characters, or Substring throws.
-            master.branch_flag=branchNo.Substring(0,4);
-
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.trans_no = "DC";
-            master.voucher_no = dto.voucher_no;
-
-            return master;
-
-        }
-
-        protected override t_im_check_master CreateUpdateMaster(DCMasterDTO dto, string operId, string branchNo)
-        {
-
-            var master = new t_im_check_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.check_no = dto.check_no ?? "";
-            master.voucher_no = dto.voucher_no;
-            master.oper_range = "4";
-			master.check_cls = dto.check_cls;
-            // Same 4-character rule on branchNo as for a new sheet.
-            master.branch_flag = branchNo.Substring(0,4);
-            master.memo = dto.memo;
-            master.time_stamp = dto.time_stamp;
-            // Every update puts the sheet back to not approved.
-            master.approve_flag = ApproveFlag.NotApproved;
-
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(DCMasterDTO mstDTO, t_im_check_master master,
-            string operId, string operName, string branchNo, string branchName)
-        {
-
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-           
-        }
-
-        protected override void DealUpdateReturnMasterDTO(DCMasterDTO mstDTO, t_im_check_master master, string operId, string operName, string branchNo, string branchName)
-        {
-
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override t_im_check_detail CreateDetail(string sheetNo, DCDetailDTO dto)
-        {
-            var detail = new t_im_check_detail();
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            detail.item_no = dto.item_no;
-            detail.memo = dto.memo;
-            detail.sale_price = dto.sale_price;
-            detail.real_qty = dto.real_qty;
-            detail.sheet_no = sheetNo;
-            detail.item_barcode = dto.item_barcode;
-            // The stored in_price comes from the DTO's cost_price.
-            detail.in_price = dto.cost_price;
-            detail.stock_qty = dto.stock_qty;
-			detail.memo = dto.memo;
-            return detail;
         }
 
         protected override List<System.Linq.Expressions.Expression<Func<t_im_check_master, object>>> GetMasterUpdateProperties()

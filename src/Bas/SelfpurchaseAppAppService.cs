@@ -1,3 +1,4 @@
+using ItemDTO = EVMETOR.ESHOP5.Application.Lantelin.ItemDTO;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;

@@ -1,3 +1,4 @@
+using ItemDTO = EVMETOR.ESHOP5.Application.Lantelin.ItemDTO;
 using System;
 using System.Collections.Generic;
 using System.Linq;

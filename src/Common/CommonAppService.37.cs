@@ -1,3 +1,4 @@
+using ItemDTO = EVMETOR.ESHOP5.Application.Lantelin.ItemDTO;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;

@@ -194,18 +194,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         public string itemClsName { get; set; }
         public string itemClsNo { get; set; }
     }
-    public class ItemDTO
-    {
-        public string item_name { get; set; }
-        public string item_no { get; set; }
-        public string item_rem { get; set; }
-        public string item_size { get; set; }
-        public string item_subno { get; set; }
-        public string item_supcust { get; set; }
-        public string product_area { get; set; }
-        public decimal? sale_price { get; set; }
-        public string unit_no { get; set; }
-    }
     public class ItemParamDTO
     {
         public string id { get; set; }

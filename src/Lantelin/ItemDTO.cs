@@ -122,5 +122,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 assUnit = value;
             }
         }
+        /// <summary>
+        /// 產地
+        /// </summary>
+        public string product_area { get; set; }
     }
 }

@@ -2309,7 +2309,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         protected void RefreshImportDetailDTO(LliaoOutDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
 
         {
-
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
 

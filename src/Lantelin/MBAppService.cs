@@ -633,7 +633,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         protected void RefreshImportDetailDTO(MBDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
         {
-
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
         /// <summary>

@@ -1222,6 +1222,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         protected void RefreshImportDetailDTO(MCDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
         {
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
         private MCItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,

@@ -1115,7 +1115,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         protected void RefreshImportDetailDTO(MIDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
         {
-            return;
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
         /// <summary>

@@ -1282,6 +1282,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
         protected void RefreshImportDetailDTO(MKDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
         {
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
         public override List<MKItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)

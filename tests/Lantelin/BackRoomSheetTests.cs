@@ -1,0 +1,202 @@
+// The back-room sheets of store TL01 (J4) through the program's handler: in-store bakery receipt (MB),
+// assembly (MC), processing (MI), stock adjustment (MK), tally out (ME, LliaoOut) and slow-seller return (RE,
+// LliaoBack). Each looks an item up, is saved, read back, changed, approved, and then kept from deletion, while
+// an unapproved sheet is deleted; bundled and auto-processed items on a sheet become their components; and
+// each imports its lines from a file the test writes, listing the unknown codes in a file under ExportFiles.
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using EVMETOR.ESHOP5.Tests.Adm;
+using EVMETOR.ESHOP5.Tests.Rtm;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Lantelin
+{
+    [Collection("web")]
+    public class BackRoomSheetTests : IDisposable
+    {
+        private readonly WebHostFixture _web;
+
+        public BackRoomSheetTests(WebHostFixture web)
+        {
+            _web = web;
+            LantelinSeed.Items();
+            LantelinSeed.DropSheets();
+        }
+
+        public void Dispose()
+        {
+            LantelinSeed.DropSheets();
+        }
+
+        private JObject Call(string service, string method, JObject args)
+        {
+            return Api.Call(_web, "Lantelin/" + service + "/" + method, args, "1001", LantelinSeed.Store);
+        }
+
+        private static JObject Master(string sheetNo = null)
+        {
+            var master = new JObject
+            {
+                ["branch_no"] = LantelinSeed.Store, ["order_man"] = "TLO1", ["memo"] = "早班", ["bom_branch_no"] = LantelinSeed.Store,
+                ["bom_item_no"] = "TLR01", ["Com_item_qty"] = 1, ["com_item_qty"] = 1
+            };
+            if (sheetNo != null)
+                master["sheet_no"] = sheetNo;
+            return master;
+        }
+
+        private static JObject Line(string item, decimal qty, decimal price, decimal salePrice, decimal flowId = 0)
+        {
+            return new JObject
+            {
+                ["flow_id"] = flowId, ["item_no"] = item, ["real_qty"] = qty, ["price"] = price, ["valid_price"] = price,
+                ["sale_price"] = salePrice, ["sub_amt"] = qty * price
+            };
+        }
+
+        private static JObject Save(JObject master, JArray lines, JArray added = null, JArray deleted = null, JArray updated = null)
+        {
+            return new JObject
+            {
+                ["mstDTO"] = master, ["detDTOs"] = lines, ["addedDetDTOs"] = added, ["deletedDetDTOs"] = deleted, ["updatedDetDTOs"] = updated,
+                ["operId"] = "1001", ["operName"] = "admin", ["branchNo"] = LantelinSeed.Store, ["branchName"] = "后厨店", ["err"] = ""
+            };
+        }
+
+        private static DataTable Stored(string sheetNo)
+        {
+            return TestDb.Table("SELECT item_no, real_qty, valid_price, sub_amt FROM t_ms_sheet_detail WHERE sheet_no = @n ORDER BY item_no", "@n", sheetNo);
+        }
+
+        private static DataRow StoredMaster(string sheetNo)
+        {
+            return TestDb.Table("SELECT trans_no, approve_flag, confirm_man, sheet_amt FROM t_ms_sheet_master WHERE sheet_no = @n", "@n", sheetNo).Rows[0];
+        }
+
+        [Theory]
+        [InlineData("MBAppService", "MB")]
+        [InlineData("MCAppService", "MC")]
+        [InlineData("MIAppService", "MI")]
+        [InlineData("MKAppService", "MK")]
+        [InlineData("LliaoOutAppService", "ME")]
+        [InlineData("LliaoBackAppService", "RE")]
+        public void Sheet_is_saved_read_back_changed_approved_and_then_kept(string service, string transNo)
+        {
+            JObject found = Call(service, "GetItems", new JObject
+            {
+                ["stockNo"] = LantelinSeed.Store,
+                ["queryParams"] = new JObject { ["itemNo"] = "TLR01", ["isItemExactMatch"] = true, ["branchNo"] = LantelinSeed.Store,
+                    ["filterItemNoType"] = "", ["requirePlace"] = "", ["discount"] = "", ["popPageSizeSet"] = 200 },
+                ["curOperId"] = "1001", ["curBranchNo"] = LantelinSeed.Store, ["msg"] = ""
+            });
+            Assert.Equal(1, (int)found["result"]);
+            Assert.Equal(4m, (decimal)found["out"]["itemDTO"]["price"]);
+            Assert.Equal(20m, (decimal)found["out"]["itemDTO"]["stock_qty"]);
+
+            JObject saved = Call(service, "SaveSheet", Save(Master(), new JArray(Line("TLR01", 5, 4, 8))));
+            Assert.Equal("", (string)saved["out"]["err"]);
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            Assert.StartsWith(transNo + LantelinSeed.Store, sheetNo);
+            Assert.Equal(transNo, ((string)StoredMaster(sheetNo)["trans_no"]).Trim());
+
+            var lines = (JArray)Call(service, "GetDetails", new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 50, ["sort"] = null, ["asc"] = true })["result"];
+            JToken bread = lines.Single();
+            Assert.Equal("吐司", (string)bread["item_name"]);
+            Assert.Equal(5m, (decimal)bread["real_qty"]);
+            Assert.Equal(40m, (decimal)bread["sale_total"]);
+
+            JObject milk = Line("TLC01", 2, 2, 3);
+            JObject breadLine = Line("TLR01", 5, 4, 8, (decimal)bread["flow_id"]);
+            JObject changed = Call(service, "SaveSheet", Save(Master(sheetNo), new JArray(breadLine, milk), added: new JArray(milk)));
+            Assert.Equal("", (string)changed["out"]["err"]);
+            DataTable stored = Stored(sheetNo);
+            Assert.Equal(new[] { "TLC01", "TLR01" }, stored.Rows.Cast<DataRow>().Select(r => ((string)r["item_no"]).Trim()).ToArray());
+            Assert.Equal(24m, Convert.ToDecimal(StoredMaster(sheetNo)["sheet_amt"]));
+
+            JObject approved = Call(service, "ApproveSheet", new JObject
+            {
+                ["mstDTO"] = Master(sheetNo), ["detDTOs"] = new JArray(breadLine), ["operId"] = "1001", ["operName"] = "admin",
+                ["branchNo"] = LantelinSeed.Store, ["branchName"] = "后厨店", ["err"] = ""
+            });
+            Assert.Equal("", (string)approved["out"]["err"]);
+            Assert.True((bool)approved["result"]["isApproved"]);
+            DataRow master = StoredMaster(sheetNo);
+            Assert.Equal("1", ((string)master["approve_flag"]).Trim());
+            Assert.Equal("1001", ((string)master["confirm_man"]).Trim());
+
+            JObject kept = Call(service, "DeleteSheet", new JObject { ["sheetNo"] = sheetNo, ["operId"] = "1001", ["branchNo"] = LantelinSeed.Store, ["err"] = "" });
+            Assert.False((bool)kept["result"]);
+            Assert.Equal("单据已被审核，不允许删除该单据！", (string)kept["out"]["err"]);
+
+            string draft = (string)Call(service, "SaveSheet", Save(Master(), new JArray(Line("TLC01", 1, 2, 3))))["result"]["sheet_no"];
+            JObject deleted = Call(service, "DeleteSheet", new JObject { ["sheetNo"] = draft, ["operId"] = "1001", ["branchNo"] = LantelinSeed.Store, ["err"] = "" });
+            Assert.True((bool)deleted["result"], (string)deleted["out"]["err"]);
+            Assert.Equal(0, Stored(draft).Rows.Count);
+            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_ms_sheet_master WHERE sheet_no = @n", "@n", draft)));
+        }
+
+        [Fact]
+        public void Bundled_and_auto_processed_items_of_a_bakery_receipt_become_their_components()
+        {
+            Api.Call(_web, "Vas/VASSettingAppService/SaveSetting", new { dic = new JObject { ["Open_Auto_Process"] = "1" } });
+            try
+            {
+                JObject saved = Call("MBAppService", "SaveSheet", Save(Master(),
+                    new JArray(Line("TLR01", 5, 4, 8), Line("TLB01", 3, 10, 20), Line("TLP01", 2, 9, 15))));
+                Assert.Equal("商品【TLP01】是自动加工商品，将被转换成成分商品出库!", (string)saved["out"]["err"]);
+                string sheetNo = (string)saved["result"]["sheet_no"];
+
+                // 3 bundles hold 6 milk and 3 buns, 2 sandwiches 6 buns; priced at the components' prices.
+                DataTable stored = Stored(sheetNo);
+                Assert.Equal(new[] { "TLC01:6:12", "TLC02:9:27", "TLR01:5:20" }, stored.Rows.Cast<DataRow>()
+                    .Select(r => ((string)r["item_no"]).Trim() + ":" + Convert.ToDecimal(r["real_qty"]).ToString("0.##") + ":" + Convert.ToDecimal(r["sub_amt"]).ToString("0.##"))
+                    .ToArray());
+                Assert.Equal(59m, Convert.ToDecimal(StoredMaster(sheetNo)["sheet_amt"]));
+            }
+            finally
+            {
+                Api.Call(_web, "Vas/VASSettingAppService/SaveSetting", new { dic = new JObject { ["Open_Auto_Process"] = "0" } });
+            }
+        }
+
+        [Theory]
+        [InlineData("MBAppService")]
+        [InlineData("MCAppService")]
+        [InlineData("MIAppService")]
+        [InlineData("MKAppService")]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        [InlineData("DCAppService")]
+        public void Lines_are_imported_from_a_file_and_unknown_codes_listed_under_ExportFiles(string service)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "tl_import_" + service + ".txt");
+            File.WriteAllText(file, "item_no,real_qty,price\nTLR01,7,4\nTLC01,3,2\nTLX99,1,1\n");
+            string exportDir = LantelinSeed.ExportDir();
+            try
+            {
+                JObject answer = Call(service, "GetImportData", new JObject
+                {
+                    ["filePath"] = file, ["hasColumnHeader"] = true,
+                    ["columnMaps"] = new JArray(new JObject { ["source"] = "item_no", ["dest"] = "item_no" },
+                        new JObject { ["source"] = "real_qty", ["dest"] = "real_qty" }, new JObject { ["source"] = "price", ["dest"] = "price" }),
+                    ["stockNo"] = LantelinSeed.Store, ["dicQueryParams"] = new JObject { ["branchNo"] = LantelinSeed.Store },
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = LantelinSeed.Store, ["serverMapPath"] = exportDir
+                });
+                Assert.Equal(new[] { "TLC01:3", "TLR01:7" }, ((JArray)answer["result"])
+                    .Select(l => (string)l["item_no"] + ":" + ((decimal)l["real_qty"]).ToString("0.##")).OrderBy(s => s).ToArray());
+                // The count sheet lists every line it read with its item name; the others list the unknown codes only.
+                var listed = ((JArray)answer["out"]["lstInvalidItemNo"]).Select(e => e.Type == JTokenType.Object ? (string)e["item_no"] : (string)e).ToList();
+                Assert.Equal(service == "DCAppService" ? new[] { "TLR01", "TLC01", "TLX99" } : new[] { "TLX99" }, listed.ToArray());
+                RtmReportEntryTests.SiteFile((string)answer["out"]["txtFilePath"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}

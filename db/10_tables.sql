@@ -300,31 +300,31 @@ CREATE TABLE [dbo].[t_bd_appointment_service] (
     [flow_id] numeric(16,4) NOT NULL,
     [service_id] varchar(40) NOT NULL,
     [branch_no] varchar(40) NULL,
-    [flow_no] varchar(40) NULL,
+    [flow_no] numeric(16,4) NOT NULL DEFAULT (0),
     CONSTRAINT [PK_t_bd_appointment_service] PRIMARY KEY ([flow_id], [service_id])
 );
 
 CREATE TABLE [dbo].[t_bd_appointment_set] (
     [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [app_interval] nvarchar(100) NULL,
-    [app_qty] numeric(16,4) NULL,
+    [app_interval] int NOT NULL DEFAULT (0),
+    [app_qty] int NOT NULL DEFAULT (0),
     [auto_confirm] nvarchar(100) NULL,
-    [better_arrive] nvarchar(100) NULL,
+    [better_arrive] int NOT NULL DEFAULT (0),
     [branch_no] varchar(40) NULL,
     CONSTRAINT [PK_t_bd_appointment_set] PRIMARY KEY ([flow_id])
 );
 
 CREATE TABLE [dbo].[t_bd_appointment_time] (
     [time_no] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [begin_time] datetime NULL,
-    [end_time] datetime NULL,
+    [begin_time] varchar(20) NULL,
+    [end_time] varchar(20) NULL,
     [flow_id] numeric(16,4) NOT NULL DEFAULT (0),
     CONSTRAINT [PK_t_bd_appointment_time] PRIMARY KEY ([time_no])
 );
 
 CREATE TABLE [dbo].[t_bd_appointment_week] (
     [time_no] numeric(16,4) NOT NULL,
-    [week_no] varchar(40) NOT NULL,
+    [week_no] numeric(16,4) NOT NULL,
     [week_val] nvarchar(100) NULL,
     CONSTRAINT [PK_t_bd_appointment_week] PRIMARY KEY ([time_no], [week_no])
 );
@@ -397,7 +397,7 @@ CREATE TABLE [dbo].[t_bd_branch_info] (
     [thisyear_profit] numeric(16,4) NULL,
     [thisyear_salesum] numeric(16,4) NULL DEFAULT (0),
     [pi_limited] numeric(16,4) NULL,
-    [oper_num] numeric(16,4) NULL DEFAULT (0),
+    [oper_num] int NULL DEFAULT (0),
     [area] numeric(16,4) NULL,
     CONSTRAINT [PK_t_bd_branch_info] PRIMARY KEY ([branch_no])
 );
@@ -732,7 +732,7 @@ CREATE TABLE [dbo].[t_bd_parampro_detail] (
 );
 
 CREATE TABLE [dbo].[t_bd_paramset_master] (
-    [pro_id] int NOT NULL,
+    [pro_id] int IDENTITY(1,1) NOT NULL,
     [creationtime] datetime NOT NULL DEFAULT (getdate()),
     [flag] varchar(10) NULL,
     [pro_type] varchar(10) NULL,
@@ -1133,7 +1133,7 @@ CREATE TABLE [dbo].[t_custom_payanalysis] (
     [sale_amount] numeric(16,4) NULL DEFAULT (0),
     [prefer_amount] numeric(16,4) NULL DEFAULT (0),
     [pay_amount] numeric(16,4) NULL DEFAULT (0),
-    [pos_qty] numeric(16,4) NULL DEFAULT (0),
+    [pos_qty] int NULL DEFAULT (0),
     [pay_amount_10] numeric(16,4) NULL DEFAULT (0)
 );
 
@@ -1351,7 +1351,9 @@ CREATE TABLE [dbo].[t_da_saleman_deduct_flow] (
 
 CREATE TABLE [dbo].[t_da_sell_aim] (
     [branch_no] varchar(40) NULL,
-    [year_month] varchar(10) NULL
+    [year_month] varchar(10) NULL,
+    [flag] int NULL DEFAULT (0),
+    [month_aim] numeric(16,4) NULL
 );
 
 CREATE TABLE [dbo].[t_dm_sheet_branch] (
@@ -1402,7 +1404,7 @@ CREATE TABLE [dbo].[t_dm_sheet_master] (
 
 CREATE TABLE [dbo].[t_fm_cash_detail] (
     [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [fee_amount] int NOT NULL DEFAULT (0),
+    [fee_amount] numeric(16,4) NULL DEFAULT (0),
     [fee_code] varchar(40) NULL,
     [memo] nvarchar(500) NULL,
     [row_id] numeric(16,4) NULL,
@@ -1420,7 +1422,7 @@ CREATE TABLE [dbo].[t_fm_cash_master] (
     [coin_no] varchar(40) NULL,
     [com_flag] varchar(10) NULL,
     [confirm_man] varchar(40) NULL,
-    [inout_flag] varchar(10) NULL,
+    [inout_flag] int NULL,
     [memo] nvarchar(500) NULL,
     [order_man] varchar(40) NULL,
     [pay_date] datetime NULL,
@@ -2081,7 +2083,7 @@ CREATE TABLE [dbo].[t_im_item_sn] (
     [item_no] varchar(40) NULL,
     [branch_no] varchar(40) NULL,
     [oper_type] varchar(10) NULL,
-    CONSTRAINT [PK_t_im_item_sn] PRIMARY KEY ([item_sn])
+    [oper_date] datetime NULL
 );
 
 CREATE TABLE [dbo].[t_im_sheet_detail] (
@@ -2432,14 +2434,14 @@ CREATE TABLE [dbo].[t_pc_price_flow_detail] (
     [group_no] varchar(40) NULL,
     [limited_qty] numeric(16,4) NULL,
     [memo] nvarchar(500) NULL,
-    [new_base1] nvarchar(100) NULL,
-    [new_base2] nvarchar(100) NULL,
-    [new_base3] nvarchar(100) NULL,
-    [new_base4] nvarchar(100) NULL,
-    [new_base5] nvarchar(100) NULL,
-    [new_base6] nvarchar(100) NULL,
-    [new_base7] nvarchar(100) NULL,
-    [new_base8] nvarchar(100) NULL,
+    [new_base1] numeric(16,4) NULL,
+    [new_base2] numeric(16,4) NULL,
+    [new_base3] numeric(16,4) NULL,
+    [new_base4] numeric(16,4) NULL,
+    [new_base5] numeric(16,4) NULL,
+    [new_base6] numeric(16,4) NULL,
+    [new_base7] numeric(16,4) NULL,
+    [new_base8] numeric(16,4) NULL,
     [new_lyrate] numeric(16,4) NULL,
     [new_price] numeric(16,4) NULL,
     [new_price1] numeric(16,4) NULL,
@@ -2448,19 +2450,19 @@ CREATE TABLE [dbo].[t_pc_price_flow_detail] (
     [new_price4] numeric(16,4) NULL,
     [new_price5] numeric(16,4) NULL,
     [new_price6] numeric(16,4) NULL,
-    [new_vip1] nvarchar(100) NULL,
-    [new_vip2] nvarchar(100) NULL,
-    [new_vip3] nvarchar(100) NULL,
-    [new_vip4] nvarchar(100) NULL,
-    [new_vip5] nvarchar(100) NULL,
-    [old_base1] nvarchar(100) NULL,
-    [old_base2] nvarchar(100) NULL,
-    [old_base3] nvarchar(100) NULL,
-    [old_base4] nvarchar(100) NULL,
-    [old_base5] nvarchar(100) NULL,
-    [old_base6] nvarchar(100) NULL,
-    [old_base7] nvarchar(100) NULL,
-    [old_base8] nvarchar(100) NULL,
+    [new_vip1] numeric(16,4) NULL,
+    [new_vip2] numeric(16,4) NULL,
+    [new_vip3] numeric(16,4) NULL,
+    [new_vip4] numeric(16,4) NULL,
+    [new_vip5] numeric(16,4) NULL,
+    [old_base1] numeric(16,4) NULL,
+    [old_base2] numeric(16,4) NULL,
+    [old_base3] numeric(16,4) NULL,
+    [old_base4] numeric(16,4) NULL,
+    [old_base5] numeric(16,4) NULL,
+    [old_base6] numeric(16,4) NULL,
+    [old_base7] numeric(16,4) NULL,
+    [old_base8] numeric(16,4) NULL,
     [old_lyrate] numeric(16,4) NULL,
     [old_price] numeric(16,4) NULL,
     [old_price1] numeric(16,4) NULL,
@@ -2469,11 +2471,11 @@ CREATE TABLE [dbo].[t_pc_price_flow_detail] (
     [old_price4] numeric(16,4) NULL,
     [old_price5] numeric(16,4) NULL,
     [old_price6] numeric(16,4) NULL,
-    [old_vip1] nvarchar(100) NULL,
-    [old_vip2] nvarchar(100) NULL,
-    [old_vip3] nvarchar(100) NULL,
-    [old_vip4] nvarchar(100) NULL,
-    [old_vip5] nvarchar(100) NULL,
+    [old_vip1] numeric(16,4) NULL,
+    [old_vip2] numeric(16,4) NULL,
+    [old_vip3] numeric(16,4) NULL,
+    [old_vip4] numeric(16,4) NULL,
+    [old_vip5] numeric(16,4) NULL,
     [price_type] varchar(10) NULL,
     [real_qty] numeric(16,4) NULL,
     [start_date] datetime NULL,
@@ -2724,7 +2726,7 @@ CREATE TABLE [dbo].[t_rm_daysum] (
     [item_brand] varchar(40) NULL,
     [item_clsno] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [oper_date] datetime NULL,
+    [oper_date] varchar(10) NULL,
     [quantity] numeric(16,4) NULL,
     [ret_amt] numeric(16,4) NULL DEFAULT (0),
     [ret_qty] numeric(16,4) NULL DEFAULT (0),
@@ -3111,7 +3113,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
 
 CREATE TABLE [dbo].[t_rm_record_sheet] (
     [record_no] varchar(40) NOT NULL,
-    [person_num] numeric(16,4) NULL,
+    [person_num] int NULL,
     [recept_date] datetime NULL,
     [reception_no] varchar(40) NULL,
     [status] varchar(10) NULL,
@@ -3187,6 +3189,7 @@ CREATE TABLE [dbo].[t_rm_saleflow] (
     [item_rate] numeric(16,4) NULL,
     [dpfm_type] varchar(10) NULL,
     [pref_amt] numeric(16,4) NULL DEFAULT (0),
+    [com_no] varchar(40) NULL,
     CONSTRAINT [PK_t_rm_saleflow] PRIMARY KEY ([flow_no], [flow_id])
 );
 
@@ -3225,7 +3228,7 @@ CREATE TABLE [dbo].[t_rm_saleman] (
 
 CREATE TABLE [dbo].[t_rm_tax_ticket] (
     [Id] int IDENTITY(1,1) NOT NULL,
-    [amount] nvarchar(100) NULL,
+    [amount] numeric(16,4) NULL,
     [branch_no] varchar(40) NULL,
     [card_id] varchar(40) NULL,
     [checker] varchar(40) NULL,
@@ -3255,6 +3258,12 @@ CREATE TABLE [dbo].[t_rm_tdm_master] (
     [branch_no] nvarchar(200) NULL,
     [is_calc] nvarchar(200) NULL,
     CONSTRAINT [PK_t_rm_tdm_master] PRIMARY KEY ([set_no])
+);
+
+CREATE TABLE [dbo].[t_rm_tdm_detail] (
+    [set_no] varchar(40) NOT NULL,
+    [row_id] int NOT NULL,
+    CONSTRAINT [PK_t_rm_tdm_detail] PRIMARY KEY ([set_no], [row_id])
 );
 
 CREATE TABLE [dbo].[t_rm_technician_flow] (
@@ -3468,18 +3477,18 @@ CREATE TABLE [dbo].[t_rm_vip_info] (
     [consum_count] int NULL,
     [consume_amt] numeric(16,4) NULL,
     [consume_amt_cash] numeric(16,4) NULL,
-    [consume_amt_gift] nvarchar(100) NULL,
+    [consume_amt_gift] numeric(16,4) NULL,
     [deposit_amt] numeric(16,4) NULL,
     [freeze_flag] bit NOT NULL DEFAULT (0),
-    [freeze_intg] nvarchar(100) NULL,
+    [freeze_intg] numeric(16,4) NULL,
     [id_card_no] varchar(40) NULL,
     [mobile] varchar(40) NULL,
     [modify_date] datetime NULL,
     [modify_oper] varchar(40) NULL,
     [openid] varchar(40) NULL,
     [oper_date] datetime NULL,
-    [point] nvarchar(100) NULL,
-    [present_intg] nvarchar(100) NULL,
+    [point] numeric(16,4) NULL,
+    [present_intg] numeric(16,4) NULL,
     [residual_amt] nvarchar(100) NULL,
     [sale_id] varchar(40) NULL,
     [sav_end_date] datetime NULL,
@@ -4135,7 +4144,7 @@ CREATE TABLE [dbo].[t_sys_menu_personal] (
 CREATE TABLE [dbo].[t_sys_menu_usual] (
     [oper_id] varchar(40) NOT NULL,
     [menu_id] varchar(40) NOT NULL,
-    [use_num] numeric(16,4) NULL,
+    [use_num] int NOT NULL DEFAULT (0),
     CONSTRAINT [PK_t_sys_menu_usual] PRIMARY KEY ([oper_id], [menu_id])
 );
 
@@ -4870,7 +4879,7 @@ CREATE TABLE [dbo].[t_vip_saleman_deduct_result] (
     [deduct_rate] numeric(16,4) NULL,
     [end_goal] numeric(16,4) NULL,
     [ladder_flag] varchar(10) NULL,
-    [month_date] datetime NULL,
+    [month_date] varchar(10) NULL,
     [sale_id] varchar(40) NULL,
     [saleplan_flag] varchar(10) NULL,
     [saleplan_id] varchar(40) NULL,
@@ -5295,6 +5304,35 @@ CREATE TABLE [dbo].[t_zm_sheet_master] (
     CONSTRAINT [PK_t_zm_sheet_master] PRIMARY KEY ([sheet_no])
 );
 
+CREATE TABLE [dbo].[waimai_order_detail] (
+    [orderno] varchar(40) NOT NULL,
+    [ch_dishno] varchar(40) NOT NULL,
+    [num_num] numeric(16,4) NULL,
+    [num_price] numeric(16,4) NULL,
+    CONSTRAINT [PK_waimai_order_detail] PRIMARY KEY ([orderno], [ch_dishno])
+);
+
+CREATE TABLE [dbo].[waimai_order_master] (
+    [orderno] varchar(40) NOT NULL,
+    [ch_billno] varchar(40) NULL,
+    [ch_state] varchar(10) NULL,
+    [ch_branchno] varchar(40) NULL,
+    [contact] nvarchar(100) NULL,
+    [mobile] varchar(40) NULL,
+    [dt_operdate] datetime NULL,
+    [vch_operID] varchar(40) NULL,
+    [diningtime] datetime NULL,
+    [ch_memberno] varchar(40) NULL,
+    [vch_address] nvarchar(200) NULL,
+    [back_reason] nvarchar(200) NULL,
+    [vch_memo] nvarchar(500) NULL,
+    [ch_payflag] varchar(10) NULL,
+    [ch_paymode] nvarchar(100) NULL,
+    [ch_payno] varchar(40) NULL,
+    [note] nvarchar(500) NULL,
+    CONSTRAINT [PK_waimai_order_master] PRIMARY KEY ([orderno])
+);
+
 CREATE TABLE [dbo].[waimai_order_refund] (
     [OrderId] varchar(40) NULL
 );
@@ -5309,7 +5347,8 @@ CREATE TABLE [dbo].[wxasf_order_master] (
     [pay_type] varchar(10) NULL,
     [tot_amt] numeric(16,4) NULL DEFAULT (0),
     [check_status] varchar(10) NULL,
-    [operdate] datetime NULL
+    [operdate] datetime NULL,
+    [paystatus] int NULL
 );
 
 CREATE TABLE [dbo].[wxsf_order_master] (

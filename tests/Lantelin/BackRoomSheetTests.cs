@@ -24,12 +24,11 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
         {
             _web = web;
             LantelinSeed.Items();
-            LantelinSeed.DropSheets();
         }
 
         public void Dispose()
         {
-            LantelinSeed.DropSheets();
+            LantelinSeed.Drop();
         }
 
         private JObject Call(string service, string method, JObject args)

@@ -15,15 +15,9 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Lantelin
 {
     [Collection("web")]
-    public class LantelinReportTests
+    public class LantelinReportTests : IDisposable
     {
         private const string Sheets = @"
-DELETE FROM t_ms_sheet_detail WHERE sheet_no LIKE 'TLR%';
-DELETE FROM t_ms_sheet_master WHERE sheet_no LIKE 'TLR%';
-DELETE FROM t_im_check_detail WHERE sheet_no = 'TLRDC';
-DELETE FROM t_im_check_master WHERE sheet_no = 'TLRDC';
-DELETE FROM t_rm_saleflow WHERE flow_no = 'TLRF1';
-DELETE FROM t_rm_payflow WHERE flow_no = 'TLRF1';
 INSERT INTO t_ms_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, comb_item_no, com_item_qty, approve_flag, oper_id, confirm_man, order_man, oper_date, work_date, sheet_amt, memo)
 SELECT 'TLR' + t, t, 'TL02', 'TL02', 'TLR01', 1, '1', 'TLO1', 'TLO1', 'TLO1', GETDATE(), GETDATE(), 12, N'报表'
 FROM (SELECT 'MB' AS t UNION ALL SELECT 'MC' UNION ALL SELECT 'ME' UNION ALL SELECT 'RE' UNION ALL SELECT 'MI' UNION ALL SELECT 'MK') x;
@@ -81,6 +75,11 @@ VALUES ('TLRF1', 1, 'TL02', 'RMB', 16, 16, 'A', GETDATE(), 'TLO1', 1);";
             _web = web;
             LantelinSeed.Items();
             TestDb.Exec(Sheets);
+        }
+
+        public void Dispose()
+        {
+            LantelinSeed.Drop();
         }
 
         private static object Args(bool paged)

@@ -1,7 +1,7 @@
 // The store back-room data the Lantelin tests use: store TL01 (the sheets) and store TL02 (the reports), an
 // operator, an item class and five items: bread TLR01 (stock 20 at TL01 and at TL02), milk TLC01 and a bun
 // TLC02, the breakfast bundle TLB01 (2 milk and 1 bun) and the sandwich TLP01 made at TL01 from 3 buns. Every
-// key starts with TL, and the rows are deleted before they are written.
+// key starts with TL; the rows are deleted before they are written and after each test.
 using System;
 using System.IO;
 
@@ -13,14 +13,8 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
 
         public static void Items()
         {
+            Drop();
             TestDb.Exec(@"
-DELETE FROM t_bd_branch_info WHERE branch_no IN ('TL01','TL02');
-DELETE FROM t_sys_operator WHERE oper_id = 'TLO1';
-DELETE FROM t_bd_item_cls WHERE item_clsno = 'TLRC';
-DELETE FROM t_bd_item_info WHERE item_no IN ('TLR01','TLC01','TLC02','TLB01','TLP01');
-DELETE FROM t_bd_item_combsplit WHERE comb_item_no = 'TLB01';
-DELETE FROM t_bd_item_element WHERE comb_item_no = 'TLP01';
-DELETE FROM t_im_branch_stock WHERE branch_no IN ('TL01','TL02');
 INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('TL01', N'后厨店', '0'), ('TL02', N'报表店', '0');
 INSERT INTO t_sys_operator (oper_id, oper_name) VALUES ('TLO1', N'面包师');
 INSERT INTO t_bd_item_cls (item_clsno, item_clsname) VALUES ('TLRC', N'面包类');
@@ -45,8 +39,28 @@ INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES (
             return dir;
         }
 
+        /// <summary>Removes what Items wrote and the sheets of the two stores.</summary>
+        public static void Drop()
+        {
+            DropSheets();
+            TestDb.Exec(@"
+DELETE FROM t_ms_sheet_detail WHERE sheet_no LIKE 'TLR%';
+DELETE FROM t_ms_sheet_master WHERE sheet_no LIKE 'TLR%';
+DELETE FROM t_im_check_detail WHERE sheet_no = 'TLRDC';
+DELETE FROM t_im_check_master WHERE sheet_no = 'TLRDC';
+DELETE FROM t_rm_saleflow WHERE flow_no = 'TLRF1';
+DELETE FROM t_rm_payflow WHERE flow_no = 'TLRF1';
+DELETE FROM t_bd_branch_info WHERE branch_no IN ('TL01','TL02');
+DELETE FROM t_sys_operator WHERE oper_id = 'TLO1';
+DELETE FROM t_bd_item_cls WHERE item_clsno = 'TLRC';
+DELETE FROM t_bd_item_info WHERE item_no IN ('TLR01','TLC01','TLC02','TLB01','TLP01');
+DELETE FROM t_bd_item_combsplit WHERE comb_item_no = 'TLB01';
+DELETE FROM t_bd_item_element WHERE comb_item_no = 'TLP01';
+DELETE FROM t_im_branch_stock WHERE branch_no IN ('TL01','TL02');");
+        }
+
         /// <summary>Removes the sheets of store TL01.</summary>
-        public static void DropSheets()
+        private static void DropSheets()
         {
             TestDb.Exec(@"
 DELETE FROM t_ms_sheet_detail WHERE sheet_no IN (SELECT sheet_no FROM t_ms_sheet_master WHERE branch_no = 'TL01');

@@ -21,13 +21,12 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
         {
             _web = web;
             LantelinSeed.Items();
-            LantelinSeed.DropSheets();
             TestDb.Exec("INSERT INTO t_im_checkrecord_master (sheet_no, branch_no, trans_no, approve_flag, is_quote) VALUES ('TLYP1', 'TL01', 'YP', '1', '0'), ('TLYP2', 'TL01', 'YP', '1', '0')");
         }
 
         public void Dispose()
         {
-            LantelinSeed.DropSheets();
+            LantelinSeed.Drop();
         }
 
         private JObject Call(string method, JObject args)

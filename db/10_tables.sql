@@ -551,7 +551,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [package_ratio] numeric(16,4) NULL,
     [price] numeric(16,4) NOT NULL DEFAULT (0),
     [product_area] nvarchar(100) NULL,
-    [purchase_spec] int NULL,
+    [purchase_spec] numeric(16,4) NULL,
     [purchase_tax] numeric(16,4) NULL,
     [rights_flag] varchar(10) NULL,
     [sale_flag] varchar(10) NULL,
@@ -618,7 +618,6 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [so_notsend_qty] numeric(16,4) NULL DEFAULT (0),
     [so_qty_all] numeric(16,4) NULL,
     [sup_ly_rate] numeric(16,4) NULL,
-    [sup_name] nvarchar(200) NULL,
     [sup_rate] numeric(16,4) NULL,
     [supcust_name] nvarchar(200) NULL,
     [supcust_no] varchar(40) NULL,
@@ -1506,7 +1505,7 @@ CREATE TABLE [dbo].[t_fm_rebate_flow] (
     [flow_id] numeric(18,0) NULL,
     [im_flow_id] numeric(18,0) NULL,
     [im_sheet_no] varchar(40) NULL,
-    [rebate_rate] numeric(16,4) NULL,
+    [rebate_rate] int NULL,
     [gf_type_no] varchar(40) NULL
 );
 

@@ -17,7 +17,6 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common;
 using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
 using System.Security.Principal;

@@ -1,5 +1,3 @@
-using AliV2CR;
-using evmetor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +14,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Transactions;
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Common.Enum;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
 using System.IO;

@@ -5,7 +5,6 @@ using System.Data.Entity;
 using System.Linq.Expressions;
 using System.Diagnostics;
 using System.Data.SqlClient;
-using EVMETOR.Common;
 
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;

@@ -1,22 +1,16 @@
 using System;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository.EntityFramework;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Infrastructure.DataTable;
 using System.Data.OleDb;
-using EVMETOR.ESHOP5.PublicComponent.Log;
-using EVMETOR.ESHOP5.PublicComponent.Exceptions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {

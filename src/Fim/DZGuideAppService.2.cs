@@ -4,14 +4,12 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
 using System.Data;
 using System.Text;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Vertical;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {

@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.PublicComponent.Ado;
-using EVMETOR.ESHOP5.PublicComponent.SqlBuilding;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

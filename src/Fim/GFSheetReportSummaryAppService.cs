@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Fim;
-using EVMETOR.ESHOP5.Common.Repositories;
-using EVMETOR.ESHOP5.Application.Af.DistProfitDTO;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Interface;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;

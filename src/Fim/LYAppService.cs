@@ -8,16 +8,13 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using System.ComponentModel.DataAnnotations;
-using Validation;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Base.SessionCache;
 using System.IO;
 using EVMETOR.ESHOP5.Domain.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.ComponentModel.Design;
 

@@ -1,5 +1,4 @@
 using System;
-using Evmetor.Payments;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;

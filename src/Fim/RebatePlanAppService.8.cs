@@ -7,18 +7,15 @@ using System.Data.SqlClient;
 using System.Data.Entity.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.Entity.Validation;
 using EVMETOR.ESHOP5.Domain;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Add.Contract;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Common.Consts;
 using EVMETOR.ESHOP5.AutoMapper;
 using Newtonsoft.Json;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Fim.Contract;
-using EVMETOR.ESHOP5.Domain.Fim.Impl;
-using EVMETOR.Common.Configuration;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
@@ -11,12 +9,7 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Util.Internal;
-using EVMETOR.ESHOP5.Tools;
-using EVMETOR.ESHOP5.Tools.Models;
-using EVMETOR.Common.Util;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity.Opr;
 using EVMETOR.ESHOP5.AutoMapper;
 
 namespace EVMETOR.ESHOP5.Application.Fim

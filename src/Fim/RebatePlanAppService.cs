@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Common.SuperQuery;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
@@ -16,8 +15,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Common.Enum;
-using EVMETOR.ESHOP5.PublicFunc;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 

@@ -6,8 +6,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Domain.Core;
-using EVMETOR.ESHOP5.Common.Utility;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {

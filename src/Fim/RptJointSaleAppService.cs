@@ -5,8 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Utility;
-using EVMETOR.ESHOP5.Common.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 namespace EVMETOR.ESHOP5.Application.Fim
 {

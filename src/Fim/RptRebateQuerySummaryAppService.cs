@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.DTOs;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 

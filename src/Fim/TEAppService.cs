@@ -1,10 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Fim;
-using EVMETOR.ESHOP5.Domain.Rm;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Res;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;

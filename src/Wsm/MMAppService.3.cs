@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Pager;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Msm.Core;
-using EVMETOR.ESHOP5.Domain.Wsm.Core;
-using EVMETOR.ESHOP5.Domain.Wsm.Service;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Wsm {

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Fms.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
@@ -14,7 +13,6 @@ using System.Data.Entity;
 using System.Data.Entity.Core;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -3,38 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Common.Log;
 
-using EVMETOR.ESHOP5.Application.Sal;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Extensions;
-using EVMETOR.ESHOP5.Infrastructure.Uow;
-using EVMETOR.ESHOP5.Infrastructure.EntityFramework;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Entity.Dao;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.Dao.HT;
-using EVMETOR.ESHOP5.Entity.Dao.HT.Cold;
-using EVMETOR.ESHOP5.Infrastructure.Http;
-using EVMETOR.ESHOP5.Entity.Dao.HT.Cold.Result;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.ESHOP5.Entity.Dao.HT.Sys.Result;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Core.SysSet;
-using EVMETOR.ESHOP5.Domain.Core.Sal;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using AutoMapper;
-using EVMETOR.ESHOP5.Application.Sync;
-using EVMETOR.ESHOP5.Domain.DTO.Inv;
-using EVMETOR.ESHOP5.Domain.DTO.Sal;
-using EVMETOR.ESHOP5.Domain.DTO.Payment;
-using EVMETOR.ESHOP5.Common.Config;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Domain.DTO.Sys;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

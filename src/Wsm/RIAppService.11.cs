@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using AutoMapper;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.ApiService;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Common.Repositories;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;

@@ -8,9 +8,7 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Core.Utils;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -5,9 +5,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Mapping;
 using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Entity.Report;
 using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

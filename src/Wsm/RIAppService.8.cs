@@ -4,20 +4,10 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Core.DBHandler;
-using EVMETOR.ESHOP5.Application.Core.Log;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.GoodsOperationWS.Contract;
-using EVMETOR.ESHOP5.Entity.Dto;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
-using EVMETOR.ESHOP5.Entity.LogicContext;
-using EVMETOR.ESHOP5.Domain.Common.Entity;
-using EVMETOR.ESHOP5.Domain.Core.QueryEntity;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Application.Common.Contract;
-using EVMETOR.ESHOP5.Application.Core.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

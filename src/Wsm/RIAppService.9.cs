@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Enum;
 using Quartz;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Infrastructure.Cache;

@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Entity.Admin;
-using EVMETOR.ESHOP5.Entity.Collector;
 using System;
 using System.Collections.Generic;
 using System.Data;

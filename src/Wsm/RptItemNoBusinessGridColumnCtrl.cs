@@ -1,16 +1,10 @@
 using System.Collections.Generic;
-using ISHOP.Framework.Core;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Bas;
-using EVMETOR.ESHOP5.Application.WorkFlow;
-using ISHOP.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.CommonClass;
-using EVMETOR.ESHOP5.ReportSetting;
 
-using EVMETOR.ESHOP5.GridColumnSetting;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

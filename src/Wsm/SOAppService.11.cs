@@ -1,26 +1,14 @@
-using EVMETOR.ESHOP5.Application.Wsm.ControllerApi.implement;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
-using EVMETOR.ESHOP5.Application.Wsm.DataConvert;
-using EVMETOR.ESHOP5.Application.Wsm.DataConvert.Implement;
-using EVMETOR.ESHOP5.Domain.Wsm.DomainService.Interface;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Domain.Base.ValueObject;
-using EVMETOR.ESHOP5.Common.Tool.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Wsm.Event;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Base.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository.Base.Interface;
-using EVMETOR.ESHOP5.PublicComponent.Common;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Common.Tool.ExceptionHandling;
 using System.Transactions;
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

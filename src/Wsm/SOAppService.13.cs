@@ -3,7 +3,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Application.GARRITIX;
     using EVMETOR.ESHOP5.Common;
-    using EVMETOR.ESHOP5.Common.Helper;
     using EVMETOR.ESHOP5.Domain.Common.Contract;
     using EVMETOR.ESHOP5.Entity;
     using System;

@@ -1,26 +1,17 @@
 using System;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Wsm.Contract;
-using EVMETOR.Common.Util;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Core.BO;
 
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
-using EVMETOR.ESHOP5.Application.Col.Contract;
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.Domain.Wsm;
-using EVMETOR.ESHOP5.Domain.UserModel;
 using Newtonsoft.Json;
 using System.Web;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Application.Col.DTO;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Serialization;
 using System.Web.Security;
-using EVMETOR.ESHOP5.Application.Pos.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm {
     /// <summary>

@@ -1,5 +1,4 @@
 using Quartz.Util;
-using EVMETOR.ESHOP5.Application.Wsm.Dto;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;

@@ -1,12 +1,8 @@
-using Evmetor.Framework.Data.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Contracts.Repository;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Util;
-using EVMETOR.ESHOP5.Utils.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

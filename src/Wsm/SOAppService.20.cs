@@ -1,11 +1,8 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Wsm.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Products.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.EntityCore;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;

@@ -1,6 +1,3 @@
-using EVMETOR.ESHOP5.Application.Core.Dtos;
-using EVMETOR.ESHOP5.Application.Wsm.Dtos.SalesOrder;
-using EVMETOR.ESHOP5.Application.Wsm.IServices;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
@@ -10,10 +7,7 @@ using System.Web;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Application.Col.Dtos;
-using EVMETOR.ESHOP5.Application.Col.IServices;
 using SerialNumberType = EVMETOR.ESHOP5.Entity.Enumeration.SerialNumberType;
-using EVMETOR.ESHOP5.Entity.Enumeration;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,16 +1,10 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Wsm;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Exception;
-using EVMETOR.ESHOP5.Infrastructure.EvmeTorCache;
-using EVMETOR.SAL.BLL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.UI;
-using EVMETOR.ESHOP5.Application.Core.Messaging;
-using EVMETOR.ESHOP5.Application.Kafka;
-using EVMETOR.ESHOP5.Infrastructure.TimeTask;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

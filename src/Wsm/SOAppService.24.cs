@@ -1,11 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
-using Evmetor.Payments.Common;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

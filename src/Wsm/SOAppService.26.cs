@@ -1,12 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Sys;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Codes;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Entity;
-using EVMETOR.ESHOP5.Domain.CommonService.Service;
-using EVMETOR.ESHOP5.Domain.Services.Sheet;
 using EVMETOR.ESHOP5.Entity;
 using System.Collections.Generic;
 

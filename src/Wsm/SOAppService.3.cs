@@ -4,31 +4,18 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Wholesale;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.ExtendMethod;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Fic.Contract;
-using EVMETOR.ESHOP5.Domain.Fic.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Rpt.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Rpt.Wsm.Contract;
-using EVMETOR.ESHOP5.Domain.Rpt.Wsm.Implement;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.EntityFramework;
 using Newtonsoft.Json;
-using Evmetor.Payments;
-using EVMETOR.ESHOP5.Domain.Fic.Dao.Implement;
-using EVMETOR.ESHOP5.Common.Win32;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Implement;
 
 
 

@@ -11,11 +11,7 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Wsm;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Mapper;
-using EVMETOR.ESHOP5.Wsm.Common;
-using EVMETOR.ESHOP5.Sync.Wsm;
 using System.Web.Caching;
-using EVMETOR.ESHOP5.Application.wsc;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,9 +1,7 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Wholesale;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,5 @@
-using Evmetor.Payments.BLL.Dal;
-using Evmetor.Payments.BLL.Entity;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.WeChat.Core.DTO;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Specification;
-using EVMETOR.ESHOP5.Domain.Wsm.Entity;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;

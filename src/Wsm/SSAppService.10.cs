@@ -1,16 +1,11 @@
 using Quartz;
-using EVMETOR.Common;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Wsd;
 using EVMETOR.ESHOP5.Domain.Wsm;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.Payments;
-using EvmetorPayCore.DTO;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,15 +1,8 @@
 using Quartz;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Dto.Sm;
-using EVMETOR.ESHOP5.Application.Dto.Wsm;
 using EVMETOR.ESHOP5.Application.Wsm;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Consts;
-using EVMETOR.ESHOP5.Common.IdGenerator;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Framework;
-using EVMETOR.ESHOP5.Infrastructure.Repository.EntityFramework;
-using EVMETOR.ESHOP5.PublicComponent.Interface;
 using EVMETOR.ISHOP4.BLL.Wsm;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Common.Service;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Collections.Generic;
 using System;
-using EVMETOR.ESHOP5.Application.Col.Wsm;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
 using System.Data;

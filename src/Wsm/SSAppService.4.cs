@@ -5,28 +5,11 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Services.WsmServices;
-using EVMETOR.ESHOP5.Domain.Implement.WsmServices;
-using EVMETOR.ESHOP5.Domain.Core.Context;
-using EVMETOR.ESHOP5.Application.Base;
-using EVMETOR.ESHOP5.Application.Core.Sheet;
-using EVMETOR.ESHOP5.Domain.Services.BsmServices;
-using EVMETOR.ESHOP5.Application.Core.Sheet.Service;
-using EVMETOR.ESHOP5.Domain.Core.Validate;
-using EVMETOR.ESHOP5.Domain.Adapter;
-using EVMETOR.ESHOP5.Common.Extension;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Services;
-using EVMETOR.ESHOP5.Domain.Implement.BsmServices;
-using EVMETOR.ESHOP5.Application.Core.Access.Service;
-using EVMETOR.ESHOP5.Domain.Core.Access.Provider;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Services.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Paper.Service;
-using EVMETOR.ESHOP5.Domain.Core.Paper;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

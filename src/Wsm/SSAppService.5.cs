@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Domain.Common;
 using System;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.ORM;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Collections.Generic;
 using System.Linq.Expressions;

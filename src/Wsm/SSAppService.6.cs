@@ -1,8 +1,6 @@
-using EVMETOR.ESHOP5.Application.Col;
 using System;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Contract.Sales;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using System.Data.Entity;
@@ -12,8 +10,6 @@ using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Common.Exceptions;
-using EVMETOR.ESHOP5.Application.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Application.Contract.Wsm;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

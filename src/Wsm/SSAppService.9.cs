@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Quartz.Util;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
@@ -17,14 +16,6 @@ using EVMETOR.ESHOP5.PublicComponent;
 using Page = EVMETOR.ESHOP5.Domain.Page;
 using System.Data.OleDb;
 using System.Data;
-using EVMETOR.Payments.Model;
-using EVMETOR.Payments.Model.Dto;
-using EVMETOR.Payments.Model.PayEnums;
-using EVMETOR.Payments.Reponsitory;
-using EVMETOR.Payments.Reponsitory.EvmetorPay;
-using EVMETOR.ESHOP5.Domain.Core.Enums;
-using EVMETOR.ESHOP5.Application.Core.WFDTO;
-using EVMETOR.ESHOP5.Application.Core.Dto;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Col.SWgt;
 
 using System;
 using System.Collections.Generic;
@@ -11,17 +10,11 @@ using System.Data.SqlClient;
 using System.Linq;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Common.Cache;
-using EVMETOR.ESHOP5.Application.Wsm.XsClient;
 
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 
-using EVMETOR.ESHOP5.Domain.Caches.Store;
 
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Common.Ex;
-using EVMETOR.ESHOP5.Infrastructure.Utilities;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,8 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.DTO;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.DomainException;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,14 +10,9 @@ using System.Data.Entity;
 using System.Linq.Expressions;
 
 
-using EVMETOR.ESHOP5.Domain.Cnos.Interface;
-using EVMETOR.ESHOP5.Domain.Cnos.Service;
-using EVMETOR.ESHOP5.Domain.Entity;
-using EVMETOR.ESHOP5.Domain.Interface;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Common.State;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

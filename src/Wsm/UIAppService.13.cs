@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Event.Contract;
 using PriceDTO = EVMETOR.ESHOP5.Domain.Common.Contract.PriceDTO;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;

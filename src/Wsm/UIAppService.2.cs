@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Core;
 using EVMETOR.ESHOP5.Domain.Wsm;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Entity;

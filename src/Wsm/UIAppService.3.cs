@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Wsm.DTO.General;
-using EVMETOR.ESHOP5.Application.Wsm.DTO.RI;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;

@@ -2,20 +2,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 {
     using Domain.Core;
     using Entity;
-    using Evmetor.Enterprise.Application;
-    using Evmetor.Person.Application;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Linq.Expressions;
-    using System.Web.Http.OData.Query;
-    using Domain.Core.Payment;
-    using Evmetor.Payments.io.wizarpos.mobile.code;
     using System.Data;
     using System.Data.Entity.Infrastructure;
     using System.Data.SqlClient;
     using System.Transactions;
-    using EVMETOR.ESHOP5.Domain.Core.Wholesale;
 
     public partial class UIAppService
     {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using EVMETOR.ESHOP5.Repository;
 using DTO = EVMETOR.ESHOP5.Application.Wsm.RIMasterDTO;
 using DTODetail = EVMETOR.ESHOP5.Application.Wsm.RIDetailDTO;
 using DTOOrder = EVMETOR.ESHOP5.Application.Wsm.RIOrderDTO;

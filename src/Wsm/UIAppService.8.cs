@@ -2,7 +2,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 {
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Domain.Common.Contract;
-    using EVMETOR.ESHOP5.Domain.Common.Models;
     using EVMETOR.ESHOP5.Domain.Wsm;
     using EVMETOR.ESHOP5.Domain.Wsm.Contract;
     using EVMETOR.ESHOP5.Entity;

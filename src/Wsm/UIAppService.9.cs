@@ -1,19 +1,14 @@
-using EVMETOR.ESHOP5.Application.Interface.Wsm;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Entity;
-using EVMETOR.ESHOP5.Domain.RepositoryInterface.Wsm;
-using EVMETOR.ESHOP5.Infrastructure.RepositoryEF;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using System.Web.Caching;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Col;
 using Newtonsoft.Json;
 
 

@@ -1,12 +1,3 @@
-using EVMETOR.ESHOP5.Application.Auth;
-using EVMETOR.ESHOP5.Application.Col.Contract.Dto;
-using EVMETOR.ESHOP5.Application.Col.Util;
-using EVMETOR.ESHOP5.Domain.Col.Core.Contract;
-using EVMETOR.ESHOP5.Domain.PosSeller.Core;
-using EVMETOR.ESHOP5.Domain.SalesRuleItem.Implement;
-using EVMETOR.ESHOP5.Domain.Wsm.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Wsm.Core.Contract.Object;
-using EVMETOR.ESHOP5.Domain.Wsm.Core.Implement;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Linq;

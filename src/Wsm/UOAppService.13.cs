@@ -5,16 +5,11 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Common;
 
-using EVMETOR.ESHOP5.Application.DO;
-using AutoMapper;
-using EVMETOR.ESHOP5.Domain.Core.Utility;
 using BLL = EVMETOR.ISHOP4.BLL.V;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Helper;
 using EVMETOR.ESHOP5.Application.GARRITIX;
 #endregion
 

@@ -11,33 +11,25 @@ using EVMETOR.ESHOP5.Entity;
 
 using EVMETOR.ESHOP5.Common;
 
-using EVMETOR.ESHOP5.Application.Dto;
 
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 
-using EVMETOR.ESHOP5.Domain.Good.Contract;
 
 using EVMETOR.ESHOP5.Domain.Base.Contract;
 
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 
-using EVMETOR.ESHOP5.Domain.Cust.Contract;
 
-using EVMETOR.ESHOP5.Domain.Extra.Contract;
 
-using EVMETOR.ESHOP5.Domain.Account.Contract;
 
 using EVMETOR.ESHOP5.Domain;
 
 using EVMETOR.ESHOP5.AutoMapper;
 
-using EVMETOR.ESHOP5.Domain.Fra.Contract;
 
-using Evmetor.Payments;
 
-using Evmetor.Payments.CMB.Zone;
 
 using System.ComponentModel.DataAnnotations;
 

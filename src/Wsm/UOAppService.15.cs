@@ -1,12 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Extension;
-using EVMETOR.ESHOP5.Domain.Core.UnitOfWork;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Core.Services;
 using System.Data;
 using System.Data.SqlClient;
 

@@ -1,11 +1,9 @@
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using System.Yjb.Siss.Core;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -3,15 +3,10 @@ using System.Data;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Wsm;
-using EVMETOR.ESHOP5.Domain.Wsm.Contract.SO;
-using EVMETOR.ESHOP5.Domain.Wsm.Enum;
-using EVMETOR.ESHOP5.Domain.Wsm.Contract.Common;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Application.SyncSrv;
 using System;
-using EVMETOR.ESHOP5.Domain.Core.Exceptions;
 
 using EVMETOR.ESHOP5.Common;
 
@@ -21,8 +16,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using System.Transactions;
 
 using System.Data.Entity.Validation;
-using EVMETOR.ESHOP5.Domain.Pos;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
 
 
 namespace EVMETOR.ESHOP5.Application.Wsm

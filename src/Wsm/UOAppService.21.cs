@@ -5,27 +5,17 @@ using System.Linq;
 using System.Data.Objects;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Common.Cache;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Entity.Custom;
 using EVMETOR.ESHOP5.Domain.Wsm;
-using EVMETOR.ESHOP5.Common.Common;
-using EVMETOR.Business.ISHOP4.BLL.Wsm;
-using EVMETOR.ESHOP5.Entity.StoreProcedureEntity.Base;
 
-using EVMETOR.ESHOP5.Domain.Cache;
 
-using EVMETOR.Business.ISHOP4.BLL.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Evmetor.Payments.Wx;
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Model.Dto;
 
 
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Interface.Wsm;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -7,10 +6,8 @@ using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Wsm;
-using AutoMapper;
 using System.Linq.Expressions;
 using Quartz.Util;
 using EVMETOR.ESHOP5.Application.Core;

@@ -1,17 +1,11 @@
 using System.Data;
-using EVMETOR.ESHOP5.Application.Core.Pur;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using System.Web;
-using EVMETOR.Common;
-using EVMETOR.Common.Enumerator;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Pos;
-using EVMETOR.ESHOP5.Application.SoftPrint;
-using EVMETOR.ESHOP5.Application.Core.Wsm;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
@@ -22,16 +16,8 @@ using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EntityFramework.Extensions;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Implement.Basic;
-using EVMETOR.ESHOP5.Domain.Fm.Contract;
-using EVMETOR.ESHOP5.Domain.Fm.Implement;
-using SQLinq;
-using EVMETOR.ESHOP5.Domain.Common.Implement.Condition;
-using EVMETOR.ESHOP5.Payment;
-using EVMETOR.ESHOP5.Common.Config;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,7 +1,5 @@
-using AutoMapper;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Ucm.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Entity;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -11,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.PublicComponent.Config;
 using System;
 using System.Collections.Generic;
 using System.Linq;

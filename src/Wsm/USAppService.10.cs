@@ -19,7 +19,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using Newtonsoft.Json;
-using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,16 +1,7 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.ImStock;
-using EVMETOR.ESHOP5.Application.ImStock.Query;
-using EVMETOR.ESHOP5.Application.PosSystem;
-using EVMETOR.ESHOP5.Application.Rpt.Service;
-using EVMETOR.ESHOP5.Application.Sp;
-using EVMETOR.ESHOP5.Application.Wsm.Core;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.IService;
-using EVMETOR.ESHOP5.Domain.IService.Write;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -6,9 +6,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Application.Common.Contract;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Infrastructure;
 

@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.PublicComponent.PubComponent;
-using EVMETOR.ESHOP5WSM.Component.SheetStatusFlow;
 
 
 namespace EVMETOR.ESHOP5.Application.Wsm

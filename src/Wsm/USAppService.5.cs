@@ -1,13 +1,10 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Caching;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Enums;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Sheet;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

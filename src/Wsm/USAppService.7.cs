@@ -4,7 +4,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Wsm.Service;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;

@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Wsm.IAppServices;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Application.Core.Print;
 
-using EVMETOR.ESHOP5.Infrastructure.Wsm;
 using EVMETOR.ESHOP5.PublicComponent;
 using Gma.QrCodeNet.Encoding;
-using EVMETOR.ESHOP5.Common.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -11,8 +11,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Community;
-using EVMETOR.ESHOP5.Domain.Community.Implement;
 using System.Data;
 
 

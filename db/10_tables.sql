@@ -1688,7 +1688,7 @@ CREATE TABLE [dbo].[t_fm_recpay_gx_master] (
 
 CREATE TABLE [dbo].[t_fm_recpay_ly_detail] (
     [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [ac_amount] nvarchar(100) NULL,
+    [ac_amount] numeric(16,4) NULL,
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
     [num1] numeric(16,4) NULL,
@@ -1698,7 +1698,7 @@ CREATE TABLE [dbo].[t_fm_recpay_ly_detail] (
     [row_id] numeric(16,4) NULL,
     [sale_amount] numeric(16,4) NULL,
     [sale_qty] numeric(16,4) NULL,
-    [sup_ly_amount] nvarchar(100) NULL,
+    [sup_ly_amount] numeric(16,4) NULL,
     [sup_ly_rate] numeric(16,4) NULL,
     [tax] numeric(16,4) NULL,
     [sheet_no] varchar(40) NULL,
@@ -1727,7 +1727,7 @@ CREATE TABLE [dbo].[t_fm_recpay_ly_master] (
     [sheet_amt] numeric(16,4) NULL,
     [start_date] datetime NULL,
     [sub_amt] numeric(16,4) NULL,
-    [sum_amount] nvarchar(100) NULL,
+    [sum_amount] numeric(16,4) NULL,
     [sup_no] varchar(40) NULL,
     [tax_amt] numeric(16,4) NULL,
     [trans_no] varchar(40) NULL,
@@ -2795,7 +2795,7 @@ CREATE TABLE [dbo].[t_rm_giftcert_genset] (
 
 CREATE TABLE [dbo].[t_rm_giftcert_preferentialflow] (
     [flow_no] varchar(40) NOT NULL,
-    [flow_id] numeric(16,4) NOT NULL,
+    [flow_id] int NOT NULL,
     [giftcert_no] varchar(40) NOT NULL,
     [branch_no] varchar(40) NULL,
     [oper_date] datetime NULL,
@@ -4093,6 +4093,21 @@ CREATE TABLE [dbo].[t_sys_grid_column_setting] (
     [title] nvarchar(200) NULL,
     [width] int NULL,
     CONSTRAINT [PK_t_sys_grid_column_setting] PRIMARY KEY ([flag], [operId], [field])
+);
+
+-- Print templates: the columns saved for a print template (temp_no) of a print page (page_id).
+CREATE TABLE [dbo].[t_sys_print_template_column] (
+    [temp_no] numeric(16,4) NOT NULL,
+    [page_id] varchar(40) NOT NULL,
+    [field] varchar(100) NOT NULL,
+    [title] nvarchar(200) NULL,
+    [width] int NULL,
+    [align] nvarchar(100) NULL,
+    [halign] nvarchar(100) NULL,
+    [formatter] nvarchar(500) NULL,
+    [hidden] bit NOT NULL DEFAULT (0),
+    [orderIndex] int NULL,
+    CONSTRAINT [PK_t_sys_print_template_column] PRIMARY KEY ([temp_no], [page_id], [field])
 );
 
 CREATE TABLE [dbo].[t_sys_mac] (

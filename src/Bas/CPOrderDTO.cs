@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// </summary>
     public class CPOrderDTO
     {
+        /// <summary>付款单号 (the footer row carries 合计)</summary>
+        public string sheet_no { get; set; }
 
-
+        public decimal? sheet_amt { get; set; }
     }
 }

@@ -20,6 +20,7 @@ using Newtonsoft.Json.Linq;
 using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using CPOrderDTO = EVMETOR.ESHOP5.Application.Bas.CPOrderDTO;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {

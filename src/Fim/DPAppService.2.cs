@@ -744,7 +744,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 error = "导出单据编号获取失败！";
                 return false;
             }
-            List<DPDetailDTO> exportItemDetails = GetDetailBySheetNo(sheetNo.Trim());
+            List<DPDetailDTO> exportItemDetails = GetDetailDTOBySheetNo(sheetNo.Trim());
             if (exportItemDetails.Count == 0)
             {
                 error = "没有查询到任何数据！";

@@ -32,13 +32,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
 			_poSetSrv = new POSetting();
 		}
         
-        protected override EVMETOR.ESHOP5.Application.Core.KBMasterDTO GetMasterDTO(EVMETOR.ESHOP5.Entity.t_kb_sheet_master master)
+        protected override KBMasterDTO GetMasterDTO(EVMETOR.ESHOP5.Entity.t_kb_sheet_master master)
         {
             KBMasterDTO mst = new KBMasterDTO();
             return mst;
         }
 
-        protected override List<EVMETOR.ESHOP5.Application.Core.KBDetailDTO> GetDetailDTO(IQueryable<EVMETOR.ESHOP5.Entity.t_kb_sheet_detail> details)
+        protected override List<KBDetailDTO> GetDetailDTO(IQueryable<EVMETOR.ESHOP5.Entity.t_kb_sheet_detail> details)
         {
             // This is an inner join with item info, so a line whose item_no has no t_bd_item_info
             // row is left out.

@@ -15,6 +15,7 @@ using EVMETOR.ESHOP5.Domain.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.ComponentModel.Design;
 

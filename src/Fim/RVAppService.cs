@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using DTO = EVMETOR.ESHOP5.Application.Fim;
-using PayLogic = EVMETOR.ESHOP5.Application.Logic.Pay;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Data.Entity;

@@ -4,7 +4,7 @@ namespace EVMETOR.ESHOP5.Entity
 {
     public class t_fm_recpay_ly_detail : BaseSheetDetail
     {
-        public string ac_amount { get; set; }
+        public decimal? ac_amount { get; set; }
         public string branch_no { get; set; }
         public string item_no { get; set; }
         public decimal? num1 { get; set; }
@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? row_id { get; set; }
         public decimal? sale_amount { get; set; }
         public decimal? sale_qty { get; set; }
-        public string sup_ly_amount { get; set; }
+        public decimal? sup_ly_amount { get; set; }
         public decimal? sup_ly_rate { get; set; }
         public decimal? tax { get; set; }
     }

@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? sheet_amt { get; set; }
         public DateTime? start_date { get; set; }
         public decimal? sub_amt { get; set; }
-        public string sum_amount { get; set; }
+        public decimal? sum_amount { get; set; }
         public string sup_no { get; set; }
         public decimal? tax_amt { get; set; }
         public string trans_no { get; set; }

@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Entity
         [Key, Column(Order = 0)]
         public string flow_no { get; set; }
         [Key, Column(Order = 1)]
-        public decimal flow_id { get; set; }
+        public int flow_id { get; set; }
         [Key, Column(Order = 2)]
         public string giftcert_no { get; set; }
     }

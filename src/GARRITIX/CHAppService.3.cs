@@ -4,11 +4,8 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Contract;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Views;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -9,7 +9,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     using EVMETOR.ESHOP5.Domain.Admin.Implement;
     using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
     using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
-    using EVMETOR.ESHOP5.Domain.PublicComponent.Contract;
     using EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Infrastructure.Repositories;
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Data.Entity.Core;
+using OptimisticConcurrencyException = System.Data.Entity.Core.OptimisticConcurrencyException;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
@@ -20,8 +21,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using EVMETOR.ESHOP5.Infrastructure.Entity;
 using EVMETOR.ISHOP4.BLL;
 
 #endregion

@@ -233,7 +233,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     #region Base
 
                     Id = detail.flow_id,
-                    flow_id = detail.flow_id.Trim(),
+                    flow_id = detail.flow_id,
                     sheet_no = detail.sheet_no.Trim(),
                     trans_no = detail.trans_no.Trim(),
                     line_no = detail.line_no,

@@ -228,7 +228,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 item.cost_price = Convert.ToDecimal(r["avg_cost"]);
                 item.cost_amt = 0;
                 item.main_supcust = r["main_supcust"].ToString();
-                item.valid_days = Convert.ToDecimal(r["valid_days"]);
+                item.valid_days = Convert.ToInt32(r["valid_days"]);
                 // not_sale_days must lie in -128 to 127, or Convert.ToSByte throws
                 // OverflowException.
                 item.not_sale_days = Convert.ToInt16(Convert.ToSByte(r["not_sale_days"]));

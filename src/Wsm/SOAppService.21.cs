@@ -7,7 +7,6 @@ using System.Web;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.AutoMapper;
-using SerialNumberType = EVMETOR.ESHOP5.Entity.Enumeration.SerialNumberType;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

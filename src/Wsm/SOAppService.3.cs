@@ -508,7 +508,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
                 itemDTO.cost_amt = 0;
                 itemDTO.main_supcust = item["main_supcust"].ToString();
                 itemDTO.product_area = item["product_area"].ToString();
-                itemDTO.valid_days = Convert.ToDecimal(item["valid_days"]);
+                itemDTO.valid_days = Convert.ToInt32(item["valid_days"]);
                 // not_sale_days passes through Convert.ToSByte, so a value outside -128..127
                 // throws OverflowException.
                 itemDTO.not_sale_days = (short)Convert.ToSByte(item["not_sale_days"]);

@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Web;
 using System.Drawing.Drawing2D;
 using EVMETOR.ESHOP5.PublicComponent;
-using Page = EVMETOR.ESHOP5.Domain.Page;
 using System.Data.OleDb;
 using System.Data;
 

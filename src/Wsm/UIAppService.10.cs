@@ -307,7 +307,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 item.cost_price = Convert.ToDecimal(dr["avg_cost"]);
                 item.cost_amt = 0;
                 item.main_supcust = dr["main_supcust"].ToString();
-                item.valid_days = Convert.ToDecimal(dr["valid_days"]);
+                item.valid_days = Convert.ToInt32(dr["valid_days"]);
                 // Values outside -128..127 throw OverflowException in ToSByte.
                 item.not_sale_days = Convert.ToInt16(Convert.ToSByte(dr["not_sale_days"]));
                 item.place_no = dr["place_no"].ToString();

@@ -225,7 +225,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 if (d.com_unit == null || d.com_unit == "")
                 {
-                    d.com_unit = rzList.FirstOrDefault(x => x.item_no == d.item_no).spec;
+                    d.com_unit = rzList.FirstOrDefault(x => x.item_no == d.item_no).spec.ToString();
                 }
                 // A price with no match for the item leaves that field unchanged.
                 var itemCostPrice = costPriceLst.FirstOrDefault(p => p.item_no == d.item_no);

@@ -494,7 +494,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 cdto.cost_amt = new decimal(0);
                 cdto.main_supcust = row["main_supcust"].ToString();
                 cdto.product_area = row["product_area"].ToString();
-                cdto.valid_days = Convert.ToDecimal(row["valid_days"]);
+                cdto.valid_days = Convert.ToInt32(row["valid_days"]);
                 // not_sale_days is converted through SByte, so values outside -128 to 127 throw
                 // OverflowException before they are widened to short.
                 cdto.not_sale_days = (short)Convert.ToSByte(row["not_sale_days"]);

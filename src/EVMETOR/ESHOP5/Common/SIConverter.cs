@@ -180,7 +180,7 @@ namespace EVMETOR.ESHOP5.Common
         /// <summary>
         /// Strict conversion of text to <typeparamref name="T"/>; bad input throws.
         /// </summary>
-        public static T Parse<T>(string value)
+        public static T Parse<T>(this string value)
         {
             var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             if (string.IsNullOrEmpty(value) && type != typeof(T)) return default(T);

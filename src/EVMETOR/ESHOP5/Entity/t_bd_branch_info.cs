@@ -13,6 +13,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string branch_man { get; set; }
         public string branch_name { get; set; }
         public string branch_tel { get; set; }
+        public string address { get; set; }
         public string branch_typ { get; set; }
         public string isBranchPay { get; set; }
         public string IsClose { get; set; }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? delivery_time { get; set; }
         public string delivery_time_name { get; set; }
         public bool is_paid { get; set; }
-        public string plan_id { get; set; }
+        public int? plan_id { get; set; }
         public string vip_address { get; set; }
         public string vip_card_id { get; set; }
         public string vip_name { get; set; }

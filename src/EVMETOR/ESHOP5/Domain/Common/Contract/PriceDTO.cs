@@ -11,6 +11,20 @@ namespace EVMETOR.ESHOP5.Domain.Common.Contract
 
         public decimal? price { get; set; }
 
+        /// <summary>The price under the name the wholesale sheets read it: the same value as price.</summary>
+        public decimal? item_price
+        {
+            get { return price; }
+            set { price = value; }
+        }
+
+        /// <summary>The item under the name the wholesale sheets read it: the same value as item_no.</summary>
+        public string ItemNo
+        {
+            get { return item_no; }
+            set { item_no = value; }
+        }
+
         /// <summary>The kind of price asked for ("0", "1", "2", "3", "X").</summary>
         public string price_type { get; set; }
 

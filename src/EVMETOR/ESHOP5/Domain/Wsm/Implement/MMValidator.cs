@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
             var planIds = new List<int>();
             for (int i = 0; i < extensionDetails.Count; i++)
             {
-                string planId = extensionDetails[i].plan_id;
+                string planId = Convert.ToString(extensionDetails[i].plan_id);
                 if (string.IsNullOrWhiteSpace(planId))
                     continue;
                 int id;
@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
                     .Select(p => new { p.id, p.plan_state }).ToList();
                 for (int i = 0; i < extensionDetails.Count; i++)
                 {
-                    string planId = extensionDetails[i].plan_id;
+                    string planId = Convert.ToString(extensionDetails[i].plan_id);
                     if (string.IsNullOrWhiteSpace(planId))
                         continue;
                     int id = int.Parse(planId.Trim());

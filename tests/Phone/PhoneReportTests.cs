@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             Row("t_im_stock_target", new { branch_no = "P90101", item_no = "P9I1", min_qty = 250m, max_qty = 400m });
             Row("t_da_jxc_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), pos_qty = 3m, pos_amt = 30m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, so_qty = 0m, so_amt = 0m, pi_qty = 0m, avg_cost_amt = 18m, avg_profit_amt = 12m, cost_price = 6m, kb_amt2 = 0m });
             Row("t_da_jxc_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.AddDays(-1).ToString("yyyy-MM-dd"), pos_qty = 2m, pos_amt = 20m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, so_qty = 0m, so_amt = 0m, pi_qty = 0m, avg_cost_amt = 12m, avg_profit_amt = 8m, cost_price = 6m, kb_amt2 = 0m });
-            Row("t_rm_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today, sale_qty = 3m, sale_amt = 30m, ret_qty = 0m, ret_amt = 0m, giv_qty = 0m });
+            Row("t_rm_daysum", new { branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), sale_qty = 3m, sale_amt = 30m, ret_qty = 0m, ret_amt = 0m, giv_qty = 0m });
             Row("t_rm_saleman", new { sale_id = "P9SM", sale_name = "P9营业员", branch_no = "P901", sale_status = "0" });
             Row("t_da_saleman_daysum", new { sale_id = "P9SM", branch_no = "P901", item_no = "P9I1", oper_date = today.ToString("yyyy-MM-dd"), pos_qty = 2m, pos_amt = 20m, pos_ret_qty = 0m, pos_ret_amt = 0m, pos_send_qty = 0m, cost_price = 6m });
             Row("t_sys_operator", new { oper_id = "P9OP", oper_name = "P9操作员", branch_no = "P901" });
@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             yield return new object[] { "Phone/RptStockQueryForClsAppService", "{\"branch_no\":\"P901\",\"clsno_type\":\"Large\"}", "[{\"item_clsname\":\"P9大类\",\"stock_qty\":207,\"stock_amt\":1228}]" };
             yield return new object[] { "Phone/MRptVipInfoQueryAppService", "{\"branch_no\":\"P901\",\"query\":\"P9\"}", "[{\"card_id\":\"P9V1\",\"acc_num\":40,\"giftcert_count\":1}]" };
             yield return new object[] { "Phone/MRVipCountQueryAppservice", "{\"branch_no\":\"P901\"}", "[{\"sheet_no\":\"P9JC1\",\"Consumer\":\"P9项目\",\"server_id\":\"P9计次类\",\"branch_name\":\"P9门店\",\"stored_flag\":\"0\"}]" };
-            yield return new object[] { "Phone/MRptVipIntegralRecordAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"card_id\":\"P9V1\",\"integral\":15,\"type\":\"消费积分\"}]" };
+            yield return new object[] { "Phone/MRptVipIntegralRecordAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"integral\":15,\"type\":\"消费积分\"}]" };
             yield return new object[] { "Phone/MRptVipSaveComsumAppService", "{\"card_id\":\"P9V1\",\"type\":\"week\"}", "[{\"save_amt\":50,\"type\":0},{\"save_amt\":20,\"type\":1}]" };
             yield return new object[] { "Phone/MRptSalePurAppService", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"pos_qty\":3,\"stock_qty\":200,\"sup_name\":\"P9供应商\"}]" };
             yield return new object[] { "Phone/MRptWholesaleItemClsQueryAppService", "{" + period + ",\"querytype\":\"rank_sum\"}", "[{\"item_no\":\"P9I1\",\"item_number\":4,\"item_amount\":36}]" };

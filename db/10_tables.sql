@@ -4235,7 +4235,7 @@ CREATE TABLE [dbo].[t_sys_operator_mac] (
 CREATE TABLE [dbo].[t_sys_passenger_flow] (
     [branch_no] varchar(40) NULL,
     [currentdate] datetime NULL,
-    [passenger_num] numeric(16,4) NULL DEFAULT (0)
+    [passenger_num] int NULL DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[t_sys_pos_status] (

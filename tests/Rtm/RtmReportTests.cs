@@ -139,8 +139,7 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
         }
 
         /// <summary>
-        /// The receipt analyses that count the visitors of a store and day in a subquery of a grouped query; the
-        /// SQL Server stand-in cannot run that form yet (/tmp/team/standin-notes.md, "[rtm, issue 20]").
+        /// The receipt analyses that count the visitors of a store and day in a subquery of a grouped query.
         /// </summary>
         public static IEnumerable<object[]> ReceiptAnalyses()
         {
@@ -153,7 +152,7 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
             };
         }
 
-        [Theory(Skip = "the SQL Server stand-in does not run a correlated subquery over a grouped expression yet")]
+        [Theory]
         [MemberData(nameof(ReceiptAnalyses))]
         public void A_receipt_analysis_answers_the_receipts_of_the_seeded_sales(string service, string conditions, string expected)
         {

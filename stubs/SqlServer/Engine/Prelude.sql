@@ -218,6 +218,18 @@ END $$;
 
 -- ---- numbers -------------------------------------------------------------------------------------------------
 
+-- ISNULL(a, b) has a's type: an integer a keeps its type when b is wider (b's fraction is cut off)
+CREATE FUNCTION tsql_isnull(a anycompatible, b anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce(a, b) $$;
+DO $$
+DECLARE a text; b text;
+BEGIN
+  FOREACH a IN ARRAY ARRAY['smallint', 'integer'] LOOP
+    FOREACH b IN ARRAY ARRAY['bigint', 'numeric', 'double precision', 'real'] LOOP
+      EXECUTE format('CREATE FUNCTION tsql_isnull(a %1$s, b %2$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT coalesce(a, CAST(tsql_toint(b) AS %1$s)) $f$', a, b);
+    END LOOP;
+  END LOOP;
+END $$;
+
 -- SUM and AVG of int give int on SQL Server (AVG truncates)
 CREATE AGGREGATE sum(integer) (SFUNC = int4pl, STYPE = integer);
 CREATE FUNCTION tsql_avg_int_final(s bigint[]) RETURNS integer LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN s[1] = 0 THEN NULL ELSE trunc(s[2]::numeric / s[1])::int END $$;

@@ -67,9 +67,17 @@ namespace SqlServerStandIn.Translate
             switch (name)
             {
                 case "isnull":
-                    Need(a, 2, name);
-                    Out("coalesce(" + Sub(a[0]) + ", " + Coerce(a[1], TypeOf(a[0])) + ")");
-                    return;
+                    {
+                        // ISNULL has its first argument's type: an integer stays an integer when the second argument
+                        // is wider, which PostgreSQL's coalesce would widen to (Prelude.sql: tsql_isnull)
+                        Need(a, 2, name);
+                        var ta = TypeOf(a[0]);
+                        var tb = TypeOf(a[1]);
+                        bool widens = tb != null && tb.Kind is SqlKind.Decimal or SqlKind.Money or SqlKind.Float or SqlKind.Real or SqlKind.BigInt
+                                      && (ta == null || ta.Kind is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int);
+                        Out((widens ? "tsql_isnull(" : "coalesce(") + Sub(a[0]) + ", " + Coerce(a[1], ta) + ")");
+                        return;
+                    }
                 case "getdate": case "current_timestamp": Out("getdate()"); return;
                 case "sysdatetime": case "sysdatetimeoffset": Out("sysdatetime()"); return;
                 case "getutcdate": case "sysutcdatetime": Out("getutcdate()"); return;

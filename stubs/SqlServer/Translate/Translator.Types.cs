@@ -143,9 +143,12 @@ namespace SqlServerStandIn.Translate
         private SqlType ColumnTypeOf(ColumnReferenceExpression c) => ColumnSource(c, out var t) != null ? t : null;
 
         /// <summary>The source (table, derived table, CTE) in scope that a column reference names, and its type.</summary>
-        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type)
+        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type) => ColumnSource(c, out type, out _);
+
+        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type, out Scope scope)
         {
             type = null;
+            scope = null;
             if (c.ColumnType != Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular || c.MultiPartIdentifier == null) return null;
             var ids = c.MultiPartIdentifier.Identifiers;
             string col = ids[ids.Count - 1].Value;
@@ -155,11 +158,14 @@ namespace SqlServerStandIn.Translate
                 foreach (var src in s.Sources)
                 {
                     if (qual != null && !string.Equals(src.Alias, qual, StringComparison.OrdinalIgnoreCase)) continue;
-                    if (src.TryFind(col, out type)) return src;
+                    if (src.TryFind(col, out type)) { scope = s; return src; }
                 }
             }
             return null;
         }
+
+        /// <summary>The scope whose sources hold the column a reference names, or null.</summary>
+        private Scope ColumnScope(ColumnReferenceExpression c) => ColumnSource(c, out _, out var scope) != null ? scope : null;
 
         /// <summary>The column name as its table declares it (temp tables included), for result column names.</summary>
         private string DeclaredColumn(ColumnReferenceExpression c)

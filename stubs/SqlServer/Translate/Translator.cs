@@ -26,6 +26,7 @@ namespace SqlServerStandIn.Translate
         private QueryExpression _topQuery;
         private readonly List<(Scope scope, HashSet<string> exprs)> _grouped = new List<(Scope, HashSet<string>)>();
         private int _noName;
+        private bool _qualify;
         private Func<SelectSetVariable, ScalarExpression> _assigned;
 
         private Translator(ITranslateContext ctx) { _ctx = ctx; }
@@ -209,10 +210,10 @@ namespace SqlServerStandIn.Translate
 
         private void Emit(TSqlFragment f)
         {
-            if (_grouped.Count > 0 && IsGroupable(f))
+            if (_grouped.Count > 0 && !_qualify && IsGroupable(f))
             {
                 string text = Capture(() => EmitNode(f));
-                Out(OuterGrouped(text, (ScalarExpression)f) ? "min(" + text + ")" : text);
+                Out(OuterGrouped((ScalarExpression)f) ? "min(" + text + ")" : text);
                 return;
             }
             EmitNode(f);
@@ -224,22 +225,39 @@ namespace SqlServerStandIn.Translate
 
         private static bool IsGroupable(TSqlFragment f) => f is FunctionCall || f is LeftFunctionCall || f is RightFunctionCall || f is ConvertCall || f is CastCall || f is BinaryExpression;
 
+        /// <summary>An expression with every column qualified by the source it resolves to, so that a GROUP BY
+        /// expression and the same expression spelt otherwise in a subquery (t.col for col) compare equal.</summary>
+        private string GroupKey(ScalarExpression e)
+        {
+            bool saved = _qualify;
+            _qualify = true;
+            try { return Capture(() => EmitNode(e)); }
+            finally { _qualify = saved; }
+        }
+
         /// <summary>SQL Server lets a subquery use an expression that the outer query groups by; PostgreSQL only
         /// accepts it inside an aggregate of the outer query, which min() over the constant group value is.</summary>
-        private bool OuterGrouped(string text, ScalarExpression e)
+        private bool OuterGrouped(ScalarExpression e)
         {
+            if (_grouped.TrueForAll(g => ReferenceEquals(g.scope, _scope))) return false;
+            var cols = new ColumnCollector();
+            e.Accept(cols);
+            if (cols.Columns.Count == 0) return false;
+            string key = null;
             for (int i = _grouped.Count - 1; i >= 0; i--)
             {
                 var (scope, exprs) = _grouped[i];
-                if (ReferenceEquals(scope, _scope) || !exprs.Contains(text)) continue;
+                if (ReferenceEquals(scope, _scope)) continue;
+                key ??= GroupKey(e);
+                if (!exprs.Contains(key)) continue;
                 var inner = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 for (var s = _scope; s != null && !ReferenceEquals(s, scope); s = s.Parent)
                     foreach (var src in s.Sources) if (src.Alias != null) inner.Add(src.Alias);
-                var cols = new ColumnCollector();
-                e.Accept(cols);
-                if (cols.Columns.Count == 0) return false;
                 foreach (var c in cols.Columns)
                 {
+                    // each column must be one of the grouped query's: found there, or named by one of its aliases
+                    var found = ColumnScope(c);
+                    if (found != null) { if (!ReferenceEquals(found, scope)) return false; continue; }
                     var ids = c.MultiPartIdentifier?.Identifiers;
                     if (ids == null || ids.Count < 2 || inner.Contains(ids[ids.Count - 2].Value)) return false;
                 }
@@ -340,7 +358,8 @@ namespace SqlServerStandIn.Translate
                     throw SqlError.NotSupported("$IDENTITY / $ROWGUID");
             }
             var ids = c.MultiPartIdentifier.Identifiers;
-            if (ids.Count >= 2) Out(Ident(ids[ids.Count - 2].Value) + "." + Ident(ids[ids.Count - 1].Value));
+            if (_qualify && ColumnSource(c, out _) is Source src && src.Alias != null) Out(Ident(src.Alias) + "." + Ident(ids[ids.Count - 1].Value));
+            else if (ids.Count >= 2) Out(Ident(ids[ids.Count - 2].Value) + "." + Ident(ids[ids.Count - 1].Value));
             else Out(Ident(ids[0].Value));
         }
 
@@ -459,7 +478,7 @@ namespace SqlServerStandIn.Translate
             {
                 var exprs = new HashSet<string>();
                 foreach (var g in q.GroupByClause.GroupingSpecifications)
-                    if (g is ExpressionGroupingSpecification eg && IsGroupable(Unparen(eg.Expression))) exprs.Add(Capture(() => EmitNode(Unparen(eg.Expression))));
+                    if (g is ExpressionGroupingSpecification eg && IsGroupable(Unparen(eg.Expression))) exprs.Add(GroupKey(Unparen(eg.Expression)));
                 if (exprs.Count > 0) { _grouped.Add((_scope, exprs)); grouped = true; }
             }
             try

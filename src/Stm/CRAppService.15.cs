@@ -7,15 +7,10 @@ using System;
 using System.Linq;
 using System.Data.Entity.Core.EntityClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.ConstDefine;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.ConstDefine;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Entity.Stm;
-using EVMETOR.ESHOP5.Domain.Sale.ConstDefine;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.ConstDefine;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -103,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return outItem;
         }
 
-        public override bool CheckPdOrder(string piciNo)
+        public bool CheckPdOrder(string piciNo)
         {
             // True when at least one t_im_check_init row has this sheet number.
             var query = Repository.t_im_check_init.Where(tb => tb.sheet_no.Equals(piciNo));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Stm
@@ -112,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             var query2 = query1;
-            List<PriceBase> priceLst;
+            List<Domain.Common.Contract.PriceDTO> priceLst;
             priceLst = _priceSrv.GetItemPriceBase(itemInfoQuery.Select(p => p.item_no).ToList(),branchNo, "0");
             total = 0;
             var result = query2.ToList();

@@ -1140,7 +1140,7 @@ CREATE TABLE [dbo].[t_custom_payanalysis] (
 CREATE TABLE [dbo].[t_custom_scheme_detail] (
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [oper_date] datetime NULL,
+    [oper_date] varchar(10) NULL,
     [real_qty] numeric(16,4) NULL DEFAULT (0),
     [sheet_amt] numeric(16,4) NULL DEFAULT (0),
     [pos_qty] numeric(16,4) NULL DEFAULT (0),

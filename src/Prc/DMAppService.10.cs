@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EvmetorPayCore;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 

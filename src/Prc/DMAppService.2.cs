@@ -5,7 +5,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
     using EVMETOR.ESHOP5.Domain.Admin.Contract;
     using EVMETOR.ESHOP5.Domain.Admin.Implement;
     using EVMETOR.ESHOP5.Domain.Common.Contract;
-    using EVMETOR.ESHOP5.Domain.Common.Enums;
     using EVMETOR.ESHOP5.Domain.Common.Implement;
     using EVMETOR.ESHOP5.Domain.Prc.Implement;
     using EVMETOR.ESHOP5.Domain.Pur.Contract;

@@ -8,9 +8,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Prc;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Criteria;
-using EVMETOR.ESHOP5.Infrastructure.Mapping;
-using EVMETOR.ESHOP5.Infrastructure.Logger;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Prc

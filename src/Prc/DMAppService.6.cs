@@ -2,16 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using EVMETOR.Common;
-using EVMETOR.ESHOP5.Infrastructure.Data;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Specifications;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.Enum;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Xml.Serialization;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Specifications.Prc;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {

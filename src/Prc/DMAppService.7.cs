@@ -1,10 +1,7 @@
-using AutoMapper;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Prc.IMP.DM;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
-using EVMETOR.ESHOP5.Domain.Prc.mupdate;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -10,9 +10,6 @@ using EVMETOR.ESHOP5.Application.Prc;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Prc;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.Infrastructure.Prc.Repository;
-using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Prc

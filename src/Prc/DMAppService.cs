@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.DAL;
 using EVMETOR.ESHOP5.Common;
 using System;
 using System.Collections.Generic;
@@ -20,7 +19,6 @@ using System.Text;
 using System.Linq.Expressions;
 using System.Reflection;
 using Microsoft.SqlServer.Server;
-using EVMETOR.ESHOP5.Infrastructure.Common.DbUtility;
 namespace EVMETOR.ESHOP5.Application.Prc
 {
     /// <summary>

@@ -19,7 +19,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Tra.Implement;
 namespace EVMETOR.ESHOP5.Application.Prc
 {
     /// <summary>

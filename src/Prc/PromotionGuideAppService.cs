@@ -10,7 +10,6 @@ using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Core.Dto.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Vip;
 

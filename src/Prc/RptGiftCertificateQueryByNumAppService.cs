@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Util;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

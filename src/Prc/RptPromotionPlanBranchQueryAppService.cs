@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.DataAccess.Infrastructure;
-using EVMETOR.ESHOP5.Entity.Pms;
 using EVMETOR.ESHOP5.Common;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Interface;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {

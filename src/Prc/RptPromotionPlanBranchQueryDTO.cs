@@ -1,7 +1,6 @@
 using
  System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Dtos;
 
 namespace EVMETOR.ESHOP5.Application.Prc
 {

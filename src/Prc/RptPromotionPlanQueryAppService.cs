@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Dtos;
 using System.Collections.Generic;
 
 namespace EVMETOR.ESHOP5.Application.Prc

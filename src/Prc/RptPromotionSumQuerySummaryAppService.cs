@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// Builds the totals, default sort and filter parameters for the promotion summary report.
     /// </summary>
-    public class RptPromotionSumQuerySummaryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
+    public partial class RptPromotionSumQuerySummaryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -13,10 +13,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Dynamic;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Application.Biz;
-using EVMETOR.ESHOP5.Application.Col;
 
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -1,7 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Serv;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Cost.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using System;
 using System.Collections.Generic;
@@ -9,8 +7,6 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Common.Utils;
-using EVMETOR.ESHOP5.Common.Constants;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

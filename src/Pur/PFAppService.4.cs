@@ -4,9 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.IService;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

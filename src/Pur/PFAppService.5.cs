@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Pur.Interface;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -1,20 +1,14 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Fin;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Models.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Pur.Service;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using EVMETOR.ESHOP5.Infrastructure.CacheProvider;
-using EVMETOR.ESHOP5.Infrastructure.Exceptions;
-using EVMETOR.ESHOP5.Infrastructure.Cookies;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
     public partial class PFAppService

@@ -1,7 +1,6 @@
 namespace EVMETOR.ESHOP5.Application.Pur
 {
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Application.Col;
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Entity;
     using System;

@@ -20,7 +20,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using System.Xml.Serialization;
-using EVMETOR.ESHOP5.Entity.HTTPRequestEntity;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;

@@ -2,19 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.ApplicationDTO;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Web;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Data;
-using EVMETOR.Payments;
-using EVMETOR.ESHOP5.BLL.Common;
-using EVMETOR.ESHOP5.BLL.Pny;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

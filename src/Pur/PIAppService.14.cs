@@ -1,19 +1,14 @@
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Common.ItemUtils;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Stock;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Sales.Cache;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.PublicComponent.Const.Stock;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Pur

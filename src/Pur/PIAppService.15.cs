@@ -1,16 +1,8 @@
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Purchase;
-using EVMETOR.ESHOP5.Application.Purchase.Purchase;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Mvc.Context.Mvc;
-using EVMETOR.ESHOP5.Service;
-using EVMETOR.ESHOP5.Service.Authenticates;
-using EVMETOR.ESHOP5.Service.Purchase;
-using EVMETOR.ESHOP5.Service.Sale;
-using EVMETOR.ESHOP5.Service.Stock;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,12 +9,8 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
-using EvmetorPayCore;
 using System.Data.SqlClient;
-using Evmetor.Payments.Model;
 using System.Net.Http;
-using Evmetor.Payments;
-using Evmetor.Payments.Model.Entity;
 
 
 

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Measure.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;

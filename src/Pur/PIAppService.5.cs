@@ -1,11 +1,7 @@
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.MasterDetail;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.ModelsDTO.Bsc;
-using EVMETOR.ESHOP5.ModelsDTO.Mas;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ISHOP4.BLL;
 using System;

@@ -1,12 +1,8 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Aud;
-using EVMETOR.ESHOP5.Domain.Aud.Contract;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;

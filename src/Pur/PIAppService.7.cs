@@ -1,6 +1,4 @@
 using Gma.QrCodeNet.Encoding.Internal;
-using Evmetor.Common;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;

@@ -6,9 +6,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Impl;
 using System;
-using EVMETOR.ESHOP5.Application.Core.BaseCol;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -16,19 +14,15 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Entity.Base;
 using System.Transactions;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data;
 using Newtonsoft.Json;
 using System.Data.OleDb;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Domain.Core.Models;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using System.Web;
-using CheckLibrary;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

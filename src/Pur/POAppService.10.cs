@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using DataTransfer;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ISHOP4.BLL.Master;
-using EVMETOR.ESHOP5.Domain.Master.Interface;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.ESHOP5.Infrastructure.Base;
-using ConstString = EVMETOR.ESHOP5.Application.Core.ConstString;
-using EVMETOR.ESHOP5.Domain.ConstDefine;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

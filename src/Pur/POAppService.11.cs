@@ -1,22 +1,12 @@
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.IColService;
-using EVMETOR.ESHOP5.IPurService;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
-using EVMETOR.ESHOP5.PurService;
-using EVMETOR.ESHOP5.ColService;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Domain;
 using System.Data.Entity.Infrastructure;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Common.Tools;
-using EVMETOR.ESHOP5.IRepository;
-using EVMETOR.Payments.Request;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Common.Tools.Session;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

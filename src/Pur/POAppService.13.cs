@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Pur.Dto.PurOrder;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

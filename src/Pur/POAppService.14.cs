@@ -2,13 +2,10 @@ using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Pur.Model;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Application.Col.JobReport;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Col;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
 

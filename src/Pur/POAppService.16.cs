@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Core.Model;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ISHOP4.BLL;

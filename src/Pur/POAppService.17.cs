@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Sd;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data;
@@ -9,7 +8,6 @@ using System.Data.Entity;
 
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.PartIService;
 
 namespace EVMETOR.ESHOP5.Application.Pur {
     public partial class POAppService

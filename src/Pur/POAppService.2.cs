@@ -1,15 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Service;
-using EVMETOR.ESHOP5.Domain.Core.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
-using EVMETOR.ESHOP5.Domain.Core.Service;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Extension.Extend;
-using EVMETOR.ESHOP5.Infrastructure.Helper;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;

@@ -3,26 +3,15 @@ using System.Linq;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Cos;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.CreateDoc;
-using EVMETOR.ESHOP5.Domain.Integrate;
-using EVMETOR.ESHOP5.Domain.Pur.Enum;
-using EVMETOR.ESHOP5.Domain.Integrate.Contract;
-using EVMETOR.ESHOP5.Domain.Cos;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Pos.Contract;
-using EVMETOR.ESHOP5.Domain.Pos;
 using EVMETOR.ESHOP5.Domain.Base.Contract;
-using EVMETOR.ESHOP5.Common.Enum;
-using EVMETOR.ESHOP5.Domain.Report.Factory;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Base;
-using EVMETOR.ESHOP5.Domain.CreateDoc.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -3,24 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
-using AutoMapper;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.Enum;
 
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data.Entity;
 using System.Data;
 using System.Data.SqlTypes;
-using EVMETOR.ESHOP5.PlugIn;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.Model;
-using EVMETOR.ESHOP5.Application.Pur.DTO;
-using EVMETOR.ESHOP5.Application.Pur.IService;
-using EVMETOR.ESHOP5.Application.Pur.Service;
-using EVMETOR.ESHOP5.Application.Dis.DTO;
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.PublicComponent;
 
 using System.Net.Http;

@@ -1,22 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Excel;
-using EVMETOR.ESHOP5.Application.DTO.Common;
-using EVMETOR.ESHOP5.Application.DTO.Stock.Num;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Model;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Pur.Model;
-using EVMETOR.ESHOP5.Domain.Stock.Contract;
-using EVMETOR.ESHOP5.Domain.Stock.Model;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Extend;
-using EVMETOR.ESHOP5.Infrastructure.Core.Page;
-using EVMETOR.ESHOP5.Infrastructure.Core.UnitOfWork;
-using EVMETOR.ESHOP5.Infrastructure.Extend;
-using EVMETOR.ESHOP5.Infrastructure.Json;
-using EVMETOR.ESHOP5.Infrastructure.Log;
 using System;
 using System.Collections.Generic;
 

@@ -1,8 +1,4 @@
-using Evmetor.Common;
-using Evmetor.Common.DataAccess;
-using EVMETOR.ESHOP5.Application.Base;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.DataAccess;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Application.Contract.DTO;
-using EVMETOR.ESHOP5.Application.Contract.Pur;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.BaseData.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.IRepository;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Col.Services;
-using EVMETOR.ESHOP5.Domain.Pur.Services;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 

@@ -10,9 +10,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Application.Common.ExportAndPrint;
-using EVMETOR.ESHOP5.Application.Core.RightFilter;
-using EVMETOR.ESHOP5.Application.Core.ExportAndPrint;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Sys;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 

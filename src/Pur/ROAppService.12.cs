@@ -2,11 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.Objects;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Contract;
-using EVMETOR.ESHOP5.Application.Pur.Contract;
-using EVMETOR.ESHOP5.BLL;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Extend;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
@@ -15,27 +11,16 @@ using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ISHOP4.BLL;
 using System.Data.OleDb;
 using System.Data;
-using EVMETOR.Common;
 using Quartz;
 using System.Net.NetworkInformation;
 using Gma.QrCodeNet.Encoding;
 using System.Drawing.Imaging;
 
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.DTO.Pay;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Common.Dto;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Service;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Pub.Contract;
-using EVMETOR.ESHOP5.Domain.Sales.Entities;
-using EVMETOR.ESHOP5.Entity.Other;
-using EVMETOR.ESHOP5.Infrastructure.Queue;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.BLL.Supply;
-using EVMETOR.ESHOP5.BLL.Inventory;
-using EVMETOR.ESHOP5.DTO.Supply.Size;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EvmetorPayCore;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,19 +6,11 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Common.Enums;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Common.Basedata;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Basedata.Contract.ObjectValue;
-using EVMETOR.ESHOP5.Domain.Core.Basedata.Service;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity.Lis;
-using EVMETOR.ESHOP5.PublicComponent.Enums;
-using EVMETOR.ESHOP5.Domain.Core.Common.Service;
 using EVMETOR.ESHOP5.AutoMapper;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Common.Enums.DescriptionAttribute;
 using EVMETOR.ESHOP5.Domain; 
   
 namespace EVMETOR.ESHOP5.Application.Pur

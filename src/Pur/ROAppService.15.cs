@@ -2,23 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Transactions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Stk;
-using EVMETOR.ESHOP5.Domain.Stk.Contract;
 using EVMETOR.ESHOP5.Domain.Base.Contract;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Enum;
-using EVMETOR.ESHOP5.Application.Base;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using CheckLibrary;
 using EVMETOR.ESHOP5.Domain.Pur;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Pub;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Application.ItemPrice;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Pur.Contract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,9 +8,6 @@ using EVMETOR.ESHOP5.Domain.Pur;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.Common;
-using EVMETOR.ESHOP5.Application.Col.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 

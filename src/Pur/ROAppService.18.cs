@@ -1,19 +1,10 @@
 using Quartz.Simpl;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.CacheProxy;
-using EVMETOR.ESHOP5.Common.Enumerations;
-using EVMETOR.ESHOP5.Common.Impls;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.DataDao.Contract;
-using EVMETOR.ESHOP5.Domain.IBusiness;
-using EVMETOR.ESHOP5.Domain.Impls;
-using EVMETOR.ESHOP5.Domain.POCO;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.ResultJsonPackage;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Infrastructure.Mapper;
 using EVMETOR.ISHOP4.BLL;
 using System;
 using System.Collections.Generic;
@@ -22,8 +13,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Print;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.MiniUI;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.WebClient;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

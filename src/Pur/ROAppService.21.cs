@@ -1,31 +1,18 @@
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Col.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Pur.Dto;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Linq.Expressions;
 using System.Text;
-using System.Web.Mvc;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.Domain.Common.Dtos;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Dtos;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.BI.Contract;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.BS.Contract;
-using EVMETOR.ESHOP5.Domain.Cust.Contract;
-using EVMETOR.ESHOP5.Domain.Col.Dtos;
-using EVMETOR.ESHOP5.Application.Hq.Impl;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -1,7 +1,4 @@
-using EVMETOR.ESHOP5.Application.Pur.Interface;
-using EVMETOR.ESHOP5.Application.PurchaseBusiness.Dto;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.ServiceLibrary.MongoDbCollection;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -1,7 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Utils;
 using EVMETOR.ESHOP5.Domain.Pur;
-using EVMETOR.ESHOP5.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -7,8 +7,6 @@ using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Implement.Sales.Order;
-using EVMETOR.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -1,10 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Cache;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Reflection;
 using System;
 using System.Collections.Generic;
 using System.Linq;

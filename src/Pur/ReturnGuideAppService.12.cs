@@ -2,14 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Core.Serivce;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.DTO;
-using EVMETOR.ESHOP5.Common.Exceptions;
-using EVMETOR.ESHOP5.Common.Util;
-using EVMETOR.ESHOP5.Domain.Pur.Service;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Infrastructure.CrossCutting;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using AutoMapper;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Core;
 
-using EVMETOR.ESHOP5.Domain.OfflineSet;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur

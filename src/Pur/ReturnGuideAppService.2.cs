@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Core;
-using AutoMapper;
-using EVMETOR.ESHOP5.Application.Core.Vouchers;
 using System.Data;
 using System.Data.SqlClient;
 

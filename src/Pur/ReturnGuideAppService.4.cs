@@ -1,20 +1,11 @@
 using EVMETOR.ESHOP5.AutoMapper;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Models;
-using EVMETOR.ESHOP5.Domain.ErrorCodeSys.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Sal.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Data;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.Explorer.Infrastructure.Contract;
 using System;
 using System.Data.Entity;
 using System.Linq;
-using EVMETOR.ESHOP5.PublicComponent.Data;
-using Dapper;
-using EVMETOR.ESHOP5.Domain.ErrorCodeSys.Model;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -5,18 +5,11 @@ using System.Data.Entity.Core.Objects;
 using System.Linq;
 using Quartz;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Pur.DTO;
-using EVMETOR.ESHOP5.Application.Pur.Impl;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur;
-using EVMETOR.ESHOP5.Domain.Pur.BL;
-using EVMETOR.ESHOP5.Domain.Pur.BO;
-using EVMETOR.ESHOP5.Domain.Pur.BO.SrvRequest;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Pur.DO;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Entity;
-using EvmetorPayCore.CommonFun;
 #endregion
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -8,9 +8,6 @@ using EVMETOR.ESHOP5.Common;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Entity.Pur;
-using EVMETOR.ESHOP5.Entity.Enums;
-using EVMETOR.ESHOP5.Domain.Acc;
 using EVMETOR.ESHOP5.Domain.Pur;
 
 namespace EVMETOR.ESHOP5.Application.Pur

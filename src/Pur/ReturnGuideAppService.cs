@@ -13,15 +13,11 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Application.Col;
 using System.Data.SqlClient;
 using System.Net;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Im.Contract;
-using EVMETOR.ESHOP5.Domain.Im.Implement;
-using EVMETOR.ESHOP5.Domain.Collection.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -1,9 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.DataTransferObjects;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Repository.SqlRepoContext;
 using EVMETOR.ESHOP5.Domain.Pur;
 using System;
 using System.Collections.Generic;
@@ -11,10 +9,6 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Pur.Enums;
-using EVMETOR.ESHOP5.Infrastructure.LogHelper;
-using EVMETOR.ESHOP5.Application.Core.ExportExcel.NPOI;
-using EVMETOR.ESHOP5.Entity.PersistenceEntity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

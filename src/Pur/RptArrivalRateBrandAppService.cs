@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Core.ExportExcel.NPOI;
-using EVMETOR.ESHOP5.Entity.PersistenceEntity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

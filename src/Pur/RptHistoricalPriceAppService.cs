@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// RptHistoricalPriceAppService历史价报表
     /// </summary>
-    public class RptHistoricalPriceAppService : BasePurchaseReportAppService<RptHistoricalPriceDTO>
+    public partial class RptHistoricalPriceAppService : BasePurchaseReportAppService<RptHistoricalPriceDTO>
     {
         protected override string GetSumSqlString()
         {

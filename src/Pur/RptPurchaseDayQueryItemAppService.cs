@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RptPurchaseDayQueryItemAppService : Pur.BasePurchaseReportAppService<RptPurchaseDayQueryItemDTO>
+    public partial class RptPurchaseDayQueryItemAppService : Pur.BasePurchaseReportAppService<RptPurchaseDayQueryItemDTO>
     {
         /// <summary>
         /// Totals over the same columns for every group, so each returned column is named after the

@@ -1,11 +1,7 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Base;
-using EVMETOR.ESHOP5.Common.Excel;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;

@@ -5,7 +5,6 @@ using System.Web;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using Newtonsoft.Json.Linq;
 using System.Text;
-using Evmetor.ESHOP.Common;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

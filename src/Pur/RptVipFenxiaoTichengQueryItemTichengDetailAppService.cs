@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Base.Contract;
-using EVMETOR.ESHOP5.Domain.Purs.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;

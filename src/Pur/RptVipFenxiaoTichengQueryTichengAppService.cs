@@ -3,14 +3,12 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Vip.Model;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -4,12 +4,9 @@ using System;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data;
-using EVMETOR.ESHOP5.Domain.Pur.Entity;
 using System.Linq;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Service;
 
 namespace EVMETOR.ESHOP5.Application.Pur {
     public partial class YXAppService

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Quartz;
-using EVMETOR.ESHOP5.Application.Apps;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Biz;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -5,12 +5,7 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Extensions.System.Expressions;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Common.Exceptions;
-using EVMETOR.ESHOP5.Application.Pur.Services;
-using EVMETOR.ESHOP5.Application.Col;
-using EVMETOR.ESHOP5.Common.Utility;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain;
 

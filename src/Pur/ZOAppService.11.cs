@@ -1,11 +1,8 @@
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +10,6 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.BD.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -2,19 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.AutoMapper;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Common.Constants;
-using EVMETOR.ESHOP5.Domain.ServiceImpl;
 using System.Linq.Expressions;
 
-using EVMETOR.ESHOP5.Infrastructure.Data.EF;
-using EVMETOR.ESHOP5.Common.Configuration;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

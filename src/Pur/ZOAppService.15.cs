@@ -4,14 +4,10 @@ using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Pur.Specification;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.GARRITIX;
-using EVMETOR.ESHOP5.Application.GARRITIX.Specification;
-using EVMETOR.ESHOP5.Application.Pur.ContractService;
-using EVMETOR.ESHOP5.Domain.WMS.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

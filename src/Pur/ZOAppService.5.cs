@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Pur.DTO;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Entity;
@@ -7,10 +6,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using static EVMETOR.ESHOP5.Application.Core.ApplicationModel;
 using b = EVMETOR.ESHOP5.Common;
 using g = EVMETOR.ESHOP5.Domain.Pur.Contract;
-using i7 = EVMETOR.ESHOP5.Application.Pur.DTO;
 using j = EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur

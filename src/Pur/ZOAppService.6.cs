@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.Http;
-using EVMETOR.ESHOP5.PublicComponent.UI.WebControls;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

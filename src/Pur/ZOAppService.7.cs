@@ -2,15 +2,9 @@ using System;
 using System.Linq.Expressions;
 using System.Transactions;
 
-using EVMETOR.Data;
-using EVMETOR.Data.Bases;
-using EVMETOR.Extensions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Security;
-using EVMETOR.ESHOP5.Domain.UserConfigManage;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.MessageEnter;
 
 namespace EVMETOR.ESHOP5.Application.Pur {
     /// <summary>

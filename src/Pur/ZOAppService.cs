@@ -9,14 +9,12 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.GARRITIX;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Contract;
 using EVMETOR.ESHOP5.Domain.GARRITIX.Implement;
@@ -24,12 +22,9 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.PublicComponent.GARRITIX.Implement;
-using EVMETOR.ESHOP5.PublicComponent.VoucherManager;
 using System.Data.SqlClient;
 using System.Data;
 using ExcelHelper = EVMETOR.ESHOP5.Common.ExcelHelper;
-using EVMETOR.ESHOP5.Application.MessageQueue;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -60,6 +60,12 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         /// <summary>The menus among menuIds that the operator may open under this trade type.</summary>
         List<OperationRights> GetOperationRights(List<string> menuIds, string operId, string tradeType);
 
+        /// <summary>
+        /// Whether the operator may open the menu under this trade type: null when they may,
+        /// else the message that refuses it.
+        /// </summary>
+        string GetOperationRight(string menuId, string operId, string tradeType);
+
         /// <summary>The operator's own menu list (t_sys_menu_personal), limited to the menus they may open.</summary>
         List<OperationRights> GetCustomizeRights(string operId, string tradeType);
     }

@@ -249,6 +249,14 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
                 .ToList();
         }
 
+        public string GetOperationRight(string menuId, string operId, string tradeType)
+        {
+            string wanted = Trim(menuId);
+            return LoadGrantedMenus(operId, tradeType).Any(m => Trim(m.menu_id) == wanted)
+                ? null
+                : string.Format("操作员【{0}】没有菜单【{1}】的操作权限！", operId, wanted);
+        }
+
         public List<OperationRights> GetCustomizeRights(string operId, string tradeType)
         {
             Dictionary<string, t_sys_menu> granted = LoadGrantedMenus(operId, tradeType)

@@ -23,5 +23,14 @@ namespace EVMETOR.ESHOP5.Application.Core
             change(dto);
             return dto;
         }
+
+        /// <summary>
+        /// A new TEntity with the DTO's values copied into the properties of the same name (the
+        /// DTO-to-entity step of saving and approving a sheet).
+        /// </summary>
+        public static TEntity ConvertTo<TDTO, TEntity>(this TDTO dto) where TDTO : BaseEntityDTO where TEntity : new()
+        {
+            return EVMETOR.ESHOP5.AutoMapper.AutoMapperHelper.MapTo(dto, new TEntity());
+        }
     }
 }

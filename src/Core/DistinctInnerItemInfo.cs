@@ -99,6 +99,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             set { item_barcode = value; }
         }
 
+        /// <summary>The item's barcode (item_barcode) under the name the standing-order lookup reads.</summary>
+        public string BarCode
+        {
+            get { return item_barcode; }
+        }
+
         /// <summary>The item number (item_no under the name the special-price sheets use).</summary>
         public string ItemNo
         {

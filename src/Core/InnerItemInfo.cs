@@ -86,6 +86,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             set { main_supcust = value; }
         }
 
+        /// <summary>The main supplier (main_supcust) under the name the standing-order lookup reads.</summary>
+        public string SupplyNo
+        {
+            get { return main_supcust; }
+        }
+
         /// <summary>The item type (combine_sta) under the name the purchase lookups read.</summary>
         public string item_style
         {

@@ -211,7 +211,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = GetDeleteDetailSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion
@@ -229,7 +229,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = this.GetDeleteMasterSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion
@@ -238,7 +238,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = this.GetDeleteAuditSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion
@@ -247,7 +247,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = this.GetDeleteAuditMasterSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion

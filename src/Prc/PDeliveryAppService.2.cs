@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Data.Entity.Core;
+using OptimisticConcurrencyException = System.Data.Entity.Core.OptimisticConcurrencyException;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;

@@ -15,6 +15,7 @@ using System.Drawing.Imaging;
 using System.Data.SqlClient;
 using System.Data;
 using System.Data.Entity;
+using EntityState = System.Data.Entity.EntityState;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json;

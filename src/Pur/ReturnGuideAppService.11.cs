@@ -281,7 +281,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             var queryResult = query.ToList();
             //验证
-            List<DistinctInnerItemInfo> filteredItems;
+            List<InnerItemInfo> filteredItems;
             int validateResult = ValidateItems(queryResult, itemNo, out filteredItems, ref msg);
             if (validateResult == 0)
             {
@@ -289,7 +289,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 return 0;
             }
             //找出第一个（按商品条码/商品货号排序）
-            var firstDII = GetFirstItem(itemNo, filteredItems, null);
+            DistinctInnerItemInfo firstDII = GetFirstItem(itemNo, filteredItems, null);
 
             // For a weighed PLU, the weight parsed from the code replaces the count passed in.
             if (isfresh && isWeighing)//判断是否是称重PLU

@@ -175,9 +175,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             #endregion
             #region 校验商品数据            
-            List<YXItemDTO> item_lst;
+            List<InnerItemInfo> item_lst;
             // ValidateItems overwrites msg, and a result of 0 ends the lookup.
-            var inLstCount = ValidateItems(iLst, itemNo, out item_lst, out msg);
+            var inLstCount = ValidateItems(iLst, itemNo, out item_lst, ref msg);
             if (inLstCount == 0) return 0;
             var queryable = DistinctQueryableItems(item_lst);
             #endregion

@@ -28,5 +28,11 @@ namespace EVMETOR.ESHOP5.AutoMapper
             }
             return dest;
         }
+
+        /// <summary>A new TDest with the source's values copied into the properties of the same name.</summary>
+        public static TDest Map<TDest>(this object source) where TDest : new()
+        {
+            return MapTo(source, new TDest());
+        }
     }
 }

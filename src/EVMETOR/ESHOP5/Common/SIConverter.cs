@@ -178,9 +178,17 @@ namespace EVMETOR.ESHOP5.Common
         }
 
         /// <summary>
+        /// Rounds to the given number of decimal places, as Math.Round does (to even at a tie).
+        /// </summary>
+        public static decimal Round(this decimal value, int decimals)
+        {
+            return Math.Round(value, decimals);
+        }
+
+        /// <summary>
         /// Strict conversion of text to <typeparamref name="T"/>; bad input throws.
         /// </summary>
-        public static T Parse<T>(string value)
+        public static T Parse<T>(this string value)
         {
             var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             if (string.IsNullOrEmpty(value) && type != typeof(T)) return default(T);

@@ -20,6 +20,12 @@ namespace EVMETOR.ESHOP5.Domain.Common.Implement
 
         public string main_supcust { get; set; }
 
+        /// <summary>A barcode of the item, where a sheet lists its stock by barcode.</summary>
+        public string item_barcode { get; set; }
+
+        /// <summary>助记码, or the text a sheet lists beside the barcode (its supplier's name).</summary>
+        public string item_rem { get; set; }
+
         public string customerNo { get; set; }
 
         /// <summary>进价</summary>

@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 if (String.IsNullOrEmpty(mstDTO.sheet_no))
                 {
                     var master = CreateNewMaster(mstDTO, operId, branchNo);
-                    var details = detDTOs.Select(p => p.Map<t_pf_sheet_detail>()).ToList();
+                    var details = detDTOs.Select(p => CreateDetail(master.sheet_no, p)).ToList();
 
                     // A false return here skips Commit, and disposing the transaction at the end
                     // of the using block rolls it back.

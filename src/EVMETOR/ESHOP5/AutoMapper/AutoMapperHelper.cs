@@ -32,7 +32,9 @@ namespace EVMETOR.ESHOP5.AutoMapper
         /// <summary>A new TDest with the source's values copied into the properties of the same name.</summary>
         public static TDest Map<TDest>(this object source) where TDest : new()
         {
-            return MapTo(source, new TDest());
+            if (source == null) return new TDest();
+            MethodInfo mapTo = typeof(AutoMapperHelper).GetMethod("MapTo").MakeGenericMethod(source.GetType(), typeof(TDest));
+            return (TDest)mapTo.Invoke(null, new object[] { source, new TDest() });
         }
     }
 }

@@ -9,6 +9,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string plan_no { get; set; }
         [Key, Column(Order = 1)]
         public decimal row_id { get; set; }
+        [Key, Column(Order = 2)]
         public string rule_para { get; set; }
         public string rule_val { get; set; }
         public string stop_flag { get; set; }

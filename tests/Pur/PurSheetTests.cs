@@ -1,0 +1,152 @@
+using System;
+using System.Data;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Pur
+{
+    /// <summary>
+    /// The purchasing sheets as the program serves them: items looked up by code, a sheet saved, read back,
+    /// changed and approved, for the purchase (PI), the purchase order (PO) and the return (RO). Each test makes
+    /// its own store, supplier and items under a random code and removes them again.
+    /// </summary>
+    [Collection("web")]
+    public class PurSheetTests : IDisposable
+    {
+        private readonly WebHostFixture _web;
+        private readonly string _branch, _supplier, _apple, _pear, _class;
+
+        public PurSheetTests(WebHostFixture web)
+        {
+            _web = web;
+            string key = new Random().Next(100, 999).ToString();
+            _branch = "8" + key;
+            _supplier = "PS" + key;
+            _apple = "PA" + key;
+            _pear = "PP" + key;
+            _class = "PC" + key;
+            TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_header, trade_type) VALUES (@b, 'pur test store', '0000', '0')", "@b", _branch);
+            TestDb.Exec("INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag) VALUES (@s, 'pur test supplier', 'S')", "@s", _supplier);
+            TestDb.Exec("INSERT INTO t_bd_item_cls (item_clsno, item_clsname) VALUES (@c, 'pur test class')", "@c", _class);
+            TestDb.Exec("INSERT INTO t_bd_item_brand (item_brand, item_brandname) VALUES (@c, 'pur test brand')", "@c", _class);
+            TestDb.Exec("INSERT INTO t_bd_item_info (item_no, item_name, item_subno, price, sale_price, status, item_stock, sale_flag, combine_sta, item_clsno, item_brand, unit_no, purchase_spec, main_supcust, purchase_tax)" +
+                        " VALUES (@a, 'apple', @a, 10, 15, '1', '1', '0', '0', @c, @c, 'kg', 12, @s, 0.13), (@p, 'pear', @p, 8, 12, '1', '1', '0', '0', @c, @c, 'kg', 6, @s, 0.13)",
+                "@a", _apple, "@p", _pear, "@s", _supplier, "@c", _class);
+            TestDb.Exec("INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES (@b, @a, 5, 9.5)", "@b", _branch, "@a", _apple);
+        }
+
+        public void Dispose()
+        {
+            TestDb.Exec("DELETE FROM t_pm_sheet_detail WHERE sheet_no IN (SELECT sheet_no FROM t_pm_sheet_master WHERE branch_no = @b)", "@b", _branch);
+            TestDb.Exec("DELETE FROM t_pm_sheet_master WHERE branch_no = @b", "@b", _branch);
+            TestDb.Exec("DELETE FROM t_zm_sheet_detail WHERE sheet_no IN (SELECT sheet_no FROM t_zm_sheet_master WHERE branch_no = @b)", "@b", _branch);
+            TestDb.Exec("DELETE FROM t_zm_sheet_master WHERE branch_no = @b", "@b", _branch);
+            TestDb.Exec("DELETE FROM t_im_branch_stock WHERE branch_no = @b", "@b", _branch);
+            TestDb.Exec("DELETE FROM t_bd_item_combsplit WHERE comb_item_no IN (@a, @p)", "@a", _apple, "@p", _pear);
+            TestDb.Exec("DELETE FROM t_bd_item_info WHERE item_no IN (@a, @p)", "@a", _apple, "@p", _pear);
+            TestDb.Exec("DELETE FROM t_bd_item_cls WHERE item_clsno = @c", "@c", _class);
+            TestDb.Exec("DELETE FROM t_bd_item_brand WHERE item_brand = @c", "@c", _class);
+            TestDb.Exec("DELETE FROM t_bd_supcust_info WHERE supcust_no = @s", "@s", _supplier);
+            TestDb.Exec("DELETE FROM t_bd_branch_info WHERE branch_no = @b", "@b", _branch);
+        }
+
+        [Theory]
+        [InlineData("PIAppService", "t_pm_sheet")]
+        [InlineData("POAppService", "t_pm_sheet")]
+        [InlineData("ROAppService", "t_pm_sheet")]
+        [InlineData("YXAppService", "t_pm_sheet")]
+        [InlineData("ReturnGuideAppService", "t_pm_sheet")]
+        [InlineData("ZOAppService", "t_zm_sheet")]
+        public void SheetIsSavedWithItemsByCodeReadBackChangedAndApproved(string service, string table)
+        {
+            string type = service == "ReturnGuideAppService" ? "RO" : service.Substring(0, 2);
+            JToken apple = Item(service, _apple);
+            Assert.Equal(10m, (decimal)apple["price"]);
+            JToken pear = Item(service, _pear);
+
+            JObject saved = Call(service, "SaveSheet", SaveArgs(Master(null), new JArray(Line(apple, 2, 0)), null, null));
+            Assert.Equal("", (string)saved["out"]["err"]);
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            Assert.StartsWith(type + _branch, sheetNo);
+            Assert.Equal(type, ((string)TestDb.Scalar("SELECT trans_no FROM " + table + "_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
+            Assert.Equal(20m, SheetAmount(table, sheetNo));
+
+            JObject read = Call(service, "GetDetails", new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = null, ["asc"] = true, ["total"] = 0 });
+            Assert.Equal(1, (int)read["out"]["total"]);
+            Assert.Equal(_apple, (string)read["result"][0]["item_no"]);
+            decimal appleFlow = (decimal)read["result"][0]["flow_id"];
+
+            JObject pearLine = Line(pear, 3, 0);
+            JObject updated = Call(service, "SaveSheet", SaveArgs(Master(sheetNo), new JArray(pearLine), new JArray(pearLine), new JArray(Line(apple, 2, appleFlow))));
+            Assert.Equal("", (string)updated["out"]["err"]);
+            DataTable lines = Lines(table, sheetNo);
+            Assert.Equal(1, lines.Rows.Count);
+            Assert.Equal(_pear, ((string)lines.Rows[0]["item_no"]).Trim());
+            Assert.Equal(24m, SheetAmount(table, sheetNo));
+
+            JObject approved = Call(service, "ApproveSheet", new JObject
+            {
+                ["mstDTO"] = Master(sheetNo), ["detDTOs"] = new JArray(Line(pear, 3, Convert.ToDecimal(lines.Rows[0]["flow_id"]))),
+                ["operId"] = "1001", ["operName"] = "admin", ["branchNo"] = _branch, ["branchName"] = "pur test store", ["err"] = ""
+            });
+            Assert.Equal("", (string)approved["out"]["err"]);
+            Assert.True((bool)approved["result"]["isApproved"]);
+            DataTable stored = TestDb.Table("SELECT approve_flag, confirm_man FROM " + table + "_master WHERE sheet_no = @n", "@n", sheetNo);
+            Assert.Equal("1", ((string)stored.Rows[0]["approve_flag"]).Trim());
+            Assert.Equal("1001", ((string)stored.Rows[0]["confirm_man"]).Trim());
+        }
+
+        private JToken Item(string service, string code)
+        {
+            JObject items = Call(service, "GetItems", new JObject
+            {
+                ["stockNo"] = _branch,
+                ["queryParams"] = new JObject { ["itemNo"] = code, ["isItemExactMatch"] = true, ["branchNo"] = _branch, ["supplyNo"] = _supplier },
+                ["curOperId"] = "1001", ["curBranchNo"] = _branch, ["msg"] = ""
+            });
+            Assert.True(1 == (int)items["result"], items.ToString());
+            Assert.Equal(code, (string)items["out"]["itemDTO"]["item_no"]);
+            return items["out"]["itemDTO"];
+        }
+
+        private JObject Master(string sheetNo)
+        {
+            return new JObject { ["sheet_no"] = sheetNo, ["branch_no"] = _branch, ["sup_no"] = _supplier, ["valid_date"] = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd") };
+        }
+
+        private JObject Call(string service, string method, JObject args)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Pur/" + service + "/" + method, args.ToString(), out answer, "1001", _branch);
+            Assert.True(status == HttpStatusCode.OK, answer);
+            return JObject.Parse(answer);
+        }
+
+        private JObject SaveArgs(JObject master, JArray lines, JArray added, JArray deleted)
+        {
+            return new JObject
+            {
+                ["mstDTO"] = master, ["detDTOs"] = lines, ["addedDetDTOs"] = added, ["deletedDetDTOs"] = deleted, ["updatedDetDTOs"] = null,
+                ["operId"] = "1001", ["operName"] = "admin", ["branchNo"] = _branch, ["branchName"] = "pur test store", ["err"] = ""
+            };
+        }
+
+        private static JObject Line(JToken item, decimal qty, decimal flowId)
+        {
+            decimal price = (decimal)item["price"];
+            return new JObject { ["flow_id"] = flowId, ["item_no"] = item["item_no"], ["real_qty"] = qty, ["order_qty"] = qty, ["price"] = price, ["sub_amt"] = price * qty };
+        }
+
+        private static decimal SheetAmount(string table, string sheetNo)
+        {
+            return Convert.ToDecimal(TestDb.Scalar("SELECT sheet_amt FROM " + table + "_master WHERE sheet_no = @n", "@n", sheetNo));
+        }
+
+        private static DataTable Lines(string table, string sheetNo)
+        {
+            return TestDb.Table("SELECT flow_id, item_no, real_qty, valid_price, sub_amt FROM " + table + "_detail WHERE sheet_no = @n ORDER BY flow_id", "@n", sheetNo);
+        }
+    }
+}

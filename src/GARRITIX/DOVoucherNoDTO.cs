@@ -23,6 +23,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         public string d_branch_name { get; set; }
 
+        public string supply_no { get; set; }
+
         public string supply_name { get; set; }
 
         public string order_status { get; set; }

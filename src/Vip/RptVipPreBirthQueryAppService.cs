@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // Mobile falls back to vip_tel when it is null or empty. pre_birthdate is converted
             // with style 121 and cut to 10 characters (yyyy-mm-dd), which is why the DTO holds it
             // as a string.
-            string queryString = string.Format(@"select a.card_id,b.vip_name,c.[type_name],b.branch_no,d.branch_name,a.mother_name,convert(varchar(10),a.pre_birthdate,121) as pre_birthdate,
+            string queryString = (@"select a.card_id,b.vip_name,c.[type_name],b.branch_no,d.branch_name,a.mother_name,convert(varchar(10),a.pre_birthdate,121) as pre_birthdate,
                         (case isnull(mobile,'') when '' then vip_tel else mobile end) as mobile
                         from t_rm_vip_info_spec_mombaby a
                         inner join t_rm_vip_info b on a.card_id=b.card_id 

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Service for member fee sheets: it keeps sheet_amt equal to the sum of the line fee amounts
     /// and builds the total row shown under the lines.
     /// </summary>
-    public class VFAppSerivce
+    public partial class VFAppSerivce
         : BaseSheetAppService<VFMasterDTO, VFDetailDTO, VFOrderDTO, t_vf_sheet_master, t_vf_sheet_detail>
     {
         private ISheetNoService _sheetNoSrv;

@@ -42,5 +42,9 @@ namespace EVMETOR.ESHOP5.Entity
         public string vip_sex { get; set; }
         public DateTime? vip_start_date { get; set; }
         public string vip_tel { get; set; }
+        public decimal? acc_num { get; set; }
+        public decimal? dec_num { get; set; }
+        public string father_card { get; set; }
+        public string referrer_id { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.DataAnnotations;
 
 namespace EVMETOR.ESHOP5.Entity
@@ -6,5 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     {
         [Key]
         public string card_id { get; set; }
+        public string baby_name { get; set; }
+        public string baby_sex { get; set; }
+        public DateTime? baby_birthday { get; set; }
     }
 }

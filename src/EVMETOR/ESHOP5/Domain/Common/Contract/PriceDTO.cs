@@ -23,13 +23,6 @@ namespace EVMETOR.ESHOP5.Domain.Common.Contract
             set { price = value; }
         }
 
-        /// <summary>The item under the name the wholesale sheets read it: the same value as item_no.</summary>
-        public string ItemNo
-        {
-            get { return item_no; }
-            set { item_no = value; }
-        }
-
         /// <summary>The kind of price asked for ("0", "1", "2", "3", "X").</summary>
         public string price_type { get; set; }
 

@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                                   order_status = m.order_status,
                                                   memo = m.memo,
                                                   work_date = m.work_date,
-                                                  Used_Voucher = used,
+                                                  Used_Voucher = used ? "1" : "0",
                                                   Used_VoucherText = used ? "已引用" : "未引用"
                                               };
             return Page(SortSheetNoListDY(dtos.OrderByDescending(d => d.sheet_no), sort ?? orderBy, asc), pageIndex, pageSize, out total);
@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                                   order_status = m.order_status,
                                                   memo = m.memo,
                                                   work_date = m.work_date,
-                                                  Used_Voucher = used,
+                                                  Used_Voucher = used ? "1" : "0",
                                                   Used_VoucherText = used ? "已引用" : "未引用"
                                               };
             return Page(SortSheetNoListZO(dtos.OrderByDescending(d => d.sheet_no), sort ?? orderBy, asc), pageIndex, pageSize, out total);

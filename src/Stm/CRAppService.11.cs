@@ -2,11 +2,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 {
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Common;
-    using EVMETOR.ESHOP5.Domain.Col.Contract;
-    using EVMETOR.ESHOP5.Domain.Lcm.Contract;
     using EVMETOR.ESHOP5.Domain.Stm.Contract;
     using EVMETOR.ESHOP5.Entity;
-    using EVMETOR.ESHOP5.Infrastructure.Shared;
 
     using System.Collections.Generic;
     using System.Data.SqlClient;
@@ -101,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (!string.IsNullOrEmpty(freshHead) && item_barcode.StartsWith(freshHead))
             {
                 int lgth = item_barcode.Trim().Length;
-                FreshItemParse(freshHead, item_barcode.Trim(), ref item_No, ref isPluFlag, ref isFreshFlag, ref quantity, ref Price);
+                FreshItemParse(freshHead, item_barcode.Trim(), out item_No, out isPluFlag, out isFreshFlag, out quantity, out Price);
                 // Only the PLU flag decides the result. When it is false, the barcode is reported
                 // as not fresh even though it carries the prefix.
                 if (isPluFlag)

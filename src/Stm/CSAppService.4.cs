@@ -6,12 +6,10 @@ using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Enum;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Common.Cache;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -212,7 +210,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
             //按item_no排序分页获取t_bd_item_info
-            IQueryable<t_bd_item_info> lst = Repository.Query<t_bd_item_info>(funcWheres, m => m.item_no, false, pageIndex, pageSize, out total);
+            IQueryable<t_bd_item_info> lst = Repository.Query(funcWheres, m => m.item_no, false, pageIndex, pageSize, out total);
 
             //获取当前机构的t_im_barcode_stock
             var allLst = lst.GroupJoin(Repository.t_im_barcode_stock,

@@ -375,6 +375,7 @@ CREATE TABLE [dbo].[t_bd_branch_info] (
     [branch_man] varchar(40) NULL,
     [branch_name] nvarchar(200) NULL,
     [branch_tel] varchar(40) NULL,
+    [address] nvarchar(200) NULL,
     [branch_typ] varchar(10) NULL,
     [isBranchPay] varchar(10) NULL,
     [IsClose] varchar(10) NULL,
@@ -1139,7 +1140,7 @@ CREATE TABLE [dbo].[t_custom_payanalysis] (
 CREATE TABLE [dbo].[t_custom_scheme_detail] (
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [oper_date] datetime NULL,
+    [oper_date] varchar(10) NULL,
     [real_qty] numeric(16,4) NULL DEFAULT (0),
     [sheet_amt] numeric(16,4) NULL DEFAULT (0),
     [pos_qty] numeric(16,4) NULL DEFAULT (0),
@@ -1507,7 +1508,7 @@ CREATE TABLE [dbo].[t_fm_rebate_flow] (
     [flow_id] numeric(18,0) NULL,
     [im_flow_id] numeric(18,0) NULL,
     [im_sheet_no] varchar(40) NULL,
-    [rebate_rate] numeric(16,4) NULL,
+    [rebate_rate] int NULL,
     [gf_type_no] varchar(40) NULL
 );
 
@@ -1690,7 +1691,7 @@ CREATE TABLE [dbo].[t_fm_recpay_gx_master] (
 
 CREATE TABLE [dbo].[t_fm_recpay_ly_detail] (
     [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [ac_amount] nvarchar(100) NULL,
+    [ac_amount] numeric(16,4) NULL,
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
     [num1] numeric(16,4) NULL,
@@ -1700,7 +1701,7 @@ CREATE TABLE [dbo].[t_fm_recpay_ly_detail] (
     [row_id] numeric(16,4) NULL,
     [sale_amount] numeric(16,4) NULL,
     [sale_qty] numeric(16,4) NULL,
-    [sup_ly_amount] nvarchar(100) NULL,
+    [sup_ly_amount] numeric(16,4) NULL,
     [sup_ly_rate] numeric(16,4) NULL,
     [tax] numeric(16,4) NULL,
     [sheet_no] varchar(40) NULL,
@@ -1729,7 +1730,7 @@ CREATE TABLE [dbo].[t_fm_recpay_ly_master] (
     [sheet_amt] numeric(16,4) NULL,
     [start_date] datetime NULL,
     [sub_amt] numeric(16,4) NULL,
-    [sum_amount] nvarchar(100) NULL,
+    [sum_amount] numeric(16,4) NULL,
     [sup_no] varchar(40) NULL,
     [tax_amt] numeric(16,4) NULL,
     [trans_no] varchar(40) NULL,
@@ -2796,7 +2797,7 @@ CREATE TABLE [dbo].[t_rm_giftcert_genset] (
 
 CREATE TABLE [dbo].[t_rm_giftcert_preferentialflow] (
     [flow_no] varchar(40) NOT NULL,
-    [flow_id] numeric(16,4) NOT NULL,
+    [flow_id] int NOT NULL,
     [giftcert_no] varchar(40) NOT NULL,
     [branch_no] varchar(40) NULL,
     [oper_date] datetime NULL,
@@ -4103,6 +4104,21 @@ CREATE TABLE [dbo].[t_sys_grid_column_setting] (
     CONSTRAINT [PK_t_sys_grid_column_setting] PRIMARY KEY ([flag], [operId], [field])
 );
 
+-- Print templates: the columns saved for a print template (temp_no) of a print page (page_id).
+CREATE TABLE [dbo].[t_sys_print_template_column] (
+    [temp_no] numeric(16,4) NOT NULL,
+    [page_id] varchar(40) NOT NULL,
+    [field] varchar(100) NOT NULL,
+    [title] nvarchar(200) NULL,
+    [width] int NULL,
+    [align] nvarchar(100) NULL,
+    [halign] nvarchar(100) NULL,
+    [formatter] nvarchar(500) NULL,
+    [hidden] bit NOT NULL DEFAULT (0),
+    [orderIndex] int NULL,
+    CONSTRAINT [PK_t_sys_print_template_column] PRIMARY KEY ([temp_no], [page_id], [field])
+);
+
 CREATE TABLE [dbo].[t_sys_mac] (
     [mac_addr] nvarchar(200) NOT NULL,
     [approval_flag] int NOT NULL DEFAULT (0),
@@ -4233,7 +4249,7 @@ CREATE TABLE [dbo].[t_sys_operator_mac] (
 CREATE TABLE [dbo].[t_sys_passenger_flow] (
     [branch_no] varchar(40) NULL,
     [currentdate] datetime NULL,
-    [passenger_num] numeric(16,4) NULL DEFAULT (0)
+    [passenger_num] int NULL DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[t_sys_pos_status] (
@@ -5127,7 +5143,7 @@ CREATE TABLE [dbo].[t_wm_sheet_detail_extension] (
     [delivery_time] datetime NULL,
     [delivery_time_name] nvarchar(200) NULL,
     [is_paid] bit NOT NULL DEFAULT (0),
-    [plan_id] varchar(40) NULL,
+    [plan_id] int NULL,
     [vip_address] nvarchar(200) NULL,
     [vip_card_id] varchar(40) NULL,
     [vip_name] nvarchar(200) NULL,

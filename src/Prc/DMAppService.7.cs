@@ -1,10 +1,7 @@
-using AutoMapper;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Prc.IMP.DM;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
-using EVMETOR.ESHOP5.Domain.Prc.mupdate;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
@@ -214,7 +211,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = GetDeleteDetailSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion
@@ -232,7 +229,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = this.GetDeleteMasterSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion
@@ -241,7 +238,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = this.GetDeleteAuditSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion
@@ -250,7 +247,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                         {
                             var sql = this.GetDeleteAuditMasterSql(sheetNo);
-                            Repository.Database.ExecuteSqlCommand(sql);
+                            Repository.Database.ExecuteSqlCommand(sql, sheetNo);
                         }
 
                         #endregion

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Data.Entity.Core;
+using OptimisticConcurrencyException = System.Data.Entity.Core.OptimisticConcurrencyException;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
@@ -19,7 +20,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Tra.Implement;
 namespace EVMETOR.ESHOP5.Application.Prc
 {
     /// <summary>

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using Quartz;
-using EVMETOR.ESHOP5.Application.Apps;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Biz;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
@@ -178,9 +175,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             #endregion
             #region 校验商品数据            
-            List<YXItemDTO> item_lst;
+            List<InnerItemInfo> item_lst;
             // ValidateItems overwrites msg, and a result of 0 ends the lookup.
-            var inLstCount = ValidateItems(iLst, itemNo, out item_lst, out msg);
+            var inLstCount = ValidateItems(iLst, itemNo, out item_lst, ref msg);
             if (inLstCount == 0) return 0;
             var queryable = DistinctQueryableItems(item_lst);
             #endregion

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     /// deleted; lines come in from a text file; the lines are exported and printed.
     /// </summary>
     [Collection("web")]
-    public class StmBusinessSheetTests
+    public class StmBusinessSheetTests : IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -22,6 +22,11 @@ namespace EVMETOR.ESHOP5.Tests.Stm
         {
             _web = web;
             StmData.Make();
+        }
+
+        public void Dispose()
+        {
+            StmData.Clear();
         }
 
         public static IEnumerable<object[]> Sheets()

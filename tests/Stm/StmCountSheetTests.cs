@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     /// count sheet, and the stock-take is approved.
     /// </summary>
     [Collection("web")]
-    public class StmCountSheetTests
+    public class StmCountSheetTests : IDisposable
     {
         private const string Room = "9S0101";
         private readonly WebHostFixture _web;
@@ -24,6 +24,11 @@ namespace EVMETOR.ESHOP5.Tests.Stm
         {
             _web = web;
             StmData.Make();
+        }
+
+        public void Dispose()
+        {
+            StmData.Clear();
         }
 
         [Fact]

@@ -6,7 +6,8 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     /// movements of 8 April 2019 (a receipt of 10 and a loss of 2 of item 1 at store 1, a transfer-out of 1 of
     /// item 2 at store 2), the approved loss (JO) and transfer-out (OO) sheets behind them, and a stock count of
     /// store 1 that found 15 of the 16 pieces. Codes start with 9S, so the reports filtered by them see these rows
-    /// only. Made once for the test run; Remove takes them out again.
+    /// only. Each test class makes them and takes them out again when it is done (Clear), so that the other
+    /// modules' reports, which read every class and store, never see them.
     /// </summary>
     public static class StmData
     {
@@ -23,6 +24,16 @@ namespace EVMETOR.ESHOP5.Tests.Stm
                 Remove();
                 TestDb.Exec(Sql);
                 _made = true;
+            }
+        }
+
+        /// <summary>Takes the data out after a test class (it is made again for the next one).</summary>
+        public static void Clear()
+        {
+            lock (Gate)
+            {
+                Remove();
+                _made = false;
             }
         }
 

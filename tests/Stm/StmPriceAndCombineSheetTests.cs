@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     /// sheet is deleted.
     /// </summary>
     [Collection("web")]
-    public class StmPriceAndCombineSheetTests
+    public class StmPriceAndCombineSheetTests : IDisposable
     {
         private readonly WebHostFixture _web;
 
@@ -22,6 +22,11 @@ namespace EVMETOR.ESHOP5.Tests.Stm
         {
             _web = web;
             StmData.Make();
+        }
+
+        public void Dispose()
+        {
+            StmData.Clear();
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Tests.Stm
     /// One case per report: the number of rows and one total its query computes from the data.
     /// </summary>
     [Collection("web")]
-    public class StmReportTests
+    public class StmReportTests : IDisposable
     {
         private const string Conditions = "{\"beginDate\":\"2019-04-08\",\"endDate\":\"2019-04-09\",\"branch_no\":\"9S\",\"item_clsno\":\"9S\"}";
         private const string Login = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null";
@@ -27,6 +27,11 @@ namespace EVMETOR.ESHOP5.Tests.Stm
         {
             _web = web;
             StmData.Make();
+        }
+
+        public void Dispose()
+        {
+            StmData.Clear();
         }
 
         public static IEnumerable<object[]> Reports()

@@ -116,6 +116,14 @@ namespace EVMETOR.ESHOP5.Tests.Stm
                 File.Delete(file);
             }
 
+            // a pre-count takes its lines from a file too; a pre-count not taken into a count is deleted
+            JArray preImported = yp.Import(Room, "code\tqty\n9SI002\t2\n");
+            Assert.Equal("9SI002", (string)preImported.Single()["item_no"]);
+            string spare = (string)yp.Save(new JObject { ["branch_no"] = Room, ["check_id"] = "1001", ["shelf_no"] = "A2" },
+                new JArray(new JObject { ["flow_id"] = 0, ["item_no"] = "9SI002", ["c_qty"] = 2, ["f_qty"] = 2, ["m_qty"] = 2 }))["result"]["sheet_no"];
+            Assert.True((bool)yp.Delete(spare)["result"]);
+            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_im_checkrecord_detail WHERE sheet_no = @n", "@n", spare)));
+
             JObject closed = pd.Approve((JObject)take["result"], new JArray());
             Assert.Equal("", (string)closed["out"]["err"]);
             Assert.Equal("1", ((string)TestDb.Scalar("SELECT approve_flag FROM t_im_check_init WHERE sheet_no = @n", "@n", checkNo)).Trim());

@@ -140,6 +140,33 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Equal(20m, (decimal)sum["row"]["total_qty"]);
         }
 
+        /// <summary>
+        /// The item stock report shows a store's stock only to an operator with the stock right for it: at the head
+        /// office every store is another store, so the other-stock right decides (9SO1 has it, 9SO2 has only the
+        /// right for its own store).
+        /// </summary>
+        [Fact]
+        public void ItemStockIsShownByTheOperatorsStockRights()
+        {
+            TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id IN ('9SO1', '9SO2'); INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, stock_flag, other_stock_flag, sup_grant_flag)"
+                + " VALUES ('9SO1', 'Stm clerk 1', '0000', '1', '1', '0'), ('9SO2', 'Stm clerk 2', '0000', '1', '0', '0')");
+            try
+            {
+                string conditions = "{\"item_no\":\"9SI\"}";
+                string login = ",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+                JObject seen = Call("Ixviro", "RptStockQueryItemAppService", "CreateReportSum", "{\"conditions\":" + conditions + ",\"currentOperId\":\"9SO1\"" + login)["result"];
+                JObject hidden = Call("Ixviro", "RptStockQueryItemAppService", "CreateReportSum", "{\"conditions\":" + conditions + ",\"currentOperId\":\"9SO2\"" + login)["result"];
+                Assert.Equal(2, (int)seen["total"]);
+                Assert.Equal(20m, (decimal)seen["row"]["stock_qty"]);
+                Assert.Equal(2, (int)hidden["total"]);
+                Assert.Equal(0m, (decimal)hidden["row"]["stock_qty"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id IN ('9SO1', '9SO2')");
+            }
+        }
+
         /// <summary>The loss rate is worked out for the exported rows: 2 lost of 10 received is 20.00%.</summary>
         [Fact]
         public void LossExportWritesTheRate()

@@ -171,7 +171,10 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             var r = StandIn.Query(Fixture, @"SELECT ISNULL(qty, '') AS a, ISNULL(status, 0) AS b, LEFT(item_clsno, 2) + '-' + RIGHT(item_no, 2) AS c,
                 LEN('ab  ') AS d, CHARINDEX('B', 'abc') AS e, SUBSTRING(build_date, 5, 2) AS f, N'中' + item_name AS g,
                 CASE WHEN flag = 1 THEN '' ELSE 5 END AS h, (SELECT COUNT(*) FROM tsqltest_item WHERE item_no > 1500) AS i,
-                (SELECT COUNT(*) FROM tsqltest_item WHERE status = 1) AS j, LEFT(build_date, 4) + '-' + SUBSTRING(build_date, 5, 2) AS k
+                (SELECT COUNT(*) FROM tsqltest_item WHERE status = 1) AS j, LEFT(build_date, 4) + '-' + SUBSTRING(build_date, 5, 2) AS k,
+                ISNULL(qty, 2.7) AS l, (SELECT ISNULL(d.n, 0.0) FROM (SELECT SUM(CASE WHEN flag = 1 THEN 1 ELSE 0 END) AS n FROM tsqltest_item WHERE 1 = 0) d) AS m,
+                (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date <> '') AS n,
+                CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o
                 FROM tsqltest_item WHERE item_no = '1002'").Rows[0];
             Assert.Equal(0, r["a"]);
             Assert.Equal("0", r["b"]);
@@ -184,6 +187,50 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(1, r["i"]);
             Assert.Equal(1, r["j"]);
             Assert.Equal("2024-02", r["k"]);
+            Assert.Equal(2, r["l"]);                                   // ISNULL has its first argument's type
+            Assert.Equal(0, r["m"]);
+            Assert.Equal(2, r["n"]);                                   // '' is 1900-01-01
+            Assert.Equal(2, r["o"]);                                   // int outranks the subquery's varchar
+        }
+
+        [Fact]
+        public void Subquery_of_a_grouped_query_uses_the_grouped_expression()
+        {
+            // Rtm/RptCustomerConsumeBranchAppService.cs: the outer group's LEFT(col, n), qualified, beside the inner table's own column
+            var t = StandIn.Query(Fixture, @"SELECT LEFT(item_clsno, 2) AS cls, COUNT(*) AS n,
+                (SELECT COUNT(*) FROM tsqltest_item x WHERE LEFT(tsqltest_item.item_clsno, 2) = LEFT(item_clsno, 2) AND x.flag = 1) AS on_sale
+                FROM tsqltest_item GROUP BY LEFT(item_clsno, 2) ORDER BY cls");
+            Assert.Equal(new[] { "01:2:1", "02:1:1" }, t.Rows.Cast<DataRow>().Select(x => x["cls"] + ":" + x["n"] + ":" + x["on_sale"]).ToArray());
+        }
+
+        [Fact]
+        public void Unions_and_inserts_convert_to_the_type_of_higher_precedence()
+        {
+            var t = StandIn.Query(Fixture, "SELECT oper_date FROM tsqltest_item WHERE item_no = '1002' UNION ALL SELECT ''");
+            Assert.Equal(new DateTime(1900, 1, 1), t.Rows[1][0]);
+            t = StandIn.Query(Fixture, "SELECT item_clsno AS v FROM tsqltest_item WHERE item_no = '2001' UNION ALL SELECT qty FROM tsqltest_item WHERE item_no = '2001'");
+            Assert.Equal(new object[] { 2, 5 }, t.Rows.Cast<DataRow>().Select(x => x["v"]).ToArray());
+            // Rpt/ChartMonthDaySaleAnalysisAppService.cs: a varchar column inserted into an int column
+            var r = StandIn.Query(Fixture, @"DECLARE @t TABLE (id int, d datetime, f float);
+                INSERT INTO @t SELECT item_clsno, '', '' FROM tsqltest_item WHERE item_no = '1001'; SELECT * FROM @t").Rows[0];
+            Assert.Equal(101, r["id"]);
+            Assert.Equal(new DateTime(1900, 1, 1), r["d"]);
+            Assert.Equal(0.0, r["f"]);
+        }
+
+        [Fact]
+        public void Rowversion_is_set_on_every_insert_and_update()
+        {
+            var t = StandIn.Query(@"CREATE TABLE tsqltest_rv (id int NOT NULL PRIMARY KEY, memo varchar(10) NULL, time_stamp timestamp NOT NULL);
+                INSERT INTO tsqltest_rv (id, memo) VALUES (1, 'a'), (2, 'b');
+                SELECT id, time_stamp INTO #before FROM tsqltest_rv;
+                UPDATE tsqltest_rv SET memo = 'c' WHERE id = 1;
+                SELECT r.id, b.time_stamp AS old_stamp, r.time_stamp AS new_stamp FROM tsqltest_rv r JOIN #before b ON b.id = r.id ORDER BY r.id");
+            var stamps = t.Rows.Cast<DataRow>().Select(x => (byte[])x["new_stamp"]).ToArray();
+            Assert.All(stamps, s => Assert.Equal(8, s.Length));
+            Assert.NotEqual(stamps[0], (byte[])t.Rows[0]["old_stamp"]);
+            Assert.Equal(stamps[1], (byte[])t.Rows[1]["old_stamp"]);
+            Assert.True(BitConverter.ToUInt64(stamps[0].Reverse().ToArray(), 0) > BitConverter.ToUInt64(stamps[1].Reverse().ToArray(), 0));
         }
 
         [Fact]

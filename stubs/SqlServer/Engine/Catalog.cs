@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using Npgsql;
 using SqlServerStandIn.Tds;
 
@@ -67,6 +68,7 @@ namespace SqlServerStandIn.Engine
 
     public sealed class Catalog
     {
+        private readonly object _gate = new object();
         private volatile Dictionary<string, TableInfo> _tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
         private volatile Dictionary<string, string> _names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, TableTypeInfo> TableTypes = new Dictionary<string, TableTypeInfo>(StringComparer.OrdinalIgnoreCase);
@@ -86,21 +88,24 @@ namespace SqlServerStandIn.Engine
         /// <summary>The declared spelling of a column or table name, for result column names.</summary>
         public string DeclaredName(string lower) => _names.TryGetValue(lower, out var n) ? n : null;
 
-        /// <summary>Reads the public schema of the PostgreSQL database (names as declared are kept in comments).</summary>
-        public void Refresh(NpgsqlConnection conn)
+        /// <summary>Reads the public schema of the PostgreSQL database (names as declared are kept in comments):
+        /// all of it, or the tables named (the others stay as they were read).</summary>
+        public void Refresh(NpgsqlConnection conn, ICollection<string> only = null)
         {
             var tables = new Dictionary<string, TableInfo>(StringComparer.OrdinalIgnoreCase);
             var names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            const string sql = @"select c.relname, a.attname, format_type(a.atttypid, a.atttypmod),
+            string sql = @"select c.relname, a.attname, format_type(a.atttypid, a.atttypmod),
                 a.attidentity <> '' or coalesce(pg_get_expr(d.adbin, d.adrelid) like 'nextval(%', false),
                 coalesce(obj_description(c.oid, 'pg_class'), c.relname), coalesce(col_description(c.oid, a.attnum), a.attname)
                 from pg_class c join pg_namespace n on n.oid = c.relnamespace join pg_attribute a on a.attrelid = c.oid
                 left join pg_attrdef d on d.adrelid = a.attrelid and d.adnum = a.attnum
-                where n.nspname in ('public', 'tsql_global') and c.relkind in ('r','v','p') and a.attnum > 0 and not a.attisdropped
+                where n.nspname in ('public', 'tsql_global') and c.relkind in ('r','v','p') and a.attnum > 0 and not a.attisdropped" +
+                (only != null ? " and c.relname = any(@only)" : "") + @"
                 order by c.relname, a.attnum";
             using (var cmd = new NpgsqlCommand(sql, conn))
-            using (var r = cmd.ExecuteReader())
             {
+                if (only != null) cmd.Parameters.AddWithValue("only", only.Select(n => n.ToLowerInvariant()).ToArray());
+                using var r = cmd.ExecuteReader();
                 while (r.Read())
                 {
                     string table = r.GetString(0);
@@ -116,8 +121,21 @@ namespace SqlServerStandIn.Engine
                     names.TryAdd(r.GetString(1), col.Name);
                 }
             }
-            _tables = tables;
-            _names = names;
+            if (only == null)
+            {
+                lock (_gate) { _tables = tables; _names = names; }
+                return;
+            }
+            lock (_gate)
+            {
+                var allTables = new Dictionary<string, TableInfo>(_tables, StringComparer.OrdinalIgnoreCase);
+                foreach (var n in only) allTables.Remove(n);
+                foreach (var kv in tables) allTables[kv.Key] = kv.Value;
+                var allNames = new Dictionary<string, string>(_names, StringComparer.OrdinalIgnoreCase);
+                foreach (var kv in names) allNames.TryAdd(kv.Key, kv.Value);
+                _tables = allTables;
+                _names = allNames;
+            }
         }
     }
 }

@@ -81,6 +81,25 @@ CREATE FUNCTION tsql_tobit(v numeric) RETURNS boolean LANGUAGE sql IMMUTABLE AS 
 CREATE FUNCTION tsql_tobit(v boolean) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$ SELECT v $$;
 CREATE FUNCTION tsql_tobit(v text) RETURNS boolean LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN lower(btrim(v)) IN ('true', '1') THEN true WHEN lower(btrim(v)) IN ('false', '0') THEN false ELSE btrim(v)::numeric <> 0 END $$;
 
+-- a string assigned to a number, datetime or bit column (INSERT ... SELECT, UPDATE) is converted as SQL Server
+-- converts it: '' is 0 or 1900-01-01 (explicit CASTs from strings go through these too)
+CREATE FUNCTION tsql_str_to_ts(v text) RETURNS timestamp LANGUAGE sql STABLE AS $$
+  SELECT CASE WHEN btrim(v) = '' THEN timestamp '1900-01-01' ELSE timestamp_in(btrim(v)::cstring, 0, -1) END $$;
+DO $$
+DECLARE src text; t text; fn text;
+BEGIN
+  FOREACH src IN ARRAY ARRAY['text', 'varchar', 'bpchar'] LOOP
+    FOREACH t IN ARRAY ARRAY['smallint', 'integer', 'bigint', 'double precision', 'real', 'timestamp', 'boolean'] LOOP
+      fn := CASE WHEN t = 'timestamp' THEN 'tsql_str_to_ts(v::text)' WHEN t = 'boolean' THEN 'tsql_tobit(v::text)'
+                 WHEN t IN ('double precision', 'real') THEN format('CAST(tsql_tonum(v::text) AS %s)', t)
+                 ELSE format('CAST(tsql_toint(v::text) AS %s)', t) END;
+      EXECUTE format('CREATE FUNCTION tsql_assign_%s(v %s) RETURNS %s LANGUAGE sql STABLE AS $f$ SELECT %s $f$', replace(t, ' ', '_'), src, t, fn);
+      EXECUTE format('CREATE CAST (%s AS %s) WITH FUNCTION tsql_assign_%s(%s) AS ASSIGNMENT', src, t, replace(t, ' ', '_'), src);
+    END LOOP;
+    EXECUTE format('CREATE CAST (%s AS numeric) WITH INOUT AS ASSIGNMENT', src);
+  END LOOP;
+END $$;
+
 -- ---- dates ---------------------------------------------------------------------------------------------------
 
 CREATE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS $$ SELECT statement_timestamp()::timestamp(3) $$;
@@ -218,14 +237,16 @@ END $$;
 
 -- ---- numbers -------------------------------------------------------------------------------------------------
 
--- ISNULL(a, b) has a's type: an integer a keeps its type when b is wider (b's fraction is cut off)
+-- ISNULL(a, b) has a's type: an integer or decimal a keeps its type when b is wider (an integer cuts b's fraction off)
 CREATE FUNCTION tsql_isnull(a anycompatible, b anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce(a, b) $$;
 DO $$
 DECLARE a text; b text;
 BEGIN
-  FOREACH a IN ARRAY ARRAY['smallint', 'integer'] LOOP
+  FOREACH a IN ARRAY ARRAY['smallint', 'integer', 'numeric'] LOOP
     FOREACH b IN ARRAY ARRAY['bigint', 'numeric', 'double precision', 'real'] LOOP
-      EXECUTE format('CREATE FUNCTION tsql_isnull(a %1$s, b %2$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT coalesce(a, CAST(tsql_toint(b) AS %1$s)) $f$', a, b);
+      CONTINUE WHEN a = b OR (a = 'numeric' AND b = 'bigint');
+      EXECUTE format('CREATE FUNCTION tsql_isnull(a %1$s, b %2$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT coalesce(a, CAST(%3$s AS %1$s)) $f$',
+                     a, b, CASE WHEN a = 'numeric' THEN 'b' ELSE 'tsql_toint(b)' END);
     END LOOP;
   END LOOP;
 END $$;
@@ -237,6 +258,15 @@ CREATE AGGREGATE avg(integer) (SFUNC = int4_avg_accum, STYPE = bigint[], FINALFU
 CREATE FUNCTION round(v double precision, n integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT round(v::numeric, n)::double precision $$;
 CREATE FUNCTION round(v numeric, n integer, f integer) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN f <> 0 THEN trunc(v, n) ELSE round(v, n) END $$;
 CREATE FUNCTION round(v double precision, n integer, f integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT round(v::numeric, n, f)::double precision $$;
+
+-- ---- rowversion (timestamp) columns: 8 bytes from one counter of the database, set by a trigger (Ddl.cs) -------
+
+CREATE SEQUENCE tsql_rowversion START WITH 2001;
+CREATE FUNCTION tsql_rowversion_set() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  NEW := jsonb_populate_record(NEW, jsonb_build_object(TG_ARGV[0], int8send(nextval('tsql_rowversion'))));
+  RETURN NEW;
+END $$;
 
 -- ---- server and catalog --------------------------------------------------------------------------------------
 

@@ -136,7 +136,7 @@ namespace SqlServerStandIn.Engine
                 using var c = _db.Open();
                 using var cmd = new NpgsqlCommand("DROP TABLE IF EXISTS " + string.Join(", ", _globals.Select(g => "tsql_global." + Translator.Ident(g))), c);
                 cmd.ExecuteNonQuery();
-                _db.Catalog.Refresh(c);
+                _db.Catalog.Refresh(c, _globals);
             }
             catch (Exception e) { Log.Write("dropping ## tables failed: " + e.Message); }
             _globals.Clear();

@@ -421,7 +421,7 @@ namespace SqlServerStandIn.Engine
                             if (kv.Value != kv.Key)
                                 try { Exec("COMMENT ON COLUMN " + Translator.TableSql(into, this) + "." + Translator.Ident(kv.Key) + " IS " + Values.Quote(kv.Value)); }
                                 catch (PostgresException) { }   // an alias of a subquery, not a column of the new table
-                        _db.Catalog.Refresh(Conn);
+                        _db.Catalog.Refresh(Conn, new[] { into });
                         break;
                     }
                 case InsertStatement ins when ins.InsertSpecification.InsertSource is ExecuteInsertSource eis:
@@ -849,9 +849,25 @@ namespace SqlServerStandIn.Engine
                     refresh = false;
                     break;
             }
-            if (refresh) _db.Catalog.Refresh(Conn);
+            if (refresh)
+            {
+                var tables = DdlTables(st);
+                _db.Catalog.Refresh(Conn, tables);
+                if (_tx != null) _undo.Add(() => { try { _db.Catalog.Refresh(Conn, tables); } catch (Exception) { } });   // a rollback brings the tables back as they were
+            }
             frame.Done(0, CurCmd.None, 0);
         }
+
+        /// <summary>The tables a DDL statement changes (null: any), so that the catalog reads those again only and
+        /// keeps what other sessions' open transactions have made.</summary>
+        private static List<string> DdlTables(TSqlStatement st) => st switch
+        {
+            CreateTableStatement ct => new List<string> { ct.SchemaObjectName.BaseIdentifier.Value },
+            DropTableStatement dt => dt.Objects.Select(o => o.BaseIdentifier.Value).ToList(),
+            AlterTableStatement at => new List<string> { at.SchemaObjectName.BaseIdentifier.Value },
+            CreateIndexStatement ci => new List<string> { ci.OnName.BaseIdentifier.Value },
+            _ => null
+        };
 
         // ---- ITranslateContext -------------------------------------------------------------------------------
 

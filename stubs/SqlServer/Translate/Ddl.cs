@@ -241,6 +241,10 @@ namespace SqlServerStandIn.Translate
                 }
             }
             if (c.DefaultConstraint != null) sql += " DEFAULT " + DefaultValue(c.DefaultConstraint.Expression, type, ctx);
+            // rowversion (timestamp): the server gives the row a new database-wide number on every insert and update
+            if (c.DataType is SqlDataTypeReference rv && rv.SqlDataTypeOption is SqlDataTypeOption.Timestamp or SqlDataTypeOption.Rowversion)
+                after.Add("CREATE TRIGGER tsql_rowversion BEFORE INSERT OR UPDATE ON " + Translator.TableSql(table, ctx) +
+                          " FOR EACH ROW EXECUTE FUNCTION tsql_rowversion_set(" + Values.Quote(c.ColumnIdentifier.Value.ToLowerInvariant()) + ")");
             return sql;
         }
 

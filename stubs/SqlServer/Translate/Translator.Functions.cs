@@ -68,13 +68,14 @@ namespace SqlServerStandIn.Translate
             {
                 case "isnull":
                     {
-                        // ISNULL has its first argument's type: an integer stays an integer when the second argument
-                        // is wider, which PostgreSQL's coalesce would widen to (Prelude.sql: tsql_isnull)
+                        // ISNULL has its first argument's type: an integer or decimal keeps its type when the second
+                        // argument is wider, which PostgreSQL's coalesce would widen to (Prelude.sql: tsql_isnull)
                         Need(a, 2, name);
                         var ta = TypeOf(a[0]);
                         var tb = TypeOf(a[1]);
-                        bool widens = tb != null && tb.Kind is SqlKind.Decimal or SqlKind.Money or SqlKind.Float or SqlKind.Real or SqlKind.BigInt
-                                      && (ta == null || ta.Kind is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int);
+                        bool widens = tb != null && (tb.Kind is SqlKind.Float or SqlKind.Real
+                                          ? ta == null || ta.Kind is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int or SqlKind.Decimal or SqlKind.Money
+                                          : tb.Kind is SqlKind.Decimal or SqlKind.Money or SqlKind.BigInt && (ta == null || ta.Kind is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int));
                         Out((widens ? "tsql_isnull(" : "coalesce(") + Sub(a[0]) + ", " + Coerce(a[1], ta) + ")");
                         return;
                     }
@@ -361,7 +362,9 @@ namespace SqlServerStandIn.Translate
                     if (v.Length == 0) return "0";
                     return Sub(e);
                 }
-                if (source != null && source.IsString) return "tsql_tonum(" + Sub(e) + ")";
+                if (source != null && source.IsString)
+                    return target.Kind is SqlKind.TinyInt or SqlKind.SmallInt or SqlKind.Int or SqlKind.BigInt or SqlKind.Float or SqlKind.Real
+                        ? AssignPg(Sub(e), target) : "tsql_tonum(" + Sub(e) + ")";
                 if (source != null && source.Kind == SqlKind.Bit) return "CAST(" + Sub(e) + " AS integer)";
                 return Sub(e);
             }
@@ -372,11 +375,81 @@ namespace SqlServerStandIn.Translate
             }
             if (target.IsDate)
             {
-                if (inner is StringLiteral) return "CAST(" + Sub(e) + " AS timestamp)";
+                if (inner is StringLiteral sd) return sd.Value.Trim().Length == 0 ? "CAST('1900-01-01' AS timestamp)" : "CAST(" + Sub(e) + " AS timestamp)";
                 if (source != null && source.IsString) return "tsql_todatetime(" + Sub(e) + ", 0)";
                 return Sub(e);
             }
             return Sub(e);
+        }
+
+        /// <summary>A comparison of a string literal with a number or a date compares the literal converted to
+        /// the other side's type ('' is 0 or 1900-01-01).</summary>
+        private void Comparison(BooleanComparisonExpression bc)
+        {
+            string op = bc.ComparisonType switch
+            {
+                BooleanComparisonType.Equals => "=", BooleanComparisonType.NotEqualToBrackets => "<>", BooleanComparisonType.NotEqualToExclamation => "<>",
+                BooleanComparisonType.GreaterThan => ">", BooleanComparisonType.LessThan => "<", BooleanComparisonType.GreaterThanOrEqualTo => ">=",
+                BooleanComparisonType.LessThanOrEqualTo => "<=", BooleanComparisonType.NotLessThan => ">=", BooleanComparisonType.NotGreaterThan => "<=",
+                _ => null
+            };
+            if (op == null) { EmitDefault(bc); return; }
+            Out(LiteralSide(bc.FirstExpression, bc.SecondExpression) + " " + op + " " + LiteralSide(bc.SecondExpression, bc.FirstExpression));
+        }
+
+        private string LiteralSide(ScalarExpression e, ScalarExpression other)
+        {
+            if (!(Unparen(e) is StringLiteral)) return Sub(e);
+            var t = TypeOf(other);
+            return t != null && !ReferenceEquals(t, StringLiteralType) && (t.IsDate || (t.IsNumeric && t.Kind != SqlKind.Bit)) ? Coerce(e, t) : Sub(e);
+        }
+
+        /// <summary>The column types of a UNION/EXCEPT/INTERSECT: per column the type of highest precedence among
+        /// its branches, or null where the translator cannot tell.</summary>
+        private List<SqlType> SetTypes(QueryExpression q)
+        {
+            var leaves = new List<QuerySpecification>();
+            void Collect(QueryExpression x)
+            {
+                switch (x)
+                {
+                    case QueryParenthesisExpression p: Collect(p.QueryExpression); break;
+                    case BinaryQueryExpression b: Collect(b.FirstQueryExpression); Collect(b.SecondQueryExpression); break;
+                    case QuerySpecification qs: leaves.Add(qs); break;
+                }
+            }
+            Collect(q);
+            var types = new List<SqlType>();
+            var outer = _scope;
+            try
+            {
+                foreach (var leaf in leaves)
+                {
+                    if (leaf.SelectElements.Any(e => !(e is SelectScalarExpression))) return null;
+                    _scope = BuildScope(leaf.FromClause, outer);
+                    for (int i = 0; i < leaf.SelectElements.Count; i++)
+                    {
+                        var t = TypeOf(((SelectScalarExpression)leaf.SelectElements[i]).Expression);
+                        if (i >= types.Count) types.Add(t);
+                        else if (t != null && (types[i] == null || Rank(t) > Rank(types[i]))) types[i] = t;
+                    }
+                }
+            }
+            finally { _scope = outer; }
+            return types;
+        }
+
+        /// <summary>A set operation's branch item converted to the column's type where PostgreSQL would not
+        /// (strings to numbers and dates, bit to numbers), or null when it is emitted as it is.</summary>
+        private string SetItem(ScalarExpression e, List<SqlType> types, int i)
+        {
+            if (types == null || i >= types.Count || types[i] == null) return null;
+            var target = types[i];
+            if (!(target.IsNumeric || target.IsDate) || target.Kind == SqlKind.Bit) return null;
+            var t = TypeOf(e);
+            if (t == null) return null;
+            if (Unparen(e) is StringLiteral || t.Kind == SqlKind.Bit) return Coerce(e, target);
+            return t.IsString ? AssignPg(Sub(e), target) : null;
         }
 
         /// <summary>SQL Server's data type precedence: the higher one wins in an expression of mixed types.</summary>

@@ -106,7 +106,15 @@ namespace SqlServerStandIn.Translate
         {
             var result = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
             while (q is QueryParenthesisExpression qp) q = qp.QueryExpression;
-            if (q is BinaryQueryExpression bq) return OutputTypes(bq.FirstQueryExpression, names);
+            if (q is BinaryQueryExpression bq)
+            {
+                // the first branch names the columns; their types are the branches' highest
+                var first = OutputTypes(bq.FirstQueryExpression, names);
+                var types = SetTypes(bq);
+                var keys = first.Keys.ToList();
+                if (types != null) for (int i = 0; i < keys.Count && i < types.Count; i++) if (types[i] != null) first[keys[i]] = types[i];
+                return first;
+            }
             if (!(q is QuerySpecification qs)) return result;
             var outer = _scope;
             _scope = BuildScope(qs.FromClause, outer);
@@ -121,7 +129,7 @@ namespace SqlServerStandIn.Translate
                             {
                                 string name = se.ColumnName?.Value ?? (Unparen(se.Expression) is ColumnReferenceExpression c && c.MultiPartIdentifier != null ? c.MultiPartIdentifier.Identifiers.Last().Value : null);
                                 if (names != null && i < names.Count) name = names[i].Value;
-                                if (name != null) result[name] = TypeOf(se.Expression);
+                                result[name ?? "\u0001" + i] = TypeOf(se.Expression);   // unnamed: a scalar subquery's value
                                 i++;
                                 break;
                             }

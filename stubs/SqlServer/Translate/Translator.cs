@@ -24,6 +24,7 @@ namespace SqlServerStandIn.Translate
         private Scope _scope;
         private readonly Dictionary<string, Dictionary<string, SqlType>> _ctes = new Dictionary<string, Dictionary<string, SqlType>>(StringComparer.OrdinalIgnoreCase);
         private QueryExpression _topQuery;
+        private List<SqlType> _setTypes;     // the column types of the set operation whose branch is emitted next
         private readonly List<(Scope scope, HashSet<string> exprs)> _grouped = new List<(Scope, HashSet<string>)>();
         private int _noName;
         private bool _qualify;
@@ -320,6 +321,7 @@ namespace SqlServerStandIn.Translate
                 case SimpleCaseExpression smc: SimpleCase(smc); return;
                 case BinaryExpression be: Binary(be); return;
                 case LikePredicate lp: Like(lp); return;
+                case BooleanComparisonExpression bc: Comparison(bc); return;
                 case ExistsPredicate ep: Out(" EXISTS "); Emit(ep.Subquery); return;   // its tokens start at '(', without EXISTS
                 case ExpressionWithSortOrder es: SortItem(es); return;
                 case SqlDataTypeReference dtr: Out(PgTypes.ToPg(SqlType.Parse(Text(dtr)), IsFixedChar(dtr))); return;
@@ -434,6 +436,7 @@ namespace SqlServerStandIn.Translate
         private void BinaryQuery(BinaryQueryExpression bq)
         {
             bool top = ReferenceEquals(_topQuery, bq);
+            var types = _setTypes ?? SetTypes(bq);
             foreach (var (side, i) in new[] { (bq.FirstQueryExpression, 0), (bq.SecondQueryExpression, 1) })
             {
                 if (i == 1)
@@ -449,7 +452,9 @@ namespace SqlServerStandIn.Translate
                 bool paren = NeedsParens(side);
                 if (paren) Out("(");
                 if (top) _topQuery = side;
+                _setTypes = types;
                 Emit(side);
+                _setTypes = null;
                 if (paren) Out(")");
             }
             if (top) _topQuery = bq;
@@ -468,6 +473,8 @@ namespace SqlServerStandIn.Translate
 
         private void QuerySpec(QuerySpecification q, bool assignment)
         {
+            var setTypes = _setTypes;
+            _setTypes = null;
             if (q.ForClause is XmlForClause xml) { ForXmlPath(q, xml); return; }
             var outer = _scope;
             _scope = BuildScope(q.FromClause, outer);
@@ -485,23 +492,24 @@ namespace SqlServerStandIn.Translate
             {
                 Out("SELECT ");
                 if (q.UniqueRowFilter == UniqueRowFilter.Distinct) Out("DISTINCT ");
-                bool first = true;
-                foreach (var e in q.SelectElements)
+                for (int i = 0; i < q.SelectElements.Count; i++)
                 {
-                    if (!first) Out(", ");
-                    first = false;
+                    var e = q.SelectElements[i];
+                    if (i > 0) Out(", ");
                     if (e is SelectSetVariable ssv)
                     {
                         Emit(_assigned?.Invoke(ssv) ?? ssv.Expression);
                         continue;
                     }
+                    string converted = e is SelectScalarExpression sse ? SetItem(sse.Expression, setTypes, i) : null;
                     if (top && e is SelectScalarExpression se && se.ColumnName == null && !(Unparen(se.Expression) is ColumnReferenceExpression))
                     {
-                        Emit(se.Expression);
+                        if (converted != null) Out(converted); else Emit(se.Expression);
                         Out(" AS " + Ident(NoName + (++_noName)));
                         continue;
                     }
-                    Emit(e);
+                    if (converted != null) SelectScalar((SelectScalarExpression)e, converted);
+                    else Emit(e);
                 }
                 if (q.FromClause != null) { Out(" FROM "); FromList(q.FromClause.TableReferences); }
                 if (q.WhereClause != null) { Out(" WHERE "); Emit(q.WhereClause.SearchCondition); }
@@ -555,9 +563,9 @@ namespace SqlServerStandIn.Translate
             Out(es.SortOrder == SortOrder.Descending ? " DESC NULLS LAST" : " ASC NULLS FIRST");
         }
 
-        private void SelectScalar(SelectScalarExpression se)
+        private void SelectScalar(SelectScalarExpression se, string converted = null)
         {
-            Emit(se.Expression);
+            if (converted != null) Out(converted); else Emit(se.Expression);
             if (se.ColumnName != null)
             {
                 string alias = se.ColumnName.Value ?? se.ColumnName.Identifier?.Value;
@@ -663,7 +671,10 @@ namespace SqlServerStandIn.Translate
                     }
                     break;
                 case SelectInsertSource s:
+                    // the selected values convert to the columns' types as the VALUES above ('' is 0 or 1900-01-01)
+                    if (colTypes.Count > 0) _setTypes = colTypes;
                     Emit(s.Select);
+                    _setTypes = null;
                     break;
                 default:
                     throw SqlError.NotSupported("INSERT ... EXEC");

@@ -86,6 +86,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             set { main_supcust = value; }
         }
 
+        /// <summary>The main supplier (main_supcust) under the name the standing-order lookup reads.</summary>
+        public string SupplyNo
+        {
+            get { return main_supcust; }
+        }
+
         /// <summary>The item type (combine_sta) under the name the purchase lookups read.</summary>
         public string item_style
         {
@@ -121,5 +127,15 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string pro_code7 { get; set; }
         public string pro_code8 { get; set; }
         public string pro_code9 { get; set; }
+
+        /// <summary>The stock counted on the check sheet in progress (盘点单库存).</summary>
+        public decimal? cr_stock_qty { get; set; }
+
+        /// <summary>The item type (combine_sta) as the count sheet's item-type filter reads it.</summary>
+        public string item_feature
+        {
+            get { return combine_sta; }
+            set { combine_sta = value; }
+        }
     }
 }

@@ -16,11 +16,9 @@ using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
 
 using EVMETOR.ESHOP5.Domain.Lantelin.Implement;
 
-using EVMETOR.ESHOP5.Domain.Lantelin.Models;
 
 using EVMETOR.ESHOP5.Entity;
 
-using EVMETOR.ESHOP5.Entity.DTO;
 
 using System;
 
@@ -2311,7 +2309,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         protected void RefreshImportDetailDTO(LliaoOutDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
 
         {
-
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
 

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.SystemSetting;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Employe;
 using EVMETOR.ESHOP5.Common;
 using System.Data;
 
@@ -101,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 {
                     // A null item_no_type is compared as "". When a filter is given, such an item
                     // never matches and is rejected.
-                    tempItems = tempItems.Where(item => (item.itemInfo.item_no_type==null ? "" : item.itemInfo.item_no_type) == filterItemNoType).ToList();
+                    tempItems = tempItems.Where(item => (item.item_no_type==null ? "" : item.item_no_type) == filterItemNoType).ToList();
                     isRestrictedItemToAdd = tempItems.Count == 0;                    
                 }
                 if(isRestrictedItemToAdd)
@@ -240,7 +238,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 bool isRestrictedItemToAdd = false;
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    tempItems = tempItems.Where(item => (item.itemInfo.item_no_type == null ? "" : item.itemInfo.item_no_type) == filterItemNoType).ToList();
+                    tempItems = tempItems.Where(item => (item.item_no_type == null ? "" : item.item_no_type) == filterItemNoType).ToList();
                     isRestrictedItemToAdd = tempItems.Count == 0;
                 }
 

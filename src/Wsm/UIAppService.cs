@@ -4,14 +4,12 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Util;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.Common.Extensions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
@@ -227,7 +225,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 if (d.com_unit == null || d.com_unit == "")
                 {
-                    d.com_unit = rzList.FirstOrDefault(x => x.item_no == d.item_no).spec;
+                    d.com_unit = rzList.FirstOrDefault(x => x.item_no == d.item_no).spec.ToString();
                 }
                 // A price with no match for the item leaves that field unchanged.
                 var itemCostPrice = costPriceLst.FirstOrDefault(p => p.item_no == d.item_no);

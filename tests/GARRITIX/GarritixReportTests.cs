@@ -104,11 +104,11 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             }
         }
 
-        [Fact(Skip = "the SQL Server stand-in does not take '' as a datetime in a UNION yet (/tmp/team/standin-notes.md, [garritix, issue 19])")]
+        [Fact]
         public void The_requisitions_in_force_are_totalled_by_sheet()
         {
             A_report_answers_the_rows_and_totals_of_the_seeded_distribution("RptReplenishTraceSumSheetAppService",
-                "{" + May + ",\"branch_clsno\":\"G9\"}", "rows=2; 0.sheet_no=G9DY0001; 0.real_qty=24; 0.stock_qty=20");
+                "{" + May + ",\"branch_clsno\":\"G9\"}", "rows=2; 0.sheet_no=G9AP0001; 0.valid_date=1900-01-01 00:00:00; 1.sheet_no=G9DY0001; 1.real_qty=24; 1.stock_qty=20");
         }
 
         /// <summary>The requisition print list pivots each store's asked quantity and boxes into its own columns.</summary>

@@ -473,7 +473,7 @@ namespace SqlServerStandIn.Translate
 
         private void QuerySpec(QuerySpecification q, bool assignment)
         {
-            var setTypes = _setTypes;
+            var setTypes = q.SelectElements.Any(e => e is SelectStarExpression) ? null : _setTypes;   // positions are known without *
             _setTypes = null;
             if (q.ForClause is XmlForClause xml) { ForXmlPath(q, xml); return; }
             var outer = _scope;

@@ -188,7 +188,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
         public string item_brandname { get; set; }
         public string unit_no { get; set; }
         public string item_size { get; set; }
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
         public string product_area { get; set; }
         public decimal? scheme_price { get; set; }
         public decimal? base_price { get; set; }

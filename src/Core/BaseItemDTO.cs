@@ -128,7 +128,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? purchase_tax { get; set; }
 
         /// <summary>保质期（天）</summary>
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
 
         /// <summary>建档日期</summary>
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

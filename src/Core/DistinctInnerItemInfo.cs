@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string item_sup_flag { get; set; }
         public string day_clean { get; set; }
         public string box_conn_qty { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public int? not_sale_days { get; set; }
         public DateTime? build_date { get; set; }
         public decimal? item_price { get; set; }
@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? sale_amt { get; set; }
         public string supcust_no { get; set; }
         public string sup_name { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string item_englishname { get; set; }
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }

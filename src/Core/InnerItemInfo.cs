@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string item_sup_flag { get; set; }
         public string day_clean { get; set; }
         public string box_conn_qty { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public int? not_sale_days { get; set; }
         public DateTime? build_date { get; set; }
 
@@ -114,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>The supplier of the branch price (else the main supplier) and its name.</summary>
         public string supcust_no { get; set; }
         public string sup_name { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string item_englishname { get; set; }
 
         /// <summary>The item's own codes (pro_code1..9); CompleteProCodeName turns them into their names (t_bd_base_code S1..S9).</summary>

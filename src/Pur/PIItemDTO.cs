@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public string sup_name { get; set; }
         public string box_conn_qty { get; set; }
         public string product_area { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public decimal? sale_price { get; set; }
         public decimal? vip_price { get; set; }
         /// <summary>未税收入额</summary>

@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public string product_area { get; set; }
         public string box_conn_qty { get; set; }
         /// <summary>换算系数</summary>
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         /// <summary>订货数量</summary>
         public decimal? order_qty { get; set; }
         /// <summary>赠送数量</summary>
@@ -62,6 +62,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? valid_date { get; set; }
         /// <summary>保质期 (天)</summary>
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public string item_brandname { get; set; }
         public string item_englishname { get; set; }
         public string product_area { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         /// <summary>商品性质 (item type), matched against the picker's item-type filter</summary>
         public string item_nature { get; set; }
     }

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public string main_supcust { get; set; }
         public string sup_name { get; set; }
         public string box_conn_qty { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public decimal? sale_price { get; set; }
         /// <summary>商品类型 (combine_sta)</summary>
         public string type { get; set; }

@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                          sale_total = 0,
                          tax_amt = 0,
                          memo = "",
-                         package_ratio = (int?)item.package_ratio,
+                         package_ratio = item.package_ratio,
                          box_conn_qty = item.box_conn_qty
 
                      };
@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 place_name=item.place_name,
                 item_brandname=this.Repository.t_bd_item_brand.Where(p=>p.item_brand==item.item_brand).Select(p=>p.item_brandname).FirstOrDefault(),
                 item_clsname=this.Repository.t_bd_item_cls.Where(p=>p.item_clsno==item.item_clsno).Select(p=>p.item_clsname).FirstOrDefault(),
-                package_ratio = (int?)item.package_ratio,
+                package_ratio = item.package_ratio,
                 box_conn_qty=item.box_conn_qty,
                 main_supcust=item.main_supcust,
                 sup_name=item.sup_name

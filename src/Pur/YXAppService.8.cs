@@ -119,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 pro_code5 = item.pro_code5,
                 pro_code6 = item.pro_code6,
                 stock_type = item.stock_type,
-                package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == item.item_no).package_ratio,
+                package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == item.item_no).package_ratio,
                 item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand).item_brandname,
                 item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == item.item_clsno).item_clsname,
                 price = item.price,

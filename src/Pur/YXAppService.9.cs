@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 place_no = item.place_no,
                 place_name = item.place_name,
                 combine_sta = item.combine_sta,
-                package_ratio = (int?)item.package_ratio,
+                package_ratio = item.package_ratio,
                 purchase_spec = item.purchase_spec
             }).ToList();
 
@@ -85,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 place_no = item.place_no,
                 place_name = item.place_name,
                 combine_sta = item.combine_sta,
-                package_ratio = (int?)item.package_ratio,
+                package_ratio = item.package_ratio,
                 purchase_spec = item.purchase_spec
             };
 

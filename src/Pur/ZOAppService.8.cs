@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // Each master-data lookup assumes a matching row exists: the item in t_bd_item_info,
             // its brand in t_bd_item_brand and its class in t_bd_item_cls. With no match,
             // FirstOrDefault returns null and the property read throws.
-            dto.package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
+            dto.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             dto.item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand).item_brandname;
             dto.item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == item.item_clsno).item_clsname;
 

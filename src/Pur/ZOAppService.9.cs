@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             newDTO.supcust_no = spDTO.supcust_no ?? item.supcust_no;
             newDTO.sup_name = spDTO.sup_name ?? item.sup_name;
             newDTO.combine_sta = item.combine_sta;
-            newDTO.package_ratio = (int?)item.package_ratio;
+            newDTO.package_ratio = item.package_ratio;
 
             return newDTO;
         }

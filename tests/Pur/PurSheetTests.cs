@@ -73,7 +73,14 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             Assert.Equal(type, ((string)TestDb.Scalar("SELECT trans_no FROM " + table + "_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
             Assert.Equal(20m, SheetAmount(table, sheetNo));
 
-            JObject read = Call(service, "GetDetails", new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = null, ["asc"] = true, ["total"] = 0 });
+            // PI, RO and ZO read their lines with their own query (the item, place, stock and licence columns)
+            JObject args = new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = null, ["asc"] = true, ["total"] = 0 };
+            if (service == "PIAppService" || service == "ROAppService" || service == "ZOAppService")
+            {
+                args["dicParams"] = new JObject { ["branchNo"] = _branch };
+                args["branchNo"] = _branch;
+            }
+            JObject read = Call(service, "GetDetails", args);
             Assert.Equal(1, (int)read["out"]["total"]);
             Assert.Equal(_apple, (string)read["result"][0]["item_no"]);
             decimal appleFlow = (decimal)read["result"][0]["flow_id"];

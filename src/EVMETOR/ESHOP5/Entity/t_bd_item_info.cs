@@ -28,10 +28,10 @@ namespace EVMETOR.ESHOP5.Entity
         public string item_supcust { get; set; }
         public string main_supcust { get; set; }
         public string measure_flag { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public decimal price { get; set; }
         public string product_area { get; set; }
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
         public decimal? purchase_tax { get; set; }
         public string rights_flag { get; set; }
         public string sale_flag { get; set; }
@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string stock_type { get; set; }
         public string try_flag { get; set; }
         public string unit_no { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public decimal? vip_price { get; set; }
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }

@@ -102,7 +102,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         {
                             // The path comes from each line's own fields, not from the passed-in
                             // values, so it matches the name the file was saved under.
-                            var full_path = serverMapPath + @"\" + r.sheet_no + "_" + r.item_no + "_" + r.item_barcode + "_" + r.img_name;
+                            var full_path = FileOper.LocalPath(serverMapPath + @"\" + r.sheet_no + "_" + r.item_no + "_" + r.item_barcode + "_" + r.img_name);
                             if (File.Exists(full_path))
                             {
                                 // Only the name of the last deleted file is kept when several

@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 return false;
             var fileName = "Licence_" + sheetNo + "_" + item_no + "_" + item_barcode + fileExtension;
             var serverPath = serverMapPath;
-            var serverFilePath = serverPath + "\\" + fileName;
+            var serverFilePath = FileOper.LocalPath(serverPath + "\\" + fileName);
             txtFilePath = url + "/" + fileName;
             if (!File.Exists(serverFilePath))
             {
@@ -143,7 +143,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         fileName = licenceFileName;
                     }
                     var serverPath = serverMapPath;
-                    var serverFilePath = serverPath + "\\" + licenceFileName;
+                    var serverFilePath = FileOper.LocalPath(serverPath + "\\" + licenceFileName);
                     txtFilePath = url + "/" + licenceFileName;
                     if (!File.Exists(serverFilePath))
                     {

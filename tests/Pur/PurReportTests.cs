@@ -80,6 +80,25 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             Assert.Equal(rows, page.Count());
         }
 
+        /// <summary>The purchase approval list is offered to the operators whose roles grant its menu (2201) only.</summary>
+        [Fact]
+        public void PurchaseApprovalListNeedsThePurchaseMenu()
+        {
+            TestDb.Exec(@"DELETE FROM t_sys_menu WHERE menu_id = '2201'; DELETE FROM t_sys_role_grant WHERE role_id = 'PUR1'; DELETE FROM t_sys_oper_roles WHERE oper_id IN ('PUO1', 'PUO2');
+INSERT INTO t_sys_menu (menu_id, menu_name, branch_flag, menu_order) VALUES ('2201', N'采购订单', '1111', 1);
+INSERT INTO t_sys_role_grant (role_id, menu_id, grant0) VALUES ('PUR1', '2201', '1');
+INSERT INTO t_sys_oper_roles (oper_id, role_id) VALUES ('PUO1', 'PUR1');");
+            try
+            {
+                Assert.True((bool)Call("Pur", "PurValideAppService", "HasPoGrant", "{\"operId\":\"PUO1\",\"tradeType\":\"0\"}"));
+                Assert.False((bool)Call("Pur", "PurValideAppService", "HasPoGrant", "{\"operId\":\"PUO2\",\"tradeType\":\"0\"}"));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_menu WHERE menu_id = '2201'; DELETE FROM t_sys_role_grant WHERE role_id = 'PUR1'; DELETE FROM t_sys_oper_roles WHERE oper_id = 'PUO1';");
+            }
+        }
+
         private JToken Call(string module, string service, string method, string json)
         {
             string answer;

@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Linq;
 using System.Net;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
@@ -44,7 +46,7 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             TestDb.Exec("DELETE FROM t_zm_sheet_detail WHERE sheet_no IN (SELECT sheet_no FROM t_zm_sheet_master WHERE branch_no = @b)", "@b", _branch);
             TestDb.Exec("DELETE FROM t_zm_sheet_master WHERE branch_no = @b", "@b", _branch);
             TestDb.Exec("DELETE FROM t_im_branch_stock WHERE branch_no = @b", "@b", _branch);
-            TestDb.Exec("DELETE FROM t_bd_item_combsplit WHERE comb_item_no IN (@a, @p)", "@a", _apple, "@p", _pear);
+            TestDb.Exec("DELETE FROM t_bd_item_combsplit WHERE item_no IN (@a, @p)", "@a", _apple, "@p", _pear);
             TestDb.Exec("DELETE FROM t_bd_item_info WHERE item_no IN (@a, @p)", "@a", _apple, "@p", _pear);
             TestDb.Exec("DELETE FROM t_bd_item_cls WHERE item_clsno = @c", "@c", _class);
             TestDb.Exec("DELETE FROM t_bd_item_brand WHERE item_brand = @c", "@c", _class);
@@ -103,6 +105,110 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             DataTable stored = TestDb.Table("SELECT approve_flag, confirm_man FROM " + table + "_master WHERE sheet_no = @n", "@n", sheetNo);
             Assert.Equal("1", ((string)stored.Rows[0]["approve_flag"]).Trim());
             Assert.Equal("1001", ((string)stored.Rows[0]["confirm_man"]).Trim());
+        }
+
+        [Fact]
+        public void BundleOnAPurchaseComesInAsItsComponentsAtTheSameAmount()
+        {
+            string bundle = "PB" + _apple.Substring(2);
+            TestDb.Exec("INSERT INTO t_bd_item_info (item_no, item_name, item_subno, price, sale_price, status, combine_sta, main_supcust, purchase_tax) VALUES (@b, 'fruit box', @b, 26, 40, '1', '1', @s, 0.13)",
+                "@b", bundle, "@s", _supplier);
+            TestDb.Exec("INSERT INTO t_bd_item_combsplit (comb_item_no, item_no, item_qty) VALUES (@b, @a, 1), (@b, @p, 2)", "@b", bundle, "@a", _apple, "@p", _pear);
+            JObject line = new JObject { ["flow_id"] = 0, ["item_no"] = bundle, ["real_qty"] = 3, ["price"] = 26, ["sub_amt"] = 78 };
+            JObject saved = Call("PIAppService", "SaveSheet", SaveArgs(Master(null), new JArray(line), null, null));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            Assert.Contains(bundle, (string)saved["out"]["err"]);
+
+            DataTable lines = TestDb.Table("SELECT item_no, real_qty, valid_price, sub_amt FROM t_pm_sheet_detail WHERE sheet_no = @n ORDER BY row_id", "@n", sheetNo);
+            Assert.Equal(2, lines.Rows.Count);
+            Assert.Equal(_apple, ((string)lines.Rows[0]["item_no"]).Trim());
+            Assert.Equal(3m, Convert.ToDecimal(lines.Rows[0]["real_qty"]));
+            Assert.Equal(30m, Convert.ToDecimal(lines.Rows[0]["sub_amt"]));
+            Assert.Equal(_pear, ((string)lines.Rows[1]["item_no"]).Trim());
+            Assert.Equal(6m, Convert.ToDecimal(lines.Rows[1]["real_qty"]));
+            Assert.Equal(8m, Convert.ToDecimal(lines.Rows[1]["valid_price"]));
+            Assert.Equal(48m, Convert.ToDecimal(lines.Rows[1]["sub_amt"]));
+            Assert.Equal(78m, SheetAmount("t_pm_sheet", sheetNo));
+            TestDb.Exec("DELETE FROM t_bd_item_info WHERE item_no = @b", "@b", bundle);
+        }
+
+        [Fact]
+        public void PurchaseTakesItsLinesFromAFileAndItsLicencesAndPrintsItsSlip()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "pur_import_" + _apple + ".txt");
+            File.WriteAllText(file, "code\tqty\n" + _apple + "\t4\n" + _pear + "\t2\nNOSUCH\t1\n");
+            var maps = new JArray(new JObject { ["source"] = "code", ["dest"] = "item_no" }, new JObject { ["source"] = "qty", ["dest"] = "real_qty" });
+            JObject imported = Call("PIAppService", "GetImportData", new JObject
+            {
+                ["filePath"] = file, ["hasColumnHeader"] = true, ["columnMaps"] = maps, ["stockNo"] = _branch,
+                ["dicQueryParams"] = new JObject { ["branchNo"] = _branch, ["supplyNo"] = _supplier }, ["currentOperId"] = "1001", ["currentBranchNo"] = _branch,
+                ["lstInvalidItemNo"] = null, ["invailditems"] = "", ["serverMapPath"] = null, ["txtFilePath"] = ""
+            });
+            File.Delete(file);
+            JArray lines = (JArray)imported["result"];
+            Assert.Equal(new[] { _apple, _pear }, lines.Select(l => (string)l["item_no"]).ToArray());
+            Assert.Equal(4m, (decimal)lines[0]["real_qty"]);
+            Assert.Equal(10m, (decimal)lines[0]["price"]);
+            Assert.Equal(new[] { "NOSUCH" }, imported["out"]["lstInvalidItemNo"].Select(c => (string)c).ToArray());
+
+            JObject saved = Call("PIAppService", "SaveSheet", SaveArgs(Master(null), new JArray(Line(lines[0], 4, 0), Line(lines[1], 2, 0)), null, null));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            JObject master = Master(sheetNo);
+            master["branch_name"] = "pur test store";
+            master["sup_name"] = "pur test supplier";
+            JObject read = Call("PIAppService", "GetDetails", new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = null, ["asc"] = true, ["total"] = 0 });
+            string slip = (string)Call("PIAppService", "CreateBluetoothPrintContent", new JObject { ["master"] = master, ["details"] = read["result"] })["result"];
+            Assert.Contains("采购收货单", slip);
+            Assert.Contains(sheetNo, slip);
+            Assert.Contains(_pear, slip);
+
+            // the item's licence goes under the site's ExportFiles/Licence and is noted on its lines
+            string licence = Path.Combine(Path.GetTempPath(), "licence_" + _apple + ".jpg");
+            File.WriteAllBytes(licence, new byte[] { 1, 2, 3 });
+            string licenceDir = Path.Combine(Path.GetDirectoryName(SiteFile("Web.config")), "ExportFiles", "Licence");
+            JObject stored = Call("PIAppService", "ImportLicence", new JObject
+            {
+                ["filePath"] = licence, ["fileExtension"] = ".jpg", ["sheetNo"] = sheetNo, ["dicQueryParams"] = new JObject { ["item_no"] = _apple, ["item_barcode"] = "" },
+                ["currentOperId"] = "1001", ["currentBranchNo"] = _branch, ["total"] = 0, ["txtFilePath"] = "", ["serverMapPath"] = licenceDir, ["err"] = ""
+            });
+            File.Delete(licence);
+            Assert.True((bool)stored["result"], (string)stored["out"]["err"]);
+            string name = "Licence_" + sheetNo + "_" + _apple + "_.jpg";
+            Assert.Equal(@"ExportFiles\Licence/" + name, (string)stored["out"]["txtFilePath"]);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(licenceDir, name)));
+            File.Delete(Path.Combine(licenceDir, name));
+            Assert.Equal(name, ((string)TestDb.Scalar("SELECT licence_info FROM t_pm_sheet_detail WHERE sheet_no = @n AND item_no = @a", "@n", sheetNo, "@a", _apple)).Trim());
+
+            // an open sheet is deleted with its lines
+            JObject deleted = Call("PIAppService", "DeleteSheet", new JObject { ["sheetNo"] = sheetNo, ["operId"] = "1001", ["branchNo"] = _branch, ["err"] = "" });
+            Assert.True((bool)deleted["result"], (string)deleted["out"]["err"]);
+            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_pm_sheet_detail WHERE sheet_no = @n", "@n", sheetNo)));
+        }
+
+        [Fact]
+        public void ApprovedPurchaseOrderIsStopped()
+        {
+            JToken apple = Item("POAppService", _apple);
+            JObject saved = Call("POAppService", "SaveSheet", SaveArgs(Master(null), new JArray(Line(apple, 5, 0)), null, null));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            DataTable lines = Lines("t_pm_sheet", sheetNo);
+            JObject args = new JObject
+            {
+                ["mstDTO"] = Master(sheetNo), ["detDTOs"] = new JArray(Line(apple, 5, Convert.ToDecimal(lines.Rows[0]["flow_id"]))),
+                ["operId"] = "1001", ["operName"] = "admin", ["branchNo"] = _branch, ["branchName"] = "pur test store", ["err"] = ""
+            };
+            Assert.Equal("", (string)Call("POAppService", "ApproveSheet", args)["out"]["err"]);
+            JObject stopped = Call("POAppService", "StopSheet", args);
+            Assert.Equal("", (string)stopped["out"]["err"]);
+            Assert.Equal("5", ((string)TestDb.Scalar("SELECT order_status FROM t_pm_sheet_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
+        }
+
+        /// <summary>A file of the site (web/).</summary>
+        private static string SiteFile(string name)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "web", "Web.config"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            return Path.Combine(dir, "web", name);
         }
 
         private JToken Item(string service, string code)

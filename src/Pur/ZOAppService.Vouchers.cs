@@ -44,16 +44,16 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                               select new DOVoucherNoDTO
                                               {
                                                   sheet_no = m.sheet_no,
+                                                  trans_no = m.trans_no,
                                                   branch_no = m.branch_no,
                                                   branch_name = b.branch_name,
                                                   d_branch_no = m.d_branch_no,
                                                   d_branch_name = d.branch_name,
-                                                  supply_no = m.supcust_no,
                                                   supply_name = s.sup_name,
                                                   order_status = m.order_status,
                                                   memo = m.memo,
                                                   work_date = m.work_date,
-                                                  Used_Voucher = used,
+                                                  Used_Voucher = used ? "1" : "0",
                                                   Used_VoucherText = used ? "已引用" : "未引用"
                                               };
             return Page(SortSheetNoListDY(dtos.OrderByDescending(d => d.sheet_no), sort ?? orderBy, asc), pageIndex, pageSize, out total);
@@ -87,16 +87,16 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                               select new DOVoucherNoDTO
                                               {
                                                   sheet_no = m.sheet_no,
+                                                  trans_no = m.trans_no,
                                                   branch_no = m.branch_no,
                                                   branch_name = b.branch_name,
                                                   d_branch_no = m.out_branch_no,
                                                   d_branch_name = d.branch_name,
-                                                  supply_no = m.supcust_no,
                                                   supply_name = s.sup_name,
                                                   order_status = m.order_status,
                                                   memo = m.memo,
                                                   work_date = m.work_date,
-                                                  Used_Voucher = used,
+                                                  Used_Voucher = used ? "1" : "0",
                                                   Used_VoucherText = used ? "已引用" : "未引用"
                                               };
             return Page(SortSheetNoListZO(dtos.OrderByDescending(d => d.sheet_no), sort ?? orderBy, asc), pageIndex, pageSize, out total);

@@ -203,6 +203,40 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             Assert.Equal("5", ((string)TestDb.Scalar("SELECT order_status FROM t_pm_sheet_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
         }
 
+        [Fact]
+        public void ApprovedDirectDeliveryOrderIsPickedAndItsLinesTakenIntoANewOne()
+        {
+            JToken apple = Item("ZOAppService", _apple);
+            JObject saved = Call("ZOAppService", "SaveSheet", SaveArgs(Master(null), new JArray(Line(apple, 5, 0)), null, null));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            DataTable lines = Lines("t_zm_sheet", sheetNo);
+            Assert.Equal("", (string)Call("ZOAppService", "ApproveSheet", new JObject
+            {
+                ["mstDTO"] = Master(sheetNo), ["detDTOs"] = new JArray(Line(apple, 5, Convert.ToDecimal(lines.Rows[0]["flow_id"]))),
+                ["operId"] = "1001", ["operName"] = "admin", ["branchNo"] = _branch, ["branchName"] = "pur test store", ["err"] = ""
+            })["out"]["err"]);
+
+            JObject picked = Call("ZOAppService", "QuerySheetNoList", new JObject
+            {
+                ["sheetType"] = "ZO", ["loginBranchNo"] = _branch, ["tradeType"] = "0", ["query"] = sheetNo, ["orderBy"] = null, ["asc"] = true,
+                ["pageIndex"] = 1, ["pageSize"] = 20, ["total"] = 0
+            });
+            Assert.Equal(1, (int)picked["out"]["total"]);
+            Assert.Equal(sheetNo, (string)picked["result"][0]["sheet_no"]);
+            Assert.Equal("pur test store", (string)picked["result"][0]["branch_name"]);
+            Assert.Equal("pur test supplier", (string)picked["result"][0]["supply_name"]);
+
+            JObject taken = Call("ZOAppService", "ImportVoucherOrderDetailsForZO", new JObject
+            {
+                ["voucherNo"] = sheetNo, ["curBranchNo"] = _branch, ["inBranchNo"] = _branch, ["outBranchNo"] = "", ["pageIndex"] = 1, ["pageSize"] = 20, ["total"] = 0
+            });
+            JToken line = taken["result"][0];
+            Assert.Equal(_apple, (string)line["item_no"]);
+            Assert.Equal(5m, (decimal)line["real_qty"]);
+            Assert.Equal(0m, (decimal)line["flow_id"]);
+            Assert.Equal(5m, (decimal)line["stock_qty"]);
+        }
+
         /// <summary>A file of the site (web/).</summary>
         private static string SiteFile(string name)
         {

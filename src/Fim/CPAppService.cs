@@ -17,10 +17,10 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Web;
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common;
 using System.Data.Entity.Infrastructure;
 using System.Data.SqlClient;
 using System.Security.Principal;
+using CPOrderDTO = EVMETOR.ESHOP5.Application.Bas.CPOrderDTO;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {

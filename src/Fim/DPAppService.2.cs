@@ -1,5 +1,3 @@
-using AliV2CR;
-using evmetor;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,9 +14,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Transactions;
-using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Common.Enum;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
 using System.IO;
@@ -748,7 +744,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 error = "导出单据编号获取失败！";
                 return false;
             }
-            List<DPDetailDTO> exportItemDetails = GetDetailBySheetNo(sheetNo.Trim());
+            List<DPDetailDTO> exportItemDetails = GetDetailDTOBySheetNo(sheetNo.Trim());
             if (exportItemDetails.Count == 0)
             {
                 error = "没有查询到任何数据！";

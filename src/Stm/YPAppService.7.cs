@@ -1,14 +1,11 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Core.Filters;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -43,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (!string.IsNullOrEmpty(freshNo) && itemNo.StartsWith(freshNo))
             {
                 int itemlen = itemNo.Trim().Length;
-                FreshItemParse(freshNo, itemNo.Trim(), ref replaceItemNo, ref isok, ref isweight, ref parseweightqty, ref parseamount);
+                FreshItemParse(freshNo, itemNo.Trim(), out replaceItemNo, out isok, out isweight, out parseweightqty, out parseamount);
                 if (isok)
                 {
                     itemNo = replaceItemNo;

@@ -20,6 +20,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         public DateTime? valid_date { get; set; }
 
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
     }
 }

@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? total_qty { get; set; }
         public decimal? untaxed_income { get; set; }
         public DateTime? valid_date { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public decimal? valid_price { get; set; }
         public decimal? vip_price { get; set; }
         public decimal? yfdhj { get; set; }
@@ -180,7 +180,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? send_qty { get; set; }
         public decimal? total_qty { get; set; }
         public DateTime? valid_date { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public decimal? valid_price { get; set; }
         public decimal? vip_price { get; set; }
     }
@@ -366,7 +366,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public string unit { get; set; }
         public decimal? untaxed_income { get; set; }
         public DateTime? valid_date { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public decimal? valid_price { get; set; }
         public string vat_no { get; set; }
         public decimal? wm_amt { get; set; }

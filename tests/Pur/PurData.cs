@@ -5,23 +5,15 @@ namespace EVMETOR.ESHOP5.Tests.Pur
     /// PU01 and the brand PUB from the supplier PUS1, an approved purchase (PI, 1 April 2019), return (RO, 2 April)
     /// and order (PO), a referral commission, a gift certificate paid at the till, a promotion sheet (DM), a
     /// promotion plan and the sale made under it, and a direct-delivery markup row. Codes start with PU and the days
-    /// lie in April 2019, so the reports filtered by them see these rows only. Made once for the run; Remove takes
-    /// them out again.
+    /// lie in April 2019, so the reports filtered by them see these rows only. Each report test makes them and
+    /// takes them out again.
     /// </summary>
     public static class PurData
     {
-        private static readonly object Gate = new object();
-        private static bool _made;
-
         public static void Make()
         {
-            lock (Gate)
-            {
-                if (_made) return;
-                Remove();
-                TestDb.Exec(Sql);
-                _made = true;
-            }
+            Remove();
+            TestDb.Exec(Sql);
         }
 
         public static void Remove()

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Tests.Pur
     /// totals, one total its query computes from the data.
     /// </summary>
     [Collection("web")]
-    public class PurReportTests
+    public class PurReportTests : System.IDisposable
     {
         private const string Conditions = "{\"beginDate\":\"2019-04-01\",\"endDate\":\"2019-04-02\",\"branch_no\":\"PU\",\"status\":\"\",\"resourceFrom\":\"news\"}";
 
@@ -24,6 +24,11 @@ namespace EVMETOR.ESHOP5.Tests.Pur
         {
             _web = web;
             PurData.Make();
+        }
+
+        public void Dispose()
+        {
+            PurData.Remove();
         }
 
         public static IEnumerable<object[]> Reports()

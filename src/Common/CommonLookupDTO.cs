@@ -241,7 +241,7 @@ namespace EVMETOR.ESHOP5.Application.Common
         public decimal? purchase_tax { get; set; }
         public decimal? sale_price { get; set; }
         public string stock_type { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public decimal? vip_price { get; set; }
     }
     public class MSaleInfoDTO

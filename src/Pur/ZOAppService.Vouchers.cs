@@ -44,6 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                               select new DOVoucherNoDTO
                                               {
                                                   sheet_no = m.sheet_no,
+                                                  trans_no = m.trans_no,
                                                   branch_no = m.branch_no,
                                                   branch_name = b.branch_name,
                                                   d_branch_no = m.d_branch_no,
@@ -87,6 +88,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                               select new DOVoucherNoDTO
                                               {
                                                   sheet_no = m.sheet_no,
+                                                  trans_no = m.trans_no,
                                                   branch_no = m.branch_no,
                                                   branch_name = b.branch_name,
                                                   d_branch_no = m.out_branch_no,

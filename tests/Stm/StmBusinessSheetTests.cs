@@ -81,6 +81,8 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             JObject head2 = (JObject)saved["result"];
             JObject changed = calls.Save(head2, new JArray(stored), null, null, new JArray(stored));
             Assert.Equal("", (string)changed["out"]["err"]);
+            // the screen goes on with the head the save answered (its row version moved on)
+            head2 = (JObject)changed["result"];
             Assert.Equal(3m, Convert.ToDecimal(TestDb.Scalar("SELECT real_qty FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo)));
 
             // the screen prints the head and lines it shows

@@ -88,25 +88,11 @@ namespace EVMETOR.ESHOP5.Web
                     string.Join(", ", args.Properties().Select(p => p.Name))));
             }
             ParameterInfo[] pars = target.GetParameters();
-            var values = new object[pars.Length];
+            object[] values;
+            bool freeForm;
             try
             {
-                for (int i = 0; i < pars.Length; i++)
-                {
-                    Type pt = pars[i].ParameterType.IsByRef ? pars[i].ParameterType.GetElementType() : pars[i].ParameterType;
-                    JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
-                        .Select(p => p.Value).FirstOrDefault();
-                    if (token != null && !pars[i].IsOut && pt == typeof(Dictionary<string, object>) && token is JObject)
-                        // Free-form query arguments (Dictionary<string, dynamic>) keep the client's values as JTokens,
-                        // which the services read with ToObject<T>() or a cast.
-                        values[i] = ((JObject)token).Properties().ToDictionary(p => p.Name, p => (object)p.Value);
-                    else if (token != null && !pars[i].IsOut)
-                        values[i] = token.ToObject(pt, Serializer);
-                    else if (pars[i].HasDefaultValue)
-                        values[i] = pars[i].DefaultValue;
-                    else
-                        values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
-                }
+                values = Bind(pars, args, true, out freeForm);
             }
             catch (Exception ex)
             {
@@ -116,8 +102,19 @@ namespace EVMETOR.ESHOP5.Web
             try
             {
                 GlobalContext.Gvar = LoginContext(args, operId, branchNo);
-                object instance = Activator.CreateInstance(type);
-                object result = target.Invoke(instance, values);
+                object result;
+                try
+                {
+                    result = target.Invoke(Activator.CreateInstance(type), values);
+                }
+                catch (TargetInvocationException ex) when (freeForm && (ex.InnerException is InvalidCastException
+                    || ex.InnerException is Microsoft.CSharp.RuntimeBinder.RuntimeBinderException))
+                {
+                    // Some services read their free-form arguments as JTokens (ToObject<T>()), others cast them to plain
+                    // values: a service that failed reading one way is called again with the other.
+                    values = Bind(pars, args, false, out freeForm);
+                    result = target.Invoke(Activator.CreateInstance(type), values);
+                }
                 var outs = new JObject();
                 for (int i = 0; i < pars.Length; i++)
                     if (pars[i].ParameterType.IsByRef)
@@ -134,6 +131,35 @@ namespace EVMETOR.ESHOP5.Web
                 status = 500;
                 return Error(ex.GetType().Name + ": " + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// The method's arguments from the JSON object by parameter name. Free-form arguments (Dictionary&lt;string, object&gt;)
+        /// keep the client's values as JTokens, or, with <paramref name="tokens"/> false, as plain values.
+        /// </summary>
+        private static object[] Bind(ParameterInfo[] pars, JObject args, bool tokens, out bool freeForm)
+        {
+            var values = new object[pars.Length];
+            freeForm = false;
+            for (int i = 0; i < pars.Length; i++)
+            {
+                Type pt = pars[i].ParameterType.IsByRef ? pars[i].ParameterType.GetElementType() : pars[i].ParameterType;
+                JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
+                    .Select(p => p.Value).FirstOrDefault();
+                if (token != null && !pars[i].IsOut && pt == typeof(Dictionary<string, object>) && token is JObject)
+                {
+                    freeForm = true;
+                    values[i] = tokens ? ((JObject)token).Properties().ToDictionary(p => p.Name, p => (object)p.Value)
+                        : token.ToObject(pt, Serializer);
+                }
+                else if (token != null && !pars[i].IsOut)
+                    values[i] = token.ToObject(pt, Serializer);
+                else if (pars[i].HasDefaultValue)
+                    values[i] = pars[i].DefaultValue;
+                else
+                    values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
+            }
+            return values;
         }
 
         /// <summary>Who calls: the operator and login branch, the branch's trade type and head, the operator's item data rights.</summary>

@@ -3091,7 +3091,7 @@ CREATE TABLE [dbo].[t_rm_rebate_detail] (
 );
 
 CREATE TABLE [dbo].[t_rm_rebate_master] (
-    [sheet_no] varchar(40) NOT NULL,
+    [sheet_no] varchar(40) NULL,
     [begin_date] datetime NULL,
     [branch_no] varchar(40) NULL,
     [confirm_date] datetime NULL,
@@ -3099,7 +3099,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
     [end_date] datetime NULL,
     [rebate_memo] nvarchar(500) NULL,
     [rebate_name] nvarchar(200) NULL,
-    [rebate_no] varchar(40) NULL,
+    [rebate_no] varchar(40) NOT NULL,
     [rebate_type] varchar(10) NULL,
     [stop_date] datetime NULL,
     [stop_man] varchar(40) NULL,
@@ -3108,7 +3108,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
     [oper_id] varchar(40) NULL,
     [oper_date] datetime NULL,
     [print_num] int NULL,
-    CONSTRAINT [PK_t_rm_rebate_master] PRIMARY KEY ([sheet_no])
+    CONSTRAINT [PK_t_rm_rebate_master] PRIMARY KEY ([rebate_no])
 );
 
 CREATE TABLE [dbo].[t_rm_record_sheet] (

@@ -91,11 +91,11 @@ namespace EVMETOR.ESHOP5.Tests.DomainModules
                     ids = repository.t_rm_vip_reserve_milk_plan.Where(p => p.card_id == "T7MILK").OrderBy(p => p.id).Select(p => p.id).ToList();
                 }
                 string err = null;
-                var running = new t_wm_sheet_detail_extension { plan_id = ids[0].ToString() };
+                var running = new t_wm_sheet_detail_extension { plan_id = ids[0] };
                 Assert.False(validator.ValidateMilkPlanFlag(new List<t_wm_sheet_detail_extension> { running, new t_wm_sheet_detail_extension() }, ref err));
-                Assert.True(validator.ValidateMilkPlanFlag(new List<t_wm_sheet_detail_extension> { running, new t_wm_sheet_detail_extension { plan_id = ids[1].ToString() } }, ref err));
+                Assert.True(validator.ValidateMilkPlanFlag(new List<t_wm_sheet_detail_extension> { running, new t_wm_sheet_detail_extension { plan_id = ids[1] } }, ref err));
                 Assert.Equal(string.Format("第2行订奶计划[{0}]已暂停或退订，不能送货！", ids[1]), err);
-                Assert.True(validator.ValidateMilkPlanFlag(new List<t_wm_sheet_detail_extension> { new t_wm_sheet_detail_extension { plan_id = "-7" } }, ref err));
+                Assert.True(validator.ValidateMilkPlanFlag(new List<t_wm_sheet_detail_extension> { new t_wm_sheet_detail_extension { plan_id = -7 } }, ref err));
                 Assert.Equal("第1行订奶计划[-7]不存在！", err);
             }
             finally

@@ -38,8 +38,17 @@ namespace EVMETOR.ESHOP5.Domain.Base.Implement
                 err = "单据不能为空";
                 return false;
             }
-            return CheckContent(master, details, ref err, focus)
+            return CheckApproveContent(master, details, ref err, focus)
                 && base.ValidateBeforeApprove(master, details, ref err, focus);
+        }
+
+        /// <summary>
+        /// The content rules at approval, on the head the sheet builds for its approval (which may carry fewer fields
+        /// than the saved head): the save rules unless the sheet says otherwise.
+        /// </summary>
+        protected virtual bool CheckApproveContent(TMaster master, List<TDetail> details, ref string err, FocusHelper focus)
+        {
+            return CheckContent(master, details, ref err, focus);
         }
 
         /// <summary>

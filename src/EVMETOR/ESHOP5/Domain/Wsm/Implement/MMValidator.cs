@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
         /// Checks the milk plans the lines deliver (plan_id of t_wm_sheet_detail_extension): each named
         /// plan must exist and be running (plan_state "0"; "1" is paused, others cancelled). Unlike the
         /// Validate methods it returns true when the sheet must NOT be approved, with the reason in err.
-        /// Lines without a plan are not checked.
+        /// Lines without a plan (no plan_id, or 0) are not checked.
         /// </summary>
         public virtual bool ValidateMilkPlanFlag(List<t_wm_sheet_detail_extension> extensionDetails, ref string err, FocusHelper focus = null)
         {
@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
             var planIds = new List<int>();
             for (int i = 0; i < extensionDetails.Count; i++)
             {
-                string planId = Convert.ToString(extensionDetails[i].plan_id);
+                string planId = extensionDetails[i].plan_id.GetValueOrDefault() != 0 ? extensionDetails[i].plan_id.ToString() : null;
                 if (string.IsNullOrWhiteSpace(planId))
                     continue;
                 int id;
@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
                     .Select(p => new { p.id, p.plan_state }).ToList();
                 for (int i = 0; i < extensionDetails.Count; i++)
                 {
-                    string planId = Convert.ToString(extensionDetails[i].plan_id);
+                    string planId = extensionDetails[i].plan_id.GetValueOrDefault() != 0 ? extensionDetails[i].plan_id.ToString() : null;
                     if (string.IsNullOrWhiteSpace(planId))
                         continue;
                     int id = int.Parse(planId.Trim());

@@ -70,8 +70,6 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
                     modelBuilder.RegisterEntityType(type);
                 }
             }
-            // 返利方案 are keyed by their plan number (rebate_no), which is what the plan service reads and writes.
-            modelBuilder.Entity<t_rm_rebate_master>().HasKey(e => e.rebate_no);
         }
 
         /// <summary>Writes the pending changes; returns the number of rows written.</summary>

@@ -1140,7 +1140,7 @@ CREATE TABLE [dbo].[t_custom_payanalysis] (
 CREATE TABLE [dbo].[t_custom_scheme_detail] (
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [oper_date] datetime NULL,
+    [oper_date] varchar(10) NULL,
     [real_qty] numeric(16,4) NULL DEFAULT (0),
     [sheet_amt] numeric(16,4) NULL DEFAULT (0),
     [pos_qty] numeric(16,4) NULL DEFAULT (0),
@@ -2113,7 +2113,6 @@ CREATE TABLE [dbo].[t_im_sheet_detail] (
     [sale_price] numeric(16,4) NULL,
     [sub_amt] numeric(16,4) NULL,
     [tax] numeric(16,4) NULL,
-    [trans_no] varchar(40) NULL,
     [valid_date] datetime NULL,
     [valid_price] numeric(16,4) NULL,
     [item_no] varchar(40) NULL,
@@ -4250,7 +4249,7 @@ CREATE TABLE [dbo].[t_sys_operator_mac] (
 CREATE TABLE [dbo].[t_sys_passenger_flow] (
     [branch_no] varchar(40) NULL,
     [currentdate] datetime NULL,
-    [passenger_num] numeric(16,4) NULL DEFAULT (0)
+    [passenger_num] int NULL DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[t_sys_pos_status] (

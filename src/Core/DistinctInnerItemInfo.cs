@@ -99,6 +99,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             set { item_barcode = value; }
         }
 
+        /// <summary>The item's barcode (item_barcode) under the name the standing-order lookup reads.</summary>
+        public string BarCode
+        {
+            get { return item_barcode; }
+        }
+
         /// <summary>The item number (item_no under the name the special-price sheets use).</summary>
         public string ItemNo
         {
@@ -108,6 +114,13 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         /// <summary>The stock counted on the check sheet in progress.</summary>
         public decimal? cr_stock_qty { get; set; }
+
+        /// <summary>The item's PLU code (item_no under the name the in/out sheet's exact match uses).</summary>
+        public string plu_no
+        {
+            get { return item_no; }
+            set { item_no = value; }
+        }
 
         public static implicit operator DistinctInnerItemInfo(InnerItemInfo item)
         {

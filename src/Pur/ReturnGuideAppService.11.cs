@@ -1,10 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Cache;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Reflection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -283,7 +281,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             var queryResult = query.ToList();
             //验证
-            List<DistinctInnerItemInfo> filteredItems;
+            List<InnerItemInfo> filteredItems;
             int validateResult = ValidateItems(queryResult, itemNo, out filteredItems, ref msg);
             if (validateResult == 0)
             {
@@ -291,7 +289,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 return 0;
             }
             //找出第一个（按商品条码/商品货号排序）
-            var firstDII = GetFirstItem(itemNo, filteredItems, null);
+            DistinctInnerItemInfo firstDII = GetFirstItem(itemNo, filteredItems, null);
 
             // For a weighed PLU, the weight parsed from the code replaces the count passed in.
             if (isfresh && isWeighing)//判断是否是称重PLU

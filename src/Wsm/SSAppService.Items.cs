@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         private SSItemDTO Convert2ItemDTO_New(SSItemDTO item)
         {
-            return WsmOrderItems.Convert(Repository, item);
+            return WsmOrderItems.Price(WsmOrderItems.Convert(Repository, item));
         }
 
         /// <summary>The item's purchase price (of the supplier queryParams["supplyNo"] when it names one), wholesale price and average cost at the stock branch; each kept when none is found.</summary>
@@ -60,6 +60,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 item.item_brandname = repository.t_bd_item_brand.Where(b => b.item_brand == item.item_brand).Select(b => b.item_brandname).FirstOrDefault() ?? string.Empty;
             if (item.package_ratio == null)
                 item.package_ratio = repository.t_bd_item_info.Where(i => i.item_no == item.item_no).Select(i => i.package_ratio).FirstOrDefault();
+            return item;
+        }
+
+        /// <summary>The item entered on its own gets its price: the wholesale price, times the discount (num1) when one is given.</summary>
+        public static SSItemDTO Price(SSItemDTO item)
+        {
+            item.valid_price = item.num1 == null ? item.base_price : item.base_price * item.num1;
+            item.com_price = (item.valid_price ?? 0) * (item.spec ?? 1);
             return item;
         }
     }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         private SSItemDTO Convert2ItemDTO_New(SSItemDTO item)
         {
-            return WsmOrderItems.Convert(Repository, item);
+            return WsmOrderItems.Price(WsmOrderItems.Convert(Repository, item));
         }
 
         /// <summary>The item's purchase price (of the supplier queryParams["supplyNo"] when it names one), wholesale price and average cost at the stock branch; each kept when none is found.</summary>

@@ -125,9 +125,9 @@ DELETE FROM t_bd_branch_info WHERE branch_no = '9T01';");
         }
 
         [Fact]
-        public void Sale_looks_the_item_up_at_the_wholesale_price_of_the_store()
+        public void Order_looks_the_item_up_at_the_wholesale_price_of_the_store()
         {
-            JObject found = Call("SO", "GetItems", new JObject
+            JObject found = Call("SS", "GetItems", new JObject
             {
                 ["stockNo"] = Branch, ["queryParams"] = new JObject { ["itemNo"] = "9TI001", ["isItemExactMatch"] = true, ["branchNo"] = Branch, ["supplyNo"] = "" },
                 ["curOperId"] = "1001", ["curBranchNo"] = Branch, ["msg"] = ""
@@ -137,6 +137,8 @@ DELETE FROM t_bd_branch_info WHERE branch_no = '9T01';");
             Assert.Equal(4.5m, (decimal)item["valid_price"]);
             Assert.Equal(5m, (decimal)item["sale_price"]);
             Assert.Equal(100m, (decimal)item["stock_qty"]);
+            Assert.Equal(0.375m, (decimal)item["com_price"]);
+            Assert.Equal("乳品", (string)item["item_clsname"]);
         }
 
         [Fact]

@@ -19,7 +19,8 @@ namespace EVMETOR.ESHOP5.Web
     /// <summary>
     /// POST /api/&lt;Module&gt;/&lt;Service&gt;/&lt;Method&gt; with a JSON object of named arguments:
     /// creates EVMETOR.ESHOP5.Application.&lt;Module&gt;.&lt;Service&gt;, calls that public method and answers
-    /// {"result": ..., "out": {ref and out values by name}}; errors answer {"error": ...} with a non-200 status.
+    /// {"result": ..., "out": {ref and out values by name}, "args": {the object arguments as the call left them}};
+    /// errors answer {"error": ...} with a non-200 status.
     /// The logged-in context (GlobalContext.Gvar) comes from the headers X-Oper-Id and X-Branch-No, else from the
     /// arguments currentOperId/operId and currentBranchNo/branchNo, completed from the branch and the operator's rights.
     /// </summary>
@@ -119,9 +120,16 @@ namespace EVMETOR.ESHOP5.Web
                 for (int i = 0; i < pars.Length; i++)
                     if (pars[i].ParameterType.IsByRef)
                         outs[pars[i].Name] = values[i] == null ? JValue.CreateNull() : JToken.FromObject(values[i], Serializer);
+                // Objects the method fills in (a print DTO's content, an export DataTable) come back as they are after the call.
+                var filled = new JObject();
+                for (int i = 0; i < pars.Length; i++)
+                    if (!pars[i].ParameterType.IsByRef && values[i] != null && !pars[i].ParameterType.IsValueType
+                        && pars[i].ParameterType != typeof(string) && !(values[i] is System.Collections.IDictionary))
+                        filled[pars[i].Name] = JToken.FromObject(values[i], Serializer);
                 var answer = new JObject();
                 answer["result"] = target.ReturnType == typeof(void) || result == null ? JValue.CreateNull() : JToken.FromObject(result, Serializer);
                 answer["out"] = outs;
+                answer["args"] = filled;
                 status = 200;
                 return answer.ToString(Formatting.None);
             }

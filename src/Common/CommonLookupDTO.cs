@@ -234,7 +234,7 @@ namespace EVMETOR.ESHOP5.Application.Common
         public string item_subno { get; set; }
         public string item_supcust { get; set; }
         public string measure_flag { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public decimal? price { get; set; }
         public string product_area { get; set; }
         public decimal? purchase_spec { get; set; }

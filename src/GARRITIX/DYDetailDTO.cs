@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         public decimal? other_stock { get; set; }
 
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
 
         public string place_name { get; set; }
 

@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         public string main_supcustname { get; set; }
 
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
 
         public string product_area { get; set; }
 

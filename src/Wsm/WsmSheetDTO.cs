@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? orgi_price { get; set; }
         public decimal? orgi_real_qty { get; set; }
         public decimal? orgi_send_qty { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string place_name { get; set; }
         public string place_no { get; set; }
         public decimal? preStock_Qty { get; set; }
@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? num1 { get; set; }
         public decimal? orgi_amt { get; set; }
         public decimal? orgi_price { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string par { get; set; }
         public string pcode1 { get; set; }
         public string pcode10 { get; set; }
@@ -169,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? orgi_real_qty { get; set; }
         public decimal? orgi_send_qty { get; set; }
         public decimal? pack_real_qty { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string place_name { get; set; }
         public string place_no { get; set; }
         public decimal? price_or_packqty { get; set; }
@@ -207,7 +207,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? num1 { get; set; }
         public decimal? orgi_amt { get; set; }
         public decimal? orgi_price { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string produce_date { get; set; }
         public string product_area { get; set; }
         public decimal? sale_price { get; set; }
@@ -240,7 +240,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public string main_supcust { get; set; }
         public decimal? orgi_amt { get; set; }
         public decimal? orgi_price { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string place_name { get; set; }
         public string place_no { get; set; }
         public decimal? purchase_spec { get; set; }
@@ -271,7 +271,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public decimal? num1 { get; set; }
         public decimal? orgi_amt { get; set; }
         public decimal? orgi_price { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public decimal? sale_price { get; set; }
         public decimal? total_qty { get; set; }
         public decimal? vip_price { get; set; }
@@ -339,7 +339,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public string overdue_int_date_V { get; set; }
         public string overdue_int_date_d { get; set; }
         public string overdue_int_date_m { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string place_name { get; set; }
         public string place_no { get; set; }
         public int plan_id { get; set; }
@@ -387,7 +387,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public string item_clsno { get; set; }
         public string main_supcust { get; set; }
         public int? not_sale_days { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string product_area { get; set; }
         public decimal? sale_price { get; set; }
     }

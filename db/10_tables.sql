@@ -4842,6 +4842,19 @@ CREATE TABLE [dbo].[t_vip_repurchase_plan_cert] (
     CONSTRAINT [PK_t_vip_repurchase_plan_cert] PRIMARY KEY ([plan_no], [cert_code])
 );
 
+-- The members a repurchase plan has rewarded (one row a member and plan): the sale that made the plan's number of
+-- purchases, and the number under which the rewards were given (pr_vip_repurchase_plan_flow_proc).
+CREATE TABLE [dbo].[t_vip_repurchase_plan_flow] (
+    [plan_no] varchar(40) NOT NULL,
+    [card_id] varchar(40) NOT NULL,
+    [branch_no] varchar(40) NULL,
+    [flow_no] varchar(40) NULL,
+    [oper_date] datetime NULL,
+    [send_no] varchar(40) NULL,
+    [send_date] datetime NULL,
+    CONSTRAINT [PK_t_vip_repurchase_plan_flow] PRIMARY KEY ([plan_no], [card_id])
+);
+
 CREATE TABLE [dbo].[t_vip_repurchase_plan_jc] (
     [plan_no] varchar(40) NOT NULL,
     [jc_plan_no] varchar(40) NOT NULL,

@@ -551,7 +551,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [package_ratio] numeric(16,4) NULL,
     [price] numeric(16,4) NOT NULL DEFAULT (0),
     [product_area] nvarchar(100) NULL,
-    [purchase_spec] int NULL,
+    [purchase_spec] numeric(16,4) NULL,
     [purchase_tax] numeric(16,4) NULL,
     [rights_flag] varchar(10) NULL,
     [sale_flag] varchar(10) NULL,

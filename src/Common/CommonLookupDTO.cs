@@ -249,7 +249,7 @@ namespace EVMETOR.ESHOP5.Application.Common
         public decimal? package_ratio { get; set; }
         public decimal? price { get; set; }
         public string product_area { get; set; }
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
         public decimal? purchase_tax { get; set; }
         public decimal? sale_price { get; set; }
         public string stock_type { get; set; }

@@ -601,7 +601,16 @@ namespace EVMETOR.ESHOP5.Application.Core
             if (string.IsNullOrEmpty(sheetNo))
                 throw new ArgumentNullException("sheetNo");
             TMaster master = FindMaster(sheetNo);
-            return master == null ? null : GetMasterDTO(master);
+            return master == null ? null : MasterDTO(master);
+        }
+
+        /// <summary>
+        /// The DTO GetMasterDTO makes of a master, with the columns it leaves empty filled from the
+        /// master by name (the sheets whose GetMasterDTO only creates the DTO leave them all to this).
+        /// </summary>
+        private TMasterDTO MasterDTO(TMaster master)
+        {
+            return PropertyAccess.CopyMissing(master, GetMasterDTO(master));
         }
 
         /// <summary>获取多张主单。</summary>
@@ -610,7 +619,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             if (sheetNos == null)
                 throw new ArgumentNullException("sheetNos");
             return Repository.Set<TMaster>().Where(PropertyAccess.IsIn<TMaster>(SheetNoColumn, sheetNos)).ToList()
-                .Select(GetMasterDTO).ToList();
+                .Select(MasterDTO).ToList();
         }
 
         /// <summary>

@@ -75,6 +75,27 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
+        /// Copy for the destination's properties that are still empty (null): the values the
+        /// destination already holds stay.
+        /// </summary>
+        public static TDest CopyMissing<TSource, TDest>(TSource source, TDest dest)
+        {
+            if (source == null || dest == null)
+                return dest;
+            foreach (PropertyInfo sp in Readable(source.GetType()))
+            {
+                PropertyInfo dp = Find(dest.GetType(), sp.Name);
+                if (dp == null || !dp.CanWrite || !dp.CanRead || dp.GetIndexParameters().Length > 0 || dp.GetValue(dest, null) != null
+                    || !Assignable(dp.PropertyType, sp.PropertyType))
+                    continue;
+                object value = sp.GetValue(source, null);
+                if (Fits(dp.PropertyType, value))
+                    dp.SetValue(dest, value, null);
+            }
+            return dest;
+        }
+
+        /// <summary>
         /// x =&gt; x.name == value, with the value sent to the database as a parameter.
         /// </summary>
         public static Expression<Func<T, bool>> IsEqual<T, TValue>(string name, TValue value)

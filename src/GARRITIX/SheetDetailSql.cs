@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
         public const string Im = @"
 SELECT d.flow_id, d.row_id, d.sheet_no, d.item_no, i.item_name, i.item_subno, i.item_size, i.unit_no, i.item_rem, i.item_supcust,
-       d.item_barcode, i.stock_type, i.combine_sta, d.memo, ISNULL(i.purchase_spec, 1) AS spec, d.real_qty, d.large_qty, d.qty,
+       d.item_barcode, i.stock_type, i.combine_sta, d.memo, CAST(ISNULL(i.purchase_spec, 1) AS numeric(18,4)) AS spec, d.real_qty, d.large_qty, d.qty,
        d.valid_price AS price, i.price AS item_price, d.sale_price, d.sub_amt, d.tax, d.num1, d.produce_date, d.valid_date,
        m.branch_no, m.d_branch_no, i.item_clsno, c.item_clsname, b.item_brandname, i.product_area,
        ISNULL((SELECT SUM(s.stock_qty) FROM t_im_branch_stock s WHERE s.item_no = d.item_no AND s.branch_no = m.branch_no), 0) AS my_stock,

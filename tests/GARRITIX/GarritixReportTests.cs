@@ -33,20 +33,20 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             string g9 = May + ",\"branch_clsno\":\"G9\"";
             return new List<object[]>
             {
-                R("RptDOSheetTraceStateAppService", May + ",\"sheet_no\":\"G9\"", "rows=1; 0.sheet_no=G9DO0001; 0.real_qty_total=32; 0.sheet_amt=200; 0.order_status=待处理"),
+                R("RptDOSheetTraceStateAppService", May + ",\"sheet_no\":\"DOG9\"", "rows=1; 0.sheet_no=DOG9000001; 0.real_qty_total=32; 0.sheet_amt=200; 0.order_status=待处理"),
                 R("RptDeliveryProfitBrandAppService", May + ",\"branch_no\":\"G9\"", "rows=2; 0.branch_no=G901; 0.mo_qty=12; 0.mo_costamt=96; 0.mo_costprofit=24; 0.mo_costrate=0.2; 1.mi_qty=12; 1.mi_amt=120"),
                 R("RptDeliveryProfitClassAppService", May + ",\"branch_no\":\"G9\"", "rows=2; 0.item_clsno=G90101; 0.mo_costprofit=24; 1.branch_no=G902; 1.mi_amt=120"),
                 R("RptDirectDeliveryQueryBigClsAppService", g9, "rows=1; 0.item_clsno=G9; 0.mo_qty=32; 0.mi_qty=12; 0.mo_amt=200; 0.mi_amt=120"),
                 R("RptDirectDeliveryQueryDayAppService", g9, "rows=2; 0.work_date=2011-05-10; 0.mo_qty=32; 1.mi_qty=12; 1.mi_amt=120"),
                 R("RptDirectDeliveryQueryItemAppService", g9, "rows=2; total=2; 0.item_no=G900001; 0.mo_qty=12; 0.mi_qty=12; 0.mosale_total=144; 1.mo_amt=80; sum.mo_amt=200; sum.mi_amt=120"),
                 R("RptDirectDeliveryQueryItemBranchAppService", g9, "rows=2; 0.d_branch_no=G902; 0.mo_sale_amt=144; 1.item_no=G900002; 1.mo_qty=20"),
-                R("RptDirectDeliveryQuerySheetHoriAppService", g9, "rows=2; 0.sheet_no=G9DI0001; 0.mi_amt=120; 1.sheet_no=G9DO0001; 1.mo_qty=32; 1.mo_amt=200"),
+                R("RptDirectDeliveryQuerySheetHoriAppService", g9, "rows=2; 0.sheet_no=DIG9000001; 0.mi_amt=120; 1.sheet_no=DOG9000001; 1.mo_qty=32; 1.mo_amt=200"),
                 R("RptDirectDeliverySummaryAppService", g9 + ",\"settlement_tax\":\"0.5\"", "rows=2; 0.item_no=G900001; 0.settlement_amt=60; 0.mi_qty=12; 1.mo_amt=80; 1.settlement_amt=40"),
                 R("RptPickerCommissionAppService", May + ",\"branch_no\":\"G901\",\"Commission\":\"0.5\"", "rows=1; 0.oper_name=九九拣货员; 0.pick_qty=300; 0.commission_amount=1.5"),
-                R("RptReplenishTraceAppService", May + ",\"branch_no_to\":\"G902\"", "rows=2; 0.sheet_no=G9DY0001; 0.order_status=部分发货; 0.in_flag=部分收货; 0.num1=6; 0.ce_qty=18; 0.real_rat=0.25; 0.stock_qty=100; 1.sheet_no=G9AP0001; 1.ce_qty=3"),
+                R("RptReplenishTraceAppService", May + ",\"branch_no_to\":\"G902\"", "rows=2; 0.sheet_no=DYG9000001; 0.order_status=部分发货; 0.in_flag=部分收货; 0.num1=6; 0.ce_qty=18; 0.real_rat=0.25; 0.stock_qty=100; 1.sheet_no=APG9000001; 1.ce_qty=3"),
                 R("RptReplenishTraceDOAppService", May + ",\"branch_no\":\"G9\"", "rows=3; 0.branch_no=G901; 0.item_no=G900001; 0.stock_qty=100; 2.branch_no=G902; 2.stock_qty=20"),
                 R("RptReplenishTraceShortAppService", May + ",\"branch_no_to\":\"G902\"", "rows=1; 0.item_no=G900001; 0.refused_qty=6; 0.ce_qty=18; 0.stock_qty=100"),
-                R("RptReplenishTraceStateAppService", May + ",\"branch_no_to\":\"G902\"", "rows=2; 0.sheet_no=G9DY0001; 0.in_flag=部分收货; 1.sheet_no=G9AP0001; 1.order_status=待处理"),
+                R("RptReplenishTraceStateAppService", May + ",\"branch_no_to\":\"G902\"", "rows=2; 0.sheet_no=DYG9000001; 0.in_flag=部分收货; 1.sheet_no=APG9000001; 1.order_status=待处理"),
                 R("RptReplenishTraceStoreBranchItemAppService", g9, "rows=2; 0.item_no=G900001; 0.real_qty=24; 0.sub_amt=240; 0.stock_qty=100; 0.y_stock_qty=20; 1.trans_no=AP; 1.real_qty=5"),
                 R("RptReplenishTraceStoreItemWithSubSumAppService", g9, "rows=2; 0.trans_no=DY; 0.sub_amt=240; 1.item_no=G900002; 1.sub_amt=20"),
                 R("RptReplenishTraceSumAppService", g9, "rows=2; 0.item_no=G900001; 0.real_qty=24; 0.real_amt=240; 0.large_qty=4; 1.real_qty=5; 1.large_qty=0.5"),
@@ -108,7 +108,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
         public void The_requisitions_in_force_are_totalled_by_sheet()
         {
             A_report_answers_the_rows_and_totals_of_the_seeded_distribution("RptReplenishTraceSumSheetAppService",
-                "{" + May + ",\"branch_clsno\":\"G9\"}", "rows=2; 0.sheet_no=G9DY0001; 0.real_qty=24; 0.stock_qty=20");
+                "{" + May + ",\"branch_clsno\":\"G9\"}", "rows=2; 0.sheet_no=DYG9000001; 0.real_qty=24; 0.stock_qty=20");
         }
 
         /// <summary>The requisition print list pivots each store's asked quantity and boxes into its own columns.</summary>

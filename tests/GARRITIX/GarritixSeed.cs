@@ -32,12 +32,12 @@ DELETE FROM t_bd_supcust_info WHERE supcust_no = 'G9S01';
 DELETE FROM t_bd_base_code WHERE type_no = 'S1' AND code_id = 'G91';
 DELETE FROM t_sys_operator WHERE oper_id = 'G901';
 DELETE FROM t_im_branch_stock WHERE branch_no LIKE 'G9%';
-DELETE FROM t_im_sheet_detail WHERE sheet_no LIKE 'G9%';
-DELETE FROM t_im_sheet_master WHERE sheet_no LIKE 'G9%';
-DELETE FROM t_pm_sheet_detail WHERE sheet_no LIKE 'G9%';
-DELETE FROM t_pm_sheet_master WHERE sheet_no LIKE 'G9%';
-DELETE FROM t_jh_sheet_detail WHERE sheet_no LIKE 'G9%';
-DELETE FROM t_jh_sheet_master WHERE sheet_no LIKE 'G9%';
+DELETE FROM t_im_sheet_detail WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_im_sheet_master WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_pm_sheet_detail WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_pm_sheet_master WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_jh_sheet_detail WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_jh_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_da_jxc_daysum WHERE branch_no LIKE 'G9%';
 DELETE FROM t_rm_saleflow WHERE flow_no LIKE 'G9%';
 INSERT INTO t_bd_branch_area (branch_clsno, branch_clsname) VALUES ('G9', N'九九片区');
@@ -55,27 +55,27 @@ INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, oper_status) VALUES (
 INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES ('G90101', 'G900001', 100, 8), ('G90101', 'G900002', 50, 3), ('G90201', 'G900001', 20, 8);
 -- DO: the centre sends 12 biscuits at 10 and 20 candies at 4 to the store
 INSERT INTO t_im_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, order_status, in_flag, work_date, oper_date, oper_id, confirm_man, order_man, sheet_amt, branch_flag, db_no)
-  VALUES ('G9DO0001', 'DO', 'G901', 'G902', '1', '0', '0', '2011-05-10', '2011-05-10 09:00:00', 'G901', 'G901', 'G901', 200, 'G901', '-'),
-         ('G9DI0001', 'DI', 'G901', 'G902', '1', '0', '0', '2011-05-11', '2011-05-11 09:00:00', 'G901', 'G901', 'G901', 120, 'G902', '+'),
-         ('G9TO0001', 'TO', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 09:00:00', 'G901', 'G901', 'G901', 30, 'G901', '-'),
-         ('G9TI0001', 'TI', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 10:00:00', 'G901', 'G901', 'G901', 20, 'G902', '+'),
-         ('G9AP0001', 'AP', 'G901', 'G902', '1', '0', '0', '2011-05-13', '2011-05-13 09:00:00', 'G901', 'G901', 'G901', 20, 'G901', '-');
+  VALUES ('DOG9000001', 'DO', 'G901', 'G902', '1', '0', '0', '2011-05-10', '2011-05-10 09:00:00', 'G901', 'G901', 'G901', 200, 'G901', '-'),
+         ('DIG9000001', 'DI', 'G901', 'G902', '1', '0', '0', '2011-05-11', '2011-05-11 09:00:00', 'G901', 'G901', 'G901', 120, 'G902', '+'),
+         ('TOG9000001', 'TO', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 09:00:00', 'G901', 'G901', 'G901', 30, 'G901', '-'),
+         ('TIG9000001', 'TI', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 10:00:00', 'G901', 'G901', 'G901', 20, 'G902', '+'),
+         ('APG9000001', 'AP', 'G901', 'G902', '1', '0', '0', '2011-05-13', '2011-05-13 09:00:00', 'G901', 'G901', 'G901', 20, 'G901', '-');
 INSERT INTO t_im_sheet_detail (sheet_no, item_no, real_qty, large_qty, order_qty, valid_price, price, sale_price, sub_amt, tax, num1, item_barcode)
-  VALUES ('G9DO0001', 'G900001', 12, 2, 12, 10, 8, 12, 120, 0, 0, 'G900001'), ('G9DO0001', 'G900002', 20, 2, 20, 4, 3, 5, 80, 0, 0, 'G900002'),
-         ('G9DI0001', 'G900001', 12, 2, 12, 10, 8, 12, 120, 0, 0, 'G900001'),
-         ('G9TO0001', 'G900001', 3, 0, 3, 10, 8, 12, 30, 0, 0, 'G900001'),
-         ('G9TI0001', 'G900001', 2, 0, 2, 10, 8, 12, 20, 0, 0, 'G900001'),
-         ('G9AP0001', 'G900002', 5, 0, 5, 4, 3, 5, 20, 0, 2, 'G900002');
+  VALUES ('DOG9000001', 'G900001', 12, 2, 12, 10, 8, 12, 120, 0, 0, 'G900001'), ('DOG9000001', 'G900002', 20, 2, 20, 4, 3, 5, 80, 0, 0, 'G900002'),
+         ('DIG9000001', 'G900001', 12, 2, 12, 10, 8, 12, 120, 0, 0, 'G900001'),
+         ('TOG9000001', 'G900001', 3, 0, 3, 10, 8, 12, 30, 0, 0, 'G900001'),
+         ('TIG9000001', 'G900001', 2, 0, 2, 10, 8, 12, 20, 0, 0, 'G900001'),
+         ('APG9000001', 'G900002', 5, 0, 5, 4, 3, 5, 20, 0, 2, 'G900002');
 -- DY: the store asks the centre for 24 biscuits at 10; 12 were sent, 6 came in
 INSERT INTO t_pm_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, order_status, in_flag, work_date, oper_date, valid_date, oper_id, confirm_man, order_man, sheet_amt, branch_flag)
-  VALUES ('G9DY0001', 'DY', 'G902', 'G901', '1', '1', '3', '2011-05-09', '2011-05-09 09:00:00', '2099-12-31', 'G901', 'G901', 'G901', 240, 'G902');
+  VALUES ('DYG9000001', 'DY', 'G902', 'G901', '1', '1', '3', '2011-05-09', '2011-05-09 09:00:00', '2099-12-31', 'G901', 'G901', 'G901', 240, 'G902');
 INSERT INTO t_pm_sheet_detail (sheet_no, item_no, item_name, real_qty, order_qty, come_num, large_qty, valid_price, sale_price, sub_amt, tax, item_barcode)
-  VALUES ('G9DY0001', 'G900001', N'九九饼干', 24, 12, 6, 4, 10, 12, 240, 0, 'G900001');
+  VALUES ('DYG9000001', 'G900001', N'九九饼干', 24, 12, 6, 4, 10, 12, 240, 0, 'G900001');
 -- JH: G901 picks 300 biscuits for the store
 INSERT INTO t_jh_sheet_master (sheet_no, trans_no, branch_no, order_man, approve_flag, work_date, oper_date, oper_id)
-  VALUES ('G9JH0001', 'JH', 'G901', 'G901', '1', '2011-05-10', '2011-05-10 08:00:00', 'G901');
+  VALUES ('JHG9000001', 'JH', 'G901', 'G901', '1', '2011-05-10', '2011-05-10 08:00:00', 'G901');
 INSERT INTO t_jh_sheet_detail (sheet_no, branch_no, d_branch_no, item_no, real_qty, order_qty, voucher_no)
-  VALUES ('G9JH0001', 'G901', 'G902', 'G900001', 300, 300, 'G9DO0001');
+  VALUES ('JHG9000001', 'G901', 'G902', 'G900001', 300, 300, 'DOG9000001');
 -- day summaries: the store took 12 biscuits in at 120 (cost 8), the centre sent them out at 120
 INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, branch_clsno, di_qty, di_amt, mi_qty, mi_amt, do_qty, do_amt, mo_qty, mo_amt, cost_price)
   VALUES ('G902', 'G900001', '2011-05-11', 'G9', 12, 120, 0, 0, 0, 0, 0, 0, 8), ('G901', 'G900001', '2011-05-10', 'G9', 0, 0, 0, 0, 12, 120, 0, 0, 8);

@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? package_ratio { get; set; }
         public decimal price { get; set; }
         public string product_area { get; set; }
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
         public decimal? purchase_tax { get; set; }
         public string rights_flag { get; set; }
         public string sale_flag { get; set; }

@@ -376,6 +376,13 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
             return entity;
         }
 
+        private static Expression Unconvert(Expression body)
+        {
+            while (body.NodeType == ExpressionType.Convert || body.NodeType == ExpressionType.ConvertChecked)
+                body = ((UnaryExpression)body).Operand;
+            return body;
+        }
+
         private static string PropertyName<T>(Expression<Func<T, object>> property)
         {
             Expression body = property.Body;
@@ -383,6 +390,12 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
             {
                 body = ((UnaryExpression)body).Operand;
             }
+            // A column given with a default for NULL (e => e.qty == null ? 0 : e.qty, e => e.qty ?? 0) names that column.
+            var conditional = body as ConditionalExpression;
+            if (conditional != null)
+                body = Unconvert(conditional.IfFalse) as MemberExpression ?? Unconvert(conditional.IfTrue);
+            else if (body.NodeType == ExpressionType.Coalesce)
+                body = Unconvert(((BinaryExpression)body).Left);
             MemberExpression member = body as MemberExpression;
             if (member == null)
             {

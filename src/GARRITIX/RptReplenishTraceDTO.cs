@@ -128,7 +128,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// </summary>
         public string main_supcust { get; set; }
 
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
 
         /// <summary>
         /// 经营方式

@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <summary>
         /// 箱数转换
         /// </summary>
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
 
         /// <summary>
         /// 经营方式

@@ -37,6 +37,8 @@ DELETE FROM t_im_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_pm_sheet_detail WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_pm_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_jh_sheet_detail WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_zm_sheet_detail WHERE sheet_no LIKE '__G9%';
+DELETE FROM t_zm_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_jh_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_da_jxc_daysum WHERE branch_no LIKE 'G9%';
 DELETE FROM t_rm_saleflow WHERE flow_no LIKE 'G9%';
@@ -53,13 +55,13 @@ INSERT INTO t_bd_item_info (item_no, item_name, item_subno, item_subname, item_c
          ('G900002', N'九九糖果', '99002', N'糖果', 'G90101', 'G9B', N'袋', '50g', 3, 5, 10, 0, 'G9S01', '0', '0', '1', 'A', '1', NULL, '0');
 INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, oper_status) VALUES ('G901', N'九九拣货员', 'G901', '0');
 INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES ('G90101', 'G900001', 100, 8), ('G90101', 'G900002', 50, 3), ('G90201', 'G900001', 20, 8);
--- DO: the centre sends 12 biscuits at 10 and 20 candies at 4 to the store
-INSERT INTO t_im_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, order_status, in_flag, work_date, oper_date, oper_id, confirm_man, order_man, sheet_amt, branch_flag, db_no)
-  VALUES ('DOG9000001', 'DO', 'G901', 'G902', '1', '0', '0', '2011-05-10', '2011-05-10 09:00:00', 'G901', 'G901', 'G901', 200, 'G901', '-'),
-         ('DIG9000001', 'DI', 'G901', 'G902', '1', '0', '0', '2011-05-11', '2011-05-11 09:00:00', 'G901', 'G901', 'G901', 120, 'G902', '+'),
-         ('TOG9000001', 'TO', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 09:00:00', 'G901', 'G901', 'G901', 30, 'G901', '-'),
-         ('TIG9000001', 'TI', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 10:00:00', 'G901', 'G901', 'G901', 20, 'G902', '+'),
-         ('APG9000001', 'AP', 'G901', 'G902', '1', '0', '0', '2011-05-13', '2011-05-13 09:00:00', 'G901', 'G901', 'G901', 20, 'G901', '-');
+-- DO: the centre sends 12 biscuits at 10 and 20 candies at 4 to the store, which receives the biscuits (DI of the DO)
+INSERT INTO t_im_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, order_status, in_flag, work_date, oper_date, oper_id, confirm_man, order_man, sheet_amt, branch_flag, db_no, voucher_no)
+  VALUES ('DOG9000001', 'DO', 'G901', 'G902', '1', '0', '0', '2011-05-10', '2011-05-10 09:00:00', 'G901', 'G901', 'G901', 200, 'G901', '-', NULL),
+         ('DIG9000001', 'DI', 'G901', 'G902', '1', '0', '0', '2011-05-11', '2011-05-11 09:00:00', 'G901', 'G901', 'G901', 120, 'G902', '+', 'DOG9000001'),
+         ('TOG9000001', 'TO', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 09:00:00', 'G901', 'G901', 'G901', 30, 'G901', '-', NULL),
+         ('TIG9000001', 'TI', 'G901', 'G902', '1', '0', '0', '2011-05-12', '2011-05-12 10:00:00', 'G901', 'G901', 'G901', 20, 'G902', '+', 'TOG9000001'),
+         ('APG9000001', 'AP', 'G901', 'G902', '1', '0', '0', '2011-05-13', '2011-05-13 09:00:00', 'G901', 'G901', 'G901', 20, 'G901', '-', 'DYG9000001');
 INSERT INTO t_im_sheet_detail (sheet_no, item_no, real_qty, large_qty, order_qty, valid_price, price, sale_price, sub_amt, tax, num1, item_barcode)
   VALUES ('DOG9000001', 'G900001', 12, 2, 12, 10, 8, 12, 120, 0, 0, 'G900001'), ('DOG9000001', 'G900002', 20, 2, 20, 4, 3, 5, 80, 0, 0, 'G900002'),
          ('DIG9000001', 'G900001', 12, 2, 12, 10, 8, 12, 120, 0, 0, 'G900001'),

@@ -1,0 +1,113 @@
+// The distribution sheets (src/GARRITIX, J4) through the program's handler: a sheet is saved, read back, changed and
+// approved once; another one is deleted before approval.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.GARRITIX
+{
+    [Collection("web")]
+    public class GarritixSheetTests
+    {
+        private readonly WebHostFixture _web;
+
+        public GarritixSheetTests(WebHostFixture web)
+        {
+            _web = web;
+            GarritixSeed.Ensure();
+        }
+
+        /// <summary>Service, login branch, sheet type, tables (t_im / t_pm / t_zm), the master's own columns.</summary>
+        public static IEnumerable<object[]> Sheets()
+        {
+            const string toStore = "{\"branch_no\":\"G901\",\"d_branch_no\":\"G902\",\"order_man\":\"1001\"}";
+            const string asked = "{\"branch_no\":\"G902\",\"d_branch_no\":\"G901\",\"order_man\":\"1001\",\"valid_date\":\"2099-12-31\"}";
+            const string transfer = "{\"branch_no\":\"G902\",\"out_branch_no\":\"G901\",\"sup_no\":\"G9S01\",\"order_man\":\"1001\"}";
+            return new List<object[]>
+            {
+                new object[] { "APAppService", "G901", "AP", "t_im", toStore },
+                new object[] { "CHAppService", "G901", "CH", "t_im", toStore },
+                new object[] { "DIAppService", "G902", "DI", "t_im", toStore },
+                new object[] { "DOAppService", "G901", "DO", "t_im", toStore },
+                new object[] { "MDAppService", "G901", "MD", "t_im", toStore },
+                new object[] { "TAAppService", "G901", "TA", "t_im", toStore },
+                new object[] { "TCAppService", "G901", "TC", "t_im", toStore },
+                new object[] { "TIAppService", "G901", "TI", "t_im", toStore },
+                new object[] { "TNAppService", "G901", "TN", "t_im", toStore },
+                new object[] { "TOAppService", "G901", "TO", "t_im", toStore },
+                new object[] { "TYAppService", "G901", "TY", "t_im", toStore },
+                new object[] { "DYAppService", "G902", "DY", "t_pm", asked },
+                new object[] { "DYKTAppService", "G902", "DY", "t_pm", asked },
+                new object[] { "YDAppService", "G902", "YD", "t_pm", asked },
+                new object[] { "ZIAppService", "G902", "ZI", "t_zm", transfer },
+                new object[] { "ZRAppService", "G902", "ZR", "t_zm", transfer },
+            };
+        }
+
+        [Theory]
+        [MemberData(nameof(Sheets))]
+        public void A_sheet_is_saved_read_back_changed_approved_once_and_another_deleted(string service, string branch, string type, string tables, string master)
+        {
+            JObject saved = Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(JObject.Parse(master), new JArray(Garritix.Line(6)), null, branch), branch);
+            Assert.True(saved["result"].Type == JTokenType.Object, service + ": " + saved["out"]["err"]);
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            Assert.StartsWith(type + branch, sheetNo);
+            DataTable head = Master(tables, sheetNo);
+            Assert.Equal(type, Text(head, "trans_no"));
+            Assert.Equal("0", Text(head, "approve_flag"));
+            DataTable lines = Lines(tables, sheetNo);
+            Assert.Equal(1, lines.Rows.Count);
+            Assert.Equal(6m, Convert.ToDecimal(lines.Rows[0]["real_qty"]));
+            Assert.Equal(10m, Convert.ToDecimal(lines.Rows[0]["valid_price"]));
+
+            JObject read = Garritix.Call(_web, service, "GetMaster", new JObject { ["sheetNo"] = sheetNo }, branch);
+            Assert.Equal(sheetNo, (string)read["result"]["sheet_no"]);
+            Assert.Equal(JObject.Parse(master)["branch_no"].ToString(), (string)read["result"]["branch_no"]);
+
+            decimal flowId = Convert.ToDecimal(lines.Rows[0]["flow_id"]);
+            JObject changed = JObject.Parse(master);
+            changed["sheet_no"] = sheetNo;
+            changed["memo"] = "changed";
+            JObject line = Garritix.Line(12, flowId);
+            JObject updated = Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(changed, new JArray(line), new JArray(line), branch), branch);
+            Assert.True(updated["result"].Type == JTokenType.Object, service + " update: " + updated["out"]["err"]);
+            lines = Lines(tables, sheetNo);
+            Assert.Equal(12m, Convert.ToDecimal(lines.Rows[0]["real_qty"]));
+            Assert.Equal(120m, Convert.ToDecimal(lines.Rows[0]["sub_amt"]));
+
+            JObject approved = Garritix.Call(_web, service, "ApproveSheet", Garritix.ApproveArgs(changed, new JArray(line), branch), branch);
+            Assert.True(approved["result"].Type == JTokenType.Object, service + " approve: " + approved["out"]["err"]);
+            head = Master(tables, sheetNo);
+            Assert.Equal("1", Text(head, "approve_flag"));
+            Assert.Equal("1001", Text(head, "confirm_man"));
+            JObject again = Garritix.Call(_web, service, "ApproveSheet", Garritix.ApproveArgs(changed, new JArray(line), branch), branch);
+            Assert.Equal(JTokenType.Null, again["result"].Type);
+            Assert.False(string.IsNullOrEmpty((string)again["out"]["err"]));
+
+            JObject other = Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(JObject.Parse(master), new JArray(Garritix.Line(1)), null, branch), branch);
+            string otherNo = (string)other["result"]["sheet_no"];
+            JObject deleted = Garritix.Call(_web, service, "DeleteSheet", new JObject { ["sheetNo"] = otherNo, ["operId"] = "1001", ["branchNo"] = branch, ["err"] = "" }, branch);
+            Assert.True((bool)deleted["result"], service + " delete: " + deleted["out"]["err"]);
+            Assert.Equal(0, Master(tables, otherNo).Rows.Count);
+            Assert.Equal(0, Lines(tables, otherNo).Rows.Count);
+        }
+
+        internal static DataTable Master(string tables, string sheetNo)
+        {
+            return TestDb.Table("SELECT * FROM " + tables + "_sheet_master WHERE sheet_no = @n", "@n", sheetNo);
+        }
+
+        internal static DataTable Lines(string tables, string sheetNo)
+        {
+            return TestDb.Table("SELECT * FROM " + tables + "_sheet_detail WHERE sheet_no = @n ORDER BY flow_id", "@n", sheetNo);
+        }
+
+        internal static string Text(DataTable table, string column)
+        {
+            return Convert.ToString(table.Rows[0][column]).Trim();
+        }
+    }
+}

@@ -42,6 +42,10 @@ DELETE FROM t_zm_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_jh_sheet_master WHERE sheet_no LIKE '__G9%';
 DELETE FROM t_da_jxc_daysum WHERE branch_no LIKE 'G9%';
 DELETE FROM t_rm_saleflow WHERE flow_no LIKE 'G9%';
+DELETE FROM t_im_divisionofgoods_detail WHERE barcode_no LIKE 'FHG9%';
+DELETE FROM t_im_divisionofgoods_master WHERE barcode_no LIKE 'FHG9%';
+DELETE FROM t_im_stock_target WHERE branch_no LIKE 'G9%';
+DELETE FROM t_im_autoplan_set WHERE branch_no LIKE 'G9%';
 INSERT INTO t_bd_branch_area (branch_clsno, branch_clsname) VALUES ('G9', N'九九片区');
 INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno, trade_type, branch_header, IsClose, isSupVisible)
   VALUES ('G901', N'九九配送中心', 'G9', '1', '0000', '0', '1'), ('G90101', N'九九配送仓', 'G9', '5', '0000', '0', '1'),
@@ -55,6 +59,8 @@ INSERT INTO t_bd_item_info (item_no, item_name, item_subno, item_subname, item_c
          ('G900002', N'九九糖果', '99002', N'糖果', 'G90101', 'G9B', N'袋', '50g', 3, 5, 10, 0, 'G9S01', '0', '0', '1', 'A', '1', NULL, '0');
 INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, oper_status) VALUES ('G901', N'九九拣货员', 'G901', '0');
 INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES ('G90101', 'G900001', 100, 8), ('G90101', 'G900002', 50, 3), ('G90201', 'G900001', 20, 8);
+-- the store keeps 25 to 30 biscuits
+INSERT INTO t_im_stock_target (branch_no, item_no, max_qty, min_qty) VALUES ('G90201', 'G900001', 30, 25);
 -- DO: the centre sends 12 biscuits at 10 and 20 candies at 4 to the store, which receives the biscuits (DI of the DO)
 INSERT INTO t_im_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, order_status, in_flag, work_date, oper_date, oper_id, confirm_man, order_man, sheet_amt, branch_flag, db_no, voucher_no)
   VALUES ('DOG9000001', 'DO', 'G901', 'G902', '1', '0', '0', '2011-05-10', '2011-05-10 09:00:00', 'G901', 'G901', 'G901', 200, 'G901', '-', NULL),

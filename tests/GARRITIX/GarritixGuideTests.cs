@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
         [Fact]
         public void The_picking_guide_makes_a_picking_sheet_of_a_DO_and_the_list_picks_it()
         {
-            string doNo = ApprovedDO(6);
+            string doNo = Garritix.ApprovedDO(_web, 6);
             var list = new JObject { ["data"] = new JObject { ["query"] = doNo, ["sheetType"] = "DO", ["status"] = "1" }, ["pageIndex"] = null, ["pageSize"] = null };
             Assert.Single((JArray)Garritix.Call(_web, "PickingGuideAppService", "QueryFruitPickingSheetNoList", list)["result"]);
 
@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
                 ["dt"] = new JArray(new JObject { ["item_no"] = "G900001", ["real_qty"] = 6 }), ["conditions"] = new JObject { ["queryGridName"] = "摘果式拣货单" }
             })["result"];
             Assert.StartsWith("ExportFiles/摘果式拣货单_", file);
-            Assert.True(File.Exists(SiteFile(file)), file);
+            Assert.True(File.Exists(Garritix.SiteFile(file)), file);
 
             Assert.True((bool)Garritix.Call(_web, "FruitPickingListAppService", "DeleteSheet", new JObject
             {
@@ -142,7 +142,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
         [Fact]
         public void The_sowing_list_picks_a_sheet_made_by_item()
         {
-            string doNo = ApprovedDO(4);
+            string doNo = Garritix.ApprovedDO(_web, 4);
             JObject made = Garritix.Call(_web, "PickingGuideAppService", "GenerateJHSheet", new JObject
             {
                 ["data"] = new JObject { ["allocateWay"] = "2", ["sheetList"] = doNo, ["cur_oper_id"] = "1001", ["cur_branch_no"] = "G901" }
@@ -225,26 +225,6 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.False((bool)refused["result"]);
             Assert.Equal("商品类型编码不能为空！", (string)refused["out"]["err"]);
             Assert.Equal(1, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_im_autoplan_set WHERE branch_no = 'G901'")));
-        }
-
-        /// <summary>A DO sheet of the centre to the store, saved and approved through the DO service.</summary>
-        private string ApprovedDO(decimal qty)
-        {
-            var master = new JObject { ["branch_no"] = "G901", ["d_branch_no"] = "G902", ["order_man"] = "1001", ["oper_date"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
-            JObject saved = Garritix.Call(_web, "DOAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(qty)), null, "G901"));
-            string sheetNo = (string)saved["result"]["sheet_no"];
-            master["sheet_no"] = sheetNo;
-            decimal flowId = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));
-            JObject approved = Garritix.Call(_web, "DOAppService", "ApproveSheet", Garritix.ApproveArgs(master, new JArray(Garritix.Line(qty, flowId)), "G901"));
-            Assert.True(approved["result"].Type == JTokenType.Object, (string)approved["out"]["err"]);
-            return sheetNo;
-        }
-
-        private static string SiteFile(string sitePath)
-        {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "web", "Web.config"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-            return Path.Combine(dir, "web", sitePath);
         }
     }
 }

@@ -1,20 +1,12 @@
-using EVMETOR.ESHOP5.Application.Col;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Lantelin;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Family.Contract;
-using EVMETOR.ESHOP5.Domain.Family.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Lantelin.Contract;
 using EVMETOR.ESHOP5.Domain.Lantelin.Implement;
-using EVMETOR.ESHOP5.Domain.Payment.Contract;
-using EVMETOR.ESHOP5.Domain.Payment.Implement;
-using EVMETOR.ESHOP5.Domain.Posui.Contract;
-using EVMETOR.ESHOP5.Domain.Posui.Implement;
-using EVMETOR.ESHOP5.Domain.RP.Implement;
-using EVMETOR.ESHOP5.Domain.STI.Implement;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
@@ -1290,6 +1282,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         }
         protected void RefreshImportDetailDTO(MKDetailDTO d, List<ImportColumnMap> columnMaps, List<DataRow> importData)
         {
+            importData.ForEach(row => this.RefreshImportDetailDTO(d, columnMaps, row));
         }
 
         public override List<MKItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total)

@@ -194,6 +194,18 @@ BEGIN
       EXECUTE format('CREATE OPERATOR %s (LEFTARG = %s, RIGHTARG = text, FUNCTION = %s)', op, n, fn);
     END LOOP;
   END LOOP;
+  -- arithmetic of strings with numbers: the string is converted to the number's type
+  FOREACH n IN ARRAY ARRAY['smallint', 'integer', 'bigint', 'numeric', 'double precision'] LOOP
+    FOREACH op IN ARRAY ARRAY['+', '-', '*', '/'] LOOP
+      i := i + 1;
+      fn := 'tsql_arith_s_' || i;
+      EXECUTE format('CREATE FUNCTION %s(s text, v %s) RETURNS %s LANGUAGE sql IMMUTABLE AS $f$ SELECT tsql_tonum(s)::%s %s v $f$', fn, n, n, n, op);
+      EXECUTE format('CREATE OPERATOR %s (LEFTARG = text, RIGHTARG = %s, FUNCTION = %s)', op, n, fn);
+      fn := 'tsql_arith_n_' || i;
+      EXECUTE format('CREATE FUNCTION %s(v %s, s text) RETURNS %s LANGUAGE sql IMMUTABLE AS $f$ SELECT v %s tsql_tonum(s)::%s $f$', fn, n, n, op, n);
+      EXECUTE format('CREATE OPERATOR %s (LEFTARG = %s, RIGHTARG = text, FUNCTION = %s)', op, n, fn);
+    END LOOP;
+  END LOOP;
   -- bit compared with numbers
   FOREACH op IN ARRAY ARRAY['=', '<>'] LOOP
     i := i + 1;
@@ -205,6 +217,18 @@ BEGIN
 END $$;
 
 -- ---- numbers -------------------------------------------------------------------------------------------------
+
+-- ISNULL(a, b) has a's type: an integer a keeps its type when b is wider (b's fraction is cut off)
+CREATE FUNCTION tsql_isnull(a anycompatible, b anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS $$ SELECT coalesce(a, b) $$;
+DO $$
+DECLARE a text; b text;
+BEGIN
+  FOREACH a IN ARRAY ARRAY['smallint', 'integer'] LOOP
+    FOREACH b IN ARRAY ARRAY['bigint', 'numeric', 'double precision', 'real'] LOOP
+      EXECUTE format('CREATE FUNCTION tsql_isnull(a %1$s, b %2$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT coalesce(a, CAST(tsql_toint(b) AS %1$s)) $f$', a, b);
+    END LOOP;
+  END LOOP;
+END $$;
 
 -- SUM and AVG of int give int on SQL Server (AVG truncates)
 CREATE AGGREGATE sum(integer) (SFUNC = int4pl, STYPE = integer);

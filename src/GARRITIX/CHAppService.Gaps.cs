@@ -6,10 +6,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     public partial class CHAppService
     {
-        /// <summary>The sales orders (SO) of the page as sheet-number rows a CH sheet can take as voucher.</summary>
+        /// <summary>单号列表 of the wholesale sales (SO) a review sheet can be made for, in the shape the sheet-number picker takes.</summary>
         private List<object> Convert2SheetNoDTOSO(IQueryable<t_wm_sheet_master> masters)
         {
-            return SheetNoLists.Of<GARRITIXSheetNoDTO1>(Repository, masters);
+            return Convert2SheetNoDTO(masters);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
         public string limit { get; set; }
         public string limit_vip { get; set; }
         public decimal? plan_price { get; set; }
-        public int? purchase_spec { get; set; }
+        public decimal? purchase_spec { get; set; }
         public string product_area { get; set; }
     }
 }

@@ -11,14 +11,13 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.GARRITIX
 {
     [Collection("web")]
-    public class GarritixGuideTests
+    public class GarritixGuideTests : IClassFixture<GarritixSeed>
     {
         private readonly WebHostFixture _web;
 
         public GarritixGuideTests(WebHostFixture web)
         {
             _web = web;
-            GarritixSeed.Ensure();
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.GARRITIX
 {
     [Collection("web")]
-    public class GarritixReportTests
+    public class GarritixReportTests : IClassFixture<GarritixSeed>
     {
         private const string May = "\"beginDate\":\"2011-05-01\",\"endDate\":\"2011-05-31\"";
 
@@ -21,7 +21,6 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
         public GarritixReportTests(WebHostFixture web)
         {
             _web = web;
-            GarritixSeed.Ensure();
         }
 
         /// <summary>

@@ -1,25 +1,26 @@
-// The distribution data the GARRITIX report tests read: a distribution centre G901 (warehouse G90101) and a store
+// The distribution data the GARRITIX tests read: a distribution centre G901 (warehouse G90101) and a store
 // G902 (warehouse G90201) of area G9, two items of supplier G9S01, and in May 2011 the centre's approved
 // distribution out (DO) and the store's distribution in (DI), a trial-goods transfer out (TO) and in (TI), a
 // transfer request (AP) and the store's requisition (DY, 24 biscuits asked, 12 sent, 6 received), a picking sheet,
-// the day summaries of the transfers and the store's sales of the trial goods. Every key starts with G9, and the
-// rows are deleted before they are written, so the data can be made again at any time.
+// the day summaries of the transfers and the store's sales of the trial goods. Every key starts with G9 (sheets
+// with their type before it, divisions with FH). A test class takes it as a fixture: the rows are written when the
+// class starts (after deleting any left over, with the sheets, divisions and plans the tests made) and deleted when
+// it ends, so the reports of other modules do not meet them.
+using System;
+using System.Linq;
+
 namespace EVMETOR.ESHOP5.Tests.GARRITIX
 {
-    internal static class GarritixSeed
+    public sealed class GarritixSeed : IDisposable
     {
-        private static readonly object Gate = new object();
-        private static bool _made;
-
-        /// <summary>Writes the data once per test run.</summary>
-        public static void Ensure()
+        public GarritixSeed()
         {
-            lock (Gate)
-            {
-                if (_made) return;
-                TestDb.Exec(Sql);
-                _made = true;
-            }
+            TestDb.Exec(Sql);
+        }
+
+        public void Dispose()
+        {
+            TestDb.Exec(string.Join("\n", Sql.Split('\n').Where(l => l.TrimStart().StartsWith("DELETE", StringComparison.Ordinal))));
         }
 
         private const string Sql = @"

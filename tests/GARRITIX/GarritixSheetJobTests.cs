@@ -13,14 +13,13 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.GARRITIX
 {
     [Collection("web")]
-    public class GarritixSheetJobTests
+    public class GarritixSheetJobTests : IClassFixture<GarritixSeed>
     {
         private readonly WebHostFixture _web;
 
         public GarritixSheetJobTests(WebHostFixture web)
         {
             _web = web;
-            GarritixSeed.Ensure();
         }
 
         /// <summary>The sheets with their own import (AP, DI, DO, DY) and one on the base import (TC), with the price each gives.</summary>

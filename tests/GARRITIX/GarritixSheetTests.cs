@@ -10,14 +10,13 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.GARRITIX
 {
     [Collection("web")]
-    public class GarritixSheetTests
+    public class GarritixSheetTests : IClassFixture<GarritixSeed>
     {
         private readonly WebHostFixture _web;
 
         public GarritixSheetTests(WebHostFixture web)
         {
             _web = web;
-            GarritixSeed.Ensure();
         }
 
         /// <summary>Service, login branch, sheet type, tables (t_im / t_pm / t_zm), the master's own columns.</summary>

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// APDetailDTO
+    /// A line of a sheet of type AP, 店间调拨（发出）: a store's transfer request to another store: the item, its quantities, prices and amounts.
     /// </summary>
     public class APDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         public string box_conn_qty { get; set; }

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// APMasterDTO
+    /// The head of a sheet of type AP, 店间调拨（发出）: a store's transfer request to another store: its branches, people, dates and state.
     /// </summary>
     public class APMasterDTO : BaseBusinessMasterDTO
     {
-    
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? area_appr_date { get; set; }
 

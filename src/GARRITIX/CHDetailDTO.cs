@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// CHDetailDTO
+    /// A line of a sheet of type CH, 复核单: the count of goods received against a distribution sheet: the item, its quantities, prices and amounts.
     /// </summary>
     public class CHDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         public string box_conn_qty { get; set; }

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// CHItemDTO
+    /// An item as a sheet of type CH (复核单: the count of goods received against a distribution sheet) looks it up: descriptions, prices and stock.
     /// </summary>
     public class CHItemDTO : BaseItemDTO
     {
-    
         public string box_conn_qty { get; set; }
 
         public string product_area { get; set; }

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// CHMasterDTO
+    /// The head of a sheet of type CH, 复核单: the count of goods received against a distribution sheet: its branches, people, dates and state.
     /// </summary>
     public class CHMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_no { get; set; }
 
         public string d_branch_no { get; set; }

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DIDetailDTO
+    /// A line of a sheet of type DI, 配货入库单: a store's receipt of distributed goods: the item, its quantities, prices and amounts.
     /// </summary>
     public class DIDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         public string box_conn_qty { get; set; }

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DIItemDTO
+    /// An item as a sheet of type DI (配货入库单: a store's receipt of distributed goods) looks it up: descriptions, prices and stock.
     /// </summary>
     public class DIItemDTO : BaseItemDTO
     {
-    
         public string box_conn_qty { get; set; }
 
         public string item_brandname { get; set; }

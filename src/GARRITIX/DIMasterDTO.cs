@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DIMasterDTO
+    /// The head of a sheet of type DI, 配货入库单: a store's receipt of distributed goods: its branches, people, dates and state.
     /// </summary>
     public class DIMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_no { get; set; }
 
         public string d_branch_no { get; set; }

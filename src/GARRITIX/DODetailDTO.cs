@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DODetailDTO
+    /// A line of a sheet of type DO, 直调出库单: the distribution centre's shipment to a store: the item, its quantities, prices and amounts.
     /// </summary>
     public class DODetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         public string branch_no { get; set; }

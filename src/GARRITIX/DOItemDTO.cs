@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DOItemDTO
+    /// An item as a sheet of type DO (直调出库单: the distribution centre's shipment to a store) looks it up: descriptions, prices and stock.
     /// </summary>
     public class DOItemDTO : BaseItemDTO
     {
-    
         public string box_conn_qty { get; set; }
 
         public string item_brandname { get; set; }

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DOMasterDTO
+    /// The head of a sheet of type DO, 直调出库单: the distribution centre's shipment to a store: its branches, people, dates and state.
     /// </summary>
     public class DOMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_name { get; set; }
 
         public string branch_no { get; set; }

@@ -1,14 +1,42 @@
 using System;
-using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DOOrderDTO
+    /// A sheet of type DO (直调出库单: the distribution centre's shipment to a store) in the sheet list: the columns of its head, by name.
     /// </summary>
     public class DOOrderDTO
     {
+        public string sheet_no { get; set; }
+
+        public string trans_no { get; set; }
+
+        public string branch_no { get; set; }
+
+        public string d_branch_no { get; set; }
+
+        public string voucher_no { get; set; }
+
+        public string order_man { get; set; }
+
+        public decimal? sheet_amt { get; set; }
+
+        public string approve_flag { get; set; }
+
+        public string order_status { get; set; }
+
+        public string oper_id { get; set; }
+
+        [JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? oper_date { get; set; }
+
+        public string confirm_man { get; set; }
+
+        [JsonConverter(typeof(EvmetorDateTimeConverter))]
+        public DateTime? work_date { get; set; }
+
+        public string memo { get; set; }
     }
 }

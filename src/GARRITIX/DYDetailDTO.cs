@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DYDetailDTO
+    /// A line of a sheet of type DY, 要货单: a store's requisition to its distribution centre: the item, its quantities, prices and amounts.
     /// </summary>
     public class DYDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         public string box_conn_qty { get; set; }

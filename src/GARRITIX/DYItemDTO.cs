@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DYItemDTO
+    /// An item as a sheet of type DY (要货单: a store's requisition to its distribution centre) looks it up: descriptions, prices and stock.
     /// </summary>
     public class DYItemDTO : BaseItemDTO
     {
-    
         public string box_conn_qty { get; set; }
 
         public string item_clsname { get; set; }

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// DYMasterDTO
+    /// The head of a sheet of type DY, 要货单: a store's requisition to its distribution centre: its branches, people, dates and state.
     /// </summary>
     public class DYMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_name { get; set; }
 
         public string branch_no { get; set; }

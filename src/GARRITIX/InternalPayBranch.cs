@@ -1,16 +1,10 @@
-using System;
-using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
-
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// InternalPayBranch
+    /// A store with its supplying branch (apply_branch_no) and trade type, for the internal debt of a delivery.
     /// </summary>
     public class InternalPayBranch
     {
-    
         public string apply_branch_name { get; set; }
 
         public string apply_branch_no { get; set; }

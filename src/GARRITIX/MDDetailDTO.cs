@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// MDDetailDTO
+    /// A line of a sheet of type MD, 调拨单: a transfer between branches: the item, its quantities, prices and amounts.
     /// </summary>
     public class MDDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         public bool isabort { get; set; }

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// MDMasterDTO
+    /// The head of a sheet of type MD, 调拨单: a transfer between branches: its branches, people, dates and state.
     /// </summary>
     public class MDMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_name { get; set; }
 
         public string branch_no { get; set; }

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TADetailDTO
+    /// A line of a sheet of type TA, 退单: a trial-goods return: the item, its quantities, prices and amounts.
     /// </summary>
     public class TADetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

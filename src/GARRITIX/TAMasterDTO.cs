@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TAMasterDTO
+    /// The head of a sheet of type TA, 退单: a trial-goods return: its branches, people, dates and state.
     /// </summary>
     public class TAMasterDTO : BaseBusinessMasterDTO
     {
-    
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? area_appr_date { get; set; }
 

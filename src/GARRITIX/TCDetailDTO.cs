@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TCDetailDTO
+    /// A line of a sheet of type TC, 试用仓调拨: a trial-warehouse transfer: the item, its quantities, prices and amounts.
     /// </summary>
     public class TCDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TCItemDTO
+    /// An item as a sheet of type TC (试用仓调拨: a trial-warehouse transfer) looks it up: descriptions, prices and stock.
     /// </summary>
     public class TCItemDTO : BaseItemDTO
     {
-    
         public string product_area { get; set; }
 
         public decimal? sale_price { get; set; }

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TIDetailDTO
+    /// A line of a sheet of type TI, 试用品入库: a trial-goods receipt: the item, its quantities, prices and amounts.
     /// </summary>
     public class TIDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

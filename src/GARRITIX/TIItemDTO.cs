@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TIItemDTO
+    /// An item as a sheet of type TI (试用品入库: a trial-goods receipt) looks it up: descriptions, prices and stock.
     /// </summary>
     public class TIItemDTO : BaseItemDTO
     {
-    
         public string product_area { get; set; }
 
         public decimal? sale_price { get; set; }

@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TIMasterDTO
+    /// The head of a sheet of type TI, 试用品入库: a trial-goods receipt: its branches, people, dates and state.
     /// </summary>
     public class TIMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_name { get; set; }
 
         public string branch_no { get; set; }

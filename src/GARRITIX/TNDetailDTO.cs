@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TNDetailDTO
+    /// A line of a sheet of type TN, 正品转试用品: goods turned into trial goods: the item, its quantities, prices and amounts.
     /// </summary>
     public class TNDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

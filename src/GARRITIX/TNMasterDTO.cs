@@ -1,16 +1,12 @@
-using System;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common;
-using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TNMasterDTO
+    /// The head of a sheet of type TN, 正品转试用品: goods turned into trial goods: its branches, people, dates and state.
     /// </summary>
     public class TNMasterDTO : BaseBusinessMasterDTO
     {
-    
         public string branch_name { get; set; }
 
         public string branch_no { get; set; }

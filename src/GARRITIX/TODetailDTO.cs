@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TODetailDTO
+    /// A line of a sheet of type TO, 试用品出库: a trial-goods issue: the item, its quantities, prices and amounts.
     /// </summary>
     public class TODetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

@@ -6,11 +6,10 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
     /// <summary>
-    /// TYDetailDTO
+    /// A line of a sheet of type TY, 采购清单: a purchase list: the item, its quantities, prices and amounts.
     /// </summary>
     public class TYDetailDTO : BaseBusinessDetailDTO
     {
-    
         public decimal? avg_rate { get; set; }
 
         [JsonConverter(typeof(EvmetorDateTimeConverter))]

@@ -80,6 +80,10 @@ INSERT INTO t_pm_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, appro
   VALUES ('DYG9000001', 'DY', 'G902', 'G901', '1', '1', '3', '2011-05-09', '2011-05-09 09:00:00', '2099-12-31', 'G901', 'G901', 'G901', 240, 'G902');
 INSERT INTO t_pm_sheet_detail (sheet_no, item_no, item_name, real_qty, order_qty, come_num, large_qty, valid_price, sale_price, sub_amt, tax, item_barcode)
   VALUES ('DYG9000001', 'G900001', N'九九饼干', 24, 12, 6, 4, 10, 12, 240, 0, 'G900001');
+-- PI: the centre received 50 biscuits from the supplier, a receipt a DO may take its lines from
+INSERT INTO t_pm_sheet_master (sheet_no, trans_no, branch_no, approve_flag, order_status, work_date, oper_date, supcust_no, memo, branch_flag)
+  VALUES ('PIG9000001', 'PI', 'G901', '1', '0', '2011-05-08', '2011-05-08 09:00:00', 'G9S01', N'采购入库', '0000');
+INSERT INTO t_pm_sheet_detail (sheet_no, item_no, item_name, real_qty, valid_price, sub_amt) VALUES ('PIG9000001', 'G900001', N'九九饼干', 50, 8, 400);
 -- JH: G901 picks 300 biscuits for the store
 INSERT INTO t_jh_sheet_master (sheet_no, trans_no, branch_no, order_man, approve_flag, work_date, oper_date, oper_id)
   VALUES ('JHG9000001', 'JH', 'G901', 'G901', '1', '2011-05-10', '2011-05-10 08:00:00', 'G901');

@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             }
         }
 
-        /// <summary>The centre picks the open requisition it supplies as voucher of a DO and takes its lines.</summary>
+        /// <summary>The centre picks the open requisition it supplies as voucher of a DO or transfer, or its purchase receipt, and takes the lines.</summary>
         [Fact]
         public void A_distribution_sheet_takes_an_open_requisition_as_voucher()
         {
@@ -123,6 +123,22 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             // The seeded transfer request names it already.
             Assert.Equal("1", (string)voucher["Used_Voucher"]);
             Assert.Equal("已引用", (string)voucher["Used_VoucherText"]);
+            JToken forTransfer = ((JArray)Garritix.Call(_web, "MDAppService", "QuerySheetNoListForDY", new JObject
+            {
+                ["tradeType"] = "1", ["curBranchNo"] = "G901", ["isArea"] = false, ["areaNo"] = "", ["query"] = "DYG9", ["pageIndex"] = null, ["pageSize"] = null
+            })["result"]).Single();
+            Assert.Equal("DYG9000001", (string)forTransfer["sheet_no"]);
+
+            // A receipt of the centre, with MaxPISheetSelect off ("0"): the DO takes it as voucher too.
+            JToken receipt = ((JArray)Garritix.Call(_web, "DOAppService", "QuerySheetNoListForPI", new JObject
+            {
+                ["curBranchNo"] = "G901", ["doBranchNo"] = "G901", ["isArea"] = false, ["areaNo"] = "", ["query"] = "PIG9", ["pageIndex"] = null, ["pageSize"] = null,
+                ["sort"] = null, ["asc"] = false
+            })["result"]).Single();
+            Assert.Equal("PIG9000001", (string)receipt["sheet_no"]);
+            Assert.Equal("九九供应商", (string)receipt["supply_name"]);
+            Assert.Equal("2011-05-08", ((DateTime)receipt["SheetDate"]).ToString("yyyy-MM-dd"));
+
             JToken line = ((JArray)Garritix.Call(_web, "DOAppService", "ImportVoucherOrderDetails", new JObject
             {
                 ["voucherNo"] = "DYG9000001", ["sheetType"] = "DY", ["pageIndex"] = null, ["pageSize"] = null

@@ -47,6 +47,7 @@ DELETE FROM t_im_divisionofgoods_detail WHERE barcode_no LIKE 'FHG9%';
 DELETE FROM t_im_divisionofgoods_master WHERE barcode_no LIKE 'FHG9%';
 DELETE FROM t_im_stock_target WHERE branch_no LIKE 'G9%';
 DELETE FROM t_im_autoplan_set WHERE branch_no LIKE 'G9%';
+DELETE FROM t_pc_branch_price WHERE branch_no LIKE 'G9%';
 INSERT INTO t_bd_branch_area (branch_clsno, branch_clsname) VALUES ('G9', N'九九片区');
 INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno, trade_type, branch_header, IsClose, isSupVisible)
   VALUES ('G901', N'九九配送中心', 'G9', '1', '0000', '0', '1'), ('G90101', N'九九配送仓', 'G9', '5', '0000', '0', '1'),

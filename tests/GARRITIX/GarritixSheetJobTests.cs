@@ -147,6 +147,39 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Equal(24m, (decimal)line["real_qty"]);
         }
 
+        /// <summary>
+        /// The cigarette order (DYKT) and the pre-order (YD) take an item the supplying centre sells, and refuse one
+        /// it has retired (sale_flag 2) or stopped buying (3).
+        /// </summary>
+        [Theory]
+        [InlineData("DYKTAppService")]
+        [InlineData("YDAppService")]
+        public void An_order_refuses_an_item_the_centre_retired_or_stopped(string service)
+        {
+            Func<string, JObject> lookup = item => Garritix.Call(_web, service, "GetItems", new JObject
+            {
+                ["stockNo"] = "G90201", ["queryParams"] = new JObject { ["itemNo"] = item, ["isItemExactMatch"] = true, ["branchNo"] = "G902", ["dBranchNo"] = "G901" },
+                ["curOperId"] = "1001", ["curBranchNo"] = "G902", ["msg"] = ""
+            }, "G902");
+            JObject found = lookup("G900001");
+            Assert.Equal(1, (int)found["result"]);
+            Assert.Equal("九九饼干", (string)found["out"]["itemDTO"]["item_name"]);
+            TestDb.Exec("INSERT INTO t_pc_branch_price (branch_no, item_no, price, sale_price, sale_flag) VALUES ('G901', 'G900001', 8, 12, '2'), ('G901', 'G900002', 3, 5, '3')");
+            try
+            {
+                JObject retired = lookup("G900001");
+                Assert.Equal(0, (int)retired["result"]);
+                Assert.Equal("该商品【G900001】已经淘汰,不允许发生业务！", (string)retired["out"]["msg"]);
+                JObject stopped = lookup("G900002");
+                Assert.Equal(0, (int)stopped["result"]);
+                Assert.Equal("该商品【G900002】已经停购,禁止门店要货！", (string)stopped["out"]["msg"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_pc_branch_price WHERE branch_no = 'G901'");
+            }
+        }
+
         /// <summary>With head-office agreement on, an approved transfer request waits for it; the head office agrees.</summary>
         [Fact]
         public void The_head_office_agrees_to_an_approved_transfer_request()

@@ -549,7 +549,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [item_supcust] varchar(40) NULL,
     [main_supcust] varchar(40) NULL,
     [measure_flag] varchar(10) NULL,
-    [package_ratio] numeric(16,4) NULL,
+    [package_ratio] int NULL,
     [price] numeric(16,4) NOT NULL DEFAULT (0),
     [product_area] nvarchar(100) NULL,
     [purchase_spec] numeric(16,4) NULL,
@@ -562,7 +562,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [stock_type] varchar(10) NULL,
     [try_flag] varchar(10) NULL,
     [unit_no] varchar(40) NULL,
-    [valid_days] int NULL,
+    [valid_days] numeric(16,4) NULL,
     [vip_price] numeric(16,4) NULL,
     [amt_all] numeric(16,4) NULL,
     [avg_notsend_profit_amt] numeric(16,4) NULL DEFAULT (0),
@@ -3090,7 +3090,7 @@ CREATE TABLE [dbo].[t_rm_rebate_detail] (
 );
 
 CREATE TABLE [dbo].[t_rm_rebate_master] (
-    [sheet_no] varchar(40) NOT NULL,
+    [sheet_no] varchar(40) NULL,
     [begin_date] datetime NULL,
     [branch_no] varchar(40) NULL,
     [confirm_date] datetime NULL,
@@ -3098,7 +3098,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
     [end_date] datetime NULL,
     [rebate_memo] nvarchar(500) NULL,
     [rebate_name] nvarchar(200) NULL,
-    [rebate_no] varchar(40) NULL,
+    [rebate_no] varchar(40) NOT NULL,
     [rebate_type] varchar(10) NULL,
     [stop_date] datetime NULL,
     [stop_man] varchar(40) NULL,
@@ -3107,7 +3107,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
     [oper_id] varchar(40) NULL,
     [oper_date] datetime NULL,
     [print_num] int NULL,
-    CONSTRAINT [PK_t_rm_rebate_master] PRIMARY KEY ([sheet_no])
+    CONSTRAINT [PK_t_rm_rebate_master] PRIMARY KEY ([rebate_no])
 );
 
 CREATE TABLE [dbo].[t_rm_record_sheet] (

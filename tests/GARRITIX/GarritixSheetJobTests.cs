@@ -270,5 +270,23 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Contains("32", slip.Substring(slip.IndexOf("合计:", StringComparison.Ordinal)));
             Assert.Contains("备注:早班\n", slip);
         }
+
+        [Fact]
+        public void A_distribution_sheet_prints_its_pos_slip()
+        {
+            var answer = Garritix.Call(_web, "DOAppService", "CreatePosPrintContent", new JObject
+            {
+                ["printDto"] = new JObject { ["title"] = "", ["tbWidth"] = "248px", ["fontSize"] = "12px" },
+                ["master"] = new JObject { ["sheet_no"] = "DOG9000001", ["branch_name"] = "九九配送中心", ["d_branch_name"] = "九九一店", ["memo"] = "早班" },
+                ["details"] = new JArray(new JObject { ["item_no"] = "G900001", ["item_name"] = "九九饼干", ["unit_no"] = "包", ["real_qty"] = 12 },
+                                         new JObject { ["item_no"] = "G900002", ["item_name"] = "九九糖果", ["unit_no"] = "袋", ["real_qty"] = 20.5 })
+            });
+            var content = System.Net.WebUtility.HtmlDecode((string)answer["args"]["printDto"]["content"]);
+            Assert.Equal("直调出库单", (string)answer["args"]["printDto"]["title"]);
+            Assert.Contains("No:DOG9000001", content);
+            Assert.Contains("九九饼干(包)</td><td align=\"right\">12</td>", content);
+            Assert.Contains("合计:</td><td align=\"right\">32.5", content);
+            Assert.Contains("备注：早班", content);
+        }
     }
 }

@@ -19,3 +19,317 @@ BEGIN
     SET @v_no = @sheet_id + @branch_no + RIGHT('00000000' + CAST(@value AS varchar(10)), 8);
 END
 GO
+
+-- Member sales in the reports below are the lines of t_rm_saleflow that carry a member card (card_id), with
+-- the sign of the reports that read the flow directly: a return (sell_way 'B') takes quantity and money off,
+-- a gift (sell_way 'C') counts its quantity and no money. A receipt is a flow_no. A class level @cls_len
+-- (a brand level @brand_len) is the number of leading characters of the code grouped on; blank or 0 is the
+-- whole code. A member's baby stage on a day comes from t_rm_vip_info_spec_mombaby: expecting (a due date and
+-- no birthday yet), then by the baby's age 0-6 months, 6-12 months, 1-2, 2-3, 3-6 years and above 6 years;
+-- members with neither date are "other".
+
+-- pr_vip_active_itemcls_report: per class (level @cls_len) sold to members between @from and @to, in code order
+-- (cond_id): the members who bought it by baby stage (other, pregnant, oxmonth 0-6 months, stmonth 6-12 months,
+-- otyear 1-2 years, tsyear 2-3 years, sxyear 3-6 years, xabove above 6), all of them (active_talnum), their
+-- receipts (cust_num), amount and amount per receipt; into ##RptVipActiveClassConsume.
+CREATE PROCEDURE dbo.pr_vip_active_itemcls_report
+    @from datetime, @to datetime, @cls_len varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int;
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@cls_len, '')) = 1 THEN CAST(@cls_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipActiveClassConsume') IS NOT NULL DROP TABLE ##RptVipActiveClassConsume;
+    SELECT CASE WHEN @len > 0 THEN LEFT(b.item_clsno, @len) ELSE b.item_clsno END AS code, a.card_id, a.flow_no,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE ISNULL(a.card_id, '') <> '' AND a.oper_date >= @from AND a.oper_date <= @to;
+    SELECT v.card_id,
+           CASE WHEN m.baby_birthday IS NULL AND m.pre_birthdate IS NOT NULL THEN 'pregnant'
+                WHEN m.baby_birthday IS NULL THEN 'other'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 6 THEN 'oxmonth'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 12 THEN 'stmonth'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 24 THEN 'otyear'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 36 THEN 'tsyear'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 72 THEN 'sxyear'
+                ELSE 'xabove' END AS stage
+    INTO #stage
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE v.card_id IN (SELECT card_id FROM #lines);
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY l.code) AS int) AS cond_id, l.code AS item_clsno,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = l.code) AS item_clsname,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'other' THEN l.card_id END) AS numeric(16,4)) AS other_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'pregnant' THEN l.card_id END) AS numeric(16,4)) AS pregnant_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'oxmonth' THEN l.card_id END) AS numeric(16,4)) AS oxmonth_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'stmonth' THEN l.card_id END) AS numeric(16,4)) AS stmonth_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'otyear' THEN l.card_id END) AS numeric(16,4)) AS otyear_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'tsyear' THEN l.card_id END) AS numeric(16,4)) AS tsyear_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'sxyear' THEN l.card_id END) AS numeric(16,4)) AS sxyear_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'xabove' THEN l.card_id END) AS numeric(16,4)) AS xabove_num,
+           CAST(COUNT(DISTINCT l.card_id) AS numeric(16,4)) AS active_talnum,
+           CAST(COUNT(DISTINCT l.flow_no) AS numeric(16,4)) AS cust_num,
+           CAST(SUM(l.amt) AS numeric(16,4)) AS cust_amount,
+           CAST(CASE WHEN COUNT(DISTINCT l.flow_no) = 0 THEN 0 ELSE SUM(l.amt) / COUNT(DISTINCT l.flow_no) END AS numeric(16,4)) AS cust_price
+    INTO ##RptVipActiveClassConsume
+    FROM #lines l INNER JOIN #stage s ON s.card_id = l.card_id
+    GROUP BY l.code;
+    DROP TABLE #lines;
+    DROP TABLE #stage;
+END
+GO
+
+-- pr_vip_active_itembrand_report: as pr_vip_active_itemcls_report, per brand (level @brand_len); into
+-- ##RptVipActiveBrandConsume.
+CREATE PROCEDURE dbo.pr_vip_active_itembrand_report
+    @from datetime, @to datetime, @brand_len varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int;
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@brand_len, '')) = 1 THEN CAST(@brand_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipActiveBrandConsume') IS NOT NULL DROP TABLE ##RptVipActiveBrandConsume;
+    SELECT CASE WHEN @len > 0 THEN LEFT(ISNULL(b.item_brand, ''), @len) ELSE ISNULL(b.item_brand, '') END AS code, a.card_id, a.flow_no,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE ISNULL(a.card_id, '') <> '' AND a.oper_date >= @from AND a.oper_date <= @to;
+    SELECT v.card_id,
+           CASE WHEN m.baby_birthday IS NULL AND m.pre_birthdate IS NOT NULL THEN 'pregnant'
+                WHEN m.baby_birthday IS NULL THEN 'other'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 6 THEN 'oxmonth'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 12 THEN 'stmonth'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 24 THEN 'otyear'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 36 THEN 'tsyear'
+                WHEN DATEDIFF(month, m.baby_birthday, @to) < 72 THEN 'sxyear'
+                ELSE 'xabove' END AS stage
+    INTO #stage
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE v.card_id IN (SELECT card_id FROM #lines);
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY l.code) AS int) AS cond_id, l.code AS item_brandno,
+           (SELECT TOP 1 item_brandname FROM t_bd_item_brand WHERE item_brand = l.code) AS item_brandname,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'other' THEN l.card_id END) AS numeric(16,4)) AS other_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'pregnant' THEN l.card_id END) AS numeric(16,4)) AS pregnant_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'oxmonth' THEN l.card_id END) AS numeric(16,4)) AS oxmonth_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'stmonth' THEN l.card_id END) AS numeric(16,4)) AS stmonth_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'otyear' THEN l.card_id END) AS numeric(16,4)) AS otyear_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'tsyear' THEN l.card_id END) AS numeric(16,4)) AS tsyear_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'sxyear' THEN l.card_id END) AS numeric(16,4)) AS sxyear_num,
+           CAST(COUNT(DISTINCT CASE s.stage WHEN 'xabove' THEN l.card_id END) AS numeric(16,4)) AS xabove_num,
+           CAST(COUNT(DISTINCT l.card_id) AS numeric(16,4)) AS active_talnum,
+           CAST(COUNT(DISTINCT l.flow_no) AS numeric(16,4)) AS cust_num,
+           CAST(SUM(l.amt) AS numeric(16,4)) AS cust_amount,
+           CAST(CASE WHEN COUNT(DISTINCT l.flow_no) = 0 THEN 0 ELSE SUM(l.amt) / COUNT(DISTINCT l.flow_no) END AS numeric(16,4)) AS cust_price
+    INTO ##RptVipActiveBrandConsume
+    FROM #lines l INNER JOIN #stage s ON s.card_id = l.card_id
+    GROUP BY l.code;
+    DROP TABLE #lines;
+    DROP TABLE #stage;
+END
+GO
+
+-- pr_vip_salecls_summary: per class (level @cls_len) sold between @from and @to, in code order (cond_id): the
+-- members who bought it (vip_salenum), their receipts (vip_flownum) and amount (cust_amount), and the class's
+-- whole amount, members or not (total_amount); into ##RptVipClassStatistics.
+CREATE PROCEDURE dbo.pr_vip_salecls_summary
+    @from datetime, @to datetime, @cls_len varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int;
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@cls_len, '')) = 1 THEN CAST(@cls_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipClassStatistics') IS NOT NULL DROP TABLE ##RptVipClassStatistics;
+    SELECT CASE WHEN @len > 0 THEN LEFT(b.item_clsno, @len) ELSE b.item_clsno END AS code, ISNULL(a.card_id, '') AS card_id, a.flow_no,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE a.oper_date >= @from AND a.oper_date <= @to;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY code) AS int) AS cond_id, code AS item_clsno,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = code) AS item_clsname,
+           CAST(COUNT(DISTINCT CASE WHEN card_id <> '' THEN card_id END) AS numeric(16,4)) AS vip_salenum,
+           CAST(COUNT(DISTINCT CASE WHEN card_id <> '' THEN flow_no END) AS numeric(16,4)) AS vip_flownum,
+           CAST(SUM(CASE WHEN card_id <> '' THEN amt ELSE 0 END) AS numeric(16,4)) AS cust_amount,
+           CAST(SUM(amt) AS numeric(16,4)) AS total_amount
+    INTO ##RptVipClassStatistics
+    FROM #lines
+    GROUP BY code
+    HAVING COUNT(DISTINCT CASE WHEN card_id <> '' THEN card_id END) > 0;
+    DROP TABLE #lines;
+END
+GO
+
+-- pr_vip_salecls_cover: how many classes (level @cls_len) each member bought between @from and @to, and per
+-- number of classes (cls_num, ascending: cond_id) the members (vip_num), their share of all buying members
+-- (vip_percent) and the running share (percent_total); rows are kept until the running share before them
+-- reaches @cumulat_percent (a fraction; NULL or 0 keeps all). Into ##RptVipClassCover.
+CREATE PROCEDURE dbo.pr_vip_salecls_cover
+    @from datetime, @to datetime, @cumulat_percent numeric(16,4), @cls_len varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int, @total numeric(16,4);
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@cls_len, '')) = 1 THEN CAST(@cls_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipClassCover') IS NOT NULL DROP TABLE ##RptVipClassCover;
+    SELECT a.card_id, COUNT(DISTINCT CASE WHEN @len > 0 THEN LEFT(b.item_clsno, @len) ELSE b.item_clsno END) AS cls_num
+    INTO #cover
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE ISNULL(a.card_id, '') <> '' AND a.oper_date >= @from AND a.oper_date <= @to AND ISNULL(a.sell_way, 'A') <> 'B'
+    GROUP BY a.card_id;
+    SELECT @total = COUNT(1) FROM #cover;
+    SELECT cls_num, CAST(COUNT(1) AS numeric(16,4)) AS vip_num INTO #counts FROM #cover GROUP BY cls_num;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY c.cls_num) AS int) AS cond_id, c.cls_num, c.vip_num,
+           CAST(CASE WHEN @total = 0 THEN 0 ELSE ROUND(c.vip_num / @total, 4) END AS numeric(16,4)) AS vip_percent,
+           CAST(CASE WHEN @total = 0 THEN 0 ELSE ROUND((SELECT SUM(x.vip_num) FROM #counts x WHERE x.cls_num <= c.cls_num) / @total, 4) END AS numeric(16,4)) AS percent_total,
+           CAST(CASE WHEN @total = 0 THEN 0 ELSE (SELECT ISNULL(SUM(x.vip_num), 0) FROM #counts x WHERE x.cls_num < c.cls_num) / @total END AS numeric(16,4)) AS percent_before
+    INTO #rows
+    FROM #counts c;
+    SELECT cond_id, cls_num, vip_num, vip_percent, percent_total
+    INTO ##RptVipClassCover
+    FROM #rows
+    WHERE ISNULL(@cumulat_percent, 0) <= 0 OR percent_before < @cumulat_percent;
+    DROP TABLE #cover;
+    DROP TABLE #counts;
+    DROP TABLE #rows;
+END
+GO
+
+-- pr_brand_cross_report: cross buying of brands between @from and @to. Per brand (level @brand_len) whose code
+-- is LIKE @item_brandno, in code order (cond_id): the members who bought it (vip_salenum), their receipts
+-- (vip_flownum), amount and amount per receipt, the brands those members bought in all (brand_salenum) and per
+-- member (avg_salenum), and of those members the ones who also bought a brand LIKE @match_brand1 (2, 3) with
+-- their share (brandnum1_tax ...). Into ##RptVipBrandCrossRate.
+CREATE PROCEDURE dbo.pr_brand_cross_report
+    @from datetime, @to datetime, @item_brandno varchar(40), @brand_len varchar(10),
+    @match_brand1 varchar(40), @match_brand2 varchar(40), @match_brand3 varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int;
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@brand_len, '')) = 1 THEN CAST(@brand_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipBrandCrossRate') IS NOT NULL DROP TABLE ##RptVipBrandCrossRate;
+    SELECT CASE WHEN @len > 0 THEN LEFT(ISNULL(b.item_brand, ''), @len) ELSE ISNULL(b.item_brand, '') END AS code,
+           ISNULL(b.item_brand, '') AS brand, a.card_id, a.flow_no,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE ISNULL(a.card_id, '') <> '' AND a.oper_date >= @from AND a.oper_date <= @to;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY g.code) AS int) AS cond_id, g.code AS item_brandno,
+           (SELECT TOP 1 item_brandname FROM t_bd_item_brand WHERE item_brand = g.code) AS item_brandname,
+           CAST(g.vip_salenum AS numeric(16,4)) AS vip_salenum, CAST(g.vip_flownum AS numeric(16,4)) AS vip_flownum,
+           CAST(CASE WHEN g.vip_flownum = 0 THEN 0 ELSE g.cust_amount / g.vip_flownum END AS numeric(16,4)) AS cust_price,
+           CAST(g.cust_amount AS numeric(16,4)) AS cust_amount,
+           CAST((SELECT COUNT(DISTINCT o.code) FROM #lines o WHERE o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS brand_salenum,
+           CAST(CASE WHEN g.vip_salenum = 0 THEN 0 ELSE
+                (SELECT COUNT(1) FROM (SELECT DISTINCT o.card_id, o.code FROM #lines o WHERE o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) x) * 1.0 / g.vip_salenum END AS numeric(16,4)) AS avg_salenum,
+           CAST((SELECT COUNT(DISTINCT o.card_id) FROM #lines o WHERE o.brand LIKE @match_brand1 AND o.code <> g.code AND o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS match_brandnum1,
+           CAST((SELECT COUNT(DISTINCT o.card_id) FROM #lines o WHERE o.brand LIKE @match_brand2 AND o.code <> g.code AND o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS match_brandnum2,
+           CAST((SELECT COUNT(DISTINCT o.card_id) FROM #lines o WHERE o.brand LIKE @match_brand3 AND o.code <> g.code AND o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS match_brandnum3
+    INTO #rows
+    FROM (SELECT code, COUNT(DISTINCT card_id) AS vip_salenum, COUNT(DISTINCT flow_no) AS vip_flownum, SUM(amt) AS cust_amount
+          FROM #lines WHERE code LIKE ISNULL(@item_brandno, '%') GROUP BY code) g;
+    SELECT cond_id, item_brandno, item_brandname, vip_salenum, vip_flownum, cust_price, cust_amount, brand_salenum, avg_salenum,
+           match_brandnum1, CAST(CASE WHEN vip_salenum = 0 THEN 0 ELSE ROUND(match_brandnum1 / vip_salenum, 4) END AS numeric(16,4)) AS brandnum1_tax,
+           match_brandnum2, CAST(CASE WHEN vip_salenum = 0 THEN 0 ELSE ROUND(match_brandnum2 / vip_salenum, 4) END AS numeric(16,4)) AS brandnum2_tax,
+           match_brandnum3, CAST(CASE WHEN vip_salenum = 0 THEN 0 ELSE ROUND(match_brandnum3 / vip_salenum, 4) END AS numeric(16,4)) AS brandnum3_tax
+    INTO ##RptVipBrandCrossRate
+    FROM #rows;
+    DROP TABLE #lines;
+    DROP TABLE #rows;
+END
+GO
+
+-- pr_brand_cls_cross_report: as pr_brand_cross_report for classes (level @cls_len, LIKE @item_clsno, matching
+-- classes @match_cls1..3); into ##RptVipClassCrossRate.
+CREATE PROCEDURE dbo.pr_brand_cls_cross_report
+    @from datetime, @to datetime, @item_clsno varchar(40), @cls_len varchar(10),
+    @match_cls1 varchar(40), @match_cls2 varchar(40), @match_cls3 varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int;
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@cls_len, '')) = 1 THEN CAST(@cls_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipClassCrossRate') IS NOT NULL DROP TABLE ##RptVipClassCrossRate;
+    SELECT CASE WHEN @len > 0 THEN LEFT(b.item_clsno, @len) ELSE b.item_clsno END AS code,
+           ISNULL(b.item_clsno, '') AS cls, a.card_id, a.flow_no,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE ISNULL(a.card_id, '') <> '' AND a.oper_date >= @from AND a.oper_date <= @to;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY g.code) AS int) AS cond_id, g.code AS item_clsno,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = g.code) AS item_clsname,
+           CAST(g.vip_salenum AS numeric(16,4)) AS vip_salenum, CAST(g.vip_flownum AS numeric(16,4)) AS vip_flownum,
+           CAST(CASE WHEN g.vip_flownum = 0 THEN 0 ELSE g.cust_amount / g.vip_flownum END AS numeric(16,4)) AS cust_price,
+           CAST(g.cust_amount AS numeric(16,4)) AS cust_amount,
+           CAST((SELECT COUNT(DISTINCT o.code) FROM #lines o WHERE o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS cls_salenum,
+           CAST(CASE WHEN g.vip_salenum = 0 THEN 0 ELSE
+                (SELECT COUNT(1) FROM (SELECT DISTINCT o.card_id, o.code FROM #lines o WHERE o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) x) * 1.0 / g.vip_salenum END AS numeric(16,4)) AS avg_salenum,
+           CAST((SELECT COUNT(DISTINCT o.card_id) FROM #lines o WHERE o.cls LIKE @match_cls1 AND o.code <> g.code AND o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS match_clsnum1,
+           CAST((SELECT COUNT(DISTINCT o.card_id) FROM #lines o WHERE o.cls LIKE @match_cls2 AND o.code <> g.code AND o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS match_clsnum2,
+           CAST((SELECT COUNT(DISTINCT o.card_id) FROM #lines o WHERE o.cls LIKE @match_cls3 AND o.code <> g.code AND o.card_id IN (SELECT card_id FROM #lines WHERE code = g.code)) AS numeric(16,4)) AS match_clsnum3
+    INTO #rows
+    FROM (SELECT code, COUNT(DISTINCT card_id) AS vip_salenum, COUNT(DISTINCT flow_no) AS vip_flownum, SUM(amt) AS cust_amount
+          FROM #lines WHERE code LIKE ISNULL(@item_clsno, '%') GROUP BY code) g;
+    SELECT cond_id, item_clsno, item_clsname, vip_salenum, vip_flownum, cust_price, cust_amount, cls_salenum, avg_salenum,
+           match_clsnum1, CAST(CASE WHEN vip_salenum = 0 THEN 0 ELSE ROUND(match_clsnum1 / vip_salenum, 4) END AS numeric(16,4)) AS clsnum1_tax,
+           match_clsnum2, CAST(CASE WHEN vip_salenum = 0 THEN 0 ELSE ROUND(match_clsnum2 / vip_salenum, 4) END AS numeric(16,4)) AS clsnum2_tax,
+           match_clsnum3, CAST(CASE WHEN vip_salenum = 0 THEN 0 ELSE ROUND(match_clsnum3 / vip_salenum, 4) END AS numeric(16,4)) AS clsnum3_tax
+    INTO ##RptVipClassCrossRate
+    FROM #rows;
+    DROP TABLE #lines;
+    DROP TABLE #rows;
+END
+GO
+
+-- pr_brandcls_gmst_cross_report: what else the members buy. Per branch (LIKE @branch_no) and class (level
+-- @cls_len, LIKE @item_clsno) bought by members between @from and @to, in branch and class order (cond_id): the
+-- members who bought it there (top_main_num) and the five other classes most of them also bought (top1 first;
+-- ties by code): the members (top_N), their share of top_main_num (topN_percent), code and name. Into
+-- ##RptVipClassCrossBuyAnalysis.
+CREATE PROCEDURE dbo.pr_brandcls_gmst_cross_report
+    @from datetime, @to datetime, @branch_no varchar(40), @item_clsno varchar(40), @cls_len varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @len int;
+    SET @len = CASE WHEN ISNUMERIC(ISNULL(@cls_len, '')) = 1 THEN CAST(@cls_len AS int) ELSE 0 END;
+    IF OBJECT_ID('tempdb..##RptVipClassCrossBuyAnalysis') IS NOT NULL DROP TABLE ##RptVipClassCrossBuyAnalysis;
+    SELECT DISTINCT LEFT(a.branch_no, 4) AS branch_no, CASE WHEN @len > 0 THEN LEFT(b.item_clsno, @len) ELSE b.item_clsno END AS code, a.card_id
+    INTO #bought
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+    WHERE ISNULL(a.card_id, '') <> '' AND a.oper_date >= @from AND a.oper_date <= @to AND ISNULL(a.sell_way, 'A') <> 'B'
+      AND a.branch_no LIKE ISNULL(@branch_no, '%');
+    SELECT m.branch_no, m.code, o.code AS other_code, COUNT(DISTINCT o.card_id) AS num,
+           ROW_NUMBER() OVER (PARTITION BY m.branch_no, m.code ORDER BY COUNT(DISTINCT o.card_id) DESC, o.code) AS rank_no
+    INTO #others
+    FROM #bought m INNER JOIN #bought o ON o.branch_no = m.branch_no AND o.card_id = m.card_id AND o.code <> m.code
+    GROUP BY m.branch_no, m.code, o.code;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY g.branch_no, g.code) AS int) AS cond_id, g.branch_no,
+           (SELECT TOP 1 branch_name FROM t_bd_branch_info WHERE branch_no = g.branch_no) AS branch_name,
+           g.code AS item_clsno, (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = g.code) AS item_clsname,
+           CAST(g.num AS numeric(16,4)) AS top_main_num,
+           CAST(ISNULL(t1.num, 0) AS numeric(16,4)) AS top_1, CAST(ISNULL(t2.num, 0) AS numeric(16,4)) AS top_2,
+           CAST(ISNULL(t3.num, 0) AS numeric(16,4)) AS top_3, CAST(ISNULL(t4.num, 0) AS numeric(16,4)) AS top_4,
+           CAST(ISNULL(t5.num, 0) AS numeric(16,4)) AS top_5,
+           CAST(ROUND(ISNULL(t1.num, 0) * 1.0 / g.num, 4) AS numeric(16,4)) AS top1_percent,
+           CAST(ROUND(ISNULL(t2.num, 0) * 1.0 / g.num, 4) AS numeric(16,4)) AS top2_percent,
+           CAST(ROUND(ISNULL(t3.num, 0) * 1.0 / g.num, 4) AS numeric(16,4)) AS top3_percent,
+           CAST(ROUND(ISNULL(t4.num, 0) * 1.0 / g.num, 4) AS numeric(16,4)) AS top4_percent,
+           CAST(ROUND(ISNULL(t5.num, 0) * 1.0 / g.num, 4) AS numeric(16,4)) AS top5_percent,
+           t1.other_code AS top1_item_clsno, t2.other_code AS top2_item_clsno, t3.other_code AS top3_item_clsno,
+           t4.other_code AS top4_item_clsno, t5.other_code AS top5_item_clsno,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = t1.other_code) AS top1_item_clsname,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = t2.other_code) AS top2_item_clsname,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = t3.other_code) AS top3_item_clsname,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = t4.other_code) AS top4_item_clsname,
+           (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = t5.other_code) AS top5_item_clsname
+    INTO ##RptVipClassCrossBuyAnalysis
+    FROM (SELECT branch_no, code, COUNT(DISTINCT card_id) AS num FROM #bought WHERE code LIKE ISNULL(@item_clsno, '%') GROUP BY branch_no, code) g
+         LEFT JOIN #others t1 ON t1.branch_no = g.branch_no AND t1.code = g.code AND t1.rank_no = 1
+         LEFT JOIN #others t2 ON t2.branch_no = g.branch_no AND t2.code = g.code AND t2.rank_no = 2
+         LEFT JOIN #others t3 ON t3.branch_no = g.branch_no AND t3.code = g.code AND t3.rank_no = 3
+         LEFT JOIN #others t4 ON t4.branch_no = g.branch_no AND t4.code = g.code AND t4.rank_no = 4
+         LEFT JOIN #others t5 ON t5.branch_no = g.branch_no AND t5.code = g.code AND t5.rank_no = 5;
+    DROP TABLE #bought;
+    DROP TABLE #others;
+END
+GO

@@ -333,3 +333,110 @@ BEGIN
     DROP TABLE #others;
 END
 GO
+
+-- The baby stage (t_vip_baby_section_set.section_id) of a member on @date, as the member reports compute it:
+-- before the birth (birth_flag '0', or a due date and no birthday) the day of the pregnancy (280 days before the
+-- due date is day 0), after it the baby's age in days; the stage is the first one (by section_id) whose range
+-- holds that day (section_start and section_end in days, in weeks when time_type is 'W') and whose preg_type is
+-- not the birth flag (pregnancy stages have preg_type '1'). 'OTHE' when the member has no such dates or no stage
+-- holds the day.
+CREATE FUNCTION dbo.fn_vip_baby_section(@birth_flag varchar(10), @baby_birthday datetime, @pre_birthdate datetime, @date datetime)
+RETURNS varchar(40)
+AS
+BEGIN
+    DECLARE @flag varchar(10), @days int, @section varchar(40);
+    SET @flag = CASE WHEN ISNULL(@birth_flag, '') IN ('0', '1') THEN @birth_flag
+                     WHEN @baby_birthday IS NOT NULL THEN '1' WHEN @pre_birthdate IS NOT NULL THEN '0' ELSE NULL END;
+    SET @days = CASE @flag WHEN '0' THEN DATEDIFF(day, @pre_birthdate, DATEADD(day, 280, @date))
+                           WHEN '1' THEN DATEDIFF(day, @baby_birthday, @date) ELSE NULL END;
+    IF @days IS NULL RETURN 'OTHE';
+    SELECT TOP 1 @section = section_id FROM t_vip_baby_section_set
+    WHERE @days >= (CASE time_type WHEN 'W' THEN 7 * section_start ELSE section_start END)
+      AND @days <= (CASE time_type WHEN 'W' THEN 7 * section_end ELSE section_end END)
+      AND ISNULL(preg_type, '0') <> @flag
+    ORDER BY section_id;
+    RETURN ISNULL(@section, 'OTHE');
+END
+GO
+
+-- The new-card reports: the members whose card was made (t_rm_vip_info.oper_date) between @from and @to, of a
+-- branch LIKE @branch_no, a salesman LIKE @sale_id (members without one match '%'), a card type LIKE @card_type
+-- and a baby sex @baby_sex ('' for all), counted per baby stage on @to (qty_<section_id>, qty_OTHE) and in all
+-- (qty_all). pr_vip_newmake_num_report: per branch (##RptVipBranchSummary); pr_vip_newmake_num_date: per branch
+-- and day (##RptVipBranchSummaryForDate, oper_date_gi); pr_vip_newmake_num_reportall: one row of totals
+-- (##RptVipNewCardSummary); pr_vip_newmake_numall_date: per day (##RptVipNewCardSummaryForDate);
+-- pr_vip_newmake_num_sex: per branch, salesman and baby sex (##RptVipSalemanSummary). cond_id numbers the rows.
+CREATE PROCEDURE dbo.pr_vip_newmake_num_group
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_sex varchar(10), @card_type varchar(40),
+    @keys nvarchar(400), @table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @cols nvarchar(max), @sql nvarchar(max);
+    IF OBJECT_ID('tempdb..' + @table) IS NOT NULL EXEC (N'DROP TABLE ' + @table);
+    IF OBJECT_ID('tempdb..##vip_newmake') IS NOT NULL DROP TABLE ##vip_newmake;
+    SELECT v.card_id, '' AS grp, ISNULL(v.branch_no, '') AS branch_no, ISNULL(v.sale_id, '') AS sale_id, ISNULL(m.baby_sex, '') AS baby_sex,
+           CONVERT(datetime, CONVERT(varchar(10), v.oper_date, 120)) AS oper_date_gi,
+           dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, @to) AS section_id
+    INTO ##vip_newmake
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE v.oper_date >= @from AND v.oper_date <= @to
+      AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%')
+      AND ISNULL(v.card_type, '') LIKE ISNULL(@card_type, '%') AND (ISNULL(@baby_sex, '') = '' OR m.baby_sex = @baby_sex);
+    SET @cols = N'';
+    SELECT @cols = @cols + N', CAST(SUM(CASE WHEN section_id = ''' + section_id + N''' THEN 1 ELSE 0 END) AS numeric(16,4)) AS qty_' + section_id
+    FROM t_vip_baby_section_set ORDER BY section_id;
+    SET @sql = N'SELECT CAST(ROW_NUMBER() OVER (ORDER BY ' + @keys + N') AS int) AS cond_id, ' + @keys
+             + CASE WHEN CHARINDEX('branch_no', @keys) > 0 THEN N', (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = n.branch_no) AS branch_name' ELSE N'' END
+             + @cols
+             + N', CAST(SUM(CASE WHEN section_id = ''OTHE'' THEN 1 ELSE 0 END) AS numeric(16,4)) AS qty_OTHE, CAST(COUNT(1) AS numeric(16,4)) AS qty_all INTO ' + @table
+             + N' FROM ##vip_newmake n GROUP BY ' + @keys;
+    EXEC (@sql);
+    DROP TABLE ##vip_newmake;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_newmake_num_report
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_sex varchar(10), @card_type varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_newmake_num_group @from, @to, @branch_no, @sale_id, @baby_sex, @card_type, N'branch_no', '##RptVipBranchSummary';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_newmake_num_date
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_sex varchar(10), @card_type varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_newmake_num_group @from, @to, @branch_no, @sale_id, @baby_sex, @card_type, N'branch_no, oper_date_gi', '##RptVipBranchSummaryForDate';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_newmake_num_reportall
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_sex varchar(10), @card_type varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_newmake_num_group @from, @to, @branch_no, @sale_id, @baby_sex, @card_type, N'grp', '##RptVipNewCardSummary';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_newmake_numall_date
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_sex varchar(10), @card_type varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_newmake_num_group @from, @to, @branch_no, @sale_id, @baby_sex, @card_type, N'oper_date_gi', '##RptVipNewCardSummaryForDate';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_newmake_num_sex
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_sex varchar(10), @card_type varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_newmake_num_group @from, @to, @branch_no, @sale_id, @baby_sex, @card_type, N'branch_no, sale_id, baby_sex', '##RptVipSalemanSummary';
+END
+GO

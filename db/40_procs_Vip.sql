@@ -440,3 +440,180 @@ BEGIN
     EXEC dbo.pr_vip_newmake_num_group @from, @to, @branch_no, @sale_id, @baby_sex, @card_type, N'branch_no, sale_id, baby_sex', '##RptVipSalemanSummary';
 END
 GO
+
+-- The period comparisons (comseq): the sales of one period beside those of the period compared with, per group.
+-- pr_vip_comseq_fill writes, per group that sold in either period (in code order: cond_id), for the current
+-- (@from..@to) and the compared period (@from_last..@to_last, the *_last columns) and the change ((now - last) /
+-- last, 0 without a last figure, the *_rate columns): amount (cust_amount), quantity (cust_qty), receipts
+-- (cust_num), amount per receipt (cust_price), members (vip_num), and split by member or not: receipts (vip_ct_num,
+-- nvip_ct_num), amount (vip_amount, notvip_amount), quantity (vip_cust_qty, notvip_cust_qty), amount per receipt
+-- (vip_cust_price, notvip_cust_price). @group: 'cls' top-level class (first two characters), 'branch' store,
+-- 'age' the member's baby stage at each period's end. Lines of classes LIKE @cls_no; @vip_flag '1' member lines
+-- only, '0' the others only, else all. The group's code and name are in item_clsno/item_clsname and
+-- branch_no/branch_name both; period carries @period. The rows go to @table; when @temp_table is given, the
+-- members of each group in the current period (cond_type the group code, card_id) go to that table.
+CREATE PROCEDURE dbo.pr_vip_comseq_fill
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @group varchar(10), @cls_no varchar(40),
+    @vip_flag varchar(10), @period varchar(10), @table varchar(100), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##vip_comseq_lines') IS NOT NULL DROP TABLE ##vip_comseq_lines;
+    IF OBJECT_ID('tempdb..##vip_comseq') IS NOT NULL DROP TABLE ##vip_comseq;
+    IF OBJECT_ID('tempdb..' + @table) IS NOT NULL EXEC (N'DROP TABLE ' + @table);
+    SELECT CASE WHEN a.oper_date >= @from AND a.oper_date <= @to THEN 'C' ELSE 'L' END AS per,
+           CASE @group WHEN 'branch' THEN LEFT(a.branch_no, 4)
+                       WHEN 'age' THEN dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate,
+                                            CASE WHEN a.oper_date >= @from AND a.oper_date <= @to THEN @to ELSE @to_last END)
+                       ELSE LEFT(b.item_clsno, 2) END AS code,
+           ISNULL(a.card_id, '') AS card_id, a.flow_no,
+           CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END AS qty,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO ##vip_comseq_lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+         LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = a.card_id
+    WHERE ((a.oper_date >= @from AND a.oper_date <= @to) OR (a.oper_date >= @from_last AND a.oper_date <= @to_last))
+      AND ISNULL(b.item_clsno, '') LIKE ISNULL(@cls_no, '%')
+      AND (ISNULL(@vip_flag, '') NOT IN ('0', '1') OR (@vip_flag = '1' AND ISNULL(a.card_id, '') <> '') OR (@vip_flag = '0' AND ISNULL(a.card_id, '') = ''))
+      AND (@group <> 'age' OR ISNULL(a.card_id, '') <> '');
+    SELECT code, per,
+           SUM(amt) AS amount, SUM(qty) AS qty, COUNT(DISTINCT flow_no) AS num,
+           COUNT(DISTINCT CASE WHEN card_id <> '' THEN card_id END) AS vips,
+           COUNT(DISTINCT CASE WHEN card_id <> '' THEN flow_no END) AS vip_num, COUNT(DISTINCT CASE WHEN card_id = '' THEN flow_no END) AS nvip_num,
+           SUM(CASE WHEN card_id <> '' THEN amt ELSE 0 END) AS vip_amt, SUM(CASE WHEN card_id = '' THEN amt ELSE 0 END) AS nvip_amt,
+           SUM(CASE WHEN card_id <> '' THEN qty ELSE 0 END) AS vip_qty, SUM(CASE WHEN card_id = '' THEN qty ELSE 0 END) AS nvip_qty
+    INTO #agg
+    FROM ##vip_comseq_lines GROUP BY code, per;
+    SELECT g.code, ISNULL(c.amount, 0) AS a1, ISNULL(l.amount, 0) AS a0, ISNULL(c.qty, 0) AS q1, ISNULL(l.qty, 0) AS q0,
+           ISNULL(c.num, 0) AS n1, ISNULL(l.num, 0) AS n0, ISNULL(c.vips, 0) AS v1, ISNULL(l.vips, 0) AS v0,
+           ISNULL(c.vip_num, 0) AS vn1, ISNULL(l.vip_num, 0) AS vn0, ISNULL(c.nvip_num, 0) AS nn1, ISNULL(l.nvip_num, 0) AS nn0,
+           ISNULL(c.vip_amt, 0) AS va1, ISNULL(l.vip_amt, 0) AS va0, ISNULL(c.nvip_amt, 0) AS na1, ISNULL(l.nvip_amt, 0) AS na0,
+           ISNULL(c.vip_qty, 0) AS vq1, ISNULL(l.vip_qty, 0) AS vq0, ISNULL(c.nvip_qty, 0) AS nq1, ISNULL(l.nvip_qty, 0) AS nq0
+    INTO #both
+    FROM (SELECT DISTINCT code FROM #agg) g
+         LEFT JOIN #agg c ON c.code = g.code AND c.per = 'C'
+         LEFT JOIN #agg l ON l.code = g.code AND l.per = 'L';
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY code) AS int) AS cond_id, @period AS period,
+           code AS item_clsno, name AS item_clsname, code AS branch_no, name AS branch_name,
+           CAST(a1 AS numeric(16,4)) AS cust_amount, CAST(a0 AS numeric(16,4)) AS cust_amount_last,
+           CAST(CASE WHEN a0 = 0 THEN 0 ELSE ROUND((a1 - a0) / a0, 4) END AS numeric(16,4)) AS cust_amount_rate,
+           CAST(q1 AS numeric(16,4)) AS cust_qty, CAST(q0 AS numeric(16,4)) AS cust_qty_last,
+           CAST(CASE WHEN q0 = 0 THEN 0 ELSE ROUND((q1 - q0) / q0, 4) END AS numeric(16,4)) AS cust_qty_rate,
+           CAST(n1 AS numeric(16,4)) AS cust_num, CAST(n0 AS numeric(16,4)) AS cust_num_last,
+           CAST(CASE WHEN n0 = 0 THEN 0 ELSE ROUND((n1 - n0) * 1.0 / n0, 4) END AS numeric(16,4)) AS cust_num_rate,
+           CAST(CASE WHEN n1 = 0 THEN 0 ELSE a1 / n1 END AS numeric(16,4)) AS cust_price,
+           CAST(CASE WHEN n0 = 0 THEN 0 ELSE a0 / n0 END AS numeric(16,4)) AS cust_price_last,
+           CAST(CASE WHEN n0 = 0 OR a0 = 0 THEN 0 ELSE ROUND(((CASE WHEN n1 = 0 THEN 0 ELSE a1 / n1 END) - a0 / n0) / (a0 / n0), 4) END AS numeric(16,4)) AS cust_price_rate,
+           CAST(v1 AS numeric(16,4)) AS vip_num, CAST(v0 AS numeric(16,4)) AS vip_num_last,
+           CAST(CASE WHEN v0 = 0 THEN 0 ELSE ROUND((v1 - v0) * 1.0 / v0, 4) END AS numeric(16,4)) AS vip_num_rate,
+           CAST(vn1 AS numeric(16,4)) AS vip_ct_num, CAST(vn0 AS numeric(16,4)) AS vip_ct_num_last,
+           CAST(CASE WHEN vn0 = 0 THEN 0 ELSE ROUND((vn1 - vn0) * 1.0 / vn0, 4) END AS numeric(16,4)) AS vip_ct_num_rate,
+           CAST(nn1 AS numeric(16,4)) AS nvip_ct_num, CAST(nn0 AS numeric(16,4)) AS nvip_ct_num_last,
+           CAST(CASE WHEN nn0 = 0 THEN 0 ELSE ROUND((nn1 - nn0) * 1.0 / nn0, 4) END AS numeric(16,4)) AS nvip_ct_num_rate,
+           CAST(va1 AS numeric(16,4)) AS vip_amount, CAST(va0 AS numeric(16,4)) AS vip_amount_last,
+           CAST(CASE WHEN va0 = 0 THEN 0 ELSE ROUND((va1 - va0) / va0, 4) END AS numeric(16,4)) AS vip_amount_rate,
+           CAST(na1 AS numeric(16,4)) AS notvip_amount, CAST(na0 AS numeric(16,4)) AS notvip_amount_last,
+           CAST(CASE WHEN na0 = 0 THEN 0 ELSE ROUND((na1 - na0) / na0, 4) END AS numeric(16,4)) AS notvip_amount_rate,
+           CAST(vq1 AS numeric(16,4)) AS vip_cust_qty, CAST(vq0 AS numeric(16,4)) AS vip_cust_qty_last,
+           CAST(CASE WHEN vq0 = 0 THEN 0 ELSE ROUND((vq1 - vq0) / vq0, 4) END AS numeric(16,4)) AS vip_cust_qty_rate,
+           CAST(nq1 AS numeric(16,4)) AS notvip_cust_qty, CAST(nq0 AS numeric(16,4)) AS notvip_cust_qty_last,
+           CAST(CASE WHEN nq0 = 0 THEN 0 ELSE ROUND((nq1 - nq0) / nq0, 4) END AS numeric(16,4)) AS notvip_cust_qty_rate,
+           CAST(CASE WHEN vn1 = 0 THEN 0 ELSE va1 / vn1 END AS numeric(16,4)) AS vip_cust_price,
+           CAST(CASE WHEN vn0 = 0 THEN 0 ELSE va0 / vn0 END AS numeric(16,4)) AS vip_cust_price_last,
+           CAST(CASE WHEN vn0 = 0 OR va0 = 0 THEN 0 ELSE ROUND(((CASE WHEN vn1 = 0 THEN 0 ELSE va1 / vn1 END) - va0 / vn0) / (va0 / vn0), 4) END AS numeric(16,4)) AS vip_cust_price_rate,
+           CAST(CASE WHEN nn1 = 0 THEN 0 ELSE na1 / nn1 END AS numeric(16,4)) AS notvip_cust_price,
+           CAST(CASE WHEN nn0 = 0 THEN 0 ELSE na0 / nn0 END AS numeric(16,4)) AS notvip_cust_price_last,
+           CAST(CASE WHEN nn0 = 0 OR na0 = 0 THEN 0 ELSE ROUND(((CASE WHEN nn1 = 0 THEN 0 ELSE na1 / nn1 END) - na0 / nn0) / (na0 / nn0), 4) END AS numeric(16,4)) AS notvip_cust_price_rate
+    INTO ##vip_comseq
+    FROM (SELECT x.*, CASE @group WHEN 'branch' THEN (SELECT TOP 1 branch_name FROM t_bd_branch_info WHERE branch_no = x.code)
+                                  WHEN 'age' THEN ISNULL((SELECT TOP 1 section_name FROM t_vip_baby_section_set WHERE section_id = x.code), N'其他')
+                                  ELSE (SELECT TOP 1 item_clsname FROM t_bd_item_cls WHERE item_clsno = x.code) END AS name
+          FROM #both x) t;
+    EXEC (N'SELECT * INTO ' + @table + N' FROM ##vip_comseq');
+    IF ISNULL(@temp_table, '') <> ''
+    BEGIN
+        IF OBJECT_ID('tempdb..' + @temp_table) IS NOT NULL EXEC (N'DROP TABLE ' + @temp_table);
+        EXEC (N'SELECT DISTINCT code AS cond_type, card_id INTO ' + @temp_table + N' FROM ##vip_comseq_lines WHERE per = ''C'' AND card_id <> ''''');
+    END
+    DROP TABLE ##vip_comseq_lines;
+    DROP TABLE ##vip_comseq;
+    DROP TABLE #agg;
+    DROP TABLE #both;
+END
+GO
+
+-- pr_vip_bigcls_comseq_analyze / pr_vip_bigcls_comseq_branch: the members' sales per top-level class / per store
+-- in the period of @period ending at @to ('0' the day, '1' the last seven days, '2' the month, else the year, each
+-- up to @to) against the period before it (@type_id '1': the day, seven days, month or year before) or the same
+-- period a year before (@type_id '0'); into ##RptVipBigClsComseqAnalysis / ##RptVipBranchComseqAnalysis.
+CREATE PROCEDURE dbo.pr_vip_bigcls_comseq_window
+    @to datetime, @period varchar(10), @type_id varchar(10), @group varchar(10), @table varchar(100), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @day datetime, @from datetime, @from_last datetime, @to_last datetime;
+    SET @day = CONVERT(datetime, CONVERT(varchar(10), @to, 120));
+    SET @from = CASE @period WHEN '0' THEN @day WHEN '1' THEN DATEADD(day, -6, @day)
+                             WHEN '2' THEN DATEADD(day, 1 - DAY(@day), @day) ELSE DATEADD(day, 1 - DATEPART(dayofyear, @day), @day) END;
+    IF @type_id = '1'
+    BEGIN
+        SET @from_last = CASE @period WHEN '0' THEN DATEADD(day, -1, @from) WHEN '1' THEN DATEADD(day, -7, @from)
+                                      WHEN '2' THEN DATEADD(month, -1, @from) ELSE DATEADD(year, -1, @from) END;
+        SET @to_last = CASE @period WHEN '0' THEN DATEADD(day, -1, @to) WHEN '1' THEN DATEADD(day, -7, @to)
+                                    WHEN '2' THEN DATEADD(month, -1, @to) ELSE DATEADD(year, -1, @to) END;
+    END
+    ELSE
+    BEGIN
+        SET @from_last = DATEADD(year, -1, @from);
+        SET @to_last = DATEADD(year, -1, @to);
+    END
+    EXEC dbo.pr_vip_comseq_fill @from, @to, @from_last, @to_last, @group, '%', '1', @period, @table, @temp_table;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_bigcls_comseq_analyze
+    @to datetime, @period varchar(10), @type_id varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_bigcls_comseq_window @to, @period, @type_id, 'cls', '##RptVipBigClsComseqAnalysis', @temp_table;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_bigcls_comseq_branch
+    @to datetime, @period varchar(10), @type_id varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_bigcls_comseq_window @to, @period, @type_id, 'branch', '##RptVipBranchComseqAnalysis', @temp_table;
+END
+GO
+
+-- pr_vip_common_operate_age / _bigcls / _branch: the two periods given, per baby stage / top-level class / store;
+-- into ##RptVipGenerateComseqAnalysis.
+CREATE PROCEDURE dbo.pr_vip_common_operate_age
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @cls_no varchar(40), @vip_flag varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_comseq_fill @from, @to, @from_last, @to_last, 'age', @cls_no, @vip_flag, '', '##RptVipGenerateComseqAnalysis', @temp_table;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_common_operate_bigcls
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @cls_no varchar(40), @vip_flag varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_comseq_fill @from, @to, @from_last, @to_last, 'cls', @cls_no, @vip_flag, '', '##RptVipGenerateComseqAnalysis', @temp_table;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_common_operate_branch
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @cls_no varchar(40), @vip_flag varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_comseq_fill @from, @to, @from_last, @to_last, 'branch', @cls_no, @vip_flag, '', '##RptVipGenerateComseqAnalysis', @temp_table;
+END
+GO

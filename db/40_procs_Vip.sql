@@ -617,3 +617,146 @@ BEGIN
     EXEC dbo.pr_vip_comseq_fill @from, @to, @from_last, @to_last, 'branch', @cls_no, @vip_flag, '', '##RptVipGenerateComseqAnalysis', @temp_table;
 END
 GO
+
+-- The baby-stage comparisons per store (Vip/RptVipAgeClsComseqAnalysisAppService.cs): per store (LIKE @branch_no)
+-- whose members bought classes LIKE @cls_no in the current (@from..@to) or the compared period (@from_last..
+-- @to_last), in store order (cond_id), one figure per baby stage of the member at each period's end:
+-- qty_<section_id> now and last_<section_id> then, qty_OTHE/last_OTHE for members in no stage. The figure is,
+-- by procedure: _analyze the members who bought, _note their receipts, _saleamount the amount, _saleqty the
+-- quantity, _profit the profit (amount less quantity at cost). Into ##RptVipAgeClsComseqAnalysis; the members of
+-- the current period per stage (cond_type the stage, branch_no, card_id) into ##RptVipAgeClsComseqAnalysis_vip.
+CREATE PROCEDURE dbo.pr_vip_agecls_comseq_fill
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @branch_no varchar(40), @cls_no varchar(40), @measure varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @cols nvarchar(max), @sql nvarchar(max), @expr nvarchar(200);
+    IF OBJECT_ID('tempdb..##RptVipAgeClsComseqAnalysis') IS NOT NULL DROP TABLE ##RptVipAgeClsComseqAnalysis;
+    IF OBJECT_ID('tempdb..##RptVipAgeClsComseqAnalysis_vip') IS NOT NULL DROP TABLE ##RptVipAgeClsComseqAnalysis_vip;
+    IF OBJECT_ID('tempdb..##vip_agecls_lines') IS NOT NULL DROP TABLE ##vip_agecls_lines;
+    SELECT CASE WHEN a.oper_date >= @from AND a.oper_date <= @to THEN 'C' ELSE 'L' END AS per, LEFT(a.branch_no, 4) AS branch_no,
+           dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate,
+                                   CASE WHEN a.oper_date >= @from AND a.oper_date <= @to THEN @to ELSE @to_last END) AS section_id,
+           a.card_id, a.flow_no,
+           CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END AS qty,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -(a.sale_money - a.sale_qnty * ISNULL(a.cost_price, 0))
+                ELSE a.sale_money - a.sale_qnty * ISNULL(a.cost_price, 0) END AS profit
+    INTO ##vip_agecls_lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
+         LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = a.card_id
+    WHERE ISNULL(a.card_id, '') <> '' AND a.branch_no LIKE ISNULL(@branch_no, '%') AND ISNULL(b.item_clsno, '') LIKE ISNULL(@cls_no, '%')
+      AND ((a.oper_date >= @from AND a.oper_date <= @to) OR (a.oper_date >= @from_last AND a.oper_date <= @to_last));
+    SET @expr = CASE @measure WHEN 'note' THEN N'COUNT(DISTINCT CASE WHEN {c} THEN flow_no END)'
+                              WHEN 'amount' THEN N'SUM(CASE WHEN {c} THEN amt ELSE 0 END)'
+                              WHEN 'qty' THEN N'SUM(CASE WHEN {c} THEN qty ELSE 0 END)'
+                              WHEN 'profit' THEN N'SUM(CASE WHEN {c} THEN profit ELSE 0 END)'
+                              ELSE N'COUNT(DISTINCT CASE WHEN {c} THEN card_id END)' END;
+    SET @cols = N'';
+    SELECT @cols = @cols
+        + N', CAST(' + REPLACE(@expr, N'{c}', N'per = ''C'' AND section_id = ''' + section_id + N'''') + N' AS numeric(16,4)) AS qty_' + section_id
+        + N', CAST(' + REPLACE(@expr, N'{c}', N'per = ''L'' AND section_id = ''' + section_id + N'''') + N' AS numeric(16,4)) AS last_' + section_id
+    FROM t_vip_baby_section_set ORDER BY section_id;
+    SET @sql = N'SELECT CAST(ROW_NUMBER() OVER (ORDER BY branch_no) AS int) AS cond_id, branch_no, '
+             + N'(SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = l.branch_no) AS branch_name' + @cols
+             + N', CAST(' + REPLACE(@expr, N'{c}', N'per = ''C'' AND section_id = ''OTHE''') + N' AS numeric(16,4)) AS qty_OTHE'
+             + N', CAST(' + REPLACE(@expr, N'{c}', N'per = ''L'' AND section_id = ''OTHE''') + N' AS numeric(16,4)) AS last_OTHE'
+             + N' INTO ##RptVipAgeClsComseqAnalysis FROM ##vip_agecls_lines l GROUP BY branch_no';
+    EXEC (@sql);
+    SELECT DISTINCT section_id AS cond_type, branch_no, card_id INTO ##RptVipAgeClsComseqAnalysis_vip FROM ##vip_agecls_lines WHERE per = 'C';
+    DROP TABLE ##vip_agecls_lines;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_agecls_comseq_analyze
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @branch_no varchar(40), @cls_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_agecls_comseq_fill @from, @to, @from_last, @to_last, @branch_no, @cls_no, 'members';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_agecls_comseq_note
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @branch_no varchar(40), @cls_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_agecls_comseq_fill @from, @to, @from_last, @to_last, @branch_no, @cls_no, 'note';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_agecls_comseq_saleamount
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @branch_no varchar(40), @cls_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_agecls_comseq_fill @from, @to, @from_last, @to_last, @branch_no, @cls_no, 'amount';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_agecls_comseq_saleqty
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @branch_no varchar(40), @cls_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_agecls_comseq_fill @from, @to, @from_last, @to_last, @branch_no, @cls_no, 'qty';
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_agecls_comseq_profit
+    @from datetime, @to datetime, @from_last datetime, @to_last datetime, @branch_no varchar(40), @cls_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    EXEC dbo.pr_vip_agecls_comseq_fill @from, @to, @from_last, @to_last, @branch_no, @cls_no, 'profit';
+END
+GO
+
+-- The member lists behind a figure of a report (the *Detail / *Info reports): pr_vip_vipinfo_fill writes, for
+-- the members in ##vip_ids (card_id), their card and person, their first three purchases (saledate_one ..
+-- saledate_three) and their latest (saledate_last) in the sales flow, their store, card date and salesman, into
+-- @table.
+CREATE PROCEDURE dbo.pr_vip_vipinfo_fill
+    @table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..' + @table) IS NOT NULL EXEC (N'DROP TABLE ' + @table);
+    IF OBJECT_ID('tempdb..##vip_info_rows') IS NOT NULL DROP TABLE ##vip_info_rows;
+    SELECT card_id, oper_date, ROW_NUMBER() OVER (PARTITION BY card_id ORDER BY oper_date) AS seq
+    INTO #buys
+    FROM (SELECT card_id, flow_no, MIN(oper_date) AS oper_date FROM t_rm_saleflow
+          WHERE card_id IN (SELECT card_id FROM ##vip_ids) GROUP BY card_id, flow_no) f;
+    SELECT v.card_id, v.vip_name, v.vip_sex, v.birthday, v.mobile, v.live_place,
+           (SELECT MIN(oper_date) FROM #buys b WHERE b.card_id = v.card_id AND b.seq = 1) AS saledate_one,
+           (SELECT MIN(oper_date) FROM #buys b WHERE b.card_id = v.card_id AND b.seq = 2) AS saledate_two,
+           (SELECT MIN(oper_date) FROM #buys b WHERE b.card_id = v.card_id AND b.seq = 3) AS saledate_three,
+           (SELECT MAX(oper_date) FROM #buys b WHERE b.card_id = v.card_id) AS saledate_last,
+           v.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = v.branch_no) AS branch_name,
+           v.oper_date, v.sale_id, (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = v.sale_id) AS sale_name
+    INTO ##vip_info_rows
+    FROM t_rm_vip_info v
+    WHERE v.card_id IN (SELECT card_id FROM ##vip_ids);
+    EXEC (N'SELECT * INTO ' + @table + N' FROM ##vip_info_rows');
+    DROP TABLE ##vip_info_rows;
+    DROP TABLE #buys;
+END
+GO
+
+-- pr_vip_active_itemcls_vipinfo: the members of the stage @cond_type in the member list @temp_table (a table of
+-- cond_type and card_id a report left, e.g. ##RptVipAgeClsComseqAnalysis_vip); into
+-- ##RptVipAgeClsComseqAnalysisDetail.
+CREATE PROCEDURE dbo.pr_vip_active_itemcls_vipinfo
+    @cond_type varchar(40), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##vip_ids') IS NOT NULL DROP TABLE ##vip_ids;
+    CREATE TABLE ##vip_ids (card_id varchar(40));
+    IF ISNULL(@temp_table, '') <> '' AND OBJECT_ID('tempdb..' + @temp_table) IS NOT NULL
+        EXEC (N'INSERT INTO ##vip_ids (card_id) SELECT DISTINCT card_id FROM ' + @temp_table + N' WHERE cond_type = ''' + @cond_type + N'''');
+    EXEC dbo.pr_vip_vipinfo_fill '##RptVipAgeClsComseqAnalysisDetail';
+    DROP TABLE ##vip_ids;
+END
+GO

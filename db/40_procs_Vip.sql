@@ -760,3 +760,212 @@ BEGIN
     DROP TABLE ##vip_ids;
 END
 GO
+
+-- The purchase conversion of new members (Vip/RptVipPurchaseConversionFor{Branch,Saleman,Vip}AppService.cs): the
+-- members whose card was made between @from and @to, of a store LIKE @branch_no and a salesman LIKE @sale_id
+-- (members without one match '%'), and their purchases (receipts in the sales flow from the card's day to @to,
+-- in time order). pr_vip_buy_conversion_branch: per store, the new members (n_vip_num), those who bought at
+-- least once, twice, three and four times (saledate_one_num .. saledate_for_num) and more than four times
+-- (saledate_mfor_num), and those bound to the micro-store (openid_sum); into ##RptVipPurchaseConversionForBranch.
+-- pr_vip_buy_conversion_saleman: the same per store and salesman (##RptVipPurchaseConversionForSaleman).
+-- pr_vip_buy_conversion_detail: the new members of a card type LIKE @card_type who bought at least @buy_count
+-- times (0 or NULL: all), with their first four purchases (day, receipt, amount), latest purchase day and the
+-- amount of all of them (consum_amt); into ##RptVipPurchaseConversionForVip.
+CREATE PROCEDURE dbo.pr_vip_buy_conversion_fill
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @card_type varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##vip_conv') IS NOT NULL DROP TABLE ##vip_conv;
+    IF OBJECT_ID('tempdb..##vip_conv_buys') IS NOT NULL DROP TABLE ##vip_conv_buys;
+    SELECT v.card_id, ISNULL(v.branch_no, '') AS branch_no, ISNULL(v.sale_id, '') AS sale_id, v.oper_date, v.openid
+    INTO ##vip_conv
+    FROM t_rm_vip_info v
+    WHERE v.oper_date >= @from AND v.oper_date <= @to AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%')
+      AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%') AND ISNULL(v.card_type, '') LIKE ISNULL(@card_type, '%');
+    SELECT f.card_id, f.flow_no, f.oper_date, f.amt, ROW_NUMBER() OVER (PARTITION BY f.card_id ORDER BY f.oper_date, f.flow_no) AS seq
+    INTO ##vip_conv_buys
+    FROM (SELECT a.card_id, a.flow_no, MIN(a.oper_date) AS oper_date,
+                 SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) AS amt
+          FROM t_rm_saleflow a INNER JOIN ##vip_conv c ON c.card_id = a.card_id
+          WHERE a.oper_date >= CONVERT(datetime, CONVERT(varchar(10), c.oper_date, 120)) AND a.oper_date <= @to
+          GROUP BY a.card_id, a.flow_no) f;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_buy_conversion_branch
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipPurchaseConversionForBranch') IS NOT NULL DROP TABLE ##RptVipPurchaseConversionForBranch;
+    EXEC dbo.pr_vip_buy_conversion_fill @from, @to, @branch_no, @sale_id, '%';
+    SELECT c.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = c.branch_no) AS branch_name,
+           CAST(COUNT(1) AS numeric(16,4)) AS n_vip_num,
+           CAST(SUM(CASE WHEN n.buys >= 1 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_one_num,
+           CAST(SUM(CASE WHEN n.buys >= 2 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_two_num,
+           CAST(SUM(CASE WHEN n.buys >= 3 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_three_num,
+           CAST(SUM(CASE WHEN n.buys >= 4 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_for_num,
+           CAST(SUM(CASE WHEN n.buys > 4 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_mfor_num,
+           CAST(SUM(CASE WHEN ISNULL(c.openid, '') <> '' THEN 1 ELSE 0 END) AS numeric(16,4)) AS openid_sum
+    INTO ##RptVipPurchaseConversionForBranch
+    FROM ##vip_conv c LEFT JOIN (SELECT card_id, COUNT(1) AS buys FROM ##vip_conv_buys GROUP BY card_id) n ON n.card_id = c.card_id
+    GROUP BY c.branch_no;
+    DROP TABLE ##vip_conv;
+    DROP TABLE ##vip_conv_buys;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_buy_conversion_saleman
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipPurchaseConversionForSaleman') IS NOT NULL DROP TABLE ##RptVipPurchaseConversionForSaleman;
+    EXEC dbo.pr_vip_buy_conversion_fill @from, @to, @branch_no, @sale_id, '%';
+    SELECT c.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = c.branch_no) AS branch_name,
+           c.sale_id, (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = c.sale_id) AS sale_name,
+           CAST(COUNT(1) AS numeric(16,4)) AS n_vip_num,
+           CAST(SUM(CASE WHEN n.buys >= 1 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_one_num,
+           CAST(SUM(CASE WHEN n.buys >= 2 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_two_num,
+           CAST(SUM(CASE WHEN n.buys >= 3 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_three_num,
+           CAST(SUM(CASE WHEN n.buys >= 4 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_for_num,
+           CAST(SUM(CASE WHEN n.buys > 4 THEN 1 ELSE 0 END) AS numeric(16,4)) AS saledate_mfor_num,
+           CAST(SUM(CASE WHEN ISNULL(c.openid, '') <> '' THEN 1 ELSE 0 END) AS numeric(16,4)) AS openid_sum
+    INTO ##RptVipPurchaseConversionForSaleman
+    FROM ##vip_conv c LEFT JOIN (SELECT card_id, COUNT(1) AS buys FROM ##vip_conv_buys GROUP BY card_id) n ON n.card_id = c.card_id
+    GROUP BY c.branch_no, c.sale_id;
+    DROP TABLE ##vip_conv;
+    DROP TABLE ##vip_conv_buys;
+END
+GO
+
+CREATE PROCEDURE dbo.pr_vip_buy_conversion_detail
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @card_type varchar(40), @buy_count int
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipPurchaseConversionForVip') IS NOT NULL DROP TABLE ##RptVipPurchaseConversionForVip;
+    EXEC dbo.pr_vip_buy_conversion_fill @from, @to, @branch_no, @sale_id, @card_type;
+    SELECT v.card_id, v.vip_name, v.card_type, (SELECT TOP 1 type_name FROM t_rm_vip_type t WHERE t.type_id = v.card_type) AS card_type_name,
+           v.mobile, c.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = c.branch_no) AS branch_name,
+           c.sale_id, (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = c.sale_id) AS sale_name, c.openid,
+           b1.oper_date AS saledate_one, b1.flow_no AS saleone_flowno, CAST(b1.amt AS numeric(16,4)) AS saleone_saleamt,
+           b2.oper_date AS saledate_two, b2.flow_no AS saletwo_flowno, CAST(b2.amt AS numeric(16,4)) AS saletwo_saleamt,
+           b3.oper_date AS saledate_three, b3.flow_no AS salethree_flowno, CAST(b3.amt AS numeric(16,4)) AS salethree_saleamt,
+           b4.oper_date AS saledate_for, b4.flow_no AS salefour_flowno, CAST(b4.amt AS numeric(16,4)) AS salefour_saleamt,
+           (SELECT MAX(oper_date) FROM ##vip_conv_buys x WHERE x.card_id = c.card_id) AS saledate_last,
+           CAST(ISNULL((SELECT SUM(amt) FROM ##vip_conv_buys x WHERE x.card_id = c.card_id), 0) AS numeric(16,4)) AS consum_amt
+    INTO ##RptVipPurchaseConversionForVip
+    FROM ##vip_conv c INNER JOIN t_rm_vip_info v ON v.card_id = c.card_id
+         LEFT JOIN ##vip_conv_buys b1 ON b1.card_id = c.card_id AND b1.seq = 1
+         LEFT JOIN ##vip_conv_buys b2 ON b2.card_id = c.card_id AND b2.seq = 2
+         LEFT JOIN ##vip_conv_buys b3 ON b3.card_id = c.card_id AND b3.seq = 3
+         LEFT JOIN ##vip_conv_buys b4 ON b4.card_id = c.card_id AND b4.seq = 4
+    WHERE ISNULL(@buy_count, 0) <= 0 OR (SELECT COUNT(1) FROM ##vip_conv_buys x WHERE x.card_id = c.card_id) >= @buy_count;
+    DROP TABLE ##vip_conv;
+    DROP TABLE ##vip_conv_buys;
+END
+GO
+
+-- pr_tactics_analysis: the new members of each month of @year (card made that month, store LIKE @branch_no), in
+-- month order (sort_id 1..12, month 'yyyy-MM'), and of them those who bought once and twice or more up to the end
+-- of the month after; into ##RptVipNewTacticsAnalysis.
+CREATE PROCEDURE dbo.pr_tactics_analysis
+    @year varchar(10), @branch_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @start datetime, @m int;
+    SET @start = CONVERT(datetime, @year + '-01-01');
+    IF OBJECT_ID('tempdb..##RptVipNewTacticsAnalysis') IS NOT NULL DROP TABLE ##RptVipNewTacticsAnalysis;
+    CREATE TABLE ##RptVipNewTacticsAnalysis (sort_id int, month varchar(10), n_vip_num numeric(16,4), saledate_one_num numeric(16,4), saledate_two_num numeric(16,4));
+    SET @m = 0;
+    WHILE @m < 12
+    BEGIN
+        INSERT INTO ##RptVipNewTacticsAnalysis (sort_id, month, n_vip_num, saledate_one_num, saledate_two_num)
+        SELECT @m + 1, CONVERT(varchar(7), DATEADD(month, @m, @start), 120), COUNT(1),
+               SUM(CASE WHEN n.buys = 1 THEN 1 ELSE 0 END), SUM(CASE WHEN n.buys >= 2 THEN 1 ELSE 0 END)
+        FROM t_rm_vip_info v
+             LEFT JOIN (SELECT card_id, COUNT(DISTINCT flow_no) AS buys FROM t_rm_saleflow
+                        WHERE oper_date >= DATEADD(month, @m, @start) AND oper_date < DATEADD(month, @m + 2, @start)
+                        GROUP BY card_id) n ON n.card_id = v.card_id
+        WHERE v.oper_date >= DATEADD(month, @m, @start) AND v.oper_date < DATEADD(month, @m + 1, @start)
+          AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%');
+        SET @m = @m + 1;
+    END
+    UPDATE ##RptVipNewTacticsAnalysis SET saledate_one_num = ISNULL(saledate_one_num, 0), saledate_two_num = ISNULL(saledate_two_num, 0);
+END
+GO
+
+-- pr_vip_conversion_rate: per store (LIKE @branch_no), four rows for the current (@from..@to) and the compared
+-- period (@contrast_from..@contrast_to): 注册会员 the cards made in the period, 有效会员 those of them who bought
+-- in it, 会员转换率 the second over the first, 一年未消费会员 the store's members with a card older than a year at
+-- the period's end who bought nothing in that year; ratio is (current - compared) / compared. Into
+-- ##RptVipDevelopmentTransformation; the members behind each figure (branch_no, flag, curr_or_cont '0' current
+-- or '1' compared, card_id) into ##RptVipDevelopmentTransformation_vip.
+CREATE PROCEDURE dbo.pr_vip_conversion_rate
+    @from datetime, @to datetime, @contrast_from datetime, @contrast_to datetime, @branch_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipDevelopmentTransformation') IS NOT NULL DROP TABLE ##RptVipDevelopmentTransformation;
+    IF OBJECT_ID('tempdb..##RptVipDevelopmentTransformation_vip') IS NOT NULL DROP TABLE ##RptVipDevelopmentTransformation_vip;
+    CREATE TABLE ##RptVipDevelopmentTransformation_vip (branch_no varchar(40), flag nvarchar(20), curr_or_cont varchar(10), card_id varchar(40));
+    INSERT INTO ##RptVipDevelopmentTransformation_vip
+    SELECT ISNULL(v.branch_no, ''), N'注册会员', p.k, v.card_id
+    FROM t_rm_vip_info v CROSS JOIN (SELECT '0' AS k, @from AS f, @to AS t UNION ALL SELECT '1', @contrast_from, @contrast_to) p
+    WHERE v.oper_date >= p.f AND v.oper_date <= p.t AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%');
+    INSERT INTO ##RptVipDevelopmentTransformation_vip
+    SELECT r.branch_no, N'有效会员', r.curr_or_cont, r.card_id
+    FROM ##RptVipDevelopmentTransformation_vip r
+    WHERE r.flag = N'注册会员' AND EXISTS (SELECT 1 FROM t_rm_saleflow a WHERE a.card_id = r.card_id
+          AND a.oper_date >= (CASE r.curr_or_cont WHEN '0' THEN @from ELSE @contrast_from END)
+          AND a.oper_date <= (CASE r.curr_or_cont WHEN '0' THEN @to ELSE @contrast_to END));
+    INSERT INTO ##RptVipDevelopmentTransformation_vip
+    SELECT ISNULL(v.branch_no, ''), N'一年未消费会员', p.k, v.card_id
+    FROM t_rm_vip_info v CROSS JOIN (SELECT '0' AS k, @to AS t UNION ALL SELECT '1', @contrast_to) p
+    WHERE v.oper_date <= DATEADD(year, -1, p.t) AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%')
+      AND NOT EXISTS (SELECT 1 FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date > DATEADD(year, -1, p.t) AND a.oper_date <= p.t);
+    SELECT s.branch_no, f.flag,
+           CAST(SUM(CASE WHEN r.curr_or_cont = '0' THEN 1 ELSE 0 END) AS numeric(16,4)) AS cur,
+           CAST(SUM(CASE WHEN r.curr_or_cont = '1' THEN 1 ELSE 0 END) AS numeric(16,4)) AS con
+    INTO #counts
+    FROM (SELECT DISTINCT branch_no FROM ##RptVipDevelopmentTransformation_vip) s
+         CROSS JOIN (SELECT N'注册会员' AS flag UNION ALL SELECT N'有效会员' UNION ALL SELECT N'一年未消费会员') f
+         LEFT JOIN ##RptVipDevelopmentTransformation_vip r ON r.branch_no = s.branch_no AND r.flag = f.flag
+    GROUP BY s.branch_no, f.flag;
+    INSERT INTO #counts (branch_no, flag, cur, con)
+    SELECT z.branch_no, N'会员转换率',
+           CAST(CASE WHEN z.cur = 0 THEN 0 ELSE ROUND(y.cur / z.cur, 4) END AS numeric(16,4)),
+           CAST(CASE WHEN z.con = 0 THEN 0 ELSE ROUND(y.con / z.con, 4) END AS numeric(16,4))
+    FROM #counts z INNER JOIN #counts y ON y.branch_no = z.branch_no AND y.flag = N'有效会员'
+    WHERE z.flag = N'注册会员';
+    SELECT c.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = c.branch_no) AS branch_name, c.flag,
+           c.cur AS current_num, c.con AS contrast_num,
+           CAST(CASE WHEN c.con = 0 THEN 0 ELSE ROUND((c.cur - c.con) / c.con, 4) END AS numeric(16,4)) AS ratio
+    INTO ##RptVipDevelopmentTransformation
+    FROM #counts c;
+    DROP TABLE #counts;
+END
+GO
+
+-- pr_vip_conversion_rate_vipinfo: the members behind a figure of pr_vip_conversion_rate: the store @branch_no, the
+-- row @flag and the period @curr_or_cont ('1' compared, else current), from the member list @temp_table (NULL or
+-- '': ##RptVipDevelopmentTransformation_vip); into ##RptVipDevelopmentTransformationInfo.
+CREATE PROCEDURE dbo.pr_vip_conversion_rate_vipinfo
+    @branch_no varchar(40), @flag nvarchar(20), @curr_or_cont varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @list varchar(100), @sql nvarchar(max);
+    SET @list = CASE WHEN ISNULL(@temp_table, '') = '' THEN '##RptVipDevelopmentTransformation_vip' ELSE @temp_table END;
+    IF OBJECT_ID('tempdb..##vip_ids') IS NOT NULL DROP TABLE ##vip_ids;
+    CREATE TABLE ##vip_ids (card_id varchar(40));
+    SET @sql = N'INSERT INTO ##vip_ids (card_id) SELECT DISTINCT card_id FROM ' + @list + N' WHERE branch_no = ''' + @branch_no
+             + N''' AND flag = N''' + @flag + N''' AND curr_or_cont = ''' + (CASE WHEN @curr_or_cont = '1' THEN '1' ELSE '0' END) + N'''';
+    IF OBJECT_ID('tempdb..' + @list) IS NOT NULL EXEC (@sql);
+    EXEC dbo.pr_vip_vipinfo_fill '##RptVipDevelopmentTransformationInfo';
+    DROP TABLE ##vip_ids;
+END
+GO

@@ -969,3 +969,289 @@ BEGIN
     DROP TABLE ##vip_ids;
 END
 GO
+
+-- pr_vip_new_judge: how new members buy in their first 90 days (Vip/RptVipNewEvaluationAnalysisAppService.cs).
+-- The members whose card was made between @q_begdate and @q_enddate, of a store LIKE @branch_no and a salesman
+-- LIKE @sale_id (members without one match '%'), whose baby stage on @q_enddate lies between @baby_age and
+-- @baby_endage (stage codes; '' leaves that side open), per store (@main_id '1') or per salesman ('2', its code
+-- and name in branch_no/branch_name) and stage, in that order: the members (vip_num) and of them those with one,
+-- two, three or more receipts in the first 90 days from the card's day (one90, two90, three90), in days 0-30
+-- (one30 ...), 30-60 (one3060 ...) and 60-90 (one3090 ...). Into ##RptVipNewEvaluationAnalysis; when @temp_table
+-- is given, the members behind each figure (type_id the column, branch_no, cond_id the stage, card_id) into it.
+CREATE PROCEDURE dbo.pr_vip_new_judge
+    @q_begdate datetime, @q_enddate datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_age varchar(40),
+    @baby_endage varchar(40), @main_id varchar(10), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipNewEvaluationAnalysis') IS NOT NULL DROP TABLE ##RptVipNewEvaluationAnalysis;
+    IF OBJECT_ID('tempdb..##vip_judge') IS NOT NULL DROP TABLE ##vip_judge;
+    SELECT v.card_id, CASE WHEN @main_id = '2' THEN ISNULL(v.sale_id, '') ELSE ISNULL(v.branch_no, '') END AS grp,
+           dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, @q_enddate) AS section_id,
+           CONVERT(datetime, CONVERT(varchar(10), v.oper_date, 120)) AS card_day
+    INTO #members
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE v.oper_date >= @q_begdate AND v.oper_date <= @q_enddate
+      AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%');
+    SELECT n.card_id, n.grp, n.section_id,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = n.card_id AND a.oper_date >= n.card_day AND a.oper_date < DATEADD(day, 90, n.card_day)) AS b90,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = n.card_id AND a.oper_date >= n.card_day AND a.oper_date < DATEADD(day, 30, n.card_day)) AS b30,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = n.card_id AND a.oper_date >= DATEADD(day, 30, n.card_day) AND a.oper_date < DATEADD(day, 60, n.card_day)) AS b3060,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = n.card_id AND a.oper_date >= DATEADD(day, 60, n.card_day) AND a.oper_date < DATEADD(day, 90, n.card_day)) AS b3090
+    INTO ##vip_judge
+    FROM #members n
+    WHERE (ISNULL(@baby_age, '') = '' OR n.section_id >= @baby_age) AND (ISNULL(@baby_endage, '') = '' OR n.section_id <= @baby_endage);
+    SELECT j.grp AS branch_no,
+           CASE WHEN @main_id = '2' THEN (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = j.grp)
+                ELSE (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = j.grp) END AS branch_name,
+           j.section_id, ISNULL((SELECT TOP 1 section_name FROM t_vip_baby_section_set s WHERE s.section_id = j.section_id), N'其他') AS section_name,
+           COUNT(1) AS vip_num,
+           SUM(CASE WHEN b90 = 1 THEN 1 ELSE 0 END) AS one90, SUM(CASE WHEN b90 = 2 THEN 1 ELSE 0 END) AS two90, SUM(CASE WHEN b90 >= 3 THEN 1 ELSE 0 END) AS three90,
+           SUM(CASE WHEN b30 = 1 THEN 1 ELSE 0 END) AS one30, SUM(CASE WHEN b30 = 2 THEN 1 ELSE 0 END) AS two30, SUM(CASE WHEN b30 >= 3 THEN 1 ELSE 0 END) AS three30,
+           SUM(CASE WHEN b3060 = 1 THEN 1 ELSE 0 END) AS one3060, SUM(CASE WHEN b3060 = 2 THEN 1 ELSE 0 END) AS two3060, SUM(CASE WHEN b3060 >= 3 THEN 1 ELSE 0 END) AS three3060,
+           SUM(CASE WHEN b3090 = 1 THEN 1 ELSE 0 END) AS one3090, SUM(CASE WHEN b3090 = 2 THEN 1 ELSE 0 END) AS two3090, SUM(CASE WHEN b3090 >= 3 THEN 1 ELSE 0 END) AS three3090
+    INTO ##RptVipNewEvaluationAnalysis
+    FROM ##vip_judge j
+    GROUP BY j.grp, j.section_id;
+    IF ISNULL(@temp_table, '') <> ''
+    BEGIN
+        IF OBJECT_ID('tempdb..' + @temp_table) IS NOT NULL EXEC (N'DROP TABLE ' + @temp_table);
+        EXEC (N'SELECT ''vip_num'' AS type_id, grp AS branch_no, section_id AS cond_id, card_id INTO ' + @temp_table + N' FROM ##vip_judge '
+            + N'UNION ALL SELECT ''one90'', grp, section_id, card_id FROM ##vip_judge WHERE b90 = 1 UNION ALL SELECT ''two90'', grp, section_id, card_id FROM ##vip_judge WHERE b90 = 2 '
+            + N'UNION ALL SELECT ''three90'', grp, section_id, card_id FROM ##vip_judge WHERE b90 >= 3 UNION ALL SELECT ''one30'', grp, section_id, card_id FROM ##vip_judge WHERE b30 = 1 '
+            + N'UNION ALL SELECT ''two30'', grp, section_id, card_id FROM ##vip_judge WHERE b30 = 2 UNION ALL SELECT ''three30'', grp, section_id, card_id FROM ##vip_judge WHERE b30 >= 3 '
+            + N'UNION ALL SELECT ''one3060'', grp, section_id, card_id FROM ##vip_judge WHERE b3060 = 1 UNION ALL SELECT ''two3060'', grp, section_id, card_id FROM ##vip_judge WHERE b3060 = 2 '
+            + N'UNION ALL SELECT ''three3060'', grp, section_id, card_id FROM ##vip_judge WHERE b3060 >= 3 UNION ALL SELECT ''one3090'', grp, section_id, card_id FROM ##vip_judge WHERE b3090 = 1 '
+            + N'UNION ALL SELECT ''two3090'', grp, section_id, card_id FROM ##vip_judge WHERE b3090 = 2 UNION ALL SELECT ''three3090'', grp, section_id, card_id FROM ##vip_judge WHERE b3090 >= 3');
+    END
+    DROP TABLE ##vip_judge;
+    DROP TABLE #members;
+END
+GO
+
+-- pr_vip_condition_analyse: the members month by month through @year (cond_id '01'..'12', cond_name 'yyyy-MM'): those
+-- of a store LIKE @branch_no and a salesman LIKE @sale_id with a card at the month's end (vip_num), of them the
+-- ones who bought in the month having bought before it (rebuy_num) and the ones who bought nothing in the 90
+-- days up to the month's end (sleep_num). Into ##RptVipOverviewAnalysis; the members behind each figure (type_id
+-- '1' vip_num, '2' rebuy_num, '3' sleep_num, branch_no the member's store, cond_id, card_id) into
+-- ##RptVipOverviewAnalysis_vip.
+CREATE PROCEDURE dbo.pr_vip_condition_analyse
+    @year int, @branch_no varchar(40), @sale_id varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @start datetime, @m int, @mfrom datetime, @mto datetime;
+    SET @start = CONVERT(datetime, CAST(@year AS varchar(4)) + '-01-01');
+    IF OBJECT_ID('tempdb..##RptVipOverviewAnalysis') IS NOT NULL DROP TABLE ##RptVipOverviewAnalysis;
+    IF OBJECT_ID('tempdb..##RptVipOverviewAnalysis_vip') IS NOT NULL DROP TABLE ##RptVipOverviewAnalysis_vip;
+    CREATE TABLE ##RptVipOverviewAnalysis_vip (type_id varchar(10), branch_no varchar(40), cond_id varchar(10), card_id varchar(40));
+    SET @m = 0;
+    WHILE @m < 12
+    BEGIN
+        SET @mfrom = DATEADD(month, @m, @start);
+        SET @mto = DATEADD(second, -1, DATEADD(month, @m + 1, @start));
+        INSERT INTO ##RptVipOverviewAnalysis_vip (type_id, branch_no, cond_id, card_id)
+        SELECT '1', ISNULL(v.branch_no, ''), RIGHT('0' + CAST(@m + 1 AS varchar(10)), 2), v.card_id
+        FROM t_rm_vip_info v
+        WHERE v.oper_date <= @mto AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%');
+        INSERT INTO ##RptVipOverviewAnalysis_vip (type_id, branch_no, cond_id, card_id)
+        SELECT '2', r.branch_no, r.cond_id, r.card_id FROM ##RptVipOverviewAnalysis_vip r
+        WHERE r.type_id = '1' AND r.cond_id = RIGHT('0' + CAST(@m + 1 AS varchar(10)), 2)
+          AND EXISTS (SELECT 1 FROM t_rm_saleflow a WHERE a.card_id = r.card_id AND a.oper_date >= @mfrom AND a.oper_date <= @mto)
+          AND EXISTS (SELECT 1 FROM t_rm_saleflow a WHERE a.card_id = r.card_id AND a.oper_date < @mfrom);
+        INSERT INTO ##RptVipOverviewAnalysis_vip (type_id, branch_no, cond_id, card_id)
+        SELECT '3', r.branch_no, r.cond_id, r.card_id FROM ##RptVipOverviewAnalysis_vip r
+        WHERE r.type_id = '1' AND r.cond_id = RIGHT('0' + CAST(@m + 1 AS varchar(10)), 2)
+          AND NOT EXISTS (SELECT 1 FROM t_rm_saleflow a WHERE a.card_id = r.card_id AND a.oper_date > DATEADD(day, -90, @mto) AND a.oper_date <= @mto);
+        SET @m = @m + 1;
+    END
+    SELECT RIGHT('0' + CAST(n.m AS varchar(10)), 2) AS cond_id, CONVERT(varchar(7), DATEADD(month, n.m - 1, @start), 120) AS cond_name,
+           CAST((SELECT COUNT(1) FROM ##RptVipOverviewAnalysis_vip r WHERE r.cond_id = RIGHT('0' + CAST(n.m AS varchar(10)), 2) AND r.type_id = '1') AS int) AS vip_num,
+           CAST((SELECT COUNT(1) FROM ##RptVipOverviewAnalysis_vip r WHERE r.cond_id = RIGHT('0' + CAST(n.m AS varchar(10)), 2) AND r.type_id = '2') AS int) AS rebuy_num,
+           CAST((SELECT COUNT(1) FROM ##RptVipOverviewAnalysis_vip r WHERE r.cond_id = RIGHT('0' + CAST(n.m AS varchar(10)), 2) AND r.type_id = '3') AS int) AS sleep_num
+    INTO ##RptVipOverviewAnalysis
+    FROM (SELECT 1 AS m UNION ALL SELECT 2 UNION ALL SELECT 3 UNION ALL SELECT 4 UNION ALL SELECT 5 UNION ALL SELECT 6
+          UNION ALL SELECT 7 UNION ALL SELECT 8 UNION ALL SELECT 9 UNION ALL SELECT 10 UNION ALL SELECT 11 UNION ALL SELECT 12) n;
+END
+GO
+
+-- pr_vip_new_judge_vipinfo: the members behind a figure: those of the member list @temp_table (NULL or '':
+-- ##RptVipOverviewAnalysis_vip) with the figure @type_id, the row @cond_id and a store LIKE @branch_no; into
+-- ##RptVipOverviewAnalysisDetail.
+CREATE PROCEDURE dbo.pr_vip_new_judge_vipinfo
+    @type_id varchar(20), @branch_no varchar(40), @cond_id varchar(40), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @list varchar(100), @sql nvarchar(max);
+    SET @list = CASE WHEN ISNULL(@temp_table, '') = '' THEN '##RptVipOverviewAnalysis_vip' ELSE @temp_table END;
+    IF OBJECT_ID('tempdb..##vip_ids') IS NOT NULL DROP TABLE ##vip_ids;
+    CREATE TABLE ##vip_ids (card_id varchar(40));
+    SET @sql = N'INSERT INTO ##vip_ids (card_id) SELECT DISTINCT card_id FROM ' + @list + N' WHERE type_id = ''' + ISNULL(@type_id, '')
+             + N''' AND cond_id = ''' + ISNULL(@cond_id, '') + N''' AND branch_no LIKE ''' + ISNULL(@branch_no, '%') + N'''';
+    IF OBJECT_ID('tempdb..' + @list) IS NOT NULL EXEC (@sql);
+    EXEC dbo.pr_vip_vipinfo_fill '##RptVipOverviewAnalysisDetail';
+    DROP TABLE ##vip_ids;
+END
+GO
+
+-- The member structure reports (Vip/RptVipStructural*, RptVipStructureCompared*): the members of a store LIKE
+-- @branch_no and a salesman LIKE @sale_id (members without one match '%') whose baby stage lies between @baby_age
+-- and @baby_endage (stage codes; '' leaves that side open).
+
+-- pr_vip_structure_report_active: per card type (sort_id in type order): its members (vip_num) and all the members
+-- taken (vip_count); into ##RptVipStructural_Analysiss.
+CREATE PROCEDURE dbo.pr_vip_structure_report_active
+    @branch_no varchar(40), @sale_id varchar(40), @baby_age varchar(40), @baby_endage varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @all int;
+    IF OBJECT_ID('tempdb..##RptVipStructural_Analysiss') IS NOT NULL DROP TABLE ##RptVipStructural_Analysiss;
+    SELECT v.card_id, ISNULL(v.card_type, '') AS card_type, dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, GETDATE()) AS section_id
+    INTO #members
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%');
+    DELETE FROM #members WHERE (ISNULL(@baby_age, '') <> '' AND section_id < @baby_age) OR (ISNULL(@baby_endage, '') <> '' AND section_id > @baby_endage);
+    SELECT @all = COUNT(1) FROM #members;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY card_type) AS int) AS sort_id,
+           ISNULL((SELECT TOP 1 type_name FROM t_rm_vip_type t WHERE t.type_id = g.card_type), g.card_type) AS card_type,
+           g.num AS vip_num, @all AS vip_count
+    INTO ##RptVipStructural_Analysiss
+    FROM (SELECT card_type, COUNT(1) AS num FROM #members GROUP BY card_type) g;
+    DROP TABLE #members;
+END
+GO
+
+-- pr_vip_structure_report_detail: per baby stage (cond_id in stage order, 'OTHE' last; cond_name) between @from and
+-- @to: the members (vip_num), those who bought nothing (sleep_num) and those who bought (lively_num), with one,
+-- two, three and four or more receipts (one_lnum .. fourabove_lnum), the members whose card was made in the
+-- period (new_num) and those of them who bought (new_salenum); into ##RptVipStructuralActivity_Analysiss.
+CREATE PROCEDURE dbo.pr_vip_structure_report_detail
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_age varchar(40), @baby_endage varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipStructuralActivity_Analysiss') IS NOT NULL DROP TABLE ##RptVipStructuralActivity_Analysiss;
+    SELECT v.card_id, dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, @to) AS section_id,
+           CASE WHEN v.oper_date >= @from AND v.oper_date <= @to THEN 1 ELSE 0 END AS is_new,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date >= @from AND a.oper_date <= @to) AS buys
+    INTO #members
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE ISNULL(v.oper_date, @from) <= @to AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%');
+    DELETE FROM #members WHERE (ISNULL(@baby_age, '') <> '' AND section_id < @baby_age) OR (ISNULL(@baby_endage, '') <> '' AND section_id > @baby_endage);
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY CASE WHEN section_id = 'OTHE' THEN 1 ELSE 0 END, section_id) AS int) AS cond_id, section_id,
+           ISNULL((SELECT TOP 1 section_name FROM t_vip_baby_section_set s WHERE s.section_id = g.section_id), N'其他') AS cond_name,
+           CAST(COUNT(1) AS numeric(16,4)) AS vip_num,
+           CAST(SUM(CASE WHEN buys = 0 THEN 1 ELSE 0 END) AS numeric(16,4)) AS sleep_num,
+           CAST(SUM(CASE WHEN buys > 0 THEN 1 ELSE 0 END) AS numeric(16,4)) AS lively_num,
+           CAST(SUM(CASE WHEN buys = 1 THEN 1 ELSE 0 END) AS numeric(16,4)) AS one_lnum,
+           CAST(SUM(CASE WHEN buys = 2 THEN 1 ELSE 0 END) AS numeric(16,4)) AS two_lnum,
+           CAST(SUM(CASE WHEN buys = 3 THEN 1 ELSE 0 END) AS numeric(16,4)) AS three_lnum,
+           CAST(SUM(CASE WHEN buys >= 4 THEN 1 ELSE 0 END) AS numeric(16,4)) AS fourabove_lnum,
+           CAST(SUM(is_new) AS numeric(16,4)) AS new_num,
+           CAST(SUM(CASE WHEN is_new = 1 AND buys > 0 THEN 1 ELSE 0 END) AS numeric(16,4)) AS new_salenum
+    INTO ##RptVipStructuralActivity_Analysiss
+    FROM #members g
+    GROUP BY section_id;
+    DROP TABLE #members;
+END
+GO
+
+-- pr_vip_stru_cons_analysis: the members' buying per baby stage (cond_id the stage code, cond_name) between @from
+-- and @to, all stores: the members (vip_num), those who bought (sale_cust_num), the amount (sale_amt), receipts
+-- (cust_sheet_num), returned amount and return receipts (ret_sale_amt, ret_sale_num), amount per receipt
+-- (cust_sheet_price) and per buying member (cust_avg_price), and the stores bought in (branch_num); into
+-- ##RptVipStructuralCousume_Analysiss.
+CREATE PROCEDURE dbo.pr_vip_stru_cons_analysis
+    @from datetime, @to datetime, @baby_age varchar(40), @baby_endage varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipStructuralCousume_Analysiss') IS NOT NULL DROP TABLE ##RptVipStructuralCousume_Analysiss;
+    SELECT v.card_id, dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, @to) AS section_id
+    INTO #members
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE ISNULL(v.oper_date, @from) <= @to;
+    DELETE FROM #members WHERE (ISNULL(@baby_age, '') <> '' AND section_id < @baby_age) OR (ISNULL(@baby_endage, '') <> '' AND section_id > @baby_endage);
+    SELECT m.section_id, a.card_id, a.flow_no, LEFT(a.branch_no, 4) AS branch_no, a.sell_way,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN #members m ON m.card_id = a.card_id
+    WHERE a.oper_date >= @from AND a.oper_date <= @to;
+    SELECT g.section_id AS cond_id,
+           ISNULL((SELECT TOP 1 section_name FROM t_vip_baby_section_set s WHERE s.section_id = g.section_id), N'其他') AS cond_name,
+           CAST(g.num AS numeric(16,4)) AS vip_num,
+           CAST((SELECT COUNT(DISTINCT card_id) FROM #lines l WHERE l.section_id = g.section_id) AS numeric(16,4)) AS sale_cust_num,
+           CAST(ISNULL((SELECT SUM(amt) FROM #lines l WHERE l.section_id = g.section_id), 0) AS numeric(16,4)) AS sale_amt,
+           CAST((SELECT COUNT(DISTINCT flow_no) FROM #lines l WHERE l.section_id = g.section_id) AS numeric(16,4)) AS cust_sheet_num,
+           CAST(ISNULL((SELECT -SUM(amt) FROM #lines l WHERE l.section_id = g.section_id AND l.sell_way = 'B'), 0) AS numeric(16,4)) AS ret_sale_amt,
+           CAST((SELECT COUNT(DISTINCT flow_no) FROM #lines l WHERE l.section_id = g.section_id AND l.sell_way = 'B') AS numeric(16,4)) AS ret_sale_num,
+           CAST((SELECT COUNT(DISTINCT branch_no) FROM #lines l WHERE l.section_id = g.section_id) AS numeric(16,4)) AS branch_num
+    INTO #rows
+    FROM (SELECT section_id, COUNT(1) AS num FROM #members GROUP BY section_id) g;
+    SELECT cond_id, cond_name, vip_num, sale_cust_num, sale_amt, cust_sheet_num, ret_sale_amt, ret_sale_num,
+           CAST(CASE WHEN cust_sheet_num = 0 THEN 0 ELSE ROUND(sale_amt / cust_sheet_num, 4) END AS numeric(16,4)) AS cust_sheet_price,
+           CAST(CASE WHEN sale_cust_num = 0 THEN 0 ELSE ROUND(sale_amt / sale_cust_num, 4) END AS numeric(16,4)) AS cust_avg_price,
+           branch_num
+    INTO ##RptVipStructuralCousume_Analysiss
+    FROM #rows;
+    DROP TABLE #members;
+    DROP TABLE #lines;
+    DROP TABLE #rows;
+END
+GO
+
+-- pr_vip_stru_compared_analyse: the members per card type (sort_id in type order) at @current_date (vip_num1,
+-- those with a card by then) and at @compared_date (vip_num2), what they bought in the 30 days up to each date
+-- (buy_amount1, buy_amount2) and all the members taken at @current_date (vip_count); into
+-- ##RptVipStructureComparedAnalysis. The members of each type at @current_date (cond_type the type, card_id) into
+-- ##RptVipStructureComparedAnalysis_vip.
+CREATE PROCEDURE dbo.pr_vip_stru_compared_analyse
+    @current_date datetime, @compared_date datetime, @branch_no varchar(40), @sale_id varchar(40), @baby_age varchar(40), @baby_endage varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @all numeric(16,4);
+    IF OBJECT_ID('tempdb..##RptVipStructureComparedAnalysis') IS NOT NULL DROP TABLE ##RptVipStructureComparedAnalysis;
+    IF OBJECT_ID('tempdb..##RptVipStructureComparedAnalysis_vip') IS NOT NULL DROP TABLE ##RptVipStructureComparedAnalysis_vip;
+    SELECT v.card_id, ISNULL(v.card_type, '') AS card_type, v.oper_date,
+           dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, @current_date) AS section_id
+    INTO #members
+    FROM t_rm_vip_info v LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = v.card_id
+    WHERE ISNULL(v.oper_date, @current_date) <= @current_date AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(v.sale_id, '') LIKE ISNULL(@sale_id, '%');
+    DELETE FROM #members WHERE (ISNULL(@baby_age, '') <> '' AND section_id < @baby_age) OR (ISNULL(@baby_endage, '') <> '' AND section_id > @baby_endage);
+    SELECT @all = COUNT(1) FROM #members;
+    SELECT card_type AS cond_type, card_id INTO ##RptVipStructureComparedAnalysis_vip FROM #members;
+    SELECT CAST(ROW_NUMBER() OVER (ORDER BY g.card_type) AS varchar(10)) AS sort_id, g.card_type,
+           CAST(COUNT(1) AS numeric(16,4)) AS vip_num1,
+           CAST(SUM(CASE WHEN ISNULL(g.oper_date, @compared_date) <= @compared_date THEN 1 ELSE 0 END) AS numeric(16,4)) AS vip_num2,
+           CAST(ISNULL(SUM((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) FROM t_rm_saleflow a
+                            WHERE a.card_id = g.card_id AND a.oper_date > DATEADD(day, -30, @current_date) AND a.oper_date <= @current_date)), 0) AS numeric(16,4)) AS buy_amount1,
+           CAST(ISNULL(SUM((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) FROM t_rm_saleflow a
+                            WHERE a.card_id = g.card_id AND a.oper_date > DATEADD(day, -30, @compared_date) AND a.oper_date <= @compared_date)), 0) AS numeric(16,4)) AS buy_amount2,
+           @all AS vip_count
+    INTO ##RptVipStructureComparedAnalysis
+    FROM #members g
+    GROUP BY g.card_type;
+    DROP TABLE #members;
+END
+GO
+
+-- pr_vip_structure_report_active_vipinfo: the members of the card type @card_type in the member list @temp_table
+-- (NULL or '': ##RptVipStructureComparedAnalysis_vip); into ##RptVipStructureComparedAnalysisDetail.
+CREATE PROCEDURE dbo.pr_vip_structure_report_active_vipinfo
+    @card_type varchar(40), @temp_table varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @list varchar(100), @sql nvarchar(max);
+    SET @list = CASE WHEN ISNULL(@temp_table, '') = '' THEN '##RptVipStructureComparedAnalysis_vip' ELSE @temp_table END;
+    IF OBJECT_ID('tempdb..##vip_ids') IS NOT NULL DROP TABLE ##vip_ids;
+    CREATE TABLE ##vip_ids (card_id varchar(40));
+    SET @sql = N'INSERT INTO ##vip_ids (card_id) SELECT DISTINCT card_id FROM ' + @list + N' WHERE cond_type = ''' + ISNULL(@card_type, '') + N'''';
+    IF OBJECT_ID('tempdb..' + @list) IS NOT NULL EXEC (@sql);
+    EXEC dbo.pr_vip_vipinfo_fill '##RptVipStructureComparedAnalysisDetail';
+    DROP TABLE ##vip_ids;
+END
+GO

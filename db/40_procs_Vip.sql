@@ -1255,3 +1255,232 @@ BEGIN
     DROP TABLE ##vip_ids;
 END
 GO
+
+-- RFM (Vip/RptVipRFMAnalysis{Vip,Latitude}AppService.cs): the members of a store LIKE @branch_no who bought
+-- between @from and @to, with R the days from their latest purchase to @to, F their receipts and M their amount in
+-- the period. A member scores '1' on R when R is at most the members' average, on F and M when at least it, and
+-- the three scores make the member's type: 111 重要价值客户, 011 重要保持客户, 101 重要发展客户, 001 重要挽留客户, 110
+-- 一般价值客户, 010 一般保持客户, 100 一般发展客户, 000 一般挽留客户. pr_vip_rfm_fill leaves them in ##vip_rfm.
+CREATE PROCEDURE dbo.pr_vip_rfm_fill
+    @from datetime, @to datetime, @branch_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @r numeric(16,4), @f numeric(16,4), @m numeric(16,4);
+    IF OBJECT_ID('tempdb..##vip_rfm') IS NOT NULL DROP TABLE ##vip_rfm;
+    SELECT a.card_id, CAST(DATEDIFF(day, MAX(a.oper_date), @to) AS numeric(16,4)) AS r_val, CAST(COUNT(DISTINCT a.flow_no) AS numeric(16,4)) AS f_val,
+           CAST(SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) AS numeric(16,4)) AS m_val,
+           CAST('' AS varchar(10)) AS r_flag, CAST('' AS varchar(10)) AS f_flag, CAST('' AS varchar(10)) AS m_flag, CAST('' AS nvarchar(20)) AS vip_type
+    INTO ##vip_rfm
+    FROM t_rm_saleflow a INNER JOIN t_rm_vip_info v ON v.card_id = a.card_id
+    WHERE a.oper_date >= @from AND a.oper_date <= @to AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%')
+    GROUP BY a.card_id;
+    SELECT @r = AVG(r_val), @f = AVG(f_val), @m = AVG(m_val) FROM ##vip_rfm;
+    UPDATE ##vip_rfm SET r_flag = CASE WHEN r_val <= @r THEN '1' ELSE '0' END, f_flag = CASE WHEN f_val >= @f THEN '1' ELSE '0' END,
+                         m_flag = CASE WHEN m_val >= @m THEN '1' ELSE '0' END;
+    UPDATE ##vip_rfm SET vip_type = CASE r_flag + f_flag + m_flag
+        WHEN '111' THEN N'重要价值客户' WHEN '011' THEN N'重要保持客户' WHEN '101' THEN N'重要发展客户' WHEN '001' THEN N'重要挽留客户'
+        WHEN '110' THEN N'一般价值客户' WHEN '010' THEN N'一般保持客户' WHEN '100' THEN N'一般发展客户' ELSE N'一般挽留客户' END;
+END
+GO
+
+-- pr_vip_rfm_analyze: each member with the R, F, M scores and the type, of the types LIKE @vip_type (name or the
+-- three-digit code); into ##RptVipRFMAnalysisVip.
+CREATE PROCEDURE dbo.pr_vip_rfm_analyze
+    @from datetime, @to datetime, @branch_no varchar(40), @vip_type nvarchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipRFMAnalysisVip') IS NOT NULL DROP TABLE ##RptVipRFMAnalysisVip;
+    EXEC dbo.pr_vip_rfm_fill @from, @to, @branch_no;
+    SELECT r.card_id, v.vip_name, v.vip_sex, v.mobile, r.r_flag, r.f_flag, r.m_flag, r.vip_type
+    INTO ##RptVipRFMAnalysisVip
+    FROM ##vip_rfm r INNER JOIN t_rm_vip_info v ON v.card_id = r.card_id
+    WHERE r.vip_type LIKE ISNULL(@vip_type, '%') OR (r.r_flag + r.f_flag + r.m_flag) LIKE ISNULL(@vip_type, '%');
+    DROP TABLE ##vip_rfm;
+END
+GO
+
+-- pr_vip_rfm_veidoo_analyze: per member type (rfm_model), how its members spread over five bands of one measure
+-- (@st_veidoo 'R' days since the latest purchase, 'F' receipts, else 'M' amount), each band @st_value wide (1 when
+-- not a positive number): the members in the first band .. the fourth (one_lnum, tow_lnum, three_lnum,
+-- four_lnum) and beyond (five_above_lnum), each with its share of the type; into ##RptVipRFMAnalysisLatitude.
+CREATE PROCEDURE dbo.pr_vip_rfm_veidoo_analyze
+    @from datetime, @to datetime, @branch_no varchar(40), @st_veidoo varchar(10), @st_value varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @step numeric(16,4);
+    SET @step = CASE WHEN ISNUMERIC(ISNULL(@st_value, '')) = 1 AND CAST(@st_value AS numeric(16,4)) > 0 THEN CAST(@st_value AS numeric(16,4)) ELSE 1 END;
+    IF OBJECT_ID('tempdb..##RptVipRFMAnalysisLatitude') IS NOT NULL DROP TABLE ##RptVipRFMAnalysisLatitude;
+    EXEC dbo.pr_vip_rfm_fill @from, @to, @branch_no;
+    SELECT vip_type, FLOOR((CASE UPPER(ISNULL(@st_veidoo, 'M')) WHEN 'R' THEN r_val WHEN 'F' THEN f_val - 1 ELSE m_val END) / @step) AS band
+    INTO #bands FROM ##vip_rfm;
+    SELECT vip_type AS rfm_model,
+           CAST(SUM(CASE WHEN band <= 0 THEN 1 ELSE 0 END) AS numeric(16,4)) AS one_lnum,
+           CAST(ROUND(SUM(CASE WHEN band <= 0 THEN 1 ELSE 0 END) * 1.0 / COUNT(1), 4) AS numeric(16,4)) AS one_lnum_percent,
+           CAST(SUM(CASE WHEN band = 1 THEN 1 ELSE 0 END) AS numeric(16,4)) AS tow_lnum,
+           CAST(ROUND(SUM(CASE WHEN band = 1 THEN 1 ELSE 0 END) * 1.0 / COUNT(1), 4) AS numeric(16,4)) AS tow_lnum_percent,
+           CAST(SUM(CASE WHEN band = 2 THEN 1 ELSE 0 END) AS numeric(16,4)) AS three_lnum,
+           CAST(ROUND(SUM(CASE WHEN band = 2 THEN 1 ELSE 0 END) * 1.0 / COUNT(1), 4) AS numeric(16,4)) AS three_lnum_percent,
+           CAST(SUM(CASE WHEN band = 3 THEN 1 ELSE 0 END) AS numeric(16,4)) AS four_lnum,
+           CAST(ROUND(SUM(CASE WHEN band = 3 THEN 1 ELSE 0 END) * 1.0 / COUNT(1), 4) AS numeric(16,4)) AS four_lnum_percent,
+           CAST(SUM(CASE WHEN band >= 4 THEN 1 ELSE 0 END) AS numeric(16,4)) AS five_above_lnum,
+           CAST(ROUND(SUM(CASE WHEN band >= 4 THEN 1 ELSE 0 END) * 1.0 / COUNT(1), 4) AS numeric(16,4)) AS five_above_lnum_percent
+    INTO ##RptVipRFMAnalysisLatitude
+    FROM #bands GROUP BY vip_type;
+    DROP TABLE #bands;
+    DROP TABLE ##vip_rfm;
+END
+GO
+
+-- pr_rptvipsaleanalysis: per store (LIKE @branch_no; a store's members are those of its cards): its members
+-- (vip_qty), those who bought nothing in the @numDays days up to @endDate (vip_lost_qty), the cards made between
+-- @beginDate and @endDate (vip_add_qty), the members with at least @numCi receipts in the @numMonths months up to
+-- @endDate (vip_setci_qty) and with at least @numMonery spent in the @numMonths1 months up to it (vip_setamt_qty),
+-- the store's sales amount and receipts in the period (sum_amt, sum_count), the members' part of them (vip_amt,
+-- vip_count) and its share (vip_amt_rate, vip_count_rate). A blank number leaves its figure at 0. Into
+-- ##rptvipsaleanalysis.
+CREATE PROCEDURE dbo.pr_rptvipsaleanalysis
+    @branch_no varchar(40), @beginDate datetime, @endDate datetime, @numDays varchar(20), @numMonths varchar(20),
+    @numCi varchar(20), @numMonths1 varchar(20), @numMonery varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @days int, @months int, @ci int, @months1 int, @money numeric(16,4);
+    SET @days = CASE WHEN ISNUMERIC(ISNULL(@numDays, '')) = 1 THEN CAST(@numDays AS int) ELSE NULL END;
+    SET @months = CASE WHEN ISNUMERIC(ISNULL(@numMonths, '')) = 1 THEN CAST(@numMonths AS int) ELSE NULL END;
+    SET @ci = CASE WHEN ISNUMERIC(ISNULL(@numCi, '')) = 1 THEN CAST(@numCi AS int) ELSE NULL END;
+    SET @months1 = CASE WHEN ISNUMERIC(ISNULL(@numMonths1, '')) = 1 THEN CAST(@numMonths1 AS int) ELSE NULL END;
+    SET @money = CASE WHEN ISNUMERIC(ISNULL(@numMonery, '')) = 1 THEN CAST(@numMonery AS numeric(16,4)) ELSE NULL END;
+    IF OBJECT_ID('tempdb..##rptvipsaleanalysis') IS NOT NULL DROP TABLE ##rptvipsaleanalysis;
+    SELECT LEFT(a.branch_no, 4) AS branch_no, ISNULL(a.card_id, '') AS card_id, a.flow_no,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #sales
+    FROM t_rm_saleflow a WHERE a.oper_date >= @beginDate AND a.oper_date <= @endDate AND a.branch_no LIKE ISNULL(@branch_no, '%');
+    SELECT LEFT(ISNULL(v.branch_no, ''), 4) AS branch_no, v.card_id, v.oper_date,
+           (SELECT MAX(a.oper_date) FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date <= @endDate) AS last_buy,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date <= @endDate
+              AND a.oper_date > DATEADD(month, -ISNULL(@months, 0), @endDate)) AS ci,
+           (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) FROM t_rm_saleflow a
+             WHERE a.card_id = v.card_id AND a.oper_date <= @endDate AND a.oper_date > DATEADD(month, -ISNULL(@months1, 0), @endDate)) AS amt
+    INTO #members
+    FROM t_rm_vip_info v WHERE ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%');
+    SELECT b.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info x WHERE x.branch_no = b.branch_no) AS branch_name,
+           CAST((SELECT COUNT(1) FROM #members m WHERE m.branch_no = b.branch_no) AS numeric(16,4)) AS vip_qty,
+           CAST(CASE WHEN @days IS NULL THEN 0 ELSE (SELECT COUNT(1) FROM #members m WHERE m.branch_no = b.branch_no
+                AND (m.last_buy IS NULL OR m.last_buy <= DATEADD(day, -@days, @endDate))) END AS numeric(16,4)) AS vip_lost_qty,
+           CAST((SELECT COUNT(1) FROM #members m WHERE m.branch_no = b.branch_no AND m.oper_date >= @beginDate AND m.oper_date <= @endDate) AS numeric(16,4)) AS vip_add_qty,
+           CAST(CASE WHEN @ci IS NULL OR @months IS NULL THEN 0 ELSE (SELECT COUNT(1) FROM #members m WHERE m.branch_no = b.branch_no AND m.ci >= @ci) END AS numeric(16,4)) AS vip_setci_qty,
+           CAST(CASE WHEN @money IS NULL OR @months1 IS NULL THEN 0 ELSE (SELECT COUNT(1) FROM #members m WHERE m.branch_no = b.branch_no AND ISNULL(m.amt, 0) >= @money) END AS numeric(16,4)) AS vip_setamt_qty,
+           CAST(ISNULL((SELECT SUM(amt) FROM #sales s WHERE s.branch_no = b.branch_no), 0) AS numeric(16,4)) AS sum_amt,
+           CAST(ISNULL((SELECT SUM(amt) FROM #sales s WHERE s.branch_no = b.branch_no AND s.card_id <> ''), 0) AS numeric(16,4)) AS vip_amt,
+           CAST((SELECT COUNT(DISTINCT flow_no) FROM #sales s WHERE s.branch_no = b.branch_no) AS numeric(16,4)) AS sum_count,
+           CAST((SELECT COUNT(DISTINCT flow_no) FROM #sales s WHERE s.branch_no = b.branch_no AND s.card_id <> '') AS numeric(16,4)) AS vip_count
+    INTO #rows
+    FROM (SELECT branch_no FROM #sales UNION SELECT branch_no FROM #members) b;
+    SELECT branch_no, branch_name, vip_qty, vip_lost_qty, vip_add_qty, vip_setci_qty, vip_setamt_qty, sum_amt, vip_amt,
+           CAST(CASE WHEN sum_amt = 0 THEN 0 ELSE ROUND(vip_amt / sum_amt, 4) END AS numeric(16,4)) AS vip_amt_rate,
+           sum_count, vip_count,
+           CAST(CASE WHEN sum_count = 0 THEN 0 ELSE ROUND(vip_count / sum_count, 4) END AS numeric(16,4)) AS vip_count_rate
+    INTO ##rptvipsaleanalysis
+    FROM #rows;
+    DROP TABLE #sales;
+    DROP TABLE #members;
+    DROP TABLE #rows;
+END
+GO
+
+-- pr_salesman_sales_analysis: per store (LIKE @branch_no) and salesman of the sale (LIKE @sale_man_list) between
+-- @from and @to: the days sold on (in_sale_day), amount and amount per such day, receipts (cust_num), quantity
+-- (item_num), members served (vip_num), profit (amount less quantity at cost), returned amount (ret_amt), the
+-- share of the store's amount (sale_branch_rate), returns over sales (ret_rate), amount and quantity per receipt
+-- (cust_price, cust_item_avg) and profit over amount (profit_rate); into ##RptVipSalemanSaleAnalysis.
+CREATE PROCEDURE dbo.pr_salesman_sales_analysis
+    @from datetime, @to datetime, @branch_no varchar(40), @sale_man_list varchar(400)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipSalemanSaleAnalysis') IS NOT NULL DROP TABLE ##RptVipSalemanSaleAnalysis;
+    SELECT LEFT(a.branch_no, 4) AS branch_no, ISNULL(a.sale_man, '') AS sale_id, a.flow_no, ISNULL(a.card_id, '') AS card_id, a.sell_way,
+           CONVERT(varchar(10), a.oper_date, 120) AS sale_day,
+           CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END AS qty,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -(a.sale_money - a.sale_qnty * ISNULL(a.cost_price, 0))
+                ELSE a.sale_money - a.sale_qnty * ISNULL(a.cost_price, 0) END AS profit
+    INTO #lines
+    FROM t_rm_saleflow a
+    WHERE a.oper_date >= @from AND a.oper_date <= @to AND a.branch_no LIKE ISNULL(@branch_no, '%');
+    SELECT branch_no, SUM(amt) AS amt INTO #branch FROM #lines GROUP BY branch_no;
+    SELECT l.branch_no, l.sale_id, COUNT(DISTINCT l.sale_day) AS days, SUM(l.amt) AS amt, COUNT(DISTINCT l.flow_no) AS num, SUM(l.qty) AS qty,
+           COUNT(DISTINCT CASE WHEN l.card_id <> '' THEN l.card_id END) AS vips, SUM(l.profit) AS profit,
+           -SUM(CASE WHEN l.sell_way = 'B' THEN l.amt ELSE 0 END) AS ret, SUM(CASE WHEN l.sell_way = 'B' THEN 0 ELSE l.amt END) AS sold
+    INTO #g
+    FROM #lines l WHERE l.sale_id LIKE ISNULL(@sale_man_list, '%')
+    GROUP BY l.branch_no, l.sale_id;
+    SELECT g.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = g.branch_no) AS branch_name,
+           g.sale_id, (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = g.sale_id) AS sale_name,
+           CAST(g.days AS int) AS in_sale_day, CAST(g.amt AS numeric(16,4)) AS sale_amt,
+           CAST(CASE WHEN g.days = 0 THEN 0 ELSE g.amt / g.days END AS numeric(16,4)) AS day_sale_amt,
+           CAST(g.num AS numeric(16,4)) AS cust_num, CAST(g.qty AS numeric(16,4)) AS item_num, CAST(g.vips AS numeric(16,4)) AS vip_num,
+           CAST(g.profit AS numeric(16,4)) AS profit_amt, CAST(g.ret AS numeric(16,4)) AS ret_amt,
+           CAST(CASE WHEN ISNULL(b.amt, 0) = 0 THEN 0 ELSE ROUND(g.amt / b.amt, 4) END AS numeric(16,4)) AS sale_branch_rate,
+           CAST(CASE WHEN g.sold = 0 THEN 0 ELSE ROUND(g.ret / g.sold, 4) END AS numeric(16,4)) AS ret_rate,
+           CAST(CASE WHEN g.num = 0 THEN 0 ELSE g.amt / g.num END AS numeric(16,4)) AS cust_price,
+           CAST(CASE WHEN g.num = 0 THEN 0 ELSE g.qty / g.num END AS numeric(16,4)) AS cust_item_avg,
+           CAST(CASE WHEN g.amt = 0 THEN 0 ELSE ROUND(g.profit / g.amt, 4) END AS numeric(16,4)) AS profit_rate
+    INTO ##RptVipSalemanSaleAnalysis
+    FROM #g g LEFT JOIN #branch b ON b.branch_no = g.branch_no;
+    DROP TABLE #lines;
+    DROP TABLE #branch;
+    DROP TABLE #g;
+END
+GO
+
+-- pr_vip_sale_target_analyse: the salesmen's targets (t_vip_saleman_target) of the kind @plan_type ('W' whole
+-- sales, 'B' a brand, 'C' a class, 'I' an item, the project LIKE @project_no when given) and time type
+-- @time_type ('d' a day 'yyyy-MM-dd', 'w' the week starting on that day, 'm' a month 'yyyy-MM') whose period
+-- starts between @from and @to, of a store LIKE @branch_no and a salesman LIKE @sale_id: the target amount and
+-- profit beside what the salesman sold in that store in the period (of that project), amount and profit (amount
+-- less quantity at cost), with the share reached; into ##RptVipSaleManSalePlanAnalysis.
+CREATE PROCEDURE dbo.pr_vip_sale_target_analyse
+    @from datetime, @to datetime, @time_type varchar(10), @branch_no varchar(40), @sale_id varchar(40), @plan_type varchar(10), @project_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipSaleManSalePlanAnalysis') IS NOT NULL DROP TABLE ##RptVipSaleManSalePlanAnalysis;
+    SELECT t.*, CONVERT(datetime, CASE LOWER(t.time_type) WHEN 'm' THEN LEFT(t.plan_time, 7) + '-01' ELSE LEFT(t.plan_time, 10) END) AS p_begin
+    INTO #targets
+    FROM t_vip_saleman_target t
+    WHERE LOWER(ISNULL(t.time_type, '')) = LOWER(ISNULL(@time_type, '')) AND ISNULL(t.plan_type, '') = ISNULL(@plan_type, '')
+      AND ISNULL(t.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(t.sale_id, '') LIKE ISNULL(@sale_id, '%')
+      AND (@project_no IS NULL OR ISNULL(t.project_no, '') LIKE @project_no);
+    DELETE FROM #targets WHERE p_begin < CONVERT(datetime, CONVERT(varchar(10), @from, 120)) OR p_begin > @to;
+    SELECT t.time_type, t.plan_time, t.branch_no, ISNULL(t.branch_name, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = t.branch_no)) AS branch_name,
+           t.sale_id, ISNULL(t.sale_name, (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = t.sale_id)) AS sale_name,
+           t.plan_type, t.project_no, t.project_name, CAST(ISNULL(t.total_money, 0) AS numeric(16,4)) AS total_money,
+           CAST(ISNULL(t.total_profit, 0) AS numeric(16,4)) AS total_profit, t.memo,
+           CAST(ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END)
+                 FROM t_rm_saleflow a INNER JOIN t_bd_item_info i ON i.item_no = a.item_no
+                 WHERE a.sale_man = t.sale_id AND a.branch_no LIKE ISNULL(t.branch_no, '') + '%' AND a.oper_date >= t.p_begin
+                   AND a.oper_date < CASE LOWER(t.time_type) WHEN 'm' THEN DATEADD(month, 1, t.p_begin) WHEN 'w' THEN DATEADD(day, 7, t.p_begin) ELSE DATEADD(day, 1, t.p_begin) END
+                   AND (t.plan_type = 'W' OR (t.plan_type = 'I' AND a.item_no = t.project_no) OR (t.plan_type = 'B' AND i.item_brand = t.project_no)
+                        OR (t.plan_type = 'C' AND i.item_clsno LIKE t.project_no + '%'))), 0) AS numeric(16,4)) AS complete_money,
+           CAST(ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -(a.sale_money - a.sale_qnty * ISNULL(a.cost_price, 0)) ELSE a.sale_money - a.sale_qnty * ISNULL(a.cost_price, 0) END)
+                 FROM t_rm_saleflow a INNER JOIN t_bd_item_info i ON i.item_no = a.item_no
+                 WHERE a.sale_man = t.sale_id AND a.branch_no LIKE ISNULL(t.branch_no, '') + '%' AND a.oper_date >= t.p_begin
+                   AND a.oper_date < CASE LOWER(t.time_type) WHEN 'm' THEN DATEADD(month, 1, t.p_begin) WHEN 'w' THEN DATEADD(day, 7, t.p_begin) ELSE DATEADD(day, 1, t.p_begin) END
+                   AND (t.plan_type = 'W' OR (t.plan_type = 'I' AND a.item_no = t.project_no) OR (t.plan_type = 'B' AND i.item_brand = t.project_no)
+                        OR (t.plan_type = 'C' AND i.item_clsno LIKE t.project_no + '%'))), 0) AS numeric(16,4)) AS complete_profit
+    INTO #rows
+    FROM #targets t;
+    SELECT time_type, plan_time, branch_no, branch_name, sale_id, sale_name, plan_type, project_no, project_name,
+           total_money, complete_money, CAST(CASE WHEN total_money = 0 THEN 0 ELSE ROUND(complete_money / total_money, 4) END AS numeric(16,4)) AS complete_money_rate,
+           total_profit, complete_profit, CAST(CASE WHEN total_profit = 0 THEN 0 ELSE ROUND(complete_profit / total_profit, 4) END AS numeric(16,4)) AS complete_profit_rate,
+           memo
+    INTO ##RptVipSaleManSalePlanAnalysis
+    FROM #rows;
+    DROP TABLE #targets;
+    DROP TABLE #rows;
+END
+GO

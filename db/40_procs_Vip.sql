@@ -1484,3 +1484,204 @@ BEGIN
     DROP TABLE #rows;
 END
 GO
+
+-- pr_vip_gmoperid_freq: the buying frequency of each salesman's members (salesman LIKE @sale_id) between
+-- @beginDate and @endDate, as Vip/RptVipPurchaseFrequencyFSumAppService.cs computes it for all members: receipts
+-- per buying member (num_freq) and the members at or above it (num_card_g) and below it (num_card_d); and the same
+-- for all the members of the salesman's store (num_branch_freq, num_branch_g, num_branch_d). Into
+-- ##RptVipPurchaseFrequency.
+CREATE PROCEDURE dbo.pr_vip_gmoperid_freq
+    @beginDate datetime, @endDate datetime, @sale_id varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipPurchaseFrequency') IS NOT NULL DROP TABLE ##RptVipPurchaseFrequency;
+    SELECT a.card_id, ISNULL(v.sale_id, '') AS sale_id, ISNULL(v.branch_no, '') AS branch_no, COUNT(DISTINCT a.flow_no) AS buys
+    INTO #buys
+    FROM t_rm_saleflow a INNER JOIN t_rm_vip_info v ON v.card_id = a.card_id
+    WHERE a.oper_date >= @beginDate AND a.oper_date <= @endDate
+    GROUP BY a.card_id, v.sale_id, v.branch_no;
+    SELECT s.sale_id, s.sale_name, s.branch_no,
+           CAST(CASE WHEN COUNT(b.card_id) = 0 THEN 0 ELSE SUM(b.buys) * 1.0 / COUNT(b.card_id) END AS numeric(16,2)) AS num_freq,
+           CAST((SELECT CASE WHEN COUNT(1) = 0 THEN 0 ELSE SUM(x.buys) * 1.0 / COUNT(1) END FROM #buys x WHERE x.branch_no = s.branch_no) AS numeric(16,2)) AS num_branch_freq
+    INTO #freq
+    FROM t_rm_saleman s LEFT JOIN #buys b ON b.sale_id = s.sale_id
+    WHERE s.sale_id LIKE ISNULL(@sale_id, '%')
+    GROUP BY s.sale_id, s.sale_name, s.branch_no;
+    SELECT f.sale_id, f.sale_name, f.num_freq,
+           (SELECT COUNT(1) FROM #buys x WHERE x.sale_id = f.sale_id AND x.buys >= f.num_freq) AS num_card_g,
+           (SELECT COUNT(1) FROM #buys x WHERE x.sale_id = f.sale_id AND x.buys < f.num_freq) AS num_card_d,
+           f.num_branch_freq,
+           (SELECT COUNT(1) FROM #buys x WHERE x.branch_no = f.branch_no AND x.buys >= f.num_branch_freq) AS num_branch_g,
+           (SELECT COUNT(1) FROM #buys x WHERE x.branch_no = f.branch_no AND x.buys < f.num_branch_freq) AS num_branch_d
+    INTO ##RptVipPurchaseFrequency
+    FROM #freq f;
+    DROP TABLE #buys;
+    DROP TABLE #freq;
+END
+GO
+
+-- pr_certificate_use_analysis: per coupon kind (t_rm_giftcert_baseinfo: cert_code LIKE @gift_type_id, its type
+-- cert_type = @type_flag when given) of the coupons of plans LIKE @vmplan_no: the coupons handed out between
+-- @from and @to (send_num, by oper_date) and used then (use_num: status '3', by pay_date), the amount used
+-- (use_amt) and the sales of the receipts they were used on (sale_amt), the stores they were used in
+-- (branch_num), the members they went to (send_cust_num), who used them (use_cust_num) and who did not
+-- (notuse_vip_num). A kind limited to a class (cert_clsno) is a class coupon (limit_goods 1, limit_goodstype 'C').
+-- Into ##RptVipGiftCertificateUseAnalysis.
+CREATE PROCEDURE dbo.pr_certificate_use_analysis
+    @from datetime, @to datetime, @gift_type_id varchar(40), @type_flag varchar(10), @vmplan_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipGiftCertificateUseAnalysis') IS NOT NULL DROP TABLE ##RptVipGiftCertificateUseAnalysis;
+    SELECT c.* INTO #certs FROM t_rm_gift_certificate c
+    WHERE ISNULL(c.cert_code, '') LIKE ISNULL(@gift_type_id, '%') AND ISNULL(c.plan_no, '') LIKE ISNULL(@vmplan_no, '%')
+      AND ((c.oper_date >= @from AND c.oper_date <= @to) OR (c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to));
+    SELECT b.cert_code AS gifttype_id, b.memo AS gifttype_name,
+           CASE WHEN ISNULL(b.cert_clsno, '') = '' THEN 0 ELSE 1 END AS limit_goods,
+           CASE WHEN ISNULL(b.cert_clsno, '') = '' THEN '' ELSE 'C' END AS limit_goodstype,
+           CAST((SELECT COUNT(1) FROM #certs c WHERE c.cert_code = b.cert_code AND c.oper_date >= @from AND c.oper_date <= @to) AS numeric(16,4)) AS send_num,
+           CAST((SELECT COUNT(1) FROM #certs c WHERE c.cert_code = b.cert_code AND c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to) AS numeric(16,4)) AS use_num,
+           CAST(ISNULL((SELECT SUM(c.gift_money) FROM #certs c WHERE c.cert_code = b.cert_code AND c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to), 0) AS numeric(16,4)) AS use_amt,
+           CAST(ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) FROM t_rm_saleflow a
+                  WHERE a.flow_no IN (SELECT c.flow_no FROM #certs c WHERE c.cert_code = b.cert_code AND c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to)), 0) AS numeric(16,4)) AS sale_amt,
+           CAST((SELECT COUNT(DISTINCT c.pay_branch) FROM #certs c WHERE c.cert_code = b.cert_code AND c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to) AS numeric(16,4)) AS branch_num,
+           CAST((SELECT COUNT(DISTINCT c.card_id) FROM #certs c WHERE c.cert_code = b.cert_code AND ISNULL(c.card_id, '') <> '' AND c.oper_date >= @from AND c.oper_date <= @to) AS numeric(16,4)) AS send_cust_num,
+           CAST((SELECT COUNT(DISTINCT c.card_id) FROM #certs c WHERE c.cert_code = b.cert_code AND ISNULL(c.card_id, '') <> '' AND c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to) AS numeric(16,4)) AS use_cust_num,
+           CAST((SELECT COUNT(DISTINCT c.card_id) FROM #certs c WHERE c.cert_code = b.cert_code AND ISNULL(c.card_id, '') <> '' AND c.oper_date >= @from AND c.oper_date <= @to
+                   AND NOT EXISTS (SELECT 1 FROM #certs u WHERE u.cert_code = c.cert_code AND u.card_id = c.card_id AND u.status = '3')) AS numeric(16,4)) AS notuse_vip_num
+    INTO ##RptVipGiftCertificateUseAnalysis
+    FROM t_rm_giftcert_baseinfo b
+    WHERE b.cert_code LIKE ISNULL(@gift_type_id, '%') AND (ISNULL(@type_flag, '') = '' OR b.cert_type = @type_flag)
+      AND EXISTS (SELECT 1 FROM #certs c WHERE c.cert_code = b.cert_code);
+    DROP TABLE #certs;
+END
+GO
+
+-- pr_rm_vgsheet_query: the members a repurchase plan (t_vip_repurchase_plan_master, @plan_no; '' or NULL all
+-- plans) reached: members of a store LIKE @branch_no, card id, card number and card type LIKE the given patterns,
+-- who bought in the plan's period and between @beginDate and @endDate at least purchase_num times (1 when not
+-- set) for at least chk_amt (0 when not set): plan, member, phone, area (live_place), amount (pay_nums) and
+-- receipts (consume_count) as text, and whether the plan's coupons went to them (is_send 是/否, LIKE @isSend).
+-- Into ##RptVGSheetQuery.
+CREATE PROCEDURE dbo.pr_rm_vgsheet_query
+    @plan_no varchar(40), @branch_no varchar(40), @card_id varchar(40), @card_no varchar(40), @card_type varchar(40),
+    @beginDate datetime, @endDate datetime, @isSend nvarchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVGSheetQuery') IS NOT NULL DROP TABLE ##RptVGSheetQuery;
+    SELECT p.plan_no, p.plan_name, p.begin_date, p.end_date, v.card_id, v.card_no, v.vip_name, v.mobile AS phone, v.live_place AS pay_area, v.card_type,
+           ISNULL(p.purchase_num, 1) AS need_num, ISNULL(p.chk_amt, 0) AS need_amt,
+           (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date >= ISNULL(p.begin_date, @beginDate)
+              AND a.oper_date <= ISNULL(p.end_date, @endDate) AND a.oper_date >= @beginDate AND a.oper_date <= @endDate) AS buys,
+           ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) FROM t_rm_saleflow a
+              WHERE a.card_id = v.card_id AND a.oper_date >= ISNULL(p.begin_date, @beginDate) AND a.oper_date <= ISNULL(p.end_date, @endDate)
+                AND a.oper_date >= @beginDate AND a.oper_date <= @endDate), 0) AS amt,
+           CASE WHEN EXISTS (SELECT 1 FROM t_rm_gift_certificate c WHERE c.plan_no = p.plan_no AND c.card_id = v.card_id) THEN N'是' ELSE N'否' END AS is_send
+    INTO #reached
+    FROM t_vip_repurchase_plan_master p CROSS JOIN t_rm_vip_info v
+    WHERE (ISNULL(@plan_no, '') = '' OR p.plan_no = @plan_no)
+      AND ISNULL(v.branch_no, '') LIKE ISNULL(@branch_no, '%') AND v.card_id LIKE ISNULL(@card_id, '%')
+      AND ISNULL(v.card_no, '') LIKE ISNULL(@card_no, '%') AND ISNULL(v.card_type, '') LIKE ISNULL(@card_type, '%')
+      AND (ISNULL(p.vip_type, '') = '' OR p.vip_type = v.card_type);
+    SELECT plan_no, plan_name, card_no, vip_name, begin_date, end_date, phone, pay_area,
+           CONVERT(varchar(30), CAST(amt AS numeric(16,2))) AS pay_nums, card_id, CONVERT(varchar(30), buys) AS consume_count, is_send, card_type
+    INTO ##RptVGSheetQuery
+    FROM #reached
+    WHERE buys > 0 AND buys >= need_num AND amt >= need_amt AND is_send LIKE ISNULL(@isSend, '%');
+    DROP TABLE #reached;
+END
+GO
+
+-- pr_rm_vipsave_plan: what stored value brings (@rpt_type '0', the only kind asked for): of the recharges between
+-- @begin_date and @end_date (t_rm_vip_savelist oper_type '4', db_flag 1) at stores LIKE @branch_no of an area LIKE
+-- @branch_area, by operators LIKE @oper_id, on cards of a type LIKE @card_type: the amount and count recharged and
+-- the amount per recharge; what the recharging members bought in the period (sale_amt, receipts sale_cnt, amount
+-- per receipt sale_avg) and paid with stored value (consum_amt and consum_cnt: ledger oper_type '5', each with its
+-- sign), the stored-value share of the recharge and of the receipts as percent text (consum_per, consum_cnt_per),
+-- the stored-value amount per payment (consum_avg) and the rest of the buying per receipt (other_avg). One row
+-- into ##RptVipSavePlanReserveAnalysis.
+CREATE PROCEDURE dbo.pr_rm_vipsave_plan
+    @begin_date datetime, @end_date datetime, @branch_no varchar(40), @oper_id varchar(40), @card_type varchar(40),
+    @branch_area varchar(40), @rpt_type varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @recharge numeric(16,4), @recharge_cnt int, @sale numeric(16,4), @sale_cnt int, @consum numeric(16,4), @consum_cnt int;
+    IF OBJECT_ID('tempdb..##RptVipSavePlanReserveAnalysis') IS NOT NULL DROP TABLE ##RptVipSavePlanReserveAnalysis;
+    SELECT s.card_id, s.consum_amt
+    INTO #recharges
+    FROM t_rm_vip_savelist s
+         LEFT JOIN t_rm_vip_info v ON v.card_id = s.card_id
+         LEFT JOIN t_bd_branch_info b ON b.branch_no = LEFT(s.branch_no, 4)
+    WHERE s.oper_type = '4' AND s.db_flag = 1 AND s.ope_date >= @begin_date AND s.ope_date <= @end_date
+      AND ISNULL(s.branch_no, '') LIKE ISNULL(@branch_no, '%') AND ISNULL(s.oper_id, '') LIKE ISNULL(@oper_id, '%')
+      AND ISNULL(v.card_type, '') LIKE ISNULL(@card_type, '%') AND ISNULL(b.branch_clsno, '') LIKE ISNULL(@branch_area, '%');
+    SELECT @recharge = ISNULL(SUM(consum_amt), 0), @recharge_cnt = COUNT(1) FROM #recharges;
+    SELECT @sale = ISNULL(SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END), 0), @sale_cnt = COUNT(DISTINCT a.flow_no)
+    FROM t_rm_saleflow a WHERE a.oper_date >= @begin_date AND a.oper_date <= @end_date AND a.card_id IN (SELECT card_id FROM #recharges);
+    SELECT @consum = ISNULL(SUM(s.consum_amt * s.db_flag), 0), @consum_cnt = COUNT(1)
+    FROM t_rm_vip_savelist s WHERE s.oper_type = '5' AND s.ope_date >= @begin_date AND s.ope_date <= @end_date AND s.card_id IN (SELECT card_id FROM #recharges);
+    SELECT CAST(@recharge AS numeric(16,4)) AS recharge_amt, @recharge_cnt AS recharge_cnt,
+           CAST(CASE WHEN @recharge_cnt = 0 THEN 0 ELSE @recharge / @recharge_cnt END AS numeric(16,4)) AS recharge_avg,
+           CAST(@sale AS numeric(16,4)) AS sale_amt, CAST(@consum AS numeric(16,4)) AS consum_amt,
+           CONVERT(varchar(20), CAST(CASE WHEN @recharge = 0 THEN 0 ELSE @consum * 100 / @recharge END AS numeric(16,2))) + '%' AS consum_per,
+           @sale_cnt AS sale_cnt, @consum_cnt AS consum_cnt,
+           CONVERT(varchar(20), CAST(CASE WHEN @sale_cnt = 0 THEN 0 ELSE @consum_cnt * 100.0 / @sale_cnt END AS numeric(16,2))) + '%' AS consum_cnt_per,
+           CAST(CASE WHEN @sale_cnt = 0 THEN 0 ELSE @sale / @sale_cnt END AS numeric(16,4)) AS sale_avg,
+           CAST(CASE WHEN @consum_cnt = 0 THEN 0 ELSE @consum / @consum_cnt END AS numeric(16,4)) AS consum_avg,
+           CAST(CASE WHEN @sale_cnt = 0 THEN 0 ELSE (@sale - @consum) / @sale_cnt END AS numeric(16,4)) AS other_avg
+    INTO ##RptVipSavePlanReserveAnalysis;
+    DROP TABLE #recharges;
+END
+GO
+
+-- pr_vip_analysis_of_consumption: the members' part of each store's sales between @from and @to (stores LIKE
+-- @branch_no) of the items of a class, brand, code LIKE the patterns and a name containing @item_name ('' all),
+-- members in baby stages between @babyage_from and @babyage_to (stage codes; '' leaves that side open): the
+-- members who bought anything there (sum_vipnum) and these items (sale_vipnum), the amount, quantity and receipts
+-- in all and of members (sum_saleamt/vip_saleamt, sum_salenum/vip_salenum, sum_tradnum/vip_tradnum), the amount
+-- per receipt in all and of members (sum_sheetprice, vip_sheetprice) and the members whose card is of the store
+-- (branch_vipqty). Into ##RptVipConsumeAnalysis.
+CREATE PROCEDURE dbo.pr_vip_analysis_of_consumption
+    @from datetime, @to datetime, @branch_no varchar(40), @babyage_from varchar(40), @babyage_to varchar(40),
+    @item_clsno varchar(40), @item_brandno varchar(40), @item_no varchar(40), @item_name nvarchar(200)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF OBJECT_ID('tempdb..##RptVipConsumeAnalysis') IS NOT NULL DROP TABLE ##RptVipConsumeAnalysis;
+    SELECT LEFT(a.branch_no, 4) AS branch_no, ISNULL(a.card_id, '') AS card_id, a.flow_no,
+           CASE WHEN ISNULL(b.item_clsno, '') LIKE ISNULL(@item_clsno, '%') AND ISNULL(b.item_brand, '') LIKE ISNULL(@item_brandno, '%')
+                     AND a.item_no LIKE ISNULL(@item_no, '%') AND ISNULL(b.item_name, '') LIKE '%' + ISNULL(@item_name, '') + '%' THEN 1 ELSE 0 END AS hit,
+           CASE WHEN ISNULL(a.card_id, '') = '' THEN NULL ELSE dbo.fn_vip_baby_section(m.birth_flag, m.baby_birthday, m.pre_birthdate, @to) END AS section_id,
+           CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END AS qty,
+           CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+    INTO #lines
+    FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON b.item_no = a.item_no
+         LEFT JOIN t_rm_vip_info_spec_mombaby m ON m.card_id = a.card_id
+    WHERE a.oper_date >= @from AND a.oper_date <= @to AND a.branch_no LIKE ISNULL(@branch_no, '%');
+    UPDATE #lines SET card_id = '' WHERE card_id <> ''
+        AND ((ISNULL(@babyage_from, '') <> '' AND section_id < @babyage_from) OR (ISNULL(@babyage_to, '') <> '' AND section_id > @babyage_to));
+    SELECT l.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = l.branch_no) AS branch_name,
+           CAST(COUNT(DISTINCT CASE WHEN l.card_id <> '' THEN l.card_id END) AS numeric(16,4)) AS sum_vipnum,
+           CAST(COUNT(DISTINCT CASE WHEN l.card_id <> '' AND l.hit = 1 THEN l.card_id END) AS numeric(16,4)) AS sale_vipnum,
+           CAST(SUM(CASE WHEN l.hit = 1 THEN l.amt ELSE 0 END) AS numeric(16,4)) AS sum_saleamt,
+           CAST(SUM(CASE WHEN l.hit = 1 AND l.card_id <> '' THEN l.amt ELSE 0 END) AS numeric(16,4)) AS vip_saleamt,
+           CAST(SUM(CASE WHEN l.hit = 1 THEN l.qty ELSE 0 END) AS numeric(16,4)) AS sum_salenum,
+           CAST(SUM(CASE WHEN l.hit = 1 AND l.card_id <> '' THEN l.qty ELSE 0 END) AS numeric(16,4)) AS vip_salenum,
+           CAST(COUNT(DISTINCT CASE WHEN l.hit = 1 THEN l.flow_no END) AS numeric(16,4)) AS sum_tradnum,
+           CAST(COUNT(DISTINCT CASE WHEN l.hit = 1 AND l.card_id <> '' THEN l.flow_no END) AS numeric(16,4)) AS vip_tradnum,
+           CAST((SELECT COUNT(1) FROM t_rm_vip_info v WHERE v.branch_no = l.branch_no) AS numeric(16,4)) AS branch_vipqty
+    INTO #rows
+    FROM #lines l GROUP BY l.branch_no;
+    SELECT branch_no, branch_name, sum_vipnum, sale_vipnum, sum_saleamt, vip_saleamt, sum_salenum, vip_salenum, sum_tradnum, vip_tradnum,
+           CAST(CASE WHEN sum_tradnum = 0 THEN 0 ELSE sum_saleamt / sum_tradnum END AS numeric(16,4)) AS sum_sheetprice,
+           CAST(CASE WHEN vip_tradnum = 0 THEN 0 ELSE vip_saleamt / vip_tradnum END AS numeric(16,4)) AS vip_sheetprice,
+           branch_vipqty
+    INTO ##RptVipConsumeAnalysis
+    FROM #rows;
+    DROP TABLE #lines;
+    DROP TABLE #rows;
+END
+GO

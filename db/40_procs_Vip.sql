@@ -1685,3 +1685,74 @@ BEGIN
     DROP TABLE #rows;
 END
 GO
+
+-- pr_rpt_vip_portrait_analysis: one section of the member portrait of @card_id (Vip/RptVipPortraitAnalysis
+-- AppService.2.cs) between @beginDate and @endDate, by @rpt_id: 'portrait_base' the member's card and person,
+-- type, store, salesman and the period's receipts, amount, amount per receipt and latest purchase;
+-- 'portrait_sale' the items, top-level classes and brands the member bought most in the period (flag item, cls,
+-- brand; ten each by amount): code, name, quantity, amount, receipts; 'portrait_acc' the points now (acc_num less
+-- dec_num) and earned in all, the period's recharges and stored-value payments and the count cards held.
+-- @message says when the card is not a member's.
+CREATE PROCEDURE dbo.pr_rpt_vip_portrait_analysis
+    @rpt_id varchar(50), @card_id varchar(40), @beginDate datetime, @endDate datetime, @message varchar(2000) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    SET @message = '';
+    IF NOT EXISTS (SELECT 1 FROM t_rm_vip_info WHERE card_id = @card_id)
+        SET @message = '会员卡号不存在！';
+    IF @rpt_id = 'portrait_base'
+    BEGIN
+        SELECT v.card_id, v.card_no, v.vip_name, v.vip_sex, v.birthday, v.mobile, v.card_type,
+               (SELECT TOP 1 type_name FROM t_rm_vip_type t WHERE t.type_id = v.card_type) AS type_name,
+               v.branch_no, (SELECT TOP 1 branch_name FROM t_bd_branch_info b WHERE b.branch_no = v.branch_no) AS branch_name,
+               v.vip_start_date, v.sale_id, (SELECT TOP 1 sale_name FROM t_rm_saleman s WHERE s.sale_id = v.sale_id) AS sale_name,
+               (SELECT COUNT(DISTINCT a.flow_no) FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date >= @beginDate AND a.oper_date <= @endDate) AS consume_num,
+               CAST(ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) FROM t_rm_saleflow a
+                            WHERE a.card_id = v.card_id AND a.oper_date >= @beginDate AND a.oper_date <= @endDate), 0) AS numeric(16,4)) AS consume_amt,
+               CAST(ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) / NULLIF(COUNT(DISTINCT a.flow_no), 0)
+                            FROM t_rm_saleflow a WHERE a.card_id = v.card_id AND a.oper_date >= @beginDate AND a.oper_date <= @endDate), 0) AS numeric(16,4)) AS avg_amt,
+               (SELECT MAX(a.oper_date) FROM t_rm_saleflow a WHERE a.card_id = v.card_id) AS last_consume_date
+        FROM t_rm_vip_info v WHERE v.card_id = @card_id;
+    END
+    ELSE IF @rpt_id = 'portrait_sale'
+    BEGIN
+        SELECT a.item_no, ISNULL(LEFT(b.item_clsno, 2), '') AS cls, ISNULL(b.item_brand, '') AS brand, a.flow_no,
+               CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END AS qty,
+               CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END AS amt
+        INTO #lines
+        FROM t_rm_saleflow a INNER JOIN t_bd_item_info b ON b.item_no = a.item_no
+        WHERE a.card_id = @card_id AND a.oper_date >= @beginDate AND a.oper_date <= @endDate;
+        SELECT flag, code, name, sale_qty, sale_amt, sale_num FROM (
+            SELECT 'item' AS flag, l.item_no AS code, (SELECT TOP 1 item_name FROM t_bd_item_info i WHERE i.item_no = l.item_no) AS name,
+                   CAST(SUM(l.qty) AS numeric(16,4)) AS sale_qty, CAST(SUM(l.amt) AS numeric(16,4)) AS sale_amt, COUNT(DISTINCT l.flow_no) AS sale_num,
+                   ROW_NUMBER() OVER (ORDER BY SUM(l.amt) DESC, l.item_no) AS seq
+            FROM #lines l GROUP BY l.item_no
+            UNION ALL
+            SELECT 'cls', l.cls, (SELECT TOP 1 item_clsname FROM t_bd_item_cls c WHERE c.item_clsno = l.cls),
+                   CAST(SUM(l.qty) AS numeric(16,4)), CAST(SUM(l.amt) AS numeric(16,4)), COUNT(DISTINCT l.flow_no),
+                   ROW_NUMBER() OVER (ORDER BY SUM(l.amt) DESC, l.cls)
+            FROM #lines l GROUP BY l.cls
+            UNION ALL
+            SELECT 'brand', l.brand, (SELECT TOP 1 item_brandname FROM t_bd_item_brand d WHERE d.item_brand = l.brand),
+                   CAST(SUM(l.qty) AS numeric(16,4)), CAST(SUM(l.amt) AS numeric(16,4)), COUNT(DISTINCT l.flow_no),
+                   ROW_NUMBER() OVER (ORDER BY SUM(l.amt) DESC, l.brand)
+            FROM #lines l GROUP BY l.brand) x
+        WHERE seq <= 10
+        ORDER BY flag, seq;
+        DROP TABLE #lines;
+    END
+    ELSE IF @rpt_id = 'portrait_acc'
+    BEGIN
+        SELECT v.card_id, CAST(ISNULL(v.acc_num, 0) - ISNULL(v.dec_num, 0) AS numeric(16,4)) AS acc_num, CAST(ISNULL(v.acc_num, 0) AS numeric(16,4)) AS sum_acc_num,
+               CAST(ISNULL((SELECT SUM(s.consum_amt) FROM t_rm_vip_savelist s WHERE s.card_id = v.card_id AND s.oper_type = '4' AND s.db_flag = 1
+                            AND s.ope_date >= @beginDate AND s.ope_date <= @endDate), 0) AS numeric(16,4)) AS save_amt,
+               CAST(ISNULL((SELECT SUM(s.consum_amt * s.db_flag) FROM t_rm_vip_savelist s WHERE s.card_id = v.card_id AND s.oper_type = '5'
+                            AND s.ope_date >= @beginDate AND s.ope_date <= @endDate), 0) AS numeric(16,4)) AS consum_amt,
+               (SELECT COUNT(1) FROM t_rm_vip_stored st WHERE st.card_id = v.card_id AND st.approve_flag = '1') AS stored_num
+        FROM t_rm_vip_info v WHERE v.card_id = @card_id;
+    END
+    ELSE
+        SET @message = '未知的画像项目：' + ISNULL(@rpt_id, '');
+END
+GO

@@ -3680,6 +3680,18 @@ CREATE TABLE [dbo].[t_rm_vip_plusflow] (
     [sell_way] varchar(10) NULL
 );
 
+-- The items plus members pay a plus price for, as approved member plus-price plans (t_rm_vip_plusmaster, PL)
+-- give them (procedure pr_vip_plus_iteminfo_update): one row per plan and item while the plan is in force.
+CREATE TABLE [dbo].[t_rm_vip_plus_iteminfo] (
+    [sheet_no] varchar(40) NOT NULL,
+    [item_no] varchar(40) NOT NULL,
+    [plus_price] numeric(16,4) NULL,
+    [start_date] datetime NULL,
+    [end_date] datetime NULL,
+    [oper_date] datetime NULL,
+    CONSTRAINT [PK_t_rm_vip_plus_iteminfo] PRIMARY KEY ([sheet_no], [item_no])
+);
+
 CREATE TABLE [dbo].[t_rm_vip_plusinfo] (
     [limit_consume] numeric(16,4) NULL,
     [plus_no] varchar(40) NULL,

@@ -1756,3 +1756,196 @@ BEGIN
         SET @message = '未知的画像项目：' + ISNULL(@rpt_id, '');
 END
 GO
+
+-- pr_vip_plus_iteminfo_update: keeps the plus-price items (t_rm_vip_plus_iteminfo) in step with the member
+-- plus-price plan @sheet_no (Vip/PLAppService.cs). @update_type '1' (plan approved): the plan's items with their
+-- plus price and the plan's period replace what the plan gave before; '2' (plan stopped): the plan's items go;
+-- '3' (one line stopped): the item of the plan line @flow_id goes.
+CREATE PROCEDURE dbo.pr_vip_plus_iteminfo_update
+    @sheet_no varchar(40), @flow_id numeric(18,0), @update_type char(1)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    IF @update_type = '1'
+    BEGIN
+        DELETE FROM t_rm_vip_plus_iteminfo WHERE sheet_no = @sheet_no;
+        INSERT INTO t_rm_vip_plus_iteminfo (sheet_no, item_no, plus_price, start_date, end_date, oper_date)
+        SELECT d.sheet_no, d.item_no, MAX(d.plus_price), MAX(m.start_date), MAX(m.end_date), GETDATE()
+        FROM t_rm_vip_plusdetail d INNER JOIN t_rm_vip_plusmaster m ON m.sheet_no = d.sheet_no
+        WHERE d.sheet_no = @sheet_no AND ISNULL(d.item_no, '') <> ''
+        GROUP BY d.sheet_no, d.item_no;
+    END
+    ELSE IF @update_type = '2'
+        DELETE FROM t_rm_vip_plus_iteminfo WHERE sheet_no = @sheet_no;
+    ELSE IF @update_type = '3'
+        DELETE FROM t_rm_vip_plus_iteminfo
+        WHERE sheet_no = @sheet_no AND item_no IN (SELECT item_no FROM t_rm_vip_plusdetail WHERE sheet_no = @sheet_no AND flow_id = @flow_id);
+END
+GO
+
+-- pr_sale_man_plan_compute: the month's commissions of a salesman (@sale_id; '' or NULL all salesmen of the store
+-- @branch_no) for @year-@month (month_date 'yyyy-MM') into t_vip_saleman_deduct_result, replacing that month's
+-- rows. Per commission rule of the salesman (t_vip_saleman_deduct_set, or the store's rules, sale_id the store,
+-- when he has none): the month's figure (current_sum) is, by the rule type's way (t_vip_saleman_deduct_type):
+-- '0' (an amount per member) the cards he made that month, '1' (a rate per member) what his members bought that
+-- month, else (a fixed amount) what he sold that month; a figure under min_sale earns nothing; the tier
+-- (t_vip_saleman_deduct_detail of the rule) is the one whose start_goal..end_goal holds the figure (with
+-- ladder_flag '0' the first tier), and the commission (deduct_amt) is the figure times the tier's rate, or the
+-- rate itself for a fixed amount. @oper_id is who ran it.
+CREATE PROCEDURE dbo.pr_sale_man_plan_compute
+    @sale_id varchar(40), @branch_no varchar(40), @year varchar(4), @month varchar(2), @oper_id varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @from datetime, @to datetime, @month_date varchar(10);
+    SET @month_date = @year + '-' + RIGHT('0' + @month, 2);
+    SET @from = CONVERT(datetime, @month_date + '-01');
+    SET @to = DATEADD(month, 1, @from);
+    SELECT s.sale_id INTO #men FROM t_rm_saleman s
+    WHERE (ISNULL(@sale_id, '') <> '' AND s.sale_id = @sale_id) OR (ISNULL(@sale_id, '') = '' AND ISNULL(s.branch_no, '') LIKE ISNULL(@branch_no, '') + '%');
+    DELETE FROM t_vip_saleman_deduct_result WHERE month_date = @month_date AND sale_id IN (SELECT sale_id FROM #men);
+    SELECT m.sale_id, d.deduct_no, ISNULL(t.deduct_way, d.deduct_way) AS deduct_way, ISNULL(d.ladder_flag, '0') AS ladder_flag,
+           ISNULL(d.saleplan_flag, '0') AS saleplan_flag, d.saleplan_id, d.sale_id AS rule_owner,
+           CAST(CASE WHEN ISNUMERIC(ISNULL(d.min_sale, '')) = 1 THEN d.min_sale ELSE '0' END AS numeric(16,4)) AS min_sale,
+           CAST(CASE ISNULL(t.deduct_way, d.deduct_way)
+                WHEN '0' THEN (SELECT COUNT(1) FROM t_rm_vip_info v WHERE v.sale_id = m.sale_id AND v.oper_date >= @from AND v.oper_date < @to)
+                WHEN '1' THEN ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END)
+                                      FROM t_rm_saleflow a INNER JOIN t_rm_vip_info v ON v.card_id = a.card_id
+                                      WHERE v.sale_id = m.sale_id AND a.oper_date >= @from AND a.oper_date < @to), 0)
+                ELSE ISNULL((SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END)
+                             FROM t_rm_saleflow a WHERE a.sale_man = m.sale_id AND a.oper_date >= @from AND a.oper_date < @to), 0) END AS numeric(16,4)) AS current_sum
+    INTO #rules
+    FROM #men m
+         INNER JOIN t_vip_saleman_deduct_set d ON d.sale_id = m.sale_id
+              OR (d.sale_id = (SELECT TOP 1 branch_no FROM t_rm_saleman x WHERE x.sale_id = m.sale_id)
+                  AND NOT EXISTS (SELECT 1 FROM t_vip_saleman_deduct_set o WHERE o.sale_id = m.sale_id))
+         LEFT JOIN t_vip_saleman_deduct_type t ON t.deduct_no = d.deduct_no;
+    INSERT INTO t_vip_saleman_deduct_result (sale_id, month_date, deduct_no, ladder_flag, saleplan_flag, saleplan_id, start_goal, end_goal,
+                                             current_sum, deduct_num, deduct_rate, deduct_amt)
+    SELECT r.sale_id, @month_date, r.deduct_no, r.ladder_flag, r.saleplan_flag, r.saleplan_id,
+           CAST(CASE WHEN ISNUMERIC(ISNULL(g.start_goal, '')) = 1 THEN g.start_goal ELSE '0' END AS numeric(16,4)),
+           CAST(CASE WHEN ISNUMERIC(ISNULL(g.end_goal, '')) = 1 THEN g.end_goal ELSE '0' END AS numeric(16,4)),
+           r.current_sum, r.current_sum, ISNULL(g.deduct_rate, 0),
+           CASE WHEN r.current_sum < r.min_sale OR g.flow_id IS NULL THEN 0
+                WHEN r.deduct_way IN ('0', '1') THEN r.current_sum * ISNULL(g.deduct_rate, 0) ELSE ISNULL(g.deduct_rate, 0) END
+    FROM #rules r
+         LEFT JOIN t_vip_saleman_deduct_detail g ON g.flow_id = (
+             SELECT TOP 1 x.flow_id FROM t_vip_saleman_deduct_detail x
+             WHERE x.deduct_no = r.deduct_no AND x.sale_id = r.rule_owner
+               AND (r.ladder_flag = '0' OR (r.current_sum >= CAST(CASE WHEN ISNUMERIC(ISNULL(x.start_goal, '')) = 1 THEN x.start_goal ELSE '0' END AS numeric(16,4))
+                    AND (ISNUMERIC(ISNULL(x.end_goal, '')) = 0 OR r.current_sum < CAST(x.end_goal AS numeric(16,4)))))
+             ORDER BY x.flow_id);
+    DROP TABLE #men;
+    DROP TABLE #rules;
+END
+GO
+
+-- pr_vip_marketing_group_vip_fetch: the members of a member group (Vip/VipMarketingGroupAppService.2.cs): those
+-- meeting every filter of the group (t_vip_marketing_group_detail): 0002 the card type, 0013 the salesman (one
+-- code each), 0010 the card's store, 0016/0017 bought / bought nothing in the stores, 0020/0023 the items,
+-- 0021/0024 the classes, 0022/0025 the brands, 0029 bought the brands (codes separated by ';'; a purchase filter
+-- counts the purchases between value_text_from and value_text_to when given). Members of the login store only
+-- when stored value is managed by area (@is_vip_manage_by_area '1') and the store is not a head office (trade type
+-- '0'); a salesman logged in (@sale_flag '1') sees his own members. By @flag: '1' the members, and their count is
+-- the group's; '2' they get the tags @tag_ids (comma separated); '3' the members with a mobile; '4' they are shared
+-- out in card order among the salesmen @new_sale_id (comma separated).
+CREATE PROCEDURE dbo.pr_vip_marketing_group_vip_fetch
+    @group_no numeric(16,4), @login_branch_no varchar(40), @is_area_login bit, @is_vip_manage_by_area varchar(10),
+    @current_branch_trade_type varchar(10), @is_vip_only bit, @sale_flag varchar(10), @sale_id varchar(40), @oper_id varchar(40),
+    @flag varchar(10), @tag_ids varchar(4000) = NULL, @new_sale_id varchar(4000) = NULL
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @men int;
+    SELECT v.card_id, v.mobile, v.vip_name INTO #vips FROM t_rm_vip_info v
+    WHERE ISNULL(v.card_status, '0') = '0'
+      AND (ISNULL(@is_vip_manage_by_area, '0') <> '1' OR ISNULL(@current_branch_trade_type, '') = '0' OR ISNULL(v.branch_no, '') LIKE LEFT(ISNULL(@login_branch_no, ''), 4) + '%')
+      AND (ISNULL(@sale_flag, '0') <> '1' OR ISNULL(v.sale_id, '') = ISNULL(@sale_id, ''));
+    SELECT d.filter_no, ';' + ISNULL(d.value_list, '') + ';' AS codes,
+           CASE WHEN ISNULL(d.value_text_from, '') = '' THEN CONVERT(datetime, '1900-01-01') ELSE CONVERT(datetime, d.value_text_from) END AS d_from,
+           CASE WHEN ISNULL(d.value_text_to, '') = '' THEN CONVERT(datetime, '9999-01-01') ELSE DATEADD(day, 1, CONVERT(datetime, d.value_text_to)) END AS d_to
+    INTO #filters
+    FROM t_vip_marketing_group_detail d WHERE d.group_no = @group_no;
+    DELETE FROM #vips WHERE EXISTS (SELECT 1 FROM #filters f INNER JOIN t_rm_vip_info v ON v.card_id = #vips.card_id WHERE
+           (f.filter_no = '0002' AND f.codes <> ';;' AND ISNULL(v.card_type, '') <> REPLACE(f.codes, ';', ''))
+        OR (f.filter_no = '0013' AND f.codes <> ';;' AND ISNULL(v.sale_id, '') <> REPLACE(f.codes, ';', ''))
+        OR (f.filter_no = '0010' AND CHARINDEX(';' + ISNULL(v.branch_no, '') + ';', f.codes) = 0));
+    DELETE FROM #vips WHERE EXISTS (SELECT 1 FROM #filters f WHERE f.filter_no IN ('0016', '0020', '0021', '0022', '0029') AND NOT EXISTS (
+            SELECT 1 FROM t_rm_saleflow a INNER JOIN t_bd_item_info i ON i.item_no = a.item_no
+            WHERE a.card_id = #vips.card_id AND a.oper_date >= f.d_from AND a.oper_date < f.d_to AND ISNULL(a.sell_way, 'A') <> 'B'
+              AND ((f.filter_no = '0016' AND CHARINDEX(';' + LEFT(a.branch_no, 4) + ';', f.codes) > 0)
+                OR (f.filter_no = '0020' AND CHARINDEX(';' + a.item_no + ';', f.codes) > 0)
+                OR (f.filter_no = '0021' AND CHARINDEX(';' + ISNULL(i.item_clsno, '') + ';', f.codes) > 0)
+                OR (f.filter_no IN ('0022', '0029') AND CHARINDEX(';' + ISNULL(i.item_brand, '') + ';', f.codes) > 0))));
+    DELETE FROM #vips WHERE EXISTS (SELECT 1 FROM #filters f WHERE f.filter_no IN ('0017', '0023', '0024', '0025') AND EXISTS (
+            SELECT 1 FROM t_rm_saleflow a INNER JOIN t_bd_item_info i ON i.item_no = a.item_no
+            WHERE a.card_id = #vips.card_id AND a.oper_date >= f.d_from AND a.oper_date < f.d_to AND ISNULL(a.sell_way, 'A') <> 'B'
+              AND ((f.filter_no = '0017' AND CHARINDEX(';' + LEFT(a.branch_no, 4) + ';', f.codes) > 0)
+                OR (f.filter_no = '0023' AND CHARINDEX(';' + a.item_no + ';', f.codes) > 0)
+                OR (f.filter_no = '0024' AND CHARINDEX(';' + ISNULL(i.item_clsno, '') + ';', f.codes) > 0)
+                OR (f.filter_no = '0025' AND CHARINDEX(';' + ISNULL(i.item_brand, '') + ';', f.codes) > 0))));
+    IF @flag = '2'
+    BEGIN
+        DELETE FROM t_rm_vip_info_tag WHERE card_id IN (SELECT card_id FROM #vips)
+            AND tag_id IN (SELECT col FROM dbo.fn_split_STR(ISNULL(@tag_ids, ''), ','));
+        INSERT INTO t_rm_vip_info_tag (card_id, tag_id, oper_id, oper_date)
+        SELECT v.card_id, t.col, @oper_id, GETDATE() FROM #vips v CROSS JOIN dbo.fn_split_STR(ISNULL(@tag_ids, ''), ',') t WHERE ISNULL(t.col, '') <> '';
+    END
+    ELSE IF @flag = '4'
+    BEGIN
+        SELECT col AS sale_id, ROW_NUMBER() OVER (ORDER BY col) - 1 AS seq INTO #men FROM dbo.fn_split_STR(ISNULL(@new_sale_id, ''), ',') WHERE ISNULL(col, '') <> '';
+        SELECT @men = COUNT(1) FROM #men;
+        IF @men > 0
+            UPDATE t_rm_vip_info SET sale_id = m.sale_id, modify_oper = @oper_id, modify_date = GETDATE()
+            FROM t_rm_vip_info INNER JOIN (SELECT card_id, (ROW_NUMBER() OVER (ORDER BY card_id) - 1) % @men AS seq FROM #vips) x ON x.card_id = t_rm_vip_info.card_id
+                 INNER JOIN #men m ON m.seq = x.seq;
+        DROP TABLE #men;
+    END
+    ELSE IF @flag = '3'
+        SELECT card_id, mobile, vip_name FROM #vips WHERE ISNULL(mobile, '') <> '' ORDER BY card_id;
+    ELSE
+        SELECT card_id, mobile, vip_name FROM #vips ORDER BY card_id;
+    DROP TABLE #vips;
+    DROP TABLE #filters;
+END
+GO
+
+-- pr_vip_fa_plan_dumpvalue: pays the referral commissions of the result rows @datastr (flow numbers separated by
+-- '|', t_vip_fa_plan_result) not paid yet (Fa_status '0') into the referrers' stored value: each referrer's
+-- balance (plain here: the caller decodes it around the call) goes up by the rows' commission, a ledger row
+-- 分销提成转储值 (oper_type '4', db_flag 1, no amount paid) records it, and the rows are marked paid (Fa_status '1',
+-- fa_date, fa_flow_no a new 'FA' number) by @operid. @retval '1' and the number of rows paid in @retmessing; '0'
+-- and the reason when none could be paid.
+CREATE PROCEDURE dbo.pr_vip_fa_plan_dumpvalue
+    @datastr nvarchar(max), @operid nvarchar(40), @retval nvarchar(50) OUTPUT, @retmessing nvarchar(100) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @n int, @flow varchar(20), @branch varchar(40);
+    SELECT r.flow_no, r.referer_id, r.deduct_amt, r.branch_no INTO #due
+    FROM t_vip_fa_plan_result r INNER JOIN dbo.fn_split_STR(ISNULL(@datastr, ''), '|') t ON t.col = r.flow_no
+    WHERE ISNULL(r.Fa_status, '0') = '0' AND ISNULL(r.referer_id, '') <> ''
+      AND EXISTS (SELECT 1 FROM t_rm_vip_info v WHERE v.card_id = r.referer_id);
+    SELECT @n = COUNT(1) FROM #due;
+    IF @n = 0
+    BEGIN
+        SET @retval = '0';
+        SET @retmessing = N'没有可转储值的提成记录！';
+        RETURN;
+    END
+    SELECT TOP 1 @branch = ISNULL(branch_no, '0000') FROM #due;
+    EXEC dbo.pr_get_sheetno 'FA', @branch, @flow OUTPUT;
+    SELECT referer_id, SUM(ISNULL(deduct_amt, 0)) AS amt INTO #per FROM #due GROUP BY referer_id;
+    UPDATE t_rm_vip_info SET residual_amt = CAST(CAST(ISNULL(NULLIF(t_rm_vip_info.residual_amt, ''), '0') AS numeric(16,4)) + p.amt AS varchar(40)),
+           modify_oper = @operid, modify_date = GETDATE()
+    FROM t_rm_vip_info INNER JOIN #per p ON p.referer_id = t_rm_vip_info.card_id;
+    INSERT INTO t_rm_vip_savelist (card_id, card_no, card_type, branch_no, flow_no, db_flag, consum_amt, remain_amt, oper_des, oper_type, oper_id, ope_date, memo, sale_qty, real_amt, com_flag, pay_num)
+    SELECT v.card_id, v.card_no, v.card_type, @branch, @flow, 1, p.amt, CAST(v.residual_amt AS numeric(16,4)), N'分销提成转储值', '4', @operid, GETDATE(), N'分销提成', 0, 0, '0', 0
+    FROM #per p INNER JOIN t_rm_vip_info v ON v.card_id = p.referer_id;
+    UPDATE t_vip_fa_plan_result SET Fa_status = '1', fa_date = GETDATE(), fa_flow_no = @flow WHERE flow_no IN (SELECT flow_no FROM #due);
+    SET @retval = '1';
+    SET @retmessing = CAST(@n AS nvarchar(20));
+    DROP TABLE #due;
+    DROP TABLE #per;
+END
+GO

@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Entity
     /// </summary>
     public class VipMarketingGroupAllocationSalemanRequest : VipMarketingGroupVipsFetchRequest
     {
-        public string new_sale_id { get; set; }
+        public System.Collections.Generic.List<string> new_sale_id { get; set; }
     }
 
     /// <summary>

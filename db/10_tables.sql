@@ -3807,7 +3807,9 @@ CREATE TABLE [dbo].[t_rm_vip_savelist] (
 CREATE TABLE [dbo].[t_rm_vip_savelist_his] (
     [branch_no] varchar(40) NULL,
     [card_id] varchar(40) NULL,
-    [flow_no] varchar(40) NULL
+    [flow_no] varchar(40) NULL,
+    [db_flag] int NOT NULL DEFAULT (0),
+    [consum_amt] numeric(16,4) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_vip_saveset] (

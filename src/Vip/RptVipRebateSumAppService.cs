@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
            ,branch_no,branch_name,consum_amt,cons_amt,settle_amt,real_amt,branch_clsno,(real_amt-cons_amt) as pay_amount
              from (    
                       SELECT t_rm_vip_info.card_id,v.branch_clsno,t_rm_vip_info.oper_date,
-                      t_rm_vip_info.sale_id,0 AS residual_amt1,
+                      t_rm_vip_info.sale_id,0.0 AS residual_amt1,
                                      t_rm_vip_info.card_no,   
                                       (select type_id from t_rm_vip_type where t_rm_vip_type.type_id = t_rm_vip_info.card_type) as card_type,   
                                      t_rm_vip_info.vip_name,   

@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // b supplies branch_name and c supplies the isviponly flag. Because these are LEFT
             // JOINs, members with no matching branch fall into a null branch_name group.
             string queryString = (@"
-                                SELECT b.branch_name,0 AS residual_amt  FROM t_rm_vip_info  a
+                                SELECT b.branch_name,0.0 AS residual_amt  FROM t_rm_vip_info  a
                                 LEFT JOIN dbo.t_bd_branch_info b ON a.branch_no=b.branch_no 
                                 LEFT JOIN t_bd_branch_info c ON a.branch_no = c.branch_no
                                 {0} GROUP BY b.branch_name");

@@ -1,0 +1,175 @@
+// The member reports that run a procedure first (db/40_procs_Vip.sql) or need conditions of their own, through
+// the program's handler on the data of VipSeed: each report takes the conditions its parameters read, answers
+// its rows and totals, and the ones the data reaches answer rows; a few answer the figures the data gives.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Vip
+{
+    [Collection("web")]
+    public class VipProcedureReportTests : IClassFixture<VipSeed>
+    {
+        private readonly WebHostFixture _web;
+
+        public VipProcedureReportTests(WebHostFixture web, VipSeed seed) { _web = web; }
+
+        /// <summary>Report, its own conditions ({today}, {year}, {ly_from}, {ly_to}, {ago41} stand for dates), whether the seed reaches it.</summary>
+        public static IEnumerable<object[]> Reports()
+        {
+            const string list = @"
+RptJCComsum|{""tc"":""0""}|0
+RptVipActiveBrandConsume|{""flag"":""3""}|1
+RptVipActiveClassConsume|{""flag"":""2""}|1
+RptVipClassStatistics|{""flag"":""2""}|1
+RptVipClassCover|{""span"":""80"",""flag"":""2""}|1
+RptVipBrandCrossRate|{""brandNo"":"""",""brandNo1"":""VB1"",""brandNo2"":""VB2"",""brandNo3"":""X"",""flag"":""3""}|1
+RptVipClassCrossRate|{""clsNo"":"""",""clsNo1"":""V1"",""clsNo2"":""V2"",""clsNo3"":""X"",""flag"":""2""}|1
+RptVipClassCrossBuyAnalysis|{""branchNo"":"""",""clsNo"":"""",""flag"":""2""}|1
+RptVipBranchSummary|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
+RptVipBranchSummaryForDate|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
+RptVipNewCardSummary|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
+RptVipNewCardSummaryForDate|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
+RptVipSalemanSummary|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
+RptVipBigClsComseqAnalysisForHB|{""date"":""{today}"",""period"":""3"",""tempTable"":""""}|0
+RptVipBigClsComseqAnalysisForTB|{""date"":""{today}"",""period"":""2"",""tempTable"":""""}|0
+RptVipBranchComseqAnalysisForHB|{""date"":""{today}"",""period"":""1"",""tempTable"":""""}|0
+RptVipBranchComseqAnalysisForTB|{""date"":""{today}"",""period"":""0"",""tempTable"":""""}|0
+RptVipGenerateComseqAnalysisForAge|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""clsNo"":"""",""vipFlag"":""1"",""tempTable"":""##vip_test_age""}|1
+RptVipGenerateComseqAnalysisForBranch|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""clsNo"":"""",""vipFlag"":"""",""tempTable"":""""}|1
+RptVipGenerateComseqAnalysisForCls|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""clsNo"":""V"",""vipFlag"":"""",""tempTable"":""""}|1
+RptVipAgeClsComseqAnalysisDetail|{""condType"":""VS1"",""tempTable"":""##vip_test_age""}|0
+RptVipPurchaseConversionForBranch|{""branch_no"":""VR"",""saleId"":""""}|1
+RptVipPurchaseConversionForSaleman|{""branch_no"":""VR"",""saleId"":""""}|1
+RptVipPurchaseConversionForVip|{""branch_no"":""VR"",""saleId"":"""",""cardType"":"""",""buyCount"":1}|1
+RptVipNewTacticsAnalysis|{""year"":""{year}"",""branchNo"":""""}|1
+RptVipDevelopmentTransformation|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""branch_no"":""""}|1
+RptVipDevelopmentTransformationInfo|{""branch_no"":""VR01"",""flag"":""注册会员"",""curr_or_cont"":""0"",""temp_table"":""""}|0
+RptVipNewEvaluationAnalysisForBranch|{""branchNo"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":"""",""tempTable"":""""}|1
+RptVipNewEvaluationAnalysisForSaleman|{""branchNo"":"""",""saleId"":"""",""sectionBegin"":""VS1"",""sectionEnd"":""VS2"",""tempTable"":""""}|1
+RptVipOverviewAnalysis|{""year"":""{year}"",""branchNo"":"""",""saleId"":""""}|1
+RptVipOverviewAnalysisDetail|{""typeId"":""1"",""branchNo"":""VR01"",""condId"":""12"",""tempTable"":""""}|0
+RptVipStructuralAnalysisQueryActivity|{""branch_no"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
+RptVipStructuralAnalysisQueryStructure|{""branch_no"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
+RptVipStructuralAnalysisQueryCousume|{""sectionBegin"":"""",""sectionEnd"":""""}|1
+RptVipStructureComparedAnalysis|{""currentDate"":""{today}"",""compareDate"":""{ago41}"",""branchNo"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
+RptVipStructureComparedAnalysisDetail|{""cardType"":""VQ"",""tempTable"":""""}|0
+RptVipRFMAnalysisVip|{""branchNo"":"""",""vipType"":""""}|1
+RptVipRFMAnalysisLatitude|{""branchNo"":"""",""statisticalDimensions"":""M"",""statisticalRange"":""100""}|1
+RptVipSaleAnalysis1|{""vipbranch_no"":""VR"",""numDays"":""30"",""numMonths"":""3"",""numCi"":""1"",""numMonths1"":""3"",""numMonery"":""100""}|1
+RptVipSalemanSaleAnalysis|{""branchNo"":"""",""saleId"":""""}|1
+RptVipSaleManSalePlanAnalysis|{""timeType"":""m"",""branchNo"":"""",""saleId"":""""}|1
+RptVipSaleManSalePlanAnalysisBrand|{""timeType"":""m"",""branchNo"":"""",""saleId"":"""",""brandNo"":""""}|0
+RptVipSaleManSalePlanAnalysisClass|{""timeType"":""m"",""branchNo"":"""",""saleId"":"""",""clsNo"":""""}|0
+RptVipSaleManSalePlanAnalysisItem|{""timeType"":""m"",""branchNo"":"""",""saleId"":"""",""itemNo"":""""}|0
+RptVipPurchaseFrequencyFSaleManSum|{""sale_man"":""""}|1
+RptVipGiftCertificateUseAnalysis|{""couponType"":"""",""planNo"":"""",""typeFlag"":""""}|0
+VGSheetPlanQuery|{""plan_no"":""VGX"",""isSend"":""1""}|0
+RptVipConsumeAnalysis|{""branchNo"":"""",""sectionBegin"":"""",""sectionEnd"":"""",""itemClsNo"":"""",""itemBrand"":"""",""itemNo"":"""",""itemName"":""""}|1
+RptVipSavePlanReserveAnalysis|{}|1
+VipBatchDowngrade|{""newbeginDate"":"""",""newendDate"":"""",""lBeginDate"":"""",""lEndDate"":""""}|0
+RptVipRebateSum|{""rate"":""0.1""}|0
+VisitChart|{""subject_no"":""VT""}|0";
+            return list.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(l => l.Trim().Split('|'))
+                .Select(p => new object[] { p[0], p[1], p[2] == "1" });
+        }
+
+        private static string Dates(string conditions)
+        {
+            DateTime today = DateTime.Today;
+            return conditions.Replace("{today}", today.ToString("yyyy-MM-dd")).Replace("{year}", today.Year.ToString())
+                .Replace("{ly_from}", today.AddYears(-1).AddDays(-43).ToString("yyyy-MM-dd"))
+                .Replace("{ly_to}", today.AddYears(-1).ToString("yyyy-MM-dd"))
+                .Replace("{ago41}", today.AddDays(-41).ToString("yyyy-MM-dd"));
+        }
+
+        private static string Conditions(string extra)
+        {
+            var c = new JObject
+            {
+                ["beginDate"] = DateTime.Today.AddYears(-1).ToString("yyyy-MM-dd"),
+                ["endDate"] = DateTime.Today.ToString("yyyy-MM-dd"),
+                ["IsVipOnly"] = "0"
+            };
+            c.Merge(JObject.Parse(Dates(extra)));
+            return c.ToString();
+        }
+
+        private JObject Call(string service, string method, string args)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Vip/" + service + "/" + method, args, out answer, "1001", "0000");
+            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
+            return JObject.Parse(answer);
+        }
+
+        private JArray Query(string service, string conditions)
+        {
+            string args = "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}";
+            return (JArray)Call(service, "Query", args)["result"];
+        }
+
+        [Theory]
+        [MemberData(nameof(Reports))]
+        public void Report_with_its_conditions_answers_its_rows_and_totals(string report, string extra, bool seeded)
+        {
+            string service = report + "AppService";
+            string conditions = Conditions(extra);
+            JArray rows = Query(service, conditions);
+            if (seeded) Assert.NotEmpty(rows);
+            string args = "{\"conditions\":" + conditions + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+            Assert.True((int)Call(service, "CreateReportSum", args)["result"]["total"] >= 0);
+        }
+
+        [Fact]
+        public void Class_report_counts_the_buying_members_by_baby_stage()
+        {
+            JToken milk = Query("RptVipActiveClassConsumeAppService", Conditions("{\"flag\":\"2\"}")).Single(r => (string)r["item_clsno"] == "V1");
+            Assert.Equal(1m, (decimal)milk["pregnant_num"]);
+            Assert.Equal(1m, (decimal)milk["oxmonth_num"]);
+            Assert.Equal(2m, (decimal)milk["active_talnum"]);
+            Assert.Equal(300m, (decimal)milk["cust_amount"]);
+            Assert.Equal(150m, (decimal)milk["cust_price"]);
+        }
+
+        [Fact]
+        public void Conversion_counts_the_new_members_who_bought()
+        {
+            JToken store = Query("RptVipPurchaseConversionForBranchAppService", Conditions("{\"branch_no\":\"VR\",\"saleId\":\"\"}"))
+                .Single(r => (string)r["branch_no"] == "VR01");
+            Assert.Equal(2m, (decimal)store["n_vip_num"]);
+            Assert.Equal(2m, (decimal)store["saledate_one_num"]);
+            Assert.Equal(0m, (decimal)store["saledate_two_num"]);
+        }
+
+        [Fact]
+        public void Stage_comparison_by_store_puts_each_sale_in_the_stage_of_its_period()
+        {
+            var conditions = JObject.Parse(Conditions("{\"beginDate2\":\"{ly_from}\",\"endDate2\":\"{ly_to}\",\"branchNo\":\"VR\",\"clsNo\":\"\",\"flag\":\"2\"}"));
+            var args = new JObject
+            {
+                ["beginPosition"] = 1, ["endPosition"] = 50, ["sort"] = null, ["asc"] = true, ["conditions"] = conditions,
+                ["whereCondition"] = new JObject { ["currentOperId"] = "1001", ["loginBranchNo"] = "0000" }, ["time"] = null
+            };
+            JToken store = ((JArray)Call("RptVipAgeClsComseqAnalysisAppService", "QueryDynamic", args.ToString())["result"])
+                .Single(r => (string)r["branch_no"] == "VR01");
+            Assert.Equal(250m, (decimal)store["qty_VS1"]);
+            Assert.Equal(100m, (decimal)store["qty_VS2"]);
+            Assert.Equal(100m, (decimal)store["last_OTHE"]);
+        }
+
+        [Fact]
+        public void Salesman_target_shows_what_was_reached()
+        {
+            JToken target = Query("RptVipSaleManSalePlanAnalysisAppService", Conditions("{\"timeType\":\"m\",\"branchNo\":\"VR\",\"saleId\":\"VS01\"}"))
+                .Single(r => (string)r["sale_id"] == "VS01");
+            Assert.Equal(1000m, (decimal)target["total_money"]);
+        }
+    }
+}

@@ -130,9 +130,14 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
             Update(entity);
         }
 
-        /// <summary>Writes only the named columns of the row.</summary>
+        /// <summary>Writes only the named columns of the row; with no list (null), every column.</summary>
         public void UpdateProperties<T>(T entity, List<Expression<Func<T, object>>> properties) where T : class
         {
+            if (properties == null)
+            {
+                Update(entity);
+                return;
+            }
             T tracked = Tracked(entity);
             DbEntityEntry<T> entry = Entry(tracked);
             foreach (Expression<Func<T, object>> property in properties)
@@ -194,15 +199,15 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         }
 
         /// <summary>
-        /// Filters, counts and sorts; with both pageIndex (1-based) and pageSize given, returns that
-        /// page only. total is the count before paging.
+        /// Filters, counts and sorts (by the key when no order is given); with both pageIndex
+        /// (1-based) and pageSize given, returns that page only. total is the count before paging.
         /// </summary>
         public IQueryable<T> Query<T, TKey>(List<Expression<Func<T, bool>>> predicate, Expression<Func<T, TKey>> orderBy, bool asc,
             int? pageIndex, int? pageSize, out int total) where T : class
         {
             IQueryable<T> query = Filter(predicate);
             total = query.Count();
-            return Page(Sort(query, orderBy, asc), pageIndex, pageSize);
+            return Page(orderBy == null ? SortByKey(query, asc) : Sort(query, orderBy, asc), pageIndex, pageSize);
         }
 
         /// <summary>

@@ -113,8 +113,9 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// Projects each source row into a new TDest, filling the properties of the same name;
-        /// built as one expression so that the database does the work.
+        /// Projects each source row into a new TDest, filling the properties of the same name (a
+        /// nullable column fills a plain property, with its default for NULL); built as one
+        /// expression so that the database does the work.
         /// </summary>
         public static IQueryable<TDest> Project<TSource, TDest>(IQueryable<TSource> source)
         {
@@ -123,10 +124,13 @@ namespace EVMETOR.ESHOP5.Application.Core
             foreach (PropertyInfo sp in Readable(typeof(TSource)))
             {
                 PropertyInfo dp = Find(typeof(TDest), sp.Name);
-                if (dp == null || !dp.CanWrite || !Assignable(dp.PropertyType, sp.PropertyType))
+                bool lifted = dp != null && Nullable.GetUnderlyingType(sp.PropertyType) == dp.PropertyType;
+                if (dp == null || !dp.CanWrite || (!lifted && !Assignable(dp.PropertyType, sp.PropertyType)))
                     continue;
                 Expression value = Member(x, typeof(TSource), sp.Name);
-                if (value.Type != dp.PropertyType)
+                if (lifted)
+                    value = Expression.Coalesce(value, Expression.Constant(Activator.CreateInstance(dp.PropertyType), dp.PropertyType));
+                else if (value.Type != dp.PropertyType)
                     value = Expression.Convert(value, dp.PropertyType);
                 bindings.Add(Expression.Bind(dp, value));
             }

@@ -3751,8 +3751,8 @@ CREATE TABLE [dbo].[t_rm_vip_reserve_milk_plan] (
     [end_date] datetime NULL,
     [interval_days] int NULL,
     [item_no] varchar(40) NULL,
-    [item_quantity] numeric(16,4) NULL,
-    [left_quantity] numeric(16,4) NULL,
+    [item_quantity] int NULL,
+    [left_quantity] int NULL,
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
@@ -3763,7 +3763,7 @@ CREATE TABLE [dbo].[t_rm_vip_reserve_milk_plan] (
     [sheet_flag] varchar(10) NULL,
     [total_price] numeric(16,4) NULL,
     [unit_price] numeric(16,4) NULL,
-    [used_quantity] numeric(16,4) NULL,
+    [used_quantity] int NULL,
     CONSTRAINT [PK_t_rm_vip_reserve_milk_plan] PRIMARY KEY ([id])
 );
 

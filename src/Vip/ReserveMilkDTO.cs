@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public int Id { get; set; }
         public int? IntervalDays { get; set; }
         public string ItemNo { get; set; }
-        public decimal? ItemQuantity { get; set; }
+        public int? ItemQuantity { get; set; }
         public string Memo { get; set; }
         public List<string> NotDeliveryWeek { get; set; }
         public string PlanState { get; set; }

@@ -19,8 +19,8 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? end_date { get; set; }
         public int? interval_days { get; set; }
         public string item_no { get; set; }
-        public decimal? item_quantity { get; set; }
-        public decimal? left_quantity { get; set; }
+        public int? item_quantity { get; set; }
+        public int? left_quantity { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }
         public string oper_id { get; set; }
@@ -31,6 +31,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string sheet_flag { get; set; }
         public decimal? total_price { get; set; }
         public decimal? unit_price { get; set; }
-        public decimal? used_quantity { get; set; }
+        public int? used_quantity { get; set; }
     }
 }

@@ -3735,8 +3735,7 @@ CREATE TABLE [dbo].[t_rm_vip_rebate] (
     [send_date] datetime NULL,
     [send_flag] varchar(10) NULL,
     [voucher_no] varchar(40) NULL,
-    [inverse_flag] varchar(10) NULL,
-    CONSTRAINT [PK_t_rm_vip_rebate] PRIMARY KEY ([flow_no])
+    [inverse_flag] varchar(10) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_vip_reserve_milk_plan] (
@@ -3800,8 +3799,7 @@ CREATE TABLE [dbo].[t_rm_vip_savelist] (
     [oper_date] datetime NULL,
     [specsav_flag] varchar(10) NULL,
     [trade_type] varchar(10) NULL,
-    [new_cardno] varchar(40) NULL,
-    CONSTRAINT [PK_t_rm_vip_savelist] PRIMARY KEY ([flow_no])
+    [new_cardno] varchar(40) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_vip_savelist_his] (

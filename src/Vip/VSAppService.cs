@@ -179,12 +179,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 var entity = CreateNewMaster(data, operId, branchNo);
 
-                var details = data.details.Select(u => new t_rm_vip_speprice_detail
-                {
-                    sheet_no = entity.sheet_no,
-                    item_no = u.item_no,
-                    Size2 = null
-                }).ToList();
+                var details = data.details.Select(u => CreateDetail(entity.sheet_no, u)).ToList();
 
 
                 var branches = CreateBranches(data, entity.sheet_no);
@@ -368,12 +363,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 var entity = CreateUpdateEntity(data, operId, branchNo);
 
-                var details = data.details.Select(u => new t_rm_vip_speprice_detail
-                {
-                    sheet_no = entity.sheet_no,
-                    item_no = u.item_no,
-                    Size2 = null
-                }).ToList();
+                var details = data.details.Select(u => CreateDetail(entity.sheet_no, u)).ToList();
 
 
                 var branches = CreateBranches(data, entity.sheet_no);

@@ -1,0 +1,238 @@
+// Stored value through the program's handler, on cards each test makes (balances are kept encoded, LockOper):
+// a batch recharge adds the amount and its gift to the balance and writes the ledger and the payment; a franchise
+// store recharges only inside its saving grant; a project recharge paid from the card lowers the balance and is
+// refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a balance cannot be
+// abandoned; the salesman hand-over moves the members of one salesman to another that exists.
+using System;
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Vip
+{
+    [Collection("web")]
+    public class VipStoredValueTests : IClassFixture<VipSeed>
+    {
+        private readonly WebHostFixture _web;
+
+        public VipStoredValueTests(WebHostFixture web, VipSeed seed) { _web = web; }
+
+        private JObject Call(string service, string method, JObject args)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Vip/" + service + "/" + method, args.ToString(), out answer, "1001", "VR01");
+            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
+            return JObject.Parse(answer);
+        }
+
+        private static JObject Oper(JObject args, string branchNo = "VR01")
+        {
+            args["operId"] = "1001"; args["operName"] = "管理员"; args["branchNo"] = branchNo; args["branchName"] = "会员店"; args["err"] = "";
+            return args;
+        }
+
+        private static void Card(string cardId, decimal balance, string branchNo = "VR01", string saleId = null)
+        {
+            Forget(cardId);
+            TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, sale_id, mobile, card_status, residual_amt, oper_date)
+                          VALUES (@c, @c, N'储值客', 'VQ', @b, @s, '13900000009', '0', @r, GETDATE())",
+                "@c", cardId, "@b", branchNo, "@s", (object)saleId ?? DBNull.Value, "@r", LockOper.AmountEncrypt(balance));
+        }
+
+        private static void Forget(string cardId)
+        {
+            TestDb.Exec(@"DELETE FROM t_rm_payflow WHERE flow_no IN (SELECT flow_no FROM t_rm_vip_savelist WHERE card_id = @c)
+                            OR voucher_no IN (SELECT sheet_no FROM t_rm_tend_vip_conver_master WHERE card_id = @c);
+                          DELETE FROM t_rm_vip_savelist WHERE card_id = @c;
+                          DELETE FROM t_rm_vip_acclist WHERE card_id = @c;
+                          DELETE FROM t_rm_vip_rebate WHERE card_id = @c;
+                          DELETE FROM t_rm_tend_vip_conver_detail WHERE sheet_no IN (SELECT sheet_no FROM t_rm_tend_vip_conver_master WHERE card_id = @c);
+                          DELETE FROM t_rm_tend_vip_conver_master WHERE card_id = @c;
+                          DELETE FROM t_rm_vip_info WHERE card_id = @c;", "@c", cardId);
+        }
+
+        private static decimal Balance(string cardId)
+        {
+            return LockOper.AmountDecrypt((string)TestDb.Scalar("SELECT residual_amt FROM t_rm_vip_info WHERE card_id = @c", "@c", cardId));
+        }
+
+        private static JObject Recharge(string cardId, decimal amount, decimal gift, string branchNo, bool franchise)
+        {
+            var args = new JObject
+            {
+                ["oper_id"] = "1001", ["loginBranchNo"] = branchNo, ["pay_way"] = "RMB", ["memo"] = "批量充值测试", ["flowno"] = null, ["errorMsg"] = "", ["saleId"] = "VS01",
+                ["rechargeLst"] = new JArray(new JObject
+                {
+                    ["card_id"] = cardId, ["card_no"] = cardId, ["card_type"] = "VQ", ["branch_no"] = branchNo,
+                    ["recharge_amt"] = amount, ["pay_amt"] = amount, ["send_amt"] = gift
+                })
+            };
+            if (franchise) args["loginTradeType"] = "2";
+            return args;
+        }
+
+        [Fact]
+        public void A_batch_recharge_adds_the_amount_and_its_gift_to_the_balance()
+        {
+            try
+            {
+                Card("VSV01", 30m);
+                JObject done = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV01", 100m, 10m, "VR01", false));
+                Assert.True((bool)done["result"], done.ToString());
+                Assert.Equal(140m, Balance("VSV01"));
+
+                var ledger = TestDb.Table("SELECT flow_no, oper_des, consum_amt, real_amt, db_flag FROM t_rm_vip_savelist WHERE card_id = 'VSV01'");
+                Assert.Equal(1, ledger.Rows.Count);
+                Assert.Equal("储值卡批量充值", ledger.Rows[0]["oper_des"]);
+                Assert.Equal(110m, Convert.ToDecimal(ledger.Rows[0]["consum_amt"]));
+                Assert.Equal(100m, Convert.ToDecimal(ledger.Rows[0]["real_amt"]));
+                string flowNo = (string)ledger.Rows[0]["flow_no"];
+                Assert.StartsWith("PT", flowNo);
+                Assert.Equal(100m, Convert.ToDecimal(TestDb.Scalar("SELECT pay_amount FROM t_rm_payflow WHERE flow_no = @f AND pay_way = 'RMB'", "@f", flowNo)));
+            }
+            finally { Forget("VSV01"); }
+        }
+
+        [Fact]
+        public void A_franchise_store_recharges_only_inside_its_saving_grant()
+        {
+            try
+            {
+                Card("VSV02", 0m, "VR02");
+                TestDb.Exec("DELETE FROM t_sys_saving_grant WHERE branch_no = 'VR02'");
+                JObject refused = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV02", 100m, 0m, "VR02", true));
+                Assert.False((bool)refused["result"]);
+                Assert.Contains("加盟储值授权未授权当前加盟店", (string)refused["out"]["errorMsg"]);
+
+                TestDb.Exec("INSERT INTO t_sys_saving_grant (branch_no, grant_amt, grant_type, begin_date, end_date) VALUES ('VR02', 150, 'm', @b, @e)",
+                    "@b", DateTime.Today.AddYears(-1), "@e", DateTime.Today.AddYears(1));
+                JObject done = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV02", 100m, 0m, "VR02", true));
+                Assert.True((bool)done["result"], done.ToString());
+                Assert.Equal(100m, Balance("VSV02"));
+
+                JObject beyond = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV02", 100m, 0m, "VR02", true));
+                Assert.False((bool)beyond["result"]);
+                Assert.Equal("当前门店储值卡充值金额超出加盟储值授权的授权金额了", (string)beyond["out"]["errorMsg"]);
+                Assert.Equal(100m, Balance("VSV02"));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_saving_grant WHERE branch_no = 'VR02'");
+                Forget("VSV02");
+            }
+        }
+
+        private JObject CfSheet(string cardId, decimal amount)
+        {
+            return new JObject
+            {
+                ["mstDTO"] = new JObject { ["sheet_no"] = "", ["card_id"] = cardId, ["pay_way"] = "SAV", ["sheet_amt"] = amount, ["sale_id"] = "VS01", ["branch_no"] = "VR01" },
+                ["detDTOs"] = new JArray(new JObject { ["item_no"] = "VI002", ["num1"] = 1, ["num2"] = 1, ["sale_price"] = amount, ["old_qty"] = 0, ["old_amt"] = 0 })
+            };
+        }
+
+        private JObject ApproveCf(JObject sheet, string sheetNo)
+        {
+            sheet["mstDTO"]["sheet_no"] = sheetNo;
+            sheet.Remove("addedDetDTOs"); sheet.Remove("deletedDetDTOs"); sheet.Remove("updatedDetDTOs");
+            return Call("CFAppService", "ApproveSheet", Oper(sheet));
+        }
+
+        [Fact]
+        public void A_project_recharge_paid_from_the_card_lowers_the_balance_and_is_refused_beyond_it()
+        {
+            try
+            {
+                Card("VSV03", 50m);
+                JObject sheet = CfSheet("VSV03", 20m);
+                sheet["addedDetDTOs"] = null; sheet["deletedDetDTOs"] = null; sheet["updatedDetDTOs"] = null;
+                JObject saved = Call("CFAppService", "SaveSheet", Oper(sheet));
+                string sheetNo = (string)saved["result"]["sheet_no"];
+                Assert.StartsWith("CF", sheetNo);
+
+                JObject approved = ApproveCf(sheet, sheetNo);
+                Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
+                Assert.Equal(30m, Balance("VSV03"));
+                Assert.Equal("SAV", (string)TestDb.Scalar("SELECT pay_way FROM t_rm_payflow WHERE voucher_no = @s AND memo = '储值卡项目充值'", "@s", sheetNo));
+
+                JObject second = CfSheet("VSV03", 40m);
+                second["addedDetDTOs"] = null; second["deletedDetDTOs"] = null; second["updatedDetDTOs"] = null;
+                string secondNo = (string)Call("CFAppService", "SaveSheet", Oper(second))["result"]["sheet_no"];
+                JObject refused = ApproveCf(second, secondNo);
+                Assert.Equal(JTokenType.Null, refused["result"].Type);
+                Assert.Equal("储值卡余额不足！", (string)refused["out"]["err"]);
+                Assert.Equal(30m, Balance("VSV03"));
+                Assert.Equal("0", ((string)TestDb.Scalar("SELECT approve_flag FROM t_rm_tend_vip_conver_master WHERE sheet_no = @s", "@s", secondNo)).Trim());
+            }
+            finally { Forget("VSV03"); }
+        }
+
+        [Fact]
+        public void A_gift_exchange_is_approved_and_refuses_a_negative_quantity()
+        {
+            try
+            {
+                Card("VSV04", 0m);
+                var master = new JObject { ["sheet_no"] = "", ["card_id"] = "VSV04", ["pay_way"] = "RMB", ["sheet_amt"] = 0, ["sale_id"] = "VS01", ["branch_no"] = "VR01", ["ori_item_no"] = "VI001", ["ori_qty"] = 1, ["sale_price"] = 100 };
+                var lines = new JArray(new JObject { ["item_no"] = "VI002", ["num2"] = 2, ["real_qty"] = 2, ["sale_price"] = 50, ["old_qty"] = 0 });
+                JObject saved = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = master, ["detDTOs"] = lines, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
+                string sheetNo = (string)saved["result"]["sheet_no"];
+                Assert.StartsWith("CC", sheetNo);
+                Assert.Equal("一段奶粉", (string)saved["result"]["item_name"]);
+
+                master["sheet_no"] = sheetNo;
+                JObject approved = Call("CCAppService", "ApproveSheet", Oper(new JObject { ["mstDTO"] = master, ["detDTOs"] = lines }));
+                Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
+                Assert.Equal("1", ((string)TestDb.Scalar("SELECT approve_flag FROM t_rm_tend_vip_conver_master WHERE sheet_no = @s", "@s", sheetNo)).Trim());
+                Assert.Equal(2m, Convert.ToDecimal(TestDb.Scalar("SELECT real_qty FROM t_rm_tend_vip_conver_detail WHERE sheet_no = @s AND item_no = 'VI002'", "@s", sheetNo)));
+
+                var again = (JObject)master.DeepClone();
+                again["sheet_no"] = "";
+                var negative = new JArray(new JObject { ["item_no"] = "VI002", ["num2"] = -1, ["real_qty"] = -1, ["sale_price"] = 50, ["old_qty"] = 0 });
+                JObject refused = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = again, ["detDTOs"] = negative, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
+                Assert.Equal(JTokenType.Null, refused["result"].Type);
+                Assert.Equal("第1行商品[VI002]数量不能为负数！", (string)refused["out"]["err"]);
+            }
+            finally { Forget("VSV04"); }
+        }
+
+        [Fact]
+        public void A_card_is_abandoned_only_without_a_balance()
+        {
+            try
+            {
+                Card("VSV05", 10m);
+                var args = new JObject { ["cardIdList"] = new JArray("VSV05"), ["operId"] = "1001", ["message"] = "" };
+                JObject refused = Call("BatchChangeVipInfoAppService", "AbandCard", args);
+                Assert.False((bool)refused["result"]);
+                Assert.Equal("会员[VSV05]有余额,请先退余额！！", (string)refused["out"]["message"]);
+
+                TestDb.Exec("UPDATE t_rm_vip_info SET residual_amt = @r WHERE card_id = 'VSV05'", "@r", LockOper.AmountEncrypt(0m));
+                Assert.True((bool)Call("BatchChangeVipInfoAppService", "AbandCard", args)["result"]);
+                Assert.Equal("3", ((string)TestDb.Scalar("SELECT card_status FROM t_rm_vip_info WHERE card_id = 'VSV05'")).Trim());
+            }
+            finally { Forget("VSV05"); }
+        }
+
+        [Fact]
+        public void The_members_of_a_salesman_go_to_another_that_exists()
+        {
+            try
+            {
+                Card("VSV06", 0m, "VR01", "VS09");
+                var args = new JObject { ["oldSaleMan"] = "VS09", ["newSaleMan"] = "VSX", ["operId"] = "1001", ["message"] = "" };
+                JObject refused = Call("BatchChangeVipInfoAppService", "ChangeSaleManExpress", args);
+                Assert.False((bool)refused["result"]);
+                Assert.Equal("营业员【VSX】不存在！", (string)refused["out"]["message"]);
+
+                args["newSaleMan"] = "VS01";
+                Assert.True((bool)Call("BatchChangeVipInfoAppService", "ChangeSaleManExpress", args)["result"]);
+                Assert.Equal("VS01", (string)TestDb.Scalar("SELECT sale_id FROM t_rm_vip_info WHERE card_id = 'VSV06'"));
+            }
+            finally { Forget("VSV06"); }
+        }
+    }
+}

@@ -3383,7 +3383,7 @@ CREATE TABLE [dbo].[t_rm_vip_acclist] (
     [oper_des] nvarchar(200) NULL,
     [oper_id] varchar(40) NULL,
     [oper_type] varchar(10) NULL,
-    [remain_acc] nvarchar(100) NULL,
+    [remain_acc] numeric(16,4) NULL,
     [card_status] varchar(10) NULL,
     [flow_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,

@@ -165,6 +165,45 @@ VisitChart|{""subject_no"":""VT""}|0";
         }
 
         [Fact]
+        public void Point_ledger_shows_each_card_entry_with_its_sign()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_acclist (card_id, card_no, card_type, branch_no, flow_no, acc_num, db_flag, remain_acc, oper_des, oper_type, oper_id, ope_date, sale_amount)
+                              VALUES ('VC001', 'VC001', 'VQ', 'VR01', 'VA001', 25, '1', '25', N'会员消费积分', '1', '1001', @d1, 250),
+                                     ('VC001', 'VC001', 'VQ', 'VR01', 'VA002', 4, '-1', '21', N'积分兑换', '2', '1001', @d2, 0)",
+                    "@d1", DateTime.Today.AddDays(-5), "@d2", DateTime.Today.AddDays(-2));
+                var rows = Query("RptScoreFlowAppService", Conditions("{\"card_id\":\"VC001\"}")).OrderBy(r => (string)r["flow_no"]).ToList();
+                Assert.Equal(new[] { "VA001", "VA002" }, rows.Select(r => (string)r["flow_no"]));
+                Assert.Equal(25m, (decimal)rows[0]["acc_num"]);
+                Assert.Equal(250m, (decimal)rows[0]["sub_amt"]);
+                Assert.Equal(-4m, (decimal)rows[1]["acc_num"]);
+                Assert.Equal("张一", (string)rows[1]["vip_name"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_vip_acclist WHERE flow_no IN ('VA001', 'VA002')"); }
+        }
+
+        [Fact]
+        public void Member_portrait_shows_the_member_what_was_bought_and_the_account()
+        {
+            var args = new JObject
+            {
+                ["conditions"] = JObject.Parse(Conditions("{\"card_id\":\"VC001\"}")), ["currentOperId"] = "1001", ["currentBranchNo"] = "0000",
+                ["currentBranchTradeType"] = "0", ["isAreaLogin"] = false, ["currentAreaNo"] = null, ["time"] = null, ["error"] = ""
+            };
+            JToken portrait = Call("RptVipPortraitAnalysisAppService", "Query", args.ToString())["result"];
+            Assert.Equal("张一", (string)portrait["Base"]["vip_name"]);
+            Assert.Equal("导购甲", (string)portrait["Base"]["sale_name"]);
+            Assert.Equal(1, (int)portrait["Base"]["consume_num"]);
+            Assert.Equal(250m, (decimal)portrait["Base"]["consume_amt"]);
+            JToken milk = portrait["Sale"]["items"].First;
+            Assert.Equal("VI001", (string)milk["code"]);
+            Assert.Equal(200m, (decimal)milk["sale_amt"]);
+            Assert.Equal(new[] { "VB1", "VB2" }, portrait["Sale"]["brands"].Select(b => (string)b["code"]));
+            Assert.Equal(0m, (decimal)portrait["Acc"]["save_amt"]);
+        }
+
+        [Fact]
         public void Salesman_target_shows_what_was_reached()
         {
             JToken target = Query("RptVipSaleManSalePlanAnalysisAppService", Conditions("{\"timeType\":\"m\",\"branchNo\":\"VR\",\"saleId\":\"VS01\"}"))

@@ -1,8 +1,8 @@
 // Stored value through the program's handler, on cards each test makes (balances are kept encoded, LockOper):
-// a batch recharge adds the amount and its gift to the balance and writes the ledger and the payment; a franchise
-// store recharges only inside its saving grant; a project recharge paid from the card lowers the balance and is
-// refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a balance cannot be
-// abandoned; the salesman hand-over moves the members of one salesman to another that exists.
+// a batch recharge adds the amount and its gift to the balance and writes the ledger, the payment and the points
+// given; a franchise store recharges only inside its saving grant; a project recharge paid from the card lowers the
+// balance and is refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a
+// balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists.
 using System;
 using System.Linq;
 using System.Net;
@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             return LockOper.AmountDecrypt((string)TestDb.Scalar("SELECT residual_amt FROM t_rm_vip_info WHERE card_id = @c", "@c", cardId));
         }
 
-        private static JObject Recharge(string cardId, decimal amount, decimal gift, string branchNo, bool franchise)
+        private static JObject Recharge(string cardId, decimal amount, decimal gift, string branchNo, bool franchise, decimal points = 0m)
         {
             var args = new JObject
             {
@@ -67,7 +67,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 ["rechargeLst"] = new JArray(new JObject
                 {
                     ["card_id"] = cardId, ["card_no"] = cardId, ["card_type"] = "VQ", ["branch_no"] = branchNo,
-                    ["recharge_amt"] = amount, ["pay_amt"] = amount, ["send_amt"] = gift
+                    ["recharge_amt"] = amount, ["pay_amt"] = amount, ["send_amt"] = gift, ["send_acc"] = points
                 })
             };
             if (franchise) args["loginTradeType"] = "2";
@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             try
             {
                 Card("VSV01", 30m);
-                JObject done = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV01", 100m, 10m, "VR01", false));
+                JObject done = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV01", 100m, 10m, "VR01", false, 5m));
                 Assert.True((bool)done["result"], done.ToString());
                 Assert.Equal(140m, Balance("VSV01"));
 
@@ -92,6 +92,10 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 string flowNo = (string)ledger.Rows[0]["flow_no"];
                 Assert.StartsWith("PT", flowNo);
                 Assert.Equal(100m, Convert.ToDecimal(TestDb.Scalar("SELECT pay_amount FROM t_rm_payflow WHERE flow_no = @f AND pay_way = 'RMB'", "@f", flowNo)));
+                var points = TestDb.Table("SELECT acc_num, remain_acc, oper_des FROM t_rm_vip_acclist WHERE card_id = 'VSV01'");
+                Assert.Equal("储值卡充值赠送积分", points.Rows.Cast<System.Data.DataRow>().Single()["oper_des"]);
+                Assert.Equal(5m, Convert.ToDecimal(points.Rows[0]["acc_num"]));
+                Assert.Equal(5m, Convert.ToDecimal(points.Rows[0]["remain_acc"]));
             }
             finally { Forget("VSV01"); }
         }

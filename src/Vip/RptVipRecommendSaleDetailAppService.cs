@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// The SQL for this report comes from the base class. This type supplies only the totals, the
     /// parameters and the sort order.
     /// </summary>
-    public class RptVipRecommendSaleDetailAppService : BaseReportAppService<RptVipRecommendSaleDetailDTO>
+    public partial class RptVipRecommendSaleDetailAppService : BaseReportAppService<RptVipRecommendSaleDetailDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Same parameter rules as the detail report except that card_id is not accepted. The two
     /// GetParams bodies must be changed together.
     /// </summary>
-    public class RptVipRecommendSaleSumAppService : BaseReportAppService<RptVipRecommendSaleSumDTO>
+    public partial class RptVipRecommendSaleSumAppService : BaseReportAppService<RptVipRecommendSaleSumDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员趋势分析汇总表-节日-促销内容查询方案
     /// </summary>
-    public class RptVipTendSumQuerySaveSumAppService : BaseReportAppService<RptVipTendSumQuerySaveSumDTO>
+    public partial class RptVipTendSumQuerySaveSumAppService : BaseReportAppService<RptVipTendSumQuerySaveSumDTO>
     {
         private IVipSettingService _sysVipSet;
 

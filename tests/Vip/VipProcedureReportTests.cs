@@ -73,7 +73,10 @@ RptVipConsumeAnalysis|{""branchNo"":"""",""sectionBegin"":"""",""sectionEnd"":""
 RptVipSavePlanReserveAnalysis|{}|1
 VipBatchDowngrade|{""newbeginDate"":"""",""newendDate"":"""",""lBeginDate"":"""",""lEndDate"":""""}|0
 RptVipRebateSum|{""rate"":""0.1""}|0
-VisitChart|{""subject_no"":""VT""}|0";
+VisitChart|{""subject_no"":""VT""}|0
+RptVipRecommendSaleDetail|{""sale_man"":""VS"",""mobile"":""139"",""min_money"":""0"",""max_money"":""1000""}|0
+RptVipRecommendSaleSum|{""sale_man"":""VS"",""mobile"":""139"",""min_money"":""0"",""max_money"":""1000""}|0
+RptVipTendSumQuerySaveSum|{""item_no"":""VI"",""card_id"":""VC""}|0";
             return list.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(l => l.Trim().Split('|'))
                 .Select(p => new object[] { p[0], p[1], p[2] == "1" });
@@ -201,6 +204,46 @@ VisitChart|{""subject_no"":""VT""}|0";
             Assert.Equal(200m, (decimal)milk["sale_amt"]);
             Assert.Equal(new[] { "VB1", "VB2" }, portrait["Sale"]["brands"].Select(b => (string)b["code"]));
             Assert.Equal(0m, (decimal)portrait["Acc"]["save_amt"]);
+        }
+
+        [Fact]
+        public void Referral_sales_show_what_the_recommended_members_bought()
+        {
+            try
+            {
+                TestDb.Exec("UPDATE t_rm_vip_info SET referrer_id = 'VC001' WHERE card_id = 'VC002'");
+                JToken member = Query("RptVipRecommendSaleDetailAppService", Conditions("{\"referrer_id\":\"VC001\"}")).Single();
+                Assert.Equal("VC002", (string)member["card_id"]);
+                Assert.Equal(100m, (decimal)member["sale_money"]);
+                Assert.Equal("张一", (string)member["ref_vip_name"]);
+                Assert.Equal("导购甲", (string)member["sale_name"]);
+                JToken referrer = Query("RptVipRecommendSaleSumAppService", Conditions("{\"referrer_id\":\"VC001\"}")).Single();
+                Assert.Equal("VC001", (string)referrer["card_id"]);
+                Assert.Equal(100m, (decimal)referrer["sale_money"]);
+                Assert.Empty(Query("RptVipRecommendSaleSumAppService", Conditions("{\"referrer_id\":\"VC001\",\"min_money\":\"150\"}")));
+            }
+            finally { TestDb.Exec("UPDATE t_rm_vip_info SET referrer_id = NULL WHERE card_id = 'VC002'"); }
+        }
+
+        [Fact]
+        public void Project_recharges_are_summed_by_store_and_item()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_tend_vip_conver_master (sheet_no, trans_no, branch_no, card_id, card_no, approve_flag, work_date, oper_date, sheet_amt, pay_way)
+                              VALUES ('CFV001', 'CF', 'VR01', 'VC001', 'VC001', '1', @d, @d, 60, 'RMB'), ('CFV002', 'CF', 'VR01', 'VC002', 'VC002', '0', @d, @d, 20, 'RMB');
+                              INSERT INTO t_rm_tend_vip_conver_detail (sheet_no, item_no, real_qty, num1, sale_price) VALUES ('CFV001', 'VI002', 3, 1, 20), ('CFV002', 'VI002', 1, 0, 20);",
+                    "@d", DateTime.Today.AddDays(-3));
+                JToken line = Query("RptVipTendSumQuerySaveSumAppService", Conditions("{\"branch_no\":\"VR\"}")).Single();
+                Assert.Equal("VR01", (string)line["branch_no"]);
+                Assert.Equal("拉拉裤", (string)line["item_name"]);
+                Assert.Equal(3m, (decimal)line["real_qty"]);
+                Assert.Equal(1m, (decimal)line["num1"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_tend_vip_conver_detail WHERE sheet_no IN ('CFV001', 'CFV002'); DELETE FROM t_rm_tend_vip_conver_master WHERE sheet_no IN ('CFV001', 'CFV002')");
+            }
         }
 
         [Fact]

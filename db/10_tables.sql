@@ -375,6 +375,7 @@ CREATE TABLE [dbo].[t_bd_branch_info] (
     [branch_man] varchar(40) NULL,
     [branch_name] nvarchar(200) NULL,
     [branch_tel] varchar(40) NULL,
+    [address] nvarchar(200) NULL,
     [branch_typ] varchar(10) NULL,
     [isBranchPay] varchar(10) NULL,
     [IsClose] varchar(10) NULL,
@@ -548,10 +549,10 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [item_supcust] varchar(40) NULL,
     [main_supcust] varchar(40) NULL,
     [measure_flag] varchar(10) NULL,
-    [package_ratio] numeric(16,4) NULL,
+    [package_ratio] int NULL,
     [price] numeric(16,4) NOT NULL DEFAULT (0),
     [product_area] nvarchar(100) NULL,
-    [purchase_spec] int NULL,
+    [purchase_spec] numeric(16,4) NULL,
     [purchase_tax] numeric(16,4) NULL,
     [rights_flag] varchar(10) NULL,
     [sale_flag] varchar(10) NULL,
@@ -561,7 +562,7 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [stock_type] varchar(10) NULL,
     [try_flag] varchar(10) NULL,
     [unit_no] varchar(40) NULL,
-    [valid_days] int NULL,
+    [valid_days] numeric(16,4) NULL,
     [vip_price] numeric(16,4) NULL,
     [amt_all] numeric(16,4) NULL,
     [avg_notsend_profit_amt] numeric(16,4) NULL DEFAULT (0),
@@ -618,7 +619,6 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [so_notsend_qty] numeric(16,4) NULL DEFAULT (0),
     [so_qty_all] numeric(16,4) NULL,
     [sup_ly_rate] numeric(16,4) NULL,
-    [sup_name] nvarchar(200) NULL,
     [sup_rate] numeric(16,4) NULL,
     [supcust_name] nvarchar(200) NULL,
     [supcust_no] varchar(40) NULL,
@@ -1140,7 +1140,7 @@ CREATE TABLE [dbo].[t_custom_payanalysis] (
 CREATE TABLE [dbo].[t_custom_scheme_detail] (
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [oper_date] datetime NULL,
+    [oper_date] varchar(10) NULL,
     [real_qty] numeric(16,4) NULL DEFAULT (0),
     [sheet_amt] numeric(16,4) NULL DEFAULT (0),
     [pos_qty] numeric(16,4) NULL DEFAULT (0),
@@ -1508,7 +1508,7 @@ CREATE TABLE [dbo].[t_fm_rebate_flow] (
     [flow_id] numeric(18,0) NULL,
     [im_flow_id] numeric(18,0) NULL,
     [im_sheet_no] varchar(40) NULL,
-    [rebate_rate] numeric(16,4) NULL,
+    [rebate_rate] int NULL,
     [gf_type_no] varchar(40) NULL
 );
 
@@ -1691,7 +1691,7 @@ CREATE TABLE [dbo].[t_fm_recpay_gx_master] (
 
 CREATE TABLE [dbo].[t_fm_recpay_ly_detail] (
     [flow_id] numeric(18,0) IDENTITY(1,1) NOT NULL,
-    [ac_amount] nvarchar(100) NULL,
+    [ac_amount] numeric(16,4) NULL,
     [branch_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
     [num1] numeric(16,4) NULL,
@@ -1701,7 +1701,7 @@ CREATE TABLE [dbo].[t_fm_recpay_ly_detail] (
     [row_id] numeric(16,4) NULL,
     [sale_amount] numeric(16,4) NULL,
     [sale_qty] numeric(16,4) NULL,
-    [sup_ly_amount] nvarchar(100) NULL,
+    [sup_ly_amount] numeric(16,4) NULL,
     [sup_ly_rate] numeric(16,4) NULL,
     [tax] numeric(16,4) NULL,
     [sheet_no] varchar(40) NULL,
@@ -1730,7 +1730,7 @@ CREATE TABLE [dbo].[t_fm_recpay_ly_master] (
     [sheet_amt] numeric(16,4) NULL,
     [start_date] datetime NULL,
     [sub_amt] numeric(16,4) NULL,
-    [sum_amount] nvarchar(100) NULL,
+    [sum_amount] numeric(16,4) NULL,
     [sup_no] varchar(40) NULL,
     [tax_amt] numeric(16,4) NULL,
     [trans_no] varchar(40) NULL,
@@ -2113,7 +2113,6 @@ CREATE TABLE [dbo].[t_im_sheet_detail] (
     [sale_price] numeric(16,4) NULL,
     [sub_amt] numeric(16,4) NULL,
     [tax] numeric(16,4) NULL,
-    [trans_no] varchar(40) NULL,
     [valid_date] datetime NULL,
     [valid_price] numeric(16,4) NULL,
     [item_no] varchar(40) NULL,
@@ -2798,7 +2797,7 @@ CREATE TABLE [dbo].[t_rm_giftcert_genset] (
 
 CREATE TABLE [dbo].[t_rm_giftcert_preferentialflow] (
     [flow_no] varchar(40) NOT NULL,
-    [flow_id] numeric(16,4) NOT NULL,
+    [flow_id] int NOT NULL,
     [giftcert_no] varchar(40) NOT NULL,
     [branch_no] varchar(40) NULL,
     [oper_date] datetime NULL,
@@ -3091,7 +3090,7 @@ CREATE TABLE [dbo].[t_rm_rebate_detail] (
 );
 
 CREATE TABLE [dbo].[t_rm_rebate_master] (
-    [sheet_no] varchar(40) NOT NULL,
+    [sheet_no] varchar(40) NULL,
     [begin_date] datetime NULL,
     [branch_no] varchar(40) NULL,
     [confirm_date] datetime NULL,
@@ -3099,7 +3098,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
     [end_date] datetime NULL,
     [rebate_memo] nvarchar(500) NULL,
     [rebate_name] nvarchar(200) NULL,
-    [rebate_no] varchar(40) NULL,
+    [rebate_no] varchar(40) NOT NULL,
     [rebate_type] varchar(10) NULL,
     [stop_date] datetime NULL,
     [stop_man] varchar(40) NULL,
@@ -3108,7 +3107,7 @@ CREATE TABLE [dbo].[t_rm_rebate_master] (
     [oper_id] varchar(40) NULL,
     [oper_date] datetime NULL,
     [print_num] int NULL,
-    CONSTRAINT [PK_t_rm_rebate_master] PRIMARY KEY ([sheet_no])
+    CONSTRAINT [PK_t_rm_rebate_master] PRIMARY KEY ([rebate_no])
 );
 
 CREATE TABLE [dbo].[t_rm_record_sheet] (
@@ -4117,6 +4116,21 @@ CREATE TABLE [dbo].[t_sys_grid_column_setting] (
     CONSTRAINT [PK_t_sys_grid_column_setting] PRIMARY KEY ([flag], [operId], [field])
 );
 
+-- Print templates: the columns saved for a print template (temp_no) of a print page (page_id).
+CREATE TABLE [dbo].[t_sys_print_template_column] (
+    [temp_no] numeric(16,4) NOT NULL,
+    [page_id] varchar(40) NOT NULL,
+    [field] varchar(100) NOT NULL,
+    [title] nvarchar(200) NULL,
+    [width] int NULL,
+    [align] nvarchar(100) NULL,
+    [halign] nvarchar(100) NULL,
+    [formatter] nvarchar(500) NULL,
+    [hidden] bit NOT NULL DEFAULT (0),
+    [orderIndex] int NULL,
+    CONSTRAINT [PK_t_sys_print_template_column] PRIMARY KEY ([temp_no], [page_id], [field])
+);
+
 CREATE TABLE [dbo].[t_sys_mac] (
     [mac_addr] nvarchar(200) NOT NULL,
     [approval_flag] int NOT NULL DEFAULT (0),
@@ -4247,7 +4261,7 @@ CREATE TABLE [dbo].[t_sys_operator_mac] (
 CREATE TABLE [dbo].[t_sys_passenger_flow] (
     [branch_no] varchar(40) NULL,
     [currentdate] datetime NULL,
-    [passenger_num] numeric(16,4) NULL DEFAULT (0)
+    [passenger_num] int NULL DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[t_sys_pos_status] (
@@ -4840,6 +4854,19 @@ CREATE TABLE [dbo].[t_vip_repurchase_plan_cert] (
     CONSTRAINT [PK_t_vip_repurchase_plan_cert] PRIMARY KEY ([plan_no], [cert_code])
 );
 
+-- The members a repurchase plan has rewarded (one row a member and plan): the sale that made the plan's number of
+-- purchases, and the number under which the rewards were given (pr_vip_repurchase_plan_flow_proc).
+CREATE TABLE [dbo].[t_vip_repurchase_plan_flow] (
+    [plan_no] varchar(40) NOT NULL,
+    [card_id] varchar(40) NOT NULL,
+    [branch_no] varchar(40) NULL,
+    [flow_no] varchar(40) NULL,
+    [oper_date] datetime NULL,
+    [send_no] varchar(40) NULL,
+    [send_date] datetime NULL,
+    CONSTRAINT [PK_t_vip_repurchase_plan_flow] PRIMARY KEY ([plan_no], [card_id])
+);
+
 CREATE TABLE [dbo].[t_vip_repurchase_plan_jc] (
     [plan_no] varchar(40) NOT NULL,
     [jc_plan_no] varchar(40) NOT NULL,
@@ -5141,7 +5168,7 @@ CREATE TABLE [dbo].[t_wm_sheet_detail_extension] (
     [delivery_time] datetime NULL,
     [delivery_time_name] nvarchar(200) NULL,
     [is_paid] bit NOT NULL DEFAULT (0),
-    [plan_id] varchar(40) NULL,
+    [plan_id] int NULL,
     [vip_address] nvarchar(200) NULL,
     [vip_card_id] varchar(40) NULL,
     [vip_name] nvarchar(200) NULL,

@@ -19,7 +19,8 @@ namespace EVMETOR.ESHOP5.Web
     /// <summary>
     /// POST /api/&lt;Module&gt;/&lt;Service&gt;/&lt;Method&gt; with a JSON object of named arguments:
     /// creates EVMETOR.ESHOP5.Application.&lt;Module&gt;.&lt;Service&gt;, calls that public method and answers
-    /// {"result": ..., "out": {ref and out values by name}}; errors answer {"error": ...} with a non-200 status.
+    /// {"result": ..., "out": {ref and out values by name}, "args": {the object arguments as the call left them}};
+    /// errors answer {"error": ...} with a non-200 status.
     /// The logged-in context (GlobalContext.Gvar) comes from the headers X-Oper-Id and X-Branch-No, else from the
     /// arguments currentOperId/operId and currentBranchNo/branchNo, completed from the branch and the operator's rights.
     /// </summary>
@@ -88,21 +89,11 @@ namespace EVMETOR.ESHOP5.Web
                     string.Join(", ", args.Properties().Select(p => p.Name))));
             }
             ParameterInfo[] pars = target.GetParameters();
-            var values = new object[pars.Length];
+            object[] values;
+            bool freeForm;
             try
             {
-                for (int i = 0; i < pars.Length; i++)
-                {
-                    Type pt = pars[i].ParameterType.IsByRef ? pars[i].ParameterType.GetElementType() : pars[i].ParameterType;
-                    JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
-                        .Select(p => p.Value).FirstOrDefault();
-                    if (token != null && !pars[i].IsOut)
-                        values[i] = token.ToObject(pt, Serializer);
-                    else if (pars[i].HasDefaultValue)
-                        values[i] = pars[i].DefaultValue;
-                    else
-                        values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
-                }
+                values = Bind(pars, args, true, out freeForm);
             }
             catch (Exception ex)
             {
@@ -112,15 +103,33 @@ namespace EVMETOR.ESHOP5.Web
             try
             {
                 GlobalContext.Gvar = LoginContext(args, operId, branchNo);
-                object instance = Activator.CreateInstance(type);
-                object result = target.Invoke(instance, values);
+                object result;
+                try
+                {
+                    result = target.Invoke(Activator.CreateInstance(type), values);
+                }
+                catch (TargetInvocationException ex) when (freeForm && (ex.InnerException is InvalidCastException
+                    || ex.InnerException is Microsoft.CSharp.RuntimeBinder.RuntimeBinderException))
+                {
+                    // Some services read their free-form arguments as JTokens (ToObject<T>()), others cast them to plain
+                    // values: a service that failed reading one way is called again with the other.
+                    values = Bind(pars, args, false, out freeForm);
+                    result = target.Invoke(Activator.CreateInstance(type), values);
+                }
                 var outs = new JObject();
                 for (int i = 0; i < pars.Length; i++)
                     if (pars[i].ParameterType.IsByRef)
                         outs[pars[i].Name] = values[i] == null ? JValue.CreateNull() : JToken.FromObject(values[i], Serializer);
+                // Objects the method fills in (a print DTO's content, an export DataTable) come back as they are after the call.
+                var filled = new JObject();
+                for (int i = 0; i < pars.Length; i++)
+                    if (!pars[i].ParameterType.IsByRef && values[i] != null && !pars[i].ParameterType.IsValueType
+                        && pars[i].ParameterType != typeof(string) && !(values[i] is System.Collections.IDictionary))
+                        filled[pars[i].Name] = JToken.FromObject(values[i], Serializer);
                 var answer = new JObject();
                 answer["result"] = target.ReturnType == typeof(void) || result == null ? JValue.CreateNull() : JToken.FromObject(result, Serializer);
                 answer["out"] = outs;
+                answer["args"] = filled;
                 status = 200;
                 return answer.ToString(Formatting.None);
             }
@@ -130,6 +139,35 @@ namespace EVMETOR.ESHOP5.Web
                 status = 500;
                 return Error(ex.GetType().Name + ": " + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// The method's arguments from the JSON object by parameter name. Free-form arguments (Dictionary&lt;string, object&gt;)
+        /// keep the client's values as JTokens, or, with <paramref name="tokens"/> false, as plain values.
+        /// </summary>
+        private static object[] Bind(ParameterInfo[] pars, JObject args, bool tokens, out bool freeForm)
+        {
+            var values = new object[pars.Length];
+            freeForm = false;
+            for (int i = 0; i < pars.Length; i++)
+            {
+                Type pt = pars[i].ParameterType.IsByRef ? pars[i].ParameterType.GetElementType() : pars[i].ParameterType;
+                JToken token = args.Properties().Where(p => string.Equals(p.Name, pars[i].Name, StringComparison.OrdinalIgnoreCase))
+                    .Select(p => p.Value).FirstOrDefault();
+                if (token != null && !pars[i].IsOut && pt == typeof(Dictionary<string, object>) && token is JObject)
+                {
+                    freeForm = true;
+                    values[i] = tokens ? ((JObject)token).Properties().ToDictionary(p => p.Name, p => (object)p.Value)
+                        : token.ToObject(pt, Serializer);
+                }
+                else if (token != null && !pars[i].IsOut)
+                    values[i] = token.ToObject(pt, Serializer);
+                else if (pars[i].HasDefaultValue)
+                    values[i] = pars[i].DefaultValue;
+                else
+                    values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
+            }
+            return values;
         }
 
         /// <summary>Who calls: the operator and login branch, the branch's trade type and head, the operator's item data rights.</summary>

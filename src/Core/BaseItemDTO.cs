@@ -128,7 +128,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? purchase_tax { get; set; }
 
         /// <summary>保质期（天）</summary>
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
 
         /// <summary>建档日期</summary>
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
@@ -160,5 +160,11 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         /// <summary>商品属性9</summary>
         public string pro_code9 { get; set; }
+
+        /// <summary>
+        /// The item's other rows (number and item type), when the lookup gives them: the item-type
+        /// filter of a scan keeps the item only when one of them has its number and the type asked for.
+        /// </summary>
+        public System.Collections.Generic.List<InnerItemInfo> itemOtherInfo { get; set; }
     }
 }

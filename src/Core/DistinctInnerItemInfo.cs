@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string item_sup_flag { get; set; }
         public string day_clean { get; set; }
         public string box_conn_qty { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public int? not_sale_days { get; set; }
         public DateTime? build_date { get; set; }
         public decimal? item_price { get; set; }
@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? sale_amt { get; set; }
         public string supcust_no { get; set; }
         public string sup_name { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string item_englishname { get; set; }
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }
@@ -99,6 +99,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             set { item_barcode = value; }
         }
 
+        /// <summary>The item's barcode (item_barcode) under the name the standing-order lookup reads.</summary>
+        public string BarCode
+        {
+            get { return item_barcode; }
+        }
+
         /// <summary>The item number (item_no under the name the special-price sheets use).</summary>
         public string ItemNo
         {
@@ -108,6 +114,13 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         /// <summary>The stock counted on the check sheet in progress.</summary>
         public decimal? cr_stock_qty { get; set; }
+
+        /// <summary>The item's PLU code (item_no under the name the in/out sheet's exact match uses).</summary>
+        public string plu_no
+        {
+            get { return item_no; }
+            set { item_no = value; }
+        }
 
         public static implicit operator DistinctInnerItemInfo(InnerItemInfo item)
         {

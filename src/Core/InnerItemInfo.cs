@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string item_sup_flag { get; set; }
         public string day_clean { get; set; }
         public string box_conn_qty { get; set; }
-        public int? valid_days { get; set; }
+        public decimal? valid_days { get; set; }
         public int? not_sale_days { get; set; }
         public DateTime? build_date { get; set; }
 
@@ -86,6 +86,12 @@ namespace EVMETOR.ESHOP5.Application.Core
             set { main_supcust = value; }
         }
 
+        /// <summary>The main supplier (main_supcust) under the name the standing-order lookup reads.</summary>
+        public string SupplyNo
+        {
+            get { return main_supcust; }
+        }
+
         /// <summary>The item type (combine_sta) under the name the purchase lookups read.</summary>
         public string item_style
         {
@@ -108,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>The supplier of the branch price (else the main supplier) and its name.</summary>
         public string supcust_no { get; set; }
         public string sup_name { get; set; }
-        public decimal? package_ratio { get; set; }
+        public int? package_ratio { get; set; }
         public string item_englishname { get; set; }
 
         /// <summary>The item's own codes (pro_code1..9); CompleteProCodeName turns them into their names (t_bd_base_code S1..S9).</summary>
@@ -121,5 +127,15 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string pro_code7 { get; set; }
         public string pro_code8 { get; set; }
         public string pro_code9 { get; set; }
+
+        /// <summary>The stock counted on the check sheet in progress (盘点单库存).</summary>
+        public decimal? cr_stock_qty { get; set; }
+
+        /// <summary>The item type (combine_sta) as the count sheet's item-type filter reads it.</summary>
+        public string item_feature
+        {
+            get { return combine_sta; }
+            set { combine_sta = value; }
+        }
     }
 }

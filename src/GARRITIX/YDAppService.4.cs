@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Linq;
@@ -27,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //如果是选其他门店进行订货则不显示全部门店
             if (!string.IsNullOrWhiteSpace(fromBranchNo) && obj.isOtherStore)
             {
-                obj.StoreStock = obj.StoreStock.Where(s => s.BranchNo != Convert.ToString(fromBranchNo)).ToList();
+                obj.StoreStock = obj.StoreStock.Where(s => s.branch_no != Convert.ToString(fromBranchNo)).ToList();
             }
             // branchNo needs at least four characters. When the key is absent it is empty, and
             // Substring throws. Daily sums are matched on this four-character prefix.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity;
 using System.Data.Entity.Core;
+using OptimisticConcurrencyException = System.Data.Entity.Core.OptimisticConcurrencyException;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
@@ -10,9 +11,6 @@ using EVMETOR.ESHOP5.Application.Prc;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Prc;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.Infrastructure.Prc.Repository;
-using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Prc

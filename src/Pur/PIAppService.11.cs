@@ -15,12 +15,12 @@ using System.Drawing.Imaging;
 using System.Data.SqlClient;
 using System.Data;
 using System.Data.Entity;
+using EntityState = System.Data.Entity.EntityState;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using System.Xml.Serialization;
-using EVMETOR.ESHOP5.Entity.HTTPRequestEntity;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
@@ -102,7 +102,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         {
                             // The path comes from each line's own fields, not from the passed-in
                             // values, so it matches the name the file was saved under.
-                            var full_path = serverMapPath + @"\" + r.sheet_no + "_" + r.item_no + "_" + r.item_barcode + "_" + r.img_name;
+                            var full_path = FileOper.LocalPath(serverMapPath + @"\" + r.sheet_no + "_" + r.item_no + "_" + r.item_barcode + "_" + r.img_name);
                             if (File.Exists(full_path))
                             {
                                 // Only the name of the last deleted file is kept when several

@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Core.Query;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Pur.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Pur.Query;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.Query;
 using System.IO;
 using Newtonsoft.Json;
 using System.Data.Entity;
@@ -51,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 return false;
             var fileName = "Licence_" + sheetNo + "_" + item_no + "_" + item_barcode + fileExtension;
             var serverPath = serverMapPath;
-            var serverFilePath = serverPath + "\\" + fileName;
+            var serverFilePath = FileOper.LocalPath(serverPath + "\\" + fileName);
             txtFilePath = url + "/" + fileName;
             if (!File.Exists(serverFilePath))
             {
@@ -147,7 +143,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         fileName = licenceFileName;
                     }
                     var serverPath = serverMapPath;
-                    var serverFilePath = serverPath + "\\" + licenceFileName;
+                    var serverFilePath = FileOper.LocalPath(serverPath + "\\" + licenceFileName);
                     txtFilePath = url + "/" + licenceFileName;
                     if (!File.Exists(serverFilePath))
                     {

@@ -106,7 +106,15 @@ namespace SqlServerStandIn.Translate
         {
             var result = new Dictionary<string, SqlType>(StringComparer.OrdinalIgnoreCase);
             while (q is QueryParenthesisExpression qp) q = qp.QueryExpression;
-            if (q is BinaryQueryExpression bq) return OutputTypes(bq.FirstQueryExpression, names);
+            if (q is BinaryQueryExpression bq)
+            {
+                // the first branch names the columns; their types are the branches' highest
+                var first = OutputTypes(bq.FirstQueryExpression, names);
+                var types = SetTypes(bq);
+                var keys = first.Keys.ToList();
+                if (types != null) for (int i = 0; i < keys.Count && i < types.Count; i++) if (types[i] != null) first[keys[i]] = types[i];
+                return first;
+            }
             if (!(q is QuerySpecification qs)) return result;
             var outer = _scope;
             _scope = BuildScope(qs.FromClause, outer);
@@ -121,7 +129,7 @@ namespace SqlServerStandIn.Translate
                             {
                                 string name = se.ColumnName?.Value ?? (Unparen(se.Expression) is ColumnReferenceExpression c && c.MultiPartIdentifier != null ? c.MultiPartIdentifier.Identifiers.Last().Value : null);
                                 if (names != null && i < names.Count) name = names[i].Value;
-                                if (name != null) result[name] = TypeOf(se.Expression);
+                                result[name ?? "\u0001" + i] = TypeOf(se.Expression);   // unnamed: a scalar subquery's value
                                 i++;
                                 break;
                             }
@@ -143,9 +151,12 @@ namespace SqlServerStandIn.Translate
         private SqlType ColumnTypeOf(ColumnReferenceExpression c) => ColumnSource(c, out var t) != null ? t : null;
 
         /// <summary>The source (table, derived table, CTE) in scope that a column reference names, and its type.</summary>
-        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type)
+        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type) => ColumnSource(c, out type, out _);
+
+        private Source ColumnSource(ColumnReferenceExpression c, out SqlType type, out Scope scope)
         {
             type = null;
+            scope = null;
             if (c.ColumnType != Microsoft.SqlServer.TransactSql.ScriptDom.ColumnType.Regular || c.MultiPartIdentifier == null) return null;
             var ids = c.MultiPartIdentifier.Identifiers;
             string col = ids[ids.Count - 1].Value;
@@ -155,11 +166,14 @@ namespace SqlServerStandIn.Translate
                 foreach (var src in s.Sources)
                 {
                     if (qual != null && !string.Equals(src.Alias, qual, StringComparison.OrdinalIgnoreCase)) continue;
-                    if (src.TryFind(col, out type)) return src;
+                    if (src.TryFind(col, out type)) { scope = s; return src; }
                 }
             }
             return null;
         }
+
+        /// <summary>The scope whose sources hold the column a reference names, or null.</summary>
+        private Scope ColumnScope(ColumnReferenceExpression c) => ColumnSource(c, out _, out var scope) != null ? scope : null;
 
         /// <summary>The column name as its table declares it (temp tables included), for result column names.</summary>
         private string DeclaredColumn(ColumnReferenceExpression c)

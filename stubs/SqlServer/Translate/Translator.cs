@@ -24,8 +24,10 @@ namespace SqlServerStandIn.Translate
         private Scope _scope;
         private readonly Dictionary<string, Dictionary<string, SqlType>> _ctes = new Dictionary<string, Dictionary<string, SqlType>>(StringComparer.OrdinalIgnoreCase);
         private QueryExpression _topQuery;
+        private List<SqlType> _setTypes;     // the column types of the set operation whose branch is emitted next
         private readonly List<(Scope scope, HashSet<string> exprs)> _grouped = new List<(Scope, HashSet<string>)>();
         private int _noName;
+        private bool _qualify;
         private Func<SelectSetVariable, ScalarExpression> _assigned;
 
         private Translator(ITranslateContext ctx) { _ctx = ctx; }
@@ -209,10 +211,10 @@ namespace SqlServerStandIn.Translate
 
         private void Emit(TSqlFragment f)
         {
-            if (_grouped.Count > 0 && IsGroupable(f))
+            if (_grouped.Count > 0 && !_qualify && IsGroupable(f))
             {
                 string text = Capture(() => EmitNode(f));
-                Out(OuterGrouped(text, (ScalarExpression)f) ? "min(" + text + ")" : text);
+                Out(OuterGrouped((ScalarExpression)f) ? "min(" + text + ")" : text);
                 return;
             }
             EmitNode(f);
@@ -224,22 +226,39 @@ namespace SqlServerStandIn.Translate
 
         private static bool IsGroupable(TSqlFragment f) => f is FunctionCall || f is LeftFunctionCall || f is RightFunctionCall || f is ConvertCall || f is CastCall || f is BinaryExpression;
 
+        /// <summary>An expression with every column qualified by the source it resolves to, so that a GROUP BY
+        /// expression and the same expression spelt otherwise in a subquery (t.col for col) compare equal.</summary>
+        private string GroupKey(ScalarExpression e)
+        {
+            bool saved = _qualify;
+            _qualify = true;
+            try { return Capture(() => EmitNode(e)); }
+            finally { _qualify = saved; }
+        }
+
         /// <summary>SQL Server lets a subquery use an expression that the outer query groups by; PostgreSQL only
         /// accepts it inside an aggregate of the outer query, which min() over the constant group value is.</summary>
-        private bool OuterGrouped(string text, ScalarExpression e)
+        private bool OuterGrouped(ScalarExpression e)
         {
+            if (_grouped.TrueForAll(g => ReferenceEquals(g.scope, _scope))) return false;
+            var cols = new ColumnCollector();
+            e.Accept(cols);
+            if (cols.Columns.Count == 0) return false;
+            string key = null;
             for (int i = _grouped.Count - 1; i >= 0; i--)
             {
                 var (scope, exprs) = _grouped[i];
-                if (ReferenceEquals(scope, _scope) || !exprs.Contains(text)) continue;
+                if (ReferenceEquals(scope, _scope)) continue;
+                key ??= GroupKey(e);
+                if (!exprs.Contains(key)) continue;
                 var inner = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 for (var s = _scope; s != null && !ReferenceEquals(s, scope); s = s.Parent)
                     foreach (var src in s.Sources) if (src.Alias != null) inner.Add(src.Alias);
-                var cols = new ColumnCollector();
-                e.Accept(cols);
-                if (cols.Columns.Count == 0) return false;
                 foreach (var c in cols.Columns)
                 {
+                    // each column must be one of the grouped query's: found there, or named by one of its aliases
+                    var found = ColumnScope(c);
+                    if (found != null) { if (!ReferenceEquals(found, scope)) return false; continue; }
                     var ids = c.MultiPartIdentifier?.Identifiers;
                     if (ids == null || ids.Count < 2 || inner.Contains(ids[ids.Count - 2].Value)) return false;
                 }
@@ -302,6 +321,7 @@ namespace SqlServerStandIn.Translate
                 case SimpleCaseExpression smc: SimpleCase(smc); return;
                 case BinaryExpression be: Binary(be); return;
                 case LikePredicate lp: Like(lp); return;
+                case BooleanComparisonExpression bc: Comparison(bc); return;
                 case ExistsPredicate ep: Out(" EXISTS "); Emit(ep.Subquery); return;   // its tokens start at '(', without EXISTS
                 case ExpressionWithSortOrder es: SortItem(es); return;
                 case SqlDataTypeReference dtr: Out(PgTypes.ToPg(SqlType.Parse(Text(dtr)), IsFixedChar(dtr))); return;
@@ -340,7 +360,8 @@ namespace SqlServerStandIn.Translate
                     throw SqlError.NotSupported("$IDENTITY / $ROWGUID");
             }
             var ids = c.MultiPartIdentifier.Identifiers;
-            if (ids.Count >= 2) Out(Ident(ids[ids.Count - 2].Value) + "." + Ident(ids[ids.Count - 1].Value));
+            if (_qualify && ColumnSource(c, out _) is Source src && src.Alias != null) Out(Ident(src.Alias) + "." + Ident(ids[ids.Count - 1].Value));
+            else if (ids.Count >= 2) Out(Ident(ids[ids.Count - 2].Value) + "." + Ident(ids[ids.Count - 1].Value));
             else Out(Ident(ids[0].Value));
         }
 
@@ -415,6 +436,7 @@ namespace SqlServerStandIn.Translate
         private void BinaryQuery(BinaryQueryExpression bq)
         {
             bool top = ReferenceEquals(_topQuery, bq);
+            var types = _setTypes ?? SetTypes(bq);
             foreach (var (side, i) in new[] { (bq.FirstQueryExpression, 0), (bq.SecondQueryExpression, 1) })
             {
                 if (i == 1)
@@ -430,7 +452,9 @@ namespace SqlServerStandIn.Translate
                 bool paren = NeedsParens(side);
                 if (paren) Out("(");
                 if (top) _topQuery = side;
+                _setTypes = types;
                 Emit(side);
+                _setTypes = null;
                 if (paren) Out(")");
             }
             if (top) _topQuery = bq;
@@ -449,6 +473,8 @@ namespace SqlServerStandIn.Translate
 
         private void QuerySpec(QuerySpecification q, bool assignment)
         {
+            var setTypes = q.SelectElements.Any(e => e is SelectStarExpression) ? null : _setTypes;   // positions are known without *
+            _setTypes = null;
             if (q.ForClause is XmlForClause xml) { ForXmlPath(q, xml); return; }
             var outer = _scope;
             _scope = BuildScope(q.FromClause, outer);
@@ -459,30 +485,31 @@ namespace SqlServerStandIn.Translate
             {
                 var exprs = new HashSet<string>();
                 foreach (var g in q.GroupByClause.GroupingSpecifications)
-                    if (g is ExpressionGroupingSpecification eg && IsGroupable(Unparen(eg.Expression))) exprs.Add(Capture(() => EmitNode(Unparen(eg.Expression))));
+                    if (g is ExpressionGroupingSpecification eg && IsGroupable(Unparen(eg.Expression))) exprs.Add(GroupKey(Unparen(eg.Expression)));
                 if (exprs.Count > 0) { _grouped.Add((_scope, exprs)); grouped = true; }
             }
             try
             {
                 Out("SELECT ");
                 if (q.UniqueRowFilter == UniqueRowFilter.Distinct) Out("DISTINCT ");
-                bool first = true;
-                foreach (var e in q.SelectElements)
+                for (int i = 0; i < q.SelectElements.Count; i++)
                 {
-                    if (!first) Out(", ");
-                    first = false;
+                    var e = q.SelectElements[i];
+                    if (i > 0) Out(", ");
                     if (e is SelectSetVariable ssv)
                     {
                         Emit(_assigned?.Invoke(ssv) ?? ssv.Expression);
                         continue;
                     }
+                    string converted = e is SelectScalarExpression sse ? SetItem(sse.Expression, setTypes, i) : null;
                     if (top && e is SelectScalarExpression se && se.ColumnName == null && !(Unparen(se.Expression) is ColumnReferenceExpression))
                     {
-                        Emit(se.Expression);
+                        if (converted != null) Out(converted); else Emit(se.Expression);
                         Out(" AS " + Ident(NoName + (++_noName)));
                         continue;
                     }
-                    Emit(e);
+                    if (converted != null) SelectScalar((SelectScalarExpression)e, converted);
+                    else Emit(e);
                 }
                 if (q.FromClause != null) { Out(" FROM "); FromList(q.FromClause.TableReferences); }
                 if (q.WhereClause != null) { Out(" WHERE "); Emit(q.WhereClause.SearchCondition); }
@@ -536,9 +563,9 @@ namespace SqlServerStandIn.Translate
             Out(es.SortOrder == SortOrder.Descending ? " DESC NULLS LAST" : " ASC NULLS FIRST");
         }
 
-        private void SelectScalar(SelectScalarExpression se)
+        private void SelectScalar(SelectScalarExpression se, string converted = null)
         {
-            Emit(se.Expression);
+            if (converted != null) Out(converted); else Emit(se.Expression);
             if (se.ColumnName != null)
             {
                 string alias = se.ColumnName.Value ?? se.ColumnName.Identifier?.Value;
@@ -644,7 +671,10 @@ namespace SqlServerStandIn.Translate
                     }
                     break;
                 case SelectInsertSource s:
+                    // the selected values convert to the columns' types as the VALUES above ('' is 0 or 1900-01-01)
+                    if (colTypes.Count > 0) _setTypes = colTypes;
                     Emit(s.Select);
+                    _setTypes = null;
                     break;
                 default:
                     throw SqlError.NotSupported("INSERT ... EXEC");

@@ -30,14 +30,29 @@ namespace EVMETOR.ISHOP4.BLL
         /// <summary>Encoded to plain, for the cards (column card_id) that the query selects.</summary>
         public static void CovertNewToOldByFilter(string cardQuery)
         {
-            Convert(CardIds(cardQuery), true, null);
+            var cards = CardIds(cardQuery);
+            lock (Decoded)
+                Decoded[cardQuery] = cards;
+            Convert(cards, true, null);
         }
 
-        /// <summary>Plain to encoded, for the cards (column card_id) that the query selects.</summary>
+        /// <summary>
+        /// Plain to encoded, for the cards (column card_id) that the query selects, and the cards the same
+        /// query selected when they were decoded (the procedure in between may have changed what it selects,
+        /// e.g. marked the rows done).
+        /// </summary>
         public static void CovertOldToNewByFilter(string cardQuery)
         {
-            Convert(CardIds(cardQuery), false, null);
+            List<string> decoded;
+            lock (Decoded)
+            {
+                if (Decoded.TryGetValue(cardQuery, out decoded))
+                    Decoded.Remove(cardQuery);
+            }
+            Convert(CardIds(cardQuery).Union(decoded ?? new List<string>()).ToList(), false, null);
         }
+
+        private static readonly Dictionary<string, List<string>> Decoded = new Dictionary<string, List<string>>();
 
         private static List<string> CardIds(string cardQuery)
         {

@@ -2,7 +2,8 @@
 // a batch recharge adds the amount and its gift to the balance and writes the ledger, the payment and the points
 // given; a franchise store recharges only inside its saving grant; a project recharge paid from the card lowers the
 // balance and is refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a
-// balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists.
+// balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists;
+// referral commissions go to the referrer's stored value once, or are discarded.
 using System;
 using System.Linq;
 using System.Net;
@@ -201,6 +202,46 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.Equal("第1行商品[VI002]数量不能为负数！", (string)refused["out"]["err"]);
             }
             finally { Forget("VSV04"); }
+        }
+
+        [Fact]
+        public void Referral_commissions_go_to_the_referrer_stored_value_once_or_are_discarded()
+        {
+            const string service = "RptVipFenxiaoTichengQueryExtTichengDetailAppService";
+            try
+            {
+                Card("VSV07", 10m);
+                TestDb.Exec(@"DELETE FROM t_vip_fa_plan_result WHERE flow_no IN ('VFA01', 'VFA02'); DELETE FROM t_rm_payflow WHERE flow_no IN ('VFA01', 'VFA02');
+                              INSERT INTO t_vip_fa_plan_result (flow_no, Fa_status, branch_no, card_id, referer_id, deduct_amt, sale_amt, oper_date)
+                              VALUES ('VFA01', '0', 'VR01', 'VC002', 'VSV07', 12, 120, @d), ('VFA02', '0', 'VR01', 'VC002', 'VSV07', 3, 30, @d);
+                              INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, sell_way, sale_amount, pay_amount, pay_way, oper_date)
+                              VALUES ('VFA01', 1, 'VR01', 'VC002', 'A', 120, 120, 'RMB', @d), ('VFA02', 1, 'VR01', 'VC002', 'A', 30, 30, 'RMB', @d);",
+                    "@d", DateTime.Today.AddDays(-10));
+                Func<JArray> report = () => (JArray)Call(service, "Query", new JObject
+                {
+                    ["beginPosition"] = 1, ["endPosition"] = 50, ["sort"] = null, ["asc"] = true, ["currentOperId"] = "1001", ["currentBranchNo"] = "0000",
+                    ["currentBranchTradeType"] = "0", ["isAreaLogin"] = false, ["currentAreaNo"] = null, ["time"] = null,
+                    ["conditions"] = new JObject { ["beginDate"] = DateTime.Today.AddDays(-30).ToString("yyyy-MM-dd"), ["endDate"] = DateTime.Today.ToString("yyyy-MM-dd"), ["IsVipOnly"] = "0", ["branch_no"] = "VR01" }
+                })["result"];
+                Assert.Equal(new[] { "可转储值", "可转储值" }, report().Where(r => ((string)r["flow_no"]).StartsWith("VFA")).Select(r => (string)r["fa_status"]));
+
+                JObject stored = Call(service, "batchStored", new JObject { ["flow_nos"] = new JArray("VFA01"), ["operid"] = "1001", ["messing"] = "" });
+                Assert.True((bool)stored["result"], stored.ToString());
+                Assert.Equal(22m, Balance("VSV07"));
+                Assert.Equal(12m, Convert.ToDecimal(TestDb.Scalar("SELECT consum_amt FROM t_rm_vip_savelist WHERE card_id = 'VSV07' AND oper_des = '分销提成转储值'")));
+                Assert.Equal("已转储值", (string)report().Single(r => (string)r["flow_no"] == "VFA01")["fa_status"]);
+                Assert.False((bool)Call(service, "batchStored", new JObject { ["flow_nos"] = new JArray("VFA01"), ["operid"] = "1001", ["messing"] = "" })["result"]);
+                Assert.Equal(22m, Balance("VSV07"));
+
+                JObject discarded = Call(service, "batchStop", new JObject { ["flow_nos"] = new JArray("VFA01", "VFA02"), ["operid"] = "1001", ["messing"] = "" });
+                Assert.Equal("废弃成功但存在存在不可废弃的单号:VFA01", (string)discarded["out"]["messing"]);
+                Assert.Equal("已废弃", (string)report().Single(r => (string)r["flow_no"] == "VFA02")["fa_status"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_vip_fa_plan_result WHERE flow_no IN ('VFA01', 'VFA02'); DELETE FROM t_rm_payflow WHERE flow_no IN ('VFA01', 'VFA02')");
+                Forget("VSV07");
+            }
         }
 
         [Fact]

@@ -76,7 +76,9 @@ RptVipRebateSum|{""rate"":""0.1""}|0
 VisitChart|{""subject_no"":""VT""}|0
 RptVipRecommendSaleDetail|{""sale_man"":""VS"",""mobile"":""139"",""min_money"":""0"",""max_money"":""1000""}|0
 RptVipRecommendSaleSum|{""sale_man"":""VS"",""mobile"":""139"",""min_money"":""0"",""max_money"":""1000""}|0
-RptVipTendSumQuerySaveSum|{""item_no"":""VI"",""card_id"":""VC""}|0";
+RptVipTendSumQuerySaveSum|{""item_no"":""VI"",""card_id"":""VC""}|0
+RptMonthOnMonthBasisBranch|{""monthDate"":""{today}""}|0
+RptMonthOnMonthBasisNoBranch|{""monthDate"":""{today}""}|0";
             return list.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(l => l.Trim().Split('|'))
                 .Select(p => new object[] { p[0], p[1], p[2] == "1" });

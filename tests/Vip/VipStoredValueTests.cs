@@ -3,7 +3,7 @@
 // given; a franchise store recharges only inside its saving grant; a project recharge paid from the card lowers the
 // balance and is refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a
 // balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists;
-// referral commissions go to the referrer's stored value once, or are discarded.
+// referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch.
 using System;
 using System.Linq;
 using System.Net;
@@ -241,6 +241,43 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             {
                 TestDb.Exec("DELETE FROM t_vip_fa_plan_result WHERE flow_no IN ('VFA01', 'VFA02'); DELETE FROM t_rm_payflow WHERE flow_no IN ('VFA01', 'VFA02')");
                 Forget("VSV07");
+            }
+        }
+
+        [Fact]
+        public void Members_are_changed_in_a_batch_logged_and_listed_with_their_balance()
+        {
+            try
+            {
+                Card("VSV08", 30m); Card("VSV09", 0m);
+                var args = new JObject
+                {
+                    ["cardIdList"] = new JArray("VSV08", "VSV09"), ["operId"] = "1001", ["branchNo"] = "VR01", ["message"] = "",
+                    ["props"] = new JObject { ["sale_man"] = "VS01", ["refId"] = "VC001", ["endDateSav"] = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd") }
+                };
+                JObject changed = Call("BatchChangeVipInfoAppService", "BatchModify", args);
+                Assert.True((bool)changed["result"], changed.ToString());
+                var cards = TestDb.Table("SELECT sale_id, referrer_id, sav_end_date FROM t_rm_vip_info WHERE card_id IN ('VSV08', 'VSV09')");
+                Assert.All(cards.Rows.Cast<System.Data.DataRow>(), r =>
+                {
+                    Assert.Equal("VS01", r["sale_id"]);
+                    Assert.Equal("VC001", r["referrer_id"]);
+                    Assert.Equal(DateTime.Today.AddYears(1), (DateTime)r["sav_end_date"]);
+                });
+                Assert.Contains("推荐人ID:VC001", (string)TestDb.Scalar("SELECT TOP 1 description FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%' ORDER BY flow_id DESC"));
+
+                JToken member = Call("BatchChangeVipInfoAppService", "Query", new JObject
+                {
+                    ["beginPosition"] = 1, ["endPosition"] = 50, ["sort"] = null, ["asc"] = true, ["conditions"] = new JObject { ["card_id"] = "VSV08" },
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = "0000", ["currentBranchTradeType"] = "0", ["isAreaLogin"] = false, ["currentAreaNo"] = null, ["time"] = null
+                })["result"].Single();
+                Assert.Equal("30", (string)member["residual_amt"]);
+                Assert.Equal("导购甲", (string)member["sale_name"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%'");
+                Forget("VSV08"); Forget("VSV09");
             }
         }
 

@@ -3382,7 +3382,7 @@ CREATE TABLE [dbo].[t_rm_vip_acclist] (
     [oper_des] nvarchar(200) NULL,
     [oper_id] varchar(40) NULL,
     [oper_type] varchar(10) NULL,
-    [remain_acc] nvarchar(100) NULL,
+    [remain_acc] numeric(16,4) NULL,
     [card_status] varchar(10) NULL,
     [flow_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
@@ -3679,6 +3679,18 @@ CREATE TABLE [dbo].[t_rm_vip_plusflow] (
     [sell_way] varchar(10) NULL
 );
 
+-- The items plus members pay a plus price for, as approved member plus-price plans (t_rm_vip_plusmaster, PL)
+-- give them (procedure pr_vip_plus_iteminfo_update): one row per plan and item while the plan is in force.
+CREATE TABLE [dbo].[t_rm_vip_plus_iteminfo] (
+    [sheet_no] varchar(40) NOT NULL,
+    [item_no] varchar(40) NOT NULL,
+    [plus_price] numeric(16,4) NULL,
+    [start_date] datetime NULL,
+    [end_date] datetime NULL,
+    [oper_date] datetime NULL,
+    CONSTRAINT [PK_t_rm_vip_plus_iteminfo] PRIMARY KEY ([sheet_no], [item_no])
+);
+
 CREATE TABLE [dbo].[t_rm_vip_plusinfo] (
     [limit_consume] numeric(16,4) NULL,
     [plus_no] varchar(40) NULL,
@@ -3722,8 +3734,7 @@ CREATE TABLE [dbo].[t_rm_vip_rebate] (
     [send_date] datetime NULL,
     [send_flag] varchar(10) NULL,
     [voucher_no] varchar(40) NULL,
-    [inverse_flag] varchar(10) NULL,
-    CONSTRAINT [PK_t_rm_vip_rebate] PRIMARY KEY ([flow_no])
+    [inverse_flag] varchar(10) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_vip_reserve_milk_plan] (
@@ -3738,8 +3749,8 @@ CREATE TABLE [dbo].[t_rm_vip_reserve_milk_plan] (
     [end_date] datetime NULL,
     [interval_days] int NULL,
     [item_no] varchar(40) NULL,
-    [item_quantity] numeric(16,4) NULL,
-    [left_quantity] numeric(16,4) NULL,
+    [item_quantity] int NULL,
+    [left_quantity] int NULL,
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
@@ -3750,7 +3761,7 @@ CREATE TABLE [dbo].[t_rm_vip_reserve_milk_plan] (
     [sheet_flag] varchar(10) NULL,
     [total_price] numeric(16,4) NULL,
     [unit_price] numeric(16,4) NULL,
-    [used_quantity] numeric(16,4) NULL,
+    [used_quantity] int NULL,
     CONSTRAINT [PK_t_rm_vip_reserve_milk_plan] PRIMARY KEY ([id])
 );
 
@@ -3787,14 +3798,15 @@ CREATE TABLE [dbo].[t_rm_vip_savelist] (
     [oper_date] datetime NULL,
     [specsav_flag] varchar(10) NULL,
     [trade_type] varchar(10) NULL,
-    [new_cardno] varchar(40) NULL,
-    CONSTRAINT [PK_t_rm_vip_savelist] PRIMARY KEY ([flow_no])
+    [new_cardno] varchar(40) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_vip_savelist_his] (
     [branch_no] varchar(40) NULL,
     [card_id] varchar(40) NULL,
-    [flow_no] varchar(40) NULL
+    [flow_no] varchar(40) NULL,
+    [db_flag] int NOT NULL DEFAULT (0),
+    [consum_amt] numeric(16,4) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_vip_saveset] (

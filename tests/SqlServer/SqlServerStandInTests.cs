@@ -174,7 +174,8 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
                 (SELECT COUNT(*) FROM tsqltest_item WHERE status = 1) AS j, LEFT(build_date, 4) + '-' + SUBSTRING(build_date, 5, 2) AS k,
                 ISNULL(qty, 2.7) AS l, (SELECT ISNULL(d.n, 0.0) FROM (SELECT SUM(CASE WHEN flag = 1 THEN 1 ELSE 0 END) AS n FROM tsqltest_item WHERE 1 = 0) d) AS m,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date <> '') AS n,
-                CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o
+                CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o,
+                (SELECT MIN(price * item_clsno) FROM tsqltest_item) AS p, item_clsno / 4 AS q, 1 - status AS r
                 FROM tsqltest_item WHERE item_no = '1002'").Rows[0];
             Assert.Equal(0, r["a"]);
             Assert.Equal("0", r["b"]);
@@ -191,6 +192,9 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(0, r["m"]);
             Assert.Equal(2, r["n"]);                                   // '' is 1900-01-01
             Assert.Equal(2, r["o"]);                                   // int outranks the subquery's varchar
+            Assert.Equal(20m, r["p"]);                                 // a varchar operand takes the number's type
+            Assert.Equal(25, r["q"]);
+            Assert.Equal(1, r["r"]);
         }
 
         [Fact]
@@ -275,6 +279,27 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(new DateTime(2024, 1, 30, 10, 30, 0), r["j"]);
             Assert.Equal(31, r["k"]);                                  // last day of the month
             Assert.Equal(2, r["l"]);
+        }
+
+        [Fact]
+        public void Math_functions_keep_their_argument_type()
+        {
+            // Vip/RptVipStructuralAnalysisQueryMomAppService.cs: CEILING of an int expression is an int
+            var r = StandIn.Query(Fixture, @"SELECT CEILING((280 - DATEDIFF(day, GETDATE(), DATEADD(day, 100, GETDATE()))) / 7) AS a, FLOOR(qty / 4) AS b,
+                ROUND(1234, -2) AS c, ABS(-qty) AS d, SIGN(-qty) AS e, POWER(2, 10) AS f, CEILING(price) AS g, FLOOR(1.5e0) AS h,
+                ROUND(CAST(2.345 AS real), 1) AS i, CEILING(item_clsno) AS j, ROUND(price, 1, 1) AS k
+                FROM tsqltest_item WHERE item_no = '1001'").Rows[0];
+            Assert.Equal(25, r["a"]);
+            Assert.Equal(2, r["b"]);
+            Assert.Equal(1200, r["c"]);
+            Assert.Equal(10, r["d"]);
+            Assert.Equal(-1, r["e"]);
+            Assert.Equal(1024, r["f"]);
+            Assert.Equal(4m, r["g"]);
+            Assert.Equal(1.0, r["h"]);
+            Assert.Equal(2.3f, r["i"]);
+            Assert.Equal(101.0, r["j"]);                               // a string converts to float
+            Assert.Equal(3.5m, r["k"]);
         }
 
         [Fact]

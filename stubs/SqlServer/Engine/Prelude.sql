@@ -258,6 +258,30 @@ CREATE AGGREGATE avg(integer) (SFUNC = int4_avg_accum, STYPE = bigint[], FINALFU
 CREATE FUNCTION round(v double precision, n integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT round(v::numeric, n)::double precision $$;
 CREATE FUNCTION round(v numeric, n integer, f integer) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN f <> 0 THEN trunc(v, n) ELSE round(v, n) END $$;
 CREATE FUNCTION round(v double precision, n integer, f integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT round(v::numeric, n, f)::double precision $$;
+-- CEILING, FLOOR, ROUND, SIGN and POWER keep their (first) argument's type: an int stays int, a real stays real
+-- (PostgreSQL's ceil/floor/round/sign would give double precision or numeric); a string converts to float
+DO $$
+DECLARE t text;
+BEGIN
+  FOREACH t IN ARRAY ARRAY['smallint', 'integer', 'bigint'] LOOP
+    EXECUTE format('CREATE FUNCTION ceiling(v %1$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT v $f$', t);
+    EXECUTE format('CREATE FUNCTION floor(v %1$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT v $f$', t);
+    EXECUTE format('CREATE FUNCTION round(v %1$s, n integer) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT round(v::numeric, n)::%1$s $f$', t);
+    EXECUTE format('CREATE FUNCTION round(v %1$s, n integer, f integer) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT round(v::numeric, n, f)::%1$s $f$', t);
+    EXECUTE format('CREATE FUNCTION sign(v %1$s) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT sign(v::numeric)::%1$s $f$', t);
+    EXECUTE format('CREATE FUNCTION power(v %1$s, e numeric) RETURNS %1$s LANGUAGE sql IMMUTABLE AS $f$ SELECT trunc(power(v::numeric, e))::%1$s $f$', t);
+  END LOOP;
+END $$;
+CREATE FUNCTION ceiling(v numeric) RETURNS numeric LANGUAGE sql IMMUTABLE AS $$ SELECT ceil(v) $$;
+CREATE FUNCTION ceiling(v double precision) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT ceil(v) $$;
+CREATE FUNCTION ceiling(v real) RETURNS real LANGUAGE sql IMMUTABLE AS $$ SELECT ceil(v)::real $$;
+CREATE FUNCTION ceiling(v text) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT ceil(tsql_tonum(v)::double precision) $$;
+CREATE FUNCTION floor(v real) RETURNS real LANGUAGE sql IMMUTABLE AS $$ SELECT floor(v::double precision)::real $$;
+CREATE FUNCTION floor(v text) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT floor(tsql_tonum(v)::double precision) $$;
+CREATE FUNCTION round(v real, n integer) RETURNS real LANGUAGE sql IMMUTABLE AS $$ SELECT round(v::numeric, n)::real $$;
+CREATE FUNCTION round(v text, n integer) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT round(tsql_tonum(v), n)::double precision $$;
+CREATE FUNCTION sign(v real) RETURNS real LANGUAGE sql IMMUTABLE AS $$ SELECT sign(v::double precision)::real $$;
+CREATE FUNCTION abs(v text) RETURNS double precision LANGUAGE sql IMMUTABLE AS $$ SELECT abs(tsql_tonum(v)::double precision) $$;
 
 -- ---- rowversion (timestamp) columns: 8 bytes from one counter of the database, set by a trigger (Ddl.cs) -------
 

@@ -105,7 +105,6 @@ namespace SqlServerStandIn.Translate
                 case "space": Out("repeat(' ', " + Args(a) + ")"); return;
                 case "char": case "nchar": Out("chr(" + Args(a) + ")"); return;
                 case "unicode": Out("ascii(" + Args(a) + ")"); return;
-                case "ceiling": Out("ceil(" + Args(a) + ")"); return;
                 case "log": Out(a.Count == 2 ? "log(" + Sub(a[1]) + ", " + Sub(a[0]) + ")" : "ln(" + Args(a) + ")"); return;
                 case "log10": Out("log(" + Args(a) + ")"); return;
                 case "rand": Out("random()"); return;

@@ -233,10 +233,20 @@ namespace SqlServerStandIn.Translate
             if (fc.CallTarget != null)
                 return UserFunction(fc)?.ReturnType ?? (IsXmlMethod(fc.FunctionName.Value) && fc.FunctionName.Value.ToLowerInvariant() == "value" ? XmlValueType(fc) : null);
             var a = fc.Parameters;
-            switch (fc.FunctionName.Value.ToLowerInvariant())
+            string name = fc.FunctionName.Value.ToLowerInvariant();
+            switch (name)
             {
-                case "isnull": case "abs": case "round": case "ceiling": case "floor": case "max": case "min":
-                    return a.Count > 0 ? TypeOf(a[0]) : null;
+                case "isnull": case "abs": case "round": case "ceiling": case "floor": case "max": case "min": case "sign":
+                    {
+                        // a string argument converts to float
+                        var t = a.Count > 0 ? TypeOf(a[0]) : null;
+                        return t != null && t.IsString && name != "isnull" && name != "max" && name != "min" ? new SqlType(SqlKind.Float) : t;
+                    }
+                case "power":
+                    {
+                        var t = a.Count > 0 ? TypeOf(a[0]) : null;
+                        return t != null && (t.IsNumeric && t.Kind != SqlKind.Bit) ? t : new SqlType(SqlKind.Float);
+                    }
                 case "sum":
                     {
                         var t = a.Count > 0 ? TypeOf(a[0]) : null;
@@ -244,7 +254,7 @@ namespace SqlServerStandIn.Translate
                     }
                 case "avg": return a.Count > 0 ? TypeOf(a[0]) : null;
                 case "count": case "len": case "charindex": case "datepart": case "datediff": case "year": case "month": case "day":
-                case "patindex": case "datalength": case "isnumeric": case "sign": case "ascii": case "unicode":
+                case "patindex": case "datalength": case "isnumeric": case "ascii": case "unicode":
                     return new SqlType(SqlKind.Int);
                 case "count_big": case "row_number": case "rank": case "dense_rank": case "ntile":
                     return new SqlType(SqlKind.BigInt);
@@ -256,7 +266,7 @@ namespace SqlServerStandIn.Translate
                 case "space": case "stuff": case "reverse": case "char": case "nchar": case "datename": case "str": case "concat":
                 case "string_agg": case "db_name": case "user_name": case "suser_sname": case "host_name": case "object_name":
                     return SqlType.Of(SqlKind.VarChar, 8000);
-                case "power": case "sqrt": case "exp": case "log": case "log10": case "rand": case "pi": case "sin": case "cos":
+                case "sqrt": case "exp": case "log": case "log10": case "rand": case "pi": case "sin": case "cos":
                     return new SqlType(SqlKind.Float);
                 case "error_message": case "error_procedure":
                     return SqlType.Of(SqlKind.NVarChar, 4000);

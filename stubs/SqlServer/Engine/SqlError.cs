@@ -49,6 +49,12 @@ namespace SqlServerStandIn.Engine
         private static string Quoted(string m)
         {
             int a = m.IndexOf('"'); int b = a >= 0 ? m.IndexOf('"', a + 1) : -1;
+            if (a < 0 && m.StartsWith("column ") && m.EndsWith(" does not exist"))
+            {
+                // column a.x does not exist: SQL Server names the column alone
+                string name = m.Substring(7, m.Length - 7 - 15);
+                return name.Substring(name.LastIndexOf('.') + 1);
+            }
             return (a >= 0 && b > a ? m.Substring(a + 1, b - a - 1) : m).Replace("tsql_global.", "");
         }
     }

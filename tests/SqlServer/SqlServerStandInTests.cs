@@ -168,14 +168,15 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
         [Fact]
         public void Isnull_strings_and_implicit_conversions()
         {
-            var r = StandIn.Query(Fixture, @"SELECT ISNULL(qty, '') AS a, ISNULL(status, 0) AS b, LEFT(item_clsno, 2) + '-' + RIGHT(item_no, 2) AS c,
+            var r = StandIn.Query(Fixture, @"DECLARE @blank varchar(10) = ''; SELECT ISNULL(qty, '') AS a, ISNULL(status, 0) AS b, LEFT(item_clsno, 2) + '-' + RIGHT(item_no, 2) AS c,
                 LEN('ab  ') AS d, CHARINDEX('B', 'abc') AS e, SUBSTRING(build_date, 5, 2) AS f, N'中' + item_name AS g,
                 CASE WHEN flag = 1 THEN '' ELSE 5 END AS h, (SELECT COUNT(*) FROM tsqltest_item WHERE item_no > 1500) AS i,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE status = 1) AS j, LEFT(build_date, 4) + '-' + SUBSTRING(build_date, 5, 2) AS k,
                 ISNULL(qty, 2.7) AS l, (SELECT ISNULL(d.n, 0.0) FROM (SELECT SUM(CASE WHEN flag = 1 THEN 1 ELSE 0 END) AS n FROM tsqltest_item WHERE 1 = 0) d) AS m,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date <> '') AS n,
                 CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o,
-                (SELECT MIN(price * item_clsno) FROM tsqltest_item) AS p, item_clsno / 4 AS q, 1 - status AS r
+                (SELECT MIN(price * item_clsno) FROM tsqltest_item) AS p, item_clsno / 4 AS q, 1 - status AS r,
+                (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date BETWEEN ' ' AND '2024-03-01') AS s, (SELECT COUNT(*) FROM tsqltest_item WHERE qty > @blank) AS t
                 FROM tsqltest_item WHERE item_no = '1002'").Rows[0];
             Assert.Equal(0, r["a"]);
             Assert.Equal("0", r["b"]);
@@ -195,6 +196,8 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(20m, r["p"]);                                 // a varchar operand takes the number's type
             Assert.Equal(25, r["q"]);
             Assert.Equal(1, r["r"]);
+            Assert.Equal(1, r["s"]);                                   // ' ' is 1900-01-01 between dates
+            Assert.Equal(2, r["t"]);                                   // a string variable '' is 0 beside an int
         }
 
         [Fact]

@@ -396,9 +396,20 @@ namespace SqlServerStandIn.Translate
             Out(LiteralSide(bc.FirstExpression, bc.SecondExpression) + " " + op + " " + LiteralSide(bc.SecondExpression, bc.FirstExpression));
         }
 
+        /// <summary>x [NOT] BETWEEN a AND b: string bounds convert to x's type as in comparisons.</summary>
+        private void Between(BooleanTernaryExpression bt)
+        {
+            Out(Sub(bt.FirstExpression) + (bt.TernaryExpressionType == BooleanTernaryExpressionType.NotBetween ? " NOT BETWEEN " : " BETWEEN ")
+                + LiteralSide(bt.SecondExpression, bt.FirstExpression) + " AND " + LiteralSide(bt.ThirdExpression, bt.FirstExpression));
+        }
+
         private string LiteralSide(ScalarExpression e, ScalarExpression other)
         {
-            if (!(Unparen(e) is StringLiteral)) return Sub(e);
+            // a string literal, or a string variable whose value is put into the statement as a literal
+            var inner = Unparen(e);
+            bool literal = inner is StringLiteral
+                || (inner is VariableReference v && _ctx.VariableSql(v.Name) == null && _ctx.TryGetVariable(v.Name, out var vt, out _) && vt != null && vt.IsString);
+            if (!literal) return Sub(e);
             var t = TypeOf(other);
             return t != null && !ReferenceEquals(t, StringLiteralType) && (t.IsDate || (t.IsNumeric && t.Kind != SqlKind.Bit)) ? Coerce(e, t) : Sub(e);
         }

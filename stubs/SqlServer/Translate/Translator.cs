@@ -322,6 +322,7 @@ namespace SqlServerStandIn.Translate
                 case BinaryExpression be: Binary(be); return;
                 case LikePredicate lp: Like(lp); return;
                 case BooleanComparisonExpression bc: Comparison(bc); return;
+                case BooleanTernaryExpression bt: Between(bt); return;
                 case ExistsPredicate ep: Out(" EXISTS "); Emit(ep.Subquery); return;   // its tokens start at '(', without EXISTS
                 case ExpressionWithSortOrder es: SortItem(es); return;
                 case SqlDataTypeReference dtr: Out(PgTypes.ToPg(SqlType.Parse(Text(dtr)), IsFixedChar(dtr))); return;

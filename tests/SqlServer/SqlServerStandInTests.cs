@@ -247,7 +247,8 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
                 SELECT CONVERT(varchar(10), @d, 120) AS a, CONVERT(varchar(19), @d, 20) AS b, CONVERT(varchar(23), @d, 121) AS c,
                 CONVERT(char(10), @d, 111) AS d, CONVERT(varchar(8), @d, 112) AS e, CONVERT(varchar(12), @d, 114) AS f,
                 CONVERT(numeric(16,4), '1.23456') AS g, CONVERT(int, 2.7) AS h, CONVERT(varchar(10), 12.50) AS i,
-                CAST('20240105' AS datetime) AS j, CAST(3 AS decimal(18,2)) AS k, CONVERT(varchar(20), @d) AS l").Rows[0];
+                CAST('20240105' AS datetime) AS j, CAST(3 AS decimal(18,2)) AS k, CONVERT(varchar(20), @d) AS l,
+                CONVERT(varchar(200), CONVERT(varbinary(200), '0000.02'), 2) AS m, CAST(CONVERT(varbinary(200), '303030302E3032', 2) AS varchar(100)) AS n").Rows[0];
             Assert.Equal("2024-03-05", r["a"]);
             Assert.Equal("2024-03-05 13:04:05", r["b"]);
             Assert.Equal("2024-03-05 13:04:05.123", r["c"]);
@@ -260,6 +261,8 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(new DateTime(2024, 1, 5), r["j"]);
             Assert.Equal(3.00m, r["k"]);
             Assert.Equal("Mar  5 2024  1:04PM", r["l"]);
+            Assert.Equal("303030302E3032", r["m"]);                    // binary as hex (style 2) and back
+            Assert.Equal("0000.02", r["n"]);
         }
 
         [Fact]

@@ -44,7 +44,11 @@ CREATE FUNCTION tsql_tostr(v double precision, style integer) RETURNS text LANGU
 CREATE FUNCTION tsql_tostr(v real, style integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT v::text $$;
 CREATE FUNCTION tsql_tostr(v boolean, style integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT CASE WHEN v THEN '1' ELSE '0' END $$;
 CREATE FUNCTION tsql_tostr(v uuid, style integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT upper(v::text) $$;
-CREATE FUNCTION tsql_tostr(v bytea, style integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$ SELECT convert_from(v, 'UTF8') $$;
+-- binary to string: style 1 is hex with 0x, style 2 hex alone, otherwise the bytes as characters; and back
+CREATE FUNCTION tsql_tostr(v bytea, style integer) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE style WHEN 1 THEN '0x' || upper(encode(v, 'hex')) WHEN 2 THEN upper(encode(v, 'hex')) ELSE convert_from(v, 'UTF8') END $$;
+CREATE FUNCTION tsql_tobin(s text, style integer) RETURNS bytea LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE style WHEN 1 THEN decode(substr(s, 3), 'hex') WHEN 2 THEN decode(s, 'hex') ELSE convert_to(s, 'UTF8') END $$;
 
 -- string to datetime with a CONVERT style
 CREATE FUNCTION tsql_todatetime(s text, style integer) RETURNS timestamp LANGUAGE sql STABLE AS $$

@@ -239,6 +239,9 @@ namespace SqlServerStandIn.Translate
                 case SqlKind.Time:
                     Out("CAST(tsql_todatetime(" + arg + ", " + style + ") AS time)");
                     return;
+                case SqlKind.VarBinary when source != null && source.IsString:
+                    Out("tsql_tobin(" + arg + ", " + style + ")");
+                    return;
                 default:
                     Out("CAST(" + arg + " AS " + PgTypes.ToPg(target, fixedChar) + ")");
                     return;

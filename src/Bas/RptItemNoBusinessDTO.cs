@@ -19,8 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
         private string _sale_way;
         private string _oper_name;
         private string _check_out_flag;
-        private decimal? _check_out_day;
-        private decimal? _check_out_date;
+        private int? _check_out_day;
+        private int? _check_out_date;
 
         public string supcust_no { get { return _supcust_no; } set { _supcust_no = value; } }
         public string sup_name { get { return _sup_name; } set { _sup_name = value; } }
@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
         public string sale_way { get { return _sale_way; } set { _sale_way = value; } }
         public string oper_name { get { return _oper_name; } set { _oper_name = value; } }
         public string check_out_flag { get { return _check_out_flag; } set { _check_out_flag = value; } }
-        public decimal? check_out_day { get { return _check_out_day; } set { _check_out_day = value; } }
-        public decimal? check_out_date { get { return _check_out_date; } set { _check_out_date = value; } }
+        public int? check_out_day { get { return _check_out_day; } set { _check_out_day = value; } }
+        public int? check_out_date { get { return _check_out_date; } set { _check_out_date = value; } }
     }
 }

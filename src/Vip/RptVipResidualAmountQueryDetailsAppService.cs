@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     var result = Repository.Database.SqlQuery<RptVipResidualAmountQueryDetailsDTO>(sql, param.ToArray());
                     var data = result.ToList();
                     trans.Commit();
-                    return BatchAmountDecrypt(data);
+                    return data;
                 }
 
                 catch (Exception ex)
@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string str = @"
                                 SELECT a.card_id,a.card_no,b.type_name as card_type,a.vip_name,c.branch_name,
                                 CASE a.card_status WHEN '0' THEN '正常' WHEN '1' THEN '无效' WHEN '2' THEN '挂失' WHEN '3' THEN '作废' WHEN '4' THEN '黑名单' END AS card_status,
-                                residual_amt AS residual_amt
+                                dbo.fn_vip_amount_decode(residual_amt) AS residual_amt
                                 FROM dbo.t_rm_vip_info a
                                 LEFT JOIN dbo.t_rm_vip_type b ON a.card_type=b.type_id
                                 LEFT JOIN t_bd_branch_info c ON a.branch_no = c.branch_no

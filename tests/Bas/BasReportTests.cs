@@ -59,6 +59,19 @@ namespace EVMETOR.ESHOP5.Tests.Bas
                 INSERT INTO t_rm_technician_flow (sheet_no, server_no, technician_no, deduct_amt, oper_date) VALUES ('TRV1', 'SV1', 'TRT1', 15, GETDATE());
                 INSERT INTO t_rm_technician_flow (sheet_no, server_no, technician_no, deduct_amt, oper_date) VALUES ('TRV1', 'SV1', 'TRT1', 5, GETDATE());",
                 new { technician_no = "TRT1", beginDate = DateTime.Now.ToString("yyyy-MM-dd"), endDate = DateTime.Now.ToString("yyyy-MM-dd") }, "deduct_amt", "20" };
+            yield return new object[] { "RptTechnicianDeductDetailAppService", Items + @" DELETE FROM t_rm_technician_flow WHERE technician_no = 'TRT2'; DELETE FROM t_rm_vip_stored WHERE sheet_no = 'TRV2';
+                DELETE FROM t_bd_technician_info WHERE technician_no = 'TRT2'; DELETE FROM t_rm_vip_storedinfo WHERE server_no = 'TRSV2';
+                INSERT INTO t_bd_technician_info (technician_no, technician_name, branch_no) VALUES ('TRT2', N'孙技师', 'T801');
+                INSERT INTO t_rm_vip_storedinfo (server_no, branch_no, server_name) VALUES ('TRSV2', 'ALL', N'足疗');
+                INSERT INTO t_rm_vip_stored (sheet_no, server_no, branch_no, cust_no, cust_name, oper_date) VALUES ('TRV2', 'TRSV2', 'T801', 'TRC1', N'客户甲', GETDATE());
+                INSERT INTO t_rm_technician_flow (sheet_no, server_no, technician_no, deduct_amt, oper_date) VALUES ('TRV2', 'TRSV2', 'TRT2', 15, NULL);",
+                new { technician_no = "TRT2", beginDate = DateTime.Now.ToString("yyyy-MM-dd"), endDate = DateTime.Now.ToString("yyyy-MM-dd") }, "server_name", "足疗" };
+            const string suppliers = @"DELETE FROM t_bd_supcust_info WHERE supcust_no LIKE 'TRN%'; DELETE FROM t_pm_sheet_master WHERE sheet_no = 'TRNPO1'; DELETE FROM t_bd_supcust_item WHERE supcust_no LIKE 'TRN%';
+                INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, sale_way, check_out_flag, check_out_day) VALUES ('TRN1', N'有业务供应商', 'S', 'A', '1', 0), ('TRN2', N'无业务供应商', 'S', 'B', '2', 30);
+                INSERT INTO t_pm_sheet_master (sheet_no, trans_no, supcust_no, oper_date) VALUES ('TRNPO1', 'PO', 'TRN1', GETDATE());
+                INSERT INTO t_bd_supcust_item (supcust_no, item_no, Branch_no) VALUES ('TRN1', 'TR01', '0000');";
+            yield return new object[] { "RptItemNoBusinessAppService", suppliers, new { supcust_no = "TRN", beginDate = DateTime.Now.ToString("yyyy-MM-dd"), endDate = DateTime.Now.ToString("yyyy-MM-dd") }, "supcust_no", "TRN2" };
+            yield return new object[] { "RptItemNoSupcustAppService", suppliers, new { supcust_no = "TRN" }, "supcust_no", "TRN2" };
             yield return new object[] { "RptBatchImportPicAppService", Items, new { item_no = "TR01" }, "item_subno", "S01" };
         }
 

@@ -176,6 +176,24 @@ namespace EVMETOR.ESHOP5.Tests.Phone
         }
 
         [Fact]
+        public void Card_issuing_reads_a_system_setting_and_falls_back_to_the_default_when_it_is_unset_or_empty()
+        {
+            try
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id IN ('P8VAR1', 'P8VAR2')");
+                TestDb.Exec("INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('P8VAR1', 'P8VAR1', '7'), ('P8VAR2', 'P8VAR2', '')");
+                const string service = "Phone.Vip/MMakeVipCardAppService/GetSystemValByVarId";
+                Assert.Equal("7", (string)Call(service, "{\"varId\":\"P8VAR1\",\"defaultVal\":\"0\"}")["result"]);
+                Assert.Equal("0", (string)Call(service, "{\"varId\":\"P8VAR2\",\"defaultVal\":\"0\"}")["result"]);
+                Assert.Equal("", (string)Call(service, "{\"varId\":\"P8VAR3\"}")["result"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id IN ('P8VAR1', 'P8VAR2')");
+            }
+        }
+
+        [Fact]
         public void The_report_menu_lists_the_phone_report_entries_the_operator_may_open()
         {
             try

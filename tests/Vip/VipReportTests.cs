@@ -68,6 +68,29 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
 
         [Fact]
+        public void Balance_details_list_each_members_decoded_balance_and_total_them()
+        {
+            try
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id LIKE 'VTRA%'");
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, residual_amt, vip_start_date)
+                              VALUES ('VTRA1', 'VTRA1', N'甲', 'VT', 'VT01', '0', @a, @d), ('VTRA2', 'VTRA2', N'乙', 'VT', 'VT01', '2', @b, @d)",
+                    "@a", EVMETOR.ESHOP5.Common.LockOper.AmountEncrypt(12m), "@b", EVMETOR.ESHOP5.Common.LockOper.AmountEncrypt(30.5m), "@d", DateTime.Today);
+                string cond = Conditions("{\"card_no\":\"VTRA\"}");
+                JArray rows = (JArray)Query("RptVipResidualAmountQueryDetailsAppService", cond)["result"];
+                Assert.Equal(new[] { 30.5m, 12m }, rows.Select(r => (decimal)r["residual_amt"]));
+                Assert.Equal(new[] { "挂失", "正常" }, rows.Select(r => (string)r["card_status"]));
+                JToken sum = Sum("RptVipResidualAmountQueryDetailsAppService", cond)["result"];
+                Assert.Equal(2, (int)sum["total"]);
+                Assert.Equal(42.5m, (decimal)sum["row"]["residual_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id LIKE 'VTRA%'");
+            }
+        }
+
+        [Fact]
         public void Privilege_card_consumption_lists_the_consumption_of_the_card()
         {
             string card = "VT" + DateTime.Now.Ticks % 100000000;

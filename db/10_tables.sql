@@ -2344,6 +2344,12 @@ CREATE TABLE [dbo].[t_order_bill_weixin] (
     [real_qty] numeric(16,4) NULL DEFAULT (0),
     [source_id] varchar(40) NULL,
     [IsDownload] varchar(10) NULL,
+    [order_person] nvarchar(100) NULL,
+    [address] nvarchar(500) NULL,
+    [mobile] varchar(40) NULL,
+    [sale_man] varchar(40) NULL,
+    [pick_mode] varchar(10) NULL,
+    [discount] numeric(16,4) NULL DEFAULT (0),
     CONSTRAINT [PK_t_order_bill_weixin] PRIMARY KEY ([flow_id])
 );
 

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Weixin
     /// Report service that sums quantity, amount and discount per branch row. Filters become SQL
     /// parameters, and the sort defaults to branch_no.
     /// </summary>
-    public class WOrderDetailQueryBranchAppService : BaseReportAppService<WOrderDetailQueryBranchDTO>
+    public partial class WOrderDetailQueryBranchAppService : BaseReportAppService<WOrderDetailQueryBranchDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Weixin
     /// Filters and totals for the online order detail report; its query text comes from the base
     /// class.
     /// </summary>
-    public class WOrderDetailQueryClassAppService : BaseReportAppService<WOrderDetailQueryClassDTO>
+    public partial class WOrderDetailQueryClassAppService : BaseReportAppService<WOrderDetailQueryClassDTO>
     {
         /// <summary>
         /// Created per instance rather than injected.

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Weixin
     /// Report service that sums quantity, amount and discount per item row. It takes the same
     /// filters as the branch report, and the sort defaults to item_no.
     /// </summary>
-    public class WOrderDetailQueryItemAppService : BaseReportAppService<WOrderDetailQueryItemDTO>
+    public partial class WOrderDetailQueryItemAppService : BaseReportAppService<WOrderDetailQueryItemDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -1,6 +1,7 @@
 // The WeChat-store reports through the program's handler, on rows of one store (W901) that the fixture makes:
 // a sale paid through a WeChat-store order (t_order_bill_weixin.source_id = the till flow), a sale made at the
-// till only, which the reports leave out, a stored-value top-up and the lottery campaign list.
+// till only, which the reports leave out, WeChat-store order lines paid and unpaid, a stored-value top-up and the
+// lottery campaign list.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -36,6 +37,8 @@ namespace EVMETOR.ESHOP5.Tests.WeiXin
             Row("t_rm_saleflow", new { flow_no = "W9F2", flow_id = 1m, branch_no = "W901", item_no = "W9I1", sale_qnty = 1m, sale_money = 25m, sale_price = 25m, source_price = 25m, sell_way = "A", oper_date = now, oper_id = "W9OP" });
             Row("t_rm_payflow", new { flow_no = "W9F2", flow_id = 1m, branch_no = "W901", pay_way = "RMB", pay_amount = 25m, sale_amount = 25m, sell_way = "A", oper_date = now, oper_id = "W9OP" });
             Row("t_order_bill_weixin", new { sheet_no = "W9WX1", source_id = "W9F1", branch_no = "W901", card_id = "W9V1", item_no = "W9I1", price = 20m, real_qty = 2m, oper_date = now, paystatus = "1", pay_type = 2, IsDownload = "1" });
+            Row("t_order_bill_weixin", new { sheet_no = "W9WX2", branch_no = "W901", item_no = "W9I1", price = 25m, real_qty = 1m, discount = 5m, oper_date = now, paystatus = "1", order_person = "W9顾客", mobile = "139", pick_mode = "0" });
+            Row("t_order_bill_weixin", new { sheet_no = "W9WX3", branch_no = "W901", item_no = "W9I1", price = 25m, real_qty = 4m, oper_date = now, paystatus = "0", pick_mode = "1" });
             Row("t_bd_branch_info", new { branch_no = "W902", branch_name = "W9二店", branch_clsno = "W9", trade_type = "0", branch_header = "0000", isviponly = "1" });
             Row("t_rm_vip_info", new { card_id = "W9V2", card_no = "W9C2", vip_name = "W9他店会员", branch_no = "W902", card_type = "W9", card_status = "0" });
             Row("t_rm_payflow", new { flow_no = "W9F3", flow_id = 1m, branch_no = "W901", card_id = "W9V2", card_no = "W9C2", pay_way = "WXF", pay_amount = 15m, sale_amount = 15m, sell_way = "A", oper_date = now, oper_id = "W9OP" });
@@ -61,6 +64,11 @@ namespace EVMETOR.ESHOP5.Tests.WeiXin
             yield return new object[] { "WeiXin/RptSaleDailyWeixinAppService", false, "{" + period + ",\"hasNoContain\":\"0\",\"containOLSHP\":\"0\"}", "[{\"sell_way\":\"销售\",\"pay_name\":\"微信支付\",\"sale_amt\":15},{\"sell_way\":\"线上商城付款\",\"pay_name\":\"微信支付\",\"sale_amt\":40},{\"sell_way\":\"线上会员卡充值\",\"sale_amt\":100}]" };
             yield return new object[] { "WeiXin/RptSaleFlowWeixinNoGroupAppService", false, "{" + period + "}", "[{\"flow_no\":\"W9F1\",\"item_no\":\"W9I1\",\"sale_qty\":2,\"sale_amt\":40,\"source_amt\":50}]" };
             yield return new object[] { "WeiXin/RptVipCrossConsumeQueryAppService", false, "{" + period + "}", "[{\"branch_no\":\"W901\",\"vip_branch_no\":\"W902\",\"card_id\":\"W9V2\",\"flow_no\":\"W9F3\",\"pay_amount\":15}]" };
+            // The WeChat-store order lines that are paid (W9WX1 and W9WX2; W9WX3 is unpaid).
+            string paid = "{" + period + ",\"order_state\":\"y\"}";
+            yield return new object[] { "WeiXin/WOrderDetailQueryBranchAppService", false, paid, "[{\"branch_no\":\"W901\",\"branch_name\":\"W9门店\",\"item_no\":\"W9I1\",\"real_qty\":3,\"total_amt\":65,\"discount\":5}]" };
+            yield return new object[] { "WeiXin/WOrderDetailQueryClassAppService", false, paid, "[{\"item_clsno\":\"W901\",\"item_clsname\":\"W9小类\",\"real_qty\":3,\"total_amt\":65,\"discount\":5}]" };
+            yield return new object[] { "WeiXin/WOrderDetailQueryItemAppService", false, paid, "[{\"item_no\":\"W9I1\",\"price\":12,\"sale_price\":25,\"real_qty\":3,\"total_amt\":65,\"discount\":5}]" };
             yield return new object[] { "WeiXin/RptLotteryDrawQueryAppService", false, "{}", "[{\"id\":9901,\"strTypeFlag\":\"订单满金额\",\"strOnlineOrOffline\":\"线上消费\",\"strUseFlag\":\"下架\"}]" };
             yield return new object[] { "WeiXin/RptSaleAnalysisBrandWeixinAppService", true, "{" + period + ",\"hasSum\":\"1\"}", "[{\"branch_no\":\"W901\",\"item_brand\":\"W9\",\"sale_qty\":2,\"sale_amt\":40},{\"branch_no\":\"W901小计\",\"sale_qty\":2,\"sale_amt\":40}]" };
             yield return new object[] { "WeiXin/RptSaleAnalysisClassWeixinAppService", true, "{" + period + ",\"hasSum\":\"1\"}", "[{\"branch_no\":\"W901\",\"item_clsno\":\"W901\",\"sale_qty\":2,\"sale_amt\":40},{\"branch_no\":\"W901小计\",\"sale_qty\":2,\"sale_amt\":40}]" };

@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.WeiXin
 {
-    public class RptOnlinePrizeAppService : BaseReportAppService<RptOnlinePrizeDTO>
+    public partial class RptOnlinePrizeAppService : BaseReportAppService<RptOnlinePrizeDTO>
     {
 
         #region 颁奖操作

@@ -4,7 +4,10 @@
 //   POST /OperAtion/C?operation=getawardorderinfo        form shopid=..  -> the shop's campaign (dates as \/Date(ms)\/), {} if none
 //   POST /OperAtion/T?operation=UpdateAwardVipNum        DES hex of "shopid\n\nopenid\nid\nawardId\nnum" -> {"ErrorNo":0,...}
 //   POST /OperAtion/C?operation=UpdateAwardWinUserState  form orderno, shopid, cashState -> {"errorCode":"0000",...}
+//   POST /OperAtion/C?operation=GetAwardWinUser          form shopid -> {"errorCode":"0000","data":[the shop's award winners]},
+//                                                        dealtype the cashState that UpdateAwardWinUserState set for the order
 //   PUT  /stub/awardorderinfo   a campaign (JSON with shopid, id, ...) as the store's back office would set it
+//   PUT  /stub/awardwinuser     an award winner (JSON with shopid, orderno, openid, user_name, win_award_type, ...)
 //   GET  /stub/state            everything kept
 using System;
 using System.Collections.Generic;
@@ -27,6 +30,7 @@ namespace OutsideServers
         private readonly Dictionary<string, JsonObject> _campaigns = new Dictionary<string, JsonObject>();
         private readonly List<JsonObject> _awardNums = new List<JsonObject>();
         private readonly Dictionary<string, JsonObject> _winUserStates = new Dictionary<string, JsonObject>();
+        private readonly Dictionary<string, JsonObject> _winUsers = new Dictionary<string, JsonObject>();
 
         public MicroStore(string desKey)
         {
@@ -43,6 +47,10 @@ namespace OutsideServers
                     return GetAwardOrderInfo(Parameters(body));
                 if (path == "/operation/c" && operation == "updateawardwinuserstate")
                     return UpdateAwardWinUserState(Parameters(body));
+                if (path == "/operation/c" && operation == "getawardwinuser")
+                    return GetAwardWinUser(Parameters(body));
+                if (path == "/stub/awardwinuser" && context.Request.HttpMethod != "GET")
+                    return SetWinUser(body);
                 if (path == "/operation/t" && operation == "updateawardvipnum")
                     return UpdateAwardVipNum(body);
                 if (path == "/stub/awardorderinfo" && context.Request.HttpMethod != "GET")
@@ -105,6 +113,32 @@ namespace OutsideServers
             foreach (string order in orders)
                 _winUserStates[p["shopid"] + "\t" + order] = new JsonObject { ["shopid"] = p["shopid"], ["orderno"] = order, ["cashState"] = p["cashState"], ["time"] = DateTime.Now };
             return Json(new JsonObject { ["errorCode"] = "0000", ["errorMessage"] = "", ["data"] = orders.Length }.ToJsonString());
+        }
+
+        private Reply GetAwardWinUser(NameValueCollection p)
+        {
+            string shopId = p["shopid"];
+            if (string.IsNullOrWhiteSpace(shopId))
+                return Json(new JsonObject { ["errorCode"] = "0001", ["errorMessage"] = "参数错误", ["data"] = null }.ToJsonString());
+            var winners = new JsonArray();
+            foreach (JsonObject winner in _winUsers.Values.Where(w => w["shopid"]?.ToString() == shopId))
+            {
+                var reply = (JsonObject)winner.DeepClone();
+                JsonObject state;
+                if (_winUserStates.TryGetValue(shopId + "\t" + winner["orderno"], out state))
+                    reply["dealtype"] = state["cashState"].ToString();
+                winners.Add(reply);
+            }
+            return Json(new JsonObject { ["errorCode"] = "0000", ["errorMessage"] = "", ["data"] = winners }.ToJsonString());
+        }
+
+        private Reply SetWinUser(string body)
+        {
+            var winner = JsonNode.Parse(body) as JsonObject;
+            if (string.IsNullOrEmpty(winner?["shopid"]?.ToString()) || string.IsNullOrEmpty(winner["orderno"]?.ToString()))
+                return new Reply(400, "text/plain", "a winner needs shopid and orderno");
+            _winUsers[winner["shopid"] + "\t" + winner["orderno"]] = winner;
+            return Json(winner.ToJsonString());
         }
 
         private Reply SetCampaign(string body)

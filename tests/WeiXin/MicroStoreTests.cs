@@ -1,5 +1,5 @@
-// The WeChat micro-store jobs through the program's handler: the lottery campaign download and the prize
-// hand-out. Needs the SQL Server stand-in and the micro-store stand-in (bash stubs/run-servers.sh start);
+// The WeChat micro-store jobs through the program's handler: the lottery campaign download, the award winners
+// list and the prize hand-out. Needs the SQL Server stand-in and the micro-store stand-in (bash stubs/run-servers.sh start);
 // Web.config's StoresApiUrl points at it, the setting evmetor_shop_api_domain is test data.
 using System;
 using System.Linq;
@@ -88,6 +88,42 @@ namespace EVMETOR.ESHOP5.Tests.WeiXin
             finally
             {
                 Setting("evmetor_shop_api_domain", null);
+            }
+        }
+
+        [Fact]
+        public void The_shops_award_winners_are_listed_with_their_store_and_shown_handed_out_once_the_prize_is()
+        {
+            try
+            {
+                Setting("evmetor_shop_api_domain", StoreUrl.TrimEnd('/'));
+                Setting("wx_shopid", "TESTSHOP");
+                TestDb.Exec("DELETE FROM t_bd_branch_info WHERE branch_no = 'TW01'");
+                TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name) VALUES ('TW01', N'微店一')");
+                string order = "TW" + Guid.NewGuid().ToString("N").Substring(0, 10);
+                Store("stub/awardwinuser", "PUT", "{\"shopid\":\"TESTSHOP\",\"orderno\":\"" + order + "\",\"openid\":\"TW-OPEN\",\"user_name\":\"W\","
+                    + "\"win_award_type\":\"3\",\"win_award_name\":\"cup\",\"branchno\":\"TW01\",\"create_date\":\"2026-03-02 10:00:00\",\"dealtype\":\"0\"}");
+                Func<JToken> winner = () =>
+                {
+                    string answer;
+                    Assert.Equal(HttpStatusCode.OK, _web.Post("api/WeiXin/RptOnlinePrizeAppService/Query", "{\"beginPosition\":null,\"endPosition\":null,\"sort\":\"order_no\",\"asc\":true,"
+                        + "\"conditions\":{},\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\"}", out answer));
+                    return ((JArray)JObject.Parse(answer)["result"]).Single(r => (string)r["order_no"] == order);
+                };
+                JToken row = winner();
+                Assert.Equal("微店一", (string)row["branch_name"]);
+                Assert.Equal("自定义奖品", (string)row["prize_type_str"]);
+                Assert.Equal(new DateTime(2026, 3, 2, 10, 0, 0), (DateTime)row["prize_date"]);
+                Assert.False((bool)row["is_accept_prize"]);
+                string saved;
+                _web.Post("api/WeiXin/RptOnlinePrizeAppService/savePrize", "{\"shop_id\":\"TESTSHOP\",\"order_no\":\"" + order + "\"}", out saved);
+                Assert.True((bool)winner()["is_accept_prize"]);
+            }
+            finally
+            {
+                Setting("evmetor_shop_api_domain", null);
+                Setting("wx_shopid", null);
+                TestDb.Exec("DELETE FROM t_bd_branch_info WHERE branch_no = 'TW01'");
             }
         }
     }

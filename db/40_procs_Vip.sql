@@ -1949,3 +1949,45 @@ BEGIN
     DROP TABLE #per;
 END
 GO
+
+-- A member's item counts (t_rm_tend_vip_info: limit_qty granted, real_qty used, what remains is their
+-- difference) follow an approved count-card sheet, as the database did when such a sheet was approved:
+-- a project recharge (CF) adds each line's credited count (real_qty) to the card's item, which it starts
+-- when the card had none, with the line's price and period; a conversion (CC) uses up each line's count
+-- (real_qty) and credits the sheet's chosen item (ori_item_no) with ori_qty at the sheet's price.
+CREATE PROCEDURE dbo.pr_vip_tend_info_approve
+    @sheet_no varchar(40)
+AS
+BEGIN
+    SET NOCOUNT ON;
+    DECLARE @card_id varchar(40), @trans_no varchar(40), @ori_item_no varchar(40), @ori_qty numeric(16,4), @sale_price numeric(16,4);
+    SELECT @card_id = card_id, @trans_no = RTRIM(trans_no), @ori_item_no = ori_item_no, @ori_qty = ori_qty, @sale_price = sale_price
+    FROM t_rm_tend_vip_conver_master WHERE sheet_no = @sheet_no;
+    SELECT item_no, SUM(ISNULL(real_qty, 0)) AS qty, MAX(sale_price) AS sale_price, MIN(begin_date) AS begin_date, MAX(end_date) AS end_date
+    INTO #line FROM t_rm_tend_vip_conver_detail WHERE sheet_no = @sheet_no GROUP BY item_no;
+    IF @trans_no = 'CF'
+    BEGIN
+        UPDATE t_rm_tend_vip_info SET limit_qty = ISNULL(t_rm_tend_vip_info.limit_qty, 0) + l.qty, sale_price = ISNULL(l.sale_price, t_rm_tend_vip_info.sale_price),
+               begin_date = ISNULL(l.begin_date, t_rm_tend_vip_info.begin_date), end_date = ISNULL(l.end_date, t_rm_tend_vip_info.end_date)
+        FROM t_rm_tend_vip_info INNER JOIN #line l ON l.item_no = t_rm_tend_vip_info.item_no
+        WHERE t_rm_tend_vip_info.card_id = @card_id;
+        INSERT INTO t_rm_tend_vip_info (card_id, item_no, begin_date, end_date, limit_qty, real_qty, sale_price)
+        SELECT @card_id, l.item_no, l.begin_date, l.end_date, l.qty, 0, l.sale_price FROM #line l
+        WHERE NOT EXISTS (SELECT 1 FROM t_rm_tend_vip_info i WHERE i.card_id = @card_id AND i.item_no = l.item_no);
+    END
+    ELSE IF @trans_no = 'CC'
+    BEGIN
+        UPDATE t_rm_tend_vip_info SET real_qty = ISNULL(t_rm_tend_vip_info.real_qty, 0) + l.qty
+        FROM t_rm_tend_vip_info INNER JOIN #line l ON l.item_no = t_rm_tend_vip_info.item_no
+        WHERE t_rm_tend_vip_info.card_id = @card_id;
+        IF ISNULL(@ori_item_no, '') <> ''
+        BEGIN
+            UPDATE t_rm_tend_vip_info SET limit_qty = ISNULL(limit_qty, 0) + ISNULL(@ori_qty, 0) WHERE card_id = @card_id AND item_no = @ori_item_no;
+            IF @@ROWCOUNT = 0
+                INSERT INTO t_rm_tend_vip_info (card_id, item_no, begin_date, limit_qty, real_qty, sale_price)
+                VALUES (@card_id, @ori_item_no, GETDATE(), ISNULL(@ori_qty, 0), 0, @sale_price);
+        END
+    END
+    DROP TABLE #line;
+END
+GO

@@ -428,6 +428,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
+        /// After approval the member's item counts (t_rm_tend_vip_info) take the sheet in.
+        /// </summary>
+        protected override bool AfterApprove(t_rm_tend_vip_conver_master master, List<t_rm_tend_vip_conver_detail> details,
+            string operId, string branchNo, ref string err)
+        {
+            Repository.Database.ExecuteSqlCommand("EXEC pr_vip_tend_info_approve @sheet_no", new System.Data.SqlClient.SqlParameter("@sheet_no", master.sheet_no));
+            return true;
+        }
+
+        /// <summary>
         /// 储值卡，需要更新会员表的信息：余额、累计消费金额、累计消费笔数
         /// </summary>
         /// <returns></returns>

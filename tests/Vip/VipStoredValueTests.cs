@@ -1,7 +1,8 @@
 // Stored value through the program's handler, on cards each test makes (balances are kept encoded, LockOper):
 // a batch recharge adds the amount and its gift to the balance and writes the ledger, the payment and the points
 // given; a franchise store recharges only inside its saving grant; a project recharge paid from the card lowers the
-// balance and is refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a
+// balance and is refused beyond it, crediting the item counts of the card; a gift exchange is approved, moves
+// counts from the lines to the chosen item, and refuses a negative quantity; a card with a
 // balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists;
 // referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch.
 using System;
@@ -52,6 +53,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                           DELETE FROM t_rm_vip_rebate WHERE card_id = @c;
                           DELETE FROM t_rm_tend_vip_conver_detail WHERE sheet_no IN (SELECT sheet_no FROM t_rm_tend_vip_conver_master WHERE card_id = @c);
                           DELETE FROM t_rm_tend_vip_conver_master WHERE card_id = @c;
+                          DELETE FROM t_rm_tend_vip_info WHERE card_id = @c;
                           DELETE FROM t_rm_vip_info WHERE card_id = @c;", "@c", cardId);
         }
 
@@ -162,6 +164,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
                 Assert.Equal(30m, Balance("VSV03"));
                 Assert.Equal("SAV", (string)TestDb.Scalar("SELECT pay_way FROM t_rm_payflow WHERE voucher_no = @s AND memo = '储值卡项目充值'", "@s", sheetNo));
+                Assert.Equal(1m, Convert.ToDecimal(TestDb.Scalar("SELECT limit_qty FROM t_rm_tend_vip_info WHERE card_id = 'VSV03' AND item_no = 'VI002'")));
 
                 JObject second = CfSheet("VSV03", 40m);
                 second["addedDetDTOs"] = null; second["deletedDetDTOs"] = null; second["updatedDetDTOs"] = null;
@@ -170,6 +173,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.Equal(JTokenType.Null, refused["result"].Type);
                 Assert.Equal("储值卡余额不足！", (string)refused["out"]["err"]);
                 Assert.Equal(30m, Balance("VSV03"));
+                Assert.Equal(1m, Convert.ToDecimal(TestDb.Scalar("SELECT limit_qty FROM t_rm_tend_vip_info WHERE card_id = 'VSV03' AND item_no = 'VI002'")));
                 Assert.Equal("0", ((string)TestDb.Scalar("SELECT approve_flag FROM t_rm_tend_vip_conver_master WHERE sheet_no = @s", "@s", secondNo)).Trim());
             }
             finally { Forget("VSV03"); }
@@ -181,6 +185,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             try
             {
                 Card("VSV04", 0m);
+                TestDb.Exec("INSERT INTO t_rm_tend_vip_info (card_id, item_no, limit_qty, real_qty, sale_price) VALUES ('VSV04', 'VI002', 5, 0, 50)");
                 var master = new JObject { ["sheet_no"] = "", ["card_id"] = "VSV04", ["pay_way"] = "RMB", ["sheet_amt"] = 0, ["sale_id"] = "VS01", ["branch_no"] = "VR01", ["ori_item_no"] = "VI001", ["ori_qty"] = 1, ["sale_price"] = 100 };
                 var lines = new JArray(new JObject { ["item_no"] = "VI002", ["num2"] = 2, ["real_qty"] = 2, ["sale_price"] = 50, ["old_qty"] = 0 });
                 JObject saved = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = master, ["detDTOs"] = lines, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
@@ -193,6 +198,8 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
                 Assert.Equal("1", ((string)TestDb.Scalar("SELECT approve_flag FROM t_rm_tend_vip_conver_master WHERE sheet_no = @s", "@s", sheetNo)).Trim());
                 Assert.Equal(2m, Convert.ToDecimal(TestDb.Scalar("SELECT real_qty FROM t_rm_tend_vip_conver_detail WHERE sheet_no = @s AND item_no = 'VI002'", "@s", sheetNo)));
+                JArray left = (JArray)Call("CCAppService", "GetCCDTOBySelectedCardId", new JObject { ["card_id"] = "VSV04", ["branch_no"] = "VR01", ["tendId"] = "", ["msg"] = "" })["result"];
+                Assert.Equal(new[] { "VI001:1", "VI002:3" }, left.Select(l => (string)l["item_no"] + ":" + (decimal)l["old_qty"]).OrderBy(x => x));
 
                 var again = (JObject)master.DeepClone();
                 again["sheet_no"] = "";

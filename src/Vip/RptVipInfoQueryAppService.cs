@@ -597,7 +597,7 @@ where 1=1
             int perMaxNum = 40;//不分批解密的最大数量
             int perByteNum = 10000;//分批解密每批数量
 
-            List<string> allAmounts = data.Select(d => d.residual_amt1.ToString()).ToList();
+            List<string> allAmounts = data.Select(d => d.residual_amt1 + "").ToList();
             int totalNum = allAmounts.Count();
             if (totalNum == 0) return data;
 

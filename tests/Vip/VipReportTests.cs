@@ -1,5 +1,6 @@
 // The member (Vip) reports through the program's handler: each report answers its rows and totals,
-// and the stored-value reports return what their SQL computes from data the test makes.
+// and the stored-value reports return what their SQL computes from data the test makes; the member list
+// decodes each balance (a member without stored value shows 0).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,6 +66,26 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             Assert.Equal(JTokenType.Array, Query(service, Conditions())["result"].Type);
             JToken sum = Sum(service, Conditions())["result"];
             Assert.True((int)sum["total"] >= 0);
+        }
+
+        [Fact]
+        public void The_member_list_shows_each_balance_decoded_and_none_as_zero()
+        {
+            try
+            {
+                TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('VT02', N'会员测试店', '0')");
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, residual_amt, oper_date)
+                              VALUES ('VTB01', 'VTB01', N'有余额', 'VT', 'VT02', '0', @r, GETDATE()), ('VTB02', 'VTB02', N'无储值', 'VT', 'VT02', '0', NULL, GETDATE())",
+                    "@r", EVMETOR.ESHOP5.Common.LockOper.AmountEncrypt(123.5m));
+                string cond = Conditions("{\"card_id\":\"VTB0\"}");
+                JArray rows = (JArray)Query("RptVipInfoQueryAppService", cond)["result"];
+                Assert.Equal(new[] { "123.5", "0" }, rows.OrderBy(r => (string)r["card_id"]).Select(r => (string)r["residual_amt1"]));
+                Assert.Equal("123.5", (string)Sum("RptVipInfoQueryAppService", cond)["result"]["row"]["residual_amt1"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id IN ('VTB01', 'VTB02'); DELETE FROM t_bd_branch_info WHERE branch_no = 'VT02'");
+            }
         }
 
         [Fact]

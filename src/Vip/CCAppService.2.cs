@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // New and updated sheets always start unapproved with com_flag "0".
             master.approve_flag = ApproveFlag.NotApproved;
             // card_no is copied from the member record with the same card_id.
-            master.card_no = Repository.t_rm_vip_info.FirstOrDefault(x => x.card_id == dto.card_id).card_no;
+            master.card_no = Repository.t_rm_vip_info.FirstOrDefault(x => x.card_id == dto.card_id)?.card_no;
             master.sheet_amt = dto.sheet_amt;
             master.oper_date = DateTime.Now;
             master.oper_id = dto.oper_id;
@@ -165,7 +165,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             master.branch_no = branchNo;
             master.comments = dto.memo;
             master.approve_flag = ApproveFlag.NotApproved;
-            master.card_no = Repository.t_rm_vip_info.FirstOrDefault(x => x.card_id == dto.card_id).card_no;
+            master.card_no = Repository.t_rm_vip_info.FirstOrDefault(x => x.card_id == dto.card_id)?.card_no;
             master.sheet_amt = dto.sheet_amt;
             master.oper_date = DateTime.Now;
             master.oper_id = dto.oper_id;

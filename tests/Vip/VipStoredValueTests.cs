@@ -2,7 +2,7 @@
 // a batch recharge adds the amount and its gift to the balance and writes the ledger, the payment and the points
 // given; a franchise store recharges only inside its saving grant; a project recharge paid from the card lowers the
 // balance and is refused beyond it, crediting the item counts of the card; a gift exchange is approved, moves
-// counts from the lines to the chosen item, and refuses a negative quantity; a card with a
+// counts from the lines to the chosen item, and refuses a negative quantity or no card; a card with a
 // balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists;
 // referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch.
 using System;
@@ -207,6 +207,10 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 JObject refused = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = again, ["detDTOs"] = negative, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
                 Assert.Equal(JTokenType.Null, refused["result"].Type);
                 Assert.Equal("第1行商品[VI002]数量不能为负数！", (string)refused["out"]["err"]);
+
+                again["card_id"] = "";
+                JObject noCard = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = again, ["detDTOs"] = lines, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
+                Assert.Equal("会员卡号不能为空！", (string)noCard["out"]["err"]);
             }
             finally { Forget("VSV04"); }
         }

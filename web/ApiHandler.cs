@@ -158,7 +158,7 @@ namespace EVMETOR.ESHOP5.Web
                 {
                     freeForm = true;
                     values[i] = tokens ? ((JObject)token).Properties().ToDictionary(p => p.Name, p => (object)p.Value)
-                        : token.ToObject(pt, Serializer);
+                        : ((JObject)token).Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
                 }
                 else if (token != null && !pars[i].IsOut)
                     values[i] = token.ToObject(pt, Serializer);
@@ -168,6 +168,14 @@ namespace EVMETOR.ESHOP5.Web
                     values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
             }
             return values;
+        }
+
+        /// <summary>A free-form value as the services cast it: a number as decimal, a list of values as List&lt;string&gt;.</summary>
+        private static object Plain(JToken token)
+        {
+            if (token.Type == JTokenType.Integer || token.Type == JTokenType.Float) return token.ToObject<decimal>();
+            if (token is JArray && token.All(t => t is JValue)) return token.Select(t => (string)t).ToList();
+            return token is JValue ? ((JValue)token).Value : token;
         }
 
         /// <summary>Who calls: the operator and login branch, the branch's trade type and head, the operator's item data rights.</summary>

@@ -4,7 +4,8 @@
 // balance and is refused beyond it, crediting the item counts of the card; a gift exchange is approved, moves
 // counts from the lines to the chosen item, and refuses a negative quantity or no card; a card with a
 // balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists;
-// referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch.
+// referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch
+// (salesman, referrer, dates, credit and labels).
 using System;
 using System.Linq;
 using System.Net;
@@ -264,17 +265,20 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 var args = new JObject
                 {
                     ["cardIdList"] = new JArray("VSV08", "VSV09"), ["operId"] = "1001", ["branchNo"] = "VR01", ["message"] = "",
-                    ["props"] = new JObject { ["sale_man"] = "VS01", ["refId"] = "VC001", ["endDateSav"] = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd") }
+                    ["props"] = new JObject { ["sale_man"] = "VS01", ["refId"] = "VC001", ["endDateSav"] = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd"),
+                        ["guazhang"] = 500.5m, ["vip_label"] = new JArray("VTG1", "VTG2") }
                 };
                 JObject changed = Call("BatchChangeVipInfoAppService", "BatchModify", args);
                 Assert.True((bool)changed["result"], changed.ToString());
-                var cards = TestDb.Table("SELECT sale_id, referrer_id, sav_end_date FROM t_rm_vip_info WHERE card_id IN ('VSV08', 'VSV09')");
+                var cards = TestDb.Table("SELECT sale_id, referrer_id, sav_end_date, vip_creditamt FROM t_rm_vip_info WHERE card_id IN ('VSV08', 'VSV09')");
                 Assert.All(cards.Rows.Cast<System.Data.DataRow>(), r =>
                 {
                     Assert.Equal("VS01", r["sale_id"]);
                     Assert.Equal("VC001", r["referrer_id"]);
                     Assert.Equal(DateTime.Today.AddYears(1), (DateTime)r["sav_end_date"]);
+                    Assert.Equal(500.5m, Convert.ToDecimal(r["vip_creditamt"]));
                 });
+                Assert.Equal(4, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(*) FROM t_rm_vip_info_tag WHERE card_id IN ('VSV08', 'VSV09') AND tag_id IN ('VTG1', 'VTG2')")));
                 Assert.Contains("推荐人ID:VC001", (string)TestDb.Scalar("SELECT TOP 1 description FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%' ORDER BY flow_id DESC"));
 
                 JToken member = Call("BatchChangeVipInfoAppService", "Query", new JObject
@@ -287,7 +291,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             }
             finally
             {
-                TestDb.Exec("DELETE FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%'");
+                TestDb.Exec("DELETE FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%'; DELETE FROM t_rm_vip_info_tag WHERE card_id IN ('VSV08', 'VSV09')");
                 Forget("VSV08"); Forget("VSV09");
             }
         }

@@ -1914,7 +1914,8 @@ GO
 -- '|', t_vip_fa_plan_result) not paid yet (Fa_status '0') into the referrers' stored value: each referrer's
 -- balance (plain here: the caller decodes it around the call) goes up by the rows' commission, a ledger row
 -- 分销提成转储值 (oper_type '4', db_flag 1, no amount paid) records it, and the rows are marked paid (Fa_status '1',
--- fa_date, fa_flow_no a new 'FA' number) by @operid. @retval '1' and the number of rows paid in @retmessing; '0'
+-- fa_date, fa_flow_no a new 'FA' number) by @operid. The payout has one number, as a batch recharge has one 'PT'
+-- number: each referrer's ledger row carries it (readers match a ledger row on flow_no and card_id). @retval '1' and the number of rows paid in @retmessing; '0'
 -- and the reason when none could be paid.
 CREATE PROCEDURE dbo.pr_vip_fa_plan_dumpvalue
     @datastr nvarchar(max), @operid nvarchar(40), @retval nvarchar(50) OUTPUT, @retmessing nvarchar(100) OUTPUT

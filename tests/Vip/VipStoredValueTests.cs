@@ -240,7 +240,9 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 JObject stored = Call(service, "batchStored", new JObject { ["flow_nos"] = new JArray("VFA01"), ["operid"] = "1001", ["messing"] = "" });
                 Assert.True((bool)stored["result"], stored.ToString());
                 Assert.Equal(22m, Balance("VSV07"));
-                Assert.Equal(12m, Convert.ToDecimal(TestDb.Scalar("SELECT consum_amt FROM t_rm_vip_savelist WHERE card_id = 'VSV07' AND oper_des = '分销提成转储值'")));
+                var paid = TestDb.Table(@"SELECT s.consum_amt, s.remain_amt FROM t_rm_vip_savelist s INNER JOIN t_vip_fa_plan_result r ON r.fa_flow_no = s.flow_no
+                                          WHERE s.card_id = 'VSV07' AND s.oper_des = '分销提成转储值' AND r.flow_no = 'VFA01'").Rows.Cast<System.Data.DataRow>().Single();
+                Assert.Equal(new[] { 12m, 22m }, new[] { Convert.ToDecimal(paid["consum_amt"]), Convert.ToDecimal(paid["remain_amt"]) });
                 Assert.Equal("已转储值", (string)report().Single(r => (string)r["flow_no"] == "VFA01")["fa_status"]);
                 Assert.False((bool)Call(service, "batchStored", new JObject { ["flow_nos"] = new JArray("VFA01"), ["operid"] = "1001", ["messing"] = "" })["result"]);
                 Assert.Equal(22m, Balance("VSV07"));

@@ -1,9 +1,11 @@
 // Stored value through the program's handler, on cards each test makes (balances are kept encoded, LockOper):
 // a batch recharge adds the amount and its gift to the balance and writes the ledger, the payment and the points
 // given; a franchise store recharges only inside its saving grant; a project recharge paid from the card lowers the
-// balance and is refused beyond it; a gift exchange is approved and refuses a negative quantity; a card with a
+// balance and is refused beyond it, crediting the item counts of the card; a gift exchange is approved, moves
+// counts from the lines to the chosen item, and refuses a negative quantity or no card; a card with a
 // balance cannot be abandoned; the salesman hand-over moves the members of one salesman to another that exists;
-// referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch.
+// referral commissions go to the referrer's stored value once, or are discarded; members are changed in a batch
+// (salesman, referrer, dates, credit and labels).
 using System;
 using System.Linq;
 using System.Net;
@@ -52,6 +54,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                           DELETE FROM t_rm_vip_rebate WHERE card_id = @c;
                           DELETE FROM t_rm_tend_vip_conver_detail WHERE sheet_no IN (SELECT sheet_no FROM t_rm_tend_vip_conver_master WHERE card_id = @c);
                           DELETE FROM t_rm_tend_vip_conver_master WHERE card_id = @c;
+                          DELETE FROM t_rm_tend_vip_info WHERE card_id = @c;
                           DELETE FROM t_rm_vip_info WHERE card_id = @c;", "@c", cardId);
         }
 
@@ -162,6 +165,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
                 Assert.Equal(30m, Balance("VSV03"));
                 Assert.Equal("SAV", (string)TestDb.Scalar("SELECT pay_way FROM t_rm_payflow WHERE voucher_no = @s AND memo = '储值卡项目充值'", "@s", sheetNo));
+                Assert.Equal(1m, Convert.ToDecimal(TestDb.Scalar("SELECT limit_qty FROM t_rm_tend_vip_info WHERE card_id = 'VSV03' AND item_no = 'VI002'")));
 
                 JObject second = CfSheet("VSV03", 40m);
                 second["addedDetDTOs"] = null; second["deletedDetDTOs"] = null; second["updatedDetDTOs"] = null;
@@ -170,6 +174,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.Equal(JTokenType.Null, refused["result"].Type);
                 Assert.Equal("储值卡余额不足！", (string)refused["out"]["err"]);
                 Assert.Equal(30m, Balance("VSV03"));
+                Assert.Equal(1m, Convert.ToDecimal(TestDb.Scalar("SELECT limit_qty FROM t_rm_tend_vip_info WHERE card_id = 'VSV03' AND item_no = 'VI002'")));
                 Assert.Equal("0", ((string)TestDb.Scalar("SELECT approve_flag FROM t_rm_tend_vip_conver_master WHERE sheet_no = @s", "@s", secondNo)).Trim());
             }
             finally { Forget("VSV03"); }
@@ -181,6 +186,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             try
             {
                 Card("VSV04", 0m);
+                TestDb.Exec("INSERT INTO t_rm_tend_vip_info (card_id, item_no, limit_qty, real_qty, sale_price) VALUES ('VSV04', 'VI002', 5, 0, 50)");
                 var master = new JObject { ["sheet_no"] = "", ["card_id"] = "VSV04", ["pay_way"] = "RMB", ["sheet_amt"] = 0, ["sale_id"] = "VS01", ["branch_no"] = "VR01", ["ori_item_no"] = "VI001", ["ori_qty"] = 1, ["sale_price"] = 100 };
                 var lines = new JArray(new JObject { ["item_no"] = "VI002", ["num2"] = 2, ["real_qty"] = 2, ["sale_price"] = 50, ["old_qty"] = 0 });
                 JObject saved = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = master, ["detDTOs"] = lines, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
@@ -193,6 +199,8 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
                 Assert.Equal("1", ((string)TestDb.Scalar("SELECT approve_flag FROM t_rm_tend_vip_conver_master WHERE sheet_no = @s", "@s", sheetNo)).Trim());
                 Assert.Equal(2m, Convert.ToDecimal(TestDb.Scalar("SELECT real_qty FROM t_rm_tend_vip_conver_detail WHERE sheet_no = @s AND item_no = 'VI002'", "@s", sheetNo)));
+                JArray left = (JArray)Call("CCAppService", "GetCCDTOBySelectedCardId", new JObject { ["card_id"] = "VSV04", ["branch_no"] = "VR01", ["tendId"] = "", ["msg"] = "" })["result"];
+                Assert.Equal(new[] { "VI001:1", "VI002:3" }, left.Select(l => (string)l["item_no"] + ":" + (decimal)l["old_qty"]).OrderBy(x => x));
 
                 var again = (JObject)master.DeepClone();
                 again["sheet_no"] = "";
@@ -200,6 +208,10 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 JObject refused = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = again, ["detDTOs"] = negative, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
                 Assert.Equal(JTokenType.Null, refused["result"].Type);
                 Assert.Equal("第1行商品[VI002]数量不能为负数！", (string)refused["out"]["err"]);
+
+                again["card_id"] = "";
+                JObject noCard = Call("CCAppService", "SaveSheet", Oper(new JObject { ["mstDTO"] = again, ["detDTOs"] = lines, ["addedDetDTOs"] = null, ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null }));
+                Assert.Equal("会员卡号不能为空！", (string)noCard["out"]["err"]);
             }
             finally { Forget("VSV04"); }
         }
@@ -228,7 +240,9 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 JObject stored = Call(service, "batchStored", new JObject { ["flow_nos"] = new JArray("VFA01"), ["operid"] = "1001", ["messing"] = "" });
                 Assert.True((bool)stored["result"], stored.ToString());
                 Assert.Equal(22m, Balance("VSV07"));
-                Assert.Equal(12m, Convert.ToDecimal(TestDb.Scalar("SELECT consum_amt FROM t_rm_vip_savelist WHERE card_id = 'VSV07' AND oper_des = '分销提成转储值'")));
+                var paid = TestDb.Table(@"SELECT s.consum_amt, s.remain_amt FROM t_rm_vip_savelist s INNER JOIN t_vip_fa_plan_result r ON r.fa_flow_no = s.flow_no
+                                          WHERE s.card_id = 'VSV07' AND s.oper_des = '分销提成转储值' AND r.flow_no = 'VFA01'").Rows.Cast<System.Data.DataRow>().Single();
+                Assert.Equal(new[] { 12m, 22m }, new[] { Convert.ToDecimal(paid["consum_amt"]), Convert.ToDecimal(paid["remain_amt"]) });
                 Assert.Equal("已转储值", (string)report().Single(r => (string)r["flow_no"] == "VFA01")["fa_status"]);
                 Assert.False((bool)Call(service, "batchStored", new JObject { ["flow_nos"] = new JArray("VFA01"), ["operid"] = "1001", ["messing"] = "" })["result"]);
                 Assert.Equal(22m, Balance("VSV07"));
@@ -253,17 +267,20 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 var args = new JObject
                 {
                     ["cardIdList"] = new JArray("VSV08", "VSV09"), ["operId"] = "1001", ["branchNo"] = "VR01", ["message"] = "",
-                    ["props"] = new JObject { ["sale_man"] = "VS01", ["refId"] = "VC001", ["endDateSav"] = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd") }
+                    ["props"] = new JObject { ["sale_man"] = "VS01", ["refId"] = "VC001", ["endDateSav"] = DateTime.Today.AddYears(1).ToString("yyyy-MM-dd"),
+                        ["guazhang"] = 500.5m, ["vip_label"] = new JArray("VTG1", "VTG2") }
                 };
                 JObject changed = Call("BatchChangeVipInfoAppService", "BatchModify", args);
                 Assert.True((bool)changed["result"], changed.ToString());
-                var cards = TestDb.Table("SELECT sale_id, referrer_id, sav_end_date FROM t_rm_vip_info WHERE card_id IN ('VSV08', 'VSV09')");
+                var cards = TestDb.Table("SELECT sale_id, referrer_id, sav_end_date, vip_creditamt FROM t_rm_vip_info WHERE card_id IN ('VSV08', 'VSV09')");
                 Assert.All(cards.Rows.Cast<System.Data.DataRow>(), r =>
                 {
                     Assert.Equal("VS01", r["sale_id"]);
                     Assert.Equal("VC001", r["referrer_id"]);
                     Assert.Equal(DateTime.Today.AddYears(1), (DateTime)r["sav_end_date"]);
+                    Assert.Equal(500.5m, Convert.ToDecimal(r["vip_creditamt"]));
                 });
+                Assert.Equal(4, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(*) FROM t_rm_vip_info_tag WHERE card_id IN ('VSV08', 'VSV09') AND tag_id IN ('VTG1', 'VTG2')")));
                 Assert.Contains("推荐人ID:VC001", (string)TestDb.Scalar("SELECT TOP 1 description FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%' ORDER BY flow_id DESC"));
 
                 JToken member = Call("BatchChangeVipInfoAppService", "Query", new JObject
@@ -276,7 +293,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             }
             finally
             {
-                TestDb.Exec("DELETE FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%'");
+                TestDb.Exec("DELETE FROM t_sys_operator_log WHERE trans_no = '批量修改会员信息' AND description LIKE '%VC001%'; DELETE FROM t_rm_vip_info_tag WHERE card_id IN ('VSV08', 'VSV09')");
                 Forget("VSV08"); Forget("VSV09");
             }
         }

@@ -582,7 +582,6 @@ CREATE TABLE [dbo].[t_bd_item_info] (
     [en_dis] varchar(10) NULL,
     [en_gift] varchar(10) NULL,
     [item_brandname] nvarchar(200) NULL,
-    [item_clsname] nvarchar(200) NULL,
     [item_day_clear] nvarchar(100) NULL,
     [item_englishname] nvarchar(200) NULL,
     [item_intax_no] varchar(40) NULL,

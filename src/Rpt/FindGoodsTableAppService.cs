@@ -238,7 +238,7 @@ group by b.item_no,b.item_name,d.branch_no,e.supcust_no,e.sup_name
 
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))//门店编号
             {
-                sb.Append(" AND a.branch_no LIKE @branch_no  ");
+                sb.Append(" AND c.branch_no LIKE @branch_no  ");
             }
             // Placeholder order must match the template: columns, pivot list, filters.
             string text_sql = string.Format(sql_top, strWhere1, strWhere2,sb.ToString());

@@ -32,18 +32,21 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             yield return C("ChartSaleQtyAnalysisClsAppService", 1, 4);
             yield return C("ClsChartSaleRateAnalysisAppService", 1, 60);
             yield return C("ChartVipSaleRateAnalysisAppService", 1, 1);
+            yield return C("ChartVipSaleRateAmtAnalysisAppService", 1, 30);
+            yield return C("ChartSaleQtyAnalysisBrandAppService", 1, 4);
+            yield return C("ChartBigBrandSaleAnalysisAppService", 1, 50, "{\"noZero\":true}");
         }
 
-        private static object[] C(string service, int points, decimal total)
+        private static object[] C(string service, int points, decimal total, string conditions = null)
         {
-            return new object[] { service, points, total };
+            return new object[] { service, points, total, conditions };
         }
 
         [Theory]
         [MemberData(nameof(Charts))]
-        public void ChartGivesItsPoints(string service, int points, decimal total)
+        public void ChartGivesItsPoints(string service, int points, decimal total, string own)
         {
-            JArray chart = Call(service, "Query", "{\"conditions\":" + RptReportTests.Conditions
+            JArray chart = Call(service, "Query", "{\"conditions\":" + RptReportTests.ConditionsOf(own)
                 + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
             Assert.Equal(points, chart.Count);
             Assert.Equal(total, chart.Sum(p => p["value"].Type == JTokenType.Array ? p["value"].Sum(v => (decimal)v) : ((decimal?)p["value"] ?? 0)));

@@ -79,6 +79,28 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             Assert.Equal(total, (decimal)sum["row"][field]);
         }
 
+        /// <summary>The approved requisitions per item and supplier, pivoted into a column per store, and their totals.</summary>
+        [Fact]
+        public void RequisitionTablePivotsTheStores()
+        {
+            const string where = "{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false,\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\"}";
+            JArray columns = Call("FindGoodsTableAppService", "GetGridColumnsDynamic", "{\"dic\":" + where + "}")["result"];
+            Assert.Contains(columns, c => (string)c["field"] == "qty_9R02");
+            const string conditions = "{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"supcust_no\":\"[9RS1]Rpt supplier\"}";
+            JToken row = ((JArray)Call("FindGoodsTableAppService", "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":"
+                + conditions + ",\"whereCondition\":" + where + "}")["result"]).Single();
+            Assert.Equal("9RI001", (string)row["item_no"]);
+            Assert.Equal(6m, (decimal)row["qty_9R01"]);
+            Assert.Equal(0m, (decimal)row["qty_9R02"]);
+            JObject sum = Call("FindGoodsTableAppService", "CreateReportDynamicSum", "{\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(1, (int)sum["total"]);
+            Assert.Equal(6m, (decimal)sum["row"]["qty_9R01"]);
+            // one store chosen: its column alone is totalled
+            sum = Call("FindGoodsTableAppService", "CreateReportDynamicSum", "{\"conditions\":" + conditions.Replace("}", ",\"branch_no\":\"9R01\"}") + ",\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(6m, (decimal)sum["row"]["qty_9R01"]);
+            Assert.Null(sum["row"]["qty_9R02"]);
+        }
+
         [Fact]
         public void ExportWritesTheRowsAndTotals()
         {

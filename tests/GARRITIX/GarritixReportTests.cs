@@ -48,6 +48,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
                 R("RptReplenishTraceStateAppService", May + ",\"branch_no_to\":\"G902\"", "rows=2; 0.sheet_no=DYG9000001; 0.in_flag=部分收货; 1.sheet_no=APG9000001; 1.order_status=待处理"),
                 R("RptReplenishTraceStoreBranchItemAppService", g9, "rows=2; 0.item_no=G900001; 0.real_qty=24; 0.sub_amt=240; 0.stock_qty=100; 0.y_stock_qty=20; 1.trans_no=AP; 1.real_qty=5"),
                 R("RptReplenishTraceStoreItemWithSubSumAppService", g9, "rows=2; 0.trans_no=DY; 0.sub_amt=240; 1.item_no=G900002; 1.sub_amt=20"),
+                R("RptPickingQueryAppService", May + ",\"branch_no\":\"G902\"", "rows=3; total=3; 2.voucher_no=DYG9000001; 2.real_qty=24; 2.branch_name=九九一店; sum.real_qty=56; sum.large_qty=8"),
                 R("RptReplenishTraceSumAppService", g9, "rows=2; 0.item_no=G900001; 0.real_qty=24; 0.real_amt=240; 0.large_qty=4; 1.real_qty=5; 1.large_qty=0.5"),
                 R("RptTrySaleQueryItemSummaryNotIncludeBranchAppService", May + ",\"branch_no\":\"G902\"", "rows=1; 0.item_no=G900001; 0.sale_qty=2; 0.ret_qty=1; 0.sum_qty=1; 0.sum_amt=12"),
                 R("RptTrySummarizeItemAppService", g9, "rows=1; 0.item_no=G900001; 0.mo_qty=3; 0.mi_qty=2; 0.mo_amt=30; 0.mi_sale_amt=24"),
@@ -133,6 +134,22 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Equal(JTokenType.Null, rows[0]["dynamicG901"].Type);
             Assert.Equal(1, (int)sum["total"]);
             Assert.Equal(24m, (decimal)sum["row"]["dynamic_total"]);
+        }
+
+        /// <summary>The sheets a picking list may take: the approved distribution-out sheets of the centre in May not picked yet.</summary>
+        [Fact]
+        public void The_sheets_to_pick_are_listed()
+        {
+            var args = new JObject
+            {
+                ["data"] = new JObject { ["query"] = "G9", ["sheetType"] = "ALL", ["startDate"] = "2011-05-01", ["endDate"] = "2011-05-31", ["branches"] = "G901" },
+                ["pageIndex"] = 1,
+                ["pageSize"] = 10,
+                ["total"] = 0
+            };
+            JToken sheet = ((JArray)Call("RptPickingQueryAppService", "QueryFruitPickingSheetNoList", args)["result"]).Single();
+            Assert.Equal("DOG9000001", (string)sheet["sheet_no"]);
+            Assert.Equal("九九拣货员", (string)sheet["oper_name"]);
         }
 
         private static JObject Login(JObject conditions)

@@ -361,11 +361,24 @@ namespace SqlServerStandIn.Engine
         {
             var se = ToSqlError(ex);
             if (se.Line != 0 || se.Procedure != null) return se;
+            if (st != null && (se.Number == 207 || se.Number == 208)) se = Respelled(se, Translator.Text(st));
             if (!(ex is SqlError || ex is PostgresException || ex is FormatException || ex is OverflowException)) Log.Write("unexpected: " + ex);
             se.Procedure = _procName;
             se.Line = st == null ? 1 : Math.Max(1, st.StartLine - _procLine + 1);
             Log.Write("error " + se.Number + ": " + se.Message + (_procName != null ? " (procedure " + _procName + ")" : "") + " in: " + (st == null ? "" : Shorten(Translator.Text(st))));
             return se;
+        }
+
+        /// <summary>An unknown column or object named as the statement spells it (PostgreSQL gives it in lower case).</summary>
+        private static SqlError Respelled(SqlError se, string text)
+        {
+            int a = se.Message.IndexOf('\''), b = a >= 0 ? se.Message.IndexOf('\'', a + 1) : -1;
+            if (b <= a + 1) return se;
+            string name = se.Message.Substring(a + 1, b - a - 1);
+            var m = System.Text.RegularExpressions.Regex.Match(text, @"(?<![\w#@])" + System.Text.RegularExpressions.Regex.Escape(name) + @"(?!\w)",
+                System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            if (!m.Success || m.Value == name) return se;
+            return new SqlError(se.Number, se.Message.Substring(0, a + 1) + m.Value + se.Message.Substring(b), se.Class, se.State);
         }
 
         /// <summary>Errors that end only their statement on SQL Server; the batch goes on, with @@ERROR set.</summary>

@@ -168,13 +168,15 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
         [Fact]
         public void Isnull_strings_and_implicit_conversions()
         {
-            var r = StandIn.Query(Fixture, @"SELECT ISNULL(qty, '') AS a, ISNULL(status, 0) AS b, LEFT(item_clsno, 2) + '-' + RIGHT(item_no, 2) AS c,
+            var r = StandIn.Query(Fixture, @"DECLARE @blank varchar(10) = ''; SELECT ISNULL(qty, '') AS a, ISNULL(status, 0) AS b, LEFT(item_clsno, 2) + '-' + RIGHT(item_no, 2) AS c,
                 LEN('ab  ') AS d, CHARINDEX('B', 'abc') AS e, SUBSTRING(build_date, 5, 2) AS f, N'中' + item_name AS g,
                 CASE WHEN flag = 1 THEN '' ELSE 5 END AS h, (SELECT COUNT(*) FROM tsqltest_item WHERE item_no > 1500) AS i,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE status = 1) AS j, LEFT(build_date, 4) + '-' + SUBSTRING(build_date, 5, 2) AS k,
                 ISNULL(qty, 2.7) AS l, (SELECT ISNULL(d.n, 0.0) FROM (SELECT SUM(CASE WHEN flag = 1 THEN 1 ELSE 0 END) AS n FROM tsqltest_item WHERE 1 = 0) d) AS m,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date <> '') AS n,
-                CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o
+                CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o,
+                (SELECT MIN(price * item_clsno) FROM tsqltest_item) AS p, item_clsno / 4 AS q, 1 - status AS r,
+                (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date BETWEEN ' ' AND '2024-03-01') AS s, (SELECT COUNT(*) FROM tsqltest_item WHERE qty > @blank) AS t
                 FROM tsqltest_item WHERE item_no = '1002'").Rows[0];
             Assert.Equal(0, r["a"]);
             Assert.Equal("0", r["b"]);
@@ -191,6 +193,11 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(0, r["m"]);
             Assert.Equal(2, r["n"]);                                   // '' is 1900-01-01
             Assert.Equal(2, r["o"]);                                   // int outranks the subquery's varchar
+            Assert.Equal(20m, r["p"]);                                 // a varchar operand takes the number's type
+            Assert.Equal(25, r["q"]);
+            Assert.Equal(1, r["r"]);
+            Assert.Equal(1, r["s"]);                                   // ' ' is 1900-01-01 between dates
+            Assert.Equal(2, r["t"]);                                   // a string variable '' is 0 beside an int
         }
 
         [Fact]
@@ -240,7 +247,8 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
                 SELECT CONVERT(varchar(10), @d, 120) AS a, CONVERT(varchar(19), @d, 20) AS b, CONVERT(varchar(23), @d, 121) AS c,
                 CONVERT(char(10), @d, 111) AS d, CONVERT(varchar(8), @d, 112) AS e, CONVERT(varchar(12), @d, 114) AS f,
                 CONVERT(numeric(16,4), '1.23456') AS g, CONVERT(int, 2.7) AS h, CONVERT(varchar(10), 12.50) AS i,
-                CAST('20240105' AS datetime) AS j, CAST(3 AS decimal(18,2)) AS k, CONVERT(varchar(20), @d) AS l").Rows[0];
+                CAST('20240105' AS datetime) AS j, CAST(3 AS decimal(18,2)) AS k, CONVERT(varchar(20), @d) AS l,
+                CONVERT(varchar(200), CONVERT(varbinary(200), '0000.02'), 2) AS m, CAST(CONVERT(varbinary(200), '303030302E3032', 2) AS varchar(100)) AS n").Rows[0];
             Assert.Equal("2024-03-05", r["a"]);
             Assert.Equal("2024-03-05 13:04:05", r["b"]);
             Assert.Equal("2024-03-05 13:04:05.123", r["c"]);
@@ -253,6 +261,8 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(new DateTime(2024, 1, 5), r["j"]);
             Assert.Equal(3.00m, r["k"]);
             Assert.Equal("Mar  5 2024  1:04PM", r["l"]);
+            Assert.Equal("303030302E3032", r["m"]);                    // binary as hex (style 2) and back
+            Assert.Equal("0000.02", r["n"]);
         }
 
         [Fact]
@@ -275,6 +285,27 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(new DateTime(2024, 1, 30, 10, 30, 0), r["j"]);
             Assert.Equal(31, r["k"]);                                  // last day of the month
             Assert.Equal(2, r["l"]);
+        }
+
+        [Fact]
+        public void Math_functions_keep_their_argument_type()
+        {
+            // Vip/RptVipStructuralAnalysisQueryMomAppService.cs: CEILING of an int expression is an int
+            var r = StandIn.Query(Fixture, @"SELECT CEILING((280 - DATEDIFF(day, GETDATE(), DATEADD(day, 100, GETDATE()))) / 7) AS a, FLOOR(qty / 4) AS b,
+                ROUND(1234, -2) AS c, ABS(-qty) AS d, SIGN(-qty) AS e, POWER(2, 10) AS f, CEILING(price) AS g, FLOOR(1.5e0) AS h,
+                ROUND(CAST(2.345 AS real), 1) AS i, CEILING(item_clsno) AS j, ROUND(price, 1, 1) AS k
+                FROM tsqltest_item WHERE item_no = '1001'").Rows[0];
+            Assert.Equal(25, r["a"]);
+            Assert.Equal(2, r["b"]);
+            Assert.Equal(1200, r["c"]);
+            Assert.Equal(10, r["d"]);
+            Assert.Equal(-1, r["e"]);
+            Assert.Equal(1024, r["f"]);
+            Assert.Equal(4m, r["g"]);
+            Assert.Equal(1.0, r["h"]);
+            Assert.Equal(2.3f, r["i"]);
+            Assert.Equal(101.0, r["j"]);                               // a string converts to float
+            Assert.Equal(3.5m, r["k"]);
         }
 
         [Fact]

@@ -56,6 +56,7 @@ RptVipOverviewAnalysisDetail|{""typeId"":""1"",""branchNo"":""VR01"",""condId"":
 RptVipStructuralAnalysisQueryActivity|{""branch_no"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
 RptVipStructuralAnalysisQueryStructure|{""branch_no"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
 RptVipStructuralAnalysisQueryCousume|{""sectionBegin"":"""",""sectionEnd"":""""}|1
+RptVipNewCustomerRecruitmentAnalysisBranch|{}|1
 RptVipStructuralAnalysisQueryMom|{""divMomStartDate"":""30"",""divMomEndDate"":""40"",""branch_no"":""VR""}|1
 RptVipStructureComparedAnalysis|{""currentDate"":""{today}"",""compareDate"":""{ago41}"",""branchNo"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
 RptVipStructureComparedAnalysisDetail|{""cardType"":""VQ"",""tempTable"":""""}|0

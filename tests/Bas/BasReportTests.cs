@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Tests.Bas
                 new { technician_no = "TRT2", beginDate = DateTime.Now.ToString("yyyy-MM-dd"), endDate = DateTime.Now.ToString("yyyy-MM-dd") }, "server_name", "足疗" };
             const string suppliers = @"DELETE FROM t_bd_supcust_info WHERE supcust_no LIKE 'TRN%'; DELETE FROM t_pm_sheet_master WHERE sheet_no = 'TRNPO1'; DELETE FROM t_bd_supcust_item WHERE supcust_no LIKE 'TRN%';
                 INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, sale_way, check_out_flag, check_out_day) VALUES ('TRN1', N'有业务供应商', 'S', 'A', '1', 0), ('TRN2', N'无业务供应商', 'S', 'B', '2', 30);
-                INSERT INTO t_pm_sheet_master (sheet_no, trans_no, supcust_no, oper_date) VALUES ('TRNPO1', 'PO', 'TRN1', GETDATE());
+                INSERT INTO t_pm_sheet_master (sheet_no, trans_no, supcust_no, oper_date) VALUES ('TRNPO1', 'PO', 'TRN1', DATEADD(minute, -1, GETDATE()));
                 INSERT INTO t_bd_supcust_item (supcust_no, item_no, Branch_no) VALUES ('TRN1', 'TR01', '0000');";
             yield return new object[] { "RptItemNoBusinessAppService", suppliers, new { supcust_no = "TRN", beginDate = DateTime.Now.ToString("yyyy-MM-dd"), endDate = DateTime.Now.ToString("yyyy-MM-dd") }, "supcust_no", "TRN2" };
             yield return new object[] { "RptItemNoSupcustAppService", suppliers, new { supcust_no = "TRN" }, "supcust_no", "TRN2" };

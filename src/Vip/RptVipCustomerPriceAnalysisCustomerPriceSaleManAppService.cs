@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // and rights limits. The joined t side only counts members whose assistant belongs to
             // the member's branch or to branch 'ALL'.
             string sqlStr = @"
-                 SELECT x.sale_id,x.num_freq,x.num_card_g,x.num_card_d, ISNULL(x.sale_name,'') AS sale_name,ISNULL(t.num_freq,0) AS num_branch_freq,ISNULL(t.num_card_g,0) AS num_branch_card_g,ISNULL(t.num_card_d,0) AS num_branch_card_d
+                 SELECT x.sale_id,x.num_freq,x.num_card_g,x.num_card_d, ISNULL(x.sale_name,'') AS sale_name,ISNULL(t.num_freq,0) AS num_branch_freq,ISNULL(t.num_card_g,0) AS num_branch_g,ISNULL(t.num_card_d,0) AS num_branch_d
                  FROM  (
                  SELECT x.sale_id,x.num_freq, s.sale_name,
                                         (SELECT COUNT(DISTINCT 1) FROM (SELECT ISNULL(v.sale_id,'') AS sale_id, COUNT(DISTINCT a.flow_no) AS by_num

@@ -3900,16 +3900,16 @@ CREATE TABLE [dbo].[t_rm_vip_stored] (
     [pos_ret_amt] numeric(16,4) NULL DEFAULT (0),
     [real_money] numeric(16,4) NULL DEFAULT (0),
     [ret_amt] numeric(16,4) NULL DEFAULT (0),
-    [ret_num] numeric(16,4) NULL DEFAULT (0),
+    [ret_num] int NULL DEFAULT (0),
     [sale_man] varchar(40) NULL,
-    [send_num] numeric(16,4) NULL DEFAULT (0),
+    [send_num] int NULL DEFAULT (0),
     [server_no] varchar(40) NULL,
     [server_type_code] varchar(40) NULL,
     [sheet_no] varchar(40) NULL,
     [so_amt] numeric(16,4) NULL DEFAULT (0),
     [tel_no] varchar(40) NULL,
     [tot_money] numeric(16,4) NULL DEFAULT (0),
-    [tot_num] numeric(16,4) NULL DEFAULT (0),
+    [tot_num] int NULL DEFAULT (0),
     [valid_date] datetime NULL
 );
 
@@ -3918,7 +3918,7 @@ CREATE TABLE [dbo].[t_rm_vip_stored_saleflow] (
     [approve_flag] varchar(10) NULL,
     [branch_no] varchar(40) NULL,
     [consume_amt] numeric(16,4) NULL DEFAULT (0),
-    [consume_count] numeric(16,4) NULL DEFAULT (0),
+    [consume_count] int NULL DEFAULT (0),
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,

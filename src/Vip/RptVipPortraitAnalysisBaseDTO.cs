@@ -150,9 +150,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public string server_name { get; set; }
         public string code_name { get; set; }
         [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? tot_num { get; set; }
+        public int? tot_num { get; set; }
         [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? ret_num { get; set; }
+        public int? ret_num { get; set; }
         public string valid_date { get; set; }
         public string branch_name { get; set; }
         public string sheet_no { get; set; }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 namespace EVMETOR.ESHOP5.Common
 {
     /// <summary>
-    /// Writes decimal / decimal? amounts and quantities as JSON numbers without the trailing zeros
+    /// Writes decimal / decimal? amounts and quantities (and whole counts) as JSON numbers without the trailing zeros
     /// of the column scale (12.5000 is written 12.5, 3.0000 as 3), and reads numbers or numeric
     /// text back. Null, and an empty string on reading, give null (0 for a non-nullable property).
     /// </summary>
@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Common
                 return;
             }
             // Dividing by 1 with the highest scale drops the trailing zeros and keeps the value.
-            writer.WriteValue((decimal)value / 1.0000000000000000000000000000m);
+            writer.WriteValue(Convert.ToDecimal(value, CultureInfo.InvariantCulture) / 1.0000000000000000000000000000m);
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)

@@ -3461,7 +3461,7 @@ CREATE TABLE [dbo].[t_rm_vip_good_flow] (
     [flow_id] numeric(16,4) NULL,
     [flow_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [item_num] numeric(16,4) NULL DEFAULT (0),
+    [item_num] int NULL DEFAULT (0),
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
@@ -4542,7 +4542,7 @@ CREATE TABLE [dbo].[t_vip_certbags_flow] (
     [item_no] varchar(40) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
-    [sale_num] numeric(16,4) NULL DEFAULT (0)
+    [sale_num] int NULL DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[t_vip_certbags_set] (

@@ -30,10 +30,13 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('QB01','QB02');
 DELETE FROM t_bd_branch_info_his WHERE branch_no = 'QB01';
 DELETE FROM t_rm_vip_type WHERE type_id IN ('QBT','QBU');
 DELETE FROM t_bd_item_info WHERE item_no IN ('QBI01','QBI02');
+DELETE FROM t_bd_item_cls WHERE item_clsno IN ('QB1','QB101','QB2','QB201');
+DELETE FROM t_bd_item_brand WHERE item_brand IN ('QBB1','QBB2');
 DELETE FROM t_rm_saleman WHERE sale_id = 'QBS1';
 DELETE FROM t_sys_operator WHERE oper_id = 'QBO1';
 DELETE FROM t_bd_payment_info WHERE pay_way = 'QB';
 DELETE FROM t_rm_vip_info WHERE card_id IN ('QBC01','QBC02','QBC03');
+DELETE FROM t_rm_vip_info_spec_mombaby WHERE card_id = 'QBC01';
 DELETE FROM t_rm_vip_acclist WHERE card_id LIKE 'QB%';
 DELETE FROM t_rm_vip_acclist_his WHERE card_id LIKE 'QB%';
 DELETE FROM t_rm_vip_savelist WHERE card_id LIKE 'QB%';
@@ -46,7 +49,7 @@ DELETE FROM t_vip_mk_plan_master WHERE plan_no = 'QBMK1';
 DELETE FROM t_vip_ls_plan_master WHERE plan_no IN ('QBLS1','QBLS2');
 DELETE FROM t_vip_bs_plan_master WHERE plan_no = 'BSQB1';
 DELETE FROM t_rm_saleflow WHERE flow_no IN ('QBF02','QBF03','QBF04','QBF05');
-DELETE FROM t_rm_payflow WHERE flow_no = 'QBF05';
+DELETE FROM t_rm_payflow WHERE flow_no IN ('QBF05','QBG02');
 DELETE FROM t_vip_gt_model WHERE model_no = 'QBM1';
 DELETE FROM t_vip_gt_plan_master WHERE plan_no = 'QBGT1';
 DELETE FROM t_vip_gt_plan_detail WHERE card_id LIKE 'QB%';
@@ -65,14 +68,17 @@ DELETE FROM t_rm_vip_plusflow WHERE card_id LIKE 'QB%';
 INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type, isviponly, branch_clsno) VALUES ('QB01', N'乙一店', '0', '0', 'QB'), ('QB02', N'乙二店', '0', '0', 'QB');
 INSERT INTO t_bd_branch_info_his (branch_no, branch_name) VALUES ('QB01', N'乙一店');
 INSERT INTO t_rm_vip_type (type_id, type_name) VALUES ('QBT', N'乙银卡'), ('QBU', N'乙金卡');
-INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, item_brand, sale_price, price) VALUES ('QBI01', N'乙奶粉', 'QB101', 'QBB1', 100, 70), ('QBI02', N'乙纸尿裤', 'QB201', 'QBB2', 50, 30);
+INSERT INTO t_bd_item_cls (item_clsno, item_clsname) VALUES ('QB1', N'乙奶粉类'), ('QB101', N'乙一段'), ('QB2', N'乙纸品'), ('QB201', N'乙拉拉裤');
+INSERT INTO t_bd_item_brand (item_brand, item_brandname) VALUES ('QBB1', N'乙甲牌'), ('QBB2', N'乙乙牌');
+INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, item_brand, sale_price, price, item_size, unit_no) VALUES ('QBI01', N'乙奶粉', 'QB101', 'QBB1', 100, 70, '900g', N'罐'), ('QBI02', N'乙纸尿裤', 'QB201', 'QBB2', 50, 30, 'L', N'包');
 INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no) VALUES ('QBS1', N'乙导购', 'QB01');
 INSERT INTO t_sys_operator (oper_id, oper_name, branch_no) VALUES ('QBO1', N'乙收银', 'QB01');
 INSERT INTO t_bd_payment_info (pay_way, pay_name, pay_flag) VALUES ('QB', N'乙现金', '0');
-INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, sale_id, mobile, card_status, acc_num, dec_num, consum_amt, oper_id, oper_date, vip_start_date) VALUES
- ('QBC01', 'QBC01', N'乙甲', 'QBT', 'QB01', 'QBS1', '13800000001', '0', 100, 20, 300, 'QBO1', '2020-04-01', '2020-04-01'),
- ('QBC02', 'QBC02', N'乙乙', 'QBT', 'QB01', 'QBS1', '13800000002', '0', 40, 0, 100, 'QBO1', '2020-04-02', '2020-04-02'),
- ('QBC03', 'QBC03', N'乙丙', 'QBU', 'QB02', NULL, '13800000003', '0', 0, 0, 0, 'QBO1', '2020-04-03', '2020-04-03');
+INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, sale_id, mobile, card_status, acc_num, dec_num, consum_amt, oper_id, oper_date, vip_start_date, vip_end_date, birthday, vip_sex, vip_add, vip_tel, vip_zip) VALUES
+ ('QBC01', 'QBC01', N'乙甲', 'QBT', 'QB01', 'QBS1', '13800000001', '0', 100, 20, 300, 'QBO1', '2020-04-01', '2020-04-01', '2099-12-31', '1990-05-20', 'F', N'乙路一号', '0101', '100001'),
+ ('QBC02', 'QBC02', N'乙乙', 'QBT', 'QB01', 'QBS1', '13800000002', '0', 40, 0, 100, 'QBO1', '2020-04-02', '2020-04-02', '2099-12-31', '1991-06-21', 'F', N'乙路二号', '0102', '100002'),
+ ('QBC03', 'QBC03', N'乙丙', 'QBU', 'QB02', NULL, '13800000003', '0', 0, 0, 0, 'QBO1', '2020-04-03', '2020-04-03', '2099-12-31', '1992-07-22', 'M', N'乙路三号', '0103', '100003');
+INSERT INTO t_rm_vip_info_spec_mombaby (card_id, baby_birthday, baby_name) VALUES ('QBC01', '2019-11-01', N'乙宝');
 INSERT INTO t_rm_vip_acclist (card_id, card_no, card_type, branch_no, flow_no, oper_type, oper_des, db_flag, acc_num, remain_acc, sale_amount, oper_id, ope_date, memo) VALUES
  ('QBC01', 'QBC01', 'QBT', 'QB01', 'QBF03', '2', N'会员消费积分', '1', 25, 25, 250, 'QBO1', '2020-05-10 10:00', N'消费'),
  ('QBC01', 'QBC01', 'QBT', 'QB01', '', '2', N'积分奖励', '1', 5, 30, 0, 'QBO1', '2020-05-11 10:00', N'奖励'),
@@ -96,25 +102,26 @@ INSERT INTO t_rm_vip_good_flow (card_id, branch_no, flow_no, flow_id, item_no, i
 INSERT INTO t_vip_mk_plan_master (plan_no, plan_name, approve_flag, send_type, branch_flag, oper_date, send_begin_date, send_end_date) VALUES
  ('QBMK1', N'乙营销', '1', '11000', 'QB01', '2020-05-02', '2020-05-02', '2020-05-31');
 INSERT INTO t_rm_giftgoodsvip (card_id, plan_no, item_no, gift_flag, gift_nums) VALUES ('QBC01', 'QBMK1', 'QBI01', '0', 2);
-INSERT INTO t_rm_gift_certificate (giftcert_no, cert_code, plan_no, card_id, status, gift_money, flow_no, oper_date, begin_date, end_date, pay_branch) VALUES
- ('QBG1', 'QBCT1', 'QBMK1', 'QBC01', '1', 20, NULL, '2020-05-02', '2020-05-02', '2099-12-31', 'QB01'),
- ('QBG2', 'QBCT1', 'QBMK1', 'QBC02', '3', 20, 'QBF02', '2020-05-02', '2020-05-02', '2099-12-31', 'QB01'),
- ('QBG3', 'QBCT1', 'QBLS1', 'QBC01', '1', 20, NULL, '2020-05-03', '2020-05-03', '2099-12-31', 'QB01'),
- ('QBG4', 'QBCT1', 'BSQB1', 'QBC01', '3', 20, 'QBF04', '2020-05-04', '2020-05-04', '2099-12-31', 'QB01'),
- ('QBG5', 'QBCT1', 'BSQB1', 'QBC01', '1', 20, NULL, '2020-05-04', '2020-05-04', '2099-12-31', 'QB01'),
- ('QBG6', 'QBCT1', 'BSQB1', 'QBC02', '1', 20, NULL, '2020-05-04', '2020-05-04', '2099-12-31', 'QB01');
+INSERT INTO t_rm_gift_certificate (giftcert_no, cert_code, gift_type, plan_no, card_id, status, gift_money, flow_no, oper_date, begin_date, end_date, pay_branch) VALUES
+ ('QBG1', 'QBCT1', '0', 'QBMK1', 'QBC01', '1', 20, NULL, '2020-05-02', '2020-05-02', '2099-12-31', 'QB01'),
+ ('QBG2', 'QBCT1', '0', 'QBMK1', 'QBC02', '3', 20, 'QBF02', '2020-05-02', '2020-05-02', '2099-12-31', 'QB01'),
+ ('QBG3', 'QBCT1', '0', 'QBLS1', 'QBC01', '1', 20, NULL, '2020-05-03', '2020-05-03', '2099-12-31', 'QB01'),
+ ('QBG4', 'QBCT1', '0', 'BSQB1', 'QBC01', '3', 20, 'QBF04', '2020-05-04', '2020-05-04', '2099-12-31', 'QB01'),
+ ('QBG5', 'QBCT1', '0', 'BSQB1', 'QBC01', '1', 20, NULL, '2020-05-04', '2020-05-04', '2099-12-31', 'QB01'),
+ ('QBG6', 'QBCT1', '0', 'BSQB1', 'QBC02', '1', 20, NULL, '2020-05-04', '2020-05-04', '2099-12-31', 'QB01');
 INSERT INTO t_vip_ls_plan_master (plan_no, plan_name, approve_flag, vip_type, branch_flag, usedcert_num, oper_date, oper_man, begin_date, end_date) VALUES
  ('QBLS1', N'乙送券一', '1', 'QBT', 'QB01', 3, '2020-05-03', 'QBO1', '2020-05-03', '2020-05-31'),
  ('QBLS2', N'乙送券二', '0', 'ALL', 'QB01', 4, '2020-05-04', 'QBO1', '2020-05-04', '2020-05-31');
 INSERT INTO t_vip_bs_plan_master (plan_no, plan_name, approve_flag, vip_type, oper_date) VALUES ('BSQB1', N'乙生日券', '1', 'QBT', '2020-05-04');
-INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, sell_way, sale_man, oper_id, spec_flag) VALUES
- ('QBF02', 1, 'QBC02', 'QBI01', 'QB01', '2020-05-08 10:00', 1, 100, 100, 'A', 'QBS1', 'QBO1', NULL),
- ('QBF03', 1, 'QBC01', 'QBI01', 'QB01', '2020-05-10 10:00', 2, 200, 100, 'A', 'QBS1', 'QBO1', 'VPS'),
- ('QBF03', 2, 'QBC01', 'QBI02', 'QB01', '2020-05-10 10:00', 1, 50, 50, 'A', 'QBS1', 'QBO1', 'VPS'),
- ('QBF04', 1, 'QBC02', 'QBI01', 'QB01', '2020-05-13 10:00', 1, 100, 100, 'A', 'QBS1', 'QBO1', 'VPS'),
- ('QBF05', 1, 'QBC03', 'QBI02', 'QB02', '2020-05-16 10:00', 1, 50, 50, 'B', NULL, 'QBO1', 'VPS');
+INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, card_no, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, source_price, cost_price, sell_way, sale_man, oper_id, shift_no, spec_flag, item_barcode, produce_date, valid_date) VALUES
+ ('QBF02', 1, 'QBC02', 'QBC02', 'QBI01', 'QB01', '2020-05-08 10:00', 1, 100, 100, 100, 70, 'A', 'QBS1', 'QBO1', '1', NULL, 'QBI01', '2020-01-01', '2021-01-01'),
+ ('QBF03', 1, 'QBC01', 'QBC01', 'QBI01', 'QB01', '2020-05-10 10:00', 2, 200, 100, 100, 70, 'A', 'QBS1', 'QBO1', '1', 'VPS', 'QBI01', '2020-01-01', '2021-01-01'),
+ ('QBF03', 2, 'QBC01', 'QBC01', 'QBI02', 'QB01', '2020-05-10 10:00', 1, 50, 50, 50, 30, 'A', 'QBS1', 'QBO1', '1', 'VPS', 'QBI02', '2020-01-01', '2021-01-01'),
+ ('QBF04', 1, 'QBC02', 'QBC02', 'QBI01', 'QB01', '2020-05-13 10:00', 1, 100, 100, 100, 70, 'A', 'QBS1', 'QBO1', '1', 'VPS', 'QBI01', '2020-01-01', '2021-01-01'),
+ ('QBF05', 1, 'QBC03', 'QBC03', 'QBI02', 'QB02', '2020-05-16 10:00', 1, 50, 50, 50, 30, 'B', NULL, 'QBO1', '1', 'VPS', 'QBI02', '2020-01-01', '2021-01-01');
 INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, pay_way, pay_amount, sale_amount, sale_man, sell_way, oper_id, oper_date) VALUES
- ('QBF05', 1, 'QB02', 'QBC03', 'QB', 30, 30, 'QBS1', 'A', 'QBO1', '2020-05-16 10:00');
+ ('QBF05', 1, 'QB02', 'QBC03', 'QB', 30, 30, 'QBS1', 'A', 'QBO1', '2020-05-16 10:00'),
+ ('QBG02', 1, 'QB01', 'QBC02', 'QB', 5, 5, NULL, 'A', 'QBO1', '2020-05-15 10:00');
 INSERT INTO t_vip_gt_model (model_no, model_name, talk_type, status) VALUES ('QBM1', N'乙回访', '1', '1');
 INSERT INTO t_vip_gt_plan_master (plan_no, plan_name, mk_no, model_no, approve_flag, talk_content, begin_date, end_date, oper_date, oper_man) VALUES
  ('QBGT1', N'乙沟通', 'QBMK1', 'QBM1', '1', N'回访', '2020-05-01', '2020-05-31', '2020-05-01', 'QBO1');
@@ -127,8 +134,8 @@ INSERT INTO t_rm_vipupgrade_record (card_id, old_cardtype, new_cardtype, upgrade
 INSERT INTO t_vip_certbags_set (certbags_id, certbags_name, certbags_price, status) VALUES ('QBCB1', N'乙券包', 30, '1');
 INSERT INTO t_vip_certbags_flow (certbags_id, card_id, branch_no, flow_no, item_no, item_name, certbags_price, sale_num, oper_id, oper_date) VALUES
  ('QBCB1', 'QBC03', 'QB02', 'QBF05', 'QBI02', N'乙纸尿裤', 30, 1, 'QBO1', '2020-05-16 10:00');
-INSERT INTO t_rm_vipcumalativefullgift_master (sheet_no, approve_flag, buy_qty, gift_qty, oper_branch, oper_date, oper_man, begin_date, end_date) VALUES
- ('QBFG1', '1', 5, 1, 'QB01', '2020-05-01', 'QBO1', '2020-05-01', '2020-05-31');
+INSERT INTO t_rm_vipcumalativefullgift_master (sheet_no, approve_flag, p_approve_flag, buy_qty, gift_qty, oper_branch, oper_date, oper_man, begin_date, end_date, sheet_memo) VALUES
+ ('QBFG1', '1', '1', 5, 1, 'QB01', '2020-05-01', 'QBO1', '2020-05-01', '2020-05-31', N'满五赠一');
 INSERT INTO t_rm_vipcumalativefullgift_info (sheet_no, card_id, item_no, get_nums, get_branchno, oper_id, oper_date) VALUES
  ('QBFG1', 'QBC01', 'QBI01', 2, 'QB01', 'QBO1', '2020-05-10 10:00'), ('QBFG1', 'QBC01', 'QBI01', 1, 'QB01', 'QBO1', '2020-05-11 10:00');
 INSERT INTO t_rm_vip_fq (card_id, plan_no, acc_qty, dec_qty, gift_qty, gaway_qty, re_gift_qty, oper_date) VALUES

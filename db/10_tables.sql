@@ -3426,12 +3426,12 @@ CREATE TABLE [dbo].[t_rm_vip_acclist_his] (
 CREATE TABLE [dbo].[t_rm_vip_appointment] (
     [appointment_date] datetime NULL,
     [arrive_oper_id] varchar(40) NULL,
-    [begin_date] datetime NULL,
+    [begin_date] varchar(20) NULL,
     [branch_no] varchar(40) NULL,
     [cancel_oper_id] varchar(40) NULL,
     [card_id] varchar(40) NULL,
     [check_oper_id] varchar(40) NULL,
-    [end_date] datetime NULL,
+    [end_date] varchar(20) NULL,
     [oper_id] varchar(40) NULL,
     [server_no] varchar(40) NULL,
     [technician_no] varchar(40) NULL

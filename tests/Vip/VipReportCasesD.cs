@@ -1,0 +1,165 @@
+// Member reports on data of their own (every key starts with QD): each case runs the report's totals
+// (CreateReportSum) and first page (Query) through the handler, narrowed to the seed's store, salesman or card,
+// and checks the number of rows and one figure its SQL computes from the data (the total row's, or where the
+// report has no totals, the rows' sum).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.Vip
+{
+    [Collection("web")]
+    public class VipReportCasesD : IClassFixture<VipReportCasesDSeed>
+    {
+        private readonly WebHostFixture _web;
+
+        public VipReportCasesD(WebHostFixture web, VipReportCasesDSeed seed) { _web = web; }
+
+        /// <summary>The month of the seed's member sales (no other test sells then): the policy-support reports have no
+        /// store or card filter.</summary>
+        private const string Policy = "{\"beginDate\":\"2003-06-01\",\"endDate\":\"2003-06-30\"}";
+
+        public static IEnumerable<object[]> Reports()
+        {
+            yield return R("RptSaleManCreateVip", 1, "vipnums", 2, "{\"branch_no\":\"QD\"}");
+            yield return R("RptSaleManDeductDetail", 2, "deduct_amt", 35, "{\"date\":\"2019-03\",\"sale_id\":\"QD\"}");
+            yield return R("RptSaleManDeductSum", 2, "deduct_amt", 35, "{\"date\":\"2019-03\",\"sale_id\":\"QD\"}");
+            yield return R("RptVipAppointment", 2, "card_id", 2, "{\"branch_no\":\"QD\"}");
+            yield return R("RptVipBirthday", 2, "now_acc_num", 11, "{\"branch_no\":\"QD\",\"dateType\":\"month\",\"month\":\"1\"}");
+            yield return R("RptVipCardChangeQuery", 1, "consum_amt", 100, "{\"branch_no\":\"QD\"}");
+            yield return R("RptVipCardOperateQuery", 2, "card_id", 2, "{\"branch_no\":\"QD\"}");
+            yield return R("RptVipFenxiaoTichengQueryExtTichengDetail", 2, "deduct_amt", 8, "{\"branch_no\":\"QD\"}");
+            yield return R("RptVipMombabySpecQuery", 2, "now_acc", 11, "{\"branch_no\":\"QD\",\"beginDate\":\"\",\"endDate\":\"\"}");
+            yield return R("RptVipPreBirthQuery", 1, "card_id", 1, "{\"branch_no\":\"QD\",\"endDate\":\"\"}");
+            yield return R("RptVipStructuralAnalysisQueryBaby", 1, "card_id", 1, "{\"branch_no\":\"QD\",\"baby_sex\":\"A\"}");
+            yield return R("VipAllocationQuery", 2, "card_id", 2, "{\"card_no\":\"QDC\"}");
+            yield return R("RptVipPJQueryForEnvironmentAndServe", 1, "card_id", 1, "{\"branch_no\":\"QD\"}");
+            yield return R("RptVipPolicySupportSex", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportCareer", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportInShop", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportMarriageStatus", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportVipType", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportAgeStage", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportDuty", 2, "sale_money", 160, Policy);
+            yield return R("RptVipPolicySupportTrade", 2, "sale_money", 160, Policy);
+        }
+
+        private static object[] R(string report, int rows, string field, decimal value, string conditions)
+        {
+            return new object[] { report, rows, field, value, conditions };
+        }
+
+        /// <summary>The past year, all stores' members, with the case's own conditions over them.</summary>
+        private static string Conditions(string own)
+        {
+            var c = new JObject
+            {
+                ["beginDate"] = DateTime.Today.AddYears(-1).ToString("yyyy-MM-dd"),
+                ["endDate"] = DateTime.Today.ToString("yyyy-MM-dd"),
+                ["IsVipOnly"] = "0"
+            };
+            c.Merge(JObject.Parse(own));
+            return c.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        [Theory]
+        [MemberData(nameof(Reports))]
+        public void Report_computes_its_rows_and_total_from_the_data(string report, int rows, string field, decimal value, string own)
+        {
+            string service = report + "AppService", conditions = Conditions(own);
+            JToken sum = Call(service, "CreateReportSum", "{\"conditions\":" + conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
+            Assert.Equal(rows, (int)sum["total"]);
+            JToken page = Call(service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":\"" + (string)sum["time"] + "\"}");
+            Assert.Equal(rows, page.Count());
+            // a report without totals of that column is checked on its rows (a text column by how many rows hold it)
+            decimal? total = sum["row"] != null && sum["row"].Type == JTokenType.Object ? (decimal?)sum["row"][field] : null;
+            if (total == null && rows > 0)
+                total = page.Sum(r => r[field] == null || r[field].Type == JTokenType.Null ? 0m
+                    : r[field].Type == JTokenType.String && !decimal.TryParse((string)r[field], out _) ? 1m : (decimal)r[field]);
+            Assert.Equal(value, total ?? 0m);
+        }
+
+        private JToken Call(string service, string method, string json)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Vip/" + service + "/" + method, json, out answer, "1001", "0000");
+            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
+            return JObject.Parse(answer)["result"];
+        }
+    }
+
+    /// <summary>The data of VipReportCasesD: a store QD01, a salesman, a member type, two members (cards made 30 and 20
+    /// days ago), the salesman's deductions for March 2019 and two appointments. Written at start after deleting any
+    /// left over, deleted at the end.</summary>
+    public sealed class VipReportCasesDSeed : IDisposable
+    {
+        public VipReportCasesDSeed()
+        {
+            TestDb.Exec(Sql, "@t", DateTime.Today);
+        }
+
+        public void Dispose()
+        {
+            TestDb.Exec(string.Join("\n", Sql.Split('\n').Where(l => l.TrimStart().StartsWith("DELETE", StringComparison.Ordinal))));
+        }
+
+        private const string Sql = @"
+DELETE FROM t_bd_branch_info WHERE branch_no = 'QD01';
+DELETE FROM t_rm_saleman WHERE sale_id = 'QDS1';
+DELETE FROM t_rm_vip_type WHERE type_id = 'QDT';
+DELETE FROM t_rm_vip_info WHERE card_id IN ('QDC01','QDC02');
+DELETE FROM t_vip_saleman_deduct_result WHERE sale_id = 'QDS1';
+DELETE FROM t_vip_saleman_deduct_type WHERE deduct_no IN ('QDD1','QDD2');
+DELETE FROM t_rm_vip_appointment WHERE branch_no = 'QD01';
+DELETE FROM t_rm_vip_operlist WHERE branch_no = 'QD01';
+DELETE FROM t_vip_fa_plan_result WHERE flow_no IN ('QDF1','QDF2');
+DELETE FROM t_rm_payflow WHERE flow_no IN ('QDF1','QDF2');
+DELETE FROM t_rm_vip_info_spec_mombaby WHERE card_id IN ('QDC01','QDC02');
+DELETE FROM t_vip_allocation_flow WHERE card_id IN ('QDC01','QDC02');
+DELETE FROM wxsf_vip_sale_evaluate WHERE orderno = 'QDO1';
+DELETE FROM t_bd_supcust_info WHERE supcust_no = 'QDSUP';
+DELETE FROM t_bd_item_info WHERE item_no IN ('QDI1','QDI2');
+DELETE FROM t_rm_saleflow WHERE flow_no IN ('QDP1','QDP2');
+INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('QD01', N'会员D店', '3');
+INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no) VALUES ('QDS1', N'导购D', 'QD01');
+INSERT INTO t_rm_vip_type (type_id, type_name, saving_flag) VALUES ('QDT', N'D卡', '1');
+INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, sale_id, mobile, vip_sex, oper_date, vip_start_date, card_status) VALUES
+ ('QDC01', 'QDC01', N'赵一', 'QDT', 'QD01', 'QDS1', '13800000001', 'F', DATEADD(day, -30, @t), DATEADD(day, -30, @t), '0'),
+ ('QDC02', 'QDC02', N'钱二', 'QDT', 'QD01', 'QDS1', '13800000002', 'M', DATEADD(day, -20, @t), DATEADD(day, -20, @t), '0');
+UPDATE t_rm_vip_info SET birthday = '1990-01-15', bth_flag = '0', acc_num = 10, dec_num = 4, consum_amt = 100, consum_count = 3, openid = 'QDOPEN1',
+ vip_work = N'教师', vip_intent = N'常来', marriage = N'已婚' WHERE card_id = 'QDC01';
+UPDATE t_rm_vip_info SET birthday = '1992-01-20', bth_flag = '0', acc_num = 5, dec_num = 0, consum_amt = 40, consum_count = 1,
+ vip_work = N'医生', vip_intent = N'偶尔', marriage = N'未婚' WHERE card_id = 'QDC02';
+INSERT INTO t_vip_saleman_deduct_type (deduct_no, deduct_name, deduct_way) VALUES ('QDD1', N'按会员', '0'), ('QDD2', N'固定', '2');
+INSERT INTO t_vip_saleman_deduct_result (sale_id, month_date, deduct_no, ladder_flag, saleplan_flag, current_sum, deduct_num, deduct_rate, deduct_amt, start_goal, end_goal) VALUES
+ ('QDS1', '2019-03', 'QDD1', '0', '0', 5, 5, 3, 15, 0, 10), ('QDS1', '2019-03', 'QDD2', '0', '0', 2, 1, 0, 20, 0, 5);
+INSERT INTO t_rm_vip_appointment (branch_no, card_id, appointment_date, begin_date, end_date, oper_id) VALUES
+ ('QD01', 'QDC01', DATEADD(day, -5, @t), '09:00', '10:00', '1001'),
+ ('QD01', 'QDC02', DATEADD(day, -3, @t), '14:00', '15:00', '1001');
+INSERT INTO t_rm_vip_operlist (branch_no, card_id, card_no, card_type, new_cardno, ope_date, oper_des, oper_id, oper_type) VALUES
+ ('QD01', 'QDC01', 'QDC01', 'QDT', 'QDC01N', DATEADD(day, -4, @t), N'换卡', '1001', 'F'), ('QD01', 'QDC02', 'QDC02', 'QDT', NULL, DATEADD(day, -2, @t), N'挂失', '1001', 'L');
+INSERT INTO t_vip_fa_plan_result (flow_no, card_id, branch_no, deduct_amt, oper_date, Fa_status) VALUES
+ ('QDF1', 'QDC01', 'QD01', 5, DATEADD(day, -10, @t), '0'), ('QDF2', 'QDC02', 'QD01', 3, DATEADD(day, -8, @t), '0');
+INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, sale_amount, pay_amount, sell_way, oper_date) VALUES
+ ('QDF1', 1, 'QD01', 'QDC01', 100, 100, 'A', DATEADD(day, -10, @t)), ('QDF2', 1, 'QD01', 'QDC02', 60, 60, 'A', DATEADD(day, -8, @t));
+INSERT INTO t_rm_vip_info_spec_mombaby (card_id, baby_birthday, baby_name, baby_sex, birth_flag, pre_birthdate, mother_name) VALUES
+ ('QDC01', DATEADD(day, -100, @t), N'宝D', 'F', '1', NULL, N'赵一'), ('QDC02', NULL, NULL, NULL, '0', DATEADD(day, 30, @t), N'孙妈');
+INSERT INTO t_vip_allocation_flow (card_id, old_oper_id, new_oper_id, oper_id, oper_date) VALUES
+ ('QDC01', NULL, 'QDS1', '1001', DATEADD(day, -6, @t)), ('QDC02', NULL, 'QDS1', '1001', DATEADD(day, -6, @t));
+INSERT INTO wxsf_vip_sale_evaluate (orderno, order_date, branch_no, openid, score_sve, score_env, adultscontent, oper_date) VALUES
+ ('QDO1', DATEADD(day, -7, @t), 'QD01', 'QDOPEN1', 5, 4, N'好', DATEADD(day, -7, @t));
+INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag) VALUES ('QDSUP', N'D供应商', 'S');
+INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, item_brand, unit_no, main_supcust, sale_price, price) VALUES
+ ('QDI1', N'D奶粉', 'QD1', 'QDB1', N'罐', 'QDSUP', 50, 30), ('QDI2', N'D纸尿裤', 'QD2', 'QDB2', N'包', 'QDSUP', 60, 40);
+INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, sale_man, oper_id) VALUES
+ ('QDP1', 1, 'QDC01', 'QDI1', 'QD01', '2003-06-10 10:00', 2, 100, 50, 30, 'A', 'QDS1', '1001'),
+ ('QDP2', 1, 'QDC02', 'QDI2', 'QD01', '2003-06-11 10:00', 1, 60, 60, 40, 'A', 'QDS1', '1001');
+";
+    }
+}

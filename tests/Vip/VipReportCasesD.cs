@@ -46,6 +46,15 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             yield return R("RptVipPolicySupportAgeStage", 2, "sale_money", 160, Policy);
             yield return R("RptVipPolicySupportDuty", 2, "sale_money", 160, Policy);
             yield return R("RptVipPolicySupportTrade", 2, "sale_money", 160, Policy);
+            yield return R("RptVipNewCustomerRecruitmentAnalysisSaleMan", 1, "onesale_amt", 100, "{\"sale_man\":\"QD\"}");
+            yield return R("RptVipNewCustomerRecruitmentAnalysisMonthAge", 1, "onesale_saleamt", 100,
+                "{\"monthage_start\":\"" + Day(-3010) + "\",\"monthage_end\":\"" + Day(-2990) + "\"}");
+            yield return R("VisitSelect", 2, "card_id", 2, "{\"branch_no\":\"QD\"}");
+        }
+
+        private static string Day(int days)
+        {
+            return DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
         }
 
         private static object[] R(string report, int rows, string field, decimal value, string conditions)
@@ -125,7 +134,10 @@ DELETE FROM t_vip_allocation_flow WHERE card_id IN ('QDC01','QDC02');
 DELETE FROM wxsf_vip_sale_evaluate WHERE orderno = 'QDO1';
 DELETE FROM t_bd_supcust_info WHERE supcust_no = 'QDSUP';
 DELETE FROM t_bd_item_info WHERE item_no IN ('QDI1','QDI2');
-DELETE FROM t_rm_saleflow WHERE flow_no IN ('QDP1','QDP2');
+DELETE FROM t_rm_saleflow WHERE flow_no IN ('QDP1','QDP2','QDR1','QDR2','QDR3');
+DELETE FROM t_vip_baby_section_set WHERE section_id = 'QDA1';
+DELETE FROM t_rm_vip_visit WHERE branch_no = 'QD01';
+DELETE FROM t_rm_vip_visit_master WHERE visit_subjectno = 'QDV1';
 INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('QD01', N'会员D店', '3');
 INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no) VALUES ('QDS1', N'导购D', 'QD01');
 INSERT INTO t_rm_vip_type (type_id, type_name, saving_flag) VALUES ('QDT', N'D卡', '1');
@@ -149,7 +161,7 @@ INSERT INTO t_vip_fa_plan_result (flow_no, card_id, branch_no, deduct_amt, oper_
 INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, sale_amount, pay_amount, sell_way, oper_date) VALUES
  ('QDF1', 1, 'QD01', 'QDC01', 100, 100, 'A', DATEADD(day, -10, @t)), ('QDF2', 1, 'QD01', 'QDC02', 60, 60, 'A', DATEADD(day, -8, @t));
 INSERT INTO t_rm_vip_info_spec_mombaby (card_id, baby_birthday, baby_name, baby_sex, birth_flag, pre_birthdate, mother_name) VALUES
- ('QDC01', DATEADD(day, -100, @t), N'宝D', 'F', '1', NULL, N'赵一'), ('QDC02', NULL, NULL, NULL, '0', DATEADD(day, 30, @t), N'孙妈');
+ ('QDC01', DATEADD(day, -3000, @t), N'宝D', 'F', '1', NULL, N'赵一'), ('QDC02', NULL, NULL, NULL, '0', DATEADD(day, 30, @t), N'孙妈');
 INSERT INTO t_vip_allocation_flow (card_id, old_oper_id, new_oper_id, oper_id, oper_date) VALUES
  ('QDC01', NULL, 'QDS1', '1001', DATEADD(day, -6, @t)), ('QDC02', NULL, 'QDS1', '1001', DATEADD(day, -6, @t));
 INSERT INTO wxsf_vip_sale_evaluate (orderno, order_date, branch_no, openid, score_sve, score_env, adultscontent, oper_date) VALUES
@@ -159,7 +171,14 @@ INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, item_brand, unit_no,
  ('QDI1', N'D奶粉', 'QD1', 'QDB1', N'罐', 'QDSUP', 50, 30), ('QDI2', N'D纸尿裤', 'QD2', 'QDB2', N'包', 'QDSUP', 60, 40);
 INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, sale_man, oper_id) VALUES
  ('QDP1', 1, 'QDC01', 'QDI1', 'QD01', '2003-06-10 10:00', 2, 100, 50, 30, 'A', 'QDS1', '1001'),
- ('QDP2', 1, 'QDC02', 'QDI2', 'QD01', '2003-06-11 10:00', 1, 60, 60, 40, 'A', 'QDS1', '1001');
+ ('QDP2', 1, 'QDC02', 'QDI2', 'QD01', '2003-06-11 10:00', 1, 60, 60, 40, 'A', 'QDS1', '1001'),
+ ('QDR1', 1, 'QDC01', 'QDI1', 'QD01', DATEADD(hour, 10, DATEADD(day, -15, @t)), 2, 100, 50, 30, 'A', 'QDS1', '1001'),
+ ('QDR2', 1, 'QDC02', 'QDI2', 'QD01', DATEADD(hour, 10, DATEADD(day, -12, @t)), 1, 60, 60, 40, 'A', 'QDS1', '1001'),
+ ('QDR3', 1, 'QDC02', 'QDI2', 'QD01', DATEADD(hour, 10, DATEADD(day, -11, @t)), 1, 60, 60, 40, 'B', 'QDS1', '1001');
+INSERT INTO t_vip_baby_section_set (section_id, section_name, section_start, section_end, time_type, preg_type) VALUES ('QDA1', N'D八岁', 2990, 3010, 'D', '0');
+INSERT INTO t_rm_vip_visit_master (visit_subjectno, visit_subject) VALUES ('QDV1', N'D回访');
+INSERT INTO t_rm_vip_visit (branch_no, card_id, visit_date, visit_id, visit_status, visit_subjectno, satisfaction_degree, visit_oper_id) VALUES
+ ('QD01', 'QDC01', DATEADD(day, -3, @t), 'QDVI1', '2', 'QDV1', '1234', '1001'), ('QD01', 'QDC02', DATEADD(day, -3, @t), 'QDVI2', '3', 'QDV1', '4321', '1001');
 ";
     }
 }

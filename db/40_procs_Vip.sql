@@ -1538,7 +1538,7 @@ BEGIN
     WHERE ISNULL(c.cert_code, '') LIKE ISNULL(@gift_type_id, '%') AND ISNULL(c.plan_no, '') LIKE ISNULL(@vmplan_no, '%')
       AND ((c.oper_date >= @from AND c.oper_date <= @to) OR (c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to));
     SELECT b.cert_code AS gifttype_id, b.memo AS gifttype_name,
-           CASE WHEN ISNULL(b.cert_clsno, '') = '' THEN 0 ELSE 1 END AS limit_goods,
+           CASE WHEN ISNULL(b.cert_clsno, '') = '' THEN '0' ELSE '1' END AS limit_goods,
            CASE WHEN ISNULL(b.cert_clsno, '') = '' THEN '' ELSE 'C' END AS limit_goodstype,
            CAST((SELECT COUNT(1) FROM #certs c WHERE c.cert_code = b.cert_code AND c.oper_date >= @from AND c.oper_date <= @to) AS numeric(16,4)) AS send_num,
            CAST((SELECT COUNT(1) FROM #certs c WHERE c.cert_code = b.cert_code AND c.status = '3' AND c.pay_date >= @from AND c.pay_date <= @to) AS numeric(16,4)) AS use_num,

@@ -1,7 +1,7 @@
 // Member reports on data of their own (every key starts with QD): each case runs the report's totals
 // (CreateReportSum) and first page (Query) through the handler, narrowed to the seed's store, salesman or card,
 // and checks the number of rows and one figure its SQL computes from the data (the total row's, or where the
-// report has no totals, the rows' sum).
+// report has no totals, the rows' sum or the first row's text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,21 +23,23 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         /// store or card filter.</summary>
         private const string Policy = "{\"beginDate\":\"2003-06-01\",\"endDate\":\"2003-06-30\"}";
 
+        private const string SalePlan = "{\"timeType\":\"m\",\"branchNo\":\"QD\",\"saleId\":\"QD\",\"beginDate\":\"2003-06-01\",\"endDate\":\"2003-06-30\"";
+
         public static IEnumerable<object[]> Reports()
         {
             yield return R("RptSaleManCreateVip", 1, "vipnums", 2, "{\"branch_no\":\"QD\"}");
             yield return R("RptSaleManDeductDetail", 2, "deduct_amt", 35, "{\"date\":\"2019-03\",\"sale_id\":\"QD\"}");
             yield return R("RptSaleManDeductSum", 2, "deduct_amt", 35, "{\"date\":\"2019-03\",\"sale_id\":\"QD\"}");
-            yield return R("RptVipAppointment", 2, "card_id", 2, "{\"branch_no\":\"QD\"}");
+            yield return N("RptVipAppointment", 2, "card_id", "QDC02", "{\"branch_no\":\"QD\"}");
             yield return R("RptVipBirthday", 2, "now_acc_num", 11, "{\"branch_no\":\"QD\",\"dateType\":\"month\",\"month\":\"1\"}");
             yield return R("RptVipCardChangeQuery", 1, "consum_amt", 100, "{\"branch_no\":\"QD\"}");
-            yield return R("RptVipCardOperateQuery", 2, "card_id", 2, "{\"branch_no\":\"QD\"}");
+            yield return N("RptVipCardOperateQuery", 2, "card_id", "QDC02", "{\"branch_no\":\"QD\"}");
             yield return R("RptVipFenxiaoTichengQueryExtTichengDetail", 2, "deduct_amt", 8, "{\"branch_no\":\"QD\"}");
-            yield return R("RptVipMombabySpecQuery", 2, "now_acc", 11, "{\"branch_no\":\"QD\",\"beginDate\":\"\",\"endDate\":\"\"}");
-            yield return R("RptVipPreBirthQuery", 1, "card_id", 1, "{\"branch_no\":\"QD\",\"endDate\":\"\"}");
-            yield return R("RptVipStructuralAnalysisQueryBaby", 1, "card_id", 1, "{\"branch_no\":\"QD\",\"baby_sex\":\"A\"}");
-            yield return R("VipAllocationQuery", 2, "card_id", 2, "{\"card_no\":\"QDC\"}");
-            yield return R("RptVipPJQueryForEnvironmentAndServe", 1, "card_id", 1, "{\"branch_no\":\"QD\"}");
+            yield return N("RptVipMombabySpecQuery", 2, "now_acc", 11, "{\"branch_no\":\"QD\",\"beginDate\":\"\",\"endDate\":\"\"}");
+            yield return N("RptVipPreBirthQuery", 1, "card_id", "QDC02", "{\"branch_no\":\"QD\",\"endDate\":\"\"}");
+            yield return N("RptVipStructuralAnalysisQueryBaby", 1, "card_id", "QDC01", "{\"branch_no\":\"QD\",\"baby_sex\":\"A\"}");
+            yield return N("VipAllocationQuery", 2, "card_id", "QDC01", "{\"card_no\":\"QDC\"}");
+            yield return N("RptVipPJQueryForEnvironmentAndServe", 1, "card_id", "QDC01", "{\"branch_no\":\"QD\"}");
             yield return R("RptVipPolicySupportSex", 2, "sale_money", 160, Policy);
             yield return R("RptVipPolicySupportCareer", 2, "sale_money", 160, Policy);
             yield return R("RptVipPolicySupportInShop", 2, "sale_money", 160, Policy);
@@ -49,7 +51,26 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             yield return R("RptVipNewCustomerRecruitmentAnalysisSaleMan", 1, "onesale_amt", 100, "{\"sale_man\":\"QD\"}");
             yield return R("RptVipNewCustomerRecruitmentAnalysisMonthAge", 1, "onesale_saleamt", 100,
                 "{\"monthage_start\":\"" + Day(-3010) + "\",\"monthage_end\":\"" + Day(-2990) + "\"}");
-            yield return R("VisitSelect", 2, "card_id", 2, "{\"branch_no\":\"QD\"}");
+            yield return N("VisitSelect", 2, "card_id", "QDC01", "{\"branch_no\":\"QD\"}");
+            yield return R("VisitChart", 7, "count_1", 2, "{\"subject_no\":\"QDV1\",\"branch_no\":\"QD\"}");
+            yield return R("RptJCComsum", 1, "real_money", 150, "{\"tc\":\"0\",\"branch_no\":\"QD\"}");
+            yield return R("RptVipRebateSum", 1, "return_amt", 15, "{\"rate\":\"0.1\",\"branch_no\":\"QD\"}");
+            yield return R("RptVipRecommendSaleDetail", 1, "sale_money", 100, "{\"sale_man\":\"QD\",\"mobile\":\"138\",\"min_money\":\"0\",\"max_money\":\"1000\"}");
+            yield return R("RptVipRecommendSaleSum", 1, "sale_money", 100, "{\"sale_man\":\"QD\",\"mobile\":\"138\",\"min_money\":\"0\",\"max_money\":\"1000\"}");
+            yield return R("RptVipTendSumQuerySaveSum", 1, "real_qty", 3, "{\"item_no\":\"QDI\",\"card_id\":\"QDC\"}");
+            yield return N("VipBatchDowngrade", 1, "now_acc_num", 6, "{\"newbeginDate\":\"\",\"newendDate\":\"\",\"lBeginDate\":\"\",\"lEndDate\":\"\",\"branch_no\":\"QD\"}");
+            yield return N("VGSheetPlanQuery", 1, "pay_nums", 100, "{\"plan_no\":\"QDVG\",\"isSend\":\"1\",\"branch_no\":\"QD\"}");
+            // the seed's coupons and its member sales of June 2003 (no other test has data then)
+            yield return R("RptVipGiftCertificateUseAnalysis", 1, "sale_amt", 100, "{\"couponType\":\"QDG\",\"planNo\":\"\",\"typeFlag\":\"\",\"beginDate\":\"2003-06-01\",\"endDate\":\"2003-06-30\"}");
+            yield return R("RptMonthOnMonthBasisBranch", 1, "sendgift_amount", 40, "{\"monthDate\":\"2003-06-15\",\"branch_no\":\"QD\"}");
+            yield return R("RptMonthOnMonthBasisNoBranch", 1, "gift_amount", 20, "{\"monthDate\":\"2003-06-15\"}");
+            yield return R("RptVipBigClsComseqAnalysisForHB", 1, "cust_amount", 160, "{\"date\":\"2003-06-11\",\"period\":\"3\",\"tempTable\":\"\"}");
+            yield return R("RptVipBigClsComseqAnalysisForTB", 1, "cust_amount", 160, "{\"date\":\"2003-06-11\",\"period\":\"2\",\"tempTable\":\"\"}");
+            yield return R("RptVipBranchComseqAnalysisForHB", 1, "cust_amount", 160, "{\"date\":\"2003-06-11\",\"period\":\"1\",\"tempTable\":\"\"}");
+            yield return R("RptVipBranchComseqAnalysisForTB", 1, "cust_amount", 60, "{\"date\":\"2003-06-11\",\"period\":\"0\",\"tempTable\":\"\"}");
+            yield return N("RptVipSaleManSalePlanAnalysisBrand", 1, "complete_money", 100, SalePlan + ",\"brandNo\":\"\"}");
+            yield return N("RptVipSaleManSalePlanAnalysisClass", 1, "complete_money", 100, SalePlan + ",\"clsNo\":\"\"}");
+            yield return N("RptVipSaleManSalePlanAnalysisItem", 1, "complete_money", 60, SalePlan + ",\"itemNo\":\"\"}");
         }
 
         private static string Day(int days)
@@ -57,9 +78,16 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             return DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
         }
 
+        /// <summary>A case checked on the report's total row.</summary>
         private static object[] R(string report, int rows, string field, decimal value, string conditions)
         {
-            return new object[] { report, rows, field, value, conditions };
+            return new object[] { report, rows, field, value, conditions, true };
+        }
+
+        /// <summary>A case of a report without totals: checked on its rows' sum, or for a text on its first row.</summary>
+        private static object[] N(string report, int rows, string field, object value, string conditions)
+        {
+            return new object[] { report, rows, field, value, conditions, false };
         }
 
         /// <summary>The past year, all stores' members, with the case's own conditions over them.</summary>
@@ -77,7 +105,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
 
         [Theory]
         [MemberData(nameof(Reports))]
-        public void Report_computes_its_rows_and_total_from_the_data(string report, int rows, string field, decimal value, string own)
+        public void Report_computes_its_rows_and_total_from_the_data(string report, int rows, string field, object value, string own, bool total)
         {
             string service = report + "AppService", conditions = Conditions(own);
             JToken sum = Call(service, "CreateReportSum", "{\"conditions\":" + conditions
@@ -86,12 +114,9 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             JToken page = Call(service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions
                 + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":\"" + (string)sum["time"] + "\"}");
             Assert.Equal(rows, page.Count());
-            // a report without totals of that column is checked on its rows (a text column by how many rows hold it)
-            decimal? total = sum["row"] != null && sum["row"].Type == JTokenType.Object ? (decimal?)sum["row"][field] : null;
-            if (total == null && rows > 0)
-                total = page.Sum(r => r[field] == null || r[field].Type == JTokenType.Null ? 0m
-                    : r[field].Type == JTokenType.String && !decimal.TryParse((string)r[field], out _) ? 1m : (decimal)r[field]);
-            Assert.Equal(value, total ?? 0m);
+            if (total) Assert.Equal(Convert.ToDecimal(value), (decimal)sum["row"][field]);
+            else if (value is string) Assert.Equal(value, (string)page.First()[field]);
+            else Assert.Equal(Convert.ToDecimal(value), page.Sum(r => (decimal)r[field]));
         }
 
         private JToken Call(string service, string method, string json)
@@ -138,13 +163,23 @@ DELETE FROM t_rm_saleflow WHERE flow_no IN ('QDP1','QDP2','QDR1','QDR2','QDR3');
 DELETE FROM t_vip_baby_section_set WHERE section_id = 'QDA1';
 DELETE FROM t_rm_vip_visit WHERE branch_no = 'QD01';
 DELETE FROM t_rm_vip_visit_master WHERE visit_subjectno = 'QDV1';
+DELETE FROM t_rm_vip_stored WHERE sheet_no = 'QDJ1';
+DELETE FROM t_rm_vip_stored_saleflow WHERE sheet_no = 'QDJ1';
+DELETE FROM t_rm_vip_savelist WHERE flow_no IN ('QDS01','QDS02');
+DELETE FROM t_rm_tend_vip_conver_detail WHERE sheet_no IN ('QDCF1','QDCF2');
+DELETE FROM t_rm_tend_vip_conver_master WHERE sheet_no IN ('QDCF1','QDCF2');
+DELETE FROM t_vip_repurchase_plan_master WHERE plan_no = 'QDVG';
+DELETE FROM t_rm_giftcert_baseinfo WHERE cert_code = 'QDG1';
+DELETE FROM t_rm_gift_certificate WHERE giftcert_no IN ('QDGC1','QDGC2');
+DELETE FROM t_vip_saleman_target WHERE sale_id = 'QDS1';
 INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('QD01', N'会员D店', '3');
-INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no) VALUES ('QDS1', N'导购D', 'QD01');
+INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no, return_rate) VALUES ('QDS1', N'导购D', 'QD01', 0.1);
 INSERT INTO t_rm_vip_type (type_id, type_name, saving_flag) VALUES ('QDT', N'D卡', '1');
 INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, sale_id, mobile, vip_sex, oper_date, vip_start_date, card_status) VALUES
  ('QDC01', 'QDC01', N'赵一', 'QDT', 'QD01', 'QDS1', '13800000001', 'F', DATEADD(day, -30, @t), DATEADD(day, -30, @t), '0'),
  ('QDC02', 'QDC02', N'钱二', 'QDT', 'QD01', 'QDS1', '13800000002', 'M', DATEADD(day, -20, @t), DATEADD(day, -20, @t), '0');
 UPDATE t_rm_vip_info SET birthday = '1990-01-15', bth_flag = '0', acc_num = 10, dec_num = 4, consum_amt = 100, consum_count = 3, openid = 'QDOPEN1',
+ use_num = 1, vip_end_date = DATEADD(year, 1, @t), referrer_id = 'QDC02',
  vip_work = N'教师', vip_intent = N'常来', marriage = N'已婚' WHERE card_id = 'QDC01';
 UPDATE t_rm_vip_info SET birthday = '1992-01-20', bth_flag = '0', acc_num = 5, dec_num = 0, consum_amt = 40, consum_count = 1,
  vip_work = N'医生', vip_intent = N'偶尔', marriage = N'未婚' WHERE card_id = 'QDC02';
@@ -163,7 +198,7 @@ INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, sale_amount, pay
 INSERT INTO t_rm_vip_info_spec_mombaby (card_id, baby_birthday, baby_name, baby_sex, birth_flag, pre_birthdate, mother_name) VALUES
  ('QDC01', DATEADD(day, -3000, @t), N'宝D', 'F', '1', NULL, N'赵一'), ('QDC02', NULL, NULL, NULL, '0', DATEADD(day, 30, @t), N'孙妈');
 INSERT INTO t_vip_allocation_flow (card_id, old_oper_id, new_oper_id, oper_id, oper_date) VALUES
- ('QDC01', NULL, 'QDS1', '1001', DATEADD(day, -6, @t)), ('QDC02', NULL, 'QDS1', '1001', DATEADD(day, -6, @t));
+ ('QDC01', NULL, 'QDS1', '1001', DATEADD(day, -6, @t)), ('QDC02', NULL, 'QDS1', '1001', DATEADD(day, -5, @t));
 INSERT INTO wxsf_vip_sale_evaluate (orderno, order_date, branch_no, openid, score_sve, score_env, adultscontent, oper_date) VALUES
  ('QDO1', DATEADD(day, -7, @t), 'QD01', 'QDOPEN1', 5, 4, N'好', DATEADD(day, -7, @t));
 INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag) VALUES ('QDSUP', N'D供应商', 'S');
@@ -179,6 +214,24 @@ INSERT INTO t_vip_baby_section_set (section_id, section_name, section_start, sec
 INSERT INTO t_rm_vip_visit_master (visit_subjectno, visit_subject) VALUES ('QDV1', N'D回访');
 INSERT INTO t_rm_vip_visit (branch_no, card_id, visit_date, visit_id, visit_status, visit_subjectno, satisfaction_degree, visit_oper_id) VALUES
  ('QD01', 'QDC01', DATEADD(day, -3, @t), 'QDVI1', '2', 'QDV1', '1234', '1001'), ('QD01', 'QDC02', DATEADD(day, -3, @t), 'QDVI2', '3', 'QDV1', '4321', '1001');
+INSERT INTO t_rm_vip_stored (sheet_no, branch_no, server_no, card_id, real_money, deduct_amt, sale_man, approve_flag, approve_date) VALUES
+ ('QDJ1', 'QD01', 'QDSV1', 'QDC01', 200, 0, 'QDS1', '1', DATEADD(day, -9, @t));
+INSERT INTO t_rm_vip_stored_saleflow (sheet_no, branch_no, server_no, consume_amt, sale_way) VALUES ('QDJ1', 'QD01', 'QDSV1', 50, 'B');
+INSERT INTO t_rm_vip_savelist (flow_no, branch_no, card_id, card_no, consum_amt, real_amt, db_flag, oper_type, oper_des, ope_date) VALUES
+ ('QDS01', 'QD01', 'QDC01', 'QDC01', 200, 180, 1, '4', N'储值卡充值', DATEADD(day, -5, @t)),
+ ('QDS02', 'QD01', 'QDC01', 'QDC01', 50, 0, -1, '5', N'储值卡消费', DATEADD(day, -4, @t));
+INSERT INTO t_rm_tend_vip_conver_master (sheet_no, trans_no, branch_no, card_id, card_no, approve_flag, work_date, oper_date, sheet_amt, pay_way) VALUES
+ ('QDCF1', 'CF', 'QD01', 'QDC01', 'QDC01', '1', DATEADD(day, -3, @t), DATEADD(day, -3, @t), 60, 'RMB'),
+ ('QDCF2', 'CF', 'QD01', 'QDC02', 'QDC02', '0', DATEADD(day, -3, @t), DATEADD(day, -3, @t), 20, 'RMB');
+INSERT INTO t_rm_tend_vip_conver_detail (sheet_no, item_no, real_qty, num1, sale_price) VALUES ('QDCF1', 'QDI2', 3, 1, 20), ('QDCF2', 'QDI2', 1, 0, 20);
+INSERT INTO t_vip_repurchase_plan_master (plan_no, plan_name, purchase_num, chk_amt, approve_flag) VALUES ('QDVG', N'D复购', 1, 50, '1');
+INSERT INTO t_rm_giftcert_baseinfo (cert_code, memo, cert_type) VALUES ('QDG1', N'D代金券', '0');
+INSERT INTO t_rm_gift_certificate (giftcert_no, cert_code, plan_no, card_id, gift_money, gift_type, status, oper_date, send_branch, pay_date, pay_branch, flow_no) VALUES
+ ('QDGC1', 'QDG1', 'QDGP', 'QDC01', 20, '0', '3', '2003-06-05', 'QD01', '2003-06-10 10:00', 'QD01', 'QDP1'),
+ ('QDGC2', 'QDG1', 'QDGP', 'QDC02', 20, '0', '0', '2003-06-05', 'QD01', NULL, NULL, NULL);
+INSERT INTO t_vip_saleman_target (branch_no, sale_id, time_type, plan_time, plan_type, project_no, project_name, total_money, total_profit) VALUES
+ ('QD01', 'QDS1', 'm', '2003-06', 'B', 'QDB1', N'D品牌', 500, 100), ('QD01', 'QDS1', 'm', '2003-06', 'C', 'QD1', N'D类', 400, 100),
+ ('QD01', 'QDS1', 'm', '2003-06', 'I', 'QDI2', N'D纸尿裤', 300, 100);
 ";
     }
 }

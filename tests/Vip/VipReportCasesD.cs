@@ -71,6 +71,14 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             yield return N("RptVipSaleManSalePlanAnalysisBrand", 1, "complete_money", 100, SalePlan + ",\"brandNo\":\"\"}");
             yield return N("RptVipSaleManSalePlanAnalysisClass", 1, "complete_money", 100, SalePlan + ",\"clsNo\":\"\"}");
             yield return N("RptVipSaleManSalePlanAnalysisItem", 1, "complete_money", 60, SalePlan + ",\"itemNo\":\"\"}");
+            yield return N("RptVipAgeClsComseqAnalysisDetail", 1, "card_id", "QDC01", "{\"condType\":\"QDA1\",\"tempTable\":\"##vip_qd_age\"}",
+                "RptVipGenerateComseqAnalysisForAge|{\"beginDate2\":\"2003-06-01\",\"endDate2\":\"2003-06-30\",\"clsNo\":\"QD\",\"vipFlag\":\"1\",\"tempTable\":\"##vip_qd_age\"}");
+            yield return N("RptVipDevelopmentTransformationInfo", 2, "card_id", "QDC01", "{\"branch_no\":\"QD01\",\"flag\":\"注册会员\",\"curr_or_cont\":\"0\",\"temp_table\":\"\"}",
+                "RptVipDevelopmentTransformation|{\"beginDate2\":\"2003-06-01\",\"endDate2\":\"2003-06-30\",\"branch_no\":\"QD\"}");
+            yield return N("RptVipOverviewAnalysisDetail", 2, "card_id", "QDC01", "{\"typeId\":\"1\",\"branchNo\":\"QD01\",\"condId\":\"12\",\"tempTable\":\"\"}",
+                "RptVipOverviewAnalysis|{\"year\":\"" + DateTime.Today.Year + "\",\"branchNo\":\"QD\",\"saleId\":\"\"}");
+            yield return N("RptVipStructureComparedAnalysisDetail", 2, "card_id", "QDC01", "{\"cardType\":\"QDT\",\"tempTable\":\"\"}",
+                "RptVipStructureComparedAnalysis|{\"currentDate\":\"" + Day(0) + "\",\"compareDate\":\"" + Day(-41) + "\",\"branchNo\":\"QD\",\"saleId\":\"\",\"sectionBegin\":\"\",\"sectionEnd\":\"\"}");
         }
 
         private static string Day(int days)
@@ -81,13 +89,14 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         /// <summary>A case checked on the report's total row.</summary>
         private static object[] R(string report, int rows, string field, decimal value, string conditions)
         {
-            return new object[] { report, rows, field, value, conditions, true };
+            return new object[] { report, rows, field, value, conditions, true, null };
         }
 
-        /// <summary>A case of a report without totals: checked on its rows' sum, or for a text on its first row.</summary>
-        private static object[] N(string report, int rows, string field, object value, string conditions)
+        /// <summary>A case of a report without totals: checked on its rows' sum, or for a text on its first row. A member
+        /// list behind a figure names the report ("report|conditions") that leaves the list it reads.</summary>
+        private static object[] N(string report, int rows, string field, object value, string conditions, string before = null)
         {
-            return new object[] { report, rows, field, value, conditions, false };
+            return new object[] { report, rows, field, value, conditions, false, before };
         }
 
         /// <summary>The past year, all stores' members, with the case's own conditions over them.</summary>
@@ -105,12 +114,15 @@ namespace EVMETOR.ESHOP5.Tests.Vip
 
         [Theory]
         [MemberData(nameof(Reports))]
-        public void Report_computes_its_rows_and_total_from_the_data(string report, int rows, string field, object value, string own, bool total)
+        public void Report_computes_its_rows_and_total_from_the_data(string report, int rows, string field, object value, string own, bool total, string before)
         {
+            if (before != null)
+                Call(before.Split('|')[0] + "AppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":"
+                    + Conditions(before.Split('|')[1]) + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
             string service = report + "AppService", conditions = Conditions(own);
             JToken sum = Call(service, "CreateReportSum", "{\"conditions\":" + conditions
                 + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
-            Assert.Equal(rows, (int)sum["total"]);
+            if (total) Assert.Equal(rows, (int)sum["total"]);
             JToken page = Call(service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions
                 + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":\"" + (string)sum["time"] + "\"}");
             Assert.Equal(rows, page.Count());

@@ -175,7 +175,7 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
                 ISNULL(qty, 2.7) AS l, (SELECT ISNULL(d.n, 0.0) FROM (SELECT SUM(CASE WHEN flag = 1 THEN 1 ELSE 0 END) AS n FROM tsqltest_item WHERE 1 = 0) d) AS m,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date <> '') AS n,
                 CASE WHEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') > 0 THEN (SELECT item_clsno FROM tsqltest_item WHERE item_no = '2001') ELSE 0 END AS o,
-                (SELECT MIN(price * item_clsno) FROM tsqltest_item) AS p, item_clsno / 4 AS q, 1 - status AS r,
+                (SELECT MIN(price * item_clsno) FROM tsqltest_item) AS p, item_clsno / 4 AS q, 1 - status AS r, item_clsno % 100 AS u,
                 (SELECT COUNT(*) FROM tsqltest_item WHERE oper_date BETWEEN ' ' AND '2024-03-01') AS s, (SELECT COUNT(*) FROM tsqltest_item WHERE qty > @blank) AS t
                 FROM tsqltest_item WHERE item_no = '1002'").Rows[0];
             Assert.Equal(0, r["a"]);
@@ -196,6 +196,7 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
             Assert.Equal(20m, r["p"]);                                 // a varchar operand takes the number's type
             Assert.Equal(25, r["q"]);
             Assert.Equal(1, r["r"]);
+            Assert.Equal(2, r["u"]);
             Assert.Equal(1, r["s"]);                                   // ' ' is 1900-01-01 between dates
             Assert.Equal(2, r["t"]);                                   // a string variable '' is 0 beside an int
         }

@@ -219,7 +219,8 @@ BEGIN
   END LOOP;
   -- arithmetic of strings with numbers: the string is converted to the number's type
   FOREACH n IN ARRAY ARRAY['smallint', 'integer', 'bigint', 'numeric', 'double precision'] LOOP
-    FOREACH op IN ARRAY ARRAY['+', '-', '*', '/'] LOOP
+    FOREACH op IN ARRAY ARRAY['+', '-', '*', '/', '%'] LOOP
+      CONTINUE WHEN op = '%' AND n = 'double precision';
       i := i + 1;
       fn := 'tsql_arith_s_' || i;
       EXECUTE format('CREATE FUNCTION %s(s text, v %s) RETURNS %s LANGUAGE sql IMMUTABLE AS $f$ SELECT tsql_tonum(s)::%s %s v $f$', fn, n, n, n, op);

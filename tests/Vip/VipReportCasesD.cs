@@ -140,9 +140,12 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
     }
 
-    /// <summary>The data of VipReportCasesD: a store QD01, a salesman, a member type, two members (cards made 30 and 20
-    /// days ago), the salesman's deductions for March 2019 and two appointments. Written at start after deleting any
-    /// left over, deleted at the end.</summary>
+    /// <summary>The data of VipReportCasesD: a store QD01 with its salesman (commission rate 0.1) and two members of a
+    /// stored-value type (cards made 30 and 20 days ago; the first one's baby 3000 days old, the second expecting in 30
+    /// days and the first one's referrer), the members' deductions, appointments, card operations, commission results,
+    /// visits, rating, allocations, stored value, recharges, project recharges, a repurchase plan; two items sold to
+    /// them in June 2003 with the coupons, targets and a baby stage that go with them, and three sales of the last
+    /// weeks (one returned). Written at start after deleting any left over, deleted at the end.</summary>
     public sealed class VipReportCasesDSeed : IDisposable
     {
         public VipReportCasesDSeed()

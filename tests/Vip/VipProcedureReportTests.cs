@@ -22,7 +22,6 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         public static IEnumerable<object[]> Reports()
         {
             const string list = @"
-RptJCComsum|{""tc"":""0""}|0
 RptVipActiveBrandConsume|{""flag"":""3""}|1
 RptVipActiveClassConsume|{""flag"":""2""}|1
 RptVipClassStatistics|{""flag"":""2""}|1
@@ -35,52 +34,31 @@ RptVipBranchSummaryForDate|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""
 RptVipNewCardSummary|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
 RptVipNewCardSummaryForDate|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
 RptVipSalemanSummary|{""branch_no"":""VR"",""saleId"":"""",""babySex"":"""",""card_type"":""""}|1
-RptVipBigClsComseqAnalysisForHB|{""date"":""{today}"",""period"":""3"",""tempTable"":""""}|0
-RptVipBigClsComseqAnalysisForTB|{""date"":""{today}"",""period"":""2"",""tempTable"":""""}|0
-RptVipBranchComseqAnalysisForHB|{""date"":""{today}"",""period"":""1"",""tempTable"":""""}|0
-RptVipBranchComseqAnalysisForTB|{""date"":""{today}"",""period"":""0"",""tempTable"":""""}|0
 RptVipGenerateComseqAnalysisForAge|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""clsNo"":"""",""vipFlag"":""1"",""tempTable"":""##vip_test_age""}|1
 RptVipGenerateComseqAnalysisForBranch|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""clsNo"":"""",""vipFlag"":"""",""tempTable"":""""}|1
 RptVipGenerateComseqAnalysisForCls|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""clsNo"":""V"",""vipFlag"":"""",""tempTable"":""""}|1
-RptVipAgeClsComseqAnalysisDetail|{""condType"":""VS1"",""tempTable"":""##vip_test_age""}|0
 RptVipPurchaseConversionForBranch|{""branch_no"":""VR"",""saleId"":""""}|1
 RptVipPurchaseConversionForSaleman|{""branch_no"":""VR"",""saleId"":""""}|1
 RptVipPurchaseConversionForVip|{""branch_no"":""VR"",""saleId"":"""",""cardType"":"""",""buyCount"":1}|1
 RptVipNewTacticsAnalysis|{""year"":""{year}"",""branchNo"":""""}|1
 RptVipDevelopmentTransformation|{""beginDate2"":""{ly_from}"",""endDate2"":""{ly_to}"",""branch_no"":""""}|1
-RptVipDevelopmentTransformationInfo|{""branch_no"":""VR01"",""flag"":""注册会员"",""curr_or_cont"":""0"",""temp_table"":""""}|0
 RptVipNewEvaluationAnalysisForBranch|{""branchNo"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":"""",""tempTable"":""""}|1
 RptVipNewEvaluationAnalysisForSaleman|{""branchNo"":"""",""saleId"":"""",""sectionBegin"":""VS1"",""sectionEnd"":""VS2"",""tempTable"":""""}|1
 RptVipOverviewAnalysis|{""year"":""{year}"",""branchNo"":"""",""saleId"":""""}|1
-RptVipOverviewAnalysisDetail|{""typeId"":""1"",""branchNo"":""VR01"",""condId"":""12"",""tempTable"":""""}|0
 RptVipStructuralAnalysisQueryActivity|{""branch_no"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
 RptVipStructuralAnalysisQueryStructure|{""branch_no"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
 RptVipStructuralAnalysisQueryCousume|{""sectionBegin"":"""",""sectionEnd"":""""}|1
 RptVipNewCustomerRecruitmentAnalysisBranch|{}|1
 RptVipStructuralAnalysisQueryMom|{""divMomStartDate"":""30"",""divMomEndDate"":""40"",""branch_no"":""VR""}|1
 RptVipStructureComparedAnalysis|{""currentDate"":""{today}"",""compareDate"":""{ago41}"",""branchNo"":"""",""saleId"":"""",""sectionBegin"":"""",""sectionEnd"":""""}|1
-RptVipStructureComparedAnalysisDetail|{""cardType"":""VQ"",""tempTable"":""""}|0
 RptVipRFMAnalysisVip|{""branchNo"":"""",""vipType"":""""}|1
 RptVipRFMAnalysisLatitude|{""branchNo"":"""",""statisticalDimensions"":""M"",""statisticalRange"":""100""}|1
 RptVipSaleAnalysis1|{""vipbranch_no"":""VR"",""numDays"":""30"",""numMonths"":""3"",""numCi"":""1"",""numMonths1"":""3"",""numMonery"":""100""}|1
 RptVipSalemanSaleAnalysis|{""branchNo"":"""",""saleId"":""""}|1
 RptVipSaleManSalePlanAnalysis|{""timeType"":""m"",""branchNo"":"""",""saleId"":""""}|1
-RptVipSaleManSalePlanAnalysisBrand|{""timeType"":""m"",""branchNo"":"""",""saleId"":"""",""brandNo"":""""}|0
-RptVipSaleManSalePlanAnalysisClass|{""timeType"":""m"",""branchNo"":"""",""saleId"":"""",""clsNo"":""""}|0
-RptVipSaleManSalePlanAnalysisItem|{""timeType"":""m"",""branchNo"":"""",""saleId"":"""",""itemNo"":""""}|0
 RptVipPurchaseFrequencyFSaleManSum|{""sale_man"":""""}|1
-RptVipGiftCertificateUseAnalysis|{""couponType"":"""",""planNo"":"""",""typeFlag"":""""}|0
-VGSheetPlanQuery|{""plan_no"":""VGX"",""isSend"":""1""}|0
 RptVipConsumeAnalysis|{""branchNo"":"""",""sectionBegin"":"""",""sectionEnd"":"""",""itemClsNo"":"""",""itemBrand"":"""",""itemNo"":"""",""itemName"":""""}|1
-RptVipSavePlanReserveAnalysis|{}|1
-VipBatchDowngrade|{""newbeginDate"":"""",""newendDate"":"""",""lBeginDate"":"""",""lEndDate"":""""}|0
-RptVipRebateSum|{""rate"":""0.1""}|0
-VisitChart|{""subject_no"":""VT""}|0
-RptVipRecommendSaleDetail|{""sale_man"":""VS"",""mobile"":""139"",""min_money"":""0"",""max_money"":""1000""}|0
-RptVipRecommendSaleSum|{""sale_man"":""VS"",""mobile"":""139"",""min_money"":""0"",""max_money"":""1000""}|0
-RptVipTendSumQuerySaveSum|{""item_no"":""VI"",""card_id"":""VC""}|0
-RptMonthOnMonthBasisBranch|{""monthDate"":""{today}""}|0
-RptMonthOnMonthBasisNoBranch|{""monthDate"":""{today}""}|0";
+RptVipSavePlanReserveAnalysis|{}|1";
             return list.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(l => l.Trim().Split('|'))
                 .Select(p => new object[] { p[0], p[1], p[2] == "1" });

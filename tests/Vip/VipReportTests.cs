@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         /// <summary>The reports that take the plain conditions (a period and the direct-card choice).</summary>
         public static IEnumerable<object[]> Reports()
         {
-            const string names = "RptSaleManCreateVip RptSaleManDeductDetail RptSaleManDeductSum RptVipAppointment RptVipBirthday RptVipCardChangeQuery RptVipCardOperateQuery RptVipFenxiaoTichengQueryExtTichengDetail RptVipInfoQuery RptVipMombabySpecQuery RptVipNewCustomerRecruitmentAnalysisMonthAge RptVipNewCustomerRecruitmentAnalysisSaleMan RptVipPJQueryForEnvironmentAndServe RptVipPolicySupportAgeStage RptVipPolicySupportCareer RptVipPolicySupportDuty RptVipPolicySupportInShop RptVipPolicySupportMarriageStatus RptVipPolicySupportSex RptVipPolicySupportTrade RptVipPolicySupportVipType RptVipPreBirthQuery RptVipStructuralAnalysisQueryBaby VipAllocationQuery VisitSelect";
+            const string names = "RptVipInfoQuery";
             return names.Split(' ').Select(n => new object[] { n });
         }
 

@@ -1,0 +1,91 @@
+// The receipt prints of the distribution sheets (src/GARRITIX) through the program's handler: a sheet is saved,
+// read back as the screen reads it (GetMaster, GetDetailDTOBySheetNo) and handed to CreatePosPrintContent, whose
+// receipt (the printDto the call leaves in "args") holds the sheet's number, its line and the total.
+using System.Collections.Generic;
+using System.Net;
+using EVMETOR.ESHOP5.Tests.Web;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.ESHOP5.Tests.GARRITIX
+{
+    /// <summary>The print call of a sheet service: the sheet read back and the receipt its service builds of it.</summary>
+    internal static class SheetPrint
+    {
+        /// <summary>
+        /// The receipt of a sheet. GetMaster and GetDetailDTOBySheetNo leave the names the screen shows beside the codes
+        /// (branches, supplier, operators, items) empty for some sheets: the screen's own names (shown) fill those.
+        /// </summary>
+        public static string PosContent(WebHostFixture web, string path, string sheetNo, string branch, JObject shown, string itemName)
+        {
+            JObject master = Post(web, path + "/GetMaster", new JObject { ["sheetNo"] = sheetNo }, branch);
+            JObject details = Post(web, path + "/GetDetailDTOBySheetNo", new JObject { ["sheetNo"] = sheetNo }, branch);
+            foreach (JProperty name in shown.Properties())
+                if (master["result"][name.Name] == null || master["result"][name.Name].Type == JTokenType.Null)
+                    master["result"][name.Name] = name.Value;
+            foreach (JToken line in (JArray)details["result"])
+                if (line["item_name"] == null || line["item_name"].Type == JTokenType.Null)
+                    line["item_name"] = itemName;
+            JObject printed = Post(web, path + "/CreatePosPrintContent", new JObject
+            {
+                ["printDto"] = new JObject { ["title"] = "PRT2", ["tbWidth"] = "248px", ["fontSize"] = "12px", ["titleHeight"] = "30px", ["CurrentOperId"] = "1001" },
+                ["master"] = master["result"], ["details"] = details["result"]
+            }, branch);
+            return (string)printed["args"]["printDto"]["content"];
+        }
+
+        public static JObject Post(WebHostFixture web, string path, JObject args, string branch)
+        {
+            string answer;
+            HttpStatusCode status = web.Post("api/" + path, args.ToString(), out answer, "1001", branch);
+            Assert.True(status == HttpStatusCode.OK, path + ": " + answer);
+            return JObject.Parse(answer);
+        }
+    }
+
+    [Collection("web")]
+    public class GarritixPrintTests : IClassFixture<GarritixSeed>
+    {
+        private readonly WebHostFixture _web;
+
+        public GarritixPrintTests(WebHostFixture web)
+        {
+            _web = web;
+        }
+
+        /// <summary>Service, login branch, master, the receipt's total row (the quantities; ZI the amount too).</summary>
+        public static IEnumerable<object[]> Sheets()
+        {
+            const string toStore = "{\"branch_no\":\"G901\",\"d_branch_no\":\"G902\",\"order_man\":\"1001\",\"memo\":\"P2\"}";
+            const string transfer = "{\"branch_no\":\"G902\",\"out_branch_no\":\"G901\",\"sup_no\":\"G9S01\",\"order_man\":\"1001\",\"memo\":\"P2\"}";
+            return new List<object[]>
+            {
+                new object[] { "TAAppService", "G901", toStore, "合计:</td><td align=\"right\">6&nbsp;" },
+                new object[] { "TIAppService", "G901", toStore, "合计:</td><td align=\"right\">6&nbsp;" },
+                new object[] { "TNAppService", "G901", toStore, "合计:</td><td align=\"right\">6&nbsp;" },
+                new object[] { "TOAppService", "G901", toStore, "合计:</td><td align=\"right\">6&nbsp;" },
+                new object[] { "TYAppService", "G901", toStore, "合计:</td><td align=\"right\">6&nbsp;" },
+                new object[] { "ZIAppService", "G902", transfer, "金额合计:</td><td align=\"right\">60<" },
+                new object[] { "ZRAppService", "G902", transfer, "合计:</td><td align=\"right\">6<" },
+            };
+        }
+
+        [Theory]
+        [MemberData(nameof(Sheets))]
+        public void A_saved_sheet_prints_its_number_line_and_total(string service, string branch, string master, string total)
+        {
+            JObject saved = Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(JObject.Parse(master), new JArray(Garritix.Line(6)), null, branch), branch);
+            Assert.True(saved["result"].Type == JTokenType.Object, service + ": " + saved["out"]["err"]);
+            string sheetNo = (string)saved["result"]["sheet_no"];
+
+            string centre = "九九配送中心", store = "九九一店";
+            var shown = new JObject { ["branch_name"] = branch == "G901" ? centre : store, ["d_branch_name"] = branch == "G901" ? store : centre, ["sup_name"] = "九九供应商", ["oper_name"] = "admin", ["confirm_manName"] = "" };
+            string content = SheetPrint.PosContent(_web, "GARRITIX/" + service, sheetNo, branch, shown, "九九饼干");
+            Assert.Contains("No:" + sheetNo, content);
+            Assert.Contains("G900001/", content);
+            Assert.Contains(WebUtility.HtmlEncode("九九饼干"), content);
+            Assert.Contains(WebUtility.HtmlEncode(branch == "G901" ? centre : store), content);
+            Assert.Contains(total, content);
+        }
+    }
+}

@@ -1,5 +1,5 @@
 // The receipt prints of the distribution sheets (src/GARRITIX) through the program's handler: a sheet is saved,
-// read back as the screen reads it (GetMaster, GetDetailDTOBySheetNo) and handed to CreatePosPrintContent, whose
+// read back as the screen reads it (GetMaster, GetDetails) and handed to CreatePosPrintContent, whose
 // receipt (the printDto the call leaves in "args") holds the sheet's number, its line and the total.
 using System.Collections.Generic;
 using System.Net;
@@ -13,13 +13,13 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
     internal static class SheetPrint
     {
         /// <summary>
-        /// The receipt of a sheet. GetMaster and GetDetailDTOBySheetNo leave the names the screen shows beside the codes
+        /// The receipt of a sheet. GetMaster and GetDetails leave the names the screen shows beside the codes
         /// (branches, supplier, operators, items) empty for some sheets: the screen's own names (shown) fill those.
         /// </summary>
         public static string PosContent(WebHostFixture web, string path, string sheetNo, string branch, JObject shown, string itemName)
         {
             JObject master = Post(web, path + "/GetMaster", new JObject { ["sheetNo"] = sheetNo }, branch);
-            JObject details = Post(web, path + "/GetDetailDTOBySheetNo", new JObject { ["sheetNo"] = sheetNo }, branch);
+            JObject details = Post(web, path + "/GetDetails", new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 100, ["sort"] = null, ["asc"] = true }, branch);
             foreach (JProperty name in shown.Properties())
                 if (master["result"][name.Name] == null || master["result"][name.Name].Type == JTokenType.Null)
                     master["result"][name.Name] = name.Value;

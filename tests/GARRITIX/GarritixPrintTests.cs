@@ -20,18 +20,24 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
         {
             JObject master = Post(web, path + "/GetMaster", new JObject { ["sheetNo"] = sheetNo }, branch);
             JObject details = Post(web, path + "/GetDetails", new JObject { ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 100, ["sort"] = null, ["asc"] = true }, branch);
-            foreach (JProperty name in shown.Properties())
-                if (master["result"][name.Name] == null || master["result"][name.Name].Type == JTokenType.Null)
-                    master["result"][name.Name] = name.Value;
-            foreach (JToken line in (JArray)details["result"])
-                if (line["item_name"] == null || line["item_name"].Type == JTokenType.Null)
-                    line["item_name"] = itemName;
+            AsShown((JObject)master["result"], (JArray)details["result"], shown, itemName);
             JObject printed = Post(web, path + "/CreatePosPrintContent", new JObject
             {
                 ["printDto"] = new JObject { ["title"] = "PRT2", ["tbWidth"] = "248px", ["fontSize"] = "12px", ["titleHeight"] = "30px", ["CurrentOperId"] = "1001" },
                 ["master"] = master["result"], ["details"] = details["result"]
             }, branch);
             return (string)printed["args"]["printDto"]["content"];
+        }
+
+        /// <summary>The sheet as the screen holds it: the names it shows filled in where the service left them empty.</summary>
+        public static void AsShown(JObject master, JArray details, JObject shown, string itemName)
+        {
+            foreach (JProperty name in shown.Properties())
+                if (master[name.Name] == null || master[name.Name].Type == JTokenType.Null)
+                    master[name.Name] = name.Value;
+            foreach (JToken line in details)
+                if (line["item_name"] == null || line["item_name"].Type == JTokenType.Null)
+                    line["item_name"] = itemName;
         }
 
         public static JObject Post(WebHostFixture web, string path, JObject args, string branch)

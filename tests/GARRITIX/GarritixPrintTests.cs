@@ -1,7 +1,9 @@
 // The receipt prints of the distribution sheets (src/GARRITIX) through the program's handler: a sheet is saved,
 // read back as the screen reads it (GetMaster, GetDetails) and handed to CreatePosPrintContent, whose
-// receipt (the printDto the call leaves in "args") holds the sheet's number, its line and the total.
+// receipt (the printDto the call leaves in "args") holds the sheet's number, its line and the total; the division
+// guide's print gets its store columns titled by branch.
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
@@ -92,6 +94,30 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Contains(WebUtility.HtmlEncode("九九饼干"), content);
             Assert.Contains(WebUtility.HtmlEncode(branch == "G901" ? centre : store), content);
             Assert.Contains(total, content);
+        }
+
+        /// <summary>
+        /// The division's print takes the stores' columns of its table (QueryBTDetails with isBT "1"): each quantity column
+        /// is titled by the branch it names, right-aligned with the qty format, and the item columns stay out.
+        /// </summary>
+        [Fact]
+        public void The_division_print_titles_each_store_column_by_its_branch()
+        {
+            var row = new JObject
+            {
+                ["item_no"] = "G900001", ["item_name"] = "九九饼干", ["unit_no"] = "包", ["dc|G901|stock_qty"] = 100, ["yh|G902|dy_qty"] = 12, ["bt|G902|bt_qty"] = 10
+            };
+            JObject answer = Garritix.Call(_web, "DivisionOfGoodsGuideAppService", "LoadDynamicPrintCols", new JObject
+            {
+                ["page_id"] = "DivisionOfGoodsGuide", ["temp_no"] = 7, ["dt"] = new JArray(row), ["cols"] = new JArray()
+            });
+            var cols = (JArray)answer["args"]["cols"];
+            Assert.Equal(new[] { "unit_no", "dc|G901|stock_qty", "yh|G902|dy_qty", "bt|G902|bt_qty" }, cols.Select(c => (string)c["field"]).ToArray());
+            Assert.Equal(new[] { "", "九九配送中心库存数量", "九九一店要货数量", "九九一店配送数量" }, cols.Select(c => (string)c["title"]).ToArray());
+            Assert.Equal(new[] { "left", "right", "right", "right" }, cols.Select(c => (string)c["align"]).ToArray());
+            Assert.Equal(new[] { "", "qty", "qty", "qty" }, cols.Select(c => (string)c["formatter"]).ToArray());
+            Assert.Equal(new[] { 2, 3, 4, 5 }, cols.Select(c => (int)c["orderIndex"]).ToArray());
+            Assert.All(cols, c => Assert.Equal(7m, (decimal)c["temp_no"]));
         }
     }
 }

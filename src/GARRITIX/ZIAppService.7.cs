@@ -151,8 +151,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
                 else
                 {
-                    builder.AppendFormat("<tr><td colspan=\"3\">{0}</td></tr>", System.Net.WebUtility.HtmlEncode(detail.item_no.Trim()), System.Net.WebUtility.HtmlEncode(detail.item_name.Trim()));
-                    builder.AppendFormat("<tr><td></td><td colspan=\"1\" align=\"right\">{0}</td><td colspan=\"1\" align=\"right\">{1}</td></tr>", Math.Round(Convert.ToDecimal(detail.real_qty), 2).ToString().Trim());
+                    builder.AppendFormat("<tr><td colspan=\"3\">{0}/{1}</td></tr>", System.Net.WebUtility.HtmlEncode(detail.item_no.Trim()), System.Net.WebUtility.HtmlEncode(detail.item_name.Trim()));
+                    builder.AppendFormat("<tr><td></td><td colspan=\"1\" align=\"right\">{0}</td><td colspan=\"1\" align=\"right\">{1}</td></tr>", Math.Round(Convert.ToDecimal(detail.real_qty), 2).ToString().Trim(), 0);
                 }
                 total_qty += Math.Round(Convert.ToDecimal(detail.real_qty), 2);
                 // The amount total comes from sub_amt, which is not printed on any line.

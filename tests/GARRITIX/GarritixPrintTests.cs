@@ -119,5 +119,31 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Equal(new[] { 2, 3, 4, 5 }, cols.Select(c => (int)c["orderIndex"]).ToArray());
             Assert.All(cols, c => Assert.Equal(7m, (decimal)c["temp_no"]));
         }
+
+        /// <summary>
+        /// With the stock column on (purchase_kcsl "1") the supplier receipt (ZI) and return (ZR) print each line as code/name
+        /// over its quantity and a stock column (0: the sheets' lines carry no stock).
+        /// </summary>
+        [Theory]
+        [InlineData("ZIAppService")]
+        [InlineData("ZRAppService")]
+        public void With_the_stock_column_a_supplier_sheet_prints_code_name_quantity_and_stock(string service)
+        {
+            const string transfer = "{\"branch_no\":\"G902\",\"out_branch_no\":\"G901\",\"sup_no\":\"G9S01\",\"order_man\":\"1001\"}";
+            JObject saved = Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(JObject.Parse(transfer), new JArray(Garritix.Line(6)), null, "G902"), "G902");
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            var shown = new JObject { ["branch_name"] = "九九一店", ["sup_name"] = "九九供应商", ["oper_name"] = "admin", ["confirm_manName"] = "" };
+            SheetPrint.Post(_web, "Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { ["purchase_kcsl"] = "1" } }, "G902");
+            try
+            {
+                string content = SheetPrint.PosContent(_web, "GARRITIX/" + service, sheetNo, "G902", shown, "九九饼干");
+                Assert.Contains("数量</td><td  style=\"width:30%\" align=\"right\">库存数量</td>", content);
+                Assert.Contains("<tr><td colspan=\"3\">G900001/" + WebUtility.HtmlEncode("九九饼干") + "</td></tr><tr><td></td><td colspan=\"1\" align=\"right\">6</td><td colspan=\"1\" align=\"right\">0</td></tr>", content);
+            }
+            finally
+            {
+                SheetPrint.Post(_web, "Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { ["purchase_kcsl"] = "0" } }, "G902");
+            }
+        }
     }
 }

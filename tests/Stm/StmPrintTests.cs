@@ -1,5 +1,6 @@
 // The receipt prints of the stock-take sheets (src/Stm) through the program's handler: a count sheet (CR) saved
-// in a stock-take prints its number, line and total both as the POS receipt and as the bluetooth text; the
+// in a stock-take prints its number, line and total both as the POS receipt and as the bluetooth text (with the
+// company name when pos_print_cor_name is on); the
 // approved stock-take 9SPD1 of StmData prints its differences (PD): stock, count and difference of each item
 // and their totals.
 using System.Net;
@@ -69,6 +70,22 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Contains("                            3.50\n", text);
             Assert.Contains("合计:                        3.5\n", text);
             Assert.Contains("备注:P2\n", text);
+            Assert.DoesNotContain("公司名称", text);
+
+            // with pos_print_cor_name on, the text names the company of t_sys_customer
+            TestDb.Exec("IF NOT EXISTS (SELECT 1 FROM t_sys_customer) INSERT INTO t_sys_customer (name) VALUES (N'P2 公司')");
+            string company = (string)TestDb.Scalar("SELECT MIN(name) FROM t_sys_customer");
+            SheetPrint.Post(_web, "Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { ["pos_print_cor_name"] = "1" } }, Room);
+            try
+            {
+                text = (string)cr.Call("CreateBluetoothPrintContent", new JObject { ["master"] = master["result"], ["details"] = details })["result"];
+                Assert.Contains("制单人:admin\n公司名称:" + company + "\n", text);
+            }
+            finally
+            {
+                SheetPrint.Post(_web, "Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { ["pos_print_cor_name"] = "0" } }, Room);
+                TestDb.Exec("DELETE FROM t_sys_customer WHERE name = N'P2 公司'");
+            }
         }
 
         [Fact]

@@ -66,6 +66,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return lines;
         }
 
+        /// <summary>一张单据的全部明细 (明细导出): the lines with the item's descriptions, as GetDetails gives them.</summary>
+        public override List<TDetailDTO> GetDetailDTOBySheetNo(string sheetNo)
+        {
+            List<TDetailDTO> lines = base.GetDetailDTOBySheetNo(sheetNo);
+            GetDetailsAfter(new Dictionary<string, object>(), lines);
+            return lines;
+        }
+
         /// <summary>
         /// 明细后置: lines without an item name get the item's name, own code, size and unit.
         /// </summary>

@@ -143,5 +143,28 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             if (totals)
                 Assert.Equal(rows.Sum(r => (decimal?)r[counted] ?? 0m), ExportedFile.Number(file.Last()[1]));
         }
+        /// <summary>The member-number import of the batch change: the members found come back, the numbers it does not
+        /// know go to a file under web/ExportFiles with the line each stood on (the header line is told apart).</summary>
+        [Fact]
+        public void Member_number_import_finds_the_members_and_files_the_unknown_numbers()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "E1-cards-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "card_no\nVC001\nE1X999\nVC002\n");
+            try
+            {
+                JObject answer = ExportedFile.Call(_web, "Vip", "BatchChangeVipInfoAppService", "GetImportNo", new JObject
+                {
+                    ["filePath"] = file, ["fileExtension"] = ".txt", ["stockNo"] = "", ["dicQueryParams"] = new JObject(),
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = "0000", ["serverMapPath"] = ExportedFile.PathOf("ExportFiles")
+                });
+                Assert.Equal(new[] { "VC001", "VC002" }, answer["result"].Select(m => (string)m["card_no"]).OrderBy(c => c));
+                Assert.Equal(4, (int)answer["out"]["total"]);
+                Assert.True((bool)answer["out"]["hasHeadCol"]);
+                List<string[]> invalid = ExportedFile.Read((string)answer["out"]["txtFilePath"]);
+                Assert.Equal(new[] { "无效编码", "行号" }, invalid[0]);
+                Assert.Equal(new[] { "E1X999", "3" }, invalid.Skip(1).Single());
+            }
+            finally { File.Delete(file); }
+        }
     }
 }

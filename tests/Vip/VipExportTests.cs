@@ -56,9 +56,10 @@ namespace EVMETOR.ESHOP5.Tests
 
         /// <summary>
         /// A report's export as the screen asks for it: the totals (CreateReportSum), then Export with the grid's columns
-        /// and the totals' time; answers the rows Query gives for the same conditions and the file's rows.
+        /// and the totals' time (with the grid's order, or without one: the overload of the default order); answers the
+        /// rows Query gives for the same conditions and the file's rows.
         /// </summary>
-        public static List<string[]> ExportReport(WebHostFixture web, string module, string service, JObject conditions, JArray columns, out JArray rows)
+        public static List<string[]> ExportReport(WebHostFixture web, string module, string service, JObject conditions, JArray columns, out JArray rows, bool sorted = true)
         {
             conditions["reportName"] = "E1-" + service;
             var login = new JObject
@@ -71,7 +72,8 @@ namespace EVMETOR.ESHOP5.Tests
             query["beginPosition"] = 1; query["endPosition"] = 500; query["sort"] = null; query["asc"] = true; query["time"] = sum["time"];
             rows = (JArray)Call(web, module, service, "Query", query)["result"];
             var export = (JObject)login.DeepClone();
-            export["sort"] = null; export["asc"] = true; export["sum"] = sum; export["columns"] = columns; export["filePath"] = null; export["error"] = null;
+            if (sorted) { export["sort"] = null; export["asc"] = true; }
+            export["sum"] = sum; export["columns"] = columns; export["filePath"] = null; export["error"] = null;
             JObject answer = Call(web, module, service, "Export", export);
             Assert.True((bool)answer["result"], (string)answer["out"]["error"]);
             return Read((string)answer["out"]["filePath"]);
@@ -105,22 +107,27 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         public VipExportTests(WebHostFixture web, VipSeed seed, VipReportCasesDSeed seedD) { _web = web; }
 
         /// <summary>Report, its own conditions ({year}, {ly_from}, {ly_to} stand for dates), the key and the counted
-        /// column, the title the file shows for the counted column (given "数"), and whether a totals row ends it.</summary>
+        /// column, the title the file shows for the counted column (given "数"), whether a totals row ends it, and whether the
+        /// export is asked with the grid's order (the structure reports also answer the overload without one).</summary>
         public static IEnumerable<object[]> Reports()
         {
-            yield return new object[] { "RptMonthOnMonthBasisBranch", "{\"monthDate\":\"2003-06-15\",\"branch_no\":\"QD\"}", "branch_no", "sendgift_amount", "数", true };
-            yield return new object[] { "RptVipDevelopmentTransformation", "{\"beginDate2\":\"{ly_from}\",\"endDate2\":\"{ly_to}\",\"branch_no\":\"\"}", "branch_no", "zc_current_num", "注册会员_数", true };
-            yield return new object[] { "RptVipNewTacticsAnalysis", "{\"year\":\"{year}\",\"branchNo\":\"\"}", "month", "n_vip_num", "数", false };
-            yield return new object[] { "RptVipPurchaseConversionForBranch", "{\"branch_no\":\"VR\",\"saleId\":\"\"}", "branch_no", "n_vip_num", "数", true };
-            yield return new object[] { "RptVipPurchaseConversionForSaleman", "{\"branch_no\":\"VR\",\"saleId\":\"\"}", "sale_id", "n_vip_num", "数", true };
-            yield return new object[] { "RptVipStructuralAnalysisQueryActivity", "{\"branch_no\":\"\",\"saleId\":\"\",\"sectionBegin\":\"\",\"sectionEnd\":\"\"}", "vip_type", "vip_count", "数", true };
-            yield return new object[] { "RptVipStructuralAnalysisQueryStructure", "{\"branch_no\":\"\",\"saleId\":\"\",\"sectionBegin\":\"\",\"sectionEnd\":\"\"}", "section_name", "vip_count", "数", true };
-            yield return new object[] { "RptVipStructuralAnalysisQueryCousume", "{\"sectionBegin\":\"\",\"sectionEnd\":\"\"}", "section_name", "vip_count", "数", true };
+            const string structure = "{\"branch_no\":\"\",\"saleId\":\"\",\"sectionBegin\":\"\",\"sectionEnd\":\"\"}";
+            yield return new object[] { "RptMonthOnMonthBasisBranch", "{\"monthDate\":\"2003-06-15\",\"branch_no\":\"QD\"}", "branch_no", "sendgift_amount", "数", true, true };
+            yield return new object[] { "RptVipDevelopmentTransformation", "{\"beginDate2\":\"{ly_from}\",\"endDate2\":\"{ly_to}\",\"branch_no\":\"\"}", "branch_no", "zc_current_num", "注册会员_数", true, true };
+            yield return new object[] { "RptVipNewTacticsAnalysis", "{\"year\":\"{year}\",\"branchNo\":\"\"}", "month", "n_vip_num", "数", false, true };
+            yield return new object[] { "RptVipPurchaseConversionForBranch", "{\"branch_no\":\"VR\",\"saleId\":\"\"}", "branch_no", "n_vip_num", "数", true, true };
+            yield return new object[] { "RptVipPurchaseConversionForSaleman", "{\"branch_no\":\"VR\",\"saleId\":\"\"}", "sale_id", "n_vip_num", "数", true, true };
+            yield return new object[] { "RptVipStructuralAnalysisQueryActivity", structure, "vip_type", "vip_count", "数", true, true };
+            yield return new object[] { "RptVipStructuralAnalysisQueryStructure", structure, "section_name", "vip_count", "数", true, true };
+            yield return new object[] { "RptVipStructuralAnalysisQueryCousume", "{\"sectionBegin\":\"\",\"sectionEnd\":\"\"}", "section_name", "vip_count", "数", true, true };
+            yield return new object[] { "RptVipStructuralAnalysisQueryActivity", structure, "vip_type", "vip_count", "数", true, false };
+            yield return new object[] { "RptVipStructuralAnalysisQueryStructure", structure, "section_name", "vip_count", "数", true, false };
+            yield return new object[] { "RptVipStructuralAnalysisQueryCousume", "{\"sectionBegin\":\"\",\"sectionEnd\":\"\"}", "section_name", "vip_count", "数", true, false };
         }
 
         [Theory]
         [MemberData(nameof(Reports))]
-        public void Export_writes_the_rows_of_the_grid_and_their_totals(string report, string own, string key, string counted, string title, bool totals)
+        public void Export_writes_the_rows_of_the_grid_and_their_totals(string report, string own, string key, string counted, string title, bool totals, bool sorted)
         {
             DateTime today = DateTime.Today;
             var conditions = new JObject
@@ -130,7 +137,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             conditions.Merge(JObject.Parse(own.Replace("{year}", today.Year.ToString())
                 .Replace("{ly_from}", today.AddYears(-1).AddDays(-43).ToString("yyyy-MM-dd")).Replace("{ly_to}", today.AddYears(-1).ToString("yyyy-MM-dd"))));
             JArray rows;
-            List<string[]> file = ExportedFile.ExportReport(_web, "Vip", report + "AppService", conditions, ExportedFile.Columns(key, "键", counted, "数"), out rows);
+            List<string[]> file = ExportedFile.ExportReport(_web, "Vip", report + "AppService", conditions, ExportedFile.Columns(key, "键", counted, "数"), out rows, sorted);
 
             Assert.NotEmpty(rows);
             Assert.Equal(new[] { key == "month" ? today.Year + "年键" : "键", title }, file[0]);

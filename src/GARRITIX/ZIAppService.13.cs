@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 // Without a require place, this subquery stands in so the left join on tg still
                 // has a source to format into {1}.
-                Sbitemrequireplace.Append(" select item_no='',place=''.place_no='',place_name=''\r\n" +
+                Sbitemrequireplace.Append(" select item_no='',place_no='',place_name=''\r\n" +
                                                         "						");
             }
             // By default tax is the item's purchase tax or 0; with tax display on, it is resolved

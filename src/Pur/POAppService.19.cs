@@ -67,7 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                sbplace.Append(@" select item_no='',place=''.place_no='',place_name='' 
+                sbplace.Append(@" select item_no='',place_no='',place_name='' 
 						");
             }
             // By default tax is the item's purchase_tax, or 0 when that is null. With tax display

@@ -88,6 +88,32 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Contains("E2NOPE", SheetLineExport.Cells(invalid));
             File.Delete(invalid);
         }
+
+        /// <summary>The transfer-in sheet takes the lines of a transfer request (ZR) picked as voucher, with the item's name.</summary>
+        [Fact]
+        public void The_transfer_in_sheet_takes_the_lines_of_a_transfer_request()
+        {
+            var master = JObject.Parse("{\"branch_no\":\"G902\",\"out_branch_no\":\"G901\",\"sup_no\":\"G9S01\",\"order_man\":\"1001\"}");
+            string voucherNo = (string)Garritix.Call(_web, "ZRAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(6)), null, "G902"), "G902")["result"]["sheet_no"];
+            try
+            {
+                JObject answer = Garritix.Call(_web, "ZIAppService", "ImportVoucherOrderDetails", new JObject
+                {
+                    ["voucherNo"] = voucherNo, ["inbranchNo"] = "G902", ["outBranchNo"] = "G901", ["curOperId"] = "1001", ["curBranchNo"] = "G902",
+                    ["pageIndex"] = 1, ["pageSize"] = 20, ["total"] = 0
+                }, "G902");
+                JToken line = ((JArray)answer["result"]).Single();
+                Assert.Equal("G900001", (string)line["item_no"]);
+                Assert.Equal("九九饼干", (string)line["item_name"]);
+                Assert.Equal(6m, (decimal)line["real_qty"]);
+                Assert.Equal(0m, (decimal)line["flow_id"]);
+                Assert.Equal(1, (int)answer["out"]["total"]);
+            }
+            finally
+            {
+                Garritix.Call(_web, "ZRAppService", "DeleteSheet", new JObject { ["sheetNo"] = voucherNo, ["operId"] = "1001", ["branchNo"] = "G902", ["err"] = "" }, "G902");
+            }
+        }
     }
 
     /// <summary>

@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 			}
 			else
 			{
-				sb_place.Append(@" select item_no='',place=''.place_no='',place_name='' 
+				sb_place.Append(@" select item_no='',place_no='',place_name='' 
 						");
 			}
 

@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                place_sql.Append(@" select item_no='',place=''.place_no='',place_name='' 
+                place_sql.Append(@" select item_no='',place_no='',place_name='' 
 						");
             }
             // The trailing comma is needed because this text is spliced into the middle of the

@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                placeQuery.Append(@" select item_no='',place=''.place_no='',place_name='' 
+                placeQuery.Append(@" select item_no='',place_no='',place_name='' 
 						");
             }
 

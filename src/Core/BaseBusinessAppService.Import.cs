@@ -152,8 +152,8 @@ namespace EVMETOR.ESHOP5.Application.Core
             }
             var maps = new List<ImportColumnMap>
             {
-                new ImportColumnMap { source = hasHeadCol ? "item_no" : "Column1", dest = "item_no" },
-                new ImportColumnMap { source = hasHeadCol ? "real_qty" : "Column2", dest = "real_qty" }
+                new ImportColumnMap { source = hasHeadCol ? "item_no" : "C0", dest = "item_no" },
+                new ImportColumnMap { source = hasHeadCol ? "real_qty" : "C1", dest = "real_qty" }
             };
             if (hasHeadCol && !string.IsNullOrEmpty(filePath))
             {

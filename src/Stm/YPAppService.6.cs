@@ -23,8 +23,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // are matched by position.
             hasHeadCol = false;
             List<ImportColumnMap> excelmap = new List<ImportColumnMap>();
-            excelmap.Add(new ImportColumnMap { dest = "item_no", source = "Column1" });
-            excelmap.Add(new ImportColumnMap { dest = "c_qty", source = "Column2" });
+            excelmap.Add(new ImportColumnMap { dest = "item_no", source = "C0" });
+            excelmap.Add(new ImportColumnMap { dest = "c_qty", source = "C1" });
             List<YPDetailDTO> details = GetImportData(filePath, hasHeadCol, excelmap, stockNo, dicQueryParams, currentOperId, currentBranchNo, out ivalidItem, out invailditems, serverMapPath, out txtFilePath);
             // Total counts every row read, valid or not. For example, 8 imported plus 2 invalid
             // items gives 10.

@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Tests.Common
 
             var raw = ExcelHelper.GetDataTable(Path.Combine(_dir, "report" + ext), false);
             Assert.Equal(3, raw.Rows.Count);
-            Assert.Equal("货号", raw.Rows[0]["Column1"]);
+            Assert.Equal("货号", raw.Rows[0]["C0"]);
         }
 
         [Fact]
@@ -106,8 +106,8 @@ namespace EVMETOR.ESHOP5.Tests.Common
 
             File.WriteAllBytes(path, Encoding.GetEncoding("GB18030").GetBytes("商品一,5\n"));
             var gbk = TxtHelper.GetDatatable(path, false);
-            Assert.Equal("商品一", gbk.Rows[0]["Column1"]);
-            Assert.Equal("5", gbk.Rows[0]["Column2"]);
+            Assert.Equal("商品一", gbk.Rows[0]["C0"]);
+            Assert.Equal("5", gbk.Rows[0]["C1"]);
         }
     }
 }

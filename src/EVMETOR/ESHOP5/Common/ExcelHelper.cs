@@ -268,7 +268,7 @@ namespace EVMETOR.ESHOP5.Common
         /// <summary>
         /// Reads a sheet of an .xls or .xlsx file (the kind is taken from the content) into a table
         /// of text columns. With a header row the columns are named by it; without one, and for a
-        /// blank header cell, they are named Column1, Column2 ... by position. Numbers are read as
+        /// blank header cell, they are named C0, C1 ... by position. Numbers are read as
         /// plain decimal text (no exponent), dates as "yyyy-MM-dd HH:mm:ss" (or "yyyy-MM-dd" at
         /// midnight), formulas by their last result; an empty cell is DBNull.
         /// </summary>

@@ -1,7 +1,8 @@
 // The receipt prints of the store income/expense sheet (AO) through the program's handler, on the store R201 of
 // RtmSeed: the sheet is saved, its lines read back (GetDetailDTOBySheetNo) and the sheet the screen holds is printed
 // by CreatePosPrintContent and CreateBluetoothPrintContent, whose text holds the number, store, handler, the
-// direction of the sheet, each fee line and the total.
+// direction of the sheet, each fee line and the total; the bluetooth receipt names the company when pos_print_cor_name
+// is on.
 using System.Net;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
@@ -21,6 +22,15 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
             string answer;
             HttpStatusCode status = _web.Post("api/Rtm/AOAppService/" + method, args.ToString(), out answer, "R201", "R201");
             Assert.True(status == HttpStatusCode.OK, method + ": " + answer);
+            return JObject.Parse(answer);
+        }
+
+        /// <summary>Sets pos_print_cor_name through the settings service, which drops the value the program has cached.</summary>
+        private JObject Setting(string value)
+        {
+            string answer;
+            HttpStatusCode status = _web.Post("api/Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { ["pos_print_cor_name"] = value } }.ToString(), out answer, "R201", "R201");
+            Assert.True(status == HttpStatusCode.OK, answer);
             return JObject.Parse(answer);
         }
 
@@ -68,11 +78,25 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
                 Assert.Contains("[P1F1]应收款", bluetooth);
                 Assert.Contains("30.50", bluetooth);
                 Assert.Contains("合计:" + "50.75".PadLeft(21), bluetooth);
+                Assert.DoesNotContain("公司名称:", bluetooth);
+
+                // A payable sheet prints as such; with pos_print_cor_name on, the bluetooth receipt names the company.
+                Assert.True((bool)Setting("1")["result"]);
+                TestDb.Exec("INSERT INTO t_sys_customer (name) VALUES (N'P1打印公司')");
+                held["inout_flag"] = -1;
+                printed = Call("CreatePosPrintContent", new JObject { ["printDto"] = new JObject { ["fontSize"] = "12px" }, ["master"] = held, ["details"] = lines });
+                content = WebUtility.HtmlDecode((string)printed["args"]["printDto"]["content"]);
+                Assert.Contains("收支方式：应付款</td>", content);
+                Assert.Contains("[P1F1]应付款</td>", content);
+                bluetooth = (string)Call("CreateBluetoothPrintContent", new JObject { ["master"] = held, ["details"] = lines })["result"];
+                Assert.Contains("公司名称:P1打印公司\n收支方式:应付款\n", bluetooth);
             }
             finally
             {
                 if (sheetNo != null) TestDb.Exec("DELETE FROM t_fm_cash_detail WHERE sheet_no = @n; DELETE FROM t_fm_cash_master WHERE sheet_no = @n", "@n", sheetNo);
-                TestDb.Exec("DELETE FROM t_bd_base_code WHERE type_no = 'IN' AND code_id LIKE 'P1%'");
+                TestDb.Exec("DELETE FROM t_bd_base_code WHERE type_no = 'IN' AND code_id LIKE 'P1%'; DELETE FROM t_sys_customer WHERE name = N'P1打印公司'");
+                Setting("0");
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'pos_print_cor_name'");
             }
         }
     }

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// <param name="sheetNo"></param>
         public void SetPrintNumber(string sheetNo)
         {
-            t_fm_charge_master entity = Repository.t_fm_charge_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            t_fm_rebate_master entity = Repository.t_fm_rebate_master.FirstOrDefault(x => x.sheet_no == sheetNo);
             // A null count is treated as 0, so the first print stores 1.
             entity.print_num = (entity.print_num ?? 0) + 1;
             Repository.SaveChanges();

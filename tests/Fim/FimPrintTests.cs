@@ -1,7 +1,7 @@
 // The receipt prints of the supplier-settlement sheets (Fim) through the program's handler: each sheet is saved on
 // the store, supplier and item of FimSheetRows, read back as the screen reads it (GetMaster, GetDetailDTOBySheetNo)
 // and handed to CreatePosPrintContent and CreateBluetoothPrintContent, whose text holds the sheet's number, its line
-// count and its amount.
+// count and its amount; SetPrintNumber, which the screen calls once printed, counts the print on the sheet.
 using System.Collections.Generic;
 using System.Net;
 using EVMETOR.ESHOP5.Tests.Web;
@@ -24,24 +24,24 @@ namespace EVMETOR.ESHOP5.Tests.Fim
         private const string LyLine = "{\"branch_no\":\"9U01\",\"item_no\":\"9UI001\",\"sale_qty\":2,\"sale_amount\":10,\"sup_ly_rate\":0.1,\"sup_ly_amount\":1,\"tax\":0.13,\"ac_amount\":9}";
         private const string Charge = "{\"charge_no\":\"01\",\"sub_amt\":15,\"remark\":\"r\"}";
 
-        /// <summary>The service, its head fields, one line, the amount the sheet totals to, and its head and line tables.</summary>
+        /// <summary>The service, its head fields, one line, the amount the sheet totals to, whether the service counts its prints (SetPrintNumber; CP does not), and its head and line tables.</summary>
         public static IEnumerable<object[]> Sheets()
         {
-            yield return new object[] { "CPAppService", Supplier, Pay, "20.00", "t_fm_recpay_gx_master", "t_fm_recpay_detail" };
-            yield return new object[] { "RPAppService", Supplier, Pay, "20.00", "t_fm_recpay_master", "t_fm_recpay_detail" };
-            yield return new object[] { "ZPAppService", Supplier, Pay, "20.00", "t_fm_recpay_master", "t_fm_recpay_detail" };
-            yield return new object[] { "RVAppService", "{\"VipId\":\"9US1\",\"pay_way\":\"RMB\"}", Pay, "20.00", "t_fm_recpay_master", "t_fm_recpay_detail" };
-            yield return new object[] { "DXAppService", LyHead, LyLine, "10.00", "t_fm_recpay_ly_master", "t_fm_recpay_ly_detail" };
-            yield return new object[] { "LYAppService", LyHead, LyLine, "10.00", "t_fm_recpay_ly_master", "t_fm_recpay_ly_detail" };
-            yield return new object[] { "FGAppSerivce", "{\"sup_no\":\"9US1\",\"inout_flag\":1}", Charge, "15.00", "t_fm_charge_master", "t_fm_charge_detail" };
-            yield return new object[] { "HBAppService", "{\"sup_no\":\"9US1\",\"inout_flag\":1}", Charge, "15.00", "t_fm_charge_master", "t_fm_charge_detail" };
+            yield return new object[] { "CPAppService", Supplier, Pay, "20.00", false, "t_fm_recpay_gx_master", "t_fm_recpay_detail" };
+            yield return new object[] { "RPAppService", Supplier, Pay, "20.00", true, "t_fm_recpay_master", "t_fm_recpay_detail" };
+            yield return new object[] { "ZPAppService", Supplier, Pay, "20.00", true, "t_fm_recpay_master", "t_fm_recpay_detail" };
+            yield return new object[] { "RVAppService", "{\"VipId\":\"9US1\",\"pay_way\":\"RMB\"}", Pay, "20.00", true, "t_fm_recpay_master", "t_fm_recpay_detail" };
+            yield return new object[] { "DXAppService", LyHead, LyLine, "10.00", true, "t_fm_recpay_ly_master", "t_fm_recpay_ly_detail" };
+            yield return new object[] { "LYAppService", LyHead, LyLine, "10.00", true, "t_fm_recpay_ly_master", "t_fm_recpay_ly_detail" };
+            yield return new object[] { "FGAppSerivce", "{\"sup_no\":\"9US1\",\"inout_flag\":1}", Charge, "15.00", true, "t_fm_charge_master", "t_fm_charge_detail" };
+            yield return new object[] { "HBAppService", "{\"sup_no\":\"9US1\",\"inout_flag\":1}", Charge, "15.00", true, "t_fm_charge_master", "t_fm_charge_detail" };
             yield return new object[] { "GFAppService", "{\"scheme_name\":\"返佣\",\"begin_date\":\"2024-05-01\",\"end_date\":\"2024-05-31\",\"inout_flag\":1,\"pay_way\":\"RMB\"}",
-                "{\"type_no\":\"1\",\"item_no\":\"9UI001\",\"rebate_rate\":5}", "", "t_fm_rebate_master", "t_fm_rebate_detail" };
+                "{\"type_no\":\"1\",\"item_no\":\"9UI001\",\"rebate_rate\":5}", "", true, "t_fm_rebate_master", "t_fm_rebate_detail" };
         }
 
         [Theory]
         [MemberData(nameof(Sheets))]
-        public void Receipt_prints_the_saved_sheet_number_lines_and_amount(string service, string head, string line, string amount, string headTable, string lineTable)
+        public void Receipt_prints_the_saved_sheet_number_lines_and_amount(string service, string head, string line, string amount, bool counted, string headTable, string lineTable)
         {
             string sheetNo = null;
             try
@@ -50,6 +50,11 @@ namespace EVMETOR.ESHOP5.Tests.Fim
                 JObject stored = (JObject)Call(service, "GetMaster", new JObject { ["sheetNo"] = sheetNo })["result"];
                 JArray lines = (JArray)Call(service, "GetDetailDTOBySheetNo", new JObject { ["sheetNo"] = sheetNo })["result"];
                 Printed(service, sheetNo, stored, lines, amount);
+                if (counted)
+                {
+                    Call(service, "SetPrintNumber", new JObject { ["sheetNo"] = sheetNo });
+                    Assert.Equal(1, System.Convert.ToInt32(TestDb.Scalar("SELECT print_num FROM " + headTable + " WHERE sheet_no = @n", "@n", sheetNo)));
+                }
             }
             finally
             {
@@ -69,6 +74,8 @@ namespace EVMETOR.ESHOP5.Tests.Fim
                 plan = (string)saved["rebate_no"];
                 JArray lines = (JArray)Call("RebatePlanAppService", "GetDetailBySheetNo", new JObject { ["sheetNo"] = plan })["result"];
                 Printed("RebatePlanAppService", plan, saved, lines, "");
+                Call("RebatePlanAppService", "SetPrintNumber", new JObject { ["rebateNo"] = plan });
+                Assert.Equal(1, System.Convert.ToInt32(TestDb.Scalar("SELECT print_num FROM t_rm_rebate_master WHERE rebate_no = @r", "@r", plan)));
             }
             finally
             {

@@ -2,7 +2,7 @@
 // RtmSeed: the sheet is saved, its lines read back (GetDetailDTOBySheetNo) and the sheet the screen holds is printed
 // by CreatePosPrintContent and CreateBluetoothPrintContent, whose text holds the number, store, handler, the
 // direction of the sheet, each fee line and the total; the bluetooth receipt names the company when pos_print_cor_name
-// is on.
+// is on; SetPrintNumber counts the print on the sheet.
 using System.Net;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
@@ -79,6 +79,8 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
                 Assert.Contains("30.50", bluetooth);
                 Assert.Contains("合计:" + "50.75".PadLeft(21), bluetooth);
                 Assert.DoesNotContain("公司名称:", bluetooth);
+                Call("SetPrintNumber", new JObject { ["sheetNo"] = sheetNo });
+                Assert.Equal(1, System.Convert.ToInt32(TestDb.Scalar("SELECT print_num FROM t_fm_cash_master WHERE sheet_no = @n", "@n", sheetNo)));
 
                 // A payable sheet prints as such; with pos_print_cor_name on, the bluetooth receipt names the company.
                 Assert.True((bool)Setting("1")["result"]);

@@ -380,6 +380,7 @@ order by b.col";
             Assert.Equal(new[] { "9.00", "5.00" }, Column(p, 1));
             Assert.Equal(DBNull.Value, p.Rows[1]["dynamic0002"]);
             Assert.Equal(new[] { "29.00", "5.00" }, Column(p, 3));
+            Assert.Equal(3, StandIn.Scalar("SELECT [a1] FROM (SELECT 'A1' AS k, 3 AS v) s PIVOT (SUM(v) FOR k IN ([a1])) p"));   // matched case-insensitively
 
             // Phone/Vip/MMakeVipWrite.cs and Phone/Vip/MVipInfoAppService.cs: lists joined by FOR XML PATH('')
             var x = StandIn.Query(tables, StandIn.Renamed(@"SELECT c.cert_code, (select branch_no+',' from t_rm_giftcert_sendbranch s where s.cert_code=c.cert_code FOR   XML PATH('')) AS branchs,

@@ -67,9 +67,13 @@ namespace SqlServerStandIn.Translate
             string pivotCol = q + Ident(pv.PivotColumn.MultiPartIdentifier.Identifiers.Last().Value);
             string valueCol = q + Ident(pv.ValueColumns[0].MultiPartIdentifier.Identifiers.Last().Value);
             var items = groupCols.Select(g => q + Ident(g)).ToList();
+            // strings match as SQL Server's case-insensitive collation matches them
+            var srcCols = SourceColumns(pv.TableReference, _scope);
+            bool text = srcCols != null && srcCols.TryGetValue(pv.PivotColumn.MultiPartIdentifier.Identifiers.Last().Value, out var pt) && pt != null && pt.IsString;
             foreach (var i in pv.InColumns)
             {
-                string cond = "CASE WHEN " + pivotCol + " = " + Values.Quote(i.Value) + " THEN " + valueCol + " END";
+                string cond = "CASE WHEN " + (text ? "lower(" + pivotCol + ") = " + Values.Quote(i.Value.ToLowerInvariant()) : pivotCol + " = " + Values.Quote(i.Value))
+                              + " THEN " + valueCol + " END";
                 items.Add((agg == "count" ? "CAST(count(" + cond + ") AS integer)" : agg + "(" + cond + ")") + " AS " + Ident(i.Value));
                 _result.Aliases.TryAdd(i.Value.ToLowerInvariant(), i.Value);
             }

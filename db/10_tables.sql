@@ -3426,12 +3426,12 @@ CREATE TABLE [dbo].[t_rm_vip_acclist_his] (
 CREATE TABLE [dbo].[t_rm_vip_appointment] (
     [appointment_date] datetime NULL,
     [arrive_oper_id] varchar(40) NULL,
-    [begin_date] datetime NULL,
+    [begin_date] varchar(20) NULL,
     [branch_no] varchar(40) NULL,
     [cancel_oper_id] varchar(40) NULL,
     [card_id] varchar(40) NULL,
     [check_oper_id] varchar(40) NULL,
-    [end_date] datetime NULL,
+    [end_date] varchar(20) NULL,
     [oper_id] varchar(40) NULL,
     [server_no] varchar(40) NULL,
     [technician_no] varchar(40) NULL
@@ -3461,7 +3461,7 @@ CREATE TABLE [dbo].[t_rm_vip_good_flow] (
     [flow_id] numeric(16,4) NULL,
     [flow_no] varchar(40) NULL,
     [item_no] varchar(40) NULL,
-    [item_num] numeric(16,4) NULL DEFAULT (0),
+    [item_num] int NULL DEFAULT (0),
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
@@ -3900,16 +3900,16 @@ CREATE TABLE [dbo].[t_rm_vip_stored] (
     [pos_ret_amt] numeric(16,4) NULL DEFAULT (0),
     [real_money] numeric(16,4) NULL DEFAULT (0),
     [ret_amt] numeric(16,4) NULL DEFAULT (0),
-    [ret_num] numeric(16,4) NULL DEFAULT (0),
+    [ret_num] int NULL DEFAULT (0),
     [sale_man] varchar(40) NULL,
-    [send_num] numeric(16,4) NULL DEFAULT (0),
+    [send_num] int NULL DEFAULT (0),
     [server_no] varchar(40) NULL,
     [server_type_code] varchar(40) NULL,
     [sheet_no] varchar(40) NULL,
     [so_amt] numeric(16,4) NULL DEFAULT (0),
     [tel_no] varchar(40) NULL,
     [tot_money] numeric(16,4) NULL DEFAULT (0),
-    [tot_num] numeric(16,4) NULL DEFAULT (0),
+    [tot_num] int NULL DEFAULT (0),
     [valid_date] datetime NULL
 );
 
@@ -3918,7 +3918,7 @@ CREATE TABLE [dbo].[t_rm_vip_stored_saleflow] (
     [approve_flag] varchar(10) NULL,
     [branch_no] varchar(40) NULL,
     [consume_amt] numeric(16,4) NULL DEFAULT (0),
-    [consume_count] numeric(16,4) NULL DEFAULT (0),
+    [consume_count] int NULL DEFAULT (0),
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
@@ -4542,7 +4542,7 @@ CREATE TABLE [dbo].[t_vip_certbags_flow] (
     [item_no] varchar(40) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
-    [sale_num] numeric(16,4) NULL DEFAULT (0)
+    [sale_num] int NULL DEFAULT (0)
 );
 
 CREATE TABLE [dbo].[t_vip_certbags_set] (

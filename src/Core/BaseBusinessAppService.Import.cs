@@ -258,17 +258,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                 error = "没有查询到任何数据！";
                 return null;
             }
-            // lines read without the item's descriptions take its name and unit from the item
-            List<string> unnamed = lines.Where(l => string.IsNullOrEmpty(l.item_name)).Select(l => l.item_no).Distinct().ToList();
-            var items = Repository.t_bd_item_info.Where(i => unnamed.Contains(i.item_no)).Select(i => new { i.item_no, i.item_name, i.unit_no }).ToList();
-            foreach (TDetailDTO line in lines.Where(l => string.IsNullOrEmpty(l.item_name)))
-            {
-                var item = items.FirstOrDefault(i => i.item_no == line.item_no);
-                if (item == null)
-                    continue;
-                line.item_name = item.item_name;
-                line.unit_no = line.unit_no ?? item.unit_no;
-            }
+            FillItemDescriptions(lines);
             return lines;
         }
 

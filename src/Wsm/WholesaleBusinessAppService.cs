@@ -66,34 +66,12 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return lines;
         }
 
-        /// <summary>一张单据的全部明细 (明细导出): the lines with the item's descriptions, as GetDetails gives them.</summary>
-        public override List<TDetailDTO> GetDetailDTOBySheetNo(string sheetNo)
-        {
-            List<TDetailDTO> lines = base.GetDetailDTOBySheetNo(sheetNo);
-            GetDetailsAfter(new Dictionary<string, object>(), lines);
-            return lines;
-        }
-
         /// <summary>
         /// 明细后置: lines without an item name get the item's name, own code, size and unit.
         /// </summary>
         protected virtual void GetDetailsAfter(Dictionary<string, object> dicQueryParams, List<TDetailDTO> dtos)
         {
-            List<string> itemNos = dtos.Where(d => string.IsNullOrEmpty(d.item_name)).Select(d => d.item_no).Distinct().ToList();
-            if (itemNos.Count == 0)
-                return;
-            var items = Repository.t_bd_item_info.Where(i => itemNos.Contains(i.item_no))
-                .Select(i => new { i.item_no, i.item_name, i.item_subno, i.item_size, i.unit_no }).ToList();
-            foreach (TDetailDTO d in dtos.Where(d => string.IsNullOrEmpty(d.item_name)))
-            {
-                var item = items.FirstOrDefault(i => i.item_no == d.item_no);
-                if (item == null)
-                    continue;
-                d.item_name = item.item_name;
-                d.item_subno = item.item_subno;
-                d.item_size = item.item_size;
-                d.unit_no = item.unit_no;
-            }
+            FillItemDescriptions(dtos);
         }
 
         /// <summary>明细SQL的参数: @p_branch_no, @p_sheet_no, @p_pageIndex, @p_pageSize.</summary>

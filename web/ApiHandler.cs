@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -93,7 +94,7 @@ namespace EVMETOR.ESHOP5.Web
             bool freeForm;
             try
             {
-                values = Bind(pars, args, true, out freeForm);
+                values = Bind(type, pars, args, true, out freeForm);
             }
             catch (Exception ex)
             {
@@ -113,7 +114,7 @@ namespace EVMETOR.ESHOP5.Web
                 {
                     // Some services read their free-form arguments as JTokens (ToObject<T>()), others cast them to plain
                     // values: a service that failed reading one way is called again with the other.
-                    values = Bind(pars, args, false, out freeForm);
+                    values = Bind(type, pars, args, false, out freeForm);
                     result = target.Invoke(Activator.CreateInstance(type), values);
                 }
                 var outs = new JObject();
@@ -124,7 +125,8 @@ namespace EVMETOR.ESHOP5.Web
                 var filled = new JObject();
                 for (int i = 0; i < pars.Length; i++)
                     if (!pars[i].ParameterType.IsByRef && values[i] != null && !pars[i].ParameterType.IsValueType
-                        && pars[i].ParameterType != typeof(string) && !(values[i] is System.Collections.IDictionary))
+                        && pars[i].ParameterType != typeof(string) && !(values[i] is System.Collections.IDictionary)
+                        && !(values[i] is IEnumerable<LambdaExpression>))
                         filled[pars[i].Name] = JToken.FromObject(values[i], Serializer);
                 var answer = new JObject();
                 answer["result"] = target.ReturnType == typeof(void) || result == null ? JValue.CreateNull() : JToken.FromObject(result, Serializer);
@@ -143,9 +145,11 @@ namespace EVMETOR.ESHOP5.Web
 
         /// <summary>
         /// The method's arguments from the JSON object by parameter name. Free-form arguments (Dictionary&lt;string, object&gt;)
-        /// keep the client's values as JTokens, or, with <paramref name="tokens"/> false, as plain values.
+        /// keep the client's values as JTokens, or, with <paramref name="tokens"/> false, as plain values. A filter
+        /// (List&lt;Expression&lt;Func&lt;T, bool&gt;&gt;&gt;) is written {"property": value, ...}: x.property == value for each. A grouped
+        /// report's mapping (Dictionary&lt;int, object&gt;) takes its whole numbers as int and its objects as the report's row type.
         /// </summary>
-        private static object[] Bind(ParameterInfo[] pars, JObject args, bool tokens, out bool freeForm)
+        private static object[] Bind(Type service, ParameterInfo[] pars, JObject args, bool tokens, out bool freeForm)
         {
             var values = new object[pars.Length];
             freeForm = false;
@@ -160,6 +164,11 @@ namespace EVMETOR.ESHOP5.Web
                     values[i] = tokens ? ((JObject)token).Properties().ToDictionary(p => p.Name, p => (object)p.Value)
                         : ((JObject)token).Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
                 }
+                else if (token is JObject && !pars[i].IsOut && FilterRow(pt) != null)
+                    values[i] = Filters(pt, FilterRow(pt), (JObject)token);
+                else if (token is JObject && !pars[i].IsOut && pt == typeof(Dictionary<int, object>) && ReportRow(service) != null)
+                    values[i] = ((JObject)token).Properties().ToDictionary(p => int.Parse(p.Name), p => p.Value.Type == JTokenType.Integer
+                        ? (object)p.Value.ToObject<int>() : p.Value.ToObject(p.Value is JObject ? ReportRow(service) : typeof(object), Serializer));
                 else if (token != null && !pars[i].IsOut)
                     values[i] = token.ToObject(pt, Serializer);
                 else if (pars[i].HasDefaultValue)
@@ -168,6 +177,42 @@ namespace EVMETOR.ESHOP5.Web
                     values[i] = pt.IsValueType ? Activator.CreateInstance(pt) : null;
             }
             return values;
+        }
+
+        /// <summary>T of a filter list List&lt;Expression&lt;Func&lt;T, bool&gt;&gt;&gt;, else null.</summary>
+        private static Type FilterRow(Type type)
+        {
+            Type lambda = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            Type[] func = lambda != null && lambda.IsGenericType && lambda.GetGenericTypeDefinition() == typeof(Expression<>)
+                ? lambda.GetGenericArguments()[0].GetGenericArguments() : null;
+            return func != null && func.Length == 2 && func[1] == typeof(bool) ? func[0] : null;
+        }
+
+        /// <summary>x =&gt; x.property == value for each property of the object (its most derived declaration), the value as a parameter.</summary>
+        private static object Filters(Type listType, Type row, JObject filter)
+        {
+            var list = (System.Collections.IList)Activator.CreateInstance(listType);
+            foreach (JProperty p in filter.Properties())
+            {
+                PropertyInfo property = null;
+                for (Type t = row; property == null && t != null; t = t.BaseType)
+                    property = t.GetProperty(p.Name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (property == null) throw new ArgumentException(string.Format("{0} has no property {1}", row.Name, p.Name));
+                ParameterExpression x = Expression.Parameter(row, "x");
+                object box = Activator.CreateInstance(typeof(System.Runtime.CompilerServices.StrongBox<>).MakeGenericType(property.PropertyType),
+                    p.Value.ToObject(property.PropertyType, Serializer));
+                list.Add(Expression.Lambda(Expression.Equal(Expression.Property(x, property), Expression.Field(Expression.Constant(box), "Value")), x));
+            }
+            return list;
+        }
+
+        /// <summary>T of the BaseGroupReportAppService&lt;T&gt; the service derives from, else null.</summary>
+        private static Type ReportRow(Type service)
+        {
+            for (Type t = service; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(EVMETOR.ESHOP5.Application.Core.BaseGroupReportAppService<>))
+                    return t.GetGenericArguments()[0];
+            return null;
         }
 
         /// <summary>A free-form value as the services cast it: a number as decimal, a list of values as List&lt;string&gt;.</summary>

@@ -1867,10 +1867,11 @@ CREATE TABLE [dbo].[t_im_branch_stock] (
 );
 
 CREATE TABLE [dbo].[t_im_check_bak] (
-    [branch_no] varchar(40) NULL,
-    [item_no] varchar(40) NULL,
-    [sheet_no] varchar(40) NULL,
-    [stock_qty] numeric(16,4) NULL DEFAULT (0)
+    [branch_no] varchar(40) NOT NULL,
+    [item_no] varchar(40) NOT NULL,
+    [sheet_no] varchar(40) NOT NULL,
+    [stock_qty] numeric(16,4) NULL DEFAULT (0),
+    CONSTRAINT [PK_t_im_check_bak] PRIMARY KEY ([sheet_no], [branch_no], [item_no])
 );
 
 CREATE TABLE [dbo].[t_im_check_detail] (
@@ -2728,7 +2729,6 @@ CREATE TABLE [dbo].[t_rm_daysum] (
     [giv_amt] numeric(16,4) NULL DEFAULT (0),
     [giv_qty] numeric(16,4) NULL DEFAULT (0),
     [item_brand] varchar(40) NULL,
-    [item_clsno] varchar(40) NULL,
     [item_no] varchar(40) NULL,
     [oper_date] varchar(10) NULL,
     [quantity] numeric(16,4) NULL,
@@ -2741,7 +2741,7 @@ CREATE TABLE [dbo].[t_rm_daysum] (
     [saleamount_s] numeric(16,4) NULL DEFAULT (0),
     [saleamount_y] numeric(16,4) NULL DEFAULT (0),
     [salecount] numeric(16,4) NULL DEFAULT (0),
-    [saleprice] numeric(16,4) NULL
+    [sale_price] numeric(16,4) NULL
 );
 
 CREATE TABLE [dbo].[t_rm_delivery_staff] (
@@ -4653,12 +4653,12 @@ CREATE TABLE [dbo].[t_vip_gt_plan_master] (
 );
 
 CREATE TABLE [dbo].[t_vip_init_member_type] (
-    [type_id] varchar(40) NOT NULL,
-    [branch_no] varchar(40) NULL,
+    [type_id] varchar(40) NULL,
+    [branch_no] varchar(40) NOT NULL,
     [memo] nvarchar(500) NULL,
     [oper_date] datetime NULL,
     [oper_id] varchar(40) NULL,
-    CONSTRAINT [PK_t_vip_init_member_type] PRIMARY KEY ([type_id])
+    CONSTRAINT [PK_t_vip_init_member_type] PRIMARY KEY ([branch_no])
 );
 
 CREATE TABLE [dbo].[t_vip_jd_plan_cert] (

@@ -69,9 +69,9 @@ INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, pay_way, sell_way, pay_am
   VALUES ('R20100011103050001', 1, 'R201', 'RMB', 'A', 40, 36, 'RMB', 1, 'R201', 'R201', '2011-03-05 10:00:00', 'R2V001', 'R2V001', '0'),
          ('R20100011103050001', 2, 'R201', 'RMB', 'D', 4, 0, 'RMB', 1, 'R201', 'R201', '2011-03-05 10:00:00', 'R2V001', 'R2V001', '0'),
          ('R20100011103050002', 1, 'R201', 'RMB', 'B', 12, 12, 'RMB', 1, 'R201', 'R201', '2011-03-05 15:00:00', NULL, NULL, '0');
-INSERT INTO t_rm_daysum (branch_no, item_no, item_clsno, item_brand, oper_date, sale_qty, sale_amt, ret_qty, ret_amt, giv_qty, giv_amt, dct_amount)
-  VALUES ('R201', 'R200001', 'R20101', 'R2B', '2011-03-05', 3, 36, 1, 12, 0, 0, 9),
-         ('R201', 'R200002', 'R20101', 'R2B', '2011-03-05', 0, 0, 0, 0, 1, 5, 0);
+INSERT INTO t_rm_daysum (branch_no, item_no, item_brand, oper_date, sale_qty, sale_amt, ret_qty, ret_amt, giv_qty, giv_amt, dct_amount)
+  VALUES ('R201', 'R200001', 'R2B', '2011-03-05', 3, 36, 1, 12, 0, 0, 9),
+         ('R201', 'R200002', 'R2B', '2011-03-05', 0, 0, 0, 0, 1, 5, 0);
 INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, branch_clsno, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, pos_send_amt, pos_dct_amt, cost_price, avg_cost_amt, avg_profit_amt, so_qty, so_amt, sale_tax, purchase_tax, sale_price)
   VALUES ('R201', 'R200001', '2011-03-05', 'R2', 3, 36, 1, 12, 0, 0, 9, 8, 16, 8, 0, 0, 0.2, 0.1, 12),
          ('R201', 'R200002', '2011-03-05', 'R2', 0, 0, 0, 0, 1, 5, 0, 3, 3, -3, 0, 0, 0.2, 0.1, 5),

@@ -6,8 +6,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using Xunit;
@@ -63,6 +67,22 @@ namespace EVMETOR.ESHOP5.Tests.Schema
             // The one setting that code reads without a fallback (Adm/AuditBaseSetAppService) ships with the schema.
             using (var repository = new EvmetorRepository())
                 Assert.NotNull(repository.t_sys_system.FirstOrDefault(p => p.sys_var_id == "TradeVersions"));
+        }
+
+        [Fact]
+        public void Every_entity_is_keyed_as_its_table()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "db", "10_tables.sql"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            Dictionary<string, string> keys = Regex.Matches(File.ReadAllText(Path.Combine(dir, "db", "10_tables.sql")), @"CREATE TABLE \[dbo\]\.\[(\w+)\] \((.*?)\n\);", RegexOptions.Singleline)
+                .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => Regex.Match(m.Groups[2].Value, @"PRIMARY KEY \(([^)]*)\)").Groups[1].Value.Replace("[", "").Replace("]", "").Replace(" ", ""));
+            using (var repository = new EvmetorRepository())
+            {
+                List<string> differ = ((IObjectContextAdapter)repository).ObjectContext.MetadataWorkspace.GetItems<EntityType>(DataSpace.SSpace)
+                    .Where(t => keys[t.Name] != string.Join(",", t.KeyMembers.Select(k => k.Name))).Select(t => t.Name).OrderBy(n => n).ToList();
+                // Keyless tables (EF needs a key): the stored-value ledger and rebates have several rows per flow, a serial number may stand twice (the bad-serial report).
+                Assert.Equal(new[] { "t_im_item_sn", "t_rm_vip_rebate", "t_rm_vip_savelist" }, differ);
+            }
         }
 
         [Fact]

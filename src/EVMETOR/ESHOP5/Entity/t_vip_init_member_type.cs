@@ -5,8 +5,8 @@ namespace EVMETOR.ESHOP5.Entity
 {
     public class t_vip_init_member_type
     {
-        [Key]
         public string type_id { get; set; }
+        [Key]
         public string branch_no { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }

@@ -174,26 +174,6 @@ namespace EVMETOR.ESHOP5.Application.Core
             return lines;
         }
 
-        /// <summary>Lines without an item name take the item's name, own code, size and unit where they have none.</summary>
-        protected void FillItemDescriptions(List<TDetailDTO> lines)
-        {
-            List<string> itemNos = lines.Where(l => string.IsNullOrEmpty(l.item_name)).Select(l => l.item_no).Distinct().ToList();
-            if (itemNos.Count == 0)
-                return;
-            var items = Repository.t_bd_item_info.Where(i => itemNos.Contains(i.item_no))
-                .Select(i => new { i.item_no, i.item_name, i.item_subno, i.item_size, i.unit_no }).ToList();
-            foreach (TDetailDTO line in lines.Where(l => string.IsNullOrEmpty(l.item_name)))
-            {
-                var item = items.FirstOrDefault(i => i.item_no == line.item_no);
-                if (item == null)
-                    continue;
-                line.item_name = item.item_name;
-                line.item_subno = line.item_subno ?? item.item_subno;
-                line.item_size = line.item_size ?? item.item_size;
-                line.unit_no = line.unit_no ?? item.unit_no;
-            }
-        }
-
         #endregion
 
         #region 单号选择

@@ -660,6 +660,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             if (pageSize.HasValue && pageSize.Value <= 0)
                 throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
             List<TDetailDTO> details = GetDetailDTO(GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total)) ?? new List<TDetailDTO>();
+            FillItemDescriptions(details);
             return OrderByDetailDTOList(details)(sort)(asc);
         }
 
@@ -668,7 +669,33 @@ namespace EVMETOR.ESHOP5.Application.Core
         {
             if (sheetNos == null)
                 throw new ArgumentNullException("sheetNos");
-            return GetDetailDTO(GetInnerDetails(sheetNos)) ?? new List<TDetailDTO>();
+            List<TDetailDTO> details = GetDetailDTO(GetInnerDetails(sheetNos)) ?? new List<TDetailDTO>();
+            FillItemDescriptions(details);
+            return details;
+        }
+
+        /// <summary>
+        /// Item lines (BaseBusinessDetailDTO) without an item name take the item's name, own code, size and unit
+        /// where they have none; lines that carry a name keep theirs.
+        /// </summary>
+        protected void FillItemDescriptions(List<TDetailDTO> lines)
+        {
+            List<BaseBusinessDetailDTO> unnamed = lines.OfType<BaseBusinessDetailDTO>().Where(l => string.IsNullOrEmpty(l.item_name)).ToList();
+            List<string> itemNos = unnamed.Select(l => l.item_no).Distinct().ToList();
+            if (itemNos.Count == 0)
+                return;
+            var items = Repository.t_bd_item_info.Where(i => itemNos.Contains(i.item_no))
+                .Select(i => new { i.item_no, i.item_name, i.item_subno, i.item_size, i.unit_no }).ToList();
+            foreach (BaseBusinessDetailDTO line in unnamed)
+            {
+                var item = items.FirstOrDefault(i => i.item_no == line.item_no);
+                if (item == null)
+                    continue;
+                line.item_name = item.item_name;
+                line.item_subno = line.item_subno ?? item.item_subno;
+                line.item_size = line.item_size ?? item.item_size;
+                line.unit_no = line.unit_no ?? item.unit_no;
+            }
         }
 
         /// <summary>取一张单据的全部明细。</summary>

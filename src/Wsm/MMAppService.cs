@@ -680,6 +680,75 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         #region 取得订奶单明细
 
+        /// <summary>
+        /// 拼接会员订单明细表和订奶扩展表数据为订奶表数据
+        /// </summary>
+        /// <param name="details">会员录单明细数据</param>
+        /// <param name="extensionDetails">订奶扩展表数据</param>
+        /// <param name="warehouseNo">库存</param>
+        /// <returns>订奶表数据</returns>
+        private List<MMDetailDTO> BindDetailDtos(IQueryable<t_wm_sheet_detail> details, IQueryable<t_wm_sheet_detail_extension> extensionDetails, string warehouseNo)
+        {
+            List<MMDetailDTO> result = new List<MMDetailDTO>();
+
+            // Both queries are run once into memory so the per-row lookup below does not go back
+            // to the database.
+            var detailList = details.ToList();
+            var extensionDetailList = extensionDetails.ToList();
+
+            detailList.ForEach(u =>
+            {
+                // Only detail rows that have a matching extension row (same flow_id) are returned;
+                // a detail without customer and delivery data is dropped from the result, and on
+                // duplicates the first extension row is used.
+                var extensionDetail = extensionDetailList.FirstOrDefault(n => n.flow_id == u.flow_id);
+                if (extensionDetail == null)
+                    return;
+
+                result.Add(new MMDetailDTO
+                {
+                    DeliveryTime = extensionDetail.delivery_time,
+                    DeliveryTimeName = extensionDetail.delivery_time_name,
+
+                    plan_id = extensionDetail.plan_id.GetValueOrDefault(),
+                    CardId = extensionDetail.vip_card_id,
+                    VipName = extensionDetail.vip_name,
+                    VipAddress = extensionDetail.vip_address,
+                    AreaId = extensionDetail.area_id,
+                    AreaName = extensionDetail.area_name,
+
+                    valid_date = u.valid_date,
+                    valid_price = u.valid_price,
+                    sale_price = u.sale_price,
+                    send_qty = u.send_qty,
+                    cost_price = u.cost_price,
+                    num1 = u.num1,
+                    orgi_price = u.orgi_price,
+                    produce_date = u.produce_date,
+                    item_barcode = u.item_barcode,
+                    package_ratio = (int?)u.package_ratio,
+
+                    item_no = u.item_no,
+                    tax = u.tax,
+                    large_qty = u.large_qty,
+                    real_qty = u.real_qty,
+                    sub_amt = u.sub_amt,
+                    memo = u.memo,
+                    flow_id = u.flow_id,
+                    row_id = u.row_id
+                });
+            });
+
+
+            //获取配送时间点集合
+            CompleteItemInfo(ref result);
+
+            //填充库存
+            CompleteItemStock(ref result, warehouseNo);
+
+            //返回
+            return result;
+        }
 
 
         /// <summary>

@@ -27,9 +27,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 List<string> lstItemNo = new List<string>();
                 ret.ForEach(dto =>
                     {
-                        // Only lines without a com_price have their price looked up, and each item
-                        // number is requested once.
-                        if (dto.item_no != null && !lstItemNo.Contains(dto.item_no) && dto.com_price == null )
+                        // Each item number is requested once.
+                        if (dto.item_no != null && !lstItemNo.Contains(dto.item_no))
                         {
                             lstItemNo.Add(dto.item_no);
                         }

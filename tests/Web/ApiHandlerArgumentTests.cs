@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using EVMETOR.ESHOP5.Tests.Adm;
 using EVMETOR.ESHOP5.Tests.Rtm;
 using EVMETOR.ESHOP5.Tests.Stm;
 using Newtonsoft.Json.Linq;
@@ -103,10 +104,7 @@ namespace EVMETOR.ESHOP5.Tests.Web
 
         private JObject Call(string path, string json)
         {
-            string answer;
-            HttpStatusCode status = _web.Post("api/" + path, json, out answer);
-            Assert.True(status == HttpStatusCode.OK, path + ": " + answer);
-            return JObject.Parse(answer);
+            return Api.Call(_web, path, JObject.Parse(json));
         }
     }
 }

@@ -4,7 +4,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
+using EVMETOR.ESHOP5.Tests.Adm;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -74,10 +74,7 @@ namespace EVMETOR.ESHOP5.Tests.Wsm
 
         private JObject Call(string service, string method, JObject args)
         {
-            string answer;
-            HttpStatusCode status = _web.Post("api/Wsm/" + service + "AppService/" + method, args.ToString(), out answer, "1001", Branch);
-            Assert.True(status == HttpStatusCode.OK, service + "." + method + ": " + answer);
-            return JObject.Parse(answer);
+            return Api.Call(_web, "Wsm/" + service + "AppService/" + method, args, "1001", Branch);
         }
     }
 }

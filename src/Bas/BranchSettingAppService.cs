@@ -49,6 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             string branchNo = string.Empty;
 
             StringBuilder str = new StringBuilder();
+            Dictionary<string, string> combItemsByBranch = new Dictionary<string, string>();
 
             foreach (BranchSettingItemDto its in itemNos)
             {
@@ -63,6 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     if (combine_sta == "4")
                     {
                         str.Append(its.item_no + ",");
+                        combItemsByBranch[branchNo] = (combItemsByBranch.ContainsKey(branchNo) ? combItemsByBranch[branchNo] : "") + its.item_no + ",";
                     }
                 }
                 items += its.item_no + "/" + its.branch_no + "/";
@@ -79,7 +81,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 {
                     if (str.Length > 0)
                     {
-                        _sio.UpdateCombineItemSaleFlag(branchNo, str.ToString().TrimEnd(','), "1", "0");
+                        foreach (var kv in combItemsByBranch)
+                        {
+                            _sio.UpdateCombineItemSaleFlag(kv.Key, kv.Value.TrimEnd(','), "1", "0");
+                        }
                     }
                     err = "商品停售成功！";
                     return true;
@@ -99,6 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             string items = string.Empty;
             string branchNo = string.Empty;
             StringBuilder str = new StringBuilder();
+            Dictionary<string, string> combItemsByBranch = new Dictionary<string, string>();
             foreach (BranchSettingItemDto its in itemNos)
             {
                 if (its.sale_flag != "0")
@@ -113,6 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     if (combine_sta == "4")
                     {
                         str.Append(its.item_no + ",");
+                        combItemsByBranch[branchNo] = (combItemsByBranch.ContainsKey(branchNo) ? combItemsByBranch[branchNo] : "") + its.item_no + ",";
                     }
                 }
                 items += its.item_no + "/" + its.branch_no + "/";
@@ -130,7 +137,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 {
                     if (str.Length > 0)
                     {
-                        _sio.UpdateCombineItemSaleFlag(branchNo, str.ToString().TrimEnd(','), "3", "0");
+                        foreach (var kv in combItemsByBranch)
+                        {
+                            _sio.UpdateCombineItemSaleFlag(kv.Key, kv.Value.TrimEnd(','), "3", "0");
+                        }
                     }
                     err = "商品停购成功！";
                     return true;
@@ -153,6 +163,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             string err2 = string.Empty;
             string err3 = string.Empty;
             StringBuilder str = new StringBuilder();
+            Dictionary<string, string> combItemsByBranch = new Dictionary<string, string>();
             string branchNo = string.Empty;
             string itemNo = string.Empty;
             string ItemNos = string.Empty;
@@ -179,6 +190,14 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         }
                         else
                         {
+                            //检查是否存在成分商品
+                            string ser = itemElementBll.itemCombExists(itemNo);
+                            if (!string.IsNullOrEmpty(ser))
+                            {
+                                err3 = err3 + "货号：" + itemNo + "/";
+                                continue;
+                            }
+
                             DataTable da = _BDItemInfoBll.GetItemInfoByItem(itemNo);
                             if (da.Rows.Count > 0)
                             {
@@ -187,15 +206,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                                 if (combine_sta == "4")
                                 {
                                     str.Append(itemNo + ",");
+                                    combItemsByBranch[branchNo] = (combItemsByBranch.ContainsKey(branchNo) ? combItemsByBranch[branchNo] : "") + itemNo + ",";
                                 }
-                            }
-
-                            //检查是否存在成分商品
-                            string ser = itemElementBll.itemCombExists(itemNo);
-                            if (!string.IsNullOrEmpty(ser))
-                            {
-                                err3 = err3 + "货号：" + itemNo + "/";
-                                continue;
                             }
 
                             ItemNos = ItemNos + itemNo + ",";
@@ -232,7 +244,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 {
                     if (str.Length > 0)
                     {
-                        _sio.UpdateCombineItemSaleFlag(branchNo, str.ToString().TrimEnd(','), "2", "0");
+                        foreach (var kv in combItemsByBranch)
+                        {
+                            _sio.UpdateCombineItemSaleFlag(kv.Key, kv.Value.TrimEnd(','), "2", "0");
+                        }
                     }
                     if (err2.Length > 1)
                     {

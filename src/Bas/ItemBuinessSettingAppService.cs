@@ -119,6 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                    catch (Exception ex)
                    {
                        transaction.Rollback();
+                       flag = false;
                    }
                }
             }
@@ -173,6 +174,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     catch (Exception ex)
                     {
                         transaction.Rollback();
+                        flag = false;
                     }
                 }
                  

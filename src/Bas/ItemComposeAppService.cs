@@ -10,10 +10,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
 {
     public class ItemComposeAppService
     {
-        private static readonly EvmetorRepository _collection = new EvmetorRepository();
-
         public IEnumerable<object> QueryOrders(string item_no)
         {
+            using (var _collection = new EvmetorRepository())
+            {
             // Only states 1 to 4 count as combined products. Other rows are never returned.
             var searchState = new string[] { "1", "2", "3", "4" };
             var queryable = _collection.t_bd_item_info.Where(x => searchState.Contains(x.combine_sta));
@@ -44,16 +44,20 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 item_rem = joined.x.item_rem,
                 hav_sub = (_collection.t_bd_item_combsplit.Count(y => y.comb_item_no == joined.x.item_no) > 0) ? "是" : "否"
             });
-            // The query runs when the caller enumerates it, not here.
-            return message;
+            // The query runs here, before the context is released.
+            return message.ToList();
+            }
         }
 
         public IEnumerable<string> QueryItems(string[] item_nos)
         {
+            using (var _collection = new EvmetorRepository())
+            {
             var searchState = new string[] { "1", "2", "3", "4" };
             // Returns only the given codes that are combined products.
             var message = _collection.t_bd_item_info.Where(x => searchState.Contains(x.combine_sta) && item_nos.Contains(x.item_no)).ToList().Select(x => x.item_no);
             return message;
+            }
         }
     }
 }

@@ -248,9 +248,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             if (dtoRs != null && dtoRs.Count > 0)
             {
-                // total is the number of rows in the returned list, so with paging it is at most
-                // pageSize.
-                total = dtoRs.Count;
+                // With paging, total is the number of all matching rows; otherwise it is the number
+                // of rows in the returned list.
+                total = pageIndex.HasValue && pageSize.HasValue ? distinctItems.Count() : dtoRs.Count;
                 result.AddRange(dtoRs);
             }
             return result;

@@ -126,10 +126,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                        sys_var_value = "vip_price";
                     }
                 }
-                else
+                else if (systemId == "vip_price_show")
                 {
-                    // When no row matches, the inserted row always uses the id vip_price_show
-                    // whatever systemId was asked for, and "vip_price" is returned either way.
+                    // When the vip_price_show row is missing, it is inserted with "vip_price",
+                    // which is returned; any other missing id returns an empty string.
                     string sqlStr = null;
 
                     sqlStr = "Insert into t_sys_system (sys_var_id, sys_var_value,sys_var_name) values ('vip_price_show', 'vip_price','')";

@@ -886,7 +886,7 @@ WHERE oper_date = CONVERT(varchar(10),getdate(),121)";
             string sql = string.Format(@"select isnull(sum(amt),0) amt from
                             (
                             select isnull(sum(isnull(pos_amt,0)- isnull(pos_ret_amt,0)),0) amt,oper_date from t_da_jxc_daysum with(nolock)
-                            where MONTH(oper_date)=MONTH(GETDATE())
+                            where YEAR(oper_date)=YEAR(GETDATE()) and MONTH(oper_date)=MONTH(GETDATE())
                             group by oper_date
                             ) t where DAY(oper_date) between {0} and {1}", d1, d2);
             return _rep.Database.SqlQuery<decimal>(sql).ToList().FirstOrDefault();
@@ -897,7 +897,7 @@ WHERE oper_date = CONVERT(varchar(10),getdate(),121)";
             string sql = string.Format(@"select isnull(sum(amt),0) amt from
                             (
                             select isnull(sum(isnull(cost_amt,0)),0) amt,oper_date from t_im_branch_stock with(nolock)
-                            where MONTH(oper_date)=MONTH(GETDATE())
+                            where YEAR(oper_date)=YEAR(GETDATE()) and MONTH(oper_date)=MONTH(GETDATE())
                             group by oper_date
                             ) t where DAY(oper_date) between {0} and {1}", d1, d2);
             return _rep.Database.SqlQuery<decimal>(sql).ToList().FirstOrDefault();
@@ -921,9 +921,8 @@ order by b.col";
             {
                 listmonth[i] = Math.Round(listmonth[i], 2, MidpointRounding.AwayFromZero);
             }
-            // SaleAmtByMonth holds the same list instance, so the RemoveAt below also drops
-            // December from it.
-            dto.SaleAmtByMonth = listmonth;
+            // SaleAmtByMonth holds its own copy, so the RemoveAt below leaves December in it.
+            dto.SaleAmtByMonth = new List<decimal>(listmonth);
 
             // Only last December is read here. Put in front of January to November, it gives each
             // month its previous month at the same index.
@@ -941,12 +940,12 @@ where oper_date LIKE convert(varchar(4),DATEADD(YEAR,-1,GETDATE()),120) + '-12%'
             dto.SaleAmtByOldMonth = listoldmonth;
 
             List<decimal> listratio = new List<decimal>();
-            for (int i = 0; i < listmonth.Count; i++)
+            for (int i = 0; i < dto.SaleAmtByMonth.Count; i++)
             {
                 // Month over previous month, with 1 as the divisor when the previous month is
                 // zero. Example: February 1200 against January 1000 gives 1.20; against 0 it gives
                 // 1200.00.
-                listratio.Add(Math.Round(listmonth[i] / (listoldmonth[i] == 0 ? 1 : listoldmonth[i]), 2, MidpointRounding.AwayFromZero));
+                listratio.Add(Math.Round(dto.SaleAmtByMonth[i] / (listoldmonth[i] == 0 ? 1 : listoldmonth[i]), 2, MidpointRounding.AwayFromZero));
             }
             dto.SaleChainRatio = listratio;
         }
@@ -1566,7 +1565,7 @@ where oper_date LIKE convert(varchar(4),DATEADD(YEAR,-1,GETDATE()),120) + '-12%'
             StringBuilder sww = new StringBuilder();
             sww.Append("select ROW_NUMBER() OVER (ORDER BY a.SaleAmount desc) AS No,b.sale_name as SalesManName,a.SaleAmount");
             sww.Append(string.Format(" from(select top({0}) sale_id,sum(pos_amt) as SaleAmount from t_da_saleman_daysum",top));
-            sww.Append(" where 1=1  AND oper_date >= CONVERT(nvarchar(10),GETDATE(),121) group by sale_id");
+            sww.Append(" where 1=1  AND oper_date >= CONVERT(nvarchar(10),GETDATE(),121) group by sale_id order by sum(pos_amt) desc");
             sww.Append(")a left join t_rm_saleman b on b.sale_id = a.sale_id");
             string sql = sww.ToString();
             try

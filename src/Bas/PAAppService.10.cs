@@ -92,6 +92,11 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         if (!SaveUpdate(master, orgDetails, addedDetails, deletedDetails, updateDetails, operId, branchNo, ref err)) return null;
                         if (!AfterUpdateSave(master, orgDetails, addedDetails, deletedDetails, updateDetails, operId, branchNo, ref err)) return null;
                         // 价格分部重新维护
+                        if (string.IsNullOrEmpty(mstDTO.branch_list))
+                        {
+                            err = "分店列表不能为空！";
+                            return null;
+                        }
                         var tmpbranchs = Repository.t_pc_price_auto_branch.Where(t => t.sheet_no == master.sheet_no).ToList();
                         // Branch rows are replaced wholesale: every existing row for the sheet is
                         // removed, then rebuilt from branch_list.

@@ -102,9 +102,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             var t_bd_item_info = this.Repository.t_bd_item_info.Where(x => itemNos.Contains(x.item_no));
             // When branch_no does not begin with "0000", only items whose branch_price flag is "1"
-            // are loaded. branch_no must be at least four characters long here, or Substring
-            // throws.
-            if (branch_no.Substring(0, 4) != "0000")
+            // are loaded. A blank branch_no (all branches) loads every item, as the head office does.
+            if (!string.IsNullOrWhiteSpace(branch_no) && !branch_no.StartsWith("0000", StringComparison.Ordinal))
             {
                 t_bd_item_info = t_bd_item_info.Where(x => x.branch_price == "1");
             }
@@ -149,7 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var dbBranchPriceData = t_pc_branch_price.ToList();
 
             var t_bd_item_info = this.Repository.t_bd_item_info.Where(x => itemNos.Contains(x.item_no));
-            if (branch_no.Substring(0, 4) != "0000")
+            if (!string.IsNullOrWhiteSpace(branch_no) && !branch_no.StartsWith("0000", StringComparison.Ordinal))
             {
                 t_bd_item_info = t_bd_item_info.Where(x => x.branch_price == "1");
             }

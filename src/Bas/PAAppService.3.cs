@@ -147,7 +147,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     var sd = Repository.t_pc_branch_price.FirstOrDefault(x => x.branch_no == branch_no && x.item_no == detailDto.item_no);
                     if (sd == null)
                     {
-                        sd = new t_pc_branch_price();
+                        sd = new t_pc_branch_price { branch_no = branch_no, item_no = detailDto.item_no };
                         Repository.t_pc_branch_price.Add(sd);
                     }
                     Mapper(detailDto, sd);

@@ -57,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         else
                         {
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            q = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            q = q.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -105,7 +105,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         apply_branch_name = l2.branch_name
                     });
                 if (pageIndex.HasValue && pageSize.HasValue)
+                {
+                    total = matchedItems.Count();
                     matchedItems = matchedItems.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
+                }
                 return matchedItems.ToList();
         }
     }

@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         else
                         {
                             var grant = this.Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            entries = this.Repository.t_bd_branch_info.Where(e => grant.Contains(e.branch_header.Substring(0, 4)) || grant.Contains(e.branch_no.Substring(0, 4)));
+                            entries = entries.Where(e => grant.Contains(e.branch_header.Substring(0, 4)) || grant.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -132,6 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                           apply_branch_name = l1.branch_name,
                       };
 
+            total = all.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // Pages are 1-based: pageIndex 3 with pageSize 20 skips 40 rows and takes 20.

@@ -211,10 +211,12 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
                         //检查DataTable是否包含此列 
                         object value = dr[tempName];
-                        // DBNull is passed to SetValue unchanged, and a non-convertible cell makes
-                        // ChangeType throw. Either one aborts the whole import.
+                        // DBNull is set as null, and a non-convertible cell makes
+                        // ChangeType throw, which aborts the whole import.
                         if (value != DBNull.Value)
                             value = Convert.ChangeType(value, pi.PropertyType);
+                        else
+                            value = null;
                         //根据指定的属性为对象进行复制 
                         pi.SetValue(itemImport, value, null);
                     }
@@ -647,11 +649,11 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 // Exact match compares the barcode with "=". The other branch uses LIKE, and
                 // @item_no is then wrapped in "%" below. popPageSize is formatted into the SQL as
                 // an int, so it caps the candidate rows.
-                sql.AppendFormat(" INNER JOIN\r\n\t(select top {0} i.item_no from t_bd_item_info i with(nolock) left JOIN t_pc_branch_price AS pcb with(nolock) ON pcb.branch_no=@branch_no1 AND pcb.item_no=i.item_no\r\n where pcb.sale_flag<>'2' and (i.item_no LIKE @item_no  OR i.item_subno LIKE @item_no  OR\r\n i.item_supcust LIKE @item_no OR i.item_rem LIKE @item_no OR i.item_name LIKE @item_no or\r\n i.item_no in (select item_no from t_bd_item_barcode where item_barcode = @item_no )) and 1=1  ", popPageSize);
+                sql.AppendFormat(" INNER JOIN\r\n\t(select top {0} i.item_no from t_bd_item_info i with(nolock) left JOIN t_pc_branch_price AS pcb with(nolock) ON pcb.branch_no=@branch_no1 AND pcb.item_no=i.item_no\r\n where (pcb.sale_flag IS NULL OR pcb.sale_flag<>'2') and (i.item_no LIKE @item_no  OR i.item_subno LIKE @item_no  OR\r\n i.item_supcust LIKE @item_no OR i.item_rem LIKE @item_no OR i.item_name LIKE @item_no or\r\n i.item_no in (select item_no from t_bd_item_barcode where item_barcode = @item_no )) and 1=1  ", popPageSize);
             }
             else
             {
-                sql.AppendFormat(" INNER JOIN\r\n\t(select top {0} i.item_no from t_bd_item_info i with(nolock) left JOIN t_pc_branch_price AS pcb with(nolock) ON pcb.branch_no=@branch_no1 AND pcb.item_no=i.item_no\r\n where pcb.sale_flag<>'2' and (i.item_no LIKE @item_no  OR i.item_subno LIKE @item_no  OR\r\n i.item_supcust LIKE @item_no OR i.item_rem LIKE @item_no OR i.item_name LIKE @item_no or\r\n i.item_no in (select item_no from t_bd_item_barcode where item_barcode like @item_no )) and 1=1  ", popPageSize);
+                sql.AppendFormat(" INNER JOIN\r\n\t(select top {0} i.item_no from t_bd_item_info i with(nolock) left JOIN t_pc_branch_price AS pcb with(nolock) ON pcb.branch_no=@branch_no1 AND pcb.item_no=i.item_no\r\n where (pcb.sale_flag IS NULL OR pcb.sale_flag<>'2') and (i.item_no LIKE @item_no  OR i.item_subno LIKE @item_no  OR\r\n i.item_supcust LIKE @item_no OR i.item_rem LIKE @item_no OR i.item_name LIKE @item_no or\r\n i.item_no in (select item_no from t_bd_item_barcode where item_barcode like @item_no )) and 1=1  ", popPageSize);
             }
             // For any stock outside "0000", only items whose branch_price is '1' are offered. An
             // area login at "0000" also accepts every item when head office belongs to the

@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
             else
             {
-                if (branch_no.Substring(0, 4) != "0000")
+                if (!string.IsNullOrWhiteSpace(branch_no) && branch_no.Substring(0, 4) != "0000")
                     itemInfos = itemInfos.Where(x => x.branch_price == "1");
             }
 

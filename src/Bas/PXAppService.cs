@@ -160,6 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 {
                     if (col.source == mapItemNo.source) return;
                     columns.Add(col.dest);
+                    if (importRow == null) return;
                     object value = importRow[col.source];
                     // Properties are set by reflection, matching the mapped destination name. A
                     // nullable property is converted to its underlying type, and other generic
@@ -836,7 +837,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
 
             //未停用才能参加调价
-            itemWhereSql.Append(" where pc.sale_flag<>'2' ) as t ");
+            itemWhereSql.Append(" where (pc.sale_flag IS NULL OR pc.sale_flag<>'2') ) as t ");
 
 
             // Column aliases in the SQL above must match the property names of

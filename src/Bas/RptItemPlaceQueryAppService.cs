@@ -91,10 +91,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
             strSql.Append(" AND b.item_no NOT IN ( ");
             strSql.Append(" SELECT DISTINCT comb_item_no FROM t_bd_item_bom_detail ");
             strSql.Append(" ) ");
-            strSql.Append(" GROUP BY b.item_clsno,c.item_clsname,b.item_no,b.item_name,b.unit_no,b.price,b.base_price, b.sale_price ");
             strSql.Append(" {0}");
+            strSql.Append(" GROUP BY b.item_clsno,c.item_clsname,b.item_no,b.item_name,b.unit_no,b.price,b.base_price, b.sale_price ");
 
-            string strCon = strCondition.Length > 0 ? string.Format("where 1=1 {0}", strCondition.ToString()) : "";
+            string strCon = strCondition.Length > 0 ? strCondition.ToString() : "";
 
             string sqlStr = string.Format(strSql.ToString(), strCon);//执行SQL字符串
 
@@ -148,10 +148,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 strSql.Append(" AND b.item_no NOT IN ( ");
                 strSql.Append(" SELECT DISTINCT comb_item_no FROM t_bd_item_bom_detail ");
                 strSql.Append(" ) ");
-                strSql.Append(" GROUP BY b.item_clsno,c.item_clsname,b.item_no,b.item_name,b.unit_no,b.price,b.base_price, b.sale_price ");
                 strSql.Append(" {0}");
+                strSql.Append(" GROUP BY b.item_clsno,c.item_clsname,b.item_no,b.item_name,b.unit_no,b.price,b.base_price, b.sale_price ");
 
-                string strCon = strCondition.Length > 0 ? string.Format("where 1=1 {0}", strCondition.ToString()) : "";
+                string strCon = strCondition.Length > 0 ? strCondition.ToString() : "";
 
                 string sqlStr = string.Format(strSql.ToString(), strCon);//执行SQL字符串
 
@@ -291,7 +291,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             //调整排序
             string defaultSortCol = defaultSort;    //默认排序列
-            if (!string.IsNullOrEmpty(sort)) defaultSortCol = sort;
+            if (!string.IsNullOrEmpty(sort) && System.Text.RegularExpressions.Regex.IsMatch(sort, @"^[A-Za-z0-9_\.]+$")) defaultSortCol = sort;
                        
             //查询获取数据
             var sql = string.Format("WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5}",

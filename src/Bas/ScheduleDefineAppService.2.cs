@@ -101,15 +101,27 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     {
                         return false;
                     }
-                    //先删除这个基础数据班次所有班次明细
-                    List<t_bd_class_time> oldTimes = Repository.t_bd_class_time.Where(e => e.flow_id == classinfo.flow_id).ToList();
-                    oldTimes.ForEach(e => Repository.Remove(e));
-                    Repository.SaveChanges();
-                    Repository.Update(classinfo);
-                    
-                    times.ForEach(e => e.flow_id=classinfo.flow_id);
-                    Repository.Add(times);
-                    Repository.SaveChanges();
+                    using (var tx = Repository.Database.BeginTransaction())
+                    {
+                        try
+                        {
+                            //先删除这个基础数据班次所有班次明细
+                            List<t_bd_class_time> oldTimes = Repository.t_bd_class_time.Where(e => e.flow_id == classinfo.flow_id).ToList();
+                            oldTimes.ForEach(e => Repository.Remove(e));
+                            Repository.SaveChanges();
+                            Repository.Update(classinfo);
+                            
+                            times.ForEach(e => e.flow_id=classinfo.flow_id);
+                            Repository.Add(times);
+                            Repository.SaveChanges();
+                            tx.Commit();
+                        }
+                        catch (Exception ex)
+                        {
+                            tx.Rollback();
+                            throw ex;
+                        }
+                    }
                 }
                 return true;
             }
@@ -230,9 +242,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
         /// <returns></returns>
         private bool BeforeScheduleSetting(t_bd_technician_classes tc,ref string err)
         {
-            // The resignation check runs only for a plan with a positive flow_id. A technician
+            // The resignation check runs for every plan, new or existing. A technician
             // with no info row passes.
-            if (tc.flow_id > 0)
             {
                 t_bd_technician_info info = Repository.t_bd_technician_info.FirstOrDefault(e => e.technician_no == tc.technician_no);
                 if (info != null)

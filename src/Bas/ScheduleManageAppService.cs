@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             SqlParameter[] paras = new SqlParameter[]
             {
-                new SqlParameter("@branch_no",System.Data.SqlDbType.VarChar,6)
+                new SqlParameter("@branch_no",System.Data.SqlDbType.VarChar,8)
             };
 
             paras[0].Value = branchNo;
@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             sbr.Append(" SELECT info.technician_no,info.technician_name,");
             sbr.Append(" tc.flow_id,tc.cla_date,tc.class_id,tc.cla_week,tc.time_stamp,class_name=ISNULL(clas.class_name,'')");
             sbr.Append(" FROM (SELECT * FROM dbo.t_bd_technician_info WHERE job='1') info");
-            sbr.Append(" LEFT JOIN dbo.t_bd_technician_cla tc ON info.technician_no=tc.technician_no");
+            sbr.Append(" LEFT JOIN dbo.t_bd_technician_cla tc ON info.technician_no=tc.technician_no AND tc.cla_week=@cla_week");
             sbr.Append(" LEFT join dbo.t_bd_base_classes clas ON tc.class_id=clas.flow_id");
             sbr.Append(" WHERE ");
             sbr.Append(" (info.branch_no =@branch_no or info.branch_no='ALL') ");
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             SqlParameter[] paras = new SqlParameter[]
             {
-                new SqlParameter("@branch_no",System.Data.SqlDbType.VarChar,6),
+                new SqlParameter("@branch_no",System.Data.SqlDbType.VarChar,8),
                 new SqlParameter("@cla_week",System.Data.SqlDbType.VarChar,6)
             };
 

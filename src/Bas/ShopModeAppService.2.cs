@@ -122,6 +122,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         // Only menus the role has no grant for come back, so running this again
                         // does not add duplicate rows.
                         List<t_sys_role_grant> role_grant = GetRightByRoleAndMoudle(role_id);
+                        List<string> existing_menu_ids = Repository.t_sys_role_grant.Where(g => g.role_id == role_id).Select(g => g.menu_id).ToList();
+                        role_grant = role_grant.Where(p => !existing_menu_ids.Contains(p.menu_id)).ToList();
                         role_grant.ForEach(p => p.grant0 = "1");
                         if (role_grant.Count > 0)
                         {

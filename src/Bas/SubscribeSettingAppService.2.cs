@@ -336,17 +336,14 @@ namespace EVMETOR.ESHOP5.Application.Bas
                                 newTimes[i].flow_id = flowId;
                                 Repository.Add<t_bd_appointment_time>(newTimes[i]);
                                 Repository.SaveChanges();
-                                // Weekdays are paired with slots by list position, so newWeeks[i]
-                                // is taken to belong to newTimes[i].
-                                newWeeks[i].time_no = newTimes[i].time_no;
-                                Repository.Add<t_bd_appointment_week>(newWeeks[i]);
+                                // timejoin[i] holds the weekday joined to slot i by its reference
+                                // time_no; the copy gets a new week row (time_no is part of the
+                                // key of the loaded rows, so they cannot be re-pointed).
+                                Repository.Add<t_bd_appointment_week>(new t_bd_appointment_week { time_no = newTimes[i].time_no, week_no = timejoin[i].week_no, week_val = timejoin[i].week_val });
                                 Repository.SaveChanges();
                             }
-                            newservices.ForEach(ep =>
-                            {
-                                ep.flow_id = flowId;
-                            });
-                            Repository.Add<t_bd_appointment_service>(newservices);
+                            // New service rows too: flow_id is part of the key of the loaded rows.
+                            Repository.Add<t_bd_appointment_service>(newservices.Select(ep => new t_bd_appointment_service { flow_id = flowId, service_id = ep.service_id, branch_no = ep.branch_no, flow_no = ep.flow_no }).ToList());
                             Repository.SaveChanges();
                         });
                     }

@@ -315,8 +315,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
             Repository.Remove(oldWeeks);
             Repository.SaveChanges();
 
-            // This result is never removed, so existing services are kept alongside the new ones.
-            List<Entity.t_bd_appointment_service> oldServices = Repository.Find<Entity.t_bd_appointment_service>(e => e.branch_no == setDTO.branch_no && e.flow_id == setDTO.flow_id).ToList();
+            // The existing services of this set are removed before the new ones are added.
+            List<Entity.t_bd_appointment_service> oldServices = Repository.Find<Entity.t_bd_appointment_service>(e => e.flow_id == setDTO.flow_id).ToList();
+            Repository.Remove(oldServices);
+            Repository.SaveChanges();
 
             List<Entity.t_bd_appointment_time> newTimes = CreateTimeEntity(0, setDTO.times);
             List<Entity.t_bd_appointment_week> newWeeks = CreateWeekEntity(setDTO.times);
@@ -344,8 +346,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 });
 
 
-                // The new services are added and saved here, and then the same list is added again
-                // after the loop.
+                // The new services are added and saved here, once.
                 newservices.ForEach(e => e.flow_id = setDTO.flow_id);
                 Repository.Add(newservices);
                 Repository.SaveChanges();
@@ -360,8 +361,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     Repository.Add(newWeeks[n]);
                     Repository.SaveChanges();
                 }
-                Repository.Add(newservices);
-                Repository.SaveChanges();
             }
 
             // The DTO's times are replaced by the joined list, which was built before saving and
@@ -397,7 +396,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             Repository.SaveChanges();
 
             //删除服务类型
-            List<Entity.t_bd_appointment_service> oldServices = Repository.Find<Entity.t_bd_appointment_service>(e => e.branch_no == setDTO.branch_no).ToList();
+            List<Entity.t_bd_appointment_service> oldServices = Repository.Find<Entity.t_bd_appointment_service>(e => e.flow_id == set.flow_id).ToList();
             Repository.Remove(oldServices);
             Repository.SaveChanges();
         }

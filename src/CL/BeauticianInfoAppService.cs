@@ -149,6 +149,8 @@ namespace EVMETOR.ESHOP5.Application.CL
                 return new Result<BeauticianInfoDTO>(StateCode.Failt, string.Format(Message.ArgNull, "beauticianNo"));
             // The code is trimmed before the key lookup.
             var type = _evmetorRepository.t_cl_beautician_info.Find(beauticianNo.Trim());
+            if (type == null)
+                return new Result(StateCode.Failt, "没有此技师编码，删除失败。");
             _evmetorRepository.t_cl_beautician_info.Remove(type);
             var flag = _evmetorRepository.SaveChanges() > 0;
             var msg = flag ? "技师信息已成功删除。" : "技师信息删除失败。";
@@ -179,7 +181,7 @@ namespace EVMETOR.ESHOP5.Application.CL
                 beautician_name = dto.beautician_name,
                 type_no = dto.type_no,
                 branch_no = dto.branch_no,
-                status = dto.status,
+                status = dto.status == "启用" ? "0" : dto.status,
                 memo = dto.memo
             };
         }

@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.CL
 
             return new Result<BeauticianTypeDTO>
             {
-                Data = ToDto(beauticiantype)
+                Data = beauticiantype == null ? null : ToDto(beauticiantype)
             };
         }
 
@@ -167,6 +167,7 @@ namespace EVMETOR.ESHOP5.Application.CL
             if (_evmetorRepository.t_cl_beautician_info.Any(info => info.type_no == typeNo.Trim())) return new Result(StateCode.ArgumentNotValid,"该技师类型下存在技师信息，不允许删除。");
 
             var entity = _evmetorRepository.t_cl_beautician_type.Find(typeNo.Trim());
+            if (entity == null) return new Result(StateCode.ArgumentNotValid, "没有此类型编码，删除失败。");
             _evmetorRepository.t_cl_beautician_type.Remove(entity);
             var result = _evmetorRepository.SaveChanges() > 0;
 

@@ -34,6 +34,7 @@ namespace EVMETOR.ESHOP5.Application.CL
             // Find looks up by key and checks entities already tracked by this context before
             // querying.
             var data = _evmetorRepository.t_cl_service_type.Find(typeNo);
+            if (data == null) return new Result<ServiceTypeDTO>(StateCode.Failure, "没有此类型编码。");
             var rt = new Result<ServiceTypeDTO>
             {
                 Data = ToDto(data)
@@ -142,6 +143,7 @@ namespace EVMETOR.ESHOP5.Application.CL
             // is trimmed for both lookup and removal.
             if (_evmetorRepository.t_cl_beautician_info.Any(info => info.type_no == iqo.typeNo.Trim())) return new Result(StateCode.Failure, "该服务类型下存在服务项目信息，不允许删除。");
             var entity = _evmetorRepository.t_cl_service_type.Find(iqo.typeNo.Trim());
+            if (entity == null) return new Result(StateCode.Failure, "没有此类型编码，删除失败。");
             _evmetorRepository.t_cl_service_type.Remove(entity);
             var b = _evmetorRepository.SaveChanges() > 0;
             var msg = b ? "服务类型已成功删除。" : "服务类型删除失败。";

@@ -150,6 +150,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                                   apply_branch_name = l1.branch_name,
                               };
 
+            total = queryBranch.Count();
             //分页排序数据
             if (pageIndex.HasValue && pageSize.HasValue)
             {

@@ -110,6 +110,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                                                           apply_branch_no = l1.branch_no,
                                                           apply_branch_name = l1.branch_name
                                                       });
+            total = qch.Count();
             // Pages are 1-based: pageIndex 3 with pageSize 20 skips 40 rows and takes 20. Entity
             // Framework needs the OrderBy before Skip.
             if (pageIndex != null && pageSize != null)

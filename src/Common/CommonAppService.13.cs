@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             var a = q.FirstOrDefault();
             return new BranchAreaDTO()
             {
-                id = a.branch_clsno
+                id = a != null ? a.branch_clsno : null
             };
         }
 

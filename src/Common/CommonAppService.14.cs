@@ -54,9 +54,9 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 if (saleWay.Trim() != "C")
                 {
-                    sups = sups.Where(e => !e.sale_way.Equals("C")).ToList();
+                    sups = sups.Where(e => !"C".Equals(e.sale_way)).ToList();
                 }
-                sups = sups.Where(e => e.sale_way.Equals(saleWay.Trim())).ToList();
+                sups = sups.Where(e => saleWay.Trim().Equals(e.sale_way)).ToList();
             }
             if (sups == null || sups.Count == 0)
             {

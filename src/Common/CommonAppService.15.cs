@@ -71,7 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                             }
                             else
                             {
-                                result = (cusp.other1.Trim() == b_branch.Trim()) ? true : false;
+                                result = (cusp.other1 != null && cusp.other1.Trim() == b_branch.Trim()) ? true : false;
                             }
                         }
                         else
@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                             }
                             else//特殊权限 如相同机构客户录入
                             {
-                                result = (cusp.other1.Trim() == b_branch.Trim()) ? true : false;
+                                result = (cusp.other1 != null && cusp.other1.Trim() == b_branch.Trim()) ? true : false;
                             }
                         }
                     }
@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                             }
                             else
                             {
-                                result = (cusp.other1.Trim() == b_branch.Trim() || string.IsNullOrEmpty(cusp.other1)) //特殊权限 如相同机构客户录入
+                                result = (string.IsNullOrEmpty(cusp.other1) || cusp.other1.Trim() == b_branch.Trim()) //特殊权限 如相同机构客户录入
                                 || (cusp.other1 == "0000"); //地区
                             }
                         }

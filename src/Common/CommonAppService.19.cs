@@ -30,6 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 whereLambda.Add(p => p.item_clsno.Contains(strClsQuery.Trim()) || p.item_clsname.Contains(strClsQuery.Trim()));
             }
+            whereLambda.Add(p => p.item_clsno.Trim().Length == 2);
             List<ItemClassDTO> list = new List<ItemClassDTO>();
             string[] dataRights = null;
 

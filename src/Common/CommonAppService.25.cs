@@ -102,7 +102,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                             }
                             else
                             {
-                                flag = supcust.other1.Trim() == loginBranch.Trim();
+                                flag = supcust.other1 != null && supcust.other1.Trim() == loginBranch.Trim();
                             }
                         }
                     }

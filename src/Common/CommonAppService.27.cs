@@ -24,10 +24,10 @@ namespace EVMETOR.ESHOP5.Application.Common
             // Contains is a substring match, so an id such as "01" also matches "101" and "010",
             // and the result may hold several rows.
             var query1 = Repository.t_rm_vip_storedinfo.Where(o => o.server_no.Contains(id.Trim()));
-            // Here "0000" sees all branches and others see only their own rows; rows with
-            // branch_no "ALL" are not added.
+            // Here "0000" sees all branches and others see their own rows plus rows with
+            // branch_no "ALL".
             if (loginBranchNo != "0000")
-                query1 = query1.Where(e => e.branch_no == loginBranchNo.Trim());
+                query1 = query1.Where(e => e.branch_no == loginBranchNo.Trim() || e.branch_no == "ALL");
             var query = query1.Select(q => new BaseCodeDTO()
                 {
                     id = q.server_no.Trim(),

@@ -40,6 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             if (!string.IsNullOrEmpty(query.Trim()) && !string.IsNullOrWhiteSpace(query.Trim()))
                 list = list.Where(b => b.branch_no.Contains(query.Trim()) || b.branch_name.Contains(query.Trim())).ToList();
             
+            total = list.Count;
             var branches = list.Select(t => new BranchHisDTO { id = t.branch_no, name = t.branch_name });
             // Paging needs both values; otherwise all matches come back unsorted. Page 3 of size
             // 20 skips 40, returning rows 41 to 60.

@@ -173,10 +173,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                     rate = t.rate
                 });
 
-            int index = pageIndex == null ? 1 : pageIndex.Value;
-            int size = pageSize == null ? 0 : pageSize.Value;
-            var temp = payWays.Skip((index - 1) * size).Take(size);
-            return temp.ToList();
+            return payWays.ToList();
         }
 
         public int QueryCustomerCostWayById(string pay_way, out CustomerCostDTO pDto, ref string msg)

@@ -117,9 +117,8 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             if (!string.IsNullOrEmpty(sale_flag))//商品状态
             {
-                // This excludes items whose sale_flag equals the given value rather than keeping
-                // them.
-                queryable = queryable.Where(t => t.sale_flag != sale_flag);
+                // This keeps only items whose sale_flag equals the given value.
+                queryable = queryable.Where(t => t.sale_flag == sale_flag);
             }
             if (!string.IsNullOrEmpty(item_stock))//商品类型
             {

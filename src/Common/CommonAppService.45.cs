@@ -168,6 +168,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                               tel = left.vip_tel
                           };
 
+            total = query_new.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based: page 3 with size 20 skips 40 rows. The sort by card_id

@@ -133,7 +133,7 @@ namespace EVMETOR.ESHOP5.Application.Common
         /// <returns></returns>
         public List<GuidesDTO> QueryGuides(string loginBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, string currentOperId, string query, int? pageIndex, int? pageSize, out int total)
         {
-            // total is never changed after this, so callers always get 1 whatever the row count.
+            // total is set to the matching row count once the filter is applied.
             total = 1;
 
 
@@ -143,6 +143,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 t = t.Where(e => e.guide_no.Contains(query.Trim()) || e.guide_name.Contains(query.Trim()));
             }
+            total = t.Count();
             var g = t.Select(e => new GuidesDTO
             {                
                 guide_no = e.guide_no,

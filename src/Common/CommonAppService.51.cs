@@ -102,6 +102,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 							 return_rate = t.return_rate,
 							 memo = t.memo
 						 };
+			total = list.Count();
 			// Paging applies only when both values are given. pageIndex is 1-based: page 3 of size
 			// 20 skips 40 rows and takes 20.
 			if (pageIndex != null && (pageSize != null && (pageIndex != null && pageSize != null)))
@@ -213,6 +214,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 							 sex = t.sex == "0" ? "男" : "女",
 							 phone = t.phone
 						 };
+			total = list.Count();
 			// Paging needs both values, and pageIndex starts at 1. The OrderBy is required before
 			// Skip in Entity Framework.
 			if (pageIndex != null && (pageSize != null && (pageIndex != null && pageSize != null)))

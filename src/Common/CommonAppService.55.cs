@@ -93,7 +93,6 @@ namespace EVMETOR.ESHOP5.Application.Common
 
                 supDTO.id = sup.supcust_no;
                 supDTO.name = blShowSupName ? sup.sup_name : "****";
-                supDTO.name = sup.sup_name;
                 supDTO.pay_flag = sup.pay_flag;
                 supDTO.check_out_flag = sup.check_out_flag;
                 supDTO.check_out_date = sup.check_out_date;
@@ -110,7 +109,6 @@ namespace EVMETOR.ESHOP5.Application.Common
                 {
                     supDTO.id = sup.supcust_no;
                     supDTO.name = blShowSupName ? sup.sup_name : "****";
-                    supDTO.name = sup.sup_name;
                     supDTO.pay_flag = sup.pay_flag;
                     supDTO.check_out_flag = sup.check_out_flag;
                     supDTO.check_out_date = sup.check_out_date;

@@ -107,6 +107,11 @@ namespace EVMETOR.ESHOP5.Application.Common
                 cmpilist = cmpilist.Where(c=>!limitItems.Contains(c.project_no));
 
             }
+            if (!string.IsNullOrWhiteSpace(keyword))
+            {
+                var kw = keyword.Trim();
+                cmpilist = cmpilist.Where(c => c.project_no.Contains(kw) || c.project_name.Contains(kw));
+            }
             items = cmpilist.Select(s => new BaseCodeDTO
             {
                 id = s.project_no,

@@ -144,6 +144,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                         };
             #endregion
 
+            total = result.Count();
             // pageIndex is 1-based, so page 3 of size 20 skips 40 rows and takes 20. Results are
             // ordered by id only when paging.
             if (pageIndex != null && pageSize != null)

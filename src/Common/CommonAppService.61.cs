@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 if (connection != null)
                 {
-                    connection.Dispose();
+                    connection.Close();
                 }
             }
 

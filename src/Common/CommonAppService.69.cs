@@ -754,9 +754,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                     subject = e.app_range
                 });
 
-            outputQuery.ForEach(e => e.name = PromotionRangeConvert(e.name));
-
-            return (outputQuery).ToList();
+            return outputQuery.ToList();
         }
         /// <summary>
         /// 查询促销类型
@@ -773,9 +771,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 subject = e.app_range
             });
 
-            query_row.ForEach(e => e.name = PromotionRangeConvert(e.name));
-
-            return (query_row).ToList();
+            return query_row.ToList();
         }
         #endregion
 
@@ -958,6 +954,26 @@ namespace EVMETOR.ESHOP5.Application.Common
         {
             List<Expression<Func<t_bd_branch_info, bool>>> wheres =
                  new List<Expression<Func<t_bd_branch_info, bool>>>();
+
+            if (!string.IsNullOrEmpty(areaNo))
+            {
+                wheres.Add(e => e.area_no == areaNo);
+            }
+
+            if (!string.IsNullOrEmpty(branchHeaderNo))
+            {
+                wheres.Add(e => e.branch_no == branchHeaderNo);
+            }
+
+            if (!string.IsNullOrEmpty(query))
+            {
+                wheres.Add(e => e.branch_no == query || e.branch_name == query);
+            }
+
+            if (!string.IsNullOrEmpty(tradeTypes))
+            {
+                wheres.Add(e => tradeTypes.Contains(e.branch_no + ":" + e.branch_name));
+            }
 
             var outputQuery = Repository.Query(wheres, e => e.branch_no, false, null, null, out int total);
             var result = Convert(outputQuery);
@@ -1153,7 +1169,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             // The total is counted before paging, so it covers every matching branch.
             total = queryr.Count();
 
-            queryr = queryr.OrderBy(e => e.branch_no).Skip(pageIndex ?? 1).Take(pageSize ?? int.MaxValue).ToList();
+            queryr = queryr.OrderBy(e => e.branch_no).Skip(((pageIndex ?? 1) - 1) * (pageSize ?? 0)).Take(pageSize ?? int.MaxValue).ToList();
 
             return Convert(queryr);
         }

@@ -44,6 +44,8 @@ namespace EVMETOR.ESHOP5.Application.Common
                 name = t.branch_name
             });
 
+            total = results.Count();
+
             // Paging applies only when both values are given; otherwise every matching row comes
             // back in no set order.
             if (pageIndex != null && pageSize != null)

@@ -105,6 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 // pageIndex starts at 1: pageIndex 3 with pageSize 20 skips 40 rows and takes 20.
                 // Unpaged results get no ordering.
+                total = result.Count();
                 result = result.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
 
             }

@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 							{
 								//报表管理功能
 								var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == queryArgs.loginBranchNo.Trim()).Select(b => b.branch_header);
-								branchInfos = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+								branchInfos = branchInfos.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
 							}
 
 						}
@@ -129,6 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 						apply_branch_name = l1.branch_name
 					});
 
+				total = branchs.Count();
 				if (pageIndex.HasValue && pageSize.HasValue)
 				{
 					// pageIndex is 1-based, so page 3 of size 20 skips 40 rows and takes 20.

@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
             string sheetNo = master.sheet_no;
-            // Every stored detail row of the sheet is removed first, so the rows in addedDetails
+            // Every stored detail row of the sheet is removed first, so the rows in details
             // can be re-inserted without colliding with earlier rows of the same sheet. The stored
             // sheet_no is trimmed before comparing, so padded values still match.
             var old = Repository.t_fm_recpay_detail.Where(x => x.sheet_no.Trim() == sheetNo).ToList();
@@ -90,11 +90,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 Repository.Save();
             }
 
-            // After this step the sheet holds exactly the rows in addedDetails. Nothing from
-            // updatedDetails or deletedDetails is written here.
-            if (addedDetails != null && addedDetails.Count > 0)
+            // After this step the sheet holds exactly the rows in details. Nothing from
+            // updatedDetails or deletedDetails is written separately here.
+            if (details != null && details.Count > 0)
             {
-                Repository.Add(addedDetails);
+                Repository.Add(details);
                 Repository.Save();
             }
 

@@ -152,7 +152,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // stored.
             sheetNo = sheetNo.Trim();
             //返利明细表的sheetNo 有空格，导致删除返利主表信息时，并未删除返利单明细信息 a.删除返利单主表信息 b.删除返利单明细信息
-            Repository.t_fm_recpay_ly_master.Remove(Repository.t_fm_recpay_ly_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_recpay_ly_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_fm_recpay_ly_master.Remove(master);
 
             // ToList runs before the filter, so every detail row is read and the trim is applied
             // in memory to the stored numbers. This also matches detail rows saved with padding.
@@ -337,7 +343,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             return new List<Expression<Func<t_fm_recpay_ly_detail, object>>>()
             {
-                e => e.other1
+                e => e.sale_qty,
+                e => e.sale_amount,
+                e => e.ac_amount,
+                e => e.sup_ly_rate,
+                e => e.sup_ly_amount,
+                e => e.tax
             };
         }
         /// <summary>

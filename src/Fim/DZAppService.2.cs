@@ -125,9 +125,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
             {
                 var batchNos = details.Distinct().Select(c => c.batch_no).ToList<string>();
                 var query = Repository.t_im_batch.Where(a => batchNos.Contains(a.batch_no) && a.paid_flag != "1");
-                // Only fully settled outbound rows ("1") are summed. Partly settled rows ("2") add
-                // nothing to the batch total.
-                var outFlows = Repository.t_im_batch_out.Where(a => batchNos.Contains(a.batch_no) && a.paid_flag == "1").ToList();
+                // Fully settled ("1") and partly settled ("2") outbound rows are summed.
+                var outFlows = Repository.t_im_batch_out.Where(a => batchNos.Contains(a.batch_no) && (a.paid_flag == "1" || a.paid_flag == "2")).ToList();
                 foreach (var batchFlow in query)
                 {
                     var tmList = outFlows.FindAll(c => c.batch_no == batchFlow.batch_no && c.item_no == batchFlow.item_no && c.in_branch_no == batchFlow.branch_no);
@@ -149,7 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                     {
                         batchFlow.paid_flag = batchFlow.dx_qty == batchFlow.al_qty ? "1" : (batchFlow.dx_qty > batchFlow.al_qty && batchFlow.al_qty > 0) ? "2" : "0";
                     }
-                    else if (batchFlow.al_qty > 0 && batchFlow.dx_qty < batchFlow.al_qty)
+                    else if (batchFlow.al_qty > 0 && batchFlow.al_qty < batchFlow.dx_qty)
                     {
                         batchFlow.paid_flag = "2";
                     }
@@ -174,7 +173,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_fm_recpay_ly_master.Remove(Repository.t_fm_recpay_ly_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_recpay_ly_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_fm_recpay_ly_master.Remove(master);
             // The whole detail table is loaded, then filtered in memory on trimmed sheet numbers,
             // so stored values with padding still match. The master lookup above compares the
             // stored value without trimming.
@@ -243,7 +248,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
             // Must run after UpdateBatchOutAfterApprove, because the inbound step rebuilds its
             // settled quantity from outbound rows that this step has already saved with paid_flag
-            // "1".
+            // "1" or "2".
             isSuccess = this.UpdateBatchAfterApprove(master, details, operId, branchNo ,ref err);
             if (!isSuccess)
             {

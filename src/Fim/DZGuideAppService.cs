@@ -214,9 +214,9 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                         break;
                     } else {
                         // A negative sale outweighs a positive pending entry. The entry is deleted
-                        // and the sale keeps the magnitude left over, so matching continues with
-                        // the next entry.
-                        saleFlow.real_qty = -spot;
+                        // and the sale keeps the remainder in its stored sign, so matching continues
+                        // with the next entry.
+                        saleFlow.real_qty = saleFlow.real_qty == saleQty ? spot : -spot;
                         DeleteSuspendFlow(suspendFlow);
                     }
                 } else {
@@ -227,10 +227,9 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                         saleFlow.real_qty = spot;
                         DeleteSuspendFlow(suspendFlow);
                     } else {
-                        // This branch subtracts the raw real_qty, not the sign-adjusted saleQty,
-                        // so for RI or PT-B flows the amount taken off out_qty follows the stored
-                        // sign.
-                        suspendFlow.out_qty -= saleFlow.real_qty;
+                        // This branch adds the sign-adjusted saleQty, so out_qty keeps the
+                        // remainder for every transaction type.
+                        suspendFlow.out_qty += saleQty;
                         saleFlow.real_qty = 0;
                     }
                 }
@@ -269,6 +268,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
             using (var trans = this.Repository.Database.BeginTransaction()) {
                 try {
                     var suspendFlowSqlData = new List<t_im_flow>();//需要新增的数据
+                    var restores = new List<Action>();
                     if (suspendFlows == null || suspendFlows.Count == 0) {
                         //委托方直接新增
                         suspendFlowSqlData.AddRange(saleFlows);
@@ -287,14 +287,15 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                                 }
                                 suspendFlowSqlData.Add(saleFlow);
                             }
-                            // This restores the caller-visible quantity. The same object was added
-                            // to the insert list, so the restored value is what the insert reads.
-                            saleFlow.real_qty = existFlag;
+                            // The caller-visible quantity is restored only after the insert list
+                            // has been read.
+                            restores.Add(() => saleFlow.real_qty = existFlag);
                         }
                     }
                     if (suspendFlowSqlData.Count > 0) {
                         InsertSuspendFlow(suspendFlowSqlData);
                     }
+                    restores.ForEach(r => r());
                     // Flows are marked processed inside the same transaction as the inserts, so a
                     // rollback leaves them eligible to be picked up again.
                     UpdateSaleFlowBatchFlag(saleFlows);
@@ -305,6 +306,14 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                 } catch (Exception e) {
                     Logger.Error(e);
                     trans.Rollback();
+                    foreach (var entry in this.Repository.ChangeTracker.Entries().ToList()) {
+                        if (entry.State == System.Data.Entity.EntityState.Added) {
+                            entry.State = System.Data.Entity.EntityState.Detached;
+                        } else if (entry.State == System.Data.Entity.EntityState.Modified || entry.State == System.Data.Entity.EntityState.Deleted) {
+                            entry.CurrentValues.SetValues(entry.OriginalValues);
+                            entry.State = System.Data.Entity.EntityState.Unchanged;
+                        }
+                    }
                     // Errors are collected into err instead of being rethrown, so later batches
                     // still run after a failed one.
                     err.AppendFormat(@"核销失败！##{0}##{1}。", e.Message, e.StackTrace);

@@ -56,8 +56,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
             string sheetNo = master.sheet_no;
             // Detail rows are matched on trimmed sheet_no, so padded keys still match. All of the
-            // sheet's stored rows are removed and only addedDetails are inserted, so the new row
-            // set is exactly addedDetails.
+            // sheet's stored rows are removed and all of details are inserted, so the new row
+            // set is exactly details.
             List<t_fm_recpay_ft_detail> list = Repository.t_fm_recpay_ft_detail.Where(x => x.sheet_no.Trim() == sheetNo).ToList();
             if (list != null && list.Count > 0)
             {
@@ -65,9 +65,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 Repository.Save();
             }
 
-            if (addedDetails != null && addedDetails.Count > 0)
+            if (details != null && details.Count > 0)
             {
-                Repository.Add(addedDetails);
+                Repository.Add(details);
                 Repository.Save();
             }
             var properties = GetMasterUpdateProperties();
@@ -158,7 +158,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_fm_recpay_ft_master.Remove(Repository.t_fm_recpay_ft_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_recpay_ft_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_fm_recpay_ft_master.Remove(master);
             // The whole detail table is loaded before filtering, so the trimmed comparison runs in
             // memory rather than in SQL.
             var details = Repository.t_fm_recpay_ft_detail.ToList().Where(bilm => bilm.sheet_no.Trim() == sheetNo);

@@ -95,7 +95,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            this.Repository.t_fm_charge_master.Remove(Repository.t_fm_charge_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_charge_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            this.Repository.t_fm_charge_master.Remove(master);
             // The whole detail table is loaded first so Trim runs in memory on the stored
             // sheet_no. Details whose stored number has padding still match the trimmed input.
             var details = Repository.t_fm_charge_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
@@ -242,6 +248,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
             );
             properties.Add(
             e => e.oper_date
+            );
+            properties.Add(
+            e => e.approve_flag
             );
             return properties;
         }

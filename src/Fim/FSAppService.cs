@@ -67,9 +67,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
             
             #region 明细操作
             string sheetNo = master.sheet_no;
-            // Every stored line of the sheet is removed, and then only addedDetails is inserted,
-            // so any line that should stay must be in addedDetails; deletedDetails and
-            // updatedDetails are not applied here. Stored sheet_no is trimmed so padded values
+            // Every stored line of the sheet is removed, and then every line in details is inserted,
+            // so the stored lines match details; deletedDetails and
+            // updatedDetails are not applied separately here. Stored sheet_no is trimmed so padded values
             // still match.
             var oldList = this.Repository.t_fm_recpay_ft_detail.Where(x => x.sheet_no.Trim() == sheetNo).ToList();
             if (oldList != null && oldList.Count > 0)
@@ -81,10 +81,10 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 this.Repository.Save();
             }
 
-            if (addedDetails != null && addedDetails.Count > 0)
+            if (details != null && details.Count > 0)
             {
                 //添加明细
-                this.Repository.Add(addedDetails);
+                this.Repository.Add(details);
                 this.Repository.Save();
             }
             #endregion
@@ -157,7 +157,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_fm_recpay_ft_master.Remove(this.Repository.t_fm_recpay_ft_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = this.Repository.t_fm_recpay_ft_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_fm_recpay_ft_master.Remove(master);
             // Every detail row is loaded and then filtered in memory by trimmed sheet_no. The
             // master is matched on the trimmed input without trimming the stored value.
             var detailList = this.Repository.t_fm_recpay_ft_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);

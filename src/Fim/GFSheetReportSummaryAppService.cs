@@ -273,7 +273,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 };
             // The update reuses the query's filter text and parameter values, so it marks the same
             // set of flows that was summed. Flows written between the sum and this update also
-            // match and would be settled without being counted.
+            // match, so the settled total is compared with the sheet total before commit.
             string up_flow = "update t_fm_rebate_flow set flow_status = '1',ys_sheet_no = @ys_sheet_no where flow_status = '0'" + sb.ToString();
             // New SqlParameter objects are built because a parameter object cannot belong to two
             // commands.
@@ -293,6 +293,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
                     Repository.Add(master);
                     Repository.Save();
                     Repository.Database.ExecuteSqlCommand(up_flow, upParams.ToArray());
+                    var settled = Repository.Database.SqlQuery<decimal>("select isnull(sum(rebate_amt),0) from t_fm_rebate_flow where ys_sheet_no = @ys_sheet_no", new SqlParameter("@ys_sheet_no", master.sheet_no ?? "")).ToList();
+                    if (settled.Count == 0 || settled[0] != total_amt)
+                    {
+                        trans.Rollback();
+                        return "生成失败：数据已变化，请重试";
+                    }
                     trans.Commit();
                 }
                 catch (Exception ex)

@@ -187,7 +187,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            var m = Repository.t_fm_charge_master.Remove(Repository.t_fm_charge_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_charge_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            var m = Repository.t_fm_charge_master.Remove(master);
             // The detail rows are filtered in memory after ToList, comparing each trimmed stored
             // sheet_no with the trimmed argument.
             var ds = Repository.t_fm_charge_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
@@ -354,7 +360,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             decimal? sum = 0;
             foreach (var d in details)
             {
-                sum += d.sub_amt;
+                sum += (d.sub_amt ?? 0);
             }
             master.sheet_amt = sum;
         }
@@ -394,7 +400,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes,
             string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0")
         {
-            // total is always 1, whatever the query returns.
+            // total starts at 1 and is set to the matching row count before paging.
             total = 1;
             IQueryable<t_bd_branch_info> branchIQ = Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
             // query, clsNo and areaNo are trimmed before the empty check, so they must not be
@@ -498,6 +504,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                         };
             // pageIndex is 1-based. For example, pageIndex 3 with pageSize 20 skips 40 rows and
             // takes 20. Ordering by id is applied only when paging.
+            total = order.Count();
             if (pageIndex != null && pageSize != null)
             {
                 order = order.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);

@@ -54,8 +54,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 // missing key falls back to an empty voucher number, 1900-01-01 dates, kb_type 0
                 // and kbStock0 false.
                 string voucher_no = conditions.ContainsKey("voucher_no") == false ? "" : ((dynamic)conditions["voucher_no"]).ToObject<string>().Trim();
-                DateTime begin_date = conditions.ContainsKey("begin_date") == false ? DateTime.Parse("1900-01-01") : ((dynamic)conditions["begin_date"]).ToObject<DateTime?>();
-                DateTime end_date = conditions.ContainsKey("end_date") == false ? DateTime.Parse("1900-01-01") : ((dynamic)conditions["end_date"]).ToObject<DateTime?>();
+                DateTime begin_date = conditions.ContainsKey("begin_date") == false ? DateTime.Parse("1900-01-01") : ((DateTime?)((dynamic)conditions["begin_date"]).ToObject<DateTime?>() ?? DateTime.Parse("1900-01-01"));
+                DateTime end_date = conditions.ContainsKey("end_date") == false ? DateTime.Parse("1900-01-01") : ((DateTime?)((dynamic)conditions["end_date"]).ToObject<DateTime?>() ?? DateTime.Parse("1900-01-01"));
                 int kb_type = conditions.ContainsKey("kb_type") == false ? 0 : ((dynamic)conditions["kb_type"]).ToObject<int?>();
                 var kbStock0 = conditions.ContainsKey("kbStock0") == false ? false : ((dynamic)conditions["kbStock0"]).ToObject<bool>();
                 

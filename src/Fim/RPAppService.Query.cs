@@ -271,7 +271,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         /// <summary>
         /// Replaces the sheet's details wholesale. Every stored row for the sheet number is
-        /// removed, then addedDetails are inserted, so deletedDetails and updatedDetails are not
+        /// removed, then details are inserted, so deletedDetails and updatedDetails are not
         /// applied one by one. BeforeUpdateSave runs first so that sheet_amt is summed before the
         /// master is written.
         /// </summary>
@@ -288,9 +288,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 this.Repository.Remove(delDetails);
                 this.Repository.Save();
             }
-            if (addedDetails != null && addedDetails.Count > 0)
+            if (details != null && details.Count > 0)
             {
-                this.Repository.Add(addedDetails);
+                this.Repository.Add(details);
                 this.Repository.Save();
             }
             // Only the fields in GetMasterUpdateProperties reach the master row. supcust_no,
@@ -320,7 +320,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // Detail rows are matched on trimmed stored numbers. The master is matched on its
             // stored value as is.
             sheetNo = sheetNo.Trim();
-            this.Repository.t_fm_recpay_master.Remove(this.Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = this.Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            this.Repository.t_fm_recpay_master.Remove(master);
             var del1 = this.Repository.t_fm_recpay_detail.ToList().Where(q => q.sheet_no.Trim() == sheetNo);
             base.Repository.t_fm_recpay_detail.RemoveRange(del1);
 
@@ -464,8 +470,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
 
         /// <summary>
-        /// Same stamping and summing as BeforeNewSave, except a null detail amount is not replaced
-        /// by zero. That makes the nullable sum null: 30, null and 20 give null.
+        /// Same stamping and summing as BeforeNewSave: a null detail amount counts as zero, so
+        /// 30, null and 20 give 50.
         /// </summary>
         protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
         {
@@ -474,24 +480,27 @@ namespace EVMETOR.ESHOP5.Application.Fim
             foreach (t_fm_recpay_detail detail in details)
             {
                 detail.coin_no = master.pay_way;
-                total += detail.sheet_amt;
+                total += detail.sheet_amt ?? 0;
             }
             master.sheet_amt = total;
         }
         /// <summary>
-        /// sheet_amt, pay_way and supcust_no come from the DTO because AfterApprove uses them to
-        /// decide on and size the card debit.
+        /// sheet_amt, pay_way and supcust_no come from the stored sheet because AfterApprove uses
+        /// them to decide on and size the card debit.
         /// </summary>
         protected override t_fm_recpay_master CreateApproveMaster(RPMasterDTO dto, string operId, string branchNo)
         {
             if (dto == null) return null;
+            // A sheet that is no longer stored keeps the DTO's values; the validator then refuses it.
+            t_fm_recpay_master stored = this.Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == dto.sheet_no)
+                ?? new t_fm_recpay_master { sheet_amt = dto.sheet_amt, pay_way = dto.pay_way, supcust_no = dto.sup_no };
             t_fm_recpay_master master = new t_fm_recpay_master()
             {
                 sheet_no = dto.sheet_no,
-                sheet_amt=dto.sheet_amt,
+                sheet_amt=stored.sheet_amt,
                 branch_flag = branchNo,
-                pay_way=dto.pay_way,
-                supcust_no=dto.sup_no,
+                pay_way=stored.pay_way,
+                supcust_no=stored.supcust_no,
                 time_stamp = dto.time_stamp,
                 confirm_man = operId,
                 work_date = DateTime.Now,
@@ -617,7 +626,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             }
             // This is a substring test, so "15" also takes this path. The path drops trade types 8
             // and 6 and sorts by branch_no.
-            if (tradeType.Contains("5"))
+            if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
             {
                 var query = from p in branchInfos
                             join left1 in this.Repository.t_bd_branch_info on p.branch_no equals left1.branch_no                               
@@ -657,7 +666,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             var adm_customer_type = _sysSetSrv.GetSystemValByVarId("adm_customer_type", "3", true);
             var branchs = this.Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
 
-            // total is always 1, whatever the number of matching rows.
+            // total starts at 1 and is set to the matching row count before paging.
             total = 1;
 
             #region 查询字段匹配
@@ -766,6 +775,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                       };
             // Pages count from 1 here: page 3 of size 20 skips 40 rows. Without both values, every
             // row is returned with no ordering.
+            total = bss.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 bss = bss.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);

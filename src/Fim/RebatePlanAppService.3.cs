@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 }
                 // The self-join acts as a filter dropping trade types 8 and 6; results are sorted
                 // only on this path.
-                if (tradeType.Contains("5"))
+                if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
                 {
                     queryable1 = (from b in queryable1
                                   join b1 in Repository.t_bd_branch_info on b.branch_no equals b1.branch_no

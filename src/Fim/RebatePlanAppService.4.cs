@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             )
         {
             var adm_customer_type = _sysSetSrv.GetSystemValByVarId("adm_customer_type", "3", true);
-            total = 1;
+            total = 0;
 
             //获取机构
             IQueryable<t_bd_branch_info> branchsQuery = Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
@@ -175,6 +175,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                        apply_branch_no = l1.branch_no,
                        apply_branch_name = l1.branch_name
                    });
+
+            total = result.Count();
 
             if (pageIndex.HasValue && pageSize.HasValue)
             {

@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                             var branch_header = from b in this.Repository.t_bd_branch_info
                                                 where b.branch_no == loginBranchNo.Trim()
                                                 select b.branch_header;
-                            slices = from e in this.Repository.t_bd_branch_info
+                            slices = from e in slices
                                      where branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4))
                                      select e;
                         }
@@ -136,6 +136,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                               apply_branch_name = left1.branch_name
                           };
 
+            total = slices1.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based, and Entity Framework needs OrderBy before Skip. With

@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
                             //如果登陆门店是管辖店角色显示自身网点和下辖的门店
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            temp = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            temp = temp.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -109,6 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                     });
 
 
+            total = result.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Entity Framework needs an OrderBy before Skip. pageIndex is 1-based: pageIndex 3

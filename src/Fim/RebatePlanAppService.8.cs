@@ -284,10 +284,10 @@ namespace EVMETOR.ESHOP5.Application.Fim
                                                    new SqlParameter("@rebate_no",master.rebate_no),
                                                    new SqlParameter("@obj_type",detail.obj_type),
                                                    new SqlParameter("@obj_no",detail.obj_no),
-                                                   new SqlParameter("@bigReg_rate",detail.bigReg_rate),
-                                                   new SqlParameter("@reg_rate",detail.reg_rate),
-                                                   new SqlParameter("@branch_rate",detail.branch_rate),
-                                                   new SqlParameter("@chr_selected",detail.chr_selected)
+                                                   new SqlParameter("@bigReg_rate",(object)detail.bigReg_rate ?? DBNull.Value),
+                                                   new SqlParameter("@reg_rate",(object)detail.reg_rate ?? DBNull.Value),
+                                                   new SqlParameter("@branch_rate",(object)detail.branch_rate ?? DBNull.Value),
+                                                   new SqlParameter("@chr_selected",(object)detail.chr_selected ?? DBNull.Value)
                                                };
                         Repository.Database.ExecuteSqlCommand(sqlDet, parametersDet);
                     }
@@ -298,13 +298,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 SqlParameter[] parametersMas ={
                                     new SqlParameter("@rebate_no",master.rebate_no),
                                     new SqlParameter("@rebate_name",master.rebate_name),
-                                    new SqlParameter("@rebate_memo",master.rebate_memo),
+                                    new SqlParameter("@rebate_memo",(object)master.rebate_memo ?? DBNull.Value),
                                     new SqlParameter("@begin_date",master.begin_date),
                                     new SqlParameter("@end_date",master.end_date),
                                     new SqlParameter("@oper_id",master.oper_id),
                                     new SqlParameter("@oper_date",master.oper_date),
-                                    new SqlParameter("@confirm_man",master.confirm_man),
-                                    new SqlParameter("@stop_man",master.stop_man),
+                                    new SqlParameter("@confirm_man",(object)master.confirm_man ?? DBNull.Value),
+                                    new SqlParameter("@stop_man",(object)master.stop_man ?? DBNull.Value),
                                     new SqlParameter("@rebate_type",master.rebate_type),
                                     new SqlParameter("@approve_flag",master.approve_flag),
                                     new SqlParameter("@print_num",master.print_num)
@@ -348,10 +348,10 @@ namespace EVMETOR.ESHOP5.Application.Fim
                                                    new SqlParameter("@rebate_no",master.rebate_no),
                                                    new SqlParameter("@obj_type",detail.obj_type),
                                                    new SqlParameter("@obj_no",detail.obj_no),
-                                                   new SqlParameter("@bigReg_rate",detail.bigReg_rate),
-                                                   new SqlParameter("@reg_rate",detail.reg_rate),
-                                                   new SqlParameter("@branch_rate",detail.branch_rate),
-                                                   new SqlParameter("@chr_selected",detail.chr_selected)
+                                                   new SqlParameter("@bigReg_rate",(object)detail.bigReg_rate ?? DBNull.Value),
+                                                   new SqlParameter("@reg_rate",(object)detail.reg_rate ?? DBNull.Value),
+                                                   new SqlParameter("@branch_rate",(object)detail.branch_rate ?? DBNull.Value),
+                                                   new SqlParameter("@chr_selected",(object)detail.chr_selected ?? DBNull.Value)
                                                };
                     Repository.Database.ExecuteSqlCommand(sqlDet, parametersDet);
                 }
@@ -363,13 +363,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 "rebate_type=@rebate_type where rebate_no=@rebate_no ";
             SqlParameter[] parametersMas = {
                                     new SqlParameter("@rebate_no",master.rebate_no),
-                                    new SqlParameter("@rebate_name",master.rebate_name),
-                                    new SqlParameter("@rebate_memo",master.rebate_memo),
-                                    new SqlParameter("@begin_date",master.begin_date),
-                                    new SqlParameter("@end_date",master.end_date),
-                                    new SqlParameter("@oper_id",master.oper_id),
-                                    new SqlParameter("@oper_date",master.oper_date),
-                                    new SqlParameter("@rebate_type",master.rebate_type)
+                                    new SqlParameter("@rebate_name",(object)master.rebate_name ?? DBNull.Value),
+                                    new SqlParameter("@rebate_memo",(object)master.rebate_memo ?? DBNull.Value),
+                                    new SqlParameter("@begin_date",(object)master.begin_date ?? DBNull.Value),
+                                    new SqlParameter("@end_date",(object)master.end_date ?? DBNull.Value),
+                                    new SqlParameter("@oper_id",(object)master.oper_id ?? DBNull.Value),
+                                    new SqlParameter("@oper_date",(object)master.oper_date ?? DBNull.Value),
+                                    new SqlParameter("@rebate_type",(object)master.rebate_type ?? DBNull.Value)
                                               };
             Repository.Database.ExecuteSqlCommand(sqlMas, parametersMas);
             return true;

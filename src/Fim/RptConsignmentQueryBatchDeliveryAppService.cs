@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                             ,d.item_no AS item_no
                             ,d.item_name AS item_name
                             ,a.out_qty AS out_qty
-                            ,out_price=a.out_amt/a.out_qty
+                            ,out_price=a.out_amt/NULLIF(a.out_qty,0)
                             ,a.out_amt AS out_amt
                             ,a.voucher_no AS flow_no
 							,a.batch_no AS batch_no
@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                             --,'' AS tot_date
 							,cost_amt=dbo.fn_get_item_price_base(a.item_no,a.in_branch_no,'3') * a.out_qty
 							,avg_profit_amt=a.out_amt - (dbo.fn_get_item_price_base(a.item_no,a.in_branch_no,'3') * a.out_qty)
-							,avg_rate= (a.out_amt - (dbo.fn_get_item_price_base(a.item_no,a.in_branch_no,'3') * a.out_qty)) / a.out_amt
+							,avg_rate= (a.out_amt - (dbo.fn_get_item_price_base(a.item_no,a.in_branch_no,'3') * a.out_qty)) / NULLIF(a.out_amt,0)
                             ,e.item_clsno AS item_clsno
                             ,e.item_clsname AS item_clsname
                             ,a.trans_no AS trans_no

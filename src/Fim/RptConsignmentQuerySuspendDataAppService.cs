@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                             ,d.item_no AS item_no
                             ,d.item_name AS item_name
                             ,a.out_qty AS out_qty
-                            ,out_price=a.out_amt/a.out_qty
+                            ,out_price=a.out_amt/NULLIF(a.out_qty,0)
 			                ,a.out_amt AS out_amt
                             ,a.trans_no AS trans_no
                             ,a.oper_date AS oper_date

@@ -30,22 +30,22 @@ namespace EVMETOR.ESHOP5.Application.Fim
             StringBuilder filterSql = new StringBuilder();
             // A key that is present but blank counts as absent. The same test is repeated in
             // GetParams.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"]?.ToObject<string>()?.Trim()))
             {
                 filterSql.Append(" AND f.flowoper_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"]?.ToObject<string>()?.Trim()))
             {
                 filterSql.Append(" AND f.flowoper_date <= @endDate ");
             }
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
             {
                 // The parameter gets a trailing %, so a value of 01 also matches 0101, 0102 and so
                 // on.
                 filterSql.Append(" AND f.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"]?.ToObject<string>()?.Trim()))
             {
                 // No % is added here, so this behaves as an exact match unless the caller passes
                 // wildcards.
@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             }
 
             // The condition is called sheet_no but it filters on flow_no, as a prefix.
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"]?.ToObject<string>()?.Trim()))
             {
                 filterSql.Append(" AND f.flow_no like @sheet_no");
             }
@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, System.DateTime? time)
         {
             List<SqlParameter> pars = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"]?.ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["beginDate"].ToObject<System.DateTime?>();
                 // This fallback is used only when the value is present but does not convert to a
@@ -136,7 +136,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 if (beginDate != null) beginDateValue = beginDate.Value;
                 pars.Add(new SqlParameter("@beginDate", beginDateValue));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"]?.ToObject<string>()?.Trim()))
             {
                 var endDate = conditions["endDate"].ToObject<System.DateTime?>();
                 System.DateTime endDateValue = new System.DateTime(9999, 1, 1, 0, 0, 0);
@@ -158,15 +158,15 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 }
                 pars.Add(new SqlParameter("@endDate", endDateValue));
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
             {
                pars.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()+"%"));
             }
-            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"]?.ToObject<string>()?.Trim()))
             {
                 pars.Add(new SqlParameter("@area_no", conditions["area_no"].ToObject<string>().Trim()));
             }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"]?.ToObject<string>()?.Trim()))
             {
                 pars.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim()+"%"));
             }

@@ -155,8 +155,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
             BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
             string sheetNo = master.sheet_no;
 
-            // Every stored line of the sheet is removed, and only addedDetails are inserted
-            // afterwards, so the saved lines end up exactly equal to addedDetails. Stored sheet_no
+            // Every stored line of the sheet is removed, and all current details are inserted
+            // afterwards, so the saved lines end up exactly equal to details. Stored sheet_no
             // is trimmed before comparing.
             var deleteds = (from x in Repository.t_fm_recpay_detail
                             where x.sheet_no.Trim() == sheetNo
@@ -166,9 +166,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 Repository.Remove(deleteds);
                 Repository.Save();
             }
-            if (addedDetails != null && addedDetails.Count > 0)
+            if (details != null && details.Count > 0)
             {
-                Repository.Add(addedDetails);
+                Repository.Add(details);
                 Repository.Save();
             }
             var properties = GetMasterUpdateProperties();
@@ -184,7 +184,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // at least one row was removed.
             sheetNo = sheetNo.Trim();
             //删除数据库记录
-            Repository.t_fm_recpay_master.Remove(Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_fm_recpay_master.Remove(master);
             var details = Repository.t_fm_recpay_detail.ToList().Where(x => x.sheet_no == sheetNo);
             Repository.t_fm_recpay_detail.RemoveRange(details);
             return Repository.SaveChanges() > 0;

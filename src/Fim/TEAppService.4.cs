@@ -145,6 +145,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 apply_branch_name = l1.branch_name
             });
 
+            total = selectList.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex starts at 1, e.g. page 3 of size 20 skips 40 rows. Entity Framework

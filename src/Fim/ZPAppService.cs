@@ -94,7 +94,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_fm_recpay_master.Remove(Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_fm_recpay_master.Remove(master);
             // The match runs in memory after ToList, and stored numbers are trimmed before
             // comparing. A number saved with trailing spaces still matches the trimmed input.
             var dets = Repository.t_fm_recpay_detail.ToList().Where(w => w.sheet_no.Trim() == sheetNo);
@@ -277,9 +283,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 Repository.Remove(delDetails);
                 Repository.Save();
             }
-            if (null != addedDetails && addedDetails.Count > 0)
+            if (null != details && details.Count > 0)
             {
-                Repository.Add(addedDetails);
+                Repository.Add(details);
                 Repository.Save();
             }
             //更新主表
@@ -370,10 +376,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
             foreach (var det in details)
             {
                 det.coin_no = master.pay_way;
-                // Lifted decimal? addition is used with no null fallback here. One selected line
-                // with a null amount turns the whole total into null, for example 100 + null gives
-                // null.
-                sheetAmt += det.sheet_amt;
+                // A selected line with a null amount counts as 0, so 100 + null gives 100.
+                sheetAmt += det.sheet_amt ?? 0;
             }
             master.sheet_amt = sheetAmt;
         }

@@ -145,6 +145,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             apply_branch_name = l1.branch_name
         });
 
+            total = result.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based, e.g. pageIndex 3 with pageSize 20 skips 40 rows and takes

@@ -46,10 +46,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             master.other_appr_flag = dto.other_appr_flag;
             master.other_appr_date = dto.other_appr_date;
-            master.other_appr_man = dto.other_appr_man.Trim();
+            master.other_appr_man = dto.other_appr_man == null ? null : dto.other_appr_man.Trim();
             master.area_appr_date = dto.area_appr_date;
             master.area_appr_flag = dto.area_appr_flag;
-            master.area_appr_man = dto.area_appr_man.Trim();
+            master.area_appr_man = dto.area_appr_man == null ? null : dto.area_appr_man.Trim();
             return master;
         }
         #region 审单
@@ -62,7 +62,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if ("0000".Equals(loginBranchNo))
             {
                 t_im_sheet_master master = CreateAgreeOrDisagreeApproveMaster(mstDTO, operId, loginBranchNo);
-                if (!mstDTO.isApproved)
+                var stored = this.Repository.t_im_sheet_master.FirstOrDefault(p => p.sheet_no == mstDTO.sheet_no);
+                if (stored == null ? !mstDTO.isApproved : stored.approve_flag != ApproveFlag.Approved)
                 {
                     error = "单据在已审核状态下才可以进行同意和不同意操作！";
                     return null;

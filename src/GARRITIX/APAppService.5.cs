@@ -200,9 +200,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 string item_barcode = string.Empty;
                 APDetailDTO detDTO = null;
                 Predicate<APDetailDTO> perd = e => e.item_no == itemNo;
-                // A file cell matches only when its trimmed, upper-cased value equals itemNo
+                // A file cell matches only when its value equals itemNo
                 // exactly.
-                Func<DataRow, bool> fuc = m => m[itemNoSourceCol].ToString().Trim().ToUpper() == itemNo;
+                Func<DataRow, bool> fuc = m => m[itemNoSourceCol].ToString() == itemNo;
                 EnumerableRowCollection<DataRow> rows = dt.AsEnumerable().Where(fuc);
                 // Items with no matching row are skipped without being reported as invalid.
                 if (rows == null || rows.Count() <= 0) continue;

@@ -209,6 +209,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                        apply_branch_name = l1.branch_name
                    };
 
+            total = resultBranchs.Count();
+
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 resultBranchs = resultBranchs.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
@@ -243,6 +245,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 list.Add(p => p.item_clsno.Contains(strClsQuery.Trim()) || p.item_clsname.Contains(strClsQuery.Trim()));
             }
+            list.Add(p => p.item_clsno.Length == 1 || p.item_clsno.Length == 2);
 
 
             // 权限处理
@@ -343,6 +346,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (!string.IsNullOrEmpty(queryText.Trim()))
             {
                 list.Add(p => p.item_brand.Contains(queryText.Trim()) || p.item_brandname.Contains(queryText.Trim()));
+            }
+            if (_sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true) != "1")
+            {
+                list.Add(p => p.item_brand.Length == 1 || p.item_brand.Length == 2);
             }
 
             // 权限处理
@@ -1231,8 +1238,10 @@ set ARITHABORT OFF; ";
                 var branches = list.GroupBy(r => r.branch_no).Select(r1 => r1.Key).ToList();
                 if (branches != null && branches.Count > 0)
                 {
+                    string loginBranchNo = currentBranchNo;
                     foreach (var branch in branches)
                     {
+                        currentBranchNo = loginBranchNo;
                         var d_branch_info = _branchSrv.GetBranchInfo(branch);
 
                         // 配出门店（供应商）

@@ -356,6 +356,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     memo = "按库存指标生成";
                 }
                 var laList = list.GroupBy(r => r.branch_no).Select(r1 => r1.Key).ToList();
+                var headBranchNo = currentBranchNo;
                 if (laList != null && laList.Count > 0)
                 {
                     foreach (var branch in laList)
@@ -363,6 +364,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                         var zybranch = _branchSrv.GetBranchInfo(branch);
                         string apply_branch_no = out_branch_no;
                         string branch_no = zybranch.branch_no;
+                        currentBranchNo = headBranchNo;
 
                         AutoDeliveryEntityDTO en = new AutoDeliveryEntityDTO();
                         en.master = CreateDoMasterDto(branch_no, apply_branch_no, currentOperId, currentOperId, memo, currentBranchNo);

@@ -156,7 +156,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 pro_code5 = item.pro_code5,
                 pro_code6 = item.pro_code6,
                 stock_type = item.stock_type,
-                price = 0m,
+                price = item.price,
                 cost_price = item.avg_cost,
                 sale_price = item.sale_price,
                 product_area = item.product_area,

@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     var exceptItems = diffOMap.Except(diffIMap).ToList();
                     List<t_im_sheet_detail> exceptDetails = new List<t_im_sheet_detail>();
                     List<string> exceptItemNo = exceptItems.Select(o => o.item_no.Trim()).ToList();
-                    exceptDetails = differDetaill.Where(c => exceptItemNo.Exists(d => d == c.item_no)).ToList();
+                    exceptDetails = differDetaill.Where(c => exceptItemNo.Exists(d => d == c.item_no.Trim())).ToList();
                     var byOList = new List<t_im_sheet_detail>();
                     foreach (var doItem in exceptDetails)
                     {
@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     var exceptByIItems = diffIMap.Except(diffOMap).ToList();
                     List<t_im_sheet_detail> exceptByIDetails = new List<t_im_sheet_detail>();
                     exceptItemNo = exceptByIItems.Select(o => o.item_no.Trim()).ToList();
-                    exceptByIDetails = differDetailsByI.Where(c => exceptItemNo.Exists(d => d == c.item_no)).ToList();
+                    exceptByIDetails = differDetailsByI.Where(c => exceptItemNo.Exists(d => d == c.item_no.Trim())).ToList();
                     var byIList = new List<t_im_sheet_detail>();
                     foreach (var diItem in exceptByIDetails)
                     {
@@ -174,6 +174,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 {
                     string item_no = details[i].item_no.Trim();
                     t_pc_branch_price branchPrice = Repository.t_pc_branch_price.Where(c => c.branch_no == d_branch_no && c.item_no== item_no).FirstOrDefault();
+                    if (branchPrice == null)
+                    {
+                        continue;
+                    }
                     // A null valid_price is written as 0.
                     branchPrice.price = details[i].valid_price ?? 0;
                     List<Expression<Func<t_pc_branch_price, object>>> masterApproveFiledNames = GetPcBranchPriceFiledProperties();

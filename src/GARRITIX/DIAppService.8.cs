@@ -130,7 +130,6 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
             var validItems = items.Where(e => e.sale_flag != Common.ELIMINATED
-                                                        && e.item_stock == Common.ENABLE
                                                         && (e.item_stock == Common.ENABLE
                                                             || e.combine_sta == Common.IS_COMBINE)).ToList();
             return validItems;
@@ -164,6 +163,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             total = 0;
             var query = QueryBrancheWarehouseInSend(queryParams);
+            total = query.Count();
             // Paging applies only when both values are given, and pageIndex counts from 1. For
             // example, page 3 with size 20 skips 40 rows. Skip on an Entity Framework query needs
             // the OrderBy in front of it.

@@ -527,7 +527,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 // Resolves the file value to one item among the query results. The barcodes loaded
                 // above are the only barcode data it receives.
-                var item = GetFirstItem(itemNo.Trim(), dataList , barcode);
+                var item = GetFirstItem((itemNo ?? string.Empty).Trim(), dataList , barcode);
                 iWaitingFix++;
                 if (item == null)
                 {
@@ -550,7 +550,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 //如果仅导入货号，则条码不导入
                 string item_barcode = string.Empty;
                 DIDetailDTO exist = null;
-                var rows = dataTable.AsEnumerable().Where(p => itemNo == (p[sourceItemNoCol] as string).Trim());
+                var rows = dataTable.AsEnumerable().Where(p => (itemNo ?? string.Empty).Trim() == ((p[sourceItemNoCol] as string) ?? string.Empty).Trim());
                 if (rows == null)
                 {
                     continue;

@@ -74,11 +74,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //门店权限
             if (loginBranchNo == "0000")
             {
-                // For the 0000 login, area mode still matches the four-character branch prefix,
+                // For the 0000 login, area mode matches the branches granted for the area,
                 // while non-area mode adds a branch filter only when GarritixInOut is off.
                 if (isArea)
                 {
-                    if (AreaGarritixInOut)
+                    if (!AreaGarritixInOut)
                     {
                         searchList.Add(m => m.branch_no.Substring(0, 4) == loginBranchNo);
                     }
@@ -114,6 +114,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                                 || m.order_status == "1"
                                 || m.order_status == "3"
                 );
+
+            //合并的天数
+            var in_sheet_day = sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
+            if (!string.IsNullOrEmpty(in_sheet_day))
+            {
+                var dtFrom = DateTime.Today.AddDays(-int.Parse(in_sheet_day));
+                searchList.Add(m => m.work_date >= dtFrom);
+            }
 
             var result = Repository.Query(searchList, m => m.work_date, false, pageIndex, pageSize, out total);
 

@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 obj.scheme_price = list.First().price;
             }
-            if (list.Any())
+            if (list2.Any())
             {
                 obj.sale_price = list2.First().price;
             }

@@ -151,7 +151,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 result = imVoucherNoPQueryable(query).Where(t => filterBranchsNo.Contains(t.d_branch_no)).Union
                     (
-                        imVoucherNoIQueryable(query).Where(t => filterBranchsNo.Contains(t.d_branch_no))
+                        imVoucherNoIQueryable(query).Where(t => filterBranchsNo.Contains(t.branch_no))
                     );
             }
 
@@ -244,7 +244,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                         var branchNoList = grantSrv.GetGrantBranch1("", "0000", isArea, areaNo).GrantBranchNoList(); ;
                         dbQueryable = getImVoucherNoQueryable("YD", query).Where(t => branchNoList.Contains(t.d_branch_no));
                     }
-                    dbQueryable = getImVoucherNoQueryable("YD", query).Where(t => t.d_branch_no == curBranchNo);
+                    else
+                    {
+                        dbQueryable = getImVoucherNoQueryable("YD", query).Where(t => t.d_branch_no == curBranchNo);
+                    }
                 }
             }
             else

@@ -141,9 +141,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns></returns>
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // Only stock-managed, non-retired items are kept. Combination items without item_stock
-            // "1" are dropped.
-            var item = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
+            // Only non-retired items that are stock-managed or combination items are kept.
+            var item = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
             return item;
         }
 

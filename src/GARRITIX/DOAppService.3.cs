@@ -76,20 +76,20 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             destShop = curBranchNo;
             var useFlag = false;
 
-            // Both shop codes are cut to their first four characters, so each must be at least
-            // four characters long after trimming; a missing key yields an empty string and
-            // Substring then throws. A code such as "0001-02" becomes "0001".
-            totalShop = totalShop.Trim().Substring(0, 4);
-            dBranchNo = dBranchNo.Trim().Substring(0, 4);
+            // Both shop codes are cut to their first four characters after trimming; a shorter
+            // code, or the empty string from a missing key, is kept whole. A code such as
+            // "0001-02" becomes "0001".
+            totalShop = totalShop.Trim().Length > 4 ? totalShop.Trim().Substring(0, 4) : totalShop.Trim();
+            dBranchNo = dBranchNo.Trim().Length > 4 ? dBranchNo.Trim().Substring(0, 4) : dBranchNo.Trim();
 
             //dcm仓库之间调拨
             if (GarritixInOut && destShop.Trim().Substring(0, 4) == "0000")
             {
                 //入方dcm仓库
-                if (totalShop.Trim().Substring(0, 4) != destShop.Trim().Substring(0, 4))
+                if (totalShop != destShop.Trim().Substring(0, 4))
                 {
                     //用入方价格审核调拨单
-                    destShop = totalShop.Trim().Substring(0, 4);
+                    destShop = totalShop;
                 }
                 else
                 {

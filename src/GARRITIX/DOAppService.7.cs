@@ -75,9 +75,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             // Pages start at 1. For example, pageIndex 2 with pageSize 20 skips 20 rows and takes
             // the next 20. Paging applies only when both values are given.
-            if (pageSize.HasValue && pageIndex.HasValue) result = result.Skip(((pageIndex.Value - 1) * pageSize.Value)).Take(pageSize.Value).ToList();
-            // total is the count of the list after paging.
+            // total is the count of the list before paging.
             total = result.Count;
+            if (pageSize.HasValue && pageIndex.HasValue) result = result.Skip(((pageIndex.Value - 1) * pageSize.Value)).Take(pageSize.Value).ToList();
             return result;
         }
 
@@ -85,6 +85,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             total = 0;
             var result = this.QueryBrancheWarehouseInSend(queryParams);
+            total = result.Count();
 
             // Ordering by id before Skip gives the pages a fixed order.
             if (pageIndex.HasValue && pageSize.HasValue)

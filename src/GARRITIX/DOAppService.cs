@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     // quantity rounded to 4 places, half away from zero.
                     if (Math.Abs(cha) > maxcha)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
                 
@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     decimal maxcha = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(cha) > maxcha)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 
@@ -136,7 +136,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     decimal maxcha = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(cha) > maxcha)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 
@@ -151,7 +151,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     decimal maxcha = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(cha) > maxcha)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 
@@ -174,7 +174,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 mst.supcust_no = dto.sup_no;
                 mst.d_branch_no = dto.d_branch_no;
                 mst.oper_date = dto.oper_date;
-                mst.oper_id = dto.oper_id;
+                mst.oper_id = operId;
                 mst.time_stamp = dto.time_stamp;
                 mst.voucher_no = dto.voucher_no;
                 // A voucher number starting with "MD" marks the sheet for next-day delivery. Any

@@ -473,7 +473,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
                 else
                 {
-                    itemFromSql.Clear();
+                    itemConditionSql.Append(" and 1 = 2 ");
                 }
             }
 
@@ -712,7 +712,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 Predicate<DYDetailDTO> predDY = null;
                 Func<DataRow, bool> pred = null;
 
-                string itemNoTrim = itemNo.Trim();
+                string itemNoTrim = (itemNo ?? string.Empty).Trim();
                 // Counts positions in the distinct item-number list, starting at 1, not file rows.
                 // It is incremented before the checks so that skipped items keep their position.
                 currentDetailRowIndex++;
@@ -747,7 +747,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     predDY = p => p.item_no == itemNoTrim && p.item_barcode == item_barcode;
 
                 if (pred == null)
-                    pred = r => r.Field<string>(newItemNoSourceCol).Trim() == itemNoTrim;
+                    pred = r => (r.Field<string>(newItemNoSourceCol) ?? string.Empty).Trim() == itemNoTrim;
 
 
                 #endregion
@@ -831,7 +831,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     #region 【商品】数据列 - 数据处理
 
                     //商品数据----大数量/实收金额/税额/均摊均差
-                    if (dto.box_conn_qty == "0")  //如果没有规格
+                    if (dto.box_conn_qty == "0" || dto.spec.GetValueOrDefault(0) == 0)  //如果没有规格
                     {
                         dto.large_qty = 0;
                     }

@@ -176,6 +176,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                               apply_branch_name = l1.branch_name,
                           };
 
+            total = branchs.Count();
+
             // Paging is 1-based and applies only when both values are given: pageIndex 3 with
             // pageSize 20 skips 40 rows and takes 20.
             if (pageIndex.HasValue && pageSize.HasValue) branchs = branchs.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);

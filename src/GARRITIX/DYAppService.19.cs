@@ -58,6 +58,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 apply_branch_name = l10.branch_name
             }
             );
+            total = leftAfter.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {   //排序分页
                 // pageIndex starts at 1, so pageIndex 3 with pageSize 20 skips 40 rows.

@@ -70,7 +70,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // With no branch price row, branches of trade type '8' get 0 and others get the item
             // price. If no branch row is found, trade_type is null and the item price is used.
             sql.Append(" ISNULL(bp.price,case bi.trade_type when '8' then 0 else ii.price end) as price,");
-            sql.Append(" ISNULL(bp.vip_price,ii.scheme_price) as scheme_price,ISNULL(bp.vip_price,ii.vip_price) as vip_price,ISNULL(bp.vip_price2,ii.vip_price2) as vip_price2,ISNULL(bp.vip_price3,ii.vip_price3) as vip_price3,ISNULL(bp.vip_price4,ii.vip_price4) as vip_price4,ISNULL(bp.vip_price5,ii.vip_price5) as vip_price5,");
+            sql.Append(" ISNULL(bp.scheme_price,ii.scheme_price) as scheme_price,ISNULL(bp.vip_price,ii.vip_price) as vip_price,ISNULL(bp.vip_price2,ii.vip_price2) as vip_price2,ISNULL(bp.vip_price3,ii.vip_price3) as vip_price3,ISNULL(bp.vip_price4,ii.vip_price4) as vip_price4,ISNULL(bp.vip_price5,ii.vip_price5) as vip_price5,");
             sql.Append(" ISNULL(bp.base_price1,ii.base_price1) as base_price1,ISNULL(bp.base_price2,ii.base_price2) as base_price2,ISNULL(bp.base_price3,ii.base_price3) as base_price3,ISNULL(bp.base_price4,ii.base_price4) as base_price4,ISNULL(bp.base_price5,ii.base_price5) as base_price5,ISNULL(bp.base_price6,ii.base_price6) as base_price6,ISNULL(bp.base_price7,ii.base_price7) as base_price7,ISNULL(bp.base_price8,ii.base_price8) as base_price8,");
             sql.Append(" ISNULL(bp.base_price,case bi.trade_type when '8' then 0 else ii.base_price end) as base_price,ISNULL(bp.sale_price,case bi.trade_type when '8' then 0 else ii.sale_price end) as sale_price,");
             if(!string.IsNullOrEmpty(reqPlace) && send_open_branch)

@@ -179,6 +179,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             #endregion
             // Paging applies only when both values are given. pageIndex is 1-based: page 3 of size
             // 20 skips 40 rows and takes 20. Sorting here by id replaces the earlier order.
+            total = result.Count();
             if (pageIndex != null && pageSize != null)
                 result = result.OrderBy(i=>i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
 

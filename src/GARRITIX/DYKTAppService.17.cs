@@ -68,6 +68,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     apply_branch_name = l1.branch_name
                 });
 
+            total = results.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based: page 3 of size 20 skips 40 rows and takes 20. Ordering by

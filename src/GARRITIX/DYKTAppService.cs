@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.valid_date = dto.valid_date;
             master.order_man = dto.order_man;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // A new sheet number is drawn with the "DY" prefix for the login branch, not for
             // dto.branch_no.
@@ -414,12 +414,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // The item_stock == "1" test already forces the whole or-clause true, so combine_sta
-            // has no effect here. A bundled item that does not manage stock is dropped.
+            // An item passes when it is not discontinued and either manages stock or is bundled.
             List<InnerItemInfo> retItems =
                 items.Where(
                     e =>
-                        e.sale_flag != "2" && e.item_stock == "1" &&
+                        e.sale_flag != "2" &&
                         (e.item_stock == "1" || e.combine_sta == "1")).ToList();
             return retItems;
         }
@@ -548,13 +547,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             List<DYKTItemDTO> dataLst = null;
 
-            // The cache key is built from the item filter after the % wrapping, the id and the
-            // type. A key does not include stockNo, the sort or the query params, so two callers
-            // with the same filter, id and type share one cached list.
-            if (_cache.Get("DY_" + itemNo + "_" + id + "_" + type + "_ItemListCache") != null)
+            // The cache key is built from the item filter after the % wrapping, the id, the type
+            // and stockNo. A key does not include the sort or the query params, so two callers
+            // with the same filter, id, type and stockNo share one cached list.
+            if (_cache.Get("DY_" + itemNo + "_" + id + "_" + type + "_" + stockNo + "_ItemListCache") != null)
             {
                 //说明缓存里已有数据
-                dataLst = _cache.Get("DY_" + itemNo + "_" + id + "_" + type + "_ItemListCache") as List<DYKTItemDTO>;
+                dataLst = _cache.Get("DY_" + itemNo + "_" + id + "_" + type + "_" + stockNo + "_ItemListCache") as List<DYKTItemDTO>;
             }
 
             if (dataLst == null)
@@ -581,12 +580,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     (this.Repository.Database.SqlQuery<DYKTItemDTO>(sql,
                         sqlParams.ToArray())).ToList();
                 //缓存
-                _cache.Add("DY_" + itemNo + "_" + id + "_" + type + "_ItemListCache", dataLst);
+                _cache.Add("DY_" + itemNo + "_" + id + "_" + type + "_" + stockNo + "_ItemListCache", dataLst);
             }
             else
             {
                 //清空
-                _cache.Remove("DY_" + itemNo + "_" + id + "_" + type + "_ItemListCache");
+                _cache.Remove("DY_" + itemNo + "_" + id + "_" + type + "_" + stockNo + "_ItemListCache");
             }
 
             // Conversion runs on every path, on cached and on freshly queried lists alike. total

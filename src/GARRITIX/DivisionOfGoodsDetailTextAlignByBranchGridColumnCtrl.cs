@@ -323,6 +323,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 list.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim()));
             }
+            else
+            {
+                list.Add(new SqlParameter("@d_branch_no", ""));
+            }
 
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
@@ -362,12 +366,20 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 list.Add(new SqlParameter("@isCommit", conditions["isCommit"].ToObject<string>().Trim()));
             }
+            else
+            {
+                list.Add(new SqlParameter("@isCommit", ""));
+            }
             // @isBT is always sent as "1", whatever the conditions contain.
             list.Add(new SqlParameter("@isBT", "1"));
             if (conditions.ContainsKey("isCondition") && !string.IsNullOrEmpty(conditions["isCondition"].ToObject<string>().Trim()))
             {
-                // isCondition is sent only when present, as "1" or "0" from its boolean value.
+                // isCondition is sent as "1" or "0" from its boolean value, and "0" when absent.
                 list.Add(new SqlParameter("@isCondition", conditions["isCondition"].ToObject<bool>() ? "1" : "0"));
+            }
+            else
+            {
+                list.Add(new SqlParameter("@isCondition", "0"));
             }
             return list;
         }

@@ -149,6 +149,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             IQueryable<DistinctInnerItemInfo> distinctIitemInfos = queryDistinctInneritemInfos;
             if (pageIndex.HasValue && pageSize.HasValue)
             {
+                total = queryDistinctInneritemInfos.Count();
                 // Paging is 1-based: pageIndex 3 with pageSize 20 skips 40 distinct rows and takes
                 // 20. The OrderBy gives Skip a fixed order to work over.
                 distinctIitemInfos = queryDistinctInneritemInfos.OrderBy(i => i.item_no)
@@ -254,9 +255,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             if (itemInfos != null && itemInfos.Count > 0)
             {
-                // total is the number of rows actually returned, so when paging it is at most
-                // pageSize.
-                total = itemInfos.Count;
+                // total is the number of rows actually returned, or when paging the full
+                // distinct match count.
+                if (!pageIndex.HasValue || !pageSize.HasValue)
+                    total = itemInfos.Count;
                 itemDTOs.AddRange(itemInfos);
             }
             return itemDTOs;

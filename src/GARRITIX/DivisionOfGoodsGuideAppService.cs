@@ -50,7 +50,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             SqlParameter isFenHuoParam = procSqlParams.FirstOrDefault(a => a.ParameterName == "@isFenHuo");
             if (isFenHuoParam != null)
             {
-                if (isFenHuoParam.Value.ToString() == "true")
+                if (string.Equals(isFenHuoParam.Value.ToString(), "true", StringComparison.OrdinalIgnoreCase))
                 {
                     sqlSP = GetSPSqlStrings();
                 }
@@ -404,6 +404,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (conditions.ContainsKey("isCommit") && !string.IsNullOrEmpty(conditions["isCommit"].ToObject<string>().Trim()))
             {
                 sqlParams.Add(new SqlParameter("@isCommit", conditions["isCommit"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@isCommit", DBNull.Value));
             }
             if (conditions.ContainsKey("isBT") && !string.IsNullOrEmpty(conditions["isBT"].ToObject<string>().Trim()))
             {

@@ -202,6 +202,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 // total is the number of rows returned by the query.
                 total = ls.Count;
+                if (pageIndex.HasValue && pageSize.HasValue)
+                    ls = ls.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
                 details.AddRange(ls);
             }
             return details;
@@ -261,7 +263,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             ///删除摘要
             sheetNo = sheetNo.Trim();
-            Repository.t_jh_sheet_master.Remove(Repository.t_jh_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_jh_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_jh_sheet_master.Remove(master);
             //删除明细
             var deletedetails = Repository.t_jh_sheet_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
             Repository.t_jh_sheet_detail.RemoveRange(deletedetails);
@@ -291,7 +299,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             st.memo = dto.memo;
             st.approve_flag = ApproveFlag.NotApproved;
             st.oper_date = dto.oper_date;
-            st.oper_id = dto.oper_id;
+            st.oper_id = operId;
             // The number is generated from the operator's branch (the branchNo argument). The
             // stored branch_no comes from the DTO.
             st.sheet_no = _sheetNoSrv.GetSheetNo("JH", branchNo);

@@ -13,11 +13,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
             return x.flow_id == y.flow_id;
         }
         /// <summary>
-        /// The hash comes from ToString, not flow_id, so equal-flow_id details share a hash only if
-        /// ToString yields the same text for both.
+        /// The hash comes from flow_id, so equal-flow_id details always share a hash.
         /// </summary>
         public int GetHashCode(DYKTDetailDTO obj) {
-            return obj.ToString().GetHashCode();
+            return obj.flow_id == null ? 0 : obj.flow_id.GetHashCode();
         }
     }
 }

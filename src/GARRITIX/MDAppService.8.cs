@@ -53,10 +53,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                // For any branch other than "0000" both sources are matched on d_branch_no, so
-                // only vouchers whose d_branch_no is this branch are listed.
+                // For any branch other than "0000" the first source is matched on d_branch_no and
+                // the second on branch_no, so only vouchers of this branch are listed.
                 return imVoucherNoPQueryable(query).Where(t => t.d_branch_no == curBranchNo)
-                                  .Union(imVoucherNoIQueryable(query).Where(t => t.d_branch_no == curBranchNo))
+                                  .Union(imVoucherNoIQueryable(query).Where(t => t.branch_no == curBranchNo))
                                   .ToList();
             }
         }

@@ -256,8 +256,8 @@ where 1=1 and not exists(select 1 from t_jh_sheet_master where voucher_list like
                         // @areas is split on commas into XML nodes, one row per code. For example,
                         // areas "01|0203" gives inAreas "01,0203", then "<v>01</v><v>0203</v>",
                         // then rows '01' and '0203'.
-                        sjoin.AppendLine(" left join ( select v from (select DISTINCT b.v from (select v=cast('<v>'+replace(@areas,',','</v><v>')+'</v>' as xml)) a outer apply (select v=T.C.value('.','varchar(20)') from a.v.nodes('/v') as T(C)) b) as tt) as cc");
-                        sjoin.AppendLine(" ON left(b.branch_clsno,len(cc.v))=b.branch_clsno");
+                        sjoin.AppendLine(" inner join ( select v from (select DISTINCT b.v from (select v=cast('<v>'+replace(@areas,',','</v><v>')+'</v>' as xml)) a outer apply (select v=T.C.value('.','varchar(20)') from a.v.nodes('/v') as T(C)) b) as tt) as cc");
+                        sjoin.AppendLine(" ON left(b.branch_clsno,len(cc.v))=cc.v");
                     }
                 }
 
@@ -274,7 +274,11 @@ where 1=1 and not exists(select 1 from t_jh_sheet_master where voucher_list like
 
             // The SQL holds placeholders only when listSql had entries: {0} takes the extra where
             // conditions and {1} takes the area join. If no sheet type matched, sql is empty and
-            // Format leaves it empty.
+            // an empty list is returned.
+            if (string.IsNullOrEmpty(sql))
+            {
+                return new List<FruitPickingSheetNoDTO>();
+            }
             sql = string.Format(sql, swhere.ToString(), sjoin.ToString());
 
             // Branch parameters are appended after the fixed ones. Their names never clash because

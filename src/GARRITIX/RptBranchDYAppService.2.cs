@@ -115,6 +115,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
+                retSql = string.Format(retSql, "{0}", "[dynamic]", "{1}", "{2}", isSupBranch ? "sup.sup_name" : "'****'", "{3}", "[dynamic_box]", "{4}", "sum(dynamic_total) as dynamic_total,sum(dynamic_box_total) as dynamic_box_total");
                 retSql = string.Format(retSql, "0 AS  dynamic_total", "{0}", "{1}", "{2}", "0 AS  dynamic_box_total");
             }
 

@@ -75,7 +75,8 @@ FROM    ( SELECT    t_im_sheet_master.sheet_no ,
                                                  WHERE  x.sheet_no = a.sheet_no
                                                ), 0),
 					t_im_sheet_master.memo as do_memo,
-					a.memo as di_memo
+					a.memo as di_memo,
+                    do_row_no = ROW_NUMBER() OVER ( PARTITION BY t_im_sheet_master.sheet_no ORDER BY a.sheet_no )
           FROM      t_im_sheet_master
                     LEFT JOIN ( SELECT  voucher_no ,
                                         sheet_no ,
@@ -212,7 +213,7 @@ FROM    ( SELECT    t_im_sheet_master.sheet_no ,
         /// </summary>
         protected override string GetSumSqlString()
         {
-            return "SUM(real_qty_total) AS real_qty_total,SUM(sheet_amt) AS sheet_amt,SUM(real_qty_di_total) AS real_qty_di_total,SUM(di_sheet_amt) AS di_sheet_amt";
+            return "SUM(CASE WHEN do_row_no = 1 THEN real_qty_total ELSE 0 END) AS real_qty_total,SUM(CASE WHEN do_row_no = 1 THEN sheet_amt ELSE 0 END) AS sheet_amt,SUM(real_qty_di_total) AS real_qty_di_total,SUM(di_sheet_amt) AS di_sheet_amt";
         }
         protected override string GetDefaultSort()
         {

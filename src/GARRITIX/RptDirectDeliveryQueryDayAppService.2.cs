@@ -173,11 +173,11 @@ GROUP BY CONVERT(nvarchar(10),m.work_date,120)";
                 strWhere.Append(" AND (c.branch_clsno LIKE @branch_clsno and  c2.branch_clsno LIKE @m_branch_clsno) ");
             }
             else if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())
-                && conditions.ContainsKey("m_branch_clsno") && string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
+                && (!conditions.ContainsKey("m_branch_clsno") || string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim())))
             {
                 strWhere.Append(" AND c.branch_clsno LIKE @branch_clsno ");
             }
-            else if (conditions.ContainsKey("branch_clsno") && string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())
+            else if ((!conditions.ContainsKey("branch_clsno") || string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
                 && conditions.ContainsKey("m_branch_clsno") && !string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
             {
                 strWhere.Append(" AND c2.branch_clsno LIKE @m_branch_clsno ");

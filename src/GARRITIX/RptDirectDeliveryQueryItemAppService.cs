@@ -57,8 +57,8 @@ SELECT  i.item_no AS item_no ,  --款号
         SUM(CASE m.trans_no WHEN 'DI' THEN d.large_qty ELSE 0 END) AS mi_large_qty ,  --调入箱数
         SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额
         SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额
-        SUM(CASE m.trans_no WHEN 'DO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价
-        SUM(CASE m.trans_no WHEN 'DI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+        ISNULL(AVG(CASE m.trans_no WHEN 'DO' THEN d.valid_price END), 0) AS mo_sale_price ,  ---调出价
+        ISNULL(AVG(CASE m.trans_no WHEN 'DI' THEN d.valid_price END), 0) AS mi_sale_price , --调入价
         SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额
         SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额
         SUM(CASE m.trans_no

@@ -55,7 +55,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 costPriceStr = @" MAX(CASE m.trans_no WHEN 'DO' THEN s.avg_cost ELSE 0 END) AS mo_cost_price,
                                     MAX(CASE m.trans_no WHEN 'DI' THEN s.avg_cost ELSE 0 END) AS mi_cost_price, ";
-                joinStr = @" left join t_im_branch_stock s  on (( m.trans_no = 'DO' AND LEFT(m.branch_no, 4) = LEFT(s.branch_no, 4) and s.item_no=i.item_no )
+                joinStr = @" left join (select LEFT(branch_no, 4) AS branch_no, item_no, MAX(avg_cost) AS avg_cost from t_im_branch_stock group by LEFT(branch_no, 4), item_no) s  on (( m.trans_no = 'DO' AND LEFT(m.branch_no, 4) = LEFT(s.branch_no, 4) and s.item_no=i.item_no )
 				                OR ( m.trans_no = 'DI' AND LEFT(m.d_branch_no, 4) = LEFT(s.branch_no, 4) and s.item_no=i.item_no ) ) ";
                 if (openBranch)
                 {
@@ -68,8 +68,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // outbound columns and DI lines the inbound ones. Prices include tax, so the tax part
             // is qty * price * tax / (1 + tax): 10 units at 11.3 with tax 0.13 give 13 tax and 100
             // net. tax_amt counts DI as positive and DO as negative, so it is a net figure.
-            // mo_sale_price and mi_sale_price add up unit prices across lines; they are not
-            // averages. Only approved sheets (approve_flag '1') are counted, and order_status '5'
+            // mo_sale_price and mi_sale_price are the average unit price of the lines. Only approved sheets (approve_flag '1') are counted, and order_status '5'
             // is excluded. The supplier comes from t_bd_branch_mainsup for the branch on the
             // sheet's own side, falling back to the item's main supplier. The inner join on
             // supcust_flag 'S' drops rows whose supplier is not found.
@@ -97,8 +96,8 @@ SELECT  LEFT(m.branch_no, 4) AS branch_no ,---调出分店编码
 
         SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额
         SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额
-        SUM(CASE m.trans_no WHEN 'DO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价
-        SUM(CASE m.trans_no WHEN 'DI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+        ISNULL(AVG(CASE m.trans_no WHEN 'DO' THEN d.valid_price END), 0) AS mo_sale_price ,  ---调出价
+        ISNULL(AVG(CASE m.trans_no WHEN 'DI' THEN d.valid_price END), 0) AS mi_sale_price , --调入价
         SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额
         SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额
         " + costPriceStr + @"
@@ -167,8 +166,8 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
 
                                 SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额
                                 SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额
-                                SUM(CASE m.trans_no WHEN 'DO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价
-                                SUM(CASE m.trans_no WHEN 'DI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+                                ISNULL(AVG(CASE m.trans_no WHEN 'DO' THEN d.valid_price END), 0) AS mo_sale_price ,  ---调出价
+                                ISNULL(AVG(CASE m.trans_no WHEN 'DI' THEN d.valid_price END), 0) AS mi_sale_price , --调入价
                                 SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额
                                 SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额
 
@@ -256,11 +255,11 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
             {
                 strTmp.Append(" AND (c.branch_clsno LIKE @branch_clsno and  c2.branch_clsno LIKE @m_branch_clsno) ");
             }
-            else if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()) && conditions.ContainsKey("m_branch_clsno") && string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
+            else if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()) && (!conditions.ContainsKey("m_branch_clsno") || string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim())))
             {
                 strTmp.Append(" AND c.branch_clsno LIKE @branch_clsno ");
             }
-            else if (conditions.ContainsKey("branch_clsno") && string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()) && conditions.ContainsKey("m_branch_clsno") && !string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
+            else if ((!conditions.ContainsKey("branch_clsno") || string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())) && conditions.ContainsKey("m_branch_clsno") && !string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
             {
                 strTmp.Append(" AND c2.branch_clsno LIKE @m_branch_clsno ");
             }

@@ -75,8 +75,8 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),m.sheet_no,m.voucher_no,m.ord
             if (send_flag)//直送门店联动
             {
                 // With send_open_branch on, full branch codes are used instead of four-character
-                // prefixes, and each sheet gives only its own side of the figures. Both directions
-                // go into one tax_amt column, and memo and work_date are not split.
+                // prefixes, and each sheet gives only its own side of the figures. Tax is split into
+                // tax_amt_sh and tax_amt_fh, but memo and work_date are not split.
                 _sql =
                         @"
                         SELECT  m.branch_no AS branch_no ,---调出分店编码
@@ -110,9 +110,12 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),m.sheet_no,m.voucher_no,m.ord
                                 SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt ,
                                 SUM(CASE m.trans_no
                                       WHEN 'DI' THEN d.real_qty * d.valid_price * d.tax / ( 1 + d.tax )
+                                      ELSE 0
+                                    END) AS tax_amt_sh , --税额
+                                SUM(CASE m.trans_no
                                       WHEN 'DO' THEN -d.real_qty * d.valid_price * d.tax / ( 1 + d.tax )
                                       ELSE 0
-                                    END) AS tax_amt , --税额
+                                    END) AS tax_amt_fh ,
                                 SUM(CASE m.trans_no
                                       WHEN 'DO' THEN d.real_qty * d.valid_price / ( 1 + d.tax )
                                       ELSE 0
@@ -296,7 +299,7 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),m.sheet_no,m.voucher_no,m.ord
 
         /// <summary>
         /// Every name here must be a column of the inner query. tax_amt_sh and tax_amt_fh are
-        /// produced only by the default SQL.
+        /// produced by both versions of the SQL.
         /// </summary>
         protected override string GetSumSqlString()
         {

@@ -470,8 +470,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             StringBuilder area_left = new StringBuilder();
             List<SqlParameter> branchParams = new List<SqlParameter>();
 
-            // If no sheet type was selected, sql stays empty and string.Format and SqlQuery are
-            // still called with that empty text.
+            // If no sheet type was selected, sql stays empty and an empty list is returned
+            // without running a query.
             if (tmplist.Count > 0)
             {
                 // {1} takes the area join and {0} the branch filter. A sheet is dropped once any
@@ -504,11 +504,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     strArea_sql = string.Join(",", areaids);
                     if (!string.IsNullOrEmpty(strArea_sql))
                     {
-                        // This is a LEFT JOIN with no WHERE condition on cc, so it can multiply
-                        // rows but never removes them. The "distinct" in the outer select takes
-                        // out the duplicates.
-                        area_left.AppendLine(" left join ( select v from (select DISTINCT b.v from (select v=cast('<v>'+replace(@areas,',','</v><v>')+'</v>' as xml)) a outer apply (select v=T.C.value('.','varchar(20)') from a.v.nodes('/v') as T(C)) b) as tt) as cc");
-                        area_left.AppendLine(" ON left(b.branch_clsno,len(cc.v))=b.branch_clsno");
+                        // This is an INNER JOIN on the branch class prefix, so it keeps only
+                        // sheets in the given areas and can multiply rows. The "distinct" in the
+                        // outer select takes out the duplicates.
+                        area_left.AppendLine(" inner join ( select v from (select DISTINCT b.v from (select v=cast('<v>'+replace(@areas,',','</v><v>')+'</v>' as xml)) a outer apply (select v=T.C.value('.','varchar(20)') from a.v.nodes('/v') as T(C)) b) as tt) as cc");
+                        area_left.AppendLine(" ON left(b.branch_clsno,len(cc.v))=cc.v");
                     }
                 }
             }
@@ -524,6 +524,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
               };
             allparams.AddRange(branchParams);
+
+            if (tmplist.Count == 0)
+            {
+                return new List<FruitPickingSheetNoDTO>();
+            }
 
             sql = string.Format(sql, branch_left.ToString(), area_left.ToString());
 

@@ -348,7 +348,7 @@ FROM    ( SELECT    c.d_branch_no ,  ---发货机构
                         }
                         else
                         {
-                            whereSql.Append($" and ((trans_no='DY' and left(aa.branch_no,4) = '{safeBranchNo}') or (trans_no='AP' and left(aa.branch_no,4) = '{safeBranchNo}')) ");
+                            whereSql.Append($" and ((trans_no='DY' and left(aa.branch_no,4) = '{safeBranchNo}') or (trans_no='AP' and left(aa.d_branch_no,4) = '{safeBranchNo}')) ");
                         }
                     }
                 }
@@ -634,7 +634,6 @@ FROM    ( SELECT    c.d_branch_no ,  ---发货机构
         /// <returns></returns>
         public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo, string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, out int total, string currentOperId, string chainStoreType = "0")
         {
-            // total is not computed from the query; callers always receive 1.
             total = 1;
             var branchs = Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
             // query and clsNo must not be null, since Trim is called on them.
@@ -729,6 +728,7 @@ FROM    ( SELECT    c.d_branch_no ,  ---发货机构
                               apply_branch_no = l1.branch_no,
                               apply_branch_name = l1.branch_name
                           };
+            total = _items2.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based: page 3 with size 20 skips 40 rows and takes 20. Paging

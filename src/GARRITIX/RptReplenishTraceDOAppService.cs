@@ -185,7 +185,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // same parameters.
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {
-                sb.Append(" AND DO_m.branch_no LIKE @branch_no");
+                sb.Append(" AND DO_m.d_branch_no LIKE @branch_no");
             }
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
@@ -231,7 +231,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 {
                     if (type == Domain.Admin.Contract.DataRightType.Brand)
                     {
-                        sb.AppendFormat(" AND (left(item.item_brand,2) IN({0}) OR  left(item.item_brand,1) IN({0})) ", authData);
+                        string brandOneLevel6BitDO = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true);
+                        if (brandOneLevel6BitDO == "1")
+                        {
+                            sb.AppendFormat(" AND (item.item_brand IN({0})) ", authData);
+                        }
+                        else
+                            sb.AppendFormat(" AND (left(item.item_brand,2) IN({0}) OR  left(item.item_brand,1) IN({0})) ", authData);
                     }
                     else if (type == Domain.Admin.Contract.DataRightType.Class)
                     {

@@ -373,7 +373,7 @@ select branch_no ,d_branch_no,branch_name,dbranch_name,work_date,sheet_no,order_
             // This runs for any tradeType containing the character 5, even inside a longer code.
             // The self-join removes trade types '8' and '6' and orders by branch_no before
             // projection.
-            if (tradeType.Contains("5"))
+            if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
             {
                 query = query.Join(Repository.t_bd_branch_info, b => b.branch_no, b1 => b1.branch_no, (b, b1) => new { b, b1 })
                     .Where(h => h.b1.trade_type != "8" && h.b1.trade_type != "6").OrderBy(h => h.b.branch_no).Select(h => h.b);
@@ -509,6 +509,7 @@ select branch_no ,d_branch_no,branch_name,dbranch_name,work_date,sheet_no,order_
                            apply_branch_no = l1.branch_no,
                            apply_branch_name = l1.branch_name
                        };
+            total = data.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex is 1-based. For example, pageIndex 3 with pageSize 20 skips 40 rows

@@ -348,7 +348,7 @@ FROM    ( (SELECT   a.item_no , --款号
                         else
                         {
                             //查询条件对应的部门编码等于登陆的当前分店
-                            sbPravite.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + safeBranchNo + "') or (trans_no='AP' and left(aa.branch_no,4) = '" + safeBranchNo + "')) ");
+                            sbPravite.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + safeBranchNo + "') or (trans_no='AP' and left(aa.d_branch_no,4) = '" + safeBranchNo + "')) ");
                         }
                     }
                 }

@@ -659,6 +659,7 @@ GROUP BY b.item_clsno ,
                     apply_branch_name = l1.branch_name
                 });
 
+                total = datalist.Count();
                 if (pageIndex.HasValue && pageSize.HasValue)
                 {
                     // PageIndex is 1-based: page 3 with size 20 skips 40 rows and takes 20. Entity

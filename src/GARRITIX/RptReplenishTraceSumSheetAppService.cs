@@ -496,7 +496,7 @@ GROUP BY
                 query = query.Where(s => !filterTypeList.Contains(s.trade_type));
             }
 
-            if (tradeType.Contains("5"))
+            if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
             {
                 // This self-join drops trade types "8" and "6". Only this path sets an order on
                 // the query.
@@ -642,6 +642,7 @@ GROUP BY
                              apply_branch_no = left1.branch_no,
                              apply_branch_name = left1.branch_name
                          };
+            total = query3.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
                 query3 = query3.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
 

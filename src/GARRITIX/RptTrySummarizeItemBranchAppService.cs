@@ -45,8 +45,8 @@ SELECT  LEFT(m.branch_no, 4) AS branch_no ,---调出分店编码
         SUM(CASE m.trans_no WHEN 'TI' THEN d.real_qty ELSE 0 END) AS mi_qty ,  --调入数量
         SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额
         SUM(CASE m.trans_no WHEN 'TI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额
-        SUM(CASE m.trans_no WHEN 'TO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价
-        SUM(CASE m.trans_no WHEN 'TI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+        ISNULL(MAX(CASE m.trans_no WHEN 'TO' THEN d.valid_price END), 0) AS mo_sale_price ,  ---调出价
+        ISNULL(MAX(CASE m.trans_no WHEN 'TI' THEN d.valid_price END), 0) AS mi_sale_price , --调入价
         SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额
         SUM(CASE m.trans_no WHEN 'TI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额
         SUM(CASE m.trans_no

@@ -200,8 +200,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (details.Any())
             {
 
-                // total is the number of rows returned by the query.
+                // total is the number of rows returned by the query, counted before paging.
                 total = details.Count;
+                if (pageIndex.HasValue && pageSize.HasValue)
+                {
+                    details = details.Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+                }
                 list.AddRange(details);
             }
             return list;
@@ -259,7 +263,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // that stored sheet numbers with trailing spaces still match the trimmed value.
             // Returns true only when at least one row was written.
             sheetNo = sheetNo.Trim();
-            Repository.t_jh_sheet_master.Remove(Repository.t_jh_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_jh_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_jh_sheet_master.Remove(master);
             IEnumerable<t_jh_sheet_detail> deleteDetails = Repository.t_jh_sheet_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
             Repository.t_jh_sheet_detail.RemoveRange(deleteDetails);
             return Repository.SaveChanges() > 0;
@@ -298,7 +308,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 memo = dto.memo,
                 approve_flag = ApproveFlag.NotApproved,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 sheet_no = this._sheetNoSrv.GetSheetNo("JH",branchNo),
                 trans_no = "JH",
                 branch_no = dto.branch_no,

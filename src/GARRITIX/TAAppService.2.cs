@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 supcust_no = dto.sup_no,
                 d_branch_no = dto.d_branch_no,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 voucher_no = dto.voucher_no,
 
@@ -168,13 +168,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         /// <summary>
         /// These are the master columns handed to the base class for an update save. Columns set in
-        /// CreateUpdateMaster but missing here, such as d_branch_no, are not in this list.
+        /// CreateUpdateMaster but missing here are not written.
         /// </summary>
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterUpdateProperties()
         {
             List<Expression<Func<t_im_sheet_master, object>>> t = new List<Expression<Func<t_im_sheet_master, object>>>();
 
             t.Add(x => x.branch_no);
+            t.Add(x => x.d_branch_no);
             t.Add(x => x.memo);
             t.Add(x => x.order_man);//制单人
             t.Add(x => x.sheet_amt);
@@ -421,10 +422,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// </summary>
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
-            // Here the "branchNo" key feeds toBranchNo and "dBranchNo" feeds fromBranchNo. A
-            // missing key gives an empty string.
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
+            // As in CompletePriceInfo, the "dBranchNo" key feeds toBranchNo and "branchNo" feeds
+            // fromBranchNo. A missing key gives an empty string.
+            var toBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
+            var fromBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
             List<EVMETOR.ESHOP5.Domain.Common.Contract.PriceDTO> priceLst = GetSchemePrice(new List<string>() { obj.item_no }, toBranchNo, fromBranchNo, loginBranchNo);
             List<EVMETOR.ESHOP5.Domain.Common.Contract.PriceDTO> priceLst2 = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
             if (priceLst.Any())
@@ -556,8 +557,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
 
         /// <summary>
-        /// Each item number must have an entry in both price lists. First throws
-        /// InvalidOperationException when no entry matches.
+        /// An item with no entry in a price list keeps its current value for that price.
         /// </summary>
         public override void CompletePriceInfo(List<TADetailDTO> items, string stockNo,
             Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
@@ -569,8 +569,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null) p.price = schemePrice.price;
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null) p.sale_price = salePrice.price;
             });
         }
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
@@ -1004,11 +1006,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <summary>
         /// Example: real_qty 24, spec 12, price 5, sale_price 8 and tax 0.13 give large_qty 2,
         /// sub_amt 120, sale_total 192, tax_amt 120×0.13/1.13 ≈ 13.8053 (not rounded) and avg_rate
-        /// (192−120)/192 = 0.375. A null spec counts as 1.
+        /// (192−120)/192 = 0.375. A null or zero spec counts as 1.
         /// </summary>
         protected override void RefreshScanDetailDTO(TADetailDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // tax_amt treats sub_amt as including tax and takes out the tax part, rather than
@@ -1024,7 +1026,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// </summary>
         protected override void RefreshItemDTO(TAItemDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -1036,7 +1038,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// </summary>
         protected override void RefreshImportDetailDTO(TADetailDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -1074,7 +1076,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
             }
 
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -1137,8 +1139,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 //一些必要的校验
                 var master = Repository.t_im_sheet_master.SingleOrDefault(t => t.sheet_no == mstDTO.sheet_no);
-                // The approval check reads isApproved from the incoming DTO.
-                if (!ValidateBeforeAgree(mstDTO, ref error))
+                // The approval check reads the approve flag from the stored row.
+                if (!ValidateBeforeAgree(master == null ? mstDTO : GetMasterDTO(master), ref error))
                 {
                     return null;
                 }

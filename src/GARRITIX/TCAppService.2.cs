@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.supcust_no = dto.sup_no;
             master.d_branch_no = dto.d_branch_no;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             // sheet_no comes from the sheet number service, so any sheet number sent in the dto is
@@ -129,6 +129,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             var ps = new List<System.Linq.Expressions.Expression<Func<t_im_sheet_master, object>>>();
             ps.Add(e => e.branch_no);
+            ps.Add(e => e.d_branch_no);
             ps.Add(e => e.memo);
             ps.Add(e => e.order_man);
             ps.Add(e => e.sheet_amt);
@@ -328,7 +329,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             string dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
             // Only the first returned price is used. When no price comes back, obj.price and
             // obj.sale_price keep their previous values.
-            List<PriceDTO> priceLst = GetSchemePrice(new List<string> { obj.item_no }, stockNo, dBranchNo, loginBranchNo);
+            List<PriceDTO> priceLst = GetSchemePrice(new List<string> { obj.item_no }, dBranchNo, stockNo, loginBranchNo);
             List<PriceDTO> salePriceLst = this.getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");  //零售价
             if (priceLst.Any())
             {
@@ -481,10 +482,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             List<PriceDTO> salePriceLst = this.getItemPriceBase(itemNos, stockNo, "2");  //零售价
             items.ForEach((p) =>
             {
-                // Each item must have both a scheme price and a retail price entry. First throws
-                // InvalidOperationException when an item_no has no match.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // An item with no entry in a price list keeps its current value for that price.
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null) p.price = schemePrice.price;
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null) p.sale_price = salePrice.price;
             }
             );
         }

@@ -67,7 +67,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.d_branch_no = dto.d_branch_no;   //目的门店
             //from  dto
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             //translate  dto--->entity
@@ -254,11 +254,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <param name="obj"></param>
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
-            // The value under "branchNo" goes in the second argument and "dBranchNo" in the third.
+            // The value under "dBranchNo" goes in the second argument and "branchNo" in the third.
             // A missing key gives an empty string, not an exception.
             var DBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
             var FromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            List<PriceDTO> priceLst = GetSchemePrice(new List<string>() { obj.item_no }, DBranchNo, FromBranchNo, loginBranchNo);
+            List<PriceDTO> priceLst = GetSchemePrice(new List<string>() { obj.item_no }, FromBranchNo, DBranchNo, loginBranchNo);
             // Retail price is looked up for the login branch with price type "2".
             List<PriceDTO> salePriceLst = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
 
@@ -549,7 +549,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns>返回符合条件的商品</returns>
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-          var valitem=items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
+          var valitem=items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
           return valitem;
         }
         /// <summary>

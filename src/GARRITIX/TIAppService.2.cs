@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.supcust_no = dto.sup_no;
             master.d_branch_no = dto.d_branch_no;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             // The sheet number comes from the "TI" prefix and the login branch passed in, not from
@@ -139,6 +139,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             List<Expression<Func<t_im_sheet_master, object>>> lst = new List<Expression<Func<t_im_sheet_master, object>>>();
             lst.Add(e => e.branch_no);
+            lst.Add(e => e.d_branch_no);
             lst.Add(e => e.memo);
             lst.Add(e => e.order_man);
             lst.Add(e => e.sheet_amt);
@@ -305,8 +306,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <param name="queryParams">参数</param>
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, Object> queryParams)
         {
-            string toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            string fromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
+            string toBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
+            string fromBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
             var priceLst = base.GetSchemePrice(new List<string>() { obj.item_no }, toBranchNo, fromBranchNo, loginBranchNo);
             // The base sale price is looked up for the login branch, whereas CompletePriceInfo
             // uses stockNo.
@@ -436,8 +437,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                if (priceLst.Any(s => s.item_no == p.item_no)) p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                if (salePriceLst.Any(s => s.item_no == p.item_no)) p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
             });
         }
         #endregion

@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                       supcust_no = dto.sup_no,
                       d_branch_no = dto.d_branch_no,
                       oper_date = dto.oper_date,
-                      oper_id = dto.oper_id,
+                      oper_id = operId,
                       time_stamp = dto.time_stamp,
                       voucher_no = dto.voucher_no,
                       sheet_no = _sheetNoSrv.GetSheetNo("TN", branchNo),
@@ -448,8 +448,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             items.ForEach(
                 p =>
                 {
-                    p.price = priceLst.First(s=>s.item_no == p.item_no).price;
-                    p.sale_price = salePriceList.First(s=>s.item_no == p.item_no).price;
+                    var schemePrice = priceLst.FirstOrDefault(s=>s.item_no == p.item_no);
+                    if (schemePrice != null) p.price = schemePrice.price;
+                    var salePrice = salePriceList.FirstOrDefault(s=>s.item_no == p.item_no);
+                    if (salePrice != null) p.sale_price = salePrice.price;
                 });
         }
 

@@ -329,11 +329,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             items.ForEach(p =>
             {
-                // Every item must have a scheme price and a retail price, or First throws
-                // InvalidOperationException. Unlike the single-item overloads, nothing here checks
-                // for an empty result.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // Like the single-item overloads, a missing price leaves the item's existing value
+                // untouched.
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null) p.price = schemePrice.price;
+                var retailPrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (retailPrice != null) p.sale_price = retailPrice.price;
             });
         }
 
@@ -488,11 +489,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // This filter requires item_stock "1" outright, so bundle items that do not manage
-            // stock are excluded here even though ValidateItems accepts them.
+            // Like ValidateItems, this keeps items that manage stock or are bundles.
             var datas = items.Where(e =>
                 e.sale_flag != "2" &&
-                e.item_stock == "1" &&
                 (e.item_stock == "1" || e.combine_sta == "1")
             ).ToList();
             return datas;

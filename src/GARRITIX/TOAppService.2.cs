@@ -57,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 supcust_no = dto.sup_no,
                 d_branch_no = dto.d_branch_no,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 voucher_no = dto.voucher_no,
                 sheet_no = _sheetNoSrv.GetSheetNo("TO", branchNo),
@@ -139,6 +139,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             var lst = new List<System.Linq.Expressions.Expression<Func<t_im_sheet_master, object>>>();
             lst.Add(e => e.branch_no);
+            lst.Add(e => e.d_branch_no);
             lst.Add(e => e.memo);
             lst.Add(e => e.order_man);
             lst.Add(e => e.sheet_amt);
@@ -320,7 +321,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
             var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            List<PriceDTO> priceLst = GetSchemePrice(new List<string>() { obj.item_no }, branchNo, dBranchNo, loginBranchNo);
+            List<PriceDTO> priceLst = GetSchemePrice(new List<string>() { obj.item_no }, dBranchNo, branchNo, loginBranchNo);
             List<PriceDTO> salePriceLst = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2"); //取方案价
             if (priceLst.Any())
             {
@@ -474,13 +475,15 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             string branchNo = stockNo;
             List<PriceDTO> priceLst = GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curBranchNo); //取方案价
             List<PriceDTO> salePriceLst = getItemPriceBase(itemNos, branchNo, "2");
-            // Every item must have an entry in both price lists; First with a predicate throws
-            // InvalidOperationException when nothing matches. Scheme prices use dBranchNo as the
-            // receiving branch and branchNo as the issuing branch; sale prices use stockNo.
+            // An item with no entry in a price list keeps its current value for that price.
+            // Scheme prices use dBranchNo as the receiving branch and branchNo as the issuing
+            // branch; sale prices use stockNo.
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null) p.price = schemePrice.price;
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null) p.sale_price = salePrice.price;
             });
         }
 
@@ -917,7 +920,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected override void RefreshScanDetailDTO(TODetailDTO d)
         {
             // Example: real_qty 24 with spec 12 gives large_qty 2.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // sub_amt is treated as tax-inclusive, so its tax share is sub_amt * tax / (1 + tax).
@@ -933,7 +936,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshItemDTO(TOItemDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -944,7 +947,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshImportDetailDTO(TODetailDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -982,7 +985,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                         break;
                 }
             }
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -1064,6 +1067,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 q = q.Where(s => !arr.Contains(s.trade_type));
             }
 
+            total = q.Count();
             List<BranchDTO> result = new List<BranchDTO>();
             // Paging applies only when both values are given. pageIndex is 1-based, so page 2 of
             // size 20 skips 20 branches. Paging happens before the join below, so a page can hold

@@ -430,11 +430,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             List<PriceDTO> salePriceLst = getItemPriceBase(itemLst, stockNo, "2");
             items.ForEach(p =>
                 {
-                    // Every item must have an entry in both the scheme price list and the sale
-                    // price list; First throws when an item number has no match, so this loop
-                    // never leaves an item without a price silently.
-                    p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                    p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                    // Prices are only overwritten when a match exists, so an item without a scheme
+                    // or sale price keeps whatever value it already carried.
+                    PriceDTO schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                    if (schemePrice != null) p.price = schemePrice.price;
+                    PriceDTO salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                    if (salePrice != null) p.sale_price = salePrice.price;
                 });
         }
 
@@ -590,10 +591,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns>符合条件的商品集合</returns>
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // Unlike ValidateItems, this filter requires item_stock == "1", so a bundle without
-            // stock management is excluded here even though ValidateItems accepts it.
+            // Like ValidateItems, this filter accepts items that are stock-managed or bundles, so a
+            // bundle without stock management is kept here as well.
             var grids = (from e in items
-                         where e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")
+                         where e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")
                          select e).ToList();
             return grids;
         }

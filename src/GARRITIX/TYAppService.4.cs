@@ -54,9 +54,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshScanDetailDTO(TYDetailDTO d)
         {
-            // Case count: 24 units at spec 12 give 2. Only a null spec falls back to 1; sub_amt
+            // Case count: 24 units at spec 12 give 2. A null or zero spec falls back to 1; sub_amt
             // and sale_total must be set before tax_amt and avg_rate, which read them.
-            d.large_qty=d.real_qty.GetValueOrDefault(0)/d.spec.GetValueOrDefault(1);
+            d.large_qty=d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(1)==0?1:d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0)*d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0)*d.real_qty.GetValueOrDefault(0);
             // Tax is taken out of a tax-inclusive amount: sub_amt 113 at tax 0.13 gives 113 * 0.13
@@ -72,7 +72,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             // Same formulas as the detail refreshes; change them together so item and detail
             // figures agree.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshImportDetailDTO(TYDetailDTO d)
         {
-            d.large_qty=d.real_qty.GetValueOrDefault(0)/d.spec.GetValueOrDefault(1);
+            d.large_qty=d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(1)==0?1:d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0)*d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0)*d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0)*d.tax.GetValueOrDefault(0)/(1+d.tax.GetValueOrDefault(0));
@@ -107,7 +107,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             // Totals are worked out after the mapping loop so imported real_qty and price feed
             // them. sale_price, spec and tax are never imported and keep their catalogue values.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1) == 0 ? 1 : d.spec.GetValueOrDefault(1));
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));

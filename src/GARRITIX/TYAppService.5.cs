@@ -73,6 +73,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                               where !tradetypes.Contains(t.trade_type)
                               select t;
             }
+            total = branchinfos.Count();
             var branchs = new List<BranchDTO>();
             if (pageIndex.HasValue && pageSize.HasValue)
             {

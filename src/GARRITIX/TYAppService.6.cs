@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // Left join, so a branch without a matching parent is still listed, with null parent
             // number and name.
             branchs = (from s in fromBranches
-                       join t in Repository.t_bd_branch_info.Where(a => a.apply_branch_no != "" && a.apply_branch_no != null) on s.apply_branch_no equals t.branch_no into left1
+                       join t in Repository.t_bd_branch_info on s.apply_branch_no equals t.branch_no into left1
                        from l1 in left1.DefaultIfEmpty()
                        select new BranchDTO
                        {

@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 d_branch_no = dto.d_branch_no,
 
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
 
                 voucher_no = dto.voucher_no
@@ -285,13 +285,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
 
-            // Both lookups use First with a predicate, so every item number in items must have an
-            // entry in both price lists; a missing scheme or sale price throws
-            // InvalidOperationException instead of leaving the price unset.
+            // An item with no entry in a price list keeps its current value for that price.
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null) p.price = schemePrice.price;
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null) p.sale_price = salePrice.price;
             });
         }
 

@@ -32,6 +32,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     apply_branch_no = l1.branch_no,
                     apply_branch_name = l1.branch_name
                 };
+            total = queryList.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Pages are 1-based: pageIndex 3 with pageSize 20 skips 40 rows and takes 20. LINQ

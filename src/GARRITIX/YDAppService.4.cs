@@ -28,9 +28,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 obj.StoreStock = obj.StoreStock.Where(s => s.branch_no != Convert.ToString(fromBranchNo)).ToList();
             }
-            // branchNo needs at least four characters. When the key is absent it is empty, and
-            // Substring throws. Daily sums are matched on this four-character prefix.
-            string branchId = branchNo.Substring(0, 4);
+            // Daily sums are matched on the first four characters of branchNo. A shorter or
+            // empty value is used whole.
+            string branchId = branchNo.Length >= 4 ? branchNo.Substring(0, 4) : branchNo;
 
             var startDate = DateTime.Now.AddDays(-21);
             var endDate = DateTime.Now.AddDays(-1);

@@ -82,10 +82,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     var useMainSupply = _poSetSrv.UseMainSupply();
                     if (useMainSupply)
                     {
-                        // When supplyNo is absent this compares against an empty supplier number
-                        // rather than dropping the supplier filter.
+                        // When supplyNo is absent or empty the supplier filter is dropped and items of
+                        // every supplier are kept.
                         var supplyNo = !dicQueryParams.ContainsKey("supplyNo") ? "" : Convert.ToString(dicQueryParams["supplyNo"]);
-                        sSql += " and ii.item_no in (select item_no from t_pc_branch_price pbp where pbp.branch_no = '" + EscapeSqlValue(stocBranchNo) + "' and supcust_no = '" + EscapeSqlValue(supplyNo) + "')";
+                        sSql += " and ii.item_no in (select item_no from t_pc_branch_price pbp where pbp.branch_no = '" + EscapeSqlValue(stocBranchNo) + "'" + (string.IsNullOrEmpty(supplyNo) ? "" : " and supcust_no = '" + EscapeSqlValue(supplyNo) + "'") + ")";
                     }
                 }
             }
@@ -100,12 +100,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (_poSetSrv.BranchInOutByCenter())
                 {
                     //买断
-                    if (branch.trade_type == "0")
+                    if (branch?.trade_type == "0")
                     {
                         oper_direct = "0,2,3";
                     }
                     //代销
-                    else if (branch.trade_type == "3")
+                    else if (branch?.trade_type == "3")
                     {
                         oper_direct = "1,2,3";
                     }
@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             else
             {
                 //如果登录的机构为代销机构，则只能采购代销商品
-                if (!IsBranchLeague && (branch.trade_type == "3" || branch.trade_type == "2"))
+                if (!IsBranchLeague && (branch?.trade_type == "3" || branch?.trade_type == "2"))
                 {
                     oper_direct = "1,2,3";
                 }

@@ -117,11 +117,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 {
                     // Only trade types "0" and "3" set a list here; any other type leaves
                     // validDirect empty and adds no direct filter.
-                    if (curBranch.trade_type == "0")
+                    if (curBranch?.trade_type == "0")
                     {
                         validDirect = "0,2,3";
                     }
-                    if (curBranch.trade_type == "3")
+                    if (curBranch?.trade_type == "3")
                     {
                         validDirect = "1,2,3";
                     }
@@ -135,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             else
             {
                 //调拨入库只显示分店直属
-                if (!isBranchLeague && (curBranch.trade_type == "3" || curBranch.trade_type == "2"))
+                if (!isBranchLeague && (curBranch?.trade_type == "3" || curBranch?.trade_type == "2"))
                 {
                     validDirect = "1,2,3";
                 }

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     }
                     else
                     {
-                        exprs.Add(t => Repository.t_pc_branch_price.Any(q => q.branch_no == branch_stock.Substring(0, 4) && q.item_no == t.item_no));
+                        exprs.Add(t => Repository.t_pc_branch_price.Any(q => q.branch_no == branch_stock.Substring(0, 4) && q.item_no == t.item_no && (q.supcust_no ?? t.main_supcust) == supplyNo));
                     }
                 }
             }
@@ -48,7 +48,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //查询门店的发货范围，门店下查其它门店的库存，需要满足对方门店的发货范围
             var branchInfo = Repository.t_bd_branch_info.Where(x => x.branch_no == branch_stock.Substring(0, 4)).FirstOrDefault();
             var range = string.Empty;
-            // The branchInfo row must exist whenever trade_type is read below, or it will throw.
+            // A branch without a branchInfo row (such as the default "0000") matches no trade
+            // type below.
             if (currentBLast == "0000" || IsAreaLoginLast == true)
             {
                 //是否启用库存中心管理
@@ -56,12 +57,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 {
                     // With central control on, trade types other than 0 and 3 leave range empty,
                     // so no direction filter is added.
-                    if (branchInfo.trade_type == "0")
+                    if (branchInfo?.trade_type == "0")
                     {
                         //库存查询的是中心的，库存还是向下级门店发货
                         range = "0,2,3";
                     }
-                    if (branchInfo.trade_type == "3")
+                    if (branchInfo?.trade_type == "3")
                     {
                         //库存查询的是前场的，库存还是向上级门店发货
                         range = "1,2,3";
@@ -75,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             else
             {
                 // League branches never get a direction filter here.
-                if ((IsBranchLeague == false) && (branchInfo.trade_type == "3" || branchInfo.trade_type == "2"))
+                if ((IsBranchLeague == false) && (branchInfo?.trade_type == "3" || branchInfo?.trade_type == "2"))
                 {
                     //如果查询的是批发仓或大仓库，则范围只能为往当前门店发货
                     range = "1,2,3";

@@ -163,14 +163,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 place_no=iteminfo.place_no,
                 place_name=iteminfo.place_name
             };
-            // Each of these three lookups reads a field straight off the first matching row, so a
-            // row is expected for the item number, the brand and the category. Every call runs its
-            // own repository query for each item converted.
+            // Each of these three lookups reads a field from the first matching row. A row is
+            // expected for the item number; a missing brand or category row leaves the name null.
+            // Every call runs its own repository query for each item converted.
             dto.package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
-            dto.item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == iteminfo.item_brand).item_brandname;
+            dto.item_brandname = this.Repository.t_bd_item_brand.Where(p => p.item_brand == iteminfo.item_brand).Select(p => p.item_brandname).FirstOrDefault();
             // The brand code is copied as-is; the name above comes from the brand table.
             dto.item_brand = iteminfo.item_brand;
-            dto.item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == iteminfo.item_clsno).item_clsname;
+            dto.item_clsname = this.Repository.t_bd_item_cls.Where(p => p.item_clsno == iteminfo.item_clsno).Select(p => p.item_clsname).FirstOrDefault();
             return dto;
         }
     }

@@ -458,7 +458,7 @@ namespace EVMETOR.ESHOP5.Application.Ixviro
                     sqlBuilder.Append(" AND 1=2");
                 }
             }
-            string condStr = sqlBuilder.Length > 0 ? string.Format(@" WHERE 1=1 AND i.item_stock = '1' {0}", sqlBuilder.ToString()) : "";
+            string condStr = string.Format(@" WHERE 1=1 AND i.item_stock = '1' {0}", sqlBuilder.ToString());
 
             string lastSql = string.Format(sqlStr + ") B", condStr, (supGrant ? "sup.sup_name" : "'****'")
                 );

@@ -395,7 +395,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             // Batch-managed rows are narrowed to the same code and the same
                             // trimmed batch, so RefreshImportDetailDTO receives only the rows of
                             // this batch.
-                            rows = dt.AsEnumerable().Where(delegate (DataRow r) { return SIConverter.TryStr(r[mapBarcode.source]).Trim() == SIConverter.TryStr(row[mapBarcode.source]).Trim() && SIConverter.TryStr(r[mapItemNo.source]) == item.item_no; });
+                            rows = dt.AsEnumerable().Where(delegate (DataRow r) { return SIConverter.TryStr(r[mapBarcode.source]).Trim() == SIConverter.TryStr(row[mapBarcode.source]).Trim() && SIConverter.TryStr(r[mapItemNo.source]) == itemNo; });
                             detailDTO.item_barcode = SIConverter.TryStr(row[mapBarcode.source]).Trim();
                         }
                         else

@@ -45,6 +45,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             apply_branch_no = l1.branch_no,
                             apply_branch_name = l1.branch_name
                         };
+            total = query.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex is 1-based: page 3 of size 20 skips 40 and takes 20. LINQ to Entities

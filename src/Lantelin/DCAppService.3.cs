@@ -70,6 +70,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
 
 
+            // Only rows with these day_clean, status and combine_sta codes are offered in the
+            // picker.
+            db = db.Where(x => (x.day_clean == "1" || x.day_clean == "2") && (x.status != "2")
+                && (x.combine_sta != "8" && x.combine_sta != "9"));
+
             if (!pageIndex.HasValue || !pageSize.HasValue)
             {
 
@@ -81,15 +86,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 {
                     count = 200;
                 }
-                // The cap is taken before the status filter below, so fewer than count rows can
-                // come back even when more matching goods exist.
+                // The cap is taken after the status filter above.
                 db = db.OrderBy(r => r.item_no).Take(count);
             }
-
-            // Only rows with these day_clean, status and combine_sta codes are offered in the
-            // picker.
-            db = db.Where(x => (x.day_clean == "1" || x.day_clean == "2") && (x.status != "2")
-                && (x.combine_sta != "8" && x.combine_sta != "9"));
 
             var result = db.ToList();
 
@@ -102,15 +101,13 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // Total is counted after the status filter and before paging, so it gives the full
                 // match count for the pager.
                 total = fiItem.Count();
-                // Paging runs in memory over all loaded rows. pageIndex is 1-based, so pageSize 20
-                // and pageIndex 3 skip 40 rows and return rows 41 to 60.
-                fiItem = fiItem.OrderBy(x => x.item_no).Skip((pageSize.Value) * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+                // Rows are ordered by item_no here; paging is applied after sorting below.
+                fiItem = fiItem.OrderBy(x => x.item_no).ToList();
             }
 
             var tempList = Convert2ItemDTO_New(fiItem);  //商品列表
             #region 排序
-            // Sorting reorders only the rows already loaded, so with paging it sorts within the
-            // current page, not across pages.
+            // Sorting reorders all loaded rows, before paging is applied.
             if (dicQueryParams.ContainsKey("sort"))
             {
                 // A null sort value falls back to item_no.
@@ -190,7 +187,12 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
             if (pageSize.HasValue && pageIndex.HasValue)
             {
-
+                // Paging runs in memory over all sorted rows. pageIndex is 1-based, so pageSize 20
+                // and pageIndex 3 skip 40 rows and return rows 41 to 60.
+                if (tempList != null)
+                {
+                    tempList = tempList.Skip((pageSize.Value) * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+                }
             }
             else
             {

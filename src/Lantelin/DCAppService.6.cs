@@ -146,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         protected void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            var branchNo = stockNo;
+            var branchNo = stockNo.Split('|')[0];
 
             // First() assumes the price service returns an entry for the item; an empty list
             // throws here.
@@ -162,7 +162,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         public void CompletePriceInfo(List<DCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
             var itemNoLst = items.Select(p => { return p.item_no; }).ToList();
-            var branchNo = stockNo;
+            var branchNo = stockNo.Split('|')[0];
 
             var priceLst = this._priceSrv.GetItemPriceBase(itemNoLst, branchNo, "2");
 

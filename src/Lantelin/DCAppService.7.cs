@@ -177,7 +177,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         param.Add(new SqlParameter("@row_id_" + i, detail.row_id));
                         param.Add(new SqlParameter("@produce_date_" + i, detail.produce_date));
                         param.Add(new SqlParameter("@valid_date_" + i, detail.valid_date));
-                        param.Add(new SqlParameter("@stock_qty_" + i, detail.stock_qty)); //复盘数量 只更新复盘数量
+                        param.Add(new SqlParameter("@recheck_qty_" + i, detail.stock_qty)); //复盘数量 只更新复盘数量
 
                         //sql server对于批量提交的限制
                         if (param.Count >= 2000)

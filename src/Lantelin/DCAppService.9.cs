@@ -59,8 +59,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
             result = this.Convert2SheetNoDTO(list);
 
-            total = 0;
-
             return result;
         }
 
@@ -95,8 +93,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             var list = this.Repository.Query(wheres, m => m.sheet_no, false, pageIndex, pageSize, out total);
 
             result = this.Convert2SheetNoDTO(list);
-
-            total = 0;
 
             return result;
         }

@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 oper_range = "4",
                 check_cls = dto.check_cls,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 sheet_no = _sheetNoSrv.GetSheetNo("DC", branchNo),//单号生成,
                 branch_flag = branchNo.Substring(0, 4),
@@ -527,9 +527,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         /// <returns></returns>
         private string GetInsertSQL(int index)
         {
-            var sql = string.Format(@"INSERT t_im_check_detail (sheet_no, item_no, check_date, in_price, sale_price, real_qty, stock_qty, memo, item_barcode, row_id, produce_date, valid_date,stock_qty)
+            var sql = string.Format(@"INSERT t_im_check_detail (sheet_no, item_no, check_date, in_price, sale_price, real_qty, stock_qty, memo, item_barcode, row_id, produce_date, valid_date, recheck_qty)
 VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_{0}, @real_qty_{0}, @stock_qty_{0}, @memo_{0}, @item_barcode_{0}, @row_id_{0},
-@produce_date_{0}, @valid_date_{0},@stock_qty_{0} )", index.ToString());
+@produce_date_{0}, @valid_date_{0}, @recheck_qty_{0} )", index.ToString());
             return sql;
         }
 
@@ -897,24 +897,24 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
             strSql.Append(" [Extent1].[product_area] AS [product_area], ");
             strSql.Append(" [Extent1].[try_flag] AS [try_flag], ");
             strSql.Append(" [Extent4].[branch_no] AS [branch_no], ");
-            strSql.Append(" CASE WHEN ([Extent4].[sale_flag] IS NULL) THEN [Extent1].[sale_flag] ELSE [Extent4].[sale_flag] END AS [C8], ");
+            strSql.Append(" CASE WHEN ([Extent4].[sale_flag] IS NULL) THEN [Extent1].[sale_flag] ELSE [Extent4].[sale_flag] END AS [sale_flag], ");
             strSql.Append(" CASE WHEN ([Extent4].[price] IS NULL) THEN CASE WHEN ('8' = [Extent6].[trade_type]) THEN cast(0 as decimal(18)) ELSE [Extent1].[price] END ELSE [Extent4].[price] END AS [C9], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price] IS NULL) THEN [Extent1].[base_price] ELSE [Extent4].[base_price] END AS [C10], ");
-            strSql.Append(" CASE WHEN ([Extent4].[sale_price] IS NULL) THEN [Extent1].[sale_price] ELSE [Extent4].[sale_price] END AS [C11], ");
-            strSql.Append(" CASE WHEN ([Extent4].[vip_price] IS NULL) THEN [Extent1].[vip_price] ELSE [Extent4].[vip_price] END AS [C12], ");
-            strSql.Append(" CASE WHEN ([Extent4].[scheme_price] IS NULL) THEN [Extent1].[scheme_price] ELSE [Extent4].[scheme_price] END AS [C13], ");
-            strSql.Append(" CASE WHEN ([Extent4].[vip_price2] IS NULL) THEN [Extent1].[vip_price2] ELSE [Extent4].[vip_price2] END AS [C14], ");
-            strSql.Append(" CASE WHEN ([Extent4].[vip_price3] IS NULL) THEN [Extent1].[vip_price3] ELSE [Extent4].[vip_price3] END AS [C15], ");
-            strSql.Append(" CASE WHEN ([Extent4].[vip_price4] IS NULL) THEN [Extent1].[vip_price4] ELSE [Extent4].[vip_price4] END AS [C16], ");
-            strSql.Append(" CASE WHEN ([Extent4].[vip_price5] IS NULL) THEN [Extent1].[vip_price5] ELSE [Extent4].[vip_price5] END AS [C17], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price1] IS NULL) THEN [Extent1].[base_price1] ELSE [Extent4].[base_price1] END AS [C18], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price2] IS NULL) THEN [Extent1].[base_price2] ELSE [Extent4].[base_price2] END AS [C19], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price3] IS NULL) THEN [Extent1].[base_price3] ELSE [Extent4].[base_price3] END AS [C20], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price4] IS NULL) THEN [Extent1].[base_price4] ELSE [Extent4].[base_price4] END AS [C21], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price5] IS NULL) THEN [Extent1].[base_price5] ELSE [Extent4].[base_price5] END AS [C22], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price6] IS NULL) THEN [Extent1].[base_price6] ELSE [Extent4].[base_price6] END AS [C23], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price7] IS NULL) THEN [Extent1].[base_price7] ELSE [Extent4].[base_price7] END AS [C24], ");
-            strSql.Append(" CASE WHEN ([Extent4].[base_price8] IS NULL) THEN [Extent1].[base_price8] ELSE [Extent4].[base_price8] END AS [C25], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price] IS NULL) THEN [Extent1].[base_price] ELSE [Extent4].[base_price] END AS [base_price], ");
+            strSql.Append(" CASE WHEN ([Extent4].[sale_price] IS NULL) THEN [Extent1].[sale_price] ELSE [Extent4].[sale_price] END AS [sale_price], ");
+            strSql.Append(" CASE WHEN ([Extent4].[vip_price] IS NULL) THEN [Extent1].[vip_price] ELSE [Extent4].[vip_price] END AS [vip_price], ");
+            strSql.Append(" CASE WHEN ([Extent4].[scheme_price] IS NULL) THEN [Extent1].[scheme_price] ELSE [Extent4].[scheme_price] END AS [scheme_price], ");
+            strSql.Append(" CASE WHEN ([Extent4].[vip_price2] IS NULL) THEN [Extent1].[vip_price2] ELSE [Extent4].[vip_price2] END AS [vip_price2], ");
+            strSql.Append(" CASE WHEN ([Extent4].[vip_price3] IS NULL) THEN [Extent1].[vip_price3] ELSE [Extent4].[vip_price3] END AS [vip_price3], ");
+            strSql.Append(" CASE WHEN ([Extent4].[vip_price4] IS NULL) THEN [Extent1].[vip_price4] ELSE [Extent4].[vip_price4] END AS [vip_price4], ");
+            strSql.Append(" CASE WHEN ([Extent4].[vip_price5] IS NULL) THEN [Extent1].[vip_price5] ELSE [Extent4].[vip_price5] END AS [vip_price5], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price1] IS NULL) THEN [Extent1].[base_price1] ELSE [Extent4].[base_price1] END AS [base_price1], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price2] IS NULL) THEN [Extent1].[base_price2] ELSE [Extent4].[base_price2] END AS [base_price2], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price3] IS NULL) THEN [Extent1].[base_price3] ELSE [Extent4].[base_price3] END AS [base_price3], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price4] IS NULL) THEN [Extent1].[base_price4] ELSE [Extent4].[base_price4] END AS [base_price4], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price5] IS NULL) THEN [Extent1].[base_price5] ELSE [Extent4].[base_price5] END AS [base_price5], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price6] IS NULL) THEN [Extent1].[base_price6] ELSE [Extent4].[base_price6] END AS [base_price6], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price7] IS NULL) THEN [Extent1].[base_price7] ELSE [Extent4].[base_price7] END AS [base_price7], ");
+            strSql.Append(" CASE WHEN ([Extent4].[base_price8] IS NULL) THEN [Extent1].[base_price8] ELSE [Extent4].[base_price8] END AS [base_price8], ");
             strSql.Append(" [Extent13].[stock_qty] AS [stock_qty], ");
             strSql.Append(" [Extent5].[avg_cost] AS [avg_cost] ");
             strSql.Append(" FROM             [dbo].[t_bd_item_info] AS [Extent1]");

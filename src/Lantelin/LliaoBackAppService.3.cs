@@ -94,8 +94,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     else
                     {
                         // Columns are filled by position for the table type im_sheet_detail, so
-                        // keep their order in step with it. Only the first ten are set here; the
-                        // other eleven go in as DBNull.
+                        // keep their order in step with it. The first ten, memo, produce_date and
+                        // row_id are set here; the others go in as DBNull.
                         var dt = GetNewDetailTable();
 
                         foreach (var e in details)
@@ -111,6 +111,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             dr["sub_amt"] = e.sub_amt;
                             dr["sale_price"] = e.sale_price;
                             dr["tax"] = e.tax;
+                            dr["memo"] = e.memo;
+                            dr["produce_date"] = e.produce_date;
+                            dr["row_id"] = e.row_id;
                             dt.Rows.Add(dr);
                         }
                         SqlParameter[] queryParams = new SqlParameter[]

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             // This is a deferred subquery yielding the login branch's
                             // branch_header. It runs inside the next query.
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            branchs = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            branchs = branchs.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -119,6 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
             // pageIndex is 1-based, so index 3 with size 20 skips 40. Entity Framework needs the
             // OrderBy before Skip. Unpaged results carry no set order.
+            total = list.Count();
             if (pageIndex != null && pageSize != null)
                 list = list.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
 

@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             var branch_header = from b in Repository.t_bd_branch_info
                                                 where b.branch_no == loginBranchNo.Trim()
                                                 select b.branch_header;
-                            i = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            i = i.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -126,6 +126,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                            apply_branch_no = l1.branch_no,
                            apply_branch_name = l1.branch_name
                        });
+            total = dic.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex is 1-based; index 3 with size 20 skips 40 and takes 20. Without

@@ -62,9 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                         {
                             //在协助门铺可以调用本门铺的功能
                             var branch_header = Repository.t_bd_branch_info.Where(b=>b.branch_no==loginBranchNo.Trim()).Select(b=>b.branch_header);
-                            // Starts again from the whole table, so the status, search and class
-                            // filters above do not apply on this path.
-                            q = Repository.t_bd_branch_info.Where(
+                            q = q.Where(
                                 e=> branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0,4))
                                 );
                         }
@@ -118,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                              apply_branch_name = l1.branch_name
                          };
 
-            
+            total = q2.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Page numbers start at 1: pageSize 20 and pageIndex 3 skip 40 rows and take 20.

@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 	            {
 	                var loginBranchHeaders = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim())
 	                    .Select(b => b.branch_header);
-	                branches = Repository.t_bd_branch_info.Where(e => loginBranchHeaders.Contains(e.branch_header.Substring(0, 4)) || loginBranchHeaders.Contains(e.branch_no.Substring(0, 4)));
+	                branches = branches.Where(e => loginBranchHeaders.Contains(e.branch_header.Substring(0, 4)) || loginBranchHeaders.Contains(e.branch_no.Substring(0, 4)));
 	            }
 	        }
 
@@ -107,6 +107,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                          apply_branch_no = l1.branch_no,
                          apply_branch_name = l1.branch_name
                      };
+            total = am.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Paging is 1-based and needs both values; OrderBy comes first because Entity

@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             t_bd_branch_info result = this.Repository.t_bd_branch_info.Where(e => e.branch_no == branchNo).FirstOrDefault();
 
             // Only id is filled; the other DTO fields stay at their defaults.
-            return new BranchAreaDTO { id = result.branch_clsno };
+            return new BranchAreaDTO { id = result != null ? result.branch_clsno : null };
         }
 
         public PXItemDTO GetScanDetail(string item_no, string branch_no, string curOperId, Dictionary<string, object> dicQueryParams)

@@ -44,6 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
 
             var qDistinctItems = DistinctQueryableItemsPX(qInnerInfo);
+            total = qDistinctItems.Count();
 
             var qPageData = qDistinctItems;
             if (pageIndex.HasValue && pageSize.HasValue)

@@ -270,6 +270,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 apply_branch_no = l1.branch_no,
                 apply_branch_name = l1.branch_name
             });
+            total = branches.Count();
             // pageIndex is 1-based. Page 3 of size 20 skips 40 rows. Without both values every
             // match is returned, unordered.
             if (pageIndex != null && pageSize != null)
@@ -324,6 +325,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 apply_branch_no = l1.branch_no,
                 apply_branch_name = l1.branch_name
             });
+            total = branches.Count();
             if (pageIndex != null && pageSize != null)
                 branches = branches.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             return branches.ToList();

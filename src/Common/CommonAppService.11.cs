@@ -94,6 +94,7 @@ tel = joined.t.branch_tel,
 apply_branch_no =  l1.branch_no,
 apply_branch_name = l1.branch_name
 });
+            total = t_bd_branch_infoJoin.Count();
             // pageIndex is 1-based: page 2 of size 20 skips 20 and takes 20. OrderBy gives Skip a
             // defined order.
             if (pageIndex.HasValue && pageSize.HasValue) t_bd_branch_infoJoin = t_bd_branch_infoJoin.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);

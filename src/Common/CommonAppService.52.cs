@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                            contact_person = a.contact_person
                        };
 
-
+            total = data.Count();
             // Without paging, every match comes back in no guaranteed order.
             if (pageIndex != null && pageSize != null)
             {
@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                            contact_person = a.contact_person
                        };
 
-
+            total = data.Count();
             if (pageIndex != null && pageSize != null)
             {
                 data = data.OrderBy(i => i.agency_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
@@ -142,7 +142,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                            memo = a.memo
                        };
 
-
+            total = data.Count();
             if (pageIndex != null && pageSize != null)
             {
                 data = data.OrderBy(i => i.agency_cls_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);

@@ -67,6 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             var finalResult =result.Select(t => new NarratorDTO() { narrator_no = t.narrator_no, narrator_name = t.narrator_name, sex = (t.sex == "0" ? "男" : "女"),phone=t.phone });
 
+            total = finalResult.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // Entity Framework only allows Skip on an ordered query, so the ordering must come
@@ -143,7 +144,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             var finalResult = result.Select(t => new ReceptionDTO() { reception_no = t.reception_no, branch_no = t.branch_no, memo = t.memo });
 
-
+            total = finalResult.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 finalResult = finalResult.OrderBy(i => i.reception_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);

@@ -39,6 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 province_name = t.province_name
             });
 
+            total = list.Count();
             // If either paging value is null, every matching province is returned, in no set
             // order.
             if (pageIndex != null && pageSize != null)

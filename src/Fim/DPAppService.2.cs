@@ -190,7 +190,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            this.Repository.t_fm_recpay_gx_master.Remove(this.Repository.t_fm_recpay_gx_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = this.Repository.t_fm_recpay_gx_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            this.Repository.t_fm_recpay_gx_master.Remove(master);
             // Details are loaded in full and filtered in memory on the trimmed sheet number,
             // matching the trimmed value above.
             IEnumerable<t_fm_recpay_detail> details = this.Repository.t_fm_recpay_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
@@ -215,8 +221,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
             #region 明细表处理：先根据单据编号删除原有的明细表数据，再增加新的明细表数据
             string sheetNo = master.sheet_no;
-            // Every stored row of the sheet is removed and only addedDetails are inserted, so
-            // after this step the sheet holds exactly addedDetails. Each Save commits on its own;
+            // Every stored row of the sheet is removed and all of details are inserted, so
+            // after this step the sheet holds exactly details. Each Save commits on its own;
             // the three steps go together only if the caller wraps them in a transaction.
             List<t_fm_recpay_detail> rows = this.Repository.t_fm_recpay_detail.Where(x => x.sheet_no.Trim() == sheetNo).ToList();
 
@@ -226,9 +232,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 this.Repository.Save();
             }
 
-            if (addedDetails != null && addedDetails.Count > 0)
+            if (details != null && details.Count > 0)
             {
-                this.Repository.Add(addedDetails);
+                this.Repository.Add(details);
                 this.Repository.Save();
             }
             #endregion
@@ -512,14 +518,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override void BeforeUpdateSave(t_fm_recpay_gx_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
         {
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // Unlike BeforeNewSave, a null sheet_amt is not treated as zero here, and decimal?
-            // addition with null yields null, so rows of 100 and null make master.sheet_amt null
-            // rather than 100.
+            // As in BeforeNewSave, a null sheet_amt counts as zero, so rows of 100 and null make
+            // master.sheet_amt 100.
             decimal? paySum = 0;
             foreach (t_fm_recpay_detail detail in details)
             {
                 detail.coin_no = master.pay_way;
-                paySum += detail.sheet_amt;
+                paySum += detail.sheet_amt ?? 0;
             }
             master.sheet_amt = paySum;
         }

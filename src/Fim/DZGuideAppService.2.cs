@@ -330,7 +330,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                         suspendFlow.out_qty = suspendFlow.out_qty + sale_qty;
                         break;
                     }
-                    saleFlow.real_qty = -result;
+                    saleFlow.real_qty = saleFlow.real_qty == sale_qty ? result : -result;
                     DeleteSuspendFlow(suspendFlow);
                 }
                 else
@@ -345,7 +345,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                     }
                     else
                     {
-                        suspendFlow.out_qty = suspendFlow.out_qty - saleFlow.real_qty;
+                        suspendFlow.out_qty = suspendFlow.out_qty + sale_qty;
                         saleFlow.real_qty = 0;
                     }
                 }
@@ -458,6 +458,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                 try
                 {
                     List<t_im_flow> insertSaleFlows = new List<t_im_flow>();
+                    List<Action> restores = new List<Action>();
                     // Without pending rows, every flow becomes a pending row in full.
                     if (suspendFlows == null || suspendFlows.Count == 0)
                     {
@@ -484,7 +485,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                                 }
                                 insertSaleFlows.Add(saleFlow);
                             }
-                            saleFlow.real_qty = copyQty;
+                            restores.Add(() => saleFlow.real_qty = copyQty);
                         }
                     }
                     if (insertSaleFlows.Count > 0)
@@ -492,6 +493,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                         //销售挂单待核销流水
                         InsertSuspendFlow(insertSaleFlows);
                     }
+                    restores.ForEach(r => r());
                     //修改业务流水,反冲销状态成功
                     UpdateSaleFlowBatchFlag(saleFlows);
 
@@ -505,6 +507,18 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                 {
                     Logger.Error(ex);
                     dbContextTransaction.Rollback();
+                    foreach (var entry in Repository.ChangeTracker.Entries().ToList())
+                    {
+                        if (entry.State == System.Data.Entity.EntityState.Added)
+                        {
+                            entry.State = System.Data.Entity.EntityState.Detached;
+                        }
+                        else if (entry.State == System.Data.Entity.EntityState.Modified || entry.State == System.Data.Entity.EntityState.Deleted)
+                        {
+                            entry.CurrentValues.SetValues(entry.OriginalValues);
+                            entry.State = System.Data.Entity.EntityState.Unchanged;
+                        }
+                    }
                     err.AppendFormat("核销失败！##{0}##{1}。", ex.Message, ex.StackTrace);
                 }
             }

@@ -117,7 +117,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // The master is matched exactly on the trimmed number. Details are matched after
             // trimming the stored sheet_no, in memory once the table is loaded.
             sheetNo = sheetNo.Trim();
-            Repository.t_kb_sheet_master.Remove(Repository.t_kb_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_kb_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            Repository.t_kb_sheet_master.Remove(master);
 
             var vouchers = Repository.t_kb_sheet_detail.ToList()
                                                           .Where(x => x.sheet_no.Trim() == sheetNo);
@@ -260,11 +266,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
 
-            // Here a null kb_amt makes the total null, unlike the new-sheet path.
+            // A null kb_amt counts as 0, as on the new-sheet path.
             decimal? tmpAmt = 0;
             foreach(t_kb_sheet_detail d in details)
             {
-                tmpAmt += d.kb_amt;
+                tmpAmt += d.kb_amt ?? 0;
             }
 
             master.sheet_amt = tmpAmt;
@@ -1011,12 +1017,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override bool BeforeApprove(t_kb_sheet_master master, List<t_kb_sheet_detail> details, string operId, string branchNo, ref string err)
         {
             // The total is rebuilt from the lines before base approval, so the payable entry uses
-            // the same sum. With lifted decimal? addition, any null kb_amt makes the whole total
-            // null, which the payable entry then posts as 0.
+            // the same sum. A null kb_amt counts as 0.
             decimal? tmpAmt = 0;
             foreach (t_kb_sheet_detail d in details)
             {
-                tmpAmt += d.kb_amt;
+                tmpAmt += d.kb_amt ?? 0;
             }
 
             master.sheet_amt = tmpAmt;

@@ -400,10 +400,15 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// <returns></returns>
         protected override List<Expression<Func<t_fm_recpay_ly_detail, object>>> GetDetailUpdateProperties()
         {
-            // Updating a detail changes only other1.
+            // Updating a detail writes the quantities and amounts the master total is summed from.
             return new List<Expression<Func<t_fm_recpay_ly_detail, object>>>()
             {
-                e=>e.other1
+                e=>e.sale_qty,
+                e=>e.sale_amount,
+                e=>e.ac_amount,
+                e=>e.sup_ly_rate,
+                e=>e.sup_ly_amount,
+                e=>e.tax
             };
         }
 

@@ -120,7 +120,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            this.Repository.t_fm_recpay_master.Remove(this.Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = this.Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            if (master == null)
+            {
+                err = "单据【" + sheetNo + "】不存在！";
+                return false;
+            }
+            this.Repository.t_fm_recpay_master.Remove(master);
             // Trims the stored sheet_no too, so rows with padded keys still match the trimmed
             // input. The comparison runs in memory after loading the table.
             var detailList = this.Repository.t_fm_recpay_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
@@ -263,13 +269,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
         {
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // Uses nullable addition, so one line with a null sheet_amt makes the master total
-            // null. The new-sheet path counts such a line as 0 instead.
+            // A line with a null sheet_amt counts as 0, as on the new-sheet path.
             decimal? sumSheetAmt = 0m;
             foreach (var detail in details)
             {
                 detail.coin_no = master.pay_way;
-                sumSheetAmt += detail.sheet_amt;
+                sumSheetAmt += detail.sheet_amt ?? 0;
             }
             master.sheet_amt = sumSheetAmt;
         }

@@ -39,19 +39,19 @@ namespace EVMETOR.ESHOP5.Application.Fim
             StringBuilder conditionsString = new StringBuilder();
             // Each filter test here must match the one in GetParams, so every placeholder gets a
             // parameter and no unused parameter is sent.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"]?.ToObject<string>()?.Trim()))
             {
                 conditionsString.Append(" AND f.flowoper_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"]?.ToObject<string>()?.Trim()))
             {
                 conditionsString.Append(" AND f.flowoper_date <= @endDate ");
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
             {
                 conditionsString.Append(" AND f.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"]?.ToObject<string>()?.Trim()))
             {
                 conditionsString.Append(" AND b.branch_clsno = @area_no");
             }
@@ -139,14 +139,14 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"]?.ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 var date = new DateTime(1900, 01, 01, 0, 0, 0);
                 if (beginDate.HasValue) date = beginDate.Value;
                 sqlParams.Add(new SqlParameter("@beginDate", date));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"]?.ToObject<string>()?.Trim()))
             {
                 var endDate = conditions["endDate"].ToObject<DateTime?>();
                 var date = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -161,13 +161,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 sqlParams.Add(new SqlParameter("@endDate", date));
             }
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
             {
                 // The trailing % makes the store filter a prefix match, so "01" also selects
                 // "0101" and "0102".
                 sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("area_no") && !string.IsNullOrEmpty(conditions["area_no"]?.ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@area_no", conditions["area_no"].ToObject<string>().Trim()));
             }

@@ -402,7 +402,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //停购的商品也没法添加
             var obj = items.Where(e => e.sale_flag != "2"
                  && e.sale_flag != "3" //停购的商品也没法添加
-                 && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1"));
+                 && (e.item_stock == "1" || e.combine_sta == "1"));
             return obj.ToList();
         }
 

@@ -176,7 +176,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (dto == null)
                 return null;
             // Each call asks the number service for a new "CH" number for branchNo. branch_flag
-            // comes from branchNo, while branch_no and oper_id come from the DTO. The sheet starts
+            // comes from branchNo and oper_id from operId, while branch_no comes from the DTO. The sheet starts
             // not approved, with db_no "A".
             EVMETOR.ESHOP5.Entity.t_im_sheet_master master = new EVMETOR.ESHOP5.Entity.t_im_sheet_master
             {
@@ -186,7 +186,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 supcust_no = dto.sup_no,
                 d_branch_no = dto.d_branch_no,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 voucher_no = dto.voucher_no,
                 //调用CoreFrm的单号获取接口，利用单据类型和门店号获取单号

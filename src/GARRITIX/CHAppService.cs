@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             public int GetHashCode(CHDetailDTO obj)
             {
-                return obj.ToString().GetHashCode();
+                return obj.flow_id.GetHashCode();
             }
             #endregion
         }

@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             m.supcust_no = dto.sup_no;
             m.d_branch_no = dto.d_branch_no;
             m.oper_date = dto.oper_date;
-            m.oper_id = dto.oper_id;
+            m.oper_id = operId;
             m.time_stamp = dto.time_stamp;
             m.voucher_no = dto.voucher_no;
             // The sheet number comes from the number service using the operator's branchNo, not

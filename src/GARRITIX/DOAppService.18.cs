@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (isArea)
                 {
-                    if (AreaGarritixInOut)
+                    if (!AreaGarritixInOut)
                     {
                         expressions.Add(m => m.d_branch_no.Substring(0, 4) == loginBranchNo || m.d_branch_no.StartsWith(loginBranchNo));
                     }
@@ -80,6 +80,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             expressions.Add(m => m.approve_flag == "1");
             // Open sheets have status null, "0", "1" or "3"; any other status is left out.
             expressions.Add(m => m.order_status == null || m.order_status == "0" || m.order_status == "1" || m.order_status == "3");
+            //合并的天数
+            var in_sheet_day = sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
+            if (!string.IsNullOrEmpty(in_sheet_day))
+            {
+                var dtFrom = DateTime.Today.AddDays(-int.Parse(in_sheet_day));
+                expressions.Add(m => m.work_date >= dtFrom);
+            }
             #endregion
 
             // Paging happens inside Query, so total counts all matching sheets, while the later

@@ -277,8 +277,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         #region 检查重配具体方法
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // Only items whose item_stock is "1" and whose sale_flag is not "2" are kept.
-            var newitems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
+            // Only items that manage stock or are bundled and whose sale_flag is not "2" are kept.
+            var newitems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
             return newitems;
         }
         /// <summary>

@@ -84,10 +84,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // Without an item_no mapping nothing is imported and no invalid-item file is produced.
             if (mapItemNo == null) return ret;
             string sourceItemNoCol = mapItemNo.source;
-            // Every row's item-code cell is cast to string. A non-string cell, such as a DBNull
-            // from an empty Excel cell, throws here. Codes are trimmed before de-duplication, so "
-            // A1" and "A1" count as one code.
-            var lstItemNo = dtData.AsEnumerable().Select(a => ((string)a[sourceItemNoCol]).Trim()).Distinct().ToList();
+            // Every row's item-code cell is read as text; an empty cell (DBNull) gives "". Codes
+            // are trimmed before de-duplication, so " A1" and "A1" count as one code.
+            var lstItemNo = dtData.AsEnumerable().Select(a => ((a[sourceItemNoCol] as string) ?? string.Empty).Trim()).Distinct().ToList();
             var itemNoType = Convert.ToString(dicQueryParams.ContainsKey("filterItemNoType") ? dicQueryParams["filterItemNoType"] : "");//选择类型
             var requirePlace = Convert.ToString(dicQueryParams.ContainsKey("requirePlace") ? dicQueryParams["requirePlace"] : "");
             var mapQty = columnMaps.FirstOrDefault(m => m.dest == "real_qty");
@@ -369,9 +368,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 else
                 {
                     // When price data authorization is on and the operator has no data rights at
-                    // all, the built query text is emptied here. The joins and filters appended
-                    // later then stand without any select in front of them.
-                    strSql.Clear();
+                    // all, no item matches.
+                    strWhere.Append(" and 1 = 2 ");
                 }
             }
 

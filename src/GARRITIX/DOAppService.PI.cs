@@ -70,6 +70,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //门店状态审核通过的才能调出
             exp.Add(e => e.approve_flag == "1" && (e.order_status == "0" || e.order_status == "1" ||
                                                        e.order_status == null));
+            //合并的天数
+            var in_sheet_day = sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
+            if (!string.IsNullOrEmpty(in_sheet_day))
+            {
+                var dtFrom = DateTime.Today.AddDays(-int.Parse(in_sheet_day));
+                exp.Add(e => e.work_date >= dtFrom);
+            }
 
             #endregion
 
@@ -140,6 +147,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //门店状态审核通过且未被引用的才能调出
             exp.Add(e => e.approve_flag == "1" && (e.order_status == "0" || e.order_status == "1" ||
                                                        e.order_status == null) && !e.memo.Contains("(DO已引用)"));
+            //合并的天数
+            var in_sheet_day = sysSetSrv.GetSystemValByVarId("in_sheet_day", null, true);
+            if (!string.IsNullOrEmpty(in_sheet_day))
+            {
+                var dtFrom = DateTime.Today.AddDays(-int.Parse(in_sheet_day));
+                exp.Add(e => e.work_date >= dtFrom);
+            }
 
             #endregion
 

@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 d_branch_no = dto.d_branch_no, //发货分店
                 valid_date = dto.valid_date,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 voucher_no = dto.voucher_no,
                 sheet_no = _sheetNoSrv.GetSheetNo("DY", branchNo)

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.supcust_no = dto.sup_no;
             master.d_branch_no = dto.d_branch_no;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             // 是否为请调单审核过来

@@ -142,20 +142,19 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),left(i.item_clsno,2) ";
             {
                 strSQL.Append(" AND m.d_branch_no LIKE @d_branch_no");
             }
-            // Both class filters apply when both values are given. The single-side filters only
-            // apply when both keys are present and the other value is blank. If the other key is
-            // missing entirely, no class filter is added.
+            // Both class filters apply when both values are given. A single-side filter applies
+            // when the other value is blank or its key is missing.
             if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())
                 && conditions.ContainsKey("m_branch_clsno") && !string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
             {
                 strSQL.Append(" AND (e.branch_clsno LIKE @branch_clsno and  e2.branch_clsno LIKE @m_branch_clsno) ");
             }
             else if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())
-                  && conditions.ContainsKey("m_branch_clsno") && string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
+                  && (!conditions.ContainsKey("m_branch_clsno") || string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim())))
             {
                 strSQL.Append(" AND e.branch_clsno LIKE @branch_clsno ");
             }
-            else if (conditions.ContainsKey("branch_clsno") && string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())
+            else if ((!conditions.ContainsKey("branch_clsno") || string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
                   && conditions.ContainsKey("m_branch_clsno") && !string.IsNullOrEmpty(conditions["m_branch_clsno"].ToObject<string>().Trim()))
             {
                 strSQL.Append(" AND e2.branch_clsno LIKE @m_branch_clsno ");

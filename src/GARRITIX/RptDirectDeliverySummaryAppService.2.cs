@@ -27,8 +27,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             bool isOpenBranch = sysSetSrv.GetSystemValByVarId("send_open_branch", "0", true) == "1";
 
             // valid_price is tax-inclusive: qty 10, price 11.3, tax 0.13 gives amount 113, notax
-            // 100, tax 13. tax_amt adds DI tax and subtracts DO tax. The price columns sum unit
-            // prices over detail lines and are not averages. @settlement_tax is always referenced,
+            // 100, tax 13. tax_amt adds DI tax and subtracts DO tax. The price columns are the
+            // average unit price of the detail lines. @settlement_tax is always referenced,
             // so callers must supply settlement_tax. The GROUP BY must list every non-aggregated
             // column, including purchase_spec, which is used as a divisor.
             string sql = @"
@@ -55,8 +55,8 @@ SELECT  LEFT(m.branch_no, 4) AS branch_no ,---调出分店编码
 
         SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额
         SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额
-        SUM(CASE m.trans_no WHEN 'DO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价
-        SUM(CASE m.trans_no WHEN 'DI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+        ISNULL(AVG(CASE m.trans_no WHEN 'DO' THEN d.valid_price END), 0) AS mo_sale_price ,  ---调出价
+        ISNULL(AVG(CASE m.trans_no WHEN 'DI' THEN d.valid_price END), 0) AS mi_sale_price , --调入价
         SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额
         (SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) * @settlement_tax) AS settlement_amt ,--结算金额
         SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额
@@ -118,8 +118,8 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
 
                                 SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额
                                 SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额
-                                SUM(CASE m.trans_no WHEN 'DO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价
-                                SUM(CASE m.trans_no WHEN 'DI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+                                ISNULL(AVG(CASE m.trans_no WHEN 'DO' THEN d.valid_price END), 0) AS mo_sale_price ,  ---调出价
+                                ISNULL(AVG(CASE m.trans_no WHEN 'DI' THEN d.valid_price END), 0) AS mi_sale_price , --调入价
                                 SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额
                                 (SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) * @settlement_tax) AS settlement_amt ,--结算金额
                                 SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额

@@ -605,6 +605,7 @@ FROM    ( ( SELECT  a.d_branch_no ,  --配送分店编号
                              apply_branch_name = l1.branch_name
                          };
 
+            total = result.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based, so pageIndex 3 with pageSize 20 skips 40 rows and takes

@@ -23,10 +23,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns></returns>
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // Stricter than the filter in ValidateItems: the item must manage stock itself, so a
-            // bundled item whose item_stock is not "1" is dropped here even though ValidateItems
-            // keeps it.
-            List<InnerItemInfo> validItems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
+            // Same filter as in ValidateItems: stock-managed or bundled items that are not retired.
+            List<InnerItemInfo> validItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
             return validItems;
         }
 

@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.valid_date = dto.valid_date;
             master.order_man = dto.order_man;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
 
             // The sheet number is drawn with the "YD" prefix for the login branch passed in, not
@@ -403,8 +403,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns></returns>
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // Only items whose sale_flag is not "2" and whose item_stock is "1" are kept.
-            List<InnerItemInfo> dtos = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
+            // Only items whose sale_flag is not "2" and that manage stock or are bundled are kept.
+            List<InnerItemInfo> dtos = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
             return dtos;
         }
         #region 扫描枪、回车、催货的改动

@@ -21,13 +21,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         }
 
         /// <summary>
-        /// The hash comes from ToString(), not from flow_id. Any override of ToString must give
-        /// equal hashes to lines with equal flow_id, or hashed lookups such as Distinct will miss
-        /// duplicates.
+        /// The hash comes from flow_id, so lines with equal flow_id always share a hash.
         /// </summary>
         public int GetHashCode(YDDetailDTO obj)
         {
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
         }
     }
 

@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         public int GetHashCode(ZIDetailDTO obj)
         {
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
         }
     }
 }

@@ -92,8 +92,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 						{
 							if (iteminfoObj == null)
 								return string.Empty;
-							// item_brand needs at least two characters here.
-							if (Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, 2)) != -1
+							// A one-character brand matches by its only character.
+							if (Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, Math.Min(2, iteminfoObj.item_brand.Length))) != -1
 								|| Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, 1)) != -1)
 								return iteminfoObj.main_supcust;
 							else

@@ -27,9 +27,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         public int GetHashCode(ZRDetailDTO obj)
         {
-            // The hash comes from ToString, not flow_id, so two lines with equal flow_id but
-            // different text can hash apart and never reach Equals.
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
         }
 
     }

@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             master.trans_no = "RE";
             master.db_no = ("+");
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // The number uses the same "RE" prefix as trans_no and the operator's branchNo, not
             // dto.branch_no.

@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             t_ms_sheet_master masterNew = null;
             if (dto == null) { return masterNew; }
             masterNew = new t_ms_sheet_master();
-            { masterNew.branch_no = dto.branch_no; masterNew.d_branch_no = dto.bom_branch_no; masterNew.order_man = dto.order_man; masterNew.memo = dto.memo; masterNew.bom_branch_no = dto.bom_branch_no; masterNew.trans_flag = ""; masterNew.trans_no = "ME"; masterNew.db_no = "-"; masterNew.oper_date = dto.oper_date; masterNew.oper_id = dto.oper_id; masterNew.time_stamp = dto.time_stamp; };
+            { masterNew.branch_no = dto.branch_no; masterNew.d_branch_no = dto.bom_branch_no; masterNew.order_man = dto.order_man; masterNew.memo = dto.memo; masterNew.bom_branch_no = dto.bom_branch_no; masterNew.trans_flag = ""; masterNew.trans_no = "ME"; masterNew.db_no = "-"; masterNew.oper_date = dto.oper_date; masterNew.oper_id = operId; masterNew.time_stamp = dto.time_stamp; };
             // The number comes from the "ME" series of the caller's branch (branchNo), not of
             // dto.branch_no.
             masterNew.sheet_no = _sheetNoSrv.GetSheetNo("ME", branchNo);

@@ -121,8 +121,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         // keep the exact column order of the im_sheet_detail table type.
                         var tableNew = GetNewDetailTable();
 
-                        // Only ten columns are filled. The rest, from valid_date to item_barcode,
-                        // go in as DBNull.
+                        // The first ten columns, memo, produce_date and row_id are filled. The
+                        // rest go in as DBNull.
                         foreach (var detail in details)
                         {
                             System.Data.DataRow row = tableNew.NewRow();
@@ -136,6 +136,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             row["sub_amt"] = detail.sub_amt;
                             row["sale_price"] = detail.sale_price;
                             row["tax"] = detail.tax;
+                            row["memo"] = detail.memo;
+                            row["produce_date"] = detail.produce_date;
+                            row["row_id"] = detail.row_id;
                             tableNew.Rows.Add(row);
                         }
                         //存储过程参数创建

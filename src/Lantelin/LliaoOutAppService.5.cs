@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                                                     select b.branch_header;
                                 // Matches branches whose own number or header starts with the
                                 // signed-in branch's header.
-                                useBranches = from e in this.Repository.t_bd_branch_info
+                                useBranches = from e in useBranches
                                               where branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4))
                                               select e;
                             }
@@ -110,6 +110,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             apply_branch_no = l1.branch_no,
                             apply_branch_name = l1.branch_name
                         };
+                total = q.Count();
                 if (pageIndex.HasValue && pageSize.HasValue)
                 {
                     // Paging is 1-based and needs a fixed order for Skip; pageIndex 3 with

@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         {
                             // This stays a query, so it runs as a subquery in the filter below.
                             var allbranchheader = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            query_branch = Repository.t_bd_branch_info.Where(e => allbranchheader.Contains(e.branch_header.Substring(0, 4)) || allbranchheader.Contains(e.branch_no.Substring(0, 4)));
+                            query_branch = query_branch.Where(e => allbranchheader.Contains(e.branch_header.Substring(0, 4)) || allbranchheader.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -157,6 +157,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                                                }
                                                );
 
+            total = branchInfo.Count();
             //从查询获取的queryable数据集中获取结果集合
             if (pageIndex.HasValue && pageSize.HasValue)
             {

@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             master.db_no = "+";
 
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // A new number is drawn for each new sheet with the login branch, not dto.branch_no.
             master.sheet_no = _sheetNoSrv.GetSheetNo("MB", branchNo);

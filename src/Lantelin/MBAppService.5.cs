@@ -81,7 +81,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
                             // Matches on the first four characters of a branch's header or number
                             // against the login branch's header.
-                            q = Repository.t_bd_branch_info.Where(
+                            q = q.Where(
                                 e =>
                                     branch_header.Contains(e.branch_header.Substring(0,4))
                                     ||branch_header.Contains(e.branch_no.Substring(0,4))
@@ -139,6 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
             #region [分页]
+            total = cls.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // Page numbers start at 1: pageIndex 3 with pageSize 20 skips 40 rows and takes

@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             var exp = from b in Repository.t_bd_branch_info
                                       where b.branch_no == loginBranchNo.Trim()
                                       select b.branch_header;
-                            result = Repository.t_bd_branch_info.Where(e => exp.Contains(e.branch_header.Substring(0, 4)) ||
+                            result = result.Where(e => exp.Contains(e.branch_header.Substring(0, 4)) ||
                                                                  exp.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
@@ -139,6 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                            apply_branch_name = l1.branch_name,
                        };
 
+            total = list.Count();
             // If either value is null, all rows are returned unpaged.
             if (pageIndex != null && pageSize != null)
             {

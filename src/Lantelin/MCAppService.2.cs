@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             newMst.trans_no = "MC";
             newMst.db_no = "+";
             newMst.oper_date = dto.oper_date;
-            newMst.oper_id = dto.oper_id;
+            newMst.oper_id = operId;
             newMst.time_stamp = dto.time_stamp;
             // New numbers come from the numbering service with the "MC" code and the operator's
             // branch, not the DTO's branch.

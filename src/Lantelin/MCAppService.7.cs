@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         {
 
                             var branch_header = this.Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            branches = this.Repository.t_bd_branch_info.Where(b => branch_header.Contains(b.branch_header.Substring(0, 4)) || branch_header.Contains(b.branch_no.Substring(0, 4)));
+                            branches = branches.Where(b => branch_header.Contains(b.branch_header.Substring(0, 4)) || branch_header.Contains(b.branch_no.Substring(0, 4)));
                         }
                         #endregion
                     }
@@ -112,6 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                       };
 
 
+            total = tmp.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Paging applies only when both pageIndex and pageSize are given. pageIndex is

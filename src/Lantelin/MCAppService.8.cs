@@ -85,10 +85,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
                                        select e;
                         }
                         else {
-                            // This path starts again from the whole table, so the filters applied
-                            // above are not carried into its result.
                             var branch_header = (from b in Repository.t_bd_branch_info where b.branch_no == qargs.loginBranchNo.Trim() select b.branch_header);
-                            branches = from e in Repository.t_bd_branch_info
+                            branches = from e in branches
                                        where branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4))
                                        select e;
                         }
@@ -136,6 +134,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
                     apply_branch_no = l1.branch_no,
                     apply_branch_name = l1.branch_name
                 });
+            total = gp.Count();
             // Pages are 1-based and need both values; pageIndex 2 with pageSize 20 skips 20 and
             // takes 20. OrderBy is required before Skip in Entity Framework.
             if (pageIndex.HasValue && pageSize.HasValue) {

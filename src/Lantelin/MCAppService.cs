@@ -144,6 +144,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             row["sub_amt"] = detail.sub_amt;
                             row["sale_price"] = detail.sale_price;
                             row["tax"] = detail.tax;
+                            row["memo"] = detail.memo;
+                            row["produce_date"] = detail.produce_date;
+                            row["row_id"] = detail.row_id;
                             dt.Rows.Add(row);
                         }
                         SqlParameter[] paras = new SqlParameter[]{

@@ -45,7 +45,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 master.trans_no = "MI";
                 master.db_no = "+";
                 master.oper_date = dto.oper_date;
-                master.oper_id = dto.oper_id;
+                master.oper_id = operId;
                 master.time_stamp = dto.time_stamp;
                 // A new sheet number is drawn from the "MI" sequence for the operator's branchNo
                 // parameter, not for dto.branch_no.

@@ -167,6 +167,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             row["sub_amt"] = dtl.sub_amt;
                             row["sale_price"] = dtl.sale_price;
                             row["tax"] = dtl.tax;
+                            row["memo"] = dtl.memo;
+                            row["produce_date"] = dtl.produce_date;
+                            row["row_id"] = dtl.row_id;
                             table.Rows.Add(row);
                         }
                         SqlParameter[] parmers = new SqlParameter[]

@@ -74,12 +74,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         }
                         else
                         {
-                            // This starts again from the whole table, so the status, search and
-                            // class filters above don't apply on this path; it keeps stores whose
-                            // header or number begins with the login branch's header.
+                            // This path keeps stores whose header or number begins with the
+                            // login branch's header.
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == args.loginBranchNo.Trim()).Select(b => b.branch_header);
                             //子母巷查询
-                            branches = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            branches = branches.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -124,6 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                    apply_branch_name = l1.branch_name
                });
 
+            total = list.Count();
             //分页查询
             if (pageIndex.HasValue && pageSize.HasValue)
             {

@@ -97,7 +97,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         else
                         {
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            q = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            q = q.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                         #endregion
                     }
@@ -154,6 +154,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     apply_branch_name = l1.branch_name
                 });
 
+            total = _a_query.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // Paging needs the OrderBy before Skip, and pageIndex starts at 1. For example,

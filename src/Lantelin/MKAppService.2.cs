@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             master.trans_no = "MK";
             master.db_no = "-";
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // A new number is drawn for sheet type "MK" using the caller's branchNo, not
             // dto.branch_no.

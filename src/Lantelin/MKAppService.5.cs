@@ -79,10 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         {
                             //中心总部登录报表，查询本中心下的报表，不可以查询跨中心的数据，暂时使用
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            // This starts a new query from the full branch table, so the
-                            // open-status, keyword and category filters above do not carry over on
-                            // this path.
-                            service = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            service = service.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
 
@@ -125,6 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 apply_branch_no = l1.branch_no,//此处查询的是use_brh_no与branch_no的左连接，所以把两个往来单位的名称都带出来了，便于展示
                 apply_branch_name = l1.branch_name
             });
+            total = result.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex is 1-based, so pageSize 20 with pageIndex 3 skips 40 rows and takes

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
             //如果表中有分店则找到其可能的字根，
                   IQueryable<string> branch_header = Repository.t_bd_branch_info.Where(b=>b.branch_no == loginBranchNo.Trim()).Select(b=>b.branch_header);
-                  branches = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                  branches = branches.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
           }
         }        
       }
@@ -115,6 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                                };
       // Paging applies only when both values are given, and pageIndex is 1-based: page 3 of size
       // 20 skips 40 rows. Entity Framework needs the OrderBy before Skip.
+      total = query1.Count();
       if (pageIndex.HasValue && pageSize.HasValue)
         query1 = query1.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
       return query1.ToList();

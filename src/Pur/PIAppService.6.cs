@@ -128,9 +128,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             }
 
                             // Otherwise a grant matches the brand's first two or first character,
-                            // e.g. brand "0312" matches "03" or "0". Substring needs at least two
-                            // characters.
-                            if (Array.IndexOf(grants, oneItem.item_brand.Substring(0, 2)) != -1 || Array.IndexOf(grants, oneItem.item_brand.Substring(0, 1)) != -1)
+                            // e.g. brand "0312" matches "03" or "0".
+                            if (Array.IndexOf(grants, oneItem.item_brand.Substring(0, Math.Min(2, oneItem.item_brand.Length))) != -1 || Array.IndexOf(grants, oneItem.item_brand.Substring(0, 1)) != -1)
                             {
                                 return oneItem.main_supcust;
                             }

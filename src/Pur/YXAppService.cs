@@ -88,13 +88,13 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 {
                     // When the amount is auto-calculated, the client's sub_amt is kept unless it
                     // strays from price × quantity by more than 0.0005 per unit of quantity. Past
-                    // that, it is replaced by the product rounded to 4 places plus 0.0001.
+                    // that, it is replaced by the product rounded to 4 places.
                     // Example: price 1.2345, qty 10 gives a product of 12.345 and a tolerance of
-                    // 0.005. A sub_amt of 12.30 is off by 0.045, so it becomes 12.3451.
+                    // 0.005. A sub_amt of 12.30 is off by 0.045, so it becomes 12.345.
                     decimal diffAmt = d.sub_amt.GetValueOrDefault() - d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                     decimal minDiffAmt = d.real_qty.GetValueOrDefault() * 0.0005m;
                     if (Math.Abs(diffAmt) > minDiffAmt)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                 }
             }
 
@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     decimal diffAmt = d.sub_amt.GetValueOrDefault() - d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                     decimal minDiffAmt = d.real_qty.GetValueOrDefault() * 0.0005m;
                     if (Math.Abs(diffAmt) > minDiffAmt)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                 }
             }
 
@@ -135,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     decimal diffAmt = d.sub_amt.GetValueOrDefault() - d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                     decimal minDiffAmt = d.real_qty.GetValueOrDefault() * 0.0005m;
                     if (Math.Abs(diffAmt) > minDiffAmt)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                 }
 
             }
@@ -150,7 +150,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     decimal diffAmt = d.sub_amt.GetValueOrDefault() - d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                     decimal minDiffAmt = d.real_qty.GetValueOrDefault() * 0.0005m;
                     if (Math.Abs(diffAmt) > minDiffAmt)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                 }
             }
 
@@ -176,7 +176,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 ,
                 oper_date = dto.oper_date
                 ,
-                oper_id = dto.oper_id
+                oper_id = operId
                 ,
                 time_stamp = dto.time_stamp
                 ,

@@ -168,7 +168,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 supcust_no = dto.sup_no,
                 valid_date = dto.valid_date,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 sp_flag = "3",
                 voucher_no = dto.voucher_no,

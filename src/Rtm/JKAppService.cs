@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 memo = dto.memo,
                 approve_flag = ApproveFlag.NotApproved,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 com_flag = "0",//0是非EAS已经审核
                 time_stamp = dto.time_stamp,
                 sheet_no = this._sheetNoSrv.GetSheetNo("JK", branchNo),
@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 num2 = 0,
                 sheet_amt = 0,
                 create_date = DateTime.Now,
-                create_operid = dto.oper_id,
+                create_operid = operId,
                 create_branch = branchNo,
 
                 branch_no = dto.branch_no,

@@ -109,6 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             else
             {
+                pivot = string.Format(pivot, "{0}", "[dynamic]", "{1}");
                 pivot = string.Format(pivot,"0 AS  dynamic_total", "{0}");
             }
 

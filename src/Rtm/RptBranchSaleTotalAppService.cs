@@ -96,6 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             else
             {
+                pivotSql = string.Format(pivotSql, "{0}", "[dynamic]", "{1}");
                 pivotSql = string.Format(pivotSql, "0 AS  dynamic_total", "{0}");
             }
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))

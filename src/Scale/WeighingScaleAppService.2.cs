@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
 		                                where rule_no = 'PS' and approve_flag = '1' and begin_date <= GETDATE() and  end_date >= GETDATE()
 						                                and ((Datepart(weekday, getdate() + @@DateFirst - 1)>0 and SUBSTRING([week] , Datepart(weekday, getdate() + @@DateFirst - 1),1) = '1') 
 						                                OR (Datepart(weekday, getdate() + @@DateFirst - 1)='0' and SUBSTRING([week], 7, 1) = '1')) 		
-		                                and (vip_type like '%ALL%' or vip_type = null or vip_type = '无')
+		                                and (vip_type like '%ALL%' or vip_type is null or vip_type = '无')
 		                                and t_rm_plan_master.plan_no = t_rm_plan_detail.plan_no 
 		                                and t_rm_plan_detail.rule_para like 'ITEM%' and rule_val =@itemNo
                                         and t_rm_plan_detail.stop_flag<>'1' 
@@ -67,9 +67,10 @@ namespace EVMETOR.ESHOP5.Application.Scale
 		                                where rule_no = 'DD' AND range_flag='A' and approve_flag = '1' and begin_date <= GETDATE() and  end_date >= GETDATE()
 						                                and ((Datepart(weekday, getdate() + @@DateFirst - 1)>0 and SUBSTRING([week] , Datepart(weekday, getdate() + @@DateFirst - 1),1) = '1') 
 						                                OR (Datepart(weekday, getdate() + @@DateFirst - 1)='0' and SUBSTRING([week], 7, 1) = '1')) 	 	
-		                                and (vip_type like '%ALL%' or vip_type = null or vip_type = '无')
+		                                and (vip_type like '%ALL%' or vip_type is null or vip_type = '无')
 		                                and t_rm_plan_master.plan_no = t_rm_plan_detail.plan_no 
                                         and t_rm_plan_detail.stop_flag<>'1' 
+		                                and t_rm_plan_detail.rule_para = 'R1'
 	                                ) a
 	                                left outer join t_pc_branch_price b on 1=1 and b.item_no=@itemNo and b.branch_no=@branchNo
 
@@ -84,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
 		                                where rule_no = 'DD' AND range_flag='C' and approve_flag = '1' and begin_date <= GETDATE() and  end_date >= GETDATE()
 						                                and ((Datepart(weekday, getdate() + @@DateFirst - 1)>0 and SUBSTRING([week] , Datepart(weekday, getdate() + @@DateFirst - 1),1) = '1') 
 						                                OR (Datepart(weekday, getdate() + @@DateFirst - 1)='0' and SUBSTRING([week], 7, 1) = '1')) 		
-		                                and (vip_type like '%ALL%' or vip_type = null or vip_type = '无')
+		                                and (vip_type like '%ALL%' or vip_type is null or vip_type = '无')
 		                                and t_rm_plan_master.plan_no = t_rm_plan_detail.plan_no
 		                                and t_rm_plan_detail.rule_val in (@itemClsno)
                                         and t_rm_plan_detail.stop_flag<>'1' 
@@ -104,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
 		                                where rule_no = 'DD' AND range_flag='B' and approve_flag = '1' and begin_date <= GETDATE() and  end_date >= GETDATE()
 						                                and ((Datepart(weekday, getdate() + @@DateFirst - 1)>0 and SUBSTRING([week] , Datepart(weekday, getdate() + @@DateFirst - 1),1) = '1') 
 						                                OR (Datepart(weekday, getdate() + @@DateFirst - 1)='0' and SUBSTRING([week], 7, 1) = '1')) 		
-		                                and (vip_type like '%ALL%' or vip_type = null or vip_type = '无')
+		                                and (vip_type like '%ALL%' or vip_type is null or vip_type = '无')
 		                                and t_rm_plan_master.plan_no = t_rm_plan_detail.plan_no
 		                                and t_rm_plan_detail.rule_val=(select item_brand from t_bd_item_info where item_no=@itemNo)
                                         and t_rm_plan_detail.stop_flag<>'1' 
@@ -124,7 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
 		                                where rule_no = 'DD' AND range_flag='I' and approve_flag = '1' and begin_date <= GETDATE() and  end_date >= GETDATE()
 						                                and ((Datepart(weekday, getdate() + @@DateFirst - 1)>0 and SUBSTRING([week] , Datepart(weekday, getdate() + @@DateFirst - 1),1) = '1') 
 						                                OR (Datepart(weekday, getdate() + @@DateFirst - 1)='0' and SUBSTRING([week], 7, 1) = '1')) 	
-		                                and (vip_type like '%ALL%' or vip_type = null or vip_type = '无')
+		                                and (vip_type like '%ALL%' or vip_type is null or vip_type = '无')
 		                                and t_rm_plan_master.plan_no = t_rm_plan_detail.plan_no
 		                                and t_rm_plan_detail.rule_val=@itemNo
                                         and t_rm_plan_detail.stop_flag<>'1' 
@@ -153,7 +154,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
                                 (select a.sheet_no ,a.item_no from t_dm_sheet_detail a,
                                 t_dm_sheet_master b,t_dm_sheet_branch c
                                 where b.trans_no='DM' and 
-                                b.approve_flag ='1'  and (b.vip_type like '%ALL%' or b.vip_type = null or b.vip_type = '无')  and
+                                b.approve_flag ='1'  and (b.vip_type like '%ALL%' or b.vip_type is null or b.vip_type = '无')  and
                                 b.start_date <= GETDATE() and  b.end_date >= GETDATE() and 
                                 a.sheet_no = b.sheet_no and
                                 b.sheet_no = c.sheet_no and
@@ -178,7 +179,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             sql= @"         select a.item_no,a.spec_saleprice from t_dm_sheet_detail a,
                                 t_dm_sheet_master b,t_dm_sheet_branch c
                                 where b.trans_no='DM' and 
-                                b.approve_flag ='1'  and (b.vip_type like '%ALL%' or b.vip_type = null or b.vip_type = '无') and
+                                b.approve_flag ='1'  and (b.vip_type like '%ALL%' or b.vip_type is null or b.vip_type = '无') and
                                 b.start_date <= GETDATE() and  b.end_date >= GETDATE() and 
                                 a.sheet_no = b.sheet_no and
                                 b.sheet_no = c.sheet_no and

@@ -141,7 +141,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             list = Convert2SheetNoDTO(rows);
 
 
-            total = 0;
             return list;
         }
 
@@ -170,7 +169,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             list = Convert2SheetNoDTO(rows);
 
 
-            total = 0;
             return list;
         }
 

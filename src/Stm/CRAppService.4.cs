@@ -88,18 +88,15 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // The total is counted on the distinct set before the page is cut, so it covers
                 // every match and not just this page.
                 total = disQueryItems.Count();
-                // Paging is 1-based and needs a fixed order before Skip, so pages are always cut
-                // in item_no order. For example, pageIndex 3 with pageSize 20 skips 40 rows and
-                // returns rows 41 to 60.
-                resultDisQueryItems = disQueryItems.OrderBy(i => i.item_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
+                // Rows are ordered by item_no here; paging is applied after sorting below.
+                resultDisQueryItems = disQueryItems.OrderBy(i => i.item_no);
             }
 
             //转换为DTO类型
             var data = Convert2ItemDTO(resultDisQueryItems);
 
             #region 排序
-            // Sorting happens in memory on the converted list. When paging, it only reorders the
-            // current page.
+            // Sorting happens in memory on the converted list, before paging is applied.
             if (dicQueryParams.ContainsKey("sort"))
             {
                 //要排序的字段名
@@ -145,9 +142,15 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             #endregion
 
+            if (pageSize.HasValue && pageIndex.HasValue)
+            {
+                // Paging is 1-based: pageIndex 3 with pageSize 20 skips 40 rows and returns rows
+                // 41 to 60.
+                data = data.Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+            }
             // Without paging, the total is the size of the returned list, so it never exceeds the
             // cap.
-            if (!(pageSize.HasValue && pageIndex.HasValue))
+            else
             {
                 total = data == null ? 0 : data.Count;
             }

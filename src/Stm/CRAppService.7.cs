@@ -151,8 +151,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #region 完善价格/成本
         protected void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            // The same stockNo string is passed on as the store for price and cost lookups.
-            var storeNo = stockNo;
+            // A "stock|check" key is looked up at its stock part.
+            var storeNo = stockNo.Split('|')[0];
             var priceLst = this._priceSrv.GetItemPriceBase(new List<string>() { item.item_no }, storeNo, "2");
             // First() throws if the price service returns no row for this item; the same holds for
             // the cost lookup.
@@ -182,7 +182,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             // Prices are fetched in one batch for all rows.
             var itemNos = items.Select(p => p.item_no).ToList();
-            var storeNo = stockNo;
+            var storeNo = stockNo.Split('|')[0];
             var priceLst = this._priceSrv.GetItemPriceBase(itemNos, storeNo, "2");
             items.ForEach(p =>
             {

@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             result.oper_range = dto.oper_range;
             result.check_cls = dto.check_cls;
             result.oper_date = dto.oper_date;
-            result.oper_id = dto.oper_id;
+            result.oper_id = operId;
             result.time_stamp = dto.time_stamp;
             result.sheet_no = _sheetNoSrv.GetSheetNo("CR", branchNo);
             result.branch_flag = branchNo.Substring(0, 4);
@@ -776,26 +776,26 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sbSql.Append(" [Extent4].[branch_no] AS [branch_no], ");
             // Every branch-level value from t_pc_branch_price overrides the item master value when
             // it is present, and falls back to the master value when it is NULL.
-            sbSql.Append(" CASE WHEN ([Extent4].[sale_flag] IS NULL) THEN [Extent1].[sale_flag] ELSE [Extent4].[sale_flag] END AS [C8], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[sale_flag] IS NULL) THEN [Extent1].[sale_flag] ELSE [Extent4].[sale_flag] END AS [sale_flag], ");
             // With no branch price row, a branch whose trade_type is '8' gets a price of 0 instead
             // of the master price.
             sbSql.Append(" CASE WHEN ([Extent4].[price] IS NULL) THEN CASE WHEN ('8' = [Extent6].[trade_type]) THEN cast(0 as decimal(18)) ELSE [Extent1].[price] END ELSE [Extent4].[price] END AS [C9], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price] IS NULL) THEN [Extent1].[base_price] ELSE [Extent4].[base_price] END AS [C10], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[sale_price] IS NULL) THEN [Extent1].[sale_price] ELSE [Extent4].[sale_price] END AS [C11], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[vip_price] IS NULL) THEN [Extent1].[vip_price] ELSE [Extent4].[vip_price] END AS [C12], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[scheme_price] IS NULL) THEN [Extent1].[scheme_price] ELSE [Extent4].[scheme_price] END AS [C13], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[vip_price2] IS NULL) THEN [Extent1].[vip_price2] ELSE [Extent4].[vip_price2] END AS [C14], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[vip_price3] IS NULL) THEN [Extent1].[vip_price3] ELSE [Extent4].[vip_price3] END AS [C15], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[vip_price4] IS NULL) THEN [Extent1].[vip_price4] ELSE [Extent4].[vip_price4] END AS [C16], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[vip_price5] IS NULL) THEN [Extent1].[vip_price5] ELSE [Extent4].[vip_price5] END AS [C17], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price1] IS NULL) THEN [Extent1].[base_price1] ELSE [Extent4].[base_price1] END AS [C18], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price2] IS NULL) THEN [Extent1].[base_price2] ELSE [Extent4].[base_price2] END AS [C19], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price3] IS NULL) THEN [Extent1].[base_price3] ELSE [Extent4].[base_price3] END AS [C20], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price4] IS NULL) THEN [Extent1].[base_price4] ELSE [Extent4].[base_price4] END AS [C21], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price5] IS NULL) THEN [Extent1].[base_price5] ELSE [Extent4].[base_price5] END AS [C22], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price6] IS NULL) THEN [Extent1].[base_price6] ELSE [Extent4].[base_price6] END AS [C23], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price7] IS NULL) THEN [Extent1].[base_price7] ELSE [Extent4].[base_price7] END AS [C24], ");
-            sbSql.Append(" CASE WHEN ([Extent4].[base_price8] IS NULL) THEN [Extent1].[base_price8] ELSE [Extent4].[base_price8] END AS [C25], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price] IS NULL) THEN [Extent1].[base_price] ELSE [Extent4].[base_price] END AS [base_price], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[sale_price] IS NULL) THEN [Extent1].[sale_price] ELSE [Extent4].[sale_price] END AS [sale_price], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[vip_price] IS NULL) THEN [Extent1].[vip_price] ELSE [Extent4].[vip_price] END AS [vip_price], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[scheme_price] IS NULL) THEN [Extent1].[scheme_price] ELSE [Extent4].[scheme_price] END AS [scheme_price], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[vip_price2] IS NULL) THEN [Extent1].[vip_price2] ELSE [Extent4].[vip_price2] END AS [vip_price2], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[vip_price3] IS NULL) THEN [Extent1].[vip_price3] ELSE [Extent4].[vip_price3] END AS [vip_price3], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[vip_price4] IS NULL) THEN [Extent1].[vip_price4] ELSE [Extent4].[vip_price4] END AS [vip_price4], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[vip_price5] IS NULL) THEN [Extent1].[vip_price5] ELSE [Extent4].[vip_price5] END AS [vip_price5], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price1] IS NULL) THEN [Extent1].[base_price1] ELSE [Extent4].[base_price1] END AS [base_price1], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price2] IS NULL) THEN [Extent1].[base_price2] ELSE [Extent4].[base_price2] END AS [base_price2], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price3] IS NULL) THEN [Extent1].[base_price3] ELSE [Extent4].[base_price3] END AS [base_price3], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price4] IS NULL) THEN [Extent1].[base_price4] ELSE [Extent4].[base_price4] END AS [base_price4], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price5] IS NULL) THEN [Extent1].[base_price5] ELSE [Extent4].[base_price5] END AS [base_price5], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price6] IS NULL) THEN [Extent1].[base_price6] ELSE [Extent4].[base_price6] END AS [base_price6], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price7] IS NULL) THEN [Extent1].[base_price7] ELSE [Extent4].[base_price7] END AS [base_price7], ");
+            sbSql.Append(" CASE WHEN ([Extent4].[base_price8] IS NULL) THEN [Extent1].[base_price8] ELSE [Extent4].[base_price8] END AS [base_price8], ");
             sbSql.Append(" [Extent13].[stock_qty] AS [stock_qty], ");
             sbSql.Append(" [Extent5].[avg_cost] AS [avg_cost] ");
             sbSql.Append(" FROM             [dbo].[t_bd_item_info] AS [Extent1]");

@@ -126,7 +126,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             ///单据日期
             csMaster.oper_date = dto.oper_date;
             ///操作员编号       
-            csMaster.oper_id = dto.oper_id;
+            csMaster.oper_id = operId;
             ///操作日期       
             csMaster.time_stamp = dto.time_stamp;
             ///单据号

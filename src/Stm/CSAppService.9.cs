@@ -43,6 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     apply_branch_no = l1.branch_no,
                     apply_branch_name = l1.branch_name
                 });
+            total = orgLeftData.Count();
             // Paging applies only when both values are given, otherwise every row is returned.
             // pageIndex is 1-based: page 3 with size 20 skips 40 rows. Entity Framework needs the
             // OrderBy before Skip, and ordering by id keeps pages stable.

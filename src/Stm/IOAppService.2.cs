@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sheetMaster.supcust_no = dto.sup_no;
             sheetMaster.d_branch_no = dto.d_branch_no;
             sheetMaster.oper_date = dto.oper_date;
-            sheetMaster.oper_id = dto.oper_id;
+            sheetMaster.oper_id = operId;
             sheetMaster.time_stamp = dto.time_stamp;
             sheetMaster.voucher_no = dto.voucher_no;
             // The sheet number comes from the "IO" prefix and the operator's branch, not from

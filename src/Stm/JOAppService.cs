@@ -191,7 +191,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             master.memo = dto.memo;
             master.supcust_no = dto.sup_no;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.sheet_no = sheetNo;
             // On a new sheet the owner flag is the login branch. On an update it is overwritten

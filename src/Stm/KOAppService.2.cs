@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             master.memo = dto.memo;
             master.supcust_no = dto.sup_no;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // The sheet number is drawn with the "OO" prefix for the operator's branch, not
             // dto.branch_no; trans_no below uses the same prefix.

@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// <returns></returns>
         public int GetHashCode(KODetailDTO obj)
         {
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
         } 
     }
 }

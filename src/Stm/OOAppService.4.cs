@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                             // branch_header stays an unexecuted query, so Contains becomes a SQL
                             // subquery. This matches stores whose header, or own code, starts with
                             // the login store's header.
-                            dtos = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            dtos = dtos.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -112,6 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                              apply_branch_no = l1.branch_no,
                              apply_branch_name = l1.branch_name
                          };
+            total = query2.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based. Page 3 with size 20 skips 40 rows. Results are ordered

@@ -84,9 +84,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         else {
                             //如果 isRptQuery == 1 该调拨的报表 因此需要根据门店报表权限进行查询
                             IQueryable<string> data = from b in this.Repository.t_bd_branch_info where b.branch_no == loginBranchNo.Trim() select b.branch_header;
-                            // Starts again from the whole table and matches on the login branch's
+                            // Narrows the branches found so far to the login branch's
                             // header, by header prefix or branch number prefix.
-                            branches = this.Repository.t_bd_branch_info.Where(e => data.Contains(e.branch_header.Substring(0, 4)) || data.Contains(e.branch_no.Substring(0, 4)));
+                            branches = branches.Where(e => data.Contains(e.branch_header.Substring(0, 4)) || data.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
                 }
@@ -123,6 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                                    apply_branch_no = l1.branch_no,
                                    apply_branch_name = l1.branch_name
                                };
+            total = query_result.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex starts at 1. For example, page 3 of size 20 skips 40 rows and takes

@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sheetMst.memo = dto.memo;
             sheetMst.supcust_no = dto.sup_no;
             sheetMst.oper_date = dto.oper_date;
-            sheetMst.oper_id = dto.oper_id;
+            sheetMst.oper_id = operId;
             sheetMst.time_stamp = dto.time_stamp;
             // A new sheet number is taken from the number service with the "OO" prefix for the
             // login branch. The update path keeps the number sent in the DTO.

@@ -27,9 +27,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// <returns>返回的一个key</returns>
         public int GetHashCode(PDDetailDTO obj)
         {
-            // The hash is taken from ToString, so x or y being null throws in Equals and obj being
-            // null throws here.
-            return obj.ToString().GetHashCode();
+            // x or y being null throws in Equals and obj being null throws here.
+            return obj.flow_id.GetHashCode();
         }
         #endregion
     }

@@ -480,7 +480,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             // The item_stock filter is added together with the collected conditions.
-            string whSqlstring = sb_conditions.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sb_conditions.ToString()) : "";
+            string whSqlstring = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sb_conditions.ToString());
             string retSqlstring = string.Format(sqlstring, whSqlstring);
 
             return retSqlstring;

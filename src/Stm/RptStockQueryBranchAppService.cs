@@ -453,7 +453,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
 
-            string strWhere = strbConditions.Length > 0 ? string.Format(@" WHERE 1=1 AND i.item_stock = '1' {0}", strbConditions.ToString()) : "";
+            string strWhere = string.Format(@" WHERE 1=1 AND i.item_stock = '1' {0}", strbConditions.ToString());
             // strSql carries one "{0}" placeholder, filled here with the WHERE text, so any
             // literal brace added to the SQL would break string.Format. When no condition was
             // collected, strWhere is empty and the query runs with no WHERE clause.

@@ -474,7 +474,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // 1=1 lets every fragment start with AND. When no fragment was added, the whole WHERE
             // is left out, the item_stock check with it.
-            var whereConditions = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbWhere.ToString()) : "";
+            var whereConditions = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbWhere.ToString());
             // The built SQL holds exactly one {0}, between the joins and GROUP BY, and the WHERE
             // text goes there. Any other brace pair in the SQL text would make string.Format throw
             // or misplace the clause.

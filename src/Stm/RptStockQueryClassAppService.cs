@@ -447,7 +447,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // The WHERE clause, and with it the item_stock = '1' test, is emitted only when at
             // least one condition was appended.
-            string where = WhereSql.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", WhereSql.ToString()) : "";
+            string where = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", WhereSql.ToString());
 
             // string.Format fills the {0} slot. Any other brace in the built SQL would make Format
             // throw, so appended fragments must not contain braces.

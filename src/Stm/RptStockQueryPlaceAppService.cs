@@ -530,7 +530,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
 
-                string querywhere = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbWhere.ToString()) : "";
+                string querywhere = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbWhere.ToString());
 
             string sql = string.Format(strSql, querywhere, isViewSupName ? "sup.sup_name" : "'****'");
 

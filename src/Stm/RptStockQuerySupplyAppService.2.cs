@@ -523,7 +523,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             // The leading 1=1 lets every appended filter start with AND.
-            string condStr = conditionSql.Length > 0 ? string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", conditionSql.ToString()) : "";
+            string condStr = string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", conditionSql.ToString());
             
             // The base SQL must contain no braces other than the single {0} slot, because
             // string.Format fills that slot with the WHERE text and throws on any other brace.

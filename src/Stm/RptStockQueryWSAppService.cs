@@ -557,7 +557,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // If no filter was appended, the WHERE clause is empty and the item_stock = '1'
             // condition is dropped as well. Every condition appended above starts with AND so it
             // can follow "1=1".
-            string where = filter.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", filter.ToString()) : "";
+            string where = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", filter.ToString());
             // The finished text goes through string.Format, with {0} taking the WHERE clause and
             // {1} the supplier-name expression. Any other curly brace added to the SQL above would
             // make Format throw.

@@ -491,7 +491,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             /******************************************************************/
-            string where = sbWhere.Length > 0 ? string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", sbWhere.ToString()) : "";
+            string where = string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", sbWhere.ToString());
 
             string result = string.Format(sql, where, boolSuppNameVisble ? "sup.sup_name" : "'****'");
             return result;

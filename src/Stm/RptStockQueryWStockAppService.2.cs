@@ -610,7 +610,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             // Every condition above begins with AND so it can follow WHERE 1=1. When none was
             // built, no WHERE clause is emitted, and the item_stock test goes with it.
-            string sqlWhere = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbWhere.ToString()) : "";
+            string sqlWhere = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbWhere.ToString());
             // The assembled SQL is itself a format string. The {0} at its end receives the WHERE
             // clause, so the SQL built above must contain no other brace characters, or
             // string.Format fails.

@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             m.memo = dto.memo;
             m.supcust_no = dto.sup_no;
             m.oper_date = dto.oper_date;
-            m.oper_id = dto.oper_id;
+            m.oper_id = operId;
             m.time_stamp = dto.time_stamp;
             // The sheet number comes from the numbering service with the "TG" type and the
             // caller's branch, not the branch in the DTO.

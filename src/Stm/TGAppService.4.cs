@@ -67,7 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         {
                             // The login branch's header, used as a four-character prefix below.
                             var branch_header = this.Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            dbset = this.Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            dbset = dbset.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
 
 
@@ -116,6 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     apply_branch_name = r1.branch_name
                 });
 
+            total = result.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 //查询部份机构信息

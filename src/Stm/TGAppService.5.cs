@@ -92,9 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                             #region
                             //分公司查询只有一个计算使用结果，单独定义                            
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            // This builds a new query from the whole table, so the keyword and
-                            // category filters above do not carry into the report path.
-                            dbSet = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            dbSet = dbSet.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                             #endregion
                         }
                     }
@@ -150,6 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #endregion
 
             #region pageIndex取代 pageindex的大小写不一致
+            total = ctx.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // Paging is 1-based and applies only when both values are given: pageIndex 3 with

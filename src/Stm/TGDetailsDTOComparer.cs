@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         public int GetHashCode(TGDetailDTO obj)
         {
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
                    
         }
 

@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 ret.shelf_no = dto.shelf_no;
             }
             ret.oper_date = dto.oper_date;
-            ret.oper_id = dto.oper_id;
+            ret.oper_id = operId;
             ret.time_stamp = dto.time_stamp;
             
             // The sheet number is always generated from the "YP" prefix and the operator's branch;

@@ -124,9 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         public int GetHashCode(CCDetailDTO obj)
         {
-            // The hash comes from ToString, not flow_id, so lines with equal flow_id are only
-            // grouped together if ToString also agrees for them.
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
         }
     }
 }

@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             master.sheet_amt = dto.sheet_amt;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.com_flag = "0";
             master.card_id = dto.card_id;
             master.time_stamp = dto.time_stamp;

@@ -371,7 +371,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 approve_flag = ApproveFlag.NotApproved,
 
                 oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 sheet_no = new Domain.Common.Implement.SheetNoService().GetSheetNo("PL", branchNo),
                 trans_no = "PL",
                 branch_flag = branchNo,

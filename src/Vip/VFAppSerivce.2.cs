@@ -147,14 +147,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // A new sheet always starts unapproved, whatever the DTO says.
             master.approve_flag = ApproveFlag.NotApproved;
             master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.pay_date = dto.pay_date;
             master.time_stamp = dto.time_stamp;
             // The sheet number uses the caller's branchNo, not dto.branch_no.
             master.sheet_no = _sheetNoSrv.GetSheetNo("VF", branchNo);
 
             master.trans_no = "VF";
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.order_man = dto.order_man;
 
             return master;

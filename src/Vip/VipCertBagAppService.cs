@@ -575,10 +575,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         {
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).
                               Select(b => b.branch_header);
-                            // For report queries this starts again from all branches and keeps
+                            // For report queries the branches found so far are narrowed to
                             // those whose header or branch number begins with the login branch's
                             // header.
-                            qry = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
+                            qry = qry.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) || branch_header.Contains(e.branch_no.Substring(0, 4)));
                         }
                     }
 
@@ -644,6 +644,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                   apply_branch_name = l1.branch_name
               });
 
+            total = rep.Count();
             // Pages are ordered by branch number. Unpaged results come back in no set order.
             if (pageIndex.HasValue && pageSize.HasValue)
             {

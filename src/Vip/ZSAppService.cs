@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 memo = dto.memo,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp= dto.time_stamp,
                 plan_no = dto.plan_no,
                 sheet_no= _sheetNoSrv.GetSheetNo("ZS", branchNo),
@@ -270,12 +270,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// The hash comes from ToString(), not flow_id. Unless ToString reflects flow_id, equal
-        /// items can hash differently, so hash-based lookups may not match them.
+        /// The hash comes from flow_id, so equal-flow_id items always share a hash.
         /// </summary>
         public int GetHashCode(ZSDetailDTO obj)
         {
-            return obj.ToString().GetHashCode();
+            return obj.flow_id.GetHashCode();
         }
     }
 }

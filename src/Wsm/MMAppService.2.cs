@@ -239,7 +239,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 pay_date = dto.pay_date,
                 // BaseSheetMaster 赋值
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 sheet_no = _sheetNoSrv.GetSheetNo("MM", branchNo),
                 branch_flag = branchNo,

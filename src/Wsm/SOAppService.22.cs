@@ -101,12 +101,12 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     apply_branch_no = l1.branch_no,
                     apply_branch_name = l1.branch_name
                 });
+            total = result3.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 result3 = result3.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
 
-            total = 0;
             return result3.ToList();
         }
     }

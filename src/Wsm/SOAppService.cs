@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal nAttatch = d.real_qty.GetValueOrDefault() * 0.00005m;//精度误差允许最大值                                
                     //精度误差大于允许最大值时，先按万分位四舍五入，然后加上0.0001补回四舍五入损失的精度，按万分位取小计避免误差再次产生
                     if (Math.Abs(temp) > nAttatch)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
 
                 }
             }
@@ -102,7 +102,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal nAttatch = d.real_qty.GetValueOrDefault() * 0.00005m;//精度误差允许最大值                                
                     //精度误差大于允许最大值时，先按万分位四舍五入，然后加上0.0001补回四舍五入损失的精度，按万分位取小计避免误差再次产生
                     if (Math.Abs(temp) > nAttatch)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
 
                 }
             }
@@ -116,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal nAttatch = d.real_qty.GetValueOrDefault() * 0.00005m;//精度误差允许最大值                                
 
                     if (Math.Abs(temp) > nAttatch)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
 
                 }
             }
@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal nAttatch = d.real_qty.GetValueOrDefault() * 0.00005m;//精度误差允许最大值                                
 
                     if (Math.Abs(temp) > nAttatch)
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
 
                 }
             }

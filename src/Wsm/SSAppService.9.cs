@@ -147,6 +147,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                          apply_branch_name = l1.branch_name,
                      };
 
+            total = t_.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based: page 3 of size 20 skips 40 rows. Entity Framework needs

@@ -64,11 +64,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     if (Math.Abs(errMargin) > minMargin)
                     {
                         // The amount is reset to price × quantity, rounded to 4 places away from
-                        // zero, plus 0.0001. For example, price 1.2345 and quantity 3 give 3.7035,
-                        // which becomes 3.7036. On the next save the gap of 0.0001 is within the
+                        // zero. For example, price 1.2345 and quantity 3 give 3.7035,
+                        // which it stays. On the next save there is no gap, so it is within the
                         // 0.00015 tolerance, so the amount stays put. At quantity 1 it is
                         // recomputed to the same value.
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     // 计算误差超过正常误差阀值，根据未税单价和数量平衡原则重新计算金额
                     if (Math.Abs(errMargin) > minMargin)
                     {
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -122,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     // 计算误差超过正常误差阀值，根据未税单价和数量平衡原则重新计算金额
                     if (Math.Abs(errMargin) > minMargin)
                     {
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     // 计算误差超过正常误差阀值，根据未税单价和数量平衡原则重新计算金额
                     if (Math.Abs(errMargin) > minMargin)
                     {
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 if (!AutoCalcPrice)
                 {
                     // Without automatic pricing the amount is reset to the exact product. The
-                    // tolerance check below then finds no difference, so the +0.0001 correction
+                    // tolerance check below then finds no difference, so the correction
                     // only applies when AutoCalcPrice is on.
                     d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                 }
@@ -73,11 +73,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     if (Math.Abs(diff) > deviation)
                     {
                         // The replacement is the product rounded half away from zero to 4
-                        // decimals, plus 0.0001. For example, price 2.5, quantity 3 and amount 7.6
+                        // decimals. For example, price 2.5, quantity 3 and amount 7.6
                         // give a diff of 0.1, which is above 0.00015, so the amount becomes
-                        // 7.5001. The result depends only on price and quantity, so repeating this
+                        // 7.5. The result depends only on price and quantity, so repeating this
                         // on the same line gives the same amount.
-                        d.sub_amt = decimal.Round( d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(),4,MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round( d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(),4,MidpointRounding.AwayFromZero);
                     }
                 }
 
@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal deviation = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(diff) > deviation)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -134,7 +134,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal deviation = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(diff) > deviation)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 
@@ -152,7 +152,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal deviation = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(diff) > deviation)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

@@ -123,6 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                             apply_branch_name = l1.branch_name
                         });
 
+            total = info.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Page 3 with size 20 skips 40 rows and takes 20. LINQ to Entities needs the
@@ -130,7 +131,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 info = info.OrderBy(i => i.id).Skip((int)pageSize * ((int)pageIndex - 1)).Take((int)pageSize);
             }
 
-            total = 0;
             return info.ToList();
         }
     }

@@ -165,7 +165,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 supcust_no = dto.cust_no,
                 pay_date = dto.pay_date,
                 oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 sheet_no = _sheetNoSrv.GetSheetNo("SO", branchNo),
                 branch_flag = branchNo,

@@ -273,7 +273,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
                                                           //复制的内容
                                                           oper_date = dto.oper_date,
-                                                          oper_id = dto.oper_id,
+                                                          oper_id = operId,
                                                           time_stamp = dto.time_stamp,
 
                                                           //默认的内容

@@ -133,6 +133,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                         apply_branch_no = l1.branch_no,
                         apply_branch_name = l1.branch_name
                     };
+            total = r.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Pages are 1-based and need the OrderBy before Skip; pageIndex 3 with pageSize 20

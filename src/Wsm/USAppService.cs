@@ -55,10 +55,10 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal lv_actval = dd.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(lv_diff) > lv_actval)
                     {
-                        // The amount becomes price × qty, rounded to 4 places away from zero, plus
-                        // 0.0001. For example, 2.5 × 3 gives 7.5001. Running the check again gives
+                        // The amount becomes price × qty, rounded to 4 places away from zero.
+                        // For example, 2.5 × 3 gives 7.5. Running the check again gives
                         // the same value, so correcting a line twice is harmless.
-                        dd.sub_amt = Math.Round(dd.valid_price.GetValueOrDefault() * dd.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        dd.sub_amt = Math.Round(dd.valid_price.GetValueOrDefault() * dd.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal lv_actval = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(lv_diff) > lv_actval)
                     {
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal lv_actval = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(lv_diff) > lv_actval)
                     {
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     decimal lv_actval = d.real_qty.GetValueOrDefault() * 0.00005m;
                     if (Math.Abs(lv_diff) > lv_actval)
                     {
-                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001m;
+                        d.sub_amt = Math.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

@@ -52,6 +52,16 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             var row = week.Single(r => (string)r["technician_no"] == "TT41");
             Assert.Equal("早班", (string)row["class_name"]);
         }
+
+        [Fact]
+        public void TechnicianScheduledInAnotherWeekStillShowsWithBlankShifts()
+        {
+            decimal classId = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_bd_base_classes WHERE branch_no = 'T841'"));
+            var schedule = new { technician_no = "TT41", cla_date = new DateTime(2026, 3, 2), class_id = classId };
+            Assert.True((bool)Api.Call(_web, "Bas/ScheduleManageAppService/SaveScheduleManage", new { schedule, err = "" })["result"]);
+            var week = (JArray)Api.Call(_web, "Bas/ScheduleManageAppService/LoadTechnicianClass", new { branchNo = "T841", cla_date = new DateTime(2026, 3, 16), err = "" })["result"];
+            Assert.Equal("", (string)week.Single(r => (string)r["technician_no"] == "TT41")["class_name"]);
+        }
     
 
         [Fact]
@@ -97,6 +107,24 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             var branches = (JArray)Api.Call(_web, "Bas/SubscribeSettingAppService/LoadData", new { query = "T841", pageIndex = (int?)null, pageSize = (int?)null, orderBy = (object)null, asc = (bool?)null, total = 0 })["result"];
             Assert.Equal("1", (string)branches.Single()["has_set"]);
             Assert.Equal("09:00", TestDb.Scalar("SELECT t.begin_time FROM t_bd_appointment_time t JOIN t_bd_appointment_set s ON s.flow_id = t.flow_id WHERE s.branch_no = 'T841'"));
+        }
+
+        [Fact]
+        public void AppointmentSettingIsCopiedToAnotherBranchWithEachSlotsWeekday()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_branch_info WHERE branch_no = 'T842';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('T842', N'服务二店', '0');
+                DELETE FROM t_bd_appointment_service WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no IN ('T841', 'T842'));
+                DELETE FROM t_bd_appointment_week WHERE time_no IN (SELECT time_no FROM t_bd_appointment_time WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no IN ('T841', 'T842')));
+                DELETE FROM t_bd_appointment_time WHERE flow_id IN (SELECT flow_id FROM t_bd_appointment_set WHERE branch_no IN ('T841', 'T842'));
+                DELETE FROM t_bd_appointment_set WHERE branch_no IN ('T841', 'T842');");
+            var times = new[] { new { time_no = 0m, begin_time = "09:00", end_time = "12:00", week_no = 1m, week_val = "1" }, new { time_no = 0m, begin_time = "13:00", end_time = "18:00", week_no = 3m, week_val = "3" } };
+            var set = new { flow_id = 0m, app_qty = 2, app_interval = 30, app_arrive = 10, auto_confirm = "1", branch_no = "T841" };
+            Assert.True((bool)Api.Call(_web, "Bas/SubscribeSettingAppService/Insert", new { curBranchNo = "T841", err = "", set, times, services = new[] { new { flow_no = 0m, flow_id = 0m, service_id = "S1" } }, addServcies = new object[0], delServices = new object[0] })["result"]);
+            var copied = Api.Call(_web, "Bas/SubscribeSettingAppService/BatchCopy", new { refBranchNo = "T841", branches = new[] { new { branch_no = "T842" } }, err = "" });
+            Assert.True((bool)copied["result"], (string)copied["out"]["err"]);
+            Assert.Equal(3m, (decimal)TestDb.Scalar(@"SELECT w.week_no FROM t_bd_appointment_week w JOIN t_bd_appointment_time t ON t.time_no = w.time_no
+                JOIN t_bd_appointment_set s ON s.flow_id = t.flow_id WHERE s.branch_no = 'T842' AND t.begin_time = '13:00'"));
         }
 
         public void Dispose() { Api.Cleanup(); }

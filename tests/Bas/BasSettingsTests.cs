@@ -67,6 +67,29 @@ namespace EVMETOR.ESHOP5.Tests.Bas
         }
 
         [Fact]
+        public void StoppingACombinationItemInTwoBranchesStopsItsPartsInBoth()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_item_combsplit WHERE comb_item_no = 'TE04'; DELETE FROM t_bd_branch_info WHERE branch_no = 'T832';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name) VALUES ('T832', N'设置二店');
+                INSERT INTO t_bd_item_info (item_no, item_name, combine_sta) VALUES ('TE04', N'组合装', '4'), ('TE05', N'单品', '0');
+                INSERT INTO t_bd_item_combsplit (comb_item_no, item_no, item_qty) VALUES ('TE04', 'TE05', 1);
+                INSERT INTO t_pc_branch_price (branch_no, item_no, sale_flag) VALUES ('T831', 'TE04', '0'), ('T832', 'TE04', '0'), ('T831', 'TE05', '0'), ('T832', 'TE05', '0');");
+            var items = new[] { new { item_no = "TE04", branch_no = "T831", sale_flag = "0", stock_qty = 0m }, new { item_no = "TE04", branch_no = "T832", sale_flag = "0", stock_qty = 0m } };
+            Assert.True((bool)Api.Call(_web, "Bas/BranchSettingAppService/StopService", new { itemNos = items, err = "" })["result"]);
+            Assert.Equal("1", TestDb.Scalar("SELECT sale_flag FROM t_pc_branch_price WHERE branch_no = 'T831' AND item_no = 'TE05'"));
+            Assert.Equal("1", TestDb.Scalar("SELECT sale_flag FROM t_pc_branch_price WHERE branch_no = 'T832' AND item_no = 'TE05'"));
+        }
+
+        [Fact]
+        public void TvItemPickerCountsEveryMatchWhenPaged()
+        {
+            TestDb.Exec(@"INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, combine_sta, status) VALUES ('TE11', N'一', 'TEC2', '0', '1'), ('TE12', N'二', 'TEC2', '0', '1'), ('TE13', N'三', 'TEC2', '0', '1');");
+            var page = Api.Call(_web, "Bas/ItemTVShowSetAppService/LoadSelectItems", new { type = "cls", id = "TEC2", stockNo = "0000", dicQueryParams = new { }, currentOperId = "1001", currentBranchNo = "0000", pageIndex = 1, pageSize = 2, total = 0 });
+            Assert.Equal(2, ((JArray)page["result"]).Count);
+            Assert.Equal(3, (int)page["out"]["total"]);
+        }
+
+        [Fact]
         public void ItemBusinessSettingIsSavedWithItsItemsAndDeleted()
         {
             TestDb.Exec(@"DELETE FROM t_bd_parameter_setting WHERE setting_no = 'TPS1'; DELETE FROM t_bd_paramset_master WHERE setting_no = 'TPS1';

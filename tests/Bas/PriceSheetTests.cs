@@ -85,6 +85,36 @@ namespace EVMETOR.ESHOP5.Tests.Bas
             Assert.Equal("1", TestDb.Scalar("SELECT approve_flag FROM t_pc_price_auto_master WHERE sheet_no = @s", "@s", sheetNo));
         }
 
+        [Theory]
+        [InlineData("PAAppService")]
+        [InlineData("PXAppService")]
+        public void AnItemWithoutAHeadOfficePriceRowIsFoundForTheSheet(string service)
+        {
+            var found = Api.Call(_web, "Bas/" + service + "/GetItems", new
+            {
+                stockNo = "0000", areaNo = "", isAreaLogin = false, queryParams = new { itemNo = "TX01", isItemExactMatch = true },
+                curOperId = "1001", curBranchNo = "0000", itemDTO = (object)null, msg = ""
+            });
+            Assert.Equal(1, (int)found["result"]);
+            Assert.Equal("调价品", (string)found["out"]["itemDTO"]["item_name"]);
+        }
+
+        [Theory]
+        [InlineData("PAAppService")]
+        [InlineData("PXAppService")]
+        public void BranchPickerOfAStoreGroupKeepsItsSearchAndLeavesClosedBranchesOut(string service)
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_branch_info WHERE branch_no LIKE 'T812%';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_header, IsClose) VALUES ('T812', N'片区', 'T812', '0'), ('T8120001', N'营业店', 'T812', '0'), ('T8120002', N'关店', 'T812', '1');");
+            var found = Api.Call(_web, "Bas/" + service + "/QueryBranches", new
+            {
+                loginBranchNo = "T812", isArea = false, areaNo = "", clsNo = "", contrainTradeTypes = "", filterTradeTypes = "", status = "", query = "店",
+                pageIndex = 1, pageSize = 10, total = 0, loginTradeType = "", isRptQuery = "1", queryType = ""
+            });
+            Assert.Equal("T8120001", (string)((JArray)found["result"]).Single()["id"]);
+            Assert.Equal(1, (int)found["out"]["total"]);
+        }
+
         public void Dispose() { Api.Cleanup(); }
     }
 }

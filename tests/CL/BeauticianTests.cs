@@ -48,6 +48,26 @@ namespace EVMETOR.ESHOP5.Tests.CL
             Assert.Equal(1, (int)Api.Call(_web, "CL/ServiceTypeAppService/Find", new { typeNo = "" })["result"]["State"]);
         }
 
+        [Fact]
+        public void AnEnabledTechnicianStaysEnabledAfterAnEdit()
+        {
+            TestDb.Exec("INSERT INTO t_cl_beautician_type (type_no, type_name) VALUES ('TB2', N'技师')");
+            Assert.Equal(0, (int)Api.Call(_web, "CL/BeauticianInfoAppService/Add", new { beautician = new { beautician_no = "TB02", beautician_name = "小李", type_no = "TB2", status = "0" } })["result"]["State"]);
+            var shown = Api.Call(_web, "CL/BeauticianInfoAppService/Find", new { beauticianNo = "TB02" })["result"]["Data"];
+            Assert.Equal(0, (int)Api.Call(_web, "CL/BeauticianInfoAppService/Update", new { beautician = shown })["result"]["State"]);
+            Assert.Equal("启用", (string)Api.Call(_web, "CL/BeauticianInfoAppService/Find", new { beauticianNo = "TB02" })["result"]["Data"]["status"]);
+        }
+
+        [Theory]
+        [InlineData("BeauticianInfoAppService", "beauticianNo")]
+        [InlineData("BeauticianTypeAppService", "typeNo")]
+        [InlineData("ServiceTypeAppService", "typeNo")]
+        public void RemovingACodeThatIsGoneAnswersAFailure(string service, string argument)
+        {
+            var answer = Api.Call(_web, "CL/" + service + "/Remove", new JObject { [argument] = "TB99" })["result"];
+            Assert.NotEqual(0, (int)answer["State"]);
+        }
+
         public void Dispose() { Api.Cleanup(); }
     }
 }

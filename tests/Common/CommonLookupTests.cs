@@ -130,6 +130,86 @@ namespace EVMETOR.ESHOP5.Tests.Common
             Assert.DoesNotContain(types, x => (string)x["id"] == "TZ2");
         }
 
+        [Fact]
+        public void PagedLookupsGiveTheWholeCountAndTheAskedPage()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_branch_info WHERE branch_no LIKE 'T4%'; DELETE FROM t_bd_payment_info WHERE pay_way IN ('TP1', 'TVP');
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('T401', N'测试北店', '0');
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('T40101', N'测试北店仓', '2');
+                INSERT INTO t_bd_payment_info (pay_way, pay_name, pay_flag, rate) VALUES ('TP1', N'测试卡', '2', 1);
+                INSERT INTO t_bd_payment_info (pay_way, pay_name, pay_flag, rate) VALUES ('TVP', N'测试券', '2', 1);");
+            var branches = Api.Call(_web, "Common/CommonAppService/QueryBranchesNew", new { query = "测试北", pageIndex = 1, pageSize = 1, total = 0 });
+            Assert.Equal(2, (int)branches["out"]["total"]);
+            var ways = (JArray)Call("QueryPayWayWithType", new { query = "测试", payFlag = "2", jkFlag = "", pageIndex = 2, pageSize = 1, total = 0 });
+            Assert.Equal("TVP", (string)ways.Single()["pay_way"]);
+            Assert.Equal(JTokenType.Null, Call("QueryBranchAreasByBranchId", new { branchNo = "NONE" })["id"].Type);
+        }
+
+        [Fact]
+        public void SupplierWithoutSaleWayIsSkippedAndAHiddenNameStaysMasked()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_supcust_info WHERE supcust_no LIKE 'TS%'; DELETE FROM t_bd_branch_info WHERE branch_no = 'T401';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, isSupVisible) VALUES ('T401', N'测试北店', '0');
+                INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, pay_flag, sale_way, order_flag) VALUES ('TS01', N'甲供应商', 'S', '1', 'A', '0');
+                INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, pay_flag, order_flag) VALUES ('TS02', N'乙供应商', 'S', '1', '0');");
+            var paying = Api.Call(_web, "Common/CommonAppService/QueryBalanceSupplyById",
+                new { id = "TS0", saleWay = "A", balanceFlag = "ALL", currentBranchNo = "0000", supDTO = (object)null, msg = "" });
+            Assert.Equal("TS01", (string)paying["out"]["supDTO"]["id"]);
+            var hidden = Api.Call(_web, "Common/CommonAppService/QueryPurchaseSupplyById",
+                new { id = "TS01", currentBranchNo = "T401", supDTO = (object)null, msg = "", conditions = new { OperId = "1001" } });
+            Assert.Equal("****", (string)hidden["out"]["supDTO"]["name"]);
+        }
+
+        [Fact]
+        public void CustomerWithoutOwningBranchIsCheckedNotAnError()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_supcust_info WHERE supcust_no = 'TDS1'; DELETE FROM t_sys_system WHERE sys_var_id = 'adm_customer_type';
+                INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, pay_flag, order_flag) VALUES ('TDS1', N'散客', 'C', '0', '0');
+                INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('adm_customer_type', '3');");
+            try
+            {
+                var inArea = Api.Call(_web, "Common/CommonAppService/QueryCustomerById",
+                    new { id = "TDS1", operId = "T931", loginBranch = "T401", isArea = true, b_branch = "T401", areaNo = "01", custDTO = (object)null, msg = "" });
+                Assert.Equal(1, (int)inArea["result"]);
+                TestDb.Exec("UPDATE t_sys_system SET sys_var_value = '2' WHERE sys_var_id = 'adm_customer_type'");
+                var atStore = Api.Call(_web, "Common/CommonAppService/QueryBalanceCustomerById",
+                    new { id = "TDS1", loginBranch = "T401", balanceFlag = "ALL", currentOperId = "T931", currentBranchTradeType = "0", isArea = false, areaNo = "", custDTO = (object)null, msg = "" });
+                Assert.Equal(0, (int)atStore["result"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'adm_customer_type'"); }
+        }
+
+        [Fact]
+        public void PromotionSheetWithoutMemberTypeGivesItsPrice()
+        {
+            const string clear = "DELETE FROM t_dm_sheet_master WHERE sheet_no = 'TDM1'; DELETE FROM t_dm_sheet_branch WHERE sheet_no = 'TDM1'; DELETE FROM t_dm_sheet_detail WHERE sheet_no = 'TDM1';";
+            TestDb.Exec(clear + @"
+                INSERT INTO t_dm_sheet_master (sheet_no, trans_no, approve_flag, start_date, end_date) VALUES ('TDM1', 'DM', '1', DATEADD(day, -1, GETDATE()), DATEADD(day, 1, GETDATE()));
+                INSERT INTO t_dm_sheet_branch (sheet_no, branch_no) VALUES ('TDM1', 'ALL');
+                INSERT INTO t_dm_sheet_detail (sheet_no, item_no, spec_saleprice) VALUES ('TDM1', 'TW01', 7.5);");
+            try { Assert.Equal(7.5m, (decimal)Call("GetDMPrice", new { branchNo = "T701", itemNo = "TW01" })); }
+            finally { TestDb.Exec(clear); }
+        }
+
+        [Fact]
+        public void ItemAndProjectListsKeepWhatTheFilterAsks()
+        {
+            const string clear = "DELETE FROM t_vip_ws_plan_items WHERE project_no IN ('T901', 'T902');";
+            TestDb.Exec(clear + @" DELETE FROM t_bd_item_info WHERE item_no IN ('TE01', 'TX01');
+                INSERT INTO t_bd_item_info (item_no, item_name, sale_flag) VALUES ('TE01', N'状态甲', '0');
+                INSERT INTO t_bd_item_info (item_no, item_name, sale_flag) VALUES ('TX01', N'状态乙', '1');
+                INSERT INTO t_vip_ws_plan_items (project_no, project_name) VALUES ('T901', N'洗车');
+                INSERT INTO t_vip_ws_plan_items (project_no, project_name) VALUES ('T902', N'保养');");
+            try
+            {
+                var items = (JArray)Call("LoadSelectItems", new { dicQueryParams = new { itemNo = "状态", sale_flag = "1" }, currentOperId = "1001", currentBranchNo = "0000", pageIndex = 1, pageSize = 10, total = 0 });
+                Assert.Equal("TX01", (string)items.Single()["item_no"]);
+                var projects = (JArray)Call("QueryCompleteItems", new { keyword = "洗车", pageIndex = 1, pageSize = 10, total = 0 });
+                Assert.Equal("T901", (string)projects.Single()["id"]);
+            }
+            finally { TestDb.Exec(clear); }
+        }
+
         public void Dispose() { Api.Cleanup(); }
     }
 }

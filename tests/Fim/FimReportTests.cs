@@ -96,6 +96,33 @@ DELETE FROM t_bd_branch_area WHERE branch_clsno = '9F';");
             Assert.Equal(value, (decimal)sum["row"][total]);
         }
 
+        [Theory]
+        [InlineData("RptRebateQueryDetail")]
+        [InlineData("RptRebateQuerySummary")]
+        public void Rebate_report_without_a_begin_date_answers_the_rows_of_the_store(string report)
+        {
+            Assert.Single((JArray)Query(report, new JObject { ["beginDate"] = null, ["endDate"] = FimReportRows.Day + " 23:59:59", ["branch_no"] = "9F01" }));
+        }
+
+        [Fact]
+        public void Delivery_reports_answer_a_delivery_of_no_quantity()
+        {
+            TestDb.Exec(@"INSERT INTO t_im_batch_out (batch_no, in_branch_no, item_no, supcust_no, trans_no, voucher_no, oper_date, out_qty, out_amt)
+                          VALUES ('9FB1', '9F01', '9FI001', '9FS1', 'SO', '9FSO4', @d, 0, 0);
+                          INSERT INTO t_im_batch_suspend (branch_no, item_no, trans_no, voucher_no, oper_date, out_qty, out_amt)
+                          VALUES ('9F01', '9FI001', 'SO', '9FSO5', @d, 0, 0);", "@d", new DateTime(2019, 5, 6, 10, 0, 0));
+            try
+            {
+                var conditions = new JObject { ["beginDate"] = FimReportRows.Day, ["endDate"] = FimReportRows.Day + " 23:59:59", ["branch_no"] = "9F01" };
+                Assert.Equal(2, ((JArray)Query("RptConsignmentQueryBatchDelivery", conditions)).Count);
+                Assert.Equal(2, ((JArray)Query("RptConsignmentQuerySuspendData", conditions)).Count);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_im_batch_out WHERE voucher_no = '9FSO4'; DELETE FROM t_im_batch_suspend WHERE voucher_no = '9FSO5';");
+            }
+        }
+
         [Fact]
         public void Purchase_rebate_line_names_its_rate_type_and_status()
         {

@@ -118,6 +118,51 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9U00', '9U01', '9U02');");
             Assert.Equal("1001", stored["confirm_man"]);
         }
 
+        [Theory]
+        [InlineData("DP", "sheet_amt")]
+        [InlineData("RP", "sheet_amt")]
+        [InlineData("ZP", "sheet_amt")]
+        [InlineData("TE", "sheet_amt")]
+        [InlineData("FB", "share_amt")]
+        [InlineData("FS", "share_amt")]
+        [InlineData("DX", "sale_amount")]
+        [InlineData("LY", "sale_amount")]
+        public void Edited_line_is_kept_with_its_new_amount(string sheet, string amount)
+        {
+            object[] row = Sheets().First(r => (string)r[0] == sheet);
+            string head = (string)row[1], lineTable = (string)row[4];
+            JObject line = JObject.Parse((string)row[2]);
+            line["flow_id"] = 0;
+            string sheetNo = (string)Call(sheet, "SaveSheet", Save(Master(null, head), line))["result"]["sheet_no"];
+            line["flow_id"] = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM " + lineTable + " WHERE sheet_no = @n", "@n", sheetNo));
+            line[amount] = 30;
+            JObject edit = Save(Master(sheetNo, head), line);
+            edit["updatedDetDTOs"] = new JArray(line.DeepClone());
+            Assert.Equal("", (string)Call(sheet, "SaveSheet", edit)["out"]["err"]);
+            DataRow stored = Assert.Single(TestDb.Table("SELECT " + amount + " FROM " + lineTable + " WHERE sheet_no = @n", "@n", sheetNo).Rows.Cast<DataRow>());
+            Assert.Equal(30m, Convert.ToDecimal(stored[amount]));
+        }
+
+        [Theory]
+        [InlineData("HB")]
+        [InlineData("FG")]
+        [InlineData("DP")]
+        [InlineData("RP")]
+        [InlineData("ZP")]
+        [InlineData("RV")]
+        [InlineData("TE")]
+        [InlineData("DX")]
+        [InlineData("DZ")]
+        [InlineData("FB")]
+        [InlineData("FS")]
+        [InlineData("KB")]
+        public void Deleting_a_sheet_no_longer_stored_answers_why(string sheet)
+        {
+            JObject deleted = Call(sheet, "DeleteSheet", new JObject { ["sheetNo"] = sheet + Branch + "GONE", ["operId"] = "1001", ["branchNo"] = Branch, ["err"] = "" });
+            Assert.False((bool)deleted["result"]);
+            Assert.Equal("单据【" + sheet + Branch + "GONE】不存在！", (string)deleted["out"]["err"]);
+        }
+
         [Fact]
         public void Consignment_settlement_records_what_is_settled_on_the_delivery_it_settles()
         {
@@ -144,6 +189,35 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9U00', '9U01', '9U02');");
             string again = (string)Call("DZ", "SaveSheet", Save(Master(null, head), (JObject)line.DeepClone()))["result"]["sheet_no"];
             line["flow_id"] = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_fm_recpay_dz_detail WHERE sheet_no = @n", "@n", again));
             Assert.Equal("反写出库表代销已结数量失败！无法找到原单出库存流水。", (string)Call("DZ", "ApproveSheet", Approve(Master(again, head), line))["out"]["err"]);
+        }
+
+        [Fact]
+        public void Part_settlement_is_counted_on_the_batch_and_marks_it_part_settled()
+        {
+            TestDb.Exec(@"INSERT INTO t_im_batch (flow_id, batch_no, branch_no, item_no, supcust_no, trans_no, sale_way, oper_date, in_qty, in_price, settle_qty, out_qty, dx_qty, al_qty, paid_flag)
+                          VALUES (990003, '9UB3', '9U01', '9UI001', '9US1', 'PI', 'B', '2024-05-01', 10, 3, 6, 4, 4, 0, '0');
+                          INSERT INTO t_im_batch_out (batch_no, in_branch_no, item_no, supcust_no, trans_no, voucher_no, oper_date, out_qty, out_amt, dx_qty, al_qty, paid_flag, sale_way)
+                          VALUES ('9UB3', '9U01', '9UI001', '9US1', 'SO', '9USO8', '2024-05-06', 4, 20, 4, 0, '0', 'B');");
+            decimal delivery = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_im_batch_out WHERE batch_no = '9UB3'"));
+            const string head = "{\"sup_no\":\"9US1\",\"start_date\":\"2024-05-01\",\"end_date\":\"2024-05-31\"}";
+            var line = new JObject
+            {
+                ["flow_id"] = 0, ["branch_no"] = Branch, ["item_no"] = "9UI001", ["out_qty"] = 4, ["out_amt"] = 20, ["settle_price"] = 3,
+                ["dx_qty"] = 4, ["al_qty"] = 0, ["cur_qty"] = 2, ["out_flow_no"] = delivery, ["out_voucher_no"] = "9USO8", ["in_batch_no"] = "9UB3"
+            };
+            try
+            {
+                string sheetNo = (string)Call("DZ", "SaveSheet", Save(Master(null, head), line))["result"]["sheet_no"];
+                line["flow_id"] = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_fm_recpay_dz_detail WHERE sheet_no = @n", "@n", sheetNo));
+                Assert.Equal("", (string)Call("DZ", "ApproveSheet", Approve(Master(sheetNo, head), line))["out"]["err"]);
+                DataRow batch = TestDb.Table("SELECT al_qty, paid_flag FROM t_im_batch WHERE batch_no = '9UB3'").Rows[0];
+                Assert.Equal(2m, Convert.ToDecimal(batch["al_qty"]));
+                Assert.Equal("2", batch["paid_flag"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_im_batch_out WHERE batch_no = '9UB3'; DELETE FROM t_im_batch WHERE batch_no = '9UB3';");
+            }
         }
 
         [Fact]
@@ -211,6 +285,51 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9U00', '9U01', '9U02');");
             Assert.Equal("9UPI1", (string)payable["voucher_no"]);
             Assert.Equal(60m, (decimal)payable["not_amt"]);
             Assert.Equal("结算分店", (string)payable["branch_name"]);
+        }
+
+        [Theory]
+        [InlineData("TE")]
+        [InlineData("RebatePlan")]
+        [InlineData("HB")]
+        [InlineData("RP")]
+        public void Branch_picker_counts_all_matching_branches_when_only_trade_types_are_filtered_out(string sheet)
+        {
+            JObject listed = Call(sheet, "QueryBranches", new JObject
+            {
+                ["loginBranchNo"] = "0000", ["loginTradeType"] = "0", ["isArea"] = false, ["areaNo"] = "", ["clsNo"] = "", ["contrainTradeTypes"] = null,
+                ["filterTradeTypes"] = "8|6", ["query"] = "9U0", ["pageIndex"] = 1, ["pageSize"] = 2, ["currentOperId"] = "1001"
+            });
+            Assert.Equal(2, ((JArray)listed["result"]).Count);
+            Assert.Equal(3, (int)listed["out"]["total"]);
+        }
+
+        [Theory]
+        [InlineData("chainStoreType")]
+        [InlineData("status")]
+        public void Rebate_plan_branch_report_keeps_the_search_text_of_a_store_login(string overload)
+        {
+            var args = new JObject
+            {
+                ["loginBranchNo"] = Branch, ["loginTradeType"] = "0", ["isArea"] = false, ["areaNo"] = "", ["clsNo"] = "", ["contrainTradeTypes"] = null,
+                ["filterTradeTypes"] = null, ["query"] = Branch, ["pageIndex"] = null, ["pageSize"] = null, ["isRptQuery"] = "1", ["queryType"] = ""
+            };
+            if (overload == "status") args["status"] = "";
+            else { args["chainStoreType"] = "0"; args["currentOperId"] = "1001"; }
+            JToken found = Assert.Single((JArray)Call("RebatePlan", "QueryBranches", args)["result"]);
+            Assert.Equal(Branch, (string)found["id"]);
+        }
+
+        [Theory]
+        [InlineData("RebatePlan")]
+        [InlineData("RP")]
+        public void Branch_lookup_by_number_without_a_trade_type_lists_the_branches(string sheet)
+        {
+            JObject found = Call(sheet, "QueryBranchById", new JObject
+            {
+                ["id"] = "9U0", ["loginTradeType"] = "0", ["tradeType"] = null, ["filterTradeType"] = null, ["clsNo"] = "", ["branchNo"] = "0000",
+                ["isArea"] = false, ["areaNo"] = "", ["currentOperId"] = "1001"
+            });
+            Assert.Equal(3, ((JArray)found["result"]).Count);
         }
 
         [Fact]

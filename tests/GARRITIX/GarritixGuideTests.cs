@@ -225,5 +225,82 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Equal("商品类型编码不能为空！", (string)refused["out"]["err"]);
             Assert.Equal(1, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_im_autoplan_set WHERE branch_no = 'G901'")));
         }
+
+        /// <summary>The division guide asked for the divisions' information (isFenHuo) lists them and makes none.</summary>
+        [Fact]
+        public void The_division_information_makes_no_division()
+        {
+            TestDb.Exec("DELETE FROM t_im_divisionofgoods_detail WHERE barcode_no LIKE 'FHG9%'; DELETE FROM t_im_divisionofgoods_master WHERE barcode_no LIKE 'FHG9%'");
+            var conditions = new JObject
+            {
+                ["d_branch_no"] = "G901", ["branch_no"] = "G902", ["beginDate"] = "2011-05-01", ["endDate"] = "2011-05-31", ["isValid"] = false,
+                ["item_no"] = "G9", ["item_clsno"] = "G9", ["isBT"] = "0", ["isCondition"] = true, ["isFenHuo"] = true
+            };
+            JArray divisions = (JArray)Garritix.Call(_web, "DivisionOfGoodsGuideAppService", "Query", new JObject
+            {
+                ["beginPosition"] = 1, ["endPosition"] = 100, ["sort"] = null, ["asc"] = true, ["conditions"] = conditions, ["currentOperId"] = "1001",
+                ["currentBranchNo"] = "G901", ["currentBranchTradeType"] = "1", ["isAreaLogin"] = false, ["currentAreaNo"] = "", ["time"] = null
+            })["result"];
+            Assert.Empty(divisions);
+            Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_im_divisionofgoods_master WHERE barcode_no LIKE 'FHG9%'")));
+        }
+
+        /// <summary>The picking list's lines are paged: page 1 of size 1 is the first line of two.</summary>
+        [Fact]
+        public void The_picking_list_pages_its_lines()
+        {
+            TestDb.Exec("INSERT INTO t_jh_sheet_detail (sheet_no, branch_no, d_branch_no, item_no, real_qty, order_qty, voucher_no) " +
+                        "VALUES ('JHG9000001', 'G901', 'G902', 'G900002', 20, 20, 'DOG9000001')");
+            try
+            {
+                JObject answer = Garritix.Call(_web, "FruitPickingListAppService", "GetDetails", new JObject
+                {
+                    ["sheetNo"] = "JHG9000001", ["pageIndex"] = 1, ["pageSize"] = 1, ["sort"] = "item_no", ["asc"] = true
+                });
+                Assert.Equal("G900001", (string)((JArray)answer["result"]).Single()["item_no"]);
+                Assert.Equal(2, (int)answer["out"]["total"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_jh_sheet_detail WHERE sheet_no = 'JHG9000001' AND item_no = 'G900002'");
+            }
+        }
+
+        /// <summary>The sowing list pages a picking sheet's lines: page 1 of size 1 is the first line, and total counts both.</summary>
+        [Fact]
+        public void The_sowing_list_pages_the_lines_of_a_sheet()
+        {
+            TestDb.Exec(@"INSERT INTO t_jh_sheet_master (sheet_no, trans_no, branch_no, order_man, approve_flag, work_date, oper_date, oper_id, allocate_way)
+  VALUES ('JHG9000602', 'JH', 'G901', 'G901', '0', '2011-06-10', '2011-06-10 08:00:00', 'G901', '2');
+INSERT INTO t_jh_sheet_detail (sheet_no, branch_no, d_branch_no, item_no, real_qty, order_qty, row_id)
+  VALUES ('JHG9000602', 'G901', 'G902', 'G900001', 5, 5, 1), ('JHG9000602', 'G901', 'G902', 'G900002', 7, 7, 2);");
+            try
+            {
+                JObject page = Garritix.Call(_web, "SowingPickingListAppService", "GetDetails", new JObject
+                {
+                    ["sheetNo"] = "JHG9000602", ["pageIndex"] = 1, ["pageSize"] = 1, ["sort"] = "row_id", ["asc"] = true
+                });
+                Assert.Equal("G900001", (string)((JArray)page["result"]).Single()["item_no"]);
+                Assert.Equal(2, (int)page["out"]["total"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_jh_sheet_detail WHERE sheet_no = 'JHG9000602'; DELETE FROM t_jh_sheet_master WHERE sheet_no = 'JHG9000602'");
+            }
+        }
+
+        /// <summary>Deleting a picking sheet that is no longer stored answers false and says why.</summary>
+        [Theory]
+        [InlineData("FruitPickingListAppService")]
+        [InlineData("SowingPickingListAppService")]
+        public void Deleting_a_picking_sheet_no_longer_stored_answers_why(string service)
+        {
+            JObject deleted = Garritix.Call(_web, service, "DeleteSheet", new JObject
+            {
+                ["sheetNo"] = "JHG90GONE", ["operId"] = "1001", ["branchNo"] = "G901", ["err"] = ""
+            });
+            Assert.False((bool)deleted["result"]);
+            Assert.Equal("单据【JHG90GONE】不存在！", (string)deleted["out"]["err"]);
+        }
     }
 }

@@ -186,5 +186,58 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             else
                 Assert.True(want == text, what + ": expected " + want + ", got " + text);
         }
+
+        /// <summary>A DO received by two DI sheets gives one row per DI; its own quantity and amount count once in the totals.</summary>
+        [Fact]
+        public void A_DO_received_twice_counts_once_in_the_trace_totals()
+        {
+            TestDb.Exec("INSERT INTO t_im_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, work_date, oper_date, oper_id, sheet_amt, branch_flag, db_no, voucher_no) " +
+                        "VALUES ('DIG9000002', 'DI', 'G901', 'G902', '1', '2011-05-12', '2011-05-12 09:00:00', 'G901', 0, 'G902', '+', 'DOG9000001')");
+            try
+            {
+                var args = Login(JObject.Parse("{" + May + ",\"sheet_no\":\"DOG9\"}"));
+                var sum = (JObject)Call("RptDOSheetTraceStateAppService", "CreateReportSum", args)["result"];
+                Same("2", sum["total"], "total");
+                Same("200", sum["row"]["sheet_amt"], "sheet_amt");
+                Same("32", sum["row"]["real_qty_total"], "real_qty_total");
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_im_sheet_master WHERE sheet_no = 'DIG9000002'");
+            }
+        }
+
+        /// <summary>The requisition print list of a store class without stores is empty.</summary>
+        [Fact]
+        public void The_requisition_list_of_a_class_without_stores_is_empty()
+        {
+            var args = new JObject
+            {
+                ["conditions"] = JObject.Parse("{" + May + ",\"branch_clsno\":\"G8\"}"),
+                ["whereCondition"] = new JObject { ["currentOperId"] = "1001", ["loginBranchNo"] = "0000", ["loginTradeType"] = "0", ["isArea"] = false, ["areaNo"] = "" },
+                ["beginPosition"] = 1, ["endPosition"] = 100, ["sort"] = null, ["asc"] = true, ["time"] = null
+            };
+            Assert.Empty((JArray)Call("RptBranchDYAppService", "QueryDynamic", args)["result"]);
+        }
+
+        /// <summary>Two June transfer-out lines of the biscuit at 10 make one row whose transfer price is 10, not the sum of the lines' prices.</summary>
+        [Fact]
+        public void A_trial_transfer_row_shows_its_price_once_however_many_lines_it_has()
+        {
+            TestDb.Exec(@"INSERT INTO t_im_sheet_master (sheet_no, trans_no, branch_no, d_branch_no, approve_flag, work_date, oper_date, branch_flag, db_no)
+  VALUES ('TOG9000601', 'TO', 'G901', 'G902', '1', '2011-06-12', '2011-06-12 09:00:00', 'G901', '-');
+INSERT INTO t_im_sheet_detail (sheet_no, item_no, real_qty, valid_price, price, sale_price, sub_amt, tax)
+  VALUES ('TOG9000601', 'G900001', 1, 10, 8, 12, 10, 0), ('TOG9000601', 'G900001', 2, 10, 8, 12, 20, 0);");
+            try
+            {
+                const string june = "{\"beginDate\":\"2011-06-01\",\"endDate\":\"2011-06-30\",\"branch_clsno\":\"G9\"}";
+                A_report_answers_the_rows_and_totals_of_the_seeded_distribution("RptTrySummarizeItemAppService", june, "rows=1; 0.mo_qty=3; 0.mo_sale_price=10");
+                A_report_answers_the_rows_and_totals_of_the_seeded_distribution("RptTrySummarizeItemBranchAppService", june, "rows=1; 0.mo_qty=3; 0.mo_sale_price=10");
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_im_sheet_detail WHERE sheet_no = 'TOG9000601'; DELETE FROM t_im_sheet_master WHERE sheet_no = 'TOG9000601'");
+            }
+        }
     }
 }

@@ -288,5 +288,198 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Contains("合计:</td><td align=\"right\">32.5", content);
             Assert.Contains("备注：早班", content);
         }
+
+        /// <summary>Page 1 of a DO's lines, one a page, holds one line and counts both.</summary>
+        [Fact]
+        public void A_page_of_distribution_lines_counts_all_lines()
+        {
+            JObject page = Garritix.Call(_web, "DOAppService", "GetDetails", new JObject
+            {
+                ["sheetNo"] = "DOG9000001", ["branchNo"] = "G901", ["pageIndex"] = 1, ["pageSize"] = 1, ["sort"] = null, ["asc"] = true, ["total"] = 0
+            });
+            Assert.Single((JArray)page["result"]);
+            Assert.Equal(2, (int)page["out"]["total"]);
+        }
+
+        /// <summary>With hand-entered amounts on, a DO line whose amount is off price times quantity is stored at price times quantity.</summary>
+        [Fact]
+        public void A_distribution_line_amount_off_its_price_is_stored_at_price_times_quantity()
+        {
+            Func<string, JObject> setting = value => SheetPrint.Post(_web, "Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { ["do_auto_calc_price"] = value } }, "G901");
+            setting("1");
+            try
+            {
+                var master = new JObject { ["branch_no"] = "G901", ["d_branch_no"] = "G902", ["order_man"] = "1001" };
+                JObject line = Garritix.Line(6);
+                line["sub_amt"] = 59;
+                string sheetNo = (string)Garritix.Call(_web, "DOAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(line), null, "G901"))["result"]["sheet_no"];
+                Assert.Equal(60m, Convert.ToDecimal(TestDb.Scalar("SELECT sub_amt FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo)));
+            }
+            finally
+            {
+                setting("");
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'do_auto_calc_price'");
+            }
+        }
+
+        /// <summary>With the store's price update on, a receipt (DI) of an item the store has no price row for is approved.</summary>
+        [Fact]
+        public void A_receipt_of_an_item_without_a_store_price_is_approved_with_price_update_on()
+        {
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'di_auto_price'; INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('di_auto_price', 'di_auto_price', '1')");
+            try
+            {
+                var master = new JObject { ["branch_no"] = "G901", ["d_branch_no"] = "G902", ["order_man"] = "1001" };
+                string sheetNo = (string)Garritix.Call(_web, "DIAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(6)), null, "G902"), "G902")["result"]["sheet_no"];
+                master["sheet_no"] = sheetNo;
+                decimal flowId = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));
+                JObject approved = Garritix.Call(_web, "DIAppService", "ApproveSheet", Garritix.ApproveArgs(master, new JArray(Garritix.Line(6, flowId)), "G902"), "G902");
+                Assert.True(approved["result"].Type == JTokenType.Object, (string)approved["out"]["err"]);
+                Assert.Equal("1", Convert.ToString(TestDb.Scalar("SELECT approve_flag FROM t_im_sheet_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'di_auto_price'");
+            }
+        }
+
+        /// <summary>A requisition imports an item that has no purchase spec, with no large quantity.</summary>
+        [Fact]
+        public void A_requisition_imports_an_item_without_purchase_spec()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "garritix-import-dy-nospec.txt");
+            File.WriteAllText(file, "item_no,real_qty\r\nG900002,5\r\n");
+            TestDb.Exec("UPDATE t_bd_item_info SET purchase_spec = NULL WHERE item_no = 'G900002'");
+            try
+            {
+                JObject answer = Garritix.Call(_web, "DYAppService", "GetImportData", new JObject
+                {
+                    ["filePath"] = file, ["hasColumnHeader"] = true,
+                    ["columnMaps"] = new JArray(new JObject { ["source"] = "item_no", ["dest"] = "item_no" }, new JObject { ["source"] = "real_qty", ["dest"] = "real_qty" }),
+                    ["stockNo"] = "G90101", ["dicQueryParams"] = new JObject { ["branchNo"] = "G901", ["dBranchNo"] = "G902" }, ["currentOperId"] = "1001",
+                    ["currentBranchNo"] = "G901", ["serverMapPath"] = Path.GetDirectoryName(Garritix.SiteFile("ExportFiles/x"))
+                });
+                JToken line = ((JArray)answer["result"]).Single();
+                Assert.Equal("G900002", (string)line["item_no"]);
+                Assert.Equal(5m, (decimal)line["real_qty"]);
+                Assert.Equal(0m, (decimal)line["large_qty"]);
+            }
+            finally
+            {
+                TestDb.Exec("UPDATE t_bd_item_info SET purchase_spec = 10 WHERE item_no = 'G900002'");
+            }
+        }
+
+        /// <summary>The receiving store looks an item up by code and gets the centre's delivery (scheme) price.</summary>
+        [Fact]
+        public void A_receipt_looks_an_item_up_with_its_delivery_price()
+        {
+            TestDb.Exec("INSERT INTO t_pc_branch_price (branch_no, item_no, price, sale_price, scheme_price, sale_flag) VALUES ('G901', 'G900001', 8, 12, 9, '0')");
+            try
+            {
+                JObject found = Garritix.Call(_web, "DIAppService", "GetItems", new JObject
+                {
+                    ["stockNo"] = "G90201", ["queryParams"] = new JObject { ["itemNo"] = "G900001", ["isItemExactMatch"] = true, ["branchNo"] = "G901", ["dBranchNo"] = "G902" },
+                    ["curOperId"] = "1001", ["curBranchNo"] = "G902", ["msg"] = ""
+                }, "G902");
+                Assert.Equal(1, (int)found["result"]);
+                Assert.Equal(9m, (decimal)found["out"]["itemDTO"]["price"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_pc_branch_price WHERE branch_no = 'G901'");
+            }
+        }
+
+        /// <summary>With head-office agreement on and no area approval, the head office agrees to a transfer request that no area manager signed.</summary>
+        [Fact]
+        public void The_head_office_agrees_to_a_transfer_request_no_area_manager_signed()
+        {
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'trans_appr_hq'; INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('trans_appr_hq', 'trans_appr_hq', '1')");
+            try
+            {
+                var master = new JObject { ["branch_no"] = "G902", ["d_branch_no"] = "G901", ["order_man"] = "1001" };
+                string sheetNo = (string)Garritix.Call(_web, "APAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(5)), null, "G902"), "G902")["result"]["sheet_no"];
+                master["sheet_no"] = sheetNo;
+                JObject approved = Garritix.Call(_web, "APAppService", "ApproveSheet", Garritix.ApproveArgs(master, new JArray(Garritix.Line(5)), "G902"), "G902");
+                Assert.True(approved["result"].Type == JTokenType.Object, (string)approved["out"]["err"]);
+
+                master["isApproved"] = true;
+                master["other_appr_flag"] = "1";
+                master["other_appr_man"] = "1001";
+                JObject agreed = Garritix.Call(_web, "APAppService", "AgreeOrDisagreeSheet", new JObject
+                {
+                    ["loginBranchNo"] = "0000", ["operId"] = "1001", ["operName"] = "admin", ["mstDTO"] = master, ["isAreaOper"] = false, ["error"] = ""
+                }, "0000");
+                Assert.True(agreed["result"].Type == JTokenType.Object, (string)agreed["out"]["error"]);
+                Assert.Equal("1", Convert.ToString(TestDb.Scalar("SELECT other_appr_flag FROM t_im_sheet_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'trans_appr_hq'");
+            }
+        }
+
+        /// <summary>An unapproved trial transfer request (TA) is not agreed to, whatever approval the screen's copy claims.</summary>
+        [Fact]
+        public void The_head_office_does_not_agree_to_an_unapproved_trial_transfer_request()
+        {
+            var master = new JObject { ["branch_no"] = "G901", ["d_branch_no"] = "G902", ["order_man"] = "1001" };
+            string sheetNo = (string)Garritix.Call(_web, "TAAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(5)), null, "G901"))["result"]["sheet_no"];
+            master["sheet_no"] = sheetNo;
+            master["isApproved"] = true;
+            master["other_appr_flag"] = "1";
+            JObject agreed = Garritix.Call(_web, "TAAppService", "AgreeOrDisagreeSheet", new JObject
+            {
+                ["loginBranchNo"] = "0000", ["operId"] = "1001", ["operName"] = "admin", ["mstDTO"] = master, ["isAreaOper"] = false, ["error"] = ""
+            }, "0000");
+            Assert.Equal(JTokenType.Null, agreed["result"].Type);
+            Assert.Equal("请先审核单据，才可以进行同意和不同意操作！", (string)agreed["out"]["error"]);
+            Assert.NotEqual("1", Convert.ToString(TestDb.Scalar("SELECT other_appr_flag FROM t_im_sheet_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
+        }
+
+        /// <summary>The trial transfer's branch picker (TO) pages the branches and counts them all in total.</summary>
+        [Fact]
+        public void The_trial_transfer_branch_picker_counts_every_branch()
+        {
+            var args = new JObject
+            {
+                ["clsNo"] = "G9", ["loginBranchNo"] = "0000", ["loginTradeType"] = "0", ["branchHeader"] = "0000", ["tradeType"] = "", ["filterTradeType"] = "",
+                ["query"] = "", ["pageIndex"] = null, ["pageSize"] = null, ["total"] = 0, ["currentOperId"] = "1001", ["isArea"] = false, ["curAreaNo"] = ""
+            };
+            int all = ((JArray)Garritix.Call(_web, "TOAppService", "GetFromBranches", args)["result"]).Count;
+            args["pageIndex"] = 1;
+            args["pageSize"] = 1;
+            JObject page = Garritix.Call(_web, "TOAppService", "GetFromBranches", args);
+            Assert.True(all > 1);
+            Assert.Single((JArray)page["result"]);
+            Assert.Equal(all, (int)page["out"]["total"]);
+        }
+
+        /// <summary>An unapproved transfer request (AP) is not agreed to, whatever approval the screen's copy claims.</summary>
+        [Fact]
+        public void The_head_office_does_not_agree_to_an_unapproved_transfer_request()
+        {
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'trans_appr_hq'; INSERT INTO t_sys_system (sys_var_id, sys_var_name, sys_var_value) VALUES ('trans_appr_hq', 'trans_appr_hq', '1')");
+            try
+            {
+                var master = new JObject { ["branch_no"] = "G902", ["d_branch_no"] = "G901", ["order_man"] = "1001" };
+                string sheetNo = (string)Garritix.Call(_web, "APAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(5)), null, "G902"), "G902")["result"]["sheet_no"];
+                master["sheet_no"] = sheetNo;
+                master["isApproved"] = true;
+                master["other_appr_flag"] = "1";
+                master["other_appr_man"] = "1001";
+                JObject agreed = Garritix.Call(_web, "APAppService", "AgreeOrDisagreeSheet", new JObject
+                {
+                    ["loginBranchNo"] = "0000", ["operId"] = "1001", ["operName"] = "admin", ["mstDTO"] = master, ["isAreaOper"] = false, ["error"] = ""
+                }, "0000");
+                Assert.Equal(JTokenType.Null, agreed["result"].Type);
+                Assert.NotEqual("1", Convert.ToString(TestDb.Scalar("SELECT other_appr_flag FROM t_im_sheet_master WHERE sheet_no = @n", "@n", sheetNo)).Trim());
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'trans_appr_hq'");
+            }
+        }
     }
 }

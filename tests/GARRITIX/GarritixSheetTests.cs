@@ -108,5 +108,65 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
         {
             return Convert.ToString(table.Rows[0][column]).Trim();
         }
+
+        /// <summary>The cigarette order's store lookup pages the area's branches and answers how many there are.</summary>
+        [Fact]
+        public void The_cigarette_order_store_lookup_counts_all_branches_of_the_area()
+        {
+            JObject answer = Garritix.Call(_web, "DYKTAppService", "QueryBranches", new JObject
+            {
+                ["isArea"] = true, ["areaNo"] = "G9", ["queryParams"] = new JObject(), ["pageIndex"] = 1, ["pageSize"] = 2
+            });
+            Assert.Equal(2, ((JArray)answer["result"]).Count);
+            Assert.Equal(4, (int)answer["out"]["total"]);
+        }
+
+        /// <summary>The cigarette order's item pick list shows the stock of the warehouse asked, one after the other.</summary>
+        [Fact]
+        public void The_cigarette_order_pick_list_shows_each_warehouse_its_own_stock()
+        {
+            foreach (var stock in new[] { new { no = "G90101", qty = 100m }, new { no = "G90201", qty = 20m } })
+            {
+                JArray items = (JArray)Garritix.Call(_web, "DYKTAppService", "LoadSelectItems", new JObject
+                {
+                    ["type"] = "cls", ["id"] = "G9", ["stockNo"] = stock.no, ["dicQueryParams"] = new JObject(), ["currentOperId"] = "1001",
+                    ["currentBranchNo"] = "G902", ["pageIndex"] = null, ["pageSize"] = null
+                }, "G902")["result"];
+                JToken biscuits = null;
+                foreach (JToken item in items)
+                    if ((string)item["item_no"] == "G900001") biscuits = item;
+                Assert.Equal(stock.qty, (decimal)biscuits["stock_qty"]);
+            }
+        }
+
+        /// <summary>A trial transfer-in (TI) sheet is stored with the saving operator as its maker, and a changed destination is stored.</summary>
+        [Fact]
+        public void A_trial_transfer_in_keeps_its_maker_and_a_changed_destination()
+        {
+            var master = JObject.Parse("{\"branch_no\":\"G901\",\"d_branch_no\":\"G902\",\"order_man\":\"1001\"}");
+            JObject saved = Garritix.Call(_web, "TIAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(6)), null, "G901"));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            Assert.Equal("1001", Text(Master("t_im", sheetNo), "oper_id"));
+
+            decimal flowId = Convert.ToDecimal(Lines("t_im", sheetNo).Rows[0]["flow_id"]);
+            master["sheet_no"] = sheetNo;
+            master["d_branch_no"] = "G90201";
+            JObject line = Garritix.Line(6, flowId);
+            JObject updated = Garritix.Call(_web, "TIAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(line), new JArray(line), "G901"));
+            Assert.True(updated["result"].Type == JTokenType.Object, (string)updated["out"]["err"]);
+            Assert.Equal("G90201", Text(Master("t_im", sheetNo), "d_branch_no"));
+        }
+
+        /// <summary>A new sheet sent without a maker is stored with the saving operator as its maker.</summary>
+        [Theory]
+        [InlineData("DOAppService", "G901", "t_im", "{\"branch_no\":\"G901\",\"d_branch_no\":\"G902\",\"order_man\":\"1001\"}")]
+        [InlineData("DYKTAppService", "G902", "t_pm", "{\"branch_no\":\"G902\",\"d_branch_no\":\"G901\",\"order_man\":\"1001\",\"valid_date\":\"2099-12-31\"}")]
+        [InlineData("CHAppService", "G901", "t_im", "{\"branch_no\":\"G901\",\"d_branch_no\":\"G902\",\"order_man\":\"1001\"}")]
+        public void A_new_sheet_is_stored_with_the_saving_operator_as_its_maker(string service, string branch, string tables, string master)
+        {
+            JObject saved = Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(JObject.Parse(master), new JArray(Garritix.Line(6)), null, branch), branch);
+            Assert.True(saved["result"].Type == JTokenType.Object, service + ": " + saved["out"]["err"]);
+            Assert.Equal("1001", Text(Master(tables, (string)saved["result"]["sheet_no"]), "oper_id"));
+        }
     }
 }

@@ -138,6 +138,46 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
             Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_ms_sheet_master WHERE sheet_no = @n", "@n", draft)));
         }
 
+        /// <summary>A line's memo is stored with it when the lines go in through the stored procedure.</summary>
+        [Theory]
+        [InlineData("MCAppService")]
+        [InlineData("MIAppService")]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        public void Line_memo_is_stored(string service)
+        {
+            JObject line = Line("TLR01", 5, 4, 8);
+            line["memo"] = "少糖";
+            JObject saved = Call(service, "SaveSheet", Save(Master(), new JArray(line)));
+            Assert.Equal("", (string)saved["out"]["err"]);
+            Assert.Equal("少糖", TestDb.Scalar("SELECT memo FROM t_ms_sheet_detail WHERE sheet_no = @n", "@n", (string)saved["result"]["sheet_no"]));
+        }
+
+        /// <summary>
+        /// The return sheet's store lookup for a report, as store TL01: the stores under TL01's header, less the
+        /// closed store TL02 (both overloads of QueryBranches).
+        /// </summary>
+        [Fact]
+        public void Report_store_lookup_leaves_out_closed_stores()
+        {
+            TestDb.Exec("UPDATE t_bd_branch_info SET branch_header = 'TL01' WHERE branch_no IN ('TL01', 'TL02'); UPDATE t_bd_branch_info SET IsClose = '1' WHERE branch_no = 'TL02'");
+            var args = new JObject
+            {
+                ["loginBranchNo"] = LantelinSeed.Store, ["loginTradeType"] = "0", ["isArea"] = false, ["areaNo"] = "", ["clsNo"] = "", ["contrainTradeTypes"] = "",
+                ["filterTradeTypes"] = "", ["query"] = "", ["pageIndex"] = null, ["pageSize"] = null, ["isRptQuery"] = "1", ["queryType"] = ""
+            };
+            var withStatus = (JObject)args.DeepClone();
+            withStatus["status"] = "";
+            var withOperator = (JObject)args.DeepClone();
+            withOperator["currentOperId"] = "1001";
+            withOperator["chainStoreType"] = "0";
+            foreach (JObject call in new[] { withStatus, withOperator })
+            {
+                var stores = (JArray)Call("LliaoBackAppService", "QueryBranches", call)["result"];
+                Assert.Equal(new[] { "TL01" }, stores.Select(b => ((string)b["id"]).Trim()).ToArray());
+            }
+        }
+
         [Fact]
         public void Bundled_and_auto_processed_items_of_a_bakery_receipt_become_their_components()
         {

@@ -4,6 +4,7 @@
 // record; a count without its count batch is refused.
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
 using EVMETOR.ESHOP5.Tests.Adm;
 using EVMETOR.ESHOP5.Tests.Web;
@@ -106,6 +107,87 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
             Assert.True((bool)deleted["result"], (string)deleted["out"]["err"]);
             Assert.Equal("TLYP2", Quoted());
             Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_im_check_detail WHERE sheet_no = @n", "@n", draft)));
+        }
+
+        /// <summary>The pickers of stores and count records give the whole number of matches for the pager.</summary>
+        [Fact]
+        public void Store_and_count_record_pickers_count_all_matches()
+        {
+            TestDb.Exec("UPDATE t_bd_branch_info SET branch_header = '0000' WHERE branch_no IN ('TL01', 'TL02');"
+                + " INSERT INTO t_im_checkrecord_master (sheet_no, branch_no, trans_no, approve_flag, is_quote) VALUES ('TLYP3', 'TL01', 'YP', '0', '0'), ('TLYP4', 'TL01', 'YP', '0', '0')");
+            JObject stores = Call("QueryBranches", new JObject
+            {
+                ["isArea"] = false, ["areaNo"] = "", ["queryParams"] = new JObject { ["query"] = "TL0", ["loginBranchNo"] = "0000" }, ["pageIndex"] = 1, ["pageSize"] = 1
+            });
+            Assert.Single((JArray)stores["result"]);
+            Assert.Equal(2, (int)stores["out"]["total"]);
+            JObject records = Call("QuerySheetNoList", new JObject { ["branchNo"] = LantelinSeed.Store, ["query"] = "", ["pageIndex"] = 1, ["pageSize"] = 1 });
+            Assert.Single((JArray)records["result"]);
+            Assert.Equal(2, (int)records["out"]["total"]);
+        }
+
+        /// <summary>Count lines imported from a file of codes and quantities carry the item's sale price.</summary>
+        [Fact]
+        public void Imported_count_lines_carry_the_sale_price()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "tl_import_no_DC.txt");
+            File.WriteAllText(file, "TLR01,7\n");
+            try
+            {
+                JObject answer = Call("GetImportNo", new JObject
+                {
+                    ["filePath"] = file, ["fileExtension"] = ".txt", ["stockNo"] = LantelinSeed.Store, ["dicQueryParams"] = new JObject(),
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = LantelinSeed.Store, ["serverMapPath"] = LantelinSeed.ExportDir()
+                });
+                JToken bread = ((JArray)answer["result"]).Single();
+                Assert.Equal(7m, (decimal)bread["real_qty"]);
+                Assert.Equal(8m, (decimal?)bread["sale_price"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>A batch-managed item imported by its sub-code keeps the quantity of its batch.</summary>
+        [Fact]
+        public void Batch_item_imported_by_its_sub_code_keeps_its_quantity()
+        {
+            TestDb.Exec("UPDATE t_bd_item_info SET stock_type = 'P' WHERE item_no = 'TLR01'");
+            string file = Path.Combine(Path.GetTempPath(), "tl_import_batch_DC.txt");
+            File.WriteAllText(file, "item_no,item_barcode,real_qty\nTS01,B1,7\n");
+            try
+            {
+                JObject answer = Call("GetImportData", new JObject
+                {
+                    ["filePath"] = file, ["hasColumnHeader"] = true,
+                    ["columnMaps"] = new JArray(new JObject { ["source"] = "item_no", ["dest"] = "item_no" },
+                        new JObject { ["source"] = "item_barcode", ["dest"] = "item_barcode" }, new JObject { ["source"] = "real_qty", ["dest"] = "real_qty" }),
+                    ["stockNo"] = LantelinSeed.Store, ["dicQueryParams"] = new JObject { ["branchNo"] = LantelinSeed.Store, ["importSubId"] = true },
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = LantelinSeed.Store, ["serverMapPath"] = LantelinSeed.ExportDir()
+                });
+                JToken bread = ((JArray)answer["result"]).Single();
+                Assert.Equal("TLR01", (string)bread["item_no"]);
+                Assert.Equal(7m, (decimal?)bread["real_qty"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>The item picker of a class sorts all matches before it cuts the page: by item number downwards, page 1 of 1 row.</summary>
+        [Fact]
+        public void Item_picker_sorts_before_paging()
+        {
+            TestDb.Exec("UPDATE t_bd_item_info SET day_clean = '1' WHERE item_no IN ('TLC01', 'TLC02')");
+            JObject answer = Call("LoadSelectItems", new JObject
+            {
+                ["type"] = "cls", ["id"] = "TLRC", ["stockNo"] = LantelinSeed.Store, ["dicQueryParams"] = new JObject { ["sort"] = "item_no", ["order"] = "desc" },
+                ["currentOperId"] = "1001", ["currentBranchNo"] = LantelinSeed.Store, ["pageIndex"] = 1, ["pageSize"] = 1
+            });
+            Assert.Equal(3, (int)answer["out"]["total"]);
+            Assert.Equal("TLR01", (string)((JArray)answer["result"]).Single()["item_no"]);
         }
 
         [Fact]

@@ -167,6 +167,20 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             }
         }
 
+        /// <summary>The item stock report run with no filter lists only stock-managed items (item_stock '1').</summary>
+        [Fact]
+        public void ItemStockWithoutFilterLeavesOutItemsNotStockManaged()
+        {
+            TestDb.Exec("INSERT INTO t_bd_item_info (item_no, item_subno, item_name, item_clsno, unit_no, price, sale_price, purchase_spec, item_stock, status, sale_flag, combine_sta)"
+                + " VALUES ('9SN01', '9SN', 'Stm service', '9S01', 'pc', 5, 10, 1, '0', '1', '0', '0');"
+                + " INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost, cost_amt) VALUES ('9S0101', '9SN01', 3, 5, 15)");
+            JObject sum = Call("Ixviro", "RptStockQueryItemAppService", "CreateReportSum", "{\"conditions\":{}" + Login + "}")["result"];
+            JToken page = Call("Ixviro", "RptStockQueryItemAppService", "Query", "{\"beginPosition\":1,\"endPosition\":100000,\"sort\":null,\"asc\":true,\"conditions\":{}"
+                + Login + ",\"time\":\"" + (string)sum["time"] + "\"}")["result"];
+            Assert.Contains(page, r => ((string)r["item_no"]).Trim() == "9SI001");
+            Assert.DoesNotContain(page, r => ((string)r["item_no"]).Trim() == "9SN01");
+        }
+
         /// <summary>The loss rate is worked out for the exported rows: 2 lost of 10 received is 20.00%.</summary>
         [Fact]
         public void LossExportWritesTheRate()

@@ -952,33 +952,7 @@ namespace EVMETOR.ESHOP5.Application.Common
         /// <returns>机构集合</returns>
         public List<BranchDTO> QueryBranchForDisplay(string areaNo, string branchHeaderNo, string query, string tradeTypes)
         {
-            List<Expression<Func<t_bd_branch_info, bool>>> wheres =
-                 new List<Expression<Func<t_bd_branch_info, bool>>>();
-
-            if (!string.IsNullOrEmpty(areaNo))
-            {
-                wheres.Add(e => e.area_no == areaNo);
-            }
-
-            if (!string.IsNullOrEmpty(branchHeaderNo))
-            {
-                wheres.Add(e => e.branch_no == branchHeaderNo);
-            }
-
-            if (!string.IsNullOrEmpty(query))
-            {
-                wheres.Add(e => e.branch_no == query || e.branch_name == query);
-            }
-
-            if (!string.IsNullOrEmpty(tradeTypes))
-            {
-                wheres.Add(e => tradeTypes.Contains(e.branch_no + ":" + e.branch_name));
-            }
-
-            var outputQuery = Repository.Query(wheres, e => e.branch_no, false, null, null, out int total);
-            var result = Convert(outputQuery);
-
-            return result;
+            return QueryBranch(areaNo, branchHeaderNo, query, tradeTypes);
         }
         #endregion
 

@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 case "AP":
                     List<Expression<Func<t_ms_sheet_master, bool>>> predKcbList = new List<Expression<Func<t_ms_sheet_master, bool>>>();
                     predKcbList.Add(m => m.trans_no == sheetType);
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         predKcbList.Add(m => m.sheet_no.Contains(query.Trim()));
                     }
@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 case "PI":
                     List<Expression<Func<t_pm_sheet_master, bool>>> predPbList = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     predPbList.Add(m => m.trans_no == sheetType);
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         predPbList.Add(m => m.sheet_no.Contains(query.Trim()));
                     }

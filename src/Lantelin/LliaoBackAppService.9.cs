@@ -97,9 +97,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
             else
             {
-                // Box count is real_qty / spec, so 24 with spec 12 gives 2. A null spec divides by
-                // 1, which makes large_qty equal real_qty.
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                // Box count is real_qty / spec, so 24 with spec 12 gives 2. A null or zero spec
+                // divides by 1, which makes large_qty equal real_qty.
+                decimal spec = d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (spec == 0 ? 1 : spec);
             }
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);//小计
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);

@@ -180,7 +180,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
                 item.price = priceLst.First().price;
                 item.valid_price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
+                if (salePriceLst.Any())
+                {
+                    item.sale_price = salePriceLst.First().price;
+                }
             }
         }
     }

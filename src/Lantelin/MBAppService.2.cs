@@ -111,10 +111,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 m => m.memo,
                 m => m.db_no,
                 m => m.order_man,
-                m => m.sheet_amt,
-                m => m.supcust_no,
-                m => m.pay_date,
-                m => m.work_date,
                 m => m.sheet_amt
             };
         }

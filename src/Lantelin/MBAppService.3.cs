@@ -45,7 +45,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // old value stays.
                 Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", param);
                 //reload data
-                var msMaster = Repository.t_ms_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var msMaster = Repository.t_ms_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (msMaster != null)
                 {
                     master.time_stamp = msMaster.time_stamp;

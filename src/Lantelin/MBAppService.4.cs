@@ -63,8 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             if (string.IsNullOrEmpty(sheetNo))
                 throw new ArgumentNullException("sheetNo");
 
-            // Page arguments are only range-checked; every row is returned and total is the full
-            // count.
+            // total is the full count; the page (from 1) is taken after sorting.
             if (pageIndex != null && pageIndex.Value < 0) throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
             if (pageSize != null && pageSize.Value <= 0) throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
 
@@ -78,6 +77,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // direction.
             detailList = this.OrderByDetailDTOList(detailList)(sort)(asc);
             total = detailList.Count;
+            if (pageIndex != null && pageSize != null)
+            {
+                detailList = detailList.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
             return detailList;
         }
 
@@ -85,6 +88,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
 
             t_ms_sheet_master master = this.Repository.t_ms_sheet_master.Where(a => a.sheet_no == sheet_no).FirstOrDefault();
+            if (master == null)
+                return new List<MBDetailDTO>();
 
             string sToBranch_no = master.branch_no;
 

@@ -394,7 +394,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             if (priceLst.Any())
             {
                 item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
+                var salePrice = salePriceLst.FirstOrDefault();
+                if (salePrice != null)
+                {
+                    item.sale_price = salePrice.price;
+                }
             }
         }
 
@@ -1046,10 +1050,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             strSQL.AppendLine("memo = ''");
             strSQL.AppendLine("from t_bd_item_info i");
             strSQL.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            // The stock CTE is keyed by a 4-character branch prefix but is joined on the full
-            // @branchNo. The stock columns match only when the stock number is itself four
-            // characters long; otherwise they fall back to 0.
-            strSQL.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            // The stock CTE is keyed by a 4-character branch prefix and is joined on the same
+            // 4-character prefix of @branchNo. Items without stock rows fall back to 0.
+            strSQL.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             // Branch prices are looked up under the 4-character prefix of the stock branch.
             strSQL.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");
             if (notEmptyPlaceNo)

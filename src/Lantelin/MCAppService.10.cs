@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {
             items = from e in items
-                    where e.item_stock == "1" && e.combine_sta != "1"
+                    where e.item_stock == "1" || e.combine_sta == "1"
                     select e;
 
             //排除淘汰商品

@@ -211,7 +211,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // If no type "3" price is found, both prices keep the values the item query returned.
             if (priceLst.Any()) {
                 item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
+                if (salePriceLst.Any())
+                    item.sale_price = salePriceLst.First().price;
             }
         }
 

@@ -115,12 +115,18 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             detailDTOList = OrderByDetailDTOList(detailDTOList)(sort)(asc);
             // total counts every line of the sheet.
             total = detailDTOList.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                detailDTOList = detailDTOList.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
             return detailDTOList;
         }
 
         public List<MCDetailDTO> GetDetailBySql(string sheet_no)
         {
             var entity = Repository.t_ms_sheet_master.Where(a => a.sheet_no == sheet_no).FirstOrDefault();
+            if (entity == null)
+                return new List<MCDetailDTO>();
 
             var branch_no = entity.branch_no;
             var sb = new System.Text.StringBuilder();

@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         conditions.Add(m => m.trans_no == sheetType);
                         // A blank or whitespace-only query adds no filter. Otherwise the trimmed
                         // text is matched as a substring of sheet_no.
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                         {
                             conditions.Add(m => m.sheet_no.Contains(query.Trim()));
                         }
@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     {
                         List<Expression<Func<t_pm_sheet_master, bool>>> conditions = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                         conditions.Add(m => m.trans_no == sheetType);
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                         {
                             conditions.Add(m => m.sheet_no.Contains(query.Trim()));
                         }

@@ -215,7 +215,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
                 // This only runs when at least one matched product is a component of a combine_sta
                 // "4" product.
-                validItems = validItems.Where(e => e.item_stock == "1" || e.combine_sta == "1" || autoConvertItems.Contains(e.item_no)).ToList();
+                validItems = validItems.Where(e => !autoConvertItems.Contains(e.item_no)).ToList();
             }
 
             if (validItems.Count == 0)

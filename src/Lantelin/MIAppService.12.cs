@@ -200,7 +200,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             if (ccc.Any())
             {
                 item.price = ccc.First().price;
-                item.sale_price = promotionPrice.First().price;
+                if (promotionPrice.Any())
+                {
+                    item.sale_price = promotionPrice.First().price;
+                }
             }
         }
 

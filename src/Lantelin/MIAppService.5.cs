@@ -83,7 +83,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 }
             });
             lstDetailDtos.AddRange(iQList);
-            total = 0;
             return lstDetailDtos;
         }
 

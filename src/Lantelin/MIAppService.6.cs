@@ -59,8 +59,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             ret.ForEach(item => FillItemPrice(item, priceLst));
             result.AddRange(ret);
 
-            total = 0;
-
             return result;
         }
     }

@@ -30,9 +30,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
             string showStock = "";
             StringBuilder builder = new StringBuilder();
-            // Here the amounts multiply two sums, not the sum of the products. For example, qty 2
-            // and 1 with prices 3 and 6 gives 3 * 9 = 27, not 12. This differs from the per-item
-            // report.
+            // Here the amounts are the sum of the per-row products of quantity and price. For
+            // example, qty 2 and 1 with prices 3 and 6 gives 2 * 3 + 1 * 6 = 12.
             builder.Append(@"                                      
                       SELECT 
                     t_ms_sheet_master.branch_no ,
@@ -53,15 +52,15 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     t_ms_sheet_detail.item_no,
                     t_bd_item_info.item_name,
                     SUM(t_ms_sheet_detail.real_qty) AS real_qty,
-                    SUM(t_ms_sheet_detail.real_qty) * SUM(t_ms_sheet_detail.valid_price) AS dc_amt,
-                    SUM(t_ms_sheet_detail.real_qty) * SUM(t_ms_sheet_detail.sale_price) AS sale_amt,
+                    SUM(t_ms_sheet_detail.real_qty * t_ms_sheet_detail.valid_price) AS dc_amt,
+                    SUM(t_ms_sheet_detail.real_qty * t_ms_sheet_detail.sale_price) AS sale_amt,
                     RTRIM(t_ms_sheet_master.comb_item_no) AS comb_item_no ,
                     comb_item_name = ( SELECT   item_name
                                        FROM     t_bd_item_info
                                        WHERE    item_no = t_ms_sheet_master.comb_item_no
                                      ) ,
                     SUM(t_ms_sheet_master.com_item_qty) AS com_item_qty,
-                    SUM(t_ms_sheet_master.com_item_qty) * SUM(t_ms_sheet_master.price) AS com_amt,
+                    SUM(t_ms_sheet_master.com_item_qty * t_ms_sheet_master.price) AS com_amt,
                     SUM(t_ms_sheet_master.com_item_qty)  * (select TOP 1 sale_price from dbo.t_pc_branch_price where item_no= comb_item_no and branch_no=LEFT(t_ms_sheet_master.branch_no,4)) AS com_sale_amt 
             FROM    t_bd_item_info ,
                     t_ms_sheet_master , t_ms_sheet_detail

@@ -114,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 if (!String.IsNullOrEmpty(filterItemNoType))
                 {
                     // The type filter is checked only once the match is unique.
-                    list = list.Where(item => item.stock_type == filterItemNoType).ToList();
+                    list = list.Where(item => item.stock_type != filterItemNoType).ToList();
 
                     if (list.Count == 0)
                     {

@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // The procedure rewrites the sheet in the database, so the master's time_stamp is
                 // reloaded afterwards to match the row the procedure left behind.
                 int ret = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", parameters);
-                var nMaster = this.Repository.t_ms_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var nMaster = this.Repository.t_ms_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (nMaster != null)
                 {
                     master.time_stamp = nMaster.time_stamp;
@@ -222,7 +222,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // example, login "0102" matches "0102001".
                 if (loginBranchNo.Trim() != "0000")
                 {
-                    predicates.Add(e => e.branch_no.Substring(0, 4) == loginBranchNo.Trim());
+                    string loginPrefix = loginBranchNo.Trim().Length > 4 ? loginBranchNo.Trim().Substring(0, 4) : loginBranchNo.Trim();
+                    predicates.Add(e => e.branch_no.Substring(0, 4) == loginPrefix);
                 }
                 else
                 {

@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     RTRIM(t_ms_sheet_detail.item_no) AS item_no ,
                     t_ms_sheet_detail.real_qty ,
                  --   t_ms_sheet_detail.valid_price ,
-                    t_ms_sheet_detail.sub_amt/t_ms_sheet_detail.real_qty  AS valid_price ,
+                    t_ms_sheet_detail.sub_amt/NULLIF(t_ms_sheet_detail.real_qty, 0)  AS valid_price ,
                     t_ms_sheet_detail.tax ,
                     t_ms_sheet_detail.sale_price ,
                     t_ms_sheet_detail.memo ,

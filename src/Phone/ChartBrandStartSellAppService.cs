@@ -30,12 +30,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
             // do not reach it, so sumamt can be larger than the total of the listed brands. The
             // left join keeps items whose brand has no brand record; their brand_name is null.
             sql = @" SELECT B.item_brand AS brand_no,D.item_brandname AS brand_name,
-isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as sale_amt,
+isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as sale_amt,
 isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as profit_amt,
-CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS profit_rate,
+CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS profit_rate,
 --总营业额
-(SELECT sum(so_amt + pos_amt - pos_ret_amt ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
+(SELECT sum(isnull(so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
 on sd.branch_no=br.branch_no WHERE  sd.oper_date 
 between @beginDate and @endDate AND (@branch_no is null or sd.branch_no like @branch_no)
 and not (sd.pos_qty = 0 and sd.pos_amt = 0 and sd.pos_ret_qty = 0 and sd.pos_send_qty = 0 and sd.so_qty = 0 and sd.so_amt = 0 )
@@ -164,7 +164,7 @@ GROUP BY B.item_brand,D.item_brandname  ";
 
             DateTime? nullDateTime;
             //开始日期
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 nullDateTime = conditions["beginDate"].ToObject<DateTime?>();
                 //开始日期为1900年，
@@ -179,7 +179,7 @@ GROUP BY B.item_brand,D.item_brandname  ";
             }
 
             //结束日期
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 nullDateTime = conditions["endDate"].ToObject<DateTime?>();
                 //结束日期为9999年，
@@ -219,7 +219,7 @@ GROUP BY B.item_brand,D.item_brandname  ";
             }
 
             //门店号
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 // The trailing % makes LIKE treat the branch number as a prefix. For example, "01"
                 // matches "0101".
@@ -230,7 +230,7 @@ GROUP BY B.item_brand,D.item_brandname  ";
                 parameter.Add(new SqlParameter("@branch_no", System.DBNull.Value) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
             }
             //门店分类
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrWhiteSpace(conditions["branch_clsno"].ToObject<string>()))
             {
                 // No wildcard is added here. The SQL compares the leading LEN(@branch_clsno)
                 // characters, so this value also acts as a prefix.

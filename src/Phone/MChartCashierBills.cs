@@ -119,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
             if (conditions.ContainsKey("cashier_no") && !string.IsNullOrEmpty(conditions["cashier_no"].ToObject<string>().Trim()))
             {
-                strCondition.Append(" AND isnull(a.cashier_no,p.oper_id) LIKE @cashier_no ");
+                strCondition.Append(" AND isnull(a.cashier_no,a.oper_id) LIKE @cashier_no ");
             }
 
             if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))

@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
             select d.item_no,
                         b.item_name,
                         pi_qty=SUM(d.pi_qty),
-                        SUM(d.pos_qty-d.pos_ret_qty+d.pos_send_qty) as pos_qty,
+                        SUM(isnull(d.pos_qty,0)-isnull(d.pos_ret_qty,0)+isnull(d.pos_send_qty,0)) as pos_qty,
                         ISNULL(dbo.fn_get_stock_qty2(@like_branch_no,d.item_no,s.supcust_no),0) as stock_qty,
                         dbo.fn_get_branch_price(d.item_no,'price',@branch_no) as price,
                         dbo.fn_get_branch_price(d.item_no,'sale_price',@branch_no) as sale_price,s.sup_name,s.sup_tel
@@ -55,7 +55,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 having 
                 (
                     (select SUM(pi_qty) from t_da_jxc_daysum where t_da_jxc_daysum.item_no like d.item_no  {1})>0  or  
-                    SUM(d.pos_qty-d.pos_ret_qty+d.pos_send_qty)>0
+                    SUM(isnull(d.pos_qty,0)-isnull(d.pos_ret_qty,0)+isnull(d.pos_send_qty,0))>0
                 )
             ";
 
@@ -79,7 +79,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 // no branch is given, so the price and stock functions also receive a pattern.
                 strBuild.Append(" and  (d.branch_no like @branch_no)   ");
                 //不指定的时候，发生方分店就比较一个就可以了
-                distbranchno = conditions["branch_no"].ToObject<string>().Trim().Substring(0, 4);
+                distbranchno = conditions["branch_no"].ToObject<string>().Trim();
+                distbranchno = distbranchno.Substring(0, Math.Min(4, distbranchno.Length));
             }
             if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
             {

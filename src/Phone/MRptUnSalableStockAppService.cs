@@ -35,16 +35,16 @@ a.last_pmdate AS last_pmdate --最近进货日期
 FROM t_pc_branch_price a with(nolock)
 INNER JOIN t_bd_item_info c with(nolock) ON a.item_no=c.item_no
 INNER JOIN t_bd_branch_info d with(nolock) ON a.branch_no = d.branch_no 
-LEFT JOIN ( SELECT  item_no ,LEFT(branch_no, 4) AS branch_no ,SUM(stock_qty) AS stock_qty,avg_cost
+LEFT JOIN ( SELECT  item_no ,LEFT(branch_no, 4) AS branch_no ,SUM(stock_qty) AS stock_qty,AVG(avg_cost) AS avg_cost
 			FROM  t_im_branch_stock with(nolock) 
-			GROUP BY item_no ,avg_cost,LEFT(branch_no, 4)
+			GROUP BY item_no ,LEFT(branch_no, 4)
 			HAVING  SUM(stock_qty) >= 0
 			) e ON a.branch_no = e.branch_no
 AND a.item_no = e.item_no
-LEFT JOIN ( SELECT  branch_no ,item_no ,sale_qty = SUM(pos_qty- pos_ret_qty+ pos_send_qty+ so_qty) ,
-			sale_amt = SUM(pos_amt- pos_ret_amt+ so_amt) ,
-			profit_amt = SUM(( pos_amt - pos_ret_amt + so_amt ) - ( pos_qty
-							- pos_ret_qty+ pos_send_qty+ so_qty )* cost_price)
+LEFT JOIN ( SELECT  branch_no ,item_no ,sale_qty = SUM(isnull(pos_qty,0)- isnull(pos_ret_qty,0)+ isnull(pos_send_qty,0)+ isnull(so_qty,0)) ,
+			sale_amt = SUM(isnull(pos_amt,0)- isnull(pos_ret_amt,0)+ isnull(so_amt,0)) ,
+			profit_amt = SUM(( isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0) ) - ( isnull(pos_qty,0)
+							- isnull(pos_ret_qty,0)+ isnull(pos_send_qty,0)+ isnull(so_qty,0) )* cost_price)
 			FROM    t_da_jxc_daysum with(nolock)
 			WHERE 1=1 AND  oper_date >= dateadd(dd,-30,getdate())
 			GROUP BY branch_no,item_no) b ON a.item_no = b.item_no AND a.branch_no = b.branch_no

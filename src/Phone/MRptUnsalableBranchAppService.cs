@@ -24,13 +24,13 @@ namespace EVMETOR.ESHOP5.Application.Phone
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // The outer select keeps only branch_name and stock_qty and sorts by stock_qty desc,
-            // so top 5 returns the largest holdings. Stock e is summed per item and first four
+            // The outer select sums stock_qty per store, keeps only branch_name and that total and
+            // sorts by it desc, so top 5 returns the largest holdings. Stock e is summed per item and first four
             // characters of branch_no. Sales b are net quantities since 30 days before now. An
             // item counts when it has sale_qty <= 0 or no sales row, stock above 0 and sale_flag
             // '0'.
             string tempSql = @"
-select top 5 branch_name,stock_qty
+select top 5 a.branch_name,SUM(a.stock_qty) AS stock_qty
 from
 (SELECT a.item_no,a.branch_no,d.branch_name,c.item_name ,c.build_date ,                       
 ISNULL(e.stock_qty, 0) AS stock_qty ,--库存         
@@ -41,22 +41,22 @@ ISNULL(CONVERT(CHAR(10), a.last_pmdate, 121), '') AS last_pmdate --最近进货�
 FROM t_pc_branch_price a with(nolock)
 INNER JOIN t_bd_item_info c with(nolock) ON a.item_no=c.item_no
 INNER JOIN t_bd_branch_info d with(nolock) ON a.branch_no = d.branch_no 
-LEFT JOIN ( SELECT  item_no ,LEFT(branch_no, 4) AS branch_no ,SUM(stock_qty) AS stock_qty,avg_cost
+LEFT JOIN ( SELECT  item_no ,LEFT(branch_no, 4) AS branch_no ,SUM(stock_qty) AS stock_qty,MAX(avg_cost) AS avg_cost
 			FROM  t_im_branch_stock with(nolock) 
-			GROUP BY item_no ,avg_cost,LEFT(branch_no, 4)
+			GROUP BY item_no ,LEFT(branch_no, 4)
 			HAVING  SUM(stock_qty) >= 0
 			) e ON a.branch_no = e.branch_no
 AND a.item_no = e.item_no
-LEFT JOIN ( SELECT  branch_no ,item_no ,sale_qty = SUM(pos_qty- pos_ret_qty+ pos_send_qty+ so_qty) ,
-			sale_amt = SUM(pos_amt- pos_ret_amt+ so_amt) ,
-			profit_amt = SUM(( pos_amt - pos_ret_amt + so_amt ) - ( pos_qty
-							- pos_ret_qty+ pos_send_qty+ so_qty )* cost_price)
+LEFT JOIN ( SELECT  branch_no ,item_no ,sale_qty = SUM(isnull(pos_qty,0)- isnull(pos_ret_qty,0)+ isnull(pos_send_qty,0)+ isnull(so_qty,0)) ,
+			sale_amt = SUM(isnull(pos_amt,0)- isnull(pos_ret_amt,0)+ isnull(so_amt,0)) ,
+			profit_amt = SUM(( isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0) ) - ( isnull(pos_qty,0)
+							- isnull(pos_ret_qty,0)+ isnull(pos_send_qty,0)+ isnull(so_qty,0) )* cost_price)
 			FROM    t_da_jxc_daysum with(nolock)
 			WHERE 1=1 AND  oper_date >= dateadd(dd,-30,getdate())
 			GROUP BY branch_no,item_no) b ON a.item_no = b.item_no AND a.branch_no = b.branch_no
 WHERE   (1=1) and ( b.sale_qty <= 0 OR b.sale_qty IS NULL ) and  stock_qty > 0 and a.sale_flag='0'
 {0}
-) as a order by a.stock_qty desc";
+) as a group by a.branch_no,a.branch_name order by SUM(a.stock_qty) desc";
             StringBuilder whereStr = new StringBuilder();
             // GetParams adds each LIKE parameter under this same non-blank test, so the two checks
             // must change together.

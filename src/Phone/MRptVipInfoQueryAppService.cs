@@ -99,14 +99,15 @@ where 1=1 {0}");
                             // admits branches with isviponly '0' outside its group.
                             if (conditions.ContainsKey("IsVipOnly"))
                             {
+                                var headerGrantList = string.IsNullOrEmpty(grantSaleBranchNo) ? "NULL" : grantSaleBranchNo;
                                 if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
                                 {
                                     //过滤vip为0的门店
-                                    whereBranchStr.Append(" AND ( b.isviponly='0' or left(b.branch_no,4) IN( select branch_no from t_bd_branch_info with(nolock) where branch_header = " + grantSaleBranchNo + " or (trade_type = '1' and branch_no =" + grantSaleBranchNo + ") ) )");
+                                    whereBranchStr.Append(" AND ( b.isviponly='0' or left(b.branch_no,4) IN( select branch_no from t_bd_branch_info with(nolock) where branch_header IN(" + headerGrantList + ") or (trade_type = '1' and branch_no IN(" + headerGrantList + ")) ) )");
                                 }
                                 else
                                 {
-                                    whereBranchStr.Append(" AND b.branch_no IN( select branch_no from t_bd_branch_info with(nolock) where branch_header = " + grantSaleBranchNo + " or (trade_type = '1' and branch_no =" + grantSaleBranchNo + ") )");
+                                    whereBranchStr.Append(" AND b.branch_no IN( select branch_no from t_bd_branch_info with(nolock) where branch_header IN(" + headerGrantList + ") or (trade_type = '1' and branch_no IN(" + headerGrantList + ")) )");
                                 }
                             }
                         }
@@ -126,7 +127,10 @@ where 1=1 {0}");
                                     else
                                     {
                                         whereBranchStr.Append(" AND b.isviponly='1'");
-                                        whereBranchStr.Append(" AND b.branch_no IN(" + grantSaleBranchNo + ")");
+                                        if (!string.IsNullOrEmpty(grantSaleBranchNo))
+                                            whereBranchStr.Append(" AND b.branch_no IN(" + grantSaleBranchNo + ")");
+                                        else
+                                            whereBranchStr.Append(" AND 1=2");
                                     }
                                 }
                             }

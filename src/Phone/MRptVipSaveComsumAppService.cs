@@ -27,7 +27,7 @@ FROM    t_rm_vip_info a with(nolock) ,
         t_rm_vip_savelist b with(nolock),
 		t_bd_branch_info bd with(nolock) 
  WHERE 1=1  AND a.card_id = b.card_id AND a.branch_no = bd.branch_no 
- and isnull(b.consum_amt,0)<>0 AND b.ope_date>=@beginDate AND b.ope_date<@endDate  {0}";
+ and isnull(b.consum_amt,0)<>0 AND (@beginDate IS NULL OR b.ope_date>=@beginDate) AND (@endDate IS NULL OR b.ope_date<@endDate)  {0}";
 
             if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
             {
@@ -69,6 +69,11 @@ FROM    t_rm_vip_info a with(nolock) ,
                     default:
                         break;
                 }
+            }
+            if (!listPara.Any(p => p.ParameterName == "@beginDate"))
+            {
+                listPara.Add(new SqlParameter("@beginDate", DBNull.Value) { SqlDbType = SqlDbType.DateTime });
+                listPara.Add(new SqlParameter("@endDate", DBNull.Value) { SqlDbType = SqlDbType.DateTime });
             }
 
             return listPara;

@@ -106,8 +106,8 @@ FROM    (
             }
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                // The salesperson code is likewise cut to four characters and prefix-matched.
-                strWhere.Append(" AND LEFT(a.sale_id,4) LIKE @sale_man ");
+                // The salesperson code is prefix-matched.
+                strWhere.Append(" AND a.sale_id LIKE @sale_man ");
             }
             // "a" is the alias of the salesperson daily summary in the inner query.
             string condPrice = GrantByBranch("a", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
@@ -192,8 +192,9 @@ FROM    (
             }
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                // Size limits the value sent to 6 characters, including the "%".
-                param.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 6 });
+                // Size follows the value, so the whole code is kept before the "%".
+                string saleMan = conditions["sale_man"].ToObject<string>().Trim() + "%";
+                param.Add(new SqlParameter("@sale_man", saleMan) { SqlDbType = System.Data.SqlDbType.VarChar, Size = saleMan.Length });
 
             }
 

@@ -60,7 +60,7 @@ ISNULL(( SELECT    SUM(sale_amt)
 ISNULL(( SELECT    SUM(sale_amt)
     FROM      dbo.t_rm_month_sale with(nolock)
     where 1=1  AND a.code_id = code AND code_type = '3' AND a.year_month = left(oper_date,4) AND left(oper_date,4)=@year_month
-    ),0)/ISNULL(sale_amt,1) AS target_per,
+    ),0)/ISNULL(NULLIF(sale_amt,0),1) AS target_per,
     c.branch_no,c.branch_name
 FROM    t_da_sale_target as a with(nolock),
         t_rm_saleman as b with(nolock)
@@ -96,7 +96,7 @@ ISNULL(( SELECT    SUM(CASE sale_way
                 END)
     FROM      dbo.t_im_flow with(nolock)
     where 1=1  AND a.code_id = order_man AND trans_no='PT' AND a.year_month = CONVERT(VARCHAR(4),oper_date,120) AND  CONVERT(VARCHAR(4),oper_date,120)=@year_month
-    ),0)/ISNULL(profit_amt,1) AS target_per,
+    ),0)/ISNULL(NULLIF(profit_amt,0),1) AS target_per,
     c.branch_no,c.branch_name
 FROM    t_da_sale_target as a with(nolock),
         t_rm_saleman as b with(nolock)
@@ -124,7 +124,7 @@ ISNULL(( SELECT    SUM(sale_amt)
 ISNULL(( SELECT    SUM(sale_amt)
     FROM      dbo.t_rm_month_sale with(nolock)
     where 1=1  AND a.code_id = code AND code_type = '3' AND a.year_month = oper_date AND  oper_date=@year_month
-    ),0)/ISNULL(sale_amt,1) AS target_per
+    ),0)/ISNULL(NULLIF(sale_amt,0),1) AS target_per
 FROM    t_da_sale_target as a with(nolock),
         t_rm_saleman as b  with(nolock)
         LEFT JOIN (SELECT branch_no,branch_name FROM dbo.t_bd_branch_info with(nolock) UNION SELECT 'ALL','全部分店') c ON b.branch_no=c.branch_no
@@ -159,7 +159,7 @@ ISNULL(( SELECT    SUM(CASE sale_way
                 END)
     FROM      dbo.t_im_flow with(nolock)
     where 1=1  AND a.code_id = order_man AND trans_no='PT' AND a.year_month = CONVERT(VARCHAR(7),oper_date,120) AND  CONVERT(VARCHAR(7),oper_date,120)=@year_month
-    ),0)/ISNULL(profit_amt,1) AS target_per
+    ),0)/ISNULL(NULLIF(profit_amt,0),1) AS target_per
 FROM    t_da_sale_target as a with(nolock),
         t_rm_saleman as b with(nolock)
         LEFT JOIN (SELECT branch_no,branch_name FROM dbo.t_bd_branch_info with(nolock) UNION SELECT 'ALL','全部分店') c ON b.branch_no=c.branch_no
@@ -170,9 +170,9 @@ FROM    t_da_sale_target as a with(nolock),
             }
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                // Prefix match on the first four characters of sale_id. The parameter's Size 6
-                // leaves five characters of input plus "%".
-                sqlBuild.Append(" AND LEFT(b.sale_id,4) LIKE @sale_man ");
+                // Prefix match on sale_id. The parameter's Size covers the whole input
+                // plus "%".
+                sqlBuild.Append(" AND b.sale_id LIKE @sale_man ");
             }
             // Operator "1001" skips both the salesperson and the branch restriction.
             if (currentOperId != "1001")
@@ -221,7 +221,8 @@ FROM    t_da_sale_target as a with(nolock),
             }
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                param.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%") { SqlDbType = SqlDbType.VarChar, Size = 6 });
+                string saleMan = conditions["sale_man"].ToObject<string>().Trim() + "%";
+                param.Add(new SqlParameter("@sale_man", saleMan) { SqlDbType = SqlDbType.VarChar, Size = saleMan.Length });
             }
             if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
             {

@@ -322,9 +322,9 @@ namespace EVMETOR.ESHOP5.Application.Phone
             //商品类别编号或品名（模糊查询）
             if (conditions.ContainsKey("search") && !string.IsNullOrEmpty(conditions["search"].ToObject<string>().Trim()))
             {
-                // The same 8-character limit applies here, so long names are shortened to their
-                // first 7 characters plus "%".
-                Params.Add(new SqlParameter("@search", conditions["search"].ToObject<string>().Trim() + "%") { SqlDbType = SqlDbType.VarChar, Size = 8 });
+                // The size follows the value, so the whole search text is kept before the "%".
+                var searchVal = conditions["search"].ToObject<string>().Trim() + "%";
+                Params.Add(new SqlParameter("@search", searchVal) { SqlDbType = SqlDbType.VarChar, Size = searchVal.Length });
             }
             return Params;
         }

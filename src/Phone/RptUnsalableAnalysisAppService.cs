@@ -38,15 +38,15 @@ namespace EVMETOR.ESHOP5.Application.Phone
                                 from 
                                 (
 	                                ---有销售业务操作部分的商品
-	                                select a.branch_no,e.branch_name,a.item_no,d.item_name, sum(a.pos_qty-pos_ret_qty) as sale_qty,SUM(c.stock_qty) as stock_qty
+	                                select a.branch_no,e.branch_name,a.item_no,d.item_name, sum(isnull(a.pos_qty,0)-isnull(pos_ret_qty,0)) as sale_qty,MAX(c.stock_qty) as stock_qty
 	                                from t_da_jxc_daysum a with(nolock)
 	                                inner join t_pc_branch_price b with(nolock) on a.branch_no=b.branch_no and a.item_no=b.item_no and b.sale_flag!='2'
-	                                inner join t_im_branch_stock c with(nolock) on a.item_no=c.item_no and a.branch_no=LEFT(c.branch_no,4)
+	                                inner join (select left(branch_no,4) as branch_no,item_no,SUM(stock_qty) as stock_qty from t_im_branch_stock with(nolock) group by left(branch_no,4),item_no) c on a.item_no=c.item_no and a.branch_no=c.branch_no
 	                                inner join t_bd_item_info d with(nolock) on a.item_no=d.item_no
 	                                inner join t_bd_branch_info e with(nolock) on a.branch_no=e.branch_no
 	                                where a.oper_date>=CONVERT(varchar(10), DATEADD(D,-30,GETDATE()),121) and (a.pos_qty!=0 or a.pos_ret_qty!=0 or a.pos_send_qty!=0) {0}
 	                                group by a.branch_no,e.branch_name,a.item_no,d.item_name
-	                                having sum(a.pos_qty-pos_ret_qty)<=0 and SUM(c.stock_qty)!=0
+	                                having sum(isnull(a.pos_qty,0)-isnull(pos_ret_qty,0))<=0 and MAX(c.stock_qty)!=0
 	                                union
 	                                ---无销售业务操作部分的商品
 	                                select a.branch_no,a.branch_name,a.item_no,a.item_name,a.sale_qty,a.stock_qty
@@ -83,15 +83,15 @@ namespace EVMETOR.ESHOP5.Application.Phone
 	                                from 
 	                                (
 		                                ---有销售业务操作部分的商品
-		                                select a.branch_no,e.branch_name,a.item_no,d.item_name, sum(a.pos_qty-pos_ret_qty) as sale_qty,SUM(c.stock_qty) as stock_qty
+		                                select a.branch_no,e.branch_name,a.item_no,d.item_name, sum(isnull(a.pos_qty,0)-isnull(pos_ret_qty,0)) as sale_qty,MAX(c.stock_qty) as stock_qty
 		                                from t_da_jxc_daysum a with(nolock)
 		                                inner join t_pc_branch_price b with(nolock) on a.branch_no=b.branch_no and a.item_no=b.item_no and b.sale_flag!='2'
-		                                inner join t_im_branch_stock c with(nolock) on a.item_no=c.item_no and a.branch_no=LEFT(c.branch_no,4)
+		                                inner join (select left(branch_no,4) as branch_no,item_no,SUM(stock_qty) as stock_qty from t_im_branch_stock with(nolock) group by left(branch_no,4),item_no) c on a.item_no=c.item_no and a.branch_no=c.branch_no
 		                                inner join t_bd_item_info d with(nolock) on a.item_no=d.item_no
 		                                inner join t_bd_branch_info e with(nolock) on a.branch_no=e.branch_no
 		                                where a.oper_date>=CONVERT(varchar(10), DATEADD(D,-30,GETDATE()),121) and (a.pos_qty!=0 or a.pos_ret_qty!=0 or a.pos_send_qty!=0) {0}
 		                                group by a.branch_no,e.branch_name,a.item_no,d.item_name
-		                                having sum(a.pos_qty-pos_ret_qty)<=0 and SUM(c.stock_qty)!=0
+		                                having sum(isnull(a.pos_qty,0)-isnull(pos_ret_qty,0))<=0 and MAX(c.stock_qty)!=0
 		                                union
 		                                ---无销售业务操作部分的商品
 		                                select a.branch_no,a.branch_name,a.item_no,a.item_name,a.sale_qty,a.stock_qty
@@ -117,11 +117,11 @@ namespace EVMETOR.ESHOP5.Application.Phone
                                 left outer join 
                                 (
 	                                ---非淘汰商品数
-	                                select e.branch_no,SUM(distinct a.stock_qty) as stock_qty
+	                                select e.branch_no,SUM(a.stock_qty) as stock_qty
 	                                from t_im_branch_stock a with(nolock)
 	                                inner join t_bd_item_info d with(nolock) on a.item_no=d.item_no
 	                                inner join t_bd_branch_info e with(nolock) on left(a.branch_no,4)=e.branch_no
-	                                inner join t_pc_branch_price f with(nolock) on left(a.branch_no,4)=f.branch_no and f.sale_flag!='2'
+	                                inner join t_pc_branch_price f with(nolock) on left(a.branch_no,4)=f.branch_no and a.item_no=f.item_no and f.sale_flag!='2'
 	                                where 1=1 {0}
 	                                group by e.branch_no
                                 )b on a.branch_no=b.branch_no

@@ -196,6 +196,10 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
                 paramsList.Add(new SqlParameter("@beginDate", datetime) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
+            else
+            {
+                paramsList.Add(new SqlParameter("@beginDate", new DateTime(1900, 1, 1, 0, 0, 0)) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
             // The end date is clamped to now when it is today or later. A past date at midnight
             // becomes 23:59:59 of that day. Other past times are kept.
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
@@ -225,6 +229,10 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 }
 
                 paramsList.Add(new SqlParameter("@endDate", datetime) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            else
+            {
+                paramsList.Add(new SqlParameter("@endDate", new DateTime(9999, 1, 1, 0, 0, 0)) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
             
             return paramsList;

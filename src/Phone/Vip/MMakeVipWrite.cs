@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
             {
                 messing = "该礼券类型不可核销"; return false;
             }
-            if (giftEntity.status.Trim() != "1")
+            if (giftEntity.status.Trim() != "1" || giftEntity.end_date < DateTime.Today)
             {
                 messing = "该礼券状态不可核销"; return false;
 

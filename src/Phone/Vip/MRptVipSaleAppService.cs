@@ -194,9 +194,9 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
         public List<MRptVipSaleDTO> GetVipSaleDetail(Dictionary<string, JToken> conditions)
         {
             StringBuilder subsql = new StringBuilder(); 
-            // item_amount is computed per line before summing. item_price is a sum over lines, not
-            // a unit price. For two lines of price 10, item_price is 20.
-            subsql.Append("select item_name,sum(number) as number,sum(number*item_price) as item_amount,sum(item_price) as item_price from (");
+            // item_amount is computed per line before summing. item_price is the highest line
+            // price. For two lines of price 10, item_price is 10.
+            subsql.Append("select item_name,sum(number) as number,sum(number*item_price) as item_amount,max(item_price) as item_price from (");
             subsql.Append("SELECT b.item_name,");
             // 'B' negates only the quantity, while 'D' negates both price and quantity. A 'D' line
             // of qty 2 at price 10 gives number -2 and item_amount +20.

@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
                                 baby.baby_name,
                                 baby_birthday = CONVERT(VARCHAR(10),baby.baby_birthday,120),
                                 birth_flag = (CASE info.bth_flag WHEN '0' THEN '公历' ELSE '农历'END),
-                                baby_sex=(CASE baby.baby_sex WHEN 'M' THEN '男' ELSE '女' END),
+                                baby_sex=(CASE WHEN baby.baby_sex IS NULL THEN '' WHEN baby.baby_sex = 'M' THEN '男' ELSE '女' END),
                                 diaper_brand = ISNULL(b.item_brandname,''),
                                 oper_date=convert(varchar(10),info.oper_date,120)
                                 FROM t_rm_vip_info info
@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
            
 
             // 3. 对 参数以及个性化查询语句 进行填充转换
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty((conditions["card_id"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND info.card_id = @card_id");
             }
@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
             #region 对sql进行参数化处理
 
             // 4. 设置参数
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty((conditions["card_id"].ToObject<string>() ?? "").Trim()))
             {
                 // This condition must match the one in GetSqlString exactly, or @card_id is either
                 // undeclared or unused. The value is trimmed and typed as VarChar of size 20.

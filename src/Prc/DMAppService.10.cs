@@ -43,6 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
                 // returns null without Commit, so nothing from this block is kept.
                 using (var ts = Repository.Database.BeginTransaction())
                 {
+                    var committed = false;
                     try
                     {
                         //检查
@@ -58,6 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
                         Repository.Save();
                         //提交事务
                         ts.Commit();
+                        committed = true;
                         //执行一些后续操作
                         AfterStop(master, addDets, operId, branchNo);
                         //其他额外功能
@@ -66,7 +68,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
                     }
                     catch (Exception ex)
                     {
-                        ts.Rollback();
+                        if (!committed)
+                            ts.Rollback();
                         // Failure is reported as a null return with the exception message in err,
                         // never as a thrown exception.
                         err = ex.Message;

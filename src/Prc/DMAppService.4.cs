@@ -123,9 +123,11 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
             else
             {
-                // The lambda is typed to return decimal, so this works only for a decimal
-                // property; Expression.Lambda throws for any other property type.
-                lambda = Expression.Lambda<Func<t_dm_sheet_detail, decimal>>(member, parameter);
+                // The lambda is typed to return decimal, so only a decimal property is used
+                // directly; any other property type falls back to flow_id.
+                lambda = ptype == typeof(decimal)
+                    ? Expression.Lambda<Func<t_dm_sheet_detail, decimal>>(member, parameter)
+                    : CreateDetailOrderByExpression("flow_id");
             }
             return lambda;
         }

@@ -632,6 +632,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
 
                 using (var transaction = this.Repository.Database.BeginTransaction())
                 {
+                    var committed = false;
                     try
                     {
                         //验证
@@ -643,6 +644,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
                         this.Repository.Save();
                         AfterStop(master, details, operId, branchNo);
                         transaction.Commit();
+                        committed = true;
 
                         //回显
                         DealStopReturnMasterDTO(mstDTO, master, operId, operName, branchNo, branchName);
@@ -651,7 +653,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
                     }
                     catch (Exception e)
                     {
-                        transaction.Rollback();
+                        if (!committed)
+                            transaction.Rollback();
                         err = e.Message;
                         return null;
                     }
@@ -931,7 +934,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
             Expression<Func<t_pd_sheet_detail, object>> ret = null;
             if (!string.IsNullOrEmpty(order))
             {
-                // Only row_id, flow_id and sheet_no have a case; any other name leaves ret null.
+                // Only row_id, flow_id, sheet_no and the three price columns have a case; any other
+                // name leaves ret null.
                 switch (order)
                 {
                     case "row_id":
@@ -944,6 +948,15 @@ namespace EVMETOR.ESHOP5.Application.Prc
                         break;
                     case "sheet_no":
                         ret = e => e.sheet_no;
+                        break;
+                    case "scheme_price":
+                        ret = e => new { e.scheme_price };
+                        break;
+                    case "plan_scheme_price":
+                        ret = e => new { e.plan_scheme_price };
+                        break;
+                    case "diff_price":
+                        ret = e => new { e.diff_price };
                         break;
                 }
             }

@@ -105,8 +105,11 @@ namespace EVMETOR.ESHOP5.Application.Prc
                 var itemNo = p.item_no;
 
                 //促销@零售价格：取促销价；无促销取零售价
-                p.scheme_price = schemePrice.First(s => s.item_no == p.item_no).price;
-                p.plan_scheme_price = schemePrice.First(s => s.item_no == p.item_no).price;
+                if (schemePrice.Any(s => s.item_no == p.item_no))
+                {
+                    p.scheme_price = schemePrice.First(s => s.item_no == p.item_no).price;
+                    p.plan_scheme_price = schemePrice.First(s => s.item_no == p.item_no).price;
+                }
             });
         }
         /// <summary>

@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
                     var items = Repository.t_rm_plan_detail.Where(a => a.plan_no == planNo && (a.rule_para.Contains("L") || a.rule_para.Contains("T")) && !a.rule_para.Contains("ITEM")).ToList();
                     // What remains with a "T" are the Tn threshold rows. Their order decides which
                     // Ln pair each one is matched with.
-                    var itemAll = items.Where(a => a.rule_para.Contains("T")).OrderBy(A => A.rule_para).ToList();
+                    var itemAll = items.Where(a => a.rule_para.Contains("T")).OrderBy(A => Convert.ToInt32(A.rule_para.Substring(1))).ToList();
                     FEPromotionRuleDTO tmpRule = null;
                     for (int i = 0; i < itemAll.Count; i++)
                     {

@@ -53,8 +53,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
                         --获取收银员、营业员
 					    left join t_rm_payflow x on ( a.flow_no=x.flow_no) and x.flow_id=1
 						left join t_rm_payflow y on a.send_flowno=y.flow_no and y.flow_id=1
-                        left join t_rm_saleman z on (z.sale_id = x.sale_man or z.sale_id=y.sale_man)
-						left join t_sys_operator w  on (w.oper_id=x.oper_id or w.oper_id=y.oper_id)
+                        left join t_rm_saleman z on (z.sale_id = ISNULL(x.sale_man,y.sale_man))
+						left join t_sys_operator w  on (w.oper_id=ISNULL(x.oper_id,y.oper_id))
             {0}";
 
             StringBuilder strWhere = new StringBuilder();

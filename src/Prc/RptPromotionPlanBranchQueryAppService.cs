@@ -155,7 +155,7 @@ select m.plan_no , m.plan_name ,
             // Overlap test: a plan is kept if it starts in the range, ends in the range, or spans
             // it entirely. For a range of days 10–20, this keeps plans running 5–12, 18–25 or
             // 1–30, and drops 1–9. The clause is always added, so @beginDate and @endDate must
-            // both be supplied, yet GetParams adds them only for non-empty conditions.
+            // both be supplied; GetParams uses open-ended defaults for empty conditions.
             strWhere.Append("        and ((m.begin_date between @beginDate AND @endDate ) or"+
 			"\r\n\t\t\t\t          (m.end_date between @beginDate AND @endDate ) or "+
 			"\r\n\t\t\t\t          (@beginDate  >= m.begin_date and  @endDate <= m.end_date))  ");
@@ -190,6 +190,10 @@ select m.plan_no , m.plan_name ,
                 if (beginDate.HasValue) vBeginDate = beginDate.Value;
                 list.Add(new SqlParameter("@beginDate", vBeginDate));
             }
+            else
+            {
+                list.Add(new SqlParameter("@beginDate", new DateTime(1900, 1, 1, 0, 0, 0)));
+            }
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -210,6 +214,10 @@ select m.plan_no , m.plan_name ,
                 }
 				vEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(997);  
                 list.Add(new SqlParameter("@endDate", vEndDate));
+            }
+            else
+            {
+                list.Add(new SqlParameter("@endDate", new DateTime(9999, 1, 1, 0, 0, 0)));
             }
             if (conditions.ContainsKey("stop_flag") && !string.IsNullOrEmpty(conditions["stop_flag"].ToObject<string>().Trim()))
             {

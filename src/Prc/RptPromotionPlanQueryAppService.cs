@@ -58,11 +58,11 @@ namespace EVMETOR.ESHOP5.Application.Prc
             }
             else if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                whereSql.Append(" AND ((t_rm_plan_flow.begin_date>=@beginDate) or (t_rm_plan_flow.begin_date<=@beginDate) or (t_rm_plan_flow.begin_date>=@beginDate) or (t_rm_plan_flow.end_date>=@beginDate) )");
+                whereSql.Append(" AND ((t_rm_plan_flow.begin_date>=@beginDate) or (t_rm_plan_flow.end_date>=@beginDate) )");
             }
             else if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                whereSql.Append(" AND ((t_rm_plan_flow.end_date   <=@endDate  ) or (t_rm_plan_flow.end_date   >=@endDate ) or (t_rm_plan_flow.begin_date <=@endDate  ) or (t_rm_plan_flow.end_date   <=@endDate  ) )");
+                whereSql.Append(" AND ((t_rm_plan_flow.end_date   <=@endDate  ) or (t_rm_plan_flow.begin_date <=@endDate  ) )");
             }
 
             List<string> strlist = new List<string>();  

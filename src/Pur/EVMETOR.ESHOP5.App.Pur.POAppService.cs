@@ -57,14 +57,16 @@ namespace EVMETOR.ESHOP5.Application.Pur
             IQueryable<t_bd_item_brand> brandQuery = from p in this.Repository.t_bd_item_brand
                 where item.item_brand == p.item_brand
                 select p;
-            // Same rule: a brand number with no row throws here.
-            brandTarget.item_brandname = brandQuery.FirstOrDefault<t_bd_item_brand>().item_brandname;
+            // A brand number with no row leaves item_brandname null.
+            t_bd_item_brand brand = brandQuery.FirstOrDefault<t_bd_item_brand>();
+            brandTarget.item_brandname = (brand == null) ? null : brand.item_brandname;
             POItemDTO clsTarget = dto;
             IQueryable<t_bd_item_cls> clsQuery = from p in this.Repository.t_bd_item_cls
                 where item.item_clsno == p.item_clsno
                 select p;
-            // Same rule for the category number.
-            clsTarget.item_clsname = clsQuery.FirstOrDefault<t_bd_item_cls>().item_clsname;
+            // A category number with no row leaves item_clsname null.
+            t_bd_item_cls cls = clsQuery.FirstOrDefault<t_bd_item_cls>();
+            clsTarget.item_clsname = (cls == null) ? null : cls.item_clsname;
             return dto;
         }
     }

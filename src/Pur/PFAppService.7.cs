@@ -331,7 +331,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             List<t_pf_sheet_detail> details = base.Repository.t_pf_sheet_detail.Where(t => t.sheet_no == sheetNo).ToList();
                             // The DM rows are saved on the same context while this transaction is
                             // open, so they commit or roll back together with the approve update.
-                            this.AfterApprove(pfMaster, details, CurrentOperId, CurrentBranchNo, ref err);
+                            if (!this.AfterApprove(pfMaster, details, CurrentOperId, CurrentBranchNo, ref err))
+                            {
+                                tran.Rollback();
+                                return false;
+                            }
                         }
                         //处理完审核后的DM数据之后,将这个事务自然提交...
                         tran.Commit();

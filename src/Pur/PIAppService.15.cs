@@ -113,7 +113,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             var dircetSQL = string.Empty;
             // The stock branch code is cut to its first four characters to find its organisation
             // record, so the default "000001" looks up branch "0000".
-            var branchQuery = Repository.t_bd_branch_info.Where(t => t.branch_no == branch_stock.Substring(0, 4)).FirstOrDefault();
+            var stockBranchPrefix = branch_stock != null && branch_stock.Length > 4 ? branch_stock.Substring(0, 4) : branch_stock;
+            var branchQuery = Repository.t_bd_branch_info.Where(t => t.branch_no == stockBranchPrefix).FirstOrDefault();
             // For head office ("0000") or area logins with in/out through the center, stock branch
             // trade type "0" allows 0,2,3 and "3" allows 1,2,3. Any other type adds no direct
             // filter.
@@ -121,11 +122,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (this._poSetSrv.BranchInOutByCenter())
                 {
-                    if (branchQuery.trade_type == "0")
+                    if (branchQuery != null && branchQuery.trade_type == "0")
                     {
                         dircetSQL = "0,2,3";
                     }
-                    if (branchQuery.trade_type == "3")
+                    if (branchQuery != null && branchQuery.trade_type == "3")
                     {
                         dircetSQL = "1,2,3";
                     }
@@ -142,7 +143,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 {
                     // For other non-franchise logins, only stock branch trade types 2 and 3 limit
                     // direct to 1,2,3.
-                    if (branchQuery.trade_type == "3" || branchQuery.trade_type == "2")
+                    if (branchQuery != null && (branchQuery.trade_type == "3" || branchQuery.trade_type == "2"))
                     {
                         dircetSQL = "1,2,3";
                     }

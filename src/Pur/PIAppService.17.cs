@@ -106,11 +106,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (branch.trade_type == "0")
+                    if (branch?.trade_type == "0")
                     {
                         directs = "0,2,3";
                     }
-                    if (branch.trade_type == "3")
+                    if (branch?.trade_type == "3")
                     {
                         directs = "1,2,3";
                     }
@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     directs = "0,2,3";
                 }
             }
-            else if (!isBranchLeague && (branch.trade_type == "3" || branch.trade_type == "2"))
+            else if (!isBranchLeague && (branch?.trade_type == "3" || branch?.trade_type == "2"))
             {
                 directs = "1,2,3";
             }
@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (!string.IsNullOrEmpty(branch_stock))
                 {
-                    string branchTradeType = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == branch_stock).trade_type;
+                    string branchTradeType = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == branch_stock)?.trade_type ?? string.Empty;
                     if (branchTradeType.Equals("6"))
                     {
                         wsql.Append(" and try_flag='1' ");

@@ -59,9 +59,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
 
             List<PIOrderDTO> result = new List<PIOrderDTO>();
-            //查询出页长条数的订单
+            //查询出符合条件的订单
             IQueryable<t_pm_sheet_master> query =
-                this.Repository.Query<t_pm_sheet_master, DateTime?>(wheres, e => e.oper_date, false, pageIndex, pageSize, out total);
+                this.Repository.Query<t_pm_sheet_master, DateTime?>(wheres, e => e.oper_date, false, null, null, out total);
             //转换下该获取的字段
             IQueryable<PIOrderDTO> query1 = GetOrdersDTO(query);
 
@@ -82,6 +82,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             var dts = query1.ToList();
+            total = dts.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+                dts = dts.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value).ToList();
             if (dts != null && dts.Count > 0)
             {
                 result.AddRange(dts);

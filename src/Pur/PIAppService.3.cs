@@ -78,13 +78,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     {
                         string tmpmemo = "";
                         // Keeps the memo text after its first "|" and drops every "|".
-                        // "12.00|fragile" gives "fragile". A memo that starts with "|" or has no
-                        // "|" leaves tmpmemo empty.
+                        // "12.00|fragile" gives "fragile". A memo that starts with "|" leaves
+                        // tmpmemo empty; a memo with no "|" is kept whole.
                         int index = (tmpDetail.memo ?? "").IndexOf("|");
                         if (index > 0)
                         {
                             tmpmemo = tmpDetail.memo.Substring(index, tmpDetail.memo.Length - index);
                             tmpmemo = tmpmemo.Replace("|", "");
+                        }
+                        else if (index < 0)
+                        {
+                            tmpmemo = tmpDetail.memo ?? "";
                         }
                         if (tmpDetail.large_qty != null && tmpDetail.real_qty != null)
                         {
@@ -158,6 +162,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         {
                             tmpmemo = tmpDetail.memo.Substring(index, tmpDetail.memo.Length - index);
                             tmpmemo = tmpmemo.Replace("|", "");
+                        }
+                        else if (index < 0)
+                        {
+                            tmpmemo = tmpDetail.memo ?? "";
                         }
                         if (tmpDetail.large_qty != null && tmpDetail.real_qty != null)
                         {

@@ -53,18 +53,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         }
                         else
                         {
-                            // The branch price is checked at the four-character branch only, with
-                            // no supplier condition.
+                            // The branch price is checked at the four-character branch only, for
+                            // this supplier.
                             innerExpr.Add(t => Repository.t_pc_branch_price.Where(p => p.branch_no == branch_stock.Substring(0, 4)
-                                && p.item_no == t.item_no).Any());
+                                && p.item_no == t.item_no && p.supcust_no == supplyNo).Any());
                         }
                     }
                 }
             }
             string range = string.Empty;
             // Looks up the branch by the first four characters of branchNo, so "000001" gives
-            // "0000". A matching branch must exist, because trade_type is read below without a
-            // null check.
+            // "0000". With no matching branch, the trade_type checks below match nothing.
             var branchInfo = this.Repository.t_bd_branch_info.Where(t => t.branch_no == branch_stock.Substring(0, 4)).FirstOrDefault();
             // For head office or area login in by-center mode, trade types other than "0" and "3"
             // leave the range empty.
@@ -72,11 +71,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (branchInfo.trade_type == "0")
+                    if (branchInfo?.trade_type == "0")
                     {
                         range = "0,2,3";
                     }
-                    if (branchInfo.trade_type == "3")
+                    if (branchInfo?.trade_type == "3")
                     {
                         range = "1,2,3";
                     }
@@ -90,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             else
             {
                 // Joint-operation receipts and other trade types get no direction limit.
-                if (!isBranchLeague && (branchInfo.trade_type == "3" || branchInfo.trade_type == "2"))
+                if (!isBranchLeague && (branchInfo?.trade_type == "3" || branchInfo?.trade_type == "2"))
                 {
                     range = "1,2,3";
                 }

@@ -319,11 +319,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     return 0;
                 }
             }
-            // With several matches, no per-item message is produced. Only the stock/bundle and
-            // sale_flag rules filter the list here; the status rule is applied only in the
-            // single-item branch above.
+            // With several matches, no per-item message is produced. The status, stock/bundle and
+            // sale_flag rules filter the list here.
             validItems = itemList
-                .Where(e => e.sale_flag != "2" && e.sale_flag != "3" && (e.item_stock == "1" || e.combine_sta == "1"))
+                .Where(e => e.status == "1" && e.sale_flag != "2" && e.sale_flag != "3" && (e.item_stock == "1" || e.combine_sta == "1"))
                 .ToList();
             if (validItems.Count == 0)
             {

@@ -429,7 +429,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             sbDinner.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
             sbDinner.Append("<tr><td  colspan=\"2\">No:" + ((master.sheet_no).Trim() )+ "</td></tr>");
             sbDinner.Append("<tr><td  colspan=\"2\">订单号:" + ((master.voucher_no == null) ? "" : master.voucher_no) + "</td></tr>");
-            sbDinner.Append("<tr><td  colspan=\"2\">供应商:" + (master.sup_name).Trim() + "</td></tr>");
+            sbDinner.Append("<tr><td  colspan=\"2\">供应商:" + HttpUtility.HtmlEncode((master.sup_name).Trim()) + "</td></tr>");
             sbDinner.Append("<tr><td  colspan=\"2\">收货仓库:" + (master.branch_name).Trim() + "</td></tr>");
             sbDinner.Append("<tr><td  colspan=\"2\">审核时间:" + ((!master.work_date.HasValue) ? "" : master.work_date.ToString()) + "</td></tr>");
             sbDinner.Append("<tr><td  colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
@@ -470,7 +470,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (grantPoAdd && lookPriceRight)
                     {
                         sbDinner.AppendFormat("<tr><td colspan=\"4\">{0}/{1}</td></tr>",
-                                          item.item_no.Trim(), item.item_name.Trim());
+                                          item.item_no.Trim(), HttpUtility.HtmlEncode(item.item_name.Trim()));
                         sbDinner.AppendFormat("<tr><td></td><td  align=\"right\">{0}</td><td  align=\"right\">{1}</td><td  align=\"right\">{2}</td></tr>",
                             Math.Round(Convert.ToDecimal(item.price), 2).ToString().Trim(),
                              Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim(),
@@ -479,7 +479,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     else
                     {
                         sbDinner.AppendFormat("<tr><td colspan=\"2\">{0}/{1}</td></tr>",
-                                          item.item_no.Trim(), item.item_name.Trim());
+                                          item.item_no.Trim(), HttpUtility.HtmlEncode(item.item_name.Trim()));
                         sbDinner.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td></tr>",
                             Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim());
 
@@ -489,7 +489,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 else
                 {
                     sbDinner.AppendFormat("<tr><td colspan=\"3\">{0}/{1}</td></tr>",
-                                                      item.item_no.Trim(), item.item_name.Trim());
+                                                      item.item_no.Trim(), HttpUtility.HtmlEncode(item.item_name.Trim()));
                     sbDinner.AppendFormat("<tr><td></td><td colspan=\"1\" align=\"right\">{0}</td><td colspan=\"1\" align=\"right\">{1}</td></tr>",
                         Math.Round(Convert.ToDecimal(item.real_qty), 2).ToString().Trim(),
                                       Math.Round(Convert.ToDecimal(item.stock_qty), 2).ToString().Trim());
@@ -504,7 +504,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             sbDinner.Append("<tr><td>合计:</td><td align=\"right\">" + totalQty.ToString() + "</td></tr>");
             sbDinner.Append("<tr><td>金额合计:</td><td align=\"right\">" + totalSubamt.ToString() + "</td></tr>");
 
-            sbDinner.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
+            sbDinner.Append("<tr><td  colspan=\"2\">备注：" + HttpUtility.HtmlEncode(master.memo) + "</td></tr>");
             sbDinner.Append("<tr style=\"height:50px\"><td  colspan=\"2\">取货人签名：</td></tr>");
             sbDinner.Append("<tr style=\"height:50px\"><td  colspan=\"2\">收货人签名：</td></tr>");
             sbDinner.Append("</table>");
@@ -715,7 +715,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where 1=1 and place.branch_no = @p_branch_no and place.[status] = '0'
 								group by tg.item_no,dt.flow_id  
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @p_branch_no 
 						");
             }
             else
@@ -972,7 +972,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             if (refuseItemList == null || refuseItemList.Count == 0) return "";
 
             var tempItemNos = string.Join(",", refuseItemList.Select(p => "'" + p.item_no.Trim() + "'").ToArray());
-            return " and 1=2 ";
+            return " and it.item_no not in (" + tempItemNos + ") ";
         }
         /// <summary>
         /// 判断单个商品是否为拒绝验收商品 

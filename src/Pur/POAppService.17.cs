@@ -105,10 +105,10 @@ namespace EVMETOR.ESHOP5.Application.Pur {
             // An empty directType adds no delivery-mode filter.
             if (_curBranchNo == "0000" || isAreaLogin) {
                 if (_poSetSrv.BranchInOutByCenter()) {
-                    if (currentBranch.trade_type == "0") {
+                    if (currentBranch != null && currentBranch.trade_type == "0") {
                         directType = "0,2,3";
                     }
-                    if (currentBranch.trade_type == "3") {
+                    if (currentBranch != null && currentBranch.trade_type == "3") {
                         directType = "1,2,3";
                     }
                 }
@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                 }
             }
             else {
-                if (!branchLeague && currentBranch.trade_type == "3") {
+                if (!branchLeague && currentBranch != null && currentBranch.trade_type == "3") {
                     directType = "1,2";
                 }
             }

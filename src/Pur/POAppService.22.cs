@@ -27,9 +27,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private bool ValidateMainSupplyHead(string main_supcust_no, string itemNoList, ref string err)
         {
             var itemNos = new List<string>();
-            // The whole itemNoList goes in as one entry, so the query and the Except below match
-            // against that exact string.
-            itemNos.Add(itemNoList);
+            // itemNoList is split on commas, so the query and the Except below match each item
+            // number on its own.
+            itemNos.AddRange(itemNoList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             // Branch "0000" selects the head-office supplier links, and only rows flagged "S"
             // count.
             var query = this.Repository.t_bd_supcust_item.Where(i =>
@@ -72,7 +72,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private bool ValidateMainSupplyBranch(string main_branch_no, string main_supcust_no, string itemNoList, ref string err)
         {
             var itemNos = new List<string>();
-            itemNos.Add(itemNoList);
+            itemNos.AddRange(itemNoList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             // Only the first four characters are the branch key, e.g. "0102xyz" gives "0102"; a
             // null or shorter value throws.
             var Branch_no = main_branch_no.Substring(0, 4);

@@ -42,13 +42,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             salePriceLst = this.getItemPriceBase(itemNoList, stockNo, "2");
             
-            if (priceLst != null && priceLst.Count > 0)
+            if (priceLst != null && priceLst.Count > 0 && priceLst.Any(p => p.price_type == "2"))
                 item.price = priceLst.First(p => p.price_type == "2").price;
-            if (pfPriceLst != null && pfPriceLst.Count > 0)
+            if (pfPriceLst != null && pfPriceLst.Count > 0 && pfPriceLst.Any(p => p.price_type == "2" || p.price_type == "6"))
             {
-                // First(), not FirstOrDefault(): a non-empty list with no type "2" or "6" entry
-                // throws here, outside the try above. When found, a non-null value overrides the
-                // supplier-agreement price set just before.
+                // A list with no type "2" or "6" entry is skipped. When found, a non-null value
+                // overrides the supplier-agreement price set just before.
                 var pf = pfPriceLst.First(p => p.price_type == "2" || p.price_type == "6").price;
                 if (pf.HasValue)
                     item.price = pf;

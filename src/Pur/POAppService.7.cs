@@ -70,7 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             else
                             {
                                 //供应商关联档案
-                                dicBase.Add(t => Queryable.Where(this.Repository.t_pc_branch_price, (q) => q.branch_no == branch.branch_stock.Substring(0,4) && q.item_no == t.item_no).Any());
+                                dicBase.Add(t => Queryable.Where(this.Repository.t_pc_branch_price, (q) => q.branch_no == branch.branch_stock.Substring(0,4) && q.item_no == t.item_no && q.supcust_no == SConverter.supplyNo).Any());
                             }
 
                         }
@@ -83,8 +83,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             var range = string.Empty;
 
              // Keyed on the first four characters of branch_stock, so branchNo must be at least
-             // four characters long. The default "000001" gives "0000". The trade_type checks
-             // below read this row with no null check.
+             // four characters long. The default "000001" gives "0000". With no matching row,
+             // the trade_type checks below match nothing.
              var tradeInfo = Repository.t_bd_branch_info.Where(t => t.branch_no == branch.branch_stock.Substring(0, 4)).FirstOrDefault();
 
             //总部公司
@@ -94,12 +94,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 // empty, and then no delivery-route filter is added.
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (tradeInfo.trade_type == "0")
+                    if (tradeInfo?.trade_type == "0")
                     {
                         range = "0,2,3";
                     }
 
-                    if (tradeInfo.trade_type == "3")
+                    if (tradeInfo?.trade_type == "3")
                     {
                         range = "1,2,3";
                     }
@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 // A branch login adds a filter only for a non-league branch with trade_type "3";
                 // every other case goes unfiltered.
-                if (!bIsBranch && tradeInfo.trade_type == "3")
+                if (!bIsBranch && tradeInfo?.trade_type == "3")
                 {
                     range = "1,2";
                 }

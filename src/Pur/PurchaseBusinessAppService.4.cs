@@ -151,7 +151,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
                     if (!string.IsNullOrEmpty(filterItemNoType))
                     {
-                        allDistinctItems = allDistinctItems.Where(x => x.item_style == filterItemNoType).ToList();
+                        allDistinctItems = allDistinctItems.Where(x => x.item_style != filterItemNoType).ToList();
                         if (allDistinctItems.Count == 0)
                         {
                             string itemnoTypoDesc = GetItemNoTypeDesc(filterItemNoType);
@@ -263,7 +263,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    allDistinctItems = allDistinctItems.Where(x => x.item_style == filterItemNoType).ToList();
+                    allDistinctItems = allDistinctItems.Where(x => x.item_style != filterItemNoType).ToList();
                     if (allDistinctItems.Count == 0)
                     {
                         string itemnoTypoDesc = GetItemNoTypeDesc(filterItemNoType);

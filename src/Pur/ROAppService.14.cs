@@ -87,6 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                           cost_total=s.cost_total,
                           vat=s.vat,
                           vat_rate=s.vat_rate,
+                          tax=s.tax,
                           sale_price = ll == null ? s.sale_price : ll.price  
                      }).ToList();
             foreach (var r in res)

@@ -206,8 +206,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             dto.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             // Brand and category are matched on the source item's codes, not on the DTO's. This is
             // why item_brand and item_clsno can be copied to the DTO afterwards.
-            dto.item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand).item_brandname;
-            dto.item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == item.item_clsno).item_clsname;
+            dto.item_brandname = this.Repository.t_bd_item_brand.Where(p => p.item_brand == item.item_brand).Select(p => p.item_brandname).FirstOrDefault();
+            dto.item_clsname = this.Repository.t_bd_item_cls.Where(p => p.item_clsno == item.item_clsno).Select(p => p.item_clsname).FirstOrDefault();
             dto.item_brand = item.item_brand;
             dto.item_clsno = item.item_clsno;
             return dto;

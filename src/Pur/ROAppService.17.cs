@@ -266,9 +266,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 recpay_master.approve_flag = "1";
                 recpay_master.confirm_man = operId;
                 recpay_master.work_date = DateTime.Now;
-                // The rule is the same as in the RP path: the signed amount is added and the
-                // absolute total is stored.
-                t_pm_sheet_master.paid_amt = Math.Abs((t_pm_sheet_master.paid_amt ?? 0) + (recpay_master.sheet_amt ?? 0));
+                // The amount of this payment, unsigned again, is added to the paid total, so
+                // repeated partial payments of a return accumulate.
+                t_pm_sheet_master.paid_amt = (t_pm_sheet_master.paid_amt ?? 0) + signal * (recpay_master.sheet_amt ?? 0);
                 Repository.Save();
                 dbContextTransaction.Commit();
                 payMoney = Math.Abs(recpay_master.sheet_amt.Value);

@@ -132,11 +132,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 if (_poSetSrv.BranchInOutByCenter())
                 {
                     //买方为配送中心
-                    if (cur_br.trade_type == "0")
+                    if (cur_br != null && cur_br.trade_type == "0")
                     {
                         limitDirects = "0,2,3";
                     }
-                    if (cur_br.trade_type == "3" || cur_br.trade_type == "2")
+                    if (cur_br != null && (cur_br.trade_type == "3" || cur_br.trade_type == "2"))
                     {
                         limitDirects = "1,2";
                     }
@@ -149,7 +149,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                if (!isBranchLeague && (cur_br.trade_type == "3" || cur_br.trade_type == "2"))
+                if (!isBranchLeague && cur_br != null && (cur_br.trade_type == "3" || cur_br.trade_type == "2"))
                 {
                     limitDirects = "1,2,3";
                 }

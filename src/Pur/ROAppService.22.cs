@@ -15,9 +15,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private bool ValidateMainSupplyHead(string main_supcust_no, string itemNoList, ref string err)
         {
             var itemNos = new List<string>();
-            // The list holds the whole itemNoList string as one entry, so the query matches only
-            // rows whose item_no equals that string exactly.
-            itemNos.Add(itemNoList);
+            // The list holds each comma-separated item number from itemNoList, so the query matches
+            // rows whose item_no equals one of those numbers.
+            itemNos.AddRange(itemNoList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             // Only headquarters rows, with branch "0000", for this supplier are matched.
             var qitem = from i in Repository.t_bd_supcust_item
                         where i.supcust_flag.Equals("S")
@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private bool ValidateMainSupplyBranch(string main_branch_no, string main_supcust_no, string itemNoList, ref string err)
         {
             var itemNos = new List<string>();
-            itemNos.Add(itemNoList);
+            itemNos.AddRange(itemNoList.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             // Substring throws if main_branch_no is null or shorter than four characters; only its
             // first four characters are matched against Branch_no.
             var Branch_no = main_branch_no.Substring(0, 4);

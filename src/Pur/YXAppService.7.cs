@@ -219,9 +219,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
               
             }
 
-            // Unlike the single-item checks, status is not tested here, and combine_sta "P" also
-            // passes.
-            var validList = listItems.Where(e => e.sale_flag != "2" && e.sale_flag != "3"
+            // Unlike the single-item checks, combine_sta "P" also passes here.
+            var validList = listItems.Where(e => e.status == "1" && e.sale_flag != "2" && e.sale_flag != "3"
                && ((e.item_stock == "1" || e.combine_sta == "1") || e.combine_sta == "P")).ToList();
             validItems = validList;
 

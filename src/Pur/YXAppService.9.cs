@@ -92,10 +92,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // One database lookup for each name, on every call. Only this single-item overload
             // fills brand, category name and stock_type.
             d.item_brandname = this.Repository.t_bd_item_brand
-                .FirstOrDefault(p => p.item_brand == item.item_brand).item_brandname;
+                .FirstOrDefault(p => p.item_brand == item.item_brand)?.item_brandname;
 
             d.item_clsname = this.Repository.t_bd_item_cls
-                .FirstOrDefault(p => p.item_clsno == item.item_clsno).item_clsname;
+                .FirstOrDefault(p => p.item_clsno == item.item_clsno)?.item_clsname;
 
             return d;
         }

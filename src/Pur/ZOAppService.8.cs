@@ -53,12 +53,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
                   product_area = item.product_area,
                   item_englishname=item.item_englishname
             };
-            // Each master-data lookup assumes a matching row exists: the item in t_bd_item_info,
-            // its brand in t_bd_item_brand and its class in t_bd_item_cls. With no match,
-            // FirstOrDefault returns null and the property read throws.
+            // The item lookup assumes a matching row exists in t_bd_item_info. With no match,
+            // FirstOrDefault returns null and the property read throws. A missing brand in
+            // t_bd_item_brand or class in t_bd_item_cls leaves that name null.
             dto.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
-            dto.item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand).item_brandname;
-            dto.item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == item.item_clsno).item_clsname;
+            dto.item_brandname = this.Repository.t_bd_item_brand.Where(p => p.item_brand == item.item_brand).Select(p => p.item_brandname).FirstOrDefault();
+            dto.item_clsname = this.Repository.t_bd_item_cls.Where(p => p.item_clsno == item.item_clsno).Select(p => p.item_clsname).FirstOrDefault();
 
             return dto;
         }

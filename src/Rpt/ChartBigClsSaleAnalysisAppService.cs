@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 {
     /// <summary>
     /// The same net-sales chart, grouped by top-level category: the first two characters of an
-    /// item's category are matched against t_bd_item_cls, so every row there gets listed.
+    /// item's category are matched against t_bd_item_cls, and only its two-character rows get listed.
     /// </summary>
     public  class ChartBigClsSaleAnalysisAppService: BaseChartAppService<BaseChartWithNotCategoryDecDTO>
     {
@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 	                                        where oper_date between  @beginDate and @endDate {0}
                                         ) tb1
                                         on left(tb1.item_clsno,2)=t_bd_item_cls.item_clsno
-                                        where 1=1 {2}
+                                        where 1=1 and len(t_bd_item_cls.item_clsno)=2 {2}
                                         group by t_bd_item_cls.item_clsname {1} "
                 );
             StringBuilder condtionStr = new StringBuilder();

@@ -55,8 +55,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 		            a.branch_no AS BranchNo,
 		            a.oper_date AS SalesDate,
 		            c.branch_name AS BranchName,
-		            SUM( a.so_amt+a.pos_amt -a.pos_ret_amt )AS SalesAmount,
-		            SUM(a.so_qty+a.pos_send_qty-a.pos_ret_qty+a.pos_qty) AS SalesQuantity,
+		            SUM( isnull(a.so_amt,0)+isnull(a.pos_amt,0) -isnull(a.pos_ret_amt,0) )AS SalesAmount,
+		            SUM(isnull(a.so_qty,0)+isnull(a.pos_send_qty,0)-isnull(a.pos_ret_qty,0)+isnull(a.pos_qty,0)) AS SalesQuantity,
 		            CONVERT(VARCHAR(10),DATEADD(DAY,-1,cast(a.oper_date as datetime)),120) as LastDay
 		            FROM t_da_jxc_daysum  A  
 		            left join t_bd_item_info i on A.item_no=i.item_no

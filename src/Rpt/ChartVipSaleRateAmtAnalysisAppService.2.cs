@@ -32,7 +32,7 @@ from t_rm_payflow with(nolock)
                                 where 
                                 -- (select 8 from t_rm_saleflow with(nolock) join t_bd_item_info with(nolock) on t_rm_saleflow.item_no=t_bd_item_info.item_no where t_rm_payflow.flow_no=t_rm_saleflow.flow_no and t_rm_saleflow.oper_date between '{4}' and '{5}' {1})
                                 --and 
-                       t_rm_payflow.oper_date between '{2}' and '{3}'  {0}
+                       t_rm_payflow.oper_date between '{2}' and '{3}'  {0} {6}
                        and isnull(t_rm_payflow.memo,'') not in('储值卡充值','批量制卡(预存金额)')
                        group by t_rm_vip_type.type_name");
 
@@ -101,7 +101,10 @@ from t_rm_payflow with(nolock)
             // The dates are written into the SQL text, not bound as parameters. With the
             // "yyyy-MM-dd HH:mm" format, an end of 2017-09-20 23:59:59 is written as '2017-09-20
             // 23:59'.
-            string sql = string.Format(sqlString.ToString(), sqlCondition, itemCondition, beginDate.ToString("yyyy-MM-dd HH:mm"), endDate.ToString("yyyy-MM-dd HH:mm"), beginDate.ToString("yyyy-MM-dd HH:mm"), endDate.ToString("yyyy-MM-dd HH:mm"));
+            string itemFilter = itemCondition.Length > 0
+                ? string.Format(" and exists (select 8 from t_rm_saleflow with(nolock) join t_bd_item_info with(nolock) on t_rm_saleflow.item_no=t_bd_item_info.item_no where t_rm_payflow.flow_no=t_rm_saleflow.flow_no and t_rm_saleflow.oper_date between '{0}' and '{1}' {2})", beginDate.ToString("yyyy-MM-dd HH:mm"), endDate.ToString("yyyy-MM-dd HH:mm"), itemCondition)
+                : "";
+            string sql = string.Format(sqlString.ToString(), sqlCondition, itemCondition, beginDate.ToString("yyyy-MM-dd HH:mm"), endDate.ToString("yyyy-MM-dd HH:mm"), beginDate.ToString("yyyy-MM-dd HH:mm"), endDate.ToString("yyyy-MM-dd HH:mm"), itemFilter);
             return sql;
         }
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

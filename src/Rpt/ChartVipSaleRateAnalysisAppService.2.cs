@@ -55,7 +55,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             //功能权限过滤
-            string grantCondition = GrantByBranch("t_rm_payflow", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            string grantCondition = GrantByBranch("t_rm_saleflow", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             sqlCondition.Append(grantCondition);
             // {0} receives the filters and the rights condition.
             string sql = string.Format(sqlString.ToString(),  sqlCondition,currentBranchNo);

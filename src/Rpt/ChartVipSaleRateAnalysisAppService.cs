@@ -62,9 +62,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 sbWhere.Append(" AND t_bd_branch_info.trade_type=@divOrganizationType");
             }
 
-            // The permission filter names t_rm_payflow, a table this query never joins, so the
+            // The permission filter names t_rm_saleflow, a table this query joins, so the
             // generated condition must resolve against the query's tables.
-            var grantBranchStr = GrantByBranch("t_rm_payflow", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            var grantBranchStr = GrantByBranch("t_rm_saleflow", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
 
             sbWhere.Append(grantBranchStr);
 

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // pos_ret_amt. Lines with no quantity or amount movement are dropped. Branches are
             // joined on the first four characters of the branch number.
             sqlSb.Append(@"SELECT D.item_clsname as name,
-                             isnull(sum(A.so_amt + A.pos_amt - A.pos_ret_amt ),0)  as value
+                             isnull(sum(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) ),0)  as value
                         FROM t_da_jxc_daysum A  with(nolock) 
 	                         left join t_bd_item_info  B on   A.item_no = B.item_no
                              left join t_bd_item_cls  D on   B.item_clsno = D.item_clsno

@@ -211,13 +211,9 @@ group by b.item_no,b.item_name,d.branch_no,e.supcust_no,e.sup_name
             {
                 if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
                 {
-                    // Closing brackets are doubled so the value stays inside the [..] quoted
-                    // identifier.
-                    string item_clsno = conditions["item_clsno"].ToObject<string>().Trim().Replace("]", "]]");
-                    strWhere1 += " ," + "ISNULL(SUM([" + item_clsno + "]),0) AS [qty_" + item_clsno + "] ";
-                    strWhere2 += "[" + item_clsno + "],";
+                    // @item_clsno holds the class code as a prefix with '%'; see GetParams.
+                    sb.Append("  and b.item_clsno like @item_clsno ");
                 }
-                else
                 {
                     // Aliases must be qty_<branch_no> so they match the grid fields built in
                     // GetGridColumnsDynamic and the SUM columns in GetDynamicSumSqlString. ISNULL
@@ -298,6 +294,10 @@ group by b.item_no,b.item_name,d.branch_no,e.supcust_no,e.sup_name
                 // Prefix match, so "01" matches every store code starting with "01".
                 paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
             if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
             {
                 string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
@@ -358,10 +358,12 @@ group by b.item_no,b.item_name,d.branch_no,e.supcust_no,e.sup_name
             }
             if (!string.IsNullOrEmpty(branch_no))
             {
-                // When a store filter is given, only that store's column is summed. ']' is doubled
-                // to keep the bracketed name intact.
-                string column = "[qty_" + branch_no.Replace("]", "]]") + "]";
-                sumColumns += "SUM(" + column + ") AS " + column + ",";
+                // When a store filter is given, only the visible stores whose code starts with it
+                // are summed.
+                foreach (BranchDTO branch in list.Where(b => b.id.Trim().StartsWith(branch_no)))
+                {
+                    sumColumns += " SUM(qty_" + branch.id.Trim() + ") AS qty_" + branch.id.Trim() + ",";
+                }
             }
             else
             {

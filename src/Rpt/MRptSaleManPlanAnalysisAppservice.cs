@@ -42,9 +42,17 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // A separate list is needed because a SqlParameter already added to one command's
             // collection cannot be added to another.
             List<SqlParameter> paramLst1 = GetParams(conditions);
+            if (!paramLst1.Any(p => p.ParameterName == "@sale_id"))
+            {
+                paramLst1.Add(new SqlParameter("@sale_id", string.Empty));
+            }
+            if (!paramLst1.Any(p => p.ParameterName == "@oper_id"))
+            {
+                paramLst1.Add(new SqlParameter("@oper_id", string.Empty));
+            }
 
-            // @sale_id and @oper_id are added only when non-blank, so the call needs both present
-            // in conditions.
+            // @sale_id and @oper_id are added by GetParams only when non-blank, so the call's list
+            // supplies them empty otherwise.
             string spName = @"exec pr_sale_man_plan_compute_one @sale_id,@year,@month,@flag,@oper_id";
 
             if (string.IsNullOrEmpty(sql))

@@ -182,7 +182,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 string direction = !string.IsNullOrWhiteSpace(sort) ? sort.Trim().ToUpper() : "";
                 // Any sort other than ASC or DESC is dropped, so ORDER BY keeps its default
                 // direction.
-                if (direction != "ASC" && direction != "DESC")
+                if ((direction != "ASC" && direction != "DESC") || Regex.IsMatch(orders, @"\s(asc|desc)\s*$", RegexOptions.IgnoreCase))
                 {
                     direction = "";
                 }

@@ -26,7 +26,7 @@ isnull((case @type when '0' then isnull(sum(case sf.sell_way when 'A' then sf.sa
 isnull((case @type when '0' then (case when d.cls_rate is null then (select (case when d1.cls_rate is null then 0 else d1.cls_rate end) from t_rm_travelagency_deductset d1 where d1.agency_no = s.agency_no and d1.branch_no = s.branch_no and d1.item_clsno = 'ALL') else d.cls_rate end) when '1' then acls.return_rate else @extract_rate end),0) as extract_rate 
 from t_rm_record_sheet s 
 left join t_bd_travel_agency a on a.agency_no = s.agency_no
-left join t_rm_payflow p on p.record_no = s.record_no
+left join (select distinct record_no, flow_no from t_rm_payflow) p on p.record_no = s.record_no
 left join t_rm_saleflow sf on sf.flow_no = p.flow_no --and sf.item_no not in (select item_no from t_bd_item_info where travel_flag = '0')
 left join t_bd_item_info i on i.item_no = sf.item_no
 left join t_rm_travelagency_deductset d on d.agency_no = s.agency_no and d.item_clsno like substring(i.item_clsno,1,2) and d.branch_no = s.branch_no
@@ -149,11 +149,14 @@ group by s.agency_no,a.agency_name,acls.return_rate,d.cls_rate,i.item_clsno,cls.
             {
                 res.Add(new SqlParameter("@agency_no", conditions["agency_no"].ToObject<string>().Trim()));
             }
-            // When type is missing, @type is not added. The SQL always refers to @type, so callers
-            // must send it.
+            // The SQL always refers to @type; when type is missing it is sent as "".
             if (conditions.ContainsKey("type") && !string.IsNullOrEmpty(conditions["type"].ToObject<string>().Trim()))
             {
                 res.Add(new SqlParameter("@type", conditions["type"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                res.Add(new SqlParameter("@type", ""));
             }
             if (conditions.ContainsKey("extract_rate") && !string.IsNullOrEmpty(conditions["extract_rate"].ToObject<string>().Trim()))
             {
@@ -161,9 +164,9 @@ group by s.agency_no,a.agency_name,acls.return_rate,d.cls_rate,i.item_clsno,cls.
             }
             else
             {
-                // With no rate given, @extract_rate is added with a type but no value, so it
+                // With no rate given, @extract_rate is added with a type and a DBNull value, so it
                 // reaches SQL as NULL and the isnull in the SQL turns the commission to 0.
-                res.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt));
+                res.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
             return res;

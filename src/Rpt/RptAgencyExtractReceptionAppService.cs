@@ -29,7 +29,7 @@ person_price=@person_price,
 all_extract_amt=isnull((case @type when '0' then isnull(sum(case sf.sell_way when 'A' then sf.sale_money when 'B' then -sf.sale_money end),0)*(case when d.cls_rate is null then (select (case when d1.cls_rate is null then 0 else d1.cls_rate end) from t_rm_travelagency_deductset d1 where d1.agency_no = s.agency_no and d1.branch_no = s.branch_no and d1.item_clsno = 'ALL') else d.cls_rate end) when '1' then isnull(sum(case sf.sell_way when 'A' then sf.sale_money when 'B' then -sf.sale_money end),0)*acls.return_rate else isnull(sum(case sf.sell_way when 'A' then sf.sale_money when 'B' then -sf.sale_money end),0)*@extract_rate end),0)+(s.person_num*@person_price) 
 from t_rm_record_sheet s 
 left join t_bd_travel_agency a on a.agency_no = s.agency_no
-left join t_rm_payflow p on p.record_no = s.record_no
+left join (select distinct record_no, flow_no from t_rm_payflow) p on p.record_no = s.record_no
 left join t_rm_saleflow sf on sf.flow_no = p.flow_no
 left join t_bd_item_info i on i.item_no = sf.item_no
 left join t_rm_travelagency_deductset d on d.agency_no = s.agency_no and d.item_clsno like substring(i.item_clsno,1,2) and d.branch_no = s.branch_no
@@ -154,10 +154,14 @@ group by s.agency_no,a.agency_name,a.contact_person,a.phone,acls.return_rate,d.c
             {
                 list.Add(new SqlParameter("@agency_no", conditions["agency_no"].ToObject<string>().Trim()));
             }
-            // @type is added only when given, but the SQL always refers to it.
+            // The SQL always refers to @type; when not given it is sent as "".
             if (conditions.ContainsKey("type") && !string.IsNullOrEmpty(conditions["type"].ToObject<string>().Trim()))
             {
                 list.Add(new SqlParameter("@type", conditions["type"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                list.Add(new SqlParameter("@type", ""));
             }
             //提成比例 
             if (conditions.ContainsKey("extract_rate") && !string.IsNullOrEmpty(conditions["extract_rate"].ToObject<string>().Trim()))
@@ -168,7 +172,7 @@ group by s.agency_no,a.agency_name,a.contact_person,a.phone,acls.return_rate,d.c
             {
                 // With no rate, this is sent as NULL, so type values other than '0' and '1' give 0
                 // sales commission after isnull.
-                list.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt));
+                list.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
             //人头提成价
             if (conditions.ContainsKey("person_price") && !string.IsNullOrEmpty(conditions["person_price"].ToObject<string>().Trim()))
@@ -179,7 +183,7 @@ group by s.agency_no,a.agency_name,a.contact_person,a.phone,acls.return_rate,d.c
             {
                 // With no price, person_extract_amt is NULL and all_extract_amt becomes NULL as
                 // well, since adding NULL gives NULL.
-                list.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt));
+                list.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
             return list;

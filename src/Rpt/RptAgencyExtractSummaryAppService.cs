@@ -16,15 +16,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     {
         /// <summary>
         /// Agency totals are built in three levels. The inner query gives one row per booking and
-        /// rate group, the middle one adds per-head fees per agency and head count, and the outer
+        /// rate group, the middle one adds per-head fees per agency and booking, and the outer
         /// one sums everything per agency.
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // person_num is grouped, not summed, in the middle level, so several bookings for an
-            // agency with the same head count fall into one row. Their person_num counts once
-            // there, and the per-head fee is also charged once. Example: two bookings of 20 people
-            // at a fee of 5 give person_num 20 and a fee of 100, not 200.
+            // person_num is grouped per booking in the middle level, so a booking split over several
+            // rate groups counts its head count and per-head fee once, while each booking of an
+            // agency is counted on its own.
             string sql = @"select agency_no,agency_name,contact_person,phone,sum(sale_amt) as sale_amt,sum(sale_extract_amt) as sale_extract_amt,
 sum(person_num) as person_num,sum(person_price) as person_price,sum(person_extract_amt) as person_extract_amt,sum(all_extract_amt) as all_extract_amt 
 from(
@@ -39,7 +38,7 @@ isnull((case @type when '0' then isnull(sum(case sf.sell_way when 'A' then sf.sa
 --all_extract_amt=isnull((case @type when '0' then isnull(sum(sf.sale_money),0)*d.cls_rate when '1' then isnull(sum(sf.sale_money),0)*acls.return_rate else isnull(sum(sf.sale_money),0)*@extract_rate end),0)+(sum(s.person_num)*@person_price) 
 from t_rm_record_sheet s 
 left join t_bd_travel_agency a on a.agency_no = s.agency_no
-left join t_rm_payflow p on p.record_no = s.record_no
+left join (select distinct record_no, flow_no from t_rm_payflow) p on p.record_no = s.record_no
 left join t_rm_saleflow sf on sf.flow_no = p.flow_no
 left join t_bd_item_info i on i.item_no = sf.item_no
 left join t_rm_travelagency_deductset d on d.agency_no = s.agency_no and d.item_clsno like substring(i.item_clsno,1,2) and d.branch_no = s.branch_no
@@ -48,7 +47,7 @@ left join t_bd_travel_agency_cls acls on acls.agency_cls_no = a.agency_cls_no
 where s.agency_no <> '' and (i.travel_flag <> '0' or i.travel_flag is null) {0}
 group by s.agency_no,a.agency_name,a.contact_person,a.phone,acls.return_rate,d.cls_rate,s.record_no,s.person_num,s.branch_no 
 ) t
-group by agency_no,agency_name,contact_person,phone,person_num 
+group by agency_no,agency_name,contact_person,phone,record_no,person_num 
 ) t1 
 group by agency_no,agency_name,contact_person,phone ";
             // The filters are the same as in the category report. Each @name added here must also
@@ -162,10 +161,14 @@ group by agency_no,agency_name,contact_person,phone ";
             {
                 res.Add(new SqlParameter("@agency_no", conditions["agency_no"].ToObject<string>().Trim()));
             }
-            // @type is sent only when given, but the SQL always refers to it.
+            // The SQL always refers to @type; when not given it is sent as NULL.
             if (conditions.ContainsKey("type") && !string.IsNullOrEmpty(conditions["type"].ToObject<string>().Trim()))
             {
                 res.Add(new SqlParameter("@type", conditions["type"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                res.Add(new SqlParameter("@type", DBNull.Value));
             }
             if (conditions.ContainsKey("extract_rate") && !string.IsNullOrEmpty(conditions["extract_rate"].ToObject<string>().Trim()))
             {
@@ -173,10 +176,9 @@ group by agency_no,agency_name,contact_person,phone ";
             }
             else
             {
-                // If extract_rate or person_price is missing, the parameter reaches SQL as NULL.
-                // With a NULL @person_price, person_extract_amt and all_extract_amt become NULL,
-                // because the SQL does not wrap them in isnull.
-                res.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt));
+                // If extract_rate is missing, the parameter reaches SQL as NULL and the rate-based
+                // amount falls back to 0 through isnull. A missing person_price is sent as 0.
+                res.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
             if (conditions.ContainsKey("person_price") && !string.IsNullOrEmpty(conditions["person_price"].ToObject<string>().Trim()))
             {
@@ -184,7 +186,7 @@ group by agency_no,agency_name,contact_person,phone ";
             }
             else
             {
-                res.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt));
+                res.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt) { Value = 0 });
             }
 
             return res;

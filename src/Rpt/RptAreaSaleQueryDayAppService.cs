@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // days with no cash, and rmb_amt is then 0 through isnull. Both days are style 120
             // 'yyyy-mm-dd' text, so they compare equal. Cash counts RMB payments with sell_way A
             // unless the memo contains 订金 or #挂账回款, sell_way B unless it contains 退订金, and every
-            // sell_way D, each times coin_rate. The filters in {0} go into query a only.
+            // sell_way D, each times coin_rate. The filters in {0} go into query a; branch data rights in {1} also limit query T.
             string sql = @"select a.branch_clsno,a.branch_clsname,a.oper_date,a.so_amt,sum(isnull(T.sale_cash_RMB,0)) as rmb_amt
                             from 
                             (
@@ -65,6 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                 where f.branch_no = h.branch_no
                                 and (CONVERT(varchar(10),f.oper_date,20) between @beginDate and @endDate )  
                                 and f.pay_way='RMB'
+                                {1}
                                 group by h.branch_clsno,convert(char(10),f.oper_date,120)
                             ) as T on T.branch_clsno=a.branch_clsno and T.oper_date=convert(char(10),a.oper_date,120)
                             group by a.branch_clsno,a.branch_clsname,a.oper_date,a.so_amt ";
@@ -113,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             #endregion
             // Only sql is parsed as a format string. Braces added to it must be doubled.
-            string whereString = string.Format(sql, strWhere);
+            string whereString = string.Format(sql, strWhere, GrantByBranch("f", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
             return whereString;
         }
 

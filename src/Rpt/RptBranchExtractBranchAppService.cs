@@ -131,9 +131,9 @@ group by branch_no,branch_name  ";
             }
             else
             {
-                // With no rate entered, the parameter is typed but has no value, so it goes to SQL
+                // With no rate entered, the parameter is typed and holds DBNull, so it goes to SQL
                 // as NULL and every commission column using it comes out NULL, not zero.
-                list.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt));
+                list.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
             //人头提成价
             if (conditions.ContainsKey("person_price") && !string.IsNullOrEmpty(conditions["person_price"].ToObject<string>().Trim()))
@@ -142,7 +142,7 @@ group by branch_no,branch_name  ";
             }
             else
             {
-                list.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt));
+                list.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
             return list;

@@ -32,7 +32,7 @@ s.person_num
 --(isnull(isnull(sum(sf.sale_money),0)*@extract_rate,0)+isnull(sum(s.person_num)*@person_price,0)) as all_extract_amt 
 from t_rm_record_sheet s
 left join t_bd_branch_info b on b.branch_no = s.branch_no
-left join t_rm_payflow p on p.record_no = s.record_no
+left join (select distinct record_no, flow_no from t_rm_payflow) p on p.record_no = s.record_no
 left join t_rm_saleflow sf on sf.flow_no = p.flow_no 
 left join t_bd_item_info i on i.item_no = sf.item_no
 left join t_bd_item_cls cls on cls.item_clsno = i.item_clsno
@@ -120,22 +120,22 @@ group by branch_no,branch_name,item_clsno,item_clsname ";
                 ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
             // @extract_rate and @person_price are always added because the select list uses them
-            // whatever the filters. When they are absent, the parameter is created with only a
-            // type and no value set.
+            // whatever the filters. When they are absent, the parameter is created with a type
+            // and a database null value.
             if (conditions.ContainsKey("extract_rate") && !string.IsNullOrEmpty(conditions["extract_rate"].ToObject<string>().Trim()))
             {
                 ret.Add(new SqlParameter("@extract_rate", conditions["extract_rate"].ToObject<decimal>()));
             }
             else
             {
-                ret.Add(new SqlParameter("@extract_rate", SqlDbType.BigInt));
+                ret.Add(new SqlParameter("@extract_rate", SqlDbType.BigInt) { Value = DBNull.Value });
             }
             if (conditions.ContainsKey("person_price") && !string.IsNullOrEmpty(conditions["person_price"].ToObject<string>().Trim()))
             {
                 ret.Add(new SqlParameter("@person_price", conditions["person_price"].ToObject<decimal>()));
             }
             else {
-                ret.Add(new SqlParameter("@person_price", SqlDbType.BigInt));
+                ret.Add(new SqlParameter("@person_price", SqlDbType.BigInt) { Value = DBNull.Value });
             }
             return ret;
         }

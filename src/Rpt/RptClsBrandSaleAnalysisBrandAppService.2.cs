@@ -157,17 +157,17 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                    --本月毛利率
 	                               case isnull(B.thisMonth_profit_rate,0)
 	                               when 0 then 0
-	                               else isnull(B.thisMonth_profit_rate,0)/isnull(B.thisMonth_soposAmt,0) end as thisMonth_soposRate,
+	                               else isnull(isnull(B.thisMonth_profit_rate,0)/nullif(isnull(B.thisMonth_soposAmt,0),0),0) end as thisMonth_soposRate,
 
 	                               --上月毛利率
 	                               case isnull(D.prevMonth_profit_rate,0)
 	                               when 0 then 0
-	                               else isnull(D.prevMonth_profit_rate,0)/isnull(D.prevMonth_soposAmt,0) end as prevMonth_soposRate,
+	                               else isnull(isnull(D.prevMonth_profit_rate,0)/nullif(isnull(D.prevMonth_soposAmt,0),0),0) end as prevMonth_soposRate,
 
 	                               --上年毛利率
 	                               case isnull(C.sameMonth_profit_rate,0)
 	                               when 0 then 0
-	                               else isnull(C.sameMonth_profit_rate,0)/isnull(C.sameMonth_soposAmt,0) end as sameMonth_soposRate
+	                               else isnull(isnull(C.sameMonth_profit_rate,0)/nullif(isnull(C.sameMonth_soposAmt,0),0),0) end as sameMonth_soposRate
 
                     from t_bd_item_brand A
 	                    left join (

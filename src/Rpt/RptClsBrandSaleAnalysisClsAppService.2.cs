@@ -150,17 +150,17 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
 
                                    --本月毛利率
-	                               case isnull(B.thisMonth_profit_rate,0)
+	                               case isnull(B.thisMonth_soposAmt,0)
 	                               when 0 then 0
 	                               else isnull(B.thisMonth_profit_rate,0)/isnull(B.thisMonth_soposAmt,0) end as thisMonth_soposRate,
 
 	                               --上月毛利率
-	                               case isnull(D.prevMonth_profit_rate,0)
+	                               case isnull(D.prevMonth_soposAmt,0)
 	                               when 0 then 0
 	                               else isnull(D.prevMonth_profit_rate,0)/isnull(D.prevMonth_soposAmt,0) end as prevMonth_soposRate,
 
 	                               --上年毛利率
-	                               case isnull(C.sameMonth_profit_rate,0)
+	                               case isnull(C.sameMonth_soposAmt,0)
 	                               when 0 then 0
 	                               else isnull(C.sameMonth_profit_rate,0)/isnull(C.sameMonth_soposAmt,0) end as sameMonth_soposRate
 

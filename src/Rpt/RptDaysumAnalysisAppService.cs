@@ -60,8 +60,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                   isnull(t_da_jxc_daysum.cost_change_amt,0) as cost_change_amt,   
                                  (case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.settle_amt,0) else 0 end) as settle_amt,   
                                  (case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.settle_amt2,0) else 0 end) as settle_amt2, 
-                                compute_settle_amt=(case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.settle_amt,0) else 0 end)- ((case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.init_amt,0) else 0 end)+t_da_jxc_daysum.pi_amt - t_da_jxc_daysum.avg_cost_amt 
-                                +(isnull(t_da_jxc_daysum.mi_amt,0) + isnull(t_da_jxc_daysum.di_amt,0))- (isnull(t_da_jxc_daysum.mo_amt,0) + isnull(t_da_jxc_daysum.do_amt,0)) + t_da_jxc_daysum.oo_amt),  
+                                compute_settle_amt=(case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.settle_amt,0) else 0 end)- ((case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.init_amt,0) else 0 end)+isnull(t_da_jxc_daysum.pi_amt,0) - isnull(t_da_jxc_daysum.avg_cost_amt,0) 
+                                +(isnull(t_da_jxc_daysum.mi_amt,0) + isnull(t_da_jxc_daysum.di_amt,0))- (isnull(t_da_jxc_daysum.mo_amt,0) + isnull(t_da_jxc_daysum.do_amt,0)) + isnull(t_da_jxc_daysum.oo_amt,0)),  
                                 (case when t_bd_item_info.item_stock='1' then isnull(t_da_jxc_daysum.settle_amt,0) else 0 end) /(1+t_bd_item_info.purchase_tax) as nosettle_amt,--不含税结存成本金额
                                  (Case t_da_jxc_daysum.offline_flag when '1' then '有离线跨天上传数据' else '' end ) as offline_memo,
                                  t_bd_item_info.sale_price,   

@@ -12,8 +12,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         protected string SumTypeSql()
         {
             // Opening and closing stock come from subquery f, which holds one row per item and
-            // store; its values are repeated on every daily row of that pair in the range and then
-            // summed, so they scale with the number of daily rows joined.
+            // store; it is joined only to the first daily row of that pair in the range, so each
+            // value is summed once per item and store.
             string sql = @"
                         SELECT 			 
 			                     t_da_jxc_daysum.branch_no,
@@ -71,11 +71,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  cost_change_amt=SUM(f.cost_change_amt),  
 		     
 		                         compute_settle_amt=
-		                             SUM(f.settle_amt- 
+		                             SUM(isnull(f.settle_amt,0)- 
 		                             (
-		     		                      f.init_amt
-		     		                     +t_da_jxc_daysum.pi_amt
-		     		                     -t_da_jxc_daysum.avg_cost_amt
+		     		                      isnull(f.init_amt,0)
+		     		                     +isnull(t_da_jxc_daysum.pi_amt,0)
+		     		                     -isnull(t_da_jxc_daysum.avg_cost_amt,0)
 		                             +(
 			    		                    isnull(t_da_jxc_daysum.mi_amt,0)+ 
 			    		                    isnull(t_da_jxc_daysum.di_amt,0)
@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			                             -(
 			    		                    isnull(t_da_jxc_daysum.mo_amt,0) + 
 			    		                    isnull(t_da_jxc_daysum.do_amt,0)
-			    	                     ) + t_da_jxc_daysum.oo_amt)),  
+			    	                     ) + isnull(t_da_jxc_daysum.oo_amt,0))),  
 			    
 			    	                    --不含税结存成本金额
 			                      sum((f.settle_amt) /(1+t_bd_item_info.purchase_tax)) as nosettle_amt,
@@ -97,10 +97,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			  		          cost_sum=SUM(ISNULL(t_da_jxc_daysum.oo_qty,0) * isnull(t_da_jxc_daysum.cost_price,0)),
 
 			                      kb_sale_amt=isnull(sum(t_da_jxc_daysum.kb_amt2),0),
-                                  (case sum(t_da_jxc_daysum.so_amt+t_da_jxc_daysum.pos_amt-t_da_jxc_daysum.pos_ret_amt) when 0 then 0 else (sum(t_da_jxc_daysum.avg_profit_amt)/sum(t_da_jxc_daysum.so_amt+t_da_jxc_daysum.pos_amt-t_da_jxc_daysum.pos_ret_amt)) end) as profit_per,
+                                  (case sum(isnull(t_da_jxc_daysum.so_amt,0)+isnull(t_da_jxc_daysum.pos_amt,0)-isnull(t_da_jxc_daysum.pos_ret_amt,0)) when 0 then 0 else (sum(t_da_jxc_daysum.avg_profit_amt)/sum(isnull(t_da_jxc_daysum.so_amt,0)+isnull(t_da_jxc_daysum.pos_amt,0)-isnull(t_da_jxc_daysum.pos_ret_amt,0))) end) as profit_per,
                 (case SUM(ISNULL(t_da_jxc_daysum.oo_qty,0) * isnull(t_da_jxc_daysum.cost_price,0)+(ISNULL(t_da_jxc_daysum.so_amt,0) + ISNULL(t_da_jxc_daysum.pos_amt,0) - ISNULL(t_da_jxc_daysum.pos_ret_amt,0))+(isnull(t_da_jxc_daysum.pi_amt,0))) when 0 then 0.00 else 
                 SUM(t_da_jxc_daysum.oo_amt)/SUM(ISNULL(t_da_jxc_daysum.oo_qty,0) * isnull(t_da_jxc_daysum.cost_price,0)+(ISNULL(t_da_jxc_daysum.so_amt,0) + ISNULL(t_da_jxc_daysum.pos_amt,0) - ISNULL(t_da_jxc_daysum.pos_ret_amt,0))+(isnull(t_da_jxc_daysum.pi_amt,0))) end) as jo_rate,
-                (case ISNULL(ff.rate,0) when 0 then 0.00 else SUM(t_da_jxc_daysum.so_amt + t_da_jxc_daysum.pos_amt - t_da_jxc_daysum.pos_ret_amt )/ISNULL(ff.rate,0) end) as rate
+                (case ISNULL(ff.rate,0) when 0 then 0.00 else SUM(isnull(t_da_jxc_daysum.so_amt,0) + isnull(t_da_jxc_daysum.pos_amt,0) - isnull(t_da_jxc_daysum.pos_ret_amt,0) )/ISNULL(ff.rate,0) end) as rate
                     FROM t_da_jxc_daysum left join
 	                     (
 		                    select 
@@ -194,11 +194,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 								                    and b.oper_date <=@endDate and b.branch_no =v.branch_no)
 						                    )
 						                    end,0),
-                                        cost_change_amt= isnull(sum(v.cost_change_amt),0)
+                                        cost_change_amt= isnull(sum(v.cost_change_amt),0),
+                                        first_date = min(v.oper_date)
 		                    from t_da_jxc_daysum as v inner join t_bd_item_info as vi on v.item_no=vi.item_no
 					         Where 1=1  AND v.oper_date>=@beginDate AND v.oper_date <= @endDate and Len(vi.item_clsno)>=4
 		                    group by v.item_no,v.branch_no
-	                     ) as f on f.item_no=t_da_jxc_daysum.item_no and f.branch_no=t_da_jxc_daysum.branch_no
+	                     ) as f on f.item_no=t_da_jxc_daysum.item_no and f.branch_no=t_da_jxc_daysum.branch_no and f.first_date=t_da_jxc_daysum.oper_date
                         INNER JOIN t_bd_item_info WITH ( NOLOCK ) ON t_da_jxc_daysum.item_no = t_bd_item_info.item_no                        
                         INNER JOIN t_bd_branch_info WITH ( NOLOCK ) ON  t_da_jxc_daysum.branch_no = t_bd_branch_info.branch_no
 						LEFT JOIN t_bd_branch_mainsup bb WITH(nolock) ON bb.branch_no = t_da_jxc_daysum.branch_no AND bb.item_no=t_da_jxc_daysum.item_no
@@ -247,7 +248,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                      SUM(compute_settle_amt) as compute_settle_amt,
                      SUM(sale_total) as sale_total,
                      SUM(kb_sale_amt) as kb_sale_amt,
-                     (case sum(so_amt+pos_amt-pos_ret_amt) when 0 then 0 else (sum(avg_profit_amt)/sum(so_amt+pos_amt-pos_ret_amt)) end) as profit_per,
+                     (case sum(isnull(so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0)) when 0 then 0 else (sum(avg_profit_amt)/sum(isnull(so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0))) end) as profit_per,
                 (case sum(ISNULL(cost_sum,0)+(ISNULL(so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0))+(isnull(pi_amt,0))) when 0 then 0 else 
                 SUM(ISNULL(oo_amt,0))/sum(ISNULL(cost_sum,0)+(ISNULL(so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0))+(isnull(pi_amt,0))) end) as jo_rate,
                 sum(rate) as rate";
@@ -273,9 +274,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
 
-            // A value that does not parse as a date leaves the default in place. Calling
-            // ToObject<string> on a key whose value is null would throw.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            // A value that does not parse as a date leaves the default in place. A key whose
+            // value is null is treated as absent.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"]?.ToObject<string>()?.Trim()))
             {
                 var temp = conditions["beginDate"].ToObject<DateTime?>();
                 if (temp != null)
@@ -283,7 +284,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             ret.Add(new SqlParameter("@beginDate", beginDate.ToString("yyyy-MM-dd")));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"]?.ToObject<string>()?.Trim()))
             {
                 var temp = conditions["endDate"].ToObject<DateTime?>();
                 if (temp != null)
@@ -309,35 +310,35 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // date string.
             ret.Add(new SqlParameter("@endDate", endDate.ToString("yyyy-MM-dd")));
 
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"]?.ToObject<string>()?.Trim()))
             {
                 // The brand filter has no %, so it matches the exact value only.
                 ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
             }
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
             {
                 // A trailing % is added so the store, category, item, supplier and area filters
                 // match by prefix with LIKE. A value of "01" matches codes such as "0101".
                 ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"]?.ToObject<string>()?.Trim()))
             {
                 ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
 
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"]?.ToObject<string>()?.Trim()))
             {
                 ret.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"]?.ToObject<string>()?.Trim()))
             {
                 ret.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"]?.ToObject<string>()?.Trim()))
             {
                 ret.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }

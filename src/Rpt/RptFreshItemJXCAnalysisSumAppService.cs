@@ -86,8 +86,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 		                             f.settle_amt- 
 		                             (
 		     		                      f.init_amt
-		     		                     +sum(t_da_jxc_daysum.pi_amt)
-		     		                     -sum(t_da_jxc_daysum.avg_cost_amt)
+		     		                     +sum(isnull(t_da_jxc_daysum.pi_amt,0))
+		     		                     -sum(isnull(t_da_jxc_daysum.avg_cost_amt,0))
 		                             +(
 			    		                    sum(isnull(t_da_jxc_daysum.mi_amt,0))+ 
 			    		                    sum(isnull(t_da_jxc_daysum.di_amt,0))
@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			                             -(
 			    		                    sum(isnull(t_da_jxc_daysum.mo_amt,0)) + 
 			    		                    sum(isnull(t_da_jxc_daysum.do_amt,0))
-			    	                     ) + sum(t_da_jxc_daysum.oo_amt)),  
+			    	                     ) + sum(isnull(t_da_jxc_daysum.oo_amt,0))),  
 			    
 			    	                    --不含税结存成本金额
 			                      (f.settle_amt) /(1+t_bd_item_info.purchase_tax) as nosettle_amt,
@@ -126,10 +126,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			  	                      ISNULL(sum(t_da_jxc_daysum.pos_ret_amt),0)),  
 			                      cost_sum=SUM(ISNULL(t_da_jxc_daysum.oo_qty,0) * isnull(t_da_jxc_daysum.cost_price,0)),
 			                      kb_sale_amt=isnull(sum(t_da_jxc_daysum.kb_amt2),0),
-                                  (case sum(t_da_jxc_daysum.so_amt+t_da_jxc_daysum.pos_amt-t_da_jxc_daysum.pos_ret_amt) when 0 then 0 else (sum(t_da_jxc_daysum.avg_profit_amt)/sum(t_da_jxc_daysum.so_amt+t_da_jxc_daysum.pos_amt-t_da_jxc_daysum.pos_ret_amt)) end) as profit_per,
+                                  (case sum(isnull(t_da_jxc_daysum.so_amt,0)+isnull(t_da_jxc_daysum.pos_amt,0)-isnull(t_da_jxc_daysum.pos_ret_amt,0)) when 0 then 0 else (sum(t_da_jxc_daysum.avg_profit_amt)/sum(isnull(t_da_jxc_daysum.so_amt,0)+isnull(t_da_jxc_daysum.pos_amt,0)-isnull(t_da_jxc_daysum.pos_ret_amt,0))) end) as profit_per,
                 (case (sum(ISNULL(t_da_jxc_daysum.oo_qty,0) * isnull(t_da_jxc_daysum.cost_price,0))+sum(ISNULL(t_da_jxc_daysum.so_amt,0) + ISNULL(t_da_jxc_daysum.pos_amt,0) - ISNULL(t_da_jxc_daysum.pos_ret_amt,0))+sum(isnull(t_da_jxc_daysum.pi_amt,0))) when 0 then 0.00 else 
                 SUM(t_da_jxc_daysum.oo_amt)/(sum(ISNULL(t_da_jxc_daysum.oo_qty,0)) * isnull(t_da_jxc_daysum.cost_price,0)+sum(ISNULL(t_da_jxc_daysum.so_amt,0) + ISNULL(t_da_jxc_daysum.pos_amt,0) - ISNULL(t_da_jxc_daysum.pos_ret_amt,0))+sum(isnull(t_da_jxc_daysum.pi_amt,0))) end) as jo_rate,
-                (case ISNULL(ff.rate,0) when 0 then 0.00 else SUM(t_da_jxc_daysum.so_amt + t_da_jxc_daysum.pos_amt - t_da_jxc_daysum.pos_ret_amt )/ISNULL(ff.rate,0) end) as rate
+                (case ISNULL(ff.rate,0) when 0 then 0.00 else SUM(isnull(t_da_jxc_daysum.so_amt,0) + isnull(t_da_jxc_daysum.pos_amt,0) - isnull(t_da_jxc_daysum.pos_ret_amt,0) )/ISNULL(ff.rate,0) end) as rate
                     FROM t_da_jxc_daysum left join
 	                     (
 		                    select 
@@ -312,7 +312,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                      SUM(compute_settle_amt) as compute_settle_amt,
                      SUM(sale_total) as sale_total,
                      SUM(kb_sale_amt) as kb_sale_amt,
-                     (case sum(so_amt+pos_amt-pos_ret_amt) when 0 then 0 else (sum(avg_profit_amt)/sum(so_amt+pos_amt-pos_ret_amt)) end) as profit_per,
+                     (case sum(isnull(so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0)) when 0 then 0 else (sum(avg_profit_amt)/sum(isnull(so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0))) end) as profit_per,
                 (case sum(ISNULL(cost_sum,0)+(ISNULL(so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0))+(isnull(pi_amt,0))) when 0 then 0 else 
                 SUM(ISNULL(oo_amt,0))/sum(ISNULL(cost_sum,0)+(ISNULL(so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0))+(isnull(pi_amt,0))) end) as jo_rate,
                 sum(rate) as rate";
@@ -337,7 +337,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // A blank or whitespace-only value counts as absent. A value that does not convert to
             // a date keeps the default.
             if (conditions.ContainsKey("beginDate") &&
-                !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (beginDate.HasValue)
@@ -348,7 +348,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // time of day is dropped.
             paramList.Add(new SqlParameter("@beginDate", beginDateTime.ToString("yyyy-MM-dd")));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["endDate"].ToObject<DateTime?>();
                 if (beginDate.HasValue)
@@ -370,13 +370,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             paramList.Add(new SqlParameter("@endDate", endDateTime.ToString("yyyy-MM-dd")));
 
             if (conditions.ContainsKey("item_brand") &&
-               !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+               !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim()))
             {
                 // The brand is passed without a wildcard, unlike the filters below.
                 paramList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
             }
             if (conditions.ContainsKey("branch_no") &&
-              !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+              !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // A trailing % turns the branch code into a prefix; "01" matches "01", "0101" and
                 // "0102". The same applies to the category, item, supplier and area filters that
@@ -384,22 +384,22 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("item_clsno") &&
-              !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+              !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 paramList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("item_no") &&
-               !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+               !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 paramList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("sup_no") &&
-               !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+               !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>()?.Trim()))
             {
                 paramList.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("branch_area") &&
-               !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+               !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 paramList.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }

@@ -40,16 +40,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sqlBuilder.Append($@"SELECT  top {top} 
 			                     t_bd_item_info.item_clsno,item_clsname,item_brand,item_size,unit_no,t_da_jxc_daysum.item_no,item_subno,item_name,main_supcust=ISNULL(bb.supcust_no,t_bd_item_info.main_supcust),left(t_bd_item_info.item_clsno,2) as p_item_clsno,
                                 (select top 1 item_clsname from t_bd_item_cls where t_bd_item_cls.item_clsno=left(t_bd_item_info.item_clsno,2)) as p_item_clsname,
-                                (select sum(t.stock_qty) from (select distinct isnull(stock_qty,0) as stock_qty from t_im_branch_stock where t_im_branch_stock.item_no=t_da_jxc_daysum.item_no {{1}}) as t) as stock_qty,
+                                (select sum(t.stock_qty) from (select isnull(stock_qty,0) as stock_qty from t_im_branch_stock where t_im_branch_stock.item_no=t_da_jxc_daysum.item_no {{1}}) as t) as stock_qty,
 		                        (case sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty) when 0 
-		                        then 0 else  sum(so_amt + pos_amt - pos_ret_amt)  /  sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty) end) as avg_saleprice,   
+		                        then 0 else  sum(isnull(so_amt,0) + pos_amt - pos_ret_amt)  /  sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty) end) as avg_saleprice,   
 		                        sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty) sale_qty,   
-		                        sum(so_amt + pos_amt - pos_ret_amt) sale_amt,
+		                        sum(isnull(so_amt,0) + pos_amt - pos_ret_amt) sale_amt,
 		                        sum(avg_cost_amt) avg_costamt,
 		                        --sum(avg_profit_amt) avg_profitamt,
                                 --(case sum(so_amt + pos_amt - pos_ret_amt) when 0 then 0 else sum(avg_profit_amt) /sum(so_amt + pos_amt - pos_ret_amt) end) as avg_rate,
                                 avg_profitamt=sum(isnull(avg_profit_amt,0))+sum(isnull(kb_amt2,0)) ,
-                                (case sum(so_amt + pos_amt - pos_ret_amt) when 0 then 0 else (sum(isnull(avg_profit_amt,0))+sum(isnull(kb_amt2,0))) /sum(so_amt + pos_amt - pos_ret_amt) end) as avg_rate,
+                                (case sum(isnull(so_amt,0) + pos_amt - pos_ret_amt) when 0 then 0 else (sum(isnull(avg_profit_amt,0))+sum(isnull(kb_amt2,0))) /sum(isnull(so_amt,0) + pos_amt - pos_ret_amt) end) as avg_rate,
                                 kb_sale_amt=sum(isnull(kb_amt2,0)),
 		                        brand_name=(select top 1 item_brandname from t_bd_item_brand where t_bd_item_brand.item_brand=t_bd_item_info.item_brand),
 		                        (select code_name from dbo.t_bd_base_code where type_no = 'S1' 
@@ -65,12 +65,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 		                        (select code_name from dbo.t_bd_base_code where type_no = 'S6' 
 		                        and code_id=t_bd_item_info.pro_code6) as pro_code6,
                                 (case a.sum_sale_qty when 0 then 0 else sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty)/a.sum_sale_qty end) as qty_rate,
-                                (case a.sum_sale_amt when 0 then 0 else sum(so_amt + pos_amt - pos_ret_amt)/a.sum_sale_amt end) as amt_rate
+                                (case a.sum_sale_amt when 0 then 0 else sum(isnull(so_amt,0) + pos_amt - pos_ret_amt)/a.sum_sale_amt end) as amt_rate
                         FROM     t_da_jxc_daysum WITH ( NOLOCK ) 
                         INNER JOIN t_bd_item_info WITH ( NOLOCK ) ON t_bd_item_info.item_no = t_da_jxc_daysum.item_no
 						INNER JOIN t_bd_item_cls WITH ( NOLOCK ) ON t_bd_item_cls.item_clsno = t_bd_item_info.item_clsno
                         cross JOIN
-                                 ({$"SELECT  top {top} sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty) sum_sale_qty,sum(so_amt + pos_amt - pos_ret_amt) sum_sale_amt "} FROM t_da_jxc_daysum with(nolock),t_bd_item_cls with(nolock),t_bd_item_info with(nolock)
+                                 ({$"SELECT  top {top} sum(so_qty + pos_qty - pos_ret_qty + pos_send_qty) sum_sale_qty,sum(isnull(so_amt,0) + pos_amt - pos_ret_amt) sum_sale_amt "} FROM t_da_jxc_daysum with(nolock),t_bd_item_cls with(nolock),t_bd_item_info with(nolock)
                          WHERE (t_da_jxc_daysum.item_no = t_bd_item_info.item_no) and
                               (t_bd_item_cls.item_clsno = t_bd_item_info.item_clsno) and
                               ( t_da_jxc_daysum.oper_date between @beginDate and @endDate ) {{0}} and 

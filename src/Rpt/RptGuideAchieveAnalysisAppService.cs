@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
             # region 查询Sql
 
-            // {1} takes the branch-rights join condition and {0} the filter clauses; braces must
+            // {1} takes the branch-rights condition and {0} the filter clauses; braces must
             // stay unescaped because the text goes through string.Format. Each CASE returns 0 when
             // a divisor is zero, so a guide with no people yields 0 rather than a division error.
             // Example: 3 sheets, 40 people, 10 buyers, 2000 sale amount gives avg_team_amt 666.66,
@@ -44,15 +44,15 @@ left join t_rm_record_sheet s on s.record_no = sg.record_no
 left join t_rm_payflow p on p.record_no = s.record_no
 left join t_rm_saleflow sf on sf.flow_no = p.flow_no
 left join t_bd_item_info i on i.item_no = sf.item_no 
-left join t_bd_branch_info b on b.branch_no = g.branch_no {1}
-where (i.travel_flag <> '0' or i.travel_flag is null) {0}
+left join t_bd_branch_info b on b.branch_no = g.branch_no
+where (i.travel_flag <> '0' or i.travel_flag is null) {0} {1}
 group by g.guide_no,g.guide_name,g.branch_no,b.branch_name,s.record_no,s.person_num
 --order by g.guide_no
 ) t
 group by guide_no,guide_name,branch_no,branch_name ";
 
-            // strWhere fills {0}, the WHERE filters; strWhere2 fills {1}, appended to the branch
-            // join's ON clause.
+            // strWhere fills {0}, the WHERE filters; strWhere2 fills {1}, the branch-rights
+            // filter appended to the WHERE clause.
             StringBuilder strWhere = new StringBuilder();
             StringBuilder strWhere2 = new StringBuilder();
             string strGrantByBranch = GrantByBranch("b", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
@@ -79,7 +79,7 @@ group by guide_no,guide_name,branch_no,branch_name ";
                 strWhere.Append(" AND s.recept_date <= @endDate");
             }
             // Argument order matters: strWhere goes to {0} in the WHERE clause and strWhere2 to
-            // {1} in the branch join.
+            // {1} right after it.
             string sqlString = string.Format(sql, strWhere, strWhere2);
             return sqlString;
             # endregion 查询Sql

@@ -137,10 +137,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 retVal.Add(new SqlParameter("@agency_no",""));
             }
 
-            // @type is added only when a value is supplied.
+            // @type defaults to an empty string when no value is supplied.
             if (conditions.ContainsKey("type") && !string.IsNullOrEmpty(conditions["type"].ToObject<string>().Trim()))
             {
                 retVal.Add(new SqlParameter("@type", conditions["type"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                retVal.Add(new SqlParameter("@type", ""));
             }
 
             // extract_rate is read as a decimal. A value that is not numeric throws during
@@ -151,7 +155,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                retVal.Add(new SqlParameter("@extract_rate",SqlDbType.BigInt));
+                retVal.Add(new SqlParameter("@extract_rate",SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
             return retVal;

@@ -131,10 +131,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 retVal.Add(new SqlParameter("@agency_no", ""));
             }
 
-            // @type is sent only when it is given.
+            // @type with no value is sent as an empty string.
             if (conditions.ContainsKey("type") && !string.IsNullOrEmpty(conditions["type"].ToObject<string>().Trim()))
             {
                 retVal.Add(new SqlParameter("@type", conditions["type"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                retVal.Add(new SqlParameter("@type", ""));
             }
 
             if (conditions.ContainsKey("extract_rate") && !string.IsNullOrEmpty(conditions["extract_rate"].ToObject<string>().Trim()))
@@ -143,7 +147,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                retVal.Add(new SqlParameter("@extract_rate", SqlDbType.BigInt));
+                retVal.Add(new SqlParameter("@extract_rate", SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
             // person_price is converted to a decimal. Non-numeric input throws here.
@@ -153,7 +157,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                retVal.Add(new SqlParameter("@person_price", SqlDbType.BigInt));
+                retVal.Add(new SqlParameter("@person_price", SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
 

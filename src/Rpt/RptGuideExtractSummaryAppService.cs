@@ -50,7 +50,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <returns></returns>
         protected override List<SqlParameter> GetSPParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
-            // Every procedure argument except @type gets a value, with "" or "%" as the empty
+            // Every procedure argument gets a value, with "" or "%" as the empty
             // default, because the exec text names them all.
             List<SqlParameter> list = new List<SqlParameter>();
             DateTime defaultBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
@@ -124,11 +124,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 list.Add(new SqlParameter("@agency_no", ""));
             }
-            // Only @type is added on condition, yet the exec text always names it, so a request
-            // without "type" leaves that name unsupplied.
+            // The exec text always names @type, so a request without "type" gets "" as well.
             if (conditions.ContainsKey("type") && !string.IsNullOrEmpty(conditions["type"].ToObject<string>().Trim()))
             {
                 list.Add(new SqlParameter("@type", conditions["type"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                list.Add(new SqlParameter("@type", ""));
             }
             //提成比例 
             if (conditions.ContainsKey("extract_rate") && !string.IsNullOrEmpty(conditions["extract_rate"].ToObject<string>().Trim()))
@@ -137,9 +140,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                // With no rate entered this goes as a valueless BigInt, i.e. NULL to the
+                // With no rate entered this goes as a BigInt holding DBNull, i.e. NULL to the
                 // procedure.
-                list.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt));
+                list.Add(new SqlParameter("@extract_rate", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
             //人头提成价
             if (conditions.ContainsKey("person_price") && !string.IsNullOrEmpty(conditions["person_price"].ToObject<string>().Trim()))
@@ -148,7 +151,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                list.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt));
+                list.Add(new SqlParameter("@person_price", System.Data.SqlDbType.BigInt) { Value = DBNull.Value });
             }
 
             // Duplicates the literal '0' already in the exec text.

@@ -43,9 +43,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
          b.pay_way,i.pay_name,
          convert(numeric(12,4),(case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money when 'C' then a.sale_money else a.sale_money end) /
-		(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then 0 else b.sale_amount end )) as sale_money_rate,
+		nullif(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then 0 else b.sale_amount end ,0)) as sale_money_rate,
          convert(numeric(12,2),(case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money when 'C' then a.sale_money else a.sale_money end)
-		 /(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then 0 else b.sale_amount end )
+		 /nullif(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then 0 else b.sale_amount end ,0)
 		 *(case b.sell_way when 'A' then b.pay_amount when 'B' then -b.pay_amount when 'C' then 0  when 'D' then -b.pay_amount else b.pay_amount end)) as assign_amount,
          h.supcust_no,sup_name={0},c.item_clsno,e.item_clsname,c.item_brand,f.item_brandname
          from t_rm_saleflow a with(nolock) inner join t_rm_payflow b with(nolock) on a.flow_no=b.flow_no and a.branch_no=b.branch_no
@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                strWhere.Append(" AND a.oper_date <= @endDate ");
+                strWhere.Append(" AND (a.oper_date <= @endDate OR (@endDate = CAST(@endDate AS date) AND a.oper_date < DATEADD(day, 1, @endDate))) ");
             }
             if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
             {
@@ -226,7 +226,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 DateTime? d = conditions["endDate"].ToObject<DateTime?>();
                 // An endDate that parses to null falls back to 9999-01-01; a date without time
-                // excludes later times on that same day.
+                // takes in the whole of that day.
                 DateTime dt = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (d.HasValue)
                 {

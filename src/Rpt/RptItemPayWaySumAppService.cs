@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // multiplied by the signed payment, so a payment is spread over items in proportion to
             // their money. Example: items of 30 and 70 on a 100 receipt paid 60 cash and 40 card
             // give the first item 18 cash and 12 card. Sell way 'B' flips the sign. On payflow,
-            // 'C' makes the divisor and multiplier zero, and 'D' negates only the payment.
+            // 'C' makes the multiplier zero, and 'D' negates only the payment.
             const string SQL_STRING_FORMAT = @"
 		select aa.item_no,aa.item_subno,aa.item_name,aa.item_size,aa.unit_no,aa.price,aa.vip_price,aa.sale_price,(case SUM(aa.sale_qnty) when 0 then 0 else SUM(aa.sale_money)/SUM(aa.sale_qnty) end) as avg_price,
 		aa.pay_way,aa.pay_name,SUM(aa.assign_amount) as assign_amount,aa.supcust_no,aa.sup_name,aa.item_clsno,aa.item_clsname,aa.item_brand,aa.item_brandname from (
@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
          case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money when 'C' then a.sale_money else a.sale_money end as sale_money,
          b.pay_way,i.pay_name,
          convert(numeric(12,2),(case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money when 'C' then a.sale_money else a.sale_money end)  
-		 /(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then 0 else b.sale_amount end )
+		 /(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then b.sale_amount else b.sale_amount end )
 		 *(case b.sell_way when 'A' then b.pay_amount when 'B' then -b.pay_amount when 'C' then 0  when 'D' then -b.pay_amount else b.pay_amount end)) as assign_amount,
          h.supcust_no,sup_name={0},c.item_clsno,e.item_clsname,c.item_brand,f.item_brandname
          from t_rm_saleflow a with(nolock) inner join t_rm_payflow b with(nolock) on a.flow_no=b.flow_no and a.branch_no=b.branch_no
@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                filter.Append(" AND a.oper_date <= @endDate ");
+                filter.Append(" AND (a.oper_date <= @endDate OR (@endDate = CAST(@endDate AS date) AND a.oper_date < DATEADD(day, 1, @endDate))) ");
             }
 
             if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
@@ -241,8 +241,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 // If conversion gives null, 9999-01-01 is used as an open upper bound. A date
-                // given without a time compares at midnight, so later times on that day fall
-                // outside the range.
+                // given without a time takes in the whole of that day.
                 DateTime endDateTime = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (endDate != null)
                 {

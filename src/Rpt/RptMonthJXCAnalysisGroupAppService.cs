@@ -207,7 +207,7 @@ SUM(mo_cost_amt) AS mo_cost_amt,SUM(mi_cost_amt) as mi_cost_amt,SUM(oo_cost_amt)
 
         protected override string GetDefaultSort()
         {
-            return "branch_no asc,item_no asc";
+            return "main_supcust asc,branch_no asc,item_no asc";
         }
 
         /// <summary>
@@ -252,8 +252,8 @@ SUM(mo_cost_amt) AS mo_cost_amt,SUM(mi_cost_amt) as mi_cost_amt,SUM(oo_cost_amt)
 
         protected override List<string> GetGroupByFields()
         {
-            // Totals are grouped by branch_no, giving one summary row per store.
-            return new List<string> { "branch_no" };
+            // Totals are grouped by main_supcust, giving one summary row per supplier.
+            return new List<string> { "main_supcust" };
         }
 
         protected override List<string> GetOrderByFields()

@@ -66,8 +66,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  isnull(sum (cost_change_amt),0) as adj_amt, 
                                  isnull(sum ((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end )- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end )+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt)),0) as compute_settle_amt
                                  ,isnull(sum(a.kb_amt2),0) as kb_sale_amt
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                  FROM t_da_jxc_month a 
                       INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 				      LEFT JOIN t_bd_branch_mainsup bb ON bb.branch_no = a.branch_no AND bb.item_no=a.item_no
 					  INNER JOIN t_bd_supcust_info cc ON cc.supcust_no = ISNULL(bb.supcust_no,b.main_supcust) AND cc.supcust_flag='S'
           {0}
- GROUP BY a.branch_no,branch_name, left(b.item_clsno,2) ,branch_clsno,a.kb_amt2";
+ GROUP BY a.branch_no,branch_name, left(b.item_clsno,2) ,branch_clsno";
 
             // When this setting is "1", the second query is used. Its only difference is that
             // settle_amt2 becomes closing quantity times the store price, or the item sale price
@@ -128,8 +128,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  isnull(sum (cost_change_amt),0) as adj_amt, 
                                  isnull(sum ((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end )- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end )+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt)),0) as compute_settle_amt
                                  ,isnull(sum(a.kb_amt2),0) as kb_sale_amt
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                  FROM t_da_jxc_month a 
 				left join t_pc_branch_price pc  on a.branch_no=pc.branch_no and a.item_no=pc.item_no
@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 				      LEFT JOIN t_bd_branch_mainsup bb ON bb.branch_no = a.branch_no AND bb.item_no=a.item_no
 					  INNER JOIN t_bd_supcust_info cc ON cc.supcust_no = ISNULL(bb.supcust_no,b.main_supcust) AND cc.supcust_flag='S'
           {0}
- GROUP BY a.branch_no,branch_name, left(b.item_clsno,2) ,branch_clsno,a.kb_amt2";
+ GROUP BY a.branch_no,branch_name, left(b.item_clsno,2) ,branch_clsno";
             }
             StringBuilder builder = new StringBuilder();
 

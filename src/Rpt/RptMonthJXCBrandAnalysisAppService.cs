@@ -73,16 +73,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  SUM(((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end ) + a.pi_amt + a.mi_amt + a.cost_change_amt + isnull(a.oo_cost_amt,0) - a.avg_cost_amt  - isnull(a.mo_cost_amt,0) ) - (case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end ) ) as diff_cost_amt, 
                                  adj_amt=SUM(cost_change_amt), 
                                  compute_settle_amt=SUM((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end )- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end )+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt))
-                                 , kb_sale_amt=isnull(a.kb_amt2,0)
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 , kb_sale_amt=SUM(isnull(a.kb_amt2,0))
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                 FROM t_da_jxc_month a,
                 t_bd_item_info b,
                 t_bd_item_brand c,
                 t_bd_branch_info
                 {0}
-                group by a.branch_no,branch_name,branch_clsno,c.item_brand,c.item_brandname,a.kb_amt2";
+                group by a.branch_no,branch_name,branch_clsno,c.item_brand,c.item_brandname";
 
             // System switch, default "0"; only "1" selects the alternate query below.
             bool jxc_settle_amt2_new = _sysSetSrv.GetSystemValByVarId("jxc_settle_amt2_new", "0", true) == "1";
@@ -131,9 +131,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  SUM(((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end ) + a.pi_amt + a.mi_amt + a.cost_change_amt + isnull(a.oo_cost_amt,0) - a.avg_cost_amt  - isnull(a.mo_cost_amt,0) ) - (case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end ) ) as diff_cost_amt, 
                                  adj_amt=SUM(cost_change_amt), 
                                  compute_settle_amt=SUM((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end )- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end )+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt))
-                                 , kb_sale_amt=isnull(a.kb_amt2,0)
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 , kb_sale_amt=SUM(isnull(a.kb_amt2,0))
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                 FROM t_da_jxc_month a
 				left join t_pc_branch_price pc  on a.branch_no=pc.branch_no and a.item_no=pc.item_no ,
@@ -141,7 +141,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 t_bd_item_brand c,
                 t_bd_branch_info
                 {0}
-                group by a.branch_no,branch_name,branch_clsno,c.item_brand,c.item_brandname,a.kb_amt2";
+                group by a.branch_no,branch_name,branch_clsno,c.item_brand,c.item_brandname";
             }
 
             StringBuilder stringBuilder = new StringBuilder();

@@ -30,9 +30,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // extra conditions to the bb join, so any literal brace added to the SQL must be
             // doubled. The inner query yields one row per store, item and month. The outer query
             // sums these over stores, giving one row per item and month, with a separate row for
-            // each month when no month filter is set. kb_sale_amt is both summed into
-            // avg_profit_amt and listed in GROUP BY, so each distinct value of it forms its own
-            // row.
+            // each month when no month filter is set. kb_sale_amt is summed over stores like the
+            // other amounts and is also added into avg_profit_amt.
             string sqlString = @"
                             SELECT item_no,item_subno,item_name,item_clsno,main_supcust,
                             item_sup_flag,item_stock,oper_date,
@@ -49,9 +48,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                             SUM(cost_change_amt)cost_change_amt,SUM(oo_cost_amt)oo_cost_amt,SUM(mo_cost_amt)mo_cost_amt,
                             sum(mi_cost_amt)mi_cost_amt,
                             sup_name,item_clsname,pro_code1,pro_code2,pro_code3,pro_code4,pro_code5,pro_code6,
-                            brand,brandname,item_size,unit_no,kb_sale_amt,
-                             cast(case SUM(x.pos_amt+x.so_amt) when 0 then 0
-                                 else  SUM(isnull(x.avg_profit_amt,0)+isnull(x.kb_sale_amt,0))/SUM(x.pos_amt+x.so_amt)
+                            brand,brandname,item_size,unit_no,SUM(kb_sale_amt)kb_sale_amt,
+                             cast(case SUM(isnull(x.pos_amt,0)+isnull(x.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(x.avg_profit_amt,0)+isnull(x.kb_sale_amt,0))/SUM(isnull(x.pos_amt,0)+isnull(x.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                              FROM 
                             (
@@ -134,7 +133,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 item_size,
                 unit_no,
                 sup_name,item_clsname,pro_code1,pro_code2,pro_code3,pro_code4,pro_code5,pro_code6,
-                brand,brandname,kb_sale_amt";
+                brand,brandname";
             // 是否最新版采购结算金额计算逻辑：采购结算金额 = 商品总店档案采购价 * 结算数量。
             bool isNewSettleAmt2Logic = _sysSetSrv.GetSystemValByVarId("jxc_settle_amt2_new", "0", true) == "1";
             // This variant differs only in settle_amt2. It is the store price from
@@ -159,9 +158,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                             SUM(cost_change_amt)cost_change_amt,SUM(oo_cost_amt)oo_cost_amt,SUM(mo_cost_amt)mo_cost_amt,
                             sum(mi_cost_amt)mi_cost_amt,
                             sup_name,item_clsname,pro_code1,pro_code2,pro_code3,pro_code4,pro_code5,pro_code6,
-                            brand,brandname,item_size,unit_no,kb_sale_amt,
-                             cast(case SUM(x.pos_amt+x.so_amt) when 0 then 0
-                                 else  SUM(isnull(x.avg_profit_amt,0)+isnull(x.kb_sale_amt,0))/SUM(x.pos_amt+x.so_amt)
+                            brand,brandname,item_size,unit_no,SUM(kb_sale_amt)kb_sale_amt,
+                             cast(case SUM(isnull(x.pos_amt,0)+isnull(x.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(x.avg_profit_amt,0)+isnull(x.kb_sale_amt,0))/SUM(isnull(x.pos_amt,0)+isnull(x.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                              FROM 
                             (
@@ -245,7 +244,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 item_size,
                 unit_no,
                 sup_name,item_clsname,pro_code1,pro_code2,pro_code3,pro_code4,pro_code5,pro_code6,
-                brand,brandname,kb_sale_amt";
+                brand,brandname";
             }
 
             #endregion

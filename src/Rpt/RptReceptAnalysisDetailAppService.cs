@@ -122,8 +122,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // {1} comes after the branch join and holds the branch grant text, so that text must
-            // form part of the join condition. {0} adds the optional filters to the WHERE.
+            // {1} holds the branch grant text and {0} the optional filters; both are added to
+            // the WHERE.
             string sqlStr = @"select  b.branch_no,b.branch_name,(case s.sell_way when 'A' then '销售' when 'B' then '退货' end) as sell_way,rs.record_no,rs.reception_no,ta.agency_name,p.flow_no,p.oper_date,
 i.item_no,i.item_subno,s.source_price,s.sale_price,(case s.sell_way when 'A' then s.sale_qnty when 'B' then -s.sale_qnty end) as sale_qnty,(case s.sell_way when 'A' then s.sale_money when 'B' then -s.sale_money end) as sale_money,i.unit_no,i.item_size,i.item_clsno,c.item_clsname,
 (select t1.guide_name from (select distinct record_no,
@@ -138,11 +138,10 @@ from t_rm_payflow p
 left join t_rm_saleflow s on s.flow_no = p.flow_no
 left join t_rm_record_sheet rs on rs.record_no = p.record_no 
 left join t_bd_travel_agency ta on ta.agency_no = rs.agency_no
-left join t_bd_branch_info b on b.branch_no = rs.branch_no {1} 
+left join t_bd_branch_info b on b.branch_no = rs.branch_no 
 left join t_bd_item_info i on i.item_no = s.item_no
 left join t_bd_item_cls c on c.item_clsno = i.item_clsno
-left join t_rm_record_sheet_guide sg on sg.record_no = rs.record_no
-where p.record_no is not null and p.flow_id = 1  {0} ";
+where p.record_no is not null and p.flow_id = 1  {0} {1} ";
 
             StringBuilder whereStr = new StringBuilder();
             StringBuilder grantStr = new StringBuilder();
@@ -158,7 +157,7 @@ where p.record_no is not null and p.flow_id = 1  {0} ";
 
             if (conditions.ContainsKey("guide_no") && !string.IsNullOrEmpty(conditions["guide_no"].ToObject<string>().Trim()))
             {
-                whereStr.Append(" AND sg.guide_no like @guide_no");
+                whereStr.Append(" AND exists (select 1 from t_rm_record_sheet_guide sg where sg.record_no = rs.record_no and sg.guide_no like @guide_no)");
             }
 
             if (conditions.ContainsKey("reception_no") && !string.IsNullOrEmpty(conditions["reception_no"].ToObject<string>().Trim()))

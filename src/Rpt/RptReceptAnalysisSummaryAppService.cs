@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // commas, and STUFF removes the leading comma. The filter p.flow_id = 1 plus {0} limit
             // the rows; a sheet with no pay flow has a null flow_id and is dropped.
             string sql = @"select distinct s.record_no,s.reception_no,a.agency_name,s.branch_no,b.branch_name,s.recept_date,s.person_num,isnull((select sum(case sell_way when 'A' then 1 when 'B' then -1 end) from t_rm_payflow where record_no=s.record_no),0) as sale_person,
-isnull((select sum(case s1.sell_way when 'A' then s1.sale_qnty when 'B' then -s1.sale_qnty end) from t_rm_saleflow s1 left join t_rm_payflow p1 on p1.flow_no=s1.flow_no where p1.record_no=s.record_no),0) as sale_qty,isnull(t.sale_amount,0) as sale_amt,n.narrator_name,d.driver_name,
+isnull((select sum(case s1.sell_way when 'A' then s1.sale_qnty when 'B' then -s1.sale_qnty end) from t_rm_saleflow s1 left join (select distinct record_no, flow_no from t_rm_payflow) p1 on p1.flow_no=s1.flow_no where p1.record_no=s.record_no),0) as sale_qty,isnull(t.sale_amount,0) as sale_amt,n.narrator_name,d.driver_name,
 (case s.person_num when 0 then 0 else isnull(t.sale_amount,0)/s.person_num end) as team_amt_avg,
 (case when isnull((select sum(case sell_way when 'A' then 1 when 'B' then -1 end) from t_rm_payflow where record_no=s.record_no),0)<=0 then 0 else isnull(t.sale_amount,0)/isnull((select sum(case sell_way when 'A' then 1 when 'B' then -1 end) from t_rm_payflow where record_no=s.record_no),0) end) as sale_amt_avg,
 cast(cast((case s.person_num when 0 then 0 else 100.0*isnull((select sum(case sell_way when 'A' then 1 when 'B' then -1 end) from t_rm_payflow where record_no=s.record_no),0)/s.person_num end) as decimal(5,2)) as varchar) as sale_per,
@@ -132,22 +132,22 @@ left join t_rm_record_sheet_guide sg on sg.record_no = s.record_no
 left join t_rm_payflow p on p.record_no = s.record_no
 left join t_rm_saleflow sf on sf.flow_no = p.flow_no
 left join t_bd_item_info i on i.item_no = sf.item_no
-left join (select record_no,sale_person,sum(sale_amount) as sale_amount,sum(sale_qty) as sale_qty from (
+left join (select record_no,sum(sale_person) as sale_person,sum(sale_amount) as sale_amount,sum(sale_qty) as sale_qty from (
 select flow_no,sell_way,count(1) as sale_person,isnull((case sell_way when 'A' then sale_amount when 'B' then -sale_amount end),0) as sale_amount,
 (case sell_way when 'A' then (select sum(sale_qnty) from t_rm_saleflow where flow_no=p.flow_no) when 'B' then -(select sum(sale_qnty) from t_rm_saleflow where flow_no=p.flow_no) end) as sale_qty, record_no 
 from t_rm_payflow p 
 where record_no is not null
 group by record_no,flow_no,sale_amount,sell_way
 ) t1
-group by record_no,sale_person) t on t.record_no = s.record_no
+group by record_no) t on t.record_no = s.record_no
 where 1=1 and p.flow_id = 1 {0} ";
 
-            // strWhere fills {0}, the WHERE filters, and strWhere2 fills {1}, the ON clause of the
-            // branch join.
+            // strWhere fills {0}, the WHERE filters including the branch rights, and strWhere2
+            // fills {1}, the ON clause of the branch join.
             StringBuilder strWhere = new StringBuilder();
             StringBuilder strWhere2 = new StringBuilder();
             string strGrantByBranch = GrantByBranch("b", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            strWhere2.Append(strGrantByBranch);
+            strWhere.Append(strGrantByBranch);
 
             // Each filter is appended only when its value is non-empty after trimming, and
             // GetParams must use the same test so every @name used has a value.

@@ -38,7 +38,7 @@ left join t_bd_travel_agency a on a.agency_no = s.agency_no
 left join t_bd_province_info prov on prov.province_no = a.province_no
 left join t_bd_branch_info b on b.branch_no = s.branch_no 
 left join t_rm_payflow p on p.record_no = s.record_no
-where s.agency_no <> '' {0} 
+where s.agency_no <> '' {0} {1} 
 group by s.branch_no,b.branch_name,prov.province_name,s.record_no,p.flow_no,p.sell_way
 ) t
 group by branch_no,branch_name,province_name,record_no,sale_person,person_num 
@@ -47,8 +47,8 @@ group by branch_no,branch_name,province_name ";
 
             StringBuilder whereStr = new StringBuilder();
             StringBuilder grantStr = new StringBuilder();
-            // The grant text lands in grantStr, but the template has no {1} slot, so string.Format
-            // drops it here.
+            // The grant text lands in grantStr, which string.Format places in the template's {1}
+            // slot.
             string branchWhereStr = this.GrantByBranch("b", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             grantStr.Append(branchWhereStr);
 

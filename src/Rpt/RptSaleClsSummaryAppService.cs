@@ -31,10 +31,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                     (case len(substring(c.item_clsno, 1, 6)) when 6 then substring(c.item_clsno, 1, 6) else '' end) as item_clsno,
                                     b.item_clsname,   
                                     sum(a.so_qty+pos_qty+pos_send_qty-pos_ret_qty) as sale_qty,   
-                                    sum(a.so_amt+pos_amt-pos_ret_amt) as sale_amt,   
+                                    sum(isnull(a.so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0)) as sale_amt,   
                                     sum(a.avg_cost_amt) as avg_cost_amt,   
                                     sum(a.avg_profit_amt) as avg_profit_amt,
-                                    (case sum(a.so_amt+pos_amt-pos_ret_amt) when 0 then 0 else (sum(a.avg_profit_amt)/sum(a.so_amt+pos_amt-pos_ret_amt)) end) as avg_rate  
+                                    (case sum(isnull(a.so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0)) when 0 then 0 else (sum(a.avg_profit_amt)/sum(isnull(a.so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0))) end) as avg_rate  
                                     FROM    
                                     t_bd_item_cls b right join t_bd_item_info c on b.item_clsno = c.item_clsno  inner join
 	                                t_da_jxc_daysum a on a.item_no=c.item_no
@@ -127,12 +127,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         if (val == "1")
                         {
                             //品牌最高至6位
-                            whereSb.AppendFormat(" AND (B.item_brand IN({0})) ", allAuthedItemClsOrBrand);
+                            whereSb.AppendFormat(" AND (C.item_brand IN({0})) ", allAuthedItemClsOrBrand);
                         }
                         else
                         {
                             //品牌最高至2或1位
-                            whereSb.AppendFormat(" AND (left(B.item_brand,2) IN({0}) OR  left(B.item_brand,1) IN({0})) ", allAuthedItemClsOrBrand);
+                            whereSb.AppendFormat(" AND (left(C.item_brand,2) IN({0}) OR  left(C.item_brand,1) IN({0})) ", allAuthedItemClsOrBrand);
                         }
                     }
                     else if (dataRightType == DataRightType.Cls)

@@ -34,11 +34,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			                a.branch_no, d.branch_name,
 			                c.item_clsno,
 			                c.item_clsname,
-			                sum(pos_amt - pos_ret_amt) as pos,
+			                sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0)) as pos,
 			                sum(pos_qty - pos_ret_qty + pos_send_qty)  as pos_qty,
 			                sum(so_amt) as so,
 			                sum(so_qty) as so_qty,
-			                sum(pos_amt - pos_ret_amt + so_amt) as totalall,
+			                sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0)) as totalall,
 			                sum(pos_qty - pos_ret_qty + so_qty ) as total_qty,
 			                sum(avg_profit_amt) as profit 
 		                FROM t_da_jxc_daysum a INNER JOIN t_bd_item_info b ON b.item_no = a.item_no
@@ -60,11 +60,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 	   		                a.branch_no, d.branch_name,
 	   		                c.item_clsno,
 	   		                c.item_clsname,
-	   		                sum(pos_amt - pos_ret_amt) as pos,
+	   		                sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0)) as pos,
 	   		                sum(pos_qty - pos_ret_qty + pos_send_qty)  as pos_qty,
 	   		                sum(so_amt) as so,
 	   		                sum(so_qty) as so_qty,
-	   		                sum(pos_amt - pos_ret_amt + so_amt) as totalall,
+	   		                sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0)) as totalall,
 	   		                sum(pos_qty - pos_ret_qty + so_qty ) as total_qty,
 	   		                sum(avg_profit_amt) as profit 
 			                FROM t_da_jxc_daysum a INNER JOIN t_bd_item_info b ON b.item_no = a.item_no
@@ -117,6 +117,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     innerBuilder.Append(" INNER JOIN t_bd_item_cls c ON c.item_clsno =LEFT(b.item_clsno,6) ");
                     groupBuilder.Append(" ,LEFT(b.item_clsno,6) ");
                 }
+            }
+
+            if (innerBuilder.Length == 0)
+            {
+                innerBuilder.Append(" INNER JOIN t_bd_item_cls c ON c.item_clsno = b.item_clsno ");
             }
 
             //商品类别

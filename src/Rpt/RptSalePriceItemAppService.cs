@@ -156,7 +156,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             spParams.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            spParams.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            spParams.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             spParams.Add(new SqlParameter("@sumFlag", DBNull.Value));
 
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
@@ -173,7 +173,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             string _sort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 _sort = sort;
             string str_sql = string.Format(@"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}",
                 spSql,

@@ -78,12 +78,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     ) a,
                     (
 	                    SELECT 
-		                    branch_no,oper_date,
+		                    LEFT(branch_no,4) branch_no,oper_date,
 		                    sum(avg_profit_amt) as avg_profit_amt 
 	                    FROM  t_da_jxc_daysum  
 	                    WHERE branch_no like @branch_no 
 	                        AND (oper_date between @beginDate and @endDate ) 
-	                    GROUP BY branch_no,oper_date
+	                    GROUP BY LEFT(branch_no,4),oper_date
                     )b
 
                     WHERE 1=1  
@@ -146,12 +146,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     ) a,
                     (
 	                    SELECT 
-		                    branch_no,oper_date,
+		                    LEFT(branch_no,4) branch_no,oper_date,
 		                    sum(avg_profit_amt) as avg_profit_amt 
 	                    FROM  t_da_jxc_daysum  
 	                    WHERE branch_no like @branch_no 
 	                        AND (oper_date between @beginDate and @endDate ) 
-	                    GROUP BY branch_no,oper_date
+	                    GROUP BY LEFT(branch_no,4),oper_date
                     )b
 
                     WHERE 1=1  
@@ -263,16 +263,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             //时间
             DateTime bd = new System.DateTime(1900, 1, 1, 0, 0, 0);
             DateTime ed = new System.DateTime(9999, 1, 1, 0, 0, 0);
-            // A missing or blank value keeps the wide default, so an empty range means all dates;
-            // note that ToObject<string>() returning null here would throw on Trim.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            // A missing, null or blank value keeps the wide default, so an empty range means all dates.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var beginDateV = conditions["beginDate"].ToObject<DateTime?>();
                 if (beginDateV != null)
                     bd = beginDateV.Value;
             }
             pars.Add(new SqlParameter("@beginDate", bd));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var endDateV = conditions["endDate"].ToObject<DateTime?>();
                 if (endDateV != null)
@@ -295,7 +294,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             pars.Add(new SqlParameter("@endDate", ed));
             //门店
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // A trailing % makes LIKE match the branch and every sub-branch, e.g. "0012"
                 // matches "001201".

@@ -190,7 +190,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             t_sys_grid_column_setting rate = new t_sys_grid_column_setting
             { flag = "RptSaleSummaryBrand", field = "sale_rate", title = "销售占比", width = 86, align = "right", halign = "center", formatter = "formatSaleRate", editor = "", sortable = "0", hidden = "1", checkbox = "", isPrint = "0", styler = "", orderIndex = 81, operId = "" };
             List<t_sys_grid_column_setting> listCols1 = cols.FindAll(c => c.field == "sale_rate");
-            if (null == listCols1)
+            if (listCols1.Count() == 0)
                 cols.Add(rate);
         }
 
@@ -202,7 +202,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             t_sys_grid_column_setting refPrice = new t_sys_grid_column_setting
             { flag = "RptSaleSummaryItem", field = "sale_price", title = "参考零售价", width = 86, align = "left", halign = "center", formatter = "price", editor = "", sortable = "0", hidden = "1", checkbox = "", isPrint = "0", styler = "", orderIndex = 4, operId = "" };
             List<t_sys_grid_column_setting> listCols1 = cols.FindAll(c => c.field == "sale_price");
-            if (null == listCols1)
+            if (listCols1.Count() == 0)
                 cols.Add(refPrice);
         }
 
@@ -212,7 +212,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             t_sys_grid_column_setting rate = new t_sys_grid_column_setting
             { flag = "RptSaleSummaryBigClass", field = "sale_rate", title = "销售占比", width = 86, align = "right", halign = "center", formatter = "formatSaleRate", editor = "", sortable = "0", hidden = "1", checkbox = "", isPrint = "0", styler = "", orderIndex = 81, operId = "" };
             List<t_sys_grid_column_setting> listCols1 = cols.FindAll(c => c.field == "sale_rate");
-            if (null == listCols1)
+            if (listCols1.Count() == 0)
                 cols.Add(rate);
         }
 
@@ -222,7 +222,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             t_sys_grid_column_setting rate = new t_sys_grid_column_setting
             { flag = "RptSaleSummaryBranchBigClass", field = "sale_rate", title = "销售占比", width = 86, align = "right", halign = "center", formatter = "formatSaleRate", editor = "", sortable = "0", hidden = "1", checkbox = "", isPrint = "0", styler = "", orderIndex = 81, operId = "" };
             List<t_sys_grid_column_setting> listCols1 = cols.FindAll(c => c.field == "sale_rate");
-            if (null == listCols1)
+            if (listCols1.Count() == 0)
                 cols.Add(rate);
         }
 
@@ -232,7 +232,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // The net profit column sits at orderIndex 11, the same position as not_tax_amt.
             t_sys_grid_column_setting profitAmt = new t_sys_grid_column_setting { flag = "RptSaleSummaryBranch", field = "profitamt", title = "净利", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 11, operId = "" };
             List<t_sys_grid_column_setting> listCols1 = cols.FindAll(c => c.field == "profitamt");
-            if (null == listCols1)
+            if (listCols1.Count() == 0)
                 cols.Add(profitAmt);
         }
 
@@ -265,13 +265,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             t_sys_grid_column_setting pdtPamt = new t_sys_grid_column_setting { flag = "RptSaleSummarySup", field = "pi_amt", title = "采购金额", width = 79, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = 21 ,operId = ""};
 
             List<t_sys_grid_column_setting> listCols1 = cols.FindAll(c => c.field == "price");
-            if (null == listCols1)
+            if (listCols1.Count() == 0)
                 cols.Add(supPrice);
             List<t_sys_grid_column_setting> listCols2 = cols.FindAll(c => c.field == "sale_price");
-            if (null == listCols2)
+            if (listCols2.Count() == 0)
                 cols.Add(supSalePrice);
             List<t_sys_grid_column_setting> listCols3 = cols.FindAll(c => c.field == "pi_amt");
-            if (null == listCols3)
+            if (listCols3.Count() == 0)
                 cols.Add(pdtPamt);
         }
     }

@@ -172,8 +172,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         protected override string GetSumSqlString()
         {
-            // These are grand totals over the grouped rows. pos_profit_per is summed as well, so
-            // the total row shows the sum of the per-group ratios, not a ratio of totals.
+            // These are grand totals over the grouped rows. pos_profit_per is taken as total
+            // profit over total amount, not as a sum of the per-group ratios.
             return @"sum(pos_qty) as pos_qty,
 		                            sum(pos_amt) as pos_amt,
 		                            sum(pos_cost) as pos_cost,
@@ -184,7 +184,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 		                            sum(ret_amt) as ret_amt,
 		                            sum(send_qty) as send_qty,
 		                            sum(send_amt) as send_amt,
-                                    sum(pos_profit_per) as pos_profit_per
+                                    pos_profit_per = case isnull(sum(pos_amt),0) when 0 then 0 else sum(pos_profit) / sum(pos_amt) end
                                  -- ,SUM(not_tax_amt) AS not_tax_amt,
                                  --   SUM(not_tax_cost_amt) AS not_tax_cost_amt
                                     ";

@@ -58,10 +58,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sqlString.Append(@" sum(prof_25) as prof_25, sum(prof_26) as prof_26, sum(prof_27) as prof_27, sum(prof_28) as prof_28, sum(prof_29) as prof_29, sum(prof_30) as prof_30, sum(prof_31) as prof_31 ");
 
             // #branch must already exist in the same session; it is the temp table created by the
-            // statement from GetBranchSqlString. Because this is a left join, a sales row whose
-            // branch is not in #branch is still kept, with null name columns, unless the where
-            // clause removes it.
-            sqlString.Append(@"  FROM RptSalesDayAnalysis a left join  #branch d on a.branch_no=d.branch_no left join t_bd_item_info c on a.item_no = c.item_no ");
+            // statement from GetBranchSqlString. Because this is an inner join, a sales row whose
+            // branch is not in #branch is dropped.
+            sqlString.Append(@"  FROM RptSalesDayAnalysis a inner join  #branch d on a.branch_no=d.branch_no left join t_bd_item_info c on a.item_no = c.item_no ");
 
             sqlString.Append(@"  {0} ");
 

@@ -62,9 +62,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             if (conditions.ContainsKey("endDate") &&
                 !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                // The end date is passed as given with no end-of-day time, so a date-only value
-                // stops at midnight at the start of that day.
-                dynWhere.Append(" AND a.oper_date <= @endDate ");
+                // The end date is passed as given; a date-only value takes in the whole of that day.
+                dynWhere.Append(" AND (a.oper_date <= @endDate OR (@endDate = CAST(@endDate AS date) AND a.oper_date < DATEADD(day, 1, @endDate))) ");
 
             }
             //门店编号 branch_no

@@ -47,14 +47,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                   (SELECT code_name FROM t_bd_base_code WHERE type_no='SW' AND code_id=D.sale_way) AS sale_wayname,
                   (SUM(ISNULL(A.so_qty,0) + ISNULL(pos_qty,0) - ISNULL(pos_ret_qty,0) + ISNULL(pos_send_qty,0)))  AS sale_qty,
                   (SUM(ISNULL(A.so_qty,0) + ISNULL(pos_qty,0) - ISNULL(pos_ret_qty,0) + ISNULL(pos_send_qty,0)) / (DATEDIFF(Day,@beginDate,@endDate)+1)) AS sale_qty_daily,
-                  ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt ),0)  AS sale_amt,
+                  ISNULL(SUM(ISNULL(A.so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0) ),0)  AS sale_amt,
                   ---ISNULL(avg_cost_amt, 0) AS avg_cost_amt ,  
                   --ISNULL(SUM(( A.so_amt + pos_amt - pos_ret_amt ) -ISNULL(A.cost_price, 0) *( ISNULL(A.so_qty, 0) + ISNULL(pos_qty, 0)- ISNULL(pos_ret_qty, 0) + ISNULL(pos_send_qty, 0))), 0) AS avg_profitamt ,
                   --ISNULL(SUM(A.avg_profit_amt),0) AS avg_profitamt,
                   --ISNULL(SUM(A.avg_rate),0) AS avg_rate,
                   --case when ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE ISNULL(SUM(A.avg_profit_amt),0) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end AS avg_rate                            
                   (SUM(ISNULL(A.avg_profit_amt,0))+SUM(ISNULL(A.kb_amt2,0))) AS avg_profitamt,
-                  case when ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE (SUM(ISNULL(A.avg_profit_amt,0))+SUM(ISNULL(A.kb_amt2,0))) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end AS avg_rate
+                  case when ISNULL(SUM(ISNULL(A.so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0) ),0)=0 then 0 ELSE (SUM(ISNULL(A.avg_profit_amt,0))+SUM(ISNULL(A.kb_amt2,0))) / ISNULL(SUM(ISNULL(A.so_amt,0)+ ISNULL(pos_amt,0)- ISNULL(pos_ret_amt,0)),0) end AS avg_rate
                              ,kb_sale_amt=SUM(ISNULL(A.kb_amt2,0))
                         FROM t_da_jxc_daysum A 
 	                    left join t_bd_item_info  B ON   A.item_no = B.item_no
@@ -91,18 +91,18 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                   (SELECT code_name FROM t_bd_base_code WHERE type_no='SW' AND code_id=D.sale_way) AS sale_wayname,
                   (SUM(ISNULL(A.so_qty,0) + ISNULL(pos_qty,0) - ISNULL(pos_ret_qty,0) + ISNULL(pos_send_qty,0)))  AS sale_qty,
                   (SUM(ISNULL(A.so_qty,0) + ISNULL(pos_qty,0) - ISNULL(pos_ret_qty,0) + ISNULL(pos_send_qty,0)) / (DATEDIFF(Day,@beginDate,@endDate)+1)) AS sale_qty_daily,
-                  ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt ),0)  AS sale_amt,
+                  ISNULL(SUM(ISNULL(A.so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0) ),0)  AS sale_amt,
                   ---ISNULL(avg_cost_amt, 0) AS avg_cost_amt , 
                   --ISNULL(SUM(( A.so_amt + pos_amt - pos_ret_amt ) -ISNULL(A.cost_price, 0) *( ISNULL(A.so_qty, 0) + ISNULL(pos_qty, 0)- ISNULL(pos_ret_qty, 0) + ISNULL(pos_send_qty, 0))), 0) AS avg_profitamt ,
                   --ISNULL(SUM(A.avg_profit_amt),0) AS avg_profitamt,
                   --ISNULL(SUM(A.avg_rate),0) AS avg_rate,
                   --case when ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE ISNULL(SUM(A.avg_profit_amt),0) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end AS avg_rate                            
                   (SUM(ISNULL(A.avg_profit_amt,0))+SUM(ISNULL(A.kb_amt2,0))) AS avg_profitamt,
-                  case when ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE (SUM(ISNULL(A.avg_profit_amt,0))+SUM(ISNULL(A.kb_amt2,0))) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end AS avg_rate
+                  case when ISNULL(SUM(ISNULL(A.so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0) ),0)=0 then 0 ELSE (SUM(ISNULL(A.avg_profit_amt,0))+SUM(ISNULL(A.kb_amt2,0))) / ISNULL(SUM(ISNULL(A.so_amt,0)+ ISNULL(pos_amt,0)- ISNULL(pos_ret_amt,0)),0) end AS avg_rate
                              ,kb_sale_amt=SUM(ISNULL(A.kb_amt2,0))
                         FROM t_da_jxc_daysum A 
 	                    left join t_bd_item_info  B ON   A.item_no = B.item_no
-                        join t_pc_branch_price P ON   B.item_no = P.item_no
+                        join t_pc_branch_price P ON   B.item_no = P.item_no AND P.branch_no = left(A.branch_no,4)
                         join t_bd_supcust_info  D ON  P.supcust_no = D.supcust_no  AND D.supcust_flag='S'
                        left join t_bd_item_brand E   ON   B.item_brand = E.item_brand
                        left join t_bd_item_cls F     ON   B.item_clsno = F.item_clsno
@@ -254,10 +254,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 // branch-price query are merged and regrouped. avg_rate is recomputed from the
                 // summed profit and amount, not by adding rates. Example: profit 20 on 100 and
                 // profit 30 on 200 give 50/300 ≈ 0.167.
-                sqlStr = string.Format(@"SELECT supcust_no,sup_name,item_no,item_name,item_subno,item_size,price,sale_price, brand_name,item_clsname,branch_name,branch_no,sale_way,sale_wayname,SUM(sale_qty) AS sale_qty,SUM(sale_amt)AS sale_amt,
+                sqlStr = string.Format(@"SELECT supcust_no,sup_name,item_no,item_name,item_subno,unit_no,item_size,price,sale_price, brand_name,item_clsname,branch_name,branch_no,sale_way,sale_wayname,SUM(sale_qty) AS sale_qty,SUM(sale_amt)AS sale_amt,
                                     stock_qty,stock_price AS stock_price,SUM(sale_qty_daily) AS sale_qty_daily,
                                     SUM(avg_profitamt) AS avg_profitamt,case when SUM(sale_amt)=0 then 0 else SUM(avg_profitamt)/SUM(sale_amt) end AS avg_rate,SUM(kb_sale_amt) AS kb_sale_amt
-                                    FROM({0} union {1})tb group by supcust_no,sup_name,item_no,item_name,item_subno,item_size,price,sale_price, brand_name,item_clsname,branch_name,branch_no,sale_way,sale_wayname,stock_qty,stock_price", sqlStr, foreignSql);
+                                    FROM({0} union {1})tb group by supcust_no,sup_name,item_no,item_name,item_subno,unit_no,item_size,price,sale_price, brand_name,item_clsname,branch_name,branch_no,sale_way,sale_wayname,stock_qty,stock_price", sqlStr, foreignSql);
             }
             return sqlStr;
         }

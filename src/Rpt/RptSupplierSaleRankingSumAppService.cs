@@ -31,13 +31,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // with all sale columns zero are skipped.
             sqlString.Append(@"SELECT D.supcust_no,D.sup_name,D.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=D.sale_way) AS sale_wayname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as sale_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as sale_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as sale_amt,
                              ISNULL(SUM(avg_cost_amt), 0) AS avg_cost_amt ,  
                               --ISNULL(SUM(( A.so_amt + pos_amt - pos_ret_amt ) -ISNULL(A.cost_price, 0) *( ISNULL(A.so_qty, 0) + ISNULL(pos_qty, 0)- ISNULL(pos_ret_qty, 0) + ISNULL(pos_send_qty, 0))), 0) AS avg_profitamt ,
                              --isnull(sum(A.avg_profit_amt),0) as avg_profitamt,
                              --case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end as avg_rate                            
                              (sum(isnull(A.avg_profit_amt,0))+sum(isnull(A.kb_amt2,0))) as avg_profitamt,
-                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE (sum(isnull(A.avg_profit_amt,0))+sum(isnull(A.kb_amt2,0))) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end as avg_rate
+                             case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)=0 then 0 ELSE (sum(isnull(A.avg_profit_amt,0))+sum(isnull(A.kb_amt2,0))) / ISNULL(SUM(isnull(A.so_amt,0)+ isnull(pos_amt,0)- isnull(pos_ret_amt,0)),0) end as avg_rate
                              ,kb_sale_amt=sum(isnull(A.kb_amt2,0))
                         FROM t_da_jxc_daysum A 
 	                    left join t_bd_item_info  B on   A.item_no = B.item_no
@@ -52,16 +52,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var sqlStringOthers = new StringBuilder();
             sqlStringOthers.Append(@" SELECT D.supcust_no,D.sup_name,D.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=D.sale_way) AS sale_wayname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as sale_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as sale_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as sale_amt,
                              ISNULL(SUM(avg_cost_amt), 0) AS avg_cost_amt ,  
                             --isnull(sum(A.avg_profit_amt),0) as avg_profitamt,
                             --case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end as avg_rate                            
                            (sum(isnull(A.avg_profit_amt,0))+sum(isnull(A.kb_amt2,0))) as avg_profitamt,
-                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE (sum(isnull(A.avg_profit_amt,0))+sum(isnull(A.kb_amt2,0))) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end as avg_rate
+                             case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)=0 then 0 ELSE (sum(isnull(A.avg_profit_amt,0))+sum(isnull(A.kb_amt2,0))) / ISNULL(SUM(isnull(A.so_amt,0)+ isnull(pos_amt,0)- isnull(pos_ret_amt,0)),0) end as avg_rate
                              ,kb_sale_amt=sum(isnull(A.kb_amt2,0))
                         FROM t_da_jxc_daysum A 
 	                    left join t_bd_item_info  B on   A.item_no = B.item_no 
-	                    join t_pc_branch_price P on b.item_no=p.item_no
+	                    join t_pc_branch_price P on b.item_no=p.item_no and p.branch_no = left(A.branch_no,4)
                        inner join t_bd_supcust_info  D on   p.supcust_no = D.supcust_no  and D.supcust_flag='S'
                         left join t_bd_branch_info C on left(A.branch_no,4) = C.branch_no 
                         WHERE (CONVERT(varchar(10),A.oper_date,20) between  @beginDate and @endDate)  {0} and

@@ -54,6 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 sortStr = "avg_profitamt desc ";
             }
 
+            if (!string.IsNullOrEmpty(sort) && !sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sort = string.Empty;
             if (!string.IsNullOrEmpty(sort)) sortStr = sort;
             string safeSql = string.Format("WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5}", sqlString, sortStr, (!string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : ""), !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "", beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "", endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
 
@@ -81,12 +82,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			                 B.sup_name,
                              B.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=B.sale_way) AS sale_wayname,
                              isnull(sum(A.so_qty + pos_qty - pos_ret_qty + pos_send_qty),0.00) as sale_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00) as sale_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) as sale_amt,
                              --isnull(sum(A.avg_profit_amt),0.00) as avg_profitamt,
                               (isnull(sum(A.avg_profit_amt),0.00)+isnull(sum(isnull(A.kb_amt2,0)),0)) as avg_profitamt,
                             --ISNULL(SUM(( A.so_amt + pos_amt - pos_ret_amt ) - ( ISNULL(A.so_qty, 0) + ISNULL(pos_qty, 0)- ISNULL(pos_ret_qty, 0) + ISNULL(pos_send_qty, 0) )*ISNULL(A.cost_price, 0)), 0) AS avg_profitamt ,
                              --case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0.00)/ ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt),0.00) end as avg_rate,
-                              case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00)=0 then 0 ELSE (isnull(sum(A.avg_profit_amt),0.00)+isnull(sum(isnull(A.kb_amt2,0)),0))/ ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt),0.00) end as avg_rate
+                              case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00)=0 then 0 ELSE (isnull(sum(A.avg_profit_amt),0.00)+isnull(sum(isnull(A.kb_amt2,0)),0))/ ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) end as avg_rate
                              ,kb_sale_amt=sum(isnull(A.kb_amt2,0))  
                         FROM  t_da_jxc_daysum A
                               left join t_bd_item_info  C on   A.item_no = C.item_no
@@ -99,14 +100,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			                 B.sup_name,
                              B.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=B.sale_way) AS sale_wayname,
                              isnull(sum(A.so_qty + pos_qty - pos_ret_qty + pos_send_qty),0.00) as sale_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00) as sale_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) as sale_amt,
                              --isnull(sum(A.avg_profit_amt),0.00) as avg_profitamt,
                              (isnull(sum(A.avg_profit_amt),0.00)+isnull(sum(isnull(A.kb_amt2,0)),0)) as avg_profitamt,
-                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00)=0 then 0 ELSE (isnull(sum(A.avg_profit_amt),0.00)+isnull(sum(isnull(A.kb_amt2,0)),0))/ ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt),0.00) end as avg_rate 
+                             case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00)=0 then 0 ELSE (isnull(sum(A.avg_profit_amt),0.00)+isnull(sum(isnull(A.kb_amt2,0)),0))/ ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) end as avg_rate 
                              ,kb_sale_amt=sum(isnull(A.kb_amt2,0))   
                         FROM  t_da_jxc_daysum A
                               left join t_bd_item_info  C on   A.item_no = C.item_no
-                              join t_pc_branch_price P on c.item_no=p.item_no
+                              join t_pc_branch_price P on c.item_no=p.item_no and p.branch_no = left(A.branch_no,4)
                               join t_bd_supcust_info B on p.supcust_no= B.supcust_no and B.supcust_flag='S'
                               left join t_bd_branch_info D on left(A.branch_no,4) =D.branch_no
                         WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate )  {0} and 

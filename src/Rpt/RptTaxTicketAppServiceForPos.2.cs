@@ -27,6 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
             try
             {
+                var entities = new List<t_rm_tax_ticket>();
                 foreach (RptTaxTicketMasterDTO dto in dtos)
                 {
                     var entity = ConvertToEntity(dto);
@@ -79,7 +80,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     // The DTO's oper_date is overwritten with server time, and the date filters in
                     // FindBy and CountBy match on this value.
                     entity.oper_date = DateTime.Now;
-                    Repository.Add(entity);
+                    entities.Add(entity);
+                }
+                foreach (var item in entities)
+                {
+                    Repository.Add(item);
                 }
                 // Save runs once, only after every DTO has passed its checks, so a failing DTO
                 // returns before anything in this call is saved. An empty list skips the loop,
@@ -213,6 +218,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                             else
                                 tickets = tickets.Where(p => p.destroy == destroy);
                         }
+                    }
+                    if (dic.ContainsKey("key"))
+                    {
+                        var key = dic["key"].ToString();
+                        if (!string.IsNullOrWhiteSpace(key))
+                            tickets = tickets.Where(p => p.sale_flow_no.Contains(key) || p.ticket_code.Contains(key) || p.ticket_no.Contains(key));
                     }
                 }
                 return tickets.Count();

@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             tmpBuilder0.Append(@" group by item_no,left(branch_no,4),branch_name  ");
 
-            tmpBuilder0.Append(@" union ");
+            tmpBuilder0.Append(@" union all ");
             tmpBuilder0.Append(@"SELECT A.item_no,left(A.branch_no,4) as branch_no,branch_name,");
             tmpBuilder0.Append(@" isnull(sum(sale_amt),0) as sale_amt,isnull(sum(source_amt),0) as source_amt,isnull(sum(sale_qnty),0) as sale_qnty ");
             // Wholesale quantity is real_qty plus send_qty, with a null send_qty counted as zero.

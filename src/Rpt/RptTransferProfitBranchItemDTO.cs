@@ -110,9 +110,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             subSql.AppendFormat(" and ((('{0}' = '1' and (A.source_amt-A.sale_amt)<> 0) or '{0}'='0'))", disfilter);
             subSql.Append(" group by item_no,left(branch_no,4),branch_name  ");
 
-            // UNION, not UNION ALL: a sales row and a sheet row with identical item, branch, name
-            // and totals collapse into one.
-            subSql.Append(" union ");
+            // UNION ALL: a sales row and a sheet row with identical item, branch, name
+            // and totals are both kept.
+            subSql.Append(" union all ");
             subSql.Append("SELECT A.item_no,left(A.branch_no,4) as branch_no,branch_name,");
             subSql.Append(" isnull(sum(sale_amt),0) as sale_amt,isnull(sum(source_amt),0) as source_amt,isnull(sum(sale_qnty),0) as sale_qnty ");
 

@@ -77,9 +77,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sbInStockWhere.AppendFormat(" and ((('{0}' = '1' and (A.source_amt-A.sale_amt)<> 0) or '{0}'='0'))", disFilter);
             sbInStockWhere.Append(" group by item_no,left(branch_no,4),branch_name  ");
 
-             // UNION drops identical rows, so a till row and a sheet row with equal item, branch,
-             // name and totals appear once.
-             sbInStockWhere.Append(" union ");
+             // UNION ALL keeps identical rows, so a till row and a sheet row with equal item, branch,
+             // name and totals both appear.
+             sbInStockWhere.Append(" union all ");
              sbInStockWhere.Append("SELECT A.item_no,left(A.branch_no,4) as branch_no,branch_name,");
              sbInStockWhere.Append(" isnull(sum(sale_amt),0) as sale_amt,isnull(sum(source_amt),0) as source_amt,isnull(sum(sale_qnty),0) as sale_qnty ");
              sbInStockWhere.Append(" from (");

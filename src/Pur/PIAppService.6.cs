@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
                             // Otherwise a grant matches the brand's first two or first character,
                             // e.g. brand "0312" matches "03" or "0".
-                            if (Array.IndexOf(grants, oneItem.item_brand.Substring(0, Math.Min(2, oneItem.item_brand.Length))) != -1 || Array.IndexOf(grants, oneItem.item_brand.Substring(0, 1)) != -1)
+                            if (!string.IsNullOrEmpty(oneItem.item_brand) && (Array.IndexOf(grants, oneItem.item_brand.Substring(0, Math.Min(2, oneItem.item_brand.Length))) != -1 || Array.IndexOf(grants, oneItem.item_brand.Substring(0, 1)) != -1))
                             {
                                 return oneItem.main_supcust;
                             }

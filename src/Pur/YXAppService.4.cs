@@ -60,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     return "";
                 }
                 if (item == null) return "";
-                if (Array.IndexOf(drBrandArr, item.item_brand.Substring(0, Math.Min(2, item.item_brand.Length))) != -1 || Array.IndexOf(drBrandArr, item.item_brand.Substring(0, 1)) != -1)
+                if (!string.IsNullOrEmpty(item.item_brand) && (Array.IndexOf(drBrandArr, item.item_brand.Substring(0, Math.Min(2, item.item_brand.Length))) != -1 || Array.IndexOf(drBrandArr, item.item_brand.Substring(0, 1)) != -1))
                 {
                     return item.main_supcust;
                 }

@@ -115,7 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             else
             {
                 //大单位数量
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             //小计
             d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);

@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
             // Runs after the mapping loop so it uses the imported quantity. With no real_qty
             // mapping, the current real_qty is kept.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1); ;
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value); ;
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             // Example: sub_amt 113 with tax 0.13 gives 113 * 0.13 / 1.13 = 13, so the tax is taken
             // out of a tax-inclusive amount, not added on top.

@@ -424,8 +424,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                             }
                         }
                         // Example: real_qty 24 with spec 12 gives large_qty 2. A null spec counts
-                        // as 1, but a spec of 0 throws DivideByZeroException.
-                        detailDTO.large_qty = (detailDTO.real_qty ?? 0) / (detailDTO.spec ?? 1);
+                        // as 1, and so does a spec of 0.
+                        detailDTO.large_qty = (detailDTO.real_qty ?? 0) / ((detailDTO.spec ?? 0) == 0 ? 1 : detailDTO.spec.Value);
                         detailDTO.sub_amt = (detailDTO.price ?? 0) * (detailDTO.real_qty ?? 0);
                         // sub_amt is treated as tax-inclusive: sub_amt 113 at tax 0.13 gives
                         // tax_amt 113 × 0.13 / 1.13 = 13.

@@ -1298,8 +1298,8 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
         {
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // large_qty is quantity divided by spec, with a null spec treated as 1, e.g. 24 units
-            // at spec 12 gives 2; a spec of 0 throws.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            // at spec 12 gives 2; a spec of 0 is treated as 1 too.
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
 
         /// <summary>
@@ -1309,7 +1309,7 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
         protected void RefreshItemDTO(DCItemDTO d)
         {
             d.sale_total =d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            d.large_qty =d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty =d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
 
         /// <summary>
@@ -1319,7 +1319,7 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
         protected void RefreshImportDetailDTO(DCDetailDTO d)
         {
             d.sale_total =d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
         #endregion
 

@@ -663,7 +663,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             strStock.AppendLine("memo = ''");
             strStock.AppendLine("from t_bd_item_info i");
             strStock.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            strStock.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            strStock.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             // Branch prices are keyed by the first four characters of stockNo, the same prefix
             // rule as the stock totals.
             strStock.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");

@@ -111,8 +111,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         public override List<LliaoBackDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
         {
-            // pageIndex must be at least 0 and pageSize greater than 0 when given. The pager is
-            // then ignored: all rows are sorted, and total equals the number of rows returned.
+            // pageIndex must be at least 0 and pageSize greater than 0 when given. All rows are
+            // sorted, total counts them all, and then the page (from 1) is taken.
             if (string.IsNullOrEmpty(sheetNo))
                 throw new ArgumentNullException("sheetNo");
             if (pageIndex.HasValue && pageIndex.Value < 0)
@@ -129,6 +129,10 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
             details = OrderByDetailDTOList(details)(sort)(asc);
             total = details.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                details = details.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
             return details;
         }
         
@@ -335,8 +339,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // The stockQty CTE sums stock across every branch that shares the first four
             // characters of @stockNo, so sub-branches are rolled up under their parent code. Its
             // branch_no column holds that four-character prefix, and the main select joins it with
-            // ss.branch_no = @branchNo. Both parameters get the same stockNo value further down,
-            // so the join only finds rows when stockNo is itself four characters long.
+            // ss.branch_no = LEFT(@branchNo,4). Both parameters get the same stockNo value further down.
             query.AppendLine(";with stockQty as (");//创建临时表
             query.AppendLine("select branch_no=LEFT(s.branch_no,4),s.item_no,stock_qty=SUM(ISNULL(s.stock_qty,0)),avg_cost=avg(avg_cost) from t_im_branch_stock s ");
             query.AppendLine("where LEFT(s.branch_no,4) = LEFT(@stockNo,4)");//注意这里将branch_no截取4位去找
@@ -475,7 +478,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
             query.AppendLine("from t_bd_item_info i");
             query.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            query.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            query.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             // Branch prices are keyed by the four-character prefix of @stockNo, the same roll-up
             // rule the stockQty CTE uses.
             query.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");

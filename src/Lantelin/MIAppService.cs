@@ -495,10 +495,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             sql.AppendLine("memo = ''");
             sql.AppendLine("from t_bd_item_info i");
             sql.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            // ss.branch_no holds the 4-character prefix from the stockQty CTE, while @branchNo is
-            // bound to the full stockNo. Stock columns are filled only where these two values are
-            // equal.
-            sql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            // ss.branch_no holds the 4-character prefix from the stockQty CTE, so it is matched
+            // with the same prefix of @branchNo, which is bound to the full stockNo.
+            sql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             // Branch prices are looked up by the 4-character prefix of the stock branch. When no
             // branch price row exists, the ISNULL fallbacks below use the item's own prices.
             sql.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");

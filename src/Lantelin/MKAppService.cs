@@ -268,7 +268,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
             if (string.IsNullOrEmpty(sheetNo))
                 throw new ArgumentNullException("sheetNo");
-            // Page arguments are checked but not used to page; every detail is returned.
             if (pageIndex.HasValue && pageIndex.Value < 0)
                 throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
             if (pageSize.HasValue && pageSize.Value <= 0)
@@ -281,10 +280,14 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 ret.AddRange(details);
             }
             // The helper picks the sort by column name and direction; total counts all details,
-            // since no paging is applied here.
+            // before the page (from 1) is taken.
             Func<string, Func<bool, List<MKDetailDTO>>> sortFidle = this.OrderByDetailDTOList(ret);
             ret = sortFidle(sort)(asc);
             total = ret.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                ret = ret.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
             return ret;
         }
 
@@ -661,9 +664,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             sbSql.AppendLine("memo = ''");
             sbSql.AppendLine("from t_bd_item_info i");
             sbSql.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            // stockQty groups by the first four characters of branch_no, so this join only matches
-            // when @branchNo is itself a four-character code; a longer code leaves my_stock at 0.
-            sbSql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            // stockQty groups by the first four characters of branch_no, so this join matches on
+            // the first four characters of @branchNo.
+            sbSql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             sbSql.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");
             if (IsRequirePlace)
             {

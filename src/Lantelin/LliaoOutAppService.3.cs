@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 int i = Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", sps);
                 // The procedure may change the master row, so its fresh time_stamp is copied back
                 // to keep later saves of this master in step with the stored row.
-                var masterupdate = Repository.t_ms_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var masterupdate = Repository.t_ms_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (masterupdate != null)
                 {
                     master.time_stamp = masterupdate.time_stamp;

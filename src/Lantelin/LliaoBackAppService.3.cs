@@ -45,7 +45,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 queryParams);
                 // After the procedure has run, the stored time_stamp is copied back into master so
                 // later saves carry the row's current stamp.
-                var mst = Repository.t_ms_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var mst = Repository.t_ms_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (mst != null)
                 {
                     master.time_stamp = mst.time_stamp;

@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // The procedure can rewrite this sheet's master row, so the stored time_stamp is
                 // copied back. Later saves of this master then compare against the current stamp
                 // instead of the one loaded before the call.
-                var m = Repository.t_ms_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var m = Repository.t_ms_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (m != null)
                 {
                     master.time_stamp = m.time_stamp;

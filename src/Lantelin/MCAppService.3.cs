@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                    // sheet itself has been saved.
                    int result = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", parameters);
                     //保持正确的出入库商品，转换捆绑商品时间戳不变
-                    var sheet = this.Repository.t_ms_sheet_master.FirstOrDefault(e=>e.sheet_no== master.sheet_no);
+                    var sheet = this.Repository.t_ms_sheet_master.AsNoTracking().FirstOrDefault(e=>e.sheet_no== master.sheet_no);
                     if(sheet!=null)
                     {
                         master.time_stamp = sheet.time_stamp;

@@ -101,9 +101,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     Expression<Func<Entity.t_ms_sheet_master, bool>> where = m => m.trans_no == sheetType;
                     var sheets = new List<Expression<Func<Entity.t_ms_sheet_master, bool>>>();
                     sheets.Add(where);
-                    // query must not be null, since Trim is called on it. A blank or
-                    // whitespace-only query adds no sheet-number filter.
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    // A null, blank or whitespace-only query adds no sheet-number filter.
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         where = m => m.sheet_no.Contains(query.Trim());
                         sheets.Add(where);
@@ -125,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     Expression<Func<Entity.t_pm_sheet_master, bool>> where2 = m => m.trans_no == sheetType;
                     var sheets2 = new List<Expression<Func<Entity.t_pm_sheet_master, bool>>>();
                     sheets2.Add(where2);
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         where2 = m => m.sheet_no.Contains(query.Trim());
                         sheets2.Add(where2);

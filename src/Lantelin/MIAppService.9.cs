@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         // trans_no must equal the sheet type itself, so one table's masters are
                         // kept to that type.
                         condition.Add(m => m.trans_no == sheetType);
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                         {
                             condition.Add(m => m.sheet_no.Contains(query.Trim()));
                         }
@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     {
                         var condition = new List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, bool>>>();
                         condition.Add(m => m.trans_no == sheetType);
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                         {
                             condition.Add(m => m.sheet_no.Contains(query.Trim()));
                         }

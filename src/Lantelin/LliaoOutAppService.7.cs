@@ -99,8 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         /// <returns></returns>
         public override List<object> QuerySheetNoList(string sheetType,  string tradeType, string query, int? pageIndex, int? pageSize, out int total)
         {
-            // query must not be null, because Trim is called on it directly. A blank query adds no
-            // number filter.
+            // A null or blank query adds no number filter.
             List<object> results = new List<object>();
             switch (sheetType)
             {
@@ -108,7 +107,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     List<Expression<Func<t_ms_sheet_master, bool>>> conditions = new List<Expression<Func<t_ms_sheet_master, bool>>>();
                     // Only masters whose trans_no equals the requested sheet type are listed.
                     conditions.Add(m => m.trans_no == sheetType);
-                    if (!String.IsNullOrEmpty(query.Trim()))
+                    if (!String.IsNullOrWhiteSpace(query))
                     {
                         conditions.Add(m => m.sheet_no.Contains(query.Trim()));
                     }
@@ -123,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 case BussinessSheetType.PI:
                     List<Expression<Func<t_pm_sheet_master, bool>>> pmconditions = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     pmconditions.Add(m => m.trans_no == sheetType);
-                    if (!String.IsNullOrEmpty(query.Trim()))
+                    if (!String.IsNullOrWhiteSpace(query))
                     {
                         pmconditions.Add(m => m.sheet_no.Contains(query.Trim()));
                     }

@@ -111,9 +111,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                         List<Expression<Func<t_ms_sheet_master, bool>>> funcWheres = new List<Expression<Func<t_ms_sheet_master, bool>>>();
                         // The sheet type code doubles as the transaction code stored in trans_no.
                         funcWheres.Add(m => m.trans_no == sheetType);
-                        // A blank or whitespace-only search adds no filter. The query itself must
-                        // be non-null because Trim is called on it.
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        // A null, blank or whitespace-only search adds no filter.
+                        if (!string.IsNullOrWhiteSpace(query))
                             funcWheres.Add(m => m.sheet_no.Contains(query.Trim()));
                         // Only approved sheets that are still open are listed: status 0, 1, 3 or
                         // unset. Status 3 counts as open here for AP but not for PI.
@@ -133,7 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     {
                         List<Expression<Func<t_pm_sheet_master, bool>>> funcWheres = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                         funcWheres.Add(m => m.trans_no == sheetType);
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                             funcWheres.Add(m => m.sheet_no.Contains(query.Trim()));
                         // Unlike AP, status 3 is not accepted for PI sheets.
                         funcWheres.Add(m => m.approve_flag == "1" && (m.order_status == "0" || m.order_status == "1" || m.order_status == null));

@@ -161,8 +161,12 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
             // 排序     
             detailDTOS = OrderByDetailDTOList(detailDTOS)(sort)(asc);
-            // total counts every line after sorting, so it equals the number of lines returned.
+            // total counts every line of the sheet.
             total = detailDTOS.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                detailDTOS = detailDTOS.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
             return detailDTOS;
         }
     }

@@ -81,8 +81,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             t_ms_sheet_master model = (from a in this.Repository.t_ms_sheet_master
                                        where a.sheet_no == sheet_no
                                        select a).FirstOrDefault();
-            // The sheet must exist. FirstOrDefault gives null otherwise, and reading branch_no
-            // throws.
+            // A sheet number with no master row has no lines.
+            if (model == null)
+                return new List<MKDetailDTO>();
             string branch_no = model.branch_no;
             StringBuilder strSql = new StringBuilder();
 

@@ -163,9 +163,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             ps.Add(e => e.db_no);
             ps.Add(e => e.order_man);
             ps.Add(e => e.sheet_amt);
-            ps.Add(e => e.supcust_no);
-            ps.Add(e => e.pay_date);
-            ps.Add(e => e.work_date);
             ps.Add(e => e.sheet_amt);
             return ps;
         }

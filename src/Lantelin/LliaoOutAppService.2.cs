@@ -102,9 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             exps.Add(e => e.db_no);
             exps.Add(e => e.order_man);
             exps.Add(e => e.sheet_amt);
-            exps.Add(e => e.supcust_no);
-            exps.Add(e => e.pay_date);
-            exps.Add(e => e.work_date);
             exps.Add(e => e.sheet_amt);
             return exps;
         }

@@ -171,9 +171,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             properties.Add(e => e.db_no);
             properties.Add(e => e.order_man);
             properties.Add(e => e.sheet_amt);
-            properties.Add(e => e.supcust_no);
-            properties.Add(e => e.pay_date);
-            properties.Add(e => e.work_date);
             properties.Add(e => e.sheet_amt);
             return properties;
         }

@@ -127,9 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             res.Add(e => e.db_no);
             res.Add(e => e.order_man);
             res.Add(e => e.sheet_amt);
-            res.Add(e => e.supcust_no);
 
-            res.Add(e => e.pay_date);
             res.Add(e => e.oper_date);
 
             res.Add(e => e.sheet_amt);

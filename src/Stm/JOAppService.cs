@@ -656,7 +656,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sbSql.AppendLine("memo = ''");
             sbSql.AppendLine("from t_bd_item_info i");
             sbSql.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            sbSql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            sbSql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             sbSql.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");
             if (ifImportLoadPlace)
             {

@@ -232,10 +232,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 lst.AddRange(lstBySql);
             }
 
-            // Sorting is applied to the whole list. total is the full row count, and the list is
-            // not sliced into pages here.
+            // Sorting is applied to the whole list. total is the full row count, and then the
+            // page (from 1) is taken.
             lst = this.OrderByDetailDTOList(lst)(sort)(asc);
             total = lst.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                lst = lst.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
 
             return lst;
         }
@@ -629,7 +633,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             querySql.AppendLine("from t_bd_item_info i");
             querySql.AppendLine("inner join t_bd_branch_info br on br.branch_no=@stockNo");
-            querySql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = @branchNo");
+            querySql.AppendLine("left join stockQty ss on ss.item_no = i.item_no and ss.branch_no = LEFT(@branchNo,4)");
             // Branch prices are looked up under the first four characters of stockNo, the same
             // prefix the stock CTE uses.
             querySql.AppendLine("left join t_pc_branch_price p on p.branch_no=LEFT(@stockNo,4) and i.item_no=p.item_no");

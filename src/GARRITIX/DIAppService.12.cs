@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
                     // The stock-type filter only applies to a single match.
-                    result = result.Where(c => c.stock_type == filterItemNoType).ToList();
+                    result = result.Where(c => c.stock_type != filterItemNoType).ToList();
                     if (result.Count == 0)
                     {
                         var strMsg = GetItemNoTypeDesc(filterItemNoType);

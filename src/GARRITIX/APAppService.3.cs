@@ -57,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", parms);
                 // Re-reading picks up the time_stamp written by the procedure. A later update of
                 // master then carries the current row version.
-                var newMaster = this.Repository.t_im_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var newMaster = this.Repository.t_im_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (newMaster != null)
                 {
                     master.time_stamp = newMaster.time_stamp;

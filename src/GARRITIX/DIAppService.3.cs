@@ -102,7 +102,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 int sk = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", paras);
 
                 //刷新下主单的time_stamp
-                var currMst = Repository.t_im_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var currMst = Repository.t_im_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (currMst != null)
                 {
                     master.time_stamp = currMst.time_stamp;

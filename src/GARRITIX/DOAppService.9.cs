@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 parms[0].Value = master.sheet_no.Trim();
                 parms[1].Value = string.Empty;
                 var result = Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", parms);
-                var vouNO = Repository.t_im_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var vouNO = Repository.t_im_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (vouNO != null)
                 {
                     // The procedure may rewrite the stored sheet, so the current time_stamp is

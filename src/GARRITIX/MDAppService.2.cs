@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 parms[1].Value = string.Empty;
                 var retVal = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", parms);
                 //查询单据时间戳
-                var mater = this.Repository.t_im_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var mater = this.Repository.t_im_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (mater != null)
                 {
                     master.time_stamp = mater.time_stamp;

@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 sps[1].Value = string.Empty;
                 //进行捆绑商品转换成成分商品出库
                 int i = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", sps);
-                var m = this.Repository.t_im_sheet_master.FirstOrDefault(e => e.sheet_no == master.sheet_no);
+                var m = this.Repository.t_im_sheet_master.AsNoTracking().FirstOrDefault(e => e.sheet_no == master.sheet_no);
                 if (m != null)
                 {
                     // The stored procedure rewrites the master row and changes its timestamp.

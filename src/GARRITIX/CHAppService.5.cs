@@ -168,7 +168,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 int x = this.Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_combitem @sheet_no,@tempsheet_no", sqlParams);
 
                 //检查单据是否存在
-                var masters = from m in this.Repository.t_im_sheet_master
+                var masters = from m in this.Repository.t_im_sheet_master.AsNoTracking()
                               where m.sheet_no == master.sheet_no
                               select m;
                 var curMaster = masters.FirstOrDefault();

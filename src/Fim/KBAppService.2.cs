@@ -383,9 +383,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                         break;
                 }
             }
-            // spec defaults to 1 when null, and a spec of 0 throws DivideByZeroException. For
+            // spec defaults to 1 when null or 0. For
             // example, real_qty 24 with spec 6 gives large_qty 4.
-            detDTO.large_qty = detDTO.real_qty.GetValueOrDefault(0) / (detDTO.spec.GetValueOrDefault(1)) ;
+            detDTO.large_qty = detDTO.real_qty.GetValueOrDefault(0) / (detDTO.spec.GetValueOrDefault(0) == 0 ? 1 : detDTO.spec.Value) ;
             detDTO.sub_amt = (detDTO.price.GetValueOrDefault(0) * detDTO.real_qty.GetValueOrDefault(0));
             // price_balance and kb_amt are not recomputed from imported data, only defaulted to 0.
             detDTO.price_balance =detDTO.price_balance.GetValueOrDefault(0) ;

@@ -271,9 +271,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                         break;
                 }
             }
-            // spec defaults to 1 when null, but a spec of 0 is passed through and the division
-            // throws DivideByZeroException.
-            d.large_qty = d.real_qty.GetValueOrDefault()/d.spec.GetValueOrDefault(1);
+            // spec defaults to 1 when null or 0.
+            d.large_qty = d.real_qty.GetValueOrDefault()/(d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             // Imported lines keep whatever price_balance and kb_amt they came with, only nulls
             // become 0; unlike scanned lines they are not recomputed from old and new price.

@@ -156,7 +156,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (d.box_conn_qty == "0")
                     d.large_qty = 0;
                 else
-                    d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+                    d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             // This uses the stock price, while saving uses valid_price. It must come before
             // tax_amt and avg_rate, which read it.
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -176,7 +176,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (d.box_conn_qty == "0")
                     d.large_qty = 0;
                 else
-                    d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                    d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (d.tax.GetValueOrDefault(0) + 1);

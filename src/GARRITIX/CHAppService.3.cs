@@ -150,7 +150,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             else
             {
                 // A missing spec counts as 1, e.g. real_qty 24 with spec 12 gives large_qty 2.
-                detDTO.large_qty = detDTO.real_qty.GetValueOrDefault() / detDTO.spec.GetValueOrDefault(1);
+                detDTO.large_qty = detDTO.real_qty.GetValueOrDefault() / (detDTO.spec.GetValueOrDefault(0) == 0 ? 1 : detDTO.spec.Value);
             }
 
             detDTO.sub_amt = detDTO.price.GetValueOrDefault() * detDTO.real_qty.GetValueOrDefault();
@@ -199,7 +199,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                detDTO.large_qty = detDTO.real_qty.GetValueOrDefault() / detDTO.spec.GetValueOrDefault(1);
+                detDTO.large_qty = detDTO.real_qty.GetValueOrDefault() / (detDTO.spec.GetValueOrDefault(0) == 0 ? 1 : detDTO.spec.Value);
             }
             detDTO.sub_amt = detDTO.price.GetValueOrDefault() * detDTO.real_qty.GetValueOrDefault();
             detDTO.sale_total = detDTO.sale_price.GetValueOrDefault() * detDTO.real_qty.GetValueOrDefault();

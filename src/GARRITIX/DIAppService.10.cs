@@ -57,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
         protected override void RefreshScanDetailDTO(DIDetailDTO d) {
             // A null spec counts as 1, so large_qty equals real_qty; 24 units at spec 12 give 2
             // boxes.
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             // sub_amt and sale_total must be set before tax_amt and avg_rate, which read them.
             d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
             d.sale_total = d.sale_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
@@ -71,7 +71,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
         }
         protected override void RefreshItemDTO(DIItemDTO d) {
             // Same formulas as for scanned detail lines.
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
             d.sale_total = d.sale_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
             d.tax_amt = d.sub_amt.GetValueOrDefault() * d.tax.GetValueOrDefault() / (1 + d.tax.GetValueOrDefault());
@@ -85,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
             if (d.box_conn_qty == "0") {
                 d.large_qty = 0M;
             } else {
-                d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
             d.sale_total = d.sale_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
@@ -125,7 +125,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
             if (d.box_conn_qty == "0") {
                 d.large_qty = 0M;
             } else {
-                d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
             d.sale_total = d.sale_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();

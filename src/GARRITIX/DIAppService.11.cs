@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (d.box_conn_qty == "0")
                 d.large_qty = 0;
             else
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
 
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0); // 零售金额

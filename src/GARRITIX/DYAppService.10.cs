@@ -838,7 +838,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     else
                     {
                         //大数量
-                        dto.large_qty = dto.real_qty.GetValueOrDefault(0) / dto.spec.GetValueOrDefault(1);
+                        dto.large_qty = dto.real_qty.GetValueOrDefault(0) / (dto.spec.GetValueOrDefault(0) == 0 ? 1 : dto.spec.Value);
                     }
 
                     dto.sub_amt = dto.price.GetValueOrDefault(0) * dto.real_qty.GetValueOrDefault(0);

@@ -289,8 +289,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
 
             // This gives the quantity in large units. For example, real_qty 24 with spec 12 gives
-            // 2. A null spec divides by 1, but a spec of 0 throws DivideByZeroException.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            // 2. A null or zero spec divides by 1.
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // Sale value covers real_qty plus send_qty, while sub_amt covers real_qty only. For
             // example, sale_price 10, real 5, send 1 and price 8 give sale_total 60 and sub_amt
@@ -314,7 +314,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected override void RefreshItemDTO(DYItemDTO d)
         {
             // Same formulas as the scan refresh, with no box_conn_qty check.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -335,7 +335,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
@@ -386,7 +386,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // Amounts are recalculated after the mapping loop, so they use the imported quantities
             // and price.

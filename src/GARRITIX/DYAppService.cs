@@ -210,7 +210,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 flow_id = dto.flow_id,
                 row_id = dto.row_id,
                 item_no = dto.item_no,
-                large_qty = (string.IsNullOrEmpty(dto.box_conn_qty) || dto.box_conn_qty != "0") ? (dto.real_qty ?? 0) / (dto.spec ?? 1) : dto.large_qty,
+                large_qty = (string.IsNullOrEmpty(dto.box_conn_qty) || dto.box_conn_qty != "0") ? (dto.real_qty ?? 0) / ((dto.spec ?? 0) == 0 ? 1 : dto.spec.Value) : dto.large_qty,
                 memo = dto.memo,
                 real_qty = dto.real_qty,
                 sale_price = dto.sale_price,

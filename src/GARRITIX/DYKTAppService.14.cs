@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             dto.package_ratio = (int?)Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             dto.main_supcustname = Repository.t_bd_supcust_info.FirstOrDefault(e => e.supcust_flag == "S" && e.supcust_no == dto.main_supcust).sup_name;
-            dto.item_clsname = Repository.t_bd_item_cls.FirstOrDefault(e => e.item_clsno == dto.item_clsno).item_clsname;
+            dto.item_clsname = Repository.t_bd_item_cls.FirstOrDefault(e => e.item_clsno == dto.item_clsno)?.item_clsname;
 
             return dto;
         }
@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             // This gives the quantity in purchase packs. For example, real_qty 24 with spec 12
             // gives 2. Only a null spec falls back to 1.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // sale_total counts real_qty plus send_qty, while sub_amt above counts real_qty only.
             d.sale_total = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected override void RefreshItemDTO(DYKTItemDTO d)
         {
             // These are the same formulas as RefreshScanDetailDTO, applied to the item DTO.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
@@ -147,7 +147,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
@@ -192,7 +192,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));

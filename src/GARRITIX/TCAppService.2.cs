@@ -891,9 +891,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected void RefreshScanDetailDTO(TCDetailDTO d)
         {
             // Derived columns. large_qty is real_qty split into packs of spec; for example, 24
-            // units with spec 12 gives 2. A null spec counts as 1, but a spec of 0 throws
-            // DivideByZeroException.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            // units with spec 12 gives 2. A null or zero spec counts as 1.
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             // The tax is treated as included in the amount, so only the tax part is extracted. For
@@ -912,7 +911,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             // Same formulas as RefreshScanDetailDTO. Change all the refresh methods together, or
             // scanned, imported and selected rows will disagree.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
@@ -923,7 +922,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         override
         protected void RefreshImportDetailDTO(TCDetailDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
@@ -972,7 +971,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             // Derived values are recomputed after the mapping loop so they use the imported
             // quantity and price.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));

@@ -864,12 +864,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         /// <summary>
         /// The same formulas appear in all four Refresh methods and must be kept in step. A null
-        /// spec counts as 1, while a spec of 0 throws DivideByZeroException.
+        /// or zero spec counts as 1.
         /// </summary>
         protected override void RefreshScanDetailDTO(TIDetailDTO d)
         {
             // For real_qty 10 and spec 5, large_qty is 2.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             // Tax is taken out of a tax-inclusive amount: sub_amt 113 at tax 0.13 gives tax_amt
@@ -883,7 +883,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshItemDTO(TIItemDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / ((d.tax ?? 0) + 1);
@@ -893,7 +893,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshImportDetailDTO(TIDetailDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / ((d.tax ?? 0) + 1);
@@ -929,7 +929,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                         break;
                 }
             }
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / ((d.tax ?? 0) + 1);

@@ -481,7 +481,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // "1", optionally narrowed to sheet numbers that contain the trimmed query text.
             var where = new List<Expression<Func<t_im_sheet_master, bool>>>();
             where.Add(m => m.trans_no == sheetType);
-            if (!string.IsNullOrEmpty(query.Trim()))
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 where.Add(m => m.sheet_no.Contains(query.Trim()));
             }
@@ -837,7 +837,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected override void RefreshScanDetailDTO(TNDetailDTO d)
         {
             // A missing spec counts as 1, so large_qty then equals real_qty.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             // Treats sub_amt as tax-inclusive and takes out the tax part, rather than adding tax
@@ -851,7 +851,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshItemDTO(TNItemDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / ((d.tax ?? 0) + 1);
@@ -861,7 +861,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshImportDetailDTO(TNDetailDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / ((d.tax ?? 0) + 1);
@@ -899,7 +899,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             // Same derivation as the other refresh methods, so imported rows total the same way as
             // scanned or entered rows.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / ((d.tax ?? 0) + 1);

@@ -91,8 +91,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         protected override void RefreshScanDetailDTO(ZIDetailDTO d)
         {
             // Whole packages from single units: real_qty 24 with spec 12 gives 2. A null spec
-            // counts as 1, but a spec of 0 throws DivideByZeroException.
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+            // or a spec of 0 counts as 1.
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             // Free quantities count toward the sale value: sale_price 5, real_qty 10 and send_qty
             // 2 give 60.
             d.sale_total = d.sale_price.GetValueOrDefault() * (d.real_qty.GetValueOrDefault() + d.send_qty.GetValueOrDefault());
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshItemDTO(ZIItemDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sale_total = d.sale_price.GetValueOrDefault() * (d.real_qty.GetValueOrDefault() + d.send_qty.GetValueOrDefault());
             d.tax_amt = d.sub_amt.GetValueOrDefault() * d.tax.GetValueOrDefault() / (1 + d.tax.GetValueOrDefault());
             decimal stotal = d.sale_total.GetValueOrDefault(0);
@@ -116,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override void RefreshImportDetailDTO(ZIDetailDTO d)
         {
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             // Only real_qty is charged in sub_amt. Free quantities are priced separately in
             // send_amt below.
             d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
@@ -161,7 +161,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             // Derived amounts are recomputed only after all mapped columns are applied, so they
             // reflect the summed quantities and the final price.
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
             d.sale_total = d.sale_price.GetValueOrDefault() * (d.real_qty.GetValueOrDefault() + d.send_qty.GetValueOrDefault());
             d.tax_amt = d.sub_amt.GetValueOrDefault() * d.tax.GetValueOrDefault() / (1 + d.tax.GetValueOrDefault());

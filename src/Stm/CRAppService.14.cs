@@ -103,19 +103,19 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // A missing spec counts as 1, so the whole quantity becomes large_qty. With real_qty
             // 24 and spec 12, large_qty is 2.
-            d.large_qty = d.real_qty.GetValueOrDefault(0)/d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
 
         protected void RefreshItemDTO(CRItemDTO d)
         {
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
 
         protected void RefreshImportDetailDTO(CRDetailDTO d)
         {
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
 
         protected void RefreshImportDetailDTO(CRDetailDTO d, List<ImportColumnMap> columnMaps, EnumerableRowCollection<DataRow> importData)
@@ -143,7 +143,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             // These totals are recomputed after the mapped columns are applied, so they use the
             // imported quantity and price.
-            d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             // The amount includes tax, so this takes the tax share back out of it. With sub_amt
             // 113 and tax 0.13, the result is 113 × 0.13 / 1.13 = 13. It must run after sub_amt is

@@ -57,8 +57,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override void RefreshScanDetailDTO(IODetailDTO d)
         {
             // Pack count is real_qty divided by the purchase pack size, and a null spec counts as
-            // 1. With real_qty 30 and spec 12 it is 2.5. A spec of 0 throws DivideByZeroException.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            // 1, and so does a spec of 0. With real_qty 30 and spec 12 it is 2.5.
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             // The line amount is tax-inclusive, so the tax share is taken out of it rather than
@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
         protected override void RefreshItemDTO(IOItemDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
         protected override void RefreshImportDetailDTO(IODetailDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax??0) / (1 + (d.tax??0));
@@ -128,7 +128,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             // Totals are worked out only after every mapped column is applied, so they use the
             // imported price and quantity.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));

@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             // box_conn_qty is a string, so only the exact text "0" zeroes large_qty. Otherwise
             // large_qty is real_qty / spec, with a null spec counting as 1. For example, 24 / 12
-            // gives 2. spec must not be 0 here, or the decimal division throws.
+            // gives 2. A spec of 0 counts as 1 too.
             if (d.box_conn_qty=="0")
             {
                 d.large_qty = 0;
@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             else
             {
                 // 单位换算计数
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // 单价金额
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // 单价金额
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -136,7 +136,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // 单价金额
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -201,7 +201,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // 单价金额
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);

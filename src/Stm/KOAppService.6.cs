@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // The case count is units divided by the purchase spec, and a missing spec counts
                 // as 1. For example, 24 units at a spec of 12 give 2.
-                d.large_qty = (d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1)));
+                d.large_qty = (d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value));
             }
             #endregion
 
@@ -149,7 +149,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = (d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1)));
+                d.large_qty = (d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value));
             }
             #endregion
 
@@ -181,7 +181,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = (d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1)));
+                d.large_qty = (d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value));
             }
             #endregion
 

@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (d.box_conn_qty == "0")
                 d.large_qty = 0;
             else
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
             // sub_amt is treated as tax-inclusive and only the tax part is taken out, e.g. 113 at

@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // A "0" in box_conn_qty means no carton count; otherwise real_qty is in base units
                 // and is divided by spec, with a missing spec taken as 1. Decimal division keeps
                 // fractions: 30 units at spec 12 gives 2.5 cartons.
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
@@ -122,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);
@@ -172,7 +172,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // The carton count and totals are recomputed after the mapped columns are read, so
                 // they use the imported quantity and price.
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.sale_total = (d.sale_price ?? 0) * (d.real_qty ?? 0);

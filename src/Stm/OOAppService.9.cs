@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
 
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);

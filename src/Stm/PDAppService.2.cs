@@ -1049,11 +1049,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected void RefreshScanDetailDTO(PDDetailDTO d)
         {
             // Each derived field falls back when its inputs are null: real_qty and price count as
-            // 0, spec as 1, tax as 0. A spec of 0 makes the decimal division throw
-            // DivideByZeroException. tax_amt treats sub_amt as tax-inclusive and pulls the tax
+            // 0, spec as 1 (also when 0), tax as 0. tax_amt treats sub_amt as tax-inclusive and pulls the tax
             // share out of it. With real_qty 24, spec 12, price 5 and tax 0.13: large_qty 2,
             // sub_amt 120, tax_amt 120 × 0.13 / 1.13 ≈ 13.81.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
         }
@@ -1063,7 +1062,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// <param name="d">导入DTO对象</param>
         protected void RefreshImportDetailDTO(PDDetailDTO d)
         {
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
         }
@@ -1096,7 +1095,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Same derivation as the other refresh methods, run after the mapped columns are
             // copied, so imported real_qty and price feed it. Example: real_qty 10, spec 4, price
             // 2.5 and tax 0 give large_qty 2.5, sub_amt 25 and tax_amt 0.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
         }

@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // Case count is pieces divided by pieces per case. A null spec counts as 1.
                 // Decimal division keeps fractions, so 30 / 12 gives 2.5. A box_conn_qty of "0"
                 // marks items not counted in cases.
-                d.large_qty = (d.real_qty.GetValueOrDefault(0)) / (d.spec.GetValueOrDefault(1));
+                d.large_qty = (d.real_qty.GetValueOrDefault(0)) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }    
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -148,7 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0)/ (d.spec.GetValueOrDefault(1));
+                d.large_qty = d.real_qty.GetValueOrDefault(0)/ (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -165,7 +165,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(1));
+                d.large_qty = d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -229,7 +229,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(1));
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_total = d.sale_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);

@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 }
             }
             // 计算其他字段
-            d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);        // 大单位数量 = 商品数量 / 规格值
+            d.large_qty = d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);        // 大单位数量 = 商品数量 / 规格值
             // Only real_qty is charged here; the gift quantity is valued on its own in send_amt.
             d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(); // 小计 = 实收数量 × 有效期价格
             // Gift units count toward sale_amt. Example: sale_price 5 with real_qty 10 and

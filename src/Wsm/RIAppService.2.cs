@@ -17,15 +17,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 		protected override void RefreshScanDetailDTO(RIDetailDTO d)
         {
             // A box_conn_qty of "0" forces large_qty to 0. Otherwise large_qty counts cases, e.g.
-            // real_qty 24 with spec 12 gives 2. A null spec counts as 1, but a stored spec of 0
-            // makes the division throw.
+            // real_qty 24 with spec 12 gives 2. A null or stored zero spec counts as 1.
             if (d.box_conn_qty == "0")
             {
                 d.large_qty = 0M;
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0)/d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // On this path total_qty excludes send_qty. The import paths add it.
             d.total_qty = d.real_qty.GetValueOrDefault(0);
@@ -69,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.total_qty = d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
@@ -104,7 +103,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // sub_amt must be set before tax_amt, which is derived from it.
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -153,7 +152,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));

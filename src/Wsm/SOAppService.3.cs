@@ -233,7 +233,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
                 flow_id = dto.flow_id,
                 row_id = dto.row_id,
                 item_no = dto.item_no,
-                large_qty = String.IsNullOrEmpty(dto.box_conn_qty) || dto.box_conn_qty != "0" ? (dto.real_qty ?? 0) / (dto.spec ?? 1) : dto.large_qty,
+                large_qty = String.IsNullOrEmpty(dto.box_conn_qty) || dto.box_conn_qty != "0" ? (dto.real_qty ?? 0) / ((dto.spec ?? 0) == 0 ? 1 : dto.spec.Value) : dto.large_qty,
                 order_qty = 0,
                 come_num = 0,
                 memo = dto.memo,

@@ -91,7 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // When box_conn_qty is "0" the box count is 0. Otherwise it is real_qty divided by
             // spec, with a missing spec taken as 1.
             if (d.box_conn_qty == "0") d.large_qty = 0;
-            else d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            else d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
 
             d.total_qty = d.real_qty ?? 0;
             // The sale, original and cost amounts cover real_qty plus send_qty, while total_qty
@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override void RefreshItemDTO(SOItemDTO d)
         {
             if (d.box_conn_qty == "0") d.large_qty = 0;
-            else d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+            else d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
 
             d.total_qty = (d.real_qty ?? 0);
             d.sale_amt = (d.sale_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));

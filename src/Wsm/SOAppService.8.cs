@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 // A null spec counts as 1, so large_qty falls back to real_qty. For example,
                 // real_qty 24 and spec 12 give 2.
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // sub_amt covers only real_qty. Gift units (send_qty) are priced separately in
             // send_amt, but sale_amt, orgi_amt and later cost_amt include them.
@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty =d.real_qty.GetValueOrDefault(0)/d.spec.GetValueOrDefault(1);
+                d.large_qty =d.real_qty.GetValueOrDefault(0)/(d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));

@@ -209,9 +209,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 d.sub_amt = d.real_qty * d.valid_price;
             }
-            // Here the metered price is price divided by spec, and a spec of 0 throws
-            // DivideByZeroException. A null spec counts as 1.
-            d.com_price = (d.valid_price ?? 0) / (d.spec ?? 1);                                //计量单价
+            // Here the metered price is price divided by spec. A null or zero spec counts as 1.
+            d.com_price = (d.valid_price ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);                                //计量单价
         }
         #endregion
 
@@ -219,14 +218,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override void RefreshScanDetailDTO(SSDetailDTO d)
         {
             // Only the exact string "0" suppresses the box count. Otherwise quantity 24 with spec
-            // 12 gives 2 boxes, and a spec of 0 throws.
+            // 12 gives 2 boxes, and a spec of 0 counts as 1.
             if (d.box_conn_qty == "0")
             {
                 d.large_qty = 0;
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.total_qty = (d.real_qty ?? 0);
             // Sale and original amounts include send_qty, but total_qty here counts real_qty only.
@@ -255,13 +254,13 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.total_qty = (d.real_qty ?? 0);
             d.sale_amt = (d.sale_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
             d.orgi_amt = (d.orgi_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));
-            d.com_price = (d.valid_price ?? 0) / (d.spec ?? 1);
+            d.com_price = (d.valid_price ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
         }
 
         //单据导入时明细价格的计算方式
@@ -273,7 +272,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             // The amount is rebuilt before tax so the tax uses the imported price and quantity.
             d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
@@ -320,7 +319,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = (d.real_qty ?? 0) / (d.spec ?? 1);
+                d.large_qty = (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
             d.sale_amt = (d.sale_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));

@@ -19,8 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // Whole packages come from real_qty only, and this is decimal division with no
             // rounding: 25 / 12 gives 2.083…. A box_conn_qty of "0" forces 0, and a null spec
-            // counts as 1, but a spec of 0 must not reach here.
-            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1); //整包数
+            // or a spec of 0 counts as 1.
+            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value); //整包数
             // Unlike the import path, total_qty here leaves out send_qty.
             d.total_qty = d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) +
@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         protected override void RefreshItemDTO(RIItemDTO d)
         {
-            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1); //整包数
+            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value); //整包数
             d.total_qty = d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) +
                 d.send_qty.GetValueOrDefault(0));
@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         protected override void RefreshImportDetailDTO(RIDetailDTO d)
         {
-            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1); //整包数
+            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value); //整包数
             // sub_amt must be set before tax_amt, which is derived from it.
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) +
@@ -141,7 +141,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             // Derived values are computed after the loop so they use the imported quantities and
             // prices.
-            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);  //整包数
+            d.large_qty = d.box_conn_qty == "0" ? 0 : d.real_qty.GetValueOrDefault() / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);  //整包数
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) +
                 d.send_qty.GetValueOrDefault(0));

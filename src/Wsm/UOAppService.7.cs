@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 // Example: 24 units with spec 12 give 2 large units. A box_conn_qty of "0" forces
                 // 0 instead.
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             //总数量
             d.total_qty = d.real_qty.GetValueOrDefault(0);
@@ -177,7 +177,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);//大单位数量 = 数量/规格
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);//大单位数量 = 数量/规格
             }
             //总数量
             d.total_qty = d.real_qty.GetValueOrDefault(0);

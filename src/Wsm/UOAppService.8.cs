@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // Box count is forced to zero when box_conn_qty is "0". A null spec counts as 1.
             // Example: real 24, spec 12 gives 2.
-            d.large_qty = (d.box_conn_qty == "0") ? decimal.Zero : (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.box_conn_qty == "0") ? decimal.Zero : (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
             d.sale_amt = (d.sale_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));
 
@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 }
             }
 
-            d.large_qty = (d.box_conn_qty == "0") ? decimal.Zero : (d.real_qty ?? 0) / (d.spec ?? 1);
+            d.large_qty = (d.box_conn_qty == "0") ? decimal.Zero : (d.real_qty ?? 0) / ((d.spec ?? 0) == 0 ? 1 : d.spec.Value);
             d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
             d.sale_amt = (d.sale_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));
             // sub_amt is treated as tax-inclusive, so tax is backed out. Example: sub_amt 113 with

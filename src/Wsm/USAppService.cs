@@ -190,20 +190,20 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 d.sub_amt = d.real_qty * d.valid_price;
             }
-            // A spec of 0 throws DivideByZeroException.
-            d.com_price = d.valid_price.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            // A spec of 0 counts as 1.
+            d.com_price = d.valid_price.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
         protected override void RefreshScanDetailDTO(SSDetailDTO d)
         {
             // Only the exact string "0" suppresses the large-unit count. Any other value divides
-            // real_qty by spec, e.g. 24 / 12 = 2 large units, and a spec of 0 throws.
+            // real_qty by spec, e.g. 24 / 12 = 2 large units, and a spec of 0 counts as 1.
             if (d.box_conn_qty == "0")
             {
                 d.large_qty = 0;
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // For scanned lines, total_qty excludes send_qty. Import lines below include it.
             d.total_qty = d.real_qty.GetValueOrDefault(0);
@@ -226,14 +226,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // For items, total_qty excludes send_qty, as for scanned lines.
             d.total_qty = d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
             d.tax_amt = d.sub_amt.GetValueOrDefault(0) * d.tax.GetValueOrDefault(0) / (1 + d.tax.GetValueOrDefault(0));
             d.orgi_amt = d.orgi_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));
-            d.com_price = d.valid_price.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+            d.com_price = d.valid_price.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
         }
         protected override void RefreshImportDetailDTO(SSDetailDTO d)
         {
@@ -243,7 +243,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             // sub_amt must be set before tax_amt, which is computed from it.
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
@@ -289,7 +289,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                d.large_qty = d.real_qty.GetValueOrDefault(0) / d.spec.GetValueOrDefault(1);
+                d.large_qty = d.real_qty.GetValueOrDefault(0) / (d.spec.GetValueOrDefault(0) == 0 ? 1 : d.spec.Value);
             }
             d.sub_amt = d.valid_price.GetValueOrDefault(0) * d.real_qty.GetValueOrDefault(0);
             d.sale_amt = d.sale_price.GetValueOrDefault(0) * (d.real_qty.GetValueOrDefault(0) + d.send_qty.GetValueOrDefault(0));

@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 query2 = query2.Where(s => s.branch_no.StartsWith(branchNo.Trim()));
             }
-            if (query != "" && !string.IsNullOrEmpty(query.Trim()))
+            if (query != "" && !string.IsNullOrWhiteSpace(query))
             {
                 query2 = query2.Where(s => s.sheet_no.Contains(query.Trim()));
             }

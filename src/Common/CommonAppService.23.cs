@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                     select e;
 
             // A whitespace-only query applies no sheet-number filter.
-            if (query != "" && !string.IsNullOrEmpty(query.Trim()))
+            if (query != "" && !string.IsNullOrWhiteSpace(query))
             {
                 q = q.Where(s => s.sheet_no.Contains(query.Trim()));
             }

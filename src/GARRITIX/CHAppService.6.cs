@@ -41,8 +41,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             var predicates = new List<System.Linq.Expressions.Expression<Func<t_im_sheet_master, bool>>>();
             predicates.Add(m => m.trans_no == sheetType);
-            // query must not be null; whitespace-only text adds no sheet-number filter.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or whitespace-only query adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 predicates.Add(m => m.sheet_no.Contains(query.Trim()));
             }

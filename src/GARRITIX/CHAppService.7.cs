@@ -40,8 +40,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             List<Expression<Func<t_wm_sheet_master, bool>>> expressions = new List<Expression<Func<t_wm_sheet_master, bool>>>();
             // 单据类型
             expressions.Add(m => m.trans_no == sheetType);
-            // query must not be null, because Trim is called on it before the emptiness test.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or blank query adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
                 // 检索项（单号）
                 expressions.Add(m => m.sheet_no.Contains(query.Trim()));                
             //集团设置

@@ -54,9 +54,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
                     var predicate = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     predicate.Add(f => f.trans_no == sheetType); //表示订货单
-                    // query must not be null, because Trim() is called on it. An empty or
-                    // all-space query adds no sheet-number filter.
-                    if (!string.IsNullOrEmpty(query.Trim())) //机构调拨出按订货单号查询
+                    // A null, empty or all-space query adds no sheet-number filter.
+                    if (!string.IsNullOrWhiteSpace(query)) //机构调拨出按订货单号查询
                         predicate.Add(f => f.sheet_no.Contains(query.Trim()));
                     // Order sheets are filtered by branch unless tradeType is "0" and GarritixInOut is
                     // true. Only the first four characters of d_branch_no are compared, so
@@ -74,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     #region 机构调拨的入库单
                     var predicate2 = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     predicate2.Add(f => f.trans_no == sheetType); //表示采购入库单
-                    if (!string.IsNullOrEmpty(query.Trim())) //机构调拨出按订货单号查询
+                    if (!string.IsNullOrWhiteSpace(query)) //机构调拨出按订货单号查询
                         predicate2.Add(f => f.sheet_no.Contains(query.Trim()));
                     // This condition differs from the order-sheet case. Receipts are limited to
                     // branch_flag "0000" only when tradeType is "0" and GarritixInOut is false.

@@ -51,8 +51,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             #region
             exp.Add(e => e.trans_no == "PI");
-            // query must not be null, because Trim() is called on it before any check.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or blank query adds no filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 exp.Add(e => e.sheet_no.Contains(query.Trim()) || e.memo.Contains(query.Trim()));
             }

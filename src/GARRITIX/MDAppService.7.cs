@@ -40,9 +40,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             //加载采购订单单据
             filters.Add(m => (m.trans_no == "PI"));
 
-            // query must not be null, because Trim is called before the emptiness check. A blank
-            // or whitespace-only keyword adds no sheet-number filter.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null, blank or whitespace-only keyword adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 filters.Add(m => (m.sheet_no.Contains(query.Trim())));
             }
@@ -82,8 +81,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             List<Expression<Func<t_im_sheet_master, bool>>> filters = new List<Expression<Func<t_im_sheet_master, bool>>>();
             filters.Add(m => (m.trans_no == sheetType) && (m.db_no == "+"));//加载配送出库或收货单据
-            // query must not be null, because Trim runs before the emptiness check.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or blank query adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 filters.Add(m => (m.sheet_no.Contains(query.Trim())));
             }

@@ -96,9 +96,8 @@ namespace EVMETOR.ESHOP5.Application.Scale
 
 
             #region "get查询"
-            // query must not be null, because Trim is called on it before the emptiness check; a
-            // blank or whitespace-only value adds no sheet number filter.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null, blank or whitespace-only value adds no sheet number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 exps.Add(m => m.sheet_no.Contains(query.Trim()));
             }

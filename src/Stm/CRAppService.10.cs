@@ -121,9 +121,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             var where = new List<Expression<Func<t_im_checkrecord_master, bool>>>();
 
-            // query must not be null, because Trim runs before the empty check. A blank query adds
-            // no sheet-number filter.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or blank query adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 where.Add(m => m.sheet_no.Contains(query.Trim()));
             }
@@ -155,7 +154,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             var where = new List<Expression<Func<t_im_checkrecord_master, bool>>>();
 
-            if (!string.IsNullOrEmpty(query.Trim()))
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 where.Add(m => m.sheet_no.Contains(query.Trim()));
             }

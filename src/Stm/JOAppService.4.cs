@@ -43,10 +43,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     // Rows are matched on trans_no equal to the sheet type, so only "AP" masters
                     // come back in this branch.
                     whereList.Add(m => m.trans_no == sheetType);
-                    // query is trimmed before the null check, so a null query throws. Callers must
-                    // pass a string, even an empty one. An empty or blank query adds no number
-                    // filter.
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    // A null, empty or blank query adds no number filter.
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         whereList.Add(m => m.sheet_no.Contains(query.Trim()));
                     }
@@ -70,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 case "PI":
                     List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, bool>>> pwhereList = new List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, bool>>>();
                     pwhereList.Add(m => m.trans_no == sheetType);
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         pwhereList.Add(m => m.sheet_no.Contains(query.Trim()));
                     }

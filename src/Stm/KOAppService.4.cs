@@ -90,8 +90,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     {
                         m => m.trans_no == sheetType
                     };
-                    // A blank query adds no sheet-number filter. A null query throws on Trim.
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    // A null or blank query adds no sheet-number filter.
+                    if (!string.IsNullOrWhiteSpace(query))
                         masterWhere.Add(m => m.sheet_no.Contains(query.Trim()));
                     // Only approved sheets whose order_status is "0", "1", "3" or null are listed.
                     masterWhere.Add(m => m.approve_flag == "1" && (m.order_status == "0" || m.order_status == "1" || m.order_status == "3" || m.order_status == null));
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     {
                         m => m.trans_no == sheetType
                     };
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                         pMasterWhere.Add(m => m.sheet_no.Contains(query.Trim()));
                     pMasterWhere.Add(m => m.approve_flag == "1" && (m.order_status == "0" || m.order_status == "1" || m.order_status == "3" || m.order_status == null));
                     IQueryable<t_pm_sheet_master> pQueryMaster = this.Repository.Query<t_pm_sheet_master, string>(

@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     whereClause.Add(m => m.trans_no == sheetType);
                     // A blank or whitespace-only query adds no number filter. Otherwise the
                     // trimmed text is matched anywhere inside sheet_no.
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         whereClause.Add(m => m.sheet_no.Contains(query.Trim()));//赋值条件不为空，就把查询加入whereClause
                     }
@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 case "PI":
                     var whereClause2 = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     whereClause2.Add(m => m.trans_no == sheetType);
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         whereClause2.Add(m => m.sheet_no.Contains(query.Trim()));//赋值条件不为空，就把查询加入whereClause
                     }

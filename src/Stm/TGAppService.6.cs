@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         //单号类型
                         exps.Add(m => m.trans_no == sheetType);
                         //查询条件
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                             exps.Add(m => m.sheet_no.Contains(query.Trim()));
 
                         //单据状态
@@ -107,7 +107,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         //单号类型
                         exps.Add(m => m.trans_no == sheetType);
                         //查询条件
-                        if (!string.IsNullOrEmpty(query.Trim()))
+                        if (!string.IsNullOrWhiteSpace(query))
                             exps.Add(m => m.sheet_no.Contains(query.Trim()));
 
                         //单据状态

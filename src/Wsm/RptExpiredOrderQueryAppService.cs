@@ -214,8 +214,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             var filters = new List<Expression<Func<t_wm_sheet_master, bool>>>();
             filters.Add(m => m.trans_no == sheetType);
-            // query must not be null, because Trim is called on it.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or blank query adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 filters.Add(m => m.sheet_no.Contains(query.Trim()));
             }

@@ -211,8 +211,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 m=>m.trans_no==sheetType
             };
 
-            // query must not be null, because Trim is called on it.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            // A null or blank query adds no sheet-number filter.
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 expressions.Add(m => m.sheet_no.Contains(query.Trim()));
             }

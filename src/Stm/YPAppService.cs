@@ -102,8 +102,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // OrderByDetailDTOList is curried: sort column first, then direction.
             endDetails = OrderByDetailDTOList(endDetails)(sort)(asc);
 
-            // total is the number of lines returned, with every saved line included.
+            // total counts every saved line; the page (from 1) is taken after it.
             total = endDetails.Count;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                endDetails = endDetails.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
 
             return endDetails;
         }

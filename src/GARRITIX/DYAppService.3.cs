@@ -14,9 +14,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
         public List<DYDetailDTO> GetDetailBySql(string sheet_no)
         {
-            // The sheet master must exist, because its branch numbers are read below without a
-            // check.
+            // A sheet number with no master row has no lines.
             var vMasterData = this.Repository.t_pm_sheet_master.Where(a => a.sheet_no == sheet_no).FirstOrDefault();
+            if (vMasterData == null)
+                return new List<DYDetailDTO>();
             var dBranchNo = vMasterData.d_branch_no;
             var branchNo = vMasterData.branch_no;
             // The setting defaults to "0". Only the value "1" turns it on.

@@ -82,9 +82,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         public List<OODetailDTO> GetDetailBySql(string sheet_no)
         {
-            // The sheet must exist, since a missing sheet leaves this null and reading branch_no
-            // throws.
+            // A sheet number with no master row has no lines.
             var sheet = this.Repository.t_im_sheet_master.FirstOrDefault(a => a.sheet_no == sheet_no);
+            if (sheet == null)
+                return new List<OODetailDTO>();
             string branch_no = sheet.branch_no;
 
             StringBuilder sb = new StringBuilder();

@@ -86,8 +86,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
         public List<JODetailDTO> GetDetailBySql(string sheet_no)
         {
-            // The sheet must exist, because its branch_no scopes the stock query.
+            // The sheet's branch_no scopes the stock query; a sheet number with no master row has
+            // no lines.
             var master = Repository.t_im_sheet_master.Where(a => a.sheet_no == sheet_no).FirstOrDefault();
+            if (master == null)
+                return new List<JODetailDTO>();
             var branch_no = master.branch_no;
             var sb = new StringBuilder();
             // Stock is summed per item for the sheet's branch only, and avg_cost is averaged

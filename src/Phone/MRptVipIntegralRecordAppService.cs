@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                                 LEFT JOIN t_rm_vip_info AS d ON a.card_id = d.card_id
 		                        LEFT JOIN t_bd_branch_info b ON a.branch_no = b.branch_no
                                 LEFT JOIN  t_rm_vip_info  w ON a.card_id = w.card_id
-                         WHERE 1=1 and a.db_flag * ISNULL(a.acc_num, 0) <> 0 AND a.ope_date>=@beginDate AND a.ope_date<@endDate {0}";
+                         WHERE 1=1 and a.db_flag * ISNULL(a.acc_num, 0) <> 0 AND (@beginDate IS NULL OR a.ope_date>=@beginDate) AND (@endDate IS NULL OR a.ope_date<@endDate) {0}";
 
 
             if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
@@ -113,6 +113,11 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     default:
                         break;
                 }
+            }
+            if (!listPara.Any(p => p.ParameterName == "@beginDate"))
+            {
+                listPara.Add(new SqlParameter("@beginDate", DBNull.Value) { SqlDbType = SqlDbType.DateTime });
+                listPara.Add(new SqlParameter("@endDate", DBNull.Value) { SqlDbType = SqlDbType.DateTime });
             }
 
             return listPara;

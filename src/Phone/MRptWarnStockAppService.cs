@@ -162,7 +162,8 @@ then '高于上限' else '负库存' end) as stock_flag
             }
             if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
             {
-                listPara.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()) { SqlDbType = SqlDbType.VarChar, Size = 6 });
+                string itemClsno = conditions["item_clsno"].ToObject<string>().Trim() + "%";
+                listPara.Add(new SqlParameter("@item_clsno", itemClsno) { SqlDbType = SqlDbType.VarChar, Size = itemClsno.Length });
             }
             if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
             {

@@ -119,9 +119,8 @@ FROM    t_da_sale_target as a with(nolock),
             }
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                // Only the first 4 characters of sale_id are compared; GetParams appends % for a
-                // prefix match.
-                whereSql.Append(" AND LEFT(b.sale_id,4) LIKE @sale_man ");
+                // GetParams appends % for a prefix match on sale_id.
+                whereSql.Append(" AND b.sale_id LIKE @sale_man ");
             }
 
 
@@ -217,7 +216,8 @@ FROM    t_da_sale_target as a with(nolock),
 
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                parameters.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%") { SqlDbType = SqlDbType.VarChar, Size = 6 });
+                string saleMan = conditions["sale_man"].ToObject<string>().Trim() + "%";
+                parameters.Add(new SqlParameter("@sale_man", saleMan) { SqlDbType = SqlDbType.VarChar, Size = saleMan.Length });
             }
 
             if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>() == true)

@@ -1031,6 +1031,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 var details = detDTOs.Select(d => this.CreateDetail(master.primary_key, d)).ToList();
                 using (var tran = Repository.Database.BeginTransaction())
                 {
+                    var committed = false;
                     try
                     {
                         // Stop validation runs inside the transaction; returning false leaves it
@@ -1044,6 +1045,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         Repository.UpdateProperties(master, list);
                         Repository.Save();
                         tran.Commit();
+                        committed = true;
                         // AfterStop and DealStopReturnMasterDTO run after commit. Their own
                         // changes are outside the transaction.
                         AfterStop(master, details, operId, branchNo);
@@ -1052,7 +1054,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     }
                     catch (Exception ex)
                     {
-                        tran.Rollback();
+                        if (!committed)
+                            tran.Rollback();
                         err = ex.Message;
                         return default(TMasterDTO);
                     }

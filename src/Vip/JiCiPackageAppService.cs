@@ -693,6 +693,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
                 using (var tranScope = Repository.Database.BeginTransaction())
                 {
+                    var committed = false;
                     try
                     {
                         // The stop property list is reused, so resume changes stop_flag and
@@ -702,6 +703,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         Repository.Save();
 
                         tranScope.Commit();
+                        committed = true;
 
                         ///界面上检测不出0000上的方案档审核两边都显示成审核,审核不会联级修改,所以将检测改
                         ///为件PackageMasterDTO返回值赋给MasterDTO然后返回到界面显示出来.
@@ -714,7 +716,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     catch (Exception ex)
                     {
                         // After a rollback, null is returned and err holds the message.
-                        tranScope.Rollback();
+                        if (!committed)
+                            tranScope.Rollback();
                         err = ex.Message;
                         return null;
                     }

@@ -94,6 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // The master approval and the minimum price changes are saved together or not at all.
             using (var dbTran = Repository.Database.BeginTransaction())
             {
+                var committed = false;
                 try
                 {
                     var master = CreateApproveMaster(mstDTO, operId, branchNo);
@@ -114,6 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     Repository.SaveChanges();
 
                     dbTran.Commit();
+                    committed = true;
 
                     DealApproveReturnMasterDTO(mstDTO, mstDB, operId, operName, branchNo, branchName);
                     return mstDTO;
@@ -126,7 +128,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
                 catch (Exception ex)
                 {
-                    dbTran.Rollback();
+                    if (!committed)
+                        dbTran.Rollback();
                     err = ex.Message;
                     return null;
                 }

@@ -94,6 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // through err instead of being thrown, so callers must treat a null return as failure.
             using (var trans = Repository.Database.BeginTransaction())
             {
+                var committed = false;
                 try
                 {
                     var master = CreateApproveMaster(mstDTO, operId, branchNo);
@@ -113,6 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     
                     Repository.SaveChanges();
                     trans.Commit();
+                    committed = true;
                     // The returned DTO is filled only after the commit.
                     DealApproveReturnMasterDTO(mstDTO, dbMasters, operId, operName, branchNo, branchName);
                     return mstDTO;
@@ -125,7 +127,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
                 catch (Exception ex)
                 {
-                    trans.Rollback();
+                    if (!committed)
+                        trans.Rollback();
                     err = ex.Message;
                     return null;
                 }

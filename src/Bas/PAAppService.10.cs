@@ -200,6 +200,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 // and the transaction is disposed uncommitted.
                 var transaction = Repository.Database.BeginTransaction();
                 #region 审核
+                var committed = false;
                 try
                 {
                     if (!validator.ValidateBeforeStop(master, details, ref err)) return null;
@@ -210,6 +211,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     Repository.UpdateProperties(master, properties);
                     Repository.Save();
                     transaction.Commit();
+                    committed = true;
 
                     // AfterStop and the DTO update run after Commit, so anything they do is
                     // outside the transaction.
@@ -221,7 +223,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
                 catch (Exception ex)
                 {
-                    transaction.Rollback();
+                    if (!committed)
+                        transaction.Rollback();
                     err = ex.Message;
                     return null;
                 }

@@ -110,7 +110,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
                         // Brand grants match either the first two or the first character of
                         // item_brand. For example, brand "0315" passes with grant "03" or "0".
-                        if (Array.IndexOf(grantDatas, itemInfo.item_brand.Substring(0, Math.Min(2, itemInfo.item_brand.Length))) != -1 || Array.IndexOf(grantDatas, itemInfo.item_brand.Substring(0, 1)) != -1)
+                        if (!string.IsNullOrEmpty(itemInfo.item_brand) && (Array.IndexOf(grantDatas, itemInfo.item_brand.Substring(0, Math.Min(2, itemInfo.item_brand.Length))) != -1 || Array.IndexOf(grantDatas, itemInfo.item_brand.Substring(0, 1)) != -1))
                         {
                             return itemInfo.main_supcust;
                         }

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 							}
 							// With the setting off, a brand such as "0312" passes if the rights
 							// hold its first two characters "03" or its first character "0".
-							if (Array.IndexOf(array, t_bd_item_info.item_brand.Substring(0, Math.Min(2, t_bd_item_info.item_brand.Length))) != -1 || Array.IndexOf(array, t_bd_item_info.item_brand.Substring(0, 1)) != -1)
+							if (!string.IsNullOrEmpty(t_bd_item_info.item_brand) && (Array.IndexOf(array, t_bd_item_info.item_brand.Substring(0, Math.Min(2, t_bd_item_info.item_brand.Length))) != -1 || Array.IndexOf(array, t_bd_item_info.item_brand.Substring(0, 1)) != -1))
 							{
 								return t_bd_item_info.main_supcust;
 							}

@@ -104,8 +104,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             // Without six-digit codes, a brand matches on its first two or first
                             // one characters. For example, brand "0312" matches a grant of "03" or
                             // "0".
-                            if (Array.IndexOf(grantCodes, item_info.item_brand.Substring(0, Math.Min(2, item_info.item_brand.Length))) != -1   //取商品所录入的品牌代码前2位与授权品牌比较
-                                || Array.IndexOf(grantCodes,item_info.item_brand.Substring(0,1))!=-1)   //取商品所录入的品牌代码前1位与授权品牌比较
+                            if (!string.IsNullOrEmpty(item_info.item_brand) && (Array.IndexOf(grantCodes, item_info.item_brand.Substring(0, Math.Min(2, item_info.item_brand.Length))) != -1   //取商品所录入的品牌代码前2位与授权品牌比较
+                                || Array.IndexOf(grantCodes,item_info.item_brand.Substring(0,1))!=-1))   //取商品所录入的品牌代码前1位与授权品牌比较
                             {
                                 return item_info.main_supcust;
                             }

@@ -80,8 +80,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             }
                             // Otherwise a granted code matches the brand's first two or first one
                             // characters, e.g. brand "0305" matches grant "03" or "0".
-                            if (Array.IndexOf(types, itemInfo.item_brand.Substring(0, Math.Min(2, itemInfo.item_brand.Length))) != -1 ||
-                                Array.IndexOf(types, itemInfo.item_brand.Substring(0, 1)) != -1)
+                            if (!string.IsNullOrEmpty(itemInfo.item_brand) && (Array.IndexOf(types, itemInfo.item_brand.Substring(0, Math.Min(2, itemInfo.item_brand.Length))) != -1 ||
+                                Array.IndexOf(types, itemInfo.item_brand.Substring(0, 1)) != -1))
                             {
                                 supInfos = itemInfo.main_supcust;
                             }

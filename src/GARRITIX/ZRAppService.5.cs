@@ -93,8 +93,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 							if (iteminfoObj == null)
 								return string.Empty;
 							// A one-character brand matches by its only character.
-							if (Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, Math.Min(2, iteminfoObj.item_brand.Length))) != -1
-								|| Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, 1)) != -1)
+							if (!string.IsNullOrEmpty(iteminfoObj.item_brand) && (Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, Math.Min(2, iteminfoObj.item_brand.Length))) != -1
+								|| Array.IndexOf(grantlist, iteminfoObj.item_brand.Substring(0, 1)) != -1))
 								return iteminfoObj.main_supcust;
 							else
 								return string.Empty;

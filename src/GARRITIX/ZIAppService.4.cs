@@ -103,8 +103,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                                 return string.Empty;
                             // With grants "01" and "2", brand "0135" matches by "01" and brand
                             // "2A" matches by "2".
-                            if (Array.IndexOf(typeList, result.item_brand.Substring(0, Math.Min(2, result.item_brand.Length))) != -1
-                                || Array.IndexOf(typeList, result.item_brand.Substring(0, 1)) != -1)
+                            if (!string.IsNullOrEmpty(result.item_brand) && (Array.IndexOf(typeList, result.item_brand.Substring(0, Math.Min(2, result.item_brand.Length))) != -1
+                                || Array.IndexOf(typeList, result.item_brand.Substring(0, 1)) != -1))
                                 return result.main_supcust;
                             else
                                 return string.Empty;

@@ -67,7 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where tg.branch_no = @branch_no and place.[status] = '0'
 								group by item_no 
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @branch_no 
 						");
             }
             else
@@ -278,11 +278,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 {
                     // Only trade types '0' and '3' set routes here. Any other type leaves
                     // directStr empty and adds no route filter.
-                    if (branch.trade_type == "0")
+                    if (branch?.trade_type == "0")
                     {//零售门店可以看到中心自有 配送  直配	
                         directStr = "0,2,3";
                     }
-                    if (branch.trade_type == "3")
+                    if (branch?.trade_type == "3")
                     {//批发门店可以看到中心自有 配送 直配
                         directStr = "1,2,3";
                     }
@@ -296,7 +296,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             { //2.门店(区域端)开单(配送)
                 // Branch logins filter routes only for non-league branches of trade type '2' or
                 // '3'.
-                if (!isBranchLeague && (branch.trade_type == "3" || branch.trade_type == "2"))//区域端看要货门店的经营性质
+                if (!isBranchLeague && (branch?.trade_type == "3" || branch?.trade_type == "2"))//区域端看要货门店的经营性质
                 {//配送门店看商品的供应商(中心/区域端),批发门店看商品主档的所属分店		
                     directStr = "1,2,3";
                 }
@@ -316,7 +316,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 if (!string.IsNullOrEmpty(stockNo))
                 {
                     // Here the full warehouse number is looked up, not its first four characters.
-                    var tradeTypes = this.Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo).trade_type;
+                    var tradeTypes = this.Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo)?.trade_type ?? string.Empty;
 
                     // A warehouse of trade type '6' keeps only items whose try_flag is '1'.
                     if (tradeTypes.Equals("6"))

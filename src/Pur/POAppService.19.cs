@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where tg.branch_no = @branch_no and place.[status] = '0'
 								group by item_no 
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @branch_no 
 						");
             }
             else
@@ -252,11 +252,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (branch.trade_type == "0")
+                    if (branch?.trade_type == "0")
                     {
                         strDirect = "0,2,3";
                     }
-                    if (branch.trade_type == "3")
+                    if (branch?.trade_type == "3")
                     {
                         strDirect = "1,2,3";
                     }
@@ -268,7 +268,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                if (!isBranchLeague && branch.trade_type == "3")
+                if (!isBranchLeague && branch?.trade_type == "3")
                 {
                     strDirect = "1,2";
                 }

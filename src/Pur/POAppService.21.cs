@@ -106,11 +106,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 {
                     // A trade_type other than "0" or "3" leaves directs empty, so no direct-mode
                     // filter is added.
-                    if (branch.trade_type == "0")
+                    if (branch?.trade_type == "0")
                     {
                         directs = "0,2,3";
                     }
-                    if (branch.trade_type == "3")//总仓
+                    if (branch?.trade_type == "3")//总仓
                     {
                         directs = "1,2,3";
                     }
@@ -123,7 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                if (!isBranchLeague && branch.trade_type == "3")
+                if (!isBranchLeague && branch?.trade_type == "3")
                 {
                     //分公司的采购需求
                     //直接采购1,委托2

@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             range = string.Empty;
             // The stock branch is looked up by its first four characters, so the default "000001"
             // finds branch "0000". A value shorter than four characters throws here. If no branch
-            // matches, cBranchCss is null and reading trade_type below throws.
+            // matches, the trade_type checks below match nothing.
             t_bd_branch_info cBranchCss = Queryable.FirstOrDefault<t_bd_branch_info>(Queryable.Where<t_bd_branch_info>(this.Repository.t_bd_branch_info, t => t.branch_no == branch_stock.Substring(0, 4)));
 
             // Head office ("0000") and area logins pick the direction from the stock branch type.
@@ -76,11 +76,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (cBranchCss.trade_type == "0")
+                    if (cBranchCss?.trade_type == "0")
                     {
                         range = "0,2,3";//采购入库
                     }
-                    if (cBranchCss.trade_type == "3" || cBranchCss.trade_type == "2")
+                    if (cBranchCss?.trade_type == "3" || cBranchCss?.trade_type == "2")
                     {
                         range = "1,2";  //分配出库
                     }
@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (!isbranchLeague)
                 {
-                    if (cBranchCss.trade_type == "3" || cBranchCss.trade_type == "2")
+                    if (cBranchCss?.trade_type == "3" || cBranchCss?.trade_type == "2")
                     {
                         range = "1,2,3";
                     }

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where tg.branch_no = @branch_no and place.[status] = '0'
 								group by item_no 
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @branch_no 
 						");
 			}
 			else
@@ -253,12 +253,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
 			{
 				if (_poSetSrv.BranchInOutByCenter()) //是否按供应中心的方式进行采购
 				{
-					if (branchInfo.trade_type == "0")
+					if (branchInfo?.trade_type == "0")
 					{
 						directs = "0,2,3";
 					}
 					//品牌商   供应商
-					if (branchInfo.trade_type == "3" || branchInfo.trade_type == "2")
+					if (branchInfo?.trade_type == "3" || branchInfo?.trade_type == "2")
 					{
 						directs = "1,2";
 					}
@@ -271,7 +271,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 			else
 			{
 				//供应商
-				if (!isBranchLeague && (branchInfo.trade_type == "3" || branchInfo.trade_type == "2"))
+				if (!isBranchLeague && (branchInfo?.trade_type == "3" || branchInfo?.trade_type == "2"))
 				{
 					directs = "1,2,3";
 				}

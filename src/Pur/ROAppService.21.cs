@@ -100,11 +100,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if(branch_type.trade_type=="0")
+                    if(branch_type?.trade_type=="0")
                     {
                         direct= "0,2,3";
                     }
-                    if (branch_type.trade_type == "3")
+                    if (branch_type?.trade_type == "3")
                     {
                         direct = "1,2,3";
                     }
@@ -114,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     //hq
                     direct = "0,2,3";
                 }
-            }else if(!isBranchLeague&& (branch_type.trade_type == "3" || branch_type.trade_type == "2"))
+            }else if(!isBranchLeague&& (branch_type?.trade_type == "3" || branch_type?.trade_type == "2"))
             {
                 direct = "1,2,3";
             }

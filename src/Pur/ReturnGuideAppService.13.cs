@@ -83,12 +83,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 // “通过查询明细历史条码信息所得到商品的时公与总部加盟单位的差异权限控制”
                 if(_poSetSrv.BranchInOutByCenter())
                 {
-                    if (current_branch_info.trade_type == "0")
+                    if (current_branch_info?.trade_type == "0")
                     {
                         branch_head = "0,2,3";
                     }
 
-                    if (current_branch_info.trade_type == "3" || current_branch_info.trade_type == "2")
+                    if (current_branch_info?.trade_type == "3" || current_branch_info?.trade_type == "2")
                     {
                         branch_head = "1,2,3";
                     }
@@ -101,7 +101,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                if (!isBranchLeague && (current_branch_info.trade_type == "3" || current_branch_info.trade_type == "2"))
+                if (!isBranchLeague && (current_branch_info?.trade_type == "3" || current_branch_info?.trade_type == "2"))
                 {
                     branch_head = "1,2,3";
                 }

@@ -73,11 +73,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 //是否启用总部进出独立直配
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (model.trade_type == "0")
+                    if (model?.trade_type == "0")
                     {
                         branch_direct = "0,2,3";
                     }
-                    else if (model.trade_type == "3" || model.trade_type == "2")
+                    else if (model?.trade_type == "3" || model?.trade_type == "2")
                     {
                         //进出独立直配分店可退货商品类型设置 “进出总部货架商品+总部基地采购商品+总部直接采购商品”
                         branch_direct = "1,2,3";
@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 // sourcing-type limit.
                 if (!bIsBranchLeague) 
                 {
-                    if (model.trade_type == "3" || model.trade_type == "2")
+                    if (model?.trade_type == "3" || model?.trade_type == "2")
                     {
                         //进出独立直配分店可退货商品类型设置 “进出总部货架商品+总部基地采购商品+总部直接采购商品”
                         branch_direct = "1,2,3";

@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (this._poSetSrv.BranchInOutByCenter())
                 {
-                    if (branchInfo.trade_type == "0")
+                    if (branchInfo?.trade_type == "0")
                     {
                         //如果货源端为批发商,并且门店仓库启用工作日期，则退货需要保留生成日期（按日期退货），否则（不再保留日期，仅根据货号退货）
                         data.range = "0,2,3";
@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
                     // Trade types "2" and "3" keep the batch (direct "1") in the range. Types
                     // other than "0", "2" and "3" leave the range empty.
-                    if (branchInfo.trade_type == "3" || branchInfo.trade_type == "2"/*批发商与零售商的关系，退货保持库存不变*/)
+                    if (branchInfo?.trade_type == "3" || branchInfo?.trade_type == "2"/*批发商与零售商的关系，退货保持库存不变*/)
                     {
                         //如果货源端为零售商，则退货保留生成日期（按批次退货）
                         data.range = "1,2,3";
@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 // type "2" or "3" are limited.
                 if (!isBranchLeague)
                 {
-                    if (branchInfo.trade_type == "3" || branchInfo.trade_type == "2"/*同上*/)
+                    if (branchInfo?.trade_type == "3" || branchInfo?.trade_type == "2"/*同上*/)
                     {
                         data.range = "1,2,3";
                     }

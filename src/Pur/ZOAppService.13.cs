@@ -72,7 +72,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where tg.branch_no = @branch_no and place.[status] = '0'
 								group by item_no 
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @branch_no 
 						");
             }
             else
@@ -260,8 +260,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             var directs = string.Empty;
             // branchNo must be at least four characters long and its first four must match a
-            // branch. A shorter value makes Substring throw. With no match, branchInfo is null,
-            // and reading trade_type below throws.
+            // branch. A shorter value makes Substring throw. With no match, the
+            // trade_type checks below match nothing.
             var branchInfo = Repository.t_bd_branch_info.Where(t => t.branch_no == stockNo.Substring(0, 4)).FirstOrDefault();
             // Head office ("0000") and area users are limited by delivery route. With central
             // in/out enabled, trade type '0' allows 0,2,3 and trade type '3' allows 1,2,3. Other
@@ -270,11 +270,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (_poSetSrv.BranchInOutByCenter())
                 {
-                    if (branchInfo.trade_type == "0")
+                    if (branchInfo?.trade_type == "0")
                     {
                         directs = "0,2,3";
                     }
-                    if (branchInfo.trade_type == "3")
+                    if (branchInfo?.trade_type == "3")
                     {
                         directs = "1,2,3";
                     }
@@ -288,7 +288,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 // Among store users, only non-franchise stores with trade type '3' are limited, to
                 // routes 1 and 2.
-                if (!isBranchLeague && branchInfo.trade_type == "3")
+                if (!isBranchLeague && branchInfo?.trade_type == "3")
                 {
                     directs = "1,2";
                 }

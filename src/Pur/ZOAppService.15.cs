@@ -73,11 +73,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 if (_poSetSrv.BranchInOutByCenter())
                 {
                     // With center in/out on, a trade_type other than "0" or "3" leaves dirs empty.
-                    if (b_info.trade_type == "0")
+                    if (b_info?.trade_type == "0")
                     {
                         dirs = "0,2,3";
                     }
-                    if (b_info.trade_type == "3")
+                    if (b_info?.trade_type == "3")
                     {
                         dirs = "1,2,3";
                     }
@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             else
             {
-                if (!is_branch_league && b_info.trade_type == "3")
+                if (!is_branch_league && b_info?.trade_type == "3")
                 {
                     dirs = "1,2";
                 }

@@ -81,11 +81,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 {
                     // With any trade_type other than "0" or "3", range stays empty and no channel
                     // filter is added.
-                    if (isTypeMdInfo.trade_type == "0") // 总部门店只能配货给门店登录
+                    if (isTypeMdInfo?.trade_type == "0") // 总部门店只能配货给门店登录
                     {
                         range = "0,2,3";
                     }
-                    if (isTypeMdInfo.trade_type == "3") //门店自采门店只能配货给配送中心
+                    if (isTypeMdInfo?.trade_type == "3") //门店自采门店只能配货给配送中心
                     {
                         range = "1,2,3";
                     }
@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             else
             {
                 // League orders and stores whose trade_type is not "3" get no channel filter.
-                if (!IsBranchLeague && isTypeMdInfo.trade_type == "3") //门店登录只能为自采类型
+                if (!IsBranchLeague && isTypeMdInfo?.trade_type == "3") //门店登录只能为自采类型
                 {
                     range = "1,2";
                 }

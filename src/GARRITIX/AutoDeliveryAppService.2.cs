@@ -657,11 +657,11 @@ where 1=1
 
             t_bd_branch_info branch = Repository.t_bd_branch_info.Where(t => t.branch_no == branch_stock.Substring(0, 4)).FirstOrDefault();
 
-            if (branch.trade_type == "0")
+            if (branch?.trade_type == "0")
             {
                 directsql = "0,2";
             }
-            if (branch.trade_type == "2")
+            if (branch?.trade_type == "2")
             {
                 directsql = "2";
             }
@@ -893,11 +893,11 @@ where 1=1
 
                 t_bd_branch_info branch = Repository.t_bd_branch_info.Where(t => t.branch_no == apply_branch_no.Substring(0, 4)).FirstOrDefault();
 
-                if (branch.trade_type == "0")
+                if (branch?.trade_type == "0")
                 {
                     directsql = "0,2";
                 }
-                if (branch.trade_type == "2")
+                if (branch?.trade_type == "2")
                 {
                     directsql = "2";
                 }

@@ -63,11 +63,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     //总部：查看所有库存， 查看所有配送商品，可以对所有机构进行调拨出入库、调价、销售。
                     //是地市：营业网点：调拨入、调拨出、销售 、直供商品--真供商品
                     //是营业网点/连锁门店：查看本机构   允许  调拨出入库、销售  直供商品
-                    if (branch.trade_type == "0")//地市
+                    if (branch?.trade_type == "0")//地市
                     {
                         range = "0,2,3";
                     }
-                    if (branch.trade_type == "3" || branch.trade_type == "2")
+                    if (branch?.trade_type == "3" || branch?.trade_type == "2")
                     {
                         range = "1,2";
                     }
@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else
             {
-                if (!IsBranchLeague && (branch.trade_type == "3" || branch.trade_type == "2"))
+                if (!IsBranchLeague && (branch?.trade_type == "3" || branch?.trade_type == "2"))
                 {
                     range = "1,2,3";
                 }

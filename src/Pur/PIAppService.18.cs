@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         bool ValidateMainSupplyHead(string main_supcust_no, String itemNoList, ref string err)
         {
             var itemNos = new List<string>();
-            itemNos.Add(itemNoList);
+            itemNos.AddRange(itemNoList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
             // Only supplier rows (flag "S") set up for head office, branch "0000", count as
             // coverage.
@@ -70,7 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         bool ValidateMainSupplyBranch(string main_branch_no,string main_supcust_no, String itemNoList, ref string err)
         {
             var itemNos = new List<string>();
-            itemNos.Add(itemNoList);
+            itemNos.AddRange(itemNoList.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
             // main_branch_no needs at least four characters or Substring throws; only its first
             // four are matched against Branch_no.
             string branch_no = main_branch_no.Substring(0, 4);

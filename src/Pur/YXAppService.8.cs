@@ -97,9 +97,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
         protected override YXItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
             // Each of the three lookups uses FirstOrDefault followed by a member read. The item
-            // number, brand and class must therefore all exist, or a NullReferenceException is
-            // thrown. Both spec and purchase_spec take purchase_spec, tax takes purchase_tax, and
-            // cost_price takes avg_cost.
+            // number must therefore exist, or a NullReferenceException is thrown; a missing brand
+            // or class leaves its name null. Both spec and purchase_spec take purchase_spec, tax
+            // takes purchase_tax, and cost_price takes avg_cost.
             return new YXItemDTO()
             {
                 item_no = item.item_no,
@@ -120,8 +120,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 pro_code6 = item.pro_code6,
                 stock_type = item.stock_type,
                 package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == item.item_no).package_ratio,
-                item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand).item_brandname,
-                item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == item.item_clsno).item_clsname,
+                item_brandname = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand)?.item_brandname,
+                item_clsname = this.Repository.t_bd_item_cls.FirstOrDefault(p => p.item_clsno == item.item_clsno)?.item_clsname,
                 price = item.price,
                 cost_price = item.avg_cost,
                 sale_price = item.sale_price,

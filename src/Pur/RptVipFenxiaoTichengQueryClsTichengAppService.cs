@@ -168,11 +168,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                 // isviponly.
                                 if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
                                 {
-                                    sbWhere.Append(@" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + userGrantBranchStr + " or (trade_type = '1' and branch_no =" + userGrantBranchStr + ") ) )");
+                                    if (!string.IsNullOrEmpty(userGrantBranchStr))
+                                        sbWhere.Append(@" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + userGrantBranchStr + " or (trade_type = '1' and branch_no =" + userGrantBranchStr + ") ) )");
+                                    else
+                                        sbWhere.Append(" AND t_bd_branch_info.isviponly='0'");
                                 }
                                 else
                                 {
-                                sbWhere.Append(@" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + userGrantBranchStr + " or (trade_type = '1' and branch_no =" + userGrantBranchStr + ") )");
+                                if (!string.IsNullOrEmpty(userGrantBranchStr))
+                                    sbWhere.Append(@" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + userGrantBranchStr + " or (trade_type = '1' and branch_no =" + userGrantBranchStr + ") )");
+                                else
+                                    sbWhere.Append(" AND 1=2");
                                 }
                             }
                             else
@@ -187,7 +193,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                 else
                                 {
                                     sbWhere.Append(" AND t_bd_branch_info.isviponly='1'");
-                                    sbWhere.Append(" AND t_rm_vip_info.branch_no IN(" + userGrantBranchStr + ")");
+                                    if (!string.IsNullOrEmpty(userGrantBranchStr))
+                                        sbWhere.Append(" AND t_rm_vip_info.branch_no IN(" + userGrantBranchStr + ")");
+                                    else
+                                        sbWhere.Append(" AND 1=2");
                                 }
                             }
                         }

@@ -128,11 +128,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             {
                                 if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")  //专营连锁不显示
                                 {
-                                    strWhere.Append(" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + gantBranch + " or (trade_type = '1' and branch_no =" + gantBranch + ") ) )");
+                                    if (!string.IsNullOrEmpty(gantBranch))
+                                        strWhere.Append(" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + gantBranch + " or (trade_type = '1' and branch_no =" + gantBranch + ") ) )");
+                                    else
+                                        strWhere.Append(" AND t_bd_branch_info.isviponly='0'");
                                 }
                                 else  //专营连锁显示
                                 {
-                                    strWhere.Append(" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + gantBranch + " or (trade_type = '1' and branch_no =" + gantBranch + ") )");
+                                    if (!string.IsNullOrEmpty(gantBranch))
+                                        strWhere.Append(" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + gantBranch + " or (trade_type = '1' and branch_no =" + gantBranch + ") )");
+                                    else
+                                        strWhere.Append(" AND 1=2");
                                 }
                             }
                             else
@@ -144,7 +150,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                 else
                                 {
                                     strWhere.Append(" AND t_bd_branch_info.isviponly='1'");
-                                    strWhere.Append(" AND t_rm_vip_info.branch_no IN(" + gantBranch + ")");
+                                    if (!string.IsNullOrEmpty(gantBranch))
+                                        strWhere.Append(" AND t_rm_vip_info.branch_no IN(" + gantBranch + ")");
+                                    else
+                                        strWhere.Append(" AND 1=2");
                                 }
                             }
                         }

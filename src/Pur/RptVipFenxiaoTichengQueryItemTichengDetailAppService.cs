@@ -143,11 +143,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                     // grantBranch is compared with "=", so on this path it must
                                     // hold a single value. left(...,4) compares only the first
                                     // four characters of the member's home branch.
-                                    whereSql.Append(" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") ) )");
+                                    if (!string.IsNullOrEmpty(grantBranch))
+                                        whereSql.Append(" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") ) )");
+                                    else
+                                        whereSql.Append(" AND t_bd_branch_info.isviponly='0'");
                                 }
                                 else
                                 {
-                                    whereSql.Append(" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") )");
+                                    if (!string.IsNullOrEmpty(grantBranch))
+                                        whereSql.Append(" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") )");
+                                    else
+                                        whereSql.Append(" AND 1=2");
                                 }
                                 
                             }
@@ -160,7 +166,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                 else
                                 {
                                     whereSql.Append(" AND t_bd_branch_info.isviponly='1'");
-                                    whereSql.Append(" AND t_rm_vip_info.branch_no IN(" + grantBranch + ")");
+                                    if (!string.IsNullOrEmpty(grantBranch))
+                                        whereSql.Append(" AND t_rm_vip_info.branch_no IN(" + grantBranch + ")");
+                                    else
+                                        whereSql.Append(" AND 1=2");
                                 }
                             }
                         }

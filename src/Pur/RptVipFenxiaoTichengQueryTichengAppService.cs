@@ -171,11 +171,17 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                         // grantBranchNo is pasted into the SQL as text, so it must
                                         // already be a valid SQL value. The subquery covers stores
                                         // headed by it and the supplier store with that number.
-                                        whereSql.Append(" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranchNo + " or (trade_type = '" + Domain.Admin.Contract.BranchTradeType.SupplierBranch + "' and branch_no =" + grantBranchNo + ") ) )");
+                                        if (!string.IsNullOrEmpty(grantBranchNo))
+                                            whereSql.Append(" AND ( t_bd_branch_info.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranchNo + " or (trade_type = '" + Domain.Admin.Contract.BranchTradeType.SupplierBranch + "' and branch_no =" + grantBranchNo + ") ) )");
+                                        else
+                                            whereSql.Append(" AND t_bd_branch_info.isviponly='0'");
                                     }
                                     else
                                     {
-                                        whereSql.Append(" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranchNo + " or (trade_type = '" + Domain.Admin.Contract.BranchTradeType.SupplierBranch + "' and branch_no =" + grantBranchNo + ") )");
+                                        if (!string.IsNullOrEmpty(grantBranchNo))
+                                            whereSql.Append(" AND left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranchNo + " or (trade_type = '" + Domain.Admin.Contract.BranchTradeType.SupplierBranch + "' and branch_no =" + grantBranchNo + ") )");
+                                        else
+                                            whereSql.Append(" AND 1=2");
                                     }
                                 }
                                 else
@@ -187,7 +193,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                                     else
                                     {
                                         whereSql.Append(" AND t_bd_branch_info.isviponly='1'");
-                                        whereSql.Append(" AND t_rm_vip_info.branch_no IN(" + grantBranchNo + ")");
+                                        if (!string.IsNullOrEmpty(grantBranchNo))
+                                            whereSql.Append(" AND t_rm_vip_info.branch_no IN(" + grantBranchNo + ")");
+                                        else
+                                            whereSql.Append(" AND 1=2");
                                     }
                                 }
                             }

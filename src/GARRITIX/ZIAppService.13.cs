@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no
 								where tg.branch_no = @branch_no and place.[status] = '0'
 								group by item_no
-							) as a on a.place_no = place.place_no
+							) as a on a.place_no = place.place_no and place.branch_no = @branch_no
 						");
             }
             else
@@ -317,7 +317,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 {
                     // This lookup uses the full stock branch number, unlike the four-character
                     // lookup above.
-                    var branchTradeType = Repository.t_bd_branch_info.FirstOrDefault(m => m.branch_no.Equals(stockNo)).trade_type;
+                    var branchTradeType = Repository.t_bd_branch_info.FirstOrDefault(m => m.branch_no.Equals(stockNo))?.trade_type ?? string.Empty;
                     if (branchTradeType.Equals("6"))
                     {
                         // A stock branch of trade type "6" only receives items marked as trial

@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where 1=1 and place.branch_no = @p_branch_no and place.[status] = '0'
 								group by tg.item_no,dt.flow_id  
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @p_branch_no 
 						");
 			}
 			else

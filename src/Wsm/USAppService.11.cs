@@ -60,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 								inner join t_bd_item_place as place on place.branch_no = tg.branch_no and place.place_no = tg.place_no 
 								where tg.branch_no = @branch_no and place.[status] = '0'
 								group by item_no 
-							) as a on a.place_no = place.place_no 
+							) as a on a.place_no = place.place_no and place.branch_no = @branch_no 
 						");
             }
             else

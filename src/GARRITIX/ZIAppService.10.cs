@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(stockNo))
                 {
-                    string sTrade_type = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo).trade_type;
+                    string sTrade_type = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo)?.trade_type ?? string.Empty;
                     // Only a warehouse whose trade_type is "6" is limited to goods with try_flag
                     // '1'. The condition is appended to the SQL built above.
                     if (sTrade_type.Equals("6"))

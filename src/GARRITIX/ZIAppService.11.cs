@@ -114,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(stockNo))
                 {
-                    string tradetype = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo).trade_type;
+                    string tradetype = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo)?.trade_type ?? string.Empty;
                     if (tradetype.Equals("6"))
                     {
                         //当前门店类型为试销商店时，只取试销商品

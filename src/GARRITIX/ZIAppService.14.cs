@@ -156,7 +156,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!string.IsNullOrEmpty(branchNo))
                 {
                     //获取调出机构类型
-                    string _branchStockType = Repository.t_bd_branch_info.Where(a => a.branch_no == branchNo).FirstOrDefault().trade_type;
+                    string _branchStockType = Repository.t_bd_branch_info.Where(a => a.branch_no == branchNo).FirstOrDefault()?.trade_type ?? string.Empty;
                     // Only branch trade type "6" limits the scan to rows with try_flag '1'.
                     if (_branchStockType.Equals("6"))
                     {

@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 var trade_type = string.Empty;
                 if (!string.IsNullOrEmpty(stockNo))
                 {
-                    trade_type = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo).trade_type;
+                    trade_type = Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo)?.trade_type ?? string.Empty;
                     // Branches with trade_type "6" are trial-sale warehouses and only see trial
                     // goods. The clause is appended, so the query text must end where an "and"
                     // condition can follow.

@@ -132,7 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (!string.IsNullOrEmpty(stockNo))
                 {
-                    var trade_type = base.Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo).trade_type;
+                    var trade_type = base.Repository.t_bd_branch_info.FirstOrDefault(a => a.branch_no == stockNo)?.trade_type ?? string.Empty;
                     if (trade_type.Equals("6"))
                     {
                         sql += " and ii.try_flag='1' ";

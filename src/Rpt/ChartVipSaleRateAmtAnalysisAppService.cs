@@ -35,13 +35,13 @@ from t_rm_payflow with(nolock)
                                 where 
                                 -- (select 8 from t_rm_saleflow with(nolock) join t_bd_item_info with(nolock) on t_rm_saleflow.item_no=t_bd_item_info.item_no where t_rm_payflow.flow_no=t_rm_saleflow.flow_no and t_rm_saleflow.oper_date between '{4}' and '{5}' {1})
                                 --and 
-                       t_rm_payflow.oper_date between '{2}' and '{3}'  {0}
+                       t_rm_payflow.oper_date between '{2}' and '{3}'  {0} {6}
                        and isnull(t_rm_payflow.memo,'') not in('储值卡充值','批量制卡(预存金额)')
                        group by t_rm_vip_type.type_name");
 
             StringBuilder sbWhere = new StringBuilder();
-            // Item filters are collected here, but the placeholder that would take them ({1})
-            // appears only inside the SQL comment, so they have no effect on the query.
+            // Item filters are collected here and keep a payment whose sale has such an item
+            // ({6}); the placeholder {1} appears only inside the SQL comment.
             StringBuilder sbItemWhere = new StringBuilder();
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {
@@ -94,7 +94,10 @@ from t_rm_payflow with(nolock)
             }
             // The dates are inlined as text into {2} and {3}; {4} and {5} fill only the
             // commented-out part of the query.
-            string sql = string.Format(sbSql.ToString(), sbWhere, sbItemWhere, beginTime.ToString("yyyy-MM-dd HH:mm"), endTime.ToString("yyyy-MM-dd HH:mm"), beginTime.ToString("yyyy-MM-dd HH:mm"), endTime.ToString("yyyy-MM-dd HH:mm"));
+            string itemFilter = sbItemWhere.Length > 0
+                ? string.Format(" and exists (select 8 from t_rm_saleflow with(nolock) join t_bd_item_info with(nolock) on t_rm_saleflow.item_no=t_bd_item_info.item_no where t_rm_payflow.flow_no=t_rm_saleflow.flow_no and t_rm_saleflow.oper_date between '{0}' and '{1}' {2})", beginTime.ToString("yyyy-MM-dd HH:mm"), endTime.ToString("yyyy-MM-dd HH:mm"), sbItemWhere)
+                : "";
+            string sql = string.Format(sbSql.ToString(), sbWhere, sbItemWhere, beginTime.ToString("yyyy-MM-dd HH:mm"), endTime.ToString("yyyy-MM-dd HH:mm"), beginTime.ToString("yyyy-MM-dd HH:mm"), endTime.ToString("yyyy-MM-dd HH:mm"), itemFilter);
             return sql;
         }
 

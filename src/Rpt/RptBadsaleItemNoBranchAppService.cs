@@ -89,8 +89,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             if (!conditions.ContainsKey("an_qty") || string.IsNullOrEmpty(conditions["an_qty"].ToObject<string>().Trim()))
             {
-                // An empty quantity is still passed as @an_qty, typed BigInt with no value set.
-                data.Add(new SqlParameter("@an_qty", SqlDbType.BigInt));
+                // An empty quantity is still passed as @an_qty, typed BigInt with a DBNull value.
+                data.Add(new SqlParameter("@an_qty", SqlDbType.BigInt) { Value = DBNull.Value });
             }
             else
             {

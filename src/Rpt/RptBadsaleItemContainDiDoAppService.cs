@@ -93,9 +93,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             if (!conditions.ContainsKey("an_qty") || string.IsNullOrEmpty(conditions["an_qty"].ToObject<string>().Trim()))
             {
-                // A blank or absent quantity still sends @an_qty, typed BigInt with no value
-                // assigned.
-                data.Add(new SqlParameter("@an_qty", SqlDbType.BigInt));
+                // A blank or absent quantity still sends @an_qty, typed BigInt with a DBNull
+                // value.
+                data.Add(new SqlParameter("@an_qty", SqlDbType.BigInt) { Value = DBNull.Value });
             }
             else
             {

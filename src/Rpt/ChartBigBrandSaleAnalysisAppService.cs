@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 }
             }
             // The filters ({0}) sit inside the subquery so that a left join still keeps brands
-            // without sales; {2} is always empty because havingStr is never added to.
+            // without sales; {2} keeps, in the default mode, only the two-character brand rows.
             templateSql.Append(
                        @" select t_bd_item_brand.item_brandname as name,SUM(ISNULL(pos_amt,0)-ISNULL(pos_ret_amt,0)) as value
                                         from  t_bd_item_brand  
@@ -64,6 +64,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             StringBuilder condtionStr = new StringBuilder();
             StringBuilder havingStr = new StringBuilder();
+            if (!run)
+            {
+                havingStr.Append(" and len(t_bd_item_brand.item_brand)=2");
+            }
             //默认表 t_bd_item_info
             // 默认表 t_da_jxc_daysum
             if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))

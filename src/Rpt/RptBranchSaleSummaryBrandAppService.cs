@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 // figures. A row that has only wholesale movement still passes the WHERE filter.
                 whereStr = @"SELECT left(A.branch_no,4) as branch_no,C.branch_name,B.item_brand,D.item_brandname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + pos_amt - pos_ret_amt ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)  as avg_cost_amt,   
  ISNULL(sum(isnull(A.avg_cost_amt,0)/(1 + B.purchase_tax)),0)  as avg_cost_amt_notax,     
                              isnull(sum(A.avg_profit_amt),0) as avg_profit_amt

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             const string sql = @"SELECT * FROM (
 SELECT A.branch_no, T.branch_name, A.item_no, B.item_name,
        ISNULL(SUM(ISNULL(A.so_qty, 0) + ISNULL(A.pos_qty, 0) - ISNULL(A.pos_ret_qty, 0) + ISNULL(A.pos_send_qty, 0)), 0) AS so_qty,
-       ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0) AS so_amt,
+       ISNULL(SUM(ISNULL(A.so_amt, 0) + A.pos_amt - A.pos_ret_amt), 0) AS so_amt,
        ISNULL(SUM(A.avg_cost_amt), 0) AS avg_cost_amt,
        ISNULL(SUM(ISNULL(A.avg_cost_amt, 0) / (1 + B.purchase_tax)), 0) AS avg_cost_amt_notax,
        ISNULL(SUM(A.avg_profit_amt), 0) AS avg_profit_amt

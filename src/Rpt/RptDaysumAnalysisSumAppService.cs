@@ -89,8 +89,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 		                             f.settle_amt- 
 		                             (
 		     		                      (case when t_bd_item_info.item_stock='1' then isnull(f.init_amt,0) else 0 end)
-		     		                     +sum(t_da_jxc_daysum.pi_amt)
-		     		                     -sum(t_da_jxc_daysum.avg_cost_amt)
+		     		                     +sum(isnull(t_da_jxc_daysum.pi_amt,0))
+		     		                     -sum(isnull(t_da_jxc_daysum.avg_cost_amt,0))
 		                             +(
 			    		                    sum(isnull(t_da_jxc_daysum.mi_amt,0))+ 
 			    		                    sum(isnull(t_da_jxc_daysum.di_amt,0))
@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 			                             -(
 			    		                    sum(isnull(t_da_jxc_daysum.mo_amt,0)) + 
 			    		                    sum(isnull(t_da_jxc_daysum.do_amt,0))
-			    	                     ) + sum(t_da_jxc_daysum.oo_amt)),  
+			    	                     ) + sum(isnull(t_da_jxc_daysum.oo_amt,0))),  
 			    
 			    	                    --不含税结存成本金额
 			                      (case when t_bd_item_info.item_stock='1' then isnull(f.settle_amt,0) else 0 end)/(1+t_bd_item_info.purchase_tax) as nosettle_amt,
@@ -332,7 +332,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // The value is trimmed before the empty check, so a value of only spaces counts as
             // absent.
             if (conditions.ContainsKey("beginDate")
-                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? begin = conditions["beginDate"].ToObject<DateTime?>();
                 // A value that does not convert to a date leaves the default in place.
@@ -345,7 +345,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sqlParams.Add(new SqlParameter("@beginDate", beginDate.ToString("yyyy-MM-dd")));
 
             if (conditions.ContainsKey("endDate")
-                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? end = conditions["endDate"].ToObject<DateTime?>();
                 if (end.HasValue)
@@ -370,13 +370,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // Brand is passed as given, with no wildcard. Any matching against it therefore uses
             // the exact code.
             if (conditions.ContainsKey("item_brand")
-                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
             }
 
             if (conditions.ContainsKey("branch_no")
-                 && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+                 && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // The trailing % lets this value work as a prefix in a LIKE match. For example,
                 // "01" would cover branches "01", "0101" and "0102".
@@ -384,27 +384,27 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             if (conditions.ContainsKey("item_clsno")
-                 && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+                 && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 // Category codes use a prefix match, so a parent category code also covers its
                 // sub-categories.
                 sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("item_no")
-                 && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+                 && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 // Item numbers use a prefix match.
                 sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("sup_no")
-                 && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+                 && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>()?.Trim()))
             {
                 // Supplier numbers use a prefix match.
                 sqlParams.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
             }
 
             if (conditions.ContainsKey("branch_area")
-                 && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+                 && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 // Branch area codes use a prefix match.
                 sqlParams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));

@@ -477,7 +477,7 @@ BEGIN
          LEFT JOIN t_bd_travel_guide tg ON tg.guide_no = g.guide_no
          LEFT JOIN t_bd_travel_guide_cls gc ON gc.guide_cls_no = tg.guide_cls_no
          LEFT JOIN t_bd_travel_agency a ON a.agency_no = s.agency_no
-         INNER JOIN t_rm_payflow p ON p.record_no = s.record_no
+         INNER JOIN (SELECT DISTINCT record_no, flow_no FROM t_rm_payflow) p ON p.record_no = s.record_no
          INNER JOIN t_rm_saleflow sf ON sf.flow_no = p.flow_no
          INNER JOIN t_bd_item_info i ON i.item_no = sf.item_no
          LEFT JOIN t_rm_travelagency_deductset d ON d.agency_no = s.agency_no AND d.branch_no = s.branch_no AND d.item_clsno = LEFT(i.item_clsno, 2)

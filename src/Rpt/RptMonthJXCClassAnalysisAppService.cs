@@ -16,8 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // kb_sale_amt is selected without aggregation, so a.kb_amt2 is also grouped on, and
-            // one branch and category can give several rows, one per kb_amt2 value. Opening
+            // kb_sale_amt sums kb_amt2 like the other amounts, giving one row per branch and
+            // category. Opening
             // (init_*) and closing (settle_*) figures count only for items with item_stock '1';
             // other items add 0. profit_amt is (profit + kb_amt2) / (pos_amt + so_amt), e.g. (30 +
             // 5) / (80 + 20) = 0.35, and it is 0 when sales total 0. diff_cost_amt is opening +
@@ -63,15 +63,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  SUM(((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end ) + a.pi_amt + a.mi_amt + a.cost_change_amt + isnull(a.oo_cost_amt,0) - a.avg_cost_amt  - isnull(a.mo_cost_amt,0) ) - (case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end ) ) as diff_cost_amt, 
                                  adj_amt=SUM(cost_change_amt), 
                                  compute_settle_amt=SUM((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end )- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end )+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt))
-                                 ,kb_sale_amt=isnull(a.kb_amt2,0)
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 ,kb_sale_amt=SUM(isnull(a.kb_amt2,0))
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                 FROM t_da_jxc_month a,
                 t_bd_item_info b,
                 t_bd_branch_info
                 {0}
-                group by a.branch_no,branch_name,branch_clsno,b.item_clsno,a.kb_amt2";
+                group by a.branch_no,branch_name,branch_clsno,b.item_clsno";
 
             // Only the value "1" switches to the second template. The default is "0".
             var useNewSetSaleAmt2 = this._sysSetSrv.GetSystemValByVarId("jxc_settle_amt2_new", "0", true) == "1";
@@ -120,9 +120,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  SUM(((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end ) + a.pi_amt + a.mi_amt + a.cost_change_amt + isnull(a.oo_cost_amt,0) - a.avg_cost_amt  - isnull(a.mo_cost_amt,0) ) - (case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end ) ) as diff_cost_amt, 
                                  adj_amt=SUM(cost_change_amt), 
                                  compute_settle_amt=SUM((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end )- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end )+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt))
-                                 ,kb_sale_amt=isnull(a.kb_amt2,0)
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 ,kb_sale_amt=SUM(isnull(a.kb_amt2,0))
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                 FROM t_da_jxc_month a
 				left join t_pc_branch_price pc  on a.branch_no=pc.branch_no and a.item_no=pc.item_no
@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 t_bd_item_info b,
                 t_bd_branch_info
                 {0}
-                group by a.branch_no,branch_name,branch_clsno,b.item_clsno,a.kb_amt2";
+                group by a.branch_no,branch_name,branch_clsno,b.item_clsno";
             }
 
             var sbTpl = new StringBuilder();

@@ -18,9 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// </summary>
         protected override string GetSqlString(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // Each store and class prefix gets one row. a.kb_amt2 is in the GROUP BY because
-            // kb_sale_amt is not summed, so different kb_amt2 values split that store and class
-            // into separate rows. Opening and closing quantities and amounts count only items with
+            // Each store and class prefix gets one row; kb_sale_amt sums kb_amt2 over its items.
+            // Opening and closing quantities and amounts count only items with
             // item_stock='1'. profit_amt is (avg_profit_amt + kb_amt2) divided by (pos_amt +
             // so_amt), and it is 0 when sales total 0. For example, 30 / 120 gives 0.250000.
             string sql = @" SELECT a.branch_no,
@@ -64,9 +63,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 										- a.avg_cost_amt  - isnull(a.mo_cost_amt,0) ) - (case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end) ),0) as diff_cost_amt, 
                                  isnull(sum (cost_change_amt),0) as adj_amt, 
                                  isnull(sum ((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end)- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end)+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt)),0) as compute_settle_amt
-                                 , kb_sale_amt=isnull(a.kb_amt2,0)
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 , kb_sale_amt=SUM(isnull(a.kb_amt2,0))
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                  FROM t_da_jxc_month a 
                       INNER JOIN t_bd_item_info b ON a.item_no = b.item_no
@@ -75,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 				      LEFT JOIN t_bd_branch_mainsup bb ON bb.branch_no = a.branch_no AND bb.item_no=a.item_no
 					  INNER JOIN t_bd_supcust_info cc ON cc.supcust_no = ISNULL(bb.supcust_no,b.main_supcust) AND cc.supcust_flag='S'
           {0}
- GROUP BY a.branch_no,branch_name, left(b.item_clsno,4) ,branch_clsno,a.kb_amt2";
+ GROUP BY a.branch_no,branch_name, left(b.item_clsno,4) ,branch_clsno";
 
             // When the system setting is "1", settle_amt2 is computed from sale price times
             // settle_qty, and the store's own price in t_pc_branch_price is used before
@@ -126,9 +125,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 										- a.avg_cost_amt  - isnull(a.mo_cost_amt,0) ) - (case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end) ),0) as diff_cost_amt, 
                                  isnull(sum (cost_change_amt),0) as adj_amt, 
                                  isnull(sum ((case when b.item_stock='1' then isnull(a.settle_amt,0) else 0 end)- ((case when b.item_stock='1' then isnull(a.init_amt,0) else 0 end)+a.pi_amt - a.avg_cost_amt +a.mi_amt - a.mo_amt + a.oo_amt)),0) as compute_settle_amt
-                                 , kb_sale_amt=isnull(a.kb_amt2,0)
-                                 ,cast(case SUM(a.pos_amt+a.so_amt) when 0 then 0
-                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(a.pos_amt+a.so_amt)
+                                 , kb_sale_amt=SUM(isnull(a.kb_amt2,0))
+                                 ,cast(case SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0)) when 0 then 0
+                                 else  SUM(isnull(a.avg_profit_amt,0)+isnull(a.kb_amt2,0))/SUM(isnull(a.pos_amt,0)+isnull(a.so_amt,0))
                                  end as decimal(18,6)) as profit_amt
                  FROM t_da_jxc_month a 
 				left join t_pc_branch_price pc  on a.branch_no=pc.branch_no and a.item_no=pc.item_no
@@ -138,7 +137,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 				      LEFT JOIN t_bd_branch_mainsup bb ON bb.branch_no = a.branch_no AND bb.item_no=a.item_no
 					  INNER JOIN t_bd_supcust_info cc ON cc.supcust_no = ISNULL(bb.supcust_no,b.main_supcust) AND cc.supcust_flag='S'
           {0}
- GROUP BY a.branch_no,branch_name, left(b.item_clsno,4) ,branch_clsno,a.kb_amt2";
+ GROUP BY a.branch_no,branch_name, left(b.item_clsno,4) ,branch_clsno";
             }
             //组织查询条件
             //查询已设置的条件

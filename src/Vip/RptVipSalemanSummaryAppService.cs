@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
+using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -51,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             spParams.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            spParams.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            spParams.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             spParams.Add(new SqlParameter("@sumFlag", DBNull.Value));
             string sqlString = GetSqlString(conditions, currentOperId, currentBranchNo, loginBranchTradeType, isAreaLogin, currentAreaNo);//主查询语句
             string defaultSortString = GetDefaultSort();//默认排序
@@ -64,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             string finalSortingString = defaultSortString;//最终排序
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 finalSortingString = sort;
 
             string sqlString4Data = string.Format(@"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}",

@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             spParams.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            spParams.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            spParams.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             spParams.Add(new SqlParameter("@sumFlag", DBNull.Value));
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
 
@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             string realSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 realSort = sort;
 
 

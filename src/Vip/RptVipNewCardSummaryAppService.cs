@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             // 分页参数
             ps.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            ps.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            ps.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             ps.Add(new SqlParameter("@sumFlag", System.DBNull.Value));
 
             string orsql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             // 最终排序使用的列
             string dealSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) dealSort = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) dealSort = sort;
 
             string sql = string.Format(@"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}",
                                         spsql, orsql,

@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("没有存储过程", Message.ArgNull);
             }
             parameters.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            parameters.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            parameters.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             parameters.Add(new SqlParameter("@sumFlag", DBNull.Value));//生成临时汇总表临时使用的掩饰计数字段
 
             var sqlString = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
 
             string orderSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 orderSort = sort;
             string SQL = string.Format("{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}",
                 procedureSqlString,

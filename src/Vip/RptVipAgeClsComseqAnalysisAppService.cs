@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
+using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -56,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("没有存储过程", Message.ArgNull);
             }
             spParams.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            spParams.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            spParams.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             spParams.Add(new SqlParameter("@sumFlag", DBNull.Value));
 
             var condition = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
@@ -72,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             string usableSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 usableSort = sort;
 
             string sqlstring = string.Format(

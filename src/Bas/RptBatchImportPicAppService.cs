@@ -177,7 +177,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var sortString = string.Empty;
             sortString = defaultSort;
 
-            if (!string.IsNullOrEmpty(sort)) sortString = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sortString = sort;
             var sqrfs = string.Format("WITH det AS({0}), " +
                             "ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) " +
                             "SELECT * FROM ret WHERE 1=1 {4} {5}",
@@ -310,7 +310,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             string sort = "";
 
-            if (!string.IsNullOrEmpty(sort)) sortString = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sortString = sort;
             var sqrfs = string.Format("WITH det AS({0}), " +
                             "ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) " +
                             "SELECT * FROM ret WHERE 1=1 ",
@@ -360,7 +360,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             string sort = "";
 
-            if (!string.IsNullOrEmpty(sort)) sortString = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sortString = sort;
             var sqrfs = string.Format("WITH det AS({0}), " +
                             "ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) " +
                             "SELECT * FROM ret WHERE 1=1 ",

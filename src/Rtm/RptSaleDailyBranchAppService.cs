@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             string tableNameSuffix = System.Guid.NewGuid().ToString("N");
             string orderByStr = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) orderByStr = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) orderByStr = sort;
             string afterWhere = string.Format(";WITH det AS(select * from {0} ), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1  {4} {5}",
                 "#RptSaleDailyBranch_" + tableNameSuffix,
                 orderByStr,

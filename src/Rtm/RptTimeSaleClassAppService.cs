@@ -81,7 +81,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             int beginPosition_1 = (beginPosition != null && endPosition != null) ? beginPosition.Value : -1;
             int pagesize = (beginPosition != null && endPosition != null) ? endPosition.Value - beginPosition.Value + 1 : -1;
             string m;
-            if (!string.IsNullOrEmpty(sort)) m = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) m = sort;
             else m = mianSort;
 
             var tempTableName = Guid.NewGuid().ToString("N");

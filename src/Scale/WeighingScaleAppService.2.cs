@@ -496,7 +496,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             int length = beginPosition != null && endPosition != null ? endPosition.Value - beginPosition.Value + 1 : -1;
 
             string orderColumn = sordColumn;
-            if (!string.IsNullOrEmpty(sort)) orderColumn = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) orderColumn = sort;
 
             string sql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF "
                    , sqlstr, orderColumn, "DESC", !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "", beginPosition != null ? string.Format(" AND rn >= {0}", beginPosition.Value) : "", endPosition != null ? string.Format(" AND rn <= {0}", endPosition.Value) : "");

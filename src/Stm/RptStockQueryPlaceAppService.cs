@@ -665,7 +665,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             int startIndex = beginPosition != null && endPosition != null ? beginPosition.Value : -1;
             int size = beginPosition != null && endPosition != null ? endPosition.Value - beginPosition.Value + 1 : -1;
             var tempSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 tempSort = sort;
 
             string querySql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), 

@@ -459,7 +459,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var begin = beginPosition.HasValue && endPosition.HasValue ? beginPosition.Value : -1;
             var length = beginPosition.HasValue && endPosition.HasValue ? endPosition.Value - beginPosition.Value + 1 : -1;
             var sortTmp = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 sortTmp = sort;
 
             var sqlTotal = string.Format("set ARITHABORT ON;  WITH det AS({0}) SELECT COUNT(1) AS total {1} FROM det WHERE 1=1 {2} ;set ARITHABORT OFF  ", sql,
@@ -548,7 +548,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var begin = beginPosition.HasValue && endPosition.HasValue ? beginPosition.Value : -1;
             var length = beginPosition.HasValue && endPosition.HasValue ? endPosition.Value - beginPosition.Value + 1 : -1;
             var sortTmp = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 sortTmp = sort;
 
 

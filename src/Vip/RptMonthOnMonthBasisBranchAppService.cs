@@ -219,7 +219,7 @@ from #__RptMonthOnMonthBasisBranch as a
             int start = beginPosition.HasValue && endPosition.HasValue ? beginPosition.Value : -1;
             int count = beginPosition.HasValue && endPosition.HasValue ? endPosition.Value - beginPosition.Value + 1 : -1;
             string sortString = dftSort;
-            if (!string.IsNullOrEmpty(sort)) sortString = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sortString = sort;
 
             string resultSql = string.Format("set ARITHABORT ON; {0} ; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF "
                 , sqlpre

@@ -270,7 +270,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
             int bp = (beginPosition.HasValue && endPosition.HasValue) ? beginPosition.Value : -1;
             int ep = (beginPosition.HasValue && endPosition.HasValue) ? endPosition.Value - beginPosition.Value + 1 : -1;
             string sortStr = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 sortStr = sort;
 
             #region Sql

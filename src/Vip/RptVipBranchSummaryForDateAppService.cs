@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             string orderby = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) orderby = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) orderby = sort;
 
 
             string execSql = string.Format(@"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}", spSqlString, sqlStr, orderby, (!string.IsNullOrEmpty(sort)) ? (asc ? "ASC" : "DESC") : "",

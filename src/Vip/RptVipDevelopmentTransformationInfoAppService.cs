@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             string _sort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 _sort = sort;
             string strSQL = string.Format("set ARITHABORT ON; {0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF ",
                 procSqlCommand,

@@ -489,7 +489,7 @@ where 1=1
             int pageSize = beginPosition.HasValue && endPosition.HasValue ? endPosition.Value - beginPosition.Value + 1 : -1;
 
             string srt = defSortkey;
-            if (!string.IsNullOrEmpty(sort)) srt = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) srt = sort;
 
             string sql = string.Format("set ARITHABORT ON; {6} WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; {7} set ARITHABORT OFF ",
                 sqlString,

@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             string strSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 strSort = sort;
 
 

@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             int bp = (beginPosition.HasValue && endPosition.HasValue) ? beginPosition.Value : -1;
             int epCount = (beginPosition.HasValue && endPosition.HasValue) ? endPosition.Value - beginPosition.Value + 1 : -1;
             string sortstring = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) sortstring = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sortstring = sort;
             string mainsql = $@"set ARITHABORT ON;  WITH det AS({sqlstr}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {sortstring} {(!string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "")}) AS rn, * FROM det WHERE 1=1 {(!string.IsNullOrEmpty(filterString) ? $"AND {filterString}" : "")} ) SELECT * FROM ret WHERE 1=1 {(beginPosition.HasValue ? $" AND rn >= {beginPosition.Value}" : "")} {(endPosition.HasValue ? $" AND rn <= {endPosition.Value}" : "")} ; set ARITHABORT OFF ";
 
             var tran = ((System.Data.Entity.DbContext)this.Repository).Database.BeginTransaction(IsolationLevel.ReadUncommitted);

@@ -116,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string orderBySql = defaultSort;
 
-            if (!string.IsNullOrEmpty(sort)) orderBySql = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) orderBySql = sort;
 
             string sqlStr = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF ",
                             sql,

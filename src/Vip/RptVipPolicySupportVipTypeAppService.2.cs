@@ -563,7 +563,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("sql查询语句", Common.Message.ArgNull);
             }
             string orderStr = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) orderStr = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) orderStr = sort;
             string sql = string.Format(
                 @"set ARITHABORT ON;  WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; set ARITHABORT OFF ",
                 saleSql,

@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             int p = beginPosition != null && endPosition != null ? endPosition.Value - beginPosition.Value + 1 : -1;
 
             string defstr = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) defstr = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) defstr = sort;
 
             var querySql = string.Format(@"set ARITHABORT ON; {0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF "
                     , procsql

@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string orderby = defaultSort;
 
-            if (!string.IsNullOrEmpty(sort)) orderby = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) orderby = sort;
 
             string sql = string.Format(@"set ARITHABORT ON; {6} WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5} ; {7} set ARITHABORT OFF "
                 , sqlstr, orderby, !string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "", string.IsNullOrEmpty(filter) ? "" : string.Format("AND {0}", filter), beginPosition != null ? string.Format(" AND rn >= {0}", (int)beginPosition) : "", endPosition != null ? string.Format(" AND rn <= {0}", (int)endPosition) : "", branchSql, string.IsNullOrEmpty(branchSql) ? "" : "TRUNCATE TABLE #branch;DROP TABLE #branch;");

@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var top = beginPosition.HasValue && endPosition.HasValue ? beginPosition.Value : -1;
             var topN = beginPosition.HasValue && endPosition.HasValue ? (endPosition.Value - beginPosition.Value + 1) : -1;
             var s = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) s = sort;
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) s = sort;
             var nsql = string.Format("set ARITHABORT ON; {0}; " +
                 "WITH det AS({1}), " +
                 "ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) " +

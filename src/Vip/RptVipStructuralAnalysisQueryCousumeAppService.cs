@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             int position = beginPosition != null && endPosition != null ? (int)beginPosition : -1;
             int records = beginPosition != null && endPosition != null ? (int)endPosition - (int)beginPosition + 1 : -1;
             string querySort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
                 querySort = sort;
 
             string querySql = string.Format(@"set ARITHABORT ON; {0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF ",

@@ -34,11 +34,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 		
 SELECT         A.branch_no,A.item_no,A.sale_tax,A.purchase_tax,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,                             
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,                             
                         
                              isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt
                         FROM t_da_jxc_daysum A with(nolock)  
@@ -168,11 +168,11 @@ SELECT
 		
 SELECT         A.branch_no,A.item_no,A.sale_tax,A.purchase_tax,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,
                              
                         
                              isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt

@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 // branch. MAX takes the value once where SUM would multiply it: with three item
                 // rows and a change total of 50, SUM would give 150.
                 onChgAmtSql = "	,MAX(isnull(W.chg_amount,0)) as chg_amount  ";
-                onChgAmtSql += " ,sum(A.so_amt + pos_amt - pos_ret_amt )-MAX(isnull(W.chg_amount,0)) as actual_saleAmt  ";
+                onChgAmtSql += " ,sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) )-MAX(isnull(W.chg_amount,0)) as actual_saleAmt  ";
                 // Totals CHG payments per first four characters of branch_no. sell_way A adds, B
                 // and D subtract, and anything else counts 0. A daysum row joins only when its
                 // whole branch_no equals that four-character key; otherwise isnull turns the
@@ -68,14 +68,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // oper_date to yyyy-mm-dd, so the range is compared by whole days.
             var sql = @"SELECT a.branch_no,C.branch_name,
                                 sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)) as so_qty,
-                                sum(A.so_amt + pos_amt - pos_ret_amt ) as so_amt,
+                                sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) as so_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
                              MAX(isnull(ao_amt,0)) AS ao_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) - MAX(isnull(ao_amt,0)) AS profitamt,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) / ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,
-                             sum((A.so_amt + pos_amt - pos_ret_amt)/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,  --不含税销售金额
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) / ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,
+                             sum((isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,  --不含税销售金额
                              sum(A.avg_cost_amt/(1+isnull(a.purchase_tax,b.purchase_tax))) as not_tax_cost_amt,          --不含税销售成本
                              isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt " + onChgAmtSql + @"
                         FROM t_da_jxc_daysum A with(nolock)  

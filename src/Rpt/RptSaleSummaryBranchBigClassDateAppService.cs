@@ -37,12 +37,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // 0, which avoids division by zero.
             string baseSql = @"SELECT left(B.item_clsno,2) as item_clsno,dbo.fn_get_cls_name(left(B.item_clsno,2)) as item_clsname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,c.branch_no,c.branch_name,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0)/ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,
-                             isnull(sum((a.so_amt + pos_amt - pos_ret_amt)/(1+isnull(a.sale_tax,b.sale_tax))),0) as not_tax_amt,  --不含税销售金额
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0)/ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,
+                             isnull(sum((isnull(a.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(a.sale_tax,b.sale_tax))),0) as not_tax_amt,  --不含税销售金额
                              sum(a.avg_cost_amt/(1+isnull(a.purchase_tax,b.purchase_tax))) as not_tax_cost_amt   --不含税成本金额
                              ,isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt,a.oper_date AS sale_date
                         FROM t_da_jxc_daysum A with(nolock)  

@@ -33,12 +33,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // of dividing by zero sales.
             var sql = @"SELECT B.item_brand,D.item_brandname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,
-                             sum((A.so_amt + pos_amt - pos_ret_amt)/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,
+                             sum((isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,
                              sum(A.avg_cost_amt/(1+isnull(a.purchase_tax,b.purchase_tax))) as not_tax_cost_amt,
                              isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt
                         FROM t_da_jxc_daysum A with(nolock)  

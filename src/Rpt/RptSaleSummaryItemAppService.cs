@@ -38,13 +38,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string sqlString = @"select * from (
                         SELECT A.item_no,B.item_name,B.unit_no,B.item_size,B.item_subno,B.sale_price,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,
 
-                             sum((A.so_amt + pos_amt - pos_ret_amt)/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,
+                             sum((isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,
                              sum(A.avg_cost_amt/(1+isnull(a.purchase_tax,b.purchase_tax))) as not_tax_cost_amt
 
                              ,isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt,

@@ -51,15 +51,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         SELECT A.main_sup,{2} as sup_name,
                                isnull(S.supcust_clsno,'') as supcust_clsno,isnull(Z.supcust_clsname,'') as supcust_clsname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + A.pos_amt - A.pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(isnull(A.pi_qty,0)),0)  as pi_qty,
                              isnull(sum(A.pi_amt),0)  as pi_amt,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
-                             CASE ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0)  END AS avg_rate,
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)), 0)  END AS avg_rate,
 
-                             sum((A.so_amt + A.pos_amt - A.pos_ret_amt)/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,
+                             sum((isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0))/(1+isnull(a.sale_tax,b.sale_tax))) as not_tax_amt,
                              sum(A.avg_cost_amt/(1+isnull(a.purchase_tax,b.purchase_tax))) as not_tax_cost_amt ,
 
                              isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt

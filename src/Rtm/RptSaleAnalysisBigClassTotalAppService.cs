@@ -78,9 +78,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             {
                 sql.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
             }
-            // In the class subquery this is a left join, so rows from stores outside #branch are
-            // still counted. The total subquery uses an inner join, which can make the two differ.
-            sql.Append(" left JOIN #branch h ON h.branch_no = t_rm_daysum.branch_no ");
+            // An inner join, as in the total subquery, restricts the classes to the stores held in
+            // #branch.
+            sql.Append(" INNER JOIN #branch h ON h.branch_no = t_rm_daysum.branch_no ");
             if (conditions.ContainsKey("branch_clsno") && !String.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
             {
                 sql.Append(" AND h.branch_clsno LIKE @branch_clsno");

@@ -25,20 +25,21 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
             // Net quantity adds pos_send_qty and subtracts pos_ret_qty. For example, 10 sold, 2
             // returned and 1 sent at cost_price 5 gives cost 45, and sales 100 with kb_amt2 5 then
-            // give profit 60. These terms have no ISNULL, so a NULL in any of them drops that
-            // row's term from the sums. Only rows with a non-zero quantity or kb_amt2 are kept, so
+            // give profit 60. A NULL so_amt, pos_amt or pos_ret_amt counts as 0 in the sales amount;
+            // the other terms have no ISNULL, so a NULL in any of them drops that row's term from
+            // the sums. Only rows with a non-zero quantity or kb_amt2 are kept, so
             // rows with amounts but zero quantities are left out. The {0}, {1} and {2} slots go
             // through string.Format, so literal braces must be doubled.
             string sqlString = @"SELECT b.branch_no,b.branch_name,a.oper_date,
-                                   SUM(a.pos_amt-a.pos_ret_amt+a.so_amt) AS so_amt,
+                                   SUM(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)+isnull(a.so_amt,0)) AS so_amt,
                                    SUM((a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price) AS avg_cost_amt,
                                    SUM(a.pos_amt-a.pos_ret_amt) AS pos_amt,
                                    SUM(a.so_amt) AS pf_amt,
                                    isnull(sum(a.pos_amt-a.pos_ret_amt+a.so_amt-(a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price + isnull(A.kb_amt2,0)),0) AS avg_profit_amt,
-                                   CASE ISNULL(SUM(a.so_amt+a.pos_amt-a.pos_ret_amt),0) WHEN 0 THEN 0 
-                                   ELSE (ISNULL(SUM(a.pos_amt-a.pos_ret_amt+a.so_amt-(a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price + isnull(A.kb_amt2,0)),0)) /ISNULL(SUM(a.pos_amt-a.pos_ret_amt+a.so_amt),1) END AS avg_rate,
+                                   CASE ISNULL(SUM(isnull(a.so_amt,0)+isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)),0) WHEN 0 THEN 0 
+                                   ELSE (ISNULL(SUM(a.pos_amt-a.pos_ret_amt+a.so_amt-(a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price + isnull(A.kb_amt2,0)),0)) /ISNULL(SUM(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)+isnull(a.so_amt,0)),1) END AS avg_rate,
                                    
-                                   sum((A.so_amt + pos_amt - pos_ret_amt)/(1+isnull(a.sale_tax,c.sale_tax))) as not_tax_amt,
+                                   sum((isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(a.sale_tax,c.sale_tax))) as not_tax_amt,
                                    sum(((a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price)/(1+isnull(a.purchase_tax,c.purchase_tax))) as not_tax_cost_amt,
                                    
                                    isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt 

@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
                         isnull(b.kb_sale_amt,0) as kb_sale_amt
                         from #branch a  left join	(SELECT sum(t_da_jxc_daysum.so_qty + pos_qty - pos_ret_qty + pos_send_qty) as so_qty,
-                                                            sum(t_da_jxc_daysum.so_amt + pos_amt - pos_ret_amt ) as so_amt,
+                                                            sum(isnull(t_da_jxc_daysum.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) as so_amt,
                                                             sum(t_da_jxc_daysum.avg_cost_amt) as avg_cost_amt,   
                                                             sum(t_da_jxc_daysum.avg_profit_amt + isnull(t_da_jxc_daysum.kb_amt2,0)) as avg_profit_amt,   
 			                                                t_da_jxc_daysum.branch_no ,

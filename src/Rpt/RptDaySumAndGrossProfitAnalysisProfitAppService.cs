@@ -28,16 +28,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                  dbo.fn_get_branch_name(a.branch_no) as branch_name,
                                  sum(a.avg_cost_amt) as avg_cost_amt, --销售总成本
                                  sum(a.avg_profit_amt) as avg_profit_amt,  --销售毛利
-                                 sum(pos_amt - pos_ret_amt + so_amt) as total_amt, --销售金额
-                                 case isnull(sum(pos_amt - pos_ret_amt + so_amt),0) when 0 then 0 else
-                                 isnull(sum(a.avg_profit_amt),0) / isnull(sum(pos_amt - pos_ret_amt + so_amt),0) end  avg_rate, -- 销售毛利率
+                                 sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0)) as total_amt, --销售金额
+                                 case isnull(sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0)),0) when 0 then 0 else
+                                 isnull(sum(a.avg_profit_amt),0) / isnull(sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) + isnull(so_amt,0)),0) end  avg_rate, -- 销售毛利率
 
                                 sum( pos_qty - pos_ret_qty + pos_send_qty) as sale_qty, --零售数量
-                                 sum( pos_amt - pos_ret_amt ) as sale_amt, --零售金额
+                                 sum( isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) as sale_amt, --零售金额
                                  sum(cost_price *(pos_qty - pos_ret_qty + pos_send_qty)) as sale_cost, --零售成本
                                  sum((pos_amt - pos_ret_amt) - cost_price * (pos_qty - pos_ret_qty + pos_send_qty)) as sale_profit,--零售毛利
-                                 case isnull(sum( pos_amt - pos_ret_amt ),0) when 0 then 0 else
-                                 isnull((sum((pos_amt - pos_ret_amt) - cost_price * (pos_qty - pos_ret_qty + pos_send_qty))),0) / isnull(sum( pos_amt - pos_ret_amt ),0) end sale_rate, --零售毛利率
+                                 case isnull(sum( isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0) when 0 then 0 else
+                                 isnull((sum((pos_amt - pos_ret_amt) - cost_price * (pos_qty - pos_ret_qty + pos_send_qty))),0) / isnull(sum( isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0) end sale_rate, --零售毛利率
 
                                  sum(a.so_qty) as so_qty, --批发数量 
 		                         sum(a.so_amt) as so_amt,  --批发金额

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         c.item_brand,
                         c.item_brandname,
                         sum(a.so_qty + a.pos_qty)  as sale_qty,
-                        sum(a.so_amt + a.pos_amt)  as sale_amt,
+                        sum(isnull(a.so_amt,0) + isnull(a.pos_amt,0))  as sale_amt,
                         sum(isnull(a.init_amt,0))            as init_amt,
                         sum(a.settle_amt)          as remain_amt,
                         sum(a.settle_qty ) as in_qty,

@@ -18,11 +18,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             const string sql = @"SELECT D.supcust_no, D.sup_name, CONVERT(varchar(10), A.oper_date, 120) AS oper_date,
        (SELECT code_name FROM t_bd_base_code WHERE type_no = 'SW' AND code_id = D.sale_way) AS sale_wayname,
        ISNULL(SUM(ISNULL(A.so_qty, 0) + ISNULL(A.pos_qty, 0) - ISNULL(A.pos_ret_qty, 0) + ISNULL(A.pos_send_qty, 0)), 0) AS sale_qty,
-       ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0) AS sale_amt,
+       ISNULL(SUM(ISNULL(A.so_amt, 0) + ISNULL(A.pos_amt, 0) - ISNULL(A.pos_ret_amt, 0)), 0) AS sale_amt,
        ISNULL(SUM(A.avg_cost_amt), 0) AS avg_cost_amt,
        (SUM(ISNULL(A.avg_profit_amt, 0)) + SUM(ISNULL(A.kb_amt2, 0))) AS avg_profitamt,
-       CASE WHEN ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0) = 0 THEN 0
-            ELSE (SUM(ISNULL(A.avg_profit_amt, 0)) + SUM(ISNULL(A.kb_amt2, 0))) / SUM(A.so_amt + A.pos_amt - A.pos_ret_amt) END AS avg_rate,
+       CASE WHEN ISNULL(SUM(ISNULL(A.so_amt, 0) + ISNULL(A.pos_amt, 0) - ISNULL(A.pos_ret_amt, 0)), 0) = 0 THEN 0
+            ELSE (SUM(ISNULL(A.avg_profit_amt, 0)) + SUM(ISNULL(A.kb_amt2, 0))) / SUM(ISNULL(A.so_amt, 0) + ISNULL(A.pos_amt, 0) - ISNULL(A.pos_ret_amt, 0)) END AS avg_rate,
        SUM(ISNULL(A.kb_amt2, 0)) AS kb_sale_amt
 FROM t_da_jxc_daysum A
      LEFT JOIN t_bd_item_info B ON A.item_no = B.item_no

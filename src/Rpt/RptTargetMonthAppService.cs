@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sb.Append("SELECT a.*, branch_name, ");
             // Actual sales are so_amt + pos_amt from the monthly table row whose oper_date equals
             // the target's year_month. isnull gives 0.00 when that branch has no such row.
-            sb.Append(" isnull((Select sum(so_amt + pos_amt ) from t_da_jxc_month where oper_date = a.year_month and branch_no = a.branch_no),0.00) as month_sell2 ");
+            sb.Append(" isnull((Select sum(isnull(so_amt,0) + isnull(pos_amt,0) ) from t_da_jxc_month where oper_date = a.year_month and branch_no = a.branch_no),0.00) as month_sell2 ");
             sb.Append(" FROM t_da_sell_aim a LEFT JOIN t_bd_branch_info b ON a.branch_no=b.branch_no ");
             // Only target rows with flag=0 are listed.
             sb.Append(" WHERE flag=0 {0}");

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // first four characters of style 112, yyyymmdd) equals a.year_month. This means
             // year_month is compared as a four-digit year. With no matching rows the value is
             // 0.00.
-            sql.Append(" isnull((Select sum(so_amt + pos_amt ) from t_da_jxc_month where substring(convert(varchar(12),oper_date,112),1,4) = a.year_month  and branch_no = a.branch_no),0.00) as month_sell2 ");
+            sql.Append(" isnull((Select sum(isnull(so_amt,0) + isnull(pos_amt,0) ) from t_da_jxc_month where substring(convert(varchar(12),oper_date,112),1,4) = a.year_month  and branch_no = a.branch_no),0.00) as month_sell2 ");
             
             sql.Append(" FROM t_da_sell_aim a LEFT JOIN t_bd_branch_info b ON a.branch_no=b.branch_no  ");
             // {0} takes the filter text. Every piece starts with AND, so the fixed WHERE flag=1

@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 	                            select a.year_month,a.code_id,b.branch_name as codeName,a.sale_amt as targetamt,
 	                            isnull(
 	                            (	
-		                            Select sum(so_amt + pos_amt ) 
+		                            Select sum(isnull(so_amt,0) + isnull(pos_amt,0) ) 
 		                            from t_da_jxc_month 
 		                            where left(oper_date,4) = a.year_month and branch_no = b.branch_no
 	                            ),0.00) as yearamt 

@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                 select a.year_month,a.code_id,b.item_clsname as codeName,a.sale_amt as targetamt,
                                 isnull(
                                 (	
-                                    Select sum(so_amt + pos_amt ) 
+                                    Select sum(isnull(so_amt,0) + isnull(pos_amt,0) ) 
                                     from t_da_jxc_month e
                                     inner join t_bd_item_info f on e.item_no=f.item_no
                                     where left(oper_date,4) = a.year_month and left(f.item_clsno,LEN(b.item_clsno)) = b.item_clsno

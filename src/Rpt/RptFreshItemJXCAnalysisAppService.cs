@@ -47,8 +47,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                      SUM(compute_settle_amt) as compute_settle_amt,
                      SUM(sale_total) as sale_total,
                      SUM(kb_sale_amt) as kb_sale_amt,
-                     (case SUM(so_amt+pos_amt-pos_ret_amt) when 0 then 0 else 
-                     (SUM(avg_profit_amt)/SUM(so_amt+pos_amt-pos_ret_amt)) end) as profit_per,
+                     (case SUM(isnull(so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0)) when 0 then 0 else 
+                     (SUM(avg_profit_amt)/SUM(isnull(so_amt,0)+isnull(pos_amt,0)-isnull(pos_ret_amt,0))) end) as profit_per,
                      (case SUM((ISNULL(oo_qty,0) * isnull(cost_price,0))+(ISNULL(so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0))+isnull(pi_amt,0)) when 0 then 0.00 else 
                      SUM(oo_amt)/SUM((ISNULL(oo_qty,0) * isnull(cost_price,0))+(ISNULL(so_amt,0) + ISNULL(pos_amt,0) - ISNULL(pos_ret_amt,0))+isnull(pi_amt,0)) end) as jo_rate";
         }

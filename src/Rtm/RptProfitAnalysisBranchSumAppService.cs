@@ -35,10 +35,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 						 (
 						  SELECT a.branch_no, 
 									branch_name = branch.branch_name,
-									sum(a.so_amt + a.pos_amt - a.pos_ret_amt) as sale_amt,
-									sum(a.so_qty + a.pos_qty - a.pos_ret_qty - a.pos_send_qty) as sale_qty,
+									sum(isnull(a.so_amt,0) + isnull(a.pos_amt,0) - isnull(a.pos_ret_amt,0)) as sale_amt,
+									sum(isnull(a.so_qty,0) + isnull(a.pos_qty,0) - isnull(a.pos_ret_qty,0) - isnull(a.pos_send_qty,0)) as sale_qty,
 									sum(avg_cost_amt) as cost_amt,
-									sum(a.so_amt + pos_amt - pos_ret_amt) - (sum((so_qty + pos_qty - pos_ret_qty - pos_send_qty) * a.cost_price)) as prof_amt,
+									sum(isnull(a.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)) - (sum((isnull(so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) - isnull(pos_send_qty,0)) * a.cost_price)) as prof_amt,
 									(select isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) from t_rm_payflow
 										where (  pay_way in ('SHP')  ) 
 									and t_rm_payflow.flow_no in (select distinct voucher_no from t_im_flow
@@ -55,7 +55,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 									 dbo.t_bd_branch_info AS branch
 							WHERE ( a.oper_date >= @beginDate and a.oper_date <= @endDate ) and			
    								( a.branch_no = branch.branch_no ) and
-									( so_qty + pos_qty + pos_ret_qty + pos_send_qty<>0 )					
+									( isnull(so_qty,0) + isnull(pos_qty,0) + isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)<>0 )					
 									{0}
 						GROUP BY a.branch_no,
 								 branch.branch_name

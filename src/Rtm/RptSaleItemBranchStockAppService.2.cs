@@ -181,8 +181,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             var selectStockStr = hasColumn ?
                @"
             ,isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
-            CASE ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-            isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt), 0)  END AS avg_rate,          
+            CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+            isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)), 0)  END AS avg_rate,          
           stock=(SELECT SUM(stock_qty ) FROM t_im_branch_stock with(nolock) WHERE  1=1 and item_no=e.item_no " + sbLef.ToString() + @"),            
              stock_amount=(SELECT SUM(stock_qty*y.price ) FROM t_im_branch_stock x left join t_bd_item_info y on x.item_no=y.item_no
              WHERE  1=1 and x.item_no=e.item_no   " + sbLef.ToString() + ")" : "";

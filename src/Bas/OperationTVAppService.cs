@@ -1634,7 +1634,7 @@ where oper_date LIKE convert(varchar(4),DATEADD(YEAR,-1,GETDATE()),120) + '-12%'
 							select a.year_month,a.code_id,b.branch_name as codeName,a.sale_amt as targetamt,
 							isnull(
 							(
-								Select sum(so_amt + pos_amt )
+								Select sum(isnull(so_amt,0) + isnull(pos_amt,0) )
 								from t_da_jxc_month
 								where oper_date = (left(a.year_month,4)+right(a.year_month,2)) and branch_no = b.branch_no
 							),0.00) as monthamt
@@ -1810,7 +1810,7 @@ where oper_date LIKE convert(varchar(4),DATEADD(YEAR,-1,GETDATE()),120) + '-12%'
 							 select a.year_month,a.code_id,b.branch_name as codeName,a.sale_amt as targetamt,
 							 isnull(
 							 (
-								 Select sum(so_amt + pos_amt )
+								 Select sum(isnull(so_amt,0) + isnull(pos_amt,0) )
 								 from t_da_jxc_month
 								 where oper_date = (left(a.year_month,4)+right(a.year_month,2)) and branch_no = b.branch_no
 							 ),0.00) as monthamt

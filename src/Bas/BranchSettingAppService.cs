@@ -543,7 +543,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     {
                         string saleBegin = EscapeSql(conditions["sale_begin"].ToObject<string>().Trim());
                         string saleEnd = EscapeSql(conditions["sale_end"].ToObject<string>().Trim());
-                        strSql += " and (select sum(so_qty + pos_qty - pos_ret_qty) from t_da_jxc_daysum  with(nolock) where item_no = a.item_no and (oper_date BETWEEN '" + saleBegin + "' and '" + saleEnd + "') group by item_no) < " + salesVolume + " ";
+                        strSql += " and (select sum(isnull(so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0)) from t_da_jxc_daysum  with(nolock) where item_no = a.item_no and (oper_date BETWEEN '" + saleBegin + "' and '" + saleEnd + "') group by item_no) < " + salesVolume + " ";
                     }
                 }
                 if (conditions.ContainsKey("isNotStockPur") && conditions["isNotStockPur"].ToObject<bool>())

@@ -27,12 +27,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
             // do not reach sumamt.
             sql = @"
 SELECT A.item_no,B.item_name,
-isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as sale_amt,
+isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as sale_amt,
 isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as profit_amt,
-CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS profit_rate,
+CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) /ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS profit_rate,
 --总营业额
-(SELECT sum(so_amt + pos_amt - pos_ret_amt ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
+(SELECT sum(isnull(so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
 on sd.branch_no=br.branch_no WHERE  sd.oper_date 
 between @beginDate and @endDate AND (@branch_no is null or sd.branch_no like @branch_no)
 and not (sd.pos_qty = 0 and sd.pos_amt = 0 and sd.pos_ret_qty = 0 and sd.pos_send_qty = 0 and sd.so_qty = 0 and sd.so_amt = 0 )

@@ -44,7 +44,7 @@ END) as sale_amt
 	ELSE '0'
 END) as profit_amt,
 --总营业额
-(SELECT sum(so_amt + pos_amt - pos_ret_amt ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
+(SELECT sum(isnull(so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
 on sd.branch_no=br.branch_no WHERE  sd.oper_date 
 between @beginDate and @endDate AND (@branch_no is null or sd.branch_no like @branch_no)
 and not (sd.pos_qty = 0 and sd.pos_amt = 0 and sd.pos_ret_qty = 0 and sd.pos_send_qty = 0 and sd.so_qty = 0 and sd.so_amt = 0 )

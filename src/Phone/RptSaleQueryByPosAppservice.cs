@@ -46,8 +46,8 @@ from (
 		),0)  as so_amt,
 		isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
 		isnull(sum(A.avg_profit_amt),0) as avg_profit_amt,
-		CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-		isnull(sum(A.avg_profit_amt),0)/ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate
+		CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+		isnull(sum(A.avg_profit_amt),0)/ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate
 	FROM t_da_jxc_daysum A with(nolock) 
 	left join t_bd_item_info  B on   A.item_no = B.item_no
 	left join t_bd_branch_info C on left(A.branch_no,4) = C.branch_no

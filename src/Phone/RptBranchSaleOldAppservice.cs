@@ -61,12 +61,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
       SELECT x.branch_name,sale_cnt AS sale_qty,sale_amt,sale_amt/(SELECT SUM(y.sale_amt) FROM (
        SELECT a.branch_no,C.branch_name,
                                 sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)) as sale_cnt,
-                                sum(A.so_amt + pos_amt - pos_ret_amt ) as sale_amt,
+                                sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) as sale_amt,
                                 isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                             isnull(sum(A.avg_profit_amt),0) as avg_profit_amt,
-                                (ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt),0)- ISNULL(SUM((A.so_qty+A.pos_qty-A.pos_ret_qty+A.pos_send_qty)*cost_price),0)) as profit_amt,
-                                CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                                isnull(sum(A.avg_profit_amt),0)/ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate
+                                (ISNULL(SUM(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)),0)- ISNULL(SUM((isnull(A.so_qty,0)+isnull(A.pos_qty,0)-isnull(A.pos_ret_qty,0)+isnull(A.pos_send_qty,0))*cost_price),0)) as profit_amt,
+                                CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                                isnull(sum(A.avg_profit_amt),0)/ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate
                         FROM t_da_jxc_daysum A with(nolock) 
                         INNER join t_bd_branch_info C with(nolock) on 
                        (A.oper_date >= @beginDate and A.oper_date <= @endDate) and 
@@ -79,12 +79,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
                         ) y) AS sale_rate FROM (
        SELECT a.branch_no,C.branch_name,
                                 sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)) as sale_cnt,
-                                sum(A.so_amt + pos_amt - pos_ret_amt ) as sale_amt,
+                                sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) as sale_amt,
                                 isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                             isnull(sum(A.avg_profit_amt),0) as avg_profit_amt,
-                                (ISNULL(SUM(A.so_amt + A.pos_amt - A.pos_ret_amt),0)- ISNULL(SUM((A.so_qty+A.pos_qty-A.pos_ret_qty+A.pos_send_qty)*cost_price),0)) as profit_amt,
-                                CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                                isnull(sum(A.avg_profit_amt),0)/ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate
+                                (ISNULL(SUM(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)),0)- ISNULL(SUM((isnull(A.so_qty,0)+isnull(A.pos_qty,0)-isnull(A.pos_ret_qty,0)+isnull(A.pos_send_qty,0))*cost_price),0)) as profit_amt,
+                                CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                                isnull(sum(A.avg_profit_amt),0)/ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate
                         FROM t_da_jxc_daysum A with(nolock) 
                         INNER join t_bd_branch_info C with(nolock) on 
                         (A.oper_date >= @beginDate and A.oper_date <= @endDate) and 

@@ -60,12 +60,12 @@ e.oper_date as e_oper_date,e.sale_qty,e.sale_amt,e.avg_profitamt,--isnull(f.sale
 f.avg_profitamt as f_avg_profitamt,g.stock_qty,g.branch_no,dbo.fn_get_branch_name(g.branch_no) as branch_name
 from t_bd_item_info a with(nolock), t_bd_item_cls as c with(nolock),
 
-(select y.branch_no, y.item_no, y.oper_date,(so_qty +pos_qty -pos_ret_qty +pos_send_qty) as sale_qty,
-(so_amt + pos_amt-pos_ret_amt) as sale_amt, avg_profit_amt as avg_profitamt 	
+(select y.branch_no, y.item_no, y.oper_date,(isnull(so_qty,0) +isnull(pos_qty,0) -isnull(pos_ret_qty,0) +isnull(pos_send_qty,0)) as sale_qty,
+(isnull(so_amt,0) + isnull(pos_amt,0)-isnull(pos_ret_amt,0)) as sale_amt, avg_profit_amt as avg_profitamt 	
 from t_da_jxc_daysum y with(nolock) where 1=1 and y.oper_date = (select max(oper_date) 
 from t_da_jxc_daysum temp with(nolock) where temp.item_no=y.item_no and temp.branch_no=y.branch_no)) as e,
 
-(select branch_no,item_no,sum(so_qty +pos_qty -pos_ret_qty +pos_send_qty) as sale_qty,sum(so_amt + pos_amt-pos_ret_amt) as sale_amt,
+(select branch_no,item_no,sum(isnull(so_qty,0) +isnull(pos_qty,0) -isnull(pos_ret_qty,0) +isnull(pos_send_qty,0)) as sale_qty,sum(isnull(so_amt,0) + isnull(pos_amt,0)-isnull(pos_ret_amt,0)) as sale_amt,
 sum(avg_profit_amt) as avg_profitamt  from t_da_jxc_daysum with(nolock)  where oper_date >= convert(char(10),dateadd(day,-@an_day,getdate() ),121)  
 group by item_no,branch_no) as f, 
 

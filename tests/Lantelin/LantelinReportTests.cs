@@ -107,6 +107,29 @@ VALUES ('TLRF1', 1, 'TL02', 'RMB', 16, 16, 'A', GETDATE(), 'TLO1', 1);";
             Assert.Equal(1, (int)sum["total"]);
         }
 
+        [Theory]
+        [InlineData("MBRptQueryByDetailAppService", "TLRMB")]
+        [InlineData("MKRptQueryByDetailAppService", "TLRMK")]
+        [InlineData("LliaoOutRptQueryByDetailAppService", "TLRME")]
+        [InlineData("LliaoBackRptQueryByDetailAppService", "TLRRE")]
+        public void Detail_report_lists_a_line_of_no_quantity_beside_the_others(string service, string sheetNo)
+        {
+            TestDb.Exec("INSERT INTO t_ms_sheet_detail (sheet_no, item_no, real_qty, valid_price, sale_price, sub_amt, orgi_price, row_id, branch_no) VALUES (@n, 'TLR01', 0, 4, 8, 0, 4, 2, 'TL02')", "@n", sheetNo);
+            var rows = (JArray)Api.Call(_web, "Lantelin/" + service + "/Query", Args(true))["result"];
+            Assert.Equal(2, rows.Count);
+        }
+
+        [Fact]
+        public void Processing_by_operator_sums_each_line_s_amount()
+        {
+            TestDb.Exec("INSERT INTO t_ms_sheet_detail (sheet_no, item_no, real_qty, valid_price, sale_price, sub_amt, orgi_price, row_id, branch_no) VALUES ('TLRMI', 'TLR01', 1, 6, 10, 6, 6, 2, 'TL02')");
+            var rows = (JArray)Api.Call(_web, "Lantelin/MIRptQueryByOperAppService/Query", Args(true))["result"];
+            JToken row = Assert.Single(rows);
+            Assert.Equal(4m, (decimal)row["real_qty"]);
+            Assert.Equal(18m, (decimal)row["dc_amt"]);
+            Assert.Equal(34m, (decimal)row["sale_amt"]);
+        }
+
         [Fact]
         public void Bakery_receipts_are_exported_to_an_Excel_file_under_ExportFiles()
         {

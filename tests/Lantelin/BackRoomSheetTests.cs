@@ -138,6 +138,106 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
             Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_ms_sheet_master WHERE sheet_no = @n", "@n", draft)));
         }
 
+        [Theory]
+        [InlineData("MBAppService")]
+        [InlineData("MCAppService")]
+        [InlineData("MIAppService")]
+        [InlineData("MKAppService")]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        public void Sheet_lines_are_read_back_a_page_at_a_time(string service)
+        {
+            JObject saved = Call(service, "SaveSheet", Save(Master(), new JArray(Line("TLR01", 5, 4, 8), Line("TLC01", 2, 2, 3))));
+            Assert.Equal("", (string)saved["out"]["err"]);
+            JObject page = Call(service, "GetDetails", new JObject { ["sheetNo"] = (string)saved["result"]["sheet_no"], ["pageIndex"] = 2, ["pageSize"] = 1, ["sort"] = "item_no", ["asc"] = true });
+            Assert.Equal(2, (int)page["out"]["total"]);
+            Assert.Equal(new[] { "TLR01" }, ((JArray)page["result"]).Select(l => ((string)l["item_no"]).Trim()).ToArray());
+        }
+
+        [Theory]
+        [InlineData("MBAppService")]
+        [InlineData("MCAppService")]
+        [InlineData("MKAppService")]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        public void Changing_a_sheet_keeps_the_stored_partner_and_pay_date(string service)
+        {
+            JObject saved = Call(service, "SaveSheet", Save(Master(), new JArray(Line("TLR01", 5, 4, 8))));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            TestDb.Exec("UPDATE t_ms_sheet_master SET supcust_no = 'TLS1', pay_date = '2026-01-02' WHERE sheet_no = @n", "@n", sheetNo);
+            JObject bread = Line("TLR01", 6, 4, 8, (decimal)TestDb.Scalar("SELECT flow_id FROM t_ms_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));
+            JObject changed = Call(service, "SaveSheet", Save(Master(sheetNo), new JArray(bread), updated: new JArray(bread)));
+            Assert.Equal("", (string)changed["out"]["err"]);
+            DataRow master = TestDb.Table("SELECT supcust_no, pay_date FROM t_ms_sheet_master WHERE sheet_no = @n", "@n", sheetNo).Rows[0];
+            Assert.Equal("TLS1", Convert.ToString(master["supcust_no"]).Trim());
+            Assert.Equal(new DateTime(2026, 1, 2), Convert.ToDateTime(master["pay_date"]));
+        }
+
+        [Fact]
+        public void Stock_adjustment_that_forbids_bundles_finds_an_ordinary_item()
+        {
+            JObject found = Call("MKAppService", "GetItems", new JObject
+            {
+                ["stockNo"] = LantelinSeed.Store,
+                ["queryParams"] = new JObject { ["itemNo"] = "TLR01", ["isItemExactMatch"] = true, ["branchNo"] = LantelinSeed.Store,
+                    ["filterItemNoType"] = "1", ["requirePlace"] = "", ["discount"] = "", ["popPageSizeSet"] = 200 },
+                ["curOperId"] = "1001", ["curBranchNo"] = LantelinSeed.Store, ["msg"] = ""
+            });
+            Assert.Equal(1, (int)found["result"]);
+            Assert.Equal("TLR01", ((string)found["out"]["itemDTO"]["item_no"]).Trim());
+        }
+
+        [Theory]
+        [InlineData("MBAppService", "AP")]
+        [InlineData("MCAppService", "PI")]
+        [InlineData("MIAppService", "PI")]
+        [InlineData("MKAppService", "AP")]
+        [InlineData("LliaoOutAppService", "PI")]
+        [InlineData("LliaoBackAppService", "AP")]
+        public void Sheet_number_lookup_without_search_text_lists_the_sheets(string service, string sheetType)
+        {
+            JObject answer = Call(service, "QuerySheetNoList", new JObject
+            {
+                ["sheetType"] = sheetType, ["tradeType"] = "", ["query"] = null, ["pageIndex"] = 1, ["pageSize"] = 20
+            });
+            Assert.Equal(JTokenType.Array, answer["result"].Type);
+        }
+
+        [Theory]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        public void Item_whose_spec_is_stored_as_zero_is_found(string service)
+        {
+            TestDb.Exec("UPDATE t_bd_item_info SET purchase_spec = 0, box_conn_qty = '1' WHERE item_no = 'TLR01'");
+            JObject found = Call(service, "GetItems", new JObject
+            {
+                ["stockNo"] = LantelinSeed.Store,
+                ["queryParams"] = new JObject { ["itemNo"] = "TLR01", ["isItemExactMatch"] = true, ["branchNo"] = LantelinSeed.Store,
+                    ["filterItemNoType"] = "", ["requirePlace"] = "", ["discount"] = "", ["popPageSizeSet"] = 200 },
+                ["curOperId"] = "1001", ["curBranchNo"] = LantelinSeed.Store, ["msg"] = ""
+            });
+            Assert.Equal(1, (int)found["result"]);
+            Assert.Equal("TLR01", ((string)found["out"]["itemDTO"]["item_no"]).Trim());
+        }
+
+        [Theory]
+        [InlineData("MBAppService")]
+        [InlineData("MCAppService")]
+        [InlineData("MIAppService")]
+        [InlineData("MKAppService")]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        public void Sheet_saved_with_a_bundle_can_be_changed_with_the_stamp_it_answered(string service)
+        {
+            JObject saved = Call(service, "SaveSheet", Save(Master(), new JArray(Line("TLR01", 5, 4, 8), Line("TLB01", 1, 10, 20))));
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            JObject master = Master(sheetNo);
+            master["time_stamp"] = saved["result"]["time_stamp"];
+            JObject bread = Line("TLR01", 6, 4, 8, (decimal)TestDb.Scalar("SELECT flow_id FROM t_ms_sheet_detail WHERE sheet_no = @n AND item_no = 'TLR01'", "@n", sheetNo));
+            JObject changed = Call(service, "SaveSheet", Save(master, new JArray(bread), updated: new JArray(bread)));
+            Assert.Equal("", (string)changed["out"]["err"]);
+        }
+
         /// <summary>A line's memo is stored with it when the lines go in through the stored procedure.</summary>
         [Theory]
         [InlineData("MCAppService")]
@@ -199,6 +299,38 @@ namespace EVMETOR.ESHOP5.Tests.Lantelin
             finally
             {
                 Api.Call(_web, "Vas/VASSettingAppService/SaveSetting", new { dic = new JObject { ["Open_Auto_Process"] = "0" } });
+            }
+        }
+
+        [Theory]
+        [InlineData("MBAppService")]
+        [InlineData("MCAppService")]
+        [InlineData("MIAppService")]
+        [InlineData("MKAppService")]
+        [InlineData("LliaoOutAppService")]
+        [InlineData("LliaoBackAppService")]
+        public void Lines_imported_for_a_sub_store_carry_the_store_s_average_cost(string service)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "tl_import_sub_" + service + ".txt");
+            File.WriteAllText(file, "item_no,real_qty,price\nTLR01,7,4\n");
+            TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('TL0101', N'后厨店仓', '0'); INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES ('TL0101', 'TLR01', 5, 6)");
+            try
+            {
+                JObject answer = Call(service, "GetImportData", new JObject
+                {
+                    ["filePath"] = file, ["hasColumnHeader"] = true,
+                    ["columnMaps"] = new JArray(new JObject { ["source"] = "item_no", ["dest"] = "item_no" },
+                        new JObject { ["source"] = "real_qty", ["dest"] = "real_qty" }, new JObject { ["source"] = "price", ["dest"] = "price" }),
+                    ["stockNo"] = "TL0101", ["dicQueryParams"] = new JObject { ["branchNo"] = "TL0101" },
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = LantelinSeed.Store, ["serverMapPath"] = LantelinSeed.ExportDir()
+                });
+                JToken line = Assert.Single((JArray)answer["result"]);
+                Assert.Equal(5m, (decimal)line["cost_price"]);
+            }
+            finally
+            {
+                File.Delete(file);
+                TestDb.Exec("DELETE FROM t_bd_branch_info WHERE branch_no = 'TL0101'; DELETE FROM t_im_branch_stock WHERE branch_no = 'TL0101'");
             }
         }
 

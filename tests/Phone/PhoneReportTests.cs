@@ -119,6 +119,16 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             yield return new object[] { "Phone.Vip/MRptVipSaleAppService", "{" + period + "}", "[{\"card_no\":\"P9C1\",\"flow_no\":\"P9F1\",\"sale_money\":30}]" };
             yield return new object[] { "Phone.Vip/MVipInfoAppService", "{\"card_id\":\"P9V1\"}", "[{\"card_id\":\"P9V1\",\"type_name\":\"P9卡\",\"latest_consum_date\":\"TODAY\"}]".Replace("TODAY", today) };
             yield return new object[] { "Phone.Vip/MMakeVipWriteAppservice", "{\"query\":\"P9G1\"}", "[{\"giftcert_no\":\"P9G1\",\"gyft_name\":\"代金券\",\"gift_money\":20,\"state_name\":\"可用\"}]" };
+            // a cashier filter, no period, a parent class, no dates, a member without a baby
+            yield return new object[] { "Phone/MChartCashierBillAppService", "{" + period + ",\"cashier_no\":\"P9OP\"}", "[{\"sale_amt\":30,\"ret_amt\":0,\"send_amt\":0}]" };
+            yield return new object[] { "Phone/MRptVipSaveComsumAppService", "{\"card_id\":\"P9V1\"}", "[{\"save_amt\":50,\"type\":0},{\"save_amt\":20,\"type\":1}]" };
+            yield return new object[] { "Phone/MRptVipIntegralRecordAppService", "{\"card_id\":\"P9V1\"}", "[{\"integral\":15,\"type\":\"消费积分\"}]" };
+            yield return new object[] { "Phone/MRptWarnStockGroupAppService", "{\"branch_no\":\"P901\",\"item_clsno\":\"P9\"}", "[{\"group_count\":1,\"stock_flag\":\"低于下限\"}]" };
+            yield return new object[] { "Phone/MRptWarnStockAppService", "{\"branch_no\":\"P901\",\"item_clsno\":\"P9\"}", "[{\"item_no\":\"P9I1\",\"stock_qty\":200,\"stock_flag\":\"低于下限\"}]" };
+            yield return new object[] { "Phone/RptVipSaleRankAnalysisAppservice", "{\"branch_no\":\"P901\",\"rank_type\":\"rank_cls\"}", "[{\"code_name\":\"P9大类\",\"sale_qty\":3,\"sale_money\":30}]" };
+            yield return new object[] { "Phone.Vip/MVipInfoAppService", "{\"card_id\":\"P9V1\"}", "[{\"card_id\":\"P9V1\",\"baby_sex\":\"\"}]" };
+            yield return new object[] { "Phone/ChartBrandStartSellAppService", "{" + period + ",\"branch_clsno\":null}", "[{\"brand_no\":\"P9\",\"sale_amt\":30}]" };
+            yield return new object[] { "Phone/MRptSalePurAppService", "{\"beginDate\":\"" + today + "\",\"endDate\":\"" + today + "\",\"branch_no\":\"P9\"}", "[{\"item_no\":\"P9I1\",\"pos_qty\":3}]" };
         }
 
         [Theory]
@@ -131,6 +141,175 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             Assert.True(status == HttpStatusCode.OK, answer);
             var rows = (JArray)JObject.Parse(answer)["result"];
             Assert.True(ReportData.Matches(JArray.Parse(expected), rows), rows.ToString(Newtonsoft.Json.Formatting.None));
+        }
+
+        [Fact]
+        public void A_salesman_whose_monthly_target_is_zero_is_listed_with_a_rate_of_his_sales()
+        {
+            string month = ReportData.Today.ToString("yyyy-MM");
+            try
+            {
+                TestDb.Exec("INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no, sale_status) VALUES ('P9ZT', 'P9零目标', 'P901', '0')");
+                TestDb.Exec("INSERT INTO t_da_sale_target (code_id, year_month, time_type, plan_type, sale_amt, profit_amt) VALUES ('P9ZT', @m, '0', '3', 0, 0)", "@m", month);
+                string body = "{\"conditions\":{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"sale_man\":\"P9ZT\"},\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                string answer;
+                HttpStatusCode status = _web.Post("api/Phone/RptSellManTargetAnalysisAppservice/Query", body, out answer, "1001", "0000");
+                Assert.True(status == HttpStatusCode.OK, answer);
+                Assert.True(ReportData.Matches(JArray.Parse("[{\"sale_man\":\"P9零目标\",\"target_amt\":0,\"sale_amt\":0,\"target_per\":0}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_da_sale_target WHERE code_id = 'P9ZT'");
+                TestDb.Exec("DELETE FROM t_rm_saleman WHERE sale_id = 'P9ZT'");
+            }
+        }
+
+        [Fact]
+        public void Unsold_stock_is_counted_once_per_item_and_store_whatever_its_costs_and_days()
+        {
+            try
+            {
+                TestDb.Exec("INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost, cost_amt) VALUES ('P90102', 'P9I2', 3, 5, 15)");
+                foreach (int day in new[] { 0, -1 })
+                    TestDb.Exec("INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, so_qty, so_amt, pi_qty, avg_cost_amt, avg_profit_amt, cost_price, kb_amt2) VALUES ('P901', 'P9I2', @d, 1, 8, 1, 8, 0, 0, 0, 0, 0, 0, 4, 0)",
+                        "@d", Day(day));
+                string who = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                foreach (var report in new[] {
+                    new[] { "MRptUnSalableStockAppService", "{\"branch_no\":\"P901\"}", "[{\"item_no\":\"P9I2\",\"stock_qty\":10,\"sale_qty\":0}]" },
+                    new[] { "MRptUnsalableBranchAppService", "{\"branch_no\":\"P901\"}", "[{\"branch_name\":\"P9门店\",\"stock_qty\":10}]" },
+                    new[] { "RptUnsalableAnalysisAppService", "{\"branch_no\":\"P901\",\"data_type\":\"list\"}", "[{\"item_name\":\"P9商品二\",\"stock_qty\":10,\"sale_qty\":0}]" } })
+                {
+                    string answer;
+                    HttpStatusCode status = _web.Post("api/Phone/" + report[0] + "/Query", "{\"conditions\":" + report[1] + who, out answer, "1001", "0000");
+                    Assert.True(status == HttpStatusCode.OK, answer);
+                    Assert.True(ReportData.Matches(JArray.Parse(report[2]), (JArray)JObject.Parse(answer)["result"]), report[0] + ": " + answer);
+                }
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE branch_no = 'P901' AND item_no = 'P9I2'");
+                TestDb.Exec("DELETE FROM t_im_branch_stock WHERE branch_no = 'P90102'");
+            }
+        }
+
+        [Fact]
+        public void A_day_row_without_order_sales_counts_in_the_day_total()
+        {
+            try
+            {
+                TestDb.Exec("INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, so_qty, so_amt) VALUES ('P901', 'P9I2', @d, 1, 5, 0, 0, 0, NULL, NULL)", "@d", Day(0));
+                string body = "{\"conditions\":{\"branch_no\":\"P901\",\"date\":\"" + Day(0) + "\"},\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                string answer;
+                HttpStatusCode status = _web.Post("api/Phone/RptSalesAmountOfToDayQueryAppservice/Query", body, out answer, "1001", "0000");
+                Assert.True(status == HttpStatusCode.OK, answer);
+                Assert.True(ReportData.Matches(JArray.Parse("[{\"oper_date\":\"" + Day(0) + "\",\"sale_amt\":35,\"growth_rate\":0.75}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE branch_no = 'P901' AND item_no = 'P9I2'");
+            }
+        }
+
+        [Fact]
+        public void A_day_row_of_wholesale_only_counts_in_the_sales_of_the_charts()
+        {
+            try
+            {
+                TestDb.Exec("INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, so_qty, so_amt, avg_cost_amt, avg_profit_amt, cost_price) VALUES ('P901', 'P9I2', @d, NULL, NULL, NULL, NULL, NULL, 2, 16, 8, 8, 4)", "@d", Day(0));
+                string period = "{\"beginDate\":\"" + Day(0) + "\",\"endDate\":\"" + Day(0) + "\",\"branch_no\":\"P901\"";
+                string who = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                foreach (var report in new[] {
+                    new[] { "ChartBrandStartSellAppService", period + "}", "[{\"brand_no\":\"P9\",\"sale_amt\":46,\"profit_amt\":20,\"sumamt\":46}]" },
+                    new[] { "ChartSellManStartSellAppService", period + "}", "[{\"sale_id\":\"P9SM\",\"sale_amt\":30,\"sumamt\":46}]" },
+                    new[] { "RptBranchSaleOldAppservice", period + ",\"flag\":\"全部\"}", "[{\"branch_name\":\"P9门店\",\"sale_qty\":5,\"sale_amt\":46,\"sale_rate\":1}]" } })
+                {
+                    string answer;
+                    HttpStatusCode status = _web.Post("api/Phone/" + report[0] + "/Query", "{\"conditions\":" + report[1] + who, out answer, "1001", "0000");
+                    Assert.True(status == HttpStatusCode.OK, answer);
+                    Assert.True(ReportData.Matches(JArray.Parse(report[2]), (JArray)JObject.Parse(answer)["result"]), report[0] + ": " + answer);
+                }
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE branch_no = 'P901' AND item_no = 'P9I2'");
+            }
+        }
+
+        [Fact]
+        public void A_parent_class_code_of_six_characters_lists_the_warned_stock_of_its_subclasses()
+        {
+            const string rows = "DELETE FROM t_im_stock_target WHERE item_no = 'P9I3'; DELETE FROM t_im_branch_stock WHERE item_no = 'P9I3'; DELETE FROM t_bd_item_info WHERE item_no = 'P9I3';";
+            try
+            {
+                TestDb.Exec(rows);
+                TestDb.Exec("INSERT INTO t_bd_item_info (item_no, item_stock, item_subno, item_name, item_clsno, item_brand, price, sale_price, unit_no, combine_sta, status) VALUES ('P9I3', '1', 'P9S3', 'P9商品三', 'P9WARN01', 'P9', 4, 8, '个', '0', '1')");
+                TestDb.Exec("INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost, cost_amt) VALUES ('P90101', 'P9I3', 2, 4, 8)");
+                TestDb.Exec("INSERT INTO t_im_stock_target (branch_no, item_no, min_qty, max_qty) VALUES ('P90101', 'P9I3', 5, 10)");
+                string who = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                string conditions = "{\"branch_no\":\"P901\",\"item_clsno\":\"P9WARN\"}";
+                foreach (var report in new[] {
+                    new[] { "MRptWarnStockAppService", "[{\"item_no\":\"P9I3\",\"stock_qty\":2,\"min_qty\":5,\"stock_flag\":\"低于下限\"}]" },
+                    new[] { "MRptWarnStockGroupAppService", "[{\"group_count\":1,\"stock_flag\":\"低于下限\"}]" } })
+                {
+                    string answer;
+                    HttpStatusCode status = _web.Post("api/Phone/" + report[0] + "/Query", "{\"conditions\":" + conditions + who, out answer, "1001", "0000");
+                    Assert.True(status == HttpStatusCode.OK, answer);
+                    Assert.True(ReportData.Matches(JArray.Parse(report[1]), (JArray)JObject.Parse(answer)["result"]), report[0] + ": " + answer);
+                }
+            }
+            finally
+            {
+                TestDb.Exec(rows);
+            }
+        }
+
+        [Fact]
+        public void A_salesman_with_a_code_of_seven_characters_is_found_by_his_whole_code()
+        {
+            string month = ReportData.Today.ToString("yyyy-MM");
+            const string rows = "DELETE FROM t_da_saleman_daysum WHERE sale_id = 'P9LONG1'; DELETE FROM t_rm_month_sale WHERE code = 'P9LONG1'; DELETE FROM t_da_sale_target WHERE code_id = 'P9LONG1'; DELETE FROM t_rm_saleman WHERE sale_id = 'P9LONG1';";
+            try
+            {
+                TestDb.Exec(rows);
+                TestDb.Exec("INSERT INTO t_rm_saleman (sale_id, sale_name, branch_no, sale_status) VALUES ('P9LONG1', 'P9长码', 'P901', '0')");
+                TestDb.Exec("INSERT INTO t_da_sale_target (code_id, year_month, time_type, plan_type, sale_amt, profit_amt) VALUES ('P9LONG1', @m, '0', '3', 100, 30)", "@m", month);
+                TestDb.Exec("INSERT INTO t_rm_month_sale (code, code_type, oper_date, sale_amt) VALUES ('P9LONG1', '3', @m, 40)", "@m", month);
+                TestDb.Exec("INSERT INTO t_da_saleman_daysum (sale_id, branch_no, item_no, oper_date, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, cost_price) VALUES ('P9LONG1', 'P901', 'P9I1', @d, 1, 15, 0, 0, 0, 6)", "@d", Day(0));
+                string target = "{\"target_type\":\"target_month\",\"target_category\":\"1\",\"month\":\"" + month + "\",\"sale_man\":\"P9LONG1\"}";
+                string who = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                foreach (var report in new[] {
+                    new[] { "RptSellManTargetAnalysisAppservice", target, "[{\"sale_man\":\"P9长码\",\"target_amt\":100,\"sale_amt\":40}]" },
+                    new[] { "ChartSellManTargetAnalysisAppService", target, "[{\"target_amt\":100,\"sale_amt\":40}]" },
+                    new[] { "RptSaleManPerAnalysisAppservice", "{\"beginDate\":\"" + Day(0) + "\",\"endDate\":\"" + Day(0) + "\",\"sale_man\":\"P9LONG1\"}", "[{\"sale_name\":\"P9长码\",\"sale_money\":15}]" } })
+                {
+                    string answer;
+                    HttpStatusCode status = _web.Post("api/Phone/" + report[0] + "/Query", "{\"conditions\":" + report[1] + who, out answer, "1001", "0000");
+                    Assert.True(status == HttpStatusCode.OK, answer);
+                    Assert.True(ReportData.Matches(JArray.Parse(report[2]), (JArray)JObject.Parse(answer)["result"]), report[0] + ": " + answer);
+                }
+            }
+            finally
+            {
+                TestDb.Exec(rows);
+            }
+        }
+
+        [Fact]
+        public void A_member_sale_detail_gives_the_unit_price_of_an_item_sold_on_two_lines()
+        {
+            try
+            {
+                foreach (int line in new[] { 1, 2 })
+                    TestDb.Exec("INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, card_id, sale_qnty, sale_money, sale_price, source_price, sell_way, oper_date, oper_id, sale_man) VALUES ('P9F2', @l, 'P901', 'P9I1', 'P9V1', 1, 10, 10, 12, 'A', @d, 'P9OP', 'P9SM')",
+                        "@l", line, "@d", DateTime.Now);
+                string answer;
+                Assert.Equal(HttpStatusCode.OK, _web.Post("api/Phone.Vip/MRptVipSaleAppService/GetVipSaleDetail", "{\"conditions\":{\"flow_no\":\"P9F2\"}}", out answer, "1001", "0000"));
+                Assert.True(ReportData.Matches(JArray.Parse("[{\"item_name\":\"P9商品一\",\"number\":2,\"item_amount\":20,\"item_price\":10}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'P9F2'");
+            }
         }
 
         [Fact]

@@ -176,6 +176,25 @@ namespace EVMETOR.ESHOP5.Tests.Phone
         }
 
         [Fact]
+        public void A_coupon_past_its_end_date_is_not_written_off()
+        {
+            try
+            {
+                TestDb.Exec("DELETE FROM t_rm_gift_certificate WHERE giftcert_no = 'P8G2'");
+                TestDb.Exec("INSERT INTO t_rm_gift_certificate (giftcert_no, cert_code, gift_type, gift_money, status, controlflag, begin_date, end_date) VALUES ('P8G2', 'P8CERT', '0', 20, '1', '1', @b, @e)",
+                    "@b", DateTime.Today.AddDays(-30), "@e", DateTime.Today.AddDays(-1));
+                var refused = Call("Phone.Vip/MMakeVipWriteAppservice/GiftWrite", "{\"conditions\":{\"giftcert_no\":\"P8G2\",\"memo\":\"核销\",\"oper_id\":\"P8OP\",\"branch_no\":\"P801\"},\"messing\":\"\"}");
+                Assert.False((bool)refused["result"]);
+                Assert.Equal("该礼券状态不可核销", (string)refused["out"]["messing"]);
+                Assert.Equal("1", TestDb.Scalar("SELECT status FROM t_rm_gift_certificate WHERE giftcert_no = 'P8G2'"));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_gift_certificate WHERE giftcert_no = 'P8G2'");
+            }
+        }
+
+        [Fact]
         public void Card_issuing_reads_a_system_setting_and_falls_back_to_the_default_when_it_is_unset_or_empty()
         {
             try

@@ -60,5 +60,34 @@ DELETE FROM t_bd_branch_info WHERE branch_no = 'P201';");
             Assert.Contains("P2A02/" + WebUtility.HtmlEncode("香蕉") + "</td></tr><tr><td colspan=\"2\" align=\"right\">4.8", content);
             Assert.Contains("备注：P2", content);
         }
+
+        [Fact]
+        public void A_saved_promotion_gives_its_lines_sorted_by_the_item_number()
+        {
+            var master = new JObject { ["branch_no"] = Store, ["vip_type"] = "ALL", ["start_date"] = "2019-05-01", ["end_date"] = "2019-05-31", ["memo"] = "P2" };
+            JObject saved = SheetPrint.Post(_web, "Prc/DMAppService/SaveSheet", new JObject
+            {
+                ["mstDTO"] = master, ["detDTOs"] = new JArray(Line("P2A02", 6, 4.8m), Line("P2A01", 15, 12.5m)), ["addedDetDTOs"] = null,
+                ["deletedDetDTOs"] = null, ["updatedDetDTOs"] = null, ["operId"] = "1001", ["operName"] = "admin", ["branchNo"] = Store,
+                ["branchName"] = "促销店", ["err"] = ""
+            }, Store);
+            Assert.Equal("", (string)saved["out"]["err"]);
+
+            JObject read = SheetPrint.Post(_web, "Prc/DMAppService/GetDetails", new JObject { ["sheetNo"] = saved["result"]["sheet_no"], ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = "item_no", ["asc"] = true, ["total"] = 0 }, Store);
+            Assert.Equal(new[] { "P2A01", "P2A02" }, new[] { (string)read["result"][0]["item_no"], (string)read["result"][1]["item_no"] });
+        }
+
+        [Fact]
+        public void Delivery_prices_are_completed_for_the_known_items_of_a_list_that_holds_an_unknown_one()
+        {
+            JObject done = SheetPrint.Post(_web, "Prc/PDeliveryAppService/CompletePriceInfo", new JObject
+            {
+                ["items"] = new JArray(new JObject { ["item_no"] = "P2A01" }, new JObject { ["item_no"] = "P2A09" }),
+                ["stockNo"] = Store, ["queryParams"] = new JObject(), ["curOperId"] = "1001", ["curBranchNo"] = Store
+            }, Store);
+            JArray items = (JArray)done["args"]["items"];
+            Assert.Equal(15m, (decimal)items[0]["scheme_price"]);
+            Assert.Equal(JTokenType.Null, items[1]["scheme_price"].Type);
+        }
     }
 }

@@ -237,6 +237,61 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             Assert.Equal(5m, (decimal)line["stock_qty"]);
         }
 
+        [Fact]
+        public void ReturnPaidInTwoPartsKeepsBothPayments()
+        {
+            string sheetNo = "RO" + _branch + "PAY";
+            TestDb.Exec("INSERT INTO t_pm_sheet_master (sheet_no, trans_no, branch_no, supcust_no, approve_flag, sheet_amt, paid_amt, oper_id) VALUES (@n, 'RO', @b, @s, '1', 100, 0, '1001')",
+                "@n", sheetNo, "@b", _branch, "@s", _supplier);
+            try
+            {
+                foreach (decimal part in new[] { 50m, 50m })
+                {
+                    JObject paid = Call("ROAppService", "PayMoneyAfterApprove", new JObject
+                    {
+                        ["sheet_no"] = sheetNo, ["pay_type"] = "0", ["pay_way"] = "1", ["pay_money"] = part, ["operId"] = "1001", ["err"] = "", ["payMoney"] = 0
+                    });
+                    Assert.True((bool)paid["result"], (string)paid["out"]["err"]);
+                    Assert.Equal(part, (decimal)paid["out"]["payMoney"]);
+                }
+                Assert.Equal(100m, Convert.ToDecimal(TestDb.Scalar("SELECT paid_amt FROM t_pm_sheet_master WHERE sheet_no = @n", "@n", sheetNo)));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_fm_recpay_gx_master WHERE sheet_no IN (SELECT sheet_no FROM t_fm_recpay_detail WHERE voucher_no = @n)", "@n", sheetNo);
+                TestDb.Exec("DELETE FROM t_fm_recpay_detail WHERE voucher_no = @n", "@n", sheetNo);
+            }
+        }
+
+        [Theory]
+        [InlineData("ROAppService")]
+        [InlineData("PIAppService")]
+        public void LineIsReadOnceWhenItsPlaceNumberIsAlsoUsedInAnotherBranch(string service)
+        {
+            string place = "PL" + _branch, other = "9" + _branch.Substring(1);
+            TestDb.Exec("INSERT INTO t_bd_item_place (branch_no, place_no, place_name, status) VALUES (@b, @p, 'shelf here', '0'), (@o, @p, 'shelf there', '0')",
+                "@b", _branch, "@o", other, "@p", place);
+            TestDb.Exec("INSERT INTO t_im_stock_target (branch_no, item_no, place_no) VALUES (@b, @a, @p)", "@b", _branch, "@a", _apple, "@p", place);
+            try
+            {
+                JToken apple = Item(service, _apple);
+                string sheetNo = (string)Call(service, "SaveSheet", SaveArgs(Master(null), new JArray(Line(apple, 2, 0)), null, null))["result"]["sheet_no"];
+                JObject read = Call(service, "GetDetails", new JObject
+                {
+                    ["sheetNo"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = null, ["asc"] = true, ["total"] = 0,
+                    ["dicParams"] = new JObject { ["branchNo"] = _branch }, ["branchNo"] = _branch
+                });
+                JToken line = Assert.Single((JArray)read["result"]);
+                Assert.Equal(place, (string)line["place_no"]);
+                Assert.Equal("shelf here", (string)line["place_name"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_im_stock_target WHERE branch_no = @b", "@b", _branch);
+                TestDb.Exec("DELETE FROM t_bd_item_place WHERE place_no = @p", "@p", place);
+            }
+        }
+
         /// <summary>A file of the site (web/).</summary>
         private static string SiteFile(string name)
         {

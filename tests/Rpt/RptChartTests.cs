@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
 
         public static IEnumerable<object[]> Charts()
         {
-            yield return C("ChartBigClsSaleAnalysisAppService", 2, 50);
+            yield return C("ChartBigClsSaleAnalysisAppService", 1, 50);
             yield return C("ChartBranchSaleAnalysisAppService", 2, 50);
             yield return C("ChartConsumPeriodAmtAnalysisAppService", 24, 90);
             yield return C("ChartConsumPeriodAnalysisAppService", 24, 3);
@@ -35,6 +35,7 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             yield return C("ChartVipSaleRateAmtAnalysisAppService", 1, 30);
             yield return C("ChartSaleQtyAnalysisBrandAppService", 1, 4);
             yield return C("ChartBigBrandSaleAnalysisAppService", 1, 50, "{\"noZero\":true}");
+            yield return C("ChartBigBrandSaleAnalysisAppService", 1, 50);
         }
 
         private static object[] C(string service, int points, decimal total, string conditions = null)
@@ -106,6 +107,132 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             JArray steps = Call("MRptSaleManPlanAnalysisAppservice", "Query", "{\"conditions\":{\"sale_id\":\"9RM1\"}"
                 + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
             Assert.Equal(new[] { 10m, 20m }, steps.Select(r => (decimal)r["deduct_num"]).OrderBy(v => v).ToArray());
+        }
+
+        private const string StoreClerk = ",\"currentOperId\":\"9RO1\",\"currentBranchNo\":\"9R01\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+        private const string Admin = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}";
+
+        /// <summary>The member visit chart for a store's clerk, whose rights limit it to the store.</summary>
+        [Fact]
+        public void MemberVisitChartRunsForAStoreClerk()
+        {
+            JArray chart = Call("ChartVipSaleRateAnalysisAppService", "Query", "{\"conditions\":" + RptReportTests.Conditions + StoreClerk);
+            Assert.Equal(1, chart.Sum(p => (int)p["value"]));
+        }
+
+        /// <summary>The member payment chart counts only the payments of sales of the chosen class.</summary>
+        [Fact]
+        public void MemberPaymentChartFollowsTheClass()
+        {
+            JArray chart = Call("ChartVipSaleRateAmtAnalysisAppService", "Query", "{\"conditions\":" + RptReportTests.ConditionsOf("{\"item_clsno\":\"9Z\"}") + Admin);
+            Assert.Empty(chart);
+        }
+
+        /// <summary>A daily row without wholesale figures still counts its POS sale of 20 (store 1, 4 March).</summary>
+        [Fact]
+        public void DailyRowWithoutWholesaleCounts()
+        {
+            TestDb.Exec(@"INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, main_sup, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, so_qty, so_amt)
+VALUES ('9R01', '9RI002', '2019-03-04', '9RS1', 2, 20, 0, 0, 0, NULL, NULL)");
+            try
+            {
+                string args = "{\"conditions\":" + RptReportTests.Conditions + Admin;
+                JArray classes = Call("ClsChartSaleRateAnalysisAppService", "Query", args);
+                Assert.Equal(80m, (decimal)classes.Single()["value"]);
+                JObject day = Call("ChartSalesAmountOfToDayAppService", "CreateReportSum", args);
+                Assert.Equal(60m, (decimal)day["row"]["sale_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE branch_no = '9R01' AND item_no = '9RI002' AND oper_date = '2019-03-04'");
+            }
+        }
+
+        /// <summary>The phone's sales of today, a page of them in ascending order with no column chosen.</summary>
+        [Fact]
+        public void PhoneSalesPageInTheDefaultOrder()
+        {
+            JArray rows = Call("MRptTodaySalesAppservice", "SalesQuery", "{\"data\":" + RptReportTests.ConditionsOf("{\"pageIndex\":1,\"pageSize\":10,\"sort\":\"asc\"}")
+                + ",\"CurrentOperId\":\"1001\",\"CurrentBranchNo\":\"0000\",\"CurrentBranchTradeType\":\"0\",\"IsAreaLogin\":false,\"CurrentAreaNo\":null}");
+            Assert.Equal(new[] { "9R01", "9R02" }, rows.Select(r => (string)r["branch_no"]).OrderBy(b => b).ToArray());
+        }
+
+        /// <summary>The commissions of all salesmen when none is chosen, 9RM1's among them.</summary>
+        [Fact]
+        public void SalesmanPlanIsComputedForAllSalesmen()
+        {
+            JArray steps = Call("MRptSaleManPlanAnalysisAppservice", "Query", "{\"conditions\":{}" + Admin);
+            Assert.Equal(new[] { 10m, 20m }, steps.Where(r => (string)r["deduct_no"] == "9RD1").Select(r => (decimal)r["deduct_num"]).OrderBy(v => v).ToArray());
+        }
+
+        /// <summary>The requisitions of a class, pivoted per store, and the totals of the stores of a code prefix.</summary>
+        [Fact]
+        public void RequisitionTableFiltersTheClassAndSumsTheStoresOfAPrefix()
+        {
+            const string where = "{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false,\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\"}";
+            const string conditions = "{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"supcust_no\":\"[9RS1]Rpt supplier\"";
+            JToken row = ((JArray)Call("FindGoodsTableAppService", "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":"
+                + conditions + ",\"item_clsno\":\"9R\"},\"whereCondition\":" + where + "}")).Single();
+            Assert.Equal(6m, (decimal)row["qty_9R01"]);
+            Assert.Empty((JArray)Call("FindGoodsTableAppService", "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":"
+                + conditions + ",\"item_clsno\":\"9Z\"},\"whereCondition\":" + where + "}"));
+            JObject sum = Call("FindGoodsTableAppService", "CreateReportDynamicSum", "{\"conditions\":" + conditions + ",\"branch_no\":\"9R\"},\"whereCondition\":" + where + "}");
+            Assert.Equal(6m, (decimal)sum["row"]["qty_9R01"]);
+        }
+
+        /// <summary>The tour group commission reports of the agency with no type, rate or per-head price entered.</summary>
+        [Theory]
+        [InlineData("RptAgencyExtractClassAppService")]
+        [InlineData("RptAgencyExtractReceptionAppService")]
+        [InlineData("RptAgencyExtractSummaryAppService")]
+        public void CommissionReportRunsWithoutRates(string service)
+        {
+            string args = "{\"conditions\":{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"agency_no\":\"9RA1\"}" + Admin;
+            JObject sum = Call(service, "CreateReportSum", args);
+            Assert.Equal(1, (int)sum["total"]);
+            Assert.Equal(30m, (decimal)sum["row"]["sale_amt"]);
+        }
+
+        /// <summary>Two groups of 10 people of the agency: 20 people at 5 a head.</summary>
+        [Fact]
+        public void AgencySummaryCountsEachGroup()
+        {
+            TestDb.Exec(@"INSERT INTO t_rm_record_sheet (record_no, reception_no, agency_no, branch_no, person_num, recept_date, status) VALUES ('9RR2', '9RN2', '9RA1', '9R01', 10, '2019-03-05 09:00:00', '1');
+INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, oper_date, oper_id, sale_price, sale_qnty, sale_money, source_price, sell_way, cost_price)
+VALUES ('9RF0021', 1, '9R01', '9RI001', '2019-03-05 10:00:00', '9RO1', 10, 2, 20, 10, 'A', 5);
+INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, oper_date, oper_id, pay_way, pay_amount, sale_amount, sell_way, pay_flag, record_no)
+VALUES ('9RF0021', 1, '9R01', '2019-03-05 10:00:00', '9RO1', '9RC', 20, 20, 'A', '1', '9RR2');");
+            try
+            {
+                JObject sum = Call("RptAgencyExtractSummaryAppService", "CreateReportSum", "{\"conditions\":"
+                    + RptReportTests.ConditionsOf("{\"person_price\":\"5\"}") + Admin);
+                Assert.Equal(50m, (decimal)sum["row"]["sale_amt"]);
+                Assert.Equal(20m, (decimal)sum["row"]["person_num"]);
+                Assert.Equal(100m, (decimal)sum["row"]["person_extract_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_record_sheet WHERE record_no = '9RR2'; DELETE FROM t_rm_saleflow WHERE flow_no = '9RF0021'; DELETE FROM t_rm_payflow WHERE flow_no = '9RF0021';");
+            }
+        }
+
+        /// <summary>The daily area report of store 1's clerk: only store 1's sales and cash (15 of the 40 taken in cash on 4 March).</summary>
+        [Fact]
+        public void AreaDayReportKeepsToTheClerksStore()
+        {
+            TestDb.Exec(@"INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, oper_date, oper_id, pay_way, pay_amount, sale_amount, sell_way, pay_flag, coin_rate)
+VALUES ('9RF0031', 1, '9R01', '2019-03-04 11:00:00', '9RO1', 'RMB', 15, 15, 'A', '1', 1), ('9RF0032', 1, '9R02', '2019-03-04 12:00:00', '9RO1', 'RMB', 25, 25, 'A', '1', 1);");
+            try
+            {
+                JObject sum = Call("RptAreaSaleQueryDayAppService", "CreateReportSum", "{\"conditions\":" + RptReportTests.Conditions + StoreClerk);
+                Assert.Equal(1, (int)sum["total"]);
+                Assert.Equal(40m, (decimal)sum["row"]["so_amt"]);
+                Assert.Equal(15m, (decimal)sum["row"]["rmb_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_payflow WHERE flow_no IN ('9RF0031', '9RF0032')");
+            }
         }
 
         private dynamic Call(string service, string method, string json)

@@ -159,6 +159,25 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
             A_report_answers_the_rows_and_totals_of_the_seeded_sales(service, conditions, expected);
         }
 
+        /// <summary>A day of till sales whose wholesale columns are empty: the store profit summary counts it.</summary>
+        [Fact]
+        public void Store_profit_summary_counts_a_day_without_wholesale()
+        {
+            TestDb.Exec(@"
+INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, branch_clsno, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, cost_price, avg_cost_amt, so_qty, so_amt)
+  VALUES ('R201', 'R200001', '2011-05-05', 'R2', 2, 20, 0, 0, 0, 6, 12, NULL, NULL);");
+            try
+            {
+                A_report_answers_the_rows_and_totals_of_the_seeded_sales("RptProfitAnalysisBranchSumAppService",
+                    "{\"beginDate\":\"2011-05-01\",\"endDate\":\"2011-05-31\",\"branch_no\":\"R201\"" + Blank + "}",
+                    "rows=1; 0.sale_amt=20; 0.sale_qty=2; 0.cost_amt=12; 0.prof_amt=8");
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE branch_no = 'R201' AND oper_date = '2011-05-05'");
+            }
+        }
+
         private static object[] R(string service, string conditions, string expected)
         {
             return new object[] { service, "{" + conditions + "}", expected };

@@ -39,7 +39,7 @@ ELSE sheet.day_notconsume END AS day_notconsume
 FROM t_rm_vip_info v
 LEFT JOIN 
 (
-	SELECT a.car_id,SUM(d.sub_amt) AS sale_money ,count(a.sheet_no) AS sale_count ,
+	SELECT a.car_id,SUM(d.sub_amt) AS sale_money ,count(distinct a.sheet_no) AS sale_count ,
 	datediff(day,max(a.oper_date),getdate()) AS day_notconsume
 	FROM t_wm_sheet_master a 
 	left join t_wm_sheet_detail d on a.sheet_no=d.sheet_no
@@ -276,6 +276,7 @@ WHERE (sale.sale_count>0 OR sheet.sale_count>0) {2}";
                 else
                 {
                     condiWmSaleSql.Append(" AND 1=2");
+                    condiSaleSql.Append(" AND 1=2");
                 }
             }
             var sql = string.Format(sqlString, condiWmSaleSql, condiSaleSql, condiSql);

@@ -94,13 +94,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             if (conditions.ContainsKey("beginDate") &&
                 !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                where.Append(" AND convert(datetime,t_da_jxc_week.start_date)>=convert(varchar(10),@beginDate )");
+                where.Append(" AND convert(datetime,t_da_jxc_week.start_date)>=convert(varchar(10),@beginDate,112 )");
             }
 
             if (conditions.ContainsKey("endDate") &&
                 !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                where.Append(" AND convert(datetime,t_da_jxc_week.end_date) <= convert(varchar(10),@endDate)");
+                where.Append(" AND convert(datetime,t_da_jxc_week.end_date) <= convert(varchar(10),@endDate,112)");
             }
 
             // GetParams appends "%", so this is a prefix match: "01" matches "0101".

@@ -207,6 +207,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                              flow_id = p.flow_id,
                              fee_code = p.fee_code.Trim(),
                              dfgdfg=i.code_name,
+                             row_id = p.row_id,
                              fee_amount = p.fee_amount,
                              sheet_no = p.sheet_no,
                              memo=p.memo
@@ -702,6 +703,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                              flow_id = p.flow_id,
                              fee_code = p.fee_code.Trim(),
                              dfgdfg = i.code_name,
+                             row_id = p.row_id,
                              fee_amount = p.fee_amount,
                              sheet_no = p.sheet_no,
                              memo=p.memo

@@ -149,8 +149,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             IQueryable<GZCustomerDTO> result = from e in entities
                                                select new GZCustomerDTO
                                                {
-                                                   branch_no=e.branch_no
-  
+                                                   branch_no=e.branch_no,
+                                                   cust_name=e.cust_name,
+                                                   cust_man=e.cust_man,
+                                                   cust_tel=e.cust_tel,
+                                                   temp_cust_no=e.temp_cust_no
                                                };
 
             return result;

@@ -188,10 +188,9 @@ GROUP BY
                 }
                 if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
                 {
-                    // In the "A" template, d is only joined in the outer query, so this clause
-                    // refers to an alias the inner WHERE cannot see. It only binds in the other
-                    // template.
-                    sqlWhere.Append(" AND ISNULL(d.branch_clsno,'') LIKE @branch_clsno");
+                    // In the "A" template, d is only joined in the outer query, so the branch class
+                    // is looked up through a subquery on the payflow branch number.
+                    sqlWhere.Append(" AND LEFT(a.branch_no,4) IN (SELECT bc.branch_no FROM t_bd_branch_info bc with(nolock) LEFT JOIN t_bd_branch_area ba with(nolock) on bc.branch_clsno = ba.branch_clsno WHERE ISNULL(ba.branch_clsno,'') LIKE @branch_clsno)");
                 }
                 if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
                 {

@@ -81,8 +81,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                sum(cls.pre_amt) as pre_amt,                  
                                sum(cls.sale_qty - cls.ret_qty + cls.giv_qty) as sum_qty,                               
 	                           sum(cls.sale_amt - cls.ret_amt ) as sum_amt,
-                               isnull(sum((isnull(cls.sale_amt,0) - isnull(cls.ret_amt,0))/(1 + isnull(cls.sale_tax,1))),0) as not_tax_amt,
-                               isnull(sum((ISNULL(cls.sale_amt,0) - ISNULL(cls.ret_amt,0)) - ((isnull(cls.sale_amt,0) - isnull(cls.ret_amt,0))/(1 + isnull(cls.sale_tax,1)))),0) as tax_amt,                                                                                      
+                               isnull(sum((isnull(cls.sale_amt,0) - isnull(cls.ret_amt,0))/(1 + isnull(cls.sale_tax,0))),0) as not_tax_amt,
+                               isnull(sum((ISNULL(cls.sale_amt,0) - ISNULL(cls.ret_amt,0)) - ((isnull(cls.sale_amt,0) - isnull(cls.ret_amt,0))/(1 + isnull(cls.sale_tax,0)))),0) as tax_amt,                                                                                      
                                (case isnull(sum(total.sale_amt),0) when 0 then 0 else isnull(sum(cls.sale_amt),0)/total.sale_amt end) as amt_rate --占总金额比例                                                                                                                  
                         FROM
                         ( SELECT
@@ -176,7 +176,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             if (conditions.ContainsKey("filter") && !string.IsNullOrEmpty(conditions["filter"].ToObject<string>().Trim()))
             {
                 filter = conditions["filter"].ToObject<string>();
-                if (filter.Contains("%") && filter.Contains("amt_rate"))
+                if (filter.Contains("amt_rate") && filter.Substring(filter.IndexOf("amt_rate")).Contains("%"))
                 {
                     string temp = filter.Substring(filter.IndexOf("amt_rate"));
                     int st = temp.IndexOf("'") + 1;
@@ -225,6 +225,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 if (searchTimeParam.HasValue)
                 {
                     searchTime = searchTimeParam.Value;
+                    if (searchTime.TimeOfDay == TimeSpan.Zero)
+                        searchTime = searchTime.AddDays(1).AddMilliseconds(-3);
                 }
                 paras.Add(new SqlParameter("@endDate", searchTime));
             }

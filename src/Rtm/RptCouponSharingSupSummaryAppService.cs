@@ -36,15 +36,15 @@ group by si.supcust_no,si.sup_name";
             
                 // Each filter is added only when its key is present and non-blank after trimming.
                 // GetParams must use the same tests so every placeholder has a parameter.
-                if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
                 {
                     builder.Append(@" AND p.oper_date >= @beginDate ");
                 }
-                if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
                 {
                     builder.Append(@" AND p.oper_date <= @endDate ");
                 }
-                if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+                if (conditions.ContainsKey("sup_no") && !string.IsNullOrWhiteSpace(conditions["sup_no"].ToObject<string>()))
                 {
                     // LIKE with the raw trimmed value matches exactly unless the caller includes
                     // wildcards.
@@ -81,7 +81,7 @@ group by si.supcust_no,si.sup_name";
         {
             List<SqlParameter> paramList = new List<SqlParameter>()
             {
-            }; if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            }; if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? begin = conditions["beginDate"].ToObject<DateTime?>();
                 // An unparsable or null begin value falls back to 1900-01-01, which in effect
@@ -94,7 +94,7 @@ group by si.supcust_no,si.sup_name";
                 paramList.Add(new SqlParameter("@beginDate", beginDate));
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? end = conditions["endDate"].ToObject<DateTime?>();
                 // With no end value the bound falls back to 9999-01-01, well past any real flow.
@@ -123,7 +123,7 @@ group by si.supcust_no,si.sup_name";
                 string endDate = d.ToString("yyyy-MM-dd") + " 23:59:59";
                 paramList.Add(new SqlParameter("@endDate", endDate));
             }
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrWhiteSpace(conditions["sup_no"].ToObject<string>()))
             {
                 paramList.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim()));
             }

@@ -45,23 +45,23 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 itemRateFiledString = @"SUM(case when sell_way = 'A' and flow_id = 1 then 1 else 0 end) - SUM(case when sell_way = 'B' and flow_id = 1 then 1 else 0 end) as sell_count,";
                 // e and f, read through {3} and {4}, group by receipt, item, branch_no and day.
                 // The inner CASE yields 1 for every group, so the outer count is the number of
-                // distinct (receipt, item) pairs per branch_no and day.
+                // distinct (receipt, item) pairs per 4-character store code and day.
                 itemRateWhereString = @"left join 
 							(
-							select count(main.item_count) as item_count,main.branch_no,oper_date from 
+							select count(main.item_count) as item_count,left(main.branch_no,4) as branch_no,oper_date from 
 							(select case when COUNT(item_no) >= 1 then 1 else 0 end as item_count,flow_no,item_no,branch_no,CONVERT(varchar(10),oper_date,120) as oper_date 
 							from t_rm_saleflow  WITH(nolock)
 							{3}
-							group by flow_no,item_no,branch_no,CONVERT(varchar(10),oper_date,120)) main group by main.branch_no,main.oper_date
+							group by flow_no,item_no,branch_no,CONVERT(varchar(10),oper_date,120)) main group by left(main.branch_no,4),main.oper_date
 							) e on b.branch_no= left(e.branch_no,4) and a.oper_date=e.oper_date
 
 							left join 
 							(
-							select count(main.item_count) as item_count,main.branch_no, oper_date from 
+							select count(main.item_count) as item_count,left(main.branch_no,4) as branch_no, oper_date from 
 							(select case when COUNT(item_no) >= 1 then 1 else 0 end as item_count,flow_no,item_no,branch_no,CONVERT(varchar(10),oper_date,120) as oper_date 
 							from t_rm_saleflow  WITH(nolock)
 							{4}
-							group by flow_no,item_no,branch_no,CONVERT(varchar(10),oper_date,120)) main group by main.branch_no,main.oper_date
+							group by flow_no,item_no,branch_no,CONVERT(varchar(10),oper_date,120)) main group by left(main.branch_no,4),main.oper_date
 							) f on b.branch_no= left(f.branch_no,4) and a.oper_date=f.oper_date ";
             }
 

@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                 select 
                                 CONVERT(varchar(10),oper_date,120) as oper_date,
                                 left(branch_no,4) as branch_no,
-                                sum(case sell_way when 'A' then sale_money when 'B' then -sale_money else 0 end) as sum_amt,
+                                sum(case sell_way when 'B' then -sale_money else sale_money end) as sum_amt,
                                 COUNT(DISTINCT flow_no) as sum_qty
                                 from t_rm_saleflow WITH(nolock)
                                  {0}

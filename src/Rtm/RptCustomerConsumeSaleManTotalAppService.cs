@@ -76,6 +76,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 				if (d != null) defaultValue = d.Value;
 				paramList.Add(new SqlParameter("@beginDate", defaultValue));
 			}
+			else
+			{
+				paramList.Add(new SqlParameter("@beginDate", new DateTime(1900, 1, 1, 0, 0, 0)));
+			}
 			if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
 			{
 				DateTime? d = conditions["endDate"].ToObject<DateTime?>();
@@ -96,6 +100,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 					}
 				}
 				paramList.Add(new SqlParameter("@endDate", defaultValue));
+			}
+			else
+			{
+				paramList.Add(new SqlParameter("@endDate", new DateTime(9999, 1, 1, 0, 0, 0)));
 			}
 
 			if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))

@@ -71,7 +71,7 @@ FROM    t_rm_gzcustomer
             }
             if (conditions.ContainsKey("pay_no") && !string.IsNullOrEmpty(conditions["pay_no"].ToObject<string>().Trim()))
             {
-                whereString.Append(" AND t_rm_gzcustomer.oper_id LIKE @pay_no");
+                whereString.Append(" AND t_rm_gzcustomer.pay_no LIKE @pay_no");
             }
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {

@@ -407,7 +407,8 @@ from
             // ARITHABORT is set so this ad-hoc batch uses the same session setting as the rest of
             // the system; the setting is turned off again after the batch.
             string query = string.Format("set ARITHABORT ON;  {0};set ARITHABORT OFF ", sql);
-            SqlConnection conn = new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString);
+            using (SqlConnection conn = new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString))
+            {
             if (!(conn.State == ConnectionState.Open))
             {
                 conn.Open();
@@ -434,6 +435,7 @@ from
                     myTrans.Rollback();
                     throw ex;
                 }
+            }
             }
         }
 

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // leaves out only SHP and feeds avg_price. Store codes are cut to four characters so
             // sub-branches roll up into their parent.
             qrysql.Append(@"
-	SELECT *,(ab.pay_amount_10/ab.pos_qty) avg_price FROM
+	SELECT *,(ab.pay_amount_10/NULLIF(ab.pos_qty,0)) avg_price FROM
 	(SELECT c.branch_no,
 	c.branch_name,
 	SUM(a.sale_amount) AS sale_amount,
@@ -123,12 +123,16 @@ GROUP BY c.branch_no,c.branch_name) ab where 1=1
             }
             parameters.Add(new SqlParameter("@date_to", date_to));
 
-            // The SQL always references @branch_no; if this key is absent the parameter is never
-            // declared and the query fails.
+            // The SQL always references @branch_no; if this key is absent it matches every
+            // branch.
             if (conditions.ContainsKey("branch_no"))
             {
                 // The trailing % turns the code into a prefix match, so 0012 also matches 001201.
                 parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@branch_no", "%"));
             }
 
             return parameters;

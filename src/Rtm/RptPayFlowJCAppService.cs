@@ -55,13 +55,13 @@ select a.branch_no,b.branch_name,c.branch_clsno,c.branch_clsname,a.sheet_no,
             builder.Append(" AND a.approve_flag in ('1','2') ");
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                // The date filter applies to the payflow row, so a stored record with no matching
-                // payflow row drops out whenever a begin date is given.
-                builder.Append(" AND e.oper_date >= @beginDate ");//标记查询
+                // The date filter applies to the stored record's own date, so records with no
+                // matching payflow row are still kept.
+                builder.Append(" AND a.oper_date >= @beginDate ");//标记查询
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                builder.Append(" AND e.oper_date <= @endDate ");//标记查询
+                builder.Append(" AND a.oper_date <= @endDate ");//标记查询
             }
             if (conditions.ContainsKey("branch_no2") && !string.IsNullOrEmpty(conditions["branch_no2"].ToObject<string>().Trim()))
             {
@@ -145,12 +145,13 @@ select a.branch_no,b.branch_name,c.branch_clsno,c.branch_clsname,a.sheet_no,
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 var endDate = conditions["endDate"].ToObject<DateTime?>();
-                // Fallback upper bound when the text does not parse to a date value. Unlike the
-                // order report, a given end date is used as is, so rows later than midnight on
-                // that day are excluded.
+                // Fallback upper bound when the text does not parse to a date value. A plain day
+                // as end date is widened to the end of that day, so its rows are included.
                 var nowDate = new DateTime(9999, 1, 1, 00, 00, 00);
                 if (endDate.HasValue) {
                     nowDate = endDate.Value;
+                    if (nowDate.TimeOfDay == TimeSpan.Zero)
+                        nowDate = nowDate.AddDays(1).AddMilliseconds(-3);
                 }
                 sqlParams.Add(new SqlParameter("@endDate", nowDate));
             }

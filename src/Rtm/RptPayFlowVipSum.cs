@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 					     isnull((t_rm_vip_savelist.consum_amt),(t_rm_payflow.sale_amount)) as sale_amount,                         
                          t_bd_branch_info.branch_clsno,
                          t_bd_branch_area.branch_clsname as branch_clsname 
-              ,send_amount=   t_rm_vip_savelist.db_flag * t_rm_vip_savelist.consum_amt-t_rm_vip_savelist.real_amt 
+              ,send_amount=   t_rm_vip_savelist.db_flag * (t_rm_vip_savelist.consum_amt-t_rm_vip_savelist.real_amt) 
 
                     FROM t_rm_payflow with(nolock)
                     left join t_bd_branch_info with(nolock) on t_bd_branch_info.branch_no = LEFT(t_rm_payflow.branch_no,4)
@@ -237,13 +237,14 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? conditionTime = conditions["endDate"].ToObject<DateTime?>();
-                // An unreadable end date becomes 9999-01-01, so the upper bound has no effect. In
-                // this report an end date given as a bare day is used as midnight, leaving out the
-                // rest of that day.
+                // An unreadable end date becomes 9999-01-01, so the upper bound has no effect. An
+                // end date given as a bare day is widened to the end of that day.
                 DateTime dateTimeEnd = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (conditionTime.HasValue)
                 {
                     dateTimeEnd = conditionTime.Value;
+                    if (dateTimeEnd.TimeOfDay == TimeSpan.Zero)
+                        dateTimeEnd = dateTimeEnd.AddDays(1).AddMilliseconds(-3);
                 }
                 paraList.Add(new SqlParameter("@endDate", dateTimeEnd));
             }

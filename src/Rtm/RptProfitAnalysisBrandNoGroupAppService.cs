@@ -39,8 +39,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             if (_isShowStockamt)
             {
                 // Stock is summed across all of the store's stock rows and is not limited by the
-                // date, item or supplier filters. It is repeated on every sale way row of the same
-                // store and brand, so summing stock_amt can count it more than once.
+                // date, item or supplier filters. It is split by the item's sale way, so each sale
+                // way row of the same store and brand carries only its own stock.
                 sql = @"
 SELECT  
 t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_brand,t.item_brandname,t.item_sup_flag as sale_way,
@@ -62,6 +62,7 @@ FROM    (
 			x.stock_amt
 			  from(
 				SELECT    
+                    b.item_sup_flag AS sup_flag ,
                     f.branch_clsno,
                     f.branch_clsname,
                     a.branch_no AS branch_no ,
@@ -93,12 +94,12 @@ FROM    (
                     b.item_brand ,
                     d.item_brandname ,       
                     b.item_sup_flag
-			)  b   left join (select s2.item_brand ,left(s.branch_no,4) as branch_no,SUM(cost_amt) as  stock_amt
+			)  b   left join (select s2.item_brand ,left(s.branch_no,4) as branch_no,s1.item_sup_flag as sup_flag,SUM(cost_amt) as  stock_amt
 			 from t_im_branch_stock as s with(nolock)   
 			INNER JOIN t_bd_item_info s1 with(nolock) ON s.item_no = s1.item_no
             INNER JOIN t_bd_item_brand s2 with(nolock) ON s1.item_brand = s2.item_brand
-            group by s2.item_brand,left(s.branch_no,4)
-            )  as x on b.item_brand = x.item_brand  and b.branch_no = x.branch_no                           
+            group by s2.item_brand,left(s.branch_no,4),s1.item_sup_flag
+            )  as x on b.item_brand = x.item_brand  and b.branch_no = x.branch_no and (b.sup_flag = x.sup_flag or (b.sup_flag is null and x.sup_flag is null))                           
         ) t   ";
             }
             else

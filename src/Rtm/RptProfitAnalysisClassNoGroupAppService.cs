@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             if (_isShowStockamt)
             {
                 // Stock branch of the query: sales rows are left-joined to stock cost per subclass
-                // and branch, so a subclass with sales but no stock row gets a NULL stock_amt
+                // and branch and sale mode, so a subclass with sales but no stock row gets a NULL stock_amt
                 // instead of being dropped.
                 sql = @"
 SELECT  
@@ -91,12 +91,12 @@ FROM    (
                     b.item_clsno ,
                     c.item_clsname ,       
                     b.item_sup_flag  
-			) b left join (select s2.item_clsno,left(s.branch_no,4) as branch_no ,SUM(cost_amt) as  stock_amt
+			) b left join (select s2.item_clsno,left(s.branch_no,4) as branch_no ,( CASE ISNULL(s1.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,SUM(cost_amt) as  stock_amt
 			 from t_im_branch_stock as s with(nolock)   
 			INNER JOIN t_bd_item_info s1 with(nolock) ON s.item_no = s1.item_no
             INNER JOIN t_bd_item_cls s2 with(nolock) ON s1.item_clsno = s2.item_clsno
-            group by s2.item_clsno,left(s.branch_no,4)
-            )  as x on b.item_clsno = x.item_clsno   and b.branch_no = x.branch_no                        
+            group by s2.item_clsno,left(s.branch_no,4),( CASE ISNULL(s1.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
+            )  as x on b.item_clsno = x.item_clsno   and b.branch_no = x.branch_no   and b.item_sup_flag = x.item_sup_flag                        
         ) t   ";
             }
             else {

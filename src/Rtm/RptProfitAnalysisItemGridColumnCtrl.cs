@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
         /// <summary>
         /// Handles the item-level profit grid; money columns depend on price rights, while the
-        /// stock columns below depend only on system settings.
+        /// stock quantity column below depends only on system settings.
         /// </summary>
         public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
         {
@@ -81,8 +81,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
 
             t_sys_grid_column_setting stockqty;
-            // Stock quantity and stock amount are added whatever the price rights are, so an
-            // operator without cost rights still sees stock_amt when this setting is enabled.
+            // Stock quantity is added whatever the price rights are; stock amount also
+            // requires cost price rights.
             if (_sysSetSrv.GetSystemValByVarId("rptprofit_stockqty", "0", true) == "1")
             {
                 // This shares orderIndex 17 with not_cost_amt, so the relative order of those two
@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
 
             t_sys_grid_column_setting stockamt;
-            if (_sysSetSrv.GetSystemValByVarId("rptprofit_stockamt", "0", true) == "1")
+            if (_sysSetSrv.GetSystemValByVarId("rptprofit_stockamt", "0", true) == "1" && (priceRights.Contains(PriceGrantType.All) || priceRights.Contains(PriceGrantType.OnlyCostAmt)))
             {
                 // orderIndex 18 is also used by avg_profit_amt.
                 stockamt = new t_sys_grid_column_setting() { flag = cols[0].flag, field = "stock_amt", title = "库存金额", width = 79, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 18, operId = "" };

@@ -83,7 +83,7 @@ SELECT
 						WHEN 'B' THEN -( a.sale_money )
 						WHEN 'C' THEN a.sale_money 
 						WHEN 'D' THEN -( a.sale_money ) 
-					  END)/(1 + isnull(b.sale_tax,1)),0)),4) as not_tax_amt,  --不含税金额
+					  END)/(1 + isnull(b.sale_tax,0)),0)),4) as not_tax_amt,  --不含税金额
 		round(sum((CASE a.sell_way 
 						WHEN 'A' THEN a.sale_money 
 						WHEN 'B' THEN -( a.sale_money )
@@ -94,7 +94,7 @@ SELECT
 						WHEN 'B' THEN -( a.sale_money )
 						WHEN 'C' THEN a.sale_money 
 						WHEN 'D' THEN -( a.sale_money ) 
-					  END)/(1 + isnull(b.sale_tax,1)),0))),4) as tax_amt,    --税额
+					  END)/(1 + isnull(b.sale_tax,0)),0))),4) as tax_amt,    --税额
         b.sale_tax,  --税率
         discount_amt=ISNULL(
                     ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0)
@@ -187,10 +187,12 @@ b.item_englishname ,
 rs.reception_no";
 
             StringBuilder strWhere = new StringBuilder();
-            // This condition is always added, so the query always refers to @beginDate. GetParams
-            // only supplies it when beginDate is present and non-blank, so callers must send
-            // beginDate.
-            strWhere.Append(" AND a.oper_date >= @beginDate ");
+            // This condition is added only when beginDate is present and non-blank, matching the
+            // check in GetParams that supplies @beginDate.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                strWhere.Append(" AND a.oper_date >= @beginDate ");
+            }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 strWhere.Append(" AND a.oper_date <= @endDate ");
@@ -316,8 +318,8 @@ rs.reception_no";
             strWhere.Append(whereSql2);
             string whereSql1 = GrantByBrand("b", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);//商品品牌数据授权条件拼装
             strWhere.Append(whereSql1);
-            // strWhere is never empty here, because the begin-date condition is always appended.
-            // The WHERE is therefore always emitted. "1=1" lets every fragment start with AND.
+            // strWhere may be empty here, and then no WHERE is emitted. "1=1" lets every fragment
+            // start with AND.
             string whereSql = strWhere.Length > 0 ? string.Format(" WHERE 1=1 {0}", strWhere.ToString()) : "";
             // {0} receives the whole WHERE clause and {1} the supplier-name expression. Stores
             // that are not admin get the literal '****' in place of sup.sup_name. GROUP BY still
@@ -372,11 +374,16 @@ rs.reception_no";
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 var endDate = conditions["endDate"].ToObject<DateTime?>();
-                // This fallback upper bound is used only when endDate converts to null.
+                // This fallback upper bound is used only when endDate converts to null. A date
+                // with no time part is extended to the end of that day.
                 DateTime _endDate = new DateTime(9999, 01, 01, 0, 0, 0);
                 if (endDate.HasValue)
                 {
                     _endDate = endDate.Value;
+                    if (_endDate.TimeOfDay == TimeSpan.Zero)
+                    {
+                        _endDate = _endDate.AddDays(1).AddMilliseconds(-3);
+                    }
                 }
                 paraList.Add(new SqlParameter("@endDate", _endDate));
             }

@@ -35,8 +35,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // Returns are stored with a sign, so abs() shows them as positive; sum_qty and sum_amt
-            // subtract the raw sums instead. Example: sale 10, ret -2, giv 1 gives ret_qty 2 and
-            // sum_qty 10 - (-2) + 1 = 13.
+            // subtract those absolute sums too. Example: sale 10, ret -2, giv 1 gives ret_qty 2 and
+            // sum_qty 10 - 2 + 1 = 9.
             string strSql = @"
                             SELECT a.branch_no as branch_no, 
          c.branch_name as branch_name,   
@@ -63,8 +63,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 			b.pro_code4,
 			b.pro_code5,
 			b.pro_code6,
-            round(sum(a.sale_qty)-sum(a.ret_qty) +sum(a.giv_qty),4) as sum_qty,
-            round(sum(a.sale_amt)-sum(a.ret_amt),4) as sum_amt
+            round(sum(a.sale_qty)-sum(abs(a.ret_qty)) +sum(a.giv_qty),4) as sum_qty,
+            round(sum(a.sale_amt)-sum(abs(a.ret_amt)),4) as sum_amt
     FROM t_bd_item_info b,   t_bd_supcust_info sup,           
          t_bd_branch_info  c ,
 			t_rm_daysum a 
@@ -164,9 +164,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             strGrantBrand = GrantByBrand("b", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             sqlCondition.Append(strGrantBrand);
 
-            // With no conditions the WHERE is empty, yet the template follows {0} with "and", so
-            // the query then depends on a non-empty condition.
-            string strCondition = sqlCondition.Length > 0 ? String.Format(" WHERE 1=1 {0}", sqlCondition.ToString()) : "";
+            // The WHERE is always emitted, since the template follows {0} with "and".
+            string strCondition = String.Format(" WHERE 1=1 {0}", sqlCondition.ToString());
 
             string strSqlFinal = String.Format(strSql.ToString(), strCondition,rightCondition);
             return strSqlFinal;

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // {0} takes the WHERE clause and {1} the class prefix length. The net-of-tax amount
-            // divides sales minus returns by 1 + sale_tax, and a missing sale_tax counts as 1.
+            // divides sales minus returns by 1 + sale_tax, and a missing sale_tax counts as 0.
             // Example: sales 113, returns 0 and sale_tax 0.13 give not_tax_amt 100 and tax_amt 13.
             // sum_qty adds gift quantity back, while sum_amt leaves gift amounts out.
             string ret = @"select 
@@ -53,8 +53,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	                           isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
                                isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
                                isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt,
-isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0) as not_tax_amt,
-                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0) as tax_amt
+isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0))),0) as not_tax_amt,
+                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0)))),0) as tax_amt
                                                                  
                           FROM t_rm_daysum with(nolock) left join t_bd_item_info with(nolock) on t_rm_daysum.item_no = t_bd_item_info.item_no
                             left join t_bd_item_cls with(nolock) on t_bd_item_cls.item_clsno = t_bd_item_info.item_clsno
@@ -77,7 +77,7 @@ isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 +
             #region 日期
             // The full oper_date is compared, so the end-of-day or cut-off time set in GetParams
             // decides which rows of the last day count.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty((conditions["beginDate"].ToObject<string>() ?? "").Trim()))
             {
                 sbCondition.Append(@" AND t_rm_daysum.oper_date >= @beginDate ");
             }
@@ -200,7 +200,7 @@ isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 +
             #region 日期
             // A non-empty beginDate is passed as is. The 1900 value is used only if the token
             // converts to null.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty((conditions["beginDate"].ToObject<string>() ?? "").Trim()))
             {
                 DateTime? date = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);

@@ -89,8 +89,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                      else 0 end ),
                         other_payway  = sum(case 
 									when a.pay_way = 'DJF' then 0 
-                                    when a.pay_way not in('RMB','ORD', 'HKD', 'USD', 'CHQ', 'CRD', 'VIP', 'SAV', 'SHP', 'MOY', 'GIF','CZ','CFP','GZH','LEV','WXF','ZFB','WZF','CHG','SWX','SZF','SUP') and sell_way='A' then isnull(a.pay_amount,0)
-                                    when a.pay_way not in('RMB','ORD', 'HKD', 'USD', 'CHQ', 'CRD', 'VIP', 'SAV', 'SHP', 'MOY', 'GIF','CZ','CFP','GZH','LEV','WXF','ZFB','WZF','CHG','SWX','SZF','SUP') and (sell_way='B' or sell_way='D') then isnull(-a.pay_amount,0)
+                                    when a.pay_way not in('RMB','ORD', 'HKD', 'USD', 'CHQ', 'CRD', 'VIP', 'SAV', 'SHP', 'MOY', 'GIF','CZ','CFP','GZH','LEV','WXF','ZFB','WZF','CHG','SWX','SZF','SUP','BD','DZ','EL','JD','MT') and sell_way='A' then isnull(a.pay_amount,0)
+                                    when a.pay_way not in('RMB','ORD', 'HKD', 'USD', 'CHQ', 'CRD', 'VIP', 'SAV', 'SHP', 'MOY', 'GIF','CZ','CFP','GZH','LEV','WXF','ZFB','WZF','CHG','SWX','SZF','SUP','BD','DZ','EL','JD','MT') and (sell_way='B' or sell_way='D') then isnull(-a.pay_amount,0)
                                     else 0 end ),
                         sale_ZFB  = sum(case 
                              when a.pay_way='ZFB' and a.sell_way='A' then isnull(a.pay_amount,0) 
@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 						sum_pay_RMB_CONVERT = sum(case when b.pay_flag = '1' then (case a.sell_way when 'A' then 1 when 'B' then -1 when 'D' then -1 else 0 end)*(a.pay_amount) else (case a.sell_way when 'A' then 1 when 'B' then -1 when 'D' then -1 else 0 end)*(a.pay_amount*a.coin_rate) end),
                         sum_pay_sj = 
                                 sum(
-				                    (case when a.pay_way='SAV' and a.memo<>'挂账回款' then 0
+				                    (case when a.pay_way='SAV' and ISNULL(a.memo,'')<>'挂账回款' then 0
                                         when a.pay_way='SHP' then 0
 										when a.pay_way='VIP' then 0
 					                    when a.pay_way='GZH' then 0

@@ -59,12 +59,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             /** 子查询SQL条件处理 **/
             string subTableSql = string.Empty;
             // The derived-table form, which applies the date, branch and item filters inside the
-            // subquery, is used only when no card, mobile, sheet or item filter is present. When
-            // any of those is present, the source is the bare table and sbSubWhereSql is never
-            // placed, because subTableSql has no {0} slot. The card and sheet conditions are then
-            // dropped, while date, branch and item still apply through the outer WHERE copied at
-            // line 249.
-            if (!(
+            // subquery, is used when a card, mobile, sheet or item filter is present, and its {0}
+            // slot receives the card and sheet conditions. When none of those is present, the
+            // source is the bare table, and date and branch still apply through the outer WHERE
+            // copied at line 249.
+            if ((
                     conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()) ||
                     conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()) ||
                     conditions.ContainsKey("vip_mobile") && !string.IsNullOrEmpty(conditions["vip_mobile"].ToObject<string>().Trim()) ||
@@ -72,8 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                     conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim())
             ))
             {
-                // This branch cannot run, because a non-empty vip_mobile already sends control to
-                // the else at line 88.
+                // A non-empty vip_mobile joins the member table inside the derived table.
                 if (conditions.ContainsKey("vip_mobile") && !string.IsNullOrEmpty(conditions["vip_mobile"].ToObject<string>().Trim()))
                 {
                     subTableSql = @"(
@@ -151,7 +149,7 @@ SELECT
 						WHEN 'B' THEN -( a.sale_money )
 						WHEN 'C' THEN a.sale_money 
 						WHEN 'D' THEN -( a.sale_money ) 
-					  END)/(1 + isnull(b.sale_tax,1)),0)),4) as not_tax_amt,  --不含税金额
+					  END)/(1 + isnull(b.sale_tax,0)),0)),4) as not_tax_amt,  --不含税金额
 		round(sum((CASE a.sell_way 
 						WHEN 'A' THEN a.sale_money 
 						WHEN 'B' THEN -( a.sale_money )
@@ -162,7 +160,7 @@ SELECT
 						WHEN 'B' THEN -( a.sale_money )
 						WHEN 'C' THEN a.sale_money 
 						WHEN 'D' THEN -( a.sale_money ) 
-					  END)/(1 + isnull(b.sale_tax,1)),0))),4) as tax_amt,    --税额
+					  END)/(1 + isnull(b.sale_tax,0)),0))),4) as tax_amt,    --税额
         b.sale_tax,  --税率
         discount_amt=ISNULL(
                     ISNULL(( (a.source_price + ISNULL(a.maf_add_price,0)) * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0)
@@ -464,9 +462,13 @@ rdm_no,a.maf_add_price,a.maf_price_memo";
                 if (objValue.HasValue)
                 {
                     endDate = (DateTime)objValue;
+                    if (endDate.TimeOfDay == TimeSpan.Zero)
+                    {
+                        endDate = endDate.AddDays(1).AddMilliseconds(-3);
+                    }
                 }
-                // endDate is compared with <=, so a date with no time part excludes sales made
-                // later that same day.
+                // endDate is compared with <=, so a date with no time part is extended to the end
+                // of that day.
                 lstParam.Add(new System.Data.SqlClient.SqlParameter("@endDate", endDate));
             }
             System.Data.SqlClient.SqlParameter prm;

@@ -528,10 +528,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
                     result.pos_qty += dto.sale_qty;
                     result.pos_amt += dto.sale_money;
-                    // Discount is (source price − sale price) × quantity, using the signed values
-                    // from the query. For example, a source price of 10, a sale price of 8 and a
-                    // quantity of 3 add 6.
-                    result.discount_amt += (dto.source_price - dto.sale_price) * dto.sale_qty;
+                    // Discount is (source price − sale price) × quantity, with the sale price taken
+                    // unsigned for 'B' and 'D' rows, whose sale price the query negates but whose
+                    // source price it does not. For example, a source price of 10, a sale price of
+                    // 8 and a quantity of 3 add 6.
+                    result.discount_amt += (dto.source_price - ((dto.sell_way == "B" || dto.sell_way == "D") ? -dto.sale_price : dto.sale_price)) * dto.sale_qty;
 
                 }
 

@@ -373,11 +373,15 @@ FROM    {2}
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 // When endDate does not parse, 9999-01-01 is used as an open end. A parsed date
-                // with no time part cuts off at midnight, so that day's sales are left out.
+                // with no time part is extended to the end of that day, so its sales are included.
                 var tmp = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (endDate.HasValue)
                 {
                     tmp = endDate.Value;
+                    if (tmp.TimeOfDay == TimeSpan.Zero)
+                    {
+                        tmp = tmp.AddDays(1).AddMilliseconds(-3);
+                    }
                 }
                 param.Add(new SqlParameter("@endDate", tmp));
             }

@@ -62,8 +62,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 				else '其他' end )as sale_flag ,
 (case b.combine_sta when '0' then '普通商品' when '1' then '捆绑商品' when '2' then '制单拆分' when '3' then '制单组合' when '4' then '自动转货' when 'A' then '混售商品' when 'P' then '自动加工'  end) as combine_sta,
                 ib.item_brandname,
-                round(sum(isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,1)),0)),4) as not_tax_amt,
-                round(sum((e.sale_amt - e.ret_amt) - (isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,1)),0))),4) as tax_amt,
+                round(sum(isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,0.17)),0)),4) as not_tax_amt,
+                round(sum((e.sale_amt - e.ret_amt) - (isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,0.17)),0))),4) as tax_amt,
                 pc.supcust_no as main_supcust, 
                 " + supName + @" 
                 ISNULL(b.sale_tax,0.17) sale_tax 

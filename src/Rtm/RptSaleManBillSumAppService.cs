@@ -195,7 +195,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             String where = sbCondition.Length > 0 ? String.Format(" WHERE 1=1 {0}", sbCondition.ToString()) : "";
             String where2 = sbCondition2.Length > 0 ? String.Format(" WHERE 1=1 {0}", sbCondition2.ToString()) : "";
             // Top-ups are payflow rows whose memo is one of the three stored-value recharge kinds.
-            String where3 = sbCondition3.Length > 0 ? String.Format(" WHERE 1=1  and  (a.memo ='储值卡项目充值' or a.memo ='储值卡充值' or a.memo ='储值卡批量充值')  {0}", sbCondition3.ToString()) : "";
+            String where3 = String.Format(" WHERE 1=1  and  (a.memo ='储值卡项目充值' or a.memo ='储值卡充值' or a.memo ='储值卡批量充值')  {0}", sbCondition3.ToString());
 
             string sqlString;
             // Without vouchers the template holds no {3}, so three arguments are enough. With

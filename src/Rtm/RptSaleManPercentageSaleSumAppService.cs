@@ -24,8 +24,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // In each bucket the first branch gives profit_amt to sale_id and the second gives
             // deduct_amt to sale_man. When sale_id is empty, sale_man also gets profit_amt.
             // Example: deduct_amt 5 and profit_amt 3 give sale_id 3 and sale_man 5, but with no
-            // sale_id sale_man gets 8. Because UNION drops duplicate rows, two identical (sale_id,
-            // amount) rows from the two branches collapse into one before the outer SUM.
+            // sale_id sale_man gets 8. UNION ALL keeps both rows when the two branches give identical
+            // (sale_id, amount) rows, so the outer SUM counts each of them.
             sql = @"
                     SELECT  
                         t_rm_saleman.sale_id,
@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 											INNER JOIN t_bd_item_info ON t_bd_item_info.item_no = t_da_saleman_deduct_flow.item_no
 								  WHERE t_da_saleman_deduct_flow.deduct_type='2' {0}
 								  GROUP BY t_da_saleman_deduct_flow.sale_id
-							union
+							union all
 							SELECT t_da_saleman_deduct_flow.sale_man as sale_id ,
 										cls_dpfm_amt = SUM(case when isnull(t_da_saleman_deduct_flow.sale_id,'') = '' then t_da_saleman_deduct_flow.deduct_amt + t_da_saleman_deduct_flow.profit_amt else t_da_saleman_deduct_flow.deduct_amt end)
 								  FROM  t_da_saleman_deduct_flow
@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 											INNER JOIN t_bd_item_info ON t_bd_item_info.item_no = t_da_saleman_deduct_flow.item_no
 								  WHERE t_da_saleman_deduct_flow.deduct_type='3' {0}
 								  GROUP BY t_da_saleman_deduct_flow.sale_id
-							union
+							union all
 							SELECT t_da_saleman_deduct_flow.sale_man as sale_id ,
 										brand_dpfm_amt = SUM(case when isnull(t_da_saleman_deduct_flow.sale_id,'') = '' then t_da_saleman_deduct_flow.deduct_amt + t_da_saleman_deduct_flow.profit_amt else t_da_saleman_deduct_flow.deduct_amt end)
 								  FROM  t_da_saleman_deduct_flow
@@ -86,7 +86,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 											INNER JOIN t_bd_item_info ON t_bd_item_info.item_no = t_da_saleman_deduct_flow.item_no
 								  WHERE t_da_saleman_deduct_flow.deduct_type='1' {0}
 								  GROUP BY t_da_saleman_deduct_flow.sale_id
-							union
+							union all
 							SELECT t_da_saleman_deduct_flow.sale_man as sale_id,
 										item_dpfm_amt = SUM(case when isnull(t_da_saleman_deduct_flow.sale_id,'') = '' then t_da_saleman_deduct_flow.deduct_amt + t_da_saleman_deduct_flow.profit_amt else t_da_saleman_deduct_flow.deduct_amt end)
 								  FROM  t_da_saleman_deduct_flow
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 											INNER JOIN t_bd_item_info ON t_bd_item_info.item_no = t_da_saleman_deduct_flow.item_no
 								  WHERE t_da_saleman_deduct_flow.deduct_type='0' {0}
 								  GROUP BY t_da_saleman_deduct_flow.sale_id
-							union
+							union all
 							SELECT t_da_saleman_deduct_flow.sale_man as sale_id,
 										zongh_dpfm_amt = SUM(case when isnull(t_da_saleman_deduct_flow.sale_id,'') = '' then t_da_saleman_deduct_flow.deduct_amt + t_da_saleman_deduct_flow.profit_amt else t_da_saleman_deduct_flow.deduct_amt end)
 								  FROM  t_da_saleman_deduct_flow

@@ -111,8 +111,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                             t_da_saleman_deduct_flow.sale_man ,
                                             deduct_qty = SUM(t_da_saleman_deduct_flow.deduct_qty),
                                             deduct_amt = SUM(t_da_saleman_deduct_flow.deduct_amt),
-                                            deduct_amt1 = SUM(case when t_da_saleman_deduct_flow.sale_id is null then t_da_saleman_deduct_flow.deduct_amt else t_da_saleman_deduct_flow.deduct_amt * (1 - {3}) end),
-                                            deduct_amt2 = SUM(case when t_da_saleman_deduct_flow.sale_id is null then 0 else t_da_saleman_deduct_flow.deduct_amt * {3} end)
+                                            deduct_amt1 = SUM(case when t_da_saleman_deduct_flow.sale_id is null then t_da_saleman_deduct_flow.deduct_amt else t_da_saleman_deduct_flow.deduct_amt * {3} end),
+                                            deduct_amt2 = SUM(case when t_da_saleman_deduct_flow.sale_id is null then 0 else t_da_saleman_deduct_flow.deduct_amt * (1 - {3}) end)
                                     FROM    t_da_saleman_deduct_flow
                                             INNER JOIN t_bd_item_info ON t_bd_item_info.item_no = t_da_saleman_deduct_flow.item_no
                                     {1}
@@ -126,9 +126,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             {
                 // Non-profit variant. Unlike the profit variant it uses a RIGHT JOIN, so
                 // commission rows without matching sales still appear, with null sales columns.
-                // Its deduct_qty is not null-guarded. Its split is also the reverse of the profit
-                // variant: here deduct_amt1 takes rate times the amount and deduct_amt2 takes (1 -
-                // rate).
+                // Its deduct_qty is not null-guarded. Its split is the same as the profit variant:
+                // deduct_amt1 takes rate times the amount and deduct_amt2 takes (1 - rate).
                 sqlString = @"
                 SELECT  a.branch_no ,
                         a.branch_name ,

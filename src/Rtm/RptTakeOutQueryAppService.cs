@@ -279,7 +279,14 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 }
                 else if(conditions["order_state"].ToObject<string>().Trim() == "10")
                 {
-                    sqlParams.Append("  and re.OrderId  IS not NULL ");
+                    if (shifoutui[0] == "1")
+                    {
+                        sqlParams.Append("  and re.OrderId  IS not NULL ");
+                    }
+                    else
+                    {
+                        sqlParams.Append("  and 1=0 ");
+                    }
                 }
             }
             if (conditions.ContainsKey("range") && !string.IsNullOrEmpty(conditions["range"].ToObject<string>().Trim()))

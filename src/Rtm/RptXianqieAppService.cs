@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             sql.Append("	t_bd_item_info.item_name AS item_name , ");
             sql.Append("SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) AS old_weight ,");
             sql.Append("SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) AS new_weight ,");
-            sql.Append("SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) / (case SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) when 0 then SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) else SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) end) AS zh_rate ");
+            sql.Append("SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) / NULLIF((case SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) when 0 then SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) else SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) end), 0) AS zh_rate ");
             sql.Append(" FROM    t_im_sheet_detail ");
             sql.Append(" INNER JOIN t_im_sheet_master ON t_im_sheet_master.sheet_no = t_im_sheet_detail.sheet_no ");
             sql.Append(" INNER JOIN t_bd_item_info ON ( t_im_sheet_detail.item_no = t_bd_item_info.item_no ) where t_im_sheet_master.trans_no = 'XQ' AND t_im_sheet_master.approve_flag='1' and t_im_sheet_detail.db_no='-' {0} ");

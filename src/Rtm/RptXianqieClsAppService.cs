@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             sql.Append(" t_bd_item_cls.item_clsname as item_clsname,  ");
             sql.Append(" SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) AS old_weight,");
             sql.Append("SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) AS new_weight,");
-            sql.Append("SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) / (case SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) when 0 then SUM(ISNULL(t_im_sheet_detail.order_qty, 0))  else SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) end) as zh_rate ");
+            sql.Append("ISNULL(SUM(ISNULL(t_im_sheet_detail.order_qty, 0)) / (case SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) when 0 then NULLIF(SUM(ISNULL(t_im_sheet_detail.order_qty, 0)), 0)  else SUM(ISNULL(t_im_sheet_detail.real_qty, 0)) end), 0) as zh_rate ");
             sql.Append(" FROM    t_im_sheet_detail ");
             sql.Append(" INNER JOIN t_im_sheet_master ON t_im_sheet_master.sheet_no = t_im_sheet_detail.sheet_no ");
             sql.Append(" INNER JOIN t_bd_item_info ON  t_im_sheet_detail.item_no = t_bd_item_info.item_no ");

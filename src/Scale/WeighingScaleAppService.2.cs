@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
 		                                and t_rm_plan_detail.rule_para like 'ITEM%' and rule_val =@itemNo
                                         and t_rm_plan_detail.stop_flag<>'1' 
 	                                ) a left join t_rm_plan_detail b on (b.plan_no = a.plan_no and a.row_id = b.row_id and  b.rule_para like 'R%')
-                                    left join t_rm_plan_branch d on a.plan_no = d.plan_no and d.branch_no=@branchNo
+                                    inner join t_rm_plan_branch d on a.plan_no = d.plan_no and d.branch_no=@branchNo
 
 	                                union
 
@@ -289,6 +289,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             {
                 conn.Open();
             }
+            using (conn)
             using (SqlTransaction trans = conn.BeginTransaction(IsolationLevel.ReadUncommitted))
             {
                 try
@@ -338,6 +339,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             {
                 conn.Open();
             }
+            using (conn)
             using (SqlTransaction trans = conn.BeginTransaction(IsolationLevel.ReadUncommitted))
             {
                 try
@@ -417,6 +419,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             {
                 if (trans != null)
                     trans.Dispose();
+                conn.Dispose();
             }
         }
 

@@ -50,9 +50,13 @@ namespace EVMETOR.ESHOP5.Application.Scale
 
         public bool DeleteSheet(decimal sheetNo, string operId, string branchNo, ref string err)
         {
-            // sheetNo must match an existing id; otherwise sheet is null, and Remove throws
-            // instead of returning false.
+            // sheetNo must match an existing id; otherwise err is set and false is returned.
             var sheet = this.Repository.t_bd_scale_transfer_flow.FirstOrDefault(x => x.id == sheetNo);
+            if (sheet == null)
+            {
+                err = "单据不存在";
+                return false;
+            }
             this.Repository.t_bd_scale_transfer_flow.Remove(sheet);
 
 

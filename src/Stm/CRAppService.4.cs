@@ -70,7 +70,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 int takeCount = 200;
 
-                Int32.TryParse(base.sysSetSrv.GetSystemValByVarId("pop_pagesize_set"), out takeCount);
+                int parsedCount;
+                if (Int32.TryParse(base.sysSetSrv.GetSystemValByVarId("pop_pagesize_set"), out parsedCount))
+                    takeCount = parsedCount;
                 // Without paging, the list is capped at the count read from the "pop_pagesize_set"
                 // setting. It is ordered by item_no first, so the cap keeps the lowest item
                 // numbers.

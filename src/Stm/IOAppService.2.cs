@@ -299,6 +299,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
                             return false;
                         }
+                        err = ex.Message;
+                        //此处必须回滚，否则会把当前操作相关的一些东西锁死，导致下次操作报锁错误
+                        trans.Rollback();
+                        return false;
                     }
                     catch (Exception ex)
                     {

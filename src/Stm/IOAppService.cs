@@ -230,20 +230,20 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var itemNos = items.Select(p => p.item_no).ToList();
             var dBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "");
             var branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "");
-            // Costs here come from branchNo, while the single-item overload reads them from
-            // dBranchNo; both keys are read from queryParams, so changing either lookup changes
+            // Costs here come from dBranchNo, the same key the single-item overload reads them
+            // from; both keys are read from queryParams, so changing either lookup changes
             // which branch's cost fills the grid.
-            var priceLst = GetAvgCost(itemNos, branchNo);
+            var priceLst = GetAvgCost(itemNos, dBranchNo);
             var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
 
             items.ForEach(p =>
             {
-                // First(...) throws InvalidOperationException when GetAvgCost returns no row for
-                // an item, so every item number passed in must have a cost row for branchNo, and
-                // likewise a price row of type "2" for stockNo on the next line. The single-item
-                // overload below uses Any() and leaves the price unchanged instead.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // An item without a cost row for dBranchNo, or without a price row of type "2"
+                // for stockNo, keeps its current value, as in the single-item overload.
+                if (priceLst.Any(s => s.item_no == p.item_no))
+                    p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                if (salePriceLst.Any(s => s.item_no == p.item_no))
+                    p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
             });
         }
 

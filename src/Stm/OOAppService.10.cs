@@ -98,9 +98,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    // The match on item_no_type is exact. An item of another type is rejected with
-                    // a message naming the filtered type.
-                    tmpLst = tmpLst.Where(s => s.item_no_type == filterItemNoType).ToList();
+                    // The match on the item type (combine_sta) is exact. An item of the filtered type is
+                    // rejected with a message naming that type.
+                    tmpLst = tmpLst.Where(s => s.combine_sta != filterItemNoType).ToList();
                     if (tmpLst.Count == 0)
                     {
                         itemNoTypeDesc = GetItemNoTypeDesc(filterItemNoType);

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {
             //不管理库存并且非捆绑；淘汰的商品不能进行仓库业务；
-            items = items.Where(e => e.item_stock == "1" || e.combine_sta != "1") .Where(e => e.sale_flag != "2");
+            items = items.Where(e => e.item_stock == "1" || e.combine_sta == "1") .Where(e => e.sale_flag != "2");
             return items;
         }
 

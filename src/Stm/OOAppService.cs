@@ -72,11 +72,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             pros.Add(e => e.order_man);
             pros.Add(e => e.sheet_amt);
             pros.Add(e => e.supcust_no);
-            pros.Add(e => e.pay_date);//确认付款日期
-            pros.Add(e => e.work_date);
             pros.Add(e => e.sheet_amt);//应付货款
             pros.Add(e => e.reason_no);
-            pros.Add(e => e.sale_way);//销售方式
             return pros;
         }
         /// <summary>

@@ -225,7 +225,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // returns null.
                 var rows = excelTable.AsEnumerable().Where(r =>
                 {
-                    string value = SIConverter.TryStr(r[sourceItemNoCol]);
+                    string value = SIConverter.TryStr(r[sourceItemNoCol]).Trim();
                     return value == itemNo || value == findItem.item_subno || value.Equals(findItem.item_barcode, StringComparison.OrdinalIgnoreCase);
                 });
                 if (rows == null)
@@ -248,11 +248,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         // The lambda captures the item_barcode variable, and findFunc is rebuilt
                         // for every row. Exists and Find must run before the next row changes
                         // either of them.
-                        findFunc = r => r.item_no == itemNo && r.item_barcode == item_barcode;
+                        findFunc = r => r.item_no == findItem.item_no && r.item_barcode == item_barcode;
                     }
                     else
                     {
-                        findFunc = r => r.item_no == itemNo;
+                        findFunc = r => r.item_no == findItem.item_no;
                     }
                     
                     if (retExcludeEmptyStockQty.Exists(findFunc))

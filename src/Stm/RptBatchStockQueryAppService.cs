@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string condition = "0"; //区域经理标志
             // Only the first four characters matter, because this value is compared with
             // left(a.branch_no,4).
-            string flag_branch = currentBranchNo;//门店前4位 根据当前第一记录门店判断
+            string flag_branch = currentBranchNo != null && currentBranchNo.Length > 4 ? currentBranchNo.Substring(0, 4) : currentBranchNo;//门店前4位 根据当前第一记录门店判断
             string OperId = currentOperId;
             if (isAreaLogin)
             {

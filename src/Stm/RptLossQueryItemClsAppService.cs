@@ -90,12 +90,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 {
                     // sBranch is spliced into IN(...) as is.
                     strWhere.Append(" AND left(m.branch_no,4) IN(" + sBranch + ") and h.branch_header='0000' and h.trade_type!='1' ");
+                    branch_sql.Append(" AND left(ds.branch_no,4) IN(" + sBranch + ") and left(ds.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='0000' and trade_type!='1') ");
                 }
                 else
                 {
                     if (currentBranchNo == "0000")
                     {
                         strWhere.Append("  and h.branch_header='0000' and h.trade_type!='1'  ");
+                        branch_sql.Append(" and left(ds.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='0000' and trade_type!='1') ");
                     }
                     else
                     {
@@ -107,12 +109,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
                             // Covers branches under this header, plus the header itself only when
                             // its trade_type is '1'.
                             strWhere.Append(" and left(m.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                            branch_sql.Append(" and left(ds.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
                         }
                         else
                         {
                             // The store code is the first four characters of branch_no, as in the
                             // join to t_bd_branch_info.
                             strWhere.Append(" and left(m.branch_no,4) = '" + safeBranchNo + "' ");
+                            branch_sql.Append(" and left(ds.branch_no,4) = '" + safeBranchNo + "' ");
                         }
                     }
                 }

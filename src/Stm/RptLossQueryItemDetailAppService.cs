@@ -23,8 +23,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             StringBuilder strSqlSummary = new StringBuilder();
             // Received quantity is matched on both item and store code, so it needs no separate
-            // branch filter. Grouping also includes the work day (yyyy-mm-dd), so one store and
-            // item can yield several rows.
+            // branch filter. Grouping is by store and item only, so each store and item yields
+            // one row for the period.
             strSqlSummary.Append(@"select Left(m.branch_no,4) branch_no,
                                 --branch_name = (select isnull(branch_name,'') from t_bd_branch_info where branch_no = left(m.branch_no,4)),
                                 branch_name,
@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                                 and trans_no = 'JO' 
                                 and m.work_date between @beginDate and @endDate 
                                 {0}
-                                group by Left(m.branch_no,4),branch_name,d.item_no,b.item_name,b.item_subno,b.unit_no,b.item_size,convert(varchar(10),m.work_date,120)
+                                group by Left(m.branch_no,4),branch_name,d.item_no,b.item_name,b.item_subno,b.unit_no,b.item_size
                                 
 
                         ");

@@ -65,9 +65,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             //默认选中时进行过滤
-            if (conditions.ContainsKey("only_validStock") && !conditions["only_validStock"].ToObject<bool>())
+            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<bool>())
             {
-                // Added only when the flag is present and false. True or absent keeps rows whose
+                // Added only when the flag is present and true. False or absent keeps rows whose
                 // difference is zero.
                 sbCriteria.Append("  and b.balance_qty<>0  ");
 

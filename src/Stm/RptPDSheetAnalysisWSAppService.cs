@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 conditionStr.Append(" AND b.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("only_validStock") && !conditions["only_validStock"].ToObject<bool>())
+            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<bool>())
             {
                 conditionStr.Append("  and b.balance_qty<>0  ");
             }

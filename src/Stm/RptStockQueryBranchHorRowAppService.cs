@@ -84,7 +84,7 @@ i.vip_price as ref_vip_price
                 {
                     // With no branch selected, every branch QueryBranch returns becomes a column.
                     // Here r.id goes straight into the SQL without the character test.
-                    queryBranch.ForEach(r =>
+                    queryBranch.GroupBy(b => b.id).Select(g => g.First()).ToList().ForEach(r =>
                     {
                         strWhere1 += " ,ISNULL(SUM([" + r.id + "]),0) AS qty_" + r.id + " ";
                         total_qty += " ISNULL(SUM([" + r.id + "]),0)+";
@@ -565,7 +565,7 @@ i.vip_price as ref_vip_price
             }
             // Every branch column gets orderIndex 8, so orderIndex alone does not order them among
             // themselves. The field must match the qty_<branch> alias in the SQL.
-            queryBranch.ForEach(p =>
+            queryBranch.GroupBy(b => b.id).Select(g => g.First()).ToList().ForEach(p =>
             {
                 cols.Add(new GridColumnDTO
                 {
@@ -645,7 +645,7 @@ i.vip_price as ref_vip_price
             }
             else
             {
-                foreach (var r in queryBranch)
+                foreach (var r in queryBranch.GroupBy(b => b.id).Select(g => g.First()))
                 {
                     strWhereSum += "SUM(qty_" + r.id + ") AS qty_" + r.id + ",";
                 }

@@ -598,7 +598,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
                 else
                 {
-                    query.Clear();
+                    wheresql.Append(" and 1 = 2 ");
                 }
             }
             #endregion

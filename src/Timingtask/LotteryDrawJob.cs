@@ -99,7 +99,9 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
                     bool isTestEnv = "true".Equals(_sysSettingSrv.GetSystemValByVarId("member_code_test","false", true));
                     string shopid = _sysSettingSrv.GetSystemValByVarId("wx_shopid",null, true);
 
-                    List<t_wx_lottery_draw_info_temp> tempDataList = GetTempDataList(info);
+                    int skipped = 0;
+                    List<t_wx_lottery_draw_info_temp> tempDataList;
+                    while ((tempDataList = GetTempDataList(info, skipped + 5).Skip(skipped).ToList()).Count > 0)
                     foreach (t_wx_lottery_draw_info_temp temp in tempDataList)
                     {
                         long awardId = -1;
@@ -139,13 +141,14 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
 
                         // -1 means no tier or linked item matched. The record is left in the temp
                         // table, not deleted.
-                        if (awardId == -1) continue;
+                        if (awardId == -1) { skipped++; continue; }
 
                         string openId = this.GetOpenId(temp.card_id);
                         if (string.IsNullOrEmpty(openId))
                         {
                             // Without a messenger id the record is kept and fetched again on a
                             // later run.
+                            skipped++;
                             continue;
                         }
 
@@ -160,6 +163,10 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
                         if (result)
                         {
                             DeleteTempData(temp);
+                        }
+                        else
+                        {
+                            skipped++;
                         }
                     }
 

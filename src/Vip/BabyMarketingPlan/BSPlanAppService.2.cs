@@ -261,6 +261,16 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
             }
         }
 
+        protected override bool ValidateBeforeModify(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
+        {
+            if (Repository.t_vip_bs_plan_master.Count(t => t.plan_no == entity.plan_no && (t.approve_flag == approve_flag.Approved || t.approve_flag == approve_flag.Stopped)) > 0)
+            {
+                message = "已审核或已终止的方案不允许修改！";
+                return false;
+            }
+            return base.ValidateBeforeModify(entity, operId, operName, branchNo, branchName, ref message);
+        }
+
         protected override bool ValidateBeforeDelete(t_vip_bs_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
         {
             // NotApproved and Stopped plans may be deleted. An Approved plan has to be stopped
@@ -293,7 +303,7 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
 
             try
             {
-                t_vip_bs_plan_master entity = CreateEntityForDelete(data);
+                t_vip_bs_plan_master entity = Repository.t_vip_bs_plan_master.FirstOrDefault(t => t.plan_no == data.plan_no) ?? CreateEntityForDelete(data);
 
                 List<t_vip_bs_plan_time> oldEntityTimeTicheng = Repository.t_vip_bs_plan_time
                    .Where(t => t.plan_no == data.plan_no).ToList();
@@ -495,6 +505,7 @@ namespace EVMETOR.ESHOP5.Application.Vip.BabyMarketingPlan
                 plan_name = dto.plan_name,
                 
                 vip_type=dto.vip_type,
+                approve_flag = approve_flag.NotApproved,
                 oper_date = System.DateTime.Now,
                 plan_no = dto.plan_no,
             };

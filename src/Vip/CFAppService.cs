@@ -48,6 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                        select new CFDetailDTO
                          {
                              flow_id = p.flow_id,
+                             row_id = p.row_id,
                              item_no = p.item_no,
                              item_name = i.item_name,
                              num2 = p.real_qty,//实充积分
@@ -450,6 +451,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 e => e.residual_amt,
                 e => e.consum_count,
                 e => e.consum_amt,
+                e => e.use_num,
                 e => e.vip_date 
             };
         }

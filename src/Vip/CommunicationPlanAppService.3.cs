@@ -67,6 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                  oper_date = t.oper_date,
              };
 
+            total = data.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // LINQ to Entities needs an OrderBy before Skip; card_id keeps pages stable.
@@ -75,9 +76,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 data = data.OrderBy(i => i.card_id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
             List<CommunicationPlanDetailDTO> list = data.ToList();
-            // total is the count of returned rows, so with paging it is at most pageSize, not the
-            // number of all matches.
-            total = list.Count;
             return list;
         }
 
@@ -99,13 +97,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 queryResult = queryResult.Where(u => u.model_no.Contains(query.Trim()));
             }
 
+            total = queryResult.Count();
             if (pageIndex != null && pageSize != null)
             {
                 queryResult = queryResult.Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
 
             List<Object> list = queryResult.ToList<Object>();
-            total = list.Count;
 
             return list;
         }
@@ -126,13 +124,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 queryResult = queryResult.Where(u => u.plan_no.Contains(query.Trim()));
             }
 
+            total = queryResult.Count();
             if (pageIndex != null && pageSize != null)
             {
                 queryResult = queryResult.Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
 
             List<Object> list = queryResult.ToList<Object>();
-            total = list.Count;
 
             return list;
         }

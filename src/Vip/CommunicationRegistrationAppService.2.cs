@@ -39,6 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // name.
                 pq = pq.Where(u => u.plan_no.Contains(query.Trim()) || u.plan_name.Contains(query.Trim()));
             }
+            total = pq.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex counts from 1. For example, pageSize 20 and pageIndex 3 skip 40 rows
@@ -46,7 +47,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 pq = pq.Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
             List<object> rows = pq.ToList<object>();
-            total = rows.Count;
             return rows;
         }
 

@@ -338,12 +338,18 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// Same level and store checks as on insert. The approve_flag of the stored row is not
-        /// examined here.
+        /// Same level and store checks as on insert. A stored row that is already approved or
+        /// stopped cannot be modified.
         /// </summary>
         protected override bool ValidateBeforeModify(t_vip_jd_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
         {
             int count = 0;
+            count = this.Repository.t_vip_jd_plan_master.Count(x => x.plan_no == entity.plan_no && x.approve_flag != "0");
+            if (count > 0)
+            {
+                message = "已审核或已终止的方案不允许修改！";
+                return false;
+            }
             if (!entity.vip_type.ToUpper().Equals("ALL"))
             {
                 count = this.Repository.t_rm_vip_type.Count(x => x.type_id == entity.vip_type);

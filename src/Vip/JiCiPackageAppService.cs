@@ -283,14 +283,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // pageIndex is 1-based. For example, page 3 with size 20 skips 40 rows and takes 20.
             // Paging is applied only when both values are given.
+            total = servers.Count;
             if (pageIndex != null && pageSize != null)
                 servers = servers.OrderBy(i => i.server_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
 
             if (servers != null && servers.Count() > 0)
             {
-                // total is counted after paging, so it is the size of the current page rather than
-                // the full match count.
-                total = servers.Count();
+                // total is counted before paging, so it is the full match count rather than the
+                // size of the current page.
                 servers.ToList().ForEach(i =>
                 {
                     ret.Add(new JiCiPackagePlanDTO()
@@ -331,10 +331,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             strSql.AppendLine("        i.[stop_flag] , ");
             strSql.AppendLine("        i.[memo]  ");
             strSql.AppendLine("FROM    [dbo].[t_rm_vip_storedinfo] AS i ");
-            // AND binds tighter than OR, so the stop_flag filter applies only to the 'ALL' branch
-            // of the test. The EXISTS part matches any plan linked to a listed branch. CHARINDEX
+            // The branch test is grouped, so the stop_flag filter applies to both the 'ALL' branch
+            // and the EXISTS part. The EXISTS part matches any plan linked to a listed branch. CHARINDEX
             // is a substring test against the ';'-joined list.
-            strSql.AppendLine("WHERE i.stop_flag='0' AND CHARINDEX('ALL',@branch_nos)>0 OR ( EXISTS (SELECT 1 FROM t_rm_vip_stored_usebranch WHERE server_no=i.server_no AND CHARINDEX(branch_no,@branch_nos)>0 )) ");
+            strSql.AppendLine("WHERE i.stop_flag='0' AND ( CHARINDEX('ALL',@branch_nos)>0 OR ( EXISTS (SELECT 1 FROM t_rm_vip_stored_usebranch WHERE server_no=i.server_no AND CHARINDEX(branch_no,@branch_nos)>0 ))) ");
             strSql.AppendLine("GROUP BY i.[server_no] , ");
             strSql.AppendLine("        i.[server_id] , ");
             strSql.AppendLine("        i.[server_name] , ");

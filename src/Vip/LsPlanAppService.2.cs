@@ -580,6 +580,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <returns></returns>
         private bool ValidateBeforeModify(t_vip_ls_plan_master entity, List<t_vip_ls_plan_branch> branchs, List<t_vip_ls_statistics_cert> statistics_certs, List<t_vip_ls_send_cert> send_certs, string currentBranchNo, ref string error)
         {
+            var current = Repository.t_vip_ls_plan_master.AsNoTracking().Where(v => v.plan_no == entity.plan_no).FirstOrDefault();
+            if (current != null && (current.approve_flag == "1" || current.approve_flag == "2"))
+            {
+                error = string.Format("券使用营销方案【{0}】已被审核或终止，不能修改！", entity.plan_no);
+                return false;
+            }
             return ValidateEntity(entity, branchs, statistics_certs, send_certs, currentBranchNo, ref error);
         }
 

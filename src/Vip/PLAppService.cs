@@ -46,13 +46,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 .Where(t => t.sheet_no == sheetNo)
                 .ToList();
 
-            // Both joins are inner joins. A sheet is returned only when oper_id and confirm_man
-            // each match a t_sys_operator row; otherwise the result is empty.
+            // The creator join is an inner join and the approver join is a left join. A sheet is
+            // returned only when oper_id matches a t_sys_operator row; otherwise the result is empty.
             var q = sheets.Join(this.Repository.t_sys_operator,
                                 s => s.oper_id,
                                 o1 => o1.oper_id,
                                 (s, o1) => new { s = s, o1 = o1 })
-                          .Join(this.Repository.t_sys_operator,
+                          .GroupJoin(this.Repository.t_sys_operator,
                                 a => a.s.confirm_man,
                                 o2 => o2.oper_id,
                                 (a, o2) => new PLMasterDTO
@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                     oper_date = a.s.oper_date,
 
                                     confirm_man = a.s.confirm_man,
-                                    confirm_manName = o2.oper_name,
+                                    confirm_manName = o2.Select(o => o.oper_name).FirstOrDefault(),
                                     work_date = a.s.work_date,
                                     memo = a.s.memo ?? "",
                                     time_stamp = a.s.time_stamp,

@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 if (!(currentBranchNo == "0000" && isAreaLogin))
                 {
                     //非全国端登陆 且不为全屏（全屏不控制门店 需要加入区域控制优先逻辑）
-                    if (!(currentBranchNo != "0000" && (!(currentBranchNo == "0000" && isAreaLogin))))
+                    if (currentBranchNo != "0000" && (!(currentBranchNo == "0000" && isAreaLogin)))
                     {
                         if (SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", true) == "0" || conditions["IsVipOnly"].ToObject<string>().Trim() == "1")
                         {

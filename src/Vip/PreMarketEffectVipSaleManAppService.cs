@@ -53,7 +53,7 @@ left join (
 	inner join t_rm_saleflow as a on g1.flow_no = a.flow_no 
 	inner join  t_bd_item_info as d on d.item_no = a.item_no 	
 	where (1=1) {2}
-) as b on b.card_id = c.card_id and b.plan_no = g.plan_no 
+) as b on b.card_id = c.card_id and b.plan_no = g.plan_no and b.giftcert_no = g.giftcert_no 
 where a.send_type like '_1___' {0} {1}   
 group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cert_amt 
 							";

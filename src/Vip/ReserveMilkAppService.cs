@@ -178,11 +178,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 Repository.t_rm_vip_reserve_milk_plan.Attach(plan);
                 Repository.t_rm_vip_reserve_milk_plan.Remove(plan);
 
-                var notDeliveryWeek = Repository.t_rm_vip_notdelivery_week.AsNoTracking().Where(u => u.plan_id == data.Id);
+                var notDeliveryWeek = Repository.t_rm_vip_notdelivery_week.Where(u => u.plan_id == data.Id);
                 Repository.t_rm_vip_notdelivery_week.RemoveRange(notDeliveryWeek.ToList());
 
-                var deliveryTime = Repository.t_rm_vip_delivery_time.AsNoTracking().Where(u => u.plan_id == data.Id);
-                Repository.t_rm_vip_delivery_time.RemoveRange(deliveryTime);
+                var deliveryTime = Repository.t_rm_vip_delivery_time.Where(u => u.plan_id == data.Id);
+                Repository.t_rm_vip_delivery_time.RemoveRange(deliveryTime.ToList());
 
                 ret = Repository.Save();
                 trans.Commit();

@@ -79,17 +79,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // A missing, blank or all-space value adds no clause; the same test guards the
             // parameter.
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrWhiteSpace(conditions["sheet_no"].ToObject<string>()))
             {
                 where.Append(" and t.sheet_no LIKE @sheet_no");
             }
 
-            if (conditions.ContainsKey("talk_status") && !string.IsNullOrEmpty(conditions["talk_status"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("talk_status") && !string.IsNullOrWhiteSpace(conditions["talk_status"].ToObject<string>()))
             {
                 where.Append(" and td.talk_status = @talk_status");
             }
 
-            if (conditions.ContainsKey("talk_type") && !string.IsNullOrEmpty(conditions["talk_type"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("talk_type") && !string.IsNullOrWhiteSpace(conditions["talk_type"].ToObject<string>()))
             {
                 where.Append(" and td.talk_type = @talk_type");
             }
@@ -105,18 +105,18 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<SqlParameter> parms = base.GetParams(conditions, time);
             
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrWhiteSpace(conditions["sheet_no"].ToObject<string>()))
             {
                 // Trailing % makes this a prefix match: "GT01" finds "GT0123" but not "XGT01".
                 parms.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim()+"%"));
             }
 
-            if (conditions.ContainsKey("talk_status") && !string.IsNullOrEmpty(conditions["talk_status"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("talk_status") && !string.IsNullOrWhiteSpace(conditions["talk_status"].ToObject<string>()))
             {
                 parms.Add(new SqlParameter("@talk_status", conditions["talk_status"].ToObject<string>().Trim()));
             }
 
-            if (conditions.ContainsKey("talk_type") && !string.IsNullOrEmpty(conditions["talk_type"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("talk_type") && !string.IsNullOrWhiteSpace(conditions["talk_type"].ToObject<string>()))
             {
                 parms.Add(new SqlParameter("@talk_type", conditions["talk_type"].ToObject<string>().Trim()));
             }

@@ -45,7 +45,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                           		a.sale_man, 
                           		c.sale_name as sale_man_name,
                           		sum(a.Real_money-isnull(b.consume_amt,0)) real_money,
-                          	    sum(a.Real_money-isnull(b.consume_amt,0)) * (CASE when CONVERT(DECIMAL(16,2),@tc) > 0.0 then CONVERT(DECIMAL(16,2),@tc) else isnull(return_rate,0) end) tc
+                          	    sum(a.Real_money-isnull(b.consume_amt,0)) * (CASE when ISNUMERIC(@tc) = 1 and CONVERT(DECIMAL(38,18),@tc) > 0.0 then CONVERT(DECIMAL(38,18),@tc) else isnull(return_rate,0) end) tc
                             from  t_rm_vip_stored a 
                                   left join (select sheet_no,branch_no,server_no,SUM(consume_amt) AS consume_amt  from t_rm_vip_stored_saleflow 
                           				   where sale_way='B'
@@ -168,6 +168,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (conditions.ContainsKey("tc"))
             {
                 sqlParameters.Add(new SqlParameter("@tc", conditions["tc"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                sqlParameters.Add(new SqlParameter("@tc", DBNull.Value));
             }
             if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
             {

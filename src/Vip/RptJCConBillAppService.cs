@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 select t1.branch_no,t3.branch_name,
        t1.sale_man,t4.sale_name as sale_man_name,
        SUM(t1.consume_amt) as real_money,
-       SUM(t1.consume_amt) * (CASE when CONVERT(DECIMAL(16,2),@tc) > 0.0 then CONVERT(DECIMAL(16,2),@tc) else isnull(return_rate,0) end) tc
+       SUM(t1.consume_amt) * (CASE when ISNUMERIC(@tc) = 1 and CONVERT(DECIMAL(38,18),@tc) > 0.0 then CONVERT(DECIMAL(38,18),@tc) else isnull(return_rate,0) end) tc
   from  t_rm_vip_stored_saleflow t1 
   INNER JOIN   t_rm_vip_stored t2 ON t1.sheet_no  = t2.sheet_no and t2.tot_num <> 0 
   INNER JOIN t_bd_branch_info t3 ON t1.branch_no = t3.branch_no 

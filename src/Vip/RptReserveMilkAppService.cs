@@ -129,7 +129,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
                             // Unlike the area case, this compares the full branch_no with
                             // authority, not its first four characters.
-                            conbuilder.Append(" AND a.branch_no IN(" + authority + ")");
+                            if (!string.IsNullOrEmpty(authority))
+                                conbuilder.Append(" AND a.branch_no IN(" + authority + ")");
+                            else
+                                conbuilder.Append(" AND 1=2");
                         }
                     }
                 }

@@ -64,8 +64,8 @@ FROM    t_rm_vip_savelist a
         where t_rm_payflow.pay_way = t_bd_payment_info.pay_way 
         and (t_bd_payment_info.pay_way in ('RMB','WXF','ZFB','CRD','WZF','SWX','SZF','CHQ') OR t_bd_payment_info.pay_memo<>'系统默认')
         )
-        from t_rm_payflow
-        
+        from (select *, row_number() over (partition by flow_no order by pay_way) as rn from t_rm_payflow) t_rm_payflow
+        where t_rm_payflow.rn = 1
         )p on a.flow_no = p.flow_no and isnull(p.flow_no,'')<>''
 {0} group by a.card_id,a.card_no,c.vip_name,c.card_type,a.branch_no,a.oper_type,a.oper_id,CONVERT(varchar(10),a.ope_date,111),a.db_flag,a.oper_des,a.memo,c.vip_spec_date1,c.vip_spec_date2,c.vip_spec_date3,c.sale_id,p.pay_way,p.pay_name,a.item_no,p.sale_man,LEFT(c.branch_no, 4)";
 

@@ -61,11 +61,13 @@ SELECT item_no ,
                     sale_qty = SUM(CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END) ,
                     sale_money = SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END)
           FROM      t_rm_saleflow a
-					INNER JOIN t_rm_payflow b ON a.flow_no=b.flow_no 
-					INNER JOIN t_rm_vip_info v ON b.pay_card = v.card_id
                     INNER JOIN t_bd_item_info d ON a.item_no = d.item_no
-					INNER JOIN t_bd_branch_info as bd ON bd.branch_no = v.branch_no 
-          WHERE (1=1) AND b.pay_way = 'SAV' {0} {1}
+          WHERE (1=1) {0}
+                    AND EXISTS ( SELECT 1
+                                 FROM   t_rm_payflow b
+                                        INNER JOIN t_rm_vip_info v ON b.pay_card = v.card_id
+                                        INNER JOIN t_bd_branch_info as bd ON bd.branch_no = v.branch_no
+                                 WHERE  b.flow_no = a.flow_no AND b.pay_way = 'SAV' {1} )
           GROUP BY  d.item_no ,
                     d.item_name ,
                     d.item_size ,
@@ -77,11 +79,7 @@ SELECT item_no ,
                     d.unit_no ,
                     sale_qty = SUM(CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END) ,
                     sale_money = SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END)
-          FROM      ( SELECT    g.flow_no ,
-                                v.card_id ,
-                                v.card_no ,
-                                v.vip_name ,
-                                b.oper_date
+          FROM      ( SELECT DISTINCT g.flow_no
                       FROM      t_rm_gzcustomer g
                                 INNER JOIN t_rm_payflow b ON b.flow_no = g.pay_no 
                                 INNER JOIN t_rm_vip_info v ON b.pay_card = v.card_id

@@ -170,7 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         {
                             if (currentBranchTradeType == "1")
                             {
-                                if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
+                                if (conditions.ContainsKey("IsVipOnly") && conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
                                 {
                                     //都属于加盟，并且是我可以管理的加盟
                                     sb.Append(" AND ( b.isviponly='0' or left(d.branch_no,4) IN(" +
@@ -184,7 +184,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             }
                             else //直营
                             {
-                                if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
+                                if (conditions.ContainsKey("IsVipOnly") && conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
                                 {
                                     //都属于直营，不判断orgid
                                     sb.Append(" AND b.isviponly='0'");
@@ -193,7 +193,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 {
                                     sb.Append(" AND b.isviponly='1'");
                                     //只能管理本机构的
-                                    sb.Append(" AND d.branch_no IN(" + headerBranchs + ")");
+                                    if (!string.IsNullOrEmpty(headerBranchs))
+                                        sb.Append(" AND d.branch_no IN(" + headerBranchs + ")");
+                                    else
+                                        sb.Append(" AND 1=2");
                                 }
                             }
                         }
@@ -202,7 +205,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     //【系统设置】允许管理其它机构会员(单位) VIP_OTHERBRANCH_QTY =1 IsVipOnly =1
                     if (currentBranchNo != "0000" || (currentBranchNo == "0000" && isAreaLogin))
                     {
-                        if (SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", true) == "0" || conditions["IsVipOnly"].ToObject<string>().Trim() == "1")
+                        if (SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0", true) == "0" || (conditions.ContainsKey("IsVipOnly") && conditions["IsVipOnly"].ToObject<string>().Trim() == "1"))
                         {
                             if (!string.IsNullOrEmpty(headerBranchs))
                             {

@@ -120,13 +120,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // a valid bound. GetParams must use the identical test.
             if (conditions.ContainsKey("scoreNum1") && !string.IsNullOrEmpty(conditions["scoreNum1"].ToObject<string>()) && conditions["scoreNum1"].ToObject<decimal?>().HasValue)
             {
-                // The bounds use the raw columns, so a card whose acc_num or dec_num is null fails
-                // the test even though now_acc_num shows it as 0.
-                whereCondition3.Append(" AND (acc_num - dec_num) >= @scoreNum1");
+                // The bounds treat a null acc_num or dec_num as 0, matching now_acc_num.
+                whereCondition3.Append(" AND (ISNULL(a.acc_num, 0) - ISNULL(a.dec_num, 0)) >= @scoreNum1");
             }
             if (conditions.ContainsKey("scoreNum2") && !string.IsNullOrEmpty(conditions["scoreNum2"].ToObject<string>()) && conditions["scoreNum2"].ToObject<decimal?>().HasValue)
             {
-                whereCondition3.Append(" AND (acc_num - dec_num) <= @scoreNum2");
+                whereCondition3.Append(" AND (ISNULL(a.acc_num, 0) - ISNULL(a.dec_num, 0)) <= @scoreNum2");
             }
             if (conditions.ContainsKey("mobile") && !string.IsNullOrEmpty(conditions["mobile"].ToObject<string>().Trim()))
             {

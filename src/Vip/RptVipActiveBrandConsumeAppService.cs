@@ -59,9 +59,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("flag"))
             {
-                // "flag" is passed as the brand length. When it is absent no @brand_len parameter
-                // is added, even though the exec text names one.
+                // "flag" is passed as the brand length. When it is absent @brand_len is passed
+                // as NULL.
                 listParam.Add(new SqlParameter("@brand_len", conditions["flag"].ToObject<string>()));
+            }
+            else
+            {
+                listParam.Add(new SqlParameter("@brand_len", DBNull.Value));
             }
             return listParam;
         }

@@ -53,8 +53,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("flag"))
             {
-                // "flag" is passed as the class length. When it is absent, @cls_len is not added.
+                // "flag" is passed as the class length. When it is absent, @cls_len is passed as NULL.
                 listParam.Add(new SqlParameter("@cls_len", conditions["flag"].ToObject<string>()));
+            }
+            else
+            {
+                listParam.Add(new SqlParameter("@cls_len", DBNull.Value));
             }
             return listParam;
         }

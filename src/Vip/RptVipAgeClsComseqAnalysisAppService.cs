@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string usableSort = defaultSort;
             if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
-                usableSort = sort;
+                usableSort = "[" + sort.Replace("]", "]]") + "]";
 
             string sqlstring = string.Format(
               @"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}",
@@ -207,6 +207,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 if (sqlTrans != null)
                     sqlTrans.Dispose();
+                conn.Dispose();
             }
         }
         #endregion

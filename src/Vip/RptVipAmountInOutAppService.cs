@@ -52,7 +52,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id 
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1) AND a.oper_des in ('储值卡充值', '储值卡反冲', '储值卡金额返还') {0} {2}
-                          GROUP BY  a.branch_no
+                          GROUP BY  LEFT(a.branch_no, 4)
                         ) b1 ON a.branch_no = b1.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
                                     SUM(CASE when db_flag>0 THEN  ISNULL(a.consum_amt, 0)  ELSE -ISNULL(a.consum_amt, 0) END) AS consum_amt
@@ -60,7 +60,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1)  AND a.oper_des in ('储值卡消费','储值卡金额返还') {0} {2}
-                          GROUP BY  a.branch_no
+                          GROUP BY  LEFT(a.branch_no, 4)
                         ) b2 ON a.branch_no = b2.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
                                     ISNULL(SUM(a.consum_amt), 0) AS consum_amt
@@ -68,7 +68,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id 
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1) AND a.oper_des in ('积分转储值') {0} {2}
-                          GROUP BY  a.branch_no
+                          GROUP BY  LEFT(a.branch_no, 4)
                         ) b3 ON a.branch_no = b3.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
                                     ISNULL(SUM(a.consum_amt), 0) AS consum_amt
@@ -76,7 +76,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1) AND a.oper_des in ('营销赠送') {0} {2}
-                          GROUP BY  a.branch_no
+                          GROUP BY  LEFT(a.branch_no, 4)
                         ) b4 ON a.branch_no = b4.branch_no
                         where (1=1) AND LEN(a.branch_no)=4 AND a.trade_type in ('1','3','8','0','2') {3}";
             // sb filters on ope_date and sb_saveList filters on oper_date; they are kept separate
@@ -202,7 +202,7 @@ FROM    t_bd_branch_info a
                 // together.
                 if (currentBranchNo == "0000" && isAreaLogin)
                 {
-                    sb_branch.Append(" AND left(a.branch_no,4) IN(" + curBranchList + ")");
+                    sb_branch.Append(String.IsNullOrEmpty(curBranchList) ? " AND 1=2" : " AND left(a.branch_no,4) IN(" + curBranchList + ")");
                 }
                 else
                 {

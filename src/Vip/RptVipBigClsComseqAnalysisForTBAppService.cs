@@ -19,9 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<SqlParameter> param = new List<SqlParameter>();
             // A "date" key holding only whitespace is treated as absent, so no @to parameter is
-            // sent. A null token would make ToObject<string>() return null, and the Trim call
-            // would then throw.
-            if (conditions.ContainsKey("date") && !string.IsNullOrEmpty(conditions["date"].ToObject<string>().Trim()))
+            // sent. A null token is treated as absent as well.
+            if (conditions.ContainsKey("date") && !string.IsNullOrEmpty(conditions["date"].ToObject<string>()?.Trim()))
             {
                 DateTime? dateFrom = conditions["date"].ToObject<DateTime?>();
                 // This stays as the upper bound only when "date" is non-blank text that still

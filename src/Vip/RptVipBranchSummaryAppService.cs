@@ -176,6 +176,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 if (trans != null)
                     trans.Dispose();
+                conn.Dispose();
             }
         }
 

@@ -196,6 +196,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 if (transaction != null)
                     transaction.Dispose();
+                connection.Dispose();
             }
         }
 

@@ -69,23 +69,43 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 ls.Add(new SqlParameter("@brand_len", conditions["flag"].ToObject<string>()));
             }
+            else
+            {
+                ls.Add(new SqlParameter("@brand_len", DBNull.Value));
+            }
             if (conditions.ContainsKey("brandNo"))
             {
                 // The appended % makes the procedure match on code prefix: brand "01" becomes
                 // "01%" and takes in every sub-brand under 01. A blank value becomes "%" alone.
                 ls.Add(new SqlParameter("@item_brandno", conditions["brandNo"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                ls.Add(new SqlParameter("@item_brandno", DBNull.Value));
+            }
             if (conditions.ContainsKey("brandNo1"))
             {
                 ls.Add(new SqlParameter("@match_brand1", conditions["brandNo1"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                ls.Add(new SqlParameter("@match_brand1", DBNull.Value));
             }
             if (conditions.ContainsKey("brandNo2"))
             {
                 ls.Add(new SqlParameter("@match_brand2", conditions["brandNo2"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                ls.Add(new SqlParameter("@match_brand2", DBNull.Value));
+            }
             if (conditions.ContainsKey("brandNo3"))
             {
                 ls.Add(new SqlParameter("@match_brand3", conditions["brandNo3"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                ls.Add(new SqlParameter("@match_brand3", DBNull.Value));
             }
             #endregion
 
@@ -149,6 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 where.Add((p) => p.item_brand.Contains(queryText.Trim()) || p.item_brandname.Contains(queryText.Trim()));
             }
+            where.Add((p) => p.item_brand.Length == 2);
 
             bool isUseBrand = false;
 

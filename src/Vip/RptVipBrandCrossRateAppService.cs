@@ -60,22 +60,27 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			{
 				param.Add(new SqlParameter("@brand_len", conditions["flag"].ToObject<string>()));
 			}        
+			else param.Add(new SqlParameter("@brand_len", DBNull.Value));
 			if (conditions.ContainsKey("brandNo"))
 			{
 				param.Add(new SqlParameter("@item_brandno", conditions["brandNo"].ToObject<string>().Trim()+"%"));
 			}        
+			else param.Add(new SqlParameter("@item_brandno", DBNull.Value));
 			if (conditions.ContainsKey("brandNo1"))
 			{
 				param.Add(new SqlParameter("@match_brand1", conditions["brandNo1"].ToObject<string>().Trim()+"%"));
 			}        
+			else param.Add(new SqlParameter("@match_brand1", DBNull.Value));
 			if (conditions.ContainsKey("brandNo2"))
 			{
 				param.Add(new SqlParameter("@match_brand2", conditions["brandNo2"].ToObject<string>().Trim()+"%"));
 			}        
+			else param.Add(new SqlParameter("@match_brand2", DBNull.Value));
 			if (conditions.ContainsKey("brandNo3"))
 			{
 				param.Add(new SqlParameter("@match_brand3", conditions["brandNo3"].ToObject<string>().Trim()+"%"));
 			}
+			else param.Add(new SqlParameter("@match_brand3", DBNull.Value));
 			return param;
 		}
 		

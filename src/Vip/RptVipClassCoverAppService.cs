@@ -52,9 +52,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			{
 				param.Add(new SqlParameter("@cls_len", conditions["flag"].ToObject<string>()));
 			}
+			else
+			{
+				param.Add(new SqlParameter("@cls_len", DBNull.Value));
+			}
 			if (conditions.ContainsKey("span"))
 			{
 				param.Add(new SqlParameter("@cumulat_percent", conditions["span"].ToObject<decimal>()/100));
+			}
+			else
+			{
+				param.Add(new SqlParameter("@cumulat_percent", DBNull.Value));
 			}
 			return param;
 		}

@@ -68,15 +68,27 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 paras.Add(new SqlParameter("@cls_len", conditions["flag"].ToObject<string>()));
             }
+            else
+            {
+                paras.Add(new SqlParameter("@cls_len", DBNull.Value));
+            }
 
             if (conditions.ContainsKey("clsNo"))
             {
                 // Trimmed value with '%' appended, e.g. "01" becomes "01%".
                 paras.Add(new SqlParameter("@item_clsno",conditions["clsNo"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                paras.Add(new SqlParameter("@item_clsno", DBNull.Value));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 paras.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim()+"%"));
+            }
+            else
+            {
+                paras.Add(new SqlParameter("@branch_no", DBNull.Value));
             }
             return paras;
         }
@@ -122,6 +134,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 where.Add(p => p.item_clsno.Contains(strClsQuery.Trim()) || p.item_clsname.Contains(strClsQuery.Trim()));
             }
+            where.Add(p => p.item_clsno.Length == 2);
 
             // Operator "1001" is never limited here; others are limited only when the setting is
             // on and their first grant entry is 指定.
@@ -174,8 +187,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 res = Repository.Query<t_bd_item_cls, string>(where, e => e.item_clsno, true, pageIndex, pageSize, out total);
             }
-            // Only two-character codes are returned, and this filter runs after paging and
-            // counting.
+            // Only two-character codes are returned; the same filter is also applied before paging
+            // and counting.
             var l = res.Where(c => c.item_clsno.Length == 2).Select(c => new ItemClassDTO
             {
                 id = c.item_clsno,

@@ -38,6 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 filter.Add(p => p.item_clsno.Contains(strClsQuery.Trim()) || p.item_clsname.Contains(strClsQuery.Trim()));
             }
+            filter.Add(p => p.item_clsno.Length == 2);
             //添加权限
             bool dataRightsSelect = false;
 
@@ -98,8 +99,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result = Repository.Query(filter, o => o.item_clsno, true, pageIndex, pageSize, out total);
             }
             #endregion
-            // Only two-character codes, the top level, are returned. This filter runs after the
-            // count and paging above, so total and page size apply to the unfiltered class rows.
+            // Only two-character codes, the top level, are returned. This filter also runs before the
+            // count and paging above, so total and page size apply to the top-level class rows.
             IQueryable<t_bd_item_cls> rst = result.Where(c => c.item_clsno.Length == 2);
             var items = rst.Select(c => new ItemClassDTO
             {

@@ -34,13 +34,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
             DateTime dateTo = new DateTime(9999, 1, 1, 0, 0, 0);
             // A missing or blank beginDate keeps the 1900-01-01 lower bound, so the range is open
             // at the start.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (beginDate != null)
                     dateFrom = (DateTime)beginDate;
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 if (endDate != null)
@@ -67,23 +67,43 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // flag is passed as the class code length the procedure groups by, as a string.
                 myParams.Add(new SqlParameter("@cls_len", conditions["flag"].ToObject<string>()));
             }
+            else
+            {
+                myParams.Add(new SqlParameter("@cls_len", DBNull.Value));
+            }
             if (conditions.ContainsKey("clsNo"))
             {
                 // The trailing percent sign makes the class codes prefix matches, so "01" takes in
                 // "0101", "0102" and so on; an empty code becomes "%" and matches every class.
                 myParams.Add(new SqlParameter("@item_clsno", conditions["clsNo"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                myParams.Add(new SqlParameter("@item_clsno", DBNull.Value));
+            }
             if (conditions.ContainsKey("clsNo1"))
             {
                 myParams.Add(new SqlParameter("@match_cls1", conditions["clsNo1"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                myParams.Add(new SqlParameter("@match_cls1", DBNull.Value));
             }
             if (conditions.ContainsKey("clsNo2"))
             {
                 myParams.Add(new SqlParameter("@match_cls2", conditions["clsNo2"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                myParams.Add(new SqlParameter("@match_cls2", DBNull.Value));
+            }
             if (conditions.ContainsKey("clsNo3"))
             {
                 myParams.Add(new SqlParameter("@match_cls3", conditions["clsNo3"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                myParams.Add(new SqlParameter("@match_cls3", DBNull.Value));
             }
             return myParams;
         }

@@ -48,6 +48,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // filters.
                 myParams.Add(new SqlParameter("@cls_len", conditions["flag"].ToObject<string>()));
             }
+            else
+            {
+                myParams.Add(new SqlParameter("@cls_len", DBNull.Value));
+            }
             return myParams;
         }
 

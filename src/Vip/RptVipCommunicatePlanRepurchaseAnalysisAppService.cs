@@ -67,6 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             StringBuilder strSql = new StringBuilder();
             strSql.Append(" select ");
+            strSql.Append("     t.plan_no, ");
             strSql.Append("     t.talk_content, ");
             strSql.Append("     t.card_id, ");
             strSql.Append("     t.vip_name, ");
@@ -155,7 +156,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // The grouping must list every non-aggregated column in the select list; re_branch_no
             // and re_sale_name are derived from branch_no and sale_man, which are grouped here.
             strSql.Append(" group by ");
-            strSql.Append("     t.talk_content, t.card_id, t.vip_name, t.mobile, t.baby_birthday, t.sale_id, t.sale_name, t.talk_date, ");
+            strSql.Append("     t.plan_no, t.talk_content, t.card_id, t.vip_name, t.mobile, t.baby_birthday, t.sale_id, t.sale_name, t.talk_date, ");
             strSql.Append("     s.flow_no, s.branch_no, b.branch_name, s.sale_man, s.oper_date, g.giftcert_no ");
             return strSql.ToString();
         }

@@ -103,7 +103,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             #region 参数赋值
 
             // A blank or whitespace value counts the same as a missing key.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (beginDate.HasValue)
@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             queryParams.Add(new SqlParameter("@beginDate", nullADate));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim())) {
                 var endDate = conditions["endDate"].ToObject<DateTime?>();
                 if (endDate.HasValue) {
                     DateTime endDay = endDate.Value;
@@ -132,7 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             queryParams.Add(new SqlParameter("@endDate", nullBDate));
 
             // Baby age limits fall back to an empty string, not to %.
-            if (conditions.ContainsKey("sectionBegin") && !string.IsNullOrEmpty(conditions["sectionBegin"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sectionBegin") && !string.IsNullOrEmpty(conditions["sectionBegin"].ToObject<string>()?.Trim()))
             {
                 queryParams.Add(new SqlParameter("@sectionBegin", conditions["sectionBegin"].ToObject<string>().Trim()));
             }
@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 queryParams.Add(new SqlParameter("@sectionBegin", string.Empty));
             }
-            if (conditions.ContainsKey("sectionEnd") && !string.IsNullOrEmpty(conditions["sectionEnd"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sectionEnd") && !string.IsNullOrEmpty(conditions["sectionEnd"].ToObject<string>()?.Trim()))
             {
                 queryParams.Add(new SqlParameter("@sectionEnd", conditions["sectionEnd"].ToObject<string>().Trim()));
             }
@@ -149,7 +149,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 queryParams.Add(new SqlParameter("@sectionEnd", string.Empty));
             }
 
-            if (conditions.ContainsKey("branchNo") && !string.IsNullOrEmpty(conditions["branchNo"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branchNo") && !string.IsNullOrEmpty(conditions["branchNo"].ToObject<string>()?.Trim()))
             {
                 // A trailing % is appended to each code or name filter, and a blank filter sends %
                 // alone.
@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 queryParams.Add(new SqlParameter("@branchNo", "%"));
             }
 
-            if (conditions.ContainsKey("itemClsNo") && !string.IsNullOrEmpty(conditions["itemClsNo"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("itemClsNo") && !string.IsNullOrEmpty(conditions["itemClsNo"].ToObject<string>()?.Trim()))
             {
                 queryParams.Add(new SqlParameter("@itemClsNo", conditions["itemClsNo"].ToObject<string>().Trim() + "%"));
             }
@@ -170,7 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             // The condition key is itemBrand, but the parameter is @itemBrandNo.
-            if (conditions.ContainsKey("itemBrand") && !string.IsNullOrEmpty(conditions["itemBrand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("itemBrand") && !string.IsNullOrEmpty(conditions["itemBrand"].ToObject<string>()?.Trim()))
             {
                 queryParams.Add(new SqlParameter("@itemBrandNo", conditions["itemBrand"].ToObject<string>().Trim() + "%"));
             }
@@ -179,7 +179,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 queryParams.Add(new SqlParameter("@itemBrandNo", "%"));
             }
 
-            if (conditions.ContainsKey("itemNo") && !string.IsNullOrEmpty(conditions["itemNo"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("itemNo") && !string.IsNullOrEmpty(conditions["itemNo"].ToObject<string>()?.Trim()))
             {
                 queryParams.Add(new SqlParameter("@itemNo", conditions["itemNo"].ToObject<string>().Trim() + "%"));
             }
@@ -188,7 +188,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 queryParams.Add(new SqlParameter("@itemNo", "%"));
             }
 
-            if (conditions.ContainsKey("itemName") && !string.IsNullOrEmpty(conditions["itemName"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("itemName") && !string.IsNullOrEmpty(conditions["itemName"].ToObject<string>()?.Trim()))
             {
                 queryParams.Add(new SqlParameter("@itemName", conditions["itemName"].ToObject<string>().Trim() + "%"));
             }

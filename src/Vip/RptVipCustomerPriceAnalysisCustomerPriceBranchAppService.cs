@@ -32,8 +32,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // The filter text is dropped into all three {0} slots, so it applies to the average
-            // and to both member counts alike. It may refer to alias v only inside the two count
-            // subqueries, because the outer average query does not join the member table.
+            // and to both member counts alike. All three queries join the member table as alias v,
+            // so it may refer to v as well as a.
             string sql = @"
 
        SELECT b.branch_no,
@@ -82,6 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                  COUNT(DISTINCT a.flow_no) AS num_card_gm,--总购买次数
           	   sum(CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -a.sale_money WHEN 'C' THEN 0 ELSE 0 end) AS num_card_amount--总购买金额
           	   FROM t_rm_saleflow  a WITH(nolock)
+          	   LEFT JOIN dbo.t_rm_vip_info v WITH(nolock) ON a.card_id = v.card_id
            WHERE  
              a.card_id IS NOT null
              {0}

@@ -32,8 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // The filter fills all three {0} slots; alias v exists only inside the count
-            // subqueries.
+            // The filter fills all three {0} slots; alias v is joined in each of them.
             string sql = @"
         SELECT b.vip_month,
 	    b.num_freq,
@@ -75,13 +74,15 @@ namespace EVMETOR.ESHOP5.Application.Vip
           		ISNULL(f.num_card_gm,0) AS num_card_gm,
           		(case num_card_gm when 0 then 0 else (cast(num_card_amount as numeric(16,2))/cast(num_card_gm as numeric(16,2))) end ) as num_freq
           		FROM (
-          SELECT SUBSTRING(convert(varchar(10),oper_date,120),1,7)  as vip_month,
+          SELECT SUBSTRING(convert(varchar(10),a.oper_date,120),1,7)  as vip_month,
                  COUNT(DISTINCT a.card_id) AS num_card_id,--会员数
                  COUNT(DISTINCT a.flow_no) AS num_card_gm,--总购买次数
           	   sum(CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -a.sale_money WHEN 'C' THEN 0 ELSE 0 end) AS num_card_amount--总购买金额
           	   FROM t_rm_saleflow  a WITH(nolock)
+          	   ,dbo.t_rm_vip_info v WITH(nolock)
            WHERE  
              a.card_id IS NOT null
+             AND a.card_id = v.card_id
              {0}
              --AND a.oper_date >='2018-04-05 00:00:00' AND a.oper_date<='2018-07-24 23:59:59'
              --AND a.branch_no LIKE '%%'

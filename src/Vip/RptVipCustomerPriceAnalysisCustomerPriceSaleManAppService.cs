@@ -42,20 +42,22 @@ namespace EVMETOR.ESHOP5.Application.Vip
                  SELECT x.sale_id,x.num_freq,x.num_card_g,x.num_card_d, ISNULL(x.sale_name,'') AS sale_name,ISNULL(t.num_freq,0) AS num_branch_freq,ISNULL(t.num_card_g,0) AS num_branch_g,ISNULL(t.num_card_d,0) AS num_branch_d
                  FROM  (
                  SELECT x.sale_id,x.num_freq, s.sale_name,
-                                        (SELECT COUNT(DISTINCT 1) FROM (SELECT ISNULL(v.sale_id,'') AS sale_id, COUNT(DISTINCT a.flow_no) AS by_num
+                                        (SELECT COUNT(1) FROM (SELECT ISNULL(v.sale_id,'') AS sale_id, (case COUNT(DISTINCT a.flow_no) when 0 then 0 else (cast(sum(CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -a.sale_money WHEN 'C' THEN 0 ELSE 0 end) as numeric(16,2))/cast(COUNT(DISTINCT a.flow_no) as numeric(16,2))) end ) AS by_num
                                  FROM t_rm_saleflow a WITH(nolock),
                                       t_rm_vip_info v WITH(nolock)
-                                 WHERE a.card_id IS NOT NULL
+                                 WHERE a.card_id = v.card_id
+                                       AND a.card_id IS NOT NULL
                                        AND a.card_id<>''
                                        {0}
-                                 	  GROUP BY v.sale_id) AS cr WHERE cr.sale_id=x.sale_id AND cr.by_num>=x.num_freq) AS num_card_g,
-                                 	    (SELECT COUNT(DISTINCT 1) FROM (SELECT ISNULL(v.sale_id,'') AS sale_id,COUNT(DISTINCT a.flow_no) AS by_num
+                                 	  GROUP BY v.sale_id,a.card_id) AS cr WHERE cr.sale_id=x.sale_id AND cr.by_num>=x.num_freq) AS num_card_g,
+                                 	    (SELECT COUNT(1) FROM (SELECT ISNULL(v.sale_id,'') AS sale_id,(case COUNT(DISTINCT a.flow_no) when 0 then 0 else (cast(sum(CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -a.sale_money WHEN 'C' THEN 0 ELSE 0 end) as numeric(16,2))/cast(COUNT(DISTINCT a.flow_no) as numeric(16,2))) end ) AS by_num
                                  FROM t_rm_saleflow a WITH(nolock),
                                       t_rm_vip_info v WITH(nolock)
-                                 WHERE a.card_id IS NOT NULL
+                                 WHERE a.card_id = v.card_id
+                                       AND a.card_id IS NOT NULL
                                        AND a.card_id<>''
                                        {0}
-                                 	  GROUP BY v.sale_id) AS cr WHERE cr.sale_id=x.sale_id  AND cr.by_num<x.num_freq) AS num_card_d
+                                 	  GROUP BY v.sale_id,a.card_id) AS cr WHERE cr.sale_id=x.sale_id  AND cr.by_num<x.num_freq) AS num_card_d
                                  FROM (
                                  SELECT sale_id,num_card_id,num_card_gm,
                                         (case num_card_gm when 0 then 0 else (cast(num_card_amount as numeric(16,2))/cast(num_card_gm as numeric(16,2))) end ) as num_freq

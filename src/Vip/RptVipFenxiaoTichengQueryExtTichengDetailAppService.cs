@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             {
                                 if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
                                 {
-                                    filterStrBuilder.Append(" AND ( branch_no.isviponly='0' or left(t_rm_vip_info.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranchSqlStr + " or (trade_type = '1' and branch_no =" + grantBranchSqlStr + ") ) )");
+                                    filterStrBuilder.Append(" AND ( left(vip.branch_no,4) IN( select branch_no from t_bd_branch_info where isviponly='0') or left(vip.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranchSqlStr + " or (trade_type = '1' and branch_no =" + grantBranchSqlStr + ") ) )");
                                 }
                                 else
                                 {
@@ -149,11 +149,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             {
                                 if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0") // 不是会员专柜  将主柜号和非会员专柜会员以及会员专柜的会员筛选出来
                                 {
-                                    filterStrBuilder.Append(" AND branch_no.isviponly='0'");
+                                    filterStrBuilder.Append(" AND left(vip.branch_no,4) IN( select branch_no from t_bd_branch_info where isviponly='0')");
                                 }
                                 else // 会员专柜  将会员专柜的会员筛选出来
                                 {
-                                    filterStrBuilder.Append(" AND branch_no.isviponly='1'");
+                                    filterStrBuilder.Append(" AND left(vip.branch_no,4) IN( select branch_no from t_bd_branch_info where isviponly='1')");
                                     filterStrBuilder.Append(" AND vip.branch_no IN(" + grantBranchSqlStr + ")");
                                 }
                             }
@@ -311,9 +311,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 strSql = string.Format(strSql, datastr.Replace("'", "''"));
                 EncryptionConvertBll.CovertNewToOldByFilter(strSql);
 
-                Repository.Database.ExecuteSqlCommand("exec pr_vip_fa_plan_Dumpvalue @datastr,@operid,@retval out,@retmessing out", pars);
-
-                EncryptionConvertBll.CovertOldToNewByFilter(strSql);
+                try
+                {
+                    Repository.Database.ExecuteSqlCommand("exec pr_vip_fa_plan_Dumpvalue @datastr,@operid,@retval out,@retmessing out", pars);
+                }
+                finally
+                {
+                    EncryptionConvertBll.CovertOldToNewByFilter(strSql);
+                }
 
                 if (pars[2].Value.ToString() == "0")
                 {

@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string sqlString = @"select m.sheet_no,m.begin_date,m.end_date,
-            (case m.approve_flag when '1' then '已审核' else '已终止' end) as approve_flag,f.card_id,i.card_no,i.vip_name,
+            (case m.approve_flag when '1' then '已审核' when '2' then '未审核' else '已终止' end) as approve_flag,f.card_id,i.card_no,i.vip_name,
              t.type_name,i.mobile,isnull(f.acc_qty,0) as acc_qty,
             isnull(f.dec_qty,0) as dec_qty,isnull(f.gift_qty,0) as gift_qty,
             isnull(f.gaway_qty,0) as gaway_qty,isnull(f.re_gift_qty,0) as re_gift_qty,m.p_approve_flag,sheet_memo

@@ -13,9 +13,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> result = new List<SqlParameter>();
 
             // The date is read only when the key exists and its text is non-blank, so a blank or
-            // absent beginDate sends no @from at all; the 1900-01-01 default applies only when the
+            // absent beginDate sends @from as NULL; the 1900-01-01 default applies only when the
             // text does not parse to a value.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             { 
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 // The 1900-01-01 floor stays inside the SQL Server datetime range, which starts at
@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@from", from));
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // The second pair of dates bounds the earlier period that the rates compare against.
             // It follows the same blank and default rules as the current period.
-            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>()?.Trim()))
             {
                 DateTime? beginDate = conditions["beginDate2"].ToObject<DateTime?>();
                 DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@from_last", from));
             }
 
-            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate2"].ToObject<DateTime?>();
                 DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -97,13 +97,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@temp_table", conditions["tempTable"].ToObject<string>()));
             }
  
+            foreach (string name in new[] { "@from", "@to", "@from_last", "@to_last", "@cls_no", "@vip_flag", "@temp_table" })
+                if (!result.Exists(p => p.ParameterName == name)) result.Add(new SqlParameter(name, DBNull.Value));
             return result;
         }
 
         /// <summary>
-        /// Every parameter named here must also be in the SqlParameter list. GetSPParams leaves out
-        /// any key that is absent or blank, so the caller must supply all of them or the exec
-        /// fails.
+        /// Every parameter named here must also be in the SqlParameter list. GetSPParams sends NULL
+        /// for any key that is absent or blank.
         /// </summary>
         protected override string GetSPSqlString()
         {

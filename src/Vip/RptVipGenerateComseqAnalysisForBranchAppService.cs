@@ -16,9 +16,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<SqlParameter> result = new List<SqlParameter>();
 
-            // Absent or blank keys add no parameter, and a date that does not parse falls back to
+            // Absent or blank keys are sent as NULL, and a date that does not parse falls back to
             // 1900-01-01.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             { 
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@from", from));
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // beginDate2 and endDate2 bound the earlier comparison period. The same rules apply as
             // for the current period.
-            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>()?.Trim()))
             {
                 DateTime? beginDate = conditions["beginDate2"].ToObject<DateTime?>();
                 DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@from_last", from));
             }
 
-            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate2"].ToObject<DateTime?>();
                 DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -91,12 +91,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@temp_table", conditions["tempTable"].ToObject<string>()));
             }
 
+            foreach (string name in new[] { "@from", "@to", "@from_last", "@to_last", "@cls_no", "@vip_flag", "@temp_table" })
+                if (!result.Exists(p => p.ParameterName == name)) result.Add(new SqlParameter(name, DBNull.Value));
             return result;
         }
 
         protected override string GetSPSqlString()
         {
-            // Each name in this exec needs a matching SqlParameter, but GetSPParams omits any
+            // Each name in this exec needs a matching SqlParameter; GetSPParams sends NULL for any
             // condition that is absent or blank.
             return @"exec pr_vip_common_operate_branch @from=@from,@to=@to,@from_last=@from_last,@to_last=@to_last,@cls_no=@cls_no,@vip_flag=@vip_flag,@temp_table=@temp_table;";
         }

@@ -149,13 +149,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                     // With IsVipOnly "0", members of branches flagged
                                     // isviponly='0' are also shown, next to branches headed by the
                                     // granted branch.
-                                    sbParamStr.Append(" AND ( b.isviponly='0' or left(i.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = "
-                                        + branchNosStr + " or (trade_type = '1' and branch_no =" + branchNosStr + ") ) )");  
+                                    sbParamStr.Append(" AND ( b.isviponly='0' or left(i.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header IN("
+                                        + branchNosStr + ") or (trade_type = '1' and branch_no IN(" + branchNosStr + ")) ) )");  
                                 }
                                 else
                                 { 
-                                    sbParamStr.Append(" AND left(i.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = "
-                                        + branchNosStr + " or (trade_type = '1' and branch_no =" + branchNosStr + ") )");                             
+                                    sbParamStr.Append(" AND left(i.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header IN("
+                                        + branchNosStr + ") or (trade_type = '1' and branch_no IN(" + branchNosStr + ")) )");
                                 }
                             }
                             else

@@ -181,6 +181,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 if (sqlTran != null)
                     sqlTran.Dispose();
+                conn.Dispose();
             }
         }
 
@@ -249,6 +250,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 spParams.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
             }
+
+            foreach (string name in new[] { "@from", "@to", "@branch_no", "@sale_id", "@baby_sex", "@card_type" })
+                if (!spParams.Any(p => p.ParameterName == name)) spParams.Add(new SqlParameter(name, DBNull.Value));
 
             return spParams;
         }

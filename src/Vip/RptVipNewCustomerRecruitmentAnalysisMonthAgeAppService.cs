@@ -723,7 +723,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                      t_rm_vip_info v,
                 	 t_rm_vip_info_spec_mombaby b
                 WHERE a.card_id=v.card_id AND v.card_id=b.card_id
-                AND a.oper_date >= '2018-02-25 00:00:00'  AND a.oper_date <= '2018-07-25 23:59:59'
+                {1}
                 --AND v.sale_id LIKE '%%'
                 ) AS f
                 WHERE f.card_id IN 
@@ -731,8 +731,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                  SELECT DISTINCT v.card_id
                  FROM t_rm_vip_info v,
                       t_rm_vip_info_spec_mombaby b
-                 WHERE v.oper_date >='2018-02-25 00:00:00' AND v.oper_date<='2018-07-25 23:59:59'
+                 WHERE v.card_id=b.card_id and v.oper_date<=getdate() and v.oper_date>=DATEADD(MONTH,-3,GETDATE())
 				       AND (b.pre_birthdate IS NOT NULL OR b.baby_birthday IS NOT null)
+                 {0}
                  --AND v.sale_id LIKE '%%'
                 )
 				) AS t

@@ -68,14 +68,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // The temp table name is passed as given, without trimming.
                 spParams.Add(new SqlParameter("@temp_table", conditions["tempTable"].ToObject<string>()));
             }
+            foreach (string name in new[] { "@q_begdate", "@q_enddate", "@branch_no", "@sale_id", "@baby_age", "@baby_endage", "@temp_table" })
+                if (!spParams.Any(p => p.ParameterName == name))
+                    spParams.Add(new SqlParameter(name, DBNull.Value));
             spParams.Add(new SqlParameter("@main_id", "1"));//门店评估表
             return spParams;
         }
         protected override string GetSPSqlString()
         {
-            // The batch refers to all eight parameters. GetSPParams adds six of them only when
-            // their condition key exists, so a missing key leaves the batch using an undeclared
-            // variable.
+            // The batch refers to all eight parameters. GetSPParams sends NULL for any of them
+            // whose condition is missing or blank.
             return "exec pr_vip_new_judge @q_begdate=@q_begdate, @q_enddate=@q_enddate, @branch_no=@branch_no, @sale_id=@sale_id, @baby_age=@baby_age, @baby_endage=@baby_endage, @main_id=@main_id,@temp_table=@temp_table;";
         }
 
@@ -164,6 +166,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 spParams.Add(new SqlParameter("@temp_table", conditions["tempTable"].ToObject<string>()));
             }
+            foreach (string name in new[] { "@q_begdate", "@q_enddate", "@branch_no", "@sale_id", "@baby_age", "@baby_endage", "@temp_table" })
+                if (!spParams.Any(p => p.ParameterName == name))
+                    spParams.Add(new SqlParameter(name, DBNull.Value));
             spParams.Add(new SqlParameter("@main_id", "2"));//营业员评估表
             return spParams;
         }

@@ -28,8 +28,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // Grouping by card gives one row per member. ABS(db_flag) keeps each amount positive
-            // whatever the sign of db_flag. first_recharge_money reads every savelist row of the
-            // card and ignores oper_type and the date filters. So it can come from a row outside
+            // whatever the sign of db_flag. first_recharge_money reads every top-up row of the
+            // card and ignores the date filters. So it can come from a row outside
             // the filtered set that first_recharge_date uses. The join window runs from today
             // minus 30 days at 00:00:00 to today at 23:59:59, which spans 31 calendar days. It
             // follows the server clock, not beginDate or endDate. Filters go into {0} ahead of
@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 								--首次充值日                            
 								min(a.ope_date) As first_recharge_date,
 								--首次充值金额
-								(select  top 1 ABS(db_flag) *consum_amt from t_rm_vip_savelist where card_id=c.card_id order by ope_date asc)
+								(select  top 1 ABS(db_flag) *consum_amt from t_rm_vip_savelist where card_id=c.card_id and oper_type='4' order by ope_date asc)
 								as first_recharge_money,
                                 c.sale_id,
                                 (select sale_name from t_rm_saleman where sale_id = c.sale_id) as sale_name

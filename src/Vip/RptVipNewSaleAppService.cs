@@ -184,15 +184,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 if (conditions.ContainsKey("cardbeginDate") && !String.IsNullOrEmpty(conditions["cardbeginDate"].ToObject<String>().Trim()))
                 {
-                    // This reuses @beginDate, so the parameter is only present when "beginDate" is
-                    // also given.
-                    sbSqlStr.Append(" AND a.oper_date >= @beginDate ");
+                    // This filters card opening dates.
+                    sbSqlStr.Append(" AND c.oper_date >= @cardbeginDate ");
                 }
                 if (conditions.ContainsKey("cardendDate") && !String.IsNullOrEmpty(conditions["cardendDate"].ToObject<String>().Trim()))
                 {
-                    // This reuses @endDate, so the parameter is only present when "endDate" is
-                    // also given.
-                    sbSqlStr.Append(" AND a.oper_date <= @endDate ");
+                    // This filters card opening dates.
+                    sbSqlStr.Append(" AND c.oper_date <= @cardendDate ");
                 }
                 // Operator "1001" gets no salesperson, card-type or branch restriction.
                 if (currentOperId != "1001")
@@ -336,6 +334,20 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
                 }
                 list.Add(new SqlParameter("@endDate", endTime));
+            }
+            if (conditions.ContainsKey("cardbeginDate") && !String.IsNullOrEmpty(conditions["cardbeginDate"].ToObject<String>().Trim()))
+            {
+                var cardbeginDate = conditions["cardbeginDate"].ToObject<DateTime?>();
+                DateTime cardbeginTime = new DateTime(1900, 01, 01);
+                if (cardbeginDate.HasValue) cardbeginTime = cardbeginDate.Value;
+                list.Add(new SqlParameter("@cardbeginDate", cardbeginTime));
+            }
+            if (conditions.ContainsKey("cardendDate") && !String.IsNullOrEmpty(conditions["cardendDate"].ToObject<String>().Trim()))
+            {
+                var cardendDate = conditions["cardendDate"].ToObject<DateTime?>();
+                DateTime cardendTime = new DateTime(9999, 01, 01);
+                if (cardendDate.HasValue) cardendTime = cardendDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                list.Add(new SqlParameter("@cardendDate", cardendTime));
             }
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()))
             {

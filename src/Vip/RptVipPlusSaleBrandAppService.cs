@@ -225,7 +225,7 @@ GROUP BY b.item_brand";
             }
             catch (Exception e)
             {
-
+                whereAry.Append(" AND 1=2");
             }
 
 

@@ -30,7 +30,7 @@ FROM    t_rm_saleflow a ,
         t_rm_vip_info d,
 		t_bd_branch_info as bd 
 {0}
-GROUP BY LEFT(a.branch_no, 4) ,b.item_clsno";
+GROUP BY b.item_clsno";
             StringBuilder whereAry = new StringBuilder();
             StringBuilder wherePay = new StringBuilder();
             whereAry.Append(" AND a.spec_flag='VPS' ");

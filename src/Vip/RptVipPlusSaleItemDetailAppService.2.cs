@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string SqlTemplate = @"
 SELECT DISTINCT
         a.cost_price as cost_amt,
-        (a.sale_money-(a.cost_price*a.sale_qnty))  as avg_amt, 
+        (( CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END )-(a.cost_price*( CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END )))  as avg_amt, 
         a.flow_id ,
         a.flow_no ,
         LEFT(a.branch_no, 4) AS branch_no ,

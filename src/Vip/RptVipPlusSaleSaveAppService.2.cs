@@ -123,7 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // real_amt keeps its sign only for sell_way 'A' and is negated otherwise, so a row of
             // 50 with any other sell_way shows -50; sale_amt is shown as stored. plus_name takes
             // one row when several share a plus_no. {0} receives the WHERE filters; {1} follows
-            // the ON of the branch join, so the branch rules extend that join condition.
+            // them in the WHERE, so the branch rules filter the returned rows.
             string sql_tmp = @" SELECT t.[type_name] as card_type, f.card_id, f.card_no, v.vip_name, v.mobile, f.flow_no, 
                                 f.branch_no, b.branch_name, f.sale_amt, 
                                 (case when f.sell_way = 'A' then f.real_amt else -f.real_amt end )as  real_amt, 
@@ -134,12 +134,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             FROM t_rm_vip_plusflow f
                             INNER JOIN t_rm_vip_info v ON v.card_id = f.card_id
                             LEFT JOIN t_rm_vip_type t ON t.[type_id] = v.card_type
-                            LEFT JOIN t_bd_branch_info b ON b.branch_no = f.branch_no {1}
+                            LEFT JOIN t_bd_branch_info b ON b.branch_no = f.branch_no
                             LEFT JOIN t_rm_saleman s ON f.sale_man = s.sale_id
-                            WHERE 1=1 {0}";
+                            WHERE 1=1 {0} {1}";
             StringBuilder sb = new StringBuilder();
-            // Collects the branch rules that are placed in the branch join condition rather than
-            // in the WHERE.
+            // Collects the branch rules, which are appended to the WHERE after the other
+            // filters.
             StringBuilder sbHaving = new StringBuilder();
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {

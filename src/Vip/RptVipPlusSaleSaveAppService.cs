@@ -108,9 +108,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             FROM t_rm_vip_plusflow f
                             INNER JOIN t_rm_vip_info v ON v.card_id = f.card_id
                             LEFT JOIN t_rm_vip_type t ON t.[type_id] = v.card_type
-                            LEFT JOIN t_bd_branch_info b ON b.branch_no = f.branch_no {1}
+                            LEFT JOIN t_bd_branch_info b ON b.branch_no = f.branch_no
                             LEFT JOIN t_rm_saleman s ON f.sale_man = s.sale_id
-                            WHERE 1=1 {0}";
+                            WHERE 1=1 {0} {1}";
             StringBuilder sbWhere = new StringBuilder();
             StringBuilder sbJoinOn = new StringBuilder();
             if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))

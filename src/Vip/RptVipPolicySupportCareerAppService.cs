@@ -196,7 +196,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> pars = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? temp = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
@@ -204,7 +204,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     beginDate = temp.Value;
                 pars.Add(new System.Data.SqlClient.SqlParameter("@beginDate", beginDate));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? temp = conditions["endDate"].ToObject<DateTime?>();
                 DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -228,7 +228,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
 
-            if (conditions.ContainsKey("jfbegin") && !string.IsNullOrEmpty(conditions["jfbegin"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("jfbegin") && !string.IsNullOrWhiteSpace(conditions["jfbegin"].ToObject<string>()))
             {
                 DateTime? temp = conditions["jfbegin"].ToObject<DateTime?>();
                 DateTime? beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
@@ -236,7 +236,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     beginDate = temp.Value;
                 pars.Add(new System.Data.SqlClient.SqlParameter("@jfbegin", beginDate));
             }
-            if (conditions.ContainsKey("jfend") && !string.IsNullOrEmpty(conditions["jfend"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("jfend") && !string.IsNullOrWhiteSpace(conditions["jfend"].ToObject<string>()))
             {
                 DateTime? temp = conditions["jfend"].ToObject<DateTime?>();
                 DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -249,28 +249,28 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 pars.Add(new System.Data.SqlClient.SqlParameter("@jfend", endDate));
             }
-            if (conditions.ContainsKey("sex") && !string.IsNullOrEmpty(conditions["sex"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sex") && !string.IsNullOrWhiteSpace(conditions["sex"].ToObject<string>()))
             {
                 pars.Add(new System.Data.SqlClient.SqlParameter("@vip_sex", conditions["sex"].ToObject<string>()));
             }
 
-            if (conditions.ContainsKey("agebegin") && !string.IsNullOrEmpty(conditions["agebegin"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("agebegin") && !string.IsNullOrWhiteSpace(conditions["agebegin"].ToObject<string>()))
             {
                 pars.Add(new System.Data.SqlClient.SqlParameter("@agebegin", conditions["agebegin"].ToObject<decimal>()));
             }
 
-            if (conditions.ContainsKey("ageend") && !string.IsNullOrEmpty(conditions["ageend"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("ageend") && !string.IsNullOrWhiteSpace(conditions["ageend"].ToObject<string>()))
             {
                 pars.Add(new System.Data.SqlClient.SqlParameter("@ageend", conditions["ageend"].ToObject<decimal>()));
             }
 
 
-            if (conditions.ContainsKey("amtbegin") && !string.IsNullOrEmpty(conditions["amtbegin"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("amtbegin") && !string.IsNullOrWhiteSpace(conditions["amtbegin"].ToObject<string>()))
             {
                 pars.Add(new System.Data.SqlClient.SqlParameter("@amtbegin", conditions["amtbegin"].ToObject<decimal>()));
             }
 
-            if (conditions.ContainsKey("amtend") && !string.IsNullOrEmpty(conditions["amtend"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("amtend") && !string.IsNullOrWhiteSpace(conditions["amtend"].ToObject<string>()))
             {
                 pars.Add(new System.Data.SqlClient.SqlParameter("@amtend", conditions["amtend"].ToObject<decimal>()));
             }

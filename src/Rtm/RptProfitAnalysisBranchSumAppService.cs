@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 									sum(isnull(a.so_amt,0) + isnull(a.pos_amt,0) - isnull(a.pos_ret_amt,0)) as sale_amt,
 									sum(isnull(a.so_qty,0) + isnull(a.pos_qty,0) - isnull(a.pos_ret_qty,0) - isnull(a.pos_send_qty,0)) as sale_qty,
 									sum(avg_cost_amt) as cost_amt,
-									sum(isnull(a.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)) - (sum((isnull(so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) - isnull(pos_send_qty,0)) * a.cost_price)) as prof_amt,
+									sum(isnull(a.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)) - sum(avg_cost_amt) as prof_amt,
 									(select isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) from t_rm_payflow
 										where (  pay_way in ('SHP')  ) 
 									and t_rm_payflow.flow_no in (select distinct voucher_no from t_im_flow

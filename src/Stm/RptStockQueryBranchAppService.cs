@@ -518,10 +518,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 var supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
                 // This takes the text between the first '[' and the next ']': "Sup [S001]" gives
-                // "S001". Without '[', the whole string is kept. Without ']', Remove(-1) throws
-                // ArgumentOutOfRangeException.
+                // "S001". Without '[', the whole string is kept. Without ']', the rest is kept
+                // as it is.
                 supcust_no = supcust_no.Substring(supcust_no.IndexOf('[') + 1);
-                supcust_no = supcust_no.Remove(supcust_no.IndexOf(']'));
+                if (supcust_no.IndexOf(']') >= 0)
+                    supcust_no = supcust_no.Remove(supcust_no.IndexOf(']'));
                 dynamicParams.Add(new SqlParameter("@supcust_no", supcust_no));
             }
             #endregion

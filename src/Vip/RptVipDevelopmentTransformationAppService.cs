@@ -29,13 +29,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             string _sort = defaultSort;
-            if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_'))
+            if (sort == "branch_no" || sort == "branch_name")
                 _sort = sort;
-            string strSQL = string.Format("set ARITHABORT ON; {0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF ",
+            string strSQL = string.Format("set ARITHABORT ON; {0}; WITH det AS({1}), ret AS (SELECT DENSE_RANK() OVER(ORDER BY {2} {3}, branch_no) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1 {5} {6} ORDER BY rn ; set ARITHABORT OFF ",
                 procSqlCommand,
                 sqlCommand,
                 _sort,
-                !string.IsNullOrEmpty(sort) ? asc ? "ASC" : "DESC" : "",
+                _sort != defaultSort ? asc ? "ASC" : "DESC" : "",
                 !string.IsNullOrEmpty(condition) ? string.Format("AND {0}", condition) : "",
                 beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
                 endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
@@ -45,7 +45,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 var query = this.Repository.Database.SqlQuery<RptVipDevelopmentTransformationDTO>(strSQL, parameters.ToArray());
                 List<RptVipDevelopmentTransformationDTO> dtos = query.ToList();
                 dbTran.Commit();
-                return ConvertToRealDTO(dtos);
+                var realDtos = ConvertToRealDTO(dtos);
+                if (beginPosition.HasValue)
+                    foreach (var realDto in realDtos)
+                        realDto.rn += beginPosition.Value - 1;
+                return realDtos;
             }
             catch (Exception err)
             {

@@ -140,7 +140,7 @@ SELECT  -- DISTINCT
         LEFT JOIN t_bd_base_code v9 with(nolock)  ON v9.type_no = 'V9' AND v9.code_id = a.annex_property9
         LEFT JOIN t_bd_base_code v10 with(nolock)  ON v10.type_no = 'V0' AND v10.code_id = a.annex_property10
 		--关联会员标签表
-		LEFT JOIN t_rm_vip_info_tag tag1 with(nolock) on tag1.card_id=a.card_id
+		LEFT JOIN (select card_id, max(tag_id) as tag_id from t_rm_vip_info_tag with(nolock) group by card_id) tag1 on tag1.card_id=a.card_id
 		LEFT JOIN t_bd_vip_tag tag2 with(nolock) on tag2.tag_id=tag1.tag_id
         LEFT JOIN (select card_id ,SUM(acc_num) as t_acc_num, SUM(dec_num) as t_dec_num 
 					,isnull(SUM(acc_num),0)-isnull(SUM(dec_num),0) as t_remain_amt
@@ -288,7 +288,7 @@ where 1=1
             //用于查询指定标签会员
             if (conditions.ContainsKey("tag_id") && !string.IsNullOrEmpty(conditions["tag_id"].ToObject<string>().Trim()))
             {
-                conditionSql.Append(" AND tag2.tag_id = @tag_id");
+                conditionSql.Append(" AND EXISTS (select 1 from t_rm_vip_info_tag it with(nolock) inner join t_bd_vip_tag vt with(nolock) on vt.tag_id=it.tag_id where it.card_id=a.card_id and vt.tag_id = @tag_id)");
             }
             string sql = string.Format(_newModeSql, conditionSql.ToString(),branchSql.ToString());
             return sql;
@@ -322,7 +322,7 @@ SELECT  -- DISTINCT
         LEFT JOIN t_bd_base_code v9 with(nolock)  ON v9.type_no = 'V9' AND v9.code_id = a.annex_property9
         LEFT JOIN t_bd_base_code v10 with(nolock)  ON v10.type_no = 'V0' AND v10.code_id = a.annex_property10
 		--关联会员标签表
-		LEFT JOIN t_rm_vip_info_tag tag1 with(nolock) on tag1.card_id=a.card_id
+		LEFT JOIN (select card_id, max(tag_id) as tag_id from t_rm_vip_info_tag with(nolock) group by card_id) tag1 on tag1.card_id=a.card_id
 		LEFT JOIN t_bd_vip_tag tag2 with(nolock) on tag2.tag_id=tag1.tag_id
         LEFT JOIN (select card_id ,SUM(acc_num) as t_acc_num, SUM(dec_num) as t_dec_num 
 					,isnull(SUM(acc_num),0)-isnull(SUM(dec_num),0) as t_remain_amt
@@ -470,7 +470,7 @@ where 1=1
             //用于查询指定标签会员
             if (conditions.ContainsKey("tag_id") && !string.IsNullOrEmpty(conditions["tag_id"].ToObject<string>().Trim()))
             {
-                conditionSql.Append(" AND tag2.tag_id = @tag_id");
+                conditionSql.Append(" AND EXISTS (select 1 from t_rm_vip_info_tag it with(nolock) inner join t_bd_vip_tag vt with(nolock) on vt.tag_id=it.tag_id where it.card_id=a.card_id and vt.tag_id = @tag_id)");
             }
             string sql = string.Format(_newModeSql, conditionSql.ToString(), branchSql.ToString());
             return sql;

@@ -227,6 +227,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 ps.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
             }
+            foreach (string name in new[] { "@from", "@to", "@branch_no", "@sale_id", "@baby_sex", "@card_type" })
+                if (!ps.Exists(p => p.ParameterName == name)) ps.Add(new SqlParameter(name, DBNull.Value));
             return ps;
         }
 

@@ -625,6 +625,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 parameters.Add(new SqlParameter("@sale_id", conditions.ContainsKey("sale_id") && conditions["sale_id"] != null ? conditions["sale_id"].ToString() : ""));
             }
 
+            foreach (string key in new[] { "card_id", "card_no", "card_type", "branch_no", "vipbranch_no", "item_no", "item_clsno", "item_brand", "oper_id", "sale_man", "branch_clsno" })
+            {
+                if (conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()))
+                    parameters.Add(new SqlParameter("@" + key, conditions[key].ToObject<string>().Trim() + "%"));
+            }
+            foreach (string key in new[] { "min_money", "max_money" })
+            {
+                if (conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()) && conditions[key].ToObject<string>().Trim() != "0")
+                    parameters.Add(new SqlParameter("@" + key, conditions[key].ToObject<decimal>()));
+            }
             return parameters;
         }
 

@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var sql = @"
             SELECT ss.vip_sex as sex,COUNT(DISTINCT ss.flow_no) AS num,COUNT(DISTINCT ss.card_id) AS count,SUM(ss.sale_money) AS sale_money,SUM(prof_amt) AS prof_amt FROM (
                    SELECT xx.vip_sex,
-                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt
+                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt,SUM(xx.sale_money) OVER (PARTITION BY xx.card_id) AS card_money
                      FROM (
                    SELECT v.vip_sex,
                    f.flow_no,v.card_id,(CASE f.sell_way when 'C' THEN 0 WHEN 'B' THEN  -f.sale_qnty ELSE f.sale_qnty end) AS sale_qnty,
@@ -189,11 +189,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             //增加消费金额范围筛选
              if (conditions.ContainsKey("amtbegin") && !string.IsNullOrEmpty(conditions["amtbegin"].ToObject<string>().Trim()))
             {
-                havingsb.Append(" and isnull(ss.sale_money,0) >= @amtbegin");
+                havingsb.Append(" and isnull(ss.card_money,0) >= @amtbegin");
             }
             if (conditions.ContainsKey("amtend") && !string.IsNullOrEmpty(conditions["amtend"].ToObject<string>().Trim()))
             {
-                havingsb.Append(" and isnull(ss.sale_money,0) <= @amtend");
+                havingsb.Append(" and isnull(ss.card_money,0) <= @amtend");
             }
             havingsb.Append(" GROUP BY ss.vip_sex ");
 

@@ -61,19 +61,19 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	                           isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
                                isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
                                isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt,
-                               isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0) as not_tax_amt,
-                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0) as tax_amt                                          
+                               isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0))),0) as not_tax_amt,
+                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0)))),0) as tax_amt                                          
                           FROM t_rm_daysum with(nolock) 
                         ");
             // The class and brand grant text is appended straight after this ON clause, so it must
             // begin with AND.
-            sql.Append(" left join t_bd_item_info with(nolock) on t_rm_daysum.item_no = t_bd_item_info.item_no ");
+            sql.Append(" inner join t_bd_item_info with(nolock) on t_rm_daysum.item_no = t_bd_item_info.item_no ");
             string Grant = GrantByClass("t_bd_item_info", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             sql.Append(Grant);
             string brandGrant = GrantByBrand("t_bd_item_info", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             sql.Append(brandGrant);
-            // Extra conditions are put on the join rather than in WHERE, so unmatched rows are
-            // still kept by the left join.
+            // Extra conditions are put on the join rather than in WHERE; the inner join drops
+            // unmatched rows.
             if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
             {
                 sql.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
@@ -102,7 +102,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                SELECT	                         
 	                           isnull(sum(t_rm_daysum.sale_amt),0) as sale_amt                            
                                FROM t_rm_daysum with(nolock) ");
-            sql.Append(" left join t_bd_item_info with(nolock) on t_rm_daysum.item_no = t_bd_item_info.item_no ");
+            sql.Append(" inner join t_bd_item_info with(nolock) on t_rm_daysum.item_no = t_bd_item_info.item_no ");
             Grant = GrantByClass("t_bd_item_info", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             sql.Append(Grant);
             brandGrant = GrantByBrand("t_bd_item_info", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);

@@ -185,6 +185,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 if (endDate.HasValue)
                 {
                     endDateValue = endDate.Value;
+                    if (endDateValue.TimeOfDay == TimeSpan.Zero)
+                        endDateValue = endDateValue.AddDays(1).AddMilliseconds(-3);
                 }
                 listPar.Add(new SqlParameter("@endDate", endDateValue));
             }

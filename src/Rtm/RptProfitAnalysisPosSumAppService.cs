@@ -42,28 +42,28 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                         t_im_flow.memo as memo,	
                         
                         --礼券金额
-                        (
+                        (case when row_number() over (partition by voucher_no order by saleman.sale_name, t_im_flow.memo) = 1 then (
 							select 
 								isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) as pay_amount
 							from t_rm_payflow 
 							where pay_way = 'SHP' and t_im_flow.voucher_no = t_rm_payflow.flow_no
 							
-                        ) as lq_amt,
+                        ) else 0 end) as lq_amt,
                         
                         --积分金额
-                        (
+                        (case when row_number() over (partition by voucher_no order by saleman.sale_name, t_im_flow.memo) = 1 then (
 							select 
 								isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) as pay_amount
 							from t_rm_payflow 
 							where pay_way = 'VIP' and t_im_flow.voucher_no = t_rm_payflow.flow_no
-						) as vip_amt,
+						) else 0 end) as vip_amt,
 
                         sum(case when sale_way = 'B' then -sheet_amt else sheet_amt end)-
-                        (SELECT isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) from t_rm_payflow where (pay_way = 'SHP' or pay_way = 'VIP') and t_im_flow.voucher_no = t_rm_payflow.flow_no)
+                        (case when row_number() over (partition by voucher_no order by saleman.sale_name, t_im_flow.memo) = 1 then (SELECT isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) from t_rm_payflow where (pay_way = 'SHP' or pay_way = 'VIP') and t_im_flow.voucher_no = t_rm_payflow.flow_no) else 0 end)
                         AS nolq_sale_amt,	
                         sum(case when sale_way = 'B' then -sheet_amt else sheet_amt end)-
 sum(case  sale_way WHEN 'B' THEN -real_qty else real_qty END*daysum.cost_price)-
-(SELECT isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) from t_rm_payflow where (pay_way = 'SHP' or  pay_way = 'VIP') and t_im_flow.voucher_no = t_rm_payflow.flow_no)
+(case when row_number() over (partition by voucher_no order by saleman.sale_name, t_im_flow.memo) = 1 then (SELECT isnull(sum(case when sell_way = 'B' then -pay_amount else pay_amount end),0) from t_rm_payflow where (pay_way = 'SHP' or  pay_way = 'VIP') and t_im_flow.voucher_no = t_rm_payflow.flow_no) else 0 end)
 AS nolq_profit_Amt         
                         from t_im_flow with(nolock),t_bd_branch_info with(nolock),
 						t_da_jxc_daysum as daysum with(nolock),t_rm_saleman as saleman with(nolock)

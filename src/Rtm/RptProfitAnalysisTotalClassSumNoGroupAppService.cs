@@ -94,7 +94,7 @@ FROM    ( SELECT
         SUM(a.pos_qty - a.pos_ret_qty + a.pos_send_qty) AS so_qty ,
                     SUM(a.pos_amt - a.pos_ret_amt) AS so_amt ,
                     SUM(( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_cost_amt ,
-                    SUM(a.pos_amt - a.pos_ret_amt - ( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_profit_amt                   
+                    SUM(CASE WHEN ISNULL(a.sup_ly_rate,0)=0 AND a.item_sup_flag='C' THEN 0 ELSE (a.pos_amt - a.pos_ret_amt - ( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) END) AS avg_profit_amt                   
           FROM      t_da_jxc_daysum a with(nolock)
                     INNER JOIN t_bd_item_info b with(nolock) ON a.item_no = b.item_no AND ( a.pos_qty <> 0 OR a.pos_ret_qty <> 0 OR a.pos_send_qty <> 0 )
                     INNER JOIN t_bd_item_cls c with(nolock) ON b.item_clsno = c.item_clsno
@@ -292,7 +292,7 @@ FROM    ( SELECT
             // missing column.
             return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(not_tax_amt) AS not_tax_amt,
                      SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate" + (_isShow ? ",SUM(not_tax_inPrice) AS not_tax_inPrice,SUM(sale_tax_amt) AS sale_tax_amt" : "") + (_isShowStockamt ? ",SUM(stock_amt) AS stock_amt" : "");
+                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate" + (_isShow ? ",SUM(not_tax_inPrice) AS not_tax_inPrice,SUM(sale_tax_amt) AS sale_tax_amt" : "") + (_isShowStockamt && !_isShow ? ",SUM(stock_amt) AS stock_amt" : "");
         }
 
         /// <summary>

@@ -268,9 +268,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 }
             }
             t_sys_grid_column_setting colStockQty;
-            // Stock columns depend only on system settings, not price rights, so stock_amt can
-            // show to an operator without cost rights. Their orderIndex values 17 and 18 match
-            // those of not_cost_amt and avg_profit_amt.
+            // Stock quantity depends only on system settings; stock_amt also requires cost price
+            // rights. Their orderIndex values 17 and 18 match those of not_cost_amt and
+            // avg_profit_amt.
             if (_sysSetSrv.GetSystemValByVarId("rptprofit_stockqty", "0", true) == "1")
             {
                 colStockQty = new t_sys_grid_column_setting()
@@ -294,7 +294,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 cols.Add(colStockQty);
             }
             t_sys_grid_column_setting colStockAMT;
-            if (_sysSetSrv.GetSystemValByVarId("rptprofit_stockamt", "0", true) == "1")
+            if (_sysSetSrv.GetSystemValByVarId("rptprofit_stockamt", "0", true) == "1" && (priceRights.Contains(PriceGrantType.All) || priceRights.Contains(PriceGrantType.CostPrice)))
             {
                 colStockAMT = new t_sys_grid_column_setting()
                 {

@@ -43,8 +43,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                  // The stock figure is current stock cost per brand, grouped by the first four
                  // characters of the stock row's branch_no. It is not narrowed by the date or
                  // other filters in {0}. A sales row gets stock_amt only when its whole branch_no
-                 // equals that four-character prefix; otherwise it is NULL. Every row with the
-                 // same store and brand gets the same stock_amt, whatever its sale mode.
+                 // equals that four-character prefix; otherwise it is NULL. It is split by the
+                 // item's sale mode, so each sale mode row carries only its own stock.
                  sql = @"
 SELECT  
 t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_brand,t.item_brandname,t.item_sup_flag as sale_way,
@@ -67,6 +67,7 @@ FROM    (
 		x.stock_amt
 		 from(
 				SELECT    
+                    a.item_sup_flag AS sup_flag ,
                     f.branch_clsno,
                     f.branch_clsname,
                     a.branch_no AS branch_no ,
@@ -103,12 +104,12 @@ FROM    (
                     b.item_brand ,      
                     d.item_brandname ,       
                     a.item_sup_flag 
-			) b     left join (select s2.item_brand ,left(s.branch_no,4) as branch_no,SUM(cost_amt) as  stock_amt
+			) b     left join (select s2.item_brand ,left(s.branch_no,4) as branch_no,s1.item_sup_flag as sup_flag,SUM(cost_amt) as  stock_amt
 			 from t_im_branch_stock as s with(nolock)   
 			INNER JOIN t_bd_item_info s1 with(nolock) ON s.item_no = s1.item_no
             INNER JOIN t_bd_item_brand s2 with(nolock) ON s1.item_brand = s2.item_brand
-            group by s2.item_brand,left(s.branch_no,4)
-            )  as x on b.item_brand = x.item_brand  and b.branch_no = x.branch_no                           
+            group by s2.item_brand,left(s.branch_no,4),s1.item_sup_flag
+            )  as x on b.item_brand = x.item_brand  and b.branch_no = x.branch_no and (b.sup_flag = x.sup_flag or (b.sup_flag is null and x.sup_flag is null))                           
         ) t   ";
             }
             else

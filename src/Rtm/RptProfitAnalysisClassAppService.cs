@@ -44,8 +44,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             if (_isShowStockamt)
             {
                 // Stock value is joined after grouping and is not limited by the date or other
-                // filters in {0}; it is matched on category and on the first four characters of
-                // the stock branch number, and is NULL when no stock row matches.
+                // filters in {0}; it is matched on category, sale mode and on the first four
+                // characters of the stock branch number, and is NULL when no stock row matches.
                 sql = @"
 SELECT  
 t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_clsno,t.item_clsname,t.item_sup_flag as sale_way,
@@ -104,12 +104,12 @@ FROM    (
                     b.item_clsno ,
                     c.item_clsname ,       
                     a.item_sup_flag   
-			) q left join (select s2.item_clsno,left(s.branch_no,4) as branch_no ,SUM(cost_amt) as  stock_amt
+			) q left join (select s2.item_clsno,left(s.branch_no,4) as branch_no ,( CASE ISNULL(s1.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,SUM(cost_amt) as  stock_amt
 			 from t_im_branch_stock as s with(nolock)   
 			INNER JOIN t_bd_item_info s1 with(nolock) ON s.item_no = s1.item_no
             INNER JOIN t_bd_item_cls s2 with(nolock) ON s1.item_clsno = s2.item_clsno
-            group by s2.item_clsno,left(s.branch_no,4)
-            )  as x on q.item_clsno = x.item_clsno   and q.branch_no = x.branch_no           
+            group by s2.item_clsno,left(s.branch_no,4),( CASE ISNULL(s1.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
+            )  as x on q.item_clsno = x.item_clsno   and q.branch_no = x.branch_no   and q.item_sup_flag = x.item_sup_flag           
         ) t   ";
 
             }

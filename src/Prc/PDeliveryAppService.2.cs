@@ -1155,6 +1155,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
                 {
                     sheet_no = p.p.sheet_no,
                     flow_id = p.p.flow_id,
+                    row_id = p.p.row_id,
                     item_no = p.p.item_no,
                     item_name = p.i.item_name,
                     item_size = p.i.item_size,

@@ -31,6 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 { 
                     sheet_no = p.sheet_no, 
                     flow_id = p.flow_id, 
+                    row_id = p.row_id,
                     item_no = p.item_no, 
                     item_name = i.item_name, 
                     item_size = i.item_size, 

@@ -97,9 +97,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 bool isRestrictedItemToAdd = false;
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    // A null item_no_type is compared as "". When a filter is given, such an item
-                    // never matches and is rejected.
-                    tempItems = tempItems.Where(item => (item.item_no_type==null ? "" : item.item_no_type) == filterItemNoType).ToList();
+                    // A null item_no_type is compared as "". An item of the filtered type is
+                    // rejected.
+                    tempItems = tempItems.Where(item => (item.item_no_type==null ? "" : item.item_no_type) != filterItemNoType).ToList();
                     isRestrictedItemToAdd = tempItems.Count == 0;                    
                 }
                 if(isRestrictedItemToAdd)
@@ -238,7 +238,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 bool isRestrictedItemToAdd = false;
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    tempItems = tempItems.Where(item => (item.item_no_type == null ? "" : item.item_no_type) == filterItemNoType).ToList();
+                    tempItems = tempItems.Where(item => (item.item_no_type == null ? "" : item.item_no_type) != filterItemNoType).ToList();
                     isRestrictedItemToAdd = tempItems.Count == 0;
                 }
 

@@ -85,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
                     //按编码类型筛选,提示信息
-                    items = items.Where(info => info.item_no_type == filterItemNoType).ToList();
+                    items = items.Where(info => info.item_no_type != filterItemNoType).ToList();
                     if (items.Count == 0)
                     {
                         string itemNoType = GetItemNoTypeDesc(filterItemNoType);

@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 // The item-type filter applies only when exactly one item matched.
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    list = list.Where(a => a.item_no_type == filterItemNoType).ToList();
+                    list = list.Where(a => a.combine_sta != filterItemNoType).ToList();
                     if (list.Count == 0)
                     {
                         var itemName = GetItemNoTypeDesc(filterItemNoType);

@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 #region 指定商品类型进行过滤
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    items = items.Where(i => i.item_no_type == filterItemNoType).ToList();
+                    items = items.Where(i => i.item_no_type != filterItemNoType).ToList();
                     if (items.Count == 0)
                     {
                         var typeDesc = GetItemNoTypeDesc(filterItemNoType);

@@ -203,7 +203,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    listItemDto = listItemDto.Where(p => p.item_no_type == filterItemNoType).ToList();
+                    listItemDto = listItemDto.Where(p => p.item_no_type != filterItemNoType).ToList();
                     if (listItemDto.Count == 0)
                     {
                         string nameType = GetItemNoTypeDesc(filterItemNoType);

@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    items = items.Where(p => p.item_no_type == filterItemNoType).ToList();
+                    items = items.Where(p => p.item_no_type != filterItemNoType).ToList();
                     if (items.Count == 0)
                     {
                         var itemTypeStr = GetItemNoTypeDesc(filterItemNoType);

@@ -81,7 +81,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 if (!string.IsNullOrEmpty(filterItemNoType1))
                 {
-                    rs0 = rs0.Where(p => p.item_no_type == filterItemNoType1).ToList();
+                    rs0 = rs0.Where(p => p.item_no_type != filterItemNoType1).ToList();
                     if (rs0.Count == 0)
                     {
                         string strItemNoTypeDesc = GetItemNoTypeDesc(filterItemNoType1);

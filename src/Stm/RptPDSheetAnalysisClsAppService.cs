@@ -63,8 +63,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 where.Append(" AND c.item_clsno like @item_clsno ");
             }
-            // Only an explicit false drops lines whose difference is zero.
-            if (conditions.ContainsKey("only_validStock") && !conditions["only_validStock"].ToObject<Boolean>())
+            // Only an explicit true drops lines whose difference is zero.
+            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<Boolean>())
             {
                 where.Append("  and b.balance_qty<>0  ");
             }

@@ -95,9 +95,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 where.Append(" AND c.item_clsno like @item_clsno ");
             }
 
-            // Only an explicit false drops lines whose difference is zero. A missing key or true
+            // Only an explicit true drops lines whose difference is zero. A missing key or false
             // keeps them.
-            if (conditions.ContainsKey("only_validStock") && !conditions["only_validStock"].ToObject<Boolean>())
+            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<Boolean>())
             {
                 where.Append("  and b.balance_qty<>0  ");
             }

@@ -78,9 +78,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             //默认选中时进行过滤
-            if (conditions.ContainsKey("only_validStock") && !conditions["only_validStock"].ToObject<bool>())
+            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<bool>())
             {
-                // Added only when the flag is present and false. Rows with a zero difference are
+                // Added only when the flag is present and true. Rows with a zero difference are
                 // then dropped.
                 sbCriteria.Append(" and t_im_check_sum.balance_qty<>0  ");
 

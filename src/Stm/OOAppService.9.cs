@@ -158,7 +158,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    rawItems = rawItems.Where(c => c.item_no_type == filterItemNoType).ToList();
+                    rawItems = rawItems.Where(c => c.item_no_type != filterItemNoType).ToList();
 
                     if (rawItems.Count == 0)
                     {

@@ -134,7 +134,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (!string.IsNullOrEmpty(filterItemNoType))
                 {
-                    resultList = resultList.Where(o => o.item_no_type == filterItemNoType).ToList();
+                    resultList = resultList.Where(o => o.item_no_type != filterItemNoType).ToList();
                     if (resultList.Count == 0)
                     {
                         string itemNoTypeDesc = GetItemNoTypeDesc(filterItemNoType);

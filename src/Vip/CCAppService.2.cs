@@ -42,6 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 (p, i) => new CCDetailDTO
                 {
                     flow_id = p.flow_id,
+                    row_id = p.row_id,
                     item_no = p.item_no,
                     item_name = i.item_name,
                     real_qty = p.real_qty,

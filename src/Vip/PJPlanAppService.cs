@@ -215,6 +215,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
 		
 		
 		
+		protected override bool ValidateBeforeModify(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
+		{
+			if (Repository.t_vip_pj_plan_master.Count(t => t.plan_no == entity.plan_no && (t.approve_flag == pj_approve_flag.Valid || t.approve_flag == pj_approve_flag.Stopped)) > 0)
+			{
+				message = "已审核或已终止的方案不允许修改！";
+				return false;
+			}
+			return base.ValidateBeforeModify(entity, operId, operName, branchNo, branchName, ref message);
+		}
+
 		/// <summary>
 		/// Only plans in neither the Valid (approved) nor the Stopped state pass, so a plan can be
 		/// deleted only before it is approved or stopped.
@@ -462,6 +472,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 send_acc = dto.send_acc,
                 send_amt = dto.send_amt,
                 vip_type= dto.vip_type,
+                approve_flag = pj_approve_flag.UnValid,
                 oper_date = DateTime.Now,
                 plan_no = dto.plan_no,
 				

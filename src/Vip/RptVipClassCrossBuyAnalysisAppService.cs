@@ -58,20 +58,31 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             paramList.Add(new SqlParameter { ParameterName = "@from", Value = dtBegin });
             paramList.Add(new SqlParameter { ParameterName = "@to", Value = dtEnd });
-            // cls_len, item_clsno and branch_no are added only when their keys exist, yet the exec
-            // text names all three, so callers must send them.
+            // cls_len, item_clsno and branch_no are passed as NULL when their keys are absent.
             if (conditions.ContainsKey("flag"))
             {
                 paramList.Add(new SqlParameter { ParameterName = "@cls_len", Value = conditions["flag"].ToObject<string>() });
+            }
+            else
+            {
+                paramList.Add(new SqlParameter { ParameterName = "@cls_len", Value = DBNull.Value });
             }
             if (conditions.ContainsKey("clsNo"))
             {
                 // A trailing "%" makes the class and store filters prefix matches.
                 paramList.Add(new SqlParameter { ParameterName = "@item_clsno", Value = conditions["clsNo"].ToObject<string>().Trim() + "%" });
             }
+            else
+            {
+                paramList.Add(new SqlParameter { ParameterName = "@item_clsno", Value = DBNull.Value });
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 paramList.Add(new SqlParameter { ParameterName = "@branch_no", Value = conditions["branchNo"].ToObject<string>().Trim() + "%" });
+            }
+            else
+            {
+                paramList.Add(new SqlParameter { ParameterName = "@branch_no", Value = DBNull.Value });
             }
             return paramList;
         }

@@ -131,12 +131,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("scoreNum1") && !string.IsNullOrEmpty(conditions["scoreNum1"].ToObject<string>()) && conditions["scoreNum1"].ToObject<decimal?>().HasValue)
             {
-                WhereSql.Append(" AND (acc_num - dec_num) >= @scoreNum1");
+                WhereSql.Append(" AND (ISNULL(a.acc_num, 0) - ISNULL(a.dec_num, 0)) >= @scoreNum1");
             }
 
             if (conditions.ContainsKey("scoreNum2") && !string.IsNullOrEmpty(conditions["scoreNum2"].ToObject<string>()) && conditions["scoreNum2"].ToObject<decimal?>().HasValue)
             {
-                WhereSql.Append(" AND (acc_num - dec_num) <= @scoreNum2");
+                WhereSql.Append(" AND (ISNULL(a.acc_num, 0) - ISNULL(a.dec_num, 0)) <= @scoreNum2");
             }
 
             if (conditions.ContainsKey("mobile") && !string.IsNullOrEmpty(conditions["mobile"].ToObject<string>().Trim()))

@@ -16,9 +16,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<SqlParameter> result = new List<SqlParameter>();
 
-            // A missing or blank key sends no parameter. The 1900-01-01 default covers only text
+            // A missing or blank key sends NULL. The 1900-01-01 default covers only text
             // that parses to no date.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             { 
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@from", from));
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             // The earlier comparison period follows the same blank, default and cut-off rules.
-            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate2") && !string.IsNullOrEmpty(conditions["beginDate2"].ToObject<string>()?.Trim()))
             {
                 DateTime? beginDate = conditions["beginDate2"].ToObject<DateTime?>();
                 DateTime from = new DateTime(1900, 01, 01, 00, 00, 00);
@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@from_last", from));
             }
 
-            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate2") && !string.IsNullOrEmpty(conditions["endDate2"].ToObject<string>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate2"].ToObject<DateTime?>();
                 DateTime to = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -92,12 +92,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 result.Add(new SqlParameter("@temp_table", conditions["tempTable"].ToObject<string>()));
             }
 
+            foreach (string name in new[] { "@from", "@to", "@from_last", "@to_last", "@cls_no", "@vip_flag", "@temp_table" })
+                if (!result.Exists(p => p.ParameterName == name)) result.Add(new SqlParameter(name, DBNull.Value));
             return result;
         }
 
         protected override string GetSPSqlString()
         {
-            // All seven names must be bound, yet absent or blank conditions add no parameter.
+            // All seven names must be bound; absent or blank conditions are sent as NULL.
             return @"exec pr_vip_common_operate_bigcls @from=@from,@to=@to,@from_last=@from_last,@to_last=@to_last,@cls_no=@cls_no,@vip_flag=@vip_flag,@temp_table=@temp_table;";
         }
 

@@ -246,6 +246,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 spParams.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
             }
+            foreach (string name in new[] { "@from", "@to", "@branch_no", "@sale_id", "@baby_sex", "@card_type" })
+                if (!spParams.Exists(p => p.ParameterName == name)) spParams.Add(new SqlParameter(name, DBNull.Value));
             return spParams;
         }
 

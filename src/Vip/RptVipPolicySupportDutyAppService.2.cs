@@ -660,6 +660,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 string saleId = conditions.ContainsKey("sale_id") ? conditions["sale_id"].ToString() : "";
                 list.Add(new SqlParameter("@sale_id", saleId ?? ""));
             }
+            foreach (string key in new[] { "card_id", "card_no", "card_type", "branch_no", "vipbranch_no", "item_no", "item_clsno", "item_brand", "oper_id", "sale_man", "branch_clsno" })
+            {
+                if (conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()))
+                    list.Add(new SqlParameter("@" + key, conditions[key].ToObject<string>().Trim() + "%"));
+            }
+            foreach (string key in new[] { "min_money", "max_money" })
+            {
+                if (conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()) && conditions[key].ToObject<string>().Trim() != "0")
+                    list.Add(new SqlParameter("@" + key, conditions[key].ToObject<decimal>()));
+            }
             return list;
         }
         protected override string GetDefaultSort()

@@ -198,7 +198,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sql = @"
             SELECT ss.marriage as marriage_status,COUNT(DISTINCT ss.flow_no) AS num,COUNT(DISTINCT ss.card_id) AS count,SUM(ss.sale_money) AS sale_money,SUM(prof_amt) AS prof_amt FROM (
                    SELECT xx.marriage,
-                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt
+                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt,SUM(xx.sale_money) OVER (PARTITION BY xx.card_id) AS card_money
                      FROM (
                    SELECT isnull(v.marriage,'未知') as marriage,
                    f.flow_no,v.card_id,(CASE f.sell_way when 'C' THEN 0 WHEN 'B' THEN  -f.sale_qnty ELSE f.sale_qnty end) AS sale_qnty,
@@ -225,11 +225,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("amtbegin") && !string.IsNullOrEmpty(conditions["amtbegin"].ToObject<string>().Trim()))
             {
-                where2.Append(" and isnull(ss.sale_money,0) >= @amtbegin");
+                where2.Append(" and isnull(ss.card_money,0) >= @amtbegin");
             }
             if (conditions.ContainsKey("amtend") && !string.IsNullOrEmpty(conditions["amtend"].ToObject<string>().Trim()))
             {
-                where2.Append(" and isnull(ss.sale_money,0) <= @amtend");
+                where2.Append(" and isnull(ss.card_money,0) <= @amtend");
             }
             where2.Append(" GROUP BY ss.marriage ");
             //日期

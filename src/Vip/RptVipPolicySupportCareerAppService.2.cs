@@ -198,7 +198,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             SELECT (CASE ss.vip_work WHEN '1' THEN '法人代表' WHEN '2' THEN '企业管理者' WHEN '3' THEN '公务员' WHEN '4' THEN '教师' WHEN '5' THEN '职员' WHEN '6' THEN '军人' WHEN '7' THEN '学生' ELSE '其他' END) as career,
                    COUNT(DISTINCT ss.flow_no) AS num,COUNT(DISTINCT ss.card_id) AS count,SUM(ss.sale_money) AS sale_money,SUM(prof_amt) AS prof_amt FROM (
                    SELECT xx.vip_work,
-                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt
+                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt,SUM(xx.sale_money) OVER (PARTITION BY xx.card_id) AS card_money
                      FROM (
                    SELECT v.vip_work,
                    f.flow_no,v.card_id,(CASE f.sell_way when 'C' THEN 0 WHEN 'B' THEN  -f.sale_qnty ELSE f.sale_qnty end) AS sale_qnty,
@@ -229,12 +229,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("amtbegin") && !string.IsNullOrEmpty(conditions["amtbegin"].ToObject<string>().Trim()))
             {
-                sbSumWhereSql.Append(" and isnull(ss.sale_money,0) >= @amtbegin");
+                sbSumWhereSql.Append(" and isnull(ss.card_money,0) >= @amtbegin");
             }
 
             if (conditions.ContainsKey("amtend") && !string.IsNullOrEmpty(conditions["amtend"].ToObject<string>().Trim()))
             {
-                sbSumWhereSql.Append(" and isnull(ss.sale_money,0) <= @amtend");
+                sbSumWhereSql.Append(" and isnull(ss.card_money,0) <= @amtend");
             }
 
             sbSumWhereSql.Append(" GROUP BY ss.vip_work ");

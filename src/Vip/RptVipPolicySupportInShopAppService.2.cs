@@ -163,7 +163,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             SELECT (CASE ss.vip_intent WHEN '1' THEN '促销' WHEN '2' THEN '服务满意' WHEN '3' THEN '朋友介绍' WHEN '4' THEN '店内环境' WHEN '5' THEN '路过' WHEN '6' THEN '电视广告' WHEN '7' THEN '亲友介绍' ELSE '其他' END) as intent,
                    COUNT(DISTINCT ss.flow_no) AS num,COUNT(DISTINCT ss.card_id) AS count,SUM(ss.sale_money) AS sale_money,SUM(prof_amt) AS prof_amt FROM (
                    SELECT xx.vip_intent,
-                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt
+                     xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt,SUM(xx.sale_money) OVER (PARTITION BY xx.card_id) AS card_money
                      FROM (
                    SELECT v.vip_intent,
                    f.flow_no,v.card_id,(CASE f.sell_way when 'C' THEN 0 WHEN 'B' THEN  -f.sale_qnty ELSE f.sale_qnty end) AS sale_qnty,
@@ -196,11 +196,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             //消费金额
             if (conditions.ContainsKey("amtbegin") && !string.IsNullOrEmpty(conditions["amtbegin"].ToObject<string>().Trim()))
             {
-                filterWhere.Append(" and isnull(ss.sale_money,0) >= @amtbegin");
+                filterWhere.Append(" and isnull(ss.card_money,0) >= @amtbegin");
             }
             if (conditions.ContainsKey("amtend") && !string.IsNullOrEmpty(conditions["amtend"].ToObject<string>().Trim()))
             {
-                filterWhere.Append(" and isnull(ss.sale_money,0) <= @amtend");
+                filterWhere.Append(" and isnull(ss.card_money,0) <= @amtend");
             }
             filterWhere.Append(" GROUP BY ss.vip_intent ");
 

@@ -367,7 +367,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sqlstr = @"
             SELECT ss.age_range,COUNT(DISTINCT ss.flow_no) AS num,COUNT(DISTINCT ss.card_id) AS count,SUM(ss.sale_money) AS sale_money,SUM(prof_amt) AS prof_amt FROM (
              SELECT (SELECT TOP 1 section_name FROM t_vip_baby_section_set WHERE xx.birth_days>=section_start AND xx.birth_days<=section_end AND preg_type!=xx.birth_flag) AS age_range,
-               xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt
+               xx.flow_no,xx.card_id,xx.sale_money,xx.prof_amt,SUM(xx.sale_money) OVER (PARTITION BY xx.card_id) AS card_money
                FROM (
                  SELECT b.birth_flag,CASE b.birth_flag WHEN 0 THEN DATEDIFF(DAY,b.pre_birthdate,DATEADD(d,280,GETDATE())) ELSE DATEDIFF(DAY,b.baby_birthday,GETDATE()) END AS birth_days,
                       f.flow_no,
@@ -400,11 +400,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             if (conditions.ContainsKey("amtbegin") && !string.IsNullOrEmpty(conditions["amtbegin"].ToObject<string>().Trim()))
             {
-                whereByFilterSalecard.Append(" and isnull(ss.sale_money,0) >= @amtbegin");
+                whereByFilterSalecard.Append(" and isnull(ss.card_money,0) >= @amtbegin");
             }
             if (conditions.ContainsKey("amtend") && !string.IsNullOrEmpty(conditions["amtend"].ToObject<string>().Trim()))
             {
-                whereByFilterSalecard.Append(" and isnull(ss.sale_money,0) <= @amtend");
+                whereByFilterSalecard.Append(" and isnull(ss.card_money,0) <= @amtend");
             }
 
             if (conditions.ContainsKey("jfbegin") && !string.IsNullOrEmpty(conditions["jfbegin"].ToObject<string>().Trim()) &&

@@ -84,8 +84,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 pro_code4 = s4.code_name,
                 pro_code5 = s5.code_name,
                 pro_code6 = s6.code_name,
-                round(sum(isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,1)),0)),4) as not_tax_amt,
-                round(sum((e.sale_amt - e.ret_amt) - (isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,1)),0))),4) as tax_amt,
+                round(sum(isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,0)),0)),4) as not_tax_amt,
+                round(sum((e.sale_amt - e.ret_amt) - (isnull((e.sale_amt - e.ret_amt)/(1 + isnull(b.sale_tax,0)),0))),4) as tax_amt,
                 b.sale_tax,
                 g.supcust_no as main_supcust,
                 {1} as sup_name  

@@ -73,8 +73,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	                            isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
                                 isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
                                 isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt  ,
-                                isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0) as not_tax_amt,
-                                isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0) as tax_amt,
+                                isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0))),0) as not_tax_amt,
+                                isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0)))),0) as tax_amt,
 
                                 SUM(t_rm_daysum.sale_amt - t_rm_daysum.ret_amt) AS so_amt ,                                
                                 SUM(
@@ -135,8 +135,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	                            isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
                                 isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
                                 isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt  ,
-                                isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0) as not_tax_amt,
-                                isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0) as tax_amt,
+                                isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0))),0) as not_tax_amt,
+                                isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0)))),0) as tax_amt,
 
                                 SUM(t_rm_daysum.sale_amt - t_rm_daysum.ret_amt) AS so_amt 
 

@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
         private decimal? _sum_amt;
         /// <summary>
         /// The untaxed amount is sale_money / (1 + sale_tax), negated for returns. A missing tax
-        /// rate counts as 1, so 100 becomes 50.
+        /// rate counts as 0.
         /// </summary>
         private decimal? _not_tax_amt;
         /// <summary>

@@ -83,8 +83,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                 orderIndex = 15,
                 operId = ""
             };
-            // Tax split assumes sale_tax is a fraction; a missing rate is treated as 1, halving
-            // the amount.
+            // Tax split assumes sale_tax is a fraction; a missing rate is treated as 0.
             t_sys_grid_column_setting col_not_tax_amt = new t_sys_grid_column_setting
             {
                 flag = "RptSaleAnalysisClassWeixin",

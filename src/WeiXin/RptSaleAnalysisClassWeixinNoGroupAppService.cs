@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
             // DISTINCT stops a line with several payment rows from being counted more than once.
             // Sell way 'A' counts as a sale and 'B' as a return. The net tax-free part is
             // sale_money/(1+sale_tax), so 113 at a tax of 0.13 gives 100 net and 13 tax. When
-            // sale_tax is null, 1 is used, so 113 gives 56.5 net.
+            // sale_tax is null, 0 is used, so 113 gives 113 net.
             sbSql.Append(@"
                 select DISTINCT        cls.branch_clsno,
                                cls.branch_clsname,
@@ -60,8 +60,8 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                                round(sum(case a.sell_way when 'B' then a.sale_qnty else 0 end),4) as ret_qty,
                                round(sum(case a.sell_way when 'B' then a.sale_money else 0 end),4) as ret_amt,   
                                round(sum(case a.sell_way when 'B' then 0 else ((a.source_price-a.sale_price)*a.sale_qnty) end),4) as pre_amt,
-                               round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,1))) else (a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,1))) end ),4) as not_tax_amt,
-                               round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,1)))) else (a.sale_money-(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,1)))) end ),4) as tax_amt
+                               round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0))) else (a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0))) end ),4) as not_tax_amt,
+                               round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0)))) else (a.sale_money-(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0)))) end ),4) as tax_amt
                           FROM (select distinct a.flow_no, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
 FROM t_rm_saleflow a with(nolock)
 inner JOIN t_rm_payflow pay with(nolock) ON a.flow_no = pay.flow_no

@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
 
             // DISTINCT in the inner table stops a sale line from being counted again for each
             // payment row. Here sum_qty and sum_amt are netted as sales minus returns inside the
-            // aggregate. Tax comes from sale_money/(1+sale_tax), with 1 used when sale_tax is
+            // aggregate. Tax comes from sale_money/(1+sale_tax), with 0 used when sale_tax is
             // null.
             sbSql.Append(@"
                 SELECT a.item_no,   
@@ -51,8 +51,8 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
 				else '其他' end )as sale_flag ,
 (case b.combine_sta when '0' then '普通商品' when '1' then '捆绑商品' when '2' then '制单拆分' when '3' then '制单组合' when '4' then '自动转货' when 'A' then '混售商品' when 'P' then '自动加工'  end) as combine_sta,
                 ib.item_brandname,
-                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(b.sale_tax,1))) else (a.sale_money/(1 + isnull(b.sale_tax,1))) end ),4) as not_tax_amt,  --不含税金额
-                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,1)))) else (a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,1)))) end ),4) as tax_amt,    --税额
+                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(b.sale_tax,0))) else (a.sale_money/(1 + isnull(b.sale_tax,0))) end ),4) as not_tax_amt,  --不含税金额
+                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,0)))) else (a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,0)))) end ),4) as tax_amt,    --税额
                 b.sale_tax                
                 FROM (select distinct a.flow_no, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
 FROM t_rm_saleflow a with(nolock)

@@ -66,8 +66,8 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                 pro_code4 = s4.code_name,
                 pro_code5 = s5.code_name,
                 pro_code6 = s6.code_name,
-                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(b.sale_tax,1))) else (a.sale_money/(1 + isnull(b.sale_tax,1))) end ),4) as not_tax_amt,  --不含税金额
-                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,1)))) else (a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,1)))) end ),4) as tax_amt,    --税额
+                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(b.sale_tax,0))) else (a.sale_money/(1 + isnull(b.sale_tax,0))) end ),4) as not_tax_amt,  --不含税金额
+                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,0)))) else (a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,0)))) end ),4) as tax_amt,    --税额
                 b.sale_tax,  --税率
                 (case 
 					when g.sale_flag ='0' then '正常' 

@@ -63,8 +63,8 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                 pro_code4 = s4.code_name,
                 pro_code5 = s5.code_name,
                 pro_code6 = s6.code_name,
-                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(b.sale_tax,1))) else (a.sale_money/(1 + isnull(b.sale_tax,1))) end ),4) as not_tax_amt,
-                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,1)))) else (a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,1)))) end ),4) as tax_amt,
+                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(b.sale_tax,0))) else (a.sale_money/(1 + isnull(b.sale_tax,0))) end ),4) as not_tax_amt,
+                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,0)))) else (a.sale_money-(a.sale_money/(1 + isnull(b.sale_tax,0)))) end ),4) as tax_amt,
                 b.sale_tax,
                 b.main_supcust,
                 {1} as sup_name  

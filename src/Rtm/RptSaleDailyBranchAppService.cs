@@ -439,7 +439,7 @@ CREATE TABLE #RptSaleDailyBranch_{0}
 						sum_pay_RMB_CONVERT = sum(case when b.pay_flag = '1' then (case a.sell_way when 'A' then 1 when 'B' then -1 when 'D' then -1 else 0 end)*(a.pay_amount) else (case a.sell_way when 'A' then 1 when 'B' then -1 when 'D' then -1 else 0 end)*(a.pay_amount*a.coin_rate) end),
                         sum_pay_sj = 
                                 sum(
-				                    (case when a.pay_way='SAV' and a.memo<>'挂账回款' then 0
+				                    (case when a.pay_way='SAV' and ISNULL(a.memo,'')<>'挂账回款' then 0
                                         when a.pay_way='SHP' then 0
 										when a.pay_way='VIP' then 0
 										when a.pay_way='GZH' then 0

@@ -359,6 +359,10 @@ FROM    t_rm_saleflow a with(nolock)
                 if (dt != null)
                 {
                     vedt = (DateTime) dt;
+                    if (vedt.TimeOfDay == TimeSpan.Zero)
+                    {
+                        vedt = vedt.AddDays(1).AddMilliseconds(-3);
+                    }
                 }
                 colParams.Add(new SqlParameter("@endDate", vedt));
             }

@@ -194,14 +194,15 @@ group by t_rm_saleflow.branch_no,
             //日期
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                // Dates are passed as the trimmed strings, so SQL Server converts them. Unlike the
-                // item report, the end date gets no end-of-day time, so a bare date stops at
-                // midnight at the start of that day.
+                // The begin date is passed as the trimmed string, so SQL Server converts it. The
+                // end date below is extended to the end of that day when it has no time part.
                 parms.Add(new SqlParameter("@beginDate", conditions["beginDate"].ToObject<string>().Trim() ?? ""));
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                parms.Add(new SqlParameter("@endDate", conditions["endDate"].ToObject<string>().Trim() ?? ""));
+                // A date with no time part is extended to the end of that day.
+                DateTime endDate = conditions["endDate"].ToObject<DateTime>();
+                parms.Add(new SqlParameter("@endDate", endDate.TimeOfDay == TimeSpan.Zero ? endDate.AddDays(1).AddMilliseconds(-3) : endDate));
             }
 
             //商品类型

@@ -222,7 +222,9 @@ group by t_rm_saleflow.branch_no,
 			if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
 			{
 				//截止日期
-				sqlParams.Add(new SqlParameter("@endDate", $"{conditions["endDate"].ToObject<string>().Trim() ?? ""}"));
+				// A date with no time part is extended to the end of that day.
+				DateTime endDate = conditions["endDate"].ToObject<DateTime>();
+				sqlParams.Add(new SqlParameter("@endDate", endDate.TimeOfDay == TimeSpan.Zero ? endDate.AddDays(1).AddMilliseconds(-3) : endDate));
 			}
 
 			// 分类

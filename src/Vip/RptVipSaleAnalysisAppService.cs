@@ -308,9 +308,9 @@ SELECT card_type ,
 
             }
 
-            // The row filter always starts with the oper_type/oper_des condition. The whole
-            // clause, including that condition, is left out when no row filter was added.
-            string _where = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 and (a.oper_type='0' or (a.oper_type='2' and a.oper_des='会员消费积分')) {0}", sbWhere.ToString()) : "";
+            // The row filter always starts with the oper_type/oper_des condition, which stays
+            // even when no row filter was added.
+            string _where = string.Format(" WHERE 1=1 and (a.oper_type='0' or (a.oper_type='2' and a.oper_des='会员消费积分')) {0}", sbWhere.ToString());
             // The outer WHERE is left out entirely when there is no condition on totals.
             string _where1 = sbWhere1.Length>0?string.Format(" WHERE 1=1 {0}",sbWhere1.ToString()):"";
             string sql = string.Format(sqlTemplate, _where,_where1);

@@ -277,7 +277,7 @@ BEGIN
          sum_pay_RMB = SUM((CASE a.sell_way WHEN ''A'' THEN 1 WHEN ''B'' THEN -1 WHEN ''D'' THEN -1 ELSE 0 END) * a.pay_amount),
          sum_pay_RMB_CONVERT = SUM((CASE a.sell_way WHEN ''A'' THEN 1 WHEN ''B'' THEN -1 WHEN ''D'' THEN -1 ELSE 0 END)
                                    * (CASE WHEN b.pay_flag = ''1'' THEN a.pay_amount ELSE a.pay_amount * a.coin_rate END)),
-         sum_pay_sj = SUM(CASE WHEN a.pay_way = ''SAV'' AND a.memo <> ''挂账回款'' THEN 0
+         sum_pay_sj = SUM(CASE WHEN a.pay_way = ''SAV'' AND ISNULL(a.memo, '''') <> ''挂账回款'' THEN 0
                                WHEN a.pay_way IN (''SHP'', ''VIP'', ''GZH'', ''CHG'', ''DJF'') THEN 0
                                WHEN a.pay_way = ''CFP'' AND (a.memo = ''项目储值消费'' OR a.memo = ''项目储值退货'') THEN 0
                                WHEN a.pay_way <> ''GZH'' AND a.memo = ''挂账回款'' THEN a.pay_amount

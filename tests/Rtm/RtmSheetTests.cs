@@ -123,6 +123,50 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
         }
 
         [Fact]
+        public void An_income_and_expense_sheet_reads_its_lines_back_with_their_row_ids_in_row_order()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_base_code WHERE type_no = 'IN' AND code_id LIKE 'R2%';
+                          INSERT INTO t_bd_base_code (type_no, code_id, code_name) VALUES ('IN', 'R2F1', N'七七水费'), ('IN', 'R2F2', N'七七电费');
+                          DELETE FROM t_au_sheet_auditflow WHERE sheet_id = 'AO'; DELETE FROM t_au_project_master WHERE sheet_id = 'AO'");
+            var master = new JObject { ["branch_no"] = "R201", ["order_man"] = "R201", ["pay_way"] = "RMB", ["inout_flag"] = -1, ["pay_date"] = "2011-03-09", ["memo"] = "行序" };
+            var lines = new JArray(new JObject { ["fee_code"] = "R2F1", ["fee_amount"] = 30, ["row_id"] = 2 }, new JObject { ["fee_code"] = "R2F2", ["fee_amount"] = 20, ["row_id"] = 1 });
+            JObject saved = Call("AOAppService", "SaveSheet", Save(master, lines));
+            Assert.True(saved["result"].Type == JTokenType.Object, (string)saved["out"]["err"]);
+            string sheetNo = (string)saved["result"]["sheet_no"];
+            try
+            {
+                JArray back = Lines("AOAppService", sheetNo);
+                Assert.Equal(2m, (decimal)back.Single(l => (string)l["fee_code"] == "R2F1")["row_id"]);
+                Assert.Equal(1m, (decimal)back.Single(l => (string)l["fee_code"] == "R2F2")["row_id"]);
+                JArray bySheet = (JArray)Call("AOAppService", "GetDetailDTOBySheetNo", new JObject { ["sheetNo"] = sheetNo })["result"];
+                Assert.Equal(new[] { "R2F2", "R2F1" }, bySheet.Select(l => (string)l["fee_code"]).ToArray());
+            }
+            finally
+            {
+                Call("AOAppService", "DeleteSheet", new JObject { ["sheetNo"] = sheetNo, ["operId"] = "R201", ["branchNo"] = "R201", ["err"] = "" });
+            }
+        }
+
+        [Fact]
+        public void PLUS_member_plans_are_listed_with_their_member_level()
+        {
+            TestDb.Exec(@"DELETE FROM t_rm_vip_plus WHERE plus_no LIKE 'R2%'; DELETE FROM t_rm_vip_type WHERE type_id = 'R2T';
+                          INSERT INTO t_rm_vip_type (type_id, type_name) VALUES ('R2T', N'七七卡');
+                          INSERT INTO t_rm_vip_plus (plus_no, plus_name, sale_price, valid_days, vip_type, flow_id)
+                            VALUES ('R2P1', N'七七全员', 99, 365, 'all', 0), ('R2P2', N'七七金卡', 199, 365, 'R2T', 0)");
+            try
+            {
+                JArray plans = (JArray)Call("PlusVipPlanAppService", "LoadData", new JObject { ["whereExpressions"] = null, ["pageIndex"] = null, ["pageSize"] = null, ["orderBy"] = null, ["asc"] = null })["result"];
+                Assert.Equal("所有等级", (string)plans.Single(p => (string)p["plus_no"] == "R2P1")["vip_type"]);
+                Assert.Equal("七七卡", (string)plans.Single(p => (string)p["plus_no"] == "R2P2")["vip_type"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_plus WHERE plus_no LIKE 'R2%'; DELETE FROM t_rm_vip_type WHERE type_id = 'R2T'");
+            }
+        }
+
+        [Fact]
         public void PLUS_member_plans_are_off_without_their_value_added_function()
         {
             Assert.Equal(0, (int)TestDb.Scalar("SELECT COUNT(*) FROM t_sys_system WHERE sys_var_id = 'vafunc_19' AND sys_var_value <> '0'"));

@@ -79,6 +79,18 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
             Assert.DoesNotContain(List(service), r => (string)r[key] == code);
         }
 
+        [Fact]
+        public void An_on_account_customer_opens_with_its_stored_fields()
+        {
+            JObject answer = Call("GZCustomerAppService", "QueryEntity", new JObject { ["lstWhere"] = new JObject { ["temp_cust_no"] = "R2G01" } });
+            JToken customer = answer["result"];
+            Assert.Equal("R2G01", (string)customer["temp_cust_no"]);
+            Assert.Equal("R201", (string)customer["branch_no"]);
+            Assert.Equal("七七公司", (string)customer["cust_name"]);
+            Assert.Equal("老王", (string)customer["cust_man"]);
+            Assert.Equal("13700000077", (string)customer["cust_tel"]);
+        }
+
         private static JObject With(JObject login, string name, JToken value)
         {
             var args = (JObject)login.DeepClone();

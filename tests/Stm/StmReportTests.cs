@@ -211,6 +211,67 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             }
         }
 
+        /// <summary>
+        /// The count also found item 2 as in stock (4 of 4, no difference): the option to show only the lines with a
+        /// difference leaves it out, and without the option it is counted.
+        /// </summary>
+        [Theory]
+        [InlineData("RptPDSheetAnalysisBranchAppService")]
+        [InlineData("RptPDSheetAnalysisWSAppService")]
+        public void CountAnalysisShowsOnlyDifferencesWhenAsked(string service)
+        {
+            TestDb.Exec("INSERT INTO t_im_check_sum (sheet_no, branch_no, item_no, stock_qty, check_qty, balance_qty, in_price, sale_price, process_status, row_id)"
+                + " VALUES ('9SPD1', '9S0101', '9SI002', 4, 4, 0, 8, 20, '1', 2)");
+            JObject only = Call("Stm", service, "CreateReportSum", "{\"conditions\":" + Conditions.Replace("{", "{\"only_validStock\":true,") + Login + "}")["result"];
+            JObject all = Call("Stm", service, "CreateReportSum", "{\"conditions\":" + Conditions.Replace("{", "{\"only_validStock\":false,") + Login + "}")["result"];
+            Assert.Equal(15m, (decimal)only["row"]["check_qty"]);
+            Assert.Equal(19m, (decimal)all["row"]["check_qty"]);
+        }
+
+        /// <summary>A second loss of 1 of item 1 at store 1 on the next day: the detail shows store 1 and item 1 once, with 3 lost of 10 received.</summary>
+        [Fact]
+        public void LossDetailShowsAStoreAndItemOncePerPeriod()
+        {
+            TestDb.Exec("INSERT INTO t_im_sheet_master (sheet_no, trans_no, db_no, branch_no, d_branch_no, approve_flag, order_status, reason_no, order_man, oper_id, oper_date, work_date, sheet_amt)"
+                + " VALUES ('9SJO2', 'JO', '-', '9S01', '', '1', '0', '9S1', '1001', '1001', '2019-04-09 10:00:00', '2019-04-09 10:00:00', 5);"
+                + " INSERT INTO t_im_sheet_detail (sheet_no, item_no, db_no, real_qty, valid_price, price, sale_price, sub_amt, item_barcode, row_id)"
+                + " VALUES ('9SJO2', '9SI001', '-', 1, 5, 5, 10, 5, '9SB0001', 1)");
+            const string service = "RptLossQueryItemDetailAppService";
+            JObject sum = Call("Stm", service, "CreateReportSum", "{\"conditions\":" + Conditions + Login + "}")["result"];
+            JArray page = Call("Stm", service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions
+                + Login + ",\"time\":\"" + (string)sum["time"] + "\"}")["result"];
+            JToken row = page.Single();
+            Assert.Equal(3m, (decimal)row["jo_qty"]);
+            Assert.Equal(10m, (decimal)sum["row"]["di_qty"]);
+        }
+
+        /// <summary>
+        /// Store 1 is the store of a second stock room too: with no stock room chosen the report has one column of it,
+        /// and runs.
+        /// </summary>
+        [Fact]
+        public void StockByRoomWithoutChoiceHasOneColumnPerBranch()
+        {
+            const string service = "RptStockQueryBranchHorRowAppService";
+            TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno, branch_header, trade_type, IsClose, isSupVisible, apply_branch_no)"
+                + " VALUES ('9S0102', 'Stm stock room 1b', '9S', '9S01', '0', '0', '1', '9S01')");
+            string where = "{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false}";
+            JArray columns = Call("Stm", service, "GetGridColumnsDynamic", "{\"dic\":{\"currentOperId\":\"1001\",\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\",\"isArea\":false}}")["result"];
+            Assert.Single(columns, c => (string)c["field"] == "qty_9S01");
+            JArray page = Call("Stm", service, "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":{\"item_no\":\"9S\"},\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(16m, (decimal)page.Single(r => (string)r["item_no"] == "9SI001")["qty_9S0101"]);
+            JObject sum = Call("Stm", service, "CreateReportDynamicSum", "{\"conditions\":{\"item_no\":\"9S\"},\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(20m, (decimal)sum["row"]["total_qty"]);
+        }
+
+        /// <summary>The supplier typed as its plain code, not picked as "name[code]": the store stock of its items.</summary>
+        [Fact]
+        public void StoreStockTakesASupplierCodeWithoutBrackets()
+        {
+            JObject sum = Call("Stm", "RptStockQueryBranchAppService", "CreateReportSum", "{\"conditions\":" + Conditions.Replace("{", "{\"supcust_no\":\"9SS1\",") + Login + "}")["result"];
+            Assert.Equal(20m, (decimal)sum["row"]["stock_qty"]);
+        }
+
         private dynamic Call(string module, string service, string method, string json)
         {
             string answer;

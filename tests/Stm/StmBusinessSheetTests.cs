@@ -108,6 +108,46 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Equal(4m, (decimal)imported.Single(l => (string)l["item_no"] == "9SI001")["real_qty"]);
         }
 
+        /// <summary>
+        /// A sheet that forbids bundled items (filterItemNoType "1") finds the ordinary item 1, typed or scanned, and
+        /// refuses a bundle as one.
+        /// </summary>
+        [Fact]
+        public void SheetThatForbidsBundlesFindsAnOrdinaryItem()
+        {
+            TestDb.Exec("INSERT INTO t_bd_item_info (item_no, item_subno, item_name, item_clsno, item_brand, main_supcust, unit_no, item_size, price, sale_price, purchase_spec, item_stock, stock_type, status, sale_flag, combine_sta)"
+                + " VALUES ('9SIB1', '9SB1', 'Stm bundle', '9S01', '9SB', '9SS1', 'pc', 'S', 5, 10, 1, '1', '0', '1', '0', '1');"
+                + " INSERT INTO t_pc_branch_price (branch_no, item_no, price, sale_price, sale_flag, supcust_no) VALUES ('9S01', '9SIB1', 5, 10, '0', '9SS1')");
+            var oo = new StmSheetCalls(_web, "OOAppService", "9S01");
+            JObject typed = oo.Call("GetItems", new JObject
+            {
+                ["stockNo"] = "9S01", ["queryParams"] = new JObject { ["itemNo"] = "9SI001", ["isItemExactMatch"] = true, ["branchNo"] = "9S01", ["filterItemNoType"] = "1" },
+                ["curOperId"] = "1001", ["curBranchNo"] = "9S01", ["msg"] = ""
+            });
+            Assert.Equal(1, (int)typed["result"]);
+            Assert.Equal("9SI001", ((string)typed["out"]["itemDTO"]["item_no"]).Trim());
+            JObject bundle = oo.Call("GetItems", new JObject
+            {
+                ["stockNo"] = "9S01", ["queryParams"] = new JObject { ["itemNo"] = "9SIB1", ["isItemExactMatch"] = true, ["branchNo"] = "9S01", ["filterItemNoType"] = "1" },
+                ["curOperId"] = "1001", ["curBranchNo"] = "9S01", ["msg"] = ""
+            });
+            Assert.Equal(0, (int)bundle["result"]);
+            Assert.Equal("该商品【9SIB1】属于【捆绑商品】,不允许捆绑商品发生业务！", (string)bundle["out"]["msg"]);
+            JObject bundleScanned = oo.Call("GetScanDetail", new JObject
+            {
+                ["stockNo"] = "9S01", ["itemNo"] = "9SIB1", ["count"] = 1, ["dicQueryParams"] = new JObject { ["branchNo"] = "9S01", ["filterItemNoType"] = "1" },
+                ["curOperId"] = "1001", ["curBranchNo"] = "9S01", ["msg"] = ""
+            });
+            Assert.Equal(0, (int)bundleScanned["result"]);
+            JObject scanned = new StmSheetCalls(_web, "IOAppService", "9S01").Call("GetScanDetail", new JObject
+            {
+                ["stockNo"] = "9S01", ["itemNo"] = "9SI001", ["count"] = 1, ["dicQueryParams"] = new JObject { ["branchNo"] = "9S01", ["filterItemNoType"] = "1" },
+                ["curOperId"] = "1001", ["curBranchNo"] = "9S01", ["msg"] = ""
+            });
+            Assert.Equal(1, (int)scanned["result"]);
+            Assert.Equal("9SI001", ((string)scanned["out"]["detailDTO"]["item_no"]).Trim());
+        }
+
         private static decimal Amount(string sheetNo)
         {
             return Convert.ToDecimal(TestDb.Scalar("SELECT SUM(sub_amt) FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));

@@ -128,5 +128,18 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Equal("", (string)closed["out"]["err"]);
             Assert.Equal("1", ((string)TestDb.Scalar("SELECT approve_flag FROM t_im_check_init WHERE sheet_no = @n", "@n", checkNo)).Trim());
         }
+
+        /// <summary>The count sheet's item picker opened on the class 9S01 without paging, with no page-size setting stored: both items.</summary>
+        [Fact]
+        public void CountItemPickerWithoutPagingListsTheClassItems()
+        {
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'pop_pagesize_set'");
+            JObject picked = new StmSheetCalls(_web, "CRAppService", Room).Call("LoadSelectItems", new JObject
+            {
+                ["type"] = "cls", ["id"] = "9S01", ["stockNo"] = Room, ["dicQueryParams"] = new JObject(), ["currentOperId"] = "1001", ["currentBranchNo"] = Room,
+                ["pageIndex"] = null, ["pageSize"] = null, ["total"] = 0
+            });
+            Assert.Equal(new[] { "9SI001", "9SI002" }, ((JArray)picked["result"]).Select(i => ((string)i["item_no"]).Trim()).OrderBy(i => i).ToArray());
+        }
     }
 }

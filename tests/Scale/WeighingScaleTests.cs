@@ -91,6 +91,35 @@ namespace EVMETOR.ESHOP5.Tests.Scale
             Assert.Equal(8.8m, (decimal)line["sale_price"]);
         }
 
+        [Fact]
+        public void DeletingASheetThatIsNotThereAnswersFalse()
+        {
+            var answer = Api.Call(_web, "Scale/WeighingScaleAppService/DeleteSheet", new { sheetNo = -1, operId = "1001", branchNo = "T701", err = "" });
+            Assert.False((bool)answer["result"]);
+            Assert.Equal("单据不存在", (string)answer["out"]["err"]);
+        }
+
+        [Fact]
+        public void SpecialPriceOfAnotherBranchLeavesTheBranchPrice()
+        {
+            TestDb.Exec(@"DELETE FROM t_rm_plan_branch WHERE plan_no = 'TPS01'; DELETE FROM t_rm_plan_detail WHERE plan_no = 'TPS01'; DELETE FROM t_rm_plan_master WHERE plan_no = 'TPS01';
+                DELETE FROM t_pc_branch_price WHERE item_no = 'TW01'; UPDATE t_bd_item_info SET status = '1', sale_flag = '0' WHERE item_no = 'TW01';
+                INSERT INTO t_pc_branch_price (branch_no, item_no, price, sale_price, sale_flag) VALUES ('T701', 'TW01', 6, 9.8, '0');
+                INSERT INTO t_rm_plan_master (plan_no, rule_no, range_flag, approve_flag, begin_date, end_date, week, vip_type) VALUES ('TPS01', 'PS', 'I', '1', '2000-01-01', '2099-12-31', '1111111', 'ALL');
+                INSERT INTO t_rm_plan_detail (plan_no, row_id, rule_para, rule_val, stop_flag) VALUES ('TPS01', 1, 'ITEM', 'TW01', '0'), ('TPS01', 1, 'R1', '5', '0');
+                INSERT INTO t_rm_plan_branch (plan_no, branch_no) VALUES ('TPS01', 'T702');");
+            try
+            {
+                Assert.Equal(9.8m, (decimal)Api.Call(_web, "Scale/WeighingScaleAppService/GetPSPrice", new { branchNo = "T701", itemNo = "TW01" })["result"]);
+                Assert.Equal(5m, (decimal)Api.Call(_web, "Scale/WeighingScaleAppService/GetPSPrice", new { branchNo = "T702", itemNo = "TW01" })["result"]);
+            }
+            finally
+            {
+                TestDb.Exec(@"DELETE FROM t_rm_plan_branch WHERE plan_no = 'TPS01'; DELETE FROM t_rm_plan_detail WHERE plan_no = 'TPS01'; DELETE FROM t_rm_plan_master WHERE plan_no = 'TPS01';
+                    DELETE FROM t_pc_branch_price WHERE item_no = 'TW01';");
+            }
+        }
+
         public void Dispose() { Api.Cleanup(); }
     }
 }

@@ -192,5 +192,44 @@ namespace EVMETOR.ESHOP5.Tests.Timingtask
                     Setting(id, null);
             }
         }
+
+        [Fact]
+        public void Lottery_reaches_newer_purchases_past_older_ones_it_cannot_upload()
+        {
+            CleanLottery();
+            string openId = "tj-open-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                Setting("timely_wx_lottery", null);
+                Setting("wsd_url", StoreUrl);
+                Setting("member_code_test", null);
+                Setting("wx_shopid", "TESTSHOP");
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                    client.UploadString(StoreUrl + "stub/awardorderinfo", "PUT", "{\"shopid\":\"TESTSHOP\",\"id\":7702}");
+                DateTime now = DateTime.Now;
+                TestDb.Exec("INSERT INTO t_wx_lottery_draw_info (id, shopid, award_name, typeflag, onlineoroffline, useflag, starttime, endtime, award_id, fullmoney, num, award_id2, fullmoney2, num2, num3, num4, num5, num6)"
+                    + " VALUES (7702, 'TESTSHOP', 'draw', 1, 1, '1', @b, @e, 11, 50, 1, 0, 0, 0, 0, 0, 0, 0)", "@b", now.AddDays(-1), "@e", now.AddDays(1));
+                // five older purchases of a member the micro-store does not know (no messenger id), then one of a member it knows
+                TestDb.Exec("INSERT INTO t_rm_vip_info (card_id, card_status, openid) VALUES ('TJLD0002', '0', NULL), ('TJLD0003', '0', @o)", "@o", openId);
+                for (int i = 1; i <= 5; i++)
+                    TestDb.Exec("INSERT INTO t_wx_lottery_draw_info_temp (flow_no, card_id, oper_date, sale_amount) VALUES (@f, 'TJLD0002', @d, 60)", "@f", "TJLDN" + i, "@d", now.AddMinutes(-10 + i));
+                TestDb.Exec("INSERT INTO t_wx_lottery_draw_info_temp (flow_no, card_id, oper_date, sale_amount) VALUES ('TJLDF3', 'TJLD0003', @d, 60)", "@d", now.AddMinutes(-1));
+
+                RunScheduledJob("LotteryDrawJob");
+
+                Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_wx_lottery_draw_info_temp WHERE card_id = 'TJLD0003'")));
+                Assert.Equal(5, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_wx_lottery_draw_info_temp WHERE card_id = 'TJLD0002'")));
+                string state;
+                using (var client = new WebClient { Encoding = Encoding.UTF8 })
+                    state = client.DownloadString(StoreUrl + "stub/state");
+                Assert.Contains(JObject.Parse(state)["awardNums"], a => (string)a["openid"] == openId && (long)a["id"] == 7702 && (long)a["awardId"] == 11);
+            }
+            finally
+            {
+                CleanLottery();
+                foreach (string id in new[] { "wsd_url", "wx_shopid" })
+                    Setting(id, null);
+            }
+        }
     }
 }

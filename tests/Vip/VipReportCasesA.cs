@@ -172,5 +172,73 @@ INSERT INTO t_rm_vip_reserve_milk_plan (card_id, item_no, branch_no, unit_price,
             decimal? total = rows == 0 ? 0 : (decimal?)sum["row"]?[field] ?? (decimal?)page[0][field];
             Assert.True(value == total, seen);
         }
+
+        private JArray Rows(string report, string own)
+        {
+            return (JArray)Call(report + "AppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions(own)
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
+        }
+
+        [Fact]
+        public void A_flow_paid_in_several_payment_rows_is_counted_once()
+        {
+            const string keys = @"
+DELETE FROM t_bd_branch_info WHERE branch_no = 'QZ01';
+DELETE FROM t_bd_item_info WHERE item_no = 'QZI1';
+DELETE FROM t_rm_vip_info WHERE card_id IN ('QZC1','QZC2');
+DELETE FROM t_rm_vip_savelist WHERE flow_no = 'QZF1';
+DELETE FROM t_rm_payflow WHERE flow_no IN ('QZF1','QZF2');
+DELETE FROM t_rm_saleflow WHERE flow_no = 'QZF2';";
+            try
+            {
+                TestDb.Exec(keys + @"
+INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type, isviponly) VALUES ('QZ01', N'多付店', '3', '0');
+INSERT INTO t_bd_item_info (item_no, item_name, item_clsno, sale_price, price) VALUES ('QZI1', N'奶瓶', 'V101', 30, 20);
+INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, oper_id, oper_date) VALUES
+ ('QZC1', 'QZC1', N'孙付', 'QAT', 'QZ01', '0', '1001', DATEADD(day, -10, @t)), ('QZC2', 'QZC2', N'李付', 'QAT', 'QZ01', '0', '1001', DATEADD(day, -10, @t));
+INSERT INTO t_rm_vip_savelist (flow_no, flow_id, card_id, card_no, branch_no, oper_type, db_flag, consum_amt, real_amt, remain_amt, gwqamt, oper_des, ope_date, oper_id, specsav_flag) VALUES
+ ('QZF1', 1, 'QZC1', 'QZC1', 'QZ01', '4', 1, 100, 100, 100, 0, N'储值卡充值', DATEADD(hour, 9, DATEADD(day, -5, @t)), '1001', '0');
+INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, pay_card, pay_way, pay_amount, sale_amount, sell_way, memo, oper_date, oper_id, coin_rate) VALUES
+ ('QZF1', 1, 'QZ01', 'QZC1', NULL, 'RMB', 60, 100, 'A', N'储值卡充值', DATEADD(hour, 9, DATEADD(day, -5, @t)), '1001', 1),
+ ('QZF1', 2, 'QZ01', 'QZC1', NULL, 'ZFB', 40, 100, 'A', N'储值卡充值', DATEADD(hour, 9, DATEADD(day, -5, @t)), '1001', 1),
+ ('QZF2', 1, 'QZ01', 'QZC1', 'QZC1', 'SAV', 15, 30, 'A', N'储值卡付款', DATEADD(hour, 10, DATEADD(day, -5, @t)), '1001', 1),
+ ('QZF2', 2, 'QZ01', 'QZC1', 'QZC2', 'SAV', 15, 30, 'A', N'储值卡付款', DATEADD(hour, 10, DATEADD(day, -5, @t)), '1001', 1);
+INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, source_price, sell_way, oper_id) VALUES
+ ('QZF2', 1, 'QZC1', 'QZI1', 'QZ01', DATEADD(hour, 10, DATEADD(day, -5, @t)), 1, 30, 30, 30, 'A', '1001');", "@t", DateTime.Today);
+
+                JToken recharge = Rows("RptSaveCardPaysumRecharge", "{\"card_id\":\"QZC\"}").Single();
+                Assert.Equal(100m, (decimal)recharge["consum_amt"]);
+                JToken item = Rows("RptSaveComsumItemSum", "{\"card_id\":\"QZC\"}").Single();
+                Assert.Equal(1m, (decimal)item["sale_qty"]);
+                Assert.Equal(30m, (decimal)item["sale_money"]);
+            }
+            finally
+            {
+                TestDb.Exec(keys);
+            }
+        }
+
+        [Fact]
+        public void A_given_commission_rate_is_applied_with_all_its_decimals()
+        {
+            JArray rows = Rows("RptJCConBill", "{\"branch_no\":\"QA\",\"tc\":\"0.125\"}");
+            Assert.Equal(11.25m, (decimal)rows.Single(r => ((string)r["branch_no"]).Trim() == "QA01")["tc"]);
+            Assert.Equal(5.625m, (decimal)rows.Single(r => ((string)r["branch_no"]).Trim() == "QA02")["tc"]);
+        }
+
+        [Fact]
+        public void Stored_value_of_a_sub_branch_is_summed_into_its_store_row()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_savelist (flow_no, flow_id, card_id, card_no, branch_no, oper_type, db_flag, consum_amt, real_amt, remain_amt, gwqamt, oper_des, ope_date, oper_id, specsav_flag)
+                              VALUES ('QAX91', 1, 'QAC1', 'QAC1', 'QA0101', '5', 1, 10, 0, 32, 0, N'储值卡消费', @d, '1001', '0')", "@d", DateTime.Today.AddDays(-3));
+                JToken page = Call("RptVipAmountInOutAppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions("{\"branch_no\":\"QA\"}")
+                    + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
+                Assert.Equal(new[] { "QA01", "QA02" }, page.Select(r => (string)r["branch_no"]));
+                Assert.Equal(35m, (decimal)page[0]["saveCZFKJE"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_vip_savelist WHERE flow_no = 'QAX91'"); }
+        }
     }
 }

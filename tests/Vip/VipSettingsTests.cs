@@ -227,5 +227,28 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 TestDb.Exec("DELETE FROM t_bd_branch_area WHERE branch_clsno = 'VA'");
             }
         }
+
+        [Fact]
+        public void A_reserved_milk_plan_is_deleted_with_its_weekdays_and_times()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_reserve_milk_plan (card_id, item_no, branch_no, unit_price, total_price, item_quantity, left_quantity, used_quantity, begin_date, end_date, plan_state)
+                              VALUES ('VYM1', 'VI001', 'VR01', 100, 300, 3, 3, 0, @t, DATEADD(day, 30, @t), '0')", "@t", DateTime.Today);
+                int id = Convert.ToInt32(TestDb.Scalar("SELECT id FROM t_rm_vip_reserve_milk_plan WHERE card_id = 'VYM1'"));
+                TestDb.Exec(@"INSERT INTO t_rm_vip_notdelivery_week (plan_id, notdelivery_week) VALUES (@id, '6'), (@id, '7');
+                              INSERT INTO t_rm_vip_delivery_time (plan_id, delivery_time) VALUES (@id, DATEADD(day, 1, @t))", "@id", id, "@t", DateTime.Today);
+
+                Assert.True((bool)Call("ReserveMilkAppService", "Delete", new JObject { ["data"] = new JObject { ["Id"] = id } })["result"]);
+                Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_rm_vip_reserve_milk_plan WHERE id = @id", "@id", id)));
+                Assert.Equal(0, Convert.ToInt32(TestDb.Scalar("SELECT (SELECT COUNT(1) FROM t_rm_vip_notdelivery_week WHERE plan_id = @id) + (SELECT COUNT(1) FROM t_rm_vip_delivery_time WHERE plan_id = @id)", "@id", id)));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_notdelivery_week WHERE plan_id IN (SELECT id FROM t_rm_vip_reserve_milk_plan WHERE card_id = 'VYM1')");
+                TestDb.Exec("DELETE FROM t_rm_vip_delivery_time WHERE plan_id IN (SELECT id FROM t_rm_vip_reserve_milk_plan WHERE card_id = 'VYM1')");
+                TestDb.Exec("DELETE FROM t_rm_vip_reserve_milk_plan WHERE card_id = 'VYM1'");
+            }
+        }
     }
 }

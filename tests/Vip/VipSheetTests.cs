@@ -304,5 +304,57 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                               DELETE FROM t_rm_vip_type WHERE type_id = 'VQ2';");
             }
         }
+
+        [Fact]
+        public void A_plus_price_plan_opens_before_it_is_approved()
+        {
+            string sheetNo = null;
+            try
+            {
+                TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id = 'VYO1'; INSERT INTO t_sys_operator (oper_id, oper_name) VALUES ('VYO1', N'加价员')");
+                var master = new JObject { ["sheet_no"] = "", ["plan_name"] = "加价购未审", ["start_date"] = DateTime.Today.ToString("yyyy-MM-dd"), ["end_date"] = DateTime.Today.AddMonths(1).ToString("yyyy-MM-dd"), ["branch_no"] = "VR01" };
+                sheetNo = (string)Call("PLAppService", "SaveSheet", NewSheet(master, new JArray(new JObject { ["item_no"] = "VI001", ["plus_price"] = 5, ["sale_price"] = 100 })))["result"]["sheet_no"];
+                TestDb.Exec("UPDATE t_rm_vip_plusmaster SET oper_id = 'VYO1' WHERE sheet_no = @s", "@s", sheetNo);
+
+                JToken opened = ((JArray)Call("PLAppService", "GetMasterDTOBySheetNo", new JObject { ["sheetNo"] = sheetNo })["result"]).Single();
+                Assert.Equal("加价员", (string)opened["oper_name"]);
+                Assert.Equal(JTokenType.Null, opened["confirm_manName"].Type);
+            }
+            finally
+            {
+                if (sheetNo != null)
+                    TestDb.Exec("DELETE FROM t_rm_vip_plusdetail WHERE sheet_no = @s; DELETE FROM t_rm_vip_plusmaster WHERE sheet_no = @s", "@s", sheetNo);
+                TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id = 'VYO1'");
+            }
+        }
+
+        [Fact]
+        public void The_count_card_plans_of_a_store_leave_out_stopped_ones_and_count_all_pages()
+        {
+            try
+            {
+                TestDb.Exec(@"DELETE FROM t_rm_vip_stored_usebranch WHERE server_no IN ('VYJ1','VYJ2','VYJ3'); DELETE FROM t_rm_vip_storedinfo WHERE server_no IN ('VYJ1','VYJ2','VYJ3');
+                              INSERT INTO t_rm_vip_storedinfo (server_no, branch_no, consum_amt, consum_count, server_name, stop_flag, stored_flag, valid_days) VALUES
+                               ('VYJ1', 'VR01', 100, 5, N'停用五次', '1', '1', 30), ('VYJ2', 'VR01', 100, 5, N'洗澡五次', '0', '1', 30), ('VYJ3', 'VR01', 200, 10, N'洗澡十次', '0', '1', 30);
+                              INSERT INTO t_rm_vip_stored_usebranch (server_no, branch_no) VALUES ('VYJ1', 'VR01'), ('VYJ2', 'VR01'), ('VYJ3', 'VR01');");
+                JObject page = Call("JiCiPackageAppService", "LoadSelectPlans", new JObject
+                {
+                    ["id"] = "VYJ", ["branch_no"] = "VR01", ["dicQueryParams"] = new JObject { ["branch_no"] = "VR01" },
+                    ["CurrentOperId"] = "1001", ["CurrentBranchNo"] = "VR01", ["pageIndex"] = 1, ["pageSize"] = 1
+                });
+                Assert.Equal(2, (int)page["out"]["total"]);
+                Assert.Equal("VYJ2", (string)((JArray)page["result"]).Single()["server_no"]);
+                JObject all = Call("JiCiPackageAppService", "LoadSelectPlans", new JObject
+                {
+                    ["id"] = "VYJ", ["branch_no"] = "VR01", ["dicQueryParams"] = new JObject { ["branch_no"] = "VR01" },
+                    ["CurrentOperId"] = "1001", ["CurrentBranchNo"] = "VR01", ["pageIndex"] = null, ["pageSize"] = null
+                });
+                Assert.Equal(new[] { "VYJ2", "VYJ3" }, ((JArray)all["result"]).Select(p => (string)p["server_no"]).OrderBy(n => n));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_vip_stored_usebranch WHERE server_no IN ('VYJ1','VYJ2','VYJ3'); DELETE FROM t_rm_vip_storedinfo WHERE server_no IN ('VYJ1','VYJ2','VYJ3');");
+            }
+        }
     }
 }

@@ -333,5 +333,28 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             }
             finally { Forget("VSV06"); }
         }
+
+        [Fact]
+        public void A_project_recharge_paid_from_the_card_uses_one_of_its_uses_and_keeps_its_lines_in_order()
+        {
+            try
+            {
+                Card("VYS1", 50m);
+                TestDb.Exec("UPDATE t_rm_vip_info SET use_num = 3 WHERE card_id = 'VYS1'");
+                JObject sheet = CfSheet("VYS1", 20m);
+                sheet["detDTOs"][0]["row_id"] = 2;
+                ((JArray)sheet["detDTOs"]).Add(new JObject { ["row_id"] = 1, ["item_no"] = "VI001", ["num1"] = 1, ["num2"] = 1, ["sale_price"] = 0, ["old_qty"] = 0, ["old_amt"] = 0 });
+                sheet["addedDetDTOs"] = null; sheet["deletedDetDTOs"] = null; sheet["updatedDetDTOs"] = null;
+                string sheetNo = (string)Call("CFAppService", "SaveSheet", Oper(sheet))["result"]["sheet_no"];
+                JArray lines = (JArray)Call("CFAppService", "GetDetailDTOBySheetNo", new JObject { ["sheetNo"] = sheetNo })["result"];
+                Assert.Equal(new[] { "VI001", "VI002" }, lines.Select(l => (string)l["item_no"]));
+                Assert.Equal(new decimal?[] { 1m, 2m }, lines.Select(l => (decimal?)l["row_id"]));
+
+                JObject approved = ApproveCf(sheet, sheetNo);
+                Assert.True((bool)approved["result"]["isApproved"], approved.ToString());
+                Assert.Equal(2m, Convert.ToDecimal(TestDb.Scalar("SELECT use_num FROM t_rm_vip_info WHERE card_id = 'VYS1'")));
+            }
+            finally { Forget("VYS1"); }
+        }
     }
 }

@@ -131,6 +131,79 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             else Assert.Equal(Convert.ToDecimal(value), page.Sum(r => (decimal)r[field]));
         }
 
+        [Fact]
+        public void The_count_card_commission_takes_the_salesman_rate_without_a_given_one_and_all_decimals_of_a_given_one()
+        {
+            foreach (var c in new[] { Tuple.Create("{\"branch_no\":\"QD\"}", 15m), Tuple.Create("{\"branch_no\":\"QD\",\"tc\":\"0.125\"}", 18.75m) })
+            {
+                JToken row = ((JArray)Call("RptJCComsumAppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions(c.Item1)
+                    + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}")).Single();
+                Assert.Equal(c.Item2, (decimal)row["tc"]);
+            }
+        }
+
+        private const string Admin = ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null";
+
+        [Theory]
+        [InlineData("RptVipPolicySupportSex")]
+        [InlineData("RptVipPolicySupportMarriageStatus")]
+        [InlineData("RptVipPolicySupportCareer")]
+        [InlineData("RptVipPolicySupportInShop")]
+        [InlineData("RptVipPolicySupportAgeStage")]
+        public void Profit_chart_amount_range_takes_each_customers_total(string report)
+        {
+            try
+            {
+                // QDC02 buys twice for 60 in June 2003 (120 in all), QDC01 once for 100
+                TestDb.Exec(@"INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, sale_man, oper_id)
+                              VALUES ('QDYP1', 1, 'QDC02', 'QDI2', 'QD01', '2003-06-12 10:00', 1, 60, 60, 40, 'A', 'QDS1', '1001')");
+                string conditions = Conditions(Policy.TrimEnd('}') + ",\"amtbegin\":\"110\"}");
+                JToken page = Call(report + "AppService", "QueryProfit", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions + Admin + ",\"time\":null}");
+                Assert.Equal(120m, page.Sum(r => (decimal)r["sale_money"]));
+                Assert.Equal(1, page.Sum(r => (int)r["count"]));
+                JToken sum = Call(report + "AppService", "CreateProfitReportSum", "{\"conditions\":" + conditions + Admin + "}");
+                Assert.Equal(120m, (decimal)sum["row"]["sale_money"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'QDYP1'"); }
+        }
+
+        [Theory]
+        [InlineData("RptVipPolicySupportTrade")]
+        [InlineData("RptVipPolicySupportDuty")]
+        public void Item_report_filters_by_card_item_and_amount(string report)
+        {
+            string conditions = Conditions(Policy.TrimEnd('}') + ",\"card_id\":\"QDC01\",\"card_type\":\"QDT\",\"branch_no\":\"QD\",\"item_no\":\"QDI\",\"min_money\":\"50\",\"max_money\":\"1000\"}");
+            JToken sum = Call(report + "AppService", "CreateReportSum", "{\"conditions\":" + conditions + Admin + "}");
+            Assert.Equal(100m, (decimal)sum["row"]["sale_money"]);
+            JToken page = Call(report + "AppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + conditions + Admin + ",\"time\":null}");
+            Assert.Equal(100m, page.Sum(r => (decimal)r["sale_money"]));
+        }
+
+        [Fact]
+        public void Store_login_lists_the_commission_of_its_members()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type, isviponly) VALUES ('QDY1', N'会员D二店', '3', '0');
+                              INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, oper_date) VALUES ('QDYC1', 'QDYC1', N'孙三', 'QDT', 'QDY1', '0', DATEADD(day, -30, @t));
+                              INSERT INTO t_vip_fa_plan_result (flow_no, card_id, branch_no, deduct_amt, oper_date, Fa_status) VALUES ('QDYF1', 'QDYC1', 'QDY1', 7, DATEADD(day, -3, @t), '0');
+                              INSERT INTO t_rm_payflow (flow_no, flow_id, branch_no, card_id, sale_amount, pay_amount, sell_way, oper_date) VALUES ('QDYF1', 1, 'QDY1', 'QDYC1', 70, 70, 'A', DATEADD(day, -3, @t))",
+                    "@t", DateTime.Today);
+                string answer;
+                HttpStatusCode status = _web.Post("api/Vip/RptVipFenxiaoTichengQueryExtTichengDetailAppService/Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions("{}")
+                    + ",\"currentOperId\":\"QDO1\",\"currentBranchNo\":\"QDY1\",\"currentBranchTradeType\":\"3\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}", out answer, "QDO1", "QDY1");
+                Assert.True(status == HttpStatusCode.OK, answer);
+                JToken row = JObject.Parse(answer)["result"].Single();
+                Assert.Equal("QDYC1", (string)row["card_id"]);
+                Assert.Equal(7m, (decimal)row["deduct_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec(@"DELETE FROM t_rm_payflow WHERE flow_no = 'QDYF1'; DELETE FROM t_vip_fa_plan_result WHERE flow_no = 'QDYF1';
+                              DELETE FROM t_rm_vip_info WHERE card_id = 'QDYC1'; DELETE FROM t_bd_branch_info WHERE branch_no = 'QDY1'");
+            }
+        }
+
         private JToken Call(string service, string method, string json)
         {
             string answer;

@@ -112,6 +112,20 @@ RptVipSavePlanReserveAnalysis|{}|1";
             Assert.True((int)Call(service, "CreateReportSum", args)["result"]["total"] >= 0);
         }
 
+        [Theory]
+        [InlineData("RptVipNewCardSummary", "{\"branch_no\":\"VR\"}")]
+        [InlineData("RptVipNewCardSummaryForDate", "{\"branch_no\":\"VR\"}")]
+        [InlineData("RptVipSalemanSummary", "{\"branch_no\":\"VR\"}")]
+        [InlineData("RptVipNewEvaluationAnalysisForBranch", "{}")]
+        [InlineData("RptVipNewEvaluationAnalysisForSaleman", "{\"sectionBegin\":\"VS1\",\"sectionEnd\":\"VS2\"}")]
+        [InlineData("RptVipGenerateComseqAnalysisForAge", "{\"beginDate2\":null,\"endDate2\":null,\"vipFlag\":\"1\"}")]
+        [InlineData("RptVipGenerateComseqAnalysisForBranch", "{\"beginDate2\":\"{ly_from}\",\"endDate2\":\"{ly_to}\"}")]
+        [InlineData("RptVipGenerateComseqAnalysisForCls", "{\"beginDate2\":\"\",\"endDate2\":null,\"clsNo\":\"V\"}")]
+        public void Procedure_report_with_a_condition_left_out_or_null_answers_its_rows(string report, string extra)
+        {
+            Assert.NotEmpty(Query(report + "AppService", Conditions(extra)));
+        }
+
         [Fact]
         public void Class_report_counts_the_buying_members_by_baby_stage()
         {
@@ -226,6 +240,67 @@ RptVipSavePlanReserveAnalysis|{}|1";
             {
                 TestDb.Exec("DELETE FROM t_rm_tend_vip_conver_detail WHERE sheet_no IN ('CFV001', 'CFV002'); DELETE FROM t_rm_tend_vip_conver_master WHERE sheet_no IN ('CFV001', 'CFV002')");
             }
+        }
+
+        public static IEnumerable<object[]> ProcedureReports()
+        {
+            return new[] { "RptVipActiveBrandConsume", "RptVipActiveClassConsume", "RptVipClassStatistics", "RptVipClassCover",
+                "RptVipBrandCrossRate", "RptVipClassCrossRate", "RptVipClassCrossBuyAnalysis" }.Select(r => new object[] { r });
+        }
+
+        [Theory]
+        [MemberData(nameof(ProcedureReports))]
+        public void Procedure_report_without_its_optional_conditions_answers_its_rows(string report)
+        {
+            Assert.NotEmpty(Query(report + "AppService", Conditions("{}")));
+        }
+
+        [Theory]
+        [InlineData("RptVipClassCrossRate", "beginDate,endDate")]
+        [InlineData("RptVipConsumeAnalysis", "beginDate,endDate,sectionBegin,sectionEnd,branchNo,itemClsNo,itemBrand,itemNo,itemName")]
+        public void Report_takes_a_condition_sent_as_null_as_blank(string report, string keys)
+        {
+            JObject conditions = JObject.Parse(Conditions("{}"));
+            foreach (string key in keys.Split(',')) conditions[key] = JValue.CreateNull();
+            Assert.NotEmpty(Query(report + "AppService", conditions.ToString()));
+        }
+
+        [Theory]
+        [InlineData("RptVipBrandCrossRateAppService", "QueryBrands", "{\"queryText\":\"Y7\",\"currentOperId\":\"1001\",\"pageIndex\":1,\"pageSize\":2}")]
+        [InlineData("RptVipClassCrossRateAppService", "QueryItemCls", "{\"currentOperId\":\"1001\",\"strClsNo\":\"\",\"strClsQuery\":\"Y7\",\"pageIndex\":1,\"pageSize\":2}")]
+        [InlineData("RptVipClassCrossBuyAnalysisAppService", "QueryItemCls", "{\"currentOperId\":\"1001\",\"strClsNo\":\"\",\"strClsQuery\":\"Y7\",\"pageIndex\":1,\"pageSize\":2}")]
+        public void Top_level_lookup_pages_and_counts_only_the_top_level(string service, string method, string args)
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_bd_item_cls (item_clsno, item_clsname) VALUES ('Y701', N'测一段'), ('Y7', N'测大类'), ('Y702', N'测二段'), ('Y8', N'测Y7相关');
+                              INSERT INTO t_bd_item_brand (item_brand, item_brandname) VALUES ('Y701', N'测子牌一'), ('Y7', N'测品牌'), ('Y702', N'测子牌二'), ('Y8', N'测Y7相关');");
+                JObject answer = Call(service, method, args);
+                Assert.Equal(new[] { "Y7", "Y8" }, answer["result"].Select(r => (string)r["id"]));
+                Assert.Equal(2, (int)answer["out"]["total"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_bd_item_cls WHERE item_clsno IN ('Y7', 'Y701', 'Y702', 'Y8'); DELETE FROM t_bd_item_brand WHERE item_brand IN ('Y7', 'Y701', 'Y702', 'Y8')");
+            }
+        }
+
+        [Fact]
+        public void Conversion_report_pages_by_store()
+        {
+            try
+            {
+                TestDb.Exec("INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, oper_date) VALUES ('VZC01', 'VZC01', N'赵六', 'VQ', 'VR02', '0', @d)",
+                    "@d", DateTime.Today.AddDays(-20));
+                string args = "{\"beginPosition\":2,\"endPosition\":2,\"sort\":null,\"asc\":true,\"conditions\":"
+                    + Conditions("{\"beginDate2\":\"{ly_from}\",\"endDate2\":\"{ly_to}\",\"branch_no\":\"VR\"}")
+                    + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}";
+                JToken store = ((JArray)Call("RptVipDevelopmentTransformationAppService", "Query", args)["result"]).Single();
+                Assert.Equal("VR02", (string)store["branch_no"]);
+                Assert.Equal(2, (int)store["rn"]);
+                Assert.Equal(1m, (decimal)store["zc_current_num"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id = 'VZC01'"); }
         }
 
         [Fact]

@@ -232,5 +232,43 @@ INSERT INTO t_rm_vip_plusflow (flow_no, card_id, card_no, card_type, branch_no, 
             if (decimal.TryParse(value, out expected)) Assert.Equal(expected, (decimal)answer);
             else Assert.Equal(value, (string)answer);
         }
+
+        private JToken Page(string service, string own)
+        {
+            return Call(service, "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions(own)
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
+        }
+
+        [Fact]
+        public void Score_range_counts_a_null_deduction_as_zero()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, acc_num, dec_num, oper_date)
+                              VALUES ('QBZ01', 'QBZ01', N'乙零', 'QBT', 'QB01', '0', 50, NULL, '2020-04-05')");
+                JToken card = Page("RptScoreQueryAppService", "{\"card_id\":\"QBZ\",\"scoreNum1\":\"10\",\"scoreNum2\":\"60\"}").Single();
+                Assert.Equal(50m, (decimal)card["now_acc_num"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_vip_info WHERE card_id = 'QBZ01'"); }
+        }
+
+        [Fact]
+        public void Repurchase_rows_name_their_communication_plan()
+        {
+            JToken row = Page("RptVipCommunicatePlanRepurchaseAnalysisAppService", "{\"planNo\":\"QBGT\"}").Single();
+            Assert.Equal("QBGT1", (string)row["plan_no"]);
+        }
+
+        [Fact]
+        public void Plus_sales_report_at_a_store_login_leaves_out_the_other_stores_sales()
+        {
+            // both plus-price sales were made at QB01; QB02's operator, a store without member counters, sees none
+            string answer;
+            HttpStatusCode status = _web.Post("api/Vip/RptVipPlusSaleSaveAppService/Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":"
+                + Conditions("{\"card_id\":\"QB\",\"IsVipOnly\":\"1\"}") + ",\"currentOperId\":\"QBO1\",\"currentBranchNo\":\"QB02\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}",
+                out answer, "QBO1", "QB02");
+            Assert.True(status == HttpStatusCode.OK, answer);
+            Assert.Empty(JObject.Parse(answer)["result"]);
+        }
     }
 }

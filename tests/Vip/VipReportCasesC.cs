@@ -82,6 +82,72 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             else Assert.Equal((string)value, (string)actual);
         }
 
+        [Fact]
+        public void Store_login_runs_the_store_average_report_on_its_own_members()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, isviponly, oper_date) VALUES ('QCZV1', 'QCZV1', N'周五', 'QC', 'QC01', '0', '0', '2017-05-01');
+                              INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, oper_id)
+                              VALUES ('QCZF1', 1, 'QCZV1', 'QCI01', 'QC01', '2017-06-12 10:00', 1, 80, 80, 70, 'A', '1001')");
+                string answer;
+                HttpStatusCode status = _web.Post("api/Vip/RptVipCustomerPriceAnalysisCustomerPriceBranchAppService/Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions
+                    + ",\"currentOperId\":\"QCO1\",\"currentBranchNo\":\"QC01\",\"currentBranchTradeType\":\"3\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}", out answer, "QCO1", "QC01");
+                Assert.True(status == HttpStatusCode.OK, answer);
+                JToken store = JObject.Parse(answer)["result"].Single();
+                Assert.Equal("QC01", (string)store["branch_no"]);
+                Assert.Equal(80m, (decimal)store["num_freq"]);
+                Assert.Equal(1, (int)store["num_card_g"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'QCZF1'; DELETE FROM t_rm_vip_info WHERE card_id = 'QCZV1'"); }
+        }
+
+        [Fact]
+        public void Store_login_runs_the_monthly_average_report_on_its_own_members()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, isviponly, oper_date) VALUES ('QCYV1', 'QCYV1', N'吴六', 'QC', 'QC01', '0', '1', '2017-05-01');
+                              INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, oper_id)
+                              VALUES ('QCYF1', 1, 'QCYV1', 'QCI01', 'QC01', '2017-06-13 10:00', 1, 90, 90, 70, 'A', '1001')");
+                JObject c = JObject.Parse(Conditions);
+                c["IsVipOnly"] = "1";
+                string answer;
+                HttpStatusCode status = _web.Post("api/Vip/RptVipCustomerPriceAnalysisCustomerPriceMonthSumAppService/Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + c.ToString(Newtonsoft.Json.Formatting.None)
+                    + ",\"currentOperId\":\"QCO1\",\"currentBranchNo\":\"QC01\",\"currentBranchTradeType\":\"3\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}", out answer, "QCO1", "QC01");
+                Assert.True(status == HttpStatusCode.OK, answer);
+                JToken month = JObject.Parse(answer)["result"].Single();
+                Assert.Equal("2017-06", (string)month["vip_month"]);
+                Assert.Equal(90m, (decimal)month["num_freq"]);
+                Assert.Equal(1, (int)month["num_card_g"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'QCYF1'; DELETE FROM t_rm_vip_info WHERE card_id = 'QCYV1'"); }
+        }
+
+        [Fact]
+        public void Salesman_report_counts_each_member_above_and_below_the_salesman_average()
+        {
+            // QCS1's members: QCV01 spends 250 in one purchase, QCV02 100; the average purchase is 175
+            JToken row = Call("RptVipCustomerPriceAnalysisCustomerPriceSaleMan", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":"
+                + "{\"beginDate\":\"2017-06-01\",\"endDate\":\"2017-06-30\",\"IsVipOnly\":\"0\",\"sale_man\":\"QCS1\"}"
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}").Single();
+            Assert.Equal(175m, (decimal)row["num_freq"]);
+            Assert.Equal(1, (int)row["num_card_g"]);
+            Assert.Equal(1, (int)row["num_card_d"]);
+        }
+
+        [Fact]
+        public void New_member_sales_filter_on_the_card_date_without_a_sale_date()
+        {
+            string Rows(int from, int to) => Call("RptVipNewSale", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":"
+                + "{\"IsVipOnly\":\"0\",\"branch_no\":\"QC\",\"cardbeginDate\":\"" + DateTime.Today.AddDays(from).ToString("yyyy-MM-dd") + "\",\"cardendDate\":\"" + DateTime.Today.AddDays(to).ToString("yyyy-MM-dd") + "\"}"
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}")
+                .Aggregate("", (a, r) => a + (string)r["card_id"] + ";");
+            // QCV04's card was made five days ago
+            Assert.Equal("QCV04;", Rows(-6, 0));
+            Assert.Equal("", Rows(-20, -6));
+        }
+
         private JToken Call(string report, string method, string json)
         {
             string answer;

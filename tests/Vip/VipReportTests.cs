@@ -112,6 +112,31 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
 
         [Fact]
+        public void The_member_list_shows_a_member_with_two_tags_once_and_finds_it_by_either_tag()
+        {
+            try
+            {
+                TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type) VALUES ('VTG1', N'标签测试店', '0')");
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, residual_amt, oper_date)
+                              VALUES ('VTGC1', 'VTGC1', N'双标签', 'VT', 'VTG1', '0', @r, GETDATE())", "@r", EVMETOR.ESHOP5.Common.LockOper.AmountEncrypt(40m));
+                TestDb.Exec(@"INSERT INTO t_bd_vip_tag (tag_id, tag_name) VALUES ('VTGT1', N'爱运动'), ('VTGT2', N'爱读书');
+                              INSERT INTO t_rm_vip_info_tag (card_id, tag_id) VALUES ('VTGC1', 'VTGT1'), ('VTGC1', 'VTGT2')");
+                JArray rows = (JArray)Query("RptVipInfoQueryAppService", Conditions("{\"card_id\":\"VTGC\"}"))["result"];
+                Assert.Equal("VTGC1", (string)rows.Single()["card_id"]);
+                JToken sum = Sum("RptVipInfoQueryAppService", Conditions("{\"card_id\":\"VTGC\"}"))["result"];
+                Assert.Equal(1, (int)sum["total"]);
+                Assert.Equal("40", (string)sum["row"]["residual_amt1"]);
+                foreach (string tag in new[] { "VTGT1", "VTGT2" })
+                    Assert.Equal("VTGC1", (string)((JArray)Query("RptVipInfoQueryAppService", Conditions("{\"card_id\":\"VTGC\",\"tag_id\":\"" + tag + "\"}"))["result"]).Single()["card_id"]);
+            }
+            finally
+            {
+                TestDb.Exec(@"DELETE FROM t_rm_vip_info_tag WHERE card_id = 'VTGC1'; DELETE FROM t_bd_vip_tag WHERE tag_id IN ('VTGT1', 'VTGT2');
+                              DELETE FROM t_rm_vip_info WHERE card_id = 'VTGC1'; DELETE FROM t_bd_branch_info WHERE branch_no = 'VTG1'");
+            }
+        }
+
+        [Fact]
         public void Privilege_card_consumption_lists_the_consumption_of_the_card()
         {
             string card = "VT" + DateTime.Now.Ticks % 100000000;

@@ -72,7 +72,7 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
                 R("RptPosOperateSumAppService", m, "rows=2; 0.oper_type=删除商品; 0.num=2; 0.price=17; sum.price=20"),
                 R("RptProfitAnalysisBranchAppService", m, "rows=1; 0.so_qty=3; 0.so_amt=24; 0.avg_cost_amt=19; 0.avg_profit_amt=5"),
                 R("RptProfitAnalysisBranchNoGroupAppService", m, "rows=1; 0.avg_profit_amt=5; sum.so_amt=24"),
-                R("RptProfitAnalysisBranchSumAppService", m, "rows=1; 0.sale_amt=24; 0.cost_amt=19; 0.prof_amt=11"),
+                R("RptProfitAnalysisBranchSumAppService", m, "rows=1; 0.sale_amt=24; 0.cost_amt=19; 0.prof_amt=5"),
                 R("RptProfitAnalysisBrandAppService", m, "rows=1; 0.item_brand=R2B; 0.avg_profit_amt=5"),
                 R("RptProfitAnalysisBrandNoGroupAppService", m, "rows=1; 0.item_brand=R2B; sum.avg_cost_amt=19"),
                 R("RptProfitAnalysisClassAppService", m, "rows=1; 0.item_clsno=R20101; 0.avg_profit_amt=5"),

@@ -184,7 +184,7 @@ INSERT INTO t_rm_vip_plusflow (flow_no, card_id, card_no, card_type, branch_no, 
             yield return R("RptVipFullGiftQuery", 2, "acc_qty", "13", "{\"sheet_no\":\"QBFG\"}");
             yield return R("RptVipLsPanEffectQuery", 1, "giftcert_no", "QBG3", "{\"plan_no\":\"QBLS\"}", true);
             yield return R("RptVipPlusSaleBrand", 2, "sale_money", "300", card);
-            yield return R("RptVipPlusSaleClass", 3, "sale_qty", "3", card);
+            yield return R("RptVipPlusSaleClass", 2, "sale_qty", "3", card);
             yield return R("RptVipPlusSaleItemDetail", 4, "sale_money", "300", card);
             yield return R("RptVipPlusSaleItemSum", 2, "sale_qty", "3", card);
             yield return R("RptVipPlusSaleVipDetail", 3, "sale_money", "300", card);

@@ -500,16 +500,10 @@ INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, branch_clsno, pos_qt
 
         private const string July = "\"beginDate\":\"2011-07-01\",\"endDate\":\"2011-07-31\",\"branch_no\":\"R201\"";
 
-        /// <summary>The rows a report's Query answers for the conditions (a JSON object's body), from position 1 to 100.</summary>
+        /// <summary>The rows a report's Query answers for the conditions (a JSON object's body).</summary>
         private JArray QueryRows(string service, string conditions)
         {
-            var args = new JObject
-            {
-                ["conditions"] = JObject.Parse("{" + conditions + "}"), ["currentOperId"] = "1001", ["currentBranchNo"] = "0000",
-                ["currentBranchTradeType"] = "0", ["isAreaLogin"] = false, ["currentAreaNo"] = "",
-                ["beginPosition"] = 1, ["endPosition"] = 100, ["sort"] = null, ["asc"] = true, ["time"] = null
-            };
-            return (JArray)Call(service, "Query", args)["result"];
+            return Rows(service, "{" + conditions + "}");
         }
 
         /// <summary>A card filter on the sales flow keeps only that card's lines: receipt 1 (biscuits and the gift candy).</summary>

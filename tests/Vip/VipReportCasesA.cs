@@ -233,8 +233,7 @@ INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_d
             {
                 TestDb.Exec(@"INSERT INTO t_rm_vip_savelist (flow_no, flow_id, card_id, card_no, branch_no, oper_type, db_flag, consum_amt, real_amt, remain_amt, gwqamt, oper_des, ope_date, oper_id, specsav_flag)
                               VALUES ('QAX91', 1, 'QAC1', 'QAC1', 'QA0101', '5', 1, 10, 0, 32, 0, N'储值卡消费', @d, '1001', '0')", "@d", DateTime.Today.AddDays(-3));
-                JToken page = Call("RptVipAmountInOutAppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions("{\"branch_no\":\"QA\"}")
-                    + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
+                JArray page = Rows("RptVipAmountInOut", "{\"branch_no\":\"QA\"}");
                 Assert.Equal(new[] { "QA01", "QA02" }, page.Select(r => (string)r["branch_no"]));
                 Assert.Equal(35m, (decimal)page[0]["saveCZFKJE"]);
             }

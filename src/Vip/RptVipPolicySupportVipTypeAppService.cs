@@ -156,6 +156,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 conn.Open();
             }
+            using (conn)
             using (SqlTransaction tran = conn.BeginTransaction(IsolationLevel.ReadUncommitted))
             {
                 try
@@ -196,6 +197,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             //动态SQL
             string strSort = defaultSort;
+            if (!string.IsNullOrEmpty(sort) && !typeof(RptVipPolicySupportVipTypeProfitDTO).GetProperties().Any(p => string.Equals(p.Name, sort, StringComparison.OrdinalIgnoreCase)))
+                sort = null;
             if (!string.IsNullOrEmpty(sort))
                 strSort = sort;
 

@@ -182,6 +182,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     fromParam = from.Value;
                 parameters.Add(new SqlParameter("@from", fromParam));/*where 时间范围为左闭右闭*/
             }
+            else
+            {
+                parameters.Add(new SqlParameter("@from", new DateTime(1900, 1, 1, 0, 0, 0)));
+            }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))//结束时间
             {
                 DateTime? to = conditions["endDate"].ToObject<DateTime?>();
@@ -202,13 +206,25 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 parameters.Add(new SqlParameter("@to", toParam));
             }
+            else
+            {
+                parameters.Add(new SqlParameter("@to", new DateTime(9999, 1, 1, 0, 0, 0)));
+            }
             if (conditions.ContainsKey("branch_no"))
             {
                 parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                parameters.Add(new SqlParameter("@branch_no", "%"));
+            }
             if (conditions.ContainsKey("saleId"))
             {
                 parameters.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@sale_id", "%"));
             }
             return parameters;
         }

@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             var sqlText = @"
                SELECT t.section_name,
-                      ISNULL((SELECT TOP 1 ISNULL(num_card_id,0) FROM (SELECT f.birth_days,f.birth_flag,
+                      ISNULL((SELECT SUM(ISNULL(num_card_id,0)) FROM (SELECT f.birth_days,f.birth_flag,
                       f.num_card_id,f.sale_amt,
                	   (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money WHEN 'A' THEN a.sale_money ELSE 0 END ) FROM t_rm_saleflow a WITH(NOLOCK) 
                	    {0}
@@ -70,7 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                        	 GROUP BY  baby.birth_flag,baby.pre_birthdate,baby.baby_birthday
                
                ) f) s WHERE s.birth_flag=t.birth_flag and s.birth_days>=t.section_start AND s.birth_days<t.section_end),0) AS num_card_id,
-               	   ISNULL((SELECT TOP 1 ISNULL(sale_amt,0) FROM (SELECT f.birth_days,f.birth_flag,
+               	   ISNULL((SELECT SUM(ISNULL(sale_amt,0)) FROM (SELECT f.birth_days,f.birth_flag,
                       f.num_card_id,f.sale_amt,
                	   (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money WHEN 'A' THEN a.sale_money ELSE 0 END ) FROM t_rm_saleflow a WITH(NOLOCK) 
                	   {0}--WHERE a.oper_date >= '2018-06-25 00:00:00'  AND a.oper_date <= '2018-07-25 11:45:41.733'
@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                        	 GROUP BY  baby.birth_flag,baby.pre_birthdate,baby.baby_birthday
                
                ) f) s WHERE s.birth_flag=t.birth_flag and s.birth_days>=t.section_start AND s.birth_days<t.section_end),0) AS sale_amt,
-               	   ISNULL((SELECT TOP 1 ISNULL(sale_per,0) FROM (SELECT f.birth_days,f.birth_flag,
+               	   ISNULL((SELECT SUM(ISNULL(sale_per,0)) FROM (SELECT f.birth_days,f.birth_flag,
                       f.num_card_id,f.sale_amt,
                	   (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money WHEN 'A' THEN a.sale_money ELSE 0 END ) FROM t_rm_saleflow a WITH(NOLOCK) 
                	   {0}--WHERE a.oper_date >= '2018-06-25 00:00:00'  AND a.oper_date <= '2018-07-25 11:45:41.733'
@@ -130,8 +130,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                        	 GROUP BY  baby.birth_flag,baby.pre_birthdate,baby.baby_birthday
                
                ) f) s WHERE s.birth_flag=t.birth_flag and s.birth_days>=t.section_start AND s.birth_days<t.section_end),0) AS sale_per,
-               	   ISNULL((SELECT TOP 1 ISNULL(num_freq,0) FROM (SELECT f.birth_days,f.birth_flag,
-                      f.num_card_id,f.sale_amt,
+               	   ISNULL((SELECT CAST(SUM(num_card_gm) AS numeric(16,2))/NULLIF(SUM(num_card_id),0) FROM (SELECT f.birth_days,f.birth_flag,
+                      f.num_card_id,f.sale_amt,f.num_card_gm,
                	   (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money WHEN 'A' THEN a.sale_money ELSE 0 END ) FROM t_rm_saleflow a WITH(NOLOCK) 
                	   {0}--WHERE a.oper_date >= '2018-06-25 00:00:00'  AND a.oper_date <= '2018-07-25 11:45:41.733'
                   ) AS sale_sum,
@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                        	 GROUP BY  baby.birth_flag,baby.pre_birthdate,baby.baby_birthday
                
                ) f) s WHERE s.birth_flag=t.birth_flag and s.birth_days>=t.section_start AND s.birth_days<t.section_end),0) AS num_freq,
-               	   ISNULL((SELECT TOP 1 ISNULL(avg_price,0) FROM (SELECT f.birth_days,f.birth_flag,
+               	   ISNULL((SELECT CAST(SUM(sale_amt) AS numeric(16,2))/NULLIF(SUM(num_card_id),0) FROM (SELECT f.birth_days,f.birth_flag,
                       f.num_card_id,f.sale_amt,
                	   (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money WHEN 'A' THEN a.sale_money ELSE 0 END ) FROM t_rm_saleflow a WITH(NOLOCK) 
                	   {0}--WHERE a.oper_date >= '2018-06-25 00:00:00'  AND a.oper_date <= '2018-07-25 11:45:41.733'
@@ -190,8 +190,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                        	 GROUP BY  baby.birth_flag,baby.pre_birthdate,baby.baby_birthday
                
                ) f) s WHERE s.birth_flag=t.birth_flag and s.birth_days>=t.section_start AND s.birth_days<t.section_end),0) AS avg_price,
-               	   ISNULL((SELECT TOP 1 ISNULL(avg_buynum,0) FROM (SELECT f.birth_days,f.birth_flag,
-                      f.num_card_id,f.sale_amt,
+               	   ISNULL((SELECT CAST(SUM(sale_qty) AS numeric(16,2))/NULLIF(SUM(num_card_id),0) FROM (SELECT f.birth_days,f.birth_flag,
+                      f.num_card_id,f.sale_amt,f.sale_qty,
                	   (SELECT SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money WHEN 'A' THEN a.sale_money ELSE 0 END ) FROM t_rm_saleflow a WITH(NOLOCK) 
                	   {0}--WHERE a.oper_date >= '2018-06-25 00:00:00'  AND a.oper_date <= '2018-07-25 11:45:41.733'
                    ) AS sale_sum,

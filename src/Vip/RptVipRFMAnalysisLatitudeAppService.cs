@@ -92,11 +92,19 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 sqlParams.Add(new SqlParameter("@statisticalDimensions", conditions["statisticalDimensions"].ToObject<String>().Trim()));
             }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@statisticalDimensions", DBNull.Value));
+            }
 
             //统计RFM类型
             if (conditions.ContainsKey("statisticalRange") && !String.IsNullOrEmpty(conditions["statisticalRange"].ToObject<String>().Trim()))
             {
                 sqlParams.Add(new SqlParameter("@statisticalRange", conditions["statisticalRange"].ToObject<String>().Trim()));
+            }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@statisticalRange", DBNull.Value));
             }
 
             #endregion

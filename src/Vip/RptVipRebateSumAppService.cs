@@ -125,9 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // formatted with the invariant culture, or "0", is ever appended. A rate of 0.05 on a
             // remainder of 200 gives a return_amt of 10.
             var returnRateSb = new StringBuilder();
-            // If the key "rate" is absent, returnRateSb stays empty and {2} becomes nothing, which
-            // leaves "*" with no right operand in the SQL. Callers must always send "rate", even
-            // if it is blank.
+            // If the key "rate" is absent, the rate falls back to 0, the same as a blank rate.
             if (conditions.ContainsKey("rate"))
             {
                 decimal rate;
@@ -145,6 +143,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 {
                     returnRateSb.Append("0");
                 }
+            }
+            else
+            {
+                returnRateSb.Append("0");
             }
             // Operator 1001 skips branch restriction entirely. A branch login is limited to its
             // granted branch, and an area login at branch 0000 is limited to the granted list. An

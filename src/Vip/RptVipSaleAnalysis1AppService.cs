@@ -45,6 +45,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 sqlParams.Add(new SqlParameter("@beginDate", beginDate));
             }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@beginDate", new DateTime(1900, 1, 1, 0, 0, 0)));
+            }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 // 结束日期
@@ -71,6 +75,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     }
                 }
                 sqlParams.Add(new SqlParameter("@endDate", endDate));
+            }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@endDate", new DateTime(9999, 1, 1, 0, 0, 0)));
             }
             if (conditions.ContainsKey("vipbranch_no") && !string.IsNullOrEmpty(conditions["vipbranch_no"].ToObject<string>().Trim()))
             {
@@ -108,13 +116,20 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 //金额
                 sqlParams.Add(new SqlParameter("@numMonery", conditions["numMonery"].ToObject<string>().Trim()));
             }
+            foreach (var name in new[] { "@numDays", "@numMonths", "@numCi", "@numMonths1", "@numMonery" })
+            {
+                if (!sqlParams.Any(p => p.ParameterName == name))
+                {
+                    sqlParams.Add(new SqlParameter(name, DBNull.Value));
+                }
+            }
             return sqlParams;
         }
 
         protected override string GetSPSqlString()
         {
-            // The order here must match the procedure's parameter order. Parameters for keys the
-            // caller omitted are not added to the list.
+            // The order here must match the procedure's parameter order. Dates the caller omitted
+            // are open bounds, the other omitted keys are passed as NULL.
             return "exec pr_rptvipsaleanalysis  @branch_no,@beginDate,@endDate,@numDays,@numMonths,@numCi,@numMonths1,@numMonery   ;";
         }
         /// <summary>

@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // @to are always sent.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? dtBeginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (dtBeginDate.HasValue) beginDate = dtBeginDate.Value;
@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // @from is sent as date-only text, so its time of day is dropped.
             parms.Add(new SqlParameter("@from", beginDate.ToString("yyyy-MM-dd")));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? dtEndDate = conditions["endDate"].ToObject<DateTime?>();
                 if (dtEndDate.HasValue)
@@ -79,15 +79,27 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 parms.Add(new SqlParameter("@time_type", conditions["timeType"].ToObject<string>()));
             }
+            else
+            {
+                parms.Add(new SqlParameter("@time_type", DBNull.Value));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 // The store and salesperson values get "%" appended, so they are sent as prefix
                 // patterns.
                 parms.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                parms.Add(new SqlParameter("@branch_no", "%"));
+            }
             if (conditions.ContainsKey("saleId"))
             {
                 parms.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                parms.Add(new SqlParameter("@sale_id", "%"));
             }
             // Project is always null and plan type is always "W" for this report.
             parms.Add(new SqlParameter("@project_no", DBNull.Value));

@@ -19,13 +19,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> paramList = new List<SqlParameter>();
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? temp = conditions["beginDate"].ToObject<DateTime?>();
                 if (temp.HasValue)
                     beginDate = temp.Value;
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? temp = conditions["endDate"].ToObject<DateTime?>();
                 if (temp.HasValue)

@@ -59,9 +59,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 parameters.Add(new SqlParameter("@sale_man_list", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                parameters.Add(new SqlParameter("@sale_man_list", "%"));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 parameters.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@branch_no", "%"));
             }
 
             

@@ -188,6 +188,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 if (transaction4CountSum != null)
                     transaction4CountSum.Dispose();
+                connection4CountSum.Dispose();
             }
         }
 

@@ -124,8 +124,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<SqlParameter> paramList = new List<SqlParameter>();
 
-            // A blank or missing beginDate adds no @beginDate, so the procedure call then lacks
-            // it.
+            // A blank or missing beginDate still adds @beginDate, set to the start of 1900, since
+            // the procedure call names it.
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
                 DateTime? beginTime = conditions["beginDate"].ToObject<DateTime?>();
@@ -134,6 +134,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 DateTime dfBeginTime = new DateTime(1900, 1, 1, 0, 0, 0);
                 if (beginTime.HasValue) dfBeginTime = beginTime.Value;
                 paramList.Add(new SqlParameter("@beginDate", dfBeginTime));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@beginDate", new DateTime(1900, 1, 1, 0, 0, 0)));
             }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -154,6 +158,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     }
                 }
                 paramList.Add(new SqlParameter("@endDate", dfEndTime));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@endDate", new DateTime(9999, 1, 1, 0, 0, 0)));
             }
             if (conditions.ContainsKey("card_type") && !string.IsNullOrEmpty(conditions["card_type"].ToObject<string>().Trim()))
             {

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // rounded to two places, e.g. 1000 loaded and 250 spent gives "75.00%"; zero loaded
             // gives "0.00%" to avoid dividing by zero. The numeric(5,2) cast overflows once the
             // share reaches 1000%.
-            string sql = @"select *,(t.recharge_amt - t.consum_amt) retain_amt,(case t.recharge_amt when 0 then '0.00' else convert(varchar(6),convert(numeric(5,2),100.00*(t.recharge_amt - t.consum_amt)/t.recharge_amt)) end) + '%' retain_per from (
+            string sql = @"select *,(t.recharge_amt - t.consum_amt) retain_amt,(case t.recharge_amt when 0 then '0.00' else convert(varchar(7),convert(numeric(5,2),100.00*(t.recharge_amt - t.consum_amt)/t.recharge_amt)) end) + '%' retain_per from (
                             select isnull(sum(case oper_des when '储值卡消费' then consum_amt else 0 end),0) consum_amt,isnull(sum(case oper_des when '储值卡充值' then consum_amt else 0 end),0) recharge_amt,
                             isnull(sum(case oper_des when '储值卡充值' then consum_amt - real_amt else 0 end),0) send_amt from           t_rm_vip_savelist s 
                             left join t_bd_branch_info b on b.branch_no = s.branch_no

@@ -246,6 +246,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 if (beginDateTemp != null) beginDate = beginDateTemp.Value;
                 sqlParams.Add(new SqlParameter("@from", beginDate));
             }
+            else sqlParams.Add(new SqlParameter("@from", new DateTime(1900, 1, 1, 0, 0, 0)));
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? endDateTemp = conditions["endDate"].ToObject<DateTime?>();
@@ -263,14 +264,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 sqlParams.Add(new SqlParameter("@to", endDate));
             }
+            else sqlParams.Add(new SqlParameter("@to", new DateTime(9999, 1, 1, 0, 0, 0)));
             if (conditions.ContainsKey("branch_no"))
             {
                 sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
+            else sqlParams.Add(new SqlParameter("@branch_no", "%"));
             if (conditions.ContainsKey("saleId"))
             {
                 sqlParams.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else sqlParams.Add(new SqlParameter("@sale_id", "%"));
             if (conditions.ContainsKey("sectionBegin") && !string.IsNullOrEmpty(conditions["sectionBegin"].ToObject<string>().Trim()))
 
             {

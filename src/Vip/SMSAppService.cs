@@ -66,6 +66,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // Set to "1" on the first failed member and never reset, so one failure marks the
             // whole batch.
             string notSend = string.Empty;
+            // The members whose send failed.
+            List<SMSVipInfo> failed = new List<SMSVipInfo>();
             
             for (int i = 0; i < info.Vips.Count; i++)
             {
@@ -78,8 +80,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 
                 #region 用已知的公司发送短信，其它公司暂时未知
 
-                // A member with an empty mobile also reaches the final else, so the batch stops
-                // there with the settings message after earlier members were already sent.
+                // A member with an empty mobile is skipped, neither sent nor logged, and the
+                // batch goes on.
                 try
                 {
                     //吉信通
@@ -90,10 +92,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                      + "&to=" + HttpUtility.UrlEncode(vip.Mobile, Encoding.GetEncoding("gb2312"))
                                      + "&content=" + HttpUtility.UrlEncode(phoneNumber, Encoding.GetEncoding("gb2312"))
                                      + "&time=";
-                        // Only this supplier and the next record a failed send; the two after them
-                        // ignore the result of Send.
+                        // Every supplier records a failed send for the member.
                         if (!Send(resultUrl))
+                        {
                             notSend = "1";
+                            failed.Add(vip);
+                        }
                     }
                     else if (sendSucpust.Equals("久宁短信") && !string.IsNullOrEmpty(vip.Mobile))
                     {
@@ -108,7 +112,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                      + "&content=" + HttpUtility.UrlEncode(phoneNumber, Encoding.GetEncoding("utf-8"))
                                      + "&ext=&stime=&rrid=&msgfmt=";
                         if (!Send(resultUrl))
+                        {
                             notSend = "1";
+                            failed.Add(vip);
+                        }
                     }
                     //三三得玖
                     else if (sendSucpust.Equals("三三得玖") && !string.IsNullOrEmpty(vip.Mobile))
@@ -119,7 +126,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                      + "&from=001" + "&to=" + vip.Mobile 
                                      + "&content=" + HttpUtility.UrlEncode(phoneNumber, Encoding.GetEncoding("gb2312")) 
                                      + "&presendTime=";
-                        Send(resultUrl);
+                        if (!Send(resultUrl))
+                        {
+                            notSend = "1";
+                            failed.Add(vip);
+                        }
                     }
                     //快易通（行云）
                     else if (sendSucpust.Equals("快易通") && !string.IsNullOrEmpty(vip.Mobile))
@@ -128,7 +139,15 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                      + "&to=" + vip.Mobile 
                                      + "&content=" + HttpUtility.UrlEncode(phoneNumber, Encoding.GetEncoding("gb2312")) 
                                      + "&time=";
-                        Send(resultUrl);
+                        if (!Send(resultUrl))
+                        {
+                            notSend = "1";
+                            failed.Add(vip);
+                        }
+                    }
+                    else if (string.IsNullOrEmpty(vip.Mobile))
+                    {
+                        continue;
                     }
                     else
                     {
@@ -146,13 +165,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 #endregion
             }
 
-            // Only these two suppliers are logged, and every member gets the same region, so one
-            // failure logs all members as "0".
+            // Only these two suppliers are logged; after a failure each member is logged as "0"
+            // or "1" by its own result.
             if (sendSucpust.Equals("吉信通") || sendSucpust.Equals("久宁短信"))
             {
                 if (notSend == "1")
                 {
-                    InsertNewLog("0", info);  
+                    InsertNewLog("0", info, failed);
                     msg = "短信部分发送失败：检测到服务器无法访问公网，此短信将会写到短信发送队列，由短信自动发送工具发送！";
                     return false;
                 }
@@ -163,7 +182,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
             }
               
-            // Other suppliers report success whatever Send returned.
+            // Other suppliers report a failure when any send failed.
+            if (notSend == "1")
+            {
+                msg = "短信部分发送失败，请检查网络连接是否通畅！";
+                return false;
+            }
             return true; 
         }
 
@@ -199,6 +223,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     Stream myResponseStream = response.GetResponseStream();
                     StreamReader myStreamReader = new StreamReader(myResponseStream);
                     string result1 = myStreamReader.ReadToEnd();
+                    myStreamReader.Close();
+                    response.Close();
                     string[] stringarr = result1.Split('/');
                     // The reply is read as "code/…": the part before the first '/' must be an
                     // integer, and that code is then checked by getErrMsg below.
@@ -264,6 +290,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         Stream stream = myResponse.GetResponseStream();
                         StreamReader reader = new StreamReader(stream);
                         string result1 = reader.ReadToEnd();
+                        reader.Close();
+                        myResponse.Close();
                         string[] stringarr = result1.Split('/');
                         if (sendSucpust == "三三得玖")
                         {
@@ -354,7 +382,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 {
                     // Any value other than "男" gives the female title, but with no row "#sex"
                     // stays in the text.
-                    if (sexs.First().Equals("男")) content = content.Replace("#sex", "先生");
+                    if ("男".Equals(sexs.First())) content = content.Replace("#sex", "先生");
                     else content = content.Replace("#sex", "女士");
                 }
             }
@@ -384,9 +412,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// </summary>
         /// <param name="region">短信发送布尔值</param>
         /// <param name="info">短信信息实体</param>
-        public void InsertNewLog(string region,SMSInfo info)
+        public void InsertNewLog(string region,SMSInfo info, List<SMSVipInfo> failed = null)
         {
-            foreach (var vip in info.Vips)
+            foreach (var vip in info.Vips.Where(v => !string.IsNullOrEmpty(v.Mobile)))
             {
                 t_ms_mess_flow model = new t_ms_mess_flow();
                 model.memo = info.Title;
@@ -397,8 +425,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
                 model.mobile = vip.Mobile;
                 // "1" marks a message as sent and "0" as queued for the later resend named in the
-                // failure message.
-                model.region = region;
+                // failure message. With a failed list, only its members get region; the others "1".
+                model.region = failed == null || failed.Contains(vip) ? region : "1";
                 // Now is read twice, so send_date and oper_date can differ slightly.
                 model.send_date = Convert.ToDateTime(DateTime.Now);
                 model.oper_date = Convert.ToDateTime(DateTime.Now);

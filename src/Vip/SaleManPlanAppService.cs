@@ -253,7 +253,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     }).FirstOrDefault();
             }
 
-            // Assumes GetBranchBySaleId found a branch for every id other than "ALL".
+            // For an id other than "ALL" with no branch found, a message is returned instead.
+            if (branches == null)
+            {
+                message = string.Format("未找到营销员[{0}]所属门店，请核实！", saleId);
+                return null;
+            }
+
             return new SimpleBranchDTO
             {
                 branch_no = branches.branch_no,

@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             sheetNo = sheetNo.Trim();
             var master = Repository.t_vf_sheet_master.FirstOrDefault(x => x.sheet_no == sheetNo);
-            Repository.t_vf_sheet_master.Remove(master);
+            if (master != null) Repository.t_vf_sheet_master.Remove(master);
 
             // ToList loads every detail row so the Trim comparison runs in memory rather than in
             // the database query.

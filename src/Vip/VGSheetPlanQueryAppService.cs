@@ -51,8 +51,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             var parameters = new List<SqlParameter>();
 
-            // A missing or blank beginDate adds no parameter. A value that converts to null falls
-            // back to the year 1900.
+            // A missing or blank beginDate, or a value that converts to null, falls back to the
+            // year 1900.
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
                 var date = conditions["beginDate"].ToObject<DateTime?>();
@@ -60,6 +60,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 if (date.HasValue)
                     sdate = date.Value;
                 parameters.Add(new SqlParameter("@beginDate", sdate));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@beginDate", new DateTime(1900, 1, 1, 0, 0, 0)));
             }
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
@@ -83,6 +87,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     }
                 }
                 parameters.Add(new SqlParameter("@endDate", edate));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@endDate", new DateTime(9999, 1, 1, 0, 0, 0)));
             }
 
             // Store, member card, physical card and card type get a trailing '%' as a prefix
@@ -130,20 +138,29 @@ namespace EVMETOR.ESHOP5.Application.Vip
             //方案号
             if (conditions.ContainsKey("plan_no") && !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
             {
-                // The plan number is passed exactly, without a wildcard, and only when given.
+                // The plan number is passed exactly, without a wildcard; when missing, '' is sent,
+                // which selects all plans.
                 parameters.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim()));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@plan_no", string.Empty));
             }
 
             //是否发送方案
             if (conditions.ContainsKey("isSend") && !string.IsNullOrEmpty(conditions["isSend"].ToObject<string>().Trim()))
             {
-                // Y maps to "是" and N maps to "否". Any other non-blank value maps to '%', and a
-                // blank value adds no parameter.
+                // Y maps to "是" and N maps to "否". Any other value, or a missing or blank one,
+                // maps to '%'.
                 if (conditions["isSend"].ToObject<string>().Trim() == "Y")
                     parameters.Add(new SqlParameter("@isSend", "是"));
                 else if (conditions["isSend"].ToObject<string>().Trim() == "N")
                     parameters.Add(new SqlParameter("@isSend", "否"));
                 else parameters.Add(new SqlParameter("@isSend", "%"));
+            }
+            else
+            {
+                parameters.Add(new SqlParameter("@isSend", "%"));
             }
             return parameters;
         }

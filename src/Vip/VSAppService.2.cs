@@ -330,20 +330,24 @@ namespace EVMETOR.ESHOP5.Application.Vip
           
             var res = new List<VSOrderDTO>();
 
-            // The repository query receives the paging arguments and orders by oper_date, newest
-            // first; total is filled from this call.
+            // The repository query orders by oper_date, newest first, and receives the paging
+            // arguments only when no orderBy is given; total is filled from this call.
             var query = this.Repository.Query(wheres,
                                               e => e.oper_date,
                                               false,
-                                              pageIndex,
-                                              pageSize,
+                                              orderBy == null ? pageIndex : null,
+                                              orderBy == null ? pageSize : null,
                                               out total);
             var queryDto = GetOrderDTO(query);
             // The caller's orderBy is applied to the DTO query after that call, and only when it
-            // is not null.
+            // is not null; the requested page is then taken from the ordered rows.
             if (orderBy != null)
             {
                 queryDto = asc ? queryDto.OrderBy(orderBy) : queryDto.OrderByDescending(orderBy);
+                if (pageIndex.HasValue && pageSize.HasValue)
+                {
+                    queryDto = queryDto.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+                }
             }
             var dto = queryDto.ToList();
             // Callers always get a list, empty when nothing matched, never null.

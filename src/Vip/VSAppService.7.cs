@@ -182,10 +182,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     if(!string.IsNullOrEmpty(filterItemNoType))
                     {
                         // String.Contains does a substring test, so a filter of "AA,BB" rejects
-                        // items whose combine_sta is "AA" or "BB". An empty combine_sta is
-                        // contained in any string and is always rejected here, and a null one
-                        // throws.
-                        if(filterItemNoType.Contains(firstOrDefault.combine_sta))
+                        // items whose combine_sta is "AA" or "BB". An empty or null combine_sta
+                        // is not rejected here.
+                        if(!string.IsNullOrEmpty(firstOrDefault.combine_sta) && filterItemNoType.Contains(firstOrDefault.combine_sta))
                         {
                             lstInvalidItemNo.Add(itemNo);
                             errorRowsIndex.Add(index);
@@ -203,9 +202,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     rows.ToList().ForEach(r => {
 
 
-                        // A cell that is not numeric throws FormatException and aborts the whole
-                        // import. A null cell converts to 0.
-                        var num = Convert.ToDouble(r.Field<string>(mapItemNo.source));
+                        // A cell that is not numeric, or a null cell, yields 0.
+                        double num;
+                        double.TryParse(r.Field<string>(mapItemNo.source), out num);
 
                        
                     });

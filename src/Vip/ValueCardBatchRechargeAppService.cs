@@ -52,11 +52,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // meanwhile, the statement matches no row. vip_date is embedded as text of the
                 // local time, not passed as a parameter.
                 string sLctVipSql = string.Format(@"update t_rm_vip_info set save_amt="+sLct2VipSaveAmt+",residual_amt="+sLct2VipReaAmt+",vip_date= '"+curDt+"' where card_id="+sLct2VipCardId
-                  +" and residual_amt="+sLct2VipReaAmtL +" ");
+                  +" and (residual_amt="+sLct2VipReaAmtL +" or (residual_amt is null and "+sLct2VipReaAmtL+" is null)) ");
                 object[] sLctVipPmt = new SqlParameter[]{new SqlParameter(sLct2VipSaveAmt, (object)tb_vipinfo[k].save_amt)
                       ,new SqlParameter(sLct2VipReaAmt, (object)tb_vipinfo[k].residual_amt)
                      ,new SqlParameter(sLct2VipCardId, (object)tb_vipinfo[k].card_id)
-                     ,new SqlParameter(sLct2VipReaAmtL, (object)(dic[tb_vipinfo[k].card_id]??"NULL"))
+                     ,new SqlParameter(sLct2VipReaAmtL, (object)dic[tb_vipinfo[k].card_id] ?? DBNull.Value)
                     
                 };
                  sqlList.Add(new KeyValuePair<string, object[]>(sLctVipSql, sLctVipPmt));
@@ -392,7 +392,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 cmd.Parameters.AddRange(kv.Value);
                                 // rowCount adds up the matched card rows, but nothing in this
                                 // method reads it.
-                                rowCount += cmd.ExecuteNonQuery();
+                                int affected = cmd.ExecuteNonQuery();
+                                if (affected == 0)
+                                {
+                                    throw new Exception("储值卡余额已变更，请重新充值");
+                                }
+                                rowCount += affected;
                                 // Clearing after each statement is required. A SqlParameter can
                                 // belong to only one collection, and leftover parameters would be
                                 // sent with the next statement.
@@ -578,7 +583,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         {
                              cmd.CommandText = kv.Key;
                             cmd.Parameters.AddRange(kv.Value);
-                            rowCount += cmd.ExecuteNonQuery();
+                            int affected = cmd.ExecuteNonQuery();
+                            if (affected == 0)
+                            {
+                                throw new Exception("储值卡余额已变更，请重新充值");
+                            }
+                            rowCount += affected;
+                            cmd.Parameters.Clear();
                         }
                          cmd.Parameters.Clear();
                          
@@ -587,6 +598,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                              cmd.CommandText = kv.Key;
                             cmd.Parameters.AddRange(kv.Value);
                             cmd.ExecuteNonQuery();
+                            cmd.Parameters.Clear();
                         }
                         cmd.Parameters.Clear(); 
 
@@ -602,6 +614,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 cmd.CommandText = kv.Key;
                                 cmd.Parameters.AddRange(kv.Value);
                                 cmd.ExecuteNonQuery();
+                                cmd.Parameters.Clear();
                             }
                           
                             #endregion
@@ -613,6 +626,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 cmd.CommandText = kv.Key;
                                 cmd.Parameters.AddRange(kv.Value);
                                 cmd.ExecuteNonQuery();
+                                cmd.Parameters.Clear();
                             }
                             #endregion
                              
@@ -663,7 +677,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<t_rm_vip_rebate> lstReb = new List<t_rm_vip_rebate>();
             DateTime curDate = DateTime.Now;
-            int monthDays = DateTime.DaysInMonth(curDate.Year, curDate.Month);
             if (sendCnt > 1)
             {
                 //首次返利金额，第1个月是除完取整，最后一个月为总额减去前面各月的返利
@@ -727,13 +740,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     var forwareDate = curDate.AddMonths(i);
                     var nextMonthDays = DateTime.DaysInMonth(forwareDate.Year, forwareDate.Month);
 
-                    //若当月天数大于目标月的天数，取目标月最后一日
+                    //若当前日大于目标月的天数，取目标月最后一日
                     var fwdday = curDate;
-                    // When the current month has more days than the target month, the target
-                    // month's last day is used. This applies whatever day it is today. Example:
-                    // any day in a 31-day month mapped to a 28-day month gives the 28th; otherwise
-                    // AddMonths keeps the day.
-                    if (monthDays > nextMonthDays)
+                    // When today's day number exceeds the target month's days, the target
+                    // month's last day is used. Example: the 31st mapped to a 28-day month gives
+                    // the 28th; otherwise AddMonths keeps the day.
+                    if (curDate.Day > nextMonthDays)
                     {
                         fwdday = new DateTime(forwareDate.Year, forwareDate.Month, nextMonthDays);
                     }

@@ -40,23 +40,23 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // 1=1 lets every filter below start with " and " whatever filters came before it.
             condition.Append(" where 1=1 ");
             //筛选
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 // Each placeholder is added under the same test GetParams uses to add its
                 // parameter, so the two must change together or the query gets a placeholder with
                 // no value.
                 condition.Append(" and f.oper_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 condition.Append(" and f.oper_date <= @endDate ");
             }
-            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>()?.Trim()))
             {
                 // GetParams appends "%", so this is a prefix match: "S01" also matches "S012".
                 condition.Append(" and f.new_oper_id LIKE @sale_id");
             }
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>()?.Trim()))
             {
                 // This filters on the joined member row, so transfers whose card has no member
                 // info never pass this filter.
@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> ps = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var beginDateTime = conditions["beginDate"].ToObject<DateTime?>();
                 // Used when the token converts to null, making the lower bound 1900-01-01.
@@ -91,7 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     beginDate = beginDateTime.Value;
                 ps.Add(new SqlParameter("@beginDate", beginDate));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var endDateTime = conditions["endDate"].ToObject<DateTime?>();
                 var endDate = new DateTime(9999, 01, 01, 00, 00, 00);
@@ -111,12 +111,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 ps.Add(new SqlParameter("@endDate", endDate));
             }
-            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>()?.Trim()))
             {
                 // Prefix match. Any "%" or "_" typed by the user keeps its LIKE meaning.
                 ps.Add(new SqlParameter("@sale_id", conditions["sale_id"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>()?.Trim()))
             {
                 ps.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
             }

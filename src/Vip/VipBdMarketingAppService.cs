@@ -446,14 +446,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // begin_date..end_date) or type "2". Type "2" coupons pass whatever their dates.
             con.Add(e => e.validity_type == "1" && e.begin_date <= dtNow && e.end_date >= dtNow || e.validity_type == "2");
             con.Add(e => e.send_status == "0");
-            // Paging and total are applied here, before the join below drops coupons without a
-            // gen_type "1" or "3" setting. A page can therefore hold fewer rows than pageSize. A
-            // coupon with several matching genset rows appears once per row.
+            // Only coupons with a gen_type "1" or "3" setting are kept, each once, before paging
+            // and total are applied.
+            var genset = this.Repository.t_rm_giftcert_genset;
+            con.Add(e => genset.Any(s => s.cert_code == e.cert_code && (s.gen_type == "1" || s.gen_type == "3")));
             var q = this.Repository.Query<t_rm_giftcert_baseinfo, string>(con, e => e.cert_code, true, pageIndex, pageSize, out total);
             var q1 = from e in q
-                     join s in this.Repository.t_rm_giftcert_genset
-                     on e.cert_code equals s.cert_code
-                     where s.gen_type == "1" || s.gen_type == "3"
                      select new CouponTypeDTO()
                      {
                          id = e.cert_code,

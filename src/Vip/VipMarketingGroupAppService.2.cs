@@ -537,6 +537,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                     .Select(b => new { b.branch_no, b.branch_name })
                                     .ToList()
                                     .Select(x => string.Format("{0}[{1}]", x.branch_name.Trim(), x.branch_no.Trim()))
+                                    .DefaultIfEmpty()
                                     .Aggregate((x, y) => string.Format("{0};{1}", x, y));
                             }
                             else if (arrItem.Contains(detail.item_no))
@@ -545,6 +546,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                     .Select(b => new { b.item_no, b.item_name })
                                     .ToList()
                                     .Select(x => string.Format("{0}[{1}]", x.item_name.Trim(), x.item_no.Trim()))
+                                    .DefaultIfEmpty()
                                     .Aggregate((x, y) => string.Format("{0};{1}", x, y));
                             }
                             else if (arrClass.Contains(detail.item_no))
@@ -553,6 +555,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                     .Select(b => new { b.item_clsno, b.item_clsname })
                                     .ToList()
                                     .Select(x => string.Format("{0}[{1}]", x.item_clsname.Trim(), x.item_clsno.Trim()))
+                                    .DefaultIfEmpty()
                                     .Aggregate((x, y) => string.Format("{0};{1}", x, y));
                             }
                             else if (arrBrand.Contains(detail.item_no))
@@ -561,6 +564,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                     .Select(b => new { b.item_brand, b.item_brandname })
                                     .ToList()
                                     .Select(x => string.Format("{0}[{1}]", x.item_brandname.Trim(), x.item_brand.Trim()))
+                                    .DefaultIfEmpty()
                                     .Aggregate((x, y) => string.Format("{0};{1}", x, y));
                             }
                         }
@@ -858,6 +862,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 flow_id = dto.master.flow_id,
                 group_type = dto.master.group_type,
                 group_name = dto.master.group_name,
+                english_name = dto.master.english_name,
                 brief_desc = dto.master.brief_desc,
                 modify_date = dto.master.modify_date,
                 modify_id = dto.master.modify_id,

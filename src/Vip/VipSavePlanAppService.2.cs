@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return new t_rm_vipsave_plan()
             {
                 plan_no = dto.plan_no,
-                approve_flag = dto.approve_flag == "未审核" ? "0" : dto.approve_flag == "已审核" ? "1" : "2"
+                approve_flag = Repository.t_rm_vipsave_plan.Where(t => t.plan_no == dto.plan_no).Select(t => t.approve_flag).FirstOrDefault()
             };
         }
         public virtual bool Export(List<Expression<Func<VipSavePlanListDTO, bool>>> exps,

@@ -403,25 +403,26 @@ SELECT DISTINCT
                 sqlParams.Add(new SqlParameter(@"@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
 
+            List<string> lstDetails = new List<string>();
             if (conditions.ContainsKey("subject_no")
                     && !string.IsNullOrEmpty(conditions["subject_no"].ToObject<string>().Trim()))
             {
                 sqlParams.Add(new SqlParameter(@"@subject_no", conditions["subject_no"].ToObject<string>().Trim() + "%"));
                 //查询回访主题明细
-                List<string> lstDetails = QuerySubjectDetails(conditions["subject_no"].ToObject<string>().Trim());
-                // Exactly seven labels are always supplied. Names after the seventh are dropped,
-                // and missing ones become the placeholder "明细N". Three details, for example, label
-                // positions 1 to 3 and leave placeholders on 4 to 7.
-                for (int i = 1; i <= 7; i++)
+                lstDetails = QuerySubjectDetails(conditions["subject_no"].ToObject<string>().Trim());
+            }
+            // Exactly seven labels are always supplied. Names after the seventh are dropped,
+            // and missing ones become the placeholder "明细N". Three details, for example, label
+            // positions 1 to 3 and leave placeholders on 4 to 7.
+            for (int i = 1; i <= 7; i++)
+            {
+                string detail = string.Format("明细{0}", i);
+                if (i <= lstDetails.Count)
                 {
-                    string detail = string.Format("明细{0}", i);
-                    if (i <= lstDetails.Count)
-                    {
-                        detail = lstDetails[i - 1];
-                    }
-
-                    sqlParams.Add(new SqlParameter(string.Format(@"@detail{0}", i), detail));
+                    detail = lstDetails[i - 1];
                 }
+
+                sqlParams.Add(new SqlParameter(string.Format(@"@detail{0}", i), detail));
             }
 
             if (conditions.ContainsKey("visit_status")

@@ -63,11 +63,11 @@ namespace EVMETOR.ESHOP5.Application.Web
 
         public override System.Collections.Generic.List<WebUserManageDTO> LoadData(System.Collections.Generic.List<System.Linq.Expressions.Expression<Func<WebUserManageDTO, bool>>> whereExpressions, int? pageIndex, int? pageSize, System.Linq.Expressions.Expression<Func<WebUserManageDTO, object>> orderBy, bool? asc, out int total)
         {
-            //表格显示时解密，
+            //表格显示时不返回密码，
             var list = base.LoadData(whereExpressions, pageIndex, pageSize, orderBy, asc, out total);
             foreach (var dto in list)
             {
-                dto.web_pwd = SignatureTool.AESDecrypt(dto.web_pwd, "UTF-8", "<AES_KEY>", "<AES_IV>");
+                dto.web_pwd = null;
             }
             return list;
         }

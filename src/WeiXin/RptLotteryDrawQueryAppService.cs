@@ -113,17 +113,22 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                         }
                     }
                     //将json反序列化
-                    DeleteLotteryDraw();
                     var rptDTO = JsonConvert.DeserializeObject<RptLotteryDrawQueryDTO>(json);
+                    DeleteLotteryDraw();
                     if (rptDTO != null)
                     {
                         //原来库里有没有更新的数据
                         if (!rptDTO.id.HasValue)
                         {
                             message = "没有可更新的抽奖活动";
+                            Repository.Save();
                             return true;
                         }
                         SaveLotteryDraw(rptDTO);
+                    }
+                    else
+                    {
+                        Repository.Save();
                     }
 
                     return true;
@@ -149,8 +154,13 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
             var rhy = Repository.t_wx_lottery_draw_info.FirstOrDefault();
             if (rhy != null)
             {
+                var rhyId = rhy.id;
+                var oldDetails = Repository.t_wx_relevance_info.Where(d => d.awardorder_id == rhyId).ToList();
+                foreach (var oldDetail in oldDetails)
+                {
+                    Repository.Remove(oldDetail);
+                }
                 Repository.Remove(rhy);
-                Repository.Save();
             }
         }
         /// <summary>

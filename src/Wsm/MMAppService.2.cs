@@ -132,9 +132,13 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 place_name = item.place_name,                                           // 存放区域名称
             };
 
-            // This expects a t_bd_item_info row for item_no. Without one, FirstOrDefault returns
-            // null and reading package_ratio throws NullReferenceException.
-            itemDTO.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == itemDTO.item_no).package_ratio;  // 箱包装系数
+            // This reads the t_bd_item_info row for item_no. Without one, package_ratio keeps its
+            // default value.
+            var itemInfo = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == itemDTO.item_no);
+            if (itemInfo != null)
+            {
+                itemDTO.package_ratio = itemInfo.package_ratio;  // 箱包装系数
+            }
 
             return itemDTO;
         }

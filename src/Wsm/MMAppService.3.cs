@@ -217,13 +217,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
         /// </summary>
         /// <returns>主单属性域</returns>
         protected override List<Expression<Func<t_wm_sheet_master, object>>> GetMasterApproveProperties() {
-            // Lists exactly the three fields CreateApproveMaster derives from the operator, the
-            // clock and the approve flag. The other column set there from deliveryAreaId is not in
-            // this list, so a new approval field has to be added here as well.
+            // Lists the three fields CreateApproveMaster derives from the operator, the clock and
+            // the approve flag, plus the other column set there from deliveryAreaId. A new
+            // approval field has to be added here as well.
             return new List<Expression<Func<t_wm_sheet_master, object>>> { 
                 e => e.approve_flag,
                 e => e.confirm_man,
-                e => e.work_date
+                e => e.work_date,
+                e => e.other
             };
         }
     }

@@ -759,16 +759,15 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public void CompleteDeliveryTimeInfo(ref List<MMDetailDTO> DetailDtos, List<t_rm_vip_delivery_time> deliveryTimes)
         {
             // A left join on plan_id, so rows without a delivery-time record are kept; for those,
-            // deliveryTimeFrom is null in memory and reading its delivery_time throws
-            // NullReferenceException. A plan_id that matches several records yields one row per
-            // match. The list is rebuilt, which is why it is passed by ref.
+            // the row keeps the delivery time it already had. A plan_id that matches several
+            // records yields one row per match. The list is rebuilt, which is why it is passed by ref.
             DetailDtos = (from dto in DetailDtos
                           join deliveryTimeinto in deliveryTimes on dto.plan_id equals deliveryTimeinto.plan_id into a
                           from deliveryTimeFrom in a.DefaultIfEmpty()
                           select new MMDetailDTO
                           {
-                              DeliveryTime = deliveryTimeFrom.delivery_time,
-                              DeliveryTimeName = deliveryTimeFrom.delivery_time.GetEnumDescription(),
+                              DeliveryTime = deliveryTimeFrom == null ? dto.DeliveryTime : deliveryTimeFrom.delivery_time,
+                              DeliveryTimeName = deliveryTimeFrom == null ? dto.DeliveryTimeName : deliveryTimeFrom.delivery_time.GetEnumDescription(),
                               plan_id = dto.plan_id,
                               CardId = dto.CardId,
                               VipName = dto.VipName,
@@ -829,7 +828,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                               sub_amt = dto.sub_amt,
                               tax_amt = dto.tax_amt,
                               memo = dto.memo,
-                              combine_sta = dto.combine_sta
+                              combine_sta = dto.combine_sta,
+                              flow_id = dto.flow_id,
+                              row_id = dto.row_id
                           }).ToList();
         }
 

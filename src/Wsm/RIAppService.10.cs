@@ -123,6 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                         new SqlParameter("@itemno", "%" + itemNo + "%")
                     };
                         items = Repository.Database.SqlQuery<RIItemDTO>(sql, parameter2.ToArray()).ToList();
+                        items = items.Where(t => t.SeasonalGoods.Equals("0")).ToList();
                     }
                 }
             }
@@ -229,9 +230,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 item.cost_amt = 0;
                 item.main_supcust = r["main_supcust"].ToString();
                 item.valid_days = Convert.ToInt32(r["valid_days"]);
-                // not_sale_days must lie in -128 to 127, or Convert.ToSByte throws
+                // not_sale_days must lie in the Int16 range, or Convert.ToInt16 throws
                 // OverflowException.
-                item.not_sale_days = Convert.ToInt16(Convert.ToSByte(r["not_sale_days"]));
+                item.not_sale_days = Convert.ToInt16(r["not_sale_days"]);
                 item.place_no = r["place_no"].ToString();
                 item.place_name = r["place_name"].ToString();
                 item.vip_price = Convert.ToDecimal(r["vip_price"]);

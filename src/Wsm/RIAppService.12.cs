@@ -210,7 +210,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 queryExp = new List<Expression<Func<t_wm_sheet_master, bool>>>();
 
             // 单据类型
-            queryExp.Add(m => m.trans_no == sheetType);
+            queryExp.Add(m => sheetType == null || m.trans_no == sheetType);
             // 已审核
             queryExp.Add(m => m.approve_flag == "1");
             // 已入库、ReceiptHistory; 已出库OutofStock

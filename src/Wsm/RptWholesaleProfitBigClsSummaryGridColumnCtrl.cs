@@ -60,10 +60,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             };
             //资料价格授权
             var rights = srv.GetPriceRights(operId);
-            // Operators with no price rights and operators with the CostingPrice right get the
-            // same two entries. Any other rights leave cols unchanged.
+            // Operators with no price rights get the two entries hidden, operators with the
+            // CostingPrice right shown. Any other rights leave cols unchanged.
             if (rights.Contains(PriceGrantType.None))//都没授权
             {
+                costHideColumn.hidden = profitHideColumn.hidden = "1";
                 // Entries are added without checking cols for an existing setting on the same
                 // field.
                 cols.Add(costHideColumn);
@@ -73,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 if (rights.Contains(PriceGrantType.CostingPrice))
                 {
-                    //成本和毛利列隐藏
+                    //成本和毛利列显示
                     cols.Add(costHideColumn);
                     cols.Add(profitHideColumn);
                 }

@@ -60,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 									then t_wm_sheet_detail.sub_amt
 									else -t_wm_sheet_detail.sub_amt
 								  end)
-						end - t_wm_sheet_master.dis_amt ) as notcontain_dis_amt,
+						end) - max(case when t_wm_sheet_master.trans_no = 'SO' then t_wm_sheet_master.dis_amt else -t_wm_sheet_master.dis_amt end) as notcontain_dis_amt,
 
 						--含优惠金额毛利
 						(sum(case 
@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 									then t_wm_sheet_detail.sub_amt
 									else -t_wm_sheet_detail.sub_amt
 								  end)
-							end - t_wm_sheet_master.dis_amt )-
+							end) - max(case when t_wm_sheet_master.trans_no = 'SO' then t_wm_sheet_master.dis_amt else -t_wm_sheet_master.dis_amt end) -
 
 							sum((case 
 								when t_wm_sheet_master.trans_no = 'SO' 

@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 strWhere.Append(@" AND mt.memo like @memo ");
             }
             if (conditions.ContainsKey("delivery_status") && !string.IsNullOrEmpty(conditions["delivery_status"].ToObject<string>().Trim())) {
-                strWhere.Append(@" AND mt.delivery_status = @delivery_status ");
+                strWhere.Append(@" AND isnull(mt.delivery_status,0) = @delivery_status ");
             }
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) {
                 strWhere.Append(@" AND mt.branch_no like @branch_no ");

@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                           sum(case c.trans_no when 'SO' then b.real_qty * valid_price else 0 end ) as sub_amt,  --销售金额
                           sum(case c.trans_no when 'RI' then b.real_qty * valid_price else 0 end )*-1 as return_amt  ,--退货金额
                           sum(case c.trans_no when 'SO' then (isnull((b.cost_price),dbo.fn_get_avg_cost(b.item_no,c.branch_no)) *((b.real_qty + isnull(b.send_qty,0))/isnull(tr1.item_qty,1))) when 'RI' then -(isnull((b.cost_price),dbo.fn_get_avg_cost(b.item_no,c.branch_no)) *((b.real_qty + isnull(b.send_qty,0))/isnull(tr1.item_qty,1))) else 0 end ) as cost_amt,  --成本金额
-                          sum((case c.trans_no when 'RI' then -1 when 'SO' then 1 else 0 end)* (b.sub_amt - isnull((b.cost_price),0) *((b.real_qty + isnull(b.send_qty,0))/isnull(tr1.item_qty,1))) ) as avg_amt, 
+                          sum((case c.trans_no when 'RI' then -1 when 'SO' then 1 else 0 end)* (b.sub_amt - isnull((b.cost_price),dbo.fn_get_avg_cost(b.item_no,c.branch_no)) *((b.real_qty + isnull(b.send_qty,0))/isnull(tr1.item_qty,1))) ) as avg_amt, 
                           profit_per='0.00%',---毛利率
                           sum((case c.trans_no when 'RI' then -1 else 1 end)* isnull(b.send_qty,0)) as send_qty,  
                  	     sum((case c.trans_no when 'RI' then -1 else 1 end)* isnull(b.send_qty * valid_price,0)) as send_amt,
@@ -55,10 +55,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                  inner join t_wm_sheet_detail_origin b on 1=1
                  inner join t_wm_sheet_master c on b.sheet_no = c.sheet_no and c.supcust_no = a.supcust_no
 	        	 inner join t_bd_item_info	d on b.item_no = d.item_no
-                 left join ( select comb_item_no,tc.item_no,tc.item_qty 
+                 left join ( select tc.item_no,max(tc.item_qty) as item_qty 
                             from t_bd_item_info ti 
                             join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
                             where ti.combine_sta='4'
+                            group by tc.item_no
                             ) as tr1 on b.item_no=tr1.item_no 
                   {0}";
             StringBuilder strWhere = new StringBuilder();

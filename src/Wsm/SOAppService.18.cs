@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 var storelist = Repository.t_im_branch_stock.Where(t => t.branch_no.Trim() == branchNo && itemnos.Contains(t.item_no)).ToList();
 
 
-                var lastlist = newList1.Concat(newList2).GroupBy(t => t.item_no)
+                var lastlist = newList1.Concat(newList2).GroupBy(t => t.item_no.Trim())
                     .Select(t1 => new PreStockHelp()
                     {
                         item_no = t1.Key,
@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
                 // Items with no stock row at the branch are dropped; items no pending order holds
                 // get 0.
-                reList = items.Join(storelist, s => s, ss => ss.item_no, (s, ss) => new { s, ss })
+                reList = items.Join(storelist, s => s, ss => ss.item_no.Trim(), (s, ss) => new { s, ss })
                     .GroupJoin(lastlist, a => a.s, p => p.item_no, (a, tempp) => new {
                         chsf=a,tempp = tempp
                     }).SelectMany(a => a.tempp.DefaultIfEmpty(), (a, pp) => new PreStockHelp()

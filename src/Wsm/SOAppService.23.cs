@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     // Runs after cost_amt and before avg_amt and profit_per, so those two treat a
                     // missing cost price as zero instead of turning null.
                     dto.cost_price = dto.cost_price.GetValueOrDefault(0);
-                    dto.retail_price = dto.sale_price != 0 && dto.sale_price != null ? dto.sale_price.GetValueOrDefault(0) : dto.valid_price / dto.sale_price.GetValueOrDefault(0);
+                    dto.retail_price = dto.sale_price != 0 && dto.sale_price != null ? dto.valid_price / dto.sale_price.GetValueOrDefault(0) : 0;
                     // Nullable arithmetic: any null operand makes avg_amt null.
                     dto.avg_amt = dto.sub_amt - dto.cost_price * (dto.real_qty + dto.send_qty);
                     // Divides by valid_price times real_qty, not by the total quantity. Zero or

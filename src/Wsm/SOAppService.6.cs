@@ -58,8 +58,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 			if (!string.IsNullOrEmpty(requirePlace))
 			{
 				// Picks, per item, the lowest place_no among active places stocked at this branch.
-				// The result is joined back by place_no alone, so an item can return more than one
-				// row if that place_no is also listed for other branches.
+				// The result is joined back by place_no and this branch, so places listed for other
+				// branches with the same place_no do not add rows.
 				sb_place_where.Append(@"select item_no,place.place_no,place.place_name from t_bd_item_place as place 
 							inner join (
 								select 

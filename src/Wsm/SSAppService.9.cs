@@ -134,7 +134,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // Left join: apply_branch_no and apply_branch_name stay null when a branch has no
             // applicant branch.
             var t_ = from t in q
-                     join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+                     join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null)
                          on t.apply_branch_no equals b.branch_no into left1
                      from l1 in left1.DefaultIfEmpty()
                      select new BranchDTO()

@@ -308,8 +308,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 item.cost_amt = 0;
                 item.main_supcust = dr["main_supcust"].ToString();
                 item.valid_days = Convert.ToInt32(dr["valid_days"]);
-                // Values outside -128..127 throw OverflowException in ToSByte.
-                item.not_sale_days = Convert.ToInt16(Convert.ToSByte(dr["not_sale_days"]));
+                // Values outside the Int16 range throw OverflowException.
+                item.not_sale_days = Convert.ToInt16(dr["not_sale_days"]);
                 item.place_no = dr["place_no"].ToString();
                 item.place_name = dr["place_name"].ToString();
                 item.vip_price = Convert.ToDecimal(dr["vip_price"]);

@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 var temp = Repository.t_bd_item_info.Where(t => itemnos.Contains(t.item_no)).Select(t => t.item_no.Trim()).ToList();
                 // Each open line adds real_qty plus send_qty, summed per item in the database. For
                 // example, lines of 3+1 and 2+0 give 6.
-                var temp2 = queryable.GroupBy(t => t.item_no).Select(t1 => new PresellHelp { item_no= t1.Key, presell_qty = t1.Sum(qq => qq.presell_qty) }).ToList();
+                var temp2 = queryable.GroupBy(t => t.item_no.Trim()).Select(t1 => new PresellHelp { item_no= t1.Key, presell_qty = t1.Sum(qq => qq.presell_qty) }).ToList();
                 //1进行左链接查询，有数据的话显示数据没有sum为0
                 listData= (from p in temp
                            join tt in temp2 on p equals tt.item_no into temppp

@@ -495,9 +495,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 cdto.main_supcust = row["main_supcust"].ToString();
                 cdto.product_area = row["product_area"].ToString();
                 cdto.valid_days = Convert.ToInt32(row["valid_days"]);
-                // not_sale_days is converted through SByte, so values outside -128 to 127 throw
-                // OverflowException before they are widened to short.
-                cdto.not_sale_days = (short)Convert.ToSByte(row["not_sale_days"]);
+                // not_sale_days is converted straight to short, so values outside the short range
+                // throw OverflowException.
+                cdto.not_sale_days = Convert.ToInt16(row["not_sale_days"]);
                 cdto.place_no = row["place_no"].ToString();
                 cdto.place_name = row["place_name"].ToString();
                 cdto.vip_price = Convert.ToDecimal(row["vip_price"]);

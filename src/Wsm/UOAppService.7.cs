@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 d.orgi_price = d.sale_price;
 
                 //当订单数量不为零 并且订单金额不为零时，取有效价=订单金额/订单数量
-                if ((d.real_qty != 0)&& (d.sub_amt.GetValueOrDefault() != 0))
+                if ((d.real_qty.GetValueOrDefault() != 0)&& (d.sub_amt.GetValueOrDefault() != 0))
                 {
                     // The effective price comes from the incoming amount, for example 120 / 10 =
                     // 12. sub_amt is then rebuilt from this price.

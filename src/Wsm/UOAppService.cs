@@ -57,18 +57,17 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 if (!(detail.valid_price.GetValueOrDefault() > 0))
                     continue;
                 // With AutoCalcPrice false, sub_amt has just been set to price times quantity, so
-                // this difference is zero and the branch below runs only when the tolerance is not
-                // positive.
+                // this difference is zero and the branch below does not run.
                 num1 = detail.sub_amt.GetValueOrDefault() - detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
                 // The tolerance grows with quantity: 10 units allow a gap of 0.0005 and 200 units
                 // allow 0.01.
-                num2 = detail.real_qty.GetValueOrDefault() * 0.00005M;
+                num2 = Math.Abs(detail.real_qty.GetValueOrDefault()) * 0.00005M;
                 if (Math.Abs(num1) > num2)
                 {
                     // The stored amount is the product rounded to 4 places with halves rounded
-                    // away from zero, then raised by 0.0001.
+                    // away from zero.
                     decimal realSubAmt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
-                    detail.sub_amt = realSubAmt + 0.0001M;
+                    detail.sub_amt = realSubAmt;
                 }
             }
             base.BeforeNewSave(master, details, operId, branchNo);
@@ -102,11 +101,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 if (!(detail.valid_price.GetValueOrDefault() > 0))
                     continue;
                 num1 = detail.sub_amt.GetValueOrDefault() - detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-                num2 = detail.real_qty.GetValueOrDefault() * 0.00005M;
+                num2 = Math.Abs(detail.real_qty.GetValueOrDefault()) * 0.00005M;
                 if (Math.Abs(num1) > num2)
                 {
                     decimal realSubAmt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
-                    detail.sub_amt = realSubAmt + 0.0001M;
+                    detail.sub_amt = realSubAmt;
                 }
             }
             
@@ -118,11 +117,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 if (!(detail.valid_price.GetValueOrDefault() > 0))
                     continue;
                 num1 = detail.sub_amt.GetValueOrDefault() - detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-                num2 = detail.real_qty.GetValueOrDefault() * 0.00005M;
+                num2 = Math.Abs(detail.real_qty.GetValueOrDefault()) * 0.00005M;
                 if (Math.Abs(num1) > num2)
                 {
                     decimal realSubAmt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
-                    detail.sub_amt = realSubAmt + 0.0001M;
+                    detail.sub_amt = realSubAmt;
                 }
             }
 
@@ -134,11 +133,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 if (!(detail.valid_price.GetValueOrDefault() > 0))
                     continue;
                 num1 = detail.sub_amt.GetValueOrDefault() - detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-                num2 = detail.real_qty.GetValueOrDefault() * 0.00005M;
+                num2 = Math.Abs(detail.real_qty.GetValueOrDefault()) * 0.00005M;
                 if (Math.Abs(num1) > num2)
                 {
                     decimal realSubAmt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
-                    detail.sub_amt = realSubAmt + 0.0001M;
+                    detail.sub_amt = realSubAmt;
                 }
             }
 

@@ -234,6 +234,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                                                         new SqlParameter("@itemno", "%"+itemNo+"%")
                                                      };
                         itemsList = Repository.Database.SqlQuery<SSItemDTO>(sqlItem, parametersitem2.ToArray()).ToList();
+                        itemsList = itemsList.Where(t => t.SeasonalGoods.Equals("1")).ToList();
                     }
                 }
                 #endregion

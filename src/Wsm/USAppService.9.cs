@@ -115,11 +115,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
 
             var query2 = from s in Repository.t_bd_branch_info
-                         where s.apply_branch_no != "" && s.apply_branch_no != null
+                         where s.branch_no != "" && s.branch_no != null
                          select s;
 
             // Left join, so branches with no matching parent still come back with null apply
-            // fields. A parent only matches if it has a non-empty apply_branch_no of its own.
+            // fields.
             var r= from t in branches
                     join b in query2
                     on t.apply_branch_no equals b.branch_no into left1

@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
             // A left join, so a branch with no matching applying branch still comes back, with
             // null apply fields.
-            var a = query.GroupJoin(Repository.t_bd_branch_info.Where(s => (s.apply_branch_no != "" && s.apply_branch_no != null)), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new
+            var a = query.GroupJoin(Repository.t_bd_branch_info.Where(s => (s.branch_no != "" && s.branch_no != null)), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new
             {
                 p, left1
             }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO

@@ -123,7 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
             //requested_by 采购方 需求送货库   apply_branch_no 供应方 申请收货方 收货方所在机构 
             var binddate = from p in exp
-                           join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+                           join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null)
                            on p.apply_branch_no equals b.branch_no into left1
                            from l1 in left1.DefaultIfEmpty()
                            select new BranchDTO

@@ -217,6 +217,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                             new SqlParameter("@branchno", stockNo),new SqlParameter("@itemno", "%" + itemNo + "%")
                          };
                         lstItems = Repository.Database.SqlQuery<SSItemDTO>(preSql, sqlParams2.ToArray()).ToList();
+                        lstItems = lstItems.Where(t => t.SeasonalGoods.Equals("0")).ToList();
                     }
                 }
                

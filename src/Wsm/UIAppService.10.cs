@@ -139,6 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                         };
 
                         items = Repository.Database.SqlQuery<RIItemDTO>(sql, vagueSqlArr.ToArray()).ToList();
+                        items = items.Where(t => t.SeasonalGoods.Equals("1")).ToList();
                     }
                 }
             }

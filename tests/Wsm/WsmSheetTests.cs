@@ -24,6 +24,7 @@ namespace EVMETOR.ESHOP5.Tests.Wsm
             Dispose();
             TestDb.Exec(@"
 INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type, address, branch_tel) VALUES ('9T01', N'批发仓', '0', N'仓库路1号', '0571-1');
+INSERT INTO t_bd_branch_info (branch_no, branch_name, trade_type, apply_branch_no) VALUES ('9T0101', N'批发仓一库', '0', '9T01');
 INSERT INTO t_bd_supcust_info (supcust_no, sup_name, supcust_flag, sup_addr, sup_tel, mobile) VALUES ('9TC1', N'客户一', 'C', N'客户路2号', '0571-2', '13900000001');
 INSERT INTO t_bd_item_cls (item_clsno, item_clsname) VALUES ('9T', N'乳品');
 INSERT INTO t_bd_item_brand (item_brand, item_brandname) VALUES ('9TB', N'牧场');
@@ -52,7 +53,7 @@ DELETE FROM t_bd_item_info WHERE item_no IN ('9TI001', '9TI002', '9TB01');
 DELETE FROM t_bd_item_brand WHERE item_brand = '9TB';
 DELETE FROM t_bd_item_cls WHERE item_clsno = '9T';
 DELETE FROM t_bd_supcust_info WHERE supcust_no = '9TC1';
-DELETE FROM t_bd_branch_info WHERE branch_no = '9T01';");
+DELETE FROM t_bd_branch_info WHERE branch_no IN ('9T01', '9T0101');");
         }
     }
 
@@ -141,6 +142,50 @@ DELETE FROM t_bd_branch_info WHERE branch_no = '9T01';");
             Assert.Equal("乳品", (string)item["item_clsname"]);
         }
 
+        /// <summary>The stock room 9T0101 applies through the store 9T01, which has no applicant branch itself.</summary>
+        [Theory]
+        [InlineData("SS")]
+        [InlineData("US")]
+        public void Branch_picker_names_the_applicant_branch_of_a_stock_room(string service)
+        {
+            JToken room = Assert.Single((JArray)Call(service, "QueryBranches", new JObject
+            {
+                ["loginBranchNo"] = Branch, ["loginTradeType"] = "0", ["isArea"] = false, ["areaNo"] = "", ["clsNo"] = "", ["contrainTradeTypes"] = null,
+                ["filterTradeTypes"] = null, ["query"] = "9T0101", ["pageIndex"] = null, ["pageSize"] = null, ["currentOperId"] = "1001"
+            })["result"]);
+            Assert.Equal("9T01", (string)room["apply_branch_no"]);
+            Assert.Equal("批发仓", (string)room["apply_branch_name"]);
+        }
+
+        /// <summary>
+        /// With vague search on, an exact lookup of a code no item has retries as a part of the code: the retry keeps to
+        /// the sheet's kind of goods (the yoghurt is seasonal, the milk not).
+        /// </summary>
+        [Theory]
+        [InlineData("SS", "9TI001")]
+        [InlineData("US", "9TI002")]
+        [InlineData("UI", "9TI002")]
+        public void Exact_lookup_retried_as_part_of_a_code_keeps_to_seasonal_or_other_goods(string service, string expected)
+        {
+            TestDb.Exec("UPDATE t_bd_item_info SET SeasonalGoods = '1' WHERE item_no = '9TI002'");
+            Setting("exact_or_vague", "1");
+            try
+            {
+                JObject found = Call(service, "GetItems", new JObject
+                {
+                    ["stockNo"] = Branch, ["queryParams"] = new JObject { ["itemNo"] = "9TI00", ["isItemExactMatch"] = true, ["branchNo"] = Branch, ["supplyNo"] = "" },
+                    ["curOperId"] = "1001", ["curBranchNo"] = Branch, ["msg"] = ""
+                });
+                Assert.Equal(1, (int)found["result"]);
+                Assert.Equal(expected, (string)found["out"]["itemDTO"]["item_no"]);
+            }
+            finally
+            {
+                Setting("exact_or_vague", "0");
+                TestDb.Exec("UPDATE t_bd_item_info SET SeasonalGoods = '0' WHERE item_no = '9TI002'");
+            }
+        }
+
         [Fact]
         public void Approved_sale_sends_a_gift_box_out_as_its_components_at_their_share_of_the_amount()
         {
@@ -217,6 +262,12 @@ DELETE FROM t_bd_branch_info WHERE branch_no = '9T01';");
             JObject refused = Call("MM", "ApproveSheet", Approve(Master(paused), new JArray(line)));
             Assert.Equal(JTokenType.Null, refused["result"].Type);
             Assert.Equal("第1行订奶计划[" + plan + "]已暂停或退订，不能送货！", (string)refused["out"]["err"]);
+        }
+
+        private void Setting(string id, string value)
+        {
+            string answer;
+            Assert.Equal(HttpStatusCode.OK, _web.Post("api/Vas/VASSettingAppService/SaveSetting", new JObject { ["dic"] = new JObject { [id] = value } }.ToString(), out answer));
         }
 
         private static JObject Map(string column)

@@ -42,18 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             //市区域
             if (isArea && !string.IsNullOrEmpty(areaNo.Trim()))
             {
-                var tmpQ = branches.Where(e => e.branch_clsno == areaNo.Trim());
-
-                var tmpQ1 = from tb1 in branches
-                            where !(from tb in this.Repository.t_bd_branch_info
-                                    where tb.trade_type == "1"
-                                    select tb.branch_no).Contains(tb1.branch_no.Substring(0, 4)) &&
-                                !(from tb2 in this.Repository.t_bd_branch_info
-                                  where (from tb3 in this.Repository.t_bd_branch_info
-                                         where tb3.trade_type == "1"
-                                         select tb3.branch_no).Contains(tb2.branch_header)
-                                  select tb2.branch_no).Contains(tb1.branch_no.Substring(0, 4))
-                            select tb1;
+                branches = branches.Where(e => e.branch_clsno == areaNo.Trim());
             }
             else
             {

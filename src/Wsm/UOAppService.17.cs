@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     d = t,
                     m = t1
                 }).Where(t => t.m.trans_no == "SO" && t.m.branch_no.Trim() == branchNo && t.m.order_status.Equals("0") && t.m.approve_flag.Equals("0") && itemnos.Contains(t.d.item_no))
-                .Select(t => new { item_no = t.d.item_no, presell_qty = t.d.real_qty + t.d.send_qty });
+                .Select(t => new { item_no = t.d.item_no, presell_qty = (t.d.real_qty ?? 0) + (t.d.send_qty ?? 0) });
                 // Only requested items found in the catalogue are returned. The following join
                 // runs in memory, so an item with no open orders gets 0 instead of being dropped.
                 var temp = Repository.t_bd_item_info.Where(t => itemnos.Contains(t.item_no)).Select(t => t.item_no.Trim()).ToList();

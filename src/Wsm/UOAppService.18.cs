@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                                   m = tm
                               })
                             .Where(x => x.m.trans_no == "SO" && x.m.branch_no.Trim() == branchNo && x.m.order_status.Equals("0") && x.m.approve_flag.Equals("0") && itemnos.Contains(x.d.item_no) && x.m.sheet_no != sheet_no)
-                            .Select(qq => new { item_no = qq.d.item_no.Trim(), preStock_Qty = (qq.d.real_qty+qq.d.send_qty) });
+                            .Select(qq => new { item_no = qq.d.item_no.Trim(), preStock_Qty = qq.d.real_qty + (qq.d.send_qty ?? 0) });
                 #endregion
 
                 #region 从交易单据获取在途数量表 WM_DO

@@ -264,6 +264,37 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9T01', '9T0101');");
             Assert.Equal("第1行订奶计划[" + plan + "]已暂停或退订，不能送货！", (string)refused["out"]["err"]);
         }
 
+        [Fact]
+        public void Seasonal_sale_offers_no_store_outside_the_chosen_area()
+        {
+            TestDb.Exec("UPDATE t_bd_branch_info SET branch_clsno = '9TA' WHERE branch_no = @b", "@b", Branch);
+            JObject found = Call("UO", "MoQueryBranches", new JObject
+            {
+                ["isArea"] = true, ["areaNo"] = "9TB", ["queryParams"] = new JObject { ["query"] = "", ["loginBranchNo"] = "0000" },
+                ["pageIndex"] = 1, ["pageSize"] = 20
+            });
+            Assert.Empty((JArray)found["result"]);
+            Assert.Equal(0, (int)found["out"]["total"]);
+        }
+
+        [Fact]
+        public void Seasonal_sale_counts_an_open_line_without_gift_quantity_as_pending()
+        {
+            TestDb.Exec(@"INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('so_display_presale', '1'), ('ss_prompt_pre_stock_zero', '1');
+INSERT INTO t_wm_sheet_master (sheet_no, branch_no, trans_no, order_status, approve_flag) VALUES ('SO9T01OPEN', '9T01', 'SO', '0', '0');
+INSERT INTO t_wm_sheet_detail (sheet_no, item_no, real_qty, send_qty) VALUES ('SO9T01OPEN', '9TI001', 3, NULL), ('SO9T01OPEN', '9TI001', 2, 1);");
+            try
+            {
+                var items = new JArray("9TI001");
+                Assert.Equal(6m, (decimal)Call("UO", "GetPresellItems", new JObject { ["branchNo"] = Branch, ["itemnos"] = items })["result"][0]["presell_qty"]);
+                Assert.Equal(6m, (decimal)Call("UO", "GetPreStockItems", new JObject { ["sheet_no"] = "", ["branchNo"] = Branch, ["itemnos"] = items })["result"][0]["preStock_Qty"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id IN ('so_display_presale', 'ss_prompt_pre_stock_zero')");
+            }
+        }
+
         private void Setting(string id, string value)
         {
             string answer;

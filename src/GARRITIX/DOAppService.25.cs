@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                                          // A pending transfer-out reserves both its real and send
                                          // quantities. Example: real 2 plus send 3 reserves 5.
                                          item_no = d.item_no,
-                                         preStock_Qty = d.real_qty + d.send_qty
+                                         preStock_Qty = d.real_qty + (d.send_qty ?? 0)
                                      });
 
                 //总库存占用数量计算

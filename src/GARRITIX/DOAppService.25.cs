@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                                      {
                                          // A pending transfer-out reserves both its real and send
                                          // quantities. Example: real 2 plus send 3 reserves 5.
-                                         item_no = d.item_no,
+                                         item_no = d.item_no.Trim(),
                                          preStock_Qty = d.real_qty + (d.send_qty ?? 0)
                                      });
 
@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 //占用数量不存在的为0，其他情况以数据库数据为准
                 lstStockHelp = (from s in lstIn
                                 join ss in branchStock
-                                on s equals ss.item_no
+                                on s equals ss.item_no.Trim()
                                 join p in temp_existsStockItem
                                 on s equals p.item_no into tempp
                                 from pp in tempp.DefaultIfEmpty()

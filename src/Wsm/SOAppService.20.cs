@@ -121,6 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                         new SqlParameter("@itemno", "%" + itemNo + "%")
                     };
                         items = this.Repository.Database.SqlQuery<SOItemDTO>(sql, sqlParams1.ToArray()).ToList();
+                        items = items.Where(t => t.SeasonalGoods.Equals("0")).ToList();
                     }
                 }
             }

@@ -211,7 +211,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // When the caller passes a list, these filters are appended to that same list.
             queryExp = queryExp ?? new List<Expression<Func<t_wm_sheet_master, bool>>>();
-            queryExp.Add(m => m.trans_no == sheetType);
+            queryExp.Add(m => sheetType == null || m.trans_no == sheetType);
             queryExp.Add(m => m.approve_flag == "1");
             queryExp.Add(m => m.SeasonalOrder == "0");//过滤掉季节性订货 季节性订货单本身就带出了一笔应付款 批发补录走订货界面形成二笔应付款
 

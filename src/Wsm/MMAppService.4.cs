@@ -175,7 +175,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // When a list is passed in, the type and approval filters are appended to the caller's
             // list.
             if (queryExp == null) queryExp = new List<Expression<Func<t_wm_sheet_master, bool>>>();
-            queryExp.Add(m => m.trans_no == sheetType);
+            queryExp.Add(m => sheetType == null || m.trans_no == sheetType);
             // Only approved sheets of the given type can be picked as sources.
             queryExp.Add(m => m.approve_flag == "1");//已审核
             var list = Repository.Query<t_wm_sheet_master, string>(queryExp, m => m.sheet_no, false, pageIndex, pageSize, out total);

@@ -206,6 +206,35 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9T01', '9T0101');");
         }
 
         [Fact]
+        public void Sale_lines_are_read_back_with_the_ratio_of_price_to_sale_price_and_0_without_a_sale_price()
+        {
+            JObject free = Line(0, "9TI001", 2, 4.5m);
+            free["sale_price"] = 0;
+            JObject priced = Line(0, "9TI002", 1, 1.5m);
+            priced["sale_price"] = 2;
+            string sheetNo = (string)Call("SO", "SaveSheet", Save(Master(null), new JArray(free, priced), null, null))["result"]["sheet_no"];
+            JArray read = (JArray)Call("SO", "GetDetails", new JObject
+            {
+                ["dicParams"] = new JObject(), ["sheetNo"] = sheetNo, ["branchNo"] = Branch, ["pageIndex"] = 1, ["pageSize"] = 20, ["sort"] = null, ["asc"] = true
+            })["result"];
+            Assert.Equal(new[] { "9TI001:0", "9TI002:0.75" }, read.Select(l => (string)l["item_no"] + ":" + ((decimal)l["retail_price"]).ToString("0.##")).OrderBy(l => l));
+        }
+
+        [Fact]
+        public void Approved_return_is_listed_for_a_caller_of_no_sheet_type()
+        {
+            JObject line = Line(0, "9TI001", 2, 4.5m);
+            string sheetNo = (string)Call("RI", "SaveSheet", Save(Master(null), new JArray(line), null, null))["result"]["sheet_no"];
+            line["flow_id"] = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_wm_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));
+            Assert.Equal("", (string)Call("RI", "ApproveSheet", Approve(Master(sheetNo), new JArray(line)))["out"]["err"]);
+            JObject listed = Call("RI", "QuerySheetNoList", new JObject
+            {
+                ["sheetType"] = null, ["tradeType"] = "", ["query"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20
+            });
+            Assert.Equal(sheetNo, (string)Assert.Single((JArray)listed["result"])["sheet_no"]);
+        }
+
+        [Fact]
         public void Printed_sale_names_the_customer_and_warehouse_addresses()
         {
             JObject master = Master("SO9T01PRINT");

@@ -189,6 +189,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 if (begindate.HasValue) dt1 = begindate.Value;
                 param.Add(new SqlParameter("@from", dt1)); // 开始时戳
             }
+            else param.Add(new SqlParameter("@from", new DateTime(1900, 1, 1, 0, 0, 0)));
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -207,18 +208,21 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 param.Add(new SqlParameter("@to", dt_end)); // 结束时戳
             }
+            else param.Add(new SqlParameter("@to", new DateTime(9999, 1, 1, 0, 0, 0)));
 
             if (conditions.ContainsKey("branch_no"))
             {
                 // 门店
                 param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
+            else param.Add(new SqlParameter("@branch_no", "%"));
 
             if (conditions.ContainsKey("saleId"))
             {
                 // 向导员
                 param.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else param.Add(new SqlParameter("@sale_id", "%"));
 
             return param;
         }

@@ -167,6 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 //开始时间
                 sqlParams.Add(new SqlParameter("@from", beginTime));
             }
+            else sqlParams.Add(new SqlParameter("@from", new DateTime(1900, 01, 01, 00, 00, 00)));
 
             if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<String>().Trim()))
             {
@@ -187,30 +188,35 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 //结束时间
                 sqlParams.Add(new SqlParameter("@to", endTime));
             }
+            else sqlParams.Add(new SqlParameter("@to", new DateTime(9999, 01, 01, 00, 00, 00)));
 
             if (conditions.ContainsKey("branch_no"))
             {
                 //门店
                 sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
+            else sqlParams.Add(new SqlParameter("@branch_no", "%"));
 
             if (conditions.ContainsKey("saleId"))
             {
                 //导购员工号
                 sqlParams.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else sqlParams.Add(new SqlParameter("@sale_id", "%"));
 
             if (conditions.ContainsKey("cardType"))
             {
                 //卡类型
                 sqlParams.Add(new SqlParameter("@card_type", conditions["cardType"].ToObject<string>().Trim() + "%"));
             }
+            else sqlParams.Add(new SqlParameter("@card_type", "%"));
 
             if (conditions.ContainsKey("buyCount"))
             {
                 //消费周期内消费次数
                 sqlParams.Add(new SqlParameter("@buy_count", conditions["buyCount"].ToObject<int>()));
             }
+            else sqlParams.Add(new SqlParameter("@buy_count", DBNull.Value));
 
             return sqlParams;
         }

@@ -82,20 +82,35 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 paramList.Add(new SqlParameter("@time_type", conditions["timeType"].ToObject<string>()));
             }
+            else
+            {
+                paramList.Add(new SqlParameter("@time_type", DBNull.Value));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 // The trailing % makes each filter a prefix pattern, so "01" becomes "01%" and a
-                // blank value becomes "%". Each of these parameters is added only when its key is
-                // present.
+                // blank value becomes "%". A missing key matches every store, salesman and brand.
                 paramList.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@branch_no", "%"));
             }
             if (conditions.ContainsKey("saleId"))
             {
                 paramList.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                paramList.Add(new SqlParameter("@sale_id", "%"));
+            }
             if (conditions.ContainsKey("brandNo"))
             {
                 paramList.Add(new SqlParameter("@project_no", conditions["brandNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@project_no", DBNull.Value));
             }
             // B selects brand plans, matching the plan_type codes listed on the DTO.
             paramList.Add(new SqlParameter("@plan_type", "B"));

@@ -79,19 +79,35 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 paramList.Add(new SqlParameter("@time_type", conditions["timeType"].ToObject<string>()));
             }
+            else
+            {
+                paramList.Add(new SqlParameter("@time_type", DBNull.Value));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 paramList.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                paramList.Add(new SqlParameter("@branch_no", "%"));
+            }
             if (conditions.ContainsKey("saleId"))
             {
                 paramList.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@sale_id", "%"));
             }
             if (conditions.ContainsKey("clsNo"))
             {
                 // The category code is sent as a prefix pattern, so "01" matches "01", "0101" and
                 // so on.
                 paramList.Add(new SqlParameter("@project_no", conditions["clsNo"].ToObject<string>().Trim()+ "%"));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@project_no", DBNull.Value));
             }
             // C selects category plans, matching the plan_type codes listed on the DTO.
             paramList.Add(new SqlParameter("@plan_type", "C"));

@@ -77,18 +77,34 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 paramList.Add(new SqlParameter("@time_type", conditions["timeType"].ToObject<string>()));
             }
+            else
+            {
+                paramList.Add(new SqlParameter("@time_type", DBNull.Value));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 paramList.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@branch_no", "%"));
             }
             if (conditions.ContainsKey("saleId"))
             {
                 paramList.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                paramList.Add(new SqlParameter("@sale_id", "%"));
+            }
             if (conditions.ContainsKey("itemNo"))
             {
                 // The item code becomes a prefix pattern, so "01" becomes "01%".
                 paramList.Add(new SqlParameter("@project_no", conditions["itemNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                paramList.Add(new SqlParameter("@project_no", DBNull.Value));
             }
             paramList.Add(new SqlParameter("@plan_type", "I"));
             return paramList;

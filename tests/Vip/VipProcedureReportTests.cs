@@ -121,6 +121,13 @@ RptVipSavePlanReserveAnalysis|{}|1";
         [InlineData("RptVipGenerateComseqAnalysisForAge", "{\"beginDate2\":null,\"endDate2\":null,\"vipFlag\":\"1\"}")]
         [InlineData("RptVipGenerateComseqAnalysisForBranch", "{\"beginDate2\":\"{ly_from}\",\"endDate2\":\"{ly_to}\"}")]
         [InlineData("RptVipGenerateComseqAnalysisForCls", "{\"beginDate2\":\"\",\"endDate2\":null,\"clsNo\":\"V\"}")]
+        [InlineData("RptVipPurchaseConversionForBranch", "{}")]
+        [InlineData("RptVipPurchaseConversionForSaleman", "{}")]
+        [InlineData("RptVipPurchaseConversionForVip", "{}")]
+        [InlineData("RptVipRFMAnalysisLatitude", "{}")]
+        [InlineData("RptVipSaleAnalysis1", "{\"vipbranch_no\":\"VR\"}")]
+        [InlineData("RptVipSaleManSalePlanAnalysis", "{\"timeType\":\"m\"}")]
+        [InlineData("RptVipSalemanSaleAnalysis", "{}")]
         public void Procedure_report_with_a_condition_left_out_or_null_answers_its_rows(string report, string extra)
         {
             Assert.NotEmpty(Query(report + "AppService", Conditions(extra)));

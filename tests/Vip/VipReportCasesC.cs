@@ -125,6 +125,25 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
 
         [Fact]
+        public void Baby_age_band_sums_its_members_of_different_birth_dates()
+        {
+            try
+            {
+                TestDb.Exec(@"INSERT INTO t_rm_vip_info (card_id, card_no, vip_name, card_type, branch_no, card_status, oper_date) VALUES ('QCXV1', 'QCXV1', N'郑七', 'QC', 'QC01', '0', '2017-05-01');
+                              INSERT INTO t_rm_vip_info_spec_mombaby (card_id, baby_birthday, baby_name, baby_sex, pre_birthdate, birth_flag) VALUES ('QCXV1', '2016-03-01', N'宝七', 'M', NULL, '1');
+                              INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, oper_id)
+                              VALUES ('QCXF1', 1, 'QCXV1', 'QCI02', 'QC01', '2017-06-14 10:00', 2, 50, 25, 30, 'A', '1001')");
+                JToken band = Call("RptVipPurchaseFrequencyFBabyAge", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":"
+                    + "{\"beginDate\":\"2017-06-01\",\"endDate\":\"2017-06-30\",\"branch_no\":\"QC\"},\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}")
+                    .Single(r => (string)r["section_name"] == "丙宝宝");
+                Assert.Equal(2m, (decimal)band["num_card_id"]);
+                Assert.Equal(300m, (decimal)band["sale_amt"]);
+                Assert.Equal(150m, (decimal)band["avg_price"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'QCXF1'; DELETE FROM t_rm_vip_info_spec_mombaby WHERE card_id = 'QCXV1'; DELETE FROM t_rm_vip_info WHERE card_id = 'QCXV1'"); }
+        }
+
+        [Fact]
         public void Salesman_report_counts_each_member_above_and_below_the_salesman_average()
         {
             // QCS1's members: QCV01 spends 250 in one purchase, QCV02 100; the average purchase is 175

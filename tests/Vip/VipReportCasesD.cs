@@ -55,6 +55,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             yield return R("VisitChart", 7, "count_1", 2, "{\"subject_no\":\"QDV1\",\"branch_no\":\"QD\"}");
             yield return R("RptJCComsum", 1, "real_money", 150, "{\"tc\":\"0\",\"branch_no\":\"QD\"}");
             yield return R("RptVipRebateSum", 1, "return_amt", 15, "{\"rate\":\"0.1\",\"branch_no\":\"QD\"}");
+            yield return R("RptVipRebateSum", 1, "return_amt", 0, "{\"branch_no\":\"QD\"}");
             yield return R("RptVipRecommendSaleDetail", 1, "sale_money", 100, "{\"sale_man\":\"QD\",\"mobile\":\"138\",\"min_money\":\"0\",\"max_money\":\"1000\"}");
             yield return R("RptVipRecommendSaleSum", 1, "sale_money", 100, "{\"sale_man\":\"QD\",\"mobile\":\"138\",\"min_money\":\"0\",\"max_money\":\"1000\"}");
             yield return R("RptVipTendSumQuerySaveSum", 1, "real_qty", 3, "{\"item_no\":\"QDI\",\"card_id\":\"QDC\"}");
@@ -69,6 +70,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             yield return R("RptVipBranchComseqAnalysisForHB", 1, "cust_amount", 160, "{\"date\":\"2003-06-11\",\"period\":\"1\",\"tempTable\":\"\"}");
             yield return R("RptVipBranchComseqAnalysisForTB", 1, "cust_amount", 60, "{\"date\":\"2003-06-11\",\"period\":\"0\",\"tempTable\":\"\"}");
             yield return N("RptVipSaleManSalePlanAnalysisBrand", 1, "complete_money", 100, SalePlan + ",\"brandNo\":\"\"}");
+            yield return N("RptVipSaleManSalePlanAnalysisBrand", 1, "complete_money", 100, SalePlan + "}");
             yield return N("RptVipSaleManSalePlanAnalysisClass", 1, "complete_money", 100, SalePlan + ",\"clsNo\":\"\"}");
             yield return N("RptVipSaleManSalePlanAnalysisItem", 1, "complete_money", 60, SalePlan + ",\"itemNo\":\"\"}");
             yield return N("RptVipAgeClsComseqAnalysisDetail", 1, "card_id", "QDC01", "{\"condType\":\"QDA1\",\"tempTable\":\"##vip_qd_age\"}",

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> spParams = new List<SqlParameter>();
             DateTime beginDateTime = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDateTime = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (beginDate != null)
@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     beginDateTime = beginDate.Value;
                 }
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 if (endDate != null)

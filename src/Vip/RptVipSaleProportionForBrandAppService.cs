@@ -77,14 +77,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var to = new DateTime(9999, 1, 1, 0, 0, 0);
             DateTime? value;
 
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 value = conditions["beginDate"].ToObject<DateTime?>();
                 if (value.HasValue)
                     from = value.Value;
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 value = conditions["endDate"].ToObject<DateTime?>();
                 if (value.HasValue)

@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // 1900-01-01 for the start and 9999-01-01 for the end.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? temp = conditions["beginDate"].ToObject<DateTime?>();
                 if (temp.HasValue)
@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             // Only the date part is sent, so the range starts at midnight of the begin date.
             paramList.Add(new SqlParameter("@from", beginDate.ToString("yyyy-MM-dd")));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? temp = conditions["endDate"].ToObject<DateTime?>();
                 if (temp.HasValue)

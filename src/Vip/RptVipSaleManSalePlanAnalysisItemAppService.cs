@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // These defaults stand when a date is absent, blank or unparsable.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? temp = conditions["beginDate"].ToObject<DateTime?>();
                 if (temp.HasValue)
@@ -57,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             // Only yyyy-MM-dd is sent, so the range starts at midnight.
             paramList.Add(new SqlParameter("@from", beginDate.ToString("yyyy-MM-dd")));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? temp = conditions["endDate"].ToObject<DateTime?>();
                 if (temp.HasValue)

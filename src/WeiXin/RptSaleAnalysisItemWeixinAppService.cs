@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
 					else '其他' end ) as sale_flag ,--商品状态
                 main_supcust=ISNULL(g.supcust_no,b.main_supcust),
                 {1} as sup_name
-                FROM (select distinct a.flow_no, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
+                FROM (select distinct a.flow_no, a.flow_id, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
 FROM t_rm_saleflow a with(nolock)
 inner JOIN t_rm_payflow pay with(nolock) ON a.flow_no = pay.flow_no
 inner JOIN t_order_bill_weixin wx with(nolock) ON pay.flow_no = wx.source_id or pay.voucher_no=wx.source_id ) a");

@@ -33,8 +33,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
 
 			// The inner select uses DISTINCT because a sale flow joined to several pay rows, or to
 			// an order matched by both flow_no and voucher_no, would repeat the same sale line and
-			// double its sums. Two truly identical sale lines in one flow collapse into one as
-			// well.
+			// double its sums. flow_id keeps two equal lines of one flow apart.
 			sqlBuilder.Append(@"
                 SELECT DISTINCT t_bd_branch_info.branch_no,t_bd_branch_info.branch_name,b.item_no,   
                 b.item_name as item_name,
@@ -68,7 +67,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                 b.sale_tax,
                 b.main_supcust,
                 {1} as sup_name  
-                FROM (select distinct a.flow_no, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
+                FROM (select distinct a.flow_no, a.flow_id, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
 FROM t_rm_saleflow a with(nolock)
 inner JOIN t_rm_payflow pay with(nolock) ON a.flow_no = pay.flow_no
 inner JOIN t_order_bill_weixin wx with(nolock) ON pay.flow_no = wx.source_id or pay.voucher_no=wx.source_id ) a");

@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                                round(sum(case a.sell_way when 'B' then 0 else ((a.source_price-a.sale_price)*a.sale_qnty) end),4) as pre_amt,
                                round(sum(case a.sell_way when 'B' then -(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0))) else (a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0))) end ),4) as not_tax_amt,
                                round(sum(case a.sell_way when 'B' then -(a.sale_money-(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0)))) else (a.sale_money-(a.sale_money/(1 + isnull(t_bd_item_info.sale_tax,0)))) end ),4) as tax_amt
-                          FROM (select distinct a.flow_no, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
+                          FROM (select distinct a.flow_no, a.flow_id, a.item_no,a.branch_no,a.oper_date,a.sell_way,a.sale_money,a.sale_qnty,a.source_price,a.sale_price
 FROM t_rm_saleflow a with(nolock)
 inner JOIN t_rm_payflow pay with(nolock) ON a.flow_no = pay.flow_no
 inner JOIN t_order_bill_weixin wx with(nolock) ON pay.flow_no = wx.source_id or pay.voucher_no=wx.source_id ) a"); //用source_id=t_rm_payflow.flow_no查询

@@ -97,9 +97,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             // The placeholders are {0} for the outer WHERE, {1} for the supplier expression and
             // {2} for the row source. Any literal brace added to this SQL would break
-            // string.Format. Returns (B) and sell_way D give negative quantity and amount.
-            // source_amt and in_amt negate only for B, so D rows still add positive cost and list
-            // value.
+            // string.Format. Returns (B) and sell_way D give negative quantity, amount, cost and
+            // list value.
             var sql = @"
 SELECT 
         flow_id = a.flow_id,
@@ -123,7 +122,7 @@ SELECT
         item_brand=brand.item_brand,
         item_brandname=brand.item_brandname,
         source_price=a.source_price ,
-        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0),
+        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0),
         sale_price = a.sale_price ,
         sale_qty = ( CASE a.sell_way
                         WHEN 'A' THEN a.sale_qnty
@@ -138,7 +137,7 @@ SELECT
 						WHEN 'D' THEN -( a.sale_money ) 
 					  END ) ,
         discount_amt=ISNULL(
-                    ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0)
+                    ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0)
                     -
                    ISNULL(( CASE a.sell_way 
 						    WHEN 'A' THEN a.sale_money 
@@ -149,7 +148,7 @@ SELECT
              ,0),
         sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' END ) ,        
         in_price= a.in_price,
-        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
+        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END ),
         oper_id=a.oper_id ,
         oper_name=o.oper_name,
         sale_man=a.sale_man ,

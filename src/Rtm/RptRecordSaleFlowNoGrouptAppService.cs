@@ -24,9 +24,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             {
                 isShowSup = true;
             }
-            // Signs follow sell_way: 'B' and 'D' rows are negated in sale_qty and sale_amt, so
-            // returns subtract from the summed totals, while source_amt and in_amt negate only
-            // 'B'. A sell_way outside A-D yields NULL sale_qty and sale_amt.
+            // Signs follow sell_way: 'B' and 'D' rows are negated in sale_qty, sale_amt,
+            // source_amt and in_amt, so returns subtract from the summed totals. A sell_way
+            // outside A-D yields NULL sale_qty and sale_amt.
             var rSqlFormatStr = @"
 SELECT 
         flow_id = a.flow_id,
@@ -49,7 +49,7 @@ SELECT
         item_brand=brand.item_brand,
         item_brandname=brand.item_brandname,
         source_price=a.source_price ,
-        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0),
+        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0),
         sale_price = a.sale_price ,
         sale_qty = ( CASE a.sell_way
                         WHEN 'A' THEN a.sale_qnty
@@ -64,7 +64,7 @@ SELECT
 						WHEN 'D' THEN -( a.sale_money ) 
 					  END ) ,
         discount_amt=ISNULL(
-                    ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0)
+                    ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0)
                     -
                    ISNULL(( CASE a.sell_way 
 						    WHEN 'A' THEN a.sale_money 
@@ -75,7 +75,7 @@ SELECT
              ,0),
         sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' END ) ,        
         in_price= a.in_price,
-        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
+        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END ),
         oper_id=a.oper_id ,
         oper_name=o.oper_name,
         sale_man=a.sale_man ,

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // expression. Any literal brace added to this SQL must be doubled, or Format throws.
             // Rows with sell_way 'B' or 'D' get negative sale_qty and sale_amt, so the sums come
             // out net of returns. For example, a return of 2 at 5.00 gives sale_qty -2 and
-            // sale_amt -10.00. source_amt and in_amt only negate for 'B'. The pay and smg joins
+            // sale_amt -10.00; source_amt and in_amt likewise. The pay and smg joins
             // can repeat a sale line, and DISTINCT removes those repeats.
             string _sqlTemplate = @"
 							SELECT distinct
@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 									item_brand = brand.item_brand,
 									item_brandname=brand.item_brandname,
 									source_price=a.source_price ,
-									source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0),
+									source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0),
 									sale_price = a.sale_price ,
 									sale_qty = ( CASE a.sell_way
 													WHEN 'A' THEN a.sale_qnty
@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 												  END ) ,
 									sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' END ) ,        
 									in_price= a.in_price,
-									in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
+									in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END ),
 									oper_id=a.oper_id ,
 									oper_name=o.oper_name,
 									sale_man=a.sale_man ,

@@ -64,7 +64,7 @@ SELECT
         item_brand = brand.item_brand,
         item_brandname=brand.item_brandname,
         source_price=a.source_price ,
-        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0),
+        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0),
         sale_price = a.sale_price ,
         sale_qty = ( CASE a.sell_way
                         WHEN 'A' THEN a.sale_qnty
@@ -97,7 +97,7 @@ SELECT
 					  END)/(1 + isnull(b.sale_tax,0)),0))),4) as tax_amt,    --税额
         b.sale_tax,  --税率
         discount_amt=ISNULL(
-                    ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0)
+                    ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0)
                     -
                    ISNULL(( CASE a.sell_way 
 						    WHEN 'A' THEN a.sale_money 
@@ -108,7 +108,7 @@ SELECT
              ,0),
         sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' END ) ,        
         in_price= a.in_price,
-        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
+        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END ),
         oper_id=a.oper_id ,
         oper_name=o.oper_name,
         sale_man=a.sale_man ,

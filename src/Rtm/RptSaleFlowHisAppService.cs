@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                     item_brand = brand.item_brand,
                     item_brandname=brand.item_brandname,
                     source_price=a.source_price ,
-                    source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0),
+                    source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END )),0),
                     sale_price = ( CASE a.sell_way
                                      WHEN 'A' THEN a.sale_price
                                      WHEN 'B' THEN -( a.sale_price )
@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                   END ) ,
                     sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' END ) ,        
                     in_price= pc.price,
-                    in_amt=pc.price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
+                    in_amt=pc.price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty WHEN 'D' THEN -sale_qnty ELSE sale_qnty END ),
                     oper_id=a.oper_id ,
                     oper_name=o.oper_name,
                     sale_man=a.sale_man ,

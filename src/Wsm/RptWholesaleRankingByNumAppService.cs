@@ -49,10 +49,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                  inner join t_wm_sheet_detail_origin b on 1=1
                  inner join t_wm_sheet_master c on b.sheet_no = c.sheet_no and c.supcust_no = a.supcust_no
 	        	 inner join t_bd_item_info	d on b.item_no = d.item_no
-                 left join ( select comb_item_no,tc.item_no,tc.item_qty 
+                 left join ( select tc.item_no,max(tc.item_qty) as item_qty 
                             from t_bd_item_info ti 
                             join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
                             where ti.combine_sta='4'
+                            group by tc.item_no
                             ) as tr1 on b.item_no=tr1.item_no 
             {0}";
             StringBuilder sbCondition = new StringBuilder();

@@ -118,10 +118,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     inner join t_bd_supcust_info on 1=1                       
                     inner join t_wm_sheet_master on t_wm_sheet_master.supcust_no = t_bd_supcust_info.supcust_no 
                     inner join t_wm_sheet_detail_origin on t_wm_sheet_master.sheet_no = t_wm_sheet_detail_origin.sheet_no and  t_bd_item_info.item_no = t_wm_sheet_detail_origin.item_no
-                    left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                    left join (  select tc.item_no,max(tc.item_qty) as item_qty 
                                 from t_bd_item_info ti 
                                 join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
                                 where ti.combine_sta='4'
+                                group by tc.item_no
                                 ) as tr1 on t_wm_sheet_detail_origin.item_no=tr1.item_no 
                                 LEFT JOIN dbo.t_bd_item_cls  c ON t_bd_item_info.item_clsno=c.item_clsno
                                 LEFT JOIN t_bd_branch_mainsup m ON m.item_no = t_bd_item_info.item_no AND m.branch_no = LEFT('{2}',4)

@@ -79,10 +79,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                                 inner join t_wm_sheet_master on t_wm_sheet_master.sheet_no=t_wm_sheet_detail_origin.sheet_no
                                 inner join t_bd_supcust_info on t_wm_sheet_master.supcust_no=t_bd_supcust_info.supcust_no
                                 inner join t_bd_item_cls on t_bd_item_cls.item_clsno=LEFT(t_bd_item_info.item_clsno,2) 
-                                left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                                left join (  select tc.item_no,max(tc.item_qty) as item_qty 
                                             from t_bd_item_info ti 
                                             join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
                                             where ti.combine_sta='4'
+                                            group by tc.item_no
                                             ) as tr1 on t_wm_sheet_detail_origin.item_no=tr1.item_no 
             {0}";
             #endregion

@@ -91,5 +91,34 @@ namespace EVMETOR.ESHOP5.Tests.WeiXin
             var rows = (JArray)JObject.Parse(answer)["result"];
             Assert.True(ReportData.Matches(JArray.Parse(expected), rows), rows.ToString(Newtonsoft.Json.Formatting.None));
         }
+
+        /// <summary>A second line of the same item, quantity and price in the WeChat-store sale W9F1 counts as well.</summary>
+        [Fact]
+        public void Two_equal_lines_of_one_sale_both_count()
+        {
+            string period = "{\"beginDate\":\"" + ReportData.Today.ToString("yyyy-MM-dd") + "\",\"endDate\":\"" + ReportData.Today.ToString("yyyy-MM-dd") + "\",\"branch_no\":\"W901\"";
+            TestDb.Exec("INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_qnty, sale_money, sale_price, source_price, sell_way, oper_date, oper_id) SELECT flow_no, 2, branch_no, item_no, sale_qnty, sale_money, sale_price, source_price, sell_way, oper_date, oper_id FROM t_rm_saleflow WHERE flow_no = 'W9F1' AND flow_id = 1");
+            try
+            {
+                Report_returns_the_rows_its_query_computes("WeiXin/RptSaleAnalysisBigClassTotalWeixinAppService", false, period + "}", "[{\"item_clsno\":\"W9\",\"sale_qty\":4,\"sale_amt\":80}]");
+                Report_returns_the_rows_its_query_computes("WeiXin/RptSaleAnalysisItemNoBranchWeixinAppService", false, period + "}", "[{\"item_no\":\"W9I1\",\"sale_qty\":4,\"sale_amt\":80}]");
+                Report_returns_the_rows_its_query_computes("WeiXin/RptSaleAnalysisBrandWeixinAppService", true, period + ",\"hasSum\":\"1\"}", "[{\"item_brand\":\"W9\",\"sale_qty\":4,\"sale_amt\":80},{\"branch_no\":\"W901小计\",\"sale_qty\":4}]");
+                Report_returns_the_rows_its_query_computes("WeiXin/RptSaleAnalysisItemWeixinAppService", true, period + ",\"hasSum\":\"1\"}", "[{\"item_no\":\"W9I1\",\"sale_qty\":4,\"sale_amt\":80},{\"branch_no\":\"W901小计\",\"sale_qty\":4}]");
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'W9F1' AND flow_id = 2"); }
+        }
+
+        /// <summary>A type D line (given back) of the sale W9F1 lowers its list value and cost like its quantity.</summary>
+        [Fact]
+        public void A_type_D_line_lowers_the_list_value_and_cost()
+        {
+            string period = "{\"beginDate\":\"" + ReportData.Today.ToString("yyyy-MM-dd") + "\",\"endDate\":\"" + ReportData.Today.ToString("yyyy-MM-dd") + "\",\"branch_no\":\"W901\"}";
+            TestDb.Exec("INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, sale_qnty, sale_money, sale_price, source_price, in_price, sell_way, oper_date, oper_id) VALUES ('W9F1', 3, 'W901', 'W9I1', 1, 20, 20, 25, 12, 'D', @d, 'W9OP')", "@d", DateTime.Now);
+            try
+            {
+                Report_returns_the_rows_its_query_computes("WeiXin/RptSaleFlowWeixinAppService", true, period, "[{\"flow_no\":\"W9F1\",\"sale_qty\":2,\"source_amt\":50},{\"sell_way\":\"销售小计\",\"sale_qty\":2},{\"sale_qty\":-1,\"source_amt\":-25,\"in_amt\":-12},{\"sale_qty\":-1,\"source_amt\":-25,\"in_amt\":-12}]");
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'W9F1' AND flow_id = 3"); }
+        }
     }
 }

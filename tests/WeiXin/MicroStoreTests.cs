@@ -68,6 +68,33 @@ namespace EVMETOR.ESHOP5.Tests.WeiXin
         }
 
         [Fact]
+        public void Downloading_the_same_campaign_again_keeps_it_and_its_one_linked_item()
+        {
+            try
+            {
+                TestDb.Exec("DELETE FROM t_wx_relevance_info WHERE shopid = 'TESTSHOP'");
+                TestDb.Exec("DELETE FROM t_wx_lottery_draw_info");
+                Setting("wx_shopid", "TESTSHOP");
+                Store("stub/awardorderinfo", "PUT", "{\"shopid\":\"TESTSHOP\",\"id\":8802,\"award_name\":\"again\","
+                    + "\"lstProductDataDetail\":[{\"shopid\":\"TESTSHOP\",\"item_no\":\"TW-ITEM-2\",\"awardorder_id\":8802}]}");
+                for (int i = 0; i < 2; i++)
+                {
+                    string answer;
+                    Assert.Equal(HttpStatusCode.OK, _web.Post("api/WeiXin/RptLotteryDrawQueryAppService/DownloadLotteryDraw", "{\"message\":\"\"}", out answer));
+                    Assert.True((bool)JObject.Parse(answer)["result"], answer);
+                }
+                Assert.Equal(8802L, Convert.ToInt64(TestDb.Scalar("SELECT id FROM t_wx_lottery_draw_info")));
+                Assert.Equal(1L, Convert.ToInt64(TestDb.Scalar("SELECT COUNT(1) FROM t_wx_relevance_info WHERE awardorder_id = 8802")));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_wx_relevance_info WHERE shopid = 'TESTSHOP'");
+                TestDb.Exec("DELETE FROM t_wx_lottery_draw_info WHERE shopid = 'TESTSHOP'");
+                Setting("wx_shopid", null);
+            }
+        }
+
+        [Fact]
         public void A_prize_is_marked_handed_out_at_the_shop()
         {
             try

@@ -3,6 +3,7 @@
 // one stopped) and the stock-flow rows of the salesman, all made by the test on 6 May 2019 with codes starting 9W.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
@@ -132,6 +133,68 @@ DELETE FROM t_bd_branch_info WHERE branch_no = '9W01';");
             Assert.Equal("批发客户", (string)row["sup_name"]);
             Assert.Equal("业务员甲", (string)row["confirm_manName"]);
             Assert.Equal(50m, (decimal)row["sheet_amt"]);
+        }
+
+        [Fact]
+        public void A_sheet_discount_counts_once_however_many_lines_the_sheet_has()
+        {
+            TestDb.Exec(@"INSERT INTO t_wm_sheet_master (sheet_no, trans_no, db_no, branch_no, supcust_no, approve_flag, work_date, oper_date, sheet_amt, dis_amt)
+VALUES ('9WSO02', 'SO', '-', '9W01', '9WC1', '1', @d, @d, 50, 4);
+INSERT INTO t_wm_sheet_detail (sheet_no, item_no, real_qty, send_qty, valid_price, sub_amt, cost_price, tax)
+VALUES ('9WSO02', '9WI001', 4, 0, 5, 20, 3, 0.25), ('9WSO02', '9WI001', 6, 0, 5, 30, 3, 0.25);", "@d", new DateTime(2019, 5, 6, 11, 0, 0));
+            try
+            {
+                var conditions = new JObject { ["beginDate"] = WsmReportRows.Day, ["endDate"] = WsmReportRows.Day + " 23:59:59", ["branch_no"] = "9W01" };
+                JArray found = (JArray)Call("RptWholesaleProfitSheetSummary", "Query", new JObject
+                {
+                    ["beginPosition"] = 1, ["endPosition"] = 50, ["sort"] = null, ["asc"] = true, ["conditions"] = conditions,
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = "0000", ["currentBranchTradeType"] = "0",
+                    ["isAreaLogin"] = false, ["currentAreaNo"] = null, ["time"] = null
+                })["result"];
+                JToken sheet = found.First(r => (string)r["sheet_no"] == "9WSO02");
+                Assert.Equal(46m, (decimal)sheet["notcontain_dis_amt"]);
+                Assert.Equal(16m, (decimal)sheet["notdis_profit_amt"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_wm_sheet_detail WHERE sheet_no = '9WSO02'; DELETE FROM t_wm_sheet_master WHERE sheet_no = '9WSO02';"); }
+        }
+
+        [Fact]
+        public void An_item_in_two_combinations_counts_once_in_the_customer_ranking()
+        {
+            TestDb.Exec(@"INSERT INTO t_bd_item_info (item_no, item_name, item_subno, combine_sta) VALUES ('9WK1', N'套装一', '9WK1', '4'), ('9WK2', N'套装二', '9WK2', '4');
+INSERT INTO t_bd_item_combsplit (comb_item_no, item_no, item_qty) VALUES ('9WK1', '9WI001', 1), ('9WK2', '9WI001', 1);");
+            try
+            {
+                var conditions = new JObject { ["beginDate"] = WsmReportRows.Day, ["endDate"] = WsmReportRows.Day + " 23:59:59", ["supcust_no"] = "9WC1" };
+                JToken row = Call("RptWholesaleRankingByAmt", "Query", new JObject
+                {
+                    ["beginPosition"] = 1, ["endPosition"] = 50, ["sort"] = null, ["asc"] = true, ["conditions"] = conditions,
+                    ["currentOperId"] = "1001", ["currentBranchNo"] = "0000", ["currentBranchTradeType"] = "0",
+                    ["isAreaLogin"] = false, ["currentAreaNo"] = null, ["time"] = null
+                })["result"][0];
+                Assert.Equal(40m, (decimal)row["sml_amt"]);
+                Assert.Equal(10m, (decimal)row["sub_qty"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_bd_item_combsplit WHERE comb_item_no LIKE '9WK%'; DELETE FROM t_bd_item_info WHERE item_no LIKE '9WK%';"); }
+        }
+
+        [Fact]
+        public void Cost_and_profit_columns_are_hidden_only_from_an_operator_without_price_rights()
+        {
+            TestDb.Exec("INSERT INTO t_sys_grid_column_setting (operId, flag, field, title, width, orderIndex, hidden, sortable, isPrint) VALUES ('', 'RptWholesaleProfitBigClsSummary', 'sub_amt', N'金额', 80, 5, '0', '1', '1')");
+            try
+            {
+                foreach (var oper in new[] { "9WO1", "1001" })
+                {
+                    string answer;
+                    Assert.Equal(HttpStatusCode.OK, _web.Post("api/Application/GridCommonAppService/LoadGridColumns",
+                        "{\"gridFlag\":\"RptWholesaleProfitBigClsSummary\",\"sheetType\":\"\",\"operId\":\"" + oper + "\"}", out answer));
+                    var cols = (JArray)JObject.Parse(answer)["result"];
+                    Assert.Equal(oper == "9WO1", (bool)cols.First(c => (string)c["field"] == "avg_cost_amt")["hidden"]);
+                    Assert.Equal(oper == "9WO1", (bool)cols.First(c => (string)c["field"] == "profit_amt")["hidden"]);
+                }
+            }
+            finally { TestDb.Exec("DELETE FROM t_sys_grid_column_setting WHERE flag = 'RptWholesaleProfitBigClsSummary'"); }
         }
 
         private JObject Call(string service, string method, JObject args)

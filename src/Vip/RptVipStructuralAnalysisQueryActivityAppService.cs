@@ -163,10 +163,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
+            else ret.Add(new SqlParameter("@branch_no", "%"));
             if (conditions.ContainsKey("saleId"))
             {
                 ret.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else ret.Add(new SqlParameter("@sale_id", "%"));
             if (conditions.ContainsKey("sectionBegin") && !string.IsNullOrEmpty(conditions["sectionBegin"].ToObject<string>().Trim()))
             {
                 ret.Add(new SqlParameter("@baby_age", conditions["sectionBegin"].ToObject<string>().Trim()));

@@ -191,6 +191,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     from = (DateTime)date;
                 sps.Add(new SqlParameter("@from", from));
             }
+            else
+            {
+                sps.Add(new SqlParameter("@from", new DateTime(1900, 1, 1, 0, 0, 0)));
+            }
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 date = conditions["endDate"].ToObject<DateTime?>();
@@ -203,6 +207,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         to = ((DateTime)date).AddHours(23).AddMinutes(59).AddSeconds(59);
                 }
                 sps.Add(new SqlParameter("@to", to));
+            }
+            else
+            {
+                sps.Add(new SqlParameter("@to", new DateTime(9999, 1, 1, 0, 0, 0)));
             }
 
             if (conditions.ContainsKey("sectionBegin") && !string.IsNullOrEmpty(conditions["sectionBegin"].ToObject<string>().Trim()))

@@ -593,20 +593,19 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var dtNow = DateTime.Parse(DateTime.Now.ToShortDateString() + " 00:00:00");//判断是否过期只需精确到天,时分秒不考虑
             expsForOr.Add(e => (e.validity_type == "1" && e.begin_date <= dtNow && e.end_date >= dtNow) || e.validity_type == "2");//有效券、有效日期内的
             expsForOr.Add(e => e.send_status == ("0"));
+            // Only coupons with a gen_type "1" or "3" setting are kept, each once, before paging
+            // and total are applied.
+            var genset = Repository.t_rm_giftcert_genset;
+            expsForOr.Add(e => genset.Any(s => s.cert_code == e.cert_code && (s.gen_type == "1" || s.gen_type == "3")));
 
             var result = Repository.Query<t_rm_giftcert_baseinfo, string>(expsForOr, e => e.cert_code, true, pageIndex, pageSize,
                 out total);
-            // total was set by Repository.Query before this join. The join keeps only gen_type "1"
-            // or "3", so a page can hold fewer rows than total suggests. A coupon with several
-            // matching genset rows appears once per row.
-            var result1 = result.Join(Repository.t_rm_giftcert_genset,
-                e => e.cert_code, s => s.cert_code, (e, s) => new { e, s }).Where(x => x.s.gen_type == "1" || x.s.gen_type == "3")
-                .Select(t => new CouponTypeDTO
+            var result1 = result.Select(e => new CouponTypeDTO
                 {
-                    id = t.e.cert_code,
-                    name = t.e.cert_type.Trim() == "0" ? "代金券" : t.e.cert_type.Trim() == "1" ? "领用券" : t.e.cert_type.Trim() == "2" ? "折扣券" : "未知券类型",
-                    memo = t.e.memo,
-                    cert_amt = t.e.cert_amt,
+                    id = e.cert_code,
+                    name = e.cert_type.Trim() == "0" ? "代金券" : e.cert_type.Trim() == "1" ? "领用券" : e.cert_type.Trim() == "2" ? "折扣券" : "未知券类型",
+                    memo = e.memo,
+                    cert_amt = e.cert_amt,
                     
                 });
 

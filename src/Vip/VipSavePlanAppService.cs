@@ -110,13 +110,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <returns></returns>
         protected override t_rm_vipsave_plan CreateEntityForDelete(VipSavePlanListDTO dto)
         {
-            // The list row carries the flag as display text, so it is mapped back to the code that
-            // ValidateBeforeDelete checks. Any text other than the two known ones becomes "2", so
-            // such a row can never be deleted.
+            // The flag that ValidateBeforeDelete checks is the stored one, not the list row's.
             var entity = new t_rm_vipsave_plan()
             {
                 plan_no = dto.plan_no,
-                approve_flag = dto.approve_flag=="未审核" ? "0" : (dto.approve_flag == "已审核" ? "1":"2")
+                approve_flag = Repository.t_rm_vipsave_plan.Where(t => t.plan_no == dto.plan_no).Select(t => t.approve_flag).FirstOrDefault()
             };
 
             return entity;

@@ -418,7 +418,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #region CreateUpdateMasterDto
         /// <summary>
         /// Only dto is checked for null; a null dto.master throws. Modify date and operator are
-        /// copied from the DTO, not stamped here, and english_name is not carried over.
+        /// copied from the DTO, not stamped here.
         /// </summary>
         public virtual t_vip_marketing_group_master CreateUpdateMaster(VipMarketingGroupDetailDTO dto)
         {
@@ -429,6 +429,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 flow_id = dto.master.flow_id,
                 group_type = dto.master.group_type,
                 group_name = dto.master.group_name,
+                english_name = dto.master.english_name,
                 brief_desc = dto.master.brief_desc,
                 modify_date = dto.master.modify_date,
                 modify_id = dto.master.modify_id

@@ -128,6 +128,9 @@ RptVipSavePlanReserveAnalysis|{}|1";
         [InlineData("RptVipSaleAnalysis1", "{\"vipbranch_no\":\"VR\"}")]
         [InlineData("RptVipSaleManSalePlanAnalysis", "{\"timeType\":\"m\"}")]
         [InlineData("RptVipSalemanSaleAnalysis", "{}")]
+        [InlineData("RptVipStructuralAnalysisQueryActivity", "{}")]
+        [InlineData("RptVipStructuralAnalysisQueryStructure", "{\"beginDate\":\"\",\"endDate\":\"\"}")]
+        [InlineData("RptVipStructuralAnalysisQueryCousume", "{\"beginDate\":\"\",\"endDate\":\"\"}")]
         public void Procedure_report_with_a_condition_left_out_or_null_answers_its_rows(string report, string extra)
         {
             Assert.NotEmpty(Query(report + "AppService", Conditions(extra)));

@@ -53,6 +53,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 "{\"monthage_start\":\"" + Day(-3010) + "\",\"monthage_end\":\"" + Day(-2990) + "\"}");
             yield return N("VisitSelect", 2, "card_id", "QDC01", "{\"branch_no\":\"QD\"}");
             yield return R("VisitChart", 7, "count_1", 2, "{\"subject_no\":\"QDV1\",\"branch_no\":\"QD\"}");
+            yield return R("VisitChart", 7, "count_1", 2, "{\"branch_no\":\"QD\"}");
             yield return R("RptJCComsum", 1, "real_money", 150, "{\"tc\":\"0\",\"branch_no\":\"QD\"}");
             yield return R("RptVipRebateSum", 1, "return_amt", 15, "{\"rate\":\"0.1\",\"branch_no\":\"QD\"}");
             yield return R("RptVipRebateSum", 1, "return_amt", 0, "{\"branch_no\":\"QD\"}");
@@ -61,6 +62,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
             yield return R("RptVipTendSumQuerySaveSum", 1, "real_qty", 3, "{\"item_no\":\"QDI\",\"card_id\":\"QDC\"}");
             yield return N("VipBatchDowngrade", 1, "now_acc_num", 6, "{\"newbeginDate\":\"\",\"newendDate\":\"\",\"lBeginDate\":\"\",\"lEndDate\":\"\",\"branch_no\":\"QD\"}");
             yield return N("VGSheetPlanQuery", 1, "pay_nums", 100, "{\"plan_no\":\"QDVG\",\"isSend\":\"1\",\"branch_no\":\"QD\"}");
+            yield return N("VGSheetPlanQuery", 1, "pay_nums", 100, "{\"branch_no\":\"QD\"}");
             // the seed's coupons and its member sales of June 2003 (no other test has data then)
             yield return R("RptVipGiftCertificateUseAnalysis", 1, "sale_amt", 100, "{\"couponType\":\"QDG\",\"planNo\":\"\",\"typeFlag\":\"\",\"beginDate\":\"2003-06-01\",\"endDate\":\"2003-06-30\"}");
             yield return R("RptMonthOnMonthBasisBranch", 1, "sendgift_amount", 40, "{\"monthDate\":\"2003-06-15\",\"branch_no\":\"QD\"}");

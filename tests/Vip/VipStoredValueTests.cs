@@ -105,6 +105,20 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
 
         [Fact]
+        public void A_batch_recharge_of_a_card_without_a_balance_sets_its_balance()
+        {
+            try
+            {
+                Card("VSV03", 0m);
+                TestDb.Exec("UPDATE t_rm_vip_info SET residual_amt = NULL WHERE card_id = 'VSV03'");
+                JObject done = Call("ValueCardBatchRechargeAppService", "BatchRecharge", Recharge("VSV03", 100m, 0m, "VR01", false));
+                Assert.True((bool)done["result"], done.ToString());
+                Assert.Equal(100m, Balance("VSV03"));
+            }
+            finally { Forget("VSV03"); }
+        }
+
+        [Fact]
         public void A_franchise_store_recharges_only_inside_its_saving_grant()
         {
             try

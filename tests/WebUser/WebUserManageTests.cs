@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Tests.WebUser
         }
 
         [Fact]
-        public void PortalUsersAreStoredEncryptedListedInClearAndUnique()
+        public void PortalUsersAreStoredEncryptedListedWithoutPasswordAndUnique()
         {
             var user = new { web_id = "TWU1", web_name = "供应商门户", web_pwd = "secret", web_status = "0", supcust_flag = "1" };
             var inserted = Api.Call(_web, "Web/WebUserManageAppService/Insert", new { data = user, operId = "1001", operName = "a", branchNo = "0000", branchName = "", error = "" });
@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Tests.WebUser
             Assert.NotEqual("secret", TestDb.Scalar("SELECT web_pwd FROM t_sys_webuser WHERE web_id = 'TWU1'"));
             var rows = (JArray)Api.Call(_web, "Web/WebUserManageAppService/LoadData", new { whereExpressions = (object)null, pageIndex = (int?)null, pageSize = (int?)null, orderBy = (object)null, asc = (bool?)null, total = 0 })["result"];
             var row = rows.Single(r => (string)r["web_id"] == "TWU1");
-            Assert.Equal("secret", (string)row["web_pwd"]);
+            Assert.Null((string)row["web_pwd"]);
             Assert.Equal("√", (string)row["supcust_flag"]);
             Assert.Equal("正常", (string)row["web_status"]);
             var again = Api.Call(_web, "Web/WebUserManageAppService/Insert", new { data = user, operId = "1001", operName = "a", branchNo = "0000", branchName = "", error = "" });

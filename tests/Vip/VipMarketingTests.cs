@@ -86,6 +86,13 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                 allocation["new_sale_id"] = new JArray("VS02");
                 Assert.True((bool)Call("VipMarketingGroupAppService", "AllocationSaleman", new JObject { ["request"] = allocation })["result"]);
                 Assert.Equal(2, Convert.ToInt32(TestDb.Scalar("SELECT COUNT(1) FROM t_rm_vip_info WHERE sale_id = 'VS02' AND card_id IN ('VC001','VC002')")));
+
+                // named in English and pointed at a class that no longer exists, the group keeps its name and still opens
+                Call("VipMarketingGroupAppService", "Modify", Oper(new JObject { ["data"] = new JObject {
+                    ["master"] = new JObject { ["flow_id"] = group, ["group_name"] = name, ["english_name"] = "Milk", ["group_type"] = "1" },
+                    ["details"] = new JArray(new JObject { ["item_no"] = "0021", ["value_list"] = "VNONE" }) } }));
+                JToken opened = Call("VipMarketingGroupAppService", "QueryEntity", new JObject { ["lstWhere"] = new JObject { ["flow_id"] = group } })["result"];
+                Assert.Equal("Milk", (string)opened["master"]["english_name"]);
             }
             finally
             {

@@ -315,6 +315,8 @@ namespace EVMETOR.ESHOP5.Tests.Vip
                     ["plan_no"] = planNo, ["approve_flag"] = "1", ["oper_id"] = "1001", ["msg"] = ""
                 })["result"]);
                 Assert.Equal("1", Flag("t_rm_vipsave_plan", planNo));
+                // approved, it is kept even when the row sent along still reads 未审核
+                Assert.False((bool)Call("Vip", "VipSavePlanAppService", "Delete", Oper(new JObject { ["data"] = new JObject { ["plan_no"] = planNo, ["approve_flag"] = "未审核" } }))["result"]);
                 Assert.Contains(planNo, ((JArray)Call("Vip", "VipSavePlanAppService", "GetPlanByBranchNo", new JObject { ["branch_no"] = "VR01" })["result"]).Select(p => (string)p));
                 JObject export = Call("Vip", "VipSavePlanAppService", "Export", new JObject
                 {

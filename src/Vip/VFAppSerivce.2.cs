@@ -334,9 +334,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             List<VFOrderDTO> lstOrders = new List<VFOrderDTO>();
 
-            // Paging and total are applied here, newest oper_date first. The orderBy below only
-            // reorders rows within the page already fetched.
-            IQueryable<t_vf_sheet_master> srcQurey = this.Repository.Query(wheres, e => e.oper_date, false, pageIndex, pageSize, out total);
+            // Total is counted here, newest oper_date first; the page is taken here only when no
+            // orderBy is given, else from the rows it orders below.
+            IQueryable<t_vf_sheet_master> srcQurey = this.Repository.Query(wheres, e => e.oper_date, false, orderBy == null ? pageIndex : null, orderBy == null ? pageSize : null, out total);
 
             var displayQuery = GetOrderDTO(srcQurey, dic);
             if (orderBy != null)
@@ -348,6 +348,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 else
                 {
                     displayQuery = displayQuery.OrderByDescending(orderBy);
+                }
+                if (pageIndex.HasValue && pageSize.HasValue)
+                {
+                    displayQuery = displayQuery.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
                 }
             }
             var list = displayQuery.ToList();

@@ -674,9 +674,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var returnList = new List<VBOrderDTO>();
 
             #region  构造查询
-            // Repository.Query is given oper_date descending as its own order. A caller's orderBy
-            // is applied afterwards, on top of its result.
-            var entities = this.Repository.Query(wheres, e => e.oper_date, false, pageIndex, pageSize, out total);
+            // Repository.Query is given oper_date descending as its own order, and pages only when
+            // no orderBy is given; a caller's orderBy is applied afterwards and then paged.
+            var entities = this.Repository.Query(wheres, e => e.oper_date, false, orderBy == null ? pageIndex : null, orderBy == null ? pageSize : null, out total);
 
             var q = GetOrderDTO(entities);
             #endregion
@@ -687,6 +687,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 q = asc
                     ? q.OrderBy(orderBy)
                     : q.OrderByDescending(orderBy);
+                if (pageIndex.HasValue && pageSize.HasValue)
+                {
+                    q = q.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+                }
             }
             #endregion
 

@@ -313,15 +313,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (pageIndex != null && pageIndex < 0) throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
             if (pageSize != null && pageSize <= 0) throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
             var ret = new List<VBOrderDTO>();
-            // Paging is applied on oper_date newest first, so orderBy only re-sorts rows inside
-            // the page already fetched, not across the full result.
+            // Paging is applied on oper_date newest first only without an orderBy; with one, the
+            // page is taken from the rows it orders.
             var entities = Repository.Query<t_vip_birthday_plan_master, DateTime?>(wheres,
                 e => e.oper_date, false,
-                pageIndex, pageSize, out total);
+                orderBy == null ? pageIndex : null, orderBy == null ? pageSize : null, out total);
             var dtos = GetOrderDTO(entities);
             if (orderBy != null)
             {
                 dtos = asc ? dtos.OrderBy(orderBy) : dtos.OrderByDescending(orderBy);
+                if (pageIndex.HasValue && pageSize.HasValue)
+                    dtos = dtos.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
 
             }
             var resultList = dtos.ToList();

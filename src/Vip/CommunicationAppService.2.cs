@@ -219,10 +219,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
 
             List<TOrderDTO> ret = new List<TOrderDTO>();
-            // Filtering, ordering by oper_date descending and the page arguments all go to
-            // Repository.Query before projection, and total is set there. The orderBy below is
-            // applied later, to the projected query built on these masters.
-            var masters = Repository.Query<TMaster, DateTime?>(wheres, e => e.oper_date, false, pageIndex, pageSize, out total);
+            // Filtering and ordering by oper_date descending go to Repository.Query before
+            // projection, and total is set there; the page too when no orderBy is given. An orderBy
+            // is applied later, to the projected query built on these masters, and then paged.
+            var masters = Repository.Query<TMaster, DateTime?>(wheres, e => e.oper_date, false, orderBy == null ? pageIndex : null, orderBy == null ? pageSize : null, out total);
             // The subclass projection gets the masters query as built above. Any orderBy given by
             // the caller is added on top of it.
             var query = GetOrderDTO(masters);
@@ -237,6 +237,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 else
                 {
                     query = query.OrderByDescending(orderBy);
+                }
+                if (pageIndex.HasValue && pageSize.HasValue)
+                {
+                    query = query.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
                 }
             }
             // The query runs here, so every filter, page and sort above must be translatable by

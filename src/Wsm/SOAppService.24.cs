@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     // sheets are added to the open SO quantities.
                     var sql = string.Format(@"SELECT t4.item_no, preStock_Qty = sum(t4.preStock_Qty)
                         FROM (
-                                SELECT dt.item_no, preStock_Qty = (dt.real_qty + dt.send_qty) 
+                                SELECT dt.item_no, preStock_Qty = (isnull(dt.real_qty,0.00) + isnull(dt.send_qty,0.00)) 
                                 FROM t_wm_sheet_master AS mt
                                 INNER JOIN t_wm_sheet_detail AS dt ON mt.sheet_no = dt.sheet_no
                                 WHERE (mt.trans_no = 'SO') AND (mt.branch_no = @p_branch_no) AND ( mt.order_status = '0') AND (mt.approve_flag = '0')

@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                  // elsewhere; each SO line holds real_qty plus send_qty.
                  var newList1 = Repository.t_wm_sheet_detail.Join(Repository.t_wm_sheet_master, d => d.sheet_no, m => m.sheet_no, (d, m) => new { d, m })
                     .Where(t =>  t.m.trans_no== "SO" && t.m.branch_no.Trim() == branchNo && t.m.order_status=="0" && t.m.approve_flag == "0" && itemnos.Contains(t.d.item_no)&& t.m.sheet_no !=sheet_no)
-                    .Select(t => new { item_no = t.d.item_no, preStock_Qty = t.d.real_qty + t.d.send_qty });
+                    .Select(t => new { item_no = t.d.item_no, preStock_Qty = t.d.real_qty + (t.d.send_qty ?? 0) });
                 // DO lines hold real_qty only, and no sheet is excluded here.
                 var newList2 = Repository.t_im_sheet_detail.Join(Repository.t_im_sheet_master, d => d.sheet_no, m => m.sheet_no, (d, m) => new { d, m })
                     .Where(t => t.m.trans_no == "DO" && t.m.branch_no.Trim() == branchNo && t.m.order_status == "0" && t.m.approve_flag == "0" && itemnos.Contains(t.d.item_no))

@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 // dropped; an item with no pending sheets still appears, with a pending quantity
                 // of 0.
                 var s = from ss in spbhs
-                        join tb_stock in stockList on ss equals tb_stock.item_no
+                        join tb_stock in stockList on ss equals tb_stock.item_no.Trim()
                         join p in t4 on ss equals p.item_no into temp
                         from pp in temp.DefaultIfEmpty()
                         select new PreStockHelp { item_no = ss, preStock_Qty = pp == null ? 0 : pp.preStock_Qty, stock_qty = tb_stock == null ? 0 : tb_stock.stock_qty };

@@ -110,9 +110,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                                                            vip_price =item.vip_price
                                                        };
 
-            // This reads through this.Repository rather than db, and it needs a t_bd_item_info row
-            // for item_no, because the property is read from the FirstOrDefault result.
-            ret.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+            // This reads through this.Repository rather than db; without a t_bd_item_info row for
+            // item_no, package_ratio stays null.
+            ret.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
 
             return ret;
         }

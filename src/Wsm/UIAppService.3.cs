@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             };
             // package_ratio comes from the item master row with the same item_no, not from the
             // incoming item as it does in Convert2TDetailDTO.
-            ret.package_ratio = repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+            ret.package_ratio = repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
             #endregion
 
             return ret;

@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 sql = sql + @" order by case when ii.item_no = @itemno then '' else ii.item_no END ";
             }
            List<SOItemDTO> result = this.Repository.Database.SqlQuery<SOItemDTO>(sql, paras).ToList();
-           // Only rows with SeasonalGoods "1" are kept from the first query.
+           // Only rows with SeasonalGoods "1" are kept, here and after the retry below.
            result = result.Where(t => t.SeasonalGoods.Equals("1")).ToList();
 
             string exactOrVague = base.sysSetSrv.GetSystemValByVarId("exact_or_vague", "0", true);
@@ -135,6 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                             new SqlParameter("@itemno",  "%" + strItemNo + "%")
                         }.ToArray();
                         result = this.Repository.Database.SqlQuery<SOItemDTO>(sql, paras2).ToList();
+                        result = result.Where(t => t.SeasonalGoods.Equals("1")).ToList();
                     }
                 }
             }

@@ -243,7 +243,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // Conditions are added to the caller's list, so it also holds them after the call.
             if (queryExp == null) queryExp = new List<Expression<Func<EVMETOR.ESHOP5.Entity.t_wm_sheet_master, bool>>>();
-            queryExp.Add(m => m.trans_no == sheetType);
+            queryExp.Add(m => sheetType == null || m.trans_no == sheetType);
             queryExp.Add(m => m.approve_flag == "1");
             queryExp.Add(m => m.order_status == "0" || m.order_status == "1");
             queryExp.Add(m => m.SeasonalOrder == "1");//只查询当季订货会称

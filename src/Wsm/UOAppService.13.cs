@@ -224,7 +224,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
             if (queryExp == null) queryExp = new List<Expression<Func<t_wm_sheet_master, bool>>>();
             // The filters are added to the list passed in, so the caller's list grows.
-            queryExp.Add(t => t.trans_no == sheetType);
+            queryExp.Add(t => sheetType == null || t.trans_no == sheetType);
             queryExp.Add(t => t.approve_flag == "1");
             // Only approved seasonal sheets of the given type are listed.
             queryExp.Add(t => t.SeasonalOrder == "1");

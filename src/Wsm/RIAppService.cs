@@ -58,8 +58,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     var maxAmt = e.real_qty.GetValueOrDefault() * (Decimal)0.00005;
                     if (System.Math.Abs(diffAmt) > maxAmt)
                     {
-                        //无法精确计算，影响数据分析，所以加1厘，统一成一个价格
-                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (Decimal)0.0001;
+                        //无法精确计算，影响数据分析，统一成一个价格
+                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -88,8 +88,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     var maxAmt = e.real_qty.GetValueOrDefault() * (Decimal)0.00005;
                     if (System.Math.Abs(diffAmt) > maxAmt)
                     {
-                        //无法精确计算，影响数据分析，所以加1厘，统一成一个价格
-                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (Decimal)0.0001;
+                        //无法精确计算，影响数据分析，统一成一个价格
+                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -103,8 +103,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     var maxAmt = e.real_qty.GetValueOrDefault() * (Decimal)0.00005;
                     if (System.Math.Abs(diffAmt) > maxAmt)
                     {
-                        //无法精确计算，影响数据分析，所以加1厘，统一成一个价格
-                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (Decimal)0.0001;
+                        //无法精确计算，影响数据分析，统一成一个价格
+                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -118,8 +118,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     var maxAmt = e.real_qty.GetValueOrDefault() * (Decimal)0.00005;
                     if (System.Math.Abs(diffAmt) > maxAmt)
                     {
-                        //无法精确计算，影响数据分析，所以加1厘，统一成一个价格
-                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (Decimal)0.0001;
+                        //无法精确计算，影响数据分析，统一成一个价格
+                        e.sub_amt = Decimal.Round(e.valid_price.GetValueOrDefault() * e.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     // Example: real_qty 10 gives an allowed gap of 0.0005 between sub_amt and
                     // price times quantity.
                     decimal nAttatch = d.real_qty.GetValueOrDefault() * 0.00005m;//精度误差允许最大值                                
-                    //精度误差大于允许最大值时，先按万分位四舍五入，然后加上0.0001补回四舍五入损失的精度，按万分位取小计避免误差再次产生
+                    //精度误差大于允许最大值时，先按万分位四舍五入，按万分位取小计避免误差再次产生
                     if (Math.Abs(temp) > nAttatch)
                         d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
 
@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 {
                     decimal temp = d.sub_amt.GetValueOrDefault() - d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                     decimal nAttatch = d.real_qty.GetValueOrDefault() * 0.00005m;//精度误差允许最大值                                
-                    //精度误差大于允许最大值时，先按万分位四舍五入，然后加上0.0001补回四舍五入损失的精度，按万分位取小计避免误差再次产生
+                    //精度误差大于允许最大值时，先按万分位四舍五入，按万分位取小计避免误差再次产生
                     if (Math.Abs(temp) > nAttatch)
                         d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
 

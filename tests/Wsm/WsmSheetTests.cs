@@ -165,6 +165,7 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9T01', '9T0101');");
         [InlineData("SS", "9TI001")]
         [InlineData("US", "9TI002")]
         [InlineData("UI", "9TI002")]
+        [InlineData("UO", "9TI002")]
         public void Exact_lookup_retried_as_part_of_a_code_keeps_to_seasonal_or_other_goods(string service, string expected)
         {
             TestDb.Exec("UPDATE t_bd_item_info SET SeasonalGoods = '1' WHERE item_no = '9TI002'");
@@ -220,14 +221,16 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9T01', '9T0101');");
             Assert.Equal(new[] { "9TI001:0", "9TI002:0.75" }, read.Select(l => (string)l["item_no"] + ":" + ((decimal)l["retail_price"]).ToString("0.##")).OrderBy(l => l));
         }
 
-        [Fact]
-        public void Approved_return_is_listed_for_a_caller_of_no_sheet_type()
+        [Theory]
+        [InlineData("RI")]
+        [InlineData("UI")]
+        public void Approved_return_is_listed_for_a_caller_of_no_sheet_type(string service)
         {
             JObject line = Line(0, "9TI001", 2, 4.5m);
-            string sheetNo = (string)Call("RI", "SaveSheet", Save(Master(null), new JArray(line), null, null))["result"]["sheet_no"];
+            string sheetNo = (string)Call(service, "SaveSheet", Save(Master(null), new JArray(line), null, null))["result"]["sheet_no"];
             line["flow_id"] = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_wm_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));
-            Assert.Equal("", (string)Call("RI", "ApproveSheet", Approve(Master(sheetNo), new JArray(line)))["out"]["err"]);
-            JObject listed = Call("RI", "QuerySheetNoList", new JObject
+            Assert.Equal("", (string)Call(service, "ApproveSheet", Approve(Master(sheetNo), new JArray(line)))["out"]["err"]);
+            JObject listed = Call(service, "QuerySheetNoList", new JObject
             {
                 ["sheetType"] = null, ["tradeType"] = "", ["query"] = sheetNo, ["pageIndex"] = 1, ["pageSize"] = 20
             });
@@ -307,9 +310,11 @@ DELETE FROM t_bd_branch_info WHERE branch_no IN ('9T01', '9T0101');");
         }
 
         [Fact]
-        public void Seasonal_sale_counts_an_open_line_without_gift_quantity_as_pending()
+        public void Sale_counts_an_open_line_without_gift_quantity_as_pending()
         {
-            TestDb.Exec(@"INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('so_display_presale', '1'), ('ss_prompt_pre_stock_zero', '1');
+            TestDb.Exec(@"DELETE FROM t_wm_sheet_detail WHERE sheet_no IN (SELECT sheet_no FROM t_wm_sheet_master WHERE branch_no = '9T01' AND trans_no = 'SO');
+DELETE FROM t_wm_sheet_master WHERE branch_no = '9T01' AND trans_no = 'SO';
+INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('so_display_presale', '1'), ('ss_prompt_pre_stock_zero', '1');
 INSERT INTO t_wm_sheet_master (sheet_no, branch_no, trans_no, order_status, approve_flag) VALUES ('SO9T01OPEN', '9T01', 'SO', '0', '0');
 INSERT INTO t_wm_sheet_detail (sheet_no, item_no, real_qty, send_qty) VALUES ('SO9T01OPEN', '9TI001', 3, NULL), ('SO9T01OPEN', '9TI001', 2, 1);");
             try
@@ -317,10 +322,31 @@ INSERT INTO t_wm_sheet_detail (sheet_no, item_no, real_qty, send_qty) VALUES ('S
                 var items = new JArray("9TI001");
                 Assert.Equal(6m, (decimal)Call("UO", "GetPresellItems", new JObject { ["branchNo"] = Branch, ["itemnos"] = items })["result"][0]["presell_qty"]);
                 Assert.Equal(6m, (decimal)Call("UO", "GetPreStockItems", new JObject { ["sheet_no"] = "", ["branchNo"] = Branch, ["itemnos"] = items })["result"][0]["preStock_Qty"]);
+                Assert.Equal(6m, (decimal)Call("SO", "GetPreStockItems", new JObject { ["sheet_no"] = "", ["branchNo"] = Branch, ["itemnos"] = items })["result"][0]["preStock_Qty"]);
             }
             finally
             {
                 TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id IN ('so_display_presale', 'ss_prompt_pre_stock_zero')");
+            }
+        }
+
+        /// <summary>With ss_auto_calc_price on, a line amount off price × quantity is set back to the product.</summary>
+        [Theory]
+        [InlineData("RI")]
+        [InlineData("UO")]
+        public void Line_amount_off_the_price_is_stored_as_price_times_quantity(string service)
+        {
+            TestDb.Exec("INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('ss_auto_calc_price', '1')");
+            try
+            {
+                JObject line = Line(0, "9TI001", 10, 4.5m);
+                line["sub_amt"] = 46;
+                string sheetNo = (string)Call(service, "SaveSheet", Save(Master(null), new JArray(line), null, null))["result"]["sheet_no"];
+                Assert.Equal(45m, Convert.ToDecimal(TestDb.Scalar("SELECT sub_amt FROM t_wm_sheet_detail WHERE sheet_no = @n", "@n", sheetNo)));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'ss_auto_calc_price'");
             }
         }
 

@@ -67,10 +67,10 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 vip_price = item.vip_price,
             };
 
-            // Reads package_ratio from t_bd_item_info by item_no, not from the input item, so the
-            // item must have a row there. The detail conversion below takes package_ratio straight
+            // Reads package_ratio from t_bd_item_info by item_no, not from the input item; without a
+            // row there it stays null. The detail conversion below takes package_ratio straight
             // from the input instead.
-            ret.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+            ret.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
             return ret;
         }
 

@@ -70,9 +70,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 							vip_price = item.vip_price,
 							box_conn_qty = item.box_conn_qty
 						};
-			// Expects a t_bd_item_info row with this item_no. The packaging ratio comes from the
-			// stored product record, not from the incoming item.
-			ret.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+			// Read from the t_bd_item_info row with this item_no, null without one: the ratio
+			// comes from the stored product record, not from the incoming item.
+			ret.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
 
 			return ret;
 		}

@@ -69,11 +69,10 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 valid_price = item.num1 == null ? item.base_price : (item.base_price*item.num1),
                 vip_price = item.vip_price
             };
-            // Requires a t_bd_item_info row for this item_no. FirstOrDefault returns null
-            // otherwise, and reading package_ratio then throws. The detail conversion takes
-            // package_ratio from the item itself instead.
+            // Read from the t_bd_item_info row for this item_no; without one it stays null. The
+            // detail conversion takes package_ratio from the item itself instead.
             ret.package_ratio =
-                Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+                Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
             return ret;
         }
 

@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             };
             // Package ratio is read from the item table by item number, not from the incoming
             // record as the detail path does.
-            ret.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+            ret.package_ratio = this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
             return ret;
         }
 

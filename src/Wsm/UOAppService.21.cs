@@ -87,9 +87,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
 
             };
-            // An item_info row must exist for item_no. Otherwise FirstOrDefault returns null and
-            // reading package_ratio throws.
-            ret.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+            // Read from the item_info row for item_no; without one it stays null.
+            ret.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
             return ret;
 
         }

@@ -105,9 +105,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 valid_price = item.num1 == null ? item.base_price : item.base_price * item.num1,
                 vip_price       = item.vip_price
             };
-            // The item must have a row in t_bd_item_info. FirstOrDefault gives null when none
-            // matches, and reading package_ratio from it then throws.
-            ret.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no).package_ratio;
+            // Read from the item's row in t_bd_item_info; without one it stays null.
+            ret.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == ret.item_no)?.package_ratio;
             return ret;
         }
 

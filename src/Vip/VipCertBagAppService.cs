@@ -629,7 +629,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // Left join to the apply branch, so branches without one are still listed with null
             // apply fields.
             var rep = qry.GroupJoin(
-              Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null),
+              Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null),
               t => t.apply_branch_no,
               t => t.branch_no,
                (t, left1) => new { t, left1 }

@@ -44,8 +44,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
             }
             var left = Repository.Query<t_bd_branch_info, string>(whereExps, e => e.branch_clsno, true);
-            // A supplier is found only if it has its own apply_branch_no or is branch "0000".
-            var right = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null || s.branch_no == "0000");
+            var right = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // Left join: stores with no matching supplier are still returned, with null
             // apply_branch_no and apply_branch_name.
             var leftAfter = left.GroupJoin(right, t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t, left1 }).SelectMany(joined => joined.left1.DefaultIfEmpty(), (l1, l10) => new BranchDTO()

@@ -122,10 +122,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             
             IQueryable<t_bd_branch_info> query1 = Repository.Query(predicates, e => e.branch_clsno, true);
-            // Only branches whose own apply_branch_no is non-empty can be joined in as an applying
-            // branch.
             var query2 = Repository.t_bd_branch_info
-        .Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+        .Where(s => s.branch_no != "" && s.branch_no != null);
 
             // Left outer join: every branch matching the predicates appears once per matching
             // applying branch, or once with empty apply fields when none matches.

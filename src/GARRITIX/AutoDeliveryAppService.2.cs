@@ -189,9 +189,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
 
 
-            // 设置了配出门店的门店
             var baseQueryBranchs = from s in Repository.t_bd_branch_info
-                                   where (s.apply_branch_no != "" && s.apply_branch_no != null)
+                                   where (s.branch_no != "" && s.branch_no != null)
                                    select s;
 
             // 关联配出门店信息

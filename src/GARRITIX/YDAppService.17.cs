@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             var  branchQueryWhere = CreateBranchWhereExpression(isArea, areaNo, queryParams);
             var branches = Repository.Query<t_bd_branch_info, string>(branchQueryWhere, e => e.branch_clsno, true);
             var applyBranches = from s in Repository.t_bd_branch_info
-                where s.apply_branch_no != "" && s.apply_branch_no != null
+                where s.branch_no != "" && s.branch_no != null
                 select s;
             // Left join: a branch with no matching supplier is still listed, with null
             // apply_branch_no and apply_branch_name.

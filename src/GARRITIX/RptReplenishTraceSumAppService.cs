@@ -505,8 +505,8 @@ GROUP BY b.item_clsno ,
                 }
 
                 //申请人门店过滤
-                var applyBranches = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" &&
-                    s.apply_branch_no != null);
+                var applyBranches = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" &&
+                    s.branch_no != null);
 
                 // GroupJoin with DefaultIfEmpty is a left outer join. Branches with no match are
                 // kept, with null apply_branch_no and apply_branch_name.
@@ -640,8 +640,8 @@ GROUP BY b.item_clsno ,
                 }
 
                 //申请人门店过滤
-                var applyBranches = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" &&
-                   s.apply_branch_no != null);
+                var applyBranches = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" &&
+                   s.branch_no != null);
 
                 var query1 = query0.GroupJoin(applyBranches, t => t.apply_branch_no, b => b.branch_no, (t, left1) => new
                 {

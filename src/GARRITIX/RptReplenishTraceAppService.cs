@@ -602,7 +602,7 @@ FROM    ( SELECT    c.d_branch_no ,  ---发货机构
             // Left join: apply_branch_no and apply_branch_name stay null when a branch has no
             // apply branch or it cannot be found.
             var query = branchs
-                .GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new { p, left1 })
+                .GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new { p, left1 })
                 .SelectMany(joined => joined.left1.DefaultIfEmpty(), (joined, l1) => new BranchDTO()
                 {
                     id = joined.p.branch_no,
@@ -717,7 +717,7 @@ FROM    ( SELECT    c.d_branch_no ,  ---发货机构
                 branchs = _items;
             }
             var _items2 = from t in branchs
-                          join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals b.branch_no into left1
+                          join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals b.branch_no into left1
                           from l1 in left1.DefaultIfEmpty()
                           select new BranchDTO()
                           {

@@ -511,10 +511,8 @@ GROUP BY
             var temp3 = from b in query
                         select b;
             var temp4 = from b in Repository.t_bd_branch_info
-                        where b.apply_branch_no != "" && b.apply_branch_no != null
+                        where b.branch_no != "" && b.branch_no != null
                         select b;
-            // The lookup only holds branches that themselves have an apply_branch_no. If the
-            // referenced branch has none, the apply fields come back null.
             var query3 = from p in temp3
                          join left1 in temp4 on p.apply_branch_no equals left1.branch_no into left1_join
                          from left1 in left1_join.DefaultIfEmpty()
@@ -628,7 +626,7 @@ GROUP BY
                         select e;
 
             var temp3 = from b in Repository.t_bd_branch_info
-                        where b.apply_branch_no != "" && b.apply_branch_no != null
+                        where b.branch_no != "" && b.branch_no != null
                         select b;
             var query3 = from p in temp2
                          join left1 in temp3 on p.apply_branch_no equals left1.branch_no into left1_join

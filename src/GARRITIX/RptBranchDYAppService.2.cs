@@ -593,7 +593,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 // GroupJoin with DefaultIfEmpty acts as a left join to the applying branch, so
                 // apply_branch_no and apply_branch_name come back null when none is set.
                 var dbQuery = query
-                     .GroupJoin(db.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, l1) => new { t = t, left1 = l1 })
+                     .GroupJoin(db.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, l1) => new { t = t, left1 = l1 })
                      .SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO
                      {
                          id = h.t.branch_no,

@@ -162,7 +162,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // Left join: a branch with no matching applying branch still appears, with
             // apply_branch_no and apply_branch_name null. Blank or null apply numbers never join.
             var branchs = from t in queryable
-                          join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+                          join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null)
                                on t.apply_branch_no equals b.branch_no
                           into left1
                           from l1 in left1.DefaultIfEmpty()

@@ -125,10 +125,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             var left = Repository.Query<t_bd_branch_info, string>(exps, p => p.branch_clsno, true);
 
-            var right = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var right = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // Left outer join: a branch with no matching attached branch is still returned, with
-            // null apply fields. The attached side is limited to branches whose own
-            // apply_branch_no is non-empty.
+            // null apply fields.
             var join = left.GroupJoin(right, p => p.apply_branch_no, b => b.branch_no, (t, left1) => new { t, left1 = left1 }).SelectMany(h1 => h1.left1.DefaultIfEmpty(), (h1, l1) => new BranchDTO { id = h1.t.branch_no, name = h1.t.branch_name, man = h1.t.branch_man, tel = h1.t.branch_tel, apply_branch_no = l1.branch_no, apply_branch_name = l1.branch_name });
 
 

@@ -85,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             //关联门店
             var _query = from t in branchinfos
-                         join l1 in this.Repository.t_bd_branch_info.Where(t => t.apply_branch_no != "" && t.apply_branch_no != null) on t.apply_branch_no equals l1.branch_no into temp
+                         join l1 in this.Repository.t_bd_branch_info.Where(t => t.branch_no != "" && t.branch_no != null) on t.apply_branch_no equals l1.branch_no into temp
                          from l1 in temp.DefaultIfEmpty()
                          select new BranchDTO
                          {

@@ -50,11 +50,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
 
             // This is a left join, so a branch with no match is still listed with null
-            // apply_branch_no and apply_branch_name. The joined branch must itself have a
-            // non-empty apply_branch_no.
+            // apply_branch_no and apply_branch_name.
             var results = Repository.Query<t_bd_branch_info, string>(commonCondition, e => e.branch_clsno, true)
                 .GroupJoin(
-                Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null),
+                Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null),
                 t => t.apply_branch_no, b => b.branch_no,
                 (t, left1) => new { t, left1 }).SelectMany(
                 gw => gw.left1.DefaultIfEmpty(),

@@ -379,11 +379,10 @@ select branch_no ,d_branch_no,branch_name,dbranch_name,work_date,sheet_no,order_
                     .Where(h => h.b1.trade_type != "8" && h.b1.trade_type != "6").OrderBy(h => h.b.branch_no).Select(h => h.b);
             }
 
-            // This is a left join on s.apply_branch_no against branches that have their own
-            // apply_branch_no set. Without a match, apply_branch_no and apply_branch_name come
-            // back null.
+            // This is a left join on s.apply_branch_no against branch_no. Without a match,
+            // apply_branch_no and apply_branch_name come back null.
             var data = from s in query
-                       join left1 in Repository.t_bd_branch_info.Where(b => b.apply_branch_no != "" && b.apply_branch_no != null) on s.apply_branch_no equals left1.branch_no
+                       join left1 in Repository.t_bd_branch_info.Where(b => b.branch_no != "" && b.branch_no != null) on s.apply_branch_no equals left1.branch_no
                        into temp1
                        from l1 in temp1.DefaultIfEmpty()
                        select new BranchDTO
@@ -497,7 +496,7 @@ select branch_no ,d_branch_no,branch_name,dbranch_name,work_date,sheet_no,order_
             }
 
             var data = from s in branches
-                       join left1 in Repository.t_bd_branch_info.Where(b => b.apply_branch_no != "" && b.apply_branch_no != null) on s.apply_branch_no equals left1.branch_no
+                       join left1 in Repository.t_bd_branch_info.Where(b => b.branch_no != "" && b.branch_no != null) on s.apply_branch_no equals left1.branch_no
                        into temp1
                        from l1 in temp1.DefaultIfEmpty()
                        select new BranchDTO

@@ -471,10 +471,8 @@ FROM    ( ( SELECT  a.d_branch_no ,  --配送分店编号
                 .OrderBy(d => d.b.branch_no).Select(c => c.b);
             }
 
-            // The apply branch is found only when that branch has its own apply_branch_no set.
-            // Otherwise the apply fields come back null.
             var result = from q in branches
-                         join e in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on q.apply_branch_no equals e.branch_no into left
+                         join e in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on q.apply_branch_no equals e.branch_no into left
                          from l1 in left.DefaultIfEmpty()
                          select new BranchDTO
                          {
@@ -593,7 +591,7 @@ FROM    ( ( SELECT  a.d_branch_no ,  --配送分店编号
             }
 
             var result = from q in branches
-                         join e in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on q.apply_branch_no equals e.branch_no into left
+                         join e in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on q.apply_branch_no equals e.branch_no into left
                          from l1 in left.DefaultIfEmpty()
                          select new BranchDTO
                          {

@@ -169,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             // This is a left join on the parent branch. Suppliers without a matching parent are
             // kept, with apply_branch_no and apply_branch_name left null.
-            var join3 = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var join3 = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             var result = listResult.GroupJoin(
                 join3, t => t.apply_branch_no, c => c.branch_no, (t, l) => new { t, left1 = l }).SelectMany(
                     h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO { id = h.t.branch_no, name = h.t.branch_name, man = h.t.branch_man, tel = h.t.branch_tel, apply_branch_no = l1.branch_no, apply_branch_name = l1.branch_name });

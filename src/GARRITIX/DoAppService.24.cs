@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // The left join keeps branches with no matching applying branch. Their apply_branch_no
             // and apply_branch_name come back null.
             var result = from t in IQueryBranchInfo
-                         join b in this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals b.branch_no
+                         join b in this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals b.branch_no
                          into left1
                          from l1 in left1.DefaultIfEmpty()
                          select new BranchDTO

@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
 
             var branchesAll = Repository.Query<t_bd_branch_info, string>(queryBranchesParams, e => e.branch_clsno, true);
-            var SyBranchesAll = Repository.t_bd_branch_info.Where(p => (p.apply_branch_no != "" && p.apply_branch_no != null));
+            var SyBranchesAll = Repository.t_bd_branch_info.Where(p => (p.branch_no != "" && p.branch_no != null));
             // Left join on apply_branch_no; branches without a match keep their own data, and both
             // apply fields come back null.
             var branches = branchesAll.GroupJoin(SyBranchesAll, area => area.apply_branch_no, @base => @base.branch_no, (p, left1) => new { p = p, left1 = left1 })

@@ -134,7 +134,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX {
             // supplying branch.
             var j = from l in q
                     join r in Repository.t_bd_branch_info
-                    .Where(s=>s.apply_branch_no!="" && s.apply_branch_no!=null) on l.apply_branch_no equals r.branch_no into left1
+                    .Where(s=>s.branch_no!="" && s.branch_no!=null) on l.apply_branch_no equals r.branch_no into left1
                     from l1 in left1.DefaultIfEmpty()
                     select new InternalPayBranch
                     {

@@ -261,7 +261,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
             // Left join to the supplying branch. apply_branch_no and apply_branch_name come back
             // null when no supplier row matches.
-            var branches = result.GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO()
+            var branches = result.GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO()
             {
                 id = h.t.branch_no,
                 name = h.t.branch_name,
@@ -316,7 +316,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 var arr = filterTradeTypes.Split('|').ToList();
                 result = result.Join(this.Repository.t_bd_branch_info.Where(t => t.branch_no.Trim().Length == 4 && !arr.Contains(t.trade_type)), q1 => q1.branch_no.Trim().Substring(0, 4), r => r.branch_no.Trim(), (q1, r) => q1);
             }
-            var branches = result.GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO()
+            var branches = result.GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO()
             {
                 id = h.t.branch_no,
                 name = h.t.branch_name,
@@ -368,7 +368,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 result = result.Join(this.Repository.t_bd_branch_info, b => b.branch_no.Substring(0, 4), b1 => b1.branch_no, (b, b1) => new { b = b, b1 = b1 }).Where(x => x.b1.trade_type != "8" && x.b1.trade_type != "5" && x.b1.trade_type != "6").OrderBy(x => x.b.branch_no).Select(x => x.b);
             }
 
-            var branches = result.GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new { p = p, left1 = left1 }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO()
+            var branches = result.GroupJoin(this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new { p = p, left1 = left1 }).SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO()
             {
                 id = h.p.branch_no,
                 name = h.p.branch_name,

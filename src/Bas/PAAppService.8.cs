@@ -119,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // Left join, so apply_branch_no and apply_branch_name are null when no linked branch
             // exists.
             var all = from l2 in entries
-                      join b in this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+                      join b in this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null)
                       on l2.apply_branch_no equals b.branch_no into left1
                       from l1 in left1.DefaultIfEmpty()
                       select new BranchDTO

@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             {
                 q = q.Where(s => s.trade_type == queryType.Trim());
             }
-                var realQ = Repository.t_bd_branch_info.Where(s=>s.apply_branch_no != "" && s.apply_branch_no != null).AsQueryable();
+                var realQ = Repository.t_bd_branch_info.Where(s=>s.branch_no != "" && s.branch_no != null).AsQueryable();
                 // This is a left join, so branches with no matching applying branch are still
                 // returned, with null apply fields.
                 var matchedItems = q.GroupJoin(realQ,

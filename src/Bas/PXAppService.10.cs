@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 // Left join, so apply_branch_no and apply_branch_name are null when no applying
                 // branch matches.
                 var q2 = from t in q
-                         join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals b.branch_no into left1
+                         join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals b.branch_no into left1
                          from l1 in left1.DefaultIfEmpty()
                          select new BranchDTO
                          {

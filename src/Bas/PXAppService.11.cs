@@ -91,10 +91,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 branches = branches.Where(s => s.trade_type == queryType.Trim());
             }
 
-            var bGrp = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var bGrp = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
 
             // This is a left join: stores without a matching apply store still appear, with null
-            // apply fields. They only pair with stores whose own apply_branch_no is set.
+            // apply fields.
             var am = from t in branches
                      join b in bGrp on t.apply_branch_no equals b.branch_no into left1
                      from l1 in left1.DefaultIfEmpty()

@@ -38,10 +38,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 var branchExp = this.CreateBranchByIdWhereExpression(isArea, areaNo, queryParams);
                 var temp = Repository.Query<t_bd_branch_info, string>(branchExp, s => s.branch_clsno, true);
 
-                // This filter applies to the supplier rows themselves. A branch can appear as a
-                // supplier only if its own apply_branch_no is set.
                 var detailExp = from s in Repository.t_bd_branch_info
-                                where s.apply_branch_no != "" && s.apply_branch_no != null
+                                where s.branch_no != "" && s.branch_no != null
                                 select s;
                 // Left join: a branch with no matching supplier row is still listed, with
                 // apply_branch_no and apply_branch_name left null.

@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var predicates = CreateBranchWhereExpression(isArea, areaNo, queryParams);
             var orgs = this.Repository.Query<t_bd_branch_info, string>(predicates, e => e.branch_clsno);
             var left = orgs;
-            var right = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var right = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // Left outer join: a branch with no matching supplying branch is still listed, with
             // empty apply_branch_no and apply_branch_name.
             var orgLeftData = left.GroupJoin(right, t => t.apply_branch_no, l => l.branch_no,

@@ -101,7 +101,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Left join, so apply_branch_no and apply_branch_name are null when a store has no
             // matching applying branch.
             var query2 = from t in dtos
-                         join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals b.branch_no into left1
+                         join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals b.branch_no into left1
                          from l1 in left1.DefaultIfEmpty()
                          select new BranchDTO
                          {

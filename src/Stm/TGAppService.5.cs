@@ -133,7 +133,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #endregion
             #region 关联申请门店
             // Left join: a store with no applying branch still appears, with empty apply fields.
-            var ctx = dbSet.GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+            var ctx = dbSet.GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null)
                                 , t => t.apply_branch_no, b => b.branch_no
                                 , (t, left1) => new { t = t, left1 = left1 })
                     .SelectMany(branchGroup => branchGroup.left1.DefaultIfEmpty(), (branchGroup, l1) => new BranchDTO

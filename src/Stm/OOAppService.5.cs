@@ -108,9 +108,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (string.IsNullOrEmpty(queryType) == false) {
                 branches = branches.Where(s=>s.trade_type == queryType.Trim());
             }
-            // Only stores that have their own apply_branch_no can be matched as the linked store.
             // With no match, the left join leaves apply_branch_no and apply_branch_name null.
-            var result = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var result = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             var query_result = from t in branches
                                join l in result on t.apply_branch_no equals l.branch_no into left1
                                from l1 in left1.DefaultIfEmpty()

@@ -506,7 +506,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
                 // Left join on apply_branch_no. When no branch matches, apply_branch_no and
                 // apply_branch_name come back null.
-                var q = query.GroupJoin(evmetorRepository.t_bd_branch_info.Where(s => (s.apply_branch_no != "" && s.apply_branch_no != null)), t => t.apply_branch_no, b => b.branch_no,
+                var q = query.GroupJoin(evmetorRepository.t_bd_branch_info.Where(s => (s.branch_no != "" && s.branch_no != null)), t => t.apply_branch_no, b => b.branch_no,
                                   (h, t) => new { t1 = h, left1 = t }).SelectMany(joined => joined.left1.DefaultIfEmpty(),
                                   (t, l1) => new BranchDTO
                                   {

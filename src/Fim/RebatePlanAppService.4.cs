@@ -161,7 +161,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // with apply_branch_no and apply_branch_name left null.
             var result =
                branchsQuery.GroupJoin(
-                   Repository.t_bd_branch_info.Where(t => t.apply_branch_no != "" && t.apply_branch_no != null),
+                   Repository.t_bd_branch_info.Where(t => t.branch_no != "" && t.branch_no != null),
                    t => t.apply_branch_no,
                    b => b.branch_no,
                    (t, left1) => new { t, left1 })

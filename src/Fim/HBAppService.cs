@@ -489,7 +489,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
             // This joins each branch to its apply branch. apply_branch_no and apply_branch_name
             // are null when there is no match.
-            var res = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var res = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             var order = from t in branchIQ
                         join b in res on t.apply_branch_no equals b.branch_no into left1
                         from l1 in left1.DefaultIfEmpty()
@@ -590,7 +590,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
                 branchIQ = merge;
             }
-            var res = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var res = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             var order = from p in branchIQ
                         join b in res on p.apply_branch_no equals b.branch_no into left1
                         from l1 in left1.DefaultIfEmpty()

@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 // Left join to the applying parent; both apply fields stay null when there is no
                 // match.
                 var l = q
-                    .GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new { p, left1 })
+                    .GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), p => p.apply_branch_no, b => b.branch_no, (p, left1) => new { p, left1 })
                     .SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO
                     {
                         id = h.p.branch_no,

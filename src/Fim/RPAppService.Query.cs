@@ -637,7 +637,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // This is a left join, so apply_branch_no and apply_branch_name are null for a branch
             // with no apply branch.
             var result = from p in branchInfos
-                         join b in this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on p.apply_branch_no equals b.branch_no into left1
+                         join b in this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on p.apply_branch_no equals b.branch_no into left1
                          from l1 in left1.DefaultIfEmpty()
                          select new BranchDTO()
                          {
@@ -762,7 +762,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             }
             #endregion
             var bss = from t in branchs
-                      join b in this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals b.branch_no into left1
+                      join b in this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals b.branch_no into left1
                       from l1 in left1.DefaultIfEmpty()
                       select new BranchDTO()
                       {

@@ -119,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             #endregion
             #region 关联调拨单位
             var ctx = slices;
-            var dic = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var dic = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             #endregion
             // Left join, so branches without a linked transfer unit are still returned, with null
             // apply fields.

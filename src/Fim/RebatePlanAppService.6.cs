@@ -97,7 +97,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // This is a left join, so apply_branch_no and apply_branch_name are null when no
             // applying branch matches.
             var result = temp
-                .GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 })
+                .GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 })
                     .SelectMany(g => g.left1.DefaultIfEmpty(), (g, l1) => new BranchDTO()
                     {
                         id = g.t.branch_no,

@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
             //存在不匹配的数据
             var selectList = branchQuery
-                .GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new
+                .GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new
                 {
                     t,
                     left1

@@ -110,7 +110,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 // Left join on the assigned branch, so stores without one still come back with
                 // null apply fields.
                 return (from p in queryable1
-                        join b in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on p.apply_branch_no equals b.branch_no into left1
+                        join b in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on p.apply_branch_no equals b.branch_no into left1
                         from l1 in left1.DefaultIfEmpty()
                         select new BranchDTO
                         {

@@ -88,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
 
             var applyBranches = Repository.t_bd_branch_info.Where(
-                s => s.apply_branch_no != "" && s.apply_branch_no != null);
+                s => s.branch_no != "" && s.branch_no != null);
             var result2 = result.GroupJoin(applyBranches,
                 t => t.apply_branch_no, b => b.branch_no, (t, left1) => new {t, left1});
             var result3 = result2.SelectMany(h => h.left1.DefaultIfEmpty(),

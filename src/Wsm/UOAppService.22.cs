@@ -87,8 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     , q1 => q1.branch_no.Trim(), r => r.branch_no.Trim(), (q1, r) => q1);
             }
 
-            // A supplier row is matched only if that row's own apply_branch_no is set.
-            var viewBranch = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var viewBranch = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
 
             // GroupJoin plus DefaultIfEmpty is a left outer join, so a store with no matching
             // supplier row is still returned, with null apply_branch fields.

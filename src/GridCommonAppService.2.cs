@@ -345,7 +345,7 @@ namespace EVMETOR.ESHOP5.Application
             // This is a left join, so a branch with no matching apply branch still appears, with
             // apply_branch_no and apply_branch_name null.
             var query1 = from t in query
-                         join b in _evmetorRepo.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals b.branch_no into left1
+                         join b in _evmetorRepo.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals b.branch_no into left1
                          from l1 in left1.DefaultIfEmpty()
                          select new BranchDTO
                          {

@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             // This is a left join, so branches without an applicant still appear, with the apply
             // fields empty.
-            var t_bd_branch_infoJoin = t_bd_branch_infos.GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), b => b.apply_branch_no, b => b.branch_no,
+            var t_bd_branch_infoJoin = t_bd_branch_infos.GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), b => b.apply_branch_no, b => b.branch_no,
 (t, left1) => new {
 t = t,
 left1 = left1

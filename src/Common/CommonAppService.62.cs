@@ -108,7 +108,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             // This is a left join, so a branch without a valid apply branch still appears, with
             // null apply fields.
             var data = (from p in tb1
-                        join tb in Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on p.apply_branch_no equals tb.branch_no into left1
+                        join tb in Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on p.apply_branch_no equals tb.branch_no into left1
                         from l1 in left1.DefaultIfEmpty()
                         select new BranchDTO
                         {

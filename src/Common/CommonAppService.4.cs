@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             }
             // Left join: stores without an apply branch are still returned, with null apply
             // fields.
-            var queryRe1 = queUserOrgin.GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), p => p.apply_branch_no, b => b.branch_no,
+            var queryRe1 = queUserOrgin.GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), p => p.apply_branch_no, b => b.branch_no,
                                 (p, left1) => new { p, left1 })
                                 .SelectMany(t => t.left1.DefaultIfEmpty(), (t, l1) => new BranchDTO
                                 {

@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                           select b;
             }
             var result = from s in Repository.t_bd_branch_info
-                         where s.apply_branch_no != "" && s.apply_branch_no != null
+                         where s.branch_no != "" && s.branch_no != null
                          select s;
             // Left join: a branch with no matching apply branch is still returned, with null
             // apply_branch_no and apply_branch_name.

@@ -120,11 +120,9 @@ namespace EVMETOR.ESHOP5.Application.Common
             }
 
             #region
-            // Only branches that themselves have a non-empty apply_branch_no can be matched as the
-            // branch a store orders from.
             var 配送中心相关门店 = from s in this.Repository.t_bd_branch_info
-                         where s.apply_branch_no != ""
-                             && s.apply_branch_no != null
+                         where s.branch_no != ""
+                             && s.branch_no != null
                          select s;
 
             // This is a left join, so a store with no matching branch is still returned, with

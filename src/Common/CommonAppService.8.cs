@@ -88,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             // apply_branch_no and apply_branch_name.
             var result = from t in list
                          join b in Repository.t_bd_branch_info
-                         .Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+                         .Where(s => s.branch_no != "" && s.branch_no != null)
                          on t.apply_branch_no equals b.branch_no into left1
                          from l1 in left1.DefaultIfEmpty()
 

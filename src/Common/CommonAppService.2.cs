@@ -153,7 +153,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             from p in queryable
             join l1 in
                 (from s in Repository.t_bd_branch_info
-                 where s.apply_branch_no != "" && s.apply_branch_no != null
+                 where s.branch_no != "" && s.branch_no != null
                  select s) on p.apply_branch_no equals l1.branch_no into left1
             from l1 in left1.DefaultIfEmpty()
             select new BranchDTO

@@ -134,7 +134,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             }
 
             //需要申请机构
-            var two_query = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var two_query = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
 
             //是合并表名、查询条件
             var queryBranch = from t in branches_query

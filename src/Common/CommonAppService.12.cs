@@ -92,9 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 //先根据子公司抓取
                 branche = branche.Join(Repository.t_bd_branch_info.Where(t => t.branch_no.Trim().Length == 4 && !arr.Contains(t.trade_type)), q1 => q1.branch_no.Trim().Substring(0, 4), r => r.branch_no.Trim(), (q1, r) => q1);
             }
-            // Parent candidates are only branches that have a non-empty apply_branch_no
-            // themselves.
-            IQueryable<t_bd_branch_info> group = Repository.t_bd_branch_info.Where(s=>s.apply_branch_no!="" && s.apply_branch_no!=null);
+            IQueryable<t_bd_branch_info> group = Repository.t_bd_branch_info.Where(s=>s.branch_no!="" && s.branch_no!=null);
             // This is a left join. A branch with no matching parent still appears, with null apply
             // fields.
             IQueryable<BranchDTO> qch = branche.GroupJoin(

@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 
 				//关联可申请网点
 				var branchs =
-					branchInfos.GroupJoin(Repository.t_bd_branch_info.Where(s=>(s.apply_branch_no!="") && (s.apply_branch_no!=null)),
+					branchInfos.GroupJoin(Repository.t_bd_branch_info.Where(s=>(s.branch_no!="") && (s.branch_no!=null)),
 					t => t.apply_branch_no, b => b.branch_no, (t, left1) => new
 					{
 						t = t,

@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
             //无上级机构的机构信息显示在一级
-            var applyBranches = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var applyBranches = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // Left join: a branch without a matching apply branch still appears, with null
             // apply_branch_no and apply_branch_name.
             var cls = from t in q

@@ -96,10 +96,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
 
 
-            // Only branches that themselves carry a non-empty apply_branch_no can be shown as an
-            // applying branch.
             var query1 = Repository.t_bd_branch_info.
-                         Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+                         Where(s => s.branch_no != "" && s.branch_no != null);
 
 
             // Left join: a branch with no match keeps null apply fields, and each matching row in

@@ -133,11 +133,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
                 query_branch = query_branch.Where(s => s.trade_type == queryType.Trim());
             }
-            //存在申报点的往来单位
-            var left_query_branch = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var left_query_branch = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // Left outer join: units with no matching reporting unit are still returned, with null
-            // apply_branch fields. A unit only counts as a match if it has its own non-empty
-            // apply_branch_no.
+            // apply_branch fields.
             var branchInfo = query_branch.GroupJoin(left_query_branch,
                                                e => e.apply_branch_no,
                                                e => e.branch_no,

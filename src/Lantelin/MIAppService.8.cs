@@ -130,8 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 q = q.Where(s => s.trade_type == queryType.Trim());
             }
             #endregion
-            //注销过来的门店不能作为来往方使用
-            var _others = Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var _others = Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // This is a left join, so apply_branch_no and apply_branch_name are null when no
             // matching branch is found.
             var _a_query = q.GroupJoin(_others,

@@ -30,10 +30,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             var whereLambdaList = CreateBranchWhereExpression(isArea, areaNo, queryParams);
             var outerQuery = this.Repository.Query<t_bd_branch_info, string>(whereLambdaList, t => t.branch_clsno, true);
             // Left join keeps every filtered branch; apply_branch_no and apply_branch_name are
-            // null when no row matches. A row is only matched as the parent when its own
-            // apply_branch_no is non-empty.
+            // null when no row matches.
             var query = from t in outerQuery
-                        join l1 in this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null) on t.apply_branch_no equals l1.branch_no
+                        join l1 in this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null) on t.apply_branch_no equals l1.branch_no
                         into left1
                         from l1 in left1.DefaultIfEmpty()
                         select new BranchDTO

@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // The left join keeps every queried branch; when no applying branch matches,
             // apply_branch_no and apply_branch_name come back null.
             var branchList = from p in n1
-                             join b in this.Repository.t_bd_branch_info.Where(s=>s.apply_branch_no!="" && s.apply_branch_no!=null) on p.apply_branch_no equals b.branch_no into left1
+                             join b in this.Repository.t_bd_branch_info.Where(s=>s.branch_no!="" && s.branch_no!=null) on p.apply_branch_no equals b.branch_no into left1
                              from l1 in left1.DefaultIfEmpty()
                              select new BranchDTO
                              {

@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             {
                 i = i.Where(s => s.trade_type == queryType.Trim());
             }
-            var ctx = (from s in Repository.t_bd_branch_info where s.apply_branch_no != "" && s.apply_branch_no != null select s);
+            var ctx = (from s in Repository.t_bd_branch_info where s.branch_no != "" && s.branch_no != null select s);
             // Left join: branches without a matching apply branch get null apply fields.
             var dic = (from t in i
                        join left1 in ctx on t.apply_branch_no equals left1.branch_no into grp

@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 branches = branches.Where(s => s.trade_type == queryType.Trim());
             }
 
-            var subQuery = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);//子集的结构中的子集
+            var subQuery = this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);//子集的结构中的子集
             // This is a left join, so branches with no matching apply branch still appear, with
             // null apply fields.
             var tmp = from t in branches

@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // Left join, so branches with no applying branch still appear, with null apply
                 // fields.
                 var q = from t in useBranches
-                        join b in this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null)
+                        join b in this.Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null)
                             on t.apply_branch_no equals b.branch_no into left1
                         from l1 in left1.DefaultIfEmpty()
                         select new BranchDTO

@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
 
             var lst1 = from s in Repository.t_bd_branch_info
-                       where s.apply_branch_no != "" && s.apply_branch_no != null
+                       where s.branch_no != "" && s.branch_no != null
                        select s;
 
             // This is a left join, so branches with no matching supplying branch still appear,

@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
           // This is a left join, so a store with no supplying store is still listed, with null
           // apply_branch_no and apply_branch_name.
           var list = branches
-            .GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t, left1 })
+            .GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t, left1 })
                 .SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO
                {
                    id= h.t.branch_no,

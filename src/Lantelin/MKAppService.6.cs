@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
       //根据查询的表发现，branch_header是在t_bd_branch_info设置的,如果拨入分店不等于拨自己,则需要将拨出分店的头表找出。
       var left = from s in Repository.t_bd_branch_info
-                 where (s.apply_branch_no != "" && s.apply_branch_no != null)
+                 where (s.branch_no != "" && s.branch_no != null)
                  select s;
 
       // This is a left join, so a branch with no matching applying branch still appears, with null

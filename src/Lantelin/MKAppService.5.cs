@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             }
             // This is a left join: outlets without a matching applying outlet still appear, with
             // apply_branch_no and apply_branch_name left null.
-            var result = service.GroupJoin(Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 })
+            var result = service.GroupJoin(Repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null), t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t = t, left1 = left1 })
             .SelectMany(h => h.left1.DefaultIfEmpty(), (h, l1) => new BranchDTO
             {
                 id = h.t.branch_no,

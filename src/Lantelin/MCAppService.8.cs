@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
             }
             //如果单号申请过调拨,则载入调出门店
             var t1 = from s in Repository.t_bd_branch_info
-                     where s.apply_branch_no != "" && s.apply_branch_no != null
+                     where s.branch_no != "" && s.branch_no != null
                      select s;
             // GroupJoin with DefaultIfEmpty is a left join, so a branch without a matching apply
             // branch gets null apply fields.

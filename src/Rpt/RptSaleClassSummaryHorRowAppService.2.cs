@@ -206,7 +206,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     }
                 }
             }
-            var t2 = repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var t2 = repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // GroupJoin with DefaultIfEmpty is a left outer join. Branches without a matching
             // apply branch stay in the result with empty apply fields.
             var rs = t1.GroupJoin(t2,

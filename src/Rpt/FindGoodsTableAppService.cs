@@ -116,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 }
             }
            
-            var query2 = repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var query2 = repository.t_bd_branch_info.Where(s => s.branch_no != "" && s.branch_no != null);
             // Left join to the branch named in apply_branch_no. When there is no match,
             // apply_branch_no and apply_branch_name stay null.
             var query3 = query.GroupJoin(query2, t => t.apply_branch_no, b => b.branch_no, (t, left1) => new { t, left1 })

@@ -29,6 +29,18 @@ namespace EVMETOR.ESHOP5.Tests.Common
             Assert.Equal("T401", (string)found.Single()["id"]);
         }
 
+        /// <summary>A stock room applies through its store, which has no applicant branch of its own.</summary>
+        [Fact]
+        public void StockRoomByIdNamesItsApplicantStore()
+        {
+            TestDb.Exec(@"DELETE FROM t_bd_branch_info WHERE branch_no LIKE 'T4%';
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno) VALUES ('T401', N'测试北店', '01');
+                INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno, apply_branch_no) VALUES ('T40101', N'测试北店仓', '01', 'T401');");
+            var room = Call("QueryBranchById", new { id = "T40101", loginTradeType = "0", tradeType = "", filterTradeType = "", clsNo = "", branchNo = "0000",
+                isArea = false, areaNo = "", currentOperId = "1001" }).Single();
+            Assert.Equal("测试北店", (string)room["apply_branch_name"]);
+        }
+
         [Fact]
         public void OperatorsAndCashiersAreListed()
         {

@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!(Math.Abs(d1) > d2))
                     continue;
                 ;
-                detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
             }
             base.BeforeNewSave(master, details, operId, branchNo);
         }
@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!(Math.Abs(d1) > d2))
                     continue;
                 ;
-                detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
             }
             foreach (var detail in updatedDetails)
             {
@@ -136,7 +136,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (!(Math.Abs(d1) > d2))
                     continue;
                 ;
-                detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
             }
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
         }

@@ -154,9 +154,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                         decimal jzc = detail.real_qty.GetValueOrDefault() * (decimal)0.00005;
                         if (Math.Abs(const_Temp) > jzc)
                         {
-                            // For a price of 1.2345 and 3 units this gives 3.7035 + 0.0001 =
-                            // 3.7036.
-                            detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                            // For a price of 1.2345 and 3 units this gives 3.7035.
+                            detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                         }
                     }
                     // One line with a null sub_amt makes subAmt null. Then .Value below throws,

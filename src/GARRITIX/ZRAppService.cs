@@ -88,10 +88,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     if (Math.Abs(priceDif) > threshold)
                     {
                         // An out-of-tolerance amount is replaced by the product rounded to 4
-                        // places plus 0.0001. For example, price 2.5 × qty 4 with a stored 10.01
-                        // becomes 10.0001, not 10. Changing the added 0.0001 changes the stored
-                        // amount of every corrected line.
-                        item.sub_amt = Math.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        // places. For example, price 2.5 × qty 4 with a stored 10.01 becomes 10.
+                        item.sub_amt = Math.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
 
                 }
@@ -144,7 +142,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     decimal threshold = detail.real_qty.GetValueOrDefault() * 0.00005M;
                     if (Math.Abs(priceDif) > threshold)
                     {
-                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
 
                 }
@@ -164,7 +162,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     decimal threshold = detail.real_qty.GetValueOrDefault() * 0.00005M;
                     if (Math.Abs(priceDif) > threshold)
                     {
-                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
 
                 }
@@ -184,7 +182,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     decimal threshold = detail.real_qty.GetValueOrDefault() * 0.00005M;
                     if (Math.Abs(priceDif) > threshold)
                     {
-                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
 
                 }

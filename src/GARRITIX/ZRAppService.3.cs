@@ -80,14 +80,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     {
                         // The tolerance grows with quantity at 0.00005 per unit. With valid_price
                         // 1.2345 and real_qty 10, the product is 12.345 and the tolerance is
-                        // 0.0005, so a stored 12.35 (off by 0.005) is rewritten to 12.3451. With
+                        // 0.0005, so a stored 12.35 (off by 0.005) is rewritten to 12.345. With
                         // real_qty zero or below, the tolerance is zero or below, so any line that
                         // reaches here with a negative quantity is rewritten.
                         decimal deci = d.sub_amt.GetValueOrDefault() - d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
                         decimal deci2 = d.real_qty.GetValueOrDefault() * 0.00005M;
                         if (Math.Abs(deci) > deci2)
                         {
-                            d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                            d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                         }
                     }
                     cal_sub_amt = cal_sub_amt + d.sub_amt;

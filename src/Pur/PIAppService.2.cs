@@ -124,10 +124,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     var dis = p.real_qty.GetValueOrDefault() * (decimal)0.00005;
                     if (Math.Abs(diff) > dis)
                     {
-                        // The amount is rounded half away from zero to 4 places and then raised by
-                        // 0.0001. For example, price 1.2345 times quantity 3 gives 3.7035, which
-                        // is stored as 3.7036.
-                        p.sub_amt = decimal.Round((p.valid_price.GetValueOrDefault() * p.real_qty.GetValueOrDefault()), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                        // The amount is rounded half away from zero to 4 places. For example,
+                        // price 1.2345 times quantity 3 is stored as 3.7035.
+                        p.sub_amt = decimal.Round((p.valid_price.GetValueOrDefault() * p.real_qty.GetValueOrDefault()), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 

@@ -53,16 +53,16 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 if ((tmpDetail.valid_price ?? 0) > 0)
                 {
                     // A subtotal that differs from price times quantity by more than real_qty *
-                    // 0.00005 is replaced by the product rounded to 4 places plus 0.0001. For
+                    // 0.00005 is replaced by the product rounded to 4 places. For
                     // price 2.5, qty 10 and sub_amt 25.01, the tolerance is 0.0005 and the gap is
-                    // 0.01, so sub_amt becomes 25.0001. With qty 0 the tolerance is 0, so any
+                    // 0.01, so sub_amt becomes 25. With qty 0 the tolerance is 0, so any
                     // nonzero gap triggers it. Unless AutoCalcPrice is set, the subtotal was just
                     // recomputed and the gap is zero.
                     decimal tmp = (tmpDetail.sub_amt ?? 0) - (tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0);
                     var tmpnumber = (tmpDetail.real_qty ?? 0) * 0.00005M;
                     if (Math.Abs(tmp) > tmpnumber)
                     {
-                        tmpDetail.sub_amt = decimal.Round((tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        tmpDetail.sub_amt = decimal.Round((tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 
@@ -146,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     var tmpnumber = (tmpDetail.real_qty ?? 0) * 0.00005M;
                     if (Math.Abs(tmp) > tmpnumber)
                     {
-                        tmpDetail.sub_amt = decimal.Round((tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        tmpDetail.sub_amt = decimal.Round((tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                     }
                 }
 

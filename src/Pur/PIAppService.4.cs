@@ -186,12 +186,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     {
                         // Rebuild sub_amt only when it drifts beyond real_qty * 0.00005 from
                         // valid_price * real_qty. For example, price 2.5 and qty 3 give 7.5 and a
-                        // tolerance of 0.00015, so a stored 7.4 becomes 7.5000 + 0.0001 = 7.5001.
+                        // tolerance of 0.00015, so a stored 7.4 becomes 7.5000.
                         dif = detail.sub_amt.GetValueOrDefault() - detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
                         valid = detail.real_qty.GetValueOrDefault() * 0.00005m;
                         if (Math.Abs(dif) > valid)
                         {
-                            detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                            detail.sub_amt = decimal.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                         }
                     }
                     total_amt = total_amt + detail.sub_amt;

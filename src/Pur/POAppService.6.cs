@@ -161,7 +161,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         var min = 0.00005M * (detail.real_qty ?? 0);
                         if (Math.Abs(diff) > min)
                         {
-                            detail.sub_amt = Math.Round((detail.valid_price ?? 0) * (detail.real_qty ?? 0), 4, MidpointRounding.AwayFromZero)+0.0001M;
+                            detail.sub_amt = Math.Round((detail.valid_price ?? 0) * (detail.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                         }
                     }
                     // Adding a null sub_amt makes sheetAmt null, and the cast in the comparison

@@ -71,8 +71,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             // Recomputes the line amount when it drifts beyond tolerance. Example:
                             // valid_price 1.2345 and real_qty 3 give 3.7035. A stored 3.70 differs
                             // by 0.0035, which is more than the 0.00015 tolerance, so sub_amt
-                            // becomes 3.7035 + 0.0001 = 3.7036.
-                            item.sub_amt = decimal.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                            // becomes 3.7035.
+                            item.sub_amt = decimal.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                         }
                     }
 

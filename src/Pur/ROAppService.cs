@@ -92,11 +92,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     delta = d.real_qty.GetValueOrDefault() * (decimal)0.00005;
                     if (Math.Abs(calSubAmt) > delta)
                     {
-                        // The amount is reset to the four-place rounded product plus 0.0001, so a
-                        // reset line never equals the bare product. For example, price 3.3333 ×
-                        // qty 3 = 9.9999 and a client amount of 10.01 gives 9.9999 + 0.0001 =
-                        // 10.0000.
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                        // The amount is reset to the four-place rounded product. For example,
+                        // price 3.3333 × qty 3 = 9.9999 and a client amount of 10.01 gives 9.9999.
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -134,7 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     delta = d.real_qty.GetValueOrDefault() * (decimal)0.00005;
                     if (Math.Abs(calSubAmt) > delta)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -148,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     delta = d.real_qty.GetValueOrDefault() * (decimal)0.00005;
                     if (Math.Abs(calSubAmt) > delta)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -162,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     delta = d.real_qty.GetValueOrDefault() * (decimal)0.00005;
                     if (Math.Abs(calSubAmt) > delta)
                     {
-                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;
+                        d.sub_amt = decimal.Round(d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

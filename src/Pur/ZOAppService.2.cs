@@ -202,7 +202,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         {
                             // Only reached when the stored amount strays past the tolerance; lines
                             // within it keep their saved sub_amt.
-                            item.sub_amt = Math.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal)0.0001;//采购的金额保留4位小数
+                            item.sub_amt = Math.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);//采购的金额保留4位小数
                         }
                     }
                     // Lifted decimal? addition: one null sub_amt makes amtSum null for every later

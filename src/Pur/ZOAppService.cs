@@ -79,9 +79,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (Math.Abs(price) > max)
                     {
                         // Past the limit, the amount becomes price × qty rounded to 4 places (half
-                        // away from zero) plus 0.0001. With price 1.2345, qty 100 and sub_amt
-                        // 123.46, the difference 0.01 exceeds 0.005, so sub_amt becomes 123.4501.
-                        item.sub_amt = Math.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        // away from zero). With price 1.2345, qty 100 and sub_amt
+                        // 123.46, the difference 0.01 exceeds 0.005, so sub_amt becomes 123.45.
+                        item.sub_amt = Math.Round(item.valid_price.GetValueOrDefault() * item.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                         
                 }
@@ -115,7 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     var max = detail.real_qty.GetValueOrDefault() * 0.00005M;
                     if (Math.Abs(price) > max)
                     {
-                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     var max = detail.real_qty.GetValueOrDefault() * 0.00005M;
                     if (Math.Abs(price) > max)
                     {
-                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -146,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     var max = detail.real_qty.GetValueOrDefault() * 0.00005M;
                     if (Math.Abs(price) > max)
                     {
-                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                        detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

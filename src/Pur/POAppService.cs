@@ -77,10 +77,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (Math.Abs(maxVal) > maxDis)
                     {
                         // When the stored subtotal is more than 0.00005 per unit away from price ×
-                        // qty, it is replaced by price × qty rounded to 4 places plus 0.0001.
+                        // qty, it is replaced by price × qty rounded to 4 places.
                         // Example: price 2.5, qty 3, sub_amt 7.6 gives a gap of 0.1 against a
-                        // tolerance of 0.00015, so sub_amt becomes 7.5001.
-                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal).0001;
+                        // tolerance of 0.00015, so sub_amt becomes 7.5.
+                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     //0.00005
                     if (Math.Abs(maxVal) > maxDis)
                     {
-                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal).0001;
+                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -149,7 +149,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     //0.00005
                     if (Math.Abs(maxVal) > maxDis)
                     {
-                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal).0001;
+                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     //0.00005
                     if (Math.Abs(maxVal) > maxDis)
                     {
-                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + (decimal).0001;
+                        dtl.sub_amt = decimal.Round(dtl.valid_price.GetValueOrDefault() * dtl.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

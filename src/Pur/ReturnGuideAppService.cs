@@ -124,10 +124,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (Math.Abs(tmpNotTaxPrice = ((item.sub_amt ?? 0) - (item.valid_price ?? 0)*(item.real_qty ?? 0)))
                         > ((item.real_qty ?? 0)*new decimal(0.00005)))
                     {
-                        // Replacement amount is price*qty rounded to 4 places plus 0.0001, e.g.
-                        // price 1.23, qty 3 gives 3.69 + 0.0001 = 3.6901, so the stored value is
-                        // never exactly price*qty after correction.
-                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero) + new decimal(0.0001);
+                        // Replacement amount is price*qty rounded to 4 places, e.g.
+                        // price 1.23, qty 3 gives 3.69.
+                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -173,7 +172,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (Math.Abs(tmpNotTaxPrice = ((item.sub_amt ?? 0) - (item.valid_price ?? 0)*(item.real_qty ?? 0)))
                         > ((item.real_qty ?? 0)*new decimal(0.00005)))
                     {
-                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero) + new decimal(0.0001);
+                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -191,7 +190,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (Math.Abs(tmpNotTaxPrice = ((item.sub_amt ?? 0) - (item.valid_price ?? 0)*(item.real_qty ?? 0)))
                         > ((item.real_qty ?? 0)*new decimal(0.00005)))
                     {
-                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero) + new decimal(0.0001);
+                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }
@@ -209,7 +208,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     if (Math.Abs(tmpNotTaxPrice = ((item.sub_amt ?? 0) - (item.valid_price ?? 0)*(item.real_qty ?? 0)))
                         > ((item.real_qty ?? 0)*new decimal(0.00005)))
                     {
-                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero) + new decimal(0.0001);
+                        item.sub_amt = Math.Round((item.valid_price ?? 0)*(item.real_qty ?? 0), 4, MidpointRounding.AwayFromZero);
                     }
                 }
             }

@@ -292,6 +292,24 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             }
         }
 
+        /// <summary>With po_auto_calc_price on, a purchase line amount off price × quantity is set back to the product.</summary>
+        [Fact]
+        public void PurchaseLineAmountOffThePriceIsStoredAsPriceTimesQuantity()
+        {
+            TestDb.Exec("INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('po_auto_calc_price', '1')");
+            try
+            {
+                JObject line = Line(Item("PIAppService", _apple), 3, 0);
+                line["sub_amt"] = 31;
+                string sheetNo = (string)Call("PIAppService", "SaveSheet", SaveArgs(Master(null), new JArray(line), null, null))["result"]["sheet_no"];
+                Assert.Equal(30m, Convert.ToDecimal(Lines("t_pm_sheet", sheetNo).Rows[0]["sub_amt"]));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'po_auto_calc_price'");
+            }
+        }
+
         /// <summary>A file of the site (web/).</summary>
         private static string SiteFile(string name)
         {

@@ -316,7 +316,7 @@ order by b.col";
             Assert.Equal("BranchName", r.Columns[3].ColumnName);
             Assert.Equal(2, r.Rows[0]["len"]);
 
-            // GARRITIX/DOAppService.29.cs: a scalar function read on its own, as QueryReadUncommitted<string> does
+            // GARRITIX/DOAppService.InternalPay.cs: a scalar function read on its own, as QueryReadUncommitted<string> does
             Assert.Equal("Shop2", StandIn.Query(functions, "DECLARE @b varchar(8) = '0002'; SELECT dbo.tsqltest_fn_get_branch_name(@b)").Rows[0][0]);
         }
 

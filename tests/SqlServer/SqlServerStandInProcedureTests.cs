@@ -218,7 +218,7 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
                 Assert.Equal("0", pars[2].Value);
                 Assert.Equal("2 done", pars[3].Value);
 
-                // Fim/DZGuideAppService.2.cs: a batch that starts with the procedure name; nested EXEC with a return value
+                // Fim/DZGuideAppService.cs: a batch that starts with the procedure name; nested EXEC with a return value
                 var loop = new SqlCommand("tsqltest_pr_batch_hx_loop @per_cnt", c, tx);
                 loop.Parameters.AddWithValue("@per_cnt", 2);
                 var rows = Fill(loop).Tables[0];

@@ -1,8 +1,0 @@
-using EVMETOR.ESHOP5.Application.Core;
-
-namespace EVMETOR.ESHOP5.Application.Vip
-{
-    public class RptVipPolicySupportDutyAmtDTO : BaseReportDTO
-    {
-    }
-}

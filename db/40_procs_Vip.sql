@@ -1840,7 +1840,7 @@ BEGIN
 END
 GO
 
--- pr_vip_marketing_group_vip_fetch: the members of a member group (Vip/VipMarketingGroupAppService.2.cs): those
+-- pr_vip_marketing_group_vip_fetch: the members of a member group (Vip/VipMarketingGroupAppService.cs): those
 -- meeting every filter of the group (t_vip_marketing_group_detail): 0002 the card type, 0013 the salesman (one
 -- code each), 0010 the card's store, 0016/0017 bought / bought nothing in the stores, 0020/0023 the items,
 -- 0021/0024 the classes, 0022/0025 the brands, 0029 bought the brands (codes separated by ';'; a purchase filter

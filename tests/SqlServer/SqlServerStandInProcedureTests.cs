@@ -409,7 +409,7 @@ order by b.col";
             Assert.Equal(new[] { "01", "0203", "0003" }, Column(u, 1));
             Assert.Equal(new[] { "3", "8", "1" }, Column(u, 2));
 
-            // Common/CommonAppService.37.cs: the plan's week string read at the weekday counted from Monday
+            // Common/CommonAppService.SelectItemsAndPrices.cs: the plan's week string read at the weekday counted from Monday
             var w = StandIn.Query(@"DECLARE @d datetime = '2024-01-31'; SELECT Datepart(weekday, @d + @@DateFirst - 1) AS a, SUBSTRING('0010000', Datepart(weekday, @d + @@DateFirst - 1), 1) AS b;
                 SET DATEFIRST 1; SELECT DATEPART(weekday, @d) AS c, Datepart(weekday, @d + @@DateFirst - 1) AS d").Rows[0];
             Assert.Equal(3, w["c"]);

@@ -373,7 +373,7 @@ order by b.col";
                 CREATE TABLE tsqltest_t_rm_giftcert_sendbranch (cert_code varchar(10), branch_no varchar(8));
                 INSERT INTO tsqltest_t_rm_giftcert_sendbranch VALUES ('C1', '0001'), ('C1', '0002'), ('C2', 'A&B');";
             string[] names = { "t_da_jxc_daysum", "t_bd_branch_info", "t_rm_giftcert_sendbranch" };
-            // Rtm/RptBranchSaleTotalAppService.Repeat.cs with two branches in the run-time IN list
+            // Rtm/RptBranchSaleTotalAppService.cs with two branches in the run-time IN list
             const string pivot = @"SELECT *,(ISNULL([dynamic0001],0)+ISNULL([dynamic0002],0)) AS dynamic_total FROM (select 'dynamic' + t_da_jxc_daysum.branch_no AS branch_no,oper_date,CAST((pos_amt - pos_ret_amt) as decimal(18,2)) AS pos_amt FROM dbo.t_da_jxc_daysum inner join t_bd_branch_info on dbo.t_da_jxc_daysum.branch_no=t_bd_branch_info.branch_no where 1=1 and t_bd_branch_info.trade_type IN ('3','8') ) AS p PIVOT (SUM(p.pos_amt) FOR p.branch_no IN ([dynamic0001],[dynamic0002])) AS T ORDER BY oper_date";
             var p = StandIn.Query(tables, StandIn.Renamed(pivot, names));
             Assert.Equal(new[] { "oper_date", "dynamic0001", "dynamic0002", "dynamic_total" }, p.Columns.Cast<DataColumn>().Select(x => x.ColumnName).ToArray());

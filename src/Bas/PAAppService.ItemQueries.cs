@@ -5,8 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using ck = EVMETOR.ESHOP5.Entity.t_pc_price_auto_master;
-using ci = EVMETOR.ESHOP5.Entity.t_pc_price_auto_detail;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Infrastructure;

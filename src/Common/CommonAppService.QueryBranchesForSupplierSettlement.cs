@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using int64 = System.Int64;
 
 
 namespace EVMETOR.ESHOP5.Application.Common

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Infrastructure;
-using Q = EVMETOR.ESHOP5.Domain.Core;
 using System.Net.Http;
 using Newtonsoft.Json;
 using System.Data.SqlClient;

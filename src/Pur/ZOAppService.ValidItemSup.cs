@@ -6,9 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using b = EVMETOR.ESHOP5.Common;
-using g = EVMETOR.ESHOP5.Domain.Pur.Contract;
-using j = EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

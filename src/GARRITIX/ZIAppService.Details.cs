@@ -10,7 +10,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web;
-using ESHOP5 = EVMETOR.ESHOP5.Application.Pur;
 
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Common;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data;
-using NewtonsoftJson1 = Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Lantelin
 {

@@ -1,6 +1,6 @@
 namespace EVMETOR.ESHOP5.Application.GARRITIX
 {
-    using Common = EVMETOR.ESHOP5.Common.ItemFlags;
+    using ItemFlags = EVMETOR.ESHOP5.Common.ItemFlags;
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Entity;
     using System;
@@ -33,20 +33,20 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (itemCandidate.Count == 1)
             {
                 var dto = itemCandidate.Single();
-                if (dto.status != Common.ENABLE)
+                if (dto.status != ItemFlags.ENABLE)
                 {
                     msg = string.Format("商品【{0}】不允许直调入库！", itemNo);
                     return 0;
                 }
-                if (dto.sale_flag == Common.ELIMINATED)
+                if (dto.sale_flag == ItemFlags.ELIMINATED)
                 {
                     msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
                     return 0;
                 }
 
-                if (dto.combine_sta.Equals(Common.IS_COMBINE)) isCombine = true;
+                if (dto.combine_sta.Equals(ItemFlags.IS_COMBINE)) isCombine = true;
 
-                if (dto.combine_sta.Equals(Common.IS_BUNDLING)) isPackage = true;
+                if (dto.combine_sta.Equals(ItemFlags.IS_BUNDLING)) isPackage = true;
                 
                 #region 库存不管理但是具备自动转化成分商品的捆绑商品不允许货主还货入库
                 // Rejects the item when it is a component listed in t_bd_item_combsplit under a
@@ -94,20 +94,20 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 validItems =
                     itemCandidate.Where(e =>
-                        e.sale_flag != Common.ELIMINATED
-                        && e.combine_sta != Common.IS_COMBINE
-                        && e.combine_sta != Common.IS_BUNDLING
+                        e.sale_flag != ItemFlags.ELIMINATED
+                        && e.combine_sta != ItemFlags.IS_COMBINE
+                        && e.combine_sta != ItemFlags.IS_BUNDLING
                     ).ToList();
             }
             else
             {
                 validItems =
                     itemCandidate.Where(e =>
-                        e.sale_flag != Common.ELIMINATED
-                        && e.sale_flag != Common.TAKING_OUT_OF_SERVICE
-                        && (e.item_stock == Common.ENABLE
-                            || e.combine_sta == Common.IS_COMBINE
-                            || e.combine_sta == Common.IS_BUNDLING)
+                        e.sale_flag != ItemFlags.ELIMINATED
+                        && e.sale_flag != ItemFlags.TAKING_OUT_OF_SERVICE
+                        && (e.item_stock == ItemFlags.ENABLE
+                            || e.combine_sta == ItemFlags.IS_COMBINE
+                            || e.combine_sta == ItemFlags.IS_BUNDLING)
                     ).ToList();
             }
             // This runs after the branch above, so an auto-converted component is removed even
@@ -129,28 +129,28 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            var validItems = items.Where(e => e.sale_flag != Common.ELIMINATED
-                                                        && (e.item_stock == Common.ENABLE
-                                                            || e.combine_sta == Common.IS_COMBINE)).ToList();
+            var validItems = items.Where(e => e.sale_flag != ItemFlags.ELIMINATED
+                                                        && (e.item_stock == ItemFlags.ENABLE
+                                                            || e.combine_sta == ItemFlags.IS_COMBINE)).ToList();
             return validItems;
         }
 
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {
-            if (item.status != Common.ENABLE)
+            if (item.status != ItemFlags.ENABLE)
             {
                 msg = string.Format("商品【{0}】不允许采购！", item.item_no);
                 return false;
             }
 
             // Goods without stock management pass only when they are bundles.
-            if (item.item_stock != Common.ENABLE && item.combine_sta != Common.IS_BUNDLING)
+            if (item.item_stock != ItemFlags.ENABLE && item.combine_sta != ItemFlags.IS_BUNDLING)
             {
                 msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
                 return false;
             }
 
-            if (item.sale_flag == Common.ELIMINATED)
+            if (item.sale_flag == ItemFlags.ELIMINATED)
             {
                 msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
                 return false;

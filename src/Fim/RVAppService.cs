@@ -4,7 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
-using DTO = EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Data.Entity;
@@ -80,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             if (details != null && details.Count > 0)
             {
                 decimal discount = 0, extra_discount=0, not_amt = 0, sheet_amt = 0, other_amt=0, sheet_amt_native=0;
-                foreach (DTO.RVDetailDTO detail in details)
+                foreach (RVDetailDTO detail in details)
                 {
                     not_amt += detail.not_amt;
                     sheet_amt += detail.sheet_amt;

@@ -1,4 +1,4 @@
-// The distribution wizards (src/GARRITIX, J8) through the program's handler: goods division, picking,
+// The distribution wizards (src/GARRITIX) through the program's handler: goods division, picking,
 // smart replenishment and its plan, on the seeded distribution data and the sheets the tests make.
 using System;
 using System.Data;

@@ -1,4 +1,4 @@
-// The distribution reports (src/GARRITIX, J1): each is asked through the program's handler for May 2011 and
+// The distribution reports (src/GARRITIX): each is asked through the program's handler for May 2011 and
 // answers the rows and totals its SQL makes of the seeded distribution data (GarritixSeed).
 using System;
 using System.Collections.Generic;

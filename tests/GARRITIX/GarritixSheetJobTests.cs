@@ -1,4 +1,4 @@
-// The distribution sheets' own jobs (src/GARRITIX, J4) through the program's handler: importing lines from a file,
+// The distribution sheets' own jobs (src/GARRITIX) through the program's handler: importing lines from a file,
 // the quick distribution of a requisition, the receipt of a distribution sheet, picking a requisition as voucher,
 // the head office's agreement to a transfer request, stopping, checking a sheet against its voucher and printing.
 using System;

@@ -1,4 +1,4 @@
-// The distribution sheets (src/GARRITIX, J4) through the program's handler: a sheet is saved, read back, changed and
+// The distribution sheets (src/GARRITIX) through the program's handler: a sheet is saved, read back, changed and
 // approved once; another one is deleted before approval.
 using System;
 using System.Collections.Generic;

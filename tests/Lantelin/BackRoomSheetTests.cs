@@ -1,4 +1,4 @@
-// The back-room sheets of store TL01 (J4) through the program's handler: in-store bakery receipt (MB),
+// The back-room sheets of store TL01 through the program's handler: in-store bakery receipt (MB),
 // assembly (MC), processing (MI), stock adjustment (MK), tally out (ME, LliaoOut) and slow-seller return (RE,
 // LliaoBack). Each looks an item up, is saved, read back, changed, approved, and then kept from deletion, while
 // an unapproved sheet is deleted; bundled and auto-processed items on a sheet become their components; and

@@ -1,4 +1,4 @@
-// The balance conversion (J8) through the program's handler: every member card's balance is stored encrypted
+// The balance conversion through the program's handler: every member card's balance is stored encrypted
 // afterwards. The balances of the cards other tests keep are put back as they were.
 using System.Data;
 using System.Linq;

@@ -1,4 +1,4 @@
-// The back-room reports (J1) through the program's handler: each of the 32 reports runs its query on the sheets
+// The back-room reports through the program's handler: each of the 32 reports runs its query on the sheets
 // this test writes for store TL02 (one approved sheet of each kind with one line of 3 breads at 4, sold at 8; a
 // stock count of 3 breads; a sale of 2 breads for 16) and shows the row and the totals its SQL computes; one
 // report is exported to an Excel file under the site's ExportFiles.

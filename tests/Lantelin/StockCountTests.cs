@@ -1,4 +1,4 @@
-// The stock-count sheet DC of store TL01 (J4) through the program's handler: a count is saved against a count
+// The stock-count sheet DC of store TL01 through the program's handler: a count is saved against a count
 // record, its bundles counted as their components; changed to another record (the first is released, the new
 // one quoted); read back, approved and printed for a Bluetooth printer; a second count is deleted and frees its
 // record; a count without its count batch is refused.

@@ -1,5 +1,5 @@
 // The tourist-shopping archives (drivers, narrators, reception sheets, travel agencies, guide fees of a
-// reception record) and the on-account customers (J5): each is added, listed, changed, exported to an Excel file
+// reception record) and the on-account customers: each is added, listed, changed, exported to an Excel file
 // under ExportFiles and deleted through the program's handler; a second add of the same code is refused.
 using System.Linq;
 using System.Net;

@@ -1,4 +1,4 @@
-// The retail reports (src/Rtm, J1): each is asked through the program's handler for the seeded store R201 and
+// The retail reports (src/Rtm): each is asked through the program's handler for the seeded store R201 and
 // answers the rows and totals its SQL makes of that data (RtmSeed). A grouped report is also asked for its
 // grouped pages, which add a subtotal row after each group.
 using System;

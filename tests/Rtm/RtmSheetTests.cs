@@ -1,6 +1,6 @@
-// The retail sheets (J4) through the program's handler: the store income/expense sheet (AO) and the cash hand-in
+// The retail sheets through the program's handler: the store income/expense sheet (AO) and the cash hand-in
 // sheet (JK) are saved, read back, approved and deleted; an AO sheet whose approval is still running is not
-// approved. And the PLUS member plans (J6), which the value-added function vafunc_19 switches on: without it
+// approved. And the PLUS member plans, which the value-added function vafunc_19 switches on: without it
 // the service says the function is off.
 using System.Linq;
 using System.Net;

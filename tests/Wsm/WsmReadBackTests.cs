@@ -1,4 +1,4 @@
-// The wholesale jobs of issue 31 through the program's handler, on the store 9T01 of WsmSheetRows: the seasonal
+// A wholesale import and read-back through the program's handler, on the store 9T01 of WsmSheetRows: the seasonal
 // order US imports a two-line file priced for the customer; the milk order MM reads its lines back with their
 // delivery data.
 using System;

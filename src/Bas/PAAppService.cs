@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             // Only keys other than oper_code go through duplicate removal and number translation.
             // With the default key the rows are imported as they are.
-            if (primaryKey.Equals("oper_code") == false) //BUG:38956,主题词不是商品，先不处理
+            if (primaryKey.Equals("oper_code") == false) //主题词不是商品，先不处理
             {
                 Predicate<string> removeSrcByDupCondi = null;
                 // Every value that appears more than once is reported as invalid, and every copy

@@ -193,14 +193,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                          where i.sale_flag != "2"
                          select i;
 
-            // by bug 2854
+            // The component items of the combinations with combine_sta "4".
             var itemList = (from i in this.Repository.t_bd_item_info
                             join c in this.Repository.t_bd_item_combsplit
                             on i.item_no equals c.comb_item_no
                             where i.combine_sta == "4"
                             select c.item_no).ToList();
 
-            //by bug 2854
+            // Those component items are left out.
             var items3 = from e in items2
                          where !itemList.Contains(e.item_no)
                          select e;

@@ -214,7 +214,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
             {
-                // #7030 记录式供应商查询错误
                 string sup_no = conditions["sup_no"].ToObject<string>().Trim();
                 // A value beginning with '[' is a record-style supplier. The code between '[' and
                 // the first ']' is matched without a wildcard, so "[001]Name" becomes "001".

@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 if (dataRightType == DataRightType.Brand)
                 {
-                    //#7214 品牌权限
+                    //品牌权限
                     var brand_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true);
                     // When brand_one_level_6bit is "1", the whole brand code must be in the rights
                     // list. Otherwise its first two or first one characters must be. dataRights is
@@ -209,7 +209,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
             {
-                // #7030 记录式供应商查询错误
                 string sup_no = conditions["sup_no"].ToObject<string>().Trim();
                 // A value beginning with '[' is a record-style supplier. Only the code inside the
                 // brackets is used, with no wildcard, so "[001]Name" becomes "001".

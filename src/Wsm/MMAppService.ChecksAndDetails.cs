@@ -136,7 +136,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return true;
         }
 
-        //DC 发冻结判断 #39080
+        //DC 发冻结判断
         public bool isNotFrozenMoney(string supcustId, bool isSupply)
         {
             t_bd_supcust_info Tdc;

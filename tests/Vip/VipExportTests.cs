@@ -1,4 +1,4 @@
-// The member reports' Excel export through the program's handler, on the data of VipSeed (and VipReportCasesDSeed
+// The member reports' Excel export through the program's handler, on the data of VipSeed (and VipAnalysisSeed
 // for the month-on-month report): each export writes its file under web/ExportFiles with the columns asked for, one
 // row a report row in the order of the grid and the totals row the report builds last.
 using System;
@@ -100,11 +100,11 @@ namespace EVMETOR.ESHOP5.Tests
 namespace EVMETOR.ESHOP5.Tests.Vip
 {
     [Collection("web")]
-    public class VipExportTests : IClassFixture<VipSeed>, IClassFixture<VipReportCasesDSeed>
+    public class VipExportTests : IClassFixture<VipSeed>, IClassFixture<VipAnalysisSeed>
     {
         private readonly WebHostFixture _web;
 
-        public VipExportTests(WebHostFixture web, VipSeed seed, VipReportCasesDSeed seedD) { _web = web; }
+        public VipExportTests(WebHostFixture web, VipSeed seed, VipAnalysisSeed analysisSeed) { _web = web; }
 
         /// <summary>Report, its own conditions ({year}, {ly_from}, {ly_to} stand for dates), the key and the counted
         /// column, the title the file shows for the counted column (given "数"), whether a totals row ends it, and whether the

@@ -1,6 +1,6 @@
 // Member stored-value and count-card reports over data of their own: each case is a report, its conditions, the
-// number of rows its SQL computes from VipSeedA and one total (the totals row, or the first row where the report
-// totals no such column).
+// number of rows its SQL computes from VipStoredValueAndCountCardSeed and one total (the totals row, or the first
+// row where the report totals no such column).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,9 +17,9 @@ namespace EVMETOR.ESHOP5.Tests.Vip
     /// and a returned use, stored-value top-ups, a payment, a privilege-card payment, a points transfer, privilege top-ups, a milk plan, and
     /// a sale paid by the card. Dates are days before today. Every key starts with QA.
     /// </summary>
-    public sealed class VipSeedA : IDisposable
+    public sealed class VipStoredValueAndCountCardSeed : IDisposable
     {
-        public VipSeedA()
+        public VipStoredValueAndCountCardSeed()
         {
             TestDb.Exec(Sql, "@t", DateTime.Today);
         }
@@ -90,11 +90,11 @@ INSERT INTO t_rm_vip_reserve_milk_plan (card_id, item_no, branch_no, unit_price,
     }
 
     [Collection("web")]
-    public class VipReportCasesA : IClassFixture<VipSeedA>
+    public class VipStoredValueAndCountCardReportTests : IClassFixture<VipStoredValueAndCountCardSeed>
     {
         private readonly WebHostFixture _web;
 
-        public VipReportCasesA(WebHostFixture web) { _web = web; }
+        public VipStoredValueAndCountCardReportTests(WebHostFixture web) { _web = web; }
 
         public static IEnumerable<object[]> Reports()
         {

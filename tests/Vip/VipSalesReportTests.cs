@@ -11,14 +11,14 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Vip
 {
     [Collection("web")]
-    public class VipReportCasesC : IClassFixture<VipReportCasesC.Seed>
+    public class VipSalesReportTests : IClassFixture<VipSalesReportTests.Seed>
     {
         /// <summary>Conditions every case is given: June 2017 (the month of the seed's sales), all members.</summary>
         private const string Conditions = "{\"beginDate\":\"2017-06-01\",\"endDate\":\"2017-06-30\",\"IsVipOnly\":\"0\"}";
 
         private readonly WebHostFixture _web;
 
-        public VipReportCasesC(WebHostFixture web, Seed seed) { _web = web; }
+        public VipSalesReportTests(WebHostFixture web, Seed seed) { _web = web; }
 
         public static IEnumerable<object[]> Reports()
         {

@@ -1,8 +1,8 @@
-// Member (Vip) reports B: each report, run through the program's handler on data this class makes, returns the
-// rows and the total its SQL computes from that data. The data (every key starts with QB) is written by
-// VipCasesSeedB when the class starts and deleted when it ends: two stores, a member type, two items, a salesman,
-// three members, points, stored-value, gift and paid-membership flows, sales, coupons and the marketing,
-// contact, birthday, full-gift and coupon-bag plans of May 2020.
+// Member (Vip) points and marketing-plan reports: each report, run through the program's handler on data this
+// class makes, returns the rows and the total its SQL computes from that data. The data (every key starts with QB)
+// is written by VipPointsAndMarketingSeed when the class starts and deleted when it ends: two stores, a member type,
+// two items, a salesman, three members, points, stored-value, gift and paid-membership flows, sales, coupons and the
+// marketing, contact, birthday, full-gift and coupon-bag plans of May 2020.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,9 +13,9 @@ using Xunit;
 
 namespace EVMETOR.ESHOP5.Tests.Vip
 {
-    public sealed class VipCasesSeedB : IDisposable
+    public sealed class VipPointsAndMarketingSeed : IDisposable
     {
-        public VipCasesSeedB()
+        public VipPointsAndMarketingSeed()
         {
             TestDb.Exec(Sql);
         }
@@ -148,11 +148,11 @@ INSERT INTO t_rm_vip_plusflow (flow_no, card_id, card_no, card_type, branch_no, 
     }
 
     [Collection("web")]
-    public class VipReportCasesB : IClassFixture<VipCasesSeedB>
+    public class VipPointsAndMarketingReportTests : IClassFixture<VipPointsAndMarketingSeed>
     {
         private readonly WebHostFixture _web;
 
-        public VipReportCasesB(WebHostFixture web) { _web = web; }
+        public VipPointsAndMarketingReportTests(WebHostFixture web) { _web = web; }
 
         /// <summary>Each report with its own conditions (narrowed to this class's keys), the rows it answers and one
         /// field with its value in the total row, or in the first row where the report has no totals (first: true).</summary>

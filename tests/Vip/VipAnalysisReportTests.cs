@@ -1,7 +1,7 @@
-// Member reports on data of their own (every key starts with QD): each case runs the report's totals
-// (CreateReportSum) and first page (Query) through the handler, narrowed to the seed's store, salesman or card,
-// and checks the number of rows and one figure its SQL computes from the data (the total row's, or where the
-// report has no totals, the rows' sum or the first row's text).
+// Member analysis and salesman reports on data of their own (every key starts with QD): each case runs the
+// report's totals (CreateReportSum) and first page (Query) through the handler, narrowed to the seed's store,
+// salesman or card, and checks the number of rows and one figure its SQL computes from the data (the total row's,
+// or where the report has no totals, the rows' sum or the first row's text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,11 +13,11 @@ using Xunit;
 namespace EVMETOR.ESHOP5.Tests.Vip
 {
     [Collection("web")]
-    public class VipReportCasesD : IClassFixture<VipReportCasesDSeed>
+    public class VipAnalysisReportTests : IClassFixture<VipAnalysisSeed>
     {
         private readonly WebHostFixture _web;
 
-        public VipReportCasesD(WebHostFixture web, VipReportCasesDSeed seed) { _web = web; }
+        public VipAnalysisReportTests(WebHostFixture web, VipAnalysisSeed seed) { _web = web; }
 
         /// <summary>The month of the seed's member sales (no other test sells then): the policy-support reports have no
         /// store or card filter.</summary>
@@ -217,15 +217,15 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
     }
 
-    /// <summary>The data of VipReportCasesD: a store QD01 with its salesman (commission rate 0.1) and two members of a
-    /// stored-value type (cards made 30 and 20 days ago; the first one's baby 3000 days old, the second expecting in 30
-    /// days and the first one's referrer), the members' deductions, appointments, card operations, commission results,
-    /// visits, rating, allocations, stored value, recharges, project recharges, a repurchase plan; two items sold to
-    /// them in June 2003 with the coupons, targets and a baby stage that go with them, and three sales of the last
-    /// weeks (one returned). Written at start after deleting any left over, deleted at the end.</summary>
-    public sealed class VipReportCasesDSeed : IDisposable
+    /// <summary>The data of VipAnalysisReportTests: a store QD01 with its salesman (commission rate 0.1) and two
+    /// members of a stored-value type (cards made 30 and 20 days ago; the first one's baby 3000 days old, the second
+    /// expecting in 30 days and the first one's referrer), the members' deductions, appointments, card operations,
+    /// commission results, visits, rating, allocations, stored value, recharges, project recharges, a repurchase plan;
+    /// two items sold to them in June 2003 with the coupons, targets and a baby stage that go with them, and three
+    /// sales of the last weeks (one returned). Written at start after deleting any left over, deleted at the end.</summary>
+    public sealed class VipAnalysisSeed : IDisposable
     {
-        public VipReportCasesDSeed()
+        public VipAnalysisSeed()
         {
             TestDb.Exec(Sql, "@t", DateTime.Today);
         }

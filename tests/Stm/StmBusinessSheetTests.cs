@@ -78,20 +78,20 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Equal("9SI001", (string)stored["item_no"]);
             stored["real_qty"] = 3;
             stored["price"] = 5;
-            JObject head2 = (JObject)saved["result"];
-            JObject changed = calls.Save(head2, new JArray(stored), null, null, new JArray(stored));
+            JObject savedHead = (JObject)saved["result"];
+            JObject changed = calls.Save(savedHead, new JArray(stored), null, null, new JArray(stored));
             Assert.Equal("", (string)changed["out"]["err"]);
             // the screen goes on with the head the save answered (its row version moved on)
-            head2 = (JObject)changed["result"];
+            savedHead = (JObject)changed["result"];
             Assert.Equal(3m, Convert.ToDecimal(TestDb.Scalar("SELECT real_qty FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo)));
 
             // the screen prints the head and lines it shows
-            head2["d_branch_name"] = "Stm store 2";
-            calls.Call("CreatePosPrintContent", new JObject { ["printDto"] = new JObject(), ["master"] = head2, ["details"] = new JArray(line) });
+            savedHead["d_branch_name"] = "Stm store 2";
+            calls.Call("CreatePosPrintContent", new JObject { ["printDto"] = new JObject(), ["master"] = savedHead, ["details"] = new JArray(line) });
             JObject export = calls.Call("Convert2ItemDetailExportDataTable", new JObject { ["sheetNo"] = sheetNo, ["dt"] = new JArray(), ["error"] = "" });
             Assert.True((bool)export["result"], (string)export["out"]["error"]);
 
-            JObject approved = calls.Approve(head2, calls.Details(sheetNo));
+            JObject approved = calls.Approve(savedHead, calls.Details(sheetNo));
             Assert.Equal("", (string)approved["out"]["err"]);
             Assert.True((bool)approved["result"]["isApproved"]);
             DataTable row = TestDb.Table("SELECT approve_flag, confirm_man FROM t_im_sheet_master WHERE sheet_no = @n", "@n", sheetNo);

@@ -229,17 +229,17 @@ namespace EVMETOR.ESHOP5.Application.Core
             {
                 query = query.Where(e => e.branch_clsno.StartsWith(area));
             }
-            else if (login != "0000")
+            else if (login != HeadOfficeBranchNo)
             {
                 if (loginTradeType == "1")
                     query = query.Where(e => e.branch_no.Substring(0, 4) == login || e.branch_header == login || e.trade_type == "8");
                 else
                     query = query.Where(e => e.branch_no.Substring(0, 4) == login && e.trade_type != "8");
             }
-            else if (currentOperId != "1001")
+            else if (currentOperId != AdminOperId)
             {
                 List<string> chainHeads = Repository.t_bd_branch_info.Where(e => e.trade_type == "1").Select(e => e.branch_no).ToList();
-                query = query.Where(e => e.branch_header == "0000" && !chainHeads.Contains(e.branch_no.Substring(0, 4)));
+                query = query.Where(e => e.branch_header == HeadOfficeBranchNo && !chainHeads.Contains(e.branch_no.Substring(0, 4)));
             }
             return query.OrderBy(t => t.branch_no).Select(t => new BranchDTO
             {

@@ -168,7 +168,7 @@ namespace EVMETOR.ESHOP5.Web
                     values[i] = Filters(pt, FilterRow(pt), (JObject)token);
                 else if (token is JObject && !pars[i].IsOut && pt == typeof(Dictionary<int, object>) && ReportRow(service) != null)
                     values[i] = ((JObject)token).Properties().ToDictionary(p => int.Parse(p.Name), p => p.Value.Type == JTokenType.Integer
-                        ? (object)p.Value.ToObject<int>() : p.Value.ToObject(p.Value is JObject ? ReportRow(service) : typeof(object), Serializer));
+                        ? p.Value.ToObject<int>() : p.Value.ToObject(p.Value is JObject ? ReportRow(service) : typeof(object), Serializer));
                 else if (token != null && !pars[i].IsOut)
                     values[i] = token.ToObject(pt, Serializer);
                 else if (pars[i].HasDefaultValue)

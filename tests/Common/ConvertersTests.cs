@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Tests.Common
             Assert.True("maybe".TryBool(true));
             Assert.Equal("false", SIConverter.TryStr(null, "false"));
             Assert.Equal("false", SIConverter.TryStr("", "false"));
-            Assert.Equal("A01", ((object)"A01").TryStr());
+            Assert.Equal("A01", "A01".TryStr());
             Assert.Equal(new DateTime(2020, 1, 5), SIConverter.TryDateTime("20200105"));
             Assert.Equal(new DateTime(2020, 1, 5, 8, 30, 0), SIConverter.TryDateTime("2020-01-05 08:30:00"));
             Assert.Null(SIConverter.TryDateTime("not a date"));

@@ -364,7 +364,7 @@ namespace EVMETOR.ESHOP5.Tests.SqlServer
                 {
                     new SqlCommand(StandIn.Renamed(tables, names), c, tx).ExecuteNonQuery();
                     var cmd = new SqlCommand(StandIn.Renamed(saveset, names), c, tx);
-                    cmd.Parameters.AddRange(new[] { new SqlParameter("@RechareAmt", (object)120m), new SqlParameter("@BranchNo", "0001%"), new SqlParameter("@VipType", "01") });
+                    cmd.Parameters.AddRange(new[] { new SqlParameter("@RechareAmt", 120m), new SqlParameter("@BranchNo", "0001%"), new SqlParameter("@VipType", "01") });
                     Assert.Equal(30m, cmd.ExecuteScalar());
 
                     var cards = new DataTable();

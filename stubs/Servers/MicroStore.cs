@@ -58,9 +58,9 @@ namespace OutsideServers
                 if (path == "/stub/state")
                     return Json(new JsonObject
                     {
-                        ["campaigns"] = new JsonArray(_campaigns.Values.Select(c => (JsonNode)c.DeepClone()).ToArray()),
-                        ["awardNums"] = new JsonArray(_awardNums.Select(a => (JsonNode)a.DeepClone()).ToArray()),
-                        ["winUserStates"] = new JsonArray(_winUserStates.Values.Select(w => (JsonNode)w.DeepClone()).ToArray())
+                        ["campaigns"] = new JsonArray(_campaigns.Values.Select(c => c.DeepClone()).ToArray()),
+                        ["awardNums"] = new JsonArray(_awardNums.Select(a => a.DeepClone()).ToArray()),
+                        ["winUserStates"] = new JsonArray(_winUserStates.Values.Select(w => w.DeepClone()).ToArray())
                     }.ToJsonString());
                 return new Reply(404, "text/plain", "not found");
             }

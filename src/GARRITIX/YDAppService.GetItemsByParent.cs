@@ -10,8 +10,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
         public int GetItemsByParent(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo,out YDItemDTO itemDTO, ref string msg)
         {
-            bool isItemExactMatch = queryParams.ContainsKey("isItemExactMatch") ? (bool)SIConverter.TryBool(queryParams["isItemExactMatch"]) : false;
-            int popPageSize = queryParams.ContainsKey("popPageSizeSet") ? (int)SIConverter.TryInt(queryParams["popPageSizeSet"]) : 200;
+            bool isItemExactMatch = queryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(queryParams["isItemExactMatch"]) : false;
+            int popPageSize = queryParams.ContainsKey("popPageSizeSet") ? SIConverter.TryInt(queryParams["popPageSizeSet"]) : 200;
             string itemNo = queryParams.ContainsKey("itemNo") ? Convert.ToString(queryParams["itemNo"]) : "";
             string itemNameAndPlace = queryParams.ContainsKey("requirePlace") ? Convert.ToString(queryParams["requirePlace"]) : "";
             string filterItemNoType = queryParams.ContainsKey("filterItemNoType") ? Convert.ToString(queryParams["filterItemNoType"]) : "";

@@ -35,15 +35,15 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // query unchanged. A null id throws at Trim, so callers must pass a string.
             if (!string.IsNullOrEmpty(id.Trim()))
             {
-                string tradeType = (string)(dicQueryParams.ContainsKey("TradeType") ? SIConverter.TryStr(dicQueryParams["TradeType"]) : "0");
-                bool isBranchLeague = dicQueryParams.ContainsKey("IsBranchLeague") ? bool.Parse((string)SIConverter.TryStr(dicQueryParams["IsBranchLeague"], "false")) : false;
-                var branch1 = (string)(dicQueryParams.ContainsKey("BranchHeader") ? SIConverter.TryStr(dicQueryParams["BranchHeader"]) : "0000");
+                string tradeType = dicQueryParams.ContainsKey("TradeType") ? SIConverter.TryStr(dicQueryParams["TradeType"]) : "0";
+                bool isBranchLeague = dicQueryParams.ContainsKey("IsBranchLeague") ? bool.Parse(SIConverter.TryStr(dicQueryParams["IsBranchLeague"], "false")) : false;
+                var branch1 = dicQueryParams.ContainsKey("BranchHeader") ? SIConverter.TryStr(dicQueryParams["BranchHeader"]) : "0000";
                 // A branch header of "0000" means none was given. A transfer (TradeType "1") or a
                 // given header selects by branch price records; otherwise items are matched on
                 // their main supplier.
                 if (tradeType == "1" || branch1 != "0000")
                 {
-                    var branchNo = (string)(dicQueryParams.ContainsKey("branch_no") ? SIConverter.TryStr(dicQueryParams["branch_no"]) : "");
+                    var branchNo = dicQueryParams.ContainsKey("branch_no") ? SIConverter.TryStr(dicQueryParams["branch_no"]) : "";
 
                     // 表示是从部门调拨单进行来的，这时，供应商以调出总店为准
                     var branch = tradeType == "1" ? branchNo : branch1;

@@ -451,7 +451,7 @@ namespace SqlServerStandIn.Engine
                     resp.ReturnStatus(rc);
                     foreach (var (i, value) in outputs) resp.ReturnValue(i, pars[i].Name, pars[i].Type, Values.ConvertTo(value, pars[i].Type));
                 }
-                resp.Done(0xFE, ok ? DoneStatus.Final : DoneStatus.Error, 0, 0);
+                resp.Done(0xFE, ok ? DoneStatus.Final : DoneStatus.Error, CurCmd.None, 0);
             }
             finally { EndScope(_vars, null); _vars = saved; }
         }

@@ -135,7 +135,7 @@ namespace SqlServerStandIn.Engine
                     var v = _vars.TryGetValue(p.Name ?? "", out var vv) ? vv.Value : null;
                     resp.ReturnValue(i, p.Name, p.Type, Values.ConvertTo(v, p.Type));
                 }
-                resp.Done(0xFE, ok ? DoneStatus.Final : DoneStatus.Error, 0, 0);
+                resp.Done(0xFE, ok ? DoneStatus.Final : DoneStatus.Error, CurCmd.None, 0);
             }
             finally { EndScope(_vars, null); _vars = saved; }
         }
@@ -279,7 +279,7 @@ namespace SqlServerStandIn.Engine
             public void Finish()
             {
                 if (DoneToken != 0xFD) return;
-                if (_lastDone < 0 || Resp.W.Length != _lastDone + 12) { Resp.Done(0xFD, DoneStatus.Final, 0, 0); return; }
+                if (_lastDone < 0 || Resp.W.Length != _lastDone + 12) { Resp.Done(0xFD, DoneStatus.Final, CurCmd.None, 0); return; }
                 Resp.W.PatchUShort(_lastDone, Resp.W.ReadUShortAt(_lastDone) & ~DoneStatus.More);
             }
         }
@@ -333,7 +333,7 @@ namespace SqlServerStandIn.Engine
         private void Report(SqlError se, Frame frame)
         {
             frame.Resp.Error(se.Number, se.Class, se.Message, Math.Max(se.Line, 1), se.State, se.Procedure ?? "");
-            frame.Done(DoneStatus.Error, 0, 0);
+            frame.Done(DoneStatus.Error, CurCmd.None, 0);
         }
 
         private static string Near(string sql, ParseError e)

@@ -107,7 +107,7 @@ namespace SqlServerStandIn.Tds
             if (_attnReceived <= _attnAcked) return;
             _attnAcked = _attnReceived;
             var resp = new Response();
-            resp.Done(0xFD, DoneStatus.Attn, 0, 0);
+            resp.Done(0xFD, DoneStatus.Attn, CurCmd.None, 0);
             Send(resp.W.ToArray());
         }
 
@@ -158,13 +158,13 @@ namespace SqlServerStandIn.Tds
                     catch (NotSupportedException e)
                     {
                         resp.Error(40000, 16, e.Message);
-                        resp.Done(0xFE, DoneStatus.Error, 0, 0);
+                        resp.Done(0xFE, DoneStatus.Error, CurCmd.None, 0);
                     }
                     return true;
                 case TransMgr: HandleTransaction(m.Data, resp); return true;
                 default:
                     resp.Error(4002, 20, "The incoming tabular data stream (TDS) protocol stream is incorrect (message type " + m.Type + ").");
-                    resp.Done(0xFD, DoneStatus.Error, 0, 0);
+                    resp.Done(0xFD, DoneStatus.Error, CurCmd.None, 0);
                     return false;
             }
         }
@@ -222,7 +222,7 @@ namespace SqlServerStandIn.Tds
                 b.Byte(12); b.Byte(0); b.Byte(0x07); b.Byte(0xD0);
             });
             resp.EnvChange(4, _packetSize.ToString(), "4096");
-            resp.Done(0xFD, DoneStatus.Final, 0, 0);
+            resp.Done(0xFD, DoneStatus.Final, CurCmd.None, 0);
             return true;
         }
 
@@ -292,7 +292,7 @@ namespace SqlServerStandIn.Tds
                     resp.Error(3910, 16, "Transaction request " + request + " is not supported by the stand-in.");
                     break;
             }
-            resp.Done(0xFD, DoneStatus.Final, 0, 0);
+            resp.Done(0xFD, DoneStatus.Final, CurCmd.None, 0);
         }
     }
 

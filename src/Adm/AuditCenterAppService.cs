@@ -19,12 +19,12 @@ namespace EVMETOR.ESHOP5.Application.Adm
         public List<ProjectDTO> LoadProjects(string transType)
         {
             // Lists only projects of this transaction type whose is_audited is "1".
-            IQueryable<ProjectDTO> query = Queryable.Select<t_au_project_master, ProjectDTO>(Queryable.Where<t_au_project_master>(Repository.t_au_project_master, (Expression<Func<t_au_project_master, bool>>)(t => t.trans_type == transType && t.is_audited == "1")), (Expression<Func<t_au_project_master, ProjectDTO>>)(t => new ProjectDTO()
+            IQueryable<ProjectDTO> query = Queryable.Select<t_au_project_master, ProjectDTO>(Queryable.Where<t_au_project_master>(Repository.t_au_project_master, t => t.trans_type == transType && t.is_audited == "1"), t => new ProjectDTO()
             {
                 sheet_id = t.sheet_id,
                 sheet_name = t.sheet_name
-            }));
-            return Enumerable.ToList<ProjectDTO>((IEnumerable<ProjectDTO>)query);
+            });
+            return Enumerable.ToList<ProjectDTO>(query);
         }
 
         public JArray LoadAuditFlowsNew(string sheet_id, string au_id, string sheetNo)
@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
             // wildcards in them to widen the match.
             string sql = "SELECT * FROM t_au_sheet_auditflow where sheet_id like {0} and au_id like {1} and sheet_no like {2}";
             DbRawSqlQuery<t_au_sheet_auditflow> dbRawSqlQuery = this.Repository.Database.SqlQuery<t_au_sheet_auditflow>(sql, sheet_id ?? "", au_id ?? "", sheetNo ?? "");
-            return JArray.FromObject((object)Enumerable.ToList<t_au_sheet_auditflow>(dbRawSqlQuery));
+            return JArray.FromObject(Enumerable.ToList<t_au_sheet_auditflow>(dbRawSqlQuery));
         }
 
         /// <summary>
@@ -41,13 +41,13 @@ namespace EVMETOR.ESHOP5.Application.Adm
         /// </summary>
         public AuditFlowDTO QueryFlow(string sheet_no, int au_id, string operId, string branchNo, ref string error)
         {
-            IQueryable<AuditFlowDTO> query = Queryable.Select<t_au_sheet_auditflow, AuditFlowDTO>(Queryable.Where<t_au_sheet_auditflow>(Repository.t_au_sheet_auditflow, (Expression<Func<t_au_sheet_auditflow, bool>>)(t => t.sheet_no == sheet_no && t.au_id == au_id)), (Expression<Func<t_au_sheet_auditflow, AuditFlowDTO>>)(t => new AuditFlowDTO()
+            IQueryable<AuditFlowDTO> query = Queryable.Select<t_au_sheet_auditflow, AuditFlowDTO>(Queryable.Where<t_au_sheet_auditflow>(Repository.t_au_sheet_auditflow, t => t.sheet_no == sheet_no && t.au_id == au_id), t => new AuditFlowDTO()
             {
                 flow_id = t.flow_id,
                 is_audited = t.is_audited,
                 is_pass = t.is_pass,
                 memo = t.memo
-            }));
+            });
             // If several rows share sheet_no and au_id, only the first is returned.
             AuditFlowDTO auditFlowDto = Queryable.FirstOrDefault<AuditFlowDTO>(query);
             if (auditFlowDto == null)
@@ -104,12 +104,12 @@ namespace EVMETOR.ESHOP5.Application.Adm
         {
             return new List<Expression<Func<t_au_sheet_auditflow, object>>>()
             {
-                (Expression<Func<t_au_sheet_auditflow, object>>) (e => e.flow_id),
-                (Expression<Func<t_au_sheet_auditflow, object>>) (e => e.is_audited),
-                (Expression<Func<t_au_sheet_auditflow, object>>) (e => e.is_pass),
-                (Expression<Func<t_au_sheet_auditflow, object>>) (e => e.memo),
-                (Expression<Func<t_au_sheet_auditflow, object>>) (e => e.oper_id),
-                (Expression<Func<t_au_sheet_auditflow, object>>) (e => e.oper_date)
+                 e => e.flow_id,
+                 e => e.is_audited,
+                 e => e.is_pass,
+                 e => e.memo,
+                 e => e.oper_id,
+                 e => e.oper_date
             };
         }
 
@@ -140,18 +140,18 @@ namespace EVMETOR.ESHOP5.Application.Adm
                 // A step is treated as the last one when its au_id equals the highest au_id
                 // recorded for this sheet_no. With steps 1, 2 and 3, passing step 2 writes "2" and
                 // passing step 3 writes "3". The filter uses sheet_no only, not sheet_id.
-                if (Queryable.Max<t_au_sheet_auditflow, int>(Queryable.Where<t_au_sheet_auditflow>(this.Repository.t_au_sheet_auditflow, (Expression<Func<t_au_sheet_auditflow, bool>>)(e => e.sheet_no == sheet.sheet_no)), (Expression<Func<t_au_sheet_auditflow, int>>)(e => e.au_id)) == sheet.au_id)
+                if (Queryable.Max<t_au_sheet_auditflow, int>(Queryable.Where<t_au_sheet_auditflow>(this.Repository.t_au_sheet_auditflow, e => e.sheet_no == sheet.sheet_no), e => e.au_id) == sheet.au_id)
                     s = "3";
                 // The IF EXISTS guard leaves source tables that have no approve_flag column
                 // untouched instead of failing. The table name comes from
                 // t_au_project_master.table_name and is placed into the text, because an
                 // identifier cannot be a parameter. sheet_no is passed as a parameter.
-                sql = string.Format("IF EXISTS(SELECT 1 FROM syscolumns WHERE name = 'approve_flag' AND id = object_id('{0}'))\r\n                                      BEGIN\r\n                                          UPDATE {0} SET approve_flag = '{1}' WHERE sheet_no=@sheet_no\r\n                                      END", (object)sheet.table_name, (object)s);
+                sql = string.Format("IF EXISTS(SELECT 1 FROM syscolumns WHERE name = 'approve_flag' AND id = object_id('{0}'))\r\n                                      BEGIN\r\n                                          UPDATE {0} SET approve_flag = '{1}' WHERE sheet_no=@sheet_no\r\n                                      END", sheet.table_name, s);
                 parameters = new object[] { new SqlParameter("@sheet_no", (object)sheet.sheet_no ?? DBNull.Value) };
             }
             else if (sheet.is_audited == "1" && sheet.is_pass == "0")
             {
-                sql = string.Format("IF EXISTS(SELECT 1 FROM syscolumns WHERE name = 'approve_flag' AND id = object_id('{0}'))\r\n                                      BEGIN\r\n                                          UPDATE {0} SET approve_flag = '0' WHERE sheet_no=@sheet_no\r\n                                      END", (object)sheet.table_name);
+                sql = string.Format("IF EXISTS(SELECT 1 FROM syscolumns WHERE name = 'approve_flag' AND id = object_id('{0}'))\r\n                                      BEGIN\r\n                                          UPDATE {0} SET approve_flag = '0' WHERE sheet_no=@sheet_no\r\n                                      END", sheet.table_name);
                 parameters = new object[] { new SqlParameter("@sheet_no", (object)sheet.sheet_no ?? DBNull.Value) };
             }
             this.Repository.Database.ExecuteSqlCommand(sql, parameters);
@@ -165,9 +165,9 @@ namespace EVMETOR.ESHOP5.Application.Adm
         /// </summary>
         public bool CheckIsValidToAudit(string sheet_id, int au_id, string sheet_no, string supcust_no, string supcust_flag, string operId, string branchNo, ref string message)
         {
-            t_au_project_master tauProjectMaster = Queryable.FirstOrDefault<t_au_project_master>(Repository.t_au_project_master, (Expression<Func<t_au_project_master, bool>>)(e => e.sheet_id == sheet_id));
+            t_au_project_master tauProjectMaster = Queryable.FirstOrDefault<t_au_project_master>(Repository.t_au_project_master, e => e.sheet_id == sheet_id);
             if (tauProjectMaster == null)
-                throw new ArgumentException(string.Format("【{0}】类型单据的审批流程设置数据不存在！", (object)sheet_id));
+                throw new ArgumentException(string.Format("【{0}】类型单据的审批流程设置数据不存在！", sheet_id));
             // is_amt "0" turns off limit checking for the whole project.
             if (tauProjectMaster.is_amt == "0")
                 return true;
@@ -176,23 +176,23 @@ namespace EVMETOR.ESHOP5.Application.Adm
 
             if (tauProjectMaster.amt_type == "0")
             {
-                t_au_project_detail tauProjectDetail = Queryable.FirstOrDefault<t_au_project_detail>(Repository.t_au_project_detail, (Expression<Func<t_au_project_detail, bool>>)(e => e.sheet_id == sheet_id && e.au_id == au_id));
+                t_au_project_detail tauProjectDetail = Queryable.FirstOrDefault<t_au_project_detail>(Repository.t_au_project_detail, e => e.sheet_id == sheet_id && e.au_id == au_id);
                 if (tauProjectDetail == null)
-                    throw new ArgumentException(string.Format("【{0}-{1}】环节设置数据不存在！", (object)sheet_id, (object)au_id));
+                    throw new ArgumentException(string.Format("【{0}-{1}】环节设置数据不存在！", sheet_id, au_id));
                 // Only steps with named approvers (is_pointed "1") are limited. For any other step
                 // the check passes.
                 if (tauProjectDetail.is_pointed == "1")
                 {
-                    t_au_project_operlist tauProjectOperlist = Queryable.FirstOrDefault<t_au_project_operlist>(Repository.t_au_project_operlist, (Expression<Func<t_au_project_operlist, bool>>)(e => e.sheet_id == sheet_id && e.au_id == au_id && e.oper_id == operId));
+                    t_au_project_operlist tauProjectOperlist = Queryable.FirstOrDefault<t_au_project_operlist>(Repository.t_au_project_operlist, e => e.sheet_id == sheet_id && e.au_id == au_id && e.oper_id == operId);
                     if (tauProjectOperlist == null)
-                        throw new ArgumentException(string.Format("【{0}】审批人设置数据不存在！", (object)operId));
+                        throw new ArgumentException(string.Format("【{0}】审批人设置数据不存在！", operId));
                     decimal? checkAmt = tauProjectOperlist.check_amt;
                     // A limit of exactly zero means the approver has no limit.
                     if (checkAmt.HasValue && checkAmt.Value == 0M)
                         return true;
-                    t_au_sheet_auditflow auSheetAuditflow = Queryable.FirstOrDefault<t_au_sheet_auditflow>(Repository.t_au_sheet_auditflow, (Expression<Func<t_au_sheet_auditflow, bool>>)(e => e.sheet_id == sheet_id && e.sheet_no == sheet_no && e.au_id == au_id));
+                    t_au_sheet_auditflow auSheetAuditflow = Queryable.FirstOrDefault<t_au_sheet_auditflow>(Repository.t_au_sheet_auditflow, e => e.sheet_id == sheet_id && e.sheet_no == sheet_no && e.au_id == au_id);
                     if (auSheetAuditflow == null)
-                        throw new ArgumentException(string.Format("【{0}-{1}】单据审批流数据不存在！", (object)sheet_no, (object)au_id));
+                        throw new ArgumentException(string.Format("【{0}-{1}】单据审批流数据不存在！", sheet_no, au_id));
                     // A sheet with no recorded amount has nothing to compare against, so it
                     // passes.
                     if (!auSheetAuditflow.sheet_amt.HasValue)
@@ -202,7 +202,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                     bool isEnough = checkAmt.HasValue && !(checkAmt.Value < auSheetAuditflow.sheet_amt.Value);
                     if (!isEnough)
                     {
-                        message = string.Format("您的审批额度【单据额度值：{0}】不足，不能进行审批！", (object)tauProjectOperlist.check_amt.Value.ToString());
+                        message = string.Format("您的审批额度【单据额度值：{0}】不足，不能进行审批！", tauProjectOperlist.check_amt.Value.ToString());
                         return false;
                     }
                 }
@@ -212,14 +212,14 @@ namespace EVMETOR.ESHOP5.Application.Adm
                 // Without a supplier/customer flag there is no balance to check.
                 if (string.IsNullOrEmpty(supcust_flag))
                     return true;
-                t_au_project_detail tauProjectDetail = Queryable.FirstOrDefault<t_au_project_detail>(Repository.t_au_project_detail, (Expression<Func<t_au_project_detail, bool>>)(e => e.sheet_id == sheet_id && e.au_id == au_id));
+                t_au_project_detail tauProjectDetail = Queryable.FirstOrDefault<t_au_project_detail>(Repository.t_au_project_detail, e => e.sheet_id == sheet_id && e.au_id == au_id);
                 if (tauProjectDetail == null)
-                    throw new ArgumentException(string.Format("【{0}-{1}】环节设置数据不存在！", (object)sheet_id, (object)au_id));
+                    throw new ArgumentException(string.Format("【{0}-{1}】环节设置数据不存在！", sheet_id, au_id));
                 if (tauProjectDetail.is_pointed == "1")
                 {
-                    t_au_project_operlist tauProjectOperlist = Queryable.FirstOrDefault<t_au_project_operlist>(Repository.t_au_project_operlist, (Expression<Func<t_au_project_operlist, bool>>)(e => e.sheet_id == sheet_id && e.au_id == au_id && e.oper_id == operId));
+                    t_au_project_operlist tauProjectOperlist = Queryable.FirstOrDefault<t_au_project_operlist>(Repository.t_au_project_operlist, e => e.sheet_id == sheet_id && e.au_id == au_id && e.oper_id == operId);
                     if (tauProjectOperlist == null)
-                        throw new ArgumentException(string.Format("【{0}】审批人设置数据不存在！", (object)operId));
+                        throw new ArgumentException(string.Format("【{0}】审批人设置数据不存在！", operId));
                     decimal? checkAmt = tauProjectOperlist.check_amt;
                     if (checkAmt.HasValue && checkAmt.Value == 0M)
                         return true;
@@ -242,7 +242,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                     // Open amount per ledger row is should_amt minus both already-paid columns,
                     // with a null paid column counted as 0. For example, should 1000, already 300
                     // and already2 null leave 700.
-                    decimal? totalAmt = Queryable.Sum<t_fm_recpay_flow>(recpayFlows, (Expression<Func<t_fm_recpay_flow, decimal?>>)(e => e.should_amt - (e.already_amt.HasValue ? e.already_amt.Value : 0M) - (e.already_amt2.HasValue ? e.already_amt2.Value : 0M)));
+                    decimal? totalAmt = Queryable.Sum<t_fm_recpay_flow>(recpayFlows, e => e.should_amt - (e.already_amt.HasValue ? e.already_amt.Value : 0M) - (e.already_amt2.HasValue ? e.already_amt2.Value : 0M));
                     // Sum returns null when no rows match, so the total starts from 0 instead.
                     totalAmt = totalAmt.HasValue ? totalAmt : 0M;
 
@@ -256,7 +256,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                      where t.supcust_no == supcust_no && t.trans_no == "RO" && t.approve_flag == "0"
                                                                            && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                      select t;
-                        decimal? returnOrderSum = Queryable.Sum<t_pm_sheet_master>(returnOrders, (Expression<Func<t_pm_sheet_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? returnOrderSum = Queryable.Sum<t_pm_sheet_master>(returnOrders, e => e.sheet_amt);
                         // Return orders reduce what is owed to the supplier, so their sum is
                         // negated.
                         decimal? returnOrderAmt = returnOrderSum.HasValue ? returnOrderSum * -1 : 0M;
@@ -266,7 +266,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                     where t.supcust_no == supcust_no && t.trans_no == "PI" && t.approve_flag == "0"
                                                                           && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                     select t;
-                        decimal? purchaseInSum = Queryable.Sum<t_pm_sheet_master>(purchaseIns, (Expression<Func<t_pm_sheet_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? purchaseInSum = Queryable.Sum<t_pm_sheet_master>(purchaseIns, e => e.sheet_amt);
                         decimal? purchaseInAmt = purchaseInSum.HasValue ? purchaseInSum : 0M;
 
                         IQueryable<t_fm_charge_master> feeCharges = from t in Repository.t_fm_charge_master
@@ -274,7 +274,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                     where t.supcust_no == supcust_no && t.trans_no == "FG" && t.approve_flag == "0"
                                                                           && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                     select t;
-                        decimal? feeSum = Queryable.Sum<t_fm_charge_master>(feeCharges, (Expression<Func<t_fm_charge_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? feeSum = Queryable.Sum<t_fm_charge_master>(feeCharges, e => e.sheet_amt);
                         decimal? feeAmt = feeSum.HasValue ? feeSum : 0M;
 
                         IQueryable<t_fm_charge_master> payments = from t in Repository.t_fm_charge_master
@@ -282,7 +282,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                   where t.supcust_no == supcust_no && t.trans_no == "PB" && t.approve_flag == "0"
                                                                         && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                   select t;
-                        decimal? paymentSum = Queryable.Sum<t_fm_charge_master>(payments, (Expression<Func<t_fm_charge_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? paymentSum = Queryable.Sum<t_fm_charge_master>(payments, e => e.sheet_amt);
                         decimal? paymentAmt = paymentSum.HasValue ? paymentSum * -1 : 0M;
 
                         IQueryable<t_fm_recpay_ly_master> lySheets = from t in Repository.t_fm_recpay_ly_master
@@ -290,7 +290,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                      where t.sup_no == supcust_no && (t.trans_no == "DX" || t.trans_no == "LY") && t.approve_flag == "0"
                                                                            && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                      select t;
-                        decimal? lySum = Queryable.Sum<t_fm_recpay_ly_master>(lySheets, (Expression<Func<t_fm_recpay_ly_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? lySum = Queryable.Sum<t_fm_recpay_ly_master>(lySheets, e => e.sheet_amt);
                         decimal? lyAmt = lySum.HasValue ? lySum : 0M;
 
                         // Supplier balance is the open ledger plus pending purchase-ins, fees and
@@ -306,7 +306,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                     where t.supcust_no == supcust_no && t.trans_no == "FC" && t.approve_flag == "0"
                                                                           && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                     select t;
-                        decimal? feeSum = Queryable.Sum<t_fm_charge_master>(feeCharges, (Expression<Func<t_fm_charge_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? feeSum = Queryable.Sum<t_fm_charge_master>(feeCharges, e => e.sheet_amt);
                         decimal? feeAmt = feeSum.HasValue ? feeSum : 0M;
 
                         IQueryable<t_fm_charge_master> receipts = from t in Repository.t_fm_charge_master
@@ -314,7 +314,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                   where t.supcust_no == supcust_no && t.trans_no == "RC" && t.approve_flag == "0"
                                                                         && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                   select t;
-                        decimal? receiptSum = Queryable.Sum<t_fm_charge_master>(receipts, (Expression<Func<t_fm_charge_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? receiptSum = Queryable.Sum<t_fm_charge_master>(receipts, e => e.sheet_amt);
                         decimal? receiptAmt = receiptSum.HasValue ? receiptSum * -1 : 0M;
 
                         IQueryable<t_wm_sheet_master> returnIns = from t in Repository.t_wm_sheet_master
@@ -322,7 +322,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                   where t.supcust_no == supcust_no && t.trans_no == "RI" && t.approve_flag == "0"
                                                                         && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                   select t;
-                        decimal? returnInSum = Queryable.Sum<t_wm_sheet_master>(returnIns, (Expression<Func<t_wm_sheet_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? returnInSum = Queryable.Sum<t_wm_sheet_master>(returnIns, e => e.sheet_amt);
                         decimal? returnInAmt = returnInSum.HasValue ? returnInSum * -1 : 0M;
 
                         IQueryable<t_wm_sheet_master> saleOuts = from t in Repository.t_wm_sheet_master
@@ -330,7 +330,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                                                                  where t.supcust_no == supcust_no && t.trans_no == "SO" && t.approve_flag == "0"
                                                                        && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
                                                                  select t;
-                        decimal? saleOutSum = Queryable.Sum<t_wm_sheet_master>(saleOuts, (Expression<Func<t_wm_sheet_master, decimal?>>)(e => e.sheet_amt));
+                        decimal? saleOutSum = Queryable.Sum<t_wm_sheet_master>(saleOuts, e => e.sheet_amt);
                         decimal? saleOutAmt = saleOutSum.HasValue ? saleOutSum : 0M;
 
                         // Customer balance is the open ledger plus pending fee charges and
@@ -345,7 +345,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                     bool isEnough = checkAmt.HasValue && !(checkAmt.Value < totalAmt);
                     if (!isEnough)
                     {
-                        message = string.Format("您的审批额度【账款额度值：{0}】不足，不能进行审批！", (object)tauProjectOperlist.check_amt.Value.ToString());
+                        message = string.Format("您的审批额度【账款额度值：{0}】不足，不能进行审批！", tauProjectOperlist.check_amt.Value.ToString());
                         return false;
                     }
                 }

@@ -72,7 +72,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             // The class code is fetched up front so the class-discount branch can take it as a
             // parameter; a missing item becomes an empty string.
             string sqlItemCls = "select item_clsno from t_bd_item_info where item_no=@itemNo ";
-            string itemClsno = ((DbContext)Repository).Database.SqlQuery<string>(sqlItemCls.Trim().ToString(),
+            string itemClsno = Repository.Database.SqlQuery<string>(sqlItemCls.Trim().ToString(),
                 new SqlParameter("@itemNo", itemNo ?? string.Empty)).FirstOrDefault();
             string sql = "";
             // The result is the lowest of the PS item rule and four DD discounts (whole store,
@@ -184,7 +184,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             #endregion sql
             // branchNo must be non-null and at least four characters long, because only its first
             // four characters are sent as @branchNo.
-            decimal? result = ((DbContext)Repository).Database.SqlQuery<decimal?>(sql.Trim().ToString(),
+            decimal? result = Repository.Database.SqlQuery<decimal?>(sql.Trim().ToString(),
                 new SqlParameter("@itemNo", itemNo ?? string.Empty),
                 new SqlParameter("@branchNo", branchNo.Substring(0, 4)),
                 new SqlParameter("@itemClsno", itemClsno ?? string.Empty)).FirstOrDefault();
@@ -220,7 +220,7 @@ namespace EVMETOR.ESHOP5.Application.Common
           
             // Only the first four characters of branch numbers are compared, so every store
             // sharing that prefix matches, as do sheets marked 'ALL'.
-            decimal? result = ((DbContext)Repository).Database.SqlQuery<decimal?>(sql.Trim().ToString(),
+            decimal? result = Repository.Database.SqlQuery<decimal?>(sql.Trim().ToString(),
                 new SqlParameter("@branchNo", branchNo ?? string.Empty),
                 new SqlParameter("@itemNo", itemNo ?? string.Empty)).FirstOrDefault();
             return SIString.TryDec(result);
@@ -294,7 +294,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 scale_name = i.scale_name,
                 bartype = i.bartype,
                 ip_addr = i.ip_addr,
-                port = (int)i.port,
+                port = i.port,
                 branch_no = i.branch_no
             });
 

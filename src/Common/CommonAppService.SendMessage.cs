@@ -614,7 +614,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             byte[] s = ascii.GetBytes(inputString);
             for (int i = 0; i < s.Length; i++)
             {
-                if ((int)s[i] == 63)
+                if (s[i] == 63)
                     tempLen += 2;
                 else
                     tempLen += 1;

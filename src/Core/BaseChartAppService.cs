@@ -201,7 +201,7 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         private static DateTime? DateValue(Dictionary<string, JToken> conditions, string key)
         {
-            return TextValue(conditions, key) == null ? (DateTime?)null : conditions[key].ToObject<DateTime?>();
+            return TextValue(conditions, key) == null ? null : conditions[key].ToObject<DateTime?>();
         }
     }
 }

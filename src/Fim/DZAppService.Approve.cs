@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 var flowIds = details.Distinct().Select(c => c.flow_no).ToList<decimal?>();
                 // The cast lets Contains compare the non-nullable column with the List<decimal?>
                 // built from flow_no.
-                var query = Repository.t_im_batch_out.Where(a => flowIds.Contains((decimal?)a.flow_id) && a.paid_flag != "1");
+                var query = Repository.t_im_batch_out.Where(a => flowIds.Contains(a.flow_id) && a.paid_flag != "1");
                 if (!query.Any())
                 {
                     err = string.Format("{0}无法找到原单出库存流水。", pre);

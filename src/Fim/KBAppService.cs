@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             List<Expression<Func<t_kb_sheet_master, object>>> list = new List<Expression<Func<t_kb_sheet_master, object>>>();
             list.Add(e => e.approve_flag);
             list.Add(e => e.confirm_man);
-            list.Add(e => (object)e.work_date);
+            list.Add(e => e.work_date);
             return list;
         }
 
@@ -257,7 +257,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             list.Add(e => e.sheet_amt);
             list.Add(e => e.supcust_no);
             list.Add(e => e.oper_id);
-            list.Add(e => (object)e.oper_date);
+            list.Add(e => e.oper_date);
             return list;
 
         }
@@ -1069,7 +1069,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 pay_type = -1,
                 voucher_no = master.sheet_no,
                 trans_no = "KB",
-                should_amt = (decimal)-1 * (master.sheet_amt ?? 0 ),
+                should_amt = -1 * (master.sheet_amt ?? 0 ),
                 sheet_amt = 0,
                 already_amt = 0,
                 tax_amt = 0,

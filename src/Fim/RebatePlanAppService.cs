@@ -128,9 +128,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
                            rebate_no = m1.rebate_no,
                            obj_type = p.obj_type,
                            obj_no = p.obj_no,
-                           bigReg_rate = (decimal?)p.bigReg_rate,
-                           reg_rate = (decimal?)p.reg_rate,
-                           branch_rate = (decimal?)p.branch_rate
+                           bigReg_rate = p.bigReg_rate,
+                           reg_rate = p.reg_rate,
+                           branch_rate = p.branch_rate
                        };
 
             // The query runs against the database here.

@@ -474,7 +474,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             // This is an exact match with no trimming, unlike the delete and edit paths. A number
             // stored with trailing spaces is not found by an untrimmed input.
-            return Repository.t_fm_recpay_detail.Where((Expression<Func<t_fm_recpay_detail, bool>>)(p => p.sheet_no == sheetNo)).ToList<t_fm_recpay_detail>();
+            return Repository.t_fm_recpay_detail.Where(p => p.sheet_no == sheetNo).ToList<t_fm_recpay_detail>();
         }
 
         /// <summary>

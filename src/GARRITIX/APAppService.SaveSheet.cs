@@ -17,11 +17,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
   {
 
     public APAppService()
-      : base((BaseBusinessValidator<t_im_sheet_master, t_im_sheet_detail>) new APValidator())
+      : base(new APValidator())
     {
-      this._dySetSrv = (IDYSetting) new DYSetting();
-      this._apSetSrv = (IAPSetting) new APSetting();
-      this._sheetNoSrv = (ISheetNoService) new SheetNoService();
+      this._dySetSrv = new DYSetting();
+      this._apSetSrv = new APSetting();
+      this._sheetNoSrv = new SheetNoService();
     }
 
     protected virtual IAPValidator Validator
@@ -65,11 +65,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
       // A null DTO yields a null master, with no sheet number drawn.
       if (dto == null)
-        return (t_im_sheet_master) null;
+        return null;
       t_im_sheet_master tImSheetMaster = new t_im_sheet_master();
       tImSheetMaster.branch_no = dto.branch_no;
       tImSheetMaster.order_man = dto.order_man;
-      tImSheetMaster.memo = ((BaseSheetMasterDTO) dto).memo;
+      tImSheetMaster.memo = dto.memo;
       tImSheetMaster.supcust_no = dto.sup_no;
       // The target branch is cut to its first 6 or 4 characters, depending on the setting. For
       // example, "12345678" becomes "123456" or "1234". d_branch_no must be non-null and at least
@@ -78,9 +78,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         tImSheetMaster.d_branch_no = dto.d_branch_no.Substring(0, 6);
       else
         tImSheetMaster.d_branch_no = dto.d_branch_no.Substring(0, 4);
-      tImSheetMaster.oper_date = ((BaseSheetMasterDTO) dto).oper_date;
-      tImSheetMaster.oper_id = ((BaseSheetMasterDTO) dto).oper_id;
-      tImSheetMaster.time_stamp = ((BaseSheetMasterDTO) dto).time_stamp;
+      tImSheetMaster.oper_date = dto.oper_date;
+      tImSheetMaster.oper_id = dto.oper_id;
+      tImSheetMaster.time_stamp = dto.time_stamp;
       // A missing approval flag is stored as "0".
       tImSheetMaster.other_appr_flag = dto.other_appr_flag ?? "0";
       tImSheetMaster.other_appr_date = dto.other_appr_date;
@@ -104,13 +104,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
       return new t_im_sheet_master()
       {
-        sheet_no = ((BaseSheetMasterDTO) dto).sheet_no,
+        sheet_no = dto.sheet_no,
         branch_no = dto.branch_no,
         d_branch_no = dto.d_branch_no,
-        memo = ((BaseSheetMasterDTO) dto).memo,
+        memo = dto.memo,
         supcust_no = dto.sup_no,
         order_man = dto.order_man,
-        time_stamp = ((BaseSheetMasterDTO) dto).time_stamp,
+        time_stamp = dto.time_stamp,
         trans_no = "AP",
         approve_flag = ApproveFlag.NotApproved
       };
@@ -122,12 +122,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     protected override void DealNewReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
     {
-      ((BaseSheetMasterDTO) mstDTO).sheet_no = ((BaseSheetMaster) master).sheet_no;
-      ((BaseSheetMasterDTO) mstDTO).oper_id = operId;
-      ((BaseSheetMasterDTO) mstDTO).oper_name = operName;
-      ((BaseSheetMasterDTO) mstDTO).time_stamp = ((BaseSheetMaster) master).time_stamp;
-      ((BaseSheetMasterDTO) mstDTO).sheet_amt = ((BaseBusinessMaster) master).sheet_amt;
-      ((BaseSheetMasterDTO) mstDTO).print_num = ((BaseSheetMaster) master).print_num;
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
     }
 
     /// <summary>
@@ -136,15 +136,15 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     protected override void DealUpdateReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
     {
-      ((BaseSheetMasterDTO) mstDTO).modify_name = operName;
-      ((BaseSheetMasterDTO) mstDTO).time_stamp = ((BaseSheetMaster) master).time_stamp;
+            mstDTO.modify_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
     }
 
     protected override t_im_sheet_detail CreateDetail(string sheetNo, APDetailDTO dto)
     {
       t_im_sheet_detail tImSheetDetail = new t_im_sheet_detail();
-      tImSheetDetail.flow_id = ((BaseSheetDetailDTO) dto).flow_id;
-      tImSheetDetail.row_id = ((BaseSheetDetailDTO) dto).row_id;
+      tImSheetDetail.flow_id = dto.flow_id;
+      tImSheetDetail.row_id = dto.row_id;
       tImSheetDetail.item_no = dto.item_no;
       tImSheetDetail.large_qty = dto.large_qty;
       tImSheetDetail.memo = dto.memo;
@@ -165,16 +165,16 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
       return new List<Expression<Func<t_im_sheet_master, object>>>()
       {
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.branch_no),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.memo),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.order_man),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.sheet_amt),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.supcust_no),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.pay_date),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.work_date),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.sheet_amt),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.voucher_no),
-        (Expression<Func<t_im_sheet_master, object>>) (e => (object) e.sale_way)
+         e =>  e.branch_no,
+         e =>  e.memo,
+         e =>  e.order_man,
+         e =>  e.sheet_amt,
+         e =>  e.supcust_no,
+         e =>  e.pay_date,
+         e =>  e.work_date,
+         e =>  e.sheet_amt,
+         e =>  e.voucher_no,
+         e =>  e.sale_way
       };
     }
 
@@ -186,18 +186,18 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
       return new List<Expression<Func<t_im_sheet_detail, object>>>()
       {
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.item_no),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.large_qty),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.memo),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.order_qty),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.orgi_price),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.produce_date),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.real_qty),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.sale_price),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.sheet_no),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.sub_amt),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.tax),
-        (Expression<Func<t_im_sheet_detail, object>>) (e => (object) e.valid_price)
+         e =>  e.item_no,
+         e =>  e.large_qty,
+         e =>  e.memo,
+         e =>  e.order_qty,
+         e =>  e.orgi_price,
+         e =>  e.produce_date,
+         e =>  e.real_qty,
+         e =>  e.sale_price,
+         e =>  e.sheet_no,
+         e =>  e.sub_amt,
+         e =>  e.tax,
+         e =>  e.valid_price
       };
     }
 
@@ -207,11 +207,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     protected override bool AfterNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo, ref string err)
     {
-      if (!this.CombineStaToComponent((EVMETOR.ESHOP5.Entity.Interface.ISheetMaster) master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>((Func<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>) (e => (EVMETOR.ESHOP5.Entity.Interface.ISheetDetail) e)).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
+      if (!this.CombineStaToComponent(master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(e => e).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
         return false;
       // Auto processing runs only when Open_Auto_Process is exactly "1". When the setting is
       // absent it reads as "0", so nothing runs.
-      if (this.sysSetSrv.GetSystemValByVarId("Open_Auto_Process", "0", true) == "1" && !this.AutoProcessToComponent((EVMETOR.ESHOP5.Entity.Interface.ISheetMaster) master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>((Func<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>) (e => (EVMETOR.ESHOP5.Entity.Interface.ISheetDetail) e)).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
+      if (this.sysSetSrv.GetSystemValByVarId("Open_Auto_Process", "0", true) == "1" && !this.AutoProcessToComponent(master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(e => e).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
         return false;
       return base.AfterNewSave(master, details, operId, branchNo, ref err);
     }
@@ -222,9 +222,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     protected override bool AfterUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
     {
-      if (!this.CombineStaToComponent((EVMETOR.ESHOP5.Entity.Interface.ISheetMaster) master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>((Func<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>) (e => (EVMETOR.ESHOP5.Entity.Interface.ISheetDetail) e)).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
+      if (!this.CombineStaToComponent(master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(e => e).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
         return false;
-      if (this.sysSetSrv.GetSystemValByVarId("Open_Auto_Process", "0", true) == "1" && !this.AutoProcessToComponent((EVMETOR.ESHOP5.Entity.Interface.ISheetMaster) master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>((Func<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>) (e => (EVMETOR.ESHOP5.Entity.Interface.ISheetDetail) e)).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
+      if (this.sysSetSrv.GetSystemValByVarId("Open_Auto_Process", "0", true) == "1" && !this.AutoProcessToComponent(master, details.Select<t_im_sheet_detail, EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(e => e).ToList<EVMETOR.ESHOP5.Entity.Interface.ISheetDetail>(), ref err))
         return false;
       return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
     }

@@ -1270,7 +1270,7 @@ set ARITHABORT OFF; ";
 
                         foreach (var det in dto.details)
                         {
-                            DODetailDTO pdetail = det as DODetailDTO;
+                            DODetailDTO pdetail = det;
 
                             pdetail.memo = "";
 
@@ -1328,7 +1328,7 @@ set ARITHABORT OFF; ";
                         foreach (var det in dto.details)
                         {
 
-                            var pdetail = det as DODetailDTO;
+                            var pdetail = det;
 
                             // 价格
                             var priceInfo = doAppService.GetSchemePrice(new List<string>() { pdetail.item_no },

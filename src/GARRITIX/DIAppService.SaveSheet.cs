@@ -66,17 +66,17 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // lines are skipped.
             foreach (var item in details)
             {
-                det = item as t_im_sheet_detail;
+                det = item;
                 det.sub_amt = det.valid_price.GetValueOrDefault() * det.real_qty.GetValueOrDefault();
             }
             foreach (var item in addedDetails)
             {
-                det = item as t_im_sheet_detail;
+                det = item;
                 det.sub_amt = det.valid_price.GetValueOrDefault() * det.real_qty.GetValueOrDefault();
             }
             foreach (var item in updatedDetails)
             {
-                det = item as t_im_sheet_detail;
+                det = item;
                 det.sub_amt = det.valid_price.GetValueOrDefault() * det.real_qty.GetValueOrDefault();
             }
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
@@ -183,14 +183,14 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             plist.Add(e => e.d_branch_no);
             plist.Add(e => e.memo);
             plist.Add(e => e.order_man);
-            plist.Add(e => (object)e.sheet_amt);
+            plist.Add(e => e.sheet_amt);
             plist.Add(e => e.supcust_no);
             plist.Add(e => e.pay_date);
-            plist.Add(e => (object)e.work_date);
-            plist.Add(e => (object)e.sheet_amt);
-            plist.Add(e => (object)e.voucher_no);
-            plist.Add(e => (object)e.sale_way);
-            plist.Add(e => (object)e.package_list);
+            plist.Add(e => e.work_date);
+            plist.Add(e => e.sheet_amt);
+            plist.Add(e => e.voucher_no);
+            plist.Add(e => e.sale_way);
+            plist.Add(e => e.package_list);
             return plist;
         }
     }

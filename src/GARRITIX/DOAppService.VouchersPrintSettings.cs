@@ -339,10 +339,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 // Math.Round rounds halves to even: 2.345 prints as 2.34 and 2.355 as 2.36.
                 // item_name and unit_no are trimmed and must be non-null, as must the code column
                 // shown above.
-                sb.Append("<tr><td>" + WebUtility.HtmlEncode(detail.item_name.Trim()) + "(" + WebUtility.HtmlEncode(detail.unit_no.Trim()) + ")</td><td align=\"right\">" + Math.Round(Convert.ToDecimal((object)detail.real_qty), 2).ToString().Trim() + "</td></tr>");
+                sb.Append("<tr><td>" + WebUtility.HtmlEncode(detail.item_name.Trim()) + "(" + WebUtility.HtmlEncode(detail.unit_no.Trim()) + ")</td><td align=\"right\">" + Math.Round(Convert.ToDecimal(detail.real_qty), 2).ToString().Trim() + "</td></tr>");
                 // The total adds the rounded values, so it equals the sum of the printed
                 // quantities.
-                totalQty += Math.Round(Convert.ToDecimal((object)detail.real_qty), 2);
+                totalQty += Math.Round(Convert.ToDecimal(detail.real_qty), 2);
             }
             sb.Append("</table>");
             sb.Append("</td></tr>");
@@ -420,12 +420,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
 
                 lsPrint.AddRange(
-                    printHelper.GetTwoColumn("", Convert.ToDecimal((object)detail.real_qty).ToString("0.00") + "\n")
+                    printHelper.GetTwoColumn("", Convert.ToDecimal(detail.real_qty).ToString("0.00") + "\n")
                     );
 
                 // The total sums quantities rounded to two places with halves to even, so it can
                 // differ from adding the unrounded values.
-                totalRealQty += Math.Round(Convert.ToDecimal((object)detail.real_qty), 2);
+                totalRealQty += Math.Round(Convert.ToDecimal(detail.real_qty), 2);
 
             }
 

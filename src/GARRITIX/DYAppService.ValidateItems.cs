@@ -37,12 +37,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 if (dto.status != "1")
                 {
                     msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return (Int32)0;
+                    return 0;
                 }
                 if (dto.sale_flag == "2")
                 {
                     msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return (Int32)0;
+                    return 0;
                 }
                 if (dto.combine_sta.Equals("1"))
                     isComb = true;
@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     if (Repository.t_bd_item_info.Where(i => i.sale_flag == "3" && i.item_no == dto.item_no).Select(i => 1).Any())
                     {
                         msg = string.Format("总部商品【{0}】已经停购，禁止门店要货！", itemNo);
-                        return (Int32)0;
+                        return 0;
                     }
                 }
 
@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     if (sysSetSrv.GetSystemValByVarId("TradeVersions")!="A")
                     { 
                          msg = string.Format("商品【{0}】是自动转货成分商品，禁止发生要货业务！", itemNo);
-                        return (Int32)0;
+                        return 0;
                     }
                     isConv = true;
                 }
@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                    if (dto.item_stock != "1")
                    {
                        msg = string.Format("商品【{0}】不管理库存，禁止发生要货业务！", itemNo);
-                       return (Int32)0;
+                       return 0;
                     }
                   }
                  }

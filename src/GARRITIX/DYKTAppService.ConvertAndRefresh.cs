@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 box_conn_qty = item.box_conn_qty
             };
 
-            dto.package_ratio = (int?)Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
+            dto.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             dto.main_supcustname = Repository.t_bd_supcust_info.FirstOrDefault(e => e.supcust_flag == "S" && e.supcust_no == dto.main_supcust).sup_name;
             dto.item_clsname = Repository.t_bd_item_cls.FirstOrDefault(e => e.item_clsno == dto.item_clsno)?.item_clsname;
 
@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 sale_price = item.sale_price,
                 price = item.price,
                 cost_price = item.avg_cost,
-                package_ratio = (int?)item.package_ratio,
+                package_ratio = item.package_ratio,
                 sub_amt = 0,
                 sale_total = 0,
                 tax_amt = 0,

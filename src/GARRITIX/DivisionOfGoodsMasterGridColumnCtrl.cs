@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 flag = "DivisionOfGoodsMaster",
                 field = "stock_qty",
                 title = "库存数量",
-                width = (int?)100,
+                width = 100,
                 align = "right",
                 halign = "center",
                 formatter = "qty",
@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 checkbox = "0",
                 isPrint = "1",
                 styler = "",
-                orderIndex = (int?)3,
+                orderIndex = 3,
                 operId = ""
             };
             OperGrantService operGrantService = new OperGrantService();

@@ -261,7 +261,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // The scheme price is looked up with dBranchNo as the first branch argument and
             // branchNo as the second. CompletePriceInfo for a single item passes them in the
             // opposite order, so keep the order each caller already uses.
-            var schemePrice = (List<PriceDTO>)GetSchemePrice(new List<string> { obj.item_no }, dBranchNo, branchNo, loginBranchNo);
+            var schemePrice = GetSchemePrice(new List<string> { obj.item_no }, dBranchNo, branchNo, loginBranchNo);
             // The retail price comes from the login branch, while the stock in
             // UpdateStockInfoForReferenceInfo comes from the query branches.
             var salePrice = getItemPriceBase(new List<string> { obj.item_no }, loginBranchNo, "2");

@@ -532,7 +532,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             sql = string.Format(sql, branch_left.ToString(), area_left.ToString());
 
-            DbRawSqlQuery<FruitPickingSheetNoDTO> dbrawsqlquery = ((DbContext)this.Repository).Database.SqlQuery<FruitPickingSheetNoDTO>(sql, allparams.ToArray());
+            DbRawSqlQuery<FruitPickingSheetNoDTO> dbrawsqlquery = Repository.Database.SqlQuery<FruitPickingSheetNoDTO>(sql, allparams.ToArray());
 
             return dbrawsqlquery.ToList();
         }

@@ -135,11 +135,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 e => e.branch_no,
                 e => e.memo,
                 e => e.order_man,
-                e => (object)e.sheet_amt,
+                e => e.sheet_amt,
                 e => e.supcust_no,
                 e => e.pay_date,
-                e => (object)e.work_date,
-                e => (object)e.sheet_amt,
+                e => e.work_date,
+                e => e.sheet_amt,
                 e => e.voucher_no,
                 e => e.sale_way,
             };
@@ -154,10 +154,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 e => e.order_qty,
                 e => e.orgi_price,
                 e => e.produce_date,
-                e => (object)e.real_qty,
+                e => e.real_qty,
                 e => e.sale_price,
                 e => e.sheet_no,
-                e => (object)e.sub_amt,
+                e => e.sub_amt,
                 e => e.valid_date,
                 e => e.tax,
                 e => e.valid_price,
@@ -225,7 +225,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             {
                 e => e.approve_flag,
                 e => e.confirm_man,
-                e => (object)e.work_date,
+                e => e.work_date,
             };
         }
         /// <summary>

@@ -201,7 +201,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             if (details != null && details.Count > 0)
             {
                 decimal lqty, qty, amt, stotal, taxAmt;
-                lqty = qty = amt = stotal = taxAmt = (decimal)0;
+                lqty = qty = amt = stotal = taxAmt = 0;
 
                 foreach (var m in details)
                 {

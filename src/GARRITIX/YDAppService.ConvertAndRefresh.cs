@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
 			// Needs a t_bd_item_info row for item_no; package_ratio comes from that row, not from
 			// the incoming item.
-			dto.package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
+			dto.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
 			// Only supplier records (supcust_flag "S") are matched; no match gives an empty name.
 			var supcust = this.Repository.t_bd_supcust_info.FirstOrDefault(e => e.supcust_flag == "S" && e.
 			                                    	supcust_no == dto.main_supcust);
@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 					sale_price = item.sale_price,
 					price = item.price,
 					cost_price = item.avg_cost,
-					package_ratio = (int?)item.package_ratio,
+					package_ratio = item.package_ratio,
 					
 					sub_amt = 0m,
 					sale_total = 0m,

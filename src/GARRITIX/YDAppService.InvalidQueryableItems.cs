@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns></returns>
         protected override bool GetInValidQueryableItems(IQueryable<InnerItemInfo> items, ref string msg)
         {
-            var querableItemList = items as IQueryable<InnerItemInfo>;
+            var querableItemList = items;
             //=====================商品组合商品对应关系
             List<string> itemList = Repository.t_bd_item_info.Join(Repository.t_bd_item_combsplit, i => i.item_no, c => c.comb_item_no, (i, c) => new
             {

@@ -166,7 +166,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // Each of these three lookups reads a field from the first matching row. A row is
             // expected for the item number; a missing brand or category row leaves the name null.
             // Every call runs its own repository query for each item converted.
-            dto.package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
+            dto.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             dto.item_brandname = this.Repository.t_bd_item_brand.Where(p => p.item_brand == iteminfo.item_brand).Select(p => p.item_brandname).FirstOrDefault();
             // The brand code is copied as-is; the name above comes from the brand table.
             dto.item_brand = iteminfo.item_brand;

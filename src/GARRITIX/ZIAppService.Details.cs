@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 sale_total = 0.0M,
                 tax_amt = 0.0M,
                 memo = "",
-                package_ratio = (int?)item.package_ratio ?? 0,
+                package_ratio = item.package_ratio ?? 0,
                 orgi_price = 0.0M,
                 pro_code1 = item.pro_code1,
                 pro_code2 = item.pro_code2,

@@ -126,7 +126,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             };
             // package_ratio is read from the item table by item_no, one query per converted item,
             // not from the distinct item record.
-            dto.package_ratio = (int?)this.Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
+            dto.package_ratio = Repository.t_bd_item_info.FirstOrDefault(p => p.item_no == dto.item_no).package_ratio;
             // A brand or class code with no matching row leaves the name null; the code itself is
             // still copied below.
             var brand = this.Repository.t_bd_item_brand.FirstOrDefault(p => p.item_brand == item.item_brand);

@@ -656,7 +656,7 @@ VALUES(@sheet_no_{0}, @item_no_{0}, @check_date_{0}, @in_price_{0}, @sale_price_
             var paramLst = GetImportParams(stockNo);
             List<t_bd_item_barcode> lstBarcode = new List<t_bd_item_barcode>();
             var queryStuff = GetImportString(lstItemNo, out lstBarcode);
-            var queryResult = ((DbContext)Repository).Database.SqlQuery<DCDetailDTO>(queryStuff, paramLst.ToArray());
+            var queryResult = Repository.Database.SqlQuery<DCDetailDTO>(queryStuff, paramLst.ToArray());
             var allSource = queryResult.ToList();
 
             //根据数量列的数量设置是否允许导入小计

@@ -76,11 +76,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
             // The store and search code go in as SQL parameters, not into the command text.
             List<SqlParameter> sqlParameterList = new List<SqlParameter>()
               {
-                new SqlParameter("@branchno", (object) stockNo),
-                new SqlParameter("@itemno", (object) searchItemNo)
+                new SqlParameter("@branchno",  stockNo),
+                new SqlParameter("@itemno",  searchItemNo)
               };
             string metaSqlCommand = this.GetItemsByBaseWhereSQL(stockNo, queryParams, curOperId, curBranchNo);
-            List<LliaoBackItemDTO> list = ((DbContext)Repository).Database.SqlQuery<LliaoBackItemDTO>(metaSqlCommand, sqlParameterList.ToArray()).ToList<LliaoBackItemDTO>();
+            List<LliaoBackItemDTO> list = Repository.Database.SqlQuery<LliaoBackItemDTO>(metaSqlCommand, sqlParameterList.ToArray()).ToList<LliaoBackItemDTO>();
             switch (list.Count) {
                 case 0:
                     msg = "该商品【" + itemNo + "】不存在或者无效！";
@@ -91,7 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin {
                         // With a single row, this keeps it only when its combine_sta is exactly
                         // "0". "1", any other value or null rejects the item with its type
                         // description.
-                        list = list.Where((Func<LliaoBackItemDTO, bool>)(s => !(combineSta == "1") && s.combine_sta == "0")).ToList<LliaoBackItemDTO>();
+                        list = list.Where(s => !(combineSta == "1") && s.combine_sta == "0").ToList<LliaoBackItemDTO>();
                         if (list.Count == 0) {
                             string itemNoTypeDesc = this.GetItemNoTypeDesc(combineSta);
                             msg = string.Format("该商品【{0}】属于【{1}】,不允许{1}发生业务！", itemNo, itemNoTypeDesc);

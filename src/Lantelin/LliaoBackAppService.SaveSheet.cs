@@ -35,11 +35,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         {
             // Null added or updated lists become empty so the loops below and the base call get a
             // list; deletedDetails is passed on as given.
-            if ((object)addedDetails == null)
+            if (addedDetails == null)
             {
                 addedDetails = new List<t_ms_sheet_detail>();
             }
-            if ((object)updatedDetails == null)
+            if (updatedDetails == null)
             {
                 updatedDetails = new List<t_ms_sheet_detail>();
             }

@@ -134,8 +134,8 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         private LliaoBackItemDTO getItemsEx(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, LliaoBackItemDTO itemDTO, string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
         {
 
-            CompletePriceInfo((DistinctInnerItemInfo)item, stockNo, queryParams, curOperId, curBranchNo);
-            CompleteProCodeName((DistinctInnerItemInfo)item);
+            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
+            CompleteProCodeName(item);
             itemDTO = Convert2ItemDTO(item);
             if (!string.IsNullOrEmpty(discount))
             {

@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     // An end date of today or later is replaced by the supplied current time, so
                     // rows dated after now are left out. If no time is passed, the end-of-day rule
                     // below is used instead.
-                    if (DateTime.Compare((DateTime)oper_date, DateTime.Now.Date) >= 0 && time != null)
+                    if (DateTime.Compare(oper_date, DateTime.Now.Date) >= 0 && time != null)
                     {
                         endDate = time.Value;//获取服务器当前时间
                     }

@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     DateTime oper_date = (DateTime)query_date;
                     // When the end date is today or later and a current time is supplied, the
                     // range stops at that moment rather than at the end of the day.
-                    if (DateTime.Compare((DateTime)oper_date, DateTime.Now.Date) >= 0 && time != null)
+                    if (DateTime.Compare(oper_date, DateTime.Now.Date) >= 0 && time != null)
                     {
                         endDate = time.Value;//获取服务器当前时间
                     }

@@ -46,17 +46,17 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             //计算明细金额
             foreach (var detail in details)
             {
-                t_ms_sheet_detail tmpDetail = (t_ms_sheet_detail)detail;
+                t_ms_sheet_detail tmpDetail = detail;
                 tmpDetail.sub_amt = (tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0);
             }
             foreach (var detail in addedDetails)
             {
-                t_ms_sheet_detail tmpDetail = (t_ms_sheet_detail)detail;
+                t_ms_sheet_detail tmpDetail = detail;
                 tmpDetail.sub_amt = (tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0);
             }
             foreach (var detail in updatedDetails)
             {
-                t_ms_sheet_detail tmpDetail = (t_ms_sheet_detail)detail;
+                t_ms_sheet_detail tmpDetail = detail;
                 tmpDetail.sub_amt = (tmpDetail.valid_price ?? 0) * (tmpDetail.real_qty ?? 0);
             }
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
@@ -429,7 +429,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
         /// <param name="curBranchNo">当前机构编码</param>
         public override void CompletePriceInfo(List<MCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            List<string> itemNos = items.Select(p => ((MCDetailDTO)p).item_no).ToList();
+            List<string> itemNos = items.Select(p => p.item_no).ToList();
             List<PriceDTO> priceLst = getItemPriceBase(itemNos, stockNo, "3");
             List<PriceDTO> salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
 

@@ -539,7 +539,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // applies only where ImportChoose is false.
             if (ImportChoose)
             {
-                var importChooseFlag = (ImportChooseFlag)GetImportChooseFlag(Convert.ToInt32(dicQueryParams.ContainsKey("primaryKey") ? Convert.ToString(dicQueryParams["primaryKey"]) : "0"));
+                var importChooseFlag = GetImportChooseFlag(Convert.ToInt32(dicQueryParams.ContainsKey("primaryKey") ? Convert.ToString(dicQueryParams["primaryKey"]) : "0"));
                 // The clause starts with "1 = 2" so that every case below can add its conditions
                 // with "or". The group then matches only rows that satisfy at least one of the
                 // added lookups.
@@ -761,7 +761,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 // The barcode table is loaded only for the modes that match by barcode, and only
                 // for items the main query already returned. In the other modes allBarcodes stays
                 // empty, so GetFirstItem cannot match a barcode.
-                switch ((ImportChooseFlag)GetImportChooseFlag(Convert.ToInt32(dicQueryParams.ContainsKey("primaryKey") ? Convert.ToString(dicQueryParams["primaryKey"]) : "0")))
+                switch (GetImportChooseFlag(Convert.ToInt32(dicQueryParams.ContainsKey("primaryKey") ? Convert.ToString(dicQueryParams["primaryKey"]) : "0")))
                 {
                     case ImportChooseFlag.商品条码:
                     case ImportChooseFlag.商品编码_商品条码:

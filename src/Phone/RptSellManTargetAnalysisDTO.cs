@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     return 0;
                 }
-                return un_sale_amt.Value / (decimal)sYearmonth;
+                return un_sale_amt.Value / sYearmonth;
             }
         }
     }

@@ -228,7 +228,7 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
             // flow_no.
             List<SqlParameter> sqlParams = GetParams(conditions);
             // Repository must be a DbContext, or this cast throws InvalidCastException.
-            var resultSql = ((DbContext)Repository).Database.SqlQuery<MRptVipSaleDTO>(subsql.ToString(), sqlParams.ToArray());
+            var resultSql = Repository.Database.SqlQuery<MRptVipSaleDTO>(subsql.ToString(), sqlParams.ToArray());
             List<MRptVipSaleDTO> resultList = resultSql.ToList();
             return resultList;
         }

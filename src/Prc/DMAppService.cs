@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
                     // First throws if GetValidPrice returns no row for an item number. Every item
                     // passed in must therefore come back from the price query. When one item
                     // number has several rows, the first row's price is used.
-                    p.price = (decimal?)priceLst.First(s => s.item_no == p.item_no).price;
+                    p.price = priceLst.First(s => s.item_no == p.item_no).price;
                 }
                 );
         }

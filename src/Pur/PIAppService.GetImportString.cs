@@ -199,7 +199,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             #region 根据选择条码导入 或 范围内商品列表导入
             //如果商品导入方式设置为'条码' 
-            if (((BaseSheetAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, t_pm_sheet_master, t_pm_sheet_detail>)this).ImportChoose)
+            if (this.ImportChoose)
             {
 
                 // A missing key gives 0. A non-numeric value makes Convert.ToInt32 throw.

@@ -34,13 +34,13 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 e => e.order_qty, 
                 e => e.orgi_price, 
                 e => e.produce_date, 
-                e => (object)e.real_qty, 
+                e => e.real_qty, 
                 e => e.row_id, 
                 e => e.sale_price,
                 e => e.send_qty, 
                 e => e.sheet_no,
-                e => (object)e.sub_amt, 
-                e => (object)e.tax,
+                e => e.sub_amt, 
+                e => e.tax,
                 e => e.valid_price,
                 e => e.valid_date,
                 e => e.produce_date,
@@ -137,8 +137,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return new List<Expression<Func<t_pm_sheet_master, object>>> {
                 e => e.approve_flag,
                 e => e.confirm_man, 
-                 e => (object)e.work_date
-                     
+                 e => e.work_date
+
             };
         }
 

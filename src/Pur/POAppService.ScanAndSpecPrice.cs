@@ -155,9 +155,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 SqlParameter[] parameters = new SqlParameter[]{new SqlParameter("@item_no",SqlDbType.VarChar,20)
                  ,new SqlParameter("@branch_no",SqlDbType.VarChar,8)};
-                parameters[0].Value = (object)itemNo;
+                parameters[0].Value = itemNo;
                 // The special price is looked up by the four-character branch prefix.
-                parameters[1].Value = (object)branchNo.Substring(0, 4);
+                parameters[1].Value = branchNo.Substring(0, 4);
                 var list = this.Repository.QueryReadUncommitted<decimal>("select dbo.fn_get_spec_price(@item_no,@branch_no)", parameters);
                 // If the function returns no row, the special price is set to 0.
                 obj.spec_saleprice = list.Count > 0 ? list[0] : 0;

@@ -146,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 // @itemno carries the pattern built above. @branchno is filled from stockNo, not
                 // from currentBranchNo.
                 List<SqlParameter> itemParams = new List<SqlParameter>() { new SqlParameter("@branchno", stockNo), new SqlParameter("@itemno", itemNo) };
-                itemlist = ((DbContext)Repository).Database.SqlQuery<ROItemDTO>(sqlCmd, itemParams.ToArray()).ToList();
+                itemlist = Repository.Database.SqlQuery<ROItemDTO>(sqlCmd, itemParams.ToArray()).ToList();
             }
             else
             {

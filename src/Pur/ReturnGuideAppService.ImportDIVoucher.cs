@@ -148,7 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             row_id = a.cfyz.cfyy.s.row_id,
                             large_qty = a.cfyz.cfyy.s.large_qty,
                             memo = a.cfyz.cfyy.s.memo,
-                            sale_price = ll == null ? (decimal?)null : ll.price,
+                            sale_price = ll == null ? null : ll.price,
                             send_qty = 0,
                             sub_amt = a.cfyz.cfyz == null ? a.cfyz.cfyy.s.sub_amt : a.cfyz.cfyz.price * a.cfyz.cfyy.s.real_qty,
                             tax = a.cfyz.cfyy.s.tax,

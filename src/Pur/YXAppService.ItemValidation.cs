@@ -183,7 +183,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             validItems = new List<InnerItemInfo>();
             List<InnerItemInfo> listItems = items == null ?
-                    new List<InnerItemInfo>() : (List<InnerItemInfo>)items;
+                    new List<InnerItemInfo>() : items;
             // A null or empty list is reported as a missing item and returns 0.
             if (listItems.Count == 0)
             {

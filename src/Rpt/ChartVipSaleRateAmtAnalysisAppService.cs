@@ -122,7 +122,7 @@ from t_rm_payflow with(nolock)
             // @beginDate and @endDate must stay first and second, because their values are set
             // through paramList[0] and paramList[1].
             paramList.Add(new SqlParameter("@beginDate", System.Data.SqlDbType.NVarChar, 50));
-            paramList[0].Value = (object)beginDate.ToString("yyyy-MM-dd HH:mm");
+            paramList[0].Value = beginDate.ToString("yyyy-MM-dd HH:mm");
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 tmpDate = conditions["endDate"].ToObject<DateTime?>();
@@ -148,7 +148,7 @@ from t_rm_payflow with(nolock)
             }
 
             paramList.Add(new SqlParameter("@endDate", System.Data.SqlDbType.NVarChar, 50));
-            paramList[1].Value = (object)endDate.ToString("yyyy-MM-dd HH:mm");
+            paramList[1].Value = endDate.ToString("yyyy-MM-dd HH:mm");
 
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {

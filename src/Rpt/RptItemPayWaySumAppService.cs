@@ -189,7 +189,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             // When the key is absent or its token is null, gift checks are included. They are
             // excluded only when a value other than "1" is sent.
-            bool hasGiftCheckSum = conditions.ContainsKey("hasGiftCheckSum") && (object)conditions["hasGiftCheckSum"] != null ? conditions["hasGiftCheckSum"].ToObject<string>() == "1" : true;
+            bool hasGiftCheckSum = conditions.ContainsKey("hasGiftCheckSum") && conditions["hasGiftCheckSum"] != null ? conditions["hasGiftCheckSum"].ToObject<string>() == "1" : true;
             if (!hasGiftCheckSum)
                 filter.Append(" AND b.pay_way != 'SHC' ");
 

@@ -380,7 +380,7 @@ SELECT left(B.item_clsno,2) as item_clsno,dbo.fn_get_cls_name(left(B.item_clsno,
 
             foreach (var rpt in lst)
             {
-                rpt.sale_rate = total == 0 ? (decimal?)0 : rpt.so_amt / total;
+                rpt.sale_rate = total == 0 ? 0 : rpt.so_amt / total;
             }
         }
 

@@ -341,7 +341,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 foreach (AODetailDTO det in details) {
                     // A null fee_amount counts as 0 in the footer. For example, 10, null and 5
                     // give 15. The stored sheet_amount for the same lines would be null.
-                    feeAmt += ((decimal?)(det.fee_amount) ?? 0);
+                    feeAmt += (det.fee_amount ?? 0);
                 }
 
 

@@ -407,7 +407,7 @@ from
             // ARITHABORT is set so this ad-hoc batch uses the same session setting as the rest of
             // the system; the setting is turned off again after the batch.
             string query = string.Format("set ARITHABORT ON;  {0};set ARITHABORT OFF ", sql);
-            using (SqlConnection conn = new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString))
+            using (SqlConnection conn = new SqlConnection(Repository.Database.Connection.ConnectionString))
             {
             if (!(conn.State == ConnectionState.Open))
             {
@@ -481,13 +481,13 @@ from
                 (beginPosition.HasValue ? string.Format(" AND gh.rn >={0}", beginPosition.Value) : ""),
                 (endPosition.HasValue ? string.Format(" AND gh.rn <= {0}", endPosition.Value) : ""));
 
-            using (var tran = ((DbContext)Repository).Database.BeginTransaction(IsolationLevel.ReadUncommitted))
+            using (var tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted))
             {
                 try
                 {
                     // SqlQuery maps columns to DTO properties by name, so every renamed SQL alias
                     // must be renamed on the DTO too.
-                    var results = ((DbContext)this.Repository).Database.SqlQuery<RptLuggageQueryQtySumDTO>(squery, args.ToArray());
+                    var results = Repository.Database.SqlQuery<RptLuggageQueryQtySumDTO>(squery, args.ToArray());
 
                     List<RptLuggageQueryQtySumDTO> vList = results.ToList();
 

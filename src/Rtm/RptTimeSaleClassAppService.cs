@@ -90,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             var dataset = new DataSet();
             UseHisDb(conditions, currentOperId);
-            using (SqlConnection conn = new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString))
+            using (SqlConnection conn = new SqlConnection(Repository.Database.Connection.ConnectionString))
             {
                 try
                 {

@@ -254,7 +254,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                     {
                         // Codes shorter than 4 characters are parsed whole.
                         string num = str1.Length >= 4 ? str1.Substring(str1.Length - 4, 4) : str1;
-                        ilist.Add(SIConverter.TryInt((object)num));
+                        ilist.Add(SIConverter.TryInt(num));
                     }
                 }
                 if (ilist.Count > 0)

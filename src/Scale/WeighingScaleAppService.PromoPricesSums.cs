@@ -200,7 +200,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
         {
             List<t_pc_price_flow_detail> collection = new List<t_pc_price_flow_detail>();
             var filterFields = new List<Expression<Func<t_pc_price_flow_detail, bool>>> { d => d.sheet_no == sheetNo };
-            var queryableFlow = this.Repository.Query<t_pc_price_flow_detail, decimal?>(filterFields, d => (decimal?)d.flow_id, true, pageIndex, pageSize, out total);
+            var queryableFlow = this.Repository.Query<t_pc_price_flow_detail, decimal?>(filterFields, d => d.flow_id, true, pageIndex, pageSize, out total);
             return queryableFlow;
         }
 

@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             var endTime = new DateTime(9999, 01, 01, 00, 00, 00);
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                DateTime? value = (DateTime?)conditions["beginDate"].ToObject<DateTime?>();
+                DateTime? value = conditions["beginDate"].ToObject<DateTime?>();
                 if (value.HasValue)
                     beginTime = value.Value;
             }
@@ -146,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                DateTime? value = (DateTime?)conditions["endDate"].ToObject<DateTime?>();
+                DateTime? value = conditions["endDate"].ToObject<DateTime?>();
                 if (value.HasValue)
                     endTime = value.Value;
                 // The end date counts as a whole day. Shifting it one day forward and comparing

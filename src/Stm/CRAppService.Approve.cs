@@ -151,7 +151,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // Only lines whose real_qty is exactly zero are dropped; negative and fractional
                 // counts stay on the sheet.
-                var delDetailList = details.Where(x => x.real_qty == (decimal)0).ToList();
+                var delDetailList = details.Where(x => x.real_qty == 0).ToList();
                 if (null != delDetailList && delDetailList.Count > 0)
                 {
                     foreach (var item in delDetailList)

@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // true.
             if (dicQueryParams.ContainsKey("filterNonStock") && !string.IsNullOrWhiteSpace(dicQueryParams["filterNonStock"].ToString()) && SIConverter.TryBool(dicQueryParams["filterNonStock"]))
             {
-                whereExprs.Add(t => t.stock_qty != (decimal?)0);
+                whereExprs.Add(t => t.stock_qty != 0);
             }
 
             // Import calls pass the value as a plain string; other calls pass a JSON token that

@@ -108,13 +108,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     var real_qty = 0.00m;
                     if (mapRealQty != null)
                     {
-                        real_qty = SIConverter.TryDec((object)dt.Rows[i][mapRealQty.source]);
+                        real_qty = SIConverter.TryDec(dt.Rows[i][mapRealQty.source]);
                     }
 
                     var item_barcode = string.Empty;
                     if (mapBarcode != null)
                     {
-                        item_barcode = SIConverter.TryStr((object)dt.Rows[i][mapBarcode.source]).Trim();
+                        item_barcode = SIConverter.TryStr(dt.Rows[i][mapBarcode.source]).Trim();
                     }
 
                     // The duplicate key is the code plus the trimmed batch. The same code with two

@@ -565,7 +565,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var importString = GetImportString(items, out lstBarcode);
             // One SQL round trip loads every candidate item for all codes at once. Each code is
             // then matched in memory against this list.
-            DbRawSqlQuery<CRDetailDTO> result = ((DbContext)Repository).Database.SqlQuery<CRDetailDTO>(importString, parameters.ToArray());
+            DbRawSqlQuery<CRDetailDTO> result = Repository.Database.SqlQuery<CRDetailDTO>(importString, parameters.ToArray());
             List<CRDetailDTO> lstItems = result.ToList(); //一次性读出记录，再逐一处理
             var showRealqty = IsShowSysSetFunc("cr_sheet_realqty");
             for (int i = 0; i < items.Count; i++)

@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 item_no = e.item_no,
                 item_barcode = e.item_barcode,
                 produce_date = e.produce_date,
-                valid_date = (DateTime?)e.valid_date,
+                valid_date = e.valid_date,
                 branch_no = e.branch_no,
             });
             return rbDtoLst;

@@ -115,7 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             details.ForEach(p =>
             {
                 // A null quantity or price counts as 0, e.g. real_qty 3 and price 2.50 give 7.50.
-                p.sub_amt = (p.real_qty ?? (decimal)0) * (p.price ?? (decimal)0);
+                p.sub_amt = (p.real_qty ?? 0) * (p.price ?? 0);
             });
             if (details != null && details.Count > 0)
             {

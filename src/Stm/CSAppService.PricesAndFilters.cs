@@ -137,7 +137,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             List<string> itemNos = items.Select(p => p.item_no).ToList();
 
-            var priceLst = (List<PriceDTO>)_priceSrv.GetItemPriceBase(itemNos, stockNo, "0");
+            var priceLst = _priceSrv.GetItemPriceBase(itemNos, stockNo, "0");
             items.ForEach(p =>
             {
                 // First throws InvalidOperationException when the price list has no row for an

@@ -162,12 +162,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             foreach (EntityBase i in addedDetails)
             {
-                ebase = (EntityBase)i;
+                ebase = i;
                 ebase.sub_amt = ebase.valid_price.GetValueOrDefault() * ebase.real_qty.GetValueOrDefault();
             }
             foreach (EntityBase i in updatedDetails)
             {
-                ebase = (EntityBase)i;
+                ebase = i;
                 ebase.sub_amt = ebase.valid_price.GetValueOrDefault() * ebase.real_qty.GetValueOrDefault();
             }
 

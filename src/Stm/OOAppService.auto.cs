@@ -362,8 +362,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // row of the sale price list.
             if (lstItemPrice.Any())
             {
-                item.price = (decimal?)lstItemPrice.First().price;
-                item.sale_price = (decimal?)lstItemSalePrice.First().price;
+                item.price = lstItemPrice.First().price;
+                item.sale_price = lstItemSalePrice.First().price;
             }
         }
 

@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Stm {
             var param = Expression.Parameter(typeof(TElement));
             // Each value becomes a StartsWith test on the named property, so a value matches as a
             // prefix, not as an exact value or a substring.
-            var equals = values.Select(value => (Expression)Expression.Call(Expression.Property((Expression)param, typeof(TElement).GetProperty(propertyName)), startsWithMethod,Expression.Constant(value,typeof(TValue))));
+            var equals = values.Select(value => (Expression)Expression.Call(Expression.Property(param, typeof(TElement).GetProperty(propertyName)), startsWithMethod,Expression.Constant(value,typeof(TValue))));
             // The tests are joined with a non-short-circuit OR. An empty values sequence makes
             // Aggregate throw, so callers must pass at least one value.
             var body = equals.Aggregate<Expression>((accumulate, equal) => Expression.Or(accumulate, equal));

@@ -249,7 +249,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // Zero or null received quantity gives 0, and a null loss quantity also ends as
                 // 0.00. E.g. jo_qty 5 and di_qty 200 give 0.025, shown as "2.50%".
-                var rate = ((c.di_qty == 0) || (c.di_qty == null)) ? 0 : ((c.jo_qty == null || c.di_qty == null) ? (decimal?)null : (c.jo_qty / c.di_qty));
+                var rate = ((c.di_qty == 0) || (c.di_qty == null)) ? 0 : ((c.jo_qty == null || c.di_qty == null) ? null : (c.jo_qty / c.di_qty));
                 var temp = 0.00M;
                 if (rate != null)
                 {
@@ -269,7 +269,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
 
             // The rate comes from the summed quantities, not from a sum of row rates.
-            var rate = ((sum.di_qty == 0) || (sum.di_qty == null)) ? 0 : ((sum.jo_qty == null || sum.di_qty == null) ? (decimal?)null : (sum.jo_qty / sum.di_qty));
+            var rate = ((sum.di_qty == 0) || (sum.di_qty == null)) ? 0 : ((sum.jo_qty == null || sum.di_qty == null) ? null : (sum.jo_qty / sum.di_qty));
             var temp = 0.00M;
             if (rate != null)
             {

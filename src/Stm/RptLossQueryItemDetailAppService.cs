@@ -235,7 +235,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // A zero or null received quantity gives 0. E.g. jo_qty 12 and di_qty 48 give
                 // 0.25, shown as "25.00%".
-                var rate = ((c.di_qty == 0) || (c.di_qty == null)) ? 0 : ((c.jo_qty == null || c.di_qty == null) ? (decimal?)null : (c.jo_qty / c.di_qty));
+                var rate = ((c.di_qty == 0) || (c.di_qty == null)) ? 0 : ((c.jo_qty == null || c.di_qty == null) ? null : (c.jo_qty / c.di_qty));
                 var temp = 0.00M;
                 if (rate != null)
                 {
@@ -254,7 +254,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
 
             // Recomputed from the summed quantities, not summed from row rates.
-            var rate = ((sum.di_qty == 0) || (sum.di_qty == null)) ? 0 : ((sum.jo_qty == null || sum.di_qty == null) ? (decimal?)null : (sum.jo_qty / sum.di_qty));
+            var rate = ((sum.di_qty == 0) || (sum.di_qty == null)) ? 0 : ((sum.jo_qty == null || sum.di_qty == null) ? null : (sum.jo_qty / sum.di_qty));
             var temp = 0.00M;
             if (rate != null)
             {

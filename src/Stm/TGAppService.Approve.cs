@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<Expression<Func<t_im_sheet_master, object>>> result = new List<Expression<Func<t_im_sheet_master, object>>>();
             result.Add(e => e.approve_flag);
             result.Add(e => e.confirm_man);
-            result.Add(e => (object)e.work_date);
+            result.Add(e => e.work_date);
             return result;
         }
         #endregion

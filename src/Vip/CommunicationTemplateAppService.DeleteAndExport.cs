@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
                 // Validation and removal share one transaction, so a failed check leaves nothing
                 // deleted.
-                using (DbContextTransaction transaction = ((DbContext)this.Repository).Database.BeginTransaction())
+                using (DbContextTransaction transaction = Repository.Database.BeginTransaction())
                 {
                     if (!this.ValidateBeforeDelete(entityToDelete, operId, operName, branchNo, branchName, ref error))
                     {

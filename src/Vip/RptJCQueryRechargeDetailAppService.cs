@@ -241,7 +241,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // sale_man. The parameter is added whenever sale_flag is true, even for operator
                 // 1001, whose SQL has no @sale_id.
                 string saleId = conditions.ContainsKey("sale_id") && conditions["sale_id"] != null ? conditions["sale_id"].ToString() : "";
-                parameters.Add(new SqlParameter("@sale_id", (object)saleId));
+                parameters.Add(new SqlParameter("@sale_id", saleId));
             }
             return parameters;
         }

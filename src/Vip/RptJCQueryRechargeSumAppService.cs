@@ -217,7 +217,7 @@ group by t2.server_type_code,t3.server_name,t3.stored_flag";
                 // A missing sale_id becomes an empty string, which matches only rows with an empty
                 // sale_man.
                 string saleId = conditions.ContainsKey("sale_id") && conditions["sale_id"] != null ? conditions["sale_id"].ToString() : "";
-                parameters.Add(new SqlParameter("@sale_id", (object)saleId));
+                parameters.Add(new SqlParameter("@sale_id", saleId));
             }
             return parameters;
         }

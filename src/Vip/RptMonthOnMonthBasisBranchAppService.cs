@@ -231,11 +231,11 @@ from #__RptMonthOnMonthBasisBranch as a
                 , (endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "")
             );
 
-            var tranAggregate = ((DbContext)this.Repository).Database.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
+            var tranAggregate = Repository.Database.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
 
             try
             {
-                var result = ((DbContext)this.Repository).Database.SqlQuery<RptMonthOnMonthBasisBranchDTO>(resultSql, sqlparams.ToArray());
+                var result = Repository.Database.SqlQuery<RptMonthOnMonthBasisBranchDTO>(resultSql, sqlparams.ToArray());
                 List<RptMonthOnMonthBasisBranchDTO> list = result.ToList();
                 tranAggregate.Commit();
                 return list;
@@ -284,7 +284,7 @@ from #__RptMonthOnMonthBasisBranch as a
 
             string resultSql = string.Format("set ARITHABORT ON; {0} ;WITH det AS({1}) SELECT COUNT(1) AS total {2} FROM det WHERE 1=1 {3} ;set ARITHABORT OFF  ", sqlpre, sql, !string.IsNullOrEmpty(sumSql) ? "," + sumSql : "", !string.IsNullOrEmpty(filterStr) ? string.Format("AND {0}", filterStr) : "");
 
-            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(((DbContext)this.Repository).Database.Connection.ConnectionString);
+            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(Repository.Database.Connection.ConnectionString);
             if (conn.State != System.Data.ConnectionState.Open)
             {
                 conn.Open();

@@ -280,11 +280,11 @@ from #__RptMonthOnMonthBasisNoBranch as a
 
             #endregion Sql
 
-            var transaction = ((DbContext)Repository).Database.BeginTransaction(IsolationLevel.ReadUncommitted);
+            var transaction = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted);
 
             try
             {
-                var result = ((DbContext)Repository).Database.SqlQuery<RptMonthOnMonthBasisNoBranchDTO>(sqlStr, sqlPs.ToArray()).ToList();
+                var result = Repository.Database.SqlQuery<RptMonthOnMonthBasisNoBranchDTO>(sqlStr, sqlPs.ToArray()).ToList();
                 transaction.Commit();
                 return result;
             }
@@ -356,7 +356,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
             string sqlStr = string.Format(@"set ARITHABORT ON; {0} ;WITH det AS({1}) SELECT COUNT(1) AS total {2} FROM det WHERE 1=1 {3} ;set ARITHABORT OFF  ", sqlPreStr, strSql, !string.IsNullOrEmpty(sumStrSql) ? ("," + sumStrSql) : "", !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "");
 
 
-            SqlConnection sqlConn = new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString);
+            SqlConnection sqlConn = new SqlConnection(Repository.Database.Connection.ConnectionString);
             if (sqlConn.State != ConnectionState.Open)
             {
                 sqlConn.Open();

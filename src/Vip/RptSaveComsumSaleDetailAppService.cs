@@ -317,10 +317,10 @@ GROUP BY b.com_no ,
                 stringBuilder.AppendFormat(@") values (");
                 stringBuilder.Append("@oper_date,@oper_id,@computer_name,@trans_no,@branch_no,@description,@memo,@modify_type,@modify_values,@table_name");
                 stringBuilder.AppendFormat(@") ");
-                var tran = ((DbContext)Repository).Database.BeginTransaction();
+                var tran = Repository.Database.BeginTransaction();
                 try
                 {
-                    ((DbContext)Repository).Database.ExecuteSqlCommand(stringBuilder.ToString(),
+                Repository.Database.ExecuteSqlCommand(stringBuilder.ToString(),
                         new SqlParameter("@oper_date", DateTime.Now),
                         new SqlParameter("@oper_id", OperId ?? ""),
                         new SqlParameter("@computer_name", Environment.MachineName.ToUpper()),

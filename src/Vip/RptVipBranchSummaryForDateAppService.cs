@@ -86,7 +86,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                    beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
                    endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
 
-            SqlCommand sqlCommand = new SqlCommand(execSql, new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString));
+            SqlCommand sqlCommand = new SqlCommand(execSql, new SqlConnection(Repository.Database.Connection.ConnectionString));
             sqlCommand.CommandTimeout = 360;
             sqlCommand.Parameters.AddRange(spOperParams.ToArray());
             DataSet dataSet = new DataSet();
@@ -170,7 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                    !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "");
 
 
-            SqlConnection connection = new SqlConnection(((DbContext)Repository).Database.Connection.ConnectionString);
+            SqlConnection connection = new SqlConnection(Repository.Database.Connection.ConnectionString);
             if (connection.State != ConnectionState.Open)
             {
                 connection.Open();

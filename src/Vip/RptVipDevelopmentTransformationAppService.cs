@@ -259,7 +259,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             try
             {
-                DateTime? time = !(sum is null) ? (DateTime?)sum.time : null;
+                DateTime? time = !(sum is null) ? sum.time : null;
                 List<RptVipDevelopmentTransformationRealDTO> dtos = Query(null, null, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
                 if (dtos.Count == 0)
                 {

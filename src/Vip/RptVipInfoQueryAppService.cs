@@ -750,7 +750,7 @@ where 1=1
               !string.IsNullOrEmpty(conditions["vip_end_date"].ToObject<string>().Trim()))
             {
                 DateTime endVipTime = default(DateTime);
-                if (!DateTime.TryParse(((object)conditions["vip_end_date"]).ToString().Trim(), out endVipTime))
+                if (!DateTime.TryParse(conditions["vip_end_date"].ToString().Trim(), out endVipTime))
                 {
                     endVipTime = DateTime.Now;
                     endVipTime = endVipTime.AddYears(2);

@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string mainsql = $@"set ARITHABORT ON;  WITH det AS({sqlstr}) SELECT COUNT(1) AS total {(!string.IsNullOrEmpty(sumsqlstr) ? "," + sumsqlstr : "")} FROM det WHERE 1=1 {(!string.IsNullOrEmpty(filterString) ? $"AND {filterString}" : "")} ;set ARITHABORT OFF  ";
 
             //采用新的先用DataTable获取再序列化
-            SqlConnection sqlconn = new SqlConnection(((System.Data.Entity.DbContext)this.Repository).Database.Connection.ConnectionString);
+            SqlConnection sqlconn = new SqlConnection(Repository.Database.Connection.ConnectionString);
 
             if (sqlconn.State != ConnectionState.Open)
             {
@@ -112,11 +112,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (!string.IsNullOrEmpty(sort) && sort.All(ch => char.IsLetterOrDigit(ch) || ch == '_')) sortstring = sort;
             string mainsql = $@"set ARITHABORT ON;  WITH det AS({sqlstr}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {sortstring} {(!string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "")}) AS rn, * FROM det WHERE 1=1 {(!string.IsNullOrEmpty(filterString) ? $"AND {filterString}" : "")} ) SELECT * FROM ret WHERE 1=1 {(beginPosition.HasValue ? $" AND rn >= {beginPosition.Value}" : "")} {(endPosition.HasValue ? $" AND rn <= {endPosition.Value}" : "")} ; set ARITHABORT OFF ";
 
-            var tran = ((System.Data.Entity.DbContext)this.Repository).Database.BeginTransaction(IsolationLevel.ReadUncommitted);
+            var tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted);
 
             try
             {
-                var rawrst = ((System.Data.Entity.DbContext)this.Repository).Database.SqlQuery<RptVipPolicySupportSexProfitDTO>(mainsql, paras.ToArray());
+                var rawrst = Repository.Database.SqlQuery<RptVipPolicySupportSexProfitDTO>(mainsql, paras.ToArray());
 
                 var data = rawrst.ToList();
 

@@ -174,7 +174,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             finally
             {
                 if (transaction != null)
-                    ((IDisposable)transaction).Dispose();
+                    transaction.Dispose();
             }
         }
 

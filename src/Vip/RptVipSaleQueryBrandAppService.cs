@@ -415,10 +415,10 @@ GROUP BY b.item_brand";
 
             log_sql.Append("{0},{1},{2},{3},{4},{5},{6},{7},{8},{9}");
             log_sql.AppendFormat(") ");
-            var scope1 = ((DbContext)Repository).Database.BeginTransaction();
+            var scope1 = Repository.Database.BeginTransaction();
             try
             {
-                ((DbContext)Repository).Database.ExecuteSqlCommand(log_sql.ToString(),
+                Repository.Database.ExecuteSqlCommand(log_sql.ToString(),
                    System.DateTime.Now, OperId ?? "", System.Environment.MachineName.ToUpper(), "会员消费查询-导出",
                    LoginBranchNo ?? "", description, "后台数据库日志", "U", GetSubString(modify_values, 30), table_name
                    );

@@ -499,10 +499,10 @@ GROUP BY LEFT(a.branch_no, 4) ,b.item_clsno";
             SQLBuilder.AppendFormat(") ");
             // BeginTransaction is outside the try, so an error there propagates to the caller and
             // does not set err.
-            DbContextTransaction trans = ((DbContext)this.Repository).Database.BeginTransaction();
+            DbContextTransaction trans = Repository.Database.BeginTransaction();
             try
             {
-                ((DbContext)this.Repository).Database.ExecuteSqlCommand(SQLBuilder.ToString(),
+                Repository.Database.ExecuteSqlCommand(SQLBuilder.ToString(),
                     new SqlParameter("@oper_date", DateTime.Now.ToString()),
                     new SqlParameter("@oper_id", (object)OperId ?? DBNull.Value),
                     new SqlParameter("@computer_name", System.Environment.MachineName.ToUpper()),

@@ -546,10 +546,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // The insert runs in its own transaction. On failure err receives the exception text
             // and the transaction is rolled back, so the export itself is not interrupted.
-            var dbTransaction = ((DbContext)Repository).Database.BeginTransaction();
+            var dbTransaction = Repository.Database.BeginTransaction();
             try
             {
-                ((DbContext)Repository).Database.ExecuteSqlCommand(strSql_.ToString(),
+                Repository.Database.ExecuteSqlCommand(strSql_.ToString(),
                     new SqlParameter("@oper_date", DateTime.Now),
                     new SqlParameter("@oper_id", (object)OperId ?? DBNull.Value),
                     new SqlParameter("@computer_name", System.Environment.MachineName.ToUpper()),

@@ -636,10 +636,10 @@ SELECT card_type ,
             updSql.AppendFormat(") ");
 
             // Repository must be a DbContext, or this cast throws before the try block.
-            var trans = ((DbContext)Repository).Database.BeginTransaction();
+            var trans = Repository.Database.BeginTransaction();
             try
             {
-                ((DbContext)Repository).Database.ExecuteSqlCommand(updSql.ToString(),
+                Repository.Database.ExecuteSqlCommand(updSql.ToString(),
                     new SqlParameter("@oper_date", DateTime.Now),
                     new SqlParameter("@oper_id", OperId ?? ""),
                     new SqlParameter("@computer_name", Environment.MachineName.ToUpper()),

@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 {
                     if (item.vip_count!=0)
                     {
-                        item.vip_percent = Math.Round((decimal)item.vip_count / (decimal)item.vip_total, 4);
+                        item.vip_percent = Math.Round(item.vip_count / (decimal)item.vip_total, 4);
                         item.vip_health_percent = 0;
                     }
                 }

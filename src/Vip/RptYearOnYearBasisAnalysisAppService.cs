@@ -218,7 +218,7 @@ from #__RptYearOnYearBasisAnalysis as a ";
             }
 
             //查询序列号
-            int beginIndex = (beginPosition.HasValue && endPosition.HasValue) ? (int)(beginPosition.Value) : -1;
+            int beginIndex = (beginPosition.HasValue && endPosition.HasValue) ? beginPosition.Value : -1;
             int size = (beginPosition.HasValue && endPosition.HasValue) ? endPosition.Value - beginPosition.Value + 1 : -1;
 
             //拼接指定排序条件
@@ -234,8 +234,8 @@ from #__RptYearOnYearBasisAnalysis as a ";
                                                 "SELECT * FROM ret WHERE 1=1 {5} {6} ; set ARITHABORT OFF "
                 , preSqlString, sqlString
                 , pagingSort, !String.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "", !String.IsNullOrEmpty(filter) ? String.Format("AND {0}", filter) : ""
-                , beginPosition.HasValue ? String.Format(" AND rn >= {0}", (int)beginPosition.Value) : ""
-                , endPosition.HasValue ? String.Format(" AND rn <= {0}", (int)endPosition.Value) : ""
+                , beginPosition.HasValue ? String.Format(" AND rn >= {0}", beginPosition.Value) : ""
+                , endPosition.HasValue ? String.Format(" AND rn <= {0}", endPosition.Value) : ""
                 );
 
             //需要join其他联表的查询开启ARITHABORT会加快速度.这里使用整条语句会报错.不过由于此处join其他联表才加快速度.所以用这里开启ARITHABORT应该也是一样快.

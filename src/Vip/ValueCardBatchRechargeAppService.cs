@@ -53,9 +53,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // local time, not passed as a parameter.
                 string sLctVipSql = string.Format(@"update t_rm_vip_info set save_amt="+sLct2VipSaveAmt+",residual_amt="+sLct2VipReaAmt+",vip_date= '"+curDt+"' where card_id="+sLct2VipCardId
                   +" and (residual_amt="+sLct2VipReaAmtL +" or (residual_amt is null and "+sLct2VipReaAmtL+" is null)) ");
-                object[] sLctVipPmt = new SqlParameter[]{new SqlParameter(sLct2VipSaveAmt, (object)tb_vipinfo[k].save_amt)
-                      ,new SqlParameter(sLct2VipReaAmt, (object)tb_vipinfo[k].residual_amt)
-                     ,new SqlParameter(sLct2VipCardId, (object)tb_vipinfo[k].card_id)
+                object[] sLctVipPmt = new SqlParameter[]{new SqlParameter(sLct2VipSaveAmt, tb_vipinfo[k].save_amt)
+                      ,new SqlParameter(sLct2VipReaAmt, tb_vipinfo[k].residual_amt)
+                     ,new SqlParameter(sLct2VipCardId, tb_vipinfo[k].card_id)
                      ,new SqlParameter(sLct2VipReaAmtL, (object)dic[tb_vipinfo[k].card_id] ?? DBNull.Value)
                     
                 };
@@ -110,24 +110,24 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     +")");
                 
 
-                object[] val = new SqlParameter[]{new SqlParameter(sLdtSavelCardId, (object)tb_savelist[k].card_id)
+                object[] val = new SqlParameter[]{new SqlParameter(sLdtSavelCardId, tb_savelist[k].card_id)
                         
-                        ,new SqlParameter(sLdtSavelCardNo, (object)tb_savelist[k].card_no) 
-                        ,new SqlParameter(sLdtSavelCardType, (object)tb_savelist[k].card_type) 
-                        ,new SqlParameter(sLdtSavelBranch, (object)tb_savelist[k].branch_no)
-                        ,new SqlParameter(sLdtSavelFlowNo, (object)tb_savelist[k].flow_no)
-                        ,new SqlParameter(sLdtSavelDbFlag, (object)tb_savelist[k].db_flag) 
-                        ,new SqlParameter(sLdtSavelConsumAmt, (object)((tb_savelist[k].consum_amt??0)+(tb_savelist[k].send_amt??0))) 
-                        ,new SqlParameter(sLdtSavelRemainAmt, (object)(tb_savelist[k].remain_amt??0)) 
-                        ,new SqlParameter(sLdtSavelOperDes, (object)tb_savelist[k].oper_des) 
-                        ,new SqlParameter(sLdtSavelOperType, (object)tb_savelist[k].oper_type)
-                        ,new SqlParameter(sLdtSavelOperId, (object)tb_savelist[k].oper_id)
-                        ,new SqlParameter(sLdtSavelOpeDate, (object)tb_savelist[k].ope_date)
-                        ,new SqlParameter(sLdtSavelMemo, (object)tb_savelist[k].memo)
-                        ,new SqlParameter(sLdtSavelSaleQty, (object)tb_savelist[k].sale_qty) 
-                        ,new SqlParameter(sLdtSavelRealAmt, (object)tb_savelist[k].real_amt) 
-                        ,new SqlParameter(sLdtSavelComFlag, (object)tb_savelist[k].com_flag)
-                        ,new SqlParameter(sLdtSavelPayNum, (object)tb_savelist[k].pay_num)
+                        ,new SqlParameter(sLdtSavelCardNo, tb_savelist[k].card_no) 
+                        ,new SqlParameter(sLdtSavelCardType, tb_savelist[k].card_type) 
+                        ,new SqlParameter(sLdtSavelBranch, tb_savelist[k].branch_no)
+                        ,new SqlParameter(sLdtSavelFlowNo, tb_savelist[k].flow_no)
+                        ,new SqlParameter(sLdtSavelDbFlag, tb_savelist[k].db_flag) 
+                        ,new SqlParameter(sLdtSavelConsumAmt, (tb_savelist[k].consum_amt??0)+(tb_savelist[k].send_amt??0)) 
+                        ,new SqlParameter(sLdtSavelRemainAmt, tb_savelist[k].remain_amt??0) 
+                        ,new SqlParameter(sLdtSavelOperDes, tb_savelist[k].oper_des) 
+                        ,new SqlParameter(sLdtSavelOperType, tb_savelist[k].oper_type)
+                        ,new SqlParameter(sLdtSavelOperId, tb_savelist[k].oper_id)
+                        ,new SqlParameter(sLdtSavelOpeDate, tb_savelist[k].ope_date)
+                        ,new SqlParameter(sLdtSavelMemo, tb_savelist[k].memo)
+                        ,new SqlParameter(sLdtSavelSaleQty, tb_savelist[k].sale_qty) 
+                        ,new SqlParameter(sLdtSavelRealAmt, tb_savelist[k].real_amt) 
+                        ,new SqlParameter(sLdtSavelComFlag, tb_savelist[k].com_flag)
+                        ,new SqlParameter(sLdtSavelPayNum, tb_savelist[k].pay_num)
                     
                 };
                  
@@ -179,25 +179,25 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     +")");
 
 
-                object[] val = new SqlParameter[]{new SqlParameter(sLfPayFlowNo, (object)tb_payflow.flow_no)
+                object[] val = new SqlParameter[]{new SqlParameter(sLfPayFlowNo, tb_payflow.flow_no)
 
-                        ,new SqlParameter(sLfPayFlowPId, (object)tb_payflow.flow_id) 
-                        ,new SqlParameter(sLfPayFlowBranch, (object)tb_payflow.branch_no) 
-                        ,new SqlParameter(sLfPayFlowSellWay, (object)tb_payflow.sell_way)
-                        ,new SqlParameter(sLfPayFlowSaleAmt, (object)tb_payflow.sale_amount)
-                        ,new SqlParameter(sLfPayFlowPayWay, (object)tb_payflow.pay_way) 
-                        ,new SqlParameter(sLfPayFlowPayCard, (object)tb_payflow.pay_card) 
-                        ,new SqlParameter(sLfPayFlowCoinNo, (object)tb_payflow.coin_no) 
-                        ,new SqlParameter(sLfPayFlowCoinRate, (object)tb_payflow.coin_rate)
-                        ,new SqlParameter(sLfPayFlowPayAmt, (object)tb_payflow.pay_amount)
-                        ,new SqlParameter(sLfPayFlowOperDate, (object)tb_payflow.oper_date)
-                        ,new SqlParameter(sLfPayFlowOperId, (object)tb_payflow.oper_id)
-                        ,new SqlParameter(sLfPayFlowMemo, (object)tb_payflow.memo) 
-                        ,new SqlParameter(sLfPayFlowVouNo, (object)tb_payflow.voucher_no) 
-                        ,new SqlParameter(sLfPayFlowShiftNo, (object)tb_payflow.shift_no) 
-                        ,new SqlParameter(sLfPayFlowPayFlag, (object)tb_payflow.pay_flag)
-                        ,new SqlParameter(sLfPayFlowComFlag, (object)tb_payflow.com_flag)
-                        ,new SqlParameter(sLfPayFlowSaleMan, (object)tb_payflow.sale_man)
+                        ,new SqlParameter(sLfPayFlowPId, tb_payflow.flow_id) 
+                        ,new SqlParameter(sLfPayFlowBranch, tb_payflow.branch_no) 
+                        ,new SqlParameter(sLfPayFlowSellWay, tb_payflow.sell_way)
+                        ,new SqlParameter(sLfPayFlowSaleAmt, tb_payflow.sale_amount)
+                        ,new SqlParameter(sLfPayFlowPayWay, tb_payflow.pay_way) 
+                        ,new SqlParameter(sLfPayFlowPayCard, tb_payflow.pay_card) 
+                        ,new SqlParameter(sLfPayFlowCoinNo, tb_payflow.coin_no) 
+                        ,new SqlParameter(sLfPayFlowCoinRate, tb_payflow.coin_rate)
+                        ,new SqlParameter(sLfPayFlowPayAmt, tb_payflow.pay_amount)
+                        ,new SqlParameter(sLfPayFlowOperDate, tb_payflow.oper_date)
+                        ,new SqlParameter(sLfPayFlowOperId, tb_payflow.oper_id)
+                        ,new SqlParameter(sLfPayFlowMemo, tb_payflow.memo) 
+                        ,new SqlParameter(sLfPayFlowVouNo, tb_payflow.voucher_no) 
+                        ,new SqlParameter(sLfPayFlowShiftNo, tb_payflow.shift_no) 
+                        ,new SqlParameter(sLfPayFlowPayFlag, tb_payflow.pay_flag)
+                        ,new SqlParameter(sLfPayFlowComFlag, tb_payflow.com_flag)
+                        ,new SqlParameter(sLfPayFlowSaleMan, tb_payflow.sale_man)
                     
                 };
                  
@@ -237,18 +237,18 @@ namespace EVMETOR.ESHOP5.Application.Vip
                      
                 string sLgtAccSql = string.Format(@" insert into t_rm_vip_acclist (card_id, card_no, card_type, branch_no,db_flag, acc_num, remain_acc, oper_des,oper_type, oper_id, ope_date,memo) values("+sLgtAccCardId+","+sLgtAccCardNo+","+sLgtAccCardType+","+sLgtAccBranch+", "+ sLgtAccDbFlag+", "+ sLgtAccAccNum+", "+ sLgtAccRemainAcc+", "+sLgtAccOperDes+","+ sLgtAccOperType+", "+ sLgtAccOperId+", "+sLgtAccOpeDate+", "+ sLgtAccMemo+")");
 
-                object[] val = new SqlParameter[]{new SqlParameter(sLgtAccCardId, (object)acclist[k].card_id)
-                        ,new SqlParameter(sLgtAccCardNo, (object)acclist[k].card_no) 
-                        ,new SqlParameter(sLgtAccCardType, (object)acclist[k].card_type) 
-                        ,new SqlParameter(sLgtAccBranch, (object)acclist[k].branch_no)
-                        ,new SqlParameter(sLgtAccDbFlag, (object)acclist[k].db_flag)
-                        ,new SqlParameter(sLgtAccAccNum, (object)acclist[k].acc_num) 
-                        ,new SqlParameter(sLgtAccRemainAcc, (object)acclist[k].remain_acc) 
-                        ,new SqlParameter(sLgtAccOperDes, (object)acclist[k].oper_des) 
-                        ,new SqlParameter(sLgtAccOperType, (object)acclist[k].oper_type)
-                        ,new SqlParameter(sLgtAccOperId, (object)acclist[k].oper_id)
-                        ,new SqlParameter(sLgtAccOpeDate, (object)acclist[k].ope_date)
-                        ,new SqlParameter(sLgtAccMemo, (object)acclist[k].memo)
+                object[] val = new SqlParameter[]{new SqlParameter(sLgtAccCardId, acclist[k].card_id)
+                        ,new SqlParameter(sLgtAccCardNo, acclist[k].card_no) 
+                        ,new SqlParameter(sLgtAccCardType, acclist[k].card_type) 
+                        ,new SqlParameter(sLgtAccBranch, acclist[k].branch_no)
+                        ,new SqlParameter(sLgtAccDbFlag, acclist[k].db_flag)
+                        ,new SqlParameter(sLgtAccAccNum, acclist[k].acc_num) 
+                        ,new SqlParameter(sLgtAccRemainAcc, acclist[k].remain_acc) 
+                        ,new SqlParameter(sLgtAccOperDes, acclist[k].oper_des) 
+                        ,new SqlParameter(sLgtAccOperType, acclist[k].oper_type)
+                        ,new SqlParameter(sLgtAccOperId, acclist[k].oper_id)
+                        ,new SqlParameter(sLgtAccOpeDate, acclist[k].ope_date)
+                        ,new SqlParameter(sLgtAccMemo, acclist[k].memo)
                     
                 };
                 sqlList.Add(new KeyValuePair<string, object[]>(sLgtAccSql, val));
@@ -285,22 +285,22 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // treated as not supplied, and the insert would fail.
                 object oDate = rebateList[k].oper_date == null ? System.DBNull.Value : (object)rebateList[k].oper_date ;
 
-                SqlParameter[] val = new SqlParameter[]{new SqlParameter(sLhtRebVoucherNo, (object)rebateList[k].voucher_no)
+                SqlParameter[] val = new SqlParameter[]{new SqlParameter(sLhtRebVoucherNo, rebateList[k].voucher_no)
                          
-                        ,new SqlParameter(sLhtRebCardPid, (object)rebateList[k].card_id)
-                        ,new SqlParameter(sLhtRebSendCnt, (object)rebateList[k].send_cnt)
-                        ,new SqlParameter(sLhtRebSendAmt, (object)rebateList[k].send_amt)
-                        ,new SqlParameter(sLhtRebSendFlag, (object)rebateList[k].send_flag) 
-                        ,new SqlParameter(sLhtRebSendDate, (object)rebateList[k].send_date) 
-                        ,new SqlParameter(sLhtRebOperId, (object)rebateList[k].oper_id) 
+                        ,new SqlParameter(sLhtRebCardPid, rebateList[k].card_id)
+                        ,new SqlParameter(sLhtRebSendCnt, rebateList[k].send_cnt)
+                        ,new SqlParameter(sLhtRebSendAmt, rebateList[k].send_amt)
+                        ,new SqlParameter(sLhtRebSendFlag, rebateList[k].send_flag) 
+                        ,new SqlParameter(sLhtRebSendDate, rebateList[k].send_date) 
+                        ,new SqlParameter(sLhtRebOperId, rebateList[k].oper_id) 
                         ,new SqlParameter(sLhtRebOperDate, oDate) 
-                        ,new SqlParameter(sLhtRebMemo, (object)rebateList[k].memo) 
+                        ,new SqlParameter(sLhtRebMemo, rebateList[k].memo) 
                     
                 };
                 // Index 7 is the oper_date parameter in the array above. Reordering the array
                 // would move this flag to a different parameter.
                 val[7].IsNullable = true;
-                sqlList.Add(new KeyValuePair<string, object[]>(sLhtRebSql, (object[])val ));
+                sqlList.Add(new KeyValuePair<string, object[]>(sLhtRebSql, val));
 
             }
             return sqlList;
@@ -889,7 +889,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // inclusive, compared by day.
             sql.Append(@"  and datediff(day,getdate(),begin_date) <=0 and datediff(day,getdate(),end_date) >=0   ");
             SqlParameter[] prams = new SqlParameter[]{
-                 new SqlParameter("@RechareAmt",(object)rechargeAmt),
+                 new SqlParameter("@RechareAmt",rechargeAmt),
                  new SqlParameter("@BranchNo","%"+branchno+"%"),
                  new SqlParameter("@VipType",(vip_type ?? "").Trim())
             };
@@ -941,9 +941,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             sql.Append(" and start_amt <= @RechareAmt  ");
             sql.Append(@"  and datediff(day,getdate(),begin_date) <=0 and datediff(day,getdate(),end_date) >=0   ");
             SqlParameter[] prams = new SqlParameter[]{
-                 new SqlParameter("@RechareAmt",(object)RechareAmt),
+                 new SqlParameter("@RechareAmt",RechareAmt),
                   new SqlParameter("@BranchNo","%"+BranchNo+"%"),
-                  new SqlParameter("@SendAmt",(object)SendAmt),
+                  new SqlParameter("@SendAmt",SendAmt),
                   new SqlParameter("@VipType",(vip_type ?? "").Trim())
             };
 
@@ -1007,9 +1007,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         ,send_amt desc
                         ,send_acc desc  ");
             SqlParameter[] prams = new SqlParameter[]{
-                 new SqlParameter("@RechareAmt",(object)RechareAmt),
+                 new SqlParameter("@RechareAmt",RechareAmt),
                   new SqlParameter("@BranchNo","%"+BranchNo+"%"),
-                  new SqlParameter("@SendAmt",(object)SendAmt),
+                  new SqlParameter("@SendAmt",SendAmt),
                   new SqlParameter("@VipType",(vip_type ?? "").Trim())
             };
 
@@ -1061,9 +1061,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             sql.Append(" and start_amt <= @RechareAmt  ");
             sql.Append(@"  and datediff(day,getdate(),begin_date) <=0 and datediff(day,getdate(),end_date) >=0   ");
             SqlParameter[] prams = new SqlParameter[]{
-                 new SqlParameter("@RechareAmt",(object)RechareAmt),
+                 new SqlParameter("@RechareAmt",RechareAmt),
                   new SqlParameter("@BranchNo","%"+BranchNo+"%"),
-                  new SqlParameter("@SendAmt",(object)SendAmt),
+                  new SqlParameter("@SendAmt",SendAmt),
                   new SqlParameter("@VipType",(vip_type ?? "").Trim())
             };
 

@@ -457,7 +457,7 @@ SELECT DISTINCT
             // No wildcard is appended here, so the subject number is matched as given rather than
             // as a prefix.
             string strSql = @"SELECT visit_detail FROM t_rm_vip_visit_detail WHERE visit_subjectno LIKE @subject_no";
-            SqlCommand sqlCmd = new SqlCommand(strSql, new SqlConnection(((DbContext)base.Repository).Database.Connection.ConnectionString));
+            SqlCommand sqlCmd = new SqlCommand(strSql, new SqlConnection(Repository.Database.Connection.ConnectionString));
             sqlCmd.Parameters.Add(new SqlParameter(@"@subject_no", subjectNo));
             DataTable dt = new DataTable();
             SqlDataAdapter sda = new SqlDataAdapter(sqlCmd);

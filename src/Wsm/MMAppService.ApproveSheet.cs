@@ -199,7 +199,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 var queryExp = new List<Expression<Func<t_order_bill_weixin, bool>>>();
                 queryExp.Add(d => d.sheet_no == voucherNo);//订单编号
                 // total is the row count reported by this paged query.
-                var datas = Repository.Query<t_order_bill_weixin, decimal?>(queryExp, d => (decimal?)d.flow_id, true, pageIndex, pageSize, out total);
+                var datas = Repository.Query<t_order_bill_weixin, decimal?>(queryExp, d => d.flow_id, true, pageIndex, pageSize, out total);
 
                 var dtos = ConvertVoucher2DetailDTO(datas);
                 if (dtos != null && dtos.Count > 0)
@@ -232,7 +232,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 var queryExp = new List<Expression<Func<t_order_bill_weixin, bool>>>();
                 queryExp.Add(d => d.sheet_no == voucherNo);//订单编号
-                var datas = Repository.Query<t_order_bill_weixin, decimal?>(queryExp, d => (decimal?)d.flow_id, true, pageIndex, pageSize, out total);
+                var datas = Repository.Query<t_order_bill_weixin, decimal?>(queryExp, d => d.flow_id, true, pageIndex, pageSize, out total);
 
                 // Same as the overload without a branch, except branchNo is passed to the
                 // conversion and the base import.

@@ -511,7 +511,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm {
                 itemDTO.valid_days = Convert.ToInt32(item["valid_days"]);
                 // not_sale_days passes through Convert.ToInt16, so a value outside -32768..32767
                 // throws OverflowException.
-                itemDTO.not_sale_days = (short)Convert.ToInt16(item["not_sale_days"]);
+                itemDTO.not_sale_days = Convert.ToInt16(item["not_sale_days"]);
                 itemDTO.place_no = item["place_no"].ToString();
                 itemDTO.place_name = item["place_name"].ToString();
                 itemDTO.vip_price = Convert.ToDecimal(item["vip_price"]);

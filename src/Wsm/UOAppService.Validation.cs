@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 			if (dicQueryParams.ContainsKey("filterNonStock") && !string.IsNullOrWhiteSpace(dicQueryParams["filterNonStock"].ToString()) && SIConverter.TryBool(dicQueryParams["filterNonStock"]))
 			{
 				//过滤无库存的
-				baseWhereExpr.Add(t => t.stock_qty != (decimal?)0);
+				baseWhereExpr.Add(t => t.stock_qty != 0);
 			}
 
 			return baseWhereExpr;

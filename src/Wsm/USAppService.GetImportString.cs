@@ -175,7 +175,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 // A missing primaryKey means 0; a non-numeric value makes Convert.ToInt32 throw.
                 int primaryKey = Convert.ToInt32(dicQueryParams.ContainsKey("primaryKey") ? Convert.ToString(dicQueryParams["primaryKey"]) : "0");
-                ImportChooseFlag importChooseFlag = (ImportChooseFlag)this.GetImportChooseFlag(primaryKey);
+                ImportChooseFlag importChooseFlag = this.GetImportChooseFlag(primaryKey);
                 StringBuilder sb = new StringBuilder();
                 // Seeding with 1 = 2 lets every match condition start with "or". The closing
                 // parenthesis keeps those ors from escaping the surrounding and.

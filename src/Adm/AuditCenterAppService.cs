@@ -104,12 +104,12 @@ namespace EVMETOR.ESHOP5.Application.Adm
         {
             return new List<Expression<Func<t_au_sheet_auditflow, object>>>()
             {
-                 e => e.flow_id,
-                 e => e.is_audited,
-                 e => e.is_pass,
-                 e => e.memo,
-                 e => e.oper_id,
-                 e => e.oper_date
+                e => e.flow_id,
+                e => e.is_audited,
+                e => e.is_pass,
+                e => e.memo,
+                e => e.oper_id,
+                e => e.oper_date
             };
         }
 

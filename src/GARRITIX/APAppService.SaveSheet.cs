@@ -122,12 +122,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     protected override void DealNewReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
     {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
+      mstDTO.sheet_no = master.sheet_no;
+      mstDTO.oper_id = operId;
+      mstDTO.oper_name = operName;
+      mstDTO.time_stamp = master.time_stamp;
+      mstDTO.sheet_amt = master.sheet_amt;
+      mstDTO.print_num = master.print_num;
     }
 
     /// <summary>
@@ -136,8 +136,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     /// </summary>
     protected override void DealUpdateReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
     {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
+      mstDTO.modify_name = operName;
+      mstDTO.time_stamp = master.time_stamp;
     }
 
     protected override t_im_sheet_detail CreateDetail(string sheetNo, APDetailDTO dto)
@@ -165,16 +165,16 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
       return new List<Expression<Func<t_im_sheet_master, object>>>()
       {
-         e =>  e.branch_no,
-         e =>  e.memo,
-         e =>  e.order_man,
-         e =>  e.sheet_amt,
-         e =>  e.supcust_no,
-         e =>  e.pay_date,
-         e =>  e.work_date,
-         e =>  e.sheet_amt,
-         e =>  e.voucher_no,
-         e =>  e.sale_way
+        e => e.branch_no,
+        e => e.memo,
+        e => e.order_man,
+        e => e.sheet_amt,
+        e => e.supcust_no,
+        e => e.pay_date,
+        e => e.work_date,
+        e => e.sheet_amt,
+        e => e.voucher_no,
+        e => e.sale_way
       };
     }
 
@@ -186,18 +186,18 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
     {
       return new List<Expression<Func<t_im_sheet_detail, object>>>()
       {
-         e =>  e.item_no,
-         e =>  e.large_qty,
-         e =>  e.memo,
-         e =>  e.order_qty,
-         e =>  e.orgi_price,
-         e =>  e.produce_date,
-         e =>  e.real_qty,
-         e =>  e.sale_price,
-         e =>  e.sheet_no,
-         e =>  e.sub_amt,
-         e =>  e.tax,
-         e =>  e.valid_price
+        e => e.item_no,
+        e => e.large_qty,
+        e => e.memo,
+        e => e.order_qty,
+        e => e.orgi_price,
+        e => e.produce_date,
+        e => e.real_qty,
+        e => e.sale_price,
+        e => e.sheet_no,
+        e => e.sub_amt,
+        e => e.tax,
+        e => e.valid_price
       };
     }
 

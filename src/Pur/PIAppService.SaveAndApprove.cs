@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 e => e.approve_flag,
                 e => e.confirm_man, 
                  e => e.work_date
-
+                     
             };
         }
 

@@ -418,7 +418,7 @@ FROM    t_rm_saleflow a with(nolock)
                 !string.IsNullOrEmpty((conditions["supcust_no"].ToObject<string>().Trim())))
             {
    
-                    string supStr = conditions["supcust_no"].ToObject<string>().Trim().Trim();
+                    string supStr = conditions["supcust_no"].ToObject<string>().Trim();
                     // A supplier value that starts with "[" and contains "]" is cut down to the
                     // text between them and matched exactly, with no wildcard, for example
                     // "[S001]Acme" becomes "S001"; other values are used as a prefix.

@@ -320,7 +320,7 @@ GROUP BY b.com_no ,
                 var tran = Repository.Database.BeginTransaction();
                 try
                 {
-                Repository.Database.ExecuteSqlCommand(stringBuilder.ToString(),
+                    Repository.Database.ExecuteSqlCommand(stringBuilder.ToString(),
                         new SqlParameter("@oper_date", DateTime.Now),
                         new SqlParameter("@oper_id", OperId ?? ""),
                         new SqlParameter("@computer_name", Environment.MachineName.ToUpper()),

@@ -168,7 +168,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var defaultSort = GetDefaultSort();
 
             var likeString = string.Empty;
-            if (conditions.ContainsKey("filter")) likeString = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) likeString = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

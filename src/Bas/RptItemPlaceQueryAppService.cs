@@ -279,7 +279,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlStr))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -549,7 +549,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var filter = string.Empty;
 
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {

@@ -280,7 +280,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         protected static string ReportFilter(Dictionary<string, JToken> conditions)
         {
             string filter = conditions != null && conditions.ContainsKey("filter") && conditions["filter"] != null
-                ? conditions["filter"].ToObject<string>() : null;
+                ? GridFilter.Checked(conditions["filter"].ToObject<string>()) : null;
             return string.IsNullOrWhiteSpace(filter) ? string.Empty : " AND " + filter;
         }
 

@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 //where条件
                 string filter = string.Empty;
                 if (conditions.ContainsKey("filter"))
-                    filter = conditions["filter"].ToObject<string>();
+                    filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
 
                 if (string.IsNullOrEmpty(sql))

@@ -475,7 +475,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
                 // 排序查询条件
                 if (conditions.ContainsKey("filter"))
-                    _OrderByColumn = conditions["filter"].ToObject<string>();
+                    _OrderByColumn = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
                 if (string.IsNullOrEmpty(sql))
                 {
@@ -924,7 +924,7 @@ where 1=1
 
                 // 排序查询条件
                 if (conditions.ContainsKey("filter"))
-                    _OrderByColumn = conditions["filter"].ToObject<string>();
+                    _OrderByColumn = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
                 if (string.IsNullOrEmpty(sql))
                 {

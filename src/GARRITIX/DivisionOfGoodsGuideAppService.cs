@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             string defaultSort = GetDefaultSort();
             //解析过滤条件,条件暂时就写在where里面吧
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var mySqlParams = GetParams(conditions,time);
             var defaultSort = GetDefaultSort();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(mySqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -157,7 +157,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var mySqlString = GetSqlString(conditions,currentOperId,currentBranchNo,currentBranchTradeType,isAreaLogin,currentAreaNo);
             var mySumSqlString = GetSumSqlString();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(mySqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

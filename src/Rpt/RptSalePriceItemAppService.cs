@@ -165,7 +165,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {
@@ -208,7 +208,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {

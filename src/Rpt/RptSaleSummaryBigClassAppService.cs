@@ -425,7 +425,7 @@ SELECT left(B.item_clsno,2) as item_clsno,dbo.fn_get_cls_name(left(B.item_clsno,
             string sum = GetSumSqlString();
 
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> parameters = GetParams(conditions, time);
 
             if (string.IsNullOrEmpty(sql))
@@ -482,7 +482,7 @@ SELECT left(B.item_clsno,2) as item_clsno,dbo.fn_get_cls_name(left(B.item_clsno,
             #region 取出查询参数，设置查询条件
 
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             #endregion
 

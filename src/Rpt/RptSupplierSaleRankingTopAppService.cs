@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -42,7 +42,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string sqlStr = this.GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string defaultSort = GetDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlStr))
             {
@@ -135,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string sqlStr = this.GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumSqlStr = GetSumSqlString();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlStr))
             {

@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             List<SqlParameter> querySqlParams = GetParams(conditions, time);
             string defaultSort = GetDefaultSort();
             string itmprSql = string.Empty;
-            if (conditions.ContainsKey("filter")) itmprSql = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) itmprSql = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumSql = GetSumSqlString();
             string itmprSql = string.Empty;
-            if (conditions.ContainsKey("filter")) itmprSql = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) itmprSql = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> querySqlParams = GetParams(conditions);
 
             if (string.IsNullOrEmpty(sql))

@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             var defaultSort = GetDefaultSort();
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             var mianSort = GetDefaultSort();
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();//合并查询框查询条件
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());//合并查询框查询条件
             if (string.IsNullOrEmpty(sql))
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
 

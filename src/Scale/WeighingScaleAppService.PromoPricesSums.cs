@@ -277,7 +277,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             string sqlstr = GetSqlItemString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumColumn = "";
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             List<SqlParameter> paramter = GetItemParams(conditions);
 
@@ -327,7 +327,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             string sqlstr = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumColumn = "";
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             List<SqlParameter> paramter = GetParams(conditions);
 
@@ -380,7 +380,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             string sqlstr = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumColumn = "";
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlstr)) { throw new System.ArgumentNullException("sql查询语句", Message.ArgNull); }
 
@@ -491,7 +491,7 @@ namespace EVMETOR.ESHOP5.Application.Scale
             //默认排序
             string sordColumn = GetDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlstr)) { throw new System.ArgumentNullException("sql查询语句", Message.ArgNull); }
 

@@ -590,7 +590,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             //获取过滤条件
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {

@@ -588,7 +588,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumSql = GetSumSqlString();
-            string filter = string.Empty; if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            string filter = string.Empty; if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> parameters = GetParams(conditions, time);
 
             if (string.IsNullOrEmpty(sql))
@@ -655,7 +655,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #region 通过EF查询
             List<SqlParameter> parameters = GetParams(conditions, time);
             string defaultSort = GetDefaultSort();
-            string filter = string.Empty; if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            string filter = string.Empty; if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {

@@ -450,7 +450,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var defaultSort = this.GetDefaultSort();
             var extraWhere = string.Empty;
             if (conditions.ContainsKey("filter"))
-                extraWhere = conditions["filter"].ToObject<string>();
+                extraWhere = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -539,7 +539,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var defaultSort = this.GetDefaultSort();
             var extraWhere = string.Empty;
             if (conditions.ContainsKey("filter"))
-                extraWhere = conditions["filter"].ToObject<string>();
+                extraWhere = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

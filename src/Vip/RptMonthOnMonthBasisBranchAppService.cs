@@ -208,7 +208,7 @@ from #__RptMonthOnMonthBasisBranch as a
             List<System.Data.SqlClient.SqlParameter> sqlparams = GetParams(conditions, time);
             string dftSort = GetDefaultSort();
             string filterStr = string.Empty;
-            if (conditions.ContainsKey("filter")) filterStr = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filterStr = Common.GridFilter.Checked(conditions["filter"].ToObject<string>());
 
 
             if (string.IsNullOrEmpty(sql))
@@ -274,7 +274,7 @@ from #__RptMonthOnMonthBasisBranch as a
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumSql = GetSumSqlString();
             string filterStr = string.Empty;
-            if (conditions.ContainsKey("filter")) filterStr = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filterStr = Common.GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<System.Data.SqlClient.SqlParameter> sqlparams = GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(sql))

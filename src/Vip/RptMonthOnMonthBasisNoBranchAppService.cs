@@ -261,7 +261,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
             string defaultSort = GetDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(strSql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -346,7 +346,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> sqlPs = GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(strSql))

@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(condition))
             {
@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(condition))
             {

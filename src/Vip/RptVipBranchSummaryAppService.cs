@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var defaultSort = GetDefaultSort();
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var specSumSql = this.GetDynamicSumSqlString(conditions, whereCondition);
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

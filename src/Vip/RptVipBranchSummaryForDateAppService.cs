@@ -70,7 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string defaultSort = GetDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (String.IsNullOrEmpty(sqlStr))
             {
@@ -159,7 +159,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string dynamicSumStr = GetDynamicSumSqlString(conditions, whereCondition);
 
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlStr))
             {

@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetDefaultSort();
             string condition = string.Empty;
             if (conditions.ContainsKey("filter"))
-                condition = conditions["filter"].ToObject<string>();
+                condition = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlCommand))
             {

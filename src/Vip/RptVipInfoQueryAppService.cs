@@ -484,7 +484,7 @@ where 1=1
             List<SqlParameter> paramList = this.GetParams(conditions, time);
             string defSortkey = this.GetDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             int startPage = beginPosition.HasValue && endPosition.HasValue ? beginPosition.Value : -1;
             int pageSize = beginPosition.HasValue && endPosition.HasValue ? endPosition.Value - beginPosition.Value + 1 : -1;
 

@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetDefaultSort();
             string filter = string.Empty;
 
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(orsql))
             {
                 throw new ArgumentNullException("sql查询语句", EVMETOR.ESHOP5.Common.Message.ArgNull);
@@ -135,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string orsql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string ssumsql = GetDynamicSumSqlString(conditions, whereCondition);
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();// 特殊过滤条件
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());// 特殊过滤条件
             if (string.IsNullOrEmpty(orsql))
             {
                 throw new ArgumentNullException("sql查询语句", EVMETOR.ESHOP5.Common.Message.ArgNull);

@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {
@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {

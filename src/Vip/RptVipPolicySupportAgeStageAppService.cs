@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string strSumSql = GetProfitSumSqlString();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> parameters = GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(strSql))
@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(strSql))
             {

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumsql = this.GetProfitSumSqlString();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> pars = GetParams(conditions, null);
             if (string.IsNullOrEmpty(sql))
             {
@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             string sqlWhere = string.Empty;
             if (conditions.ContainsKey("filter"))
-                sqlWhere = conditions["filter"].ToObject<string>();
+                sqlWhere = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlString))
             {

@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumsql = this.GetProfitSumSqlString();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> pars = GetParams(conditions, null);
             if (string.IsNullOrEmpty(sql))
             {
@@ -133,7 +133,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = this.GetProfitDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

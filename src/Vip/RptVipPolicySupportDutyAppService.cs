@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             //二次过滤条件
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             //sql字符串参数
             List<SqlParameter> paras = GetParams(conditions, null);
             if (string.IsNullOrEmpty(sql))
@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = this.GetProfitDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var sql = GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             var sumSql = GetProfitSumSqlString();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             var ps = GetParams(conditions, null);
             if (string.IsNullOrEmpty(sql)) { throw new ArgumentNullException("sql查询语句", Message.ArgNull); }
             var sqlstr = string.Format("set ARITHABORT ON;  WITH det AS({0}) SELECT COUNT(1) AS total {1} FROM det WHERE 1=1 {2} ;set ARITHABORT OFF  ", sql, !string.IsNullOrEmpty(sumSql) ? "," + sumSql : "", !string.IsNullOrEmpty(filter) ? string.Format("AND {0}", filter) : "");
@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var ps = GetParams(conditions, time);
             var defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql)) { throw new ArgumentNullException("sql查询语句", Message.ArgNull); }
             int startRow = (beginPosition.HasValue && endPosition.HasValue ? beginPosition.Value : -1);
             int fetchRows = (beginPosition.HasValue && endPosition.HasValue ? endPosition.Value - beginPosition.Value + 1 : -1);

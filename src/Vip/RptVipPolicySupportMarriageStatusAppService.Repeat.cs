@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sql = GetProfitSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             string sumsql = GetProfitSumSqlString();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> ps = GetParams(conditions, null);
             
 
@@ -119,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> ps = GetParams(conditions, time);
             string defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sqlSum = GetProfitSumSqlString();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> paramList = GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(sqlString))
@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> ps = GetParams(conditions, time);
             string defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var sumsqlstr = GetProfitSumSqlString();
 
             string filterString = string.Empty;
-            if (conditions.ContainsKey("filter")) filterString = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filterString = Common.GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             List<SqlParameter> paras = GetParams(conditions, null);
 
@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetProfitDefaultSort();
 
             string filterString = string.Empty;
-            if (conditions.ContainsKey("filter")) filterString = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filterString = Common.GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlstr))
             {

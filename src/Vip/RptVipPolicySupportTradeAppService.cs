@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumSql = GetProfitSumSqlString();
 
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> parameters = GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(sql))
@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> parameters = GetParams(conditions, time);
             string defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {

@@ -137,7 +137,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumSqlStr = GetProfitSumSqlString();
             string strFilter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                strFilter = conditions["filter"].ToObject<string>();
+                strFilter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> cmdParams = GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(sqlStr))
@@ -186,7 +186,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetProfitDefaultSort();
             string strFilter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                strFilter = conditions["filter"].ToObject<string>();
+                strFilter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlStr))
             {

@@ -486,7 +486,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumSql = GetProfitSumSqlString();
             string filter = string.Empty;
 
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             List<SqlParameter> parameters = GetParams(conditions, null);
 
@@ -556,7 +556,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetProfitDefaultSort();
             string filter = string.Empty;
 
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(saleSql))
             {

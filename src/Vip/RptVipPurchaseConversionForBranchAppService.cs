@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // 4. 筛选
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sql))
             {
@@ -132,7 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // 3. 筛选
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             // 4. 参数集
             List<SqlParameter> param = GetParams(conditions, null);

@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -128,7 +128,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumSqlString = GetSumSqlString();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> parameters = this.GetParams(conditions, null);
 
             if (string.IsNullOrEmpty(sqlString))

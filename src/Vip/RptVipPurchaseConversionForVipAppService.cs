@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             //获得过滤条件
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             //获得需要用来查询的SQL
             if (sql == null || sql == "") { throw new System.ArgumentNullException("sql查询语句", Message.ArgNull); }
@@ -107,7 +107,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             //获得过滤条件
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             //获得需要用来查询的参数
             List<SqlParameter> sqlParams = this.GetParams(conditions, null);

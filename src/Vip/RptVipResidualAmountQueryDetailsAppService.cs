@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetDefaultSort();
             string filter = string.Empty;
 
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             int skip = (beginPosition != null && endPosition != null) ? (int)beginPosition : -1;
             int take = (beginPosition != null && endPosition != null) ? (int)endPosition - (int)beginPosition + 1 : -1;

@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSortString = GetDefaultSort();//默认排序
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -153,7 +153,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string dynamicSumSqlString = GetDynamicSumSqlString(conditions, whereCondition);//动态合计语句
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sqlString))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

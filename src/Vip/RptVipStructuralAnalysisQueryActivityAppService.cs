@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var paras = GetParams(conditions, time);
             var defaultSort = GetDefaultSort();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var procSql =GetProcSqlString();
             var sumSql = GetSumSqlString();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             var paras = GetParams(conditions, null);
             if (string.IsNullOrEmpty(sql))
             {

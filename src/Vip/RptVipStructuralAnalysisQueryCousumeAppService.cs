@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = this.GetDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             if (string.IsNullOrEmpty(sql))
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
 
@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string sumSql = this.GetSumSqlString();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> parameters = this.GetParams(conditions, null);
             if (string.IsNullOrEmpty(sql))
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);

@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string defaultSort = GetDefaultSort();
 
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(strSql))
             {
@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string procSql = GetProcSqlString();
             string sumSqlString = GetSumSqlString();
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             List<SqlParameter> sqlParams = GetParams(conditions, null);
             if (string.IsNullOrEmpty(strSql))
             {

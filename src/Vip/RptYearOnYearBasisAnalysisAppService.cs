@@ -209,7 +209,7 @@ from #__RptYearOnYearBasisAnalysis as a ";
             string defaultSort = GetDefaultSort();
             //拿过滤语句
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
 
             //语句不能为空
             if (String.IsNullOrEmpty(sqlString))
@@ -297,7 +297,7 @@ from #__RptYearOnYearBasisAnalysis as a ";
             string sumSqlString = GetSumSqlString();
             //拿过滤语句
             string filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = GridFilter.Checked(conditions["filter"].ToObject<string>());
             //拿参数集合
             var paramList = GetParams(conditions, new DateTime?());
 

@@ -10,7 +10,7 @@ case "${1:-}" in
   start)
     if [ -f "$pidfile" ] && kill -0 "$(cat "$pidfile")" 2>/dev/null; then echo "already running"; exit 0; fi
     if ! log=$(dotnet build "$dir/Servers.csproj" -c Release -o "$out" -nologo -v q 2>&1); then echo "$log"; exit 1; fi
-    # --des-key: the key the program's EvmetorDES.TEncrypt uses for UpdateAwardVipNum.
+    # --des-key: the program's DesKey setting (web/Web.config, tests/App.config), which EvmetorDES.TEncrypt uses for UpdateAwardVipNum.
     nohup dotnet "$out/OutsideServers.dll" --des-key YOUR_DES_KEY >"$out/servers.log" 2>&1 &
     echo $! >"$pidfile"
     for _ in $(seq 1 50); do

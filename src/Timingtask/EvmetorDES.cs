@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
         /// <returns>加密后的字符串</returns> 
         public static string TEncrypt(string Text)
         {
-            return TEncrypt(Text, "YOUR_DES_KEY");
+            return TEncrypt(Text, System.Configuration.ConfigurationManager.AppSettings["DesKey"]);
         }
         /// <summary> 
         /// DES加密方法 

@@ -220,6 +220,37 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Empty((JArray)Call("RptBranchDYAppService", "QueryDynamic", args)["result"]);
         }
 
+        /// <summary>
+        /// The delivery profit grids show the transfer-out cost only to an operator with the purchase price right: one with the
+        /// sale price right alone gets the two amounts without it, one with both gets all three.
+        /// </summary>
+        [Theory]
+        [InlineData("RptDeliveryProfitBrand")]
+        [InlineData("RptDeliveryProfitClass")]
+        [InlineData("RptDeliveryProfitItem")]
+        public void Delivery_profit_grids_show_the_transfer_out_cost_only_with_the_purchase_price_right(string grid)
+        {
+            TestDb.Exec(@"INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, price_grant, stock_flag, sup_grant_flag, oper_status)
+  VALUES ('G9S1', 'Sale clerk', 'G901', '01000', '0', '0', '1'), ('G9S2', 'Cost clerk', 'G901', '11000', '0', '0', '1');
+INSERT INTO t_sys_grid_column_setting (flag, operId, field, title, width, orderIndex) VALUES (@f, '', 'item_no', N'商品编码', 80, 1)", "@f", grid);
+            try
+            {
+                Func<string, string[]> fields = oper =>
+                {
+                    string answer;
+                    Assert.Equal(HttpStatusCode.OK, _web.Post("api/Application/GridCommonAppService/LoadGridColumns",
+                        new JObject { ["gridFlag"] = grid, ["sheetType"] = "", ["operId"] = oper }.ToString(), out answer));
+                    return JObject.Parse(answer)["result"].Select(c => (string)c["field"]).ToArray();
+                };
+                Assert.Equal(new[] { "item_no", "mo_amt", "mi_amt" }, fields("G9S1"));
+                Assert.Equal(new[] { "item_no", "mo_costamt", "mo_amt", "mi_amt" }, fields("G9S2"));
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id IN ('G9S1', 'G9S2'); DELETE FROM t_sys_grid_column_setting WHERE flag = @f AND operId = ''", "@f", grid);
+            }
+        }
+
         /// <summary>Two June transfer-out lines of the biscuit at 10 make one row whose transfer price is 10, not the sum of the lines' prices.</summary>
         [Fact]
         public void A_trial_transfer_row_shows_its_price_once_however_many_lines_it_has()

@@ -78,9 +78,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             // Price rights are read per operator each time the grid columns are prepared.
             var svr = new OperGrantService();
             var grants = svr.GetPriceRights(operId);
-            // The three columns are always added together or not at all. NotControl or
-            // NoCostNoDealPrice shows them, and any other price right hides all three. Every call
-            // appends new objects, so a second call on the same list adds them again.
+            // NotControl shows the three columns. NoCostNoDealPrice shows the two amounts, and the
+            // transfer-out cost only with the purchase price right as well; any other price right
+            // hides all three. Every call appends new objects, so a second call on the same list
+            // adds them again.
             if (grants.Contains(PriceGrantType.NotControl))
             {
                 cols.Add(moCost);
@@ -89,7 +90,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             }
             else if (grants.Contains(PriceGrantType.NoCostNoDealPrice))
             {
-                cols.Add(moCost);
+                if (grants.Contains(PriceGrantType.Purchase))
+                    cols.Add(moCost);
                 cols.Add(moAmt);
                 cols.Add(miAmt);
             }

@@ -77,8 +77,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 string total_qty = "(";
                 string total_amt = "(";
-                // When stores are chosen, the columns follow the chosen entries instead of the
-                // managed list.
+                // When stores are chosen, the columns follow the chosen entries the user manages
+                // instead of the managed list; if he manages none of them, the managed list keeps
+                // the PIVOT valid and the store filter below leaves no rows.
                 if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
                 {
                     string[] strs = conditions["branch_no"].ToObject<string>().Trim().Split(';');
@@ -90,6 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         // the first 4 characters are used. An entry with fewer than 4 characters
                         // there throws.
                         id = CleanBranchId(item.Substring(item.LastIndexOf('[') + 1, 4));
+                        if (!branches.Any(b => b.id.Trim() == id)) continue;
                         // ISNULL turns a store with no sales for an item into 0, so totals can add
                         // the columns.
                         strWhere1 = strWhere1 + " ,ISNULL(SUM([" + id + "]),0) AS [" + id + "] ";
@@ -101,7 +103,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         strWhere3 = strWhere3 + ",t1.[" + id + "] as qty_" + id + ",t2.[" + id + "] as amt_" + id;
                     }
                 }
-                else
+                if (strWhere2 == string.Empty)
                 {
                     branches.ForEach(r => 
                     {
@@ -146,12 +148,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 string ids = string.Empty;
                 foreach (var item in strs)
                 {
-                    ids = ids + "'" + CleanBranchId(item.Substring(item.LastIndexOf('[') + 1, 4)) + "',";
+                    string id = CleanBranchId(item.Substring(item.LastIndexOf('[') + 1, 4));
+                    if (branches.Any(b => b.id.Trim() == id)) ids = ids + "'" + id + "',";
                 }
                 ids = ids.TrimEnd(',').ToString();
-                // Limits the source rows to the chosen stores, using the same cleaned ids as the
-                // columns.
-                sb.Append(" AND b.branch_no in (" + ids + ") ");
+                // Limits the source rows to the chosen stores the user manages, using the same
+                // cleaned ids as the columns; with none of them, NULL matches no row.
+                sb.Append(" AND b.branch_no in (" + (ids == string.Empty ? "NULL" : ids) + ") ");
             }
 
             string strSql = string.Format(sqlStr, strWhere3, strWhere1, strWhere2, sb);

@@ -243,8 +243,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
         /// <summary>
         /// Builds the select list for the summary row: the two totals, then a SUM over each store's
-        /// qty_ and amt_ column. The stores are the chosen ones if any are given, otherwise every
-        /// store QueryBranch returns.
+        /// qty_ and amt_ column. The stores are the chosen ones QueryBranch returns if any are
+        /// given, otherwise every store QueryBranch returns.
         /// </summary>
         protected override string GetDynamicSumSqlString(Dictionary<string, JToken> conditions, Dictionary<string, object> whereCondition)
         {
@@ -283,6 +283,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     // The store number is parsed the same way as in GetSqlString, so the summed
                     // column names match the aliases made there.
                     string branch_no = item.Substring(item.LastIndexOf('[') + 1, 4);
+                    if (!queryBranchDic.Any(b => b.id.Trim() == branch_no)) continue;
                     string qtyCol = QuoteName("qty_" + branch_no);
                     string amtCol = QuoteName("amt_" + branch_no);
                     result = result + "SUM(" + qtyCol + ") AS " + qtyCol + ",SUM(" + amtCol + ") AS " + amtCol + ",";

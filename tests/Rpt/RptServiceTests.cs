@@ -79,6 +79,21 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
             Assert.Equal(total, (decimal)sum["row"][field]);
         }
 
+        /// <summary>A store login that chooses a store outside its own gets neither that store's columns nor its rows.</summary>
+        [Theory]
+        [InlineData("RptSaleSummaryHorRowAppService", 1)]
+        public void DynamicReportLeavesOutChosenStoresNotManaged(string service, int rows)
+        {
+            const string where = "{\"currentOperId\":\"9RO1\",\"loginBranchNo\":\"9R01\",\"loginTradeType\":\"0\",\"isArea\":false}";
+            const string conditions = "{\"beginDate\":\"2019-03-04\",\"endDate\":\"2019-03-05\",\"branch_no\":\"Rpt store 1[9R01];Rpt store 2[9R02]\",\"item_clsno\":\"9R\"}";
+            JArray page = Call(service, "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+            JObject sum = Call(service, "CreateReportDynamicSum", "{\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+            Assert.Equal(rows, page.Count);
+            Assert.All(page, r => Assert.Null(r["amt_9R02"]));
+            Assert.NotNull(sum["row"]["amt_9R01"]);
+            Assert.Null(sum["row"]["amt_9R02"]);
+        }
+
         /// <summary>The approved requisitions per item and supplier, pivoted into a column per store, and their totals.</summary>
         [Fact]
         public void RequisitionTablePivotsTheStores()

@@ -61,8 +61,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 total_qty = "(";
                 total_amt = "(";
-                // A chosen branch list overrides the login scope for the columns; without it,
-                // every branch in scope gets a pair of columns.
+                // A chosen branch list narrows the login scope for the columns; without it, or
+                // when none of the chosen branches is in scope, every branch in scope gets a pair
+                // of columns (the branch filter below then leaves no rows).
                 if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
                 {
                     var str = conditions["branch_no"].ToObject<string>().Trim();
@@ -76,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         outer = c.Substring(c.LastIndexOf('[') + 1, 4);
                         // Codes that are not all letters or digits are dropped, because each code
                         // is concatenated into the SQL as a bracketed column name.
-                        if (!IsSafeCode(outer)) continue;
+                        if (!IsSafeCode(outer) || !branches.Any(b => b.id.Trim() == outer)) continue;
                         //内部一级表头列
                         strWhere1 += " ,ISNULL(SUM([" + outer + "]),0) AS [" + outer + "] ";
                         // Builds the row total expression. For branches 0001 and 0002 it ends as
@@ -90,7 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         strWhere3 += ",t1.[" + outer + "] as qty_" + outer + ",t2.[" + outer + "] as amt_" + outer + "";
                     }
                 }
-                else
+                if (strWhere2 == string.Empty)
                 {
                     branches.ForEach(c =>
                     {
@@ -130,12 +131,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 foreach (var c in v)
                 {
                     outer = c.Substring(c.LastIndexOf('[') + 1, 4);
-                    if (!IsSafeCode(outer)) continue;
+                    if (!IsSafeCode(outer) || !branches.Any(b => b.id.Trim() == outer)) continue;
                     // Each code is quoted for the IN list, e.g. "'0001','0002'".
                     disStr += "'" + outer + "',";
                 }
                 outer = disStr.TrimEnd(',').ToString();
-                bilder.Append(" AND b.branch_no in (" + outer + ") ");
+                // With no chosen branch in scope, NULL matches no row.
+                bilder.Append(" AND b.branch_no in (" + (outer == string.Empty ? "NULL" : outer) + ") ");
             }
 
             string querySql = string.Format(sql, strWhere3, strWhere1, strWhere2, bilder);
@@ -274,15 +276,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 disChioce = conditions["branch_no"].ToObject<string>().Trim();
             }
-            // Chosen branches take precedence over the scope here as well, so the summary columns
-            // follow the same list as the query columns.
+            // Chosen branches in scope take precedence over the scope here as well, so the summary
+            // columns follow the same list as the query columns.
             if (!string.IsNullOrEmpty(disChioce))
             {
                 var branch = disChioce.Split(';');
                 foreach (var c in branch)
                 {
                     var outer = c.Substring(c.LastIndexOf('[') + 1, 4);
-                    if (!IsSafeCode(outer)) continue;
+                    if (!IsSafeCode(outer) || !branches.Any(b => b.id.Trim() == outer)) continue;
                     sumSql += "SUM(qty_" + outer + ") AS qty_" + outer + ",SUM(amt_" + outer + ") AS amt_" + outer + ",";
                 }
             }

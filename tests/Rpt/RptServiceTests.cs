@@ -82,6 +82,7 @@ namespace EVMETOR.ESHOP5.Tests.Rpt
         /// <summary>A store login that chooses a store outside its own gets neither that store's columns nor its rows.</summary>
         [Theory]
         [InlineData("RptSaleSummaryHorRowAppService", 1)]
+        [InlineData("RptSaleClassSummaryHorRowAppService", 1)]
         public void DynamicReportLeavesOutChosenStoresNotManaged(string service, int rows)
         {
             const string where = "{\"currentOperId\":\"9RO1\",\"loginBranchNo\":\"9R01\",\"loginTradeType\":\"0\",\"isArea\":false}";

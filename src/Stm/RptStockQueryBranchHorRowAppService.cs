@@ -69,7 +69,7 @@ i.vip_price as ref_vip_price
                         // silently. The same test runs for the IN filter below and in
                         // GetDynamicSumSqlString, so the columns, the filter and the sums stay
                         // aligned.
-                        if (!IsSafeBranchNo(branchNo)) continue;
+                        if (!IsSafeBranchNo(branchNo) || !queryBranch.Any(b => b.id == branchNo)) continue;
                         // For branch 100101 this appends ",ISNULL(SUM([100101]),0) AS qty_100101"
                         // to the select list and "ISNULL(SUM([100101]),0)+" to the total. It adds
                         // "[100101]," to the pivot list. The alias qty_<branch> must match the
@@ -80,9 +80,11 @@ i.vip_price as ref_vip_price
                         strWhere2 += "[" + branchNo + "],";
                     }
                 }
-                else
+                if (strWhere2 == string.Empty)
                 {
-                    // With no branch selected, every branch QueryBranch returns becomes a column.
+                    // With no branch selected, or none of the selected ones among those QueryBranch
+                    // returns, every branch QueryBranch returns becomes a column (the IN filter
+                    // below then leaves no rows).
                     // Here r.id goes straight into the SQL without the character test.
                     queryBranch.GroupBy(b => b.id).Select(g => g.First()).ToList().ForEach(r =>
                     {
@@ -172,10 +174,10 @@ i.vip_price as ref_vip_price
                 foreach (var node in sArray)
                 {
                     var nodeNo = node.Substring(node.LastIndexOf('[') + 1, 6);
-                    if (!IsSafeBranchNo(nodeNo)) continue;
+                    if (!IsSafeBranchNo(nodeNo) || !queryBranch.Any(b => b.id == nodeNo)) continue;
                     branchNos += "'" + nodeNo + "',";
                 }
-                where.Append(" AND a.branch_no IN (" + branchNos.TrimEnd(',').ToString() + ") ");
+                where.Append(" AND a.branch_no IN (" + (branchNos == string.Empty ? "NULL" : branchNos.TrimEnd(',').ToString()) + ") ");
             }
             // The WHERE clause, including the non-empty item_no check, is emitted only when at
             // least one condition was added. With no condition the inner query has no WHERE at
@@ -639,7 +641,7 @@ i.vip_price as ref_vip_price
                 foreach (var node in sArray)
                 {
                     var branchNo = node.Substring(node.LastIndexOf('[') + 1, 6);
-                    if (!IsSafeBranchNo(branchNo)) continue;
+                    if (!IsSafeBranchNo(branchNo) || !queryBranch.Any(b => b.id == branchNo)) continue;
                     strWhereSum += "SUM(qty_" + branchNo + ") AS qty_" + branchNo + ",";
                 }
             }

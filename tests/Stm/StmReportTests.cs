@@ -140,6 +140,30 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Equal(20m, (decimal)sum["row"]["total_qty"]);
         }
 
+        /// <summary>A store login without the other-stock right that chooses another store's room gets neither its column nor its rows.</summary>
+        [Fact]
+        public void StockByRoomLeavesOutChosenRoomsNotManaged()
+        {
+            const string service = "RptStockQueryBranchHorRowAppService";
+            TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id = '9SO3'; INSERT INTO t_sys_operator (oper_id, oper_name, branch_no, stock_flag, other_stock_flag, sup_grant_flag)"
+                + " VALUES ('9SO3', 'Stm clerk 3', '9S01', '1', '0', '0')");
+            try
+            {
+                string conditions = "{\"branch_no\":\"Stm stock room 1[9S0101];Stm stock room 2[9S0201]\",\"item_no\":\"9S\"}";
+                string where = "{\"currentOperId\":\"9SO3\",\"loginBranchNo\":\"9S01\",\"loginTradeType\":\"0\",\"isArea\":false}";
+                JArray page = Call("Stm", service, "QueryDynamic", "{\"beginPosition\":1,\"endPosition\":10,\"sort\":null,\"asc\":true,\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+                Assert.Equal("9SI001", (string)page.Single()["item_no"]);
+                Assert.Null(page.Single()["qty_9S0201"]);
+                JObject sum = Call("Stm", service, "CreateReportDynamicSum", "{\"conditions\":" + conditions + ",\"whereCondition\":" + where + "}")["result"];
+                Assert.Equal(16m, (decimal)sum["row"]["total_qty"]);
+                Assert.Null(sum["row"]["qty_9S0201"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_operator WHERE oper_id = '9SO3'");
+            }
+        }
+
         /// <summary>
         /// The item stock report shows a store's stock only to an operator with the stock right for it: at the head
         /// office every store is another store, so the other-stock right decides (9SO1 has it, 9SO2 has only the

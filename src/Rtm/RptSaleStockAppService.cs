@@ -121,8 +121,9 @@ group by t_bd_item_info.item_no,
             {
                 string total = "(";
                 string totalAmt = "(";
-                // A non-empty branch_no condition selects the columns instead of the full branch
-                // list. Entries are separated by ';'. Each code is the six characters after the
+                // A non-empty branch_no condition selects the columns, among the listed branches,
+                // instead of the full branch list (used when none of them is listed). Entries are
+                // separated by ';'. Each code is the six characters after the
                 // last '[', so "Store A[BR0001]" gives "BR0001". With no '[' the first six
                 // characters are taken. Each entry needs at least six characters from that point,
                 // or Substring throws.
@@ -135,6 +136,7 @@ group by t_bd_item_info.item_no,
                         // Only letters, digits and '_' are kept before the code is concatenated
                         // into bracketed column names.
                         ssDtr = SafeColumnName(item.Substring(item.LastIndexOf('[') + 1, 6));
+                        if (!branchDTOs.Any(b => b.id.Trim() == ssDtr)) continue;
                         // For branches A and B, {1} becomes " ,ISNULL(SUM([A]),0) AS [A]
                         // ,ISNULL(SUM([B]),0) AS [B] " and {2} becomes "[A],[B]".
                         strWhere1 += " ,ISNULL(SUM([" + ssDtr + "]),0) AS [" + ssDtr + "] ";
@@ -147,7 +149,7 @@ group by t_bd_item_info.item_no,
                     }
 
                 }
-                else
+                if (strWhere2 == string.Empty)
                 {
                     branchDTOs.ForEach(s =>
                     {
@@ -482,11 +484,11 @@ group by t_bd_item_info.item_no,
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {
                 // The whole trimmed branch_no value, reduced to letters, digits and '_', becomes a
-                // single column suffix.
+                // single column suffix when it is one of the listed branches.
                 strSql2 = SafeColumnName(conditions["branch_no"].ToObject<string>().Trim());
 
             }
-            if (!string.IsNullOrEmpty(strSql2))
+            if (branchs.Any(b => b.id.Trim() == strSql2))
             {
                     strSql += "SUM(qty_" + strSql2 + ") AS qty_" + strSql2 + ",SUM(amt_" + strSql2 + ") AS amt_" + strSql2 + ",";
                     

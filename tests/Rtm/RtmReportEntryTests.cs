@@ -64,6 +64,29 @@ namespace EVMETOR.ESHOP5.Tests.Rtm
         }
 
         [Fact]
+        public void Sales_and_stock_leave_out_a_chosen_branch_the_store_does_not_manage()
+        {
+            // Store R201 logged in chooses R20201, a branch under another store (R202), with 7 of R200002 in stock.
+            TestDb.Exec("INSERT INTO t_bd_branch_info (branch_no, branch_name, branch_clsno, trade_type, branch_header, IsClose, isSupVisible) VALUES ('R20201', N'七七加盟二店', 'R2', '0', '0000', '0', '1');"
+                + "INSERT INTO t_im_branch_stock (branch_no, item_no, stock_qty, avg_cost) VALUES ('R20201', 'R200002', 7, 3)");
+            try
+            {
+                var login = new JObject { ["currentOperId"] = "1001", ["loginBranchNo"] = "R201", ["loginTradeType"] = "0", ["areaNo"] = "", ["isArea"] = false };
+                var conditions = new JObject { ["beginDate"] = "2011-03-01", ["endDate"] = "2011-03-31", ["branch_no"] = "R20201" };
+                var args = new JObject { ["beginPosition"] = 1, ["endPosition"] = 50, ["sort"] = null, ["asc"] = true, ["whereCondition"] = login, ["conditions"] = conditions };
+                JArray rows = (JArray)Call("RptSaleStockAppService", "QueryDynamic", args)["result"];
+                Assert.All(rows, r => Assert.Null(r["amt_R20201"]));
+                JObject sum = (JObject)Call("RptSaleStockAppService", "CreateReportDynamicSum", new JObject { ["conditions"] = conditions, ["whereCondition"] = login })["result"];
+                Assert.Null(sum["row"]["amt_R20201"]);
+                Assert.Equal(0m, (decimal)sum["row"]["total_amt"]);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_im_branch_stock WHERE branch_no = 'R20201'; DELETE FROM t_bd_branch_info WHERE branch_no = 'R20201'");
+            }
+        }
+
+        [Fact]
         public void Hourly_sales_come_from_the_procedure_by_hour_and_by_class()
         {
             // Receipt 1 (36) at 10:00 with 4 visitors counted that hour; the return receipt (-12) at 15:00.

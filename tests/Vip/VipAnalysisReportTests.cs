@@ -172,6 +172,24 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
 
         [Theory]
+        [InlineData("RptVipPolicySupportDuty")]
+        public void Profit_report_answers_the_amount_and_profit_less_a_return(string report)
+        {
+            try
+            {
+                // QDC02 returns its June 2003 purchase (60, cost 40): only QDC01's 100 (profit 40) stays
+                TestDb.Exec(@"INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_date, sale_qnty, sale_money, sale_price, cost_price, sell_way, sale_man, oper_id)
+                              VALUES ('QDYB1', 1, 'QDC02', 'QDI2', 'QD01', '2003-06-12 10:00', 1, 60, 60, 40, 'B', 'QDS1', '1001')");
+                JToken sum = Call(report + "AppService", "CreateProfitReportSum", "{\"conditions\":" + Conditions(Policy) + Admin + "}");
+                Assert.Equal(100m, (decimal)sum["row"]["total_amt"]);
+                Assert.Equal(40m, (decimal)sum["row"]["prof_amt"]);
+                JToken page = Call(report + "AppService", "QueryProfit", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions(Policy) + Admin + ",\"time\":null}");
+                Assert.Equal(100m, page.Sum(r => (decimal)r["total_amt"]));
+            }
+            finally { TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'QDYB1'"); }
+        }
+
+        [Theory]
         [InlineData("RptVipPolicySupportTrade")]
         [InlineData("RptVipPolicySupportDuty")]
         public void Item_report_filters_by_card_item_and_amount(string report)

@@ -171,8 +171,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
           		select  x.card_id,
           			    t.type_name AS card_type, 
           count = count(distinct x.card_id),
-          	total_amt= sum(case z.sell_way when 'C' then 0 else z.sale_money end), 								
-          	prof_amt=sum(case z.sell_way when 'C' then 0 else z.sale_money - z.sale_qnty * z.cost_price end) ,
+          	total_amt= sum(case z.sell_way when 'C' then 0 when 'B' then -z.sale_money else z.sale_money end), 								
+          	prof_amt=sum(case z.sell_way when 'C' then 0 when 'B' then -(z.sale_money - z.sale_qnty * z.cost_price) else z.sale_money - z.sale_qnty * z.cost_price end) ,
           	num=count(distinct z.flow_no)
           
           from t_rm_vip_info x left join t_rm_saleflow z on x.card_id = z.card_id

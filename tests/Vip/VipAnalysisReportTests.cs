@@ -172,6 +172,7 @@ namespace EVMETOR.ESHOP5.Tests.Vip
         }
 
         [Theory]
+        [InlineData("RptVipPolicySupportTrade")]
         [InlineData("RptVipPolicySupportDuty")]
         public void Profit_report_answers_the_amount_and_profit_less_a_return(string report)
         {

@@ -229,6 +229,23 @@ DELETE FROM t_sys_grid_column_setting WHERE flag IN ('RptSaleSummaryBranch', 'Rp
             Assert.Equal(1, brand.Count(c => (string)c["field"] == "sale_rate"));
         }
 
+        [Fact]
+        public void Big_class_sales_summary_counts_kb_amt2_once_in_the_margin()
+        {
+            try
+            {
+                // 9 June, store 7M01: sales 200, profit 30 and kb_amt2 10 give a margin of 0.2
+                TestDb.Exec(@"INSERT INTO t_da_jxc_daysum (branch_no, item_no, oper_date, main_sup, cost_price, pos_qty, pos_amt, pos_ret_qty, pos_ret_amt, pos_send_qty, so_qty, so_amt, avg_cost_amt, avg_profit_amt, kb_amt2)
+                              VALUES ('7M01', '7MI001', '2017-06-09', '7MS1', 5, 20, 200, 0, 0, 0, 0, 0, 170, 30, 10)");
+                string conditions = Conditions("{\"beginDate\":\"2017-06-09\",\"endDate\":\"2017-06-09\",\"branch_no\":\"7M01\",\"item_clsno\":\"7M\"}");
+                JObject sum = Sum("RptSaleSummaryBigClassAppService", conditions);
+                Assert.Equal(0.2m, (decimal)sum["row"]["avg_rate"]);
+                JToken row = Page("RptSaleSummaryBigClassAppService", conditions, (string)sum["time"]).Single();
+                Assert.Equal(0.2m, (decimal)row["avg_rate"]);
+            }
+            finally { TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE item_no = '7MI001' AND oper_date = '2017-06-09'"); }
+        }
+
         private JToken Grid(string method, string json)
         {
             string answer;

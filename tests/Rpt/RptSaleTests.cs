@@ -211,6 +211,15 @@ DELETE FROM t_sys_grid_column_setting WHERE flag IN ('RptSaleSummaryBranch', 'Rp
         }
 
         [Fact]
+        public void Supplier_top_ranking_counts_the_quantity_of_a_day_of_wholesale_only()
+        {
+            string conditions = Conditions("{\"beginDate\":\"2017-06-06\",\"endDate\":\"2017-06-06\",\"branch_no\":\"7M02\",\"item_clsno\":\"7M\"}");
+            JObject sum = Sum("RptSupplierSaleRankingTopAppService", conditions);
+            Assert.Equal(2m, (decimal)sum["row"]["sale_qty"]);
+            Assert.Equal(2m, (decimal)Page("RptSupplierSaleRankingTopAppService", conditions, (string)sum["time"]).Single()["sale_qty"]);
+        }
+
+        [Fact]
         public void Tax_invoices_are_counted_by_their_search_key_as_found()
         {
             JArray found = (JArray)Call("RptTaxTicketAppServiceForPos", "FindBy", "{\"dic\":{\"key\":\"7MT1\"}}");

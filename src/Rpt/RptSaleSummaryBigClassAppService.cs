@@ -191,7 +191,7 @@ SELECT left(B.item_clsno,2) as item_clsno,dbo.fn_get_cls_name(left(B.item_clsno,
                             SUM(avg_cost_amt)   avg_cost_amt,
                             SUM(avg_profit_amt)  avg_profit_amt,
                           CASE ISNULL(SUM(det.so_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(det.avg_profit_amt + isnull(det.kb_sale_amt,0)),0) /ISNULL(SUM(det.so_amt), 0)  END AS avg_rate,
+                             isnull(sum(det.avg_profit_amt),0) /ISNULL(SUM(det.so_amt), 0)  END AS avg_rate,
                              
                          SUM(so_amt/(1+isnull(det.sale_tax,b.sale_tax))) as not_tax_amt,  --不含税销售金额
                           SUM(   det.avg_cost_amt/(1+isnull(det.purchase_tax,b.purchase_tax))) as not_tax_cost_amt,   --不含税成本金额

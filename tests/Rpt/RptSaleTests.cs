@@ -251,6 +251,9 @@ DELETE FROM t_sys_grid_column_setting WHERE flag IN ('RptSaleSummaryBranch', 'Rp
                 Assert.Equal(0.2m, (decimal)sum["row"]["avg_rate"]);
                 JToken row = Page("RptSaleSummaryBigClassAppService", conditions, (string)sum["time"]).Single();
                 Assert.Equal(0.2m, (decimal)row["avg_rate"]);
+                // the totals count the class rows by the same margin, so a filter on it keeps the row
+                string filtered = Conditions("{\"beginDate\":\"2017-06-09\",\"endDate\":\"2017-06-09\",\"branch_no\":\"7M01\",\"item_clsno\":\"7M\",\"filter\":\"avg_rate < 0.22\"}");
+                Assert.Equal(1, (int)Sum("RptSaleSummaryBigClassAppService", filtered)["total"]);
             }
             finally { TestDb.Exec("DELETE FROM t_da_jxc_daysum WHERE item_no = '7MI001' AND oper_date = '2017-06-09'"); }
         }

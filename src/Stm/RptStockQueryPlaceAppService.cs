@@ -669,13 +669,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 tempSort = sort;
 
             string querySql = string.Format(@"set ARITHABORT ON;  WITH det AS({0}), 
-				retbystock as (select row_number() over(partition by item_no order by place_no,item_no) as flag,place_no, item_no from det where 1=1),
+				retbystock as (select row_number() over(partition by item_no order by place_no,item_no) as flag,place_no AS rs_place_no, item_no AS rs_item_no from det where 1=1),
 				detbystock AS (SELECT ROW_NUMBER() OVER(ORDER BY det.place_no ) AS rn, rs.flag,sale_flag,det.vip_price,det.stock_vip,
 				det.place_no,place_name,branch_no,branch_name,det.item_no,item_name,item_subno,item_rem,item_supcust,unit_no,item_size,
 				stock_qty,jcstock_qty,large_qty,stock_amt,jcstock_amt,stock_sale,stock_base,nottax_amt,
 				item_clsno,item_clsname,item_brand,item_brandname,branch_clsno,branch_clsname,
 				item_subname,purchase_spec,item_englishname  
-				FROM det left join retbystock as rs on rs.place_no = det.place_no and rs.item_no = det.item_no WHERE 1=1 {3} ) 
+				FROM det left join retbystock as rs on rs.rs_place_no = det.place_no and rs.rs_item_no = det.item_no WHERE 1=1 {3} ) 
 				SELECT * FROM detbystock as ds WHERE 1=1 {4} {5} ; 
 				set ARITHABORT OFF ",
                         sql, tempSort,

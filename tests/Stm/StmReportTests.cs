@@ -288,6 +288,17 @@ namespace EVMETOR.ESHOP5.Tests.Stm
             Assert.Equal(20m, (decimal)sum["row"]["total_qty"]);
         }
 
+        /// <summary>The stock by place, filtered in its grid on the item code: the page holds the row the totals count.</summary>
+        [Fact]
+        public void StockByPlaceFilteredOnTheItemCodePagesItsRow()
+        {
+            string args = "{\"conditions\":" + Conditions.TrimEnd('}') + ",\"filter\":\"item_no = '9SI001'\"}" + Login;
+            JObject sum = Call("Stm", "RptStockQueryPlaceAppService", "CreateReportSum", args + "}")["result"];
+            Assert.Equal(1, (int)sum["total"]);
+            JToken page = Call("Stm", "RptStockQueryPlaceAppService", "Query", args + ",\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"time\":\"" + (string)sum["time"] + "\"}")["result"];
+            Assert.Equal("9SI001", (string)page.Single()["item_no"]);
+        }
+
         /// <summary>The supplier typed as its plain code, not picked as "name[code]": the store stock of its items.</summary>
         [Fact]
         public void StoreStockTakesASupplierCodeWithoutBrackets()

@@ -355,7 +355,7 @@ FROM    ( (SELECT   a.item_no , --款号
 
             }
 
-            // Brand or category limits are added only to sbDY. AP rows are not narrowed by them.
+            // Brand or category limits narrow both the DY and the AP rows.
             var js_authority = UsePriceDataAuthorization();
             DataRightType dataRightType;
             string typeValue;
@@ -373,19 +373,28 @@ FROM    ( (SELECT   a.item_no , --款号
                         // typeValue is pasted as-is inside IN(...).
                         string brand_level = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0", true);
                         if (brand_level == "1")
+                        {
                             sbDY.AppendFormat(" AND (c.item_brand IN({0})) ", typeValue);
+                            sbAP.AppendFormat(" AND (c.item_brand IN({0})) ", typeValue);
+                        }
                         else
+                        {
                             sbDY.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", typeValue);
+                            sbAP.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", typeValue);
+                        }
                     }
 
                     else if (dataRightType == DataRightType.Category)
+                    {
                         sbDY.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", typeValue);
+                        sbAP.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", typeValue);
+                    }
                 }
                 else
                 {
-                    // With price authorization on and no grant, 1=2 empties the DY half, so only
-                    // AP rows can appear.
+                    // With price authorization on and no grant, 1=2 empties both halves.
                     sbDY.Append(" AND 1=2");
+                    sbAP.Append(" AND 1=2");
                 }
             }
             #endregion

@@ -347,8 +347,7 @@ FROM    ( (SELECT   a.item_no , --款号
                     }
                 }
             }
-            // Brand or category rights are added to whereSql1 only, so they narrow the requisition
-            // part and leave the transfer part unchanged.
+            // Brand or category rights narrow both the requisition and the transfer part.
             bool considerAuthorization = UsePriceDataAuthorization();
             DataRightType dataRightType;
             string strCodeList;
@@ -368,10 +367,12 @@ FROM    ( (SELECT   a.item_no , --款号
                         if (brandOneLevel_6bit == "1")//brand_one_level_6bit
                         {
                             whereSql1.AppendFormat(" AND (c.item_brand IN({0})) ", strCodeList);
+                            whereSql2.AppendFormat(" AND (c.item_brand IN({0})) ", strCodeList);
                         }
                         else
                         {
                             whereSql1.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", strCodeList);
+                            whereSql2.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", strCodeList);
 
                         }
                     }
@@ -380,13 +381,14 @@ FROM    ( (SELECT   a.item_no , --款号
                         // Categories always use the same one- or two-character prefix rule as
                         // brands.
                         whereSql1.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", strCodeList);
+                        whereSql2.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", strCodeList);
                     }
                 }
                 else
                 {
-                    // A failed grant check makes the requisition part return no rows, while the
-                    // transfer part is unaffected.
+                    // A failed grant check makes both parts return no rows.
                     whereSql1.Append(" AND 1=2");
+                    whereSql2.Append(" AND 1=2");
                 }
             }
 

@@ -251,6 +251,32 @@ INSERT INTO t_sys_grid_column_setting (flag, operId, field, title, width, orderI
             }
         }
 
+        /// <summary>With price data rights on, the picker granted only the brand G8 sees neither the requisition nor the transfer of the G9B items.</summary>
+        [Theory]
+        [InlineData("RptReplenishTraceStoreBranchItemAppService")]
+        [InlineData("RptReplenishTraceStoreItemWithSubSumAppService")]
+        public void The_store_replenish_trace_keeps_to_the_operators_brands(string service)
+        {
+            const string clean = "DELETE FROM t_sys_system WHERE sys_var_id = 'price_data_grant'; DELETE FROM t_sys_oper_data_grant WHERE oper_id = 'G901';";
+            TestDb.Exec(clean + "INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('price_data_grant', '1');"
+                + "INSERT INTO t_sys_oper_data_grant (oper_id, data_type, data_no, data_grant) VALUES ('G901', '1', 'G8', '1');");
+            try
+            {
+                var args = Login(JObject.Parse("{" + May + ",\"branch_clsno\":\"G9\"}"));
+                args["currentOperId"] = "G901";
+                args["beginPosition"] = 1;
+                args["endPosition"] = 100;
+                args["sort"] = null;
+                args["asc"] = true;
+                args["time"] = null;
+                Assert.Empty((JArray)Call(service, "Query", args)["result"]);
+            }
+            finally
+            {
+                TestDb.Exec(clean);
+            }
+        }
+
         /// <summary>Two June transfer-out lines of the biscuit at 10 make one row whose transfer price is 10, not the sum of the lines' prices.</summary>
         [Fact]
         public void A_trial_transfer_row_shows_its_price_once_however_many_lines_it_has()

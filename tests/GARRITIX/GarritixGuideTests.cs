@@ -202,11 +202,16 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Equal(12m, Convert.ToDecimal(sheet.Rows[0]["sale_price"]));
         }
 
-        /// <summary>The replenishment days of a branch's classes are saved and read back; a class without a code is refused.</summary>
+        /// <summary>
+        /// The replenishment days of a branch's classes are saved and read back, and today's settings list a class planned
+        /// for today; a class without a code is refused.
+        /// </summary>
         [Fact]
         public void The_replenishment_plan_keeps_the_days_of_each_class()
         {
-            var row = new JObject { ["item_clsno"] = "G9", ["monday"] = "1", ["tuesday"] = "0", ["wednesday"] = "1", ["thursday"] = "0", ["friday"] = "1", ["saturday"] = "0", ["sunday"] = "0" };
+            string today = DateTime.Now.DayOfWeek.ToString().ToLowerInvariant(), tomorrow = DateTime.Now.AddDays(1).DayOfWeek.ToString().ToLowerInvariant();
+            var row = new JObject { ["item_clsno"] = "G9", ["monday"] = "0", ["tuesday"] = "0", ["wednesday"] = "0", ["thursday"] = "0", ["friday"] = "0", ["saturday"] = "0", ["sunday"] = "0" };
+            row[today] = "1";
             JObject saved = Garritix.Call(_web, "AutoDeliverySettingAppService", "SaveAutoPlans", new JObject { ["branch_no"] = "G901", ["rows"] = new JArray(row), ["data"] = new JObject(), ["err"] = "" });
             Assert.True((bool)saved["result"], (string)saved["out"]["err"]);
             JToken plan = ((JArray)Garritix.Call(_web, "AutoDeliverySettingAppService", "QueryAutoPlans", new JObject
@@ -214,10 +219,10 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
                 ["conditions"] = new JObject { ["currentOperId"] = "1001", ["currentBranchNo"] = "G901", ["currentBranchTradeType"] = "0" }, ["branch_no"] = "G901", ["item_clsno"] = "G9"
             })["result"]).Single();
             Assert.Equal("九九大类", (string)plan["item_clsname"]);
-            Assert.Equal("1", (string)plan["monday"]);
-            Assert.Equal("0", (string)plan["tuesday"]);
+            Assert.Equal("1", (string)plan[today]);
+            Assert.Equal("0", (string)plan[tomorrow]);
             JToken setting = ((JArray)Garritix.Call(_web, "AutoDeliveryAppService", "QueryAutoDeliverySettings", new JObject { ["branch_no"] = "G901", ["CurrentOperId"] = "1001" })["result"]).Single();
-            Assert.Equal("1", (string)setting["friday"]);
+            Assert.Equal("1", (string)setting[today]);
 
             row["item_clsno"] = "";
             JObject refused = Garritix.Call(_web, "AutoDeliverySettingAppService", "SaveAutoPlans", new JObject { ["branch_no"] = "G901", ["rows"] = new JArray(row), ["data"] = new JObject(), ["err"] = "" });

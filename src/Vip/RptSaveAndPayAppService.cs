@@ -66,6 +66,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // it.
                 sbWhere.Append(" AND a.trade_type = @trade_type");
             }
+            // An operator other than the administrator sees only the branches granted to them.
+            sbWhere.Append(GrantByBranch("b", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
 
 
             #endregion

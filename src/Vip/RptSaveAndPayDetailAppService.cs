@@ -66,6 +66,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			{
 				sbWhere.Append(" AND oper_type = @oper_type");
 			}
+            // An operator other than the administrator sees only the branches granted to them.
+            sbWhere.Append(GrantByBranch("t_rm_vip_savelist", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
 
 
             #endregion

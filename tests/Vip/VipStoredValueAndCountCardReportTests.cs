@@ -173,10 +173,10 @@ INSERT INTO t_rm_vip_reserve_milk_plan (card_id, item_no, branch_no, unit_price,
             Assert.True(value == total, seen);
         }
 
-        private JArray Rows(string report, string own)
+        private JArray Rows(string report, string own, string operId = "1001", string branchNo = "0000")
         {
             return (JArray)Call(report + "AppService", "Query", "{\"beginPosition\":1,\"endPosition\":50,\"sort\":null,\"asc\":true,\"conditions\":" + Conditions(own)
-                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
+                + ",\"currentOperId\":\"" + operId + "\",\"currentBranchNo\":\"" + branchNo + "\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null,\"time\":null}");
         }
 
         [Fact]
@@ -216,6 +216,16 @@ INSERT INTO t_rm_saleflow (flow_no, flow_id, card_id, item_no, branch_no, oper_d
             {
                 TestDb.Exec(keys);
             }
+        }
+
+        [Theory]
+        [InlineData("RptSaveAndPayDetail")]
+        [InlineData("RptSaveAndPay")]
+        public void A_store_operator_sees_the_stored_value_of_its_own_store_only(string report)
+        {
+            JArray rows = Rows(report, "{\"branch_no\":\"QA\"}", "QA9", "QA01");
+            Assert.NotEmpty(rows);
+            Assert.All(rows, r => Assert.Equal("QA01", ((string)r["branch_no"]).Trim()));
         }
 
         [Fact]

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;
@@ -637,7 +637,7 @@ where 1=1
             }
             if (conditions.ContainsKey("card_status") && !string.IsNullOrEmpty(conditions["card_status"].ToObject<string>().Trim()))
             {
-                sqlWhere.AppendFormat(" AND a.card_status IN ({0})", conditions["card_status"].ToObject<string>().Trim().Replace("\"", ""));
+                sqlWhere.AppendFormat(" AND a.card_status IN ({0})", string.Join(",", CardStatuses(conditions).Select((s, i) => "@card_status" + i)));
             }
             if (conditions.ContainsKey("mobile") && !string.IsNullOrEmpty(conditions["mobile"].ToObject<string>().Trim()))
             {
@@ -761,6 +761,12 @@ where 1=1
 
             return sqlString;
         }
+        /// <summary>The chosen card statuses, written 0,1 or "0","1" or '0','1'.</summary>
+        private static string[] CardStatuses(Dictionary<string, JToken> conditions)
+        {
+            return conditions["card_status"].ToObject<string>().Replace("\"", "").Split(',').Select(s => s.Trim().Trim('\'')).ToArray();
+        }
+
         protected List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var parameters = new List<SqlParameter>();
@@ -812,6 +818,12 @@ where 1=1
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
                 parameters.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("card_status") && !string.IsNullOrEmpty(conditions["card_status"].ToObject<string>().Trim()))
+            {
+                string[] statuses = CardStatuses(conditions);
+                for (int i = 0; i < statuses.Length; i++)
+                    parameters.Add(new SqlParameter("@card_status" + i, statuses[i]));
             }
             if (conditions.ContainsKey("mobile") && !string.IsNullOrEmpty(conditions["mobile"].ToObject<string>().Trim()))
             {

@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             if (pageSize.HasValue && pageSize.Value <= 0)
                 throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
             var list = new List<ServiceInfoDTO>();
-            var sl = Repository.Query(wheres, e => e.service_id, false, pageIndex, pageSize, out total);
+            var sl = Repository.Query(wheres, e => e.service_id, false, null, null, out total);
             var resl = sl.Select(m => new ServiceInfoDTO
             {
                 service_id = m.service_id,
@@ -168,8 +168,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 group_id = m.group_id,
                 service_status = m.service_status
             });
-            // This ordering is applied to what Repository.Query returns, on top of its own
-            // ordering by service_id.
+            // The caller's ordering replaces the default one (service_id descending); the page is
+            // taken after it.
             if (orderBy != null)
             {
                 if (asc)
@@ -181,7 +181,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     resl = resl.OrderByDescending(orderBy);
                 }
             }
-            var lt = resl.ToList<ServiceInfoDTO>();
+            var lt = PropertyAccess.Page(resl, pageIndex, pageSize).ToList<ServiceInfoDTO>();
 
             // The result is never null; no match gives an empty list.
             if (lt != null && lt.Count > 0)

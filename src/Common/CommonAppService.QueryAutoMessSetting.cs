@@ -409,22 +409,20 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 info135 = new mess_t_sys_system();
                 // This default has three fields: an empty flag, a time and an empty recipient. So
-                // cbxeveryday is false and txtMoblie is "". With only three parts both length
-                // checks below are skipped, so txtdtpTime, ckbDesFlag and
-                // IsSendDetailMessageToDecisionMaker stay unassigned even though a time is present
-                // here.
+                // cbxeveryday is false, txtdtpTime is "23:59:59" and txtMoblie is "". With only
+                // three parts both length checks below are skipped, so ckbDesFlag and
+                // IsSendDetailMessageToDecisionMaker stay unassigned.
                 info135.sys_var_value = "/23:59:59/";
             }
             model.cbxeveryday=  info135.sys_var_value.Split('/')[0] == "1" ? true : false;
             model.txtMoblie =  info135.sys_var_value.Split('/')[2];
-            // Fields 3 and 4 are optional, so stored values with only three fields still load. The
-            // time in field 1 is read only together with field 3. "1/08:00:00/m/1" sets
-            // cbxeveryday, txtdtpTime "08:00:00", txtMoblie "m" and ckbDesFlag. "1/08:00:00/m"
-            // sets cbxeveryday and txtMoblie but not txtdtpTime.
+            model.txtdtpTime =  info135.sys_var_value.Split('/')[1];
+            // Fields 3 and 4 are optional, so stored values with only three fields still load.
+            // "1/08:00:00/m/1" sets cbxeveryday, txtdtpTime "08:00:00", txtMoblie "m" and
+            // ckbDesFlag. "1/08:00:00/m" sets cbxeveryday, txtdtpTime and txtMoblie.
             if (info135.sys_var_value.Split('/').Length > 3)
             {
                 model.ckbDesFlag =  info135.sys_var_value.Split('/')[3] == "1" ? true : false;
-                model.txtdtpTime =  info135.sys_var_value.Split('/')[1];
             }
             if (info135.sys_var_value.Split('/').Length > 4)
             {

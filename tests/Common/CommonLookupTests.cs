@@ -222,6 +222,22 @@ namespace EVMETOR.ESHOP5.Tests.Common
             finally { TestDb.Exec(clear); }
         }
 
+        /// <summary>The daily summary SMS setting (flag/time/mobile[/...]) keeps its send time with three fields or none.</summary>
+        [Fact]
+        public void TheDailySummarySettingKeepsItsSendTime()
+        {
+            try
+            {
+                TestDb.Exec("DELETE FROM mess_t_sys_system WHERE sys_var_id = 'daysum'; INSERT INTO mess_t_sys_system (sys_var_id, sys_var_value) VALUES ('daysum', '1/08:00:00/13900000000')");
+                var setting = Call("QueryAutoMessSetting", new { });
+                Assert.Equal("08:00:00", (string)setting["txtdtpTime"]);
+                Assert.Equal("13900000000", (string)setting["txtMoblie"]);
+                TestDb.Exec("DELETE FROM mess_t_sys_system WHERE sys_var_id = 'daysum'");
+                Assert.Equal("23:59:59", (string)Call("QueryAutoMessSetting", new { })["txtdtpTime"]);
+            }
+            finally { TestDb.Exec("DELETE FROM mess_t_sys_system WHERE sys_var_id = 'daysum'"); }
+        }
+
         public void Dispose() { Api.Cleanup(); }
     }
 }

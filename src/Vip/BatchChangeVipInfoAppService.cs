@@ -1,4 +1,4 @@
-﻿using System;
+using System;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Entity;

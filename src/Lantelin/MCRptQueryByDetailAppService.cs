@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
        
         /// <summary>
         /// Because of the detail join, the master values are repeated on every line of a sheet,
-        /// including com_item_qty.
+        /// including com_item_qty; sheet_line numbers the lines of each sheet.
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo = null, string currentBranchTradeType = null, bool isAreaLogin = false, string currentAreaNo = null)
         {
@@ -54,6 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                     t_ms_sheet_detail.memo ,
                     t_ms_sheet_master.work_date ,
                     t_ms_sheet_master.com_item_qty ,
+                    ROW_NUMBER() OVER (PARTITION BY t_ms_sheet_master.sheet_no ORDER BY t_ms_sheet_detail.flow_id) AS sheet_line ,
                     RTRIM(t_ms_sheet_master.comb_item_no) AS comb_item_no ,
                     comb_item_name = ( SELECT   item_name
                                        FROM     t_bd_item_info
@@ -91,9 +92,9 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
         protected override string GetSumSqlString()
         {
-            // The com_item_qty total counts the master quantity once per detail line. valid_price
-            // is summed as given, across all lines.
-            return "SUM(com_item_qty) AS com_item_qty,SUM(real_qty) AS real_qty,SUM(valid_price) AS valid_price,SUM(sub_amt) AS sub_amt ";
+            // The com_item_qty total counts the master quantity once per sheet, on its first line.
+            // valid_price is summed as given, across all lines.
+            return "SUM(CASE WHEN sheet_line = 1 THEN com_item_qty ELSE 0 END) AS com_item_qty,SUM(real_qty) AS real_qty,SUM(valid_price) AS valid_price,SUM(sub_amt) AS sub_amt ";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

@@ -131,6 +131,15 @@ VALUES ('TLRF1', 1, 'TL02', 'RMB', 16, 16, 'A', GETDATE(), 'TLO1', 1);";
         }
 
         [Fact]
+        public void Assembly_detail_totals_count_a_sheet_s_combined_quantity_once()
+        {
+            TestDb.Exec("INSERT INTO t_ms_sheet_detail (sheet_no, item_no, real_qty, valid_price, sale_price, sub_amt, orgi_price, row_id, branch_no) VALUES ('TLRMC', 'TLR01', 1, 6, 10, 6, 6, 2, 'TL02')");
+            JToken sum = Api.Call(_web, "Lantelin/MCRptQueryByDetailAppService/CreateReportSum", Args(false))["result"];
+            Assert.Equal(2, (int)sum["total"]);
+            Assert.Equal(1m, (decimal)sum["row"]["com_item_qty"]);
+        }
+
+        [Fact]
         public void Bakery_receipts_are_exported_to_an_Excel_file_under_ExportFiles()
         {
             var columns = new JArray

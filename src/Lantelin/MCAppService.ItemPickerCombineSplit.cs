@@ -78,7 +78,6 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                 }
             });
             ret.AddRange(lst);
-            total = 0;
             return ret;
         }
     }

@@ -136,11 +136,11 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
 
             CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
             CompleteProCodeName(item);
-            itemDTO = Convert2ItemDTO(item);
             if (!string.IsNullOrEmpty(discount))
             {
                 item.num1 = Convert.ToDecimal(discount);//促销折扣，暂时存放在num1中
             }
+            itemDTO = Convert2ItemDTO(item);
             FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
             RefreshItemDTO(itemDTO);
 

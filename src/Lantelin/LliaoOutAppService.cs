@@ -2338,10 +2338,6 @@ string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctI
 
 
 
-            itemDTO = Convert2ItemDTO(item);
-
-
-
             if (!String.IsNullOrEmpty(discount))
 
             {
@@ -2349,6 +2345,10 @@ string discount, bool bFreshItem, bool bFreshWgt, decimal decFreshAmt, DistinctI
                 item.num1 = Convert.ToDecimal(discount);
 
             }
+
+
+
+            itemDTO = Convert2ItemDTO(item);
 
 
 

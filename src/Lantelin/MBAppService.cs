@@ -664,16 +664,16 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             // 组织商品分类
             CompleteProCodeName(item);
 
-            // item dto
-            itemDTO = Convert2ItemDTO(item);
-
             //折扣刷数量
             if (!string.IsNullOrEmpty(discount))
             {
-                // The discount value is written to the item, not to the DTO, after the DTO has
-                // already been built. A value that is not numeric throws.
+                // The discount value is written to the item before the DTO is built from it. A
+                // value that is not numeric throws.
                 item.num1 = Convert.ToDecimal(discount);
             }
+
+            // item dto
+            itemDTO = Convert2ItemDTO(item);
             FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
 
             //补充商品信息

@@ -1239,12 +1239,12 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             #endregion
             #endregion
             #region 第三步 补充Convert2GoodsDTO中没有的商品数据
-            itemDTO = Convert2ItemDTO(item);
             //优惠率
             if (!String.IsNullOrEmpty(discount))
             {
                 item.num1 = Convert.ToDecimal(discount);
             }
+            itemDTO = Convert2ItemDTO(item);
             //优惠率 调用FreshItemDTO方法，计算价格相关信息
             FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
             RefreshItemDTO(itemDTO);

@@ -1125,16 +1125,16 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
                                 bool bFreshWgt, decimal decFreshAmt, DistinctInnerItemInfo item)
         {
             // Fills the item's prices and property-code names before the DTO is built from it. A
-            // non-empty discount must parse as a decimal; it goes into item.num1 after the DTO has
-            // already been built.
+            // non-empty discount must parse as a decimal; it goes into item.num1 before the DTO is
+            // built.
             CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
             CompleteProCodeName(item);
 
-            itemDTO = Convert2ItemDTO(item);
             if (!String.IsNullOrEmpty(discount))
             {
                 item.num1 = Convert.ToDecimal(discount);
             }
+            itemDTO = Convert2ItemDTO(item);
             FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
             RefreshItemDTO(itemDTO);
 

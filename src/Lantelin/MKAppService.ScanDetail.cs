@@ -135,13 +135,13 @@ namespace EVMETOR.ESHOP5.Application.Lantelin
             this.CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
             this.CompleteProCodeName(item);
 
-            itemDTO = Convert2ItemDTO(item);
-
             if (!String.IsNullOrEmpty(discount))
             {
 
                 item.num1 = Convert.ToDecimal(discount);
             }
+
+            itemDTO = Convert2ItemDTO(item);
             FreshItem(itemDTO, bFreshItem,decFreshAmt,bFreshWgt);
             this.RefreshItemDTO(itemDTO);
             return itemDTO;

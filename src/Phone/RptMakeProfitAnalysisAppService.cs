@@ -29,16 +29,16 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 if (show_type == "show_list")//显示列表
                 {
                     // When sell_way is 'B', money, cost and quantity are all negated; when it is
-                    // 'C', cost is counted and sale money is 0. profit_amt is cost minus sale, and
-                    // profit_per divides it by sale. For example, sale 100 and cost 80 give -20
-                    // and -0.2. The result is 0 when either the profit or the sale total is 0, so
-                    // there is never a division by zero.
-                    sql = @"select a.branch_no,a.branch_name,sum(a.sale_amt) as sale_amt,(sum(A.source_amt)-sum(A.sale_amt)) as profit_amt,
-                        case when ((sum(A.source_amt)-sum(A.sale_amt))=0 or sum(A.sale_amt)=0) then 0 else (sum(A.source_amt)-sum(A.sale_amt))/sum(a.sale_amt) end as profit_per
+                    // 'C', cost is counted and sale money is 0. Cost is cost_price times quantity.
+                    // profit_amt is sale minus cost, and profit_per divides it by sale. For
+                    // example, sale 100 and cost 80 give 20 and 0.2. The result is 0 when either
+                    // the profit or the sale total is 0, so there is never a division by zero.
+                    sql = @"select a.branch_no,a.branch_name,sum(a.sale_amt) as sale_amt,(sum(A.sale_amt)-sum(A.cost_amt)) as profit_amt,
+                        case when ((sum(A.sale_amt)-sum(A.cost_amt))=0 or sum(A.sale_amt)=0) then 0 else (sum(A.sale_amt)-sum(A.cost_amt))/sum(a.sale_amt) end as profit_per
                         from(
 	                        SELECT a.item_no,left(a.branch_no,4) as branch_no,b.branch_name,
 	                        isnull(case sell_way when 'C' then 0 when 'B' then (sale_money*(-1)) else sale_money end,0) as sale_amt,
-	                        isnull(case sell_way when 'C' then (source_price*sale_qnty) when 'B' then (source_price*sale_qnty*(-1)) else (source_price*sale_qnty) end,0) as source_amt,
+	                        isnull(case sell_way when 'C' then (cost_price*sale_qnty) when 'B' then (cost_price*sale_qnty*(-1)) else (cost_price*sale_qnty) end,0) as cost_amt,
 	                        isnull(case sell_way when 'B' then (sale_qnty*(-1)) else sale_qnty end,0) as sale_qnty  
 	                        from t_rm_saleflow a with(nolock) 
 	                        inner join t_bd_branch_info b with(nolock) on left(a.branch_no,4)=b.branch_no 
@@ -52,12 +52,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     // Style 121 cut to 10 characters keeps only the date part, so all rows from
                     // one day fall into one point on the line.
-                    sql = @"select a.oper_date,sum(a.sale_amt) as sale_amt,(sum(A.source_amt)-sum(A.sale_amt)) as profit_amt,
-                                case when ((sum(A.source_amt)-sum(A.sale_amt))=0 or sum(A.sale_amt)=0) then 0 else (sum(A.source_amt)-sum(A.sale_amt))/sum(a.sale_amt) end as profit_per
+                    sql = @"select a.oper_date,sum(a.sale_amt) as sale_amt,(sum(A.sale_amt)-sum(A.cost_amt)) as profit_amt,
+                                case when ((sum(A.sale_amt)-sum(A.cost_amt))=0 or sum(A.sale_amt)=0) then 0 else (sum(A.sale_amt)-sum(A.cost_amt))/sum(a.sale_amt) end as profit_per
                                 from(
 	                                SELECT a.item_no,left(a.branch_no,4) as branch_no,b.branch_name,CONVERT(varchar(10),a.oper_date,121) as oper_date,
 	                                isnull(case sell_way when 'C' then 0 when 'B' then (sale_money*(-1)) else sale_money end,0) as sale_amt,
-	                                isnull(case sell_way when 'C' then (source_price*sale_qnty) when 'B' then (source_price*sale_qnty*(-1)) else (source_price*sale_qnty) end,0) as source_amt,
+	                                isnull(case sell_way when 'C' then (cost_price*sale_qnty) when 'B' then (cost_price*sale_qnty*(-1)) else (cost_price*sale_qnty) end,0) as cost_amt,
 	                                isnull(case sell_way when 'B' then (sale_qnty*(-1)) else sale_qnty end,0) as sale_qnty  
 	                                from t_rm_saleflow a  with(nolock)
 	                                inner join t_bd_branch_info b with(nolock) on left(a.branch_no,4)=b.branch_no 
@@ -71,11 +71,11 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     // This returns a single row. isnull turns empty totals into 0 when no sales
                     // match.
-                    sql = @"select isnull(sum(a.sale_amt),0) as sale_amt,isnull((sum(A.source_amt)-sum(A.sale_amt)),0) as profit_amt
+                    sql = @"select isnull(sum(a.sale_amt),0) as sale_amt,isnull((sum(A.sale_amt)-sum(A.cost_amt)),0) as profit_amt
                                 from(
 	                                SELECT a.item_no,left(a.branch_no,4) as branch_no,b.branch_name,
 	                                isnull(case sell_way when 'C' then 0 when 'B' then (sale_money*(-1)) else sale_money end,0) as sale_amt,
-	                                isnull(case sell_way when 'C' then (source_price*sale_qnty) when 'B' then (source_price*sale_qnty*(-1)) else (source_price*sale_qnty) end,0) as source_amt,
+	                                isnull(case sell_way when 'C' then (cost_price*sale_qnty) when 'B' then (cost_price*sale_qnty*(-1)) else (cost_price*sale_qnty) end,0) as cost_amt,
 	                                isnull(case sell_way when 'B' then (sale_qnty*(-1)) else sale_qnty end,0) as sale_qnty  
 	                                from t_rm_saleflow a with(nolock)
 	                                inner join t_bd_branch_info b with(nolock) on left(a.branch_no,4)=b.branch_no 

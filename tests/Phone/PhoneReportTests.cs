@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             Row("t_vip_certbags_flow", new { flow_no = "P9CB1", branch_no = "P901", card_id = "P9V1", certbags_price = 25m, sale_num = 2m, oper_date = now });
             Row("t_rm_giftcert_baseinfo", new { cert_code = "P9CERT", cert_amt = 20m, cert_type = "0", validity_type = "1", limit_sendbranch = "0" });
             Row("t_rm_gift_certificate", new { giftcert_no = "P9G1", cert_code = "P9CERT", card_id = "P9V1", gift_type = "0", gift_money = 20m, status = "1", controlflag = "1", begin_date = today.AddDays(-1), end_date = today.AddDays(30) });
-            Row("t_rm_saleflow", new { flow_no = "P9F1", flow_id = 1m, branch_no = "P901", item_no = "P9I1", card_id = "P9V1", sale_qnty = 3m, sale_money = 30m, sale_price = 10m, source_price = 12m, sell_way = "A", oper_date = now, oper_id = "P9OP", sale_man = "P9SM" });
+            Row("t_rm_saleflow", new { flow_no = "P9F1", flow_id = 1m, branch_no = "P901", item_no = "P9I1", card_id = "P9V1", sale_qnty = 3m, sale_money = 30m, sale_price = 10m, source_price = 12m, cost_price = 6m, sell_way = "A", oper_date = now, oper_id = "P9OP", sale_man = "P9SM" });
             Row("t_rm_payflow", new { flow_no = "P9F1", flow_id = 1m, branch_no = "P901", card_id = "P9V1", pay_way = "P9R", pay_amount = 30m, sale_amount = 30m, sell_way = "A", oper_date = now, oper_id = "P9OP" });
             Row("t_bd_payment_info", new { pay_way = "P9R", pay_name = "P9现金", pay_flag = "0", rate = 1m });
             Row("t_da_sale_target", new { code_id = "P9", year_month = month, time_type = "0", plan_type = "1", sale_amt = 1000m, profit_amt = 300m });
@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             yield return new object[] { "Phone/RequireGoodsSumAppService", "{" + period + "}", "[{\"item_no\":\"P9I1\",\"real_qty\":6,\"real_amt\":36}]" };
             yield return new object[] { "Phone/RptBranchSaleOldAppservice", "{" + period + ",\"flag\":\"全部\"}", "[{\"branch_name\":\"P9门店\",\"sale_qty\":3,\"sale_amt\":30,\"sale_rate\":1}]" };
             yield return new object[] { "Phone/RptLossQueryAppservice", "{" + period + "}", "[{\"item_no\":\"P901\",\"item_name\":\"P9门店\",\"real_qty\":2,\"sub_amt\":12}]" };
-            yield return new object[] { "Phone/RptMakeProfitAnalysisAppService", "{" + period + ",\"show_type\":\"show_list\"}", "[{\"branch_name\":\"P9门店\",\"sale_amt\":30,\"profit_amt\":6,\"profit_per\":0.2}]" };
+            yield return new object[] { "Phone/RptMakeProfitAnalysisAppService", "{" + period + ",\"show_type\":\"show_list\"}", "[{\"branch_name\":\"P9门店\",\"sale_amt\":30,\"profit_amt\":12,\"profit_per\":0.4}]" };
             yield return new object[] { "Phone/RptSaleAnalysisForBigClassAppservice", "{" + period + "}", "[{\"item_clsno\":\"P9\",\"sale_qty\":3,\"sale_amt\":30,\"profit_amt\":12}]" };
             yield return new object[] { "Phone/RptSaleManCreateVipAnalysisAppservice", "{" + period + "}", "[{\"branch_name\":\"P9门店\",\"vip_nums\":1}]" };
             yield return new object[] { "Phone/RptSaleManPerAnalysisAppservice", "{" + period + "}", "[{\"sale_name\":\"P9营业员\",\"sale_money\":20}]" };

@@ -38,7 +38,7 @@ between @beginDate and @endDate AND (@branch_no is null or sd.branch_no like @br
 and not (sd.pos_qty = 0 and sd.pos_amt = 0 and sd.pos_ret_qty = 0 and sd.pos_send_qty = 0 and sd.so_qty = 0 and sd.so_amt = 0 )
 AND  (@branch_clsno is null or left(br.branch_clsno,len(@branch_clsno))=@branch_clsno) 
 AND sd.item_no  not in (SELECT dt.item_no FROM t_bd_paramset_master Mast inner join t_bd_parampro_detail dt
-on Mast.setting_no='0001') )AS sumamt
+on Mast.pro_id=dt.pro_id and Mast.setting_no='0001') )AS sumamt
 FROM t_da_jxc_daysum A with(nolock)   
 inner join t_bd_item_info  B with(nolock) on   A.item_no = B.item_no  
 inner join t_bd_branch_info C with(nolock) on A.branch_no = C.branch_no  
@@ -47,7 +47,7 @@ and (isnull(A.pos_qty,0) <> 0 or isnull(A.pos_ret_qty,0)<>0 or isnull(A.so_amt,0
 or isnull(A.pos_amt,0)<>0 or isnull(A.so_qty,0)<>0 or isnull(A.pos_send_qty,0) <> 0 or isnull(A.kb_amt2,0) <> 0 )
 AND  (@branch_clsno is null or left(C.branch_clsno,len(@branch_clsno))=@branch_clsno)
 AND A.item_no not in (SELECT dt.item_no FROM t_bd_paramset_master Mast inner join t_bd_parampro_detail dt
-on Mast.setting_no='0001')  {0} 
+on Mast.pro_id=dt.pro_id and Mast.setting_no='0001')  {0} 
 GROUP BY A.item_no,B.item_name,B.unit_no,B.item_size
                 ";
             // branch_ids is pasted into the SQL text. For a store login it must be a single SQL

@@ -313,6 +313,27 @@ namespace EVMETOR.ESHOP5.Tests.Phone
         }
 
         [Fact]
+        public void An_item_in_another_parameter_set_than_0001_is_listed_in_the_item_sales()
+        {
+            const string rows = "DELETE FROM t_bd_parampro_detail WHERE pro_id IN (SELECT pro_id FROM t_bd_paramset_master WHERE pro_type = 'P9'); DELETE FROM t_bd_paramset_master WHERE pro_type = 'P9';";
+            try
+            {
+                TestDb.Exec(rows);
+                TestDb.Exec("INSERT INTO t_bd_paramset_master (creationtime, flag, pro_type, setting_no) VALUES (@d, '1', 'P9', '0001'); INSERT INTO t_bd_paramset_master (creationtime, flag, pro_type, setting_no) VALUES (@d, '1', 'P9', 'P9PS')", "@d", DateTime.Now);
+                TestDb.Exec("INSERT INTO t_bd_parampro_detail (pro_id, item_no, rev1) SELECT pro_id, 'P9I1', '' FROM t_bd_paramset_master WHERE pro_type = 'P9' AND setting_no = 'P9PS'");
+                string body = "{\"conditions\":{\"beginDate\":\"" + Day(0) + "\",\"endDate\":\"" + Day(0) + "\",\"branch_no\":\"P901\"},\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":\"\"}";
+                string answer;
+                HttpStatusCode status = _web.Post("api/Phone/ChartItemStartSellAppService/Query", body, out answer, "1001", "0000");
+                Assert.True(status == HttpStatusCode.OK, answer);
+                Assert.True(ReportData.Matches(JArray.Parse("[{\"item_no\":\"P9I1\",\"sale_amt\":30,\"sumamt\":30}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+            }
+            finally
+            {
+                TestDb.Exec(rows);
+            }
+        }
+
+        [Fact]
         public void Detail_lists_give_the_lines_of_one_member_sale_and_of_the_wholesale_sheets()
         {
             string answer;

@@ -195,15 +195,14 @@ and left(branch_no,4) in (select branch_no from t_bd_branch_info with(nolock) wh
     public class MChartTodaySalesDTO : BasePhoneReportDTO
     {
         /// <summary>
-        /// Nulls count as zero, so this is never null. Sale 100 and profit 30 with the rest null
-        /// give 130.
+        /// Nulls count as zero, so this is never null. Profit is part of the sale and is not added:
+        /// sale 100, profit 30 and stored-value top-up 20 with the rest null give 120.
         /// </summary>
         public decimal? sum_amt
         {
             get
             {
                 return (this.sale_amt.HasValue ? this.sale_amt.Value : 0)
-                    + (this.profit_amt.HasValue ? this.profit_amt.Value : 0)
                     + (this.czcz_amt.HasValue ? this.czcz_amt.Value : 0)
                     + (this.xmcz_amt.HasValue ? this.xmcz_amt.Value : 0)
                     + (this.qb_amt.HasValue ? this.qb_amt.Value : 0)

@@ -129,6 +129,7 @@ namespace EVMETOR.ESHOP5.Tests.Phone
             yield return new object[] { "Phone.Vip/MVipInfoAppService", "{\"card_id\":\"P9V1\"}", "[{\"card_id\":\"P9V1\",\"baby_sex\":\"\"}]" };
             yield return new object[] { "Phone/ChartBrandStartSellAppService", "{" + period + ",\"branch_clsno\":null}", "[{\"brand_no\":\"P9\",\"sale_amt\":30}]" };
             yield return new object[] { "Phone/MRptSalePurAppService", "{\"beginDate\":\"" + today + "\",\"endDate\":\"" + today + "\",\"branch_no\":\"P9\"}", "[{\"item_no\":\"P9I1\",\"pos_qty\":3}]" };
+            yield return new object[] { "Phone/MChartTodaySalesAppService", "{\"branch_no\":\"P901\"}", "[{\"sum_amt\":270}]" };
         }
 
         [Theory]

@@ -314,6 +314,24 @@ namespace EVMETOR.ESHOP5.Tests.Phone
         }
 
         [Fact]
+        public void A_member_sale_detail_subtracts_the_amount_of_a_line_sold_the_way_d()
+        {
+            try
+            {
+                foreach (var line in new[] { new object[] { 1, 3, "A" }, new object[] { 2, 1, "D" } })
+                    TestDb.Exec("INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, card_id, sale_qnty, sale_money, sale_price, source_price, sell_way, oper_date, oper_id, sale_man) VALUES ('P9F3', @l, 'P901', 'P9I1', 'P9V1', @q, @q * 10, 10, 12, @w, @d, 'P9OP', 'P9SM')",
+                        "@l", line[0], "@q", line[1], "@w", line[2], "@d", DateTime.Now);
+                string answer;
+                Assert.Equal(HttpStatusCode.OK, _web.Post("api/Phone.Vip/MRptVipSaleAppService/GetVipSaleDetail", "{\"conditions\":{\"flow_no\":\"P9F3\"}}", out answer, "1001", "0000"));
+                Assert.True(ReportData.Matches(JArray.Parse("[{\"item_name\":\"P9商品一\",\"number\":2,\"item_amount\":20}]"), (JArray)JObject.Parse(answer)["result"]), answer);
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_rm_saleflow WHERE flow_no = 'P9F3'");
+            }
+        }
+
+        [Fact]
         public void An_item_in_another_parameter_set_than_0001_is_listed_in_the_item_sales()
         {
             const string rows = "DELETE FROM t_bd_parampro_detail WHERE pro_id IN (SELECT pro_id FROM t_bd_paramset_master WHERE pro_type = 'P9'); DELETE FROM t_bd_paramset_master WHERE pro_type = 'P9';";

@@ -198,23 +198,23 @@ namespace EVMETOR.ESHOP5.Application.Phone.Vip
             // price. For two lines of price 10, item_price is 10.
             subsql.Append("select item_name,sum(number) as number,sum(number*item_price) as item_amount,max(item_price) as item_price from (");
             subsql.Append("SELECT b.item_name,");
-            // 'B' negates only the quantity, while 'D' negates both price and quantity. A 'D' line
-            // of qty 2 at price 10 gives number -2 and item_amount +20.
-            subsql.Append("(CASE a.sell_way WHEN 'A' THEN a.sale_price WHEN 'B' THEN  a.sale_price  WHEN 'C' THEN a.sale_price WHEN 'D' THEN -( a.sale_price ) END) as item_price, ");
+            // 'B' and 'D' negate only the quantity, so their amount is subtracted. A 'D' line of
+            // qty 2 at price 10 gives number -2 and item_amount -20.
+            subsql.Append("(CASE a.sell_way WHEN 'A' THEN a.sale_price WHEN 'B' THEN  a.sale_price  WHEN 'C' THEN a.sale_price WHEN 'D' THEN a.sale_price END) as item_price, ");
             subsql.Append("(CASE a.sell_way WHEN 'A' THEN a.sale_qnty WHEN 'B' THEN -( a.sale_qnty ) WHEN 'C' THEN a.sale_qnty WHEN 'D' THEN -( a.sale_qnty ) END ) as number ");
             subsql.Append(" FROM t_rm_saleflow a with(nolock)	inner join	  t_bd_item_info  b with(nolock) ");
             subsql.Append("on a.item_no=b.item_no ");
             subsql.Append("where a.flow_no=@flow_no  ");
             subsql.Append("union all ");
             subsql.Append("select   b.item_name, ");
-            subsql.Append("(CASE a.sell_way WHEN 'A' THEN a.sale_price WHEN 'B' THEN  a.sale_price  WHEN 'C' THEN a.sale_price WHEN 'D' THEN -( a.sale_price ) END) as item_price,");
+            subsql.Append("(CASE a.sell_way WHEN 'A' THEN a.sale_price WHEN 'B' THEN  a.sale_price  WHEN 'C' THEN a.sale_price WHEN 'D' THEN a.sale_price END) as item_price,");
             subsql.Append("(CASE a.sell_way WHEN 'A' THEN a.sale_qnty WHEN 'B' THEN -( a.sale_qnty ) WHEN 'C' THEN a.sale_qnty WHEN 'D' THEN -( a.sale_qnty ) END ) as number ");
             subsql.Append("from t_rm_order_saleflow a with(nolock) inner join	 t_bd_item_info b with(nolock) ");
             subsql.Append("on a.item_no=b.item_no ");
             subsql.Append("where a.flow_no=@flow_no ");
             subsql.Append("union all ");
             subsql.Append("select    c.certbags_name as item_name,");
-            subsql.Append("( CASE a.sell_way WHEN 'A' THEN b.certbags_price WHEN 'B' THEN  b.certbags_price  WHEN 'C' THEN b.certbags_price WHEN 'D' THEN -( b.certbags_price ) END) AS item_price,");
+            subsql.Append("( CASE a.sell_way WHEN 'A' THEN b.certbags_price WHEN 'B' THEN  b.certbags_price  WHEN 'C' THEN b.certbags_price WHEN 'D' THEN b.certbags_price END) AS item_price,");
             subsql.Append("( CASE a.sell_way WHEN 'A' THEN b.sale_num WHEN 'B' THEN -( b.sale_num ) WHEN 'C' THEN b.sale_num WHEN 'D' THEN -( b.sale_num ) END ) AS number ");
             // Left joins keep payment rows that have no coupon-pack flow or set. Their name and
             // price then come back null.

@@ -163,6 +163,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             total = 0;
             var query = QueryBrancheWarehouseInSend(queryParams);
+            // An unknown type, or type 3 with an unhandled login trade type, gives no query.
+            if (query == null)
+                return new List<BranchDTO>();
             total = query.Count();
             // Paging applies only when both values are given, and pageIndex counts from 1. For
             // example, page 3 with size 20 skips 40 rows. Skip on an Entity Framework query needs

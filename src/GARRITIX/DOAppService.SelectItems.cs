@@ -85,6 +85,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         {
             total = 0;
             var result = this.QueryBrancheWarehouseInSend(queryParams);
+            // An unknown type, or type 3 for an area manager with no branches to list, gives no query.
+            if (result == null)
+                return new List<BranchDTO>();
             total = result.Count();
 
             // Ordering by id before Skip gives the pages a fixed order.

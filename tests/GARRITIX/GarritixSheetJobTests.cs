@@ -481,5 +481,19 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
                 TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'trans_appr_hq'");
             }
         }
+
+        /// <summary>The warehouse picker of a receipt or a DO answers an unknown sheet type with no warehouse.</summary>
+        [Theory]
+        [InlineData("DIAppService")]
+        [InlineData("DOAppService")]
+        public void The_warehouse_picker_lists_none_for_an_unknown_type(string service)
+        {
+            JObject answer = Garritix.Call(_web, service, "FindBrancheWarehouseInSend", new JObject
+            {
+                ["queryParams"] = new JObject { ["type"] = "9", ["loginBranchNo"] = "G901" }, ["pageIndex"] = null, ["pageSize"] = null, ["total"] = 0
+            });
+            Assert.Empty((JArray)answer["result"]);
+            Assert.Equal(0, (int)answer["out"]["total"]);
+        }
     }
 }

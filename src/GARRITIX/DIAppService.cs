@@ -375,7 +375,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 }
                 else
                 {
-                    sql.Clear();
+                    // An operator with no data rights at all gets no item.
+                    condition.Append(" and 1 = 2 ");
                 }
             }
             #endregion

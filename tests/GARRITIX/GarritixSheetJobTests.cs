@@ -495,5 +495,30 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Empty((JArray)answer["result"]);
             Assert.Equal(0, (int)answer["out"]["total"]);
         }
+
+        /// <summary>With price data rights on, an operator with no data rights imports no line into a receipt; the code is listed.</summary>
+        [Fact]
+        public void A_receipt_imports_no_line_for_an_operator_without_data_rights()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "garritix-import-di-rights.txt");
+            File.WriteAllText(file, "item_no,real_qty\r\nG900001,6\r\n");
+            TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'price_data_grant'; INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES ('price_data_grant', '1')");
+            try
+            {
+                JObject answer = Garritix.Call(_web, "DIAppService", "GetImportData", new JObject
+                {
+                    ["filePath"] = file, ["hasColumnHeader"] = true,
+                    ["columnMaps"] = new JArray(new JObject { ["source"] = "item_no", ["dest"] = "item_no" }, new JObject { ["source"] = "real_qty", ["dest"] = "real_qty" }),
+                    ["stockNo"] = "G90201", ["dicQueryParams"] = new JObject { ["branchNo"] = "G901", ["dBranchNo"] = "G902" }, ["currentOperId"] = "G901",
+                    ["currentBranchNo"] = "G902", ["serverMapPath"] = Path.GetDirectoryName(Garritix.SiteFile("ExportFiles/x"))
+                }, "G902");
+                Assert.Empty((JArray)answer["result"]);
+                Assert.Equal(new[] { "G900001" }, answer["out"]["lstInvalidItemNo"].ToObject<string[]>());
+            }
+            finally
+            {
+                TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'price_data_grant'");
+            }
+        }
     }
 }

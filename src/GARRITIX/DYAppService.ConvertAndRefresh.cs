@@ -25,13 +25,12 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns></returns>
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
-            // Only items with item_stock "1" and sale_flag other than "2" are kept. Empty input
-            // gives an empty list.
+            // Only items that manage stock (item_stock "1") or are combine items (combine_sta "1"),
+            // with sale_flag other than "2", are kept. Empty input gives an empty list.
             var outItmes =
                 items.Where(
                     e =>
                         (e.sale_flag != "2")
-                        && (e.item_stock == "1")
                         && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
             return outItmes;
         }

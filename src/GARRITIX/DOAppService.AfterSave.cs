@@ -190,9 +190,11 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 confirm_man = operId,
                 work_date = DateTime.Now,
                 approve_flag = ApproveFlag.Approved,
+                order_status = OrderStatus.Not,
                 trans_no = "DO",
             };
-            // A voucher such as "MD001" marks the sheet with md_flag "1" and order status OK.
+            // A voucher such as "MD001" marks the sheet with md_flag "1" and order status OK;
+            // any other keeps the sheet open.
             if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
             {
                 master.md_flag = "1";

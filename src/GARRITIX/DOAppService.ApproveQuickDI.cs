@@ -25,11 +25,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
         /// <returns></returns>
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterApproveProperties()
         {
-            // Only these three columns are written when the sheet is approved.
+            // Only these columns are written when the sheet is approved.
             List<Expression<Func<t_im_sheet_master, object>>> List = new List<Expression<Func<t_im_sheet_master, object>>>();
             List.Add(e => e.approve_flag);
             List.Add(e => e.confirm_man);
             List.Add(e => e.work_date);
+            List.Add(e => e.md_flag);
+            List.Add(e => e.order_status);
             return (List);
         }
 

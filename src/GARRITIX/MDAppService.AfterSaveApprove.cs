@@ -114,8 +114,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
 
         /// <summary>
-        /// Only these three columns are marked for the approval write. The md_flag and order_status
-        /// set in CreateApproveMaster are not among them.
+        /// Only these columns are marked for the approval write, with the md_flag and order_status
+        /// set in CreateApproveMaster.
         /// </summary>
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterApproveProperties()
         {
@@ -123,6 +123,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             ppts.Add(e => e.approve_flag);
             ppts.Add(e => e.confirm_man);
             ppts.Add(e => e.work_date);
+            ppts.Add(e => e.md_flag);
+            ppts.Add(e => e.order_status);
             return ppts;
         }
 

@@ -131,6 +131,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             master.branch_no = dto.branch_no;
             master.d_branch_no = dto.d_branch_no;
             master.voucher_no = dto.voucher_no;//关联单号
+            // The approval writes order_status, so a sheet of no request stays open.
+            master.order_status = OrderStatus.Not;
             // 是否为请调单审核过来
             if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
             {

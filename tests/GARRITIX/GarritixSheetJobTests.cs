@@ -520,5 +520,23 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
                 TestDb.Exec("DELETE FROM t_sys_system WHERE sys_var_id = 'price_data_grant'");
             }
         }
+
+        /// <summary>A transfer (MD) or DO made from a transfer request (voucher MD...) is complete once approved.</summary>
+        [Theory]
+        [InlineData("MDAppService")]
+        [InlineData("DOAppService")]
+        public void A_sheet_of_a_transfer_request_is_complete_when_approved(string service)
+        {
+            var master = new JObject { ["branch_no"] = "G901", ["d_branch_no"] = "G902", ["order_man"] = "1001", ["voucher_no"] = "MDG9000009" };
+            string sheetNo = (string)Garritix.Call(_web, service, "SaveSheet", Garritix.SaveArgs(master, new JArray(Garritix.Line(6)), null, "G901"))["result"]["sheet_no"];
+            master["sheet_no"] = sheetNo;
+            decimal flowId = Convert.ToDecimal(TestDb.Scalar("SELECT flow_id FROM t_im_sheet_detail WHERE sheet_no = @n", "@n", sheetNo));
+            JObject approved = Garritix.Call(_web, service, "ApproveSheet", Garritix.ApproveArgs(master, new JArray(Garritix.Line(6, flowId)), "G901"));
+            Assert.True(approved["result"].Type == JTokenType.Object, (string)approved["out"]["err"]);
+            DataTable head = TestDb.Table("SELECT approve_flag, order_status, md_flag FROM t_im_sheet_master WHERE sheet_no = @n", "@n", sheetNo);
+            Assert.Equal("1", ((string)head.Rows[0]["approve_flag"]).Trim());
+            Assert.Equal("2", ((string)head.Rows[0]["order_status"]).Trim());
+            Assert.Equal("1", ((string)head.Rows[0]["md_flag"]).Trim());
+        }
     }
 }

@@ -28,8 +28,8 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
 
             // valid_price is tax-inclusive: qty 10, price 11.3, tax 0.13 gives amount 113, notax
             // 100, tax 13. tax_amt adds DI tax and subtracts DO tax. The price columns are the
-            // average unit price of the detail lines. @settlement_tax is always referenced,
-            // so callers must supply settlement_tax. The GROUP BY must list every non-aggregated
+            // average unit price of the detail lines. @settlement_tax is always referenced;
+            // without a settlement_tax condition it is 0. The GROUP BY must list every non-aggregated
             // column, including purchase_spec, which is used as a divisor.
             string sql = @"
 SELECT  LEFT(m.branch_no, 4) AS branch_no ,---调出分店编码
@@ -427,6 +427,10 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
                 // numeric. For example, "1.05" turns an out amount of 1000 into a settlement of
                 // 1050.
                 list.Add(new SqlParameter("@settlement_tax", Convert.ToDecimal(conditions["settlement_tax"].ToObject<string>().Trim())));
+            }
+            else
+            {
+                list.Add(new SqlParameter("@settlement_tax", (object)0m));
             }
             return list;
         }

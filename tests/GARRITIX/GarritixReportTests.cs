@@ -41,6 +41,7 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
                 R("RptDirectDeliveryQueryItemBranchAppService", g9, "rows=2; 0.d_branch_no=G902; 0.mo_sale_amt=144; 1.item_no=G900002; 1.mo_qty=20"),
                 R("RptDirectDeliveryQuerySheetHoriAppService", g9, "rows=1; 0.sheet_no=DOG9000001; 0.voucher_no=DIG9000001; 0.order_status=收货; 0.mo_qty=32; 0.mo_amt=200; 0.mi_qty=12; 0.mi_amt=120"),
                 R("RptDirectDeliverySummaryAppService", g9 + ",\"settlement_tax\":\"0.5\"", "rows=2; 0.item_no=G900001; 0.settlement_amt=60; 0.mi_qty=12; 1.mo_amt=80; 1.settlement_amt=40"),
+                R("RptDirectDeliverySummaryAppService", g9, "rows=2; 0.item_no=G900001; 0.settlement_amt=0; 1.mo_amt=80; sum.settlement_amt=0"),
                 R("RptPickerCommissionAppService", May + ",\"branch_no\":\"G901\",\"Commission\":\"0.5\"", "rows=1; 0.oper_name=九九拣货员; 0.pick_qty=300; 0.commission_amount=1.5"),
                 R("RptReplenishTraceAppService", May + ",\"branch_no_to\":\"G902\"", "rows=2; 0.sheet_no=DYG9000001; 0.order_status=部分发货; 0.in_flag=部分收货; 0.num1=6; 0.ce_qty=18; 0.real_rat=0.25; 0.stock_qty=100; 1.sheet_no=APG9000001; 1.ce_qty=3"),
                 R("RptReplenishTraceDOAppService", May + ",\"branch_no\":\"G9\"", "rows=3; 0.branch_no=G901; 0.item_no=G900001; 0.stock_qty=100; 2.branch_no=G902; 2.stock_qty=20"),

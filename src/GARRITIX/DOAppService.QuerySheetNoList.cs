@@ -75,10 +75,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                     predicate2.Add(f => f.trans_no == sheetType); //表示采购入库单
                     if (!string.IsNullOrWhiteSpace(query)) //机构调拨出按订货单号查询
                         predicate2.Add(f => f.sheet_no.Contains(query.Trim()));
-                    // This condition differs from the order-sheet case. Receipts are limited to
-                    // branch_flag "0000" only when tradeType is "0" and GarritixInOut is false.
+                    // This condition differs from the order-sheet case. tradeType "0" is limited to
+                    // branch_flag "0000" when GarritixInOut is false; any other trade type to
+                    // receipts whose branch_no starts with curBranchNo.
                     if ("0".Equals(tradeType) && !GarritixInOut) //机构调拨按总部查询
                         predicate2.Add(f => f.branch_flag == "0000"); //总部
+                    else if (!"0".Equals(tradeType))
+                        predicate2.Add(f => f.branch_no.Substring(0, 4) == curBranchNo);
 
                     // Unlike order sheets, status "3" (partly received) is not accepted here.
                     predicate2.Add(f => f.approve_flag == "1" && (f.order_status == "0" || f.order_status == "1" || f.order_status == null)); //审核通过、订单状态（新增订单，修改后未提交的订单，null）

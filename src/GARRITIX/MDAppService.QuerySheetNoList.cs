@@ -50,9 +50,13 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
                 //非直属分店不让查其他分店的单据
                 if ("0".Equals(tradeType) && !GarritixInOut)
                 {
-                    // Unlike the DY case, this filter applies only when tradeType is "0" and
-                    // GarritixInOut is false.
+                    // tradeType "0" keeps to branch_flag "0000" when GarritixInOut is false; any
+                    // other trade type keeps to receipts whose branch_no starts with curBranchNo.
                     exprs.Add(m => m.branch_flag == "0000");
+                }
+                else if (!"0".Equals(tradeType))
+                {
+                    exprs.Add(m => m.branch_no.Substring(0, 4) == curBranchNo);
                 };
                 //退货单只能审核状态或完成状态的
                 exprs.Add(m => m.approve_flag == "1" && (m.order_status == "0" || m.order_status == "1" || m.order_status == null));

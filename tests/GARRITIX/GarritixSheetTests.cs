@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using EVMETOR.ESHOP5.Tests.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -155,6 +156,20 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             JObject updated = Garritix.Call(_web, "TIAppService", "SaveSheet", Garritix.SaveArgs(master, new JArray(line), new JArray(line), "G901"));
             Assert.True(updated["result"].Type == JTokenType.Object, (string)updated["out"]["err"]);
             Assert.Equal("G90201", Text(Master("t_im", sheetNo), "d_branch_no"));
+        }
+
+        /// <summary>A branch that is not of trade type "0" is offered only its own purchase receipts.</summary>
+        [Theory]
+        [InlineData("MDAppService")]
+        [InlineData("DOAppService")]
+        public void A_branch_is_offered_only_its_own_purchase_receipts(string service)
+        {
+            Func<string, JArray> receipts = branch => (JArray)Garritix.Call(_web, service, "QuerySheetNoList", new JObject
+            {
+                ["sheetType"] = "PI", ["tradeType"] = "1", ["curBranchNo"] = branch, ["query"] = "PIG9", ["pageIndex"] = null, ["pageSize"] = null
+            }, branch)["result"];
+            Assert.Empty(receipts("G902"));
+            Assert.Equal("PIG9000001", (string)receipts("G901").Single()["sheet_no"]);
         }
 
         /// <summary>A new sheet sent without a maker is stored with the saving operator as its maker.</summary>

@@ -1099,8 +1099,9 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             return result;
         }
         /// <summary>
-        /// Uses the same filters as GetFromBranches, without the text search and paging, so the two
-        /// should change together. clsNo must be non-null.
+        /// Uses the same filters as GetFromBranches, with id matched in the branch number instead of
+        /// the text search and without paging, so the two should change together. id and clsNo
+        /// must be non-null.
         /// </summary>
         public List<BranchDTO> GetFromBranchById(string id, string loginBranchNo, string loginTradeType, string tradeType, string filterTradeType, string clsNo, string currentOperId, bool IsAreaLogin = false, string CurrentAreaNo = null)
         {
@@ -1110,7 +1111,7 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             CommonAppService service = new CommonAppService();
 
 
-            var q = Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
+            var q = Repository.t_bd_branch_info.Where(b => b.IsClose != "1" && b.branch_no.Contains(id.Trim()));
             if (!string.IsNullOrEmpty(clsNo.Trim()) && !string.IsNullOrWhiteSpace(clsNo.Trim()))
             {
                 q = q.Where(e => e.branch_clsno.StartsWith(clsNo.Trim()));

@@ -19,10 +19,10 @@ namespace EVMETOR.ESHOP5.Application.GARRITIX
             EVMETOR.ESHOP5.Application.Common.CommonAppService service = new EVMETOR.ESHOP5.Application.Common.CommonAppService();
 
             CurrentAreaNo = string.IsNullOrEmpty(CurrentAreaNo) ? string.Empty : CurrentAreaNo;
-            var fromBranches = Repository.t_bd_branch_info.Where(b => b.IsClose != "1");
+            var fromBranches = Repository.t_bd_branch_info.Where(b => b.IsClose != "1" && b.branch_no.Contains(id.Trim()));
 
 
-            // clsNo and branchHeader must not be null, since both are trimmed before any check.
+            // id, clsNo and branchHeader must not be null, since all three are trimmed before any check.
             if (!string.IsNullOrEmpty(clsNo.Trim()) && !string.IsNullOrWhiteSpace(clsNo.Trim()))
             {
                 fromBranches = fromBranches.Where(e => e.branch_clsno.StartsWith(clsNo.Trim()));

@@ -172,6 +172,22 @@ namespace EVMETOR.ESHOP5.Tests.GARRITIX
             Assert.Equal("PIG9000001", (string)receipts("G901").Single()["sheet_no"]);
         }
 
+        /// <summary>A branch looked up by its code answers only the branches whose code holds it.</summary>
+        [Theory]
+        [InlineData("TOAppService", "G902", "{\"loginBranchNo\":\"0000\",\"loginTradeType\":\"0\"}")]
+        [InlineData("TYAppService", "G901", "{\"branchHeader\":\"0000\"}")]
+        public void A_branch_looked_up_by_its_code_answers_that_branch(string service, string id, string login)
+        {
+            JObject args = JObject.Parse(login);
+            args["id"] = id;
+            args["tradeType"] = "";
+            args["filterTradeType"] = "";
+            args["clsNo"] = "G9";
+            args["currentOperId"] = "1001";
+            JArray branches = (JArray)Garritix.Call(_web, service, "GetFromBranchById", args)["result"];
+            Assert.All(branches, b => Assert.Contains(id, (string)b["id"]));
+        }
+
         /// <summary>A new sheet sent without a maker is stored with the saving operator as its maker.</summary>
         [Theory]
         [InlineData("DOAppService", "G901", "t_im", "{\"branch_no\":\"G901\",\"d_branch_no\":\"G902\",\"order_man\":\"1001\"}")]

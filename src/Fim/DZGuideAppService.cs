@@ -281,7 +281,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
             IQueryable<t_im_batch_suspend> outFlow = suspendFlows.AsQueryable();
             foreach (Expression<Func<t_im_batch_suspend, bool>> filter in filters)
             {
-                outFlow.Where(filter);
+                outFlow = outFlow.Where(filter);
             }
             List<t_im_batch_suspend> outFlows = outFlow.ToList();
             if (outFlows == null || outFlows.Count == 0)

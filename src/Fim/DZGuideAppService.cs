@@ -364,7 +364,8 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
             var saleFlow = new { flow = flow };
             // After trimming, branch_no must have at least four characters, or Substring throws.
             // Branches are matched on that four-character prefix.
-            filters.Add(c => c.branch_no.Trim().Substring(0, 4) == saleFlow.flow.branch_no.Trim().Substring(0, 4));
+            Expression<Func<t_im_batch_suspend, bool>> branchFilter = c => c.branch_no.Trim().Substring(0, 4) == saleFlow.flow.branch_no.Trim().Substring(0, 4);
+            filters.Add(branchFilter);
             AntiReversalCore(saleFlow.flow, suspendFlows, filters);
             //仓库未反冲扣,如果存在调出中心值大于部分,则按调出中心再次冲扣
             if (saleFlow.flow.real_qty == 0)
@@ -377,12 +378,13 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
                 .FirstOrDefault();
             if (pos != null && !String.IsNullOrEmpty(pos.apply_branch_no) && pos.apply_branch_no.Trim() != "0000")
             {
-                var deliveryCenter = branchs.Where(c => c.trade_type == "2" && c.branch_no == saleFlow.flow.branch_no.Trim().Substring(0, 4))
+                var deliveryCenter = branchs.Where(c => c.trade_type == "2" && c.branch_no == pos.apply_branch_no.Trim().Substring(0, 4))
                     .FirstOrDefault();
                 if (deliveryCenter != null)
                 {
-                    filters.Remove(c => c.branch_no.Trim().Substring(0, 4) == saleFlow.flow.branch_no.Trim().Substring(0, 4));
-                    filters.Add(c => c.branch_no.Trim().Substring(0, 4) == deliveryCenter.branch_no.Trim().Substring(0, 4));
+                    filters.Remove(branchFilter);
+                    branchFilter = c => c.branch_no.Trim().Substring(0, 4) == deliveryCenter.branch_no.Trim().Substring(0, 4);
+                    filters.Add(branchFilter);
                     AntiReversalCore(saleFlow.flow, suspendFlows, filters);
                 }
             }
@@ -391,7 +393,7 @@ SELECT COUNT(1) AS C FROM t_im_sheet_master WITH(NOLOCK) WHERE oper_date > DATEA
             {
                 return;
             }
-            filters.Remove(c => c.branch_no.Trim().Substring(0, 4) == saleFlow.flow.branch_no.Trim().Substring(0, 4));
+            filters.Remove(branchFilter);
             filters.Add(c => c.branch_no.Trim().Substring(0, 4) == "0000");
             AntiReversalCore(saleFlow.flow, suspendFlows, filters);
         }

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
             d.pre_saleqty,m.start_date,m.end_date
             from t_dm_sheet_master m 
             left join t_dm_sheet_detail d on m.sheet_no=d.sheet_no
-            left join t_rm_saleflow s on s.item_no= d.item_no
+            left join t_rm_saleflow s on s.item_no= d.item_no and s.oper_date >= m.start_date and s.oper_date <= m.end_date
             left join t_bd_item_info i with(nolock) on i.item_no = d.item_no
             left join t_bd_item_brand b on b.item_brand = i.item_brand
             left join t_bd_item_cls c on c.item_clsno = i.item_clsno

@@ -85,6 +85,18 @@ namespace EVMETOR.ESHOP5.Tests.Pur
             Assert.Equal(rows, page.Count());
         }
 
+        /// <summary>The promotion sheet's sales are those of its days (1 to 30 April): a sale of its item in March is not counted.</summary>
+        [Fact]
+        public void PromotionSheetSaleCountsTheSalesOfItsDaysOnly()
+        {
+            TestDb.Exec(@"INSERT INTO t_rm_saleflow (flow_no, flow_id, branch_no, item_no, oper_date, oper_id, sale_price, sale_qnty, sale_money, source_price, sell_way)
+VALUES ('PUF9', 1, 'PU01', 'PUI1', '2019-03-15 10:00:00', '1001', 8, 5, 40, 8, 'A');");
+            JObject sum = (JObject)Call("Prc", "RptDMSheetSaleAppService", "CreateReportSum", "{\"conditions\":" + Conditions
+                + ",\"currentOperId\":\"1001\",\"currentBranchNo\":\"0000\",\"currentBranchTradeType\":\"0\",\"isAreaLogin\":false,\"currentAreaNo\":null}");
+            Assert.Equal(4m, (decimal)sum["row"]["sale_qty"]);
+            Assert.Equal(20m, (decimal)sum["row"]["sale_amt"]);
+        }
+
         /// <summary>The purchase approval list is offered to the operators whose roles grant its menu (2201) only.</summary>
         [Fact]
         public void PurchaseApprovalListNeedsThePurchaseMenu()

@@ -138,8 +138,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
             //参数校验
             if (pageIndex != null && pageIndex < 0)
                 throw new System.ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            // A null pageIndex or pageSize is allowed and passed through to Repository.Query
-            // unchanged, and that call also fills total.
+            // A null pageIndex or pageSize is allowed and gives every row; Repository.Query fills
+            // total.
             if (pageSize != null && pageSize <= 0)
                 throw new System.ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
 
@@ -148,19 +148,19 @@ namespace EVMETOR.ESHOP5.Application.Prc
             //总数
             var q = Repository.Query<t_rm_plan_master, DateTime?>(wheres,
 
-                a => a.oper_date, false, pageIndex, pageSize, out total);
+                a => a.oper_date, false, null, null, out total);
             var qdto = GetOrderDTO(q);
             //排序
             if (orderBy != null)
             {
-                // The requested sort is applied to the query Repository.Query returns, after its
-                // own ordering by oper_date.
+                // The requested sort replaces the default one (oper_date descending); the page is
+                // taken after it.
                 if (asc)
                     qdto = qdto.OrderBy(orderBy);
                 else
                     qdto = qdto.OrderByDescending(orderBy);
             }
-            var dtolist = qdto.ToList();
+            var dtolist = PropertyAccess.Page(qdto, pageIndex, pageSize).ToList();
             if (dtolist.Count > 0)
             {
                 lstResult.AddRange(dtolist);
